@@ -1,0 +1,12 @@
+using System;
+
+namespace IxbeDor.Insight.Common.Attributes
+{
+	/// <summary>
+	/// Marker attribute with no data; only its presence matters.
+	/// </summary>
+	public class HideLevelAttribute : Attribute
+	{
+		public HideLevelAttribute() { }
+	}
+}

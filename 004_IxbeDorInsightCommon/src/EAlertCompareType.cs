@@ -1,0 +1,20 @@
+using System.Runtime.Serialization;
+
+namespace IxbeDor.Insight.Common
+{
+	[DataContract]
+	public enum EAlertCompareType
+	{
+		/// <summary>
+		/// Values follow declaration order from 0; add new members only at the end.
+		/// </summary>
+		[EnumMember]
+		FixedValue,
+
+		[EnumMember]
+		AnotherKPI,
+
+		[EnumMember]
+		SameKPI
+	}
+}

@@ -1,0 +1,23 @@
+using System.Runtime.Serialization;
+
+namespace IxbeDor.Insight.Common
+{
+    /// <summary>
+    /// Levels rise in severity from None 0 to Error 3.
+    /// </summary>
+    [DataContract]
+    public enum EProblemLevel
+    {
+        [EnumMember]
+        None = 0,
+
+        [EnumMember]
+        Information,
+
+        [EnumMember]
+        Warning,
+
+        [EnumMember]
+        Error
+    }
+}

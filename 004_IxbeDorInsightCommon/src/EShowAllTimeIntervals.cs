@@ -1,0 +1,20 @@
+using System.Runtime.Serialization;
+
+namespace IxbeDor.Insight.Common
+{
+    /// <summary>
+    /// None is 0; Internal is 1 and All is 2 by declaration order.
+    /// </summary>
+    [DataContract]
+    public enum EShowAllTimeIntervals
+    {
+        [EnumMember]
+        None = 0,
+
+        [EnumMember]
+        Internal,
+
+        [EnumMember]
+        All
+    }
+}

@@ -1,0 +1,31 @@
+using System.Runtime.Serialization;
+using IxbeDor.Insight.Common.Attributes;
+
+namespace IxbeDor.Insight.Common.TypeUtils
+{
+    /// <summary>
+    /// Numeric values skip 6 (Years is 7), so do not step through units by adding one to a value.
+    /// </summary>
+    [DataContract]
+    [Translatable]
+    public enum EIntervalType
+    {
+        [EnumMember]
+        Minutes = 1,
+
+        [EnumMember]
+        Hours = 2,
+
+        [EnumMember]
+        Days = 3,
+
+        [EnumMember]
+        Weeks = 4,
+
+        [EnumMember]
+        Months = 5,
+
+        [EnumMember]
+        Years = 7
+    }
+}

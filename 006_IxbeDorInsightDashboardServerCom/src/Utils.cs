@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using IxbeDor.Insight.Common.Extensions;
+using IxbeDor.Insight.Common.ResultTypes;
+using IxbeDor.Insight.Common.Security;
+using IxbeDor.Insight.DashboardDocuments;
+using IxbeDor.Insight.DataBaseManager;
+using IxbeDor.Insight.DataDefs;
+using IxbeDor.Insight.DataDefs.Dashboard;
+using IxbeDor.Insight.DataDefs.DataLoad.DL;
+using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
+using IxbeDor.Insight.DataDefs.Enums;
+using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.Storage;
+
+namespace IxbeDor.Insight.DashboardServer.Common
+{
+    public static class Utils
+    {
+        /// <summary>
+        /// Save period (seconds) and row limit come from configuration.Engine; a null configuration
+        /// throws NullReferenceException rather than ArgumentNullException.
+        /// </summary>
+        public static DBItemsSaver CreateDBItemsSaver(SolutionConfiguration configuration)
+        {
+            var result = new DBItemsSaver(configuration.Engine.DBItemsSavePeriodInSeconds,
+                configuration.Engine.RowsCountLimit);
+            
+            return result;
+        }
+
+        /// <summary>
+        /// Arguments are checked before ConnectionManager is reached, so bad input never touches
+        /// the connection. An empty tableName also throws ArgumentNullException. onException may be
+        /// null and is passed on unchanged.
+        /// </summary>
+        public static void SwitchExistIndexes(string tableName, IEnumerable<string> indexNames, bool isActiveState, ConnectionInformation connectionInformation, IDbConnection connection, Action<string, Exception> onException = null)
+        {
+            if (string.IsNullOrEmpty(tableName))
+            {
+                throw new ArgumentNullException(nameof(tableName));
+            }
+
+            if (indexNames == null)
+            {
+                throw new ArgumentNullException(nameof(indexNames));
+            }
+
+            if (connectionInformation == null)
+            {
+                throw new ArgumentNullException(nameof(connectionInformation));
+            }
+
+            if (connection == null)
+            {
+                throw new ArgumentNullException(nameof(connection));
+            }
+
+            ConnectionManager.SwitchIndex(connectionInformation, connection, tableName, isActiveState, false, onException);
+        }
+    }
+}

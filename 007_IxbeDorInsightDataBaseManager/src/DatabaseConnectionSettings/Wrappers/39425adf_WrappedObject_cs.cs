@@ -1,0 +1,74 @@
+using System;
+
+namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
+{
+    public class WrappedObject : ServerSideWrappedObject, IDisposable
+    {
+        protected RemoteObjectsWrapper _objectWrapper;
+
+        public WrappedObject(int id, RemoteObjectsWrapper objectWrapper)
+            : base(id, EWrappedObjectType.ClientSideObject)
+        {
+            _objectWrapper = objectWrapper;
+        }
+
+        protected object RemoteInvoke(params object[] args)
+        {
+            object[] ns = new object[args.Length + 1];
+            ns[0] = this;
+            args.CopyTo(ns, 1);
+            return _objectWrapper.SendCommand(EWrapperCommand.Method, ns);
+        }
+
+        public void SetProperty(string name, object value)
+        {
+            _objectWrapper.SendCommand(EWrapperCommand.SetProperty, this, name, value);
+        }
+
+        ~WrappedObject()
+        {
+            Dispose();
+        }
+
+        public void Dispose()
+        {
+            _objectWrapper.SendCommand(EWrapperCommand.Dispose, ID, this);
+            _objectWrapper.Dispose(ID);
+        }
+    }
+
+    public class SSWOWithRealObject : ServerSideWrappedObject
+    {
+        private object _dbObject;
+
+        public SSWOWithRealObject(int id, EWrappedObjectType type, object dbObject)
+            : base(id, type)
+        {
+            _dbObject = dbObject;
+        }
+
+        public object DBObject { get { return _dbObject; } }
+    }
+
+    public class ServerSideWrappedObject
+    {
+        private int _id;
+        private EWrappedObjectType _type;
+
+        public ServerSideWrappedObject(int id, EWrappedObjectType type)
+        {
+            _id = id;
+            _type = type;
+        }
+
+        public int ID
+        {
+            get { return _id; }
+        }
+
+        public EWrappedObjectType Type
+        {
+            get { return _type; }
+        }
+    }
+}

@@ -1,0 +1,290 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading;
+using Ixbedor.Insight.BridgeService.Common;
+using IxbeDor.Insight.Common;
+using log4net;
+
+namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
+{
+    public abstract class RemoteObjectsWrapper
+    {
+        private static readonly ILog _logger = LogManager.GetLogger(typeof(RemoteObjectsWrapper));
+        private readonly Dictionary<int, object> _objects = new Dictionary<int, object>();
+        private int _objectID;
+        private IBridgeService _service;
+
+
+        public RemoteObjectsWrapper(bool isServerPart)
+        {
+            if (!isServerPart)
+            {
+                try
+                {
+                    var uri = GlobalServiceProvider.GetService<ISettingsManager>().GetSetting("BridgeServiceURI");
+                    if (string.IsNullOrEmpty(uri))
+                    {
+                        uri = "tcp://127.0.0.1:15870/IBridgeService.rem";
+                    }
+
+
+                    var url = new Uri(uri, System.UriKind.Absolute);
+                    var port = url.Port;
+                    if (port == 15870)
+                        uri = uri.Replace(port.ToString(), 15562.ToString());
+
+                    _service = (IBridgeService)Activator.GetObject(
+                        typeof(IBridgeService),
+                        uri);
+                }
+                catch (Exception e)
+                {
+                    throw new ApplicationException("Failed to connect to 32bit service", e);
+                }
+            }
+        }
+
+        public object SendCommand(EWrapperCommand command, params object[] args)
+        {
+            using (var m = new MemoryStream())
+            {
+                using (var b = new BinaryWriter(m))
+                {
+                    b.Write((int)command);
+                    b.Write(args.Length);
+                    var bf = new BinaryFormatter();
+                    foreach (object obj in args)
+                    {
+                        SerializeObject(obj, m, b, bf);
+                    }
+                }
+                var rb = SendCommand(m.GetBuffer());
+                return DeserializeObject(rb);
+            }
+        }
+
+        private byte[] SeriazizeObject(object obj)
+        {
+            using (var ms = new MemoryStream())
+            {
+                using (var wr = new BinaryWriter(ms))
+                {
+                    var bf = new BinaryFormatter();
+                    SerializeObject(obj, ms, wr, bf);
+                    return ms.GetBuffer();
+                }
+            }
+        }
+
+        private object DeserializeObject(byte[] data)
+        {
+            using (var ms = new MemoryStream(data))
+            {
+                using (var br = new BinaryReader(ms))
+                {
+                    var bf = new BinaryFormatter();
+                    return DeserializeObject(ms, br, bf);
+                }
+            }
+        }
+
+        private void SerializeObject(object objectToSerialize, MemoryStream ms, BinaryWriter wr, BinaryFormatter bf)
+        {
+            if (objectToSerialize == null)
+            {
+                wr.Write((int)EWrapperDataType.Null);
+                return;
+            }
+            var wo = objectToSerialize as ServerSideWrappedObject;
+            if (wo != null)
+            {
+                wr.Write((int)EWrapperDataType.WrappedObject);
+                wr.Write((int)wo.Type);
+                wr.Write(wo.ID);
+            }
+            else
+            {
+                wr.Write((int)EWrapperDataType.BasicType);
+                bf.Serialize(ms, objectToSerialize);
+            }
+        }
+
+        private object DeserializeObject(MemoryStream ms, BinaryReader br, BinaryFormatter bf)
+        {
+            var type = (EWrapperDataType)br.ReadInt32();
+            switch (type)
+            {
+                case EWrapperDataType.Null:
+                    return null;
+                case EWrapperDataType.BasicType:
+                    return bf.Deserialize(ms);
+                case EWrapperDataType.WrappedObject:
+                    var wot = (EWrappedObjectType)br.ReadInt32();
+                    var id = br.ReadInt32();
+                    lock (_objects)
+                    {
+                        object o;
+                        if (_objects.TryGetValue(id, out o))
+                            return o;
+                        switch (wot)
+                        {
+                            case EWrappedObjectType.ClientSideObject:
+                                return null;
+                            case EWrappedObjectType.Connection:
+                                return new WrapperDbConnection(id, this);
+                            case EWrappedObjectType.Command:
+                                return new WrapperDbCommand(id, this);
+                            case EWrappedObjectType.Transaction:
+                                return new WrapperDbTransaction(id, this);
+                            case EWrappedObjectType.DataParameter:
+                                return new WrapperDbDataParameter(id, this);
+                            case EWrappedObjectType.DataReader:
+                                return new WrapperDataReader(id, this);
+                            case EWrappedObjectType.DataParameterCollection:
+                                return new WrapperDataParameterCollection(id, this);
+                            case EWrappedObjectType.CollectionEnumerator:
+                                return new WrapperParametersCollectionEnumerator(id, this);
+                            default:
+                                throw new ArgumentOutOfRangeException();
+                        }
+                    }
+                default:
+                    throw new ArgumentOutOfRangeException();
+            }
+        }
+
+        private byte[] SendCommand(byte[] message)
+        {
+            if (_service != null)
+                return _service.DBWrapperMethod(message);
+            return null;
+        }
+
+        public byte[] OnCommand(byte[] message)
+        {
+            EWrapperCommand cmd;
+            var args = new List<object>();
+            using (var ms = new MemoryStream(message))
+            {
+                using (var br = new BinaryReader(ms))
+                {
+                    cmd = (EWrapperCommand)br.ReadInt32();
+                    var count = br.ReadInt32();
+                    var bf = new BinaryFormatter();
+                    for (var i = 0; i < count; i++)
+                    {
+                        args.Add(DeserializeObject(ms, br, bf));
+                    }
+                }
+            }
+            var r = OnCommand(cmd, args.ToArray());
+            return SeriazizeObject(r);
+        }
+
+        protected abstract object OnCommand(EWrapperCommand command, params object[] args);
+
+        /// <summary>
+        /// Instruct that this object exists already in other domain
+        /// </summary>
+        public void New(WrappedObject wo)
+        {
+            lock (_objects)
+            {
+                _objects.Add(wo.ID, wo);
+            }
+        }
+
+        public ServerSideWrappedObject Find(object obj, EWrappedObjectType type)
+        {
+            if (obj == null) return null;
+            lock (_objects)
+            {
+                foreach (var kvp in _objects)
+                {
+                    if (kvp.Value == obj)
+                        return new ServerSideWrappedObject(kvp.Key, type);
+                }
+            }
+            return New(obj, type);
+        }
+
+        public ServerSideWrappedObject Find(object obj)
+        {
+            if (obj == null) return null;
+            lock (_objects)
+            {
+                foreach (var kvp in _objects)
+                {
+                    if (kvp.Value == obj)
+                    {
+                        EWrappedObjectType type;
+                        if (!GetTypeOfDBObject(obj, out type))
+                            return null;
+                        return new ServerSideWrappedObject(kvp.Key, type);
+                    }
+                }
+            }
+            return New(obj);
+        }
+
+        public ServerSideWrappedObject New(object obj, EWrappedObjectType type)
+        {
+            if (obj == null) return null;
+            var id = Interlocked.Increment(ref _objectID);
+            lock (_objects)
+            {
+                _objects.Add(id, obj);
+            }
+            return new SSWOWithRealObject(id, type, obj);
+        }
+
+        public ServerSideWrappedObject New(object obj)
+        {
+            if (obj == null) return null;
+            EWrappedObjectType type;
+            if (!GetTypeOfDBObject(obj, out type))
+                return null;
+            return New(obj, type);
+        }
+
+        public bool GetTypeOfDBObject(object obj, out EWrappedObjectType type)
+        {
+            if (obj is System.Data.IDbConnection)
+                type = EWrappedObjectType.Connection;
+            else if (obj is System.Data.IDbCommand)
+                type = EWrappedObjectType.Command;
+            else if (obj is System.Data.IDbDataParameter)
+                type = EWrappedObjectType.DataParameter;
+            else if (obj is System.Data.IDataParameterCollection)
+                type = EWrappedObjectType.DataParameterCollection;
+            else if (obj is System.Data.IDataReader)
+                type = EWrappedObjectType.DataReader;
+            else if (obj is System.Data.IDbTransaction)
+                type = EWrappedObjectType.Transaction;
+            else
+            {
+                type = EWrappedObjectType.ClientSideObject;
+                return false;
+            }
+            return true;
+        }
+
+        public object Get(int id)
+        {
+            lock (_objects)
+            {
+                return _objects[id];
+            }
+        }
+
+        public void Dispose(int id)
+        {
+            lock (_objects)
+            {
+                _objects.Remove(id);
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace IxbeDor.Insight.DataBaseManager.Schemas.Mdx;
+
+public interface IMdxSchemaDiscoverer
+{
+	/// <summary>
+	/// Returns the rows of the named schema rowset, filtered by the restrictions.
+	/// </summary>
+	ICollection<IMdxSchemaRow> GetSchemaDataSet(string schemaName, MdxSchemaRestrictions restrictions);
+}

@@ -1,0 +1,93 @@
+#nullable enable
+using System;
+
+namespace IxbeDor.Insight.DataProcessing.Aggregations
+{
+    internal sealed partial class AverageAggregatedWeightNullableInt32ByNullableInt32Aggregation<TModel>
+    {
+        /// <summary>
+        /// Aggregator for AverageAggregatedWeightNullableInt32ByNullableInt32Aggregation.
+        /// </summary>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>
+        {
+            #region Construction
+
+            /// <summary>
+            /// Creates new instance.
+            /// </summary>
+            public Aggregator(AverageAggregatedWeightNullableInt32ByNullableInt32Aggregation<TModel> owner)
+            {
+                if (owner == null)
+                    throw new ArgumentNullException(nameof(owner));
+
+                Owner = owner;
+            }
+
+            #endregion
+
+            #region Properties
+
+            /// <summary>
+            /// Gets or sets the owner.
+            /// </summary>
+            private AverageAggregatedWeightNullableInt32ByNullableInt32Aggregation<TModel> Owner { get; set; }
+
+            /// <summary>
+            /// Gets or sets agregation results.
+            /// </summary>
+            private long Results { get; set; }
+
+            /// <summary>
+            /// Gets or sets agregation results count.
+            /// </summary>
+            private int ResultsCount { get; set; }
+
+            #endregion
+
+            #region Aggregator Members
+
+            /// <inheritdoc />
+            public void Add(TModel? value)
+            {
+                // Get result.
+                int? result = Owner.ResultSelector(value!);
+
+                // Store result.
+                if (result.HasValue)
+                {
+                    // Empty results are skipped, so they affect neither the sum nor the count, for
+                    // example 3, empty and 5 give 4.
+                    Results += result.GetValueOrDefault();
+                    ResultsCount++;
+                }
+            }
+
+            /// <inheritdoc />
+            public WeightedResult<double, int> GetResult()
+            {
+                // Create result.
+                if (ResultsCount == 0) return WeightedResult<double, int>.Empty;
+
+                // Gets average value.
+                double result = ((double)Results) / ResultsCount;
+
+                // Get weight.
+                int weight = Owner.WeightSelector(default!)!.Value;
+
+                // Return result.
+                return AggregationResult.Weighted(result, unchecked(weight));
+            }
+
+            /// <inheritdoc />
+            public void Reset()
+            {
+                Results = 0;
+                ResultsCount = 0;
+            }
+
+            IAggregationResult IAggregator<TModel>.GetResult() => GetResult();
+
+            #endregion
+        }
+    }
+}

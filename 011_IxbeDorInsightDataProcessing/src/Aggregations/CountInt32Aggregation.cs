@@ -1,0 +1,78 @@
+using System.Diagnostics;
+using static IxbeDor.Insight.DataProcessing.Aggregations.AggregationResult;
+
+namespace IxbeDor.Insight.DataProcessing.Aggregations
+{
+    /// <summary>
+    /// Counts every record, whatever its content. Partial counts are summed by
+    /// CountAllNextAggregation.
+    /// </summary>
+    [DebuggerDisplay(@"<Count, int>")]
+    internal sealed class CountInt32Aggregation<TModel> : IAggregation<TModel, ValueResult<int>>
+    {
+        public CountInt32Aggregation()
+        {
+
+        }
+
+        #region IAggregation
+
+        public IAggregator<TModel, ValueResult<int>> GetAggregator()
+        {
+            // A fresh aggregator per call, so parallel partitions do not share a counter.
+            return new Aggregator();
+        }
+
+        public IAggregation<ValueResult<int>, ValueResult<int>> Next()
+        {
+            return CountAllNextAggregation.Instance;
+        }
+
+        IAggregator<TModel> IAggregation<TModel>.GetAggregator()
+        {
+            return new Aggregator();
+        }
+
+        IAggregation<IAggregationResult> IAggregation<TModel>.Next()
+        {
+            return CountAllNextAggregation.Instance;
+        }
+
+        #endregion IAggregation
+
+        //  ================================================================
+        //  Вычисления
+        //  ================================================================
+
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>
+        {
+            private int Value { get; set; }
+
+            public void Add(TModel value)
+            {
+                // The int counter is not checked for overflow, so past int.MaxValue it wraps to a
+                // negative count.
+                Value++;
+            }
+
+            public ValueResult<int> GetResult()
+            {
+                return AggregationResult.Value(Value);
+            }
+
+            public void Reset()
+            {
+                Value = 0;
+            }
+
+            #region IAggregator
+
+            IAggregationResult IAggregator<TModel>.GetResult()
+            {
+                return GetResult();
+            }
+
+            #endregion IAggregator
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Runtime.Serialization;
+
+namespace IxbeDor.Insight.DataProcessing.Processes
+{
+	/// <summary>
+	/// InstancesWithSteps asks for both levels together.
+	/// </summary>
+	[DataContract(Namespace = "urn:ixbedor:insight:data-processing")]
+	public enum ProcessItemKind
+	{
+		[EnumMember]
+		Instances,
+		[EnumMember]
+		Steps,
+		[EnumMember]
+		InstancesWithSteps
+	}
+}

@@ -1,0 +1,43 @@
+namespace IxbeDor.Insight.DataProcessing
+{
+    using System.Data;
+
+    using IxbeDor.Insight.DBCore.SQLLayer;
+    using IxbeDor.Insight.DBCore;
+
+    /// <summary>
+    /// Schema of the sessions table; defaults and nullability depend on the database type.
+    /// </summary>
+    public sealed class ProfilerSessionsTable
+    {
+        public ProfilerSessionsTable(EDatabaseType databaseType = EDatabaseType.AzureSql)
+        {
+            const string tableName = "ProfilerSessions";
+            // LocalDb gets no server-side defaults for id and start time, so inserts must supply
+            // both, as StartSession does.
+            var idDefault = databaseType != EDatabaseType.LocalDb ? SqlExtensions.CreateGuid() : null;
+            var startedDefault = databaseType != EDatabaseType.LocalDb ? SqlExtensions.CurrentDateTime() : null;
+            // Only these two types make the strings non-null with an empty default; other types
+            // allow nulls, which reading with GetString cannot handle.
+            var nonNullString = databaseType == EDatabaseType.SqlServer || databaseType == EDatabaseType.AzureSql;
+
+            this.Table = new SQLTable(tableName);
+
+            this.Id = new SQLColumn(this.Table, "ProfilerSessionId", DbType.Guid, defaultValue: idDefault);
+            this.Name = new SQLColumn(this.Table, "Name", DbType.String, nonNullString, string.Empty) { Length = 60 };
+            this.Description = new SQLColumn(this.Table, "Description", DbType.String, nonNullString, string.Empty) { Length = 255 };
+            this.User = new SQLColumn(this.Table, "User", DbType.String, nonNullString, string.Empty) { Length = 255 };
+            this.Started = new SQLColumn(this.Table, "Started", DbType.DateTime2, defaultValue: startedDefault);
+            // Nullable, because null marks a session that is still open.
+            this.Ended = new SQLColumn(this.Table, "Ended", DbType.DateTime2, true);
+        }
+        
+        public SQLTable Table { get; }
+        public SQLColumn Id { get; }
+        public SQLColumn Name { get; }
+        public SQLColumn Description { get; }
+        public SQLColumn User { get; }
+        public SQLColumn Started { get; }
+        public SQLColumn Ended { get; }
+    }
+}

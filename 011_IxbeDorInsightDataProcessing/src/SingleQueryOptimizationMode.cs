@@ -1,0 +1,12 @@
+namespace IxbeDor.Insight.DataProcessing
+{
+	/// <summary>
+	/// None is the zero value, so an unset field means no optimization.
+	/// </summary>
+	public enum SingleQueryOptimizationMode
+	{
+		None,
+		Single,
+		MultiLevel
+	}
+}

@@ -1,0 +1,47 @@
+using System.ComponentModel;
+using System.Runtime.Serialization;
+
+namespace IxbeDor.Insight.DataProcessing.TestProject
+{
+	/// <summary>
+	/// Outcome of comparing the results of a test run.
+	/// </summary>
+	[DataContract( Namespace = "urn:ixbedor:insight:data-processing" )]
+	public enum TestRunComparison
+	{
+		/// <summary>
+		/// Description texts are shown to users; the member names are what is serialized.
+		/// </summary>
+		[Description( "Identical results" )]
+		[EnumMember]
+		Identical,
+
+		[Description( "Different results" )]
+		[EnumMember]
+		Different,
+
+		[Description( "Error occurred" )]
+		[EnumMember]
+		ErrorOccurred,
+
+		[Description( "Missing expected result" )]
+		[EnumMember]
+		ExpectedMissing,
+
+		[Description( "Missing original result" )]
+		[EnumMember]
+		OriginalMissing,
+
+		[Description( "Missing both results" )]
+		[EnumMember]
+		BothMissing,
+
+		[Description( "Test run skipped" )]
+		[EnumMember]
+		Skipped,
+
+		[Description( "Expected result changed" )]
+		[EnumMember]
+		ExpectedChanged
+	}
+}

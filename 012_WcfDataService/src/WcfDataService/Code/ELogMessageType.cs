@@ -1,0 +1,13 @@
+namespace WcfDataService.Code
+{
+    /// <summary>
+    /// Severity levels, ordered from least to most severe.
+    /// </summary>
+    enum ELogMessageType
+    {
+        Debug,
+        Info,
+        Error,
+        Fatal
+    }
+}

@@ -1,0 +1,38 @@
+using IxbeDor.Insight.Common;
+using IxbeDor.Insight.DataDefs.AlertMessages;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace IxbeDor.Insight.InsightDataBaseManager.AlertMessages
+{
+    /// <summary>
+    /// Lists open alerts of critical severity that CheckAlert allows for the user; each is wrapped
+    /// in its own item.
+    /// </summary>
+    public class CriticalAlertMessageHelper : LockInsightObjectHelper<CriticalAlertMessage>
+    {
+        public override List<CriticalAlertMessage> GetAll(User user, InsightServiceCache cache)
+        {
+            using (cache.AlertMessagesLock.LockRead())
+            {
+                // Any alert state except Closed counts as open here.
+                var result = cache.Storage.GetAllDocuments<BaseAlertMessage>().Where(message => message.State != EAlertStatus.Closed 
+                && message.Severity == EAlertSeverityType.Critical && BaseAlertMessage.CheckAlert(message, user))
+                        .Select(message => new CriticalAlertMessage() { AlertMessage = message } ).ToList();
+                return result;
+            }
+        }
+
+        public override CriticalAlertMessage GetById(User user, InsightServiceCache cache, Guid id)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override void Save(User user, InsightServiceCache cache, CriticalAlertMessage obj)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.InsightDataBaseManager.Authentication;
+
+namespace IxbeDor.Insight.InsightDataBaseManager.CommonInsightSettings
+{
+    /// <summary>
+    /// Uses the base document handling for DateTimeFormat unchanged.
+    /// </summary>
+    public class DateTimeFormatHelper : BaseDocumentHelper<DateTimeFormat>
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using IxbeDor.Insight.DataDefs;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.InsightDataBaseManager.Authentication;
+using IxbeDor.Insight.Storage.Extensions;
+
+namespace IxbeDor.Insight.InsightDataBaseManager.CommonInsightSettings
+{
+    /// <summary>
+    /// Uses the base document handling for DateTimeNamedFormat unchanged.
+    /// </summary>
+    public class DateTimeNamedFormatHelper : BaseDocumentHelper<DateTimeNamedFormat>
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using IxbeDor.Insight.DataDefs;
+using IxbeDor.Insight.InsightDataBaseManager.Authentication;
+
+namespace IxbeDor.Insight.InsightDataBaseManager.CommonInsightSettings
+{
+    /// <summary>
+    /// Uses the base document handling for GlobalDriverGroup unchanged.
+    /// </summary>
+    public class DriverGroupHelper : BaseDocumentHelper<GlobalDriverGroup>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Ixbedor.Insight.Node.Analyzer
+{
+    internal static partial class QueryAnalyzer
+    {
+    }
+}

@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using IxbeDor.Insight.Common;
+using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DataProcessing;
+using IxbeDor.Insight.DBCore.SQLLayer;
+
+namespace Ixbedor.Insight.Node.Services
+{
+    internal sealed class ObjectQueryBuilder
+    {
+        public ISQLQuery Build(ObjectPlan plan, ModelMetadata model, DateTimeRange? interval = null)
+        {
+            if (plan == null)         throw new ArgumentNullException(nameof(plan));
+            if (model == null)        throw new ArgumentNullException(nameof(model));
+            var table = new SQLTable(model.DbName);
+            var metrics = model.Metrics.ToDictionary(item => item.ObjectId.Name);
+
+            // Grouping is needed only when the model has fields other than keys and attributes and
+            // the stored data is not complete; complete data is read row by row.
+            var applyGroupBy = model.Fields.Any(item => item.Metadata.Kind != DimensionPurpose.Key && item.Metadata.Kind != DimensionPurpose.Attribute) && !model.IsComplete;
+
+            // Under grouping, a metric column is wrapped in its aggregation and the weight column
+            // in its grouped form; every other field is returned as the plain column.
+            Func<DimensionMetadata, ITypedExpression<ISQLExpression>> expr = field =>
+            {
+                var k = table.CreateColumn(field);
+                if (applyGroupBy)
+                    switch (field.Kind)
+                    {
+                        case DimensionPurpose.Metric:
+                            var item = metrics[field.Name];
+                            // A weighted average needs the model's weight column; without a weight
+                            // the aggregation gets null instead.
+                            var weighted = model.Weight != null && item.Aggregation == AggregationKind.WeightedAvg
+                                ? table.CreateColumn(model.Weight.Metadata) : null;
+                            return QueryExtensions.GroupResult(item.Aggregation, k, weighted).Result;
+                        case DimensionPurpose.Weight:
+                            return k.GroupWeightedWeight();
+                    }
+                return k;
+            };
+
+            var expressions = model.Fields.Select(item => new
+                {metadata = item.Metadata, item})
+                .Where(b => b.metadata.Kind != DimensionPurpose.Key || plan.Dimensions.Contains(b.metadata.Key))
+                .Select(b => expr(b.metadata));
+
+            // The grouping keys are the requested key fields plus every attribute field, so
+            // attributes stay in the grouped output; without grouping this stays null.
+            var keys = applyGroupBy
+                ? model.Fields.Select(item => new {metadata = item.Metadata, item})
+                    .Where(b => b.metadata.Kind == DimensionPurpose.Key && plan.Dimensions.Contains(b.metadata.Key) || b.metadata.Kind == DimensionPurpose.Attribute)
+                    .Select(b => new SQLColumn(table, b.metadata.DbName))
+                : null;
+            var validated = model.Metadata.HasIsValidValue
+                ? new ISQLOperand[] {new SQLColumn(table, ObjectMetadata.IsValidValue.DbName), SqlExtensions.OpNotEqual, SqlExtensions.Zero}
+                : null;
+            // An explicit interval overrides the plan's date range; a model without a row time
+            // gets no time filter.
+            var times = model.RowTime == null ? null : (interval ?? plan.DateRange).ToInterval().CreateFilter(new SQLColumn(table, model.RowTime.Metadata.DbName), false);
+            var filters = Enumerable.Repeat(validated, validated != null ? 1 : 0).Concat(Enumerable.Repeat(times, times != null ? 1 : 0))
+                .Concat(model.Dimensions.Select(item => new {item, dimension = plan.Dimensions.GetItemOrDefault(item.Metadata.Key)})
+                    .Where(b => b.dimension != null && b.dimension.Values.Any())
+                    .Select(b => new {
+                        item = b,
+                        column = new SQLColumn(table, b.item.Metadata.DbName) })
+                    .Select(b => new {entry = b, list = SqlExtensions.List<object>(b.item.dimension.Values.AsEnumerable<object>())})
+                    .Select(b => SQLOperator.MakeIn(b.entry.column, b.list, b.entry.item.dimension.ExcludeValues).Items.ToArray()))
+                .JoinMany(SqlExtensions.OpAnd);
+
+            return new Select(table, expressions.Expressions(), keys, null,
+                filters);
+        }
+    }
+}

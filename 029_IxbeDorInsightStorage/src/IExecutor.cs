@@ -1,0 +1,25 @@
+namespace IxbeDor.Insight.Storage
+{
+    #region Using Directives
+
+    using IxbeDor.Insight.DataDefs.Adapter;
+
+    #endregion
+
+    /// <summary>
+    /// Describes the interface to be implemented by executors.
+    /// </summary>
+    public interface IExecutor
+    {
+        /// <summary>
+        /// Gets or Sets the Execution Step.
+        /// </summary>
+        ExecutionStep Step { get; set; }
+
+        /// <summary>
+        /// Performs entity execution.
+        /// </summary>
+        /// <param name="executionContainer">Execution Container</param>
+        void Execute(ExecutionContainer executionContainer);
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using System.Runtime.Serialization;
+using IxbeDor.Insight.Common.Serialization;
+
+namespace IxbeDor.Insight.DataDefs.Adapter
+{
+	/// <summary>
+	/// Task Item Types
+	/// </summary>
+	[Serializable]
+	[DataContract]
+	public enum SchedulerPlanType
+	{
+		/// <summary>
+		/// All is the default value 0 and is listed alongside the concrete plan kinds.
+		/// </summary>
+		[EnumMember]
+		All,
+		[EnumMember]
+		ExecutionPlan,
+		[EnumMember]
+		Report,
+		[EnumMember]
+		Alert
+	}
+}

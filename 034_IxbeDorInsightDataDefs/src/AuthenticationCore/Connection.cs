@@ -1,0 +1,45 @@
+using System;
+using System.Runtime.Serialization;
+using System.Xml.Serialization;
+using IxbeDor.Insight.DBCore;
+
+namespace IxbeDor.Insight.DataDefs.AuthenticationCore
+{
+    [DataContract]
+    public class Connection : InsightObject
+    {
+        /// <summary>
+        /// This leaves ProjectId empty and ConnectionInformation null until they are set.
+        /// </summary>
+        public Connection()
+        {
+        }
+
+        /// <summary>
+        /// Id and Name are set through the inherited members.
+        /// </summary>
+        public Connection(Guid connectionId, Guid projectId, string name, ConnectionInformation connectionInformation)
+        {
+            Id = connectionId;
+            _projectId = projectId;
+            Name = name;
+            _connectionInformation = connectionInformation;
+        }
+
+        Guid _projectId;
+        [DataMember]
+        public Guid ProjectId 
+        {
+            get { return _projectId;}
+            set { _projectId = value; }
+        }
+
+        ConnectionInformation _connectionInformation;
+        [DataMember]
+        public ConnectionInformation ConnectionInformation
+        {
+            get { return _connectionInformation; }
+            set { _connectionInformation = value; }
+        }
+    }
+}

@@ -1,0 +1,53 @@
+namespace IxbeDor.Insight.DataDefs.AuthenticationCore
+{
+    /// <summary>
+    /// Authentication type
+    /// </summary>
+    public enum EAuthenticationType
+    {
+        /// <summary>
+        /// No authentication.
+        /// </summary>
+        None,
+
+        /// <summary>
+        /// Insight authentication
+        /// </summary>
+        Insight,
+
+        /// <summary>
+        /// Windows Authentication
+        /// </summary>
+        Windows,
+
+        /// <summary>
+        /// Windows Authentication with fixed user
+        /// </summary>
+        WindowsFixed,
+
+        /// <summary>
+        /// External Authentication
+        /// </summary>
+        External,
+
+        /// <summary>
+        /// External Authentication with fixed user
+        /// </summary>
+        ExternalFixed,
+
+        /// <summary>
+        /// Login Panel Authentication
+        /// </summary>
+        LoginPanel,
+
+        /// <summary>
+        /// Login Panel Authentication with fixed user
+        /// </summary>
+        LoginPanelFixed,
+
+        /// <summary>
+        /// Service key authentication
+        /// </summary>
+        ServiceKey = 100
+    }
+}

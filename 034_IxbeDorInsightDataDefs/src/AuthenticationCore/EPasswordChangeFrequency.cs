@@ -1,0 +1,33 @@
+namespace IxbeDor.Insight.DataDefs.AuthenticationCore
+{
+    /// <summary>
+    /// Password change
+    /// </summary>
+    public enum EPasswordChangeFrequency
+    {
+        /// <summary>
+        /// No restriction
+        /// </summary>
+        Never,
+
+        /// <summary>
+        /// Week
+        /// </summary>
+        Week,
+        
+        /// <summary>
+        /// Month
+        /// </summary>
+        Month,
+        
+        /// <summary>
+        /// Quater
+        /// </summary>
+        Quater,
+        
+        /// <summary>
+        /// Year
+        /// </summary>
+        Year
+    }
+}

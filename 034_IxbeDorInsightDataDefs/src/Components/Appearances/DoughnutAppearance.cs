@@ -1,0 +1,20 @@
+using System.Runtime.Serialization;
+using IxbeDor.Insight.Common;
+
+namespace IxbeDor.Insight.DataDefs.Components.Appearances
+{
+	/// <summary>
+	/// Doughnut chart appearance, registered as a known type on RadialChartAppearance.
+	/// </summary>
+	[DataContract]
+	public class DoughnutAppearance : RadialChartAppearance
+	{
+		/// <summary>
+		/// Gets Component type
+		/// </summary>
+		public override EComponentType ComponentType
+		{
+			get { return EComponentType.DoughnutChart; }
+		}
+	}
+}

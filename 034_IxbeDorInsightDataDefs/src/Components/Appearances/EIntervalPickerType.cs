@@ -1,0 +1,21 @@
+using System.ComponentModel;
+using System.Runtime.Serialization;
+using IxbeDor.Insight.Common.Attributes;
+using IxbeDor.Insight.Common.Serialization;
+
+namespace IxbeDor.Insight.DataDefs.Components.Appearances { 
+		/// <summary>
+		/// Picker is the default value 0.
+		/// </summary>
+		[DataContract]
+        public enum EIntervalPickerType
+		{
+            [EnumMember]
+            [Description("Picker")]
+			Picker,
+
+            [EnumMember]
+            [Description("Input")]
+			Input
+		}
+}

@@ -1,0 +1,33 @@
+using System.ComponentModel;
+using System.Runtime.Serialization;
+
+namespace IxbeDor.Insight.DataDefs.Components
+{
+    /// <summary>
+    /// Image types for image control
+    /// </summary>
+    [DataContract]
+    public enum EImageControlType
+    {
+        /// <summary>
+        /// Simple image
+        /// </summary>
+        [EnumMember]
+        [Description("Image")]
+        Image,
+
+        /// <summary>
+        /// Url image 
+        /// </summary>
+        [EnumMember]
+        [Description("Url")]
+        Url,
+
+        /// <summary>
+        /// From database image
+        /// </summary>
+        [Description("Record field")]
+        [EnumMember]
+        RecordField
+    }
+}

@@ -1,0 +1,25 @@
+using System.ComponentModel;
+using IxbeDor.Insight.Common.Serialization;
+using System.Runtime.Serialization;
+
+namespace IxbeDor.Insight.DataDefs.Components
+{
+    /// <summary>
+    /// Disabled has an empty description, so it shows no label.
+    /// </summary>
+    [DataContract]
+    public enum EQueryOptimizationMode
+    {
+        [EnumMember]
+        [Description("")]
+        Disabled,
+
+        [EnumMember]
+        [Description("Single")]
+        Single,
+
+        [EnumMember]
+        [Description("Multi-level")]
+        MultiLevel,
+    }
+}

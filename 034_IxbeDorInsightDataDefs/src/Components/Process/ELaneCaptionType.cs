@@ -1,0 +1,51 @@
+using System.ComponentModel;
+using System.Runtime.Serialization;
+using IxbeDor.Insight.Common.Attributes;
+using IxbeDor.Insight.Common.Serialization;
+
+namespace IxbeDor.Insight.DataDefs.Components.Process
+{
+	/// <summary>
+	/// None is value 0; numeric values follow declaration order, so append new captions at the end.
+	/// </summary>
+	[DataContract]
+	[Translatable]
+	public enum ELaneCaptionType
+	{
+        [EnumMember]
+        [Description("None")]
+        None,
+
+		[EnumMember]
+		[Description("Average time")]
+		Average,
+
+		[EnumMember]
+		[Description("Process cost")]
+		Cost,
+
+		[EnumMember]
+		[Description("Max time")]
+		Max,
+
+		[EnumMember]
+		[Description("Min time")]
+		Min,
+
+		[EnumMember]
+		[Description("Standard deviation")]
+		Deviation,
+
+		[EnumMember]
+		[Description("Median time")]
+		Median,
+
+		[EnumMember]
+		[Description("75 Percentile")]
+		Percentile75,
+
+		[EnumMember]
+		[Description("90 Percentile")]
+		Percentile90
+	}
+}

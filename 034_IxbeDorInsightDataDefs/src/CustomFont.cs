@@ -1,0 +1,84 @@
+using IxbeDor.Insight.DataDefs.DocumentModels;
+using System;
+using System.ComponentModel;
+using System.Runtime.Serialization;
+using System.Xml.Serialization;
+
+namespace IxbeDor.Insight.DataDefs
+{
+    /// <summary>
+    /// A font stored with its binary data, which can be left out of XML output.
+    /// </summary>
+    [DataContract]
+    public class CustomFont
+    {
+        /// <summary>
+        /// Not written to XML; true by default, so Data is written unless a caller turns this off.
+        /// </summary>
+        [XmlIgnore]
+        public bool NeedData { get; set; } = true;
+
+        public CustomFont()
+        {
+        }
+
+        public CustomFont(Guid id, string name)
+        {
+            this.Id = id;
+            this.Name = name;
+        }
+
+        [DataMember]
+        [DisplayName("Name")]
+        public string Name
+        {
+            get;
+            set;
+        }
+
+        [DataMember]
+        [DisplayName("Id")]
+        public Guid Id
+        {
+            get;
+            set;
+        }
+
+        [DataMember]
+        [DisplayName("Bold")]
+        public bool IsBold
+        {
+            get;
+            set;
+        }
+
+        [DataMember]
+        [DisplayName("Italic")]
+        public bool IsItalic
+        {
+            get;
+            set;
+        }
+
+        [DataMember]
+        [DisplayName("Unicode range")]
+        public string UnicodeRange
+        {
+            get;
+            set;
+        }
+
+        [DataMember]
+        public byte[] Data
+        {
+            get;
+            set;
+        }
+
+        /// <summary>
+        /// XmlSerializer calls this to decide whether to write Data, so clearing NeedData leaves
+        /// the font bytes out.
+        /// </summary>
+        public bool ShouldSerializeData() => NeedData;
+    }
+}

@@ -1,0 +1,13 @@
+using IxbeDor.Insight.Common.RepositoryInterfaces;
+
+namespace IxbeDor.Insight.DataDefs.DAL
+{
+    /// <summary>
+    /// Selects XML or WCF serialization for documents.
+    /// </summary>
+    public enum DocumentSerializationEngine
+    {
+        Xml,
+        Wcf
+    }
+}

@@ -1,0 +1,104 @@
+using System;
+using IxbeDor.Insight.Common.Annotations;
+using IxbeDor.Insight.Common.RepositoryInterfaces;
+
+namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
+{
+    /// <summary>
+    /// Describes dependencies between apps and business processes, etc.
+    /// </summary>
+    public class DocumentReferenceInfo
+    {
+        private readonly DocumentReferenceBase _reference;
+        private string _documentPart;
+        /// <summary>
+        /// Starts as None, so formatting before PartType is assigned still prints a member name.
+        /// </summary>
+        private EPartType _partType = EPartType.None;
+        private string _comment;
+        private bool _isEasy;
+
+        public DocumentReferenceInfo([NotNull] DocumentReferenceBase reference)
+        {
+            // Reference is marked NotNull and the field is readonly, so this is the only place the
+            // rule is checked.
+            if (reference == null)
+            {
+                throw new ArgumentNullException("reference");
+            }
+            _reference = reference;
+        }
+
+        /// <summary>
+        /// Ссылка на документ ( бизнес-процесс, информация для мигратора и пр).
+        /// </summary>
+        [NotNull]
+        public DocumentReferenceBase Reference
+        {
+            get { return _reference; }
+        }
+
+        /// <summary>
+        /// HierarchyRef - weak dependency
+        /// </summary>
+        public virtual bool IsWeak
+        {
+             // The base class never reports a weak link. Only an overriding subclass can return
+             // true.
+             get { return false; }
+        }
+
+        /// <summary>
+        /// Важные ссылки.
+        /// </summary>
+        public bool IsEasy
+        {
+            get { return _isEasy; }
+            set { _isEasy = value; }
+        }
+
+        /// <summary>
+        /// Бизнес-правило, бизнес-операция, атрибут сущности, меры, размерность и пр.
+        /// </summary>
+        [CanBeNull]
+        public string DocumentPart
+        {
+            get { return _documentPart; }
+            set { _documentPart = value; }
+        }
+
+        /// <summary>
+        /// Тип BR, или...
+        /// </summary>
+        public EPartType PartType
+        {
+            get { return _partType; }
+            set { _partType = value; }
+        }
+
+        /// <summary>
+        /// Описание зависимости сущностей
+        /// </summary>
+        [CanBeNull]
+        public string Comment
+        {
+            get { return _comment; }
+            set { _comment = value; }
+        }
+
+        /// <summary>
+        /// Разбор ссылки и формирование обозначения части документа, к которой выполняется обращение.
+        /// </summary>
+        public virtual string GetFormattedPart()
+        {
+            // A null DocumentPart formats as empty quotes, and PartType prints as its enum member
+            // name. With nothing set this yields "None ''".
+            return string.Format("{0} '{1}'", PartType, DocumentPart);
+        }
+
+        /// <summary>
+        /// Преобразование ссылки
+        /// </summary>
+        public virtual void CleanReference() { }
+    }
+}

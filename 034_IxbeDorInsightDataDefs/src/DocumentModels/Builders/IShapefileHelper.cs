@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using IxbeDor.Insight.Common;
+using IxbeDor.Insight.Common.DataProcessing;
+
+namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
+{
+    /// <summary>
+    /// Returns one dictionary per shapefile record.
+    /// </summary>
+    public interface IShapefileHelper
+    {
+        IEnumerable<Dictionary<string, object>> ProcessShapefile(GeoDataDefinition geoData, GeoLayer layer, List<LayerDependency> LayerDependencies, IFilePathSettings settings);
+    }
+}

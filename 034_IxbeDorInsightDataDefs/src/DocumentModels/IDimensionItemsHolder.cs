@@ -1,0 +1,19 @@
+using System.Xml.Serialization;
+using IxbeDor.Insight.Common.Annotations;
+using IxbeDor.Insight.DataDefs.Interfaces;
+
+namespace IxbeDor.Insight.DataDefs.DocumentModels
+{
+    /// <summary>
+    /// Items must not be null; StoreDataToDatabase is not serialized to XML.
+    /// </summary>
+    public interface IDimensionItemsHolder : IDBName
+    {
+        string TimeDimensionId { get; }
+        [NotNull]
+        DimensionItemCollection Items { get; set; }
+
+        [XmlIgnore]
+        bool StoreDataToDatabase { get; }
+    }
+}

@@ -1,0 +1,19 @@
+using IxbeDor.Insight.Common.Serialization;
+using System.Runtime.Serialization;
+
+namespace IxbeDor.Insight.DataDefs
+{
+	[DataContract]
+	public enum EProjectStatus
+	{
+		/// <summary>
+		/// Values are fixed explicitly, so stored or transmitted numbers stay stable if members are
+		/// reordered.
+		/// </summary>
+		[EnumMember]
+		Edit = 0,
+
+		[EnumMember]
+		View = 1,
+	}
+}

@@ -1,0 +1,12 @@
+namespace IxbeDor.Insight.DataDefs
+{
+    /// <summary>
+    /// CurrentTime is the default value 0 when nothing is set.
+    /// </summary>
+    public enum EToDateOption
+    {
+        CurrentTime,
+        CurrentTimeRounded,
+        Future
+    }
+}

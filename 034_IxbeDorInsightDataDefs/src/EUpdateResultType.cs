@@ -1,0 +1,16 @@
+using System.Runtime.Serialization;
+using IxbeDor.Insight.Common.Serialization;
+
+namespace IxbeDor.Insight.DataDefs
+{
+	/// <summary>
+	/// Members have no EnumMember, so data contract serialization does not include them.
+	/// </summary>
+	[DataContract]
+	public enum EUpdateResultType
+	{
+		Actual,
+		NeedToUpdate,
+		Error
+	}
+}

@@ -1,0 +1,16 @@
+using System.Runtime.Serialization;
+
+namespace IxbeDor.Insight.DataDefs.ExternalTestExecution
+{
+    /// <summary>
+    /// No EnumMember attributes are present on these members.
+    /// </summary>
+    [DataContract]
+    public enum TestStepState
+    {
+        Empty,
+        Successfully,
+        Error,
+        NotAllError
+    }
+}

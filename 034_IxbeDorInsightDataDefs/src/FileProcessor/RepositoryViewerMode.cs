@@ -1,0 +1,11 @@
+namespace IxbeDor.Insight.DataDefs.FileProcessor
+{
+    /// <summary>
+    /// Which repository view is shown.
+    /// </summary>
+    public enum RepositoryViewerMode
+    {
+        TemplateViewer,
+        BatchViewer
+    }
+}

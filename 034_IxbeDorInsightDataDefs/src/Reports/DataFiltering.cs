@@ -1,0 +1,22 @@
+using System.Runtime.Serialization;
+
+namespace IxbeDor.Insight.DataDefs.Reports
+{
+  /// <summary>
+  /// Represents a report filtering options.
+  /// </summary>
+  [DataContract]
+  public enum DataFiltering
+  {
+    /// <summary>
+    /// Shows no data filters.
+    /// </summary>
+    [EnumMember]
+    NoFiltering,
+    /// <summary>
+    /// Shows that it is necessary to filter of the each value from the list.
+    /// </summary>
+    [EnumMember]
+    FilterBy,
+  }
+}

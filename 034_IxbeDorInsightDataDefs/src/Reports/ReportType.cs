@@ -1,0 +1,49 @@
+using System.ComponentModel;
+using System.Runtime.Serialization;
+
+namespace IxbeDor.Insight.DataDefs.Reports
+{
+    /// <summary>
+    /// Represents a report type.
+    /// </summary>
+    [DataContract]
+    public enum ReportType
+    {
+        /// <summary>
+        /// Shows a regular report.
+        /// </summary>
+        [EnumMember]
+        [Description("Report")]
+        Report,
+        /// <summary>
+        /// Shows an advanced report.
+        /// </summary>
+        [Description("Advanced report")]
+        [EnumMember]
+        AdvancedReport,
+        /// <summary>
+        /// Shows a regular grid extractor.
+        /// </summary>
+        [Description("Grid extractor")]
+        [EnumMember]
+        GridExtractor,
+        /// <summary>
+        /// Shows an advanced grid extractor
+        /// </summary>
+        [Description("Advanced grid extraactor")]
+        [EnumMember]
+        AdvancedGridExtractor,
+        /// <summary>
+        /// Shows a cache report.
+        /// </summary>
+        [EnumMember]
+        [Description("Cache report")]
+        CacheReport,
+        /// <summary>
+        /// Shows an advanced cache report
+        /// </summary>
+        [EnumMember]
+        [Description("Advanced cache report")]
+        AdvancedCacheReport
+    }
+}

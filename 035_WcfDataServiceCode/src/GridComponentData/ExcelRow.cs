@@ -1,0 +1,9 @@
+namespace WcfDataService.Code.GridComponentData
+{
+	/// <summary>
+	/// Excel row
+	/// </summary>
+	public class ExcelRow
+	{
+	}
+}

@@ -1,0 +1,1240 @@
+using System;
+using System.Collections.Generic;
+using System.Dynamic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.ServiceModel.Activation;
+using System.ServiceModel;
+using System.Threading;
+using Ixbedor.Insight.Node;
+using Ixbedor.Insight.DocumentServiceClient;
+using IxbeDor.Insight.Common;
+using IxbeDor.Insight.Common.Repository;
+using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.Common.TypeUtils;
+using IxbeDor.Insight.DataBaseManager;
+using IxbeDor.Insight.DatabaseManager;
+using IxbeDor.Insight.DatabaseUpdater.Core;
+using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.DataDefs;
+using IxbeDor.Insight.DataDefs.Adapter;
+using IxbeDor.Insight.DataDefs.AlertMessages;
+using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DataDefs.Components;
+using IxbeDor.Insight.DataDefs.Components.Map;
+using IxbeDor.Insight.DataDefs.Components.Process;
+using IxbeDor.Insight.DataDefs.Components.Validation;
+using IxbeDor.Insight.DataDefs.DataService;
+using IxbeDor.Insight.DataDefs.DataService.Process;
+using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DataDefs.DocumentModels.FileProcessor;
+using IxbeDor.Insight.DataDefs.EngineStorageSchema;
+using IxbeDor.Insight.DataDefs.FileProcessor;
+using IxbeDor.Insight.DataDefs.ImportExport;
+using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
+using IxbeDor.Insight.DataDefs.Publish;
+using IxbeDor.Insight.DataFileProcessor;
+using IxbeDor.Insight.DataFileProcessor.Common;
+using IxbeDor.Insight.DataFileProcessor.DataAccess;
+using IxbeDor.Insight.DataFileProcessor.ParsingEngine;
+using IxbeDor.Insight.DataFileProcessor.ParsingEntities;
+using IxbeDor.Insight.DataFileProcessor.FtpDownloader;
+using IxbeDor.Insight.DataFileProcessor.FtpDownloader.Common;
+using IxbeDor.Insight.Storage;
+using IxbeDor.Insight.Storage.RepositoryMerge;
+using WcfDataService.Code;
+using WcfDataService.Code.DebugHelpers;
+using DbVersionException = IxbeDor.Insight.DatabaseManager.DbVersionException;
+using DbVersionExceptionFault = IxbeDor.Insight.DatabaseManager.DbVersionExceptionFault;
+
+namespace WcfDataService
+{
+    [AspNetCompatibilityRequirements(RequirementsMode =
+        AspNetCompatibilityRequirementsMode.Required)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall,
+        ConcurrencyMode = ConcurrencyMode.Multiple, IncludeExceptionDetailInFaults = true)]
+    public class DataService : IComponentDataService, IDocumentService, ILoginProvider
+    {
+        private static readonly log4net.ILog _logger;
+
+        static DataService()
+        {
+            _logger = log4net.LogManager.GetLogger(typeof(DataService));
+            DBManager.UseOracle10Features = Properties.Settings.Default.UseOracle10Features;
+        }
+
+        [OperationLogger]
+        public AuthenticationType GetAuthenticationType()
+        {
+            return ServiceProvider.Instance.LoginService.GetAuthenticationType();
+        }
+
+        [OperationLogger]
+        public Guid Login(ParametersDictionary parameters, out User user)
+        {
+            return ServiceProvider.Instance.Login(parameters, out user);
+        }
+
+        public bool IsCloud()
+        {
+            return ServiceProvider.Instance.IsCloud;
+        }
+
+        public Guid ChangePassword(ParametersDictionary parameters, string password, out User user)
+        {
+            return ServiceProvider.Instance.ChangePassword(parameters, password, out user);
+        }
+
+        public void Logout(ComponentToken token)
+        {
+            ServiceProvider.Instance.LoginService.Logout(token.SessionId);
+        }
+
+        public void CheckSession(ComponentToken token)
+        {
+            ServiceProvider.Instance.CheckSession(token);
+        }
+
+        [OperationLogger]
+        public ViewComponent LoadView(ComponentToken token, Guid componentId, string componentName)
+        {
+            return ServiceProvider.Instance.LoadView(token, componentId, componentName);
+        }
+
+        public List<ComponentValidationItem> ValidateComponents(ComponentToken token)
+        {
+            return ServiceProvider.Instance.ValidateComponents(token);
+        }
+
+        [OperationLogger]
+        public ComponentData GetData(ComponentToken token, IxbeDor.Insight.DataDefs.DataService.RequestConfigurations.DataRequestConfiguration configuration)
+        {
+            return ServiceProvider.Instance.CommonDataProvider.GetComponentData(token, configuration);
+        }
+
+        public AlertMessageData GetAlertData(ComponentToken token, Guid alertId, DateTimeInterval dateTimeInterval)
+        {
+            return ServiceProvider.Instance.GetAlertData(token, alertId, dateTimeInterval);
+        }
+
+        public User GetCurrentUser(ComponentToken token)
+        {
+            return ServiceProvider.Instance.GetCurrentUser(token, true);
+        }
+
+        public string TestConnection(ConnectionInformation connection)
+        {
+            return ServiceProvider.Instance.TestConnection(connection);
+        }
+
+        public MapData GetMap(ComponentToken token, MapParameter mapParameter)
+        {
+            return ServiceProvider.Instance.CommonDataProvider.GetMapData(token, mapParameter);
+        }
+
+        public SwimlaneChartData GetSwimlaneData(ComponentToken token, IxbeDor.Insight.DataDefs.DataService.RequestConfigurations.ProcessConfiguration configuration)
+        {
+            return ServiceProvider.Instance.CommonDataProvider.GetSwimlaneData(token, configuration);
+        }
+
+        public ProcessChartData GetProcessChartData(ComponentToken token, IxbeDor.Insight.DataDefs.DataService.RequestConfigurations.ProcessConfiguration configuration)
+        {
+            return ServiceProvider.Instance.CommonDataProvider.GetProcessChartData(token, configuration);
+        }
+
+        public ComponentData GetProcessAgingChartData(ComponentToken token, IxbeDor.Insight.DataDefs.DataService.RequestConfigurations.ProcessConfiguration configuration)
+        {
+            return ServiceProvider.Instance.CommonDataProvider.GetProcessAgingChartData(token, configuration);
+        }
+
+        public ComponentData GetProcessGridData(ComponentToken token, IxbeDor.Insight.DataDefs.DataService.RequestConfigurations.ProcessConfiguration configuration)
+        {
+            return ServiceProvider.Instance.CommonDataProvider.GetProcessGridData(token, configuration);
+        }
+
+        public ProcessSimulationData SimulateProcess(ComponentToken token, ProcessSimulationConfiguration configuration)
+        {
+            return ServiceProvider.Instance.SimulateProcess(token, configuration);
+        }
+
+        public ProcessSimulationData GetSimulationData(ComponentToken token, ProcessSimulationConfiguration configuration)
+        {
+            return ServiceProvider.Instance.GetSimulationData(token, configuration);
+        }
+
+        #region Document Service
+
+        // DocumentBase
+        public DocumentBase LoadDocumentNew(ComponentToken token, Guid documentId, string documentName, params string[] categories)
+        {
+            return ServiceProvider.Instance.DocumentProvider.LoadDocument(token, documentId, documentName, categories);
+        }
+
+        public bool TryLoadDocument(ComponentToken token, Guid documentId, string documentName, string[] documentCategory, out DocumentBase document)
+        {
+            return ServiceProvider.Instance.DocumentProvider.TryLoadDocument(token, documentId, documentName, documentCategory, out document);
+        }
+
+        public void SaveDocumentNew(ComponentToken token, DocumentBase document)
+        {
+            ServiceProvider.Instance.DocumentProvider.SaveDocument(token, document);
+        }
+
+        // DocumentDescriptor
+        public void SaveDescriptor(ComponentToken token, DocumentDescriptor document)
+        {
+            ServiceProvider.Instance.DocumentProvider.SaveDocument(token, document);
+        }
+
+        public void SaveContainer(ComponentToken token, DocumentContainer container)
+        {
+            ServiceProvider.Instance.DocumentProvider.SaveDocument(token, container);
+        }
+
+        public string GetDocumentDescription(ComponentToken token, Guid id)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetDocumentDescription(token, id);
+        }
+
+        public void SetDocumentDescription(ComponentToken token, Guid id, string description)
+        {
+            ServiceProvider.Instance.DocumentProvider.SetDocumentDescription(token, id, description);
+        }
+
+        public DocumentDescriptor GetDescriptorById(ComponentToken token, Guid id)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetContainerById(token, id);
+        }
+
+        public bool TryGetDescriptor(ComponentToken token, Guid id, out DocumentDescriptor descriptor)
+        {
+            return ServiceProvider.Instance.DocumentProvider.TryGetDescriptor(token, id, out descriptor);
+        }
+
+        public List<DocumentAttribute> GetDocumentAttributes(ComponentToken token, string attributeName, string category)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetDocumentAttributes(token, attributeName, category);
+        }
+
+        public void SaveAttributes(ComponentToken token, DocumentDescriptor container)
+        {
+            ServiceProvider.Instance.DocumentProvider.SaveAttributes(token, container);
+        }
+
+        public DateTime GetLastModifiedTime(ComponentToken token, Guid guid, string category)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetLastModifiedTime(token, guid, category);
+        }
+
+        public DocumentReference FindUsages(ComponentToken token, Guid id, string category)
+        {
+            return ServiceProvider.Instance.DocumentProvider.FindUsages(token, id, category);
+        }
+
+        public bool IsDocumentExists(ComponentToken token, Guid id, string name, params string[] category)
+        {
+            return ServiceProvider.Instance.DocumentProvider.IsDocumentExists(token, id, name, category);
+        }
+
+        public DocumentDescriptor[] GetDocumentsReferencedTo(ComponentToken token, Guid guid)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetDocumentsReferencedTo(token, guid);
+        }
+
+        public IEnumerable<DocumentReference> GetDocumentReferences(ComponentToken token, DocumentDescriptor container, ELoadReferenceOptions dead)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetDocumentReferences(token, container, dead);
+        }
+
+        public Guid CheckCyclicRelations(ComponentToken token, Guid usedInDocumentId, Guid[] documentIds)
+        {
+            return ServiceProvider.Instance.DocumentProvider.CheckCyclicRelations(token, usedInDocumentId, documentIds);
+        }
+
+        public void ClearDocumentCache(ComponentToken token)
+        {
+            ServiceProvider.Instance.DocumentProvider.ClearCache(token);
+        }
+
+        public List<DocumentContainer> GetContainers(ComponentToken token, params string[] category)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetContainers(token, category);
+        }
+
+        public IEnumerable<DocumentDescriptor> GetDocumentsByString(ComponentToken token, string name)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetDocumentsByString(token, name);
+        }
+
+        public void SaveDocuments(ComponentToken token, IEnumerable<IIdentifiable> documents)
+        {
+            ServiceProvider.Instance.DocumentProvider.SaveDocuments(token, documents);
+        }
+
+        public IEnumerable<DocumentDescriptor> DeleteDocumentNew(ComponentToken token, Guid documentId)
+        {
+            return ServiceProvider.Instance.DocumentProvider.DeleteDocument(token, documentId);
+        }
+
+        public DocumentDescriptor[] GetDescriptorsByCategory(ComponentToken token, string documentCategory)
+        {
+            return ServiceProvider.Instance.DocumentProvider.LoadAllDescriptors(token, documentCategory);
+        }
+
+        public DocumentDescriptor[] GetDescriptorsByCategoryies(ComponentToken token, string[] categories)
+        {
+            return ServiceProvider.Instance.LoadAllDescriptors(token, categories);
+        }
+
+        public List<DocumentDescriptor> FindChildDocuments(ComponentToken token, Guid id, string name, string category)
+        {
+            return ServiceProvider.Instance.DocumentProvider.FindChildDocuments(token, id, name, category);
+        }
+
+        public DocumentBase[] LoadDocumentsByCategory(ComponentToken token, params string[] documentCategory)
+        {
+            return ServiceProvider.Instance.DocumentProvider.LoadDocumentsByCategory(token, documentCategory);
+        }
+
+        public CheckResponse CheckDocumentBeforeSave(ComponentToken token, IIdentifiable newDocument, CheckDocumentAdditionParameters cdap)
+        {
+            return ServiceProvider.Instance.DocumentProvider.CheckDocumentBeforeSave(token, newDocument, cdap);
+        }
+
+        public void UpdateTablesAndSave(ComponentToken token, List<TableUpdater> updates, IIdentifiable document)
+        {
+            ServiceProvider.Instance.DocumentProvider.UpdateTablesAndSave(token, updates,document);
+        }
+
+        #endregion Document Service
+
+        #region File Processor
+        public void SaveHierarchicalElement(ComponentToken token, HierarchicalElementDS hierarchicalElement)
+        {
+            ServiceProvider.Instance.DocumentProvider.SaveHierarchicalElement(token, hierarchicalElement);
+        }
+
+        public Int64 SaveJob(ComponentToken token, JobDS job, Int64 jobId)
+        {
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            return ServiceProvider.Instance.DocumentProvider.SaveJob(dataConnection, job, jobId);
+        }
+
+        public void SetJobStatus(ComponentToken token, Int64 jobId, ExecutionStatus status)
+        {
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            ServiceProvider.Instance.DocumentProvider.SetJobStatus(dataConnection, jobId, status);
+        }
+
+        public void DeleteJob(ComponentToken token, Int64 jobId, bool isDeleteLoadedData)
+        {
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            ServiceProvider.Instance.DocumentProvider.DeleteJob(dataConnection, jobId, isDeleteLoadedData);
+        }
+
+        public JobDS SelectJob(ComponentToken token, Int64 jobId)
+        {
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            return ServiceProvider.Instance.DocumentProvider.SelectJob(dataConnection, jobId);
+        }
+
+        public JobDS GetJobForBatch(ComponentToken token, BatchDS batch)
+        {
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
+            return ServiceProvider.Instance.DocumentProvider.GetJobForBatch(batch);
+        }
+
+        public IEnumerable<Int64> RunBatch(ComponentToken token, Guid batchId)
+        {
+            var client = DataFileProcessorClient.Create();
+            if (client != null)
+            {
+                return client.RunBatch(token, batchId);
+            }
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
+            return ServiceProvider.Instance.DocumentProvider.RunBatch(batchId);
+        }
+
+        public void RunJob(ComponentToken token, Int64 jobId)
+        {
+            var client = DataFileProcessorClient.Create();
+            if (client != null)
+            {
+                client.RunJob(token, jobId);
+                return;
+            }
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
+            ServiceProvider.Instance.DocumentProvider.RunJob(jobId);
+        }
+
+        public MultiSortingList<JobDetails> GetJobList(ComponentToken token, ExecutionStatus[] statuses, DateTime? executedFrom, DateTime? executedTo)
+        {
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
+            return ServiceProvider.Instance.DocumentProvider.GetJobList(statuses, executedFrom, executedTo);
+        }
+
+        public List<String> GetBatchFiles(ComponentToken token, BatchFileDS batchFile)
+        {
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
+            return BatchManager.GetFiles(batchFile);
+        }
+
+        public JobLogDS GetJobLog(ComponentToken token, Int64 jobId, Int64 fromId)
+        {
+            return GetJobLog(token, jobId, fromId, 0);
+        }
+
+        public JobLogDS GetJobLog(ComponentToken token, Int64 jobId, Int64 fromId, Int64 fromErrorId)
+        {
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
+            return ServiceProvider.Instance.DocumentProvider.GetJobLog(jobId, fromId, fromErrorId);
+        }
+
+        public String GetJobErrors(ComponentToken token, Int64 jobId, int count)
+        {
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
+            return ServiceProvider.Instance.DocumentProvider.GetJobErrors(jobId, count);
+        }
+
+        public ParsedJobFile[] GetParsedFileList(ComponentToken token, Guid batchId)
+        {
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
+            return ServiceProvider.Instance.DocumentProvider.GetParsedFileList(batchId);
+        }
+
+        public void RunTask(ComponentToken token, Guid taskId)
+        {
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
+            ServiceProvider.Instance.DocumentProvider.RunTask(taskId);
+        }
+
+        public List<TaskLog> GetTaskLogs(ComponentToken token, TaskLogEventType[] events, DateTime? createdFrom, DateTime? createdTo)
+        {
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
+            return DataAccessManager.GetTaskLog(null, events, createdFrom, createdTo);
+        }
+
+        public void DeleteTaskLogs(ComponentToken token, Int64 taskLogId)
+        {
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
+            DataAccessManager.DeleteTaskLog((int)taskLogId);
+        }
+        #region Template
+
+        public RemoteFileInfo UploadTemplateFile(RemoteFileInfo fileInfo)
+        {
+            ConnectionInformation dataConnection = GetPublishDbConnection(fileInfo.Token);
+            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(fileInfo.Token);
+            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, fileInfo.Token.ProjectId,
+                GetCurrentUser(fileInfo.Token));
+            return ServiceProvider.Instance.DocumentProvider.UploadTemplateFile(fileInfo);
+        }
+
+        public void RemoveTemplateFile(ComponentToken token, Guid templateId)
+        {
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
+            ServiceProvider.Instance.DocumentProvider.RemoveTemplateFile(templateId);
+        }
+
+        #endregion Template
+
+        public FtpServerTestResult CheckFtpServer(ServerDS server)
+        {
+            return FtpServerTest.CheckServer(server);
+        }
+
+        public IEnumerable<ItemInfo> GetDirectoryItems(ComponentToken token, string directory, bool includeFiles)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetDirectoryItems(token, directory, includeFiles);
+        }
+
+        public PreviewTemplateDS PreviewTemplateFile(ComponentToken token, ParsingTemplateDS templateDs)
+        {
+            var client = DataFileProcessorClient.Create();
+            if (client != null)
+            {
+                return client.PreviewTemplateFile(token, templateDs);
+            }
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
+            return ServiceProvider.Instance.DocumentProvider.PreviewTemplateFile(templateDs);
+        }
+
+        public string LoadTextFromPosition(ComponentToken token, int currentLine, ParsingTemplateDS templateDs)
+        {
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
+            return ServiceProvider.Instance.DocumentProvider.LoadTextFromPosition(currentLine, templateDs);
+        }
+
+        public ParsedRecord ParseTemplateRecord(ComponentToken token, RecordDS record, String input)
+        {
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
+            return ServiceProvider.Instance.DocumentProvider.ParseTemplateRecord(record, input);
+        }
+
+        public ConnectionInformation GetStagingConnection(ComponentToken token)
+        {
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
+            return DataAccessManager.GetStagingConnection();
+        }
+
+        public DataSource GetStagingDataSource(ComponentToken token)
+        {
+            ConnectionInformation dataConnection = GetPublishDbConnection(token);
+            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
+            return DataAccessManager.GetStagingDataSource();
+        }
+
+        public IEnumerable<string> GetSheetNames(string fileName)
+        {
+            var client = DataFileProcessorClient.Create();
+            if (client != null)
+            {
+                return client.GetSheetNames(fileName);
+            }
+            return PreviewManager.GetSheetNames(fileName);
+        }
+
+        #endregion File Processor
+
+        public DocumentBase LoadOrCreateDocuments(ComponentToken token, string category)
+        {
+            return ServiceProvider.Instance.DocumentProvider.LoadOrCreateDocument(token, category);
+        }
+
+        public List<LogItem> GetLogs(ComponentToken token, LogItemsFilter filter)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetLogs(token, filter);
+        }
+
+        public void AddServerLog(ComponentToken token, Guid id, LogItem item, Guid sessionId)
+        {
+            Do(() => ServiceProvider.Instance.DocumentProvider.AddServerLog(token, id, item), sessionId,
+                "AddServerLog");
+        }
+
+        public void ClearServerLog(ComponentToken token, int indays, Guid sessionId)
+        {
+            Do(() => ServiceProvider.Instance.DocumentProvider.ClearServerLog(token, indays), sessionId,
+                "ClearServerLog");
+        }
+
+        public List<HistoryItem> LoadHistory(ComponentToken token, HistoryItemsFilter filter)
+        {
+            return ServiceProvider.Instance.DocumentProvider.LoadHistory(token, filter);
+        }
+
+        public void SaveHistory(ComponentToken token, List<HistoryItem> historyItems)
+        {
+            ServiceProvider.Instance.DocumentProvider.SaveHistory(token, historyItems);
+        }
+
+        public void DeleteHistory(ComponentToken token, List<Guid> itemGuids)
+        {
+            ServiceProvider.Instance.DocumentProvider.DeleteHistory(token, itemGuids);
+        }
+
+        public List<IxbeDor.Insight.Common.RepositoryInterfaces.AuditEntry> GetAuditItems(ComponentToken token, AuditItemsFilter filter)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetAuditItems(token, filter);
+        }
+
+        public Dictionary<Guid, string> GetAuditUsers(ComponentToken token)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetAuditUsers(token);
+        }
+
+        // Dimension methods
+        public List<IxbeDor.Insight.DataDefs.TranslationTables.TranslationTableElement> LoadDimension(ComponentToken token,
+            Identifier translationTableId)
+        {
+            return ServiceProvider.Instance.DocumentProvider.LoadDimension(token, translationTableId, null, null);
+        }
+
+        public void UpdateDimension(ComponentToken token, Identifier translationTableId, List<DimensionItem> oldStructure,
+            List<IxbeDor.Insight.DataDefs.TranslationTables.TranslationTableElement> elements, IxbeDor.Insight.DataDefs.TranslationTables.ETranslationTableKind tableKind)
+        {
+            ServiceProvider.Instance.DocumentProvider.UpdateDimension(token, translationTableId, oldStructure, elements);
+        }
+
+        public IxbeDor.Insight.DataDefs.TranslationTables.ETranslationTableKind TransformDimension(ComponentToken token, Identifier translationTableId)
+        {
+            return ServiceProvider.Instance.DocumentProvider.TransformDimension(token, translationTableId);
+        }
+
+        public string GetProperty(ComponentToken token, string propertyName, bool metaDb)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetProperty(token, propertyName, metaDb);
+        }
+
+        public string GetPropertyFromConnection(ComponentToken token, string propertyName,ConnectionInformation connectionInfo)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetProperty(token, propertyName, connectionInfo);
+        }
+
+        public void SetProperty(ComponentToken token, string propertyName, string value, ConnectionInformation connectionInfo)
+        {
+            ServiceProvider.Instance.DocumentProvider.SetProperty(token, propertyName, value, connectionInfo);
+        }
+
+        public ChangeDimensionIdResult ChangeDimensionId(ComponentToken token, DocumentReferenceBase document, string currentId, string newId)
+        {
+            return ServiceProvider.Instance.DocumentProvider.ChangeDimensionId(token, document, currentId, newId);
+        }
+
+        public DocumentReference FindDocumentPartUsage(ComponentToken token, Guid documentId, string category, string documentPart)
+        {
+            return ServiceProvider.Instance.DocumentProvider.FindDocumentPartUsage(token, documentId, category, documentPart);
+        }
+
+        // Load metric methods
+        public List<DimensionItem> LoadKpiColumns(ComponentToken token, Identifier kpiSettingsId)
+        {
+            return ServiceProvider.Instance.DocumentProvider.LoadKpiColumns(token, kpiSettingsId);
+        }
+
+        public List<object[]> LoadKpiValues(ComponentToken token, Identifier kpiSettingsId, DateFilter dateFilter, int maxRecord)
+        {
+            return ServiceProvider.Instance.DocumentProvider.LoadKpiValues(token, kpiSettingsId, dateFilter, maxRecord);
+        }
+
+        public void UpdateKpiValuesRow(ComponentToken token, Identifier kpiSettingsId, Dictionary<string, object> valuesByColumns, string changedColumnName, object newValue)
+        {
+            ServiceProvider.Instance.DocumentProvider.UpdateKpiValuesRow(token, kpiSettingsId, valuesByColumns, changedColumnName, newValue);
+        }
+
+        public void DeleteKpiValuesRow(ComponentToken token, Identifier kpiSettingsId, Dictionary<string, object> valuesByColumns)
+        {
+            ServiceProvider.Instance.DocumentProvider.DeleteKpiValuesRow(token, kpiSettingsId, valuesByColumns);
+        }
+
+        public void InsertKpiValuesRow(ComponentToken token, Identifier kpiSettingsId, Dictionary<string, object> valuesByColumns)
+        {
+            ServiceProvider.Instance.DocumentProvider.InsertKpiValuesRow(token, kpiSettingsId, valuesByColumns);
+        }
+
+        public DateFilter GetKpiValuesDateInterval(ComponentToken token, Identifier kpiSettingsId)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetKpiValuesDateInterval(token, kpiSettingsId);
+        }
+
+        public List<StoredConstant> GetStoredConstants(ComponentToken token)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetStoredConstants(token);
+        }
+
+        public TaskProgress GetTaskProgress(TaskProgressDescriptor taskDescriptor)
+        {
+            return Do(() => TaskProgressProvider.Instance.GetTaskProgress(taskDescriptor));
+        }
+
+        public void CheckDbVersion(ConnectionInformation connection)
+        {
+            try
+            {
+                DBVersion.Check(connection, IxbeDor.Insight.DBCore.EDBType.Any);
+            }
+            catch (DbVersionException exception)
+            {
+                throw new FaultException<DbVersionExceptionFault>(new DbVersionExceptionFault(exception), "");
+            }
+        }
+
+        public IxbeDor.Insight.DBCore.EDBType GetDbType(ConnectionInformation connection)
+        {
+            return DBVersion.GetCurrentDBType(connection);
+        }
+
+        public void Update(ComponentToken token)
+        {
+            ServiceProvider.Instance.Update(token);
+        }
+
+        public TaskProgress StartUpdateDB(ComponentToken token, IxbeDor.Insight.DBCore.EDBType dbType)
+        {
+            var result = new TaskProgress("Updating database...");
+            switch (dbType)
+            {
+                case IxbeDor.Insight.DBCore.EDBType.Oracle:
+                    {
+                        var storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+                        var holder = ServiceProvider.Instance.GetProjectHolder(token);
+                        var data = ServiceProvider.Instance.DocumentProvider.GetDataConnection(token);
+                        TaskProgressProvider.Instance.StartWork(result, (TaskProgress tp) =>
+                        {
+                            DBVersionUpdater.SimpleUpdateDeployBase(token.ProjectId, storage, data, holder.ClearVersions,
+                                    tp);
+                        }
+                        );
+                        break;
+                    }
+                case IxbeDor.Insight.DBCore.EDBType.SQLServer:
+                    {
+                        var storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+                        TaskProgressProvider.Instance.StartWork(result, (TaskProgress tp) =>
+                        {
+                            DBVersionUpdater.SimpleUpdateRepositoryBase(token.ProjectId, storage.ConnectionInformation, () => ServiceProvider.Instance.DocumentProvider.ClearCache(token), tp);
+                        }
+                        );
+                        break;
+                    }
+            }
+            return result;
+        }
+
+        public bool CompareVersions(ComponentToken token, ConnectionInformation connectionInformation)
+        {
+            return DBVersion.CompareVersions(connectionInformation);
+        }
+
+        public TaskProgress StartCreateDB(ComponentToken token, IxbeDor.Insight.DBCore.EDBType dbType, ConnectionInformation connectionInformation)
+        {
+            if (dbType != IxbeDor.Insight.DBCore.EDBType.Oracle && dbType != IxbeDor.Insight.DBCore.EDBType.SQLServer)
+            {
+                throw new NotSupportedException(dbType.ToString());
+            }
+            string name = ConnectionManager.GetDatabaseName(connectionInformation);
+            bool createRepository = !ConnectionManager.IsDatabaseExists(connectionInformation);
+            var result = new TaskProgress(String.Format("Creating {0} DB", name), "Database creating...");
+            TaskProgressProvider.Instance.StartWork(result, delegate(TaskProgress tp)
+                {
+                    ConnectionManager.CreateDBFromScript(connectionInformation, name, createRepository,
+                        dbType == IxbeDor.Insight.DBCore.EDBType.SQLServer);
+                }
+            );
+            return result;
+        }
+
+        #region Database manager
+
+        public bool IsDatabaseExists(ComponentToken token, ConnectionInformation connectionInformation, String databaseName)
+        {
+            return ConnectionManager.IsDatabaseExists(connectionInformation, databaseName);
+        }
+
+        public bool IsDatabaseExistsOld(ComponentToken token, ConnectionInformation connectionInformation)
+        {
+            return ConnectionManager.IsDatabaseExists(connectionInformation);
+        }
+
+        #endregion Database manager
+
+        public ConnectionInformation GetPublishDbConnection(ComponentToken token)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetPublishDbConnection(token);
+        }
+
+        public List<PublishDocumentReference> GetPublishDocumentReferences(ComponentToken token, ConnectionInformation connectionInformation, Guid documentId, String category)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetPublishDocumentReferences(token, documentId, category);
+        }
+
+        public Guid TransferObject(System.IO.Stream stream)
+        {
+            TransferredObjectsProvider provider = TransferredObjectsProvider.GetInstance();
+            return provider.SaveDataStream(stream);
+        }
+
+        #region Test Executer
+
+        public void TerminateSession(Guid sessionId)
+        {
+            SessionProvider.GetInstance().TerminateSession(sessionId);
+        }
+
+
+        public Guid StartExecuteTest(ComponentToken token, ExecuteTestCommand testCommand)
+        {
+            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            var result = TestServer.GetInstance().StartExecuteTest(testCommand, storage);
+            return result.TestId;
+        }
+
+        public GetTestResult GetResult(GetTestResult result)
+        {
+            return TestServer.GetInstance().GetResult(result);
+        }
+
+        public void CancelTest(StopExecuteTestCommand command)
+        {
+            TestServer.GetInstance().CancelTest(command);
+        }
+
+        #endregion Test Executer
+
+        public EMailNotificationsSettings GetMailNotificationsSettings(ComponentToken token)
+        {
+            List<EMailNotificationsSettings> emailSettings = ServiceProvider.Instance.LoginService.GetAllObjects<EMailNotificationsSettings>(token.SessionId);
+            return emailSettings.FirstOrDefault();
+        }
+
+        public List<InsightObject> GetAllObjects(Guid sessionId, string[] objectTypes)
+        {
+            return ServiceProvider.Instance.LoginService.GetAllObjects(sessionId, objectTypes);
+        }
+
+        [System.Diagnostics.Conditional("DEBUG")]
+        private void DebugSleep(int second = 65)
+        {
+            Thread.Sleep(second * 1000);
+        }
+
+        #region Data load module
+
+        public void StartDataLoadSession(ComponentToken token, Guid sessionId)
+        {
+            Do(() =>
+            {
+                var provider = ServiceProvider.Instance.DocumentProvider;
+                DataLoadProvider.StartDataLoadSession(sessionId, provider.GetRepository(token), provider.GetDataConnection(token));
+            }, sessionId, "StartDataLoadSession");
+        }
+
+        protected void Do(Action method)
+        {
+            Do(method, Guid.Empty, null);
+        }
+
+        protected void Do(Action method, Guid sessionId, string methodName = null)
+        {
+            if (!string.IsNullOrEmpty(methodName))
+            {
+                _logger.Info(">>>" + methodName + " == " + sessionId);
+            }
+            try
+            {
+                method();
+            }
+            catch (Exception exception)
+            {
+                _logger.Error(exception);
+                throw new FaultException<ExceptionDetail>(new ExceptionDetail(exception), exception.Message);
+            }
+            finally
+            {
+
+                if (!string.IsNullOrEmpty(methodName))
+                {
+                    _logger.Info("<<<" + methodName + " == " + sessionId);
+                }
+            }
+        }
+
+        protected T Do<T>(Func<T> method)
+        {
+            return Do(method, Guid.Empty, null);
+        }
+
+        protected T Do<T>(Func<T> method, Guid sessionId, string methodName = null)
+        {
+            if (!string.IsNullOrEmpty(methodName))
+            {
+                _logger.Info(">>>" + methodName + " == " + sessionId);
+            }
+            try
+            {
+                return method();
+            }
+            catch (Exception exception)
+            {
+                _logger.Error(exception);
+                throw new FaultException<ExceptionDetail>(new ExceptionDetail(exception), exception.Message);
+            }
+            finally
+            {
+                if (!string.IsNullOrEmpty(methodName))
+                {
+                    _logger.Info("<<<" + methodName + " == " + sessionId);
+                }
+            }
+        }
+
+        public void EndDataLoadSession(Guid sessionId)
+        {
+            Do(
+                () =>
+            {
+                DataLoadProvider.EndDataLoadSession(sessionId);
+            }, sessionId, "EndDataLoadSession");
+        }
+
+        public Tuple<int, int, int, int, int> CalculateProcess(Guid sessionId, DateTimeInterval interval,
+            Guid processId, bool includeRightBorder)
+        {
+            return Do(() =>
+            {
+                return DataLoadProvider.CalculateProcess(sessionId, interval, processId, includeRightBorder);
+            }, sessionId, "CalculateProcess");
+        }
+
+        public void CreateRecordTable(Guid sessionId, Guid recordId)
+        {
+            Do(() =>
+            {
+                DataLoadProvider.CreateRecordTables(sessionId, recordId);
+            }, sessionId, "CreateRecordTable");
+        }
+
+        public void SwitchExistIndexesByTableNames(Guid sessionId, IEnumerable<string> tableName, bool isActiveState, bool rebuild)
+        {
+            Do(() =>
+            {
+                var dataLoad = DataLoadProvider.GetDirectAccessDataLoad(sessionId);
+                dataLoad.SwitchExistIndexesByTableNames(tableName, isActiveState, rebuild);
+            }, sessionId, "SwitchExistIndexesByTableNames");
+        }
+
+        public void RebuildIndexes(Guid sessionId, string tableName, List<string> indexNames)
+        {
+            Do(() =>
+            {
+                var dataLoad = DataLoadProvider.GetDirectAccessDataLoad(sessionId);
+                dataLoad.RebuildIndexes(tableName, indexNames);
+            }, sessionId, "RebuildIndexes");
+        }
+
+        public int DeleteOldItems(Guid sessionId, string tableName,
+            List<IxbeDor.Insight.Common.Pair<string, ETypeKind>> overwriteColumns,
+            IxbeDor.Insight.DataDefs.DataLoad.EColumnsScheme columnsScheme,
+            DateFilter overwriteDateFilter,
+            bool includeEndDate, string fromColumnName,
+            Guid batchId)
+        {
+            return Do(() =>
+            {
+                return DataLoadProvider.GetDirectAccessDataLoad(sessionId).DeleteOldItems(tableName, overwriteColumns,
+                    columnsScheme, overwriteDateFilter, includeEndDate, fromColumnName, batchId);
+            }, sessionId, "DeleteOldItems");
+        }
+
+        public void UpdateItems(Guid sessionId, string tableName, bool isTempTable, Guid bathId,
+            IxbeDor.Insight.DataDefs.DataLoad.EColumnsScheme columnsScheme)
+        {
+            Do(() =>
+            {
+                DataLoadProvider.GetDirectAccessDataLoad(sessionId).UpdateItems(tableName, isTempTable, bathId, columnsScheme);
+            }, sessionId, "UpdateItems");
+        }
+
+        public void DeleteItems(Guid sessionId, string tableName, bool isTempTable, Guid bathId, IxbeDor.Insight.DataDefs.DataLoad.EColumnsScheme columnsScheme)
+        {
+            Do(() =>
+            {
+                DataLoadProvider.GetDirectAccessDataLoad(sessionId).DeleteItems(tableName, isTempTable, bathId, columnsScheme);
+            }, sessionId, "DeleteItems");
+        }
+
+        public void InsertRow(Guid sessionId, string tableName, List<ColumnValue> values)
+        {
+            Do(() =>
+            {
+                DataLoadProvider.GetDirectAccessDataLoad(sessionId).InsertRow(tableName, values);
+            }, sessionId, "InsertRow");
+        }
+
+        public void UpdateRow(Guid sessionId, string tableName, List<ColumnValue> values, ColumnValue key)
+        {
+            Do(
+                () =>
+                {
+                    DataLoadProvider.GetDirectAccessDataLoad(sessionId).UpdateRow(tableName, values, key);
+                }, sessionId, "UpdateRow");
+        }
+
+        public IxbeDor.Insight.Common.TypeUtils.DateTimeInterval GetDateRange(Guid sessionId, string tableName, Guid batchId,
+            IxbeDor.Insight.DataDefs.DataLoad.EColumnsScheme columnsScheme,
+            string timeColumnName, bool isTemporary)
+        {
+            return Do(() =>
+            {
+                return DataLoadProvider.GetDirectAccessDataLoad(sessionId).GetDateRange(tableName, batchId, columnsScheme, timeColumnName, isTemporary);
+            }, sessionId, "GetDateRange");
+        }
+
+        public int DirectExecuteNonQuery(Guid sessionId, string sql, List<IxbeDor.Insight.DataBaseManager.SQLLayer.Expressions.SQLParameter> parameters)
+        {
+            return Do(() =>
+            {
+                return DataLoadProvider.GetDirectAccessDataLoad(sessionId).DirectExecuteNonQuery(sql, parameters);
+            }, sessionId, "DirectExecuteNonQuery");
+        }
+
+        public bool IsQueryReturnRow(Guid sessionId, string query, List<IxbeDor.Insight.DataBaseManager.SQLLayer.Expressions.SQLParameter> parameters)
+        {
+            return Do(() =>
+            {
+                return DataLoadProvider.GetDirectAccessDataLoad(sessionId).IsQueryReturnRow(query, parameters);
+            }, sessionId, "IsQueryReturnRow");
+        }
+
+        public void DropTable(Guid sessionId, string tableName)
+        {
+            Do(() =>
+            {
+                DataLoadProvider.GetDirectAccessDataLoad(sessionId).DropTable(tableName);
+            }, sessionId,
+                "DropTable");
+        }
+
+        public bool IsTableExist(Guid sessionId, string tableName)
+        {
+            return Do(() =>
+            {
+                return DataLoadProvider.GetDirectAccessDataLoad(sessionId).IsTableExist(tableName);
+            }, sessionId,
+                "IsTableExist");
+        }
+
+        public void RenameTable(Guid sessionId, string tableName, string newTableName)
+        {
+            Do(() =>
+                {
+                    DataLoadProvider.GetDirectAccessDataLoad(sessionId).RenameTable(tableName, newTableName);
+                }, sessionId, "RenameTable");
+        }
+
+        public IxbeDor.Insight.DataDefs.DataLoad.ForecastResult LoadDataForForecastMetric(Guid sessionId, IxbeDor.Insight.DataDefs.DataLoad.DataLoadParameters parameters, Guid forecastKpiSettingsId, bool isSeparateDimension)
+        {
+            return Do(() =>
+            {
+                return DataLoadProvider.GetDirectAccessDataLoad(sessionId).LoadDataForForecastMetric(parameters, forecastKpiSettingsId, isSeparateDimension);
+            }, sessionId, "LoadDataForForecastMetric");
+        }
+
+        public int LoadDataForProcessMetric(Guid sessionId, Guid kpiSettings, IEnumerable<IxbeDor.Insight.DataBaseManager.SQLLayer.Expressions.SQLParameter> parameters)
+        {
+            return Do(() =>
+            {
+                return DataLoadProvider.GetDirectAccessDataLoad(sessionId).LoadDataForProcessMetric(kpiSettings, parameters);
+            }, sessionId, "LoadDataForProcessMetric");
+        }
+
+        public void InsertEvents(Guid sessionId, Guid masterRecordId, Guid eventBatchId, List<IxbeDor.Insight.DataDefs.Process.Event> events)
+        {
+            Do(() =>
+            {
+                DataLoadProvider.GetDirectAccessDataLoad(sessionId).Insert(masterRecordId, eventBatchId, events);
+            }, sessionId, "InsertEvents");
+        }
+
+        public void InsertTransferredEvents(Guid sessionId, Guid masterRecordId, Guid eventBatchId, Guid idTransferredEvents)
+        {
+            Do(() =>
+            {
+                InsertEvents(sessionId, masterRecordId, eventBatchId,
+                    TransferredObjectsProvider.GetInstance().GetStoredObject<List<IxbeDor.Insight.DataDefs.Process.Event>>(idTransferredEvents));
+            }, sessionId, "InsertTransferredEvents");
+        }
+
+        public void MergeDimension(Guid sessionId, Guid ttDefinitionId, IxbeDor.Insight.DataDefs.Process.Interfaces.IEvent[] events)
+        {
+            Do(() =>
+            {
+                DataLoadProvider.GetDirectAccessDataLoad(sessionId).MergeDimension(ttDefinitionId, events);
+            }, sessionId, "MergeDimension");
+        }
+
+        public void MergeTransferredDimension(Guid sessionId, Guid ttDefinitionId, Guid idTransferredEvents)
+        {
+            Do(() =>
+            {
+                MergeDimension(sessionId, ttDefinitionId,
+                    TransferredObjectsProvider.GetInstance().GetStoredObject<IxbeDor.Insight.DataDefs.Process.Interfaces.IEvent[]>(idTransferredEvents));
+            }, sessionId, "MergeTransferredDimension");
+        }
+
+        public IxbeDor.Insight.DataDefs.DataLoad.ExecuteResult LoadDataForRecord(ComponentToken token, Guid sessionId, Guid recordId, Guid batchId,
+            DateTimeInterval interval, List<Pair<string, string>> filters,
+             int timeShift, Guid rowId, bool testingEnabled)
+        {
+            return Do(() =>
+            {
+                return DataLoadProvider.LoadDataForRecord(token, sessionId, recordId, batchId, interval, filters, timeShift, rowId, testingEnabled);
+            }, sessionId, "LoadDataForRecord");
+        }
+
+        public IxbeDor.Insight.DataDefs.Process.Interfaces.IEvent[] DataLoadForDimension(ComponentToken token, Guid sessionId,
+            TranslationTable translationTable, List<IxbeDor.Insight.DataDefs.EngineStorageSchema.ParameterContainer> getParameters,
+            Guid batchId, List<Pair<string, string>> filters, Guid rowId)
+        {
+            return Do(() =>
+            {
+                return DataLoadProvider.DataLoadForDimension(token, sessionId, translationTable, getParameters, batchId, filters, rowId);
+            }, sessionId, "DataLoadForDimension");
+        }
+        #endregion
+        #region Scheduler
+        public ProjectDefinition[] GetAllProjectForScheduler(ComponentToken token, string name, Guid id)
+        {
+            return ServiceProvider.Instance.GetAllProjectForScheduler(token, name, id);
+        }
+
+        public void DataLoadComplete(ComponentToken token, InfoContainer[] infos)
+        {
+            ServiceProvider.Instance.OnDataChanged(token, infos);
+        }
+        #endregion
+        #region Editing
+        public void EditRecord(ComponentToken token, IxbeDor.Insight.DataProcessing.Editing.EditRecordData data)
+        {
+            ServiceProvider.Instance.EditRecord(token, data);
+        }
+        #endregion
+
+        public string[] CheckDocumentDimension(ComponentToken token, IxbeDor.Insight.Common.RepositoryInterfaces.DocumentReferenceBase documentReference, string[] usedDiemnsionItems)
+        {
+            return ServiceProvider.Instance.DocumentProvider.CheckDocumentDimension(token, documentReference, usedDiemnsionItems);
+        }
+
+        #region Repository merge
+        public void MergeRepository(ComponentToken token, Guid sourceProjectId, IEnumerable<Guid> sourceDocuments, IEnumerable<Guid> notOverwriteDocuments)
+        {
+            var documentProvider = ServiceProvider.Instance.DocumentProvider;
+
+            var destinationProject = documentProvider.GetProject(token);
+            var sourceProject = documentProvider.GetProject(token, sourceProjectId);
+            var mergeProvider = new MergeProvider(destinationProject.MetaConnection, sourceProject.MetaConnection, sourceDocuments, notOverwriteDocuments);
+            mergeProvider.Execute();
+            documentProvider.ClearCache(token);
+        }
+
+        public Dictionary<DocumentDescriptor, Guid[]> GetProjectDocumentsWithReference(ComponentToken token, Guid sourceProjectId)
+        {
+            var documentProvider = ServiceProvider.Instance.DocumentProvider;
+
+            var sourceProject = documentProvider.GetProject(token, sourceProjectId);
+            return MergeProvider.GetProjectDocumentsWithReference(sourceProject.MetaConnection);
+        }
+        #endregion
+
+        #region Scheduler
+        public DataLoadInfo StartDataLoad(ComponentToken token, DataLoadParameter parameter)
+        {
+            return SchedulerProvider.Instance.StartDataLoad(token, parameter);
+        }
+
+        public void StopDataLoad(ComponentToken token, Guid dataLoadInfo)
+        {
+            SchedulerProvider.Instance.StopDataLoad(token, new []{dataLoadInfo});
+        }
+
+        public DataLoadInfoContainer CheckDataLoad(ComponentToken token)
+        {
+            return SchedulerProvider.Instance.CheckDataLoad(token);
+        }
+
+        public List<TaskItem> GetScheduledTasks(ComponentToken token, DateTime now)
+        {
+            return SchedulerProvider.Instance.GetScheduledTasks(token, now);
+        }
+        #endregion
+
+        public SerializableDictionary<string, DateTime> GetLastModificationTimeForDocuments(ComponentToken token)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetRepository(token).GetLastModificationTimeForDocuments();
+        }
+
+        public DocumentContainer GetContainerById(ComponentToken token, Guid id, string name)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetRepository(token).GetContainerById(id, name);
+        }
+
+        #region Import/Export
+        public String ExportProject(ComponentToken token, bool exportData)
+        {
+            return ServiceProvider.Instance.ImportExportProvider.ExportProject(token, null, exportData);
+        }
+
+        public List<ExportDocument> GetExportDocuments(ComponentToken token)
+        {
+            return ServiceProvider.Instance.ImportExportProvider.GetExportDocuments(token);
+        }
+
+        public String ExportProjectData(ComponentToken token, List<DocumentDescriptor> documents, bool exportData)
+        {
+            return ServiceProvider.Instance.ImportExportProvider.ExportProject(token, documents, exportData);
+        }
+
+        public void ImportProject(ComponentToken token,  ImportProjectOptions importOptions)
+        {
+            importOptions.ImportPath =
+                ServiceProvider.Instance.ImportExportProvider.ExtractImport(token, importOptions.ImportPath).FullName;
+            ServiceProvider.Instance.ImportExportProvider.ImportProjectData(token, importOptions);
+        }
+
+        public byte[] ExportAdminData(Guid sessionId)
+        {
+            var data = ServiceProvider.Instance.LoginService.AdminDbImportExportProvider.ExportAdminData(sessionId);
+            return IxbeDor.Insight.Common.TypeUtils.TypeConversion.SerializeDataContract(data);
+        }
+
+        public void ImportAdminData(Guid sessionId, byte[] data, bool overwrite)
+        {
+            ServiceProvider.Instance.LoginService.AdminDbImportExportProvider.ImportAdminData(sessionId, data, overwrite);
+        }
+
+        #endregion
+
+        public List<IIdentifiable> GetDependedDocument(ComponentToken token, IIdentifiable identifiable)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetRepository(token).GetDependedDocument(identifiable);
+        }
+
+        public void LoadAllDocumentIntoCache(ComponentToken token)
+        {
+            ServiceProvider.Instance.DocumentProvider.GetRepository(token).LoadAllDocumentIntoCache();
+        }
+
+        public void Publish(ComponentToken token, bool reCreateDatabase)
+        {
+            PublishProvider provider = PublishProvider.GetInstance();
+            provider.Publish(ServiceProvider.Instance.GetProjectHolder(token),
+                ServiceProvider.Instance.DocumentProvider.GetDataConnection(token), reCreateDatabase);
+        }
+
+        public String GetVersion(ComponentToken token)
+        {
+            return ServiceProvider.Instance.DocumentProvider.GetRepository(token).GetVersion();
+        }
+
+        public void ClearVersion(ComponentToken token)
+        {
+            var projectHolder = ServiceProvider.Instance.GetProjectHolder(token);
+            projectHolder.ClearVersions();
+        }
+    }
+}

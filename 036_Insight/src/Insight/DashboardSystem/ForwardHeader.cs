@@ -1,0 +1,39 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Web;
+
+namespace Insight.DashboardSystem
+{
+    public static class ForwardHeader
+    {
+        private const string ForwardHeaderForKey = "X-Forwarded-For";
+
+        public static string GetForwardIp(this HttpRequest request)
+        {
+            var header = request.Headers[ForwardHeaderForKey];
+            if (String.IsNullOrWhiteSpace(header))
+                return null;
+
+            // header content may contain several ips, separated by ,
+            
+            // take the first ip
+            var ip = header.Split(
+                new[] { ',' },
+                StringSplitOptions.RemoveEmptyEntries)
+                .Select(address => new UriBuilder(address).Host)
+                .FirstOrDefault();
+
+            IPAddress parsedIp;
+            if (ip == null || !IPAddress.TryParse(ip, out parsedIp))
+                return null;
+
+            return parsedIp.ToString();
+        }
+
+        public static string GetClientIp(this HttpRequest request)
+        {
+            return request.GetForwardIp() ?? request.UserHostAddress;
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using System;
+
+namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.Web.DataServiceExt
+{
+    [System.Serializable]
+    [System.CodeDom.Compiler.GeneratedCode("System.Xml", "4.6.1590.0")]
+    [System.Diagnostics.DebuggerStepThrough]
+    [System.ComponentModel.DesignerCategory("code")]
+    [System.Xml.Serialization.XmlType(Namespace = "http://schemas.datacontract.org/2004/07/IxbeDor.Insight.DataDefs.Components")]
+    public class TTSeries : BaseSeries
+    {
+        private string tTAttributeNameField;
+        private DocumentReferenceOfTranslationTablewqKHTvmF translationTableField;
+
+        [System.Xml.Serialization.XmlElement(IsNullable = true, Order = 0)]
+        public string TTAttributeName
+        {
+            get { return tTAttributeNameField; }
+            set
+            {
+                tTAttributeNameField = value;
+                RaisePropertyChanged("TTAttributeName");
+            }
+        }
+
+        [System.Xml.Serialization.XmlElement(IsNullable = true, Order = 1)]
+        public DocumentReferenceOfTranslationTablewqKHTvmF TranslationTable
+        {
+            get { return translationTableField; }
+            set
+            {
+                translationTableField = value;
+                RaisePropertyChanged("TranslationTable");
+            }
+        }
+
+        public TTSeries()
+        {
+        }
+    }
+}

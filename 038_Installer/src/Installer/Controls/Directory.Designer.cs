@@ -1,0 +1,56 @@
+namespace Installer.Controls
+{
+    partial class Directory
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.path = new System.Windows.Forms.TextBox();
+            this.browse = new System.Windows.Forms.Button();
+            this.SuspendLayout();
+            // 
+            // path
+            // 
+            this.path.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
+            | System.Windows.Forms.AnchorStyles.Right)));
+            this.path.Location = new System.Drawing.Point(81, 5);
+            this.path.Name = "path";
+            this.path.Size = new System.Drawing.Size(675, 20);
+            this.path.TabIndex = 3;
+            // 
+            // browse
+            // 
+            this.browse.Location = new System.Drawing.Point(3, 3);
+            this.browse.Name = "browse";
+            this.browse.Size = new System.Drawing.Size(72, 23);
+            this.browse.TabIndex = 2;
+            this.browse.Text = "Browse";
+            this.browse.UseVisualStyleBackColor = true;
+            this.browse.Click += new System.EventHandler(this.browse_Click);
+            // 
+            // Directory
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.Controls.Add(this.path);
+            this.Controls.Add(this.browse);
+            this.Name = "Directory";
+            this.Size = new System.Drawing.Size(756, 28);
+            this.ResumeLayout(false);
+            this.PerformLayout();
+        }
+
+        private System.Windows.Forms.TextBox path;
+        private System.Windows.Forms.Button browse;
+    }
+}

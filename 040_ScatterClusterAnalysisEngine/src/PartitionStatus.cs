@@ -1,0 +1,12 @@
+namespace ScatterClusterAnalysis.Engine
+{
+  /// <summary>
+  /// Processing state of a partition during clustering.
+  /// </summary>
+  internal enum PartitionStatus
+  {
+    Active,
+    Frozen,
+    Ambiguous
+  }
+}
