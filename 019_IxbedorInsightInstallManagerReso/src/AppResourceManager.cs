@@ -30,11 +30,11 @@ namespace Ixbedor.Insight.InstallManager.Resources
             _assembly = Assembly.GetExecutingAssembly();
             // Fallback manager for en-US. The base name is built from the culture name, so an
             // embedded resource must be named exactly
-            // "IxbeDor.Insight.InstallManager.Resources.Resources.<culture>", e.g.
+            // "Ixbedor.Insight.InstallManager.Resources.Resources.<culture>", e.g.
             // "...Resources.en-US".
             _defaultResourceManager =
                 new ResourceManager(
-                    string.Format("IxbeDor.Insight.InstallManager.Resources.Resources.{0}", DEFAULT_CULTURE),
+                    string.Format("Ixbedor.Insight.InstallManager.Resources.Resources.{0}", DEFAULT_CULTURE),
                     _assembly);
         }
 
@@ -92,7 +92,7 @@ namespace Ixbedor.Insight.InstallManager.Resources
                     return _defaultResourceManager;
                 }
                 return new ResourceManager(
-                    string.Format("IxbeDor.Insight.InstallManager.Resources.Resources.{0}",
+                    string.Format("Ixbedor.Insight.InstallManager.Resources.Resources.{0}",
                                   currentCulture), _assembly);
             }
         }

@@ -480,6 +480,23 @@ namespace IxbeDor.Insight.Common.TypeUtils
             }
         }
 
+        /// <summary>
+        /// Moves the date by a number of calendar intervals; a negative count moves it back.
+        /// </summary>
+        public static DateTime AddInterval(this DateTime date, ETimeInterval interval, int intervalCount = 1)
+        {
+            return MoveTimeInterval(interval, intervalCount, date, true);
+        }
+
+        /// <summary>
+        /// Shifts both ends of the interval by the duration.
+        /// </summary>
+        public static DateTimeInterval AddInterval(this DateTimeInterval value, DateTimeDuration duration)
+        {
+            return new DateTimeInterval(value.From.AddInterval(duration.IntervalType, duration.IntervalCount),
+                value.To.AddInterval(duration.IntervalType, duration.IntervalCount));
+        }
+
         public static DateTime Truncate(this DateTime dateTime, TimeSpan timeSpan)
         {
             if (timeSpan == TimeSpan.Zero)
