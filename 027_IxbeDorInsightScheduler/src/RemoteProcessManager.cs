@@ -48,7 +48,7 @@ namespace IxbeDor.Insight.Scheduler
             query.Where.Items.Add(
                 new SqlColumn(query.From, "State", System.Data.DbType.Object, true),
                 SqlOperator.Equal,
-                new SqlConstant(ESchedulerState.Started.ToString()),
+                new SqlConstant(ESchedulerState.OnLine.ToString()),
                 SqlOperator.And,
                 new SqlColumn(query.From, "CurrentTime", System.Data.DbType.Object, true),
                 SqlOperator.GreaterOrEqual,

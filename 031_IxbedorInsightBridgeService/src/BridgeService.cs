@@ -6,6 +6,7 @@ using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
 using IxbeDor.Insight.Common;
 using Ixbedor.Insight.BridgeService.Common;
+using IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers;
 using log4net;
 
 namespace Ixbedor.Insight.BridgeService
@@ -53,12 +54,8 @@ namespace Ixbedor.Insight.BridgeService
             log4net.Config.XmlConfigurator.Configure();
             GlobalServiceProvider.RegisterService<ISettingsManager>(new FileConfigurationSettingsManager());
 
-            string port = GlobalServiceProvider.GetService<ISettingsManager>().GetSetting("BridgeServicePort");
-
-            int actualPort = port == null ? 15870 : int.Parse(port);
-
-            if (actualPort == 15870)
-                actualPort = 15560;
+            // The same port RemoteObjectsWrapper clients take: setting BridgeServicePort.
+            int actualPort = RemoteObjectsWrapper.GetBridgeServicePort(GlobalServiceProvider.GetService<ISettingsManager>());
 
             _log = LogManager.GetLogger(typeof(BridgeService));
 

@@ -244,7 +244,7 @@ namespace IxbeDor.Insight.SchedulerConsole
                     // This finds the result row that the load writes to ServerLog for the process
                     // id returned by the scheduler. Level holds the numeric outcome.
                     SqlSelect sql = new SqlSelect("ServerLog", "ShortDescription", "Level");
-                    sql.Where.Items.Add(new SqlColumn(sql.From, "Pid", DbType.Object), SqlOperator.Equal, new SqlConstant(DbType.Guid, response.ProcessId), SqlOperator.And, new SqlColumn(sql.From, "InformationType", DbType.Object), SqlOperator.Equal, new SqlConstant(DbType.Int32, EAdditionInfoType.Result));
+                    sql.Where.Items.Add(new SqlColumn(sql.From, "Pid", DbType.Object), SqlOperator.Equal, new SqlConstant(DbType.Guid, response.ProcessId), SqlOperator.And, new SqlColumn(sql.From, "InformationType", DbType.Object), SqlOperator.Equal, new SqlConstant(DbType.Int32, EAdditionInfoType.EndDataLoad));
 
                     bool read;
                     string description = string.Empty;
@@ -276,11 +276,11 @@ namespace IxbeDor.Insight.SchedulerConsole
                 catch (Exception ex)
                 {
                     // Any failure, including the rethrown socket error, gives exit code 2. It
-                    // gives 4 only for an InsightException of type NoConnect.
+                    // gives 4 only for an InsightException of type CantConnectToScheduler.
                     exitCode = (int)Program.ExitCode.Error;
 
                     var errorCode = ex as InsightException;
-                    if (errorCode != null && errorCode.ExceptionType == InsightExceptionType.NoConnect)
+                    if (errorCode != null && errorCode.ExceptionType == InsightExceptionType.CantConnectToScheduler)
                     {
                         exitCode = (int)Program.ExitCode.CantConnectToScheduler;
                     }
