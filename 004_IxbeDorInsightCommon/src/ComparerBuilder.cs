@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Reflection;
+using System.Threading;
 
 namespace IxbeDor.Insight.Common
 {
@@ -16,6 +17,7 @@ namespace IxbeDor.Insight.Common
             typeof(ComparerBuilder<T>).GetMethod(nameof(AddTyped), BindingFlags.NonPublic | BindingFlags.Instance);
 
         private readonly List<Member> _members = new List<Member>();
+        private EqualityComparer<T> _equalityComparer;
 
         public ComparerBuilder()
             : this(false)
@@ -42,6 +44,35 @@ namespace IxbeDor.Insight.Common
         }
 
         /// <summary>
+        /// Adds a member whose comparer is made only when first needed, so a member can be compared
+        /// with a comparer that is still being built (for example the one this builder makes).
+        /// </summary>
+        public ComparerBuilder<T> AddEquality<TKey, TComparer>(Func<T, TKey> selector, Lazy<TComparer> comparer)
+            where TComparer : IEqualityComparer<TKey>
+        {
+            if (selector == null)
+                throw new ArgumentNullException(nameof(selector));
+            if (comparer == null)
+                throw new ArgumentNullException(nameof(comparer));
+
+            _equalityComparer = null;
+            _members.Add(new Member(
+                (x, y) => comparer.Value.Equals(selector(x), selector(y)),
+                item => Comparers.NullSafeHash(comparer.Value, selector(item)),
+                (x, y) => Comparer<TKey>.Default.Compare(selector(x), selector(y))));
+            return this;
+        }
+
+        /// <summary>
+        /// The comparer this builder makes, created on first use: by then all members must have
+        /// been added. It lets a member refer to the comparer of its own type.
+        /// </summary>
+        public Lazy<EqualityComparer<T>> CreateLazyEqualityComparer(LazyThreadSafetyMode mode = LazyThreadSafetyMode.ExecutionAndPublication)
+        {
+            return new Lazy<EqualityComparer<T>>(ToEqualityComparer, mode);
+        }
+
+        /// <summary>
         /// Adds a member given as a lambda over T whose type is known only at run time. equality and
         /// comparison are expressions giving the comparer objects (generic or not); null means the
         /// default comparer of the member type.
@@ -56,11 +87,19 @@ namespace IxbeDor.Insight.Common
                 .Invoke(this, new[] { getter, Evaluate(equality), Evaluate(comparison) });
         }
 
+        /// <summary>
+        /// The same instance is returned until another member is added.
+        /// </summary>
         public EqualityComparer<T> ToEqualityComparer()
         {
-            var members = _members.ToArray();
-            var compareTypes = CompareTypes;
-            return new BuiltEqualityComparer(members, compareTypes);
+            var comparer = _equalityComparer;
+            if (comparer == null)
+            {
+                comparer = new BuiltEqualityComparer(_members.ToArray(), CompareTypes);
+                _equalityComparer = comparer;
+            }
+
+            return comparer;
         }
 
         /// <summary>
@@ -98,6 +137,7 @@ namespace IxbeDor.Insight.Common
                            ?? (comparison is IComparer plainComparer ? Comparer<TKey>.Create((a, b) => plainComparer.Compare(a, b)) : (IComparer<TKey>)null)
                            ?? Comparer<TKey>.Default;
 
+            _equalityComparer = null;
             _members.Add(new Member(
                 (x, y) => equalityComparer.Equals(selector(x), selector(y)),
                 item => Comparers.NullSafeHash(equalityComparer, selector(item)),

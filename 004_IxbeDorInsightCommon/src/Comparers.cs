@@ -15,7 +15,7 @@ namespace IxbeDor.Insight.Common
         /// Rotates right within 32 bits; places is taken mod 32. Used to mix the hash codes of
         /// several fields so that swapped values hash differently.
         /// </summary>
-        public static int RotateRight(int value, int places)
+        public static int RotateRight(this int value, int places)
         {
             places &= 0x1f;
             if (places == 0)
@@ -137,6 +137,16 @@ namespace IxbeDor.Insight.Common
                 items => items == null
                     ? 0
                     : new HashSet<T>(items, itemComparer).Aggregate(0, (hash, item) => unchecked(hash + NullSafeHash(itemComparer, item))));
+        }
+
+        /// <summary>
+        /// Set equality typed by the collection type.
+        /// </summary>
+        public static EqualityComparer<TCollection> Set<TCollection, T>(IEqualityComparer<T> comparer = null)
+            where TCollection : IEnumerable<T>
+        {
+            var set = Set(comparer);
+            return new DelegateEqualityComparer<TCollection>((x, y) => set.Equals(x, y), items => set.GetHashCode(items));
         }
 
         /// <summary>

@@ -6,8 +6,8 @@ using System.Linq;
 namespace IxbeDor.Insight.Common
 {
     /// <summary>
-    /// Sequence helpers. Members whose names LINQ also has (Any, Concat) are plain static methods,
-    /// not extensions, so they never compete with System.Linq at a call site.
+    /// Sequence helpers. Members whose names LINQ also has (Single, Any, Concat) are plain static
+    /// methods, not extensions, so they never compete with System.Linq at a call site.
     /// </summary>
     public static class Sequence
     {
@@ -127,7 +127,7 @@ namespace IxbeDor.Insight.Common
         /// <summary>
         /// As <see cref="AsReadOnlyCollection{T}"/>, but a null sequence gives null.
         /// </summary>
-        public static IReadOnlyCollection<T> GetReadOnlyCollection<T>(IEnumerable<T> source)
+        public static IReadOnlyCollection<T> GetReadOnlyCollection<T>(this IEnumerable<T> source)
         {
             return source?.AsReadOnlyCollection();
         }
@@ -253,7 +253,7 @@ namespace IxbeDor.Insight.Common
         /// <summary>
         /// The source when it has any item, otherwise the fallback.
         /// </summary>
-        public static IEnumerable<T> Otherwise<T>(IEnumerable<T> source, IEnumerable<T> fallback)
+        public static IEnumerable<T> Otherwise<T>(this IEnumerable<T> source, IEnumerable<T> fallback)
         {
             if (source == null)
                 return fallback;

@@ -98,7 +98,7 @@ namespace IxbeDor.Insight.Common
         /// Wait for all threads complition. Return first not null value.
         /// </summary>
         /// <returns>First not null value</returns>
-        public static object GetFirstValue(List<Task<object>> tasks, CancellationTokenSource cts)
+        public static object GetFirstValue(this List<Task<object>> tasks, CancellationTokenSource cts)
         {
             int taskIndex = 0;
             var taskArray = tasks.ToArray();

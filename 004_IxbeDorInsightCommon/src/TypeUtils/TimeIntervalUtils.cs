@@ -226,7 +226,7 @@ namespace IxbeDor.Insight.Common.TypeUtils
             return new DateTime(yr, fysd.Month, fysd.Day);
         }
 
-        public static ETimeInterval GetIntervalType(DateTimeInterval interval)
+        public static ETimeInterval GetIntervalType(this DateTimeInterval interval)
         {
             if (interval == null) throw new ArgumentNullException("interval");
 
