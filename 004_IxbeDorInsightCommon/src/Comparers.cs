@@ -26,6 +26,22 @@ namespace IxbeDor.Insight.Common
         }
 
         /// <summary>
+        /// Combines hash codes so that their order matters: each is rotated by its position.
+        /// </summary>
+        public static int CombineHashCodes(this IEnumerable<int> hashCodes)
+        {
+            if (hashCodes == null)
+                throw new ArgumentNullException(nameof(hashCodes));
+
+            var hash = 0;
+            var index = 0;
+            foreach (var hashCode in hashCodes)
+                hash ^= RotateRight(hashCode, index++);
+
+            return hash;
+        }
+
+        /// <summary>
         /// Items are equal when their keys are equal under keyComparer.
         /// </summary>
         public static EqualityComparer<T> Create<T, TKey>(Func<T, TKey> keySelector, IEqualityComparer<TKey> keyComparer = null)

@@ -254,6 +254,47 @@ namespace IxbeDor.Insight.Common
         }
 
         /// <summary>
+        /// Wraps the dictionary in a read-only view without copying it.
+        /// </summary>
+        public static ReadOnlyDictionary<TKey, TValue> ToReadOnly<TKey, TValue>(this IDictionary<TKey, TValue> source)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+
+            return source as ReadOnlyDictionary<TKey, TValue> ?? new ReadOnlyDictionary<TKey, TValue>(source);
+        }
+
+        /// <summary>
+        /// The dictionary as a read-only dictionary: a read-only one as is, a writable one wrapped.
+        /// </summary>
+        public static IReadOnlyDictionary<TKey, TValue> AsReadOnlyDictionary<TKey, TValue>(this IReadOnlyDictionary<TKey, TValue> source)
+        {
+            switch (source)
+            {
+                case null:
+                    throw new ArgumentNullException(nameof(source));
+                case ReadOnlyDictionary<TKey, TValue> readOnly:
+                    return readOnly;
+                case IDictionary<TKey, TValue> dictionary:
+                    return new ReadOnlyDictionary<TKey, TValue>(dictionary);
+                default:
+                    return source;
+            }
+        }
+
+        /// <summary>
+        /// Copies the pairs into a new read-only dictionary.
+        /// </summary>
+        /// <exception cref="ArgumentException">Duplicate key in <paramref name="source"/>.</exception>
+        public static ReadOnlyDictionary<TKey, TValue> CreateReadOnly<TKey, TValue>(this IEnumerable<KeyValuePair<TKey, TValue>> source, IEqualityComparer<TKey> comparer = null)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+
+            return new ReadOnlyDictionary<TKey, TValue>(source.ToDictionary(comparer));
+        }
+
+        /// <summary>
         /// Creates an ordered dictionary from an <see cref="T:System.Collections.Generic.IEnumerable`1" />.
         /// </summary>
         /// <exception cref="T:System.ArgumentNullException">

@@ -395,6 +395,103 @@ namespace IxbeDor.Insight.Common
         }
 
         /// <summary>
+        /// True when the sequence has exactly one item; reads at most two.
+        /// </summary>
+        public static bool One<T>(this IEnumerable<T> source)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+
+            return source.Take(2).Count() == 1;
+        }
+
+        /// <summary>
+        /// Every way to take one item from each set (the cartesian product), the first set
+        /// changing fastest. No sets give one empty combination.
+        /// </summary>
+        public static IEnumerable<IReadOnlyList<T>> Combinations<T>(this IEnumerable<IEnumerable<T>> sets)
+        {
+            if (sets == null)
+                throw new ArgumentNullException(nameof(sets));
+
+            var lists = sets.Select(set => set.ToList()).ToList();
+            return Iterator();
+
+            IEnumerable<IReadOnlyList<T>> Iterator()
+            {
+                if (lists.Any(list => list.Count == 0))
+                    yield break;
+
+                var positions = new int[lists.Count];
+                while (true)
+                {
+                    yield return lists.Select((list, index) => list[positions[index]]).ToList().AsReadOnly();
+
+                    var level = 0;
+                    while (level < positions.Length && ++positions[level] == lists[level].Count)
+                        positions[level++] = 0;
+                    if (level == positions.Length)
+                        yield break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The subsets of size items (every size from 1 up when size is null), in the order of the
+        /// source; with repetition an item may occur more than once in a subset.
+        /// </summary>
+        public static IEnumerable<ReadOnlyCollection<T>> Combinations<T>(this IList<T> items, int? size, bool repetition = false)
+        {
+            if (items == null)
+                throw new ArgumentNullException(nameof(items));
+
+            var sizes = size.HasValue ? Enumerable.Repeat(size.Value, 1) : Enumerable.Range(1, items.Count);
+            return sizes.SelectMany(count => Subsets(items, count, repetition));
+        }
+
+        private static IEnumerable<ReadOnlyCollection<T>> Subsets<T>(IList<T> items, int count, bool repetition)
+        {
+            if (count < 0 || (!repetition && count > items.Count) || (count > 0 && items.Count == 0))
+                yield break;
+
+            var indexes = new int[count];
+            for (var i = 0; i < count; i++)
+                indexes[i] = repetition ? 0 : i;
+
+            while (true)
+            {
+                yield return indexes.Select(index => items[index]).ToList().AsReadOnly();
+
+                // Advance the rightmost index that can still move, then reset those after it.
+                var position = count - 1;
+                while (position >= 0 && indexes[position] == (repetition ? items.Count - 1 : items.Count - count + position))
+                    position--;
+                if (position < 0)
+                    yield break;
+
+                indexes[position]++;
+                for (var i = position + 1; i < count; i++)
+                    indexes[i] = repetition ? indexes[position] : indexes[i - 1] + 1;
+            }
+        }
+
+        public static SortedSet<T> ToSortedSet<T>(this IEnumerable<T> source, IComparer<T> comparer = null)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+
+            return new SortedSet<T>(source, comparer ?? Comparer<T>.Default);
+        }
+
+        public static LinkedList<T> ToLinkedList<T>(this IEnumerable<T> source)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+
+            return new LinkedList<T>(source);
+        }
+
+        /// <summary>
         /// True when the selector gives equal values for all items; an empty sequence gives true.
         /// </summary>
         public static bool AllEqual<T, TValue>(this IEnumerable<T> source, Func<T, TValue> selector, IEqualityComparer<TValue> comparer = null)
