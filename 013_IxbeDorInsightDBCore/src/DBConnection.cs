@@ -1,6 +1,5 @@
 using System.Data.Common;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Logging;
 
 namespace IxbeDor.Insight.DBCore;
 

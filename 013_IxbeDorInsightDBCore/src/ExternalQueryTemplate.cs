@@ -169,6 +169,11 @@ namespace IxbeDor.Insight.DBCore
 		/// When HasNULL is false, NULL is written as the quoted string literal '&lt;NULL&gt;'
 		/// rather than the NULL keyword.
 		/// </summary>
+		/// <summary>
+		/// Functions declared in the templates file, by name.
+		/// </summary>
+		public Dictionary<string, SQLFunctionDefinition> FunctionDefinitions => _functionDefinitions;
+
 		public string NullRepresentation => _hasNULL ? NullDBRepresentation : $@"'{AlternativeNullDBRepresentation}'";
 
 	    [DataMember]

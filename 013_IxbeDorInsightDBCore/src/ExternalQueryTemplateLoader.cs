@@ -183,7 +183,7 @@ namespace IxbeDor.Insight.DBCore
                     string category = reader.GetAttribute(CategoryAttribute);
                     if (!string.IsNullOrEmpty(category))
                     {
-                        functionDefinition.Category = category;
+                        functionDefinition.FunctionCategory = category;
                     }
 
                     string type = reader.GetAttribute(TypeAttribute);

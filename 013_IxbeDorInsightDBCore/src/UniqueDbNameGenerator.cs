@@ -54,12 +54,12 @@ namespace IxbeDor.Insight.DBCore
 			switch (databaseType)
 			{
 			// For these engines the id is only the counter, with no process suffix.
-			case EDatabaseType.SqlLite:
+			case EDatabaseType.SQLite:
 			case EDatabaseType.MsSqlCompact:
 				return idIndex;
 			case EDatabaseType.Oracle:
 			case EDatabaseType.MsSqlServerExpress:
-			case EDatabaseType.MsSqlServer:
+			case EDatabaseType.MS_SQL_Server:
 				break;
 			}
 			// Other engines append the process id, so separate processes sharing a server do not

@@ -4,7 +4,6 @@ using IxbeDor.Insight.Common.Exceptions;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using IxbeDor.Insight.Common.Collections;
 
 namespace IxbeDor.Insight.DBCore.DBMetadata;
 

@@ -47,7 +47,7 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
             sqlBuilder.AppendLine(GetDeleteTemplate(environment, tableName, alias));
             // An empty condition leaves out WHERE entirely instead of writing an empty clause.
-            if (this.Where.IsNotEmpty())
+            if (SQLHelper.IsNotEmpty(this.Where))
             {
                 sqlBuilder.AppendLine(string.Format("WHERE {0}", Where.GetSQL(environment)));
             }
@@ -66,7 +66,7 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
         /// </summary>
         public List<SQLParameter> GetParameters()
         {
-            return Where.GetParametersOrEmptyList();
+            return SQLHelper.GetParametersOrEmptyList(Where);
         }
 
         private void Verify()

@@ -107,6 +107,7 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     /// </summary>
     public enum EMySqlTableType
     {
+        DEFAULT,
         MyISAM,
         MERGE,
         ISAM,

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Collections;
 using IxbeDor.Insight.Common.Exceptions;
 
 namespace IxbeDor.Insight.DBCore.SqlLayer;

@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     /// <summary>
     /// Represents an INSERT query: values, several rows or the result of a subquery.
     /// </summary>
-    public sealed class Insert : SQLBaseQuery, IEnumerable
+    public sealed class Insert : SQLBaseQuery, ISQLQuery, IEnumerable
     {
         #region ISQLCodeContainer
         /// <summary>

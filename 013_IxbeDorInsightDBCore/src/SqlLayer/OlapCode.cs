@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IxbeDor.Insight.DBCore.SqlLayer.Visitor;
 
 #pragma warning disable SA1649 // File name should match first type name
 

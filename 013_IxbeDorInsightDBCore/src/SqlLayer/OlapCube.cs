@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using IxbeDor.Insight.DBCore.SqlLayer.Visitor;
 namespace IxbeDor.Insight.DBCore.SqlLayer
 {
 	[DebuggerDisplay("Name={FormatName(Name)}")]

@@ -1,5 +1,4 @@
 using System;
-using IxbeDor.Insight.DBCore.SqlLayer.Visitor;
 namespace IxbeDor.Insight.DBCore.SqlLayer
 {
 	/// <summary>

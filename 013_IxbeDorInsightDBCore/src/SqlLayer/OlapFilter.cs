@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
-using IxbeDor.Insight.DBCore.SqlLayer.Visitor;
 namespace IxbeDor.Insight.DBCore.SqlLayer
 {
 	/// <summary>
@@ -59,11 +58,11 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 				return Filter("=", null);
 			case EFilterType.NotEqual:
 				return Filter("<>", null);
-			case EFilterType.GreaterThan:
+			case EFilterType.Greater:
 				return Filter(">", null);
 			case EFilterType.GreaterOrEqual:
 				return Filter(">=", null);
-			case EFilterType.LessThan:
+			case EFilterType.Less:
 				return Filter("<", null);
 			case EFilterType.LessOrEqual:
 				return Filter("<=", null);
@@ -132,9 +131,9 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 			case EFilterType.Equal:
 			case EFilterType.NotEqual:
 			case EFilterType.Between:
-			case EFilterType.GreaterThan:
+			case EFilterType.Greater:
 			case EFilterType.GreaterOrEqual:
-			case EFilterType.LessThan:
+			case EFilterType.Less:
 			case EFilterType.LessOrEqual:
 			case EFilterType.Like:
 			case EFilterType.NotLike:

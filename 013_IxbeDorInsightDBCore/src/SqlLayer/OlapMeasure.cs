@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DBCore.LowLevel;
 
 namespace IxbeDor.Insight.DBCore.SqlLayer
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using IxbeDor.Insight.DBCore.LowLevel;
 
 namespace IxbeDor.Insight.DBCore.SqlLayer
 {
@@ -64,7 +63,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 					: string.Format("{0}.CURRENTMEMBER.MEMBER_NAME", header);
 				// BASC and BDESC sort without keeping the hierarchy, so members are ordered across
 				// parents.
-				var direction = Subset.Direction == QSortDirection.Asc ? "BASC" : "BDESC";
+				var direction = Subset.Direction == SqlOrderByDirection.Ascending ? "BASC" : "BDESC";
 
 				// From and Count are the zero-based start and the page size passed to SUBSET.
 				return string.Format(@"SUBSET(

@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     /// <summary>
     /// Представляет SQL-запрос для переименования колоки в таблице БД(RENAME COLUMN), является IDBQuery, ISQLExpression
     /// </summary>
-    public sealed class RenameColumn : SQLBaseQuery
+    public sealed class RenameColumn : SQLBaseQuery, ISQLQuery
     {
         #region fields
         /// <summary>

@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     /// <summary>
     /// Represents query for changing name of index for a table; IDBQuery, ISQLExpression.
     /// </summary>
-    public sealed class RenameIndex : SQLBaseQuery
+    public sealed class RenameIndex : SQLBaseQuery, ISQLQuery
     {
         #region fields
         /// <summary>

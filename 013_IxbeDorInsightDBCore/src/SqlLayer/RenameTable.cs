@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     /// <summary>
     /// Представляет SQL-запрос для переименования таблицы, запрос ({RENAME}), является IDBQuery, ISQLExpression.
     /// </summary>
-    public sealed class RenameTable : SQLBaseQuery
+    public sealed class RenameTable : SQLBaseQuery, ISQLQuery
     {
         #region fields
         /// <summary>

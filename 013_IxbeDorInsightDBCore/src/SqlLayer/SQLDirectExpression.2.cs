@@ -53,7 +53,7 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
          if (expressions == null) throw new ArgumentNullException("expressions");
          // The conversion to a dictionary does not drop repeated keys, so two pairs for the same
          // database type may fail here instead of one of them winning.
-         Expressions = expressions.ToDictionary().ToReadOnly();
+         Expressions = expressions.ToDictionary().AsReadOnly();
          DefaultExpression = defaultExpression ?? String.Empty;
       }
 

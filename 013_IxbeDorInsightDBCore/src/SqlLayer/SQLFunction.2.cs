@@ -8,7 +8,7 @@ using System.Text;
 namespace IxbeDor.Insight.DBCore.SQLLayer
 {
    [DebuggerDisplay("{_name}")]
-   public sealed class SQLFunction : SQLBaseQuery, ICloneable
+   public sealed class SQLFunction : SQLBaseQuery, ISQLQuery, ICloneable
    {
       private readonly string _name;
       private bool _distinctBeforeFirstParameter = false;

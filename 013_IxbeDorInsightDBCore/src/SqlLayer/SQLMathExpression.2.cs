@@ -116,11 +116,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
                 // bracketing. When it has siblings it is rendered without brackets.
                 if (item is SQLMathExpression && Items.Count > 1)
                 {
-                    query.SqlIndented(item, writeBrackets: false, writeSpaces: true, indent: false);
+                    query.SqlIndented(item, parenthesis: false, newLines: true, indent: false);
                 }
                 else
                 {
-                    query.SqlIndented(item, writeSpaces: false);
+                    query.SqlIndented(item, newLines: false);
                 }
                     
                 // No space is written after a left bracket or before a right bracket, giving "(a =

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Text;
-using IxbeDor.Insight.DBCore.ClassesToTable;
 using System.Data;
 
 namespace IxbeDor.Insight.DBCore.SQLLayer
@@ -12,7 +11,7 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     /// Query description rendered by GetSQL into one SELECT statement, with the syntax for row
     /// limits, paging, rollup and hints chosen per database engine.
     /// </summary>
-    public sealed class Select : SQLBaseQuery
+    public sealed class Select : SQLBaseQuery, ISQLQuery
     {
         #region Constants
 

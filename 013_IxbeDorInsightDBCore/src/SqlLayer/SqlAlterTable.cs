@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
     /// <summary>
     /// Represents SQL expression instructing DBMS to alter existing table.
     /// </summary>
-    public sealed class SqlAlterTable : SqlBaseQuery
+    public sealed class SqlAlterTable : SqlBaseQuery, ISqlQuery
     {
         ///<inheritdoc cref="ISqlLayerVisitable.AcceptVisitor"/>
         [DebuggerNonUserCode]

@@ -9,7 +9,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
     /// <summary>
     /// Represents SQL expression instructing DBMS to create new index.
     /// </summary>
-    public sealed class SqlCreateIndex : SqlBaseQuery, IDdlQuery
+    public sealed class SqlCreateIndex : SqlBaseQuery, ISqlQuery, IDdlQuery
     {
 
         ///<inheritdoc cref="ISqlLayerVisitable.AcceptVisitor"/>

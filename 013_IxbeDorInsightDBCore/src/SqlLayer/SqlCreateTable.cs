@@ -31,7 +31,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
     /// <summary>
     /// Represents SQL expression instructing DBMS to create new table.
     /// </summary>
-    public sealed class SqlCreateTable : SqlBaseQuery, IMultiCommandQuery
+    public sealed class SqlCreateTable : SqlBaseQuery, ISqlQuery, IMultiCommandQuery
     {
 
         ///<inheritdoc cref="ISqlLayerVisitable.AcceptVisitor"/>

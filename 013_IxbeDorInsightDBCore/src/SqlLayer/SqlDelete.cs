@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
     /// <summary>
     /// Represents SQL DELETE operator.
     /// </summary>
-    public sealed class SqlDelete : SqlBaseQuery
+    public sealed class SqlDelete : SqlBaseQuery, ISqlQuery
     {
 
         private SqlMathExpression _where = new SqlMathExpression();

@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
     /// <summary>
     /// Generates 'DROP INDEX query'
     /// </summary>
-    public sealed class SqlDropIndex : SqlBaseQuery, ISqlCode
+    public sealed class SqlDropIndex : SqlBaseQuery, ISqlQuery, ISqlCode
     {
 
         private string _indexName;

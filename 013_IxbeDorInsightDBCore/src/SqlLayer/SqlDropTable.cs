@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
     /// <summary>
     /// Generates SQL DROP TABLE query. 
     /// </summary>
-    public sealed class SqlDropTable : SqlBaseQuery
+    public sealed class SqlDropTable : SqlBaseQuery, ISqlQuery
     {
         ///<inheritdoc cref="ISqlLayerVisitable.AcceptVisitor"/>
         [DebuggerNonUserCode]

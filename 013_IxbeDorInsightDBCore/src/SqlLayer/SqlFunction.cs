@@ -82,7 +82,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 			if (partitionByExpected)
 			{
 				stringBuilder.Append("PARTITION BY ");
-				SqlHelper.PrintList(stringBuilder, PartitionBy, environment);
+				SqlHelper.PrintList(stringBuilder, PartitionBy, environment, ", ", string.Empty);
 			}
 			if (OrderBy.Count > 0)
 			{
@@ -94,7 +94,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 				// Order items whose type the database cannot sort on are dropped, and
 				// DbType.Object is always kept; if all are dropped, an empty ORDER BY is left.
 				List<SqlOrderBy> expressions = OrderBy.FindAll((SqlOrderBy item) => item.DbType == global::System.Data.DbType.Object || DBManager.CanOrderBy(environment.ConnectionInfo, item.DbType));
-				SqlHelper.PrintList(stringBuilder, expressions, environment);
+				SqlHelper.PrintList(stringBuilder, expressions, environment, ", ", string.Empty);
 			}
 			stringBuilder.Append(")");
 			return stringBuilder.ToString();

@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 	/// <summary>
 	/// Represents an INSERT SQL code.
 	/// </summary>
-	public sealed class SqlInsert: SqlBaseQuery, IEnumerable
+	public sealed class SqlInsert: SqlBaseQuery, ISqlQuery, IEnumerable
 	{
 		/// <summary>
 		/// Accept methods hand this node to the visitor's insert handler; both overloads reject a

@@ -221,6 +221,11 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 
         #endregion
 
+        private SqlOperator(SqlOperatorType type)
+        {
+            Type = type;
+        }
+
         /// <summary>
         /// Gets the type of the operator.
         /// </summary>

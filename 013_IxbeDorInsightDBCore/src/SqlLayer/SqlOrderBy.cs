@@ -48,9 +48,23 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 			DbType = type;
 		}
 
+		public SqlOrderBy(int columnIndex, SqlOrderByDirection direction)
+		{
+			ColumnIndex = columnIndex;
+			Direction = direction;
+			DbType = DbType.Object;
+		}
+
 		public SqlOrderBy(ISqlExpression expression):
 			this(expression, SqlOrderByDirection.None)
 		{
+		}
+
+		public SqlOrderBy(ISqlExpression expression, SqlOrderByDirection direction)
+		{
+			Expression = expression;
+			Direction = direction;
+			DbType = DbType.Object;
 		}
 
 		public SqlOrderBy(ISqlExpression expression, SqlOrderByDirection direction, DbType type):

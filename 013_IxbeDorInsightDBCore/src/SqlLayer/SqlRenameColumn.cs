@@ -4,7 +4,7 @@ using System.Data;
 
 namespace IxbeDor.Insight.DBCore.SqlLayer
 {
-	public sealed class SqlRenameColumn: SqlBaseQuery
+	public sealed class SqlRenameColumn: SqlBaseQuery, ISqlQuery
 	{
 		protected override void AcceptVisitor(SqlLayerVisitor visitor)
 		{

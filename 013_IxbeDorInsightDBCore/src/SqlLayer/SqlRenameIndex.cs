@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace IxbeDor.Insight.DBCore.SqlLayer
 {
-	public sealed class SqlRenameIndex: SqlBaseQuery
+	public sealed class SqlRenameIndex: SqlBaseQuery, ISqlQuery
 	{
 		protected override void AcceptVisitor(SqlLayerVisitor visitor)
 		{

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace IxbeDor.Insight.DBCore.SqlLayer
 {
-	public sealed class SqlRenameTable: SqlBaseQuery
+	public sealed class SqlRenameTable: SqlBaseQuery, ISqlQuery
 	{
 		protected override void AcceptVisitor(SqlLayerVisitor visitor)
 		{

@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 	/// <summary>
 	/// Represents an SELECT clause of SELECT SQL code.
 	/// </summary>
-	public sealed class SqlSelect: SqlBaseQuery
+	public sealed class SqlSelect: SqlBaseQuery, ISqlQuery
 	{
 		protected override void AcceptVisitor(SqlLayerVisitor visitor)
 		{
@@ -326,7 +326,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 				var orderBy = GetOrderBy(environment);
 				if (orderBy.Any())
 				{
-					builder.SqlSentence("ORDER BY ", orderBy);
+					builder.SqlSentence("ORDER BY ", orderBy, ", ");
 				}
 			}
 			if (environment.ConnectionInfo.DatabaseType == EDatabaseType.MySql5)

@@ -47,7 +47,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
         /// <summary>
         /// Tests the type of the unwrapped node, so a copy and its original answer the same way.
         /// </summary>
-        public static bool Is<T>(ISqlLayerVisitable expression)
+        public static bool Is<T>(this ISqlLayerVisitable expression)
         {
             var underlying = expression as IShadowCopy;
             return (underlying?.Value ?? expression) is T;
@@ -62,7 +62,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
         /// <summary>
         /// Returns the unwrapped node when it has type T, otherwise default(T).
         /// </summary>
-        public static T As<T>(ISqlLayerVisitable expression)
+        public static T As<T>(this ISqlLayerVisitable expression)
         {
             var underlying = expression as IShadowCopy;
             var value = underlying?.Value ?? expression;

@@ -23,6 +23,14 @@ namespace IxbeDor.Insight.DBCore.DatabaseConnectionSettings.DBProviders
 
 		public override string VisualRepresentation => "InterSystemsCache_DBProvider";
 
+        /// <summary>
+        /// The native provider reports column types itself, so no index-to-name table is kept.
+        /// </summary>
+        public override string GetColumnTypeName(int typeIndex)
+        {
+            throw new System.NotSupportedException();
+        }
+
         public override string GetParamString(string parameterName)
         {
             if (parameterName.StartsWith("@"))

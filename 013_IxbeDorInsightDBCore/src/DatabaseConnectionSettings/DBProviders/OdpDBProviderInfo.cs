@@ -17,6 +17,14 @@ namespace IxbeDor.Insight.DBCore.DatabaseConnectionSettings.DBProviders
 
 		public override string VisualRepresentation => "ODP.NET Provider";
 
+        /// <summary>
+        /// The native provider reports column types itself, so no index-to-name table is kept.
+        /// </summary>
+        public override string GetColumnTypeName(int typeIndex)
+        {
+            throw new System.NotSupportedException();
+        }
+
         public override string ConnectionStringTemplate
         {
             get { return "User Id=;Password=; Data Source=;"; }

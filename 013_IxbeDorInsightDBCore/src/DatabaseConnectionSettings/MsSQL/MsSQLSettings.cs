@@ -96,9 +96,9 @@ drop table [{tableName}]
 
 		public override bool IsTypeEquals(ETypeKind type, ETypeKind? eTypeKind, int firstLength, int secondLength)
 		{
-			// Text matches Blob only when both lengths are equal. This check runs before the base
+			// Text matches Binary only when both lengths are equal. This check runs before the base
 			// comparison.
-			if (type == ETypeKind.Text && eTypeKind.HasValue && eTypeKind.Value == ETypeKind.Blob &&
+			if (type == ETypeKind.Text && eTypeKind.HasValue && eTypeKind.Value == ETypeKind.Binary &&
 				firstLength == secondLength)
 			{
 				return true;

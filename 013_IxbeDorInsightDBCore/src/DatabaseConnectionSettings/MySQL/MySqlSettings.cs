@@ -93,8 +93,8 @@ namespace IxbeDor.Insight.DBCore.DatabaseConnectionSettings.MySQL
 			{
 				return true;
 			}
-			if (eTypeKind.HasValue && (type == ETypeKind.Int && eTypeKind.Value == ETypeKind.Double ||
-										type == ETypeKind.Boolean && eTypeKind.Value == ETypeKind.Blob))
+			if (eTypeKind.HasValue && (type == ETypeKind.Int && eTypeKind.Value == ETypeKind.Float ||
+										type == ETypeKind.Bool && eTypeKind.Value == ETypeKind.Binary))
 			{
 				return true;
 			}

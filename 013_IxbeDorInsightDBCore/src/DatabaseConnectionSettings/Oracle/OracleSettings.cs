@@ -245,14 +245,14 @@ end;";
 			{
 				return true;
 			}
-			// Beyond the base rules, Int matches Double and Boolean matches Blob.
-			if (eTypeKind.HasValue && (type == ETypeKind.Int && eTypeKind.Value == ETypeKind.Double ||
-										type == ETypeKind.Boolean && eTypeKind.Value == ETypeKind.Blob))
+			// Beyond the base rules, Int matches Float and Bool matches Binary.
+			if (eTypeKind.HasValue && (type == ETypeKind.Int && eTypeKind.Value == ETypeKind.Float ||
+										type == ETypeKind.Bool && eTypeKind.Value == ETypeKind.Binary))
 			{
 				return true;
 			}
-			// A Blob with no positive length is treated as equal to Text.
-			if (type == ETypeKind.Blob && firstLength <= 0 && eTypeKind.HasValue && eTypeKind.Value == ETypeKind.Text)
+			// A Binary with no positive length is treated as equal to Text.
+			if (type == ETypeKind.Binary && firstLength <= 0 && eTypeKind.HasValue && eTypeKind.Value == ETypeKind.Text)
 			{
 				return true;
 			}
