@@ -228,7 +228,55 @@ namespace IxbeDor.Insight.DBCore
         [XmlIgnore]
         public string[] AdditionObject { get; set; }
 
-        ConnectionInformation IConnectionProvider.ConnectionInfo => this;
+        /// <summary>
+        /// Tenant the connection belongs to; null for a single-tenant installation.
+        /// </summary>
+        [DataMember]
+        [XmlAttribute]
+        public string TenantId { get; set; }
+
+        /// <summary>
+        /// System DSN through which R scripts reach the same database.
+        /// </summary>
+        [DataMember]
+        [XmlAttribute]
+        public string SystemDataSourceName { get; set; }
+
+        /// <summary>
+        /// The database runs R scripts itself (in-database R), so no separate R server is used.
+        /// </summary>
+        [DataMember]
+        [XmlAttribute]
+        public bool UseIntegratedRSupport { get; set; }
+
+        /// <summary>
+        /// The user the connection string logs in as.
+        /// </summary>
+        [XmlIgnore]
+        public string UserId
+        {
+            get
+            {
+                string user;
+                return ConnectionParameters.TryGetValue("User", out user) ? user : null;
+            }
+        }
+
+        [XmlIgnore]
+        public ConnectionInformation ConnectionInfo => this;
+
+        /// <summary>
+        /// A copy whose connection string lets MySQL queries set and read user variables
+        /// (@name := ...), which Connector/NET refuses by default.
+        /// </summary>
+        public ConnectionInformation AllowUserVariablesInMySql()
+        {
+            var clone = Clone();
+            var builder = new DbConnectionStringBuilder { ConnectionString = ConnectionString ?? string.Empty };
+            builder["Allow User Variables"] = "True";
+            clone.ConnectionString = builder.ConnectionString;
+            return clone;
+        }
 
         /// <summary>
         /// Decrypts a connection string that still holds encrypted text and, when the parameters
@@ -342,6 +390,9 @@ namespace IxbeDor.Insight.DBCore
             target.DatabaseServerId = source.DatabaseServerId;
             target.AutorizationAdditionObject = source.AutorizationAdditionObject?.Clone();
             target.AdditionObject = (string[])source.AdditionObject?.Clone();
+            target.TenantId = source.TenantId;
+            target.SystemDataSourceName = source.SystemDataSourceName;
+            target.UseIntegratedRSupport = source.UseIntegratedRSupport;
         }
 
         /// <summary>

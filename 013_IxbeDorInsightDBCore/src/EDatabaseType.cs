@@ -64,6 +64,8 @@ namespace IxbeDor.Insight.DBCore
         [EnumMember]
         MsSqlServerExpress,
         [EnumMember]
-        x2GIS
+        x2GIS,
+        [EnumMember]
+        InMemoryOLAP
     }
 }
