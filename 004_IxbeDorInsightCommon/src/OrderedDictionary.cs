@@ -150,47 +150,45 @@ namespace IxbeDor.Insight.Common
 
     /// <summary>
     /// A read-only view over an ordered dictionary; changes to the wrapped dictionary show through.
+    /// It is a <see cref="ReadOnlyDictionary{TKey, TValue}"/> too, enumerating in the wrapped order.
     /// </summary>
     [Serializable]
-    public class ReadOnlyOrderedDictionary<TKey, TValue> : IOrderedDictionary<TKey, TValue>, IReadOnlyDictionary<TKey, TValue>
+    public class ReadOnlyOrderedDictionary<TKey, TValue> : ReadOnlyDictionary<TKey, TValue>, IOrderedDictionary<TKey, TValue>, IReadOnlyDictionary<TKey, TValue>
     {
         public static readonly ReadOnlyOrderedDictionary<TKey, TValue> Empty = new ReadOnlyOrderedDictionary<TKey, TValue>(new OrderedDictionary<TKey, TValue>());
 
         private readonly IOrderedDictionary<TKey, TValue> _items;
 
         public ReadOnlyOrderedDictionary(IOrderedDictionary<TKey, TValue> items)
+            : base(items ?? throw new ArgumentNullException(nameof(items)))
         {
-            _items = items ?? throw new ArgumentNullException(nameof(items));
+            _items = items;
         }
 
         public static implicit operator ReadOnlyOrderedDictionary<TKey, TValue>(OrderedDictionary<TKey, TValue> items) =>
             items == null ? null : new ReadOnlyOrderedDictionary<TKey, TValue>(items);
 
-        public int Count => _items.Count;
+        /// <summary>
+        /// Copies the pairs, in their order, into a new read-only ordered dictionary.
+        /// </summary>
+        /// <exception cref="ArgumentException">Duplicate key in <paramref name="items"/>.</exception>
+        public static ReadOnlyOrderedDictionary<TKey, TValue> Create(IEnumerable<KeyValuePair<TKey, TValue>> items, IEqualityComparer<TKey> comparer = null)
+        {
+            if (items == null)
+                throw new ArgumentNullException(nameof(items));
+
+            return new ReadOnlyOrderedDictionary<TKey, TValue>(new OrderedDictionary<TKey, TValue>(comparer) { items });
+        }
 
         public bool IsReadOnly => true;
 
-        public TValue this[TKey key] => _items[key];
-
         public KeyValuePair<TKey, TValue> this[int index] => ((IList<KeyValuePair<TKey, TValue>>)_items)[index];
 
-        public ReadOnlyCollection<TKey> Keys => _items.Keys;
+        public new ReadOnlyCollection<TKey> Keys => _items.Keys;
 
-        public ReadOnlyCollection<TValue> Values => _items.Values;
-
-        public bool ContainsKey(TKey key) => _items.ContainsKey(key);
-
-        public bool TryGetValue(TKey key, out TValue value) => _items.TryGetValue(key, out value);
+        public new ReadOnlyCollection<TValue> Values => _items.Values;
 
         public int IndexOf(TKey key) => _items.IndexOf(key);
-
-        public bool Contains(KeyValuePair<TKey, TValue> item) => _items.Contains(item);
-
-        public void CopyTo(KeyValuePair<TKey, TValue>[] array, int arrayIndex) => _items.CopyTo(array, arrayIndex);
-
-        public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator() => _items.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         ICollection<TKey> IDictionary<TKey, TValue>.Keys => Keys;
 
@@ -199,8 +197,6 @@ namespace IxbeDor.Insight.Common
         IEnumerable<TKey> IReadOnlyDictionary<TKey, TValue>.Keys => Keys;
 
         IEnumerable<TValue> IReadOnlyDictionary<TKey, TValue>.Values => Values;
-
-        TValue IDictionary<TKey, TValue>.this[TKey key] { get => this[key]; set => throw ReadOnly(); }
 
         KeyValuePair<TKey, TValue> IList<KeyValuePair<TKey, TValue>>.this[int index] { get => this[index]; set => throw ReadOnly(); }
 
@@ -211,16 +207,6 @@ namespace IxbeDor.Insight.Common
         void IList<KeyValuePair<TKey, TValue>>.Insert(int index, KeyValuePair<TKey, TValue> item) => throw ReadOnly();
 
         void IList<KeyValuePair<TKey, TValue>>.RemoveAt(int index) => throw ReadOnly();
-
-        void IDictionary<TKey, TValue>.Add(TKey key, TValue value) => throw ReadOnly();
-
-        bool IDictionary<TKey, TValue>.Remove(TKey key) => throw ReadOnly();
-
-        void ICollection<KeyValuePair<TKey, TValue>>.Add(KeyValuePair<TKey, TValue> item) => throw ReadOnly();
-
-        void ICollection<KeyValuePair<TKey, TValue>>.Clear() => throw ReadOnly();
-
-        bool ICollection<KeyValuePair<TKey, TValue>>.Remove(KeyValuePair<TKey, TValue> item) => throw ReadOnly();
 
         private static Exception ReadOnly() => new NotSupportedException("The dictionary is read-only.");
     }

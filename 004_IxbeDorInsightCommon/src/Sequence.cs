@@ -179,12 +179,13 @@ namespace IxbeDor.Insight.Common
         }
 
         /// <summary>
-        /// Copies the sequence into a read-only hash set with the given (or default) comparer.
+        /// Copies the sequence into a read-only hash set with the given (or default) comparer. A
+        /// null sequence gives the empty set.
         /// </summary>
         public static ReadOnlyHashSet<T> ToReadOnlyHashSet<T>(this IEnumerable<T> source, IEqualityComparer<T> comparer = null)
         {
             if (source == null)
-                throw new ArgumentNullException(nameof(source));
+                return ReadOnlyHashSet<T>.Empty;
 
             return new ReadOnlyHashSet<T>(source, comparer);
         }

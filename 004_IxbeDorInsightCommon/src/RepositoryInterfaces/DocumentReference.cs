@@ -66,19 +66,19 @@ namespace IxbeDor.Insight.Common.RepositoryInterfaces
 
         public DocumentReferenceItem(Guid usedInDocumentId)
         {
-            UsedInDocumentId = usedInDocumentId;
+            UsedIn = usedInDocumentId;
         }
 
         public DocumentReferenceItem(Guid usedInDocumentId, string documentPart, EPartType partType, string comment)
         {
-            UsedInDocumentId = usedInDocumentId;
+            UsedIn = usedInDocumentId;
             DocumentPart = documentPart;
             PartType = partType;
             Comment = comment;
         }
 
         [DataMember]
-        public Guid UsedInDocumentId { get; set; }
+        public Guid UsedIn { get; set; }
 
         [DataMember]
         public string UsedInDocumentName { get; set; }

@@ -42,6 +42,16 @@ namespace IxbeDor.Insight.Common.TypeUtils
         [DataMember]
         public ETimeInterval IntervalType { get; set; }
 
+        /// <summary>
+        /// True when the duration counts no intervals (see IsNullOrEmpty).
+        /// </summary>
+        public bool IsEmpty => IntervalCount == 0 || IntervalType == ETimeInterval.Default;
+
+        public DateTimeDuration Clone()
+        {
+            return new DateTimeDuration(this);
+        }
+
         public static DateTimeDuration operator -(DateTimeDuration value)
         {
             return value == null ? null : new DateTimeDuration(-value.IntervalCount, value.IntervalType);
@@ -85,7 +95,7 @@ namespace IxbeDor.Insight.Common.TypeUtils
         /// </summary>
         public static bool IsNullOrEmpty(this DateTimeDuration value)
         {
-            return value == null || value.IntervalCount == 0 || value.IntervalType == ETimeInterval.Default;
+            return value == null || value.IsEmpty;
         }
     }
 }
