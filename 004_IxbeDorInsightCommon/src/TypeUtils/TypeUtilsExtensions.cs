@@ -34,6 +34,19 @@ namespace IxbeDor.Insight.Common.TypeUtils
         }
 
         /// <summary>
+        /// A new interval with the given start and the same end.
+        /// </summary>
+        public static DateTimeInterval ChangeFrom(this DateTimeInterval value, DateTime from)
+        {
+            if (value == (DateTimeInterval)null)
+            {
+                throw new ArgumentNullException(nameof(value));
+            }
+
+            return new DateTimeInterval(from, value.To);
+        }
+
+        /// <summary>
         /// The common part of both intervals (From is the later start, To the earlier end); it is
         /// invalid when they do not overlap, or when either is null.
         /// </summary>
