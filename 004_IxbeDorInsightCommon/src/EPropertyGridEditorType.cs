@@ -67,6 +67,42 @@ namespace IxbeDor.Insight.Common
         ProjectTheme,
 
         [EnumMember]
-        FieldsMask
+        FieldsMask,
+
+        [EnumMember]
+        Style,
+
+        [EnumMember]
+        List,
+
+        [EnumMember]
+        ListOfNames,
+
+        [EnumMember]
+        StringCollectionEditor,
+
+        [EnumMember]
+        StylesStyleNameEditor,
+
+        [EnumMember]
+        IxbeDorColorPicker,
+
+        [EnumMember]
+        ColorPicker,
+
+        [EnumMember]
+        FormattedTextBox,
+
+        [EnumMember]
+        DropDownEdit,
+
+        [EnumMember]
+        DocumentReference,
+
+        [EnumMember]
+        DisplayTimeFrame,
+
+        [EnumMember]
+        ConnectionName
     }
 }

@@ -70,7 +70,17 @@ namespace IxbeDor.Insight.Common
         [EnumMember]
         MetricPoolWeights,
         [EnumMember]
-        SQLMaskFunction
+        SQLMaskFunction,
+        [EnumMember]
+        Style,
+        [EnumMember]
+        Border,
+        [EnumMember]
+        InEditModel,
+        [EnumMember]
+        Expanded,
+        [EnumMember]
+        Dropdown
 
     }
 }

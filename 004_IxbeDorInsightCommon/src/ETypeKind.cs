@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.Common
 {
     /// <summary>
     /// Each member is a data kind whose Description text is the name shown; the members carry no
-    /// explicit values, so they number 0 to 7 in declaration order.
+    /// explicit values, so they number 0 to 19 in declaration order.
     /// </summary>
     [DataContract]
     [Serializable]
@@ -44,6 +44,54 @@ namespace IxbeDor.Insight.Common
 
         [EnumMember]
         [Description("Binary")]
-        Binary
+        Binary,
+
+        [EnumMember]
+        [Description("Nop")]
+        Nop,
+
+        [EnumMember]
+        [Description("None")]
+        None,
+
+        [EnumMember]
+        [Description("Empty")]
+        Empty,
+
+        [EnumMember]
+        [Description("Unknown")]
+        Unknown,
+
+        [EnumMember]
+        [Description("Object")]
+        Object,
+
+        [EnumMember]
+        [Description("Enum string")]
+        EnumString,
+
+        [EnumMember]
+        [Description("Text char")]
+        TextChar,
+
+        [EnumMember]
+        [Description("Duration")]
+        Duration,
+
+        [EnumMember]
+        [Description("Raw")]
+        Raw,
+
+        [EnumMember]
+        [Description("Error")]
+        Error,
+
+        [EnumMember]
+        [Description("Simple")]
+        Simple,
+
+        [EnumMember]
+        [Description("Last index")]
+        LastIndex
     }
 }

@@ -24,5 +24,9 @@ namespace IxbeDor.Insight.Common
         [Description("HTML")]
         [EnumMember]
         HTML,
+
+        [Description("REST")]
+        [EnumMember]
+        REST,
     }
 }

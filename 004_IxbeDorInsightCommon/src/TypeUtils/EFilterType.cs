@@ -91,6 +91,26 @@ namespace IxbeDor.Insight.Common.TypeUtils
 
         [EnumMember]
         [Description("Where not in")]
-        WhereNotIn
+        WhereNotIn,
+
+        [EnumMember]
+        [Description("Not like")]
+        NotLike,
+
+        [EnumMember]
+        [Description("Is included in all of")]
+        IsIncludedInAllOf,
+
+        [EnumMember]
+        [Description("Not included in any of")]
+        NotIncludedInAnyOf,
+
+        [EnumMember]
+        [Description("Is included in one of")]
+        IsIncludedInOneOf,
+
+        [EnumMember]
+        [Description("Not included in one of")]
+        NotIncludedInOneOf
     }
 }
