@@ -102,6 +102,26 @@ namespace IxbeDor.Insight.Common
             return Comparer<T>.Create((x, y) => comparer.Compare(y, x));
         }
 
+        /// <summary>
+        /// The reverse ordering of a Comparer (this form wins over the two interface forms, which a
+        /// Comparer implements both).
+        /// </summary>
+        public static Comparer<T> Reverse<T>(this Comparer<T> comparer)
+        {
+            return Reverse((IComparer<T>)comparer);
+        }
+
+        /// <summary>
+        /// The reverse ordering of a non-generic comparer.
+        /// </summary>
+        public static IComparer Reverse(this IComparer comparer)
+        {
+            if (comparer == null)
+                throw new ArgumentNullException(nameof(comparer));
+
+            return new ReverseComparer(comparer);
+        }
+
         public static T Min<T>(T first, T second) where T : IComparable<T>
         {
             return Comparer<T>.Default.Compare(second, first) < 0 ? second : first;
@@ -336,6 +356,18 @@ namespace IxbeDor.Insight.Common
                 hash = unchecked(hash + (NullSafeHash(keys, pair.Key) ^ RotateRight(NullSafeHash(values, pair.Value), 1)));
 
             return hash;
+        }
+
+        private sealed class ReverseComparer : IComparer
+        {
+            private readonly IComparer _inner;
+
+            public ReverseComparer(IComparer inner)
+            {
+                _inner = inner;
+            }
+
+            public int Compare(object x, object y) => _inner.Compare(y, x);
         }
 
         private sealed class DelegateEqualityComparer<T> : EqualityComparer<T>

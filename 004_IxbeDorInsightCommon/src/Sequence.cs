@@ -6,8 +6,9 @@ using System.Linq;
 namespace IxbeDor.Insight.Common
 {
     /// <summary>
-    /// Sequence helpers. Members whose names LINQ also has (Single, Any, Concat) are plain static
-    /// methods, not extensions, so they never compete with System.Linq at a call site.
+    /// Sequence helpers. Members whose LINQ namesakes take the same arguments (Single, Any, Concat of
+    /// two sequences) are plain static methods, not extensions, so they never compete with
+    /// System.Linq at a call site.
     /// </summary>
     public static class Sequence
     {
@@ -225,9 +226,10 @@ namespace IxbeDor.Insight.Common
         }
 
         /// <summary>
-        /// The sequence followed by one more item. A null sequence gives just the item.
+        /// The sequence followed by one more item. A null sequence gives just the item. Where the
+        /// argument is itself a sequence of the item type, LINQ's Concat is the better match.
         /// </summary>
-        public static IEnumerable<T> Concat<T>(IEnumerable<T> source, T item)
+        public static IEnumerable<T> Concat<T>(this IEnumerable<T> source, T item)
         {
             return (source ?? Enumerable.Empty<T>()).Concat(new[] { item });
         }
@@ -393,6 +395,29 @@ namespace IxbeDor.Insight.Common
                 throw new ArgumentNullException(nameof(source));
 
             return source.Take(2).Count() == 2;
+        }
+
+        /// <summary>
+        /// The prefixes of the sequence, shortest first: [a, b, c] gives [a], [a, b], [a, b, c].
+        /// </summary>
+        public static IEnumerable<ReadOnlyCollection<T>> Iters<T>(this IEnumerable<T> source)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+
+            var items = source.ToList();
+            return Enumerable.Range(1, items.Count).Select(count => items.Take(count).ToList().AsReadOnly());
+        }
+
+        /// <summary>
+        /// Wraps the list in a read-only view without copying it.
+        /// </summary>
+        public static ReadOnlyCollection<T> AsReadOnly<T>(this IList<T> source)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+
+            return source as ReadOnlyCollection<T> ?? new ReadOnlyCollection<T>(source);
         }
 
         /// <summary>
