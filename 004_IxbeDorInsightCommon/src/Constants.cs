@@ -17,6 +17,11 @@ namespace IxbeDor.Insight.Common
         public static readonly CultureInfo DefaultCulture = CultureInfo.InvariantCulture;
 
         /// <summary>
+        /// The XML namespace of the data-processing data contracts.
+        /// </summary>
+        public const string DataContractsNamespace = "urn:ixbedor:insight:data-processing";
+
+        /// <summary>
         /// Setting (app setting) that holds the service session timeout in minutes.
         /// </summary>
         public const string ServiceSessionTimeOutSettingsKey = "Insight.ServiceSessionTimeOut";
