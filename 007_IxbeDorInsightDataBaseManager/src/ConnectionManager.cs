@@ -1,5 +1,6 @@
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
+using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings;
 using IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders;
 using IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.MsSQL;
@@ -51,6 +52,71 @@ namespace IxbeDor.Insight.DataBaseManager
         /// в случае импорта/експорта настроек? чтобы не ругался нам не нужно создавать таблицу Tables.
         /// </summary>
         public static bool ImportExport { get; set; }
+
+        private static int _timeOut = 600;
+
+        /// <summary>
+        /// Command timeout in seconds of SQLQueryExecutor (members below carried over from
+        /// IxbeDor/Insight/DatabaseManager/ConnectionManager.cs, which is not built).
+        /// </summary>
+        public static int TimeOut
+        {
+            get { return _timeOut; }
+            set
+            {
+                _timeOut = value;
+                Logger.Debug("TIMEOUT=" + value);
+            }
+        }
+
+        public static void InitDatabaseLogger(ISettingsManager settings, string applicationName)
+        {
+            try
+            {
+                bool logingToDatabase = SettingsManager.GetBoolSettings(settings, "LogingToDatabase", false);
+                InitDatabaseLogger(CreateConnInfoFromAppSettings(settings), applicationName, logingToDatabase);
+            }
+            catch (Exception exception)
+            {
+                Logger.Warn("Cann`t init Database logger.", exception);
+            }
+        }
+
+        public static void InitDatabaseLogger(ConnectionInformation connectionInformation, string applicationName, bool logingToDatabase)
+        {
+            try
+            {
+                if (logingToDatabase)
+                {
+                    // Only the first log4net repository is searched for database appenders.
+                    var appenders = LogManager.GetAllRepositories()[0].GetAppenders();
+                    foreach (var appender in appenders)
+                    {
+                        var dbAppender = appender as IxbedorAdoNetAppender;
+                        if (dbAppender != null)
+                        {
+                            dbAppender.SetConnection(connectionInformation, applicationName);
+                        }
+                    }
+                }
+                else
+                {
+                    Logger.Debug("Log to database disabled.");
+                }
+            }
+            catch (Exception exception)
+            {
+                Logger.Warn("Cann`t init Database logger.", exception);
+            }
+        }
+
+        /// <summary>
+        /// Opens the connection for SQLQueryExecutor, waiting on the context's cancellation token.
+        /// </summary>
+        public static void OpenConnectionAsync(IDbConnection connection, IConnectionProvider information, SQLExecutionContext context)
+        {
+            OpenConnectionAsync(connection, information, context.CancellationToken).GetAwaiter().GetResult();
+        }
 
         /// <summary>
         /// Static constructor

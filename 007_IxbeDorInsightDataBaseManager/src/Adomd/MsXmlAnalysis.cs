@@ -9,6 +9,43 @@ namespace IxbeDor.Insight.DataBaseManager.Adomd
 	/// XmlSerializer writes each property as an element named after it in the XMLA namespace, so
 	/// renaming a property changes the element name sent.
 	/// </summary>
+	/// <summary>
+	/// XML for Analysis (XMLA) SOAP client: Discover and Execute requests to the service at Url.
+	/// </summary>
+	[DebuggerStepThrough]
+	[System.ComponentModel.DesignerCategoryAttribute("code")]
+	[System.Web.Services.WebServiceBindingAttribute(Name="MsXmlAnalysisSoap", Namespace="urn:schemas-microsoft-com:xml-analysis")]
+	public class MsXmlAnalysis : System.Web.Services.Protocols.SoapHttpClientProtocol
+	{
+		[System.Web.Services.Protocols.SoapDocumentMethodAttribute("urn:schemas-microsoft-com:xml-analysis:Discover", RequestNamespace="urn:schemas-microsoft-com:xml-analysis", ResponseNamespace="urn:schemas-microsoft-com:xml-analysis", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+		[return: System.Xml.Serialization.XmlElementAttribute("return")]
+		public System.Xml.XmlElement Discover(string RequestType, DiscoverRestrictions Restrictions, DiscoverProperties Properties)
+		{
+			object[] results = this.Invoke("Discover", new object[] { RequestType, Restrictions, Properties });
+			return (System.Xml.XmlElement)results[0];
+		}
+
+		[System.Web.Services.Protocols.SoapDocumentMethodAttribute("urn:schemas-microsoft-com:xml-analysis:Execute", RequestNamespace="urn:schemas-microsoft-com:xml-analysis", ResponseNamespace="urn:schemas-microsoft-com:xml-analysis", Use=System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle=System.Web.Services.Protocols.SoapParameterStyle.Wrapped)]
+		[return: System.Xml.Serialization.XmlElementAttribute("return")]
+		public System.Xml.XmlElement Execute(ExecuteCommand Command, DiscoverProperties Properties)
+		{
+			object[] results = this.Invoke("Execute", new object[] { Command, Properties });
+			return (System.Xml.XmlElement)results[0];
+		}
+	}
+
+	/// <summary>
+	/// Restrictions of a Discover request.
+	/// </summary>
+	[System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="urn:schemas-microsoft-com:xml-analysis")]
+	[Serializable]
+	[DebuggerStepThrough]
+	[System.ComponentModel.DesignerCategoryAttribute("code")]
+	public class DiscoverRestrictions
+	{
+		public DiscoverRestrictionsRestrictionList RestrictionList { get; set; }
+	}
+
 	[System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="urn:schemas-microsoft-com:xml-analysis")]
 	[Serializable]
 	[DebuggerStepThrough]

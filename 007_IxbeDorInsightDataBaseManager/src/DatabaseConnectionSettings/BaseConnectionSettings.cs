@@ -1,9 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
-using IxbeDor.Insight.API.Common;
 using IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders;
-using IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Excel;
 using IxbeDor.Insight.DataBaseManager.Schemas;
 using IxbeDor.Insight.DataBaseManager.Schemas.Implementation;
 using IxbeDor.Insight.DBCore;

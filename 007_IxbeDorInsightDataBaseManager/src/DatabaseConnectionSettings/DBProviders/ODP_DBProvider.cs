@@ -126,6 +126,11 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders
             return connection;
         }
 
+        public override string GetColumnTypeName(int typeIndex)
+        {
+            throw new NotSupportedException();
+        }
+
         /// <summary>
         /// Reads through OracleDecimal to avoid the overflow a plain decimal read can raise; the
         /// value is set to 28 digits of precision, the most System.Decimal holds.

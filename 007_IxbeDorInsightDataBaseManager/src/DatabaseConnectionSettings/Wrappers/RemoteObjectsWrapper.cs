@@ -23,7 +23,8 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
             {
                 try
                 {
-                    var uri = GlobalServiceProvider.GetService<ISettingsManager>().GetSetting("BridgeServiceURI");
+                    var settings = GlobalServiceProvider.GetService<ISettingsManager>();
+                    var uri = settings.GetSetting("BridgeServiceURI");
                     if (string.IsNullOrEmpty(uri))
                     {
                         uri = "tcp://127.0.0.1:15870/IBridgeService.rem";
@@ -33,7 +34,7 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
                     var url = new Uri(uri, System.UriKind.Absolute);
                     var port = url.Port;
                     if (port == 15870)
-                        uri = uri.Replace(port.ToString(), 15562.ToString());
+                        uri = uri.Replace(port.ToString(), GetBridgeServicePort(settings).ToString());
 
                     _service = (IBridgeService)Activator.GetObject(
                         typeof(IBridgeService),
@@ -44,6 +45,19 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
                     throw new ApplicationException("Failed to connect to 32bit service", e);
                 }
             }
+        }
+
+        /// <summary>
+        /// Port the bridge service listens on: setting BridgeServicePort, 15870 when absent, and
+        /// 15870 is moved to 15560. The service and this client both take their port from here.
+        /// </summary>
+        public static int GetBridgeServicePort(ISettingsManager settings)
+        {
+            string port = settings.GetSetting("BridgeServicePort");
+            int actualPort = port == null ? 15870 : int.Parse(port);
+            if (actualPort == 15870)
+                actualPort = 15560;
+            return actualPort;
         }
 
         public object SendCommand(EWrapperCommand command, params object[] args)

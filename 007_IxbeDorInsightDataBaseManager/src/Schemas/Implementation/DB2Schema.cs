@@ -2,7 +2,6 @@ using System;
 using System.Data;
 
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.Extensions;
 using IxbeDor.Insight.DBCore.SqlLayer;
 
 namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation

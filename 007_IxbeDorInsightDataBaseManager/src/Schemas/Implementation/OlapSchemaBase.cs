@@ -9,6 +9,7 @@ using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.DBMetadata;
 using log4net;
 using Microsoft.AnalysisServices.AdomdClient;
+using PropertyCollection = Microsoft.AnalysisServices.AdomdClient.PropertyCollection;
 
 namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
 {

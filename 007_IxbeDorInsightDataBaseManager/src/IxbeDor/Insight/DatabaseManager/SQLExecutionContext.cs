@@ -80,6 +80,8 @@ namespace IxbeDor.Insight.DatabaseManager
 
 		public ConnectionInformation ConnectionInfo => Information;
 
+		public int QueryTimeout => _timeout ?? Information.QueryTimeout;
+
 
 		public bool UseProxy => Information.UseProxy;
 

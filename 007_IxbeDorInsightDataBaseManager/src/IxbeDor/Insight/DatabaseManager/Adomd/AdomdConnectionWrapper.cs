@@ -21,7 +21,7 @@ namespace IxbeDor.Insight.DataBaseManager.Adomd
 		/// Exposes an ADOMD.NET connection through IDbConnection so cube queries can go through
 		/// ordinary database code. The authorization argument is accepted but never used.
 		/// </summary>
-		public AdomdConnectionWrapper(string connectionInformation, DatabaseConnectionSettings.WSAutorization autorization = null)
+		public AdomdConnectionWrapper(string connectionInformation, DBCore.DatabaseConnectionSettings.WSAutorization autorization = null)
 		{
 			if (connectionInformation == null)
 			{
