@@ -1106,7 +1106,7 @@ namespace IxbeDor.Insight.DataBaseManager
             // here, shown as int.MaxValue.
             switch (connectionInformation.DatabaseType)
             {
-                case EDatabaseType.MsSQL:
+                case EDatabaseType.MS_SQL_Server:
                     return 4000;
                 case EDatabaseType.Oracle:
                     return 2000;

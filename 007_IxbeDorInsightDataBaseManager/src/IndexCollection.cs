@@ -219,7 +219,7 @@ namespace IxbeDor.Insight.DataBaseManager
             {
                 // Oracle index names must be unique per schema, so every table's names are
                 // checked; other databases check only the given table, matched case-insensitively.
-                if (_information.DatabaseType == EDatabaseType.OracleDotNetWrapper)
+                if (_information.DatabaseType == EDatabaseType.Oracle)
                 {
                     foreach (KeyValuePair<string, Dictionary<string, IndexItem>> indexCollection in _indexCollection)
                     {

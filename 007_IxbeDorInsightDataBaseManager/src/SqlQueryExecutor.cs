@@ -14,6 +14,7 @@ namespace IxbeDor.Insight.DataBaseManager
     using System.Text.RegularExpressions;
     using System.Threading.Tasks;
     using System.Collections.Generic;
+    using System.Linq;
 
     using DatabaseConnectionSettings.DBProviders;
     using DatabaseConnectionSettings.WrappersForOracle;

@@ -76,7 +76,7 @@ namespace IxbeDor.Insight.DataBaseManager
             {
                 // Credentials are sent only for Basic authorization; any other type, or no
                 // authorization object, makes an anonymous request.
-                if (_autorization != null && _autorization.AutorizationType == EAutorizationType.Basic)
+                if (_autorization != null && _autorization.AutorizationType == EAutorizationType.Login)
                 {
                     c.Credentials = new NetworkCredential(_autorization.Login, _autorization.Password);
                 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders;
 using IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers;
 using IxbeDor.Insight.DataBaseManager.Schemas;

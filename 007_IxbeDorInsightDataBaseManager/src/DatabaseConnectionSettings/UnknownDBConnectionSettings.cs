@@ -38,7 +38,7 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings
         {
             get
             {
-                return EDatabaseType.Unknown;
+                return EDatabaseType.Unknown_Database;
             }
         }
 

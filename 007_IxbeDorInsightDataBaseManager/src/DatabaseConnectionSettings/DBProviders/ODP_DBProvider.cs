@@ -423,7 +423,7 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders
                 case DbType.Time:
                     return _oracleODPdotNETTypes["TimeStamp"];
                 case DbType.StringFixedLength:
-                    return _oracleODPdotNETTypes[OdpParameterType.Char];
+                    return _oracleODPdotNETTypes["Char"];
                 default:
                     return _oracleODPdotNETTypes["Varchar2"];
             }

@@ -37,7 +37,7 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.MsSQL
 
         public override EDatabaseType DatabaseType
         {
-            get { return EDatabaseType.MsSQL; }
+            get { return EDatabaseType.MS_SQL_Server; }
         }
 
         public override IDataBaseSchema GetDataBaseSchema()

@@ -52,7 +52,7 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.MySQL
         {
             get
             {
-                return EDatabaseType.MySql;
+                return EDatabaseType.MySql5;
             }
         }
 

@@ -22,7 +22,7 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.MySQL
 
         public override EDatabaseType DatabaseType
         {
-            get { return EDatabaseType.Mysql4; }
+            get { return EDatabaseType.MySql4; }
         }
     }
 }

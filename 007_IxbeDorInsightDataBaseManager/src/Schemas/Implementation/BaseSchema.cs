@@ -22,6 +22,11 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
         static readonly ILog _logger = LogManager.GetLogger(typeof(BaseSchema));
 
         /// <summary>
+        /// Placeholder schema name: given in a schema list, it turns schema filtering off.
+        /// </summary>
+        public const string DefaultSchemaName = "Default Schema";
+
+        /// <summary>
         /// Format string in which {0} is replaced by the escaped table name.
         /// </summary>
         protected abstract string TableFieldsListQuery { get; }

@@ -23,6 +23,6 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
       return new WSSchema();
     }
 
-    public override EDatabaseType DatabaseType => EDatabaseType.WEB_SERVICE;
+    public override EDatabaseType DatabaseType => EDatabaseType.WS;
   }
 }

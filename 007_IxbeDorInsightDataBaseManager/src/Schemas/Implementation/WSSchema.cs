@@ -89,7 +89,7 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
                             {
                                 WSDBTable table = new WSDBTable(methodInfo.Name);
                                 _log.Debug("Method name=" + methodInfo.Name);
-                                table.ParameterType = EWSParameterType.Request;
+                                table.ParameterType = EWSParameterType.Out;
                                 int position = 0;
                                 foreach (var paramenterInfo in methodInfo.GetParameters())
                                 {
@@ -171,11 +171,11 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
             }
             // A type already on this item's path is not expanded again, which also stops cycles
             // through properties.
-            if (element.TypePath.Contains(new StructureType(parameterType.FullName, EStructureType.FIELD)))
+            if (element.TypePath.Contains(new StructureType(parameterType.FullName, EStructureType.Field)))
             {
                 return;
             }
-            element.AddtoTypePath(parameterType.FullName, EStructureType.FIELD);
+            element.AddtoTypePath(parameterType.FullName, EStructureType.Field);
             // Level is raised by one for each nested type expansion.
             this.AddPrimitiveType(dbItemsList, parameterType, element, assembly, prefix, s, ++level, set);
         }
@@ -206,7 +206,7 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
                     // Each member gets a cloned item so its path extension does not leak into its
                     // siblings.
                     IWSItem wsitem = element.Clone();
-                    wsitem.AddtoTypePath(propertyInfo.Name, EStructureType.PROPERTY);
+                    wsitem.AddtoTypePath(propertyInfo.Name, EStructureType.Property);
                     _log.Debug(propertyInfo.PropertyType);
                     this.InsertField(propertyInfo.PropertyType, propertyInfo.Name, child, wsitem, assembly, parameterType, sufix, s + "." + propertyInfo.Name, i, set);
                 }
@@ -216,7 +216,7 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
                 if (fieldInfo.DeclaringType.Equals(parameterType))
                 {
                     IWSItem wsitem2 = element.Clone();
-                    wsitem2.AddtoTypePath(fieldInfo.Name, EStructureType.FIELD_ARRAY);
+                    wsitem2.AddtoTypePath(fieldInfo.Name, EStructureType.Field);
                     this.InsertField(fieldInfo.FieldType, fieldInfo.Name, child, wsitem2, assembly, parameterType, sufix, s + "." + fieldInfo.Name, i, set);
                 }
             }

@@ -9,6 +9,7 @@ using IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.DatabaseConnectionSettings;
 using Microsoft.CSharp;
+using ServiceDescription = System.Web.Services.Description.ServiceDescription;
 
 namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
 {

@@ -150,15 +150,15 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Mdx
             }
             var variableType = variable.VariableType;
             switch (variableType) {
-                case ESapVariableType.Dimension:
+                case ESapVariableType.Member:
                     return GetFirstDimensionValue(variable);
 
                 case ESapVariableType.Numeric:
-                case ESapVariableType.String:
+                case ESapVariableType.Hierarchy:
                     return null;
 
             }
-            // Any variable type other than Dimension, Numeric or String throws, which makes Read
+            // Any variable type other than Member, Numeric or Hierarchy throws, which makes Read
             // fail for the whole cube.
             throw new ArgumentOutOfRangeException("VariableType");
         }

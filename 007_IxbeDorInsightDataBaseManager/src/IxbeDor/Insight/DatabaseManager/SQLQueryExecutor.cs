@@ -194,7 +194,7 @@ namespace IxbeDor.Insight.DatabaseManager
 		{
 			// Oracle scalars are read through a reader by default. When there are no rows the
 			// result is DBNull.Value, not null.
-			if (context.Information.DatabaseType == EDatabaseType.ORACLE && useReaderForOracle)
+			if (context.Information.DatabaseType == EDatabaseType.Oracle && useReaderForOracle)
 			{
 				using (var reader = ExecuteReader(context))
 				{
