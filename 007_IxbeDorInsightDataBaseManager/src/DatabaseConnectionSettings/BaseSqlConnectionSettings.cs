@@ -147,7 +147,7 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings
         public virtual bool ColumnExists(ConnectionInformation information, string tableName, string columnName, IDbTransaction transaction = null)
         {
             DBTable table = ConnectionManager.GetSchema(information).GetTableFields(information, tableName, transaction);
-            return table != null && table.Columns.Any(column => string.Equals(column.Name, columnName, StringComparison.OrdinalIgnoreCase));
+            return table != null && table.Columns.Any(column => string.Equals(column is DBColumn dbColumn ? dbColumn.ColumnName : column.Name, columnName, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>
