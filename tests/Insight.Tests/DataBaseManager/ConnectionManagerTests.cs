@@ -1,0 +1,104 @@
+using System;
+using System.Data;
+using System.Diagnostics;
+using System.Linq;
+using IxbeDor.Insight.Common;
+using IxbeDor.Insight.DataBaseManager;
+using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.DBCore.SqlLayer;
+using Xunit;
+
+namespace Insight.Tests.DataBaseManager
+{
+    public class ConnectionManagerTests : IDisposable
+    {
+        private readonly TestDatabase _database = new TestDatabase();
+
+        public ConnectionManagerTests()
+        {
+            GlobalServiceProvider.RegisterService<ISettingsManager>(new FileConfigurationSettingsManager());
+        }
+
+        public void Dispose() => _database.Dispose();
+
+        [Fact]
+        public void StatementsBuiltByTheSqlLayerRunOnMariaDb()
+        {
+            var info = _database.Connection;
+            using (var connection = ConnectionManager.GetDBConnection(info))
+            {
+                ConnectionManager.OpenConnection(connection, info);
+                Assert.Equal(ConnectionState.Open, connection.State);
+            }
+
+            var create = new SqlCreateTable("orders", true);
+            create.AddColumn("Id", DbType.Int32, false);
+            create.AddColumn("Customer", DbType.String, 50, true);
+            create.AddColumn("Amount", DbType.Double, true);
+            foreach (var sql in create.GetMultiSql(new SqlQueryEnvironment(info)))
+                SqlDirectQueryExecutor.ExecuteNonQuery(info, sql);
+
+            var insert = new SqlInsert("orders", "Id", "Customer", "Amount");
+            insert.AddValue(1);
+            insert.AddValue(new SqlParam("customer", "O'Brien", DbType.String));
+            insert.AddValue(12.5);
+            Assert.Equal(1, info.ExecuteNonQuery(insert));
+
+            var select = new SqlSelect("orders", "Id", "Customer", "Amount");
+            using (var reader = info.ExecuteReader(select))
+            {
+                Assert.True(reader.Read());
+                Assert.Equal(1, Convert.ToInt32(reader.GetValue(0)));
+                Assert.Equal("O'Brien", reader.GetValue(1));
+                Assert.Equal(12.5, Convert.ToDouble(reader.GetValue(2)));
+                Assert.False(reader.Read());
+            }
+            Assert.True(ConnectionManager.IsTableExist(info, "orders"));
+        }
+
+        [Fact]
+        public void TheMySqlSchemaReadsATablesFields()
+        {
+            var info = _database.Connection;
+            SqlDirectQueryExecutor.ExecuteNonQuery(info, "CREATE TABLE items (id INT NOT NULL, name VARCHAR(40), amount DECIMAL(10,2))");
+
+            var table = ConnectionManager.GetSchema(info).GetTableFields(info, "items");
+
+            Assert.Equal(new[] { "id", "name", "amount" }, table.Columns.Select(c => ((DBColumn)c).ColumnName).ToArray());
+            Assert.True(ConnectionManager.ColumnExists(info, "items", "amount"));
+            Assert.False(ConnectionManager.ColumnExists(info, "items", "price"));
+        }
+
+        [Fact]
+        public void DatabaseVersionIsCheckedAgainstTheProductVersion()
+        {
+            var info = _database.Connection;
+            SqlDirectQueryExecutor.ExecuteNonQuery(info, "CREATE TABLE DatabaseInformation (Name VARCHAR(255) NOT NULL, Value TEXT)");
+            PropertyManager.SetProperty("DBType", EDBType.DeployDb.ToString(), info);
+            PropertyManager.SetProperty("DBVersion", DBVersion.DeployDBVersion, info);
+
+            DBVersion.Check(info);
+            Assert.Equal(EDBType.DeployDb, DBVersion.GetCurrentDBType(info));
+
+            PropertyManager.SetProperty("DBVersion", "6.0.0.1", info);
+            Assert.Throws<DbVersionException>(() => DBVersion.Check(info));
+        }
+
+        [Fact]
+        public void AWrongPasswordFailsWithTheProductsErrorAfterItsTries()
+        {
+            var bad = new ConnectionInformation("MySql 5", "cn", TestDatabase.Server.Replace("Pwd=insight", "Pwd=wrong") + "Database=" + _database.Name + ";")
+            {
+                TriesCount = 3,
+                TimeBetweenTries = 1
+            };
+            var watch = Stopwatch.StartNew();
+            Assert.Throws<IxbeDorDBException>(() =>
+            {
+                using (var connection = ConnectionManager.GetDBConnection(bad))
+                    ConnectionManager.OpenConnection(connection, bad);
+            });
+            Assert.True(watch.Elapsed >= TimeSpan.FromSeconds(2), "three tries one second apart");
+        }
+    }
+}
