@@ -103,7 +103,8 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 		/// <param name="fromTable">The table name, from which values must be selected.</param>
 		public SqlSelect(string fromTable)
 		{
-			Source = GetTable(fromTable);
+			// No table name means a select without FROM (e.g. the rows of a UNION of constants).
+			Source = fromTable == null ? null : GetTable(fromTable);
 		}
 
 		/// <summary>

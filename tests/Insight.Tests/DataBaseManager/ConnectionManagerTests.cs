@@ -54,6 +54,12 @@ namespace Insight.Tests.DataBaseManager
                 Assert.False(reader.Read());
             }
             Assert.True(ConnectionManager.IsTableExist(info, "orders"));
+
+            // The product's table list: names already listed are not added again.
+            ConnectionManager.CreateInsightTableNameTable(info, null);
+            ConnectionManager.InsertTableName(new[] { "orders", "items" }, info);
+            ConnectionManager.InsertTableName(new[] { "orders" }, info);
+            Assert.Equal(2L, Convert.ToInt64(_database.Scalar("SELECT COUNT(*) FROM INSIGHTTTABLES")));
         }
 
         [Fact]
