@@ -1,3 +1,4 @@
+using IxbeDor.Insight.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+using IxbeDor.Insight.DataDefs.Components;
 using System;
 using System.Runtime.Serialization;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using System;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.DataDefs.DAL;

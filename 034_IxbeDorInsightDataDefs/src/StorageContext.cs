@@ -2,7 +2,6 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
-using IxbeDor.Insight.DataDefs.DocumentModels.Helpers;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using System;

@@ -1,3 +1,4 @@
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DAL;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Builders;

@@ -8,8 +8,6 @@ using IxbeDor.Insight.DataBaseManager.DBCore;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AlertMessages;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.MetricDefs;
-using IxbeDor.Insight.DataDefs.Records.RecordModels;
 
 #endregion
 

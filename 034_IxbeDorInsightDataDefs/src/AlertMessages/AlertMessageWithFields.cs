@@ -6,9 +6,7 @@ using System.Runtime.Serialization;
 using IxbeDor.Insight.ApplicationResources;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
-using IxbeDor.Insight.DataDefs.AnalyticCore;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.Metadata;
 using Newtonsoft.Json;
 using IxbeDor.Insight.DataDefs.Alerts;
 

@@ -8,7 +8,6 @@ using IxbeDor.Insight.Common.Assert;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.MetricDefs;
 using System.Xml.Serialization;
 
 

@@ -6,7 +6,6 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.Alerts;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.Metadata;
 
 namespace IxbeDor.Insight.DataDefs.Components
 {

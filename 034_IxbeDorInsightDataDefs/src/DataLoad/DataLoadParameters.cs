@@ -5,7 +5,6 @@ using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DataLoad;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.Logger;
 using Newtonsoft.Json;
 
 

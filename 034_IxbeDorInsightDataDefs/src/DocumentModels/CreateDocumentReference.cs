@@ -1,12 +1,10 @@
+using IxbeDor.Insight.Common;
 using System;
 using IxbeDor.Insight.Common.Annotations;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.MetricGroup;
 using IxbeDor.Insight.DataDefs.Process;
-using IxbeDor.Insight.DataDefs.Reporting;
-using IxbeDor.Insight.DataDefs.Reporting.Cards;
-using IxbeDor.Insight.DataDefs.Views;
 
 namespace IxbeDor.Insight.DataDefs.DocumentModels
 {

@@ -1,6 +1,5 @@
 using System;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataDefs.DashboardConfig;
 
 namespace IxbeDor.Insight.DataDefs.DocumentModels {
 	/// <summary>

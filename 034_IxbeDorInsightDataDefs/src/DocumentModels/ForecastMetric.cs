@@ -9,13 +9,10 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Helpers;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.Constants;
 using IxbeDor.Insight.DataDefs.DAL;
 using IxbeDor.Insight.DataDefs.Interfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
-using IxbeDor.Insight.DataDefs.DocumentModels.ValueMembers;
-using IxbeDor.Insight.DataDefs.NamingHandlers;
 
 #endregion
 

@@ -8,7 +8,6 @@ using IxbeDor.Insight.Common.Annotations;
 using IxbeDor.Insight.Common.Extensions;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.DAL;
-using IxbeDor.Insight.DataDefs.DataObjects;
 using IxbeDor.Insight.DataDefs.Interfaces;
 
 namespace IxbeDor.Insight.DataDefs.DocumentModels

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common.Annotations;
-using IxbeDor.Insight.DataDefs.CalculationManagement;
 using IxbeDor.Insight.DataDefs.DAL;
 using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;

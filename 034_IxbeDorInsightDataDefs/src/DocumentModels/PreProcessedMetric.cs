@@ -11,14 +11,10 @@ using IxbeDor.Insight.Common.AppResources;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.DAL;
-using IxbeDor.Insight.DataDefs.DataStorageStructure;
 using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
-using IxbeDor.Insight.DataDefs.Exceptions;
 using IxbeDor.Insight.DataDefs.Interfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataDefs.Process;
-using IxbeDor.Insight.DataDefs.Repository;
-using IxbeDor.Insight.DataDefs.Resources;
 using Newtonsoft.Json;
 
 namespace IxbeDor.Insight.DataDefs.DocumentModels

@@ -11,13 +11,9 @@ using IxbeDor.Insight.DataDefs.DAL;
 using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData.ExternalKPI;
-using IxbeDor.Insight.DataDefs.Exceptions;
 using IxbeDor.Insight.DataDefs.Interfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataDefs.Process;
-using IxbeDor.Insight.DataDefs.Repository;
-using IxbeDor.Insight.DataDefs.Repository.TranslationStructure;
-using IxbeDor.Insight.DataDefs.Resources;
 
 namespace IxbeDor.Insight.DataDefs.DocumentModels
 {

@@ -6,11 +6,8 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.DAL;
-using IxbeDor.Insight.DataDefs.DataAccess;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
-using IxbeDor.Insight.DataDefs.Engine;
-using IxbeDor.Insight.DataDefs.IO;
 using Microsoft.SqlServer.Server;
 using Newtonsoft.Json;
 

@@ -6,16 +6,12 @@ using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Annotations;
-using IxbeDor.Insight.DataDefs.DataDefinition;
 using IxbeDor.Insight.DataDefs.DAL;
 using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData.ExternalKPI;
-using IxbeDor.Insight.DataDefs.Exceptions;
 using IxbeDor.Insight.DataDefs.Interfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData;
-using IxbeDor.Insight.DataDefs.Repository;
-using IxbeDor.Insight.DataDefs.Resources;
 
 namespace IxbeDor.Insight.DataDefs.DocumentModels
 {

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DataDefs.AnotherReflection;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.DocumentModels.Transformers;
 
 namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
 {

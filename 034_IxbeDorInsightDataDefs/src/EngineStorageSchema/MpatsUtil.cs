@@ -2,7 +2,6 @@ using IxbeDor.Insight.DataDefs.DocumentModels;
 
 using System.Linq;
 
-using IxbeDor.Insight.DataDefs.Storage.DBClasses;
 
 using log4net;
 

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Xml.Serialization;
 using IxbeDor.Insight.ApplicationResources;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DataDefs.DataDefinition.Cube;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 
 namespace IxbeDor.Insight.DataDefs.ExternalTestExecution

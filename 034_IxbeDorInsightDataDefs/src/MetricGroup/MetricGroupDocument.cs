@@ -3,10 +3,8 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.DAL;
-using IxbeDor.Insight.DataDefs.DocumentMapper.Builders;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
-using IxbeDor.Insight.DataDefs.UI.ParameterEditor;
 
 
 namespace IxbeDor.Insight.DataDefs.MetricGroup

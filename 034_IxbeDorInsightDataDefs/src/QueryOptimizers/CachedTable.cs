@@ -6,7 +6,6 @@ using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData.ExternalFields;
 using IxbeDor.Insight.DataDefs.Records.TypeDefinition;
-using IxbeDor.Insight.DataDefs.Engine;
 using IxbeDor.Insight.DBCore;
 using System.Text;
 

@@ -4,7 +4,6 @@ using IxbeDor.Insight.Common.Repository.Interface;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.Serializers;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.DocumentModels.Document;
 
 namespace IxbeDor.Insight.DataDefs.QueryOptimizers
 {

@@ -6,7 +6,7 @@ using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.DBCore.SqlLayer;
 
-namespace IxbeDor.Insight.DataDefs.RecordQuery;
+namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
 
 [Serializable]
 [DataContract]

@@ -7,7 +7,6 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DAL;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
-using IxbeDor.Insight.DataDefs.VisualizerModels;
 using Newtonsoft.Json;
 
 namespace IxbeDor.Insight.DataDefs.Regression {

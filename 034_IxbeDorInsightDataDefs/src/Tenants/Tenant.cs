@@ -9,7 +9,6 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DAL;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Tenants.Builders;
-using IxbeDor.Insight.DataDefs.Utils;
 using IxbeDor.Insight.DBCore;
 using Newtonsoft.Json;
 

@@ -1,3 +1,4 @@
+using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
 using System;
 using System.Collections.Generic;
 

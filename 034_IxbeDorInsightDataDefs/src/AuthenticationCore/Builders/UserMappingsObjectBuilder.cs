@@ -1,3 +1,4 @@
+using IxbeDor.Insight.DataDefs.AuthenticationCore.Security;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataDefs.Components.TimeChart.DatapointStyles;
 using Newtonsoft.Json;
 
 

@@ -1,6 +1,5 @@
 using IxbeDor.Insight.Common;
 using System.ComponentModel.Design.Serialization;
-using IxbeDor.Insight.DataDefs.Components.TimeChart.DatapointStyles;
 using Newtonsoft.Json;
 
 namespace IxbeDor.Insight.DataDefs.Components.Appearances

@@ -3,7 +3,6 @@ using System.ComponentModel.Design.Serialization;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataDefs.Components.TimeChart.DatapointStyles;
 using Newtonsoft.Json;
 
 namespace IxbeDor.Insight.DataDefs.Components.Appearances

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.Components.Helpers;
 using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
 
 namespace IxbeDor.Insight.DataDefs.Components.Validation

@@ -3,7 +3,6 @@ namespace IxbeDor.Insight.DataDefs.DataService.RequestConfigurations
     using IxbeDor.Insight.Common;
     using IxbeDor.Insight.DataDefs.Components;
     using IxbeDor.Insight.DataDefs.Components.Process;
-    using IxbeDor.Insight.DataDefs.DocumentModels.Process;
 
     using System.Collections.Generic;
     using System.Runtime.Serialization;

@@ -4,7 +4,6 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Annotations;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
-using IxbeDor.Insight.DataDefs.DocumentModels.DimensionDefinition;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors;
 using IxbeDor.Insight.DatabaseManager;

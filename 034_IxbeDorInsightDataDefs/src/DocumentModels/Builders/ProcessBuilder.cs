@@ -9,7 +9,6 @@ using IxbeDor.Insight.Common.CheckedAttributes;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.Adapter;
-using IxbeDor.Insight.DataDefs.Adapter.DataInfo;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;

@@ -10,7 +10,6 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
-using IxbeDor.Insight.DataDefs.ResourceLoader;
 using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;

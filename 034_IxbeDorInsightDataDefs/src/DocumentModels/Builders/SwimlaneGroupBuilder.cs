@@ -6,7 +6,6 @@ using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.Components.Event;
 using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors;
 

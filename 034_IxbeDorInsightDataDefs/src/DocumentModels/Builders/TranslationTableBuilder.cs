@@ -8,7 +8,6 @@ using IxbeDor.Insight.DataBaseManager.SQLLayer.Query;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.DataExecutor;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DataDefs.TranslationTables;
 using IxbeDor.Insight.DBCore;

@@ -7,7 +7,6 @@ using IxbeDor.Insight.DataDefs.CalculationParameters;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
-using IxbeDor.Insight.DataDefs.EngineStorageSchema.CodeGeneration;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData.ExternalFields;
 using IxbeDor.Insight.DataDefs.EventMapper;
 using IxbeDor.Insight.DataDefs.Interfaces;

@@ -20,7 +20,6 @@ using IxbeDor.Insight.Common.Annotations;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData.ExternalFields;
 using IxbeDor.Insight.DataDefs.Interfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
-using IxbeDor.Insight.DataDefs.QueryBase.Dimension;
 
 namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
 {

@@ -8,7 +8,6 @@ using Microsoft.CSharp;
 using System.CodeDom.Compiler;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.Dimensions;
 using IxbeDor.Insight.DataDefs.GeneratedClasses;
 using log4net;
 #endregion

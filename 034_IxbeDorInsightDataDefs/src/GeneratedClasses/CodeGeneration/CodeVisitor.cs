@@ -1,8 +1,6 @@
 using System.Text;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataDefs.DataBinding;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.EngineStorageSchema.Public;
 using IxbeDor.Insight.DataDefs.EventMapper;
 using IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPIFunctions;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;

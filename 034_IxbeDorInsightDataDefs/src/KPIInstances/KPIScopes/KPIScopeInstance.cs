@@ -6,7 +6,6 @@ namespace IxbeDor.Insight.DataDefs.KPIInstances.KPIScopes
     using System.Linq;
 
     using IxbeDor.Insight.Common.FrameworkExtentions;
-    using IxbeDor.Insight.DataDefs.KPIInstances.KPIScopes.Values;
 
     [Serializable]
     public class KPIScopeInstance: ListForHashtableKey<object>

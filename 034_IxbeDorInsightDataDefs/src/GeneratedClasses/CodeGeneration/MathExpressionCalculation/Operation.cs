@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using IxbeDor.Insight.Common;
 using log4net;
 using System.Reflection;
-using IxbeDor.Insight.DataDefs.GeneratedClasses.Common;
 #endregion
 
 namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.MathExpressionCalculation

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.Serialization;
+using System.Xml.Serialization;
+using IxbeDor.Insight.Common;
+using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.DataDefs.DocumentModels;
+
+namespace IxbeDor.Insight.DataDefs.DocumentModels.DBMappings
+{
+    [DataContract]
+    [Serializable]
+    public class DBMappingDataSource : DBMappingSourceBase
+    {
+    }
+}
