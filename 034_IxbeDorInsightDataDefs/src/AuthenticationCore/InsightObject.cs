@@ -1,17 +1,53 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.DataDefs.DocumentModels;
 
 namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 {
+    /// <summary>
+    /// Base of the objects shared by all projects (users, roles, themes, formats, settings...),
+    /// stored in the admin storage rather than in a project.
+    /// </summary>
     [DataContract]
     [Serializable]
     public abstract class InsightObject : IIdentifiable
     {
+        [DataMember]
+        [XmlAttribute]
+        [Browsable(false)]
+        public Guid Id { get; set; }
+
+        [DataMember]
+        [XmlAttribute]
+        [DisplayName("Name")]
+        public virtual string Name { get; set; }
+
+        [DataMember]
+        [XmlAttribute]
+        [Browsable(false)]
+        public Guid ParentId { get; set; }
+
+        [DataMember]
+        [XmlAttribute]
+        [Browsable(false)]
+        public string OwnerId { get; set; }
+
+        [DataMember, XmlIgnore, Browsable(false)]
+        public string DocumentDescription { get; set; }
+
+        /// <summary>
+        /// Name of the object's kind as shown to users and written to logs.
+        /// </summary>
+        public virtual string GetObjectType()
+        {
+            return GetType().Name;
+        }
+
+        public override string ToString()
+        {
+            return Name;
+        }
     }
 }

@@ -1,14 +1,18 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
-using System.Runtime.Serialization;
-using System.Xml.Serialization;
-using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
 
 namespace IxbeDor.Insight.DataDefs.KPITypeData
 {
+    /// <summary>
+    /// Puts a statement type (an EStatementType member) into one or more statement groups.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = false)]
     public class StatementGroupAttribute : Attribute
     {
+        public StatementGroupAttribute(EStatementGroups statementGroups)
+        {
+            StatementGroups = statementGroups;
+        }
+
+        public EStatementGroups StatementGroups { get; }
     }
 }

@@ -19,8 +19,21 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
     public abstract class DocumentBuilderBase<T> : IDocumentBuilder
         where T : class, IIdentifiable
     {
-        protected abstract IEnumerable<DocumentReferenceInfo> InternalGetReference(T document,
-            IDocumentStorage storage);
+        /// <summary>
+        /// A builder overrides this or the overload with a StorageContext; each one hands on to
+        /// the other, so a builder must override at least one.
+        /// </summary>
+        protected virtual IEnumerable<DocumentReferenceInfo> InternalGetReference(T document,
+            IDocumentStorage storage)
+        {
+            return InternalGetReference(document, storage, new StorageContext(storage));
+        }
+
+        protected virtual IEnumerable<DocumentReferenceInfo> InternalGetReference(T document,
+            IDocumentStorage storage, StorageContext context)
+        {
+            return InternalGetReference(document, storage);
+        }
 
         #region IdocumentBuilder Members
 
@@ -30,7 +43,18 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             return InternalGetReference(typedDocument, storage);
         }
 
-        public List<DocumentAttribute> GetAttributes(IIdentifiable document, LocaleCollection supportedLocales)
+        public IEnumerable<DocumentReferenceInfo> GetReference(IIdentifiable document, IDocumentStorage storage, StorageContext context)
+        {
+            var typedDocument = CheckDocumentType(document);
+            return InternalGetReference(typedDocument, storage, context ?? new StorageContext(storage));
+        }
+
+        public virtual List<DocumentAttribute> GetAttributes(IIdentifiable document, IDocumentStorage storage)
+        {
+            return InternalGetAttributes(CheckDocumentType(document));
+        }
+
+        public virtual List<DocumentAttribute> GetAttributes(IIdentifiable document, LocaleCollection supportedLocales)
         {
             var typedDocument = CheckDocumentType(document);
             return InternalGetAttributes(typedDocument);
@@ -56,7 +80,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
         /// Validates all three arguments before the type check, so a null document raises
         /// ArgumentNullException rather than RepositoryIOException.
         /// </summary>
-        public void InsertOuterDocument([NotNull] List<IIdentifiable> documents, [NotNull] IIdentifiable currentDocument, [NotNull] IDocumentStorage storage)
+        public virtual void InsertOuterDocument([NotNull] List<IIdentifiable> documents, [NotNull] IIdentifiable currentDocument, [NotNull] IDocumentStorage storage)
         {
             if (documents == null)
             {
@@ -114,7 +138,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
         {
         }
 
-        public void ProcessBeforeSave(IIdentifiable document, IDocumentStorage storage, User user)
+        public virtual void ProcessBeforeSave(IIdentifiable document, IDocumentStorage storage, User user)
         {
             if (document == null)
                 throw new ArgumentNullException("document");
@@ -155,6 +179,11 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
 
         protected virtual void InternalBeforeSave(T document, IDocumentStorage storage, User user)
         {
+            InternalBeforeSave(document, storage, user, new StorageContext(storage));
+        }
+
+        protected virtual void InternalBeforeSave(T document, IDocumentStorage storage, User user, StorageContext context)
+        {
         }
 
         /// <summary>
@@ -166,11 +195,21 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             return new CheckResponse();
         }
 
+        public virtual CheckResponse CreateUpdates(IIdentifiable newDocument, IIdentifiable oldDocument, ConnectionInformation connection, IDocumentStorage collection, CheckDocumentAdditionParameters cdap)
+        {
+            return CreateUpdates(newDocument, oldDocument, connection, null, collection, cdap);
+        }
+
+        public virtual CheckResponse CreateUpdates(IIdentifiable newDocument, IIdentifiable oldDocument, ConnectionInformation connection, IDocumentStorage collection, StorageContext context)
+        {
+            return CreateUpdates(newDocument, oldDocument, connection, null, collection, new CheckDocumentAdditionParameters());
+        }
+
         /// <summary>
         /// Unlike the other entry points there is no null check, so a null document surfaces from
         /// the type check.
         /// </summary>
-        public List<IndexObject> GetIndex(DocumentBase document, Guid projectId, string projectName)
+        public virtual List<IndexObject> GetIndex(DocumentBase document, Guid projectId, string projectName)
         {
             var typedDocument = CheckDocumentType(document);
             return InternalGetIndex(typedDocument, projectId, projectName);
@@ -208,6 +247,50 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
 
         public virtual void AfterDeserialize(IIdentifiable document, IDocumentStorage documentStorage)
         {
+            InternalAfterDeserialize(CheckDocumentType(document), documentStorage);
+        }
+
+        public virtual void AfterDeserialize(IIdentifiable document, IDocumentStorage documentStorage, StorageContext context)
+        {
+            AfterDeserialize(document, documentStorage);
+        }
+
+        protected virtual void InternalAfterDeserialize(T document, IDocumentStorage documentStorage)
+        {
+        }
+
+        /// <summary>
+        /// Called before a document of this builder's type is deleted from the storage.
+        /// </summary>
+        public virtual void BeforeDelete(IDocumentStorage storage, Guid id, User user)
+        {
+        }
+
+        /// <summary>
+        /// Called after a document of this builder's type was deleted from the storage.
+        /// </summary>
+        public virtual void AfterDelete(IDocumentStorage storage, Guid id, User user)
+        {
+        }
+
+        /// <summary>
+        /// Id of the document this one belongs to (e.g. the process of a swimlane group); null
+        /// when the document stands on its own.
+        /// </summary>
+        public virtual Guid? GetBaseDocumentId(IIdentifiable document)
+        {
+            return null;
+        }
+
+        public bool IsDocumentRelatedOn(IIdentifiable document, Guid baseDocumentId)
+        {
+            var typedDocument = document as T;
+            return typedDocument != null && InternalIsDocumentRelatedOn(typedDocument, baseDocumentId);
+        }
+
+        protected virtual bool InternalIsDocumentRelatedOn(T document, Guid baseDocumentId)
+        {
+            return false;
         }
     }
 }

@@ -52,5 +52,25 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
         List<IndexObject> GetIndex(DocumentBase document, System.Guid projectId, string projectName);
 
         void AfterDeserialize(IIdentifiable document, IDocumentStorage documentStorage);
+
+        void AfterDeserialize(IIdentifiable document, IDocumentStorage documentStorage, StorageContext context);
+
+        IEnumerable<DocumentReferenceInfo> GetReference([NotNull] IIdentifiable document, IDocumentStorage storage, StorageContext context);
+
+        List<DocumentAttribute> GetAttributes([NotNull] IIdentifiable document, IDocumentStorage storage);
+
+        CheckResponse CreateUpdates(IIdentifiable newDocument, IIdentifiable oldDocument, ConnectionInformation connection,
+            IDocumentStorage collection, CheckDocumentAdditionParameters cdap);
+
+        CheckResponse CreateUpdates(IIdentifiable newDocument, IIdentifiable oldDocument, ConnectionInformation connection,
+            IDocumentStorage collection, StorageContext context);
+
+        void BeforeDelete(IDocumentStorage storage, System.Guid id, User user);
+
+        void AfterDelete(IDocumentStorage storage, System.Guid id, User user);
+
+        System.Guid? GetBaseDocumentId(IIdentifiable document);
+
+        bool IsDocumentRelatedOn(IIdentifiable document, System.Guid baseDocumentId);
     }
 }

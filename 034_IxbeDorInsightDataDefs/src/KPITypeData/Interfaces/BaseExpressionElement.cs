@@ -1,16 +1,32 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
 
 namespace IxbeDor.Insight.DataDefs.KPITypeData.Interfaces
 {
-    [DataContract]
+    /// <summary>
+    /// One element of an expression: a statement, an operand or an operator. Every element
+    /// shows itself as text (its representation) and can be deep-copied.
+    /// </summary>
     [Serializable]
-    public abstract class BaseExpressionElement
+    [DataContract]
+    [KnownType(typeof(BaseStatement))]
+    [KnownType(typeof(BaseOperand))]
+    [KnownType(typeof(Statements.Operator))]
+    [XmlInclude(typeof(BaseStatement))]
+    [XmlInclude(typeof(BaseOperand))]
+    [XmlInclude(typeof(Statements.Operator))]
+    public abstract class BaseExpressionElement : ICloneable
     {
+        /// <summary>
+        /// Text of the element as shown to the user.
+        /// </summary>
+        [XmlIgnore]
+        public virtual string Representation
+        {
+            get { return ToString(); }
+        }
+
+        public abstract object Clone();
     }
 }

@@ -29,7 +29,7 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Interfaces
     public abstract class BaseOperand : BaseExpressionElement
     {
         [DataMember]
-        public abstract ETypeKind ValueType { get; set; }
+        public virtual ETypeKind ValueType { get; set; }
 
         /// <summary>
         /// Derived from the concrete type, so it is excluded from XML and not a DataMember.
@@ -38,7 +38,7 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Interfaces
         public abstract EOperandType OperandType { get; }
 
         [DataMember]
-        public abstract string Name { get; set; }
+        public virtual string Name { get; set; }
 
         public abstract void Accept(IStatementVisitor visitor);
 

@@ -1,17 +1,39 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
+using IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors;
 
 namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
 {
-    [DataContract]
+    /// <summary>
+    /// A reference to a business calendar, used as argument of the business date functions.
+    /// </summary>
     [Serializable]
+    [DataContract]
     public class CalendarOperand : BaseOperand
     {
+        [DataMember]
+        public Guid CalendarId { get; set; }
+
+        public override EOperandType OperandType
+        {
+            get { return EOperandType.Calendar; }
+        }
+
+        public override void Accept(IStatementVisitor visitor)
+        {
+            visitor.Visit(this);
+        }
+
+        public override object Clone()
+        {
+            return MemberwiseClone();
+        }
+
+        public override string ToString()
+        {
+            return Name;
+        }
     }
 }

@@ -1,17 +1,37 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
+using IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors;
 
 namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
 {
-    [DataContract]
+    /// <summary>
+    /// A parameter of a custom query, filled in when the query runs.
+    /// </summary>
     [Serializable]
+    [DataContract]
     public class CustomQueryParameterOperand : BaseOperand
     {
+
+        public override EOperandType OperandType
+        {
+            get { return EOperandType.CustomQueryParameter; }
+        }
+
+        public override void Accept(IStatementVisitor visitor)
+        {
+            visitor.Visit(this);
+        }
+
+        public override object Clone()
+        {
+            return MemberwiseClone();
+        }
+
+        public override string ToString()
+        {
+            return Name;
+        }
     }
 }

@@ -1,17 +1,43 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Runtime.Serialization;
-using System.Xml.Serialization;
-using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
+using IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors;
 
 namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
 {
-    [DataContract]
+    /// <summary>
+    /// A call of a predefined expression function (math, string and date functions of the
+    /// metric language).
+    /// </summary>
     [Serializable]
+    [DataContract]
     public class ExpressionFunctionOperand : FunctionOperand
     {
+        public ExpressionFunctionOperand()
+        {
+        }
+
+        public ExpressionFunctionOperand(string name, IEnumerable<string> arguments)
+            : base(name, arguments)
+        {
+        }
+
+        public override EOperandType OperandType
+        {
+            get { return EOperandType.ExpressionFunction; }
+        }
+
+        public override void Accept(IStatementVisitor visitor)
+        {
+            visitor.Visit(this);
+        }
+
+        public override object Clone()
+        {
+            var clone = (ExpressionFunctionOperand)MemberwiseClone();
+            clone.Arguments = new List<string>(Arguments);
+            clone.ArgumentsStatements = ArgumentsStatements.ConvertAll(statement => (Interfaces.BaseStatement)statement?.Clone());
+            return clone;
+        }
     }
 }

@@ -1,17 +1,37 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
+using IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors;
 
 namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
 {
-    [DataContract]
+    /// <summary>
+    /// A variable the calculation engine provides (e.g. the current moment), read by its name.
+    /// </summary>
     [Serializable]
+    [DataContract]
     public class KnownVariable : BaseOperand
     {
+
+        public override EOperandType OperandType
+        {
+            get { return EOperandType.KnownVariable; }
+        }
+
+        public override void Accept(IStatementVisitor visitor)
+        {
+            visitor.Visit(this);
+        }
+
+        public override object Clone()
+        {
+            return MemberwiseClone();
+        }
+
+        public override string ToString()
+        {
+            return Name;
+        }
     }
 }

@@ -1,17 +1,73 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
+using IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors;
 
 namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
 {
-    [DataContract]
+    /// <summary>
+    /// A constant kept as a project document (ConstantDocument) and read by reference, so that
+    /// changing the document changes every expression using it.
+    /// </summary>
     [Serializable]
+    [DataContract]
     public class StoredConstant : BaseOperand
     {
+        private DocumentReference<ConstantDocument> _constant = new DocumentReference<ConstantDocument>();
+
+        public StoredConstant()
+        {
+        }
+
+        public StoredConstant(DocumentReference<ConstantDocument> constant, ETypeKind valueType)
+        {
+            Constant = constant;
+            ValueType = valueType;
+        }
+
+        [DataMember]
+        public DocumentReference<ConstantDocument> Constant
+        {
+            get { return _constant; }
+            set { _constant = value ?? new DocumentReference<ConstantDocument>(); }
+        }
+
+        [XmlIgnore]
+        public Guid ConstantId
+        {
+            get { return _constant.Id; }
+        }
+
+        public override string Name
+        {
+            get { return _constant.Name; }
+            set { _constant.Name = value; }
+        }
+
+        public override EOperandType OperandType
+        {
+            get { return EOperandType.StoredConstant; }
+        }
+
+        public override void Accept(IStatementVisitor visitor)
+        {
+            visitor.Visit(this);
+        }
+
+        public override object Clone()
+        {
+            var result = (StoredConstant)MemberwiseClone();
+            result._constant = (DocumentReference<ConstantDocument>)_constant.Clone();
+            return result;
+        }
+
+        public override string ToString()
+        {
+            return Name;
+        }
     }
 }
