@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Attributes;
-using ApplicationResources.ComponentAttributes;
 
 namespace IxbeDor.Insight.DataDefs.Components.Appearances
 {

@@ -6,7 +6,6 @@ using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Base;
 using IxbeDor.Insight.Common.Collections;
-using ApplicationResources.ComponentAttributes;
 
 namespace IxbeDor.Insight.DataDefs.Components.Appearances
 {
