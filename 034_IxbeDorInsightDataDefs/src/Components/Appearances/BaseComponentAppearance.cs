@@ -1,16 +1,135 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.DataDefs.DataService;
 
 namespace IxbeDor.Insight.DataDefs.Components.Appearances
 {
+    /// <summary>
+    /// Look and behaviour of a dashboard component shared by all kinds of components: title,
+    /// border, styles, tooltip, print settings, resizing and what the header shows.
+    /// </summary>
     [DataContract]
     [Serializable]
     public abstract class BaseComponentAppearance
     {
+        /// <summary>
+        /// Kind of component the appearance belongs to.
+        /// </summary>
+        [XmlIgnore]
+        public virtual EComponentType ComponentType
+        {
+            get { return default(EComponentType); }
+        }
+
+        /// <summary>
+        /// The component is shown in its simple form (fewer settings in the editor).
+        /// </summary>
+        [DataMember]
+        public virtual bool IsSimpleMode { get; set; }
+
+        [DataMember]
+        public bool AutoDrillDown { get; set; }
+
+        [DataMember]
+        public string BorderStyleName { get; set; }
+
+        [DataMember]
+        public string ComponentStyleName { get; set; }
+
+        [DataMember]
+        public string ContextHelpText { get; set; }
+
+        [DataMember]
+        public bool HorizontalResizing { get; set; }
+
+        [DataMember]
+        public bool IsNegative { get; set; }
+
+        [DataMember]
+        public double LoadingPanelTimeout { get; set; }
+
+        [DataMember]
+        public int PageSize { get; set; }
+
+        [DataMember]
+        public string PaletteStyleName { get; set; }
+
+        [DataMember]
+        public bool PivotInDialog { get; set; }
+
+        [DataMember]
+        public PrintSettings PrintSettings { get; set; }
+
+        [DataMember]
+        public DimensionFilterValues SelectedValues { get; set; }
+
+        [DataMember]
+        public bool ShowAnimation { get; set; }
+
+        [DataMember]
+        public bool ShowBorder { get; set; }
+
+        [DataMember]
+        public bool ShowContextHelp { get; set; }
+
+        [DataMember]
+        public bool ShowContextMenu { get; set; }
+
+        [DataMember]
+        public bool ShowMarkers { get; set; }
+
+        [DataMember]
+        public bool ShowPivotTableHeader { get; set; }
+
+        [DataMember]
+        public bool ShowTitle { get; set; }
+
+        [DataMember]
+        public bool ShowTooltip { get; set; }
+
+        [DataMember]
+        public bool SwitchTypesBySwiping { get; set; }
+
+        [DataMember]
+        public string TitleBorderStyleName { get; set; }
+
+        [DataMember]
+        public string TitleHtml { get; set; }
+
+        [DataMember]
+        public string TitleStyleName { get; set; }
+
+        [DataMember]
+        public double TitleWidth { get; set; }
+
+        [DataMember]
+        public string TooltipFormatName { get; set; }
+
+        [DataMember]
+        public string TooltipStyleName { get; set; }
+
+        [DataMember]
+        public string TotalName { get; set; }
+
+        [DataMember]
+        public bool UseCustomTitle { get; set; }
+
+        [DataMember]
+        public bool UseDefaultTitleStyle { get; set; }
+
+        [DataMember]
+        public bool UseSeriesColors { get; set; }
+
+        [DataMember]
+        public bool VerticalResizing { get; set; }
+
+        [DataMember]
+        public int ZOrder { get; set; }
+
+        [DataMember]
+        public bool ZoomByDoubleClick { get; set; }
     }
 }

@@ -27,6 +27,12 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Interfaces
             get { return ToString(); }
         }
 
-        public abstract object Clone();
+        /// <summary>
+        /// A shallow copy; elements holding other elements override it to copy them too.
+        /// </summary>
+        public virtual object Clone()
+        {
+            return MemberwiseClone();
+        }
     }
 }
