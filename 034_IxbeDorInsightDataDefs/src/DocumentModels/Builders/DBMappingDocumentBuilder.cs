@@ -259,5 +259,48 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
         {
             
         }
+
+        public void AfterDeserialize(IIdentifiable document, IDocumentStorage documentStorage, StorageContext context)
+        {
+            AfterDeserialize(document, documentStorage);
+        }
+
+        IEnumerable<DocumentReferenceInfo> IDocumentBuilder.GetReference(IIdentifiable document, IDocumentStorage storage, StorageContext context)
+        {
+            return ((IDocumentBuilder)this).GetReference(document, storage);
+        }
+
+        public virtual List<DocumentAttribute> GetAttributes(IIdentifiable document, IDocumentStorage storage)
+        {
+            return GetAttributes(document, (LocaleCollection)null);
+        }
+
+        public virtual CheckResponse CreateUpdates(IIdentifiable newDocument, IIdentifiable oldDocument, ConnectionInformation connection, IDocumentStorage collection, CheckDocumentAdditionParameters cdap)
+        {
+            return CreateUpdates(newDocument, oldDocument, connection, null, collection, cdap);
+        }
+
+        public virtual CheckResponse CreateUpdates(IIdentifiable newDocument, IIdentifiable oldDocument, ConnectionInformation connection, IDocumentStorage collection, StorageContext context)
+        {
+            return CreateUpdates(newDocument, oldDocument, connection, null, collection, new CheckDocumentAdditionParameters());
+        }
+
+        public virtual void BeforeDelete(IDocumentStorage storage, Guid id, User user)
+        {
+        }
+
+        public virtual void AfterDelete(IDocumentStorage storage, Guid id, User user)
+        {
+        }
+
+        public virtual Guid? GetBaseDocumentId(IIdentifiable document)
+        {
+            return null;
+        }
+
+        public bool IsDocumentRelatedOn(IIdentifiable document, Guid baseDocumentId)
+        {
+            return false;
+        }
     }
 }
