@@ -1,15 +1,41 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
-using System.Runtime.Serialization;
-using System.Xml.Serialization;
-using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
 using Newtonsoft.Json;
 
 namespace IxbeDor.Insight.DataDefs
 {
+    /// <summary>
+    /// Writes a color kept as text ("#AARRGGBB") as a JSON string and reads it back; a
+    /// "#RRGGBB" value read from JSON gets a full alpha.
+    /// </summary>
     public class JsonColorConverter : JsonConverter
     {
+        public override bool CanConvert(Type objectType)
+        {
+            return objectType == typeof(string);
+        }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+            var text = Convert.ToString(reader.Value);
+            if (text != null && text.Length == 7 && text[0] == '#')
+            {
+                text = "#FF" + text.Substring(1);
+            }
+            return text;
+        }
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            if (value == null)
+            {
+                writer.WriteNull();
+                return;
+            }
+            writer.WriteValue(value.ToString());
+        }
     }
 }
