@@ -1,16 +1,15 @@
-using System;
-using System.Collections.Generic;
-using System.ComponentModel;
 using System.Runtime.Serialization;
-using System.Xml.Serialization;
-using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
 
 namespace IxbeDor.Insight.DataDefs.Adapter
 {
+    /// <summary>
+    /// Base of every command sent over the scheduler socket; CommunicationUtils writes the concrete
+    /// type with it, so the receiver gets the same command type back.
+    /// </summary>
     [DataContract]
-    [Serializable]
     public class TransportCommand
     {
+        [DataMember]
+        public bool Debug { get; set; }
     }
 }
