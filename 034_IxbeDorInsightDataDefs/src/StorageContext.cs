@@ -128,7 +128,7 @@ namespace IxbeDor.Insight.DataDefs
         {
             // On Postgres the name is looked up lowercased, so Tables must hold lowercase keys
             // there. Tables must be assigned before this is called.
-            if (databaseType == EDatabaseType.Postgres)
+            if (databaseType == EDatabaseType.PostgreSQL)
             {
                 return Tables.ContainsKey(dbName.ToLower());
             }

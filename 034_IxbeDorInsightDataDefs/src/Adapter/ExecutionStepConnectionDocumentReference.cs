@@ -18,7 +18,7 @@ namespace IxbeDor.Insight.DataDefs.Adapter
         [XmlAttribute]
         [DataMember]
         [DisplayName("Data Source")]
-        [CustomEditor(IxbeDor.Insight.Common.EPropertyGridEditorType.ConnectionName, IxbeDor.Insight.Common.EPropertyGridItemType.InEditModel)]
+        [CustomEditor(IxbeDor.Insight.Common.EPropertyGridEditorType.Combo, IxbeDor.Insight.Common.EPropertyGridItemType.DataSourcesGuid)]
         [Common.Attributes.AllowNull]
         public Guid ConnectionId { get; set; }
     }

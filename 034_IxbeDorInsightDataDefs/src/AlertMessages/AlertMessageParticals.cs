@@ -133,17 +133,17 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
         {
             switch (condition)
             {
-                case EFilterType.EQUALS:
+                case EFilterType.Equal:
                     return "equals";
-                case EFilterType.NOT_EQUAL:
+                case EFilterType.NotEqual:
                     return "does not equal";
-                case EFilterType.LESS:
+                case EFilterType.Less:
                     return "is less";
-                case EFilterType.LESS_OR_EQUAL:
+                case EFilterType.LessOrEqual:
                     return "is less or equals";
-                case EFilterType.GREATER:
+                case EFilterType.Greater:
                     return "is greater";
-                case EFilterType.GREATHER_OR_EQUAL:
+                case EFilterType.GreaterOrEqual:
                     return "is greater or equals";
                 default:
                     throw new ArgumentOutOfRangeException("condition");
@@ -190,7 +190,7 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
     {
         public override EAlertType AlertType
         {
-            get { return EAlertType.ProcessStatus; }
+            get { return EAlertType.Process; }
         }
 
         [DataMember]
@@ -215,7 +215,7 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
     {
         public override EAlertType AlertType
         {
-            get { return EAlertType.SQLQuery; }
+            get { return EAlertType.Record; }
         }
 
         [DataMember]

@@ -47,7 +47,7 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
             set { _intervalEnd = value; }
         }
 
-        private EAlertSeverityType _severity = EAlertSeverityType.High;
+        private EAlertSeverityType _severity = EAlertSeverityType.Critical;
         [DataMember]
         public EAlertSeverityType Severity
         {
@@ -122,7 +122,7 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
 
             // Escalation must match exactly: a non-escalated filter rejects escalated alerts, and
             // the reverse.
-            if (IsEscalated != (alertMessage.State == EAlertStatus.Escalated))
+            if (IsEscalated != (alertMessage.State == EAlertStatus.Correlated))
             {
                 return false;
             }

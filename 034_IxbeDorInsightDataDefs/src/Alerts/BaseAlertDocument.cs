@@ -37,7 +37,7 @@ namespace IxbeDor.Insight.DataDefs.Alerts
 		/// By default the alert is checked once a day, starting when the object is constructed, in
 		/// local time.
 		/// </summary>
-		private DateTimeDuration _checkInterval = new DateTimeDuration(1, ETimeInterval.Day);
+		private DateTimeDuration _checkInterval = new DateTimeDuration(1, ETimeInterval.Day1);
 		private DateTime _startFrom = DateTime.Now;
 		/// <summary>
 		/// Empty means the backward check is off; see CheckBackwardEnabled.

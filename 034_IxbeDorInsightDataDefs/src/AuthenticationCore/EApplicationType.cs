@@ -98,6 +98,11 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         /// <summary>
         /// ICCC
         /// </summary>
-        ICCC
+        ICCC,
+
+        /// <summary>
+        /// Tenant management
+        /// </summary>
+        Tenant
     }
 }

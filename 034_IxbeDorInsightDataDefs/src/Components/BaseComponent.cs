@@ -99,7 +99,7 @@ namespace IxbeDor.Insight.DataDefs.Components
 
         [DisplayName("Refresh interval")]
         [DataMember]
-        [CustomEditor(EPropertyGridEditorType.DisplayTimeFrame)]
+        [CustomEditor(EPropertyGridEditorType.Int)]
         public int RefreshInterval
         {
             get { return _refreshInterval; }

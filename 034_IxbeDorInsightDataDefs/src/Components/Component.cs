@@ -133,7 +133,7 @@ namespace IxbeDor.Insight.DataDefs.Components
                 }
                 if (info != null)
                 {
-                    info.PartType = EPartType.DataBinging;
+                    info.PartType = EPartType.Mapping;
                     info.DocumentPart = Id.ToString();
                     list.Add(info);
                 }

@@ -28,7 +28,7 @@ namespace IxbeDor.Insight.DataDefs.Components
 
         [DataMember]
         [DisplayName("Filter group")]
-        [CustomEditor(EPropertyGridEditorType.DropDownEdit, EPropertyGridItemType.Expanded)]
+        [CustomEditor(EPropertyGridEditorType.Combo, EPropertyGridItemType.DriverGroups)]
         [Description("Allows you to set the outgoing action if \"Filter by defined driver values\" is selected for execute action")]
         public string Group { get; set; }
 

@@ -20,7 +20,7 @@ namespace IxbeDor.Insight.DataDefs.Components
     {
         public FilterItem()
         {
-            OperatorType = EFilterType.None;
+            OperatorType = EFilterType.Unknown;
         }
 
         public FilterItem(Common.TypeUtils.EFilterType operatorType, object[] values)
@@ -36,7 +36,7 @@ namespace IxbeDor.Insight.DataDefs.Components
             : this(operatorType, value != null ? new[] { value } : null)
         { }
 
-        private Common.TypeUtils.EFilterType _operatorType = Common.TypeUtils.EFilterType.None;
+        private Common.TypeUtils.EFilterType _operatorType = Common.TypeUtils.EFilterType.Unknown;
         [DataMember]
         public Common.TypeUtils.EFilterType OperatorType
         {

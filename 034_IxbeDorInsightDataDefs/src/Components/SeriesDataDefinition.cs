@@ -20,9 +20,9 @@ namespace IxbeDor.Insight.DataDefs.Components
 		#region Private members
 		/// <summary>
 		/// The moving average period and the history duration both start from a count of 1 with
-		/// ETimeInterval.Day, though they are built in different ways.
+		/// ETimeInterval.Day1, though they are built in different ways.
 		/// </summary>
-		private DateTimeDuration _movingAveragePeriod = new DateTimeDuration(1, ETimeInterval.Day);
+		private DateTimeDuration _movingAveragePeriod = new DateTimeDuration(1, ETimeInterval.Day1);
 		private bool _movingAverage;
 		private bool _showHistory;
 		private bool _cumulative;
@@ -33,7 +33,7 @@ namespace IxbeDor.Insight.DataDefs.Components
 		private int _trendlineProject;
 		private bool _historyDeltaFromOriginal;
 		private bool _historyPercentFromOriginal;
-		private DateTimeDuration _historyDuration = new DateTimeDuration { IntervalCount = 1, IntervalType = ETimeInterval.Day };
+		private DateTimeDuration _historyDuration = new DateTimeDuration { IntervalCount = 1, IntervalType = ETimeInterval.Day1 };
 		private bool _displayHistoricDelta;
 		private bool _displayHistoricDataAsPercentage;
 		/// <summary>

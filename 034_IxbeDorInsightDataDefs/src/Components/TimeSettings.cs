@@ -25,15 +25,15 @@ namespace IxbeDor.Insight.DataDefs.Components
         /// objects, so constructors can change them without touching other instances.
         /// </summary>
         private EChartDateType _chartDateType = EChartDateType.OnGoing;
-        private DateTimeDuration _duration = new DateTimeDuration(1, ETimeInterval.None);
+        private DateTimeDuration _duration = new DateTimeDuration(1, ETimeInterval.Default);
         private DateTimeInterval _interval = new DateTimeInterval();
         private DocumentReference<Metric> _metric;
         private bool _toCurrentDate;
         private string _recordFieldId;
         private bool _useCalendarYear;
         private bool _previous;
-        private ETimeInterval _roundTimeIntervalType = ETimeInterval.None;
-        private ETimeInterval _roundEndPointTimeIntervalType = ETimeInterval.None;
+        private ETimeInterval _roundTimeIntervalType = ETimeInterval.Default;
+        private ETimeInterval _roundEndPointTimeIntervalType = ETimeInterval.Default;
         private int _preloadDuration;
         private bool _customTimeSettings;
         private bool _ignoreTimeFilter;
@@ -171,7 +171,7 @@ namespace IxbeDor.Insight.DataDefs.Components
 
         [DisplayName("Metric")]
         [DataMember]
-        [CustomEditor(EPropertyGridEditorType.DocumentReference, "metric")]
+        [CustomEditor(EPropertyGridEditorType.DocumentsField, "metric")]
         public DocumentReference<Metric> Metric
         {
             get

@@ -86,7 +86,7 @@ namespace IxbeDor.Insight.DataDefs.DataService
         /// <summary>
         /// A new filter keeps the listed values unless told otherwise.
         /// </summary>
-        private EFilterType _filterType = EFilterType.InList;
+        private EFilterType _filterType = EFilterType.WhereIn;
 
         /// <summary>
         /// Every value Id must be text that DateTimeInterval.Parse accepts. The parsed intervals
@@ -151,7 +151,7 @@ namespace IxbeDor.Insight.DataDefs.DataService
                 return "No filter";
             }
             var list = string.Join(",", Values);
-            return FilterType == EFilterType.NotInList ? string.Format("Not in ({0})", list) : list;
+            return FilterType == EFilterType.WhereNotIn ? string.Format("Not in ({0})", list) : list;
         }
     }
 

@@ -40,12 +40,12 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
 
             switch (connectionInformation.DatabaseType)
             {
-                case EDatabaseType.MsSql:
+                case EDatabaseType.MS_SQL_Server:
                     CheckMsSqlConnection(connectionInformation, aggregator);
 
                     break;
 
-                case EDatabaseType.MySql:
+                case EDatabaseType.MySql5:
                     CheckMySqlConnection(connectionInformation, aggregator);
 
                     break;

@@ -24,7 +24,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
 
             // Web-service connections always use a schema, whatever the document said; this
             // overwrites document.UseSchema before it is copied to the connection.
-            if (document.Connection.DatabaseType == DBCore.EDatabaseType.WebServices)
+            if (document.Connection.DatabaseType == DBCore.EDatabaseType.WS)
                 document.UseSchema = true;
 
             document.Connection.UseSchema = document.UseSchema;

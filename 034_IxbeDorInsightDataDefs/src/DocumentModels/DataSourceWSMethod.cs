@@ -269,7 +269,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         /// <summary>
         /// Fields are arguments unless set otherwise.
         /// </summary>
-        private DBCore.DBMetadata.EWSParameterType _parameterType = DBCore.DBMetadata.EWSParameterType.Argument;
+        private DBCore.DBMetadata.EWSParameterType _parameterType = DBCore.DBMetadata.EWSParameterType.In;
         
 
         public DataSourceWSField()

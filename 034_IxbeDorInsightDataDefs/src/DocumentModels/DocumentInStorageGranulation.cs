@@ -13,7 +13,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels {
 		/// Documents start at hourly granulation; the optional switches and deletion below may
 		/// coarsen or drop them later.
 		/// </summary>
-		[DataMember] public ETimeInterval InitialInterval { get; set; } = ETimeInterval.Hour;
+		[DataMember] public ETimeInterval InitialInterval { get; set; } = ETimeInterval.Hour1;
 		[DataMember, CanBeNull] public GranulationSwitch Sampling1 { get; set; }
 		[DataMember, CanBeNull] public GranulationSwitch Sampling2 { get; set; }
 		[DataMember, CanBeNull] public DateTimeDuration DeleteAfter { get; set; }
@@ -26,10 +26,10 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels {
 		/// With the defaults, data older than one hour switches to daily granulation.
 		/// </summary>
 		[DataMember]
-		public DateTimeDuration After { get; set; } = new DateTimeDuration(1, ETimeInterval.Hour);
+		public DateTimeDuration After { get; set; } = new DateTimeDuration(1, ETimeInterval.Hour1);
 
 		[DataMember]
-		public ETimeInterval SwitchTo { get; set; } = ETimeInterval.Day;
+		public ETimeInterval SwitchTo { get; set; } = ETimeInterval.Day1;
 	}
 
 }

@@ -15,7 +15,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels {
 			set {
 				// Only Append and Overwrite are accepted; any other mode throws when the property
 				// is set.
-				if (value != EEventSavingMode.Append && value != EEventSavingMode.Overwrite) {
+				if (value != EEventSavingMode.Save && value != EEventSavingMode.Overwrite) {
 					throw new ArgumentOutOfRangeException("Can be Append or Overwrite only.");
 				}
 
@@ -23,7 +23,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels {
 			}
 		}
 
-		private EEventSavingMode _saveToMetricsMart = EEventSavingMode.Append;
+		private EEventSavingMode _saveToMetricsMart = EEventSavingMode.Save;
 
 		/// <summary>
 		/// Never null: the setter rejects null and the field starts with a default instance, so

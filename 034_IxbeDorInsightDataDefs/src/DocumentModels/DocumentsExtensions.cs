@@ -65,8 +65,8 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
 
             switch (document.SaveEventToRepository)
             {
-                case EEventSavingMode.SaveOnThisWorkflowOnly:
-                case EEventSavingMode.SaveOnAllCurrentLocationWorkflows:
+                case EEventSavingMode.Save:
+                case EEventSavingMode.Overwrite:
                     break;
                 default:
                     return false;

@@ -93,7 +93,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
             // The forecast shares the based-on metric's storage settings object when one exists,
             // so the mode change on the next line also applies to that instance.
             document.StorageSettings = basedOnMetric.StorageSettings ?? new DocumentStorageSettings();
-            document.StorageSettings.SaveToMetricsMart = EEventSavingMode.DoPartialSaving;
+            document.StorageSettings.SaveToMetricsMart = EEventSavingMode.Save;
 
             // Adds the virtual "Data set" dimension once; the Contains check keeps repeated saves
             // from adding it again.
@@ -102,7 +102,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
                 document.Dimensions.Add(new MetricDimensionItem
                 {
                     IsVirtual = true,
-                    Type = ETypeKind.Char,
+                    Type = ETypeKind.String,
                     DBName = "Data_set",
                     Id = "Data set",
                     DisplayName = "Data set",
@@ -146,7 +146,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
                             new Operator(EOperatorType.Subtraction),
                             new AnotherKPIOperand {Metric = new DocumentReference<Metric>(document), Id = operandId02}
                             }),
-                        new MathExpression(new[] {new Constant("2", ETypeKind.Number)})
+                        new MathExpression(new[] {new Constant("2", ETypeKind.Float)})
                     }
                 }
             };

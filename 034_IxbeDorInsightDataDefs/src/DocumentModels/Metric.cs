@@ -26,8 +26,8 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         public const string ValueKey = "Value";
         public const string WeightKey = "Weight";
 
-        public const ETypeKind ValueTypeKind = ETypeKind.Number;
-        public const ETypeKind WeightTypeKind = ETypeKind.Integer;
+        public const ETypeKind ValueTypeKind = ETypeKind.Float;
+        public const ETypeKind WeightTypeKind = ETypeKind.Int;
         public const ETypeKind TimeTypeKind = ETypeKind.DateTime;
 
         /// <summary>
@@ -145,13 +145,13 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
                 .Select(dimensions =>
                     new DocumentErrorArgs(DocumentError.Save,
                                           String.Format("Fields {0} have same Id", String.Join(", ", dimensions.Select(i => i.DisplayName))),
-                                          EProblemLevel.Critical)));
+                                          EProblemLevel.Error)));
 
             errors.AddRange(Dimensions.GroupBy(f => f.DBName).Where(g => g.Count() > 1)
                 .Select(dimensions =>
                     new DocumentErrorArgs(DocumentError.Save,
                                           String.Format("Fields {0} have same DBName", String.Join(", ", dimensions.Select(i => i.DisplayName))),
-                                          EProblemLevel.Critical)));
+                                          EProblemLevel.Error)));
 
             if (ResultFormat == null)
             {
@@ -159,7 +159,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
                     (
                     DocumentError.Save,
                     "Result format is not set.",
-                    EProblemLevel.Critical));
+                    EProblemLevel.Error));
             }
 
             // Distinct keeps the same referenced document from being sent twice to the cycle
@@ -176,7 +176,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
                     var doc = refs.First(d => d.Id == errRef);
                     var msg =
                         string.Format("Cyclic documents relation error. Document '{0}' can't be used", doc.Name);
-                    errors.Add(new DocumentErrorArgs(DocumentError.Save, msg, EProblemLevel.Critical));
+                    errors.Add(new DocumentErrorArgs(DocumentError.Save, msg, EProblemLevel.Error));
                 }
 
             }

@@ -88,25 +88,25 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
          if (timeDims.Length > 1)
          {
             strDims = string.Join(",", timeDims.Select(f => f.Id));
-            errorArgList.Add(new DocumentErrorArgs(DocumentError.Save, string.Format("Metric Pool can have only one Time field. Now there is Time fields: {0}", strDims), EProblemLevel.Fatal));
+            errorArgList.Add(new DocumentErrorArgs(DocumentError.Save, string.Format("Metric Pool can have only one Time field. Now there is Time fields: {0}", strDims), EProblemLevel.Error));
          }
 
          if (weightDims.Length > 1)
          {
             strDims = string.Join(",", weightDims.Select(f => f.Id));
-            errorArgList.Add(new DocumentErrorArgs(DocumentError.Save, string.Format("Metric Pool can have only one Weight field. Now there is Weight fields: {0}", strDims), EProblemLevel.Fatal));
+            errorArgList.Add(new DocumentErrorArgs(DocumentError.Save, string.Format("Metric Pool can have only one Weight field. Now there is Weight fields: {0}", strDims), EProblemLevel.Error));
          }
 
          // Items that are not MetricDimensionItem are reported here. The MetricId checks below use
          // OfType, so they skip such items.
          if (Template.Dimensions.Any(d => !(d is MetricDimensionItem)))
          {
-            errorArgList.Add(new DocumentErrorArgs(DocumentError.Save, "Metric Pool can have only MetricDimensionItem in items list", EProblemLevel.Fatal));
+            errorArgList.Add(new DocumentErrorArgs(DocumentError.Save, "Metric Pool can have only MetricDimensionItem in items list", EProblemLevel.Error));
          }
 
          if (Template.Dimensions.OfType<MetricDimensionItem>().Where(d => d.Purpose == DimensionPurpose.Value).Any(d => d.MetricId == Guid.Empty))
          {
-            errorArgList.Add(new DocumentErrorArgs(DocumentError.Save, "Value field must have filled MetricId property", EProblemLevel.Fatal));
+            errorArgList.Add(new DocumentErrorArgs(DocumentError.Save, "Value field must have filled MetricId property", EProblemLevel.Error));
          }
 
          // Value dimensions must reference distinct metrics. Two Value items with an empty
@@ -115,7 +115,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
             .GroupBy(d => d.MetricId)
             .Any(g => g.Count() > 1))
          {
-            errorArgList.Add(new DocumentErrorArgs(DocumentError.Save, "Value field must have unique MetricId property", EProblemLevel.Fatal));
+            errorArgList.Add(new DocumentErrorArgs(DocumentError.Save, "Value field must have unique MetricId property", EProblemLevel.Error));
          }
 
          return errorArgList;

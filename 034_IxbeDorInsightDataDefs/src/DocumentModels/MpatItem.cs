@@ -47,7 +47,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
 
         [DataMember]
         [XmlAttribute]
-        [DefaultValue(ETimeInterval.Any)]
+        [DefaultValue(ETimeInterval.Default)]
         public ETimeInterval Scale
         {
             get { return _scale; }

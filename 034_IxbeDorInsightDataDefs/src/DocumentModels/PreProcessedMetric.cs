@@ -37,7 +37,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     /// other DocumentReferenceBase subtype has no element name to serialize under.
     /// </summary>
     private DocumentReferenceBase _basedOnDocument;
-    private ETimeInterval _calculationInterval = ETimeInterval.Hour;
+    private ETimeInterval _calculationInterval = ETimeInterval.Hour1;
     private bool _overwriteExistingValues = true;
     private string _timeDimensionId = "";
     private DateTime? _timeFixedValue;
@@ -45,15 +45,15 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
 
     private bool _useGranulationFirst;
     private int _granulationFirstIntervalCount;
-    private ETimeInterval _granulationFirstInterval = ETimeInterval.WeekOfMonth;
-    private ETimeInterval _granulationFirst = ETimeInterval.WeekOfMonth;
+    private ETimeInterval _granulationFirstInterval = ETimeInterval.Week1;
+    private ETimeInterval _granulationFirst = ETimeInterval.Week1;
     private bool _useGranulationSecond;
     private int _granulationSecondIntervalCount;
-    private ETimeInterval _granulationSecondInterval = ETimeInterval.Month;
-    private ETimeInterval _granulationSecond = ETimeInterval.Month;
+    private ETimeInterval _granulationSecondInterval = ETimeInterval.Month1;
+    private ETimeInterval _granulationSecond = ETimeInterval.Month1;
     private bool _useDeleteAfter;
     private int _deleteAfterIntervalCount;
-    private ETimeInterval _deleteAfterInterval = ETimeInterval.Month;
+    private ETimeInterval _deleteAfterInterval = ETimeInterval.Month1;
 
     [XmlElement("BasedOnDocument_Process", typeof (DocumentReference<Process.Process>))]
     [XmlElement("BasedOnDocument_Record", typeof (DocumentReference<RecordDocument>))]
@@ -65,7 +65,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
       set { _basedOnDocument = value; }
     }
 
-    [DefaultValue(ETimeInterval.Hour)]
+    [DefaultValue(ETimeInterval.Hour1)]
     [XmlAttribute]
     [DataMember]
     public virtual ETimeInterval CalculationInterval

@@ -28,7 +28,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
 
         private const string OutputDataVariableNameDisplayName = "Output data variable name";
         private const string OutputDataVariableNameDefaultValue = "OutputData";
-        private const ETypeKind OutputDataVariableNameDefaultType = ETypeKind.Number;
+        private const ETypeKind OutputDataVariableNameDefaultType = ETypeKind.Float;
 
         internal const string ScriptDisplayName = "Script";
 

@@ -47,7 +47,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         /// </summary>
         bool IDBMappingDocument.IsInsertSelectQuery => IsDirectQuery;
 
-        Common.EEventSavingMode IDBMappingDocument.SaveEventToRepository => Common.EEventSavingMode.Complete;
+        Common.EEventSavingMode IDBMappingDocument.SaveEventToRepository => Common.EEventSavingMode.Overwrite;
 
         DimensionItemCollection _items = new DimensionItemCollection();
 

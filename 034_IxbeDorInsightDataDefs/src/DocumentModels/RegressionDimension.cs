@@ -17,9 +17,9 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         private string _dimensionId;
 
         /// <summary>
-        /// Starts as NotSet rather than null, so a fresh instance counts as having a time interval.
+        /// Starts as Default rather than null, so a fresh instance counts as having a time interval.
         /// </summary>
-        private ETimeInterval? _timeInterval = Common.TypeUtils.ETimeInterval.NotSet;
+        private ETimeInterval? _timeInterval = Common.TypeUtils.ETimeInterval.Default;
 
         [DataMember]
         public ETimeInterval? TimeInterval

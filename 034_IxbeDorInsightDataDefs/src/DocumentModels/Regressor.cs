@@ -25,7 +25,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         /// These defaults mean a one-day lag interval, one lag and width one. Initializers run only
         /// through a constructor, and data contract deserialization creates the object without one.
         /// </summary>
-        private ETimeInterval _lagIntervalType = ETimeInterval.Day;
+        private ETimeInterval _lagIntervalType = ETimeInterval.Day1;
         private int _lagIntervalCount = 1;
         private int _lagWidth = 1;
 

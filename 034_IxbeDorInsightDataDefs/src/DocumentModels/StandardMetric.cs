@@ -33,7 +33,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
 
     [XmlIgnore]
     public override EKPIKind MetricKind {
-      get { return StorageSettings != null ? EKPIKind.DatabaseMetric : EKPIKind.ExternalKPI; }
+      get { return StorageSettings != null ? EKPIKind.Basic : EKPIKind.ExternalKPI; }
     }
 
     [DataMember]

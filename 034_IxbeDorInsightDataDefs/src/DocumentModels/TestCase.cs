@@ -148,7 +148,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         [XmlIgnore]
         [DisplayName(CommentDisplayName)]
         [Description(CommentDescription)]
-        [CustomEditor(EPropertyGridEditorType.FormattedTextBox)]
+        [CustomEditor(EPropertyGridEditorType.Text)]
         public string Comment
         {
             get { return comment ?? string.Empty; }

@@ -108,14 +108,14 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
 
         [DataMember]
         [DisplayName("Request type")]
-        [DefaultValue(EWSRequestType.Get)]
+        [DefaultValue(EWSRequestType.GET)]
         public EWSRequestType RequestType
         {
             get; set;
         }
         [DataMember]
         [DisplayName("Data Type")]
-        [DefaultValue(EWSDataType.REST)]
+        [DefaultValue(EWSDataType.JSON)]
         public EWSDataType DataType
         {
             get; set;

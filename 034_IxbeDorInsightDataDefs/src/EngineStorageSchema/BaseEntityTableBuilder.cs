@@ -57,7 +57,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
 					EEventSavingMode saverOption = @record.StorageSettings.SaveToMetricsMart;
 					// Records without storage settings, or set to either no-save mode, get no
 					// table. A duplicate record Id throws from Dictionary.Add.
-					bool needSave = saverOption != EEventSavingMode.Do_not_save_data && saverOption != EEventSavingMode.Not_Saving_Events;
+					bool needSave = saverOption != EEventSavingMode.DontSave && saverOption != EEventSavingMode.DontSave;
 					if(needSave)
 					{
 						answer.Add(@record.Id, CreateTable(@record));

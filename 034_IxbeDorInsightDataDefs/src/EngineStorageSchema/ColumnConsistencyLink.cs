@@ -89,7 +89,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
                 // conversion even when the type kind matches.
                 return
                 ((Source != null) && (Target != null) && ((Source.ColumnType != Target.ColumnType)
-                    || ((((Source.ColumnType == ETypeKind.Varchar) && (Target.ColumnType == ETypeKind.Varchar)) && (Source.Length != Target.Length)))));
+                    || ((((Source.ColumnType == ETypeKind.String) && (Target.ColumnType == ETypeKind.String)) && (Source.Length != Target.Length)))));
             }
         }
 

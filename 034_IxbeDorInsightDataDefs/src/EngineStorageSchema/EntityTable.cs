@@ -250,7 +250,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
           return TypeConversion.GetColumnTypeKind(column.Type);
         else if (column.SQLDbType == System.Data.SqlDbType.Udt)
         {
-          return IxbeDor.Insight.Common.ETypeKind.UserDefinedType;
+          return IxbeDor.Insight.Common.ETypeKind.Binary;
         }
         else
           return IxbeDor.Insight.Common.TypeUtils.TypeConversion.GetColumnTypeKind(IxbeDor.Insight.Common.TypeUtils.TypeConversion.ConvertSQLToDbType((SqlDbType)column.SQLDbType));

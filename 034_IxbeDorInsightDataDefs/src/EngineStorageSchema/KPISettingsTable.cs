@@ -75,7 +75,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
 
         internal void AddWeightColumn()
         {
-            var column = new EntityColumn(this, EntityColumns.Count, "__Weight", ETypeKind.Double, "__Weight")
+            var column = new EntityColumn(this, EntityColumns.Count, "__Weight", ETypeKind.Float, "__Weight")
             {
                 Path = "{F1B1209F-2291-4D14-87BB-01B935EAB265}"
             };

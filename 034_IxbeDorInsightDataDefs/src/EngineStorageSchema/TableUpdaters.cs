@@ -43,7 +43,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
                     {
                         Id = "__Result",
                         DBName = "__Result",
-                        Type = ETypeKind.Decimal
+                        Type = ETypeKind.Float
                     } );
                 // The time column takes its id and database name from the metric's TimeDimensionId
                 // and is indexed.
@@ -83,7 +83,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
                 {
                     Id = "__Ordinal",
                     DBName = "__Ordinal",
-                    Type = ETypeKind.Integer
+                    Type = ETypeKind.Int
                 } );
             table.Insert( 2, new DimensionItem
                 {
@@ -132,13 +132,13 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
             table.Insert( 3, new DimensionItem
             {
                 Id = "__PreviousStep",
-                Type = ETypeKind.Integer,
+                Type = ETypeKind.Int,
                 DBName = "__PreviousStep"
             } );
             table.Insert( 4, new DimensionItem
             {
                 Id = "__Ordinal",
-                Type = ETypeKind.Integer,
+                Type = ETypeKind.Int,
                 DBName = "__Ordinal"
             } );
             table.Insert( 5, new DimensionItem
@@ -498,7 +498,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
                     case EDatabaseUpdateOperation.Drop:
                         return new AlterTable( updateItem.TableName, ESQLColumnOperation.Drop, updateItem.Name );
                     case EDatabaseUpdateOperation.Create:
-                        var query = new AlterTable( updateItem.TableName, ESQLColumnOperation.Create );
+                        var query = new AlterTable( updateItem.TableName, ESQLColumnOperation.Add );
                         var column = new SQLColumn( query.Table, updateItem.Name, updateItem.Type )
                         {
                             Length = updateItem.Length
@@ -513,7 +513,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
                     case EDatabaseUpdateOperation.Rename:
                         return new RenameColumn( updateItem.TableName, updateItem.OldName, updateItem.Name, updateItem.Type, updateItem.Length );
                     case EDatabaseUpdateOperation.Change:
-                        var alterQuery = new AlterTable( updateItem.TableName, ESQLColumnOperation.Change );
+                        var alterQuery = new AlterTable( updateItem.TableName, ESQLColumnOperation.Alter );
                         var alterColumn = new SQLColumn( alterQuery.Table, updateItem.Name, updateItem.Type )
                                           {
                                               Length = updateItem.Length

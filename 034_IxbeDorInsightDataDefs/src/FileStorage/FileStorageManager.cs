@@ -69,7 +69,7 @@ namespace IxbeDor.Insight.DataDefs.FileStorage
 
         public static bool IsFileBasedConnection(ConnectionInformation information)
         {
-            return (information.DatabaseType == EDatabaseType.MsAccess || information.DatabaseType == EDatabaseType.Excel)
+            return (information.DatabaseType == EDatabaseType.Access || information.DatabaseType == EDatabaseType.Excel)
                       && !information.ProviderName.Equals("dsn", StringComparison.OrdinalIgnoreCase);
         }
 

@@ -67,6 +67,21 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData
         /// </summary>
         DateDiffBusinessFunction,
         Calendar,
-        Conditional
+        Conditional,
+        /// <summary>
+        /// Kinds of the operands written after Conditional; appended to keep stored numbers.
+        /// </summary>
+        DateAddBusinessFunction,
+        IsBusinessDateFunction,
+        WhereIn,
+        Null,
+        RFunction,
+        InstanceFilterDefinition,
+        InstanceFilterIsReopened,
+        InstanceFilterMissingSteps,
+        InstanceFilterPattern,
+        InstanceFilterStepExists,
+        InstanceFilterSwimlaneGroups,
+        InstanceFilterTransitionBetweenSteps
     }
 }

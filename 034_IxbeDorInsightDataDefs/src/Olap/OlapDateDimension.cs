@@ -136,7 +136,7 @@ namespace IxbeDor.Insight.DataDefs.Olap
         /// </summary>
         static readonly System.Collections.ObjectModel.ReadOnlyDictionary<ETimeInterval, LevelTypeEnum> IntervalMapping = new Dictionary<ETimeInterval, LevelTypeEnum>() {
             { ETimeInterval.Year1, LevelTypeEnum.TimeYears },
-            { ETimeInterval.Quarter, LevelTypeEnum.TimeQuarters },
+            { ETimeInterval.Quarter1, LevelTypeEnum.TimeQuarters },
             { ETimeInterval.Month1, LevelTypeEnum.TimeMonths },
             { ETimeInterval.Week1, LevelTypeEnum.TimeWeeks },
             { ETimeInterval.Day1, LevelTypeEnum.TimeDays },

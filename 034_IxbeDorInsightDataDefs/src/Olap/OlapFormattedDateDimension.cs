@@ -36,11 +36,11 @@ namespace IxbeDor.Insight.DataDefs.Olap
         private static readonly ReadOnlyDictionary<ETimeInterval, LevelTypeEnum> IntervalMapping = new Dictionary
             <ETimeInterval, LevelTypeEnum>
             {
-                { ETimeInterval.Year, LevelTypeEnum.TimeYears },
-                { ETimeInterval.Quarter, LevelTypeEnum.TimeQuarters },
-                { ETimeInterval.Month, LevelTypeEnum.TimeMonths },
-                { ETimeInterval.Week, LevelTypeEnum.TimeWeeks },
-                { ETimeInterval.Day, LevelTypeEnum.TimeDays },
+                { ETimeInterval.Year1, LevelTypeEnum.TimeYears },
+                { ETimeInterval.Quarter1, LevelTypeEnum.TimeQuarters },
+                { ETimeInterval.Month1, LevelTypeEnum.TimeMonths },
+                { ETimeInterval.Week1, LevelTypeEnum.TimeWeeks },
+                { ETimeInterval.Day1, LevelTypeEnum.TimeDays },
             }.AsReadOnly();
 
         public OlapFormattedDateDimension(OlapDocument document, ETimeInterval interval, DataSourceOlapField field)
@@ -66,7 +66,7 @@ namespace IxbeDor.Insight.DataDefs.Olap
         /// </summary>
         public OlapFormattedDateDimension(OlapDocument document, string name, string hierarchy, int serialNumber,
             DateTime begin, DateTime end)
-            : this(document, ETimeInterval.Day, name, hierarchy, serialNumber)
+            : this(document, ETimeInterval.Day1, name, hierarchy, serialNumber)
         {
             Begin = begin;
             End = end;
@@ -126,7 +126,7 @@ namespace IxbeDor.Insight.DataDefs.Olap
         {
             DataSourceOlapFieldList dimentions = Document.OlapCube.Document.Dimentions;
             OlapDrillDownTimeFormat itemFmt =
-                Document.ApplyedDateFormat.GetItemOrDefault(ETimeInterval.Day, null);
+                Document.ApplyedDateFormat.GetItemOrDefault(ETimeInterval.Day1, null);
             var fieldWhereSubLevels = itemFmt == null ? null : dimentions.GetField(itemFmt.FieldId);
 
             // A day field that is the key holds the full date, so no intermediate levels are
@@ -177,7 +177,7 @@ namespace IxbeDor.Insight.DataDefs.Olap
             // days, which still maps to week 1.
             DateTime firstDayOfMonth = new DateTime(datetime.Year, datetime.Month, 1);
 
-            DateTime firstMondayOfMonth = firstDayOfMonth.NearestStartTime(ETimeInterval.Week, DayOfWeek.Sunday);
+            DateTime firstMondayOfMonth = firstDayOfMonth.NearestStartTime(ETimeInterval.Week1, DayOfWeek.Sunday);
             TimeSpan period = datetime - firstMondayOfMonth;
 
             return (int)period.TotalDays / 7 + 1;
@@ -186,9 +186,9 @@ namespace IxbeDor.Insight.DataDefs.Olap
         protected override string GetMdx(SqlQueryEnvironment environment)
         {
             // Key-based member references are used only on multidimensional SSAS.
-            bool useFlat = environment.ConnectionInfo.DatabaseType == EDatabaseType.SSASMultidimensional;
+            bool useFlat = environment.ConnectionInfo.DatabaseType == EDatabaseType.OLAP;
 
-            if (this.Interval == ETimeInterval.Day || this.Interval == ETimeInterval.None)
+            if (this.Interval == ETimeInterval.Day1 || this.Interval == ETimeInterval.Default)
             {
                 if (Begin.HasValue && End.HasValue)
                 {

@@ -291,21 +291,21 @@ namespace IxbeDor.Insight.DataDefs.Olap
 			// changes the results.
 			string name = levelName.ToLowerInvariant();
 			if (name.Contains("year"))
-				return ETimeInterval.Years;
+				return ETimeInterval.Year1;
 			if (name.Contains("quarter"))
-				return ETimeInterval.Quarters;
+				return ETimeInterval.Quarter1;
 			if (name.Contains("month"))
-				return ETimeInterval.Months;
+				return ETimeInterval.Month1;
 			if (name.Contains("week"))
-				return ETimeInterval.Weeks;
+				return ETimeInterval.Week1;
 			if (name.Contains("day"))
-				return ETimeInterval.Days;
+				return ETimeInterval.Day1;
 			if (name.Contains("hour"))
-				return ETimeInterval.Hours;
+				return ETimeInterval.Hour1;
 			if (name.Contains("minute"))
-				return ETimeInterval.Minutes;
+				return ETimeInterval.Minute1;
 			if (name.Contains("second"))
-				return ETimeInterval.Seconds;
+				return ETimeInterval.Second1;
 
 			return null;
 		}
@@ -316,14 +316,14 @@ namespace IxbeDor.Insight.DataDefs.Olap
 		/// </summary>
 		private static readonly ReadOnlyDictionary<LevelTypeEnum, ETimeInterval> IntervalMapping = new Dictionary<LevelTypeEnum, ETimeInterval>
 		                                                                                           	{
-		                                                                                           		{LevelTypeEnum.TimeYears, ETimeInterval.Years},
-		                                                                                           		{LevelTypeEnum.TimeQuarters, ETimeInterval.Quarters},
-		                                                                                           		{LevelTypeEnum.TimeMonths, ETimeInterval.Months},
-		                                                                                           		{LevelTypeEnum.TimeWeeks, ETimeInterval.Weeks},
-		                                                                                           		{LevelTypeEnum.TimeDays, ETimeInterval.Days},
-		                                                                                           		{LevelTypeEnum.TimeHours, ETimeInterval.Hours},
-		                                                                                           		{LevelTypeEnum.TimeMinutes, ETimeInterval.Minutes},
-		                                                                                           		{LevelTypeEnum.TimeSeconds, ETimeInterval.Seconds},
+		                                                                                           		{LevelTypeEnum.TimeYears, ETimeInterval.Year1},
+		                                                                                           		{LevelTypeEnum.TimeQuarters, ETimeInterval.Quarter1},
+		                                                                                           		{LevelTypeEnum.TimeMonths, ETimeInterval.Month1},
+		                                                                                           		{LevelTypeEnum.TimeWeeks, ETimeInterval.Week1},
+		                                                                                           		{LevelTypeEnum.TimeDays, ETimeInterval.Day1},
+		                                                                                           		{LevelTypeEnum.TimeHours, ETimeInterval.Hour1},
+		                                                                                           		{LevelTypeEnum.TimeMinutes, ETimeInterval.Minute1},
+		                                                                                           		{LevelTypeEnum.TimeSeconds, ETimeInterval.Second1},
 		                                                                                           	}.AsReadOnly();
 
 		/// <summary>
@@ -360,7 +360,7 @@ namespace IxbeDor.Insight.DataDefs.Olap
 			                                                      		return OlapTimeFormats.GetPartParser(format.Format);
 			                                                      	};
 
-			var yearParser = buildParser(ETimeInterval.Years);
+			var yearParser = buildParser(ETimeInterval.Year1);
 			Func<object[], DateTime> parse = delegate(object[] values)
 			                                  	{
 			                                  		string term = (string)values[yearStart];
@@ -370,14 +370,14 @@ namespace IxbeDor.Insight.DataDefs.Olap
 			                                  		// steps add offsets to this.
 			                                  		return new DateTime(year, 1, 1);
 			                                  	};
-			if (interval == ETimeInterval.Quarters)
+			if (interval == ETimeInterval.Quarter1)
 			{
-				var quarterParser = buildParser(ETimeInterval.Quarters);
+				var quarterParser = buildParser(ETimeInterval.Quarter1);
 				var inside = parse;
 				parse = (object[] values) =>
 				         	{
 				         		DateTime result = inside(values);
-				         		string term = (string)values[getIndex(ETimeInterval.Quarters) + yearStart];
+				         		string term = (string)values[getIndex(ETimeInterval.Quarter1) + yearStart];
 				         		int quarter = quarterParser.Parse(term);
 				         		// Quarter 3 gives month 1 + 2 * 3 = 7, and AddMonths(6) moves
 				         		// January 1 to July 1.
@@ -385,14 +385,14 @@ namespace IxbeDor.Insight.DataDefs.Olap
 				         		return result.AddMonths(month - 1);
 				         	};
 			}
-			else if (interval < ETimeInterval.Quarters)
+			else if (interval < ETimeInterval.Quarter1)
 			{
-				var monthParser = buildParser(ETimeInterval.Months);
+				var monthParser = buildParser(ETimeInterval.Month1);
 				var inside = parse;
 				parse = values =>
 				         	{
 				         		DateTime result = inside(values);
-				         		string term = (string)values[getIndex(ETimeInterval.Months) + yearStart];
+				         		string term = (string)values[getIndex(ETimeInterval.Month1) + yearStart];
 				         		int month = monthParser.Parse(term);
 
 				         		return result.AddMonths(month - 1);
@@ -400,14 +400,14 @@ namespace IxbeDor.Insight.DataDefs.Olap
 			}
 			// This check is separate from the quarter/month one, so a week or day step can follow
 			// a month step.
-			if (interval == ETimeInterval.Weeks)
+			if (interval == ETimeInterval.Week1)
 			{
-				var weekParser = buildParser(ETimeInterval.Weeks);
+				var weekParser = buildParser(ETimeInterval.Week1);
 				var inside = parse;
 				parse = (object[] values) =>
 				         	{
 				         		DateTime result = inside(values);
-				         		string term = (string)values[getIndex(ETimeInterval.Weeks) + yearStart];
+				         		string term = (string)values[getIndex(ETimeInterval.Week1) + yearStart];
 				         		int week = weekParser.Parse(term);
 				         		// Week 3 gives day 1 + 2 * 7 = 15, and AddDays(14) moves to the
 				         		// 15th. The offset is counted from whatever date the earlier steps
@@ -416,55 +416,55 @@ namespace IxbeDor.Insight.DataDefs.Olap
 				         		return result.AddDays(day - 1);
 				         	};
 			}
-			else if (interval < ETimeInterval.Weeks)
+			else if (interval < ETimeInterval.Week1)
 			{
-				var dayParser = buildParser(ETimeInterval.Days);
+				var dayParser = buildParser(ETimeInterval.Day1);
 				var inside = parse;
 				parse = (object[] values) =>
 				         	{
 				         		var result = inside(values);
-				         		var term = (string)values[getIndex(ETimeInterval.Days) + yearStart];
+				         		var term = (string)values[getIndex(ETimeInterval.Day1) + yearStart];
 				         		int day = dayParser.Parse(term);
 
 				         		// Days are 1-based, so day 1 adds nothing.
 				         		return result.AddDays(day - 1);
 				         	};
 			}
-			if (interval < ETimeInterval.Days)
+			if (interval < ETimeInterval.Day1)
 			{
-				var hourParser = buildParser(ETimeInterval.Hours);
+				var hourParser = buildParser(ETimeInterval.Hour1);
 				var inside = parse;
 				parse = (object[] values) =>
 				         	{
 				         		DateTime result = inside(values);
-				         		string term = (string)values[getIndex(ETimeInterval.Hours) + yearStart];
+				         		string term = (string)values[getIndex(ETimeInterval.Hour1) + yearStart];
 				         		int hour = hourParser.Parse(term);
 
 				         		// Hours, minutes and seconds are 0-based and added as they are.
 				         		return result.AddHours(hour);
 				         	};
 			}
-			if (interval < ETimeInterval.Hours)
+			if (interval < ETimeInterval.Hour1)
 			{
-				var minuteParser = buildParser(ETimeInterval.Minutes);
+				var minuteParser = buildParser(ETimeInterval.Minute1);
 				var inside = parse;
 				parse = (object[] values) =>
 				         	{
 				         		DateTime result = inside(values);
-				         		string term = (string)values[getIndex(ETimeInterval.Minutes) + yearStart];
+				         		string term = (string)values[getIndex(ETimeInterval.Minute1) + yearStart];
 				         		int minute = minuteParser.Parse(term);
 
 				         		return result.AddMinutes(minute);
 				         	};
 			}
-			if (interval < ETimeInterval.Minutes)
+			if (interval < ETimeInterval.Minute1)
 			{
-				var secondParser = buildParser(ETimeInterval.Seconds);
+				var secondParser = buildParser(ETimeInterval.Second1);
 				var inside = parse;
 				parse = (object[] values) =>
 				         	{
 				         		DateTime result = inside(values);
-				         		string term = (string)values[getIndex(ETimeInterval.Seconds) + yearStart];
+				         		string term = (string)values[getIndex(ETimeInterval.Second1) + yearStart];
 				         		int second = secondParser.Parse(term);
 								
 				         		return result.AddSeconds(second);

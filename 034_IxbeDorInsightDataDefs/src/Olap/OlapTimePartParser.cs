@@ -203,9 +203,9 @@ namespace IxbeDor.Insight.DataDefs.Olap
                     // Months give 1 to 12, for example "march" gives 3. Weekdays follow DayOfWeek,
                     // so "Sunday" gives 0 and "Saturday" gives 6. Any other interval throws
                     // instead of returning false.
-                    case ETimeInterval.Month:
+                    case ETimeInterval.Month1:
                         return monthIndex.TryGetValue(value, out result);
-                    case ETimeInterval.Week:
+                    case ETimeInterval.Week1:
                         return dayIndex.TryGetValue(value, out result);
                     default:
                         throw new ArgumentOutOfRangeException("DrillDown");

@@ -9,7 +9,7 @@ namespace IxbeDor.Insight.DataDefs.PropertyGridProxies
     internal class PGAppearanceForLabelDDProxy : PGProxyBase
     {
         [DisplayName("Style name")]
-        [CustomEditor(EPropertyGridEditorType.StylesStyleNameEditor, EPropertyGridItemType.Dropdown)]
+        [CustomEditor(EPropertyGridEditorType.Combo, EPropertyGridItemType.TextStyle)]
         public string ComponentStyleName { get; set; }
     }
 }

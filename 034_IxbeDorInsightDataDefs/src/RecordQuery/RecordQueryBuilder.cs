@@ -269,11 +269,11 @@ namespace IxbeDor.Insight.DataDefs.RecordQuery
             switch (type)
             {
                 case EQueryOrder.ASC:
-                    return SqlOrderByDirection.ASC;
+                    return SqlOrderByDirection.Ascending;
                 case EQueryOrder.DESC:
-                    return SqlOrderByDirection.DESC;
+                    return SqlOrderByDirection.Descending;
                 default:
-                    return SqlOrderByDirection.NONE;
+                    return SqlOrderByDirection.None;
             }
         }	
 

@@ -33,7 +33,7 @@ namespace IxbeDor.Insight.DataDefs.Regression {
 			}
 		}
 
-		private ETimeInterval _timeBreakdown = ETimeInterval.Monthly;
+		private ETimeInterval _timeBreakdown = ETimeInterval.Month1;
 		[DataMember]
 		public ETimeInterval TimeBreakdown {
 			get {
@@ -44,7 +44,7 @@ namespace IxbeDor.Insight.DataDefs.Regression {
 			}
 		}
 
-		private ETimeInterval _maxTimeLag = ETimeInterval.None;
+		private ETimeInterval _maxTimeLag = ETimeInterval.Default;
 		[DataMember]
 		public ETimeInterval MaxTimeLag
 		{

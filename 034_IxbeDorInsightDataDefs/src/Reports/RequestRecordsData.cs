@@ -129,7 +129,7 @@ public class RequestRecordsData
         }
 
         // A missing or blank column defaults to Days.
-        return ETimeInterval.Days;
+        return ETimeInterval.Day1;
     }
 
     private string GetReportName()

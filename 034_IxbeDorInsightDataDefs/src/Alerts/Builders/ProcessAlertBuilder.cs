@@ -43,7 +43,7 @@ namespace IxbeDor.Insight.DataDefs.Alerts.Builders
         {
             // Every entry is tagged "FilterOptions" and typed as Files, whether it comes from a
             // process filter or a swimlane group.
-            return new DocumentReferenceInfo(reference) { Comment = "FilterOptions", PartType = EPartType.Files };
+            return new DocumentReferenceInfo(reference) { Comment = "FilterOptions", PartType = EPartType.Any };
         }
     }
 }

@@ -82,17 +82,17 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore.Builders
         private string GetBody(BaseAlertMessage alertMessage)
         {
             // Placeholders in the template are written as the field name in square brackets, for
-            // example "[State]" or "[Url]", and each is replaced by its value.
+            // example "[Status]" or "[MessageUrl]", and each is replaced by its value.
             var alertMessageList = new List<WSCallFieldParam>
             {
-                new WSCallFieldParam {Name = EWSAlertFields.State.ToString(), Value = alertMessage.State.ToString()},
+                new WSCallFieldParam {Name = EWSAlertFields.Status.ToString(), Value = alertMessage.State.ToString()},
                 new WSCallFieldParam
                 {
-                    Name = EWSAlertFields.Url.ToString(),
+                    Name = EWSAlertFields.MessageUrl.ToString(),
                     Value =
                         $"{_viewerURL}AlertMessageView.aspx?AlertMessageId={alertMessage.Id.ToString("N")}&AlertType={alertMessage.AlertType}"
                 },
-                new WSCallFieldParam {Name = EWSAlertFields.Dashboard.ToString(), Value = _viewerURL + "Default.aspx"},
+                new WSCallFieldParam {Name = EWSAlertFields.ViewerUrl.ToString(), Value = _viewerURL + "Default.aspx"},
                 new WSCallFieldParam {Name = EWSAlertFields.Reason.ToString(), Value = alertMessage.EMailSettings.Reason}
             };
 

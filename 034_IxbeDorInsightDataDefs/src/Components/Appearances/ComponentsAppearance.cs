@@ -52,7 +52,7 @@ public class ExtendedCategorizedChartAppearance : ChartAppearance
     /// Each appearance subclass overrides ComponentType with its own enum value, so the value names
     /// the component kind this appearance belongs to.
     /// </summary>
-    public override EComponentType ComponentType => EComponentType.CategorizedChart;
+    public override EComponentType ComponentType => EComponentType.ExtendedChart;
 
     #endregion
 }
@@ -62,7 +62,7 @@ public class WaterfallAppearance : CategorizedChartAppearance
 {
     #region Properties
 
-    public override EComponentType ComponentType => EComponentType.WaterfallChart;
+    public override EComponentType ComponentType => EComponentType.Waterfall;
 
     #endregion
 }
@@ -72,7 +72,7 @@ public class AreaRangeAppearance : CategorizedChartAppearance
 {
     #region Properties
 
-    public override EComponentType ComponentType => EComponentType.AreaRangeChart;
+    public override EComponentType ComponentType => EComponentType.AreaRange;
 
     #endregion
 }
@@ -82,7 +82,7 @@ public class PyramidAppearance : CategorizedChartAppearance
 {
     #region Properties
 
-    public override EComponentType ComponentType => EComponentType.PyramidChart;
+    public override EComponentType ComponentType => EComponentType.Pyramid;
 
     #endregion
 }
@@ -92,7 +92,7 @@ public class FunnelAppearance : CategorizedChartAppearance
 {
     #region Properties
 
-    public override EComponentType ComponentType => EComponentType.FunnelChart;
+    public override EComponentType ComponentType => EComponentType.Funnel;
 
     #endregion
 }
@@ -102,7 +102,7 @@ public class BoxPlotAppearance : CategorizedChartAppearance
 {
     #region Properties
 
-    public override EComponentType ComponentType => EComponentType.BoxPlotChart;
+    public override EComponentType ComponentType => EComponentType.BoxPlot;
 
     #endregion
 }
@@ -161,7 +161,7 @@ public class FileUploaderAppearance : BaseComponentAppearance
     /// Defines appearance of text during successful file upload
     /// </summary>
     [DataMember]
-    [CustomEditor(EPropertyGridEditorType.List, EPropertyGridItemType.Style)]
+    [CustomEditor(EPropertyGridEditorType.Combo, EPropertyGridItemType.TextStyle)]
     [DisplayName("Successful load style")]
     [Category("Appearance")]
     [Description("When the file upload is successful through the File Uploader, a confirmation dialog box\u00A0is shown. Use this property to select the style to apply to this dialog box. All styles are created and edited in the Themes and Formats application.")]
@@ -175,7 +175,7 @@ public class FileUploaderAppearance : BaseComponentAppearance
     /// Defines appearance of text during failed file upload
     /// </summary>
     [DataMember]
-    [CustomEditor(EPropertyGridEditorType.List, EPropertyGridItemType.Style)]
+    [CustomEditor(EPropertyGridEditorType.Combo, EPropertyGridItemType.TextStyle)]
     [DisplayName("Failed upload style")]
     [Category("Appearance")]
     [Description(
@@ -190,7 +190,7 @@ public class FileUploaderAppearance : BaseComponentAppearance
     /// Defines appearance of borders of file uploader during drag and drop action
     /// </summary>
     [DataMember]
-    [CustomEditor(EPropertyGridEditorType.List, EPropertyGridItemType.Border)]
+    [CustomEditor(EPropertyGridEditorType.Combo, EPropertyGridItemType.BorderStyle)]
     [DisplayName("Active border style")]
     [Category("Appearance")]
     [Description(
@@ -319,7 +319,7 @@ public class LabelSettings
 
     [DataMember]
     [DisplayName("Label format name")]
-    [CustomEditor(EPropertyGridEditorType.List, EPropertyGridItemType.NumberFormat)]
+    [CustomEditor(EPropertyGridEditorType.Combo, EPropertyGridItemType.NumberFormats)]
     [Description(
         "You can customize the\u00A0label format and make it different from the overall chart settings. Select the format and enable the \"Override chart settings\" property to apply the new format. You can create and modify styles in Studio (if you have the required permission level) or in the Themes and Formats application.")]
     public string LabelFormatName { get; set; }
@@ -331,7 +331,7 @@ public class LabelSettings
     [DataMember]
     [DefaultValue("Point label style")]
     [DisplayName("Label style name")]
-    [CustomEditor(EPropertyGridEditorType.List, EPropertyGridItemType.Style)]
+    [CustomEditor(EPropertyGridEditorType.Combo, EPropertyGridItemType.TextStyle)]
     [Description(
         "You can customize the\u00A0label style and make it different from the overall chart settings. Select the style and enable the \"Override chart settings\" property to apply the new style. You can create and modify styles in Studio (if you have the required permission level) or in the Themes and Formats application.")]
     public string LabelStyle
@@ -517,25 +517,25 @@ public class SimpleButtonAppearance
 
     [DataMember]
     [DisplayName("Text style name")]
-    [CustomEditor(EPropertyGridEditorType.List, EPropertyGridItemType.Style)]
+    [CustomEditor(EPropertyGridEditorType.Combo, EPropertyGridItemType.TextStyle)]
     [Description("Configure the text style. You can create and modify styles in Studio (if you have the required permission level) or in the Themes and Formats application.")]
     public string TextStyleName { get; set; }
 
     [DataMember]
     [DisplayName("Text hover style name")]
-    [CustomEditor(EPropertyGridEditorType.List, EPropertyGridItemType.Style)]
+    [CustomEditor(EPropertyGridEditorType.Combo, EPropertyGridItemType.TextStyle)]
     [Description("Configure the appearance of the button text when you hover over it. You can create and modify styles in Studio (if you have the required permission level) or in the Themes and Formats application.")]
     public string HoverTextStyleName { get; set; }
 
     [DataMember]
     [DisplayName("Border style name")]
-    [CustomEditor(EPropertyGridEditorType.List, EPropertyGridItemType.Border)]
+    [CustomEditor(EPropertyGridEditorType.Combo, EPropertyGridItemType.BorderStyle)]
     [Description("Configure the border style around the component. You can create and modify styles in Studio (if you have the required permission level) or in the Themes and Formats application.")]
     public string BorderStyleName { get; set; }
 
     [DataMember]
     [DisplayName("Border hover style name")]
-    [CustomEditor(EPropertyGridEditorType.List, EPropertyGridItemType.Border)]
+    [CustomEditor(EPropertyGridEditorType.Combo, EPropertyGridItemType.BorderStyle)]
     [Description("Configure the border of the button when you hover over it. You can create and modify styles in Studio (if you have the required permission level) or in the Themes and Formats application.")]
     public string HoverBorderStyleName { get; set; }
 
@@ -560,7 +560,7 @@ public class TrellisAppearance : BaseComponentAppearance
 
     #region Properties
 
-    public override EComponentType ComponentType => EComponentType.Trellis;
+    public override EComponentType ComponentType => EComponentType.TrellisChart;
 
     [DataMember]
     [DisplayName("X-axis")]
@@ -664,7 +664,7 @@ public class ProcessTrellisAppearance : TrellisAppearance
         set => _syncInnerViewports = value;
     }
 
-    public override EComponentType ComponentType => EComponentType.PolarTrellis;
+    public override EComponentType ComponentType => EComponentType.ProcessTrellisChart;
 
     #endregion
 }

@@ -14,7 +14,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
 		/// </summary>
 		public override EComponentType ComponentType
 		{
-			get { return EComponentType.DoughnutChart; }
+			get { return EComponentType.Doughnut; }
 		}
 	}
 }

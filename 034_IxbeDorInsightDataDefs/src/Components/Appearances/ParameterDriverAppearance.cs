@@ -22,7 +22,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         /// grid uses for bold display and Reset.
         /// </summary>
         private int _textWidth = 70;
-        private EComponentPosition _textPosition = EComponentPosition.RIGHT;
+        private EComponentPosition _textPosition = EComponentPosition.Right;
 
         public ParameterDriverAppearance()
         {
@@ -35,7 +35,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [DisplayName("Component type")]
         public override EComponentType ComponentType
         {
-            get { return EComponentType.PARAMETER_DRIVER; }
+            get { return EComponentType.ParameterDriver; }
         }
 
         [Category("Parameter driver appearance")]
@@ -93,7 +93,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
 
         [DisplayName("Text position")]
         [Category("Parameter driver appearance")]
-        [DefaultValue (EComponentPosition.RIGHT)]
+        [DefaultValue (EComponentPosition.Right)]
         [DataMember]
         public EComponentPosition TextPosition
         {

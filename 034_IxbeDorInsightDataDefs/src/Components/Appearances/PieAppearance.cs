@@ -15,7 +15,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         /// </summary>
         public override EComponentType ComponentType
         {
-            get { return EComponentType.PieChart; }
+            get { return EComponentType.Pie; }
         }
     }
 }

@@ -36,7 +36,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [DisplayName("Mean line style name")]
 		[Category("Process control appearance")]
 		[DataMember(Name = "meanLineStyleName")]
-        [CustomEditor(EPropertyGridEditorType.Style, "styleTypes", "borderStyle")]
+        [CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "borderStyle")]
         public string MeanLineStyleName
 		{
 			get { return _meanLineStyleName; }
@@ -46,7 +46,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [Category("Process control appearance")]
         [DataMember(Name = "standardDeviationStyleName")]
         [DefaultValue("Scatter standard deviation style")]
-        [CustomEditor(EPropertyGridEditorType.Style, "styleTypes", "borderStyle")]
+        [CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "borderStyle")]
         [DisplayName("Standard deviation style name")]
 		public string StandardDeviationStyleName
 		{
@@ -57,7 +57,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [Category("Process control appearance")]
 		[DataMember(Name = "statisticsValueStyleName")]
 		[DefaultValue("Process control statistic value style")]
-        [CustomEditor(EPropertyGridEditorType.Style, "styleTypes", "borderStyle")]
+        [CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "borderStyle")]
         [DisplayName("Statistics value style name")]
 		public string StatisticsValueStyleName
 		{
@@ -76,7 +76,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         	
         public override EComponentType ComponentType
 		{
-			get { return EComponentType.ProcessControlChart; }
+			get { return EComponentType.ProcessControl; }
 		}
 
         /// <summary>

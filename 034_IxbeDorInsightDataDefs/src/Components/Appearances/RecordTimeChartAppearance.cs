@@ -16,7 +16,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
 
 		public override EComponentType ComponentType
 		{
-			get { return EComponentType.RecordTimeChart; }
+			get { return EComponentType.RecordTime; }
 		}
 	}
 }

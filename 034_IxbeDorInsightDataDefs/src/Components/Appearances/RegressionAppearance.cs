@@ -13,7 +13,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [DisplayName("Component type")]
         public override EComponentType ComponentType
         {
-            get { return EComponentType.RegressionAnalysis; }
+            get { return EComponentType.Regression; }
         }
     }
 }

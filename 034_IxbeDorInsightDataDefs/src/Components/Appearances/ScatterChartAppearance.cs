@@ -79,7 +79,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
 
         public override EComponentType ComponentType
         {
-            get { return EComponentType.ScatterChart; }
+            get { return EComponentType.Scatter; }
         }
         
         [DataMember]
@@ -207,7 +207,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         /// <summary>
         /// Style names are edited through the style picker filtered to border styles.
         /// </summary>
-        [CustomEditor(EPropertyGridEditorType.Style, "styleTypes", "borderStyle")]
+        [CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "borderStyle")]
         [DataMember]
         [DisplayName("Cluster style name")]
         [Category("Scatter styles")]
@@ -219,7 +219,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         }
 
         [DefaultValue("Scatter selected cluster style")]
-        [CustomEditor(EPropertyGridEditorType.Style, "styleTypes", "borderStyle")]
+        [CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "borderStyle")]
         [Category("Scatter styles")]
         [DisplayName("Selected cluster style name")]
         [DataMember]
@@ -232,7 +232,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [DefaultValue("Scatter alt dot style")]
         [DisplayName("Alt dot style name")]
         [DataMember]
-        [CustomEditor(EPropertyGridEditorType.Style, "styleTypes", "borderStyle")]
+        [CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "borderStyle")]
         [Category("Scatter styles")]
         public string AltDotStyleName
         {
@@ -244,7 +244,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [DataMember]
         [DisplayName("Dot style name")]
         [DefaultValue("Scatter dot style")]
-        [CustomEditor(EPropertyGridEditorType.Style, "styleTypes", "borderStyle")]
+        [CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "borderStyle")]
         public string DotStyleName
         {
             set { _dotStyleName = value; }
@@ -252,7 +252,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         }
 
         [DataMember]
-        [CustomEditor(EPropertyGridEditorType.Style, "styleTypes", "borderStyle")]
+        [CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "borderStyle")]
         [Category("Scatter styles")]
         [DefaultValue("Scatter mean line style")]
         [DisplayName("Mean line style name")]
@@ -263,7 +263,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         }
 
         [DisplayName("Median line style name")]
-        [CustomEditor(EPropertyGridEditorType.Style, "styleTypes", "borderStyle")]
+        [CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "borderStyle")]
         [DefaultValue("Scatter median line style")]
         [DataMember]
         [Category("Scatter styles")]
@@ -277,7 +277,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [DisplayName("Not reject style name")]
         [DataMember]
         [Category("Scatter styles")]
-        [CustomEditor(EPropertyGridEditorType.Style, "styleTypes", "borderStyle")]
+        [CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "borderStyle")]
         public string NotRejectStyleName
         {
             set { _notRejectStyleName = value; }
@@ -287,7 +287,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [Category("Scatter styles")]
         [DisplayName("Reject style name")]
         [DefaultValue("Scatter reject style")]
-        [CustomEditor(EPropertyGridEditorType.Style, "styleTypes", "borderStyle")]
+        [CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "borderStyle")]
         [DataMember]
         public string RejectStyleName
         {
@@ -295,7 +295,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
             get { return _rejectStyleName; }
         }
 
-        [CustomEditor(EPropertyGridEditorType.Style, "styleTypes", "borderStyle")]
+        [CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "borderStyle")]
         [DataMember]
         [DefaultValue("Scatter percentile line style")]
         [Category("Scatter styles")]
@@ -307,7 +307,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         }
 
         [DataMember]
-        [CustomEditor(EPropertyGridEditorType.Style, "styleTypes", "borderStyle")]
+        [CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "borderStyle")]
         [Category("Scatter styles")]
         [DisplayName("Standard deviation style name")]
         [DefaultValue("Scatter standard deviation style")]

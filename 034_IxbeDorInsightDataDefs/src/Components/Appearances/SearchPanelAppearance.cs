@@ -75,7 +75,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         /// Initializer and DefaultValue both hold the label style name and must be kept equal.
         /// </summary>
         private string _textStyleName = "Label style";
-        [CustomEditor(EPropertyGridEditorType.Style, "styleTypes", "textStyle")]
+        [CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "textStyle")]
         [DataMember]
         [DefaultValue("Label style")]
         [DisplayName("Label text style name")]

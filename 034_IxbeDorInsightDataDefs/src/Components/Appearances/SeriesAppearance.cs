@@ -99,7 +99,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         }
 
 
-        [CustomEditor(EPropertyGridEditorType.Style, "styleTypes", "textStyle")]
+        [CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "textStyle")]
         [DataMember]
         [DefaultValue("Grid text style")]
         [DisplayName("Text style name")]
@@ -109,7 +109,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
             set { _textStyleName = value; }
         }
 
-        [CustomEditor(EPropertyGridEditorType.Style, "styleTypes", "textStyle")]
+        [CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "textStyle")]
         [DataMember]
         [DefaultValue("Grid headers text style")]
         [DisplayName("Header text style name")]
@@ -119,7 +119,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
             set { _headerTextStyleName = value; }
         }
 
-        [CustomEditor(EPropertyGridEditorType.Style, "styleTypes", "textStyle")]
+        [CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "textStyle")]
         [DisplayName("Header text hover style name")]
         [DataMember]
         [DefaultValue("Grid headers text hover style")]        
@@ -132,7 +132,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         /// <summary>
         /// FormatName has no DefaultValue attribute, though the field starts as "Number".
         /// </summary>
-        [CustomEditor(EPropertyGridEditorType.Style, "seriesFormat")]
+        [CustomEditor(EPropertyGridEditorType.Combo, "seriesFormat")]
 		[DataMember]
 		[DisplayName("Format name")]
 		public string FormatName

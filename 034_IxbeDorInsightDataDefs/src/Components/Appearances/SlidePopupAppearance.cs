@@ -27,7 +27,7 @@ public class SlidePopupAppearance
 
     [DataMember]
     [DisplayName("Title style")]
-    [CustomEditor(EPropertyGridEditorType.List, EPropertyGridItemType.Style)]
+    [CustomEditor(EPropertyGridEditorType.Combo, EPropertyGridItemType.TextStyle)]
     [Description("Select the style to use for the title in the slide pop-up window.")]
     public string TitleStyle { get; set; } = "Menu item style";
 
@@ -60,7 +60,7 @@ public class SlidePopupAppearance
 
     [DataMember]
     [DisplayName("Pop-up style")]
-    [CustomEditor(EPropertyGridEditorType.List, EPropertyGridItemType.Style)]
+    [CustomEditor(EPropertyGridEditorType.Combo, EPropertyGridItemType.TextStyle)]
     [Description("Define the background style and paddings for the slide pop-up window.")]
     public string PopupStyle { get; set; }
 }

@@ -62,7 +62,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [DisplayName("Date time format name")]
         [DefaultValue("Full")]
         [Category("Time window appearance")]
-        [CustomEditor(EPropertyGridEditorType.StringCollectionEditor, "dateFullArrray")]
+        [CustomEditor(EPropertyGridEditorType.Collection, "dateFullArrray")]
         [DataMember]
         public string DateTimeFormatName
         {

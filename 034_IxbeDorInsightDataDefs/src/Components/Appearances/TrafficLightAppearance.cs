@@ -20,7 +20,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
 		/// </summary>
 		public override EComponentType ComponentType
 		{
-			get { return EComponentType.TrafficLightChart; }
+			get { return EComponentType.TrafficLight; }
 		}
 	}
 }

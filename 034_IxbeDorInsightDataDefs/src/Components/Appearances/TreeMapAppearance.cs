@@ -74,7 +74,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [DefaultValue("Tree map group style")]
         [DisplayName("Group style name")]
         [Category("Heat map appearance")]
-        [CustomEditor(EPropertyGridEditorType.StringCollectionEditor, "styleTypes", "textStyle")]
+        [CustomEditor(EPropertyGridEditorType.Collection, "styleTypes", "textStyle")]
         public string GroupStyleName
         {
             get
@@ -100,7 +100,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [DataMember]
         [DefaultValue("Tree map group border style")]
         [DisplayName("Group border style name")]
-        [CustomEditor(EPropertyGridEditorType.StringCollectionEditor, "styleTypes", "borderStyle")]
+        [CustomEditor(EPropertyGridEditorType.Collection, "styleTypes", "borderStyle")]
         public string GroupBorderStyleName
         {
             get
@@ -125,7 +125,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [DefaultValue("Tree map item style")]
         [DisplayName("Item style name")]
         [Category("Heat map appearance")]
-        [CustomEditor(EPropertyGridEditorType.StringCollectionEditor, "styleTypes", "textStyle")]
+        [CustomEditor(EPropertyGridEditorType.Collection, "styleTypes", "textStyle")]
         public string ItemStyleName
         {
             get
@@ -151,7 +151,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [DefaultValue("Tree map item border style")]
         [Category("Heat map appearance")]
         [DataMember]
-        [CustomEditor(EPropertyGridEditorType.StringCollectionEditor, "styleTypes", "borderStyle")]
+        [CustomEditor(EPropertyGridEditorType.Collection, "styleTypes", "borderStyle")]
         public string ItemBorderStyleName
         {
             get
@@ -200,7 +200,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         /// </summary>
         [DisplayName("Label format name")]
         [Category("Heat map appearance")]
-        [CustomEditor(EPropertyGridEditorType.StringCollectionEditor, "tooltipFormats", "LabelFormat")]
+        [CustomEditor(EPropertyGridEditorType.Collection, "tooltipFormats", "LabelFormat")]
         [DataMember]
         [DefaultValue("")]
         public string LabelFormatName

@@ -67,7 +67,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [DefaultValue("Line style")]
         [DisplayName("Style name")]
         [DataMember]
-        [CustomEditor(EPropertyGridEditorType.StringCollectionEditor, "styleTypes", "borderStyle")]
+        [CustomEditor(EPropertyGridEditorType.Collection, "styleTypes", "borderStyle")]
         public string LineStyleName
         {
             get

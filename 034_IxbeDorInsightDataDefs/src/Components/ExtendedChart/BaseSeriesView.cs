@@ -45,7 +45,7 @@ namespace IxbeDor.Insight.DataDefs.Components.ExtendedChart
         #region Fields
 
         private bool _showPointMarks = true;
-        private ELabelDisplayMode _labelDisplayMode = ELabelDisplayMode.Default;
+        private ELabelDisplayMode _labelDisplayMode = ELabelDisplayMode.Auto;
 
         #endregion
 	}

@@ -24,7 +24,7 @@ namespace IxbeDor.Insight.DataDefs.Components.ExtendedChart
 
 		[DataMember]
 		[DisplayName("Points grouping type")]
-        [DefaultValue(EGroupingType.Default)]
+        [DefaultValue(EGroupingType.None)]
         [Description("Select the grouping style for your data. \"Grouped\" shows several columns grouped, \"Stacked\" displays all columns placed as slices one on another as a single stack, and \"100 % Stacked\" stretches the single stack to the chart width or height.")]
         public EGroupingType GroupingType
 		{

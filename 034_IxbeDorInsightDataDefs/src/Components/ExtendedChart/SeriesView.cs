@@ -27,7 +27,7 @@ namespace IxbeDor.Insight.DataDefs.Components.ExtendedChart
 
 		[DataMember]
 		[DisplayName("Points grouping type")]
-		[DefaultValue(EGroupingType.Default)]
+		[DefaultValue(EGroupingType.None)]
 		[Description("Select the points grouping type for the given data series.")]
 		public EGroupingType GroupingType
 		{

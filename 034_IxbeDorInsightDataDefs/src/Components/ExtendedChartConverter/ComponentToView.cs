@@ -25,143 +25,143 @@ namespace IxbeDor.Insight.DataDefs.Components.ExtendedChartConverter
             new Dictionary<EComponentType, ExtendedChart.ChartView>
 				{
 					{
-						EComponentType.Trend, new ExtendedChart.ChartView
+						EComponentType.Line, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Line
 						}
 					},
 					{
-						EComponentType.BarChart, new ExtendedChart.ChartView
+						EComponentType.Bar, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Column
 						}
 					},
 					{
-						EComponentType.StackedBarChart, new ExtendedChart.ChartView
+						EComponentType.StackedBar, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Column,
-							GroupingType = EGroupingType.Stacked
+							GroupingType = EGroupingType.Stacking
 						}
 					},
 					{
-						EComponentType.BarChart100Pct, new ExtendedChart.ChartView
+						EComponentType.GroupBar, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Column,
-							GroupingType = EGroupingType.Stacked100Pct,
+							GroupingType = EGroupingType.Stacking100,
 							LabelDisplayMode = ELabelDisplayMode.Inside
 						}
 					},
 					{
-						EComponentType.StackedBarChart100Pct, new ExtendedChart.ChartView
+						EComponentType.StackedBar100, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Column,
-							GroupingType = EGroupingType.Grouped100Pct,
+							GroupingType = EGroupingType.Grouping,
 							LabelDisplayMode = ELabelDisplayMode.Inside
 						}
 					},
 					{
-						EComponentType.AreaChart, new ExtendedChart.ChartView
+						EComponentType.Area, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Area
 						}
 					},
 					{
-						EComponentType.HorizontalAreaChart, new ExtendedChart.ChartView
+						EComponentType.InvertedArea, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Area,
 							IsInverted = true
 						}
 					},
 					{
-						EComponentType.SplineChart, new ExtendedChart.ChartView
+						EComponentType.Spline, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Spline
 						}
 					},
 					{
-						EComponentType.SplineChartHorizontal, new ExtendedChart.ChartView
+						EComponentType.InvertedSpline, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Spline,
 							IsInverted = true
 						}
 					},
 					{
-						EComponentType.AreaSplineChart, new ExtendedChart.ChartView
+						EComponentType.SplineArea, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Areaspline
 						}
 					},
 					{
-						EComponentType.AreaChartStacked, new ExtendedChart.ChartView
+						EComponentType.StackedArea, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Area,
-							GroupingType = EGroupingType.Stacked100Pct
+							GroupingType = EGroupingType.Stacking100
 						}
 					},
 					{
-						EComponentType.AreaChartStacked100Pct, new ExtendedChart.ChartView
+						EComponentType.StackedArea100, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Area,
-							GroupingType = EGroupingType.Grouped100Pct
+							GroupingType = EGroupingType.Grouping
 						}
 					},
 					{
-						EComponentType.AreaChartLines, new ExtendedChart.ChartView
+						EComponentType.StackedLine, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Line,
-							GroupingType = EGroupingType.Stacked100Pct
+							GroupingType = EGroupingType.Stacking100
 						}
 					},
 					{
-						EComponentType.SplineChartStacked, new ExtendedChart.ChartView
+						EComponentType.StackedSpline, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Spline,
-							GroupingType = EGroupingType.Stacked100Pct
+							GroupingType = EGroupingType.Stacking100
 						}
 					},
 					{
-						EComponentType.AreaSplineChartStacked, new ExtendedChart.ChartView
+						EComponentType.StackedSplineArea, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Areaspline,
-							GroupingType = EGroupingType.Stacked100Pct
+							GroupingType = EGroupingType.Stacking100
 						}
 					},
 					{
-						EComponentType.AreaSplineChartStacked100Pct, new ExtendedChart.ChartView
+						EComponentType.StackedSplineArea100, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Areaspline,
-							GroupingType = EGroupingType.Grouped100Pct
+							GroupingType = EGroupingType.Grouping
 						}
 					},
 					{
-						EComponentType.HorizontalBarChart, new ExtendedChart.ChartView
+						EComponentType.HorizontalBar, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Column,
 							IsInverted = true
 						}
 					},
 					{
-						EComponentType.HorizontalBarChartStacked, new ExtendedChart.ChartView
+						EComponentType.HorizontalStackedBar, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Column,
-							GroupingType = EGroupingType.Stacked,
+							GroupingType = EGroupingType.Stacking,
 							IsInverted = true
 						}
 					},
 					{
-						EComponentType.HorizontalBarChartStacked100Pct, new ExtendedChart.ChartView
+						EComponentType.HorizontalStackedBar100, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Column,
-							GroupingType = EGroupingType.Stacked100Pct,
+							GroupingType = EGroupingType.Stacking100,
 							LabelDisplayMode = ELabelDisplayMode.Inside,
 							IsInverted = true
 						}
 					},
 					{
-						EComponentType.HorizontalBarChart100Pct, new ExtendedChart.ChartView
+						EComponentType.HorizontalGroupBar, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Column,
-							GroupingType = EGroupingType.Grouped100Pct,
+							GroupingType = EGroupingType.Grouping,
 							LabelDisplayMode = ELabelDisplayMode.Inside,
 							IsInverted = true
 						}

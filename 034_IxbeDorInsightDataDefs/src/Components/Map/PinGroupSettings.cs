@@ -18,7 +18,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Map
 		[DataMember]
 		[DisplayName("Color")]
 		[Description("N/A")]
-		[CustomEditor(Common.EPropertyGridEditorType.IxbeDorColorPicker)]
+		[CustomEditor(Common.EPropertyGridEditorType.Color)]
 		public string Color { get; set; }
 	}
 

@@ -25,6 +25,13 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
 
 		[EnumMember]
 		[Description("Popup process grid")]
-		PopupProcessGrid
+		PopupProcessGrid,
+
+		/// <summary>
+		/// No action (EmptyActionSetting).
+		/// </summary>
+		[EnumMember]
+		[Description("None")]
+		Empty
 	}
 }

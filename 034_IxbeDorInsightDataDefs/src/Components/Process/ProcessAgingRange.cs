@@ -20,7 +20,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
         /// Each range built in code starts at one day; DataContractSerializer skips this
         /// initializer, so a stored range without Duration holds null.
         /// </summary>
-        private DateTimeDuration _duration =new DateTimeDuration(1,ETimeInterval.Day);
+        private DateTimeDuration _duration =new DateTimeDuration(1,ETimeInterval.Day1);
 
         #region props
 

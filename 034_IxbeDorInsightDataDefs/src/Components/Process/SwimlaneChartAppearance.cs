@@ -48,7 +48,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
 		[Category("Swimlane appearance")]
 		[DisplayName("Path style name")]
 		[DefaultValue("Swimlane path style")]
-		[CustomEditor(EPropertyGridEditorType.ListOfNames, "styleTypes", "textStyle")]
+		[CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "textStyle")]
 		public string PathStyleName
 		{
 			get { return _pathStyleName; }
@@ -62,7 +62,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
 		[Category("Swimlane appearance")]
 		[DisplayName("Alt path style name")]
 		[DefaultValue("Swimlane alt path style")]
-		[CustomEditor(EPropertyGridEditorType.ListOfNames, "styleTypes", "textStyle")]
+		[CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "textStyle")]
 		public string AltPathStyleName
 		{
 			get { return _altPathStyleName; }
@@ -76,7 +76,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
 		[Category("Swimlane appearance")]
 		[DisplayName("Selected path style name")]
 		[DefaultValue("Swimlane selected path style")]
-		[CustomEditor(EPropertyGridEditorType.ListOfNames, "styleTypes", "textStyle")]
+		[CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "textStyle")]
 		public string SelectedPathStyleName
 		{
 			get { return _selectedPathStyleName; }
@@ -90,7 +90,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
 		[Category("Swimlane appearance")]
 		[DisplayName("Correct transition style name")]
 		[DefaultValue("Swimlane correct transition style")]
-		[CustomEditor(EPropertyGridEditorType.ListOfNames, "styleTypes", "borderStyle")]
+		[CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "borderStyle")]
 		public string CorrectTransitionStyleName
 		{
 			// Per the editor arguments, transition styles are picked from border styles, while
@@ -106,7 +106,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
 		[Category("Swimlane appearance")]
 		[DisplayName("Partial transition style name")]
 		[DefaultValue("Swimlane partial transition style")]
-		[CustomEditor(EPropertyGridEditorType.ListOfNames, "styleTypes", "borderStyle")]		
+		[CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "borderStyle")]		
 		public string PartialTransitionStyleName
 		{
 			get { return _partialTransitionStyleName; }
@@ -120,7 +120,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
 		[Category("Swimlane appearance")]
 		[DisplayName("Wrong transition style name")]
 		[DefaultValue("Swimlane wrong transition style")]
-		[CustomEditor(EPropertyGridEditorType.ListOfNames, "styleTypes", "borderStyle")]
+		[CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "borderStyle")]
 		public string WrongTransitionStyleName
 		{
 			get { return _wrongTransitionStyleName; }
@@ -134,7 +134,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
 		[Category("Swimlane appearance")]
 		[DisplayName("Selected transition style name")]
 		[DefaultValue("Swimlane selected transition style")]
-		[CustomEditor(EPropertyGridEditorType.ListOfNames, "styleTypes", "borderStyle")]
+		[CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "borderStyle")]
 		public string SelectedTransitionStyleName
 		{
 			get { return _selectedTransitionStyleName; }
@@ -148,7 +148,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
 		[Category("Swimlane appearance")]
 		[DisplayName("Step label style name")]
 		[DefaultValue("Swimlane step label style")]
-		[CustomEditor(EPropertyGridEditorType.ListOfNames, "styleTypes", "textStyle")]
+		[CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "textStyle")]
 		public string StepLabelStyle
 		{
 			get { return _stepLabelStyle; }
@@ -162,7 +162,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
 		[Category("Swimlane appearance")]
 		[DisplayName("Selected step label style name")]
 		[DefaultValue("Swimlane selected step label style")]
-		[CustomEditor(EPropertyGridEditorType.ListOfNames, "styleTypes", "textStyle")]
+		[CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "textStyle")]
 		public string SelectedStepLabelStyle
 		{
 			get { return _selectedStepLabelStyle; }
@@ -176,7 +176,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
 		[Category("Swimlane appearance")]
 		[DisplayName("Step instances count style name")]
 		[DefaultValue("Swimlane step instances count style")]
-		[CustomEditor(EPropertyGridEditorType.ListOfNames, "styleTypes", "textStyle")]
+		[CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "textStyle")]
 		public string StepInstancesCountStyle
 		{
 			get { return _stepInstancesCountStyle; }
@@ -190,7 +190,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
 		[Category("Swimlane appearance")]
 		[DisplayName("Path instances count style name")]
 		[DefaultValue("Swimlane path instances count style")]
-		[CustomEditor(EPropertyGridEditorType.ListOfNames, "styleTypes", "textStyle")]
+		[CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "textStyle")]
 		public string PathInstancesCountStyle
 		{
 			get { return _pathInstancesCountStyle; }
@@ -204,7 +204,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
 		[Category("Swimlane appearance")]
 		[DisplayName("Path instances percent style name")]
 		[DefaultValue("Swimlane path instances percent style")]
-		[CustomEditor(EPropertyGridEditorType.ListOfNames, "styleTypes", "textStyle")]
+		[CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "textStyle")]
 		public string PathInstancesPercentStyle
 		{
 			get { return _pathInstancesPercentStyle; }
@@ -250,7 +250,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
 			get
 			{
 				// Fixed per class and not a DataMember, so it is never read from stored data.
-				return EComponentType.SwimlaneChart;
+				return EComponentType.Swimlane;
 			}
 		}
 		#endregion

@@ -176,7 +176,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Validation
                 {
                     DimensionId = dimension.Id,
                     SortParameter = new SortParameter { SortByTranslation = RepositoryDocumentHelper.GetOrderBy(dimension.TranslationTable) != "Item Id" },
-                    ChartDimensionId = component.ComponentAppearance.ComponentType == EComponentType.Building ? "Dimension1" : string.Empty,
+                    ChartDimensionId = component.ComponentAppearance.ComponentType == EComponentType.Bubble ? "Dimension1" : string.Empty,
                     InUse = !component.DataDefinition.CustomDisplaySettings
                 };
 
@@ -372,14 +372,14 @@ namespace IxbeDor.Insight.DataDefs.Components.Validation
 
                 // This chart type always ends with a count series: the old one is reused if
                 // present, otherwise a new unused one is created.
-                if (component.ComponentAppearance.ComponentType == EComponentType.MostFrequentValues)
+                if (component.ComponentAppearance.ComponentType == EComponentType.Pareto)
                 {
                     if (countSeries != null)
                         component.DataDefinition.Series.Add(countSeries);
                     else
                     {
                         countSeries = ComponentsHelper.GetRecordSeries("Count", string.Empty, record.Id,
-                                                                        ETypeKind.Number, null);
+                                                                        ETypeKind.Float, null);
                         countSeries.RollUpMethod.RollUpType = EStatementType.NumberFunctionForEvent;
                         countSeries.InUse = false;
                         countSeries.RequestData = false;
@@ -392,14 +392,14 @@ namespace IxbeDor.Insight.DataDefs.Components.Validation
             // Guid.Empty when nothing is left.
             BaseSeries firstSeries = component.DataDefinition.Series.FirstOrDefault();
 
-            if ((component.ComponentAppearance.ComponentType == EComponentType.ScatterPlot ||
-                 component.ComponentAppearance.ComponentType == EComponentType.Treemap) &&
+            if ((component.ComponentAppearance.ComponentType == EComponentType.Scatter ||
+                 component.ComponentAppearance.ComponentType == EComponentType.TreeMap) &&
                 component.DataDefinition.FindXAxisSeries() == null)
             {
                 component.DataDefinition.XAxisSeriesId = firstSeries != null ? firstSeries.SeriesId : Guid.Empty;
             }
 
-            if (component.ComponentAppearance.ComponentType == EComponentType.ScatterPlot && component.DataDefinition.FindYAxisSeries() == null)
+            if (component.ComponentAppearance.ComponentType == EComponentType.Scatter && component.DataDefinition.FindYAxisSeries() == null)
             {
                 component.DataDefinition.YAxisSeriesId = firstSeries != null ? firstSeries.SeriesId : Guid.Empty;
             }

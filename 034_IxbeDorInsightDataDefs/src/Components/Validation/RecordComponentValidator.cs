@@ -73,7 +73,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Validation
 			// Falls back to Guid.Empty when the definition has no series at all.
 			Guid id = definition.Series.FirstOrDefault()?.SeriesId ?? Guid.Empty;
 
-			if (type == EComponentType.ScatterChart || type == EComponentType.BarChart)
+			if (type == EComponentType.Scatter || type == EComponentType.Bar)
 			{
 				if (definition.FindXAxisSeries() == null)
 				{
@@ -81,7 +81,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Validation
 				}
 			}
 
-			if (type == EComponentType.ScatterChart)
+			if (type == EComponentType.Scatter)
 			{
 				if (definition.FindYAxisSeries() == null)
 				{
@@ -144,7 +144,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Validation
 
 		private BaseSeries CreatreDefaultPseudoSeries(RecordDocument record)
 		{
-			RecordSeries series = ComponentsHelper.GetRecordSeries("Count", String.Empty, record.Id, ETypeKind.WholeNumber);
+			RecordSeries series = ComponentsHelper.GetRecordSeries("Count", String.Empty, record.Id, ETypeKind.Int);
 			series.RollUpMethod.RollUpType = KPITypeData.EStatementType.NumberFunctionForEvent;
 			series.InUse = false;
 			series.RequestData = false;

@@ -20,7 +20,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
 
             _dimension = dimension;
             DocumentPart = dimension.Id;
-            PartType = EPartType.AbsoluteMeasure;
+            PartType = EPartType.Dimension;
             Comment = string.Format("Filter for dimension.");
         }
 

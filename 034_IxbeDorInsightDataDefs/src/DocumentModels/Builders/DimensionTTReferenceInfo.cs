@@ -18,7 +18,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             if (dimension == null) throw new ArgumentNullException("dimension");
                     
             DocumentPart = dimension.Id;
-            PartType = EPartType.AbsoluteMeasure;
+            PartType = EPartType.Dimension;
             Comment = string.Format("Translation Table for dimension.");
         }
 

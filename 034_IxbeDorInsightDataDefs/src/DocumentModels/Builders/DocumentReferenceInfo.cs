@@ -12,9 +12,9 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
         private readonly DocumentReferenceBase _reference;
         private string _documentPart;
         /// <summary>
-        /// Starts as None, so formatting before PartType is assigned still prints a member name.
+        /// Starts as Document, so formatting before PartType is assigned still prints a member name.
         /// </summary>
-        private EPartType _partType = EPartType.None;
+        private EPartType _partType = EPartType.Document;
         private string _comment;
         private bool _isEasy;
 

@@ -23,7 +23,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
                     var info = new DocumentReferenceInfo(series.Metric)
                     {
                         Comment = "Metric for metric group",
-                        PartType = EPartType.Easy,
+                        PartType = EPartType.Any,
                         DocumentPart = "Metrics"
                     };
                     references.Add(info);

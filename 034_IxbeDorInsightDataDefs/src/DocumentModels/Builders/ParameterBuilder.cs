@@ -30,7 +30,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
                 return;
             switch (document.ValueType)
             {
-                case ETypeKind.Real:
+                case ETypeKind.Float:
                     // Real accepts long as well as double, so whole numbers stored as 64-bit
                     // integers still pass.
                     if (!(document.DefaultValue is double) && !(document.DefaultValue is long))

@@ -60,7 +60,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
                         Id = entry.Parameter.Id,
                         Name = entry.Parameter.Name,
                         DefaultValue = 1d,
-                        ValueType = ETypeKind.Real
+                        ValueType = ETypeKind.Float
                     };
                     storage.SaveDocument(p, user);
                 }

@@ -958,7 +958,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
     {
       if (parentTable == null)
       {
-        return EJoinType.INNER_JOIN;
+        return EJoinType.Inner;
       }
 
       return table.JoiningType;

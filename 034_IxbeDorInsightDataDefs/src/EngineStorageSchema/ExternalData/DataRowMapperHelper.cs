@@ -67,7 +67,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
             // temporary table.
             if (dimensionHolder != null && ((IDimensionItemsHolder)dimensionHolder).StoreDataToDatabase == false)
             {
-                if (tableSource.GetDataSource().Connection.DatabaseType == EDatabaseType.SQLServer)
+                if (tableSource.GetDataSource().Connection.DatabaseType == EDatabaseType.MS_SQL_Server)
                 {
                     tableDbName = DBConstants.MsSqlLocalTempTablePrefix + tableDbName;
                 }
@@ -76,7 +76,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
 
             if (_document.IsDirectQuery)
             {
-                if (connection.DatabaseType == EDatabaseType.SQLServer)
+                if (connection.DatabaseType == EDatabaseType.MS_SQL_Server)
                 {
                     // A table on a SQL Server connection other than the deploy source is qualified
                     // with that connection's base name.
@@ -115,7 +115,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
             string tableAliasName = loader.GetFormattedAliasName(new ExternalQueryTemplateValue(string.Empty, tableDbName, tableAlias, connection));
 
             // An unknown database type gets no table alias.
-            if (connection.DatabaseType == EDatabaseType.Unknown)
+            if (connection.DatabaseType == EDatabaseType.Unknown_Database)
             {
                 tableAliasName = null;
             }
@@ -195,7 +195,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
         {
             string fieldName;
             ExternalQueryTemplate loader = DBManager.GetQueryTemplate(information.DatabaseTypeName);
-            if (information.DatabaseType == EDatabaseType.Unknown)
+            if (information.DatabaseType == EDatabaseType.Unknown_Database)
             {
                 addAlias = false;
             }
@@ -277,7 +277,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                     return builder.ToString();
                 }
             }
-            else if (information.DatabaseType == EDatabaseType.LDOLAP)
+            else if (information.DatabaseType == EDatabaseType.InMemoryOLAP)
             {
                 // On LDOLAP, an unknown field yields an empty operand instead of an exception.
                 return "";
@@ -424,7 +424,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
             {
                 // These four databases do not use TOP. Their limit is appended after ORDER BY, or
                 // by wrapping the query for Oracle.
-                if (database.DatabaseType != EDatabaseType.Oracle && database.DatabaseType != EDatabaseType.MySQL && database.DatabaseType != EDatabaseType.PostgreSQL && database.DatabaseType != EDatabaseType.DB2)
+                if (database.DatabaseType != EDatabaseType.Oracle && database.DatabaseType != EDatabaseType.MySql5 && database.DatabaseType != EDatabaseType.PostgreSQL && database.DatabaseType != EDatabaseType.DB2)
                 {
                     builder.AppendFormat(" TOP {0}", originalPart.Top);
                 }
@@ -457,7 +457,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
 
             if (originalPart != null && originalPart.IsUseTop)
             {
-                if (database.DatabaseType == EDatabaseType.MySQL || database.DatabaseType == EDatabaseType.PostgreSQL)
+                if (database.DatabaseType == EDatabaseType.MySql5 || database.DatabaseType == EDatabaseType.PostgreSQL)
                 {
                     builder.AppendLine();
                     builder.AppendFormat(" LIMIT {0}", originalPart.Top);
@@ -495,7 +495,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                     return "LEFT JOIN";
                 case EJoinType.RightOuter:
                     return "RIGHT JOIN";
-                case EJoinType.FullOuter:
+                case EJoinType.FullJoin:
                     return "FULL OUTER JOIN";
                 default:
                     throw new ArgumentException("Unknown table joining type");
@@ -518,7 +518,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                     {
                         var sqlFunctionOperand = (SQLFunctionOperand)expression;
                         bool isAggregateFunction = externalQueryTemplateLoader.FunctionDefinitions.ContainsKey(sqlFunctionOperand.Name)
-                            && externalQueryTemplateLoader.FunctionDefinitions[sqlFunctionOperand.Name].FunctionType == EFunctionType.Aggregation;
+                            && externalQueryTemplateLoader.FunctionDefinitions[sqlFunctionOperand.Name].FunctionType == EFunctionType.Aggregative;
 
                         if (isAggregateFunction)
                         {
@@ -710,7 +710,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                 ExternalQueryTemplate queryTemplate = DBManager.GetQueryTemplate(dbmsName);
 
                 string dataStorageName = documentName;
-                if (connectionInformation.DatabaseType == EDatabaseType.SQLServer)
+                if (connectionInformation.DatabaseType == EDatabaseType.MS_SQL_Server)
                 {
                     if (!storeRecord)
                     {
@@ -893,7 +893,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                 foreach (var key in queryPart.NonAggregativeStatementPaths)
                 {
                     DerivedField derivedField = _mapping.FindField(key).Item1 as DerivedField;
-                    EFunctionType functionType = EFunctionType.Undefined;
+                    EFunctionType functionType = EFunctionType.Standard;
                     // A registered transformation replaces the field's own definition. A
                     // transformation with a defined function type is left out of GROUP BY.
                     if (Transformations.ContainsKey(key))
@@ -901,7 +901,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                         derivedField = Transformations[key].First;
                         functionType = Transformations[key].Second;
                     }
-                    if (derivedField != null && !derivedField.InternalCalculation && functionType == EFunctionType.Undefined)
+                    if (derivedField != null && !derivedField.InternalCalculation && functionType == EFunctionType.Standard)
                     {
                         var statement = derivedField.TransformationExpression;
 

@@ -335,7 +335,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
         {
             switch (dataType)
             {
-                case ETypeKind.Boolean:
+                case ETypeKind.Bool:
                     return "bool";
                 case ETypeKind.DateTime:
                     if (useMetricDateTime)
@@ -346,11 +346,11 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
                     {
                         return "DateTime";
                     }
-                case ETypeKind.Double:
+                case ETypeKind.Float:
                     return "double";
                 case ETypeKind.Guid:
                     return "Guid";
-                case ETypeKind.Integer:
+                case ETypeKind.Int:
                     // Integer maps to long so that it matches Convert.ToInt64 in ConvertFunction.
                     return "long";
                 case ETypeKind.String:
@@ -435,14 +435,14 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
         {
             switch (dataType)
             {
-                case ETypeKind.Boolean:
+                case ETypeKind.Bool:
                     return "Convert.ToBoolean";
-                case ETypeKind.Double:
+                case ETypeKind.Float:
                     return "Convert.ToDouble";
                 case ETypeKind.DateTime:
                     return "Convert.ToDateTime";
                
-                case ETypeKind.Integer:
+                case ETypeKind.Int:
                     return "Convert.ToInt64";
                 default:
                     return string.Empty;

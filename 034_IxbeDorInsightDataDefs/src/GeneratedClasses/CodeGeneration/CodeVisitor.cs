@@ -166,7 +166,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
                 {
                     // An element with no type is treated as a string and gets a plain "(string)"
                     // cast, because ConvertFunction has no converter for it.
-                    ETypeKind type = map.RealElement.Type ?? ETypeKind.STRING;
+                    ETypeKind type = map.RealElement.Type ?? ETypeKind.String;
                     var converter = ConvertFunction(type);
                     if(converter!=string.Empty)
                         Append(string.Format("{0}({1})", converter, fieldStatement));
@@ -263,10 +263,10 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
 
             // Every argument adds a "!= null" check. The call runs only when all checks pass,
             // otherwise the result is default(double).
-            var startExpression = GetCustomCalendarFunctionArgument(operand.ArgumentsStatements[0], ETypeKind.DATE_TIME, nullConditions);
-            var endExpression = GetCustomCalendarFunctionArgument(operand.ArgumentsStatements[1], ETypeKind.DATE_TIME, nullConditions);
+            var startExpression = GetCustomCalendarFunctionArgument(operand.ArgumentsStatements[0], ETypeKind.DateTime, nullConditions);
+            var endExpression = GetCustomCalendarFunctionArgument(operand.ArgumentsStatements[1], ETypeKind.DateTime, nullConditions);
             var frequency = GetCustomCalendarFrequency(operand.Type);
-            var forcedBusinessDate = GetCustomCalendarFunctionArgument(operand.ArgumentsStatements[2], ETypeKind.OBJECT, nullConditions);
+            var forcedBusinessDate = GetCustomCalendarFunctionArgument(operand.ArgumentsStatements[2], ETypeKind.Text, nullConditions);
 
             var funcExpression = GetCustomCalendarFunctionCall("Calculate");
             Append(string.Format("({0} ? {1}({2}, {3}, {4}, {5}) : default(double))", string.Join(" && ", nullConditions), funcExpression, startExpression, endExpression, frequency, forcedBusinessDate));
@@ -279,9 +279,9 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
 
             var frequency = GetCustomCalendarFrequency(operand.Type);
             // The interval count is produced as a long and then cast to int for the call.
-            var numberOfIntervals = "(int)" + GetCustomCalendarFunctionArgument(operand.ArgumentsStatements[0], ETypeKind.INT64, nullConditions);
-            var beginDate = GetCustomCalendarFunctionArgument(operand.ArgumentsStatements[1], ETypeKind.DATE_TIME, nullConditions);
-            var forcedBusinessDate = GetCustomCalendarFunctionArgument(operand.ArgumentsStatements[2], ETypeKind.OBJECT, nullConditions);
+            var numberOfIntervals = "(int)" + GetCustomCalendarFunctionArgument(operand.ArgumentsStatements[0], ETypeKind.Int, nullConditions);
+            var beginDate = GetCustomCalendarFunctionArgument(operand.ArgumentsStatements[1], ETypeKind.DateTime, nullConditions);
+            var forcedBusinessDate = GetCustomCalendarFunctionArgument(operand.ArgumentsStatements[2], ETypeKind.Text, nullConditions);
 
             var funcExpression = GetCustomCalendarFunctionCall("AddBusinessInterval");
             Append(string.Format("({0} ? {1}({2}, {3}, {4}, {5}) : default(DateTime?))", string.Join(" && ", nullConditions), funcExpression, beginDate, frequency, numberOfIntervals, forcedBusinessDate));
@@ -292,8 +292,8 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
             _addField?.Invoke();
             var nullConditions = new List<string>();
 
-            var date = GetCustomCalendarFunctionArgument(operand.ArgumentsStatements[0], ETypeKind.DATE_TIME, nullConditions);
-            var forcedBusinessDate = GetCustomCalendarFunctionArgument(operand.ArgumentsStatements[1], ETypeKind.OBJECT, nullConditions);
+            var date = GetCustomCalendarFunctionArgument(operand.ArgumentsStatements[0], ETypeKind.DateTime, nullConditions);
+            var forcedBusinessDate = GetCustomCalendarFunctionArgument(operand.ArgumentsStatements[1], ETypeKind.Text, nullConditions);
             // Any type other than Day chooses the time check.
             var funcName = operand.Type == IsBusinessDateFunctionType.Day ? "IsBusinessDay" : "IsBusinessTime";
             var funcExpression = GetCustomCalendarFunctionCall(funcName);
@@ -323,17 +323,17 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
         {
             switch (dataType)
             {
-                case ETypeKind.BOOLEAN:
+                case ETypeKind.Bool:
                     return "bool";
-                case ETypeKind.DATE_TIME:
+                case ETypeKind.DateTime:
                     return "DateTime";
-                case ETypeKind.DOUBLE:
+                case ETypeKind.Float:
                     return "double";
-                case ETypeKind.GUID:
+                case ETypeKind.Guid:
                     return "Guid";
-                case ETypeKind.INT64:
+                case ETypeKind.Int:
                     return "long";
-                case ETypeKind.STRING:
+                case ETypeKind.String:
                     return "string";
                 default:
                     return "object";
@@ -348,13 +348,13 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
         {
             switch (dataType)
             {
-                case ETypeKind.BOOLEAN:
+                case ETypeKind.Bool:
                     return "Convert.ToBoolean";
-                case ETypeKind.DATE_TIME:
+                case ETypeKind.DateTime:
                     return "Convert.ToDateTime";
-                case ETypeKind.DOUBLE:
+                case ETypeKind.Float:
                     return "Convert.ToDouble";
-                case ETypeKind.INT64:
+                case ETypeKind.Int:
                     return "Convert.ToInt64";
                 default:
                 return string.Empty;

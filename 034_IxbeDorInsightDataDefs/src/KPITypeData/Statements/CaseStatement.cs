@@ -33,7 +33,7 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements
         /// <summary>
         /// Bounds are compared as date-times unless CompareType is set to another kind.
         /// </summary>
-        private ETypeKind _compareType = ETypeKind.Datetime;
+        private ETypeKind _compareType = ETypeKind.DateTime;
         private bool _isLeftInclusive = false;
         private bool _isRightInclusive = false;
         private bool _isDirectly = false;

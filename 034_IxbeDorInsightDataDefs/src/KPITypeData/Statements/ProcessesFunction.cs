@@ -39,7 +39,7 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements
         bool isAverageFunction = StatementType == EStatementType.MEANFunctionForProcesses || StatementType == EStatementType.MEANFunctionForProcesses;
         // An average over a Boolean expression is reported as a Number. Every other case takes the
         // expression's own type.
-        return isAverageFunction && ExpressionStatement.ValueType == ETypeKind.Boolean ? ETypeKind.Number : ExpressionStatement.ValueType;
+        return isAverageFunction && ExpressionStatement.ValueType == ETypeKind.Bool ? ETypeKind.Float : ExpressionStatement.ValueType;
       }
       set { }
     }

@@ -45,7 +45,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances.Chart
         /// </summary>
         [DataMember]
         [DisplayName("Threshold style")]
-        [CustomEditor(EPropertyGridEditorType.List, EPropertyGridItemType.Border)]
+        [CustomEditor(EPropertyGridEditorType.Combo, EPropertyGridItemType.BorderStyle)]
         [DefaultValue("Threshold line style")]
         [Description("Select the style for the threshold line shown on the pareto chart. You can create and modify styles in Studio (if you have the required permission level) or in the Themes and Formats application.")]
 

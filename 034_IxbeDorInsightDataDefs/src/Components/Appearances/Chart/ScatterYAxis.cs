@@ -42,7 +42,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances.Chart
         /// </summary>
         [DataMember]
         [DisplayName("Threshold style")]
-        [CustomEditor(EPropertyGridEditorType.List, EPropertyGridItemType.Border)]
+        [CustomEditor(EPropertyGridEditorType.Combo, EPropertyGridItemType.BorderStyle)]
         [DefaultValue("Threshold line style")]
         [Browsable(false)]
         public string ThresholdLineStyle

@@ -95,7 +95,7 @@ public class MapPinAppearance : BaseComponentAppearance
     [DataMember]
     [DisplayName("Custom color")]
     [JsonConverter(typeof(JsonColorConverter))]
-    [CustomEditor(EPropertyGridEditorType.ColorPicker)]
+    [CustomEditor(EPropertyGridEditorType.Color)]
     [Description("Allows you to set custom color value as default for the pin component.")]
     public string CustomColorValue { get; set; } = "#FF000000";
 

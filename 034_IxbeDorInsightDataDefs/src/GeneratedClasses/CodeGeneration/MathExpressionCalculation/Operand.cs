@@ -225,9 +225,9 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.MathExpressio
             IFormatProvider defaultCulture = Constants.DefaultCulture;
             switch (aType)
             {
-                case ETypeKind.Boolean:
+                case ETypeKind.Bool:
                     return convertible.ToBoolean(defaultCulture);
-                case ETypeKind.Double:
+                case ETypeKind.Float:
                     return convertible.ToDouble(defaultCulture);
                 case ETypeKind.Guid:
                     // The text must be in a format Guid accepts, otherwise the Guid constructor
@@ -241,13 +241,13 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.MathExpressio
 
                     // Numeric values are read as ticks. For example, 864000000000 becomes midnight
                     // on 2 January of year 1.
-                    if (TypeKind == ETypeKind.Long || TypeKind == ETypeKind.Double)
+                    if (TypeKind == ETypeKind.Int || TypeKind == ETypeKind.Float)
                     {
                         return new DateTime(convertible.ToInt64(defaultCulture));
                     }
 
                     return DateTime.Parse(_object.ToString(), defaultCulture);
-                case ETypeKind.Long:
+                case ETypeKind.Int:
                     return convertible.ToInt64(defaultCulture);
                 case ETypeKind.String:
                     return convertible.ToString(defaultCulture);
@@ -393,22 +393,22 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.MathExpressio
                 if (type == typeof(int))
                 {
                     _object = (long)(int)_object;
-                    _typeKind = ETypeKind.Long;
+                    _typeKind = ETypeKind.Int;
                 }
                 else if (type == typeof(float))
                 {
                     _object = (double)(float)_object;
-                    _typeKind = ETypeKind.Double;
+                    _typeKind = ETypeKind.Float;
                 }
                 else if (type == typeof(decimal))
                 {
                     _object = (double)(decimal)_object;
-                    _typeKind = ETypeKind.Double;
+                    _typeKind = ETypeKind.Float;
                 }
                 else if (type == typeof(short))
                 {
                     _object = (long)(short)_object;
-                    _typeKind = ETypeKind.Long;
+                    _typeKind = ETypeKind.Int;
                 }
                 else if (type == typeof(DateTime))
                 {
@@ -421,11 +421,11 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.MathExpressio
                 }
                 else if (type == typeof(long))
                 {
-                    _typeKind = ETypeKind.Long;
+                    _typeKind = ETypeKind.Int;
                 }
                 else if (type == typeof(double))
                 {
-                    _typeKind = ETypeKind.Double;
+                    _typeKind = ETypeKind.Float;
                 }
                 else if (type == typeof(Guid))
                 {
@@ -437,7 +437,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.MathExpressio
                 }
                 else if (type == typeof(bool))
                 {
-                    _typeKind = ETypeKind.Boolean;
+                    _typeKind = ETypeKind.Bool;
                 }
                 else if (_object == DBNull.Value || _object == Type.Missing)
                 {
@@ -453,7 +453,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.MathExpressio
 
         private bool ToBoolean()
         {
-            object result = ConvertToType(ETypeKind.Boolean);
+            object result = ConvertToType(ETypeKind.Bool);
             if (result == null)
             {
                 return false;
@@ -472,15 +472,15 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.MathExpressio
             Type type = _object.GetType();
             switch (aType)
             {
-                case ETypeKind.Boolean:
+                case ETypeKind.Bool:
                     return type == typeof(bool);
                 case ETypeKind.DateTime:
                     return type == typeof(DateTime);
-                case ETypeKind.Double:
+                case ETypeKind.Float:
                     return type == typeof(double);
                 case ETypeKind.Guid:
                     return type == typeof(Guid);
-                case ETypeKind.Long:
+                case ETypeKind.Int:
                     return type == typeof(long);
                 case ETypeKind.String:
                     return type == typeof(string);

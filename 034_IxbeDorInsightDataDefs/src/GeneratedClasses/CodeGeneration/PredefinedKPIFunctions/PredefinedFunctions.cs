@@ -15,17 +15,17 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
 
         #region Arithmetic Functions
         [Description("Returns absolute value (positive) value of the numeric_expression.")]
-        [ExpressionTypeKind(ETypeKind.Number)]
+        [ExpressionTypeKind(ETypeKind.Float)]
         [Browsable(true)]
 		public static object ABS(Operand numeric_expression)
         {
             if (numeric_expression == null || numeric_expression.Value == null) return null;
             switch (numeric_expression.TypeKind)
             {
-                case ETypeKind.Integer:
+                case ETypeKind.Int:
                     // Math.Abs throws OverflowException for long.MinValue.
                     return Math.Abs((long) numeric_expression.Value);
-                case ETypeKind.Number:
+                case ETypeKind.Float:
                     return Math.Abs((double) numeric_expression.Value);
             }
             // Non-numeric kinds are logged and give NULL instead of throwing.
@@ -34,75 +34,75 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
         }
 
         [Description("Returns smallest integer that is greater than or equal to numeric_expression.")]
-        [ExpressionTypeKind(ETypeKind.Integer)]
+        [ExpressionTypeKind(ETypeKind.Int)]
         public static object CEIL(Operand numeric_expression)
         {
             if(numeric_expression == null || numeric_expression.Value == null) return null;
             // The result is a double holding an integral value, not a long.
-            return Math.Ceiling((double) numeric_expression.ConvertToType(ETypeKind.Number));
+            return Math.Ceiling((double) numeric_expression.ConvertToType(ETypeKind.Float));
         }
 
         [Description("Returns the largest integer less than or equal to numeric_expression.")]
-        [ExpressionTypeKind(ETypeKind.Integer)]
+        [ExpressionTypeKind(ETypeKind.Int)]
 		public static object FLOOR(Operand numeric_expression)
         {
             if (numeric_expression == null || numeric_expression.Value == null) return null;
-            return Math.Floor((double)numeric_expression.ConvertToType(ETypeKind.Number));
+            return Math.Floor((double)numeric_expression.ConvertToType(ETypeKind.Float));
         }
 
         [Description("Extracts the square root from expression")]
-        [ExpressionTypeKind(ETypeKind.Number)]
+        [ExpressionTypeKind(ETypeKind.Float)]
 		public static object SQRT(Operand numeric_expression)
         {
             if (numeric_expression == null || numeric_expression.Value == null) return null;
-            return Math.Sqrt((double)numeric_expression.ConvertToType(ETypeKind.Number));
+            return Math.Sqrt((double)numeric_expression.ConvertToType(ETypeKind.Float));
         }
 
-        [ExpressionTypeKind(ETypeKind.Number)]
+        [ExpressionTypeKind(ETypeKind.Float)]
         [Browsable(false)]
 		public static object POWER(Operand numeric_expression, Operand pover)
         {
             if (numeric_expression == null || numeric_expression.Value == null) return null;
             // Only the base is checked for NULL.
-            return Math.Pow((double)numeric_expression.ConvertToType(ETypeKind.Number), (double)pover.ConvertToType(ETypeKind.Number));
+            return Math.Pow((double)numeric_expression.ConvertToType(ETypeKind.Float), (double)pover.ConvertToType(ETypeKind.Float));
         }
 
-        [ExpressionTypeKind(ETypeKind.Number)]
+        [ExpressionTypeKind(ETypeKind.Float)]
 		[Description("Returns the value of the specified numeric_expression to the specified power")]
 		public static object Power(Operand numeric_expression, Operand power)
         {
             if (numeric_expression == null || numeric_expression.Value == null) return null;
-            return Math.Pow((double)numeric_expression.ConvertToType(ETypeKind.Number), (double)power.ConvertToType(ETypeKind.Number));
+            return Math.Pow((double)numeric_expression.ConvertToType(ETypeKind.Float), (double)power.ConvertToType(ETypeKind.Float));
         }
 
         [Description("Returns remainder of dividend divided by divisor.")]
-        [ExpressionTypeKind(ETypeKind.Number)]
+        [ExpressionTypeKind(ETypeKind.Float)]
 		public static object MOD(Operand dividend, Operand divisor)
         {
             if (dividend == null || dividend.Value == null || divisor == null || divisor.Value == null) return null;
             switch (dividend.TypeKind)
             {
-                case ETypeKind.Integer:
+                case ETypeKind.Int:
                     // Both operands use integer remainder here, and a zero divisor throws
                     // DivideByZeroException.
-                    return ((long) dividend.Value) % (long) divisor.ConvertToType(ETypeKind.Integer);
-                case ETypeKind.Number:
+                    return ((long) dividend.Value) % (long) divisor.ConvertToType(ETypeKind.Int);
+                case ETypeKind.Float:
                     // The divisor is converted to Integer even for a Number dividend, so a
                     // fractional divisor loses its fraction first. A zero divisor gives NaN here.
-                    return ((double) dividend.Value)%(double) divisor.ConvertToType(ETypeKind.Integer);
+                    return ((double) dividend.Value)%(double) divisor.ConvertToType(ETypeKind.Int);
             }
             _logger.Error(string.Format("Argument of non-numeric type is used with Arithmetic Predefined function: operand = {0}", dividend));
             return null;
         }
 
-        [ExpressionTypeKind(ETypeKind.Number)]
+        [ExpressionTypeKind(ETypeKind.Float)]
 		[Description("Returns number numeric_expression rounded to 'digits' places to the right of the decimal point." +
 					  "ROUND(748.58, -1)=750.00")]
 		public static object ROUND(Operand numeric_expression, Operand digits)
         {
             if (numeric_expression == null || numeric_expression.Value == null || digits == null || digits.Value == null) return null;
             // digits must fit in an int; otherwise the checked cast throws OverflowException.
-            return Math.Round((double)numeric_expression.ConvertToType(ETypeKind.Number), checked((int)(long)digits.ConvertToType(ETypeKind.Integer)));
+            return Math.Round((double)numeric_expression.ConvertToType(ETypeKind.Float), checked((int)(long)digits.ConvertToType(ETypeKind.Int)));
         }
         #endregion
 
@@ -116,7 +116,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
         }
         
         [Description("Returns number of characters in a string expression.")]
-        [ExpressionTypeKind(ETypeKind.Integer)]
+        [ExpressionTypeKind(ETypeKind.Int)]
 		public static object LENGTH(Operand str)
         {
             if (str == null || str.Value == null) return null;
@@ -185,8 +185,8 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
             // incomplete data stays empty instead of failing.
             if (str == null || str.Value == null || startIndex == null || startIndex.Value == null || length == null || length.Value == null) return null;
             // The checked cast throws OverflowException when the value does not fit in an int.
-            var iStart = checked((int)(long)startIndex.ConvertToType(ETypeKind.Integer));
-            var iLength = checked((int)(long)length.ConvertToType(ETypeKind.Integer));
+            var iStart = checked((int)(long)startIndex.ConvertToType(ETypeKind.Int));
+            var iLength = checked((int)(long)length.ConvertToType(ETypeKind.Int));
             var s9 = (string)str.ConvertToType(ETypeKind.String);
             var len = s9.Length;
             // startIndex is 1-based and clamped into the string. For "abcdef", start 2 and length
@@ -208,7 +208,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
             if (date == null || date.Value == null) return null;
             // The month count must fit in an int. AddMonths clamps the day to the end of a shorter
             // month, so Jan 31 plus one month gives Feb 28 or Feb 29.
-            return ((DateTime) date.ConvertToType(ETypeKind.DateTime)).AddMonths(checked((int)(long)months.ConvertToType(ETypeKind.Integer)));
+            return ((DateTime) date.ConvertToType(ETypeKind.DateTime)).AddMonths(checked((int)(long)months.ConvertToType(ETypeKind.Int)));
         }
         
         [Description("Returns date expression plus 'days' days.")]
@@ -216,7 +216,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
 		public static object ADD_DAYS(Operand date, Operand days)
         {
             if (date == null || date.Value == null) return null;
-            return ((DateTime)date.ConvertToType(ETypeKind.DateTime)).AddDays(checked((int)(long)days.ConvertToType(ETypeKind.Integer)));
+            return ((DateTime)date.ConvertToType(ETypeKind.DateTime)).AddDays(checked((int)(long)days.ConvertToType(ETypeKind.Int)));
         }
         
         [Description("Converts an expression of a compatible data type/format into DATE/DATETIME data type.")]
@@ -281,7 +281,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
             return check_expression.IsNull ? replacement_value : check_expression;
         }
 
-        [ExpressionTypeKind(ETypeKind.Boolean)]
+        [ExpressionTypeKind(ETypeKind.Bool)]
         [Description("Returns 1 if specified expression NULL, otherwise 0.")]
         public static object ISNULL_BOOLEAN(Operand expression)
         {
@@ -304,7 +304,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
 
             var val = (string)str.ConvertToType(ETypeKind.String);
             var delim = (string)delimiter.ConvertToType(ETypeKind.String);
-            var num = (long)numberOfOccurrence.ConvertToType(ETypeKind.Integer);
+            var num = (long)numberOfOccurrence.ConvertToType(ETypeKind.Int);
 
             // A zero or negative occurrence gives NULL, as the summary states.
             if(num <=0)
@@ -324,7 +324,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
             return null;
         }
 
-        [ExpressionTypeKind(ETypeKind.Integer)]
+        [ExpressionTypeKind(ETypeKind.Int)]
         [Description("Returns the number of date_part(\"year\", \"month\",...) and time boundaries expression crossed between two specified dates: start_date and end_date.")]
         public static object DATEDIFF(Operand datepart, Operand startdate, Operand enddate)
         {
@@ -446,13 +446,13 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
             return Substr(s, startIndex, lenght);
         }
 
-        [ExpressionTypeKind(ETypeKind.Integer)]
+        [ExpressionTypeKind(ETypeKind.Int)]
         [Description("Retrieves the index of the first occurrence of the specified string in this instance. The search starts at a specified character position.")]
         public static object Position_of_Substring(Operand source, Operand value, Operand startFrom)
         {
             var s9 = (string)source.ConvertToType(ETypeKind.String);
             var toFind = (string)value.ConvertToType(ETypeKind.String);
-            var start = checked((int)(long)startFrom.ConvertToType(ETypeKind.Integer));
+            var start = checked((int)(long)startFrom.ConvertToType(ETypeKind.Int));
             // The result is 1-based, and 0 means not found, because IndexOf returns -1. The start
             // is 1-based and clamped into the string like Substr. For "abcabc", "c" and start 4,
             // the search begins at index 3 and returns 6.
@@ -469,15 +469,15 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
         }
 
         [Browsable(false)]
-        [ExpressionTypeKind(ETypeKind.Number)]
+        [ExpressionTypeKind(ETypeKind.Float)]
         [Description("Convert integer to float")]
         public static object IntegerToFloat(Operand val)
         {
-            return val.ConvertToType(ETypeKind.Number);
+            return val.ConvertToType(ETypeKind.Float);
         }
 
         [Description("Convert string to float")]
-        [ExpressionTypeKind(ETypeKind.Number)]
+        [ExpressionTypeKind(ETypeKind.Float)]
         public static object StringToFloat(Operand s)
         {
             var s9 = (string)s.ConvertToType(ETypeKind.String);
@@ -509,7 +509,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
 
 		[Browsable(false)]
         [Description("Convert DateTime to integer")]
-        [ExpressionTypeKind(ETypeKind.Integer)]
+        [ExpressionTypeKind(ETypeKind.Int)]
         public static object DateTimeToInteger(Operand val)
         {
             // The result is the tick count, with 100 ns units counted from 0001-01-01.
@@ -517,14 +517,14 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
         }
 
         [Description("Convert float to integer")]
-        [ExpressionTypeKind(ETypeKind.Integer)]
+        [ExpressionTypeKind(ETypeKind.Int)]
         [Browsable(false)]
         public static object FloatToInteger(Operand val)
         {
-            return val.ConvertToType(ETypeKind.Integer);
+            return val.ConvertToType(ETypeKind.Int);
         }
 
-        [ExpressionTypeKind(ETypeKind.Integer)]
+        [ExpressionTypeKind(ETypeKind.Int)]
         [Description("Convert string to integer")]
         public static object StringToInteger(Operand s)
         {

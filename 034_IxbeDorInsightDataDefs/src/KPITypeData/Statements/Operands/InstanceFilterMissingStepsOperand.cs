@@ -17,7 +17,7 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
     {
         public override EOperandType OperandType
         {
-            get { return EOperandType.InstanceFilterMisingSteps; }
+            get { return EOperandType.InstanceFilterMissingSteps; }
         }
 
         /// <summary>

@@ -78,7 +78,7 @@ namespace IxbeDor.Insight.Discovery.Common.MapperControl.Transforms
             {
                 new NumberSqlTransformFunction("SUM", "SUM", true),
                 new NumberSqlTransformFunction("AVG", "AVG", true),
-                new NumberSqlTransformFunction("STDEV", "STDEV", true, ETypeKind.Double),
+                new NumberSqlTransformFunction("STDEV", "STDEV", true, ETypeKind.Float),
                 new CountTransformFunction(),
                 new FirstTransformFunction(),
                 new LastTransformFunction(),
@@ -90,7 +90,7 @@ namespace IxbeDor.Insight.Discovery.Common.MapperControl.Transforms
                 new NumberSqlTransformFunction("CEIL", "CEIL"),
                 new NumberSqlTransformFunction("FLOOR", "FLOOR"),
                 
-                new FromStringSqlTransformFunction("LENGTH", "LENGTH", ETypeKind.Int32),
+                new FromStringSqlTransformFunction("LENGTH", "LENGTH", ETypeKind.Int),
                 new FromStringSqlTransformFunction("LOWER", "LOWER", ETypeKind.String),
                 new FromStringSqlTransformFunction("UPPER", "UPPER", ETypeKind.String),
                 new FromStringSqlTransformFunction("RTRIM", "RTRIM", ETypeKind.String),
@@ -109,10 +109,10 @@ namespace IxbeDor.Insight.Discovery.Common.MapperControl.Transforms
                 new GetDatePartTransformFunction("GET WEEKDAY", "WEEKDAY"),
                 new GetDatePartTransformFunction("GET SECONDS", "SECONDS_DATEPART"),
                 
-                new NumberSqlTransformFunction("SQRT", "SQRT", false, ETypeKind.Double),
+                new NumberSqlTransformFunction("SQRT", "SQRT", false, ETypeKind.Float),
 
-                new FromStringSqlTransformFunction("TO INT", "TO_INT", ETypeKind.Int32),
-                new FromStringSqlTransformFunction("TO DECIMAL", "TO_DECIMAL", ETypeKind.Double)
+                new FromStringSqlTransformFunction("TO INT", "TO_INT", ETypeKind.Int),
+                new FromStringSqlTransformFunction("TO DECIMAL", "TO_DECIMAL", ETypeKind.Float)
             };
             _functions = new ReadOnlyKeyedItemCollection<string, TransformFunction>(functions);
         }
@@ -150,7 +150,7 @@ namespace IxbeDor.Insight.Discovery.Common.MapperControl.Transforms
 
             public override bool CanTransformField(ETypeKind type)
             {
-                return type == ETypeKind.Int32 || type == ETypeKind.Double || type == ETypeKind.Date || type == ETypeKind.String;
+                return type == ETypeKind.Int || type == ETypeKind.Float || type == ETypeKind.DateTime || type == ETypeKind.String;
             }
         }
 
@@ -188,7 +188,7 @@ namespace IxbeDor.Insight.Discovery.Common.MapperControl.Transforms
 
             public override bool CanTransformField(ETypeKind type)
             {
-                return type == ETypeKind.Int32 || type == ETypeKind.Double;
+                return type == ETypeKind.Int || type == ETypeKind.Float;
             }
         }
 
@@ -235,7 +235,7 @@ namespace IxbeDor.Insight.Discovery.Common.MapperControl.Transforms
         private class CountTransformFunction : TransformFunction
         {
             public CountTransformFunction()
-                : base(true, ETypeKind.Int32)
+                : base(true, ETypeKind.Int)
             {
             }
 
@@ -316,7 +316,7 @@ namespace IxbeDor.Insight.Discovery.Common.MapperControl.Transforms
         private class UniqueCountTransformFunction : TransformFunction
         {
             public UniqueCountTransformFunction()
-                : base(true, ETypeKind.Int32)
+                : base(true, ETypeKind.Int)
             {
             }
 
@@ -342,7 +342,7 @@ namespace IxbeDor.Insight.Discovery.Common.MapperControl.Transforms
         private class ToDateTransformFunction : TransformFunction
         {
             public ToDateTransformFunction()
-                : base(false, ETypeKind.Date)
+                : base(false, ETypeKind.DateTime)
             {
             }
 
@@ -394,7 +394,7 @@ namespace IxbeDor.Insight.Discovery.Common.MapperControl.Transforms
 
             public override bool CanTransformField(ETypeKind type)
             {
-                return type == ETypeKind.Date;
+                return type == ETypeKind.DateTime;
             }
         }
 
@@ -408,7 +408,7 @@ namespace IxbeDor.Insight.Discovery.Common.MapperControl.Transforms
             private readonly string _sqlFunction;
 
             public GetDatePartTransformFunction([NotNull] string name, [NotNull] string sqlFunction)
-                : base(false, ETypeKind.Int32)
+                : base(false, ETypeKind.Int)
             {
                 if (name == null)
                     throw new ArgumentNullException("name");
@@ -431,7 +431,7 @@ namespace IxbeDor.Insight.Discovery.Common.MapperControl.Transforms
 
             public override bool CanTransformField(ETypeKind type)
             {
-                return type == ETypeKind.Date;
+                return type == ETypeKind.DateTime;
             }
         }
 
