@@ -79,8 +79,6 @@ namespace IxbeDor.Insight.Common.RepositoryInterfaces
     [Serializable]
     public class DocumentReference<T> : DocumentReferenceBase, IDocumentReference<T> where T : IIdentifiable
     {
-        private T _document;
-
         public DocumentReference()
         {
         }
@@ -95,18 +93,22 @@ namespace IxbeDor.Insight.Common.RepositoryInterfaces
 
         public DocumentReference(T document) : base(document == null ? Guid.Empty : document.Id, document == null ? null : document.Name)
         {
-            _document = document;
+            base.Document = document;
         }
 
         public override Type DocumentType => typeof(T);
 
+        /// <summary>
+        /// Kept in the base Document, so a document set through DocumentReferenceBase is seen
+        /// here too.
+        /// </summary>
         [XmlIgnore, IgnoreDataMember]
         public new T Document
         {
-            get => _document;
+            get => base.Document is T document ? document : default(T);
             set
             {
-                _document = value;
+                base.Document = value;
                 if (value != null)
                 {
                     Id = value.Id;
@@ -117,9 +119,16 @@ namespace IxbeDor.Insight.Common.RepositoryInterfaces
 
         IIdentifiable IDocumentReference.Document => Document;
 
+        private void SetDocument(IIdentifiable document)
+        {
+            base.Document = document;
+        }
+
         protected override DocumentReferenceBase InternalClone()
         {
-            return new DocumentReference<T>(Id, Name) { _document = _document };
+            var clone = new DocumentReference<T>(Id, Name);
+            clone.SetDocument(base.Document);
+            return clone;
         }
     }
 }

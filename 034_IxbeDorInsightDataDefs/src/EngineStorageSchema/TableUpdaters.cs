@@ -8,9 +8,6 @@ using IxbeDor.Insight.Common.DataLoad;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataBaseManager.DataControl;
 using IxbeDor.Insight.DataBaseManager.FieldUnification;
-using IxbeDor.Insight.DataBaseManager.SQLLayer;
-using IxbeDor.Insight.DataBaseManager.SQLLayer.Query;
-using IxbeDor.Insight.DataBaseManager.SQLLayer.QueryElements;
 using IxbeDor.Insight.DataBaseManager.Syncronization;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataBaseManager;
@@ -163,9 +160,9 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
         /// </summary>
         public static void UpdateTablesAndSave( IDocumentStorage storage, List<TableUpdater> updates, IIdentifiable doc, ConnectionInformation connection, User user )
         {
-            using( IDbConnection dataDbConnection = IxbeDor.Insight.DatabaseManager.ConnectionManager.GetDBConnection( connection ) )
+            using( IDbConnection dataDbConnection = IxbeDor.Insight.DataBaseManager.ConnectionManager.GetDBConnection( connection ) )
             {
-                IxbeDor.Insight.DatabaseManager.ConnectionManager.OpenConnection( dataDbConnection, connection );
+                IxbeDor.Insight.DataBaseManager.ConnectionManager.OpenConnection( dataDbConnection, connection );
                 // Everything below runs on this one transaction, including the table-name registry
                 // updates.
                 IDbTransaction dataDbTransaction = dataDbConnection.BeginTransaction();
@@ -195,9 +192,9 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
         /// </summary>
         public static void UpdateTables( IDocumentStorage storage, List<TableUpdater> updates, ConnectionInformation connection, User user )
         {
-            using( IDbConnection dataDbConnection = IxbeDor.Insight.DatabaseManager.ConnectionManager.GetDBConnection( connection ) )
+            using( IDbConnection dataDbConnection = IxbeDor.Insight.DataBaseManager.ConnectionManager.GetDBConnection( connection ) )
             {
-                IxbeDor.Insight.DatabaseManager.ConnectionManager.OpenConnection( dataDbConnection, connection );
+                IxbeDor.Insight.DataBaseManager.ConnectionManager.OpenConnection( dataDbConnection, connection );
                 IDbTransaction dataDbTransaction = dataDbConnection.BeginTransaction();
 
                 try
@@ -399,14 +396,14 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
                     CreateTable createTable = query as CreateTable;
                     if( createTable != null )
                     {
-                        IxbeDor.Insight.DatabaseManager.ConnectionManager.InsertTableName( new[] {createTable.TableName}, connection, transaction );
+                        IxbeDor.Insight.DataBaseManager.ConnectionManager.InsertTableName( new[] {createTable.TableName}, connection, transaction );
                     }
 
                     RenameTable rename = query as RenameTable;
                     if( rename != null )
                     {
-                        IxbeDor.Insight.DatabaseManager.ConnectionManager.DeleteTableName( new[] { rename.OldName }, connection, transaction );
-                        IxbeDor.Insight.DatabaseManager.ConnectionManager.InsertTableName( new[] { rename.NewName }, connection, transaction );
+                        IxbeDor.Insight.DataBaseManager.ConnectionManager.DeleteTableName( new[] { rename.OldName }, connection, transaction );
+                        IxbeDor.Insight.DataBaseManager.ConnectionManager.InsertTableName( new[] { rename.NewName }, connection, transaction );
                     }
                 }
             }

@@ -6,6 +6,7 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Exceptions;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DatabaseManager;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.DataBaseManager.SQLLayer.Query;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
@@ -13,6 +12,7 @@ using IxbeDor.Insight.DataDefs.TranslationTables;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SQLLayer.Expressions;
 using IxbeDor.Insight.DatabaseManager;
+using IxbeDor.Insight.DataBaseManager;
 
 namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
 {

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IxbeDor.Insight.DataBaseManager.SQLLayer;
-using IxbeDor.Insight.DataBaseManager.SQLLayer.Expressions;
-using IxbeDor.Insight.DataBaseManager.SQLLayer.Query;
-using IxbeDor.Insight.DataBaseManager.SQLLayer.QueryElements;
+using IxbeDor.Insight.DBCore.SQLLayer;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SQLLayer.Expressions;
 using IxbeDor.Insight.DatabaseManager;

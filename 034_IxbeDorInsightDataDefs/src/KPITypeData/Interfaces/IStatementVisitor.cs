@@ -117,5 +117,23 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors
 		/// Date difference counted in business time.
 		/// </summary>
 		void Visit(Statements.Operands.DateDiffBusinessFunctionOperand operand);
+
+        /// <summary>
+        /// Operands whose Accept hands their own type to the visitor.
+        /// </summary>
+        void Visit(Statements.Operands.DirectExpressionOperand operand);
+        void Visit(Statements.Operands.ProcessPropertyOperand operand);
+        void Visit(Statements.Operands.RFunctionOperand operand);
+        void Visit(Statements.Operands.DateAddBusinessFunctionOperand operand);
+        void Visit(Statements.Operands.IsBusinessDateFunctionOperand operand);
+        void Visit(Statements.Operands.NullOperand operand);
+        void Visit(Statements.Operands.WhereInOperand operand);
+        void Visit(Statements.Operands.InstanceFilterIsReopenedOperand operand);
+        void Visit(Statements.Operands.InstanceFilterMissingStepsOperand operand);
+        void Visit(Statements.Operands.InstanceFilterStepExistsOperand operand);
+        void Visit(Statements.Operands.InstanceFilterTransitionBetweenStepsOperand operand);
+        void Visit(Statements.Operands.InstanceFilterPatternOperand operand);
+        void Visit(Statements.Operands.InstanceFilterDefinitionOperand operand);
+        void Visit(Statements.Operands.InstanceFilterSwimlaneGroupsOperand operand);
     }
 }

@@ -213,5 +213,98 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors
                 statement.Accept(this);
             }
         }
+
+        /// <summary>
+        /// Do nothing
+        /// </summary>
+        public virtual void Visit(DirectExpressionOperand operand)
+        {
+        }
+
+        /// <summary>
+        /// Do nothing
+        /// </summary>
+        public virtual void Visit(ProcessPropertyOperand operand)
+        {
+        }
+
+        /// <summary>
+        /// Do nothing
+        /// </summary>
+        public virtual void Visit(RFunctionOperand operand)
+        {
+        }
+
+        /// <summary>
+        /// Visits the argument statements in order.
+        /// </summary>
+        public virtual void Visit(DateAddBusinessFunctionOperand operand)
+        {
+            foreach (BaseStatement statement in operand.ArgumentsStatements)
+            {
+                statement.Accept(this);
+            }
+        }
+
+        /// <summary>
+        /// Visits the argument statements in order.
+        /// </summary>
+        public virtual void Visit(IsBusinessDateFunctionOperand operand)
+        {
+            foreach (BaseStatement statement in operand.ArgumentsStatements)
+            {
+                statement.Accept(this);
+            }
+        }
+
+        /// <summary>
+        /// Do nothing
+        /// </summary>
+        public virtual void Visit(NullOperand operand)
+        {
+        }
+
+        /// <summary>
+        /// Visits the tested expression, then each listed value.
+        /// </summary>
+        public virtual void Visit(WhereInOperand operand)
+        {
+            operand.Expression.Accept(this);
+            foreach (MathExpression value in operand.Values)
+            {
+                value.Accept(this);
+            }
+        }
+
+        /// <summary>
+        /// Instance filter operands: do nothing.
+        /// </summary>
+        public virtual void Visit(InstanceFilterIsReopenedOperand operand)
+        {
+        }
+
+        public virtual void Visit(InstanceFilterMissingStepsOperand operand)
+        {
+        }
+
+        public virtual void Visit(InstanceFilterStepExistsOperand operand)
+        {
+        }
+
+        public virtual void Visit(InstanceFilterTransitionBetweenStepsOperand operand)
+        {
+        }
+
+        public virtual void Visit(InstanceFilterPatternOperand operand)
+        {
+        }
+
+        public virtual void Visit(InstanceFilterDefinitionOperand operand)
+        {
+        }
+
+        public virtual void Visit(InstanceFilterSwimlaneGroupsOperand operand)
+        {
+        }
     }
 }
