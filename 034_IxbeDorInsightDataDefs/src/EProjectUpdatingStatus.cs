@@ -1,4 +1,3 @@
-using IxbeDor.Insight.Common.Serialization;
 using System.Runtime.Serialization;
 
 namespace IxbeDor.Insight.DataDefs

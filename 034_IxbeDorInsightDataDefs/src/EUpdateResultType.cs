@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using IxbeDor.Insight.Common.Serialization;
 
 namespace IxbeDor.Insight.DataDefs
 {

@@ -77,7 +77,7 @@ namespace IxbeDor.Insight.DataDefs
         /// </summary>
         /// <param name="documentReference">The document reference.</param>
         /// <returns></returns>
-        IIdentifiable LoadDocument([NotNull] DocumentReferenceBase documentReference);
+        IIdentifiable LoadDocument([NotNull] IDocumentReference documentReference);
 
         /// <summary>
         /// Loads the document.
@@ -201,7 +201,7 @@ namespace IxbeDor.Insight.DataDefs
         /// </summary>
         /// <param name="container">The container.</param>
         /// <param name="user"> </param>
-        void SaveDocument(Repository.DocumentContainer container, User user);
+        void SaveDocument(DocumentContainer container, User user);
 
         /// <summary>
         /// Documents the description.
@@ -228,7 +228,7 @@ namespace IxbeDor.Insight.DataDefs
         /// Delete variant that returns nothing, unlike Delete, which reports the affected
         /// descriptors to the caller.
         /// </summary>
-        void UnsafeDelete(Guid id, User user);
+        void UnsafeDelete(Guid id, string category, User user);
 
         /// <summary>
         /// Gets last modified document version time stamp.
@@ -322,7 +322,7 @@ namespace IxbeDor.Insight.DataDefs
         /// Returns raw repository containers instead of descriptors; params allows several
         /// categories, and the same call exists on ILowLevelRepository.
         /// </summary>
-        List<Repository.DocumentContainer> GetContainers(params string[] category);
+        List<DocumentContainer> GetContainers(params string[] category);
 
         /// <summary>
         /// Looks up descriptors by a name string, so callers should expect zero, one or several
@@ -381,7 +381,7 @@ namespace IxbeDor.Insight.DataDefs
         /// Fetches a single raw container by id and name; ILowLevelRepository has the same lookup
         /// with extra category filters.
         /// </summary>
-        Repository.DocumentContainer GetContainerById(Guid id, string name);
+        DocumentContainer GetContainerById(Guid id, string name);
 
         /// <summary>
         /// Gets the depended document.
@@ -393,7 +393,7 @@ namespace IxbeDor.Insight.DataDefs
         /// <summary>
         /// Fills the cache with every document up front; ClearCache empties it again.
         /// </summary>
-        void LoadAllDocumentIntoCache();
+        void LoadAllDocumentIntoCache(bool save = false);
 
         /// <summary>
         /// Sets the default null version number.

@@ -7,8 +7,6 @@ using System.ComponentModel;
 using IxbeDor.Insight.Common.TypeUtils;
 
 using System.Xml;
-using IxbeDor.Insight.Log;
-using IxbeDor.Insight.Common.Log;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 
 namespace IxbeDor.Insight.DataDefs.Adapter

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using IxbeDor.Insight.Common.Serialization;
 
 namespace IxbeDor.Insight.DataDefs.Adapter
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common.JsonConverters;
-using IxbeDor.Insight.Common.Serialization;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 

@@ -3,7 +3,6 @@
 using System;
 using System.Runtime.Serialization;
 
-using IxbeDor.Insight.Common.Assert;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 
 #endregion

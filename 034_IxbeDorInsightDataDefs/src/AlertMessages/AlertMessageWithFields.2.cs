@@ -2,9 +2,7 @@
 
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Assert;
 using IxbeDor.Insight.Common.JsonConverters;
-using IxbeDor.Insight.DataBaseManager.DBCore;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AlertMessages;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Assert;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;

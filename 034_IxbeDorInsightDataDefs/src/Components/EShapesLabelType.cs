@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using IxbeDor.Insight.Common.Serialization;
 using System.Runtime.Serialization;
 
 namespace IxbeDor.Insight.DataDefs.Components

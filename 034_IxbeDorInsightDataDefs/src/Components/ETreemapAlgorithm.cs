@@ -1,6 +1,5 @@
 using System.Runtime.Serialization;
 using System.ComponentModel;
-using IxbeDor.Insight.Common.Serialization;
 
 namespace IxbeDor.Insight.DataDefs.Components
 {

@@ -1,5 +1,4 @@
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Helpers;
 using IxbeDor.Insight.Common.JsonConverters;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.Adapter;

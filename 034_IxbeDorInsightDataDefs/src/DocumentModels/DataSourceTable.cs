@@ -6,7 +6,6 @@ using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Annotations;
-using IxbeDor.Insight.Common.Interfaces;
 using IxbeDor.Insight.DataDefs.DAL;
 using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common.Annotations;
-using IxbeDor.Insight.Common.Localization;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 
 namespace IxbeDor.Insight.DataDefs.DocumentModels

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Helpers;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.Adapter;

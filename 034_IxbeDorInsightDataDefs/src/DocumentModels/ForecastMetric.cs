@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Helpers;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DAL;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Annotations;
-using IxbeDor.Insight.Common.Extensions;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.DAL;
 using IxbeDor.Insight.DataDefs.Interfaces;

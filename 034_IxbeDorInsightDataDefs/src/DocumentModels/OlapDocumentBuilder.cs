@@ -80,7 +80,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
 			var existsMetrric = document.Metrics.Select(reference => reference.Id).ToHashSet();
 			// Stored child metrics whose id is no longer in Metrics are deleted. This runs after
 			// the save, so Metrics already holds what updateOlapMetrics produced.
-			descriptors.Where(m => !existsMetrric.Contains(m.Id)).ForEach(descriptor => storage.UnsafeDelete(descriptor.Id, user));
+			descriptors.Where(m => !existsMetrric.Contains(m.Id)).ForEach(descriptor => storage.UnsafeDelete(descriptor.Id, descriptor.Category, user));
 
 			// Only loaded or newly created metrics are saved; references whose load failed are
 			// skipped.

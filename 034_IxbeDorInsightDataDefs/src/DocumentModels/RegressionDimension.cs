@@ -1,4 +1,3 @@
-using IxbeDor.Insight.Common.DocumentModels;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using System;

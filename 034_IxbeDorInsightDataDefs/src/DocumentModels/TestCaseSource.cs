@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using IxbeDor.Insight.Common.Serialization;
 using System.ComponentModel;
 using IxbeDor.Insight.Common.Attributes;
 

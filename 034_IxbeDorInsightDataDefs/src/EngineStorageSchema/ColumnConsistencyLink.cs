@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataBaseManager.Static;
 
 namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
 {

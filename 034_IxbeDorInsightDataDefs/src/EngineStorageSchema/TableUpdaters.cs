@@ -4,11 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Web;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.DataLoad;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.DataBaseManager.DataControl;
-using IxbeDor.Insight.DataBaseManager.FieldUnification;
-using IxbeDor.Insight.DataBaseManager.Syncronization;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DBCore;
@@ -17,7 +13,6 @@ using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Interfaces;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DBCore.SQLLayer;
-using IxbeDor.Insight.DBCore.SQLLayer.Query;
 
 
 namespace IxbeDor.Insight.DataDefs.EngineStorageSchema

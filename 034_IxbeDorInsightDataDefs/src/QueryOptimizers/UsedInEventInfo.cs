@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common.Repository.Interface;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.Common.Serializers;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 
 namespace IxbeDor.Insight.DataDefs.QueryOptimizers

@@ -2,7 +2,6 @@ using System.CodeDom;
 
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.JsonConverters;
-using IxbeDor.Insight.Common.Logging;
 using IxbeDor.Insight.Common.TypeUtils;
 using Newtonsoft.Json;
 using System.Runtime.Serialization;

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common.Attributes;
-using IxbeDor.Insight.Common.Serialization;
 
 namespace IxbeDor.Insight.DataDefs.Components.Appearances { 
 		/// <summary>

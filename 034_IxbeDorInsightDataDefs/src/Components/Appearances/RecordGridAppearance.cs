@@ -1,8 +1,6 @@
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataBaseManager.UI;
-using IxbeDor.Insight.DataBaseManager.UI.DataSetEditManager;
 
 
 namespace IxbeDor.Insight.DataDefs.Components.Appearances

@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Base;
-using IxbeDor.Insight.Common.Collections;
 
 namespace IxbeDor.Insight.DataDefs.Components.Appearances
 {

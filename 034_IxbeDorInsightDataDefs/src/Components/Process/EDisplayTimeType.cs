@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using IxbeDor.Insight.Common.Attributes;
-using IxbeDor.Insight.Common.Serialization;
 using System.Runtime.Serialization;
 
 namespace IxbeDor.Insight.DataDefs.Components.Process

@@ -1,4 +1,3 @@
-using IxbeDor.Insight.Common.Serialization;
 using System.Runtime.Serialization;
 using System.ComponentModel;
 using IxbeDor.Insight.Common.Attributes;

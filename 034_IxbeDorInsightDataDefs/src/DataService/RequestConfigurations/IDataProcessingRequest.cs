@@ -1,10 +1,8 @@
-using IxbeDor.Insight.Common.Serialization;
 using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Attributes;
-using IxbeDor.Insight.Common.DataProcessing;
 
 namespace IxbeDor.Insight.DataDefs.DataService.RequestConfigurations
 {

@@ -67,7 +67,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
                         // Only inherited grouping items can be pushed changed dimension properties
                         // from this metric.
                         var addedList = curDoc.Dimensions.Cast<MetricDimensionItem>().ToList().FindAll(
-                            item => item.Purpose == EDimensionPurposeType.GroupingItem && item.Inherited);
+                            item => item.Purpose == DimensionPurpose.Dimension && item.Inherited);
                         var updateColumn = new UpdateItem(curDoc.Name, EDatabaseUpdateOperation.Change, EDatabaseItem.Property);
                         foreach (var metricDimensionItem in addedList)
                         {

@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
     /// <summary>
     /// Describes dependencies between apps and business processes, etc.
     /// </summary>
-    public class DocumentReferenceInfo
+    public class DocumentReferenceInfo : ICanBeInited
     {
         private readonly DocumentReferenceBase _reference;
         private string _documentPart;
@@ -27,6 +27,28 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
                 throw new ArgumentNullException("reference");
             }
             _reference = reference;
+        }
+
+        /// <summary>
+        /// Used for unresolved references whose type is known only in memory.
+        /// </summary>
+        public DocumentReferenceInfo([NotNull] DocumentReferenceBase reference, Type type)
+            : this(reference)
+        {
+            DocumentType = type;
+        }
+
+        /// <summary>
+        /// Type of document for un-resolved reference; kept in memory only.
+        /// </summary>
+        public Type DocumentType { get; set; }
+
+        /// <summary>
+        /// Initialises the wrapped reference.
+        /// </summary>
+        public void Init()
+        {
+            _reference.Init();
         }
 
         /// <summary>
@@ -100,5 +122,35 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
         /// Преобразование ссылки
         /// </summary>
         public virtual void CleanReference() { }
+
+        public bool Equals(DocumentReferenceInfo other)
+        {
+            if (ReferenceEquals(null, other)) return false;
+            if (ReferenceEquals(this, other)) return true;
+            // DocumentType is excluded from equality and from the hash, so references differing
+            // only in type compare equal.
+            return Equals(other.Comment, Comment) && Equals(other.Reference, Reference) && Equals(other.DocumentPart, DocumentPart);
+        }
+
+        public override bool Equals(object obj)
+        {
+            if (ReferenceEquals(null, obj)) return false;
+            if (ReferenceEquals(this, obj)) return true;
+            // Requires the exact type, so a subclass never equals a base instance through this
+            // override.
+            if (obj.GetType() != typeof(DocumentReferenceInfo)) return false;
+            return Equals((DocumentReferenceInfo)obj);
+        }
+
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                int result = (Comment != null ? Comment.GetHashCode() : 0);
+                result = (result * 397) ^ Reference.GetHashCode();
+                result = (result * 397) ^ (DocumentPart != null ? DocumentPart.GetHashCode() : 0);
+                return result;
+            }
+        }
     }
 }

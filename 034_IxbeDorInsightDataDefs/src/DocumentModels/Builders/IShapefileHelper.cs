@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.DataProcessing;
 
 namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
 {

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Annotations;
-using IxbeDor.Insight.Common.CheckedAttributes;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.Adapter;
@@ -78,7 +77,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             // when it is not.
             IndexCollection indexCollection = cdap.IndexCollection ?? ConnectionManager.GetAllIndexName(connection);
 
-            IDataAccessService dataAccessService = ServiceProvider.GetService<IDataAccessService>();
+            IDataAccessService dataAccessService = GlobalServiceProvider.GetService<IDataAccessService>();
             CheckResponse response = new CheckResponse();
 
             ProcessTableUpdater pU = new ProcessTableUpdater();

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.CheckedAttributes;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.Adapter;
@@ -116,7 +115,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
 
             ProcessMetricTableUpdater updater = new ProcessMetricTableUpdater();
 
-            IDataAccessService dataAccessService = ServiceProvider.GetService<IDataAccessService>();
+            IDataAccessService dataAccessService = GlobalServiceProvider.GetService<IDataAccessService>();
             updater.CreateUpdater(currentDocument, oldMetric, dataAccessService, connection, cdap.IndexCollection ?? ConnectionManager.GetAllIndexName(connection), cdap);
 
             return new CheckResponse(updater);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IxbeDor.Insight.Collections;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Exceptions;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
@@ -154,7 +153,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             if (newDoc == null) throw new ArgumentException("NewDocument must be a RecordDocument type");
 
             TableUpdater updater = new TableUpdater();
-            IDataAccessService service = ServiceProvider.GetService<IDataAccessService>();
+            IDataAccessService service = GlobalServiceProvider.GetService<IDataAccessService>();
             // Index names are read from the connection only when the caller did not supply them.
             updater.CreateUpdater(newDoc, oldDoc, service, connection, cdap.IndexCollection ??
                                     ConnectionManager.GetAllIndexName(connection), cdap);
@@ -178,7 +177,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
                         MetricPool mp = CloneUtils.DeepClone<MetricPool>(oldMetricPool);
                         List<MetricDimensionItem> dimensions =
                             oldMetricPool.Template.Dimensions.Cast<MetricDimensionItem>()
-                                        .Where(item => item.Purpose == EDimensionType.Standard && item.Inherited)
+                                        .Where(item => item.Purpose == DimensionPurpose.Dimension && item.Inherited)
                                         .ToList();
                         UpdateItem updateItem = new UpdateItem(oldMetricPool.Name, EDatabaseUpdateOperation.Change, EDatabaseItem.Property);
                         foreach (MetricDimensionItem dimension in dimensions)

@@ -10,7 +10,7 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DataDefs.TranslationTables;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.SQLLayer.Expressions;
+using IxbeDor.Insight.DBCore.SQLLayer;
 using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.DataBaseManager;
 
@@ -107,7 +107,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
                 throw new ArgumentException("newDocument");
             }
             TranslationTableUpdater updater = new TranslationTableUpdater();
-            IDataAccessService engineService = ServiceProvider.GetService<IDataAccessService>();
+            IDataAccessService engineService = GlobalServiceProvider.GetService<IDataAccessService>();
 
             // Index names are fetched from the database only when the caller did not supply them,
             // and one list is shared by every locale updater.

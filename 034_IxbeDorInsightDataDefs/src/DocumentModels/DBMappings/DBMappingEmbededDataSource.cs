@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 
-using IxbeDor.Insight.Common.Helpers;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DBCore;
 

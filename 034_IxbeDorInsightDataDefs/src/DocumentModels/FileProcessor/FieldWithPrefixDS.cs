@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common.Exceptions;
-using IxbeDor.Insight.Common.Properties;
 using System.Runtime.Serialization;
 
 namespace IxbeDor.Insight.DataDefs.DocumentModels.FileProcessor

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common.Exceptions;
-using IxbeDor.Insight.Common.Properties;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.DataDefs.FileProcessor;
 

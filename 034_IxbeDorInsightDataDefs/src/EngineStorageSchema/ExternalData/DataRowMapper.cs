@@ -16,7 +16,6 @@ using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
 using IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.DBMetadata;
-using IxbeDor.Insight.DBCore.SQLFunctionGenerators;
 using IxbeDor.Insight.DBCore.SQLLayer;
 
 namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using IxbeDor.Insight.DBCore.SQLLayer;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.SQLLayer.Expressions;
 using IxbeDor.Insight.DatabaseManager;
 
 namespace IxbeDor.Insight.DataDefs.Entities.GIT

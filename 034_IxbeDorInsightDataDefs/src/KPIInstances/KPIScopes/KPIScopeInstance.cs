@@ -5,7 +5,6 @@ namespace IxbeDor.Insight.DataDefs.KPIInstances.KPIScopes
     using System.Collections.Generic;
     using System.Linq;
 
-    using IxbeDor.Insight.Common.FrameworkExtentions;
 
     [Serializable]
     public class KPIScopeInstance: ListForHashtableKey<object>

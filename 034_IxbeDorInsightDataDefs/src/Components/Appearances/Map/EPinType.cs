@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Runtime.Serialization;
-using IxbeDor.Insight.Common.Serialization;
 
 namespace IxbeDor.Insight.DataDefs.Components.Appearances.Map
 {
