@@ -1,14 +1,48 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
-using System.Runtime.Serialization;
-using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
 
 namespace IxbeDor.Insight.DataDefs
 {
+    /// <summary>
+    /// A problem found in a document when it is changed or saved, with its level.
+    /// </summary>
     public class DocumentErrorArgs : EventArgs
     {
+        public DocumentErrorArgs(DocumentError errorOccuredIn, string message)
+            : this(errorOccuredIn, message, EProblemLevel.Error)
+        {
+        }
+
+        public DocumentErrorArgs(DocumentError errorOccuredIn, string message, EProblemLevel level)
+        {
+            ErrorOccuredIn = errorOccuredIn;
+            DefaultMessage = message;
+            Level = level;
+        }
+
+        /// <summary>
+        /// The operation the problem was found in.
+        /// </summary>
+        public DocumentError ErrorOccuredIn { get; }
+
+        /// <summary>
+        /// The message as given, without what derived errors add to ToString.
+        /// </summary>
+        public string DefaultMessage { get; }
+
+        public EProblemLevel Level { get; }
+
+        /// <summary>
+        /// An error found when saving.
+        /// </summary>
+        public static DocumentErrorArgs CreateSave(string message, EProblemLevel level = EProblemLevel.Error)
+        {
+            return new DocumentErrorArgs(DocumentError.Save, message, level);
+        }
+
+        public override string ToString()
+        {
+            return DefaultMessage;
+        }
     }
 }

@@ -13,8 +13,14 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     /// </summary>
     [DataContract]
     [Serializable]
-    public class ConfigurationSettings
+    public class ConfigurationSettings : DocumentBase
     {
+        /// <summary>
+        /// Locales the project's texts are translated to.
+        /// </summary>
+        [DataMember]
+        public LocaleCollection SupportedLanguages { get; set; } = new LocaleCollection();
+
         [DataMember]
         public EDataLoadThreadsMode EDataLoadThreadsMode { get; set; }
 

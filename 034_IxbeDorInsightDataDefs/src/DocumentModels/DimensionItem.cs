@@ -6,6 +6,7 @@ using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DataDefs.Interfaces;
 using IxbeDor.Insight.DBCore.SqlLayer;
 
 namespace IxbeDor.Insight.DataDefs.DocumentModels
@@ -16,7 +17,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     /// </summary>
     [DataContract]
     [Serializable]
-    public class DimensionItem
+    public class DimensionItem : IDBField, IDBName
     {
         private string _id;
 
@@ -87,6 +88,13 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
 
         [DataMember, XmlAttribute]
         public ETypeKind Type { get; set; }
+
+        [XmlIgnore]
+        ETypeKind? IDBField.Type
+        {
+            get { return Type; }
+            set { Type = value.GetValueOrDefault(); }
+        }
 
         /// <summary>
         /// Column length of a string field; 0 means the default length.

@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     /// <summary>
     /// Items must not be null; StoreDataToDatabase is not serialized to XML.
     /// </summary>
-    public interface IDimensionItemsHolder : IDBName
+    public interface IDimensionItemsHolder : IDBName, IIdentifiable
     {
         string TimeDimensionId { get; }
         [NotNull]
