@@ -65,6 +65,14 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
             return this;
         }
 
+        /// <summary>
+        /// A copy of the whole document made by serializing it.
+        /// </summary>
+        public T DeepClone<T>() where T : DocumentBase
+        {
+            return CloneUtils.DeepClone((T)this);
+        }
+
         public override string ToString()
         {
             return Name;

@@ -47,7 +47,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         /// </summary>
         bool IDBMappingDocument.IsInsertSelectQuery => IsDirectQuery;
 
-        Common.EEventSavingMode IDBMappingDocument.SaveEventToRepository => Common.EEventSavingMode.Overwrite;
+        public Common.EEventSavingMode SaveEventToRepository => Common.EEventSavingMode.Overwrite;
 
         DimensionItemCollection _items = new DimensionItemCollection();
 

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.DataDefs.DAL;
 
 namespace IxbeDor.Insight.DataDefs.DocumentModels.Configuration
 {
@@ -11,6 +12,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Configuration
     /// </summary>
     [DataContract]
     [Serializable]
+    [DocumentSerialization(DocumentSerializationEngine.Xml, Category = "SolutionConfigDocument")]
     public class SolutionConfiguration : DocumentBase
     {
         [DataMember]
