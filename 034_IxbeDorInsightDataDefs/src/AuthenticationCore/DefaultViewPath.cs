@@ -4,27 +4,19 @@ using System.Runtime.Serialization;
 namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 {
     /// <summary>
-    /// Path of default view defined in viewer profile of the user
+    /// The project and view a user starts in.
     /// </summary>
     [DataContract]
-    public struct DefaultViewPath
+    [Serializable]
+    public class DefaultViewPath
     {
-        /// <summary>
-        /// Id of project where default view is defined
-        /// </summary>
         [DataMember]
-        public Guid ProjectId;
+        public Guid ProjectId { get; set; }
 
-        /// <summary>
-        /// Id of default view
-        /// </summary>
         [DataMember]
-        public Guid ViewId;
+        public Guid ViewId { get; set; }
 
-        /// <summary>
-        /// Name of default view
-        /// </summary>
         [DataMember]
-        public String ViewName;
+        public string ViewName { get; set; }
     }
 }

@@ -1,17 +1,49 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.DataDefs.DocumentModels;
 
 namespace IxbeDor.Insight.DataDefs.Components
 {
+    /// <summary>
+    /// One level a component's data can be broken down by (a dimension, time, the series...),
+    /// and the chart dimension it is shown on.
+    /// </summary>
     [DataContract]
     [Serializable]
+    [KnownType(typeof(DimensionDrillDown))]
+    [KnownType(typeof(TimeDrillDown))]
+    [KnownType(typeof(SeriesDrillDown))]
+    [XmlInclude(typeof(DimensionDrillDown))]
+    [XmlInclude(typeof(TimeDrillDown))]
+    [XmlInclude(typeof(SeriesDrillDown))]
     public abstract class BaseDrillDown
     {
+        /// <summary>
+        /// Identifies the drill-down among the component's drill-downs.
+        /// </summary>
+        [Browsable(false)]
+        [XmlIgnore]
+        public abstract string Id { get; }
+
+        /// <summary>
+        /// Chart dimension ("Dimension1"...) the drill-down is shown on; empty when none.
+        /// </summary>
+        [DataMember, XmlAttribute]
+        public string ChartDimensionId { get; set; }
+
+        [DataMember, XmlAttribute]
+        public bool InUse { get; set; }
+
+        [DataMember, XmlAttribute]
+        public bool ExpandByDefault { get; set; }
+
+        [DataMember]
+        public SortParameter SortParameter { get; set; }
+
+        public override string ToString()
+        {
+            return Id;
+        }
     }
 }
