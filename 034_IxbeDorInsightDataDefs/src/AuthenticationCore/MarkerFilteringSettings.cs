@@ -14,9 +14,9 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
     {
         public MarkerFilteringSettings()
         {
-            Importance = EMarkerImportance.Gold;
-            MarkersType = EMarkerType.Process;
-            Visibility = EInsightObjectVisibility.Private;
+            Importance = EMarkerImportance.Low;
+            MarkersType = EMarkerType.Info;
+            Visibility = EInsightObjectVisibility.Personal;
             CanCreate = true;
         }
 

@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Annotations;
 using IxbeDor.Insight.DataDefs.Interfaces;
 

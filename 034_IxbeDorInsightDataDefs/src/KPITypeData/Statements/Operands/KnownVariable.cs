@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
+using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors;
 
@@ -13,6 +14,27 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
     [DataContract]
     public class KnownVariable : BaseOperand
     {
+        public KnownVariable()
+        {
+        }
+
+        public KnownVariable(string name)
+        {
+            Name = name;
+        }
+
+        /// <summary>
+        /// Reads the variable a NewVariableOperand with the same id defines.
+        /// </summary>
+        public KnownVariable(string name, Guid variableId, ETypeKind valueType)
+        {
+            Name = name;
+            VariableId = variableId;
+            ValueType = valueType;
+        }
+
+        [DataMember]
+        public Guid VariableId { get; set; }
 
         public override EOperandType OperandType
         {

@@ -13,6 +13,27 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
     [DataContract]
     public class NewVariableOperand : BaseOperand
     {
+        public NewVariableOperand()
+        {
+        }
+
+        public NewVariableOperand(string name, Guid variableId)
+        {
+            Name = name;
+            VariableId = variableId;
+        }
+
+        /// <summary>
+        /// Identifies the variable; KnownVariable operands reading it carry the same id.
+        /// </summary>
+        [DataMember]
+        public Guid VariableId { get; set; }
+
+        /// <summary>
+        /// The statement whose value the variable takes.
+        /// </summary>
+        [DataMember]
+        public BaseStatement DeterminantStatement { get; set; }
 
         public override EOperandType OperandType
         {
@@ -26,7 +47,12 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
 
         public override object Clone()
         {
-            return MemberwiseClone();
+            var clone = (NewVariableOperand)MemberwiseClone();
+            if (DeterminantStatement != null)
+            {
+                clone.DeterminantStatement = (BaseStatement)DeterminantStatement.Clone();
+            }
+            return clone;
         }
 
         public override string ToString()

@@ -65,7 +65,7 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
 
 			// The constructor builds fresh placeholder statements, which the initializer then
 			// replaces with the cloned ones.
-			var functionOperand = new SQLFunctionOperand(usingArguments, ValueType) { Name = Name, ArgumentsStatements = usingStatements };
+			var functionOperand = new SQLFunctionOperand(usingArguments, ValueType) { Name = Name, ArgumentsStatements = usingStatements.ToList() };
 
 			return functionOperand;
 		}
