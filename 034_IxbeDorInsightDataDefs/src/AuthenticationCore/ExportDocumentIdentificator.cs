@@ -1,17 +1,34 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
 using System.Runtime.Serialization;
-using System.Xml.Serialization;
-using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.DataDefs.DocumentModels;
 
 namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 {
+    /// <summary>
+    /// Id, name and category of a document an exported object refers to, so the reference can
+    /// be matched to a local document on import.
+    /// </summary>
     [DataContract]
     [Serializable]
     public class ExportDocumentIdentificator
     {
+        public ExportDocumentIdentificator()
+        {
+        }
+
+        public ExportDocumentIdentificator(Guid id, string name, string category)
+        {
+            Id = id;
+            Name = name;
+            Category = category;
+        }
+
+        [DataMember]
+        public Guid Id { get; set; }
+
+        [DataMember]
+        public string Name { get; set; }
+
+        [DataMember]
+        public string Category { get; set; }
     }
 }

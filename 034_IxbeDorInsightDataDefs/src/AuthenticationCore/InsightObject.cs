@@ -14,6 +14,16 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
     [Serializable]
     public abstract class InsightObject : IIdentifiable
     {
+        protected InsightObject()
+        {
+        }
+
+        protected InsightObject(Guid id, string name)
+        {
+            Id = id;
+            Name = name;
+        }
+
         [DataMember]
         [XmlAttribute]
         [Browsable(false)]
@@ -36,6 +46,13 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 
         [DataMember, XmlIgnore, Browsable(false)]
         public string DocumentDescription { get; set; }
+
+        /// <summary>
+        /// Project the object belongs to; empty for objects shared by all projects.
+        /// </summary>
+        [DataMember]
+        [Browsable(false)]
+        public Guid OwnerProjectId { get; set; }
 
         /// <summary>
         /// Name of the object's kind as shown to users and written to logs.

@@ -1,17 +1,54 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Runtime.Serialization;
-using System.Xml.Serialization;
-using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 
 namespace IxbeDor.Insight.DataDefs.Components
 {
+    /// <summary>
+    /// A series showing a metric, filtered by its own dimension values and by the driver groups
+    /// it follows.
+    /// </summary>
     [DataContract]
     [Serializable]
     public class MetricSeries : BaseSeries
     {
+        private List<string> _affectedDriverGroups = new List<string>();
+
+        [DataMember]
+        [Browsable(false)]
+        public DocumentReference<Metric> Metric { get; set; }
+
+        /// <summary>
+        /// Dimension values the series' metric is limited to.
+        /// </summary>
+        [DataMember]
+        public DimensionFilter DimensionFilter { get; set; } = new DimensionFilter();
+
+        /// <summary>
+        /// Names of the driver groups whose filters the series follows.
+        /// </summary>
+        [DataMember]
+        public List<string> AffectedDriverGroups
+        {
+            get { return _affectedDriverGroups; }
+            set { _affectedDriverGroups = value ?? new List<string>(); }
+        }
+
+        /// <summary>
+        /// The total is not shown in the series' row.
+        /// </summary>
+        [DataMember]
+        public bool HideTotalInRow { get; set; }
+
+        public List<FilterGroup> GetAffectedDriverGroups(Guid parentId, IEnumerable<IDriverGroup> driverGroups)
+        {
+            return _affectedDriverGroups.Select(group => FilterGroupHelper.GetFilterGroup(group, parentId, driverGroups)).ToList();
+        }
     }
 }

@@ -1,16 +1,36 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
 using System.Runtime.Serialization;
-using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
 
 namespace IxbeDor.Insight.DataDefs.DataService
 {
+    /// <summary>
+    /// The filter of a driver group: the dimension filter its drivers set.
+    /// </summary>
     [DataContract]
     [Serializable]
-    public class GroupFilter
+    public class GroupFilter : DimensionFilter
     {
+        public GroupFilter()
+        {
+        }
+
+        public GroupFilter(string groupName)
+        {
+            GroupName = groupName;
+        }
+
+        public GroupFilter(DimensionFilter filter, string groupName) : base(filter)
+        {
+            GroupName = groupName;
+        }
+
+        [DataMember]
+        public string GroupName { get; set; }
+
+        public GroupFilter DeepClone()
+        {
+            return CloneUtils.DeepClone(this);
+        }
     }
 }

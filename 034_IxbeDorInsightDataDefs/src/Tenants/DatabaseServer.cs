@@ -34,7 +34,7 @@ namespace IxbeDor.Insight.DataDefs.Tenants
         /// Only the server with the fixed id is checked here. An empty list raises no objection to
         /// the save.
         /// </summary>
-        public List<DocumentErrorArgs> CheckDocument(IDocumentStorage repository, User user)
+        public List<DocumentErrorArgs> CheckDocument(IDocumentStorage repository)
         {
             List<DocumentErrorArgs> result = new List<DocumentErrorArgs>();
             string connStr;

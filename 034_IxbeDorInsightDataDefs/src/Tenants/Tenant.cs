@@ -160,7 +160,7 @@ namespace IxbeDor.Insight.DataDefs.Tenants
         /// Connection errors come first. An id that is empty or only whitespace adds one more save
         /// error.
         /// </summary>
-        List<DocumentErrorArgs> ICheckDocument.CheckDocument(IDocumentStorage repository, User user)
+        List<DocumentErrorArgs> ICheckDocument.CheckDocument(IDocumentStorage repository)
         {
             var documentErrorses = ConnectionInformationChecker.CheckSaving(AdminConnection);
             if (String.IsNullOrWhiteSpace(TenantId))

@@ -63,7 +63,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
 			}
 		}
 
-		List<DocumentErrorArgs> ICheckDocument.CheckDocument(IDocumentStorage repository, User user)
+		List<DocumentErrorArgs> ICheckDocument.CheckDocument(IDocumentStorage repository)
 		{
 			var errors = new List<DocumentErrorArgs>();
 

@@ -21,7 +21,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Configuration
         private int _port = 13501;
         private int _timeShift;
         private bool _allowAutomaticExctactEvent = true;
-        private FileProcessor.LastEventTime _saveLastEventTimeAsFrom = FileProcessor.LastEventTime.PreviousBatchTime;
+        private DataDefs.FileProcessor.LastEventTime _saveLastEventTimeAsFrom = DataDefs.FileProcessor.LastEventTime.PreviousBatchTime;
         #endregion Class members
 
         #region Properties
@@ -107,7 +107,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Configuration
         [System.ComponentModel.Description("Start batch time from")]
         [DataMember]
         [System.ComponentModel.DisplayName("Start batch time from")]
-        public FileProcessor.LastEventTime SaveLastEventTimeAsFrom
+        public DataDefs.FileProcessor.LastEventTime SaveLastEventTimeAsFrom
         {
             get
             {

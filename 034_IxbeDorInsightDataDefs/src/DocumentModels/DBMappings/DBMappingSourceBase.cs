@@ -9,7 +9,7 @@ using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
 using IxbeDor.Insight.DataDefs.EventMapper;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
-using IxbeDor.Insight.DBCore.SQLLayer;
+using IxbeDor.Insight.DBCore.SqlLayer;
 
 namespace IxbeDor.Insight.DataDefs.DocumentModels.DBMappings
 {
@@ -87,7 +87,13 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.DBMappings
         public BaseStatement JoinCondition { get; set; }
 
         [DataMember]
-        public EJoinType JoiningType { get; set; }
+        public SqlJoinType JoiningType { get; set; }
+
+        /// <summary>
+        /// JoinSingleQuery: the joined source is read in its parent's query.
+        /// </summary>
+        [DataMember]
+        public SqlQueryHint QueryHint { get; set; }
 
         [DataMember]
         public ERelationContentType RelationType { get; set; }

@@ -960,7 +960,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
         return EJoinType.Inner;
       }
 
-      return table.JoiningType;
+      return (EJoinType)table.JoiningType;
     }
 
     /// <summary>

@@ -139,7 +139,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
 
             QueryConditionBuilder builder = GetQueryConditionBuilder(connection);
             queryParts.FromPart.AppendFormat(
-                "{4}\t{3} {5}{0} {1} ON {2} ", tableName, tableAliasName, builder.GetCondition(joinCondition), GetTableJoining(tableSource.JoiningType), Environment.NewLine, prefix);
+                "{4}\t{3} {5}{0} {1} ON {2} ", tableName, tableAliasName, builder.GetCondition(joinCondition), GetTableJoining((EJoinType)tableSource.JoiningType), Environment.NewLine, prefix);
 
             if (dbmsName.StartsWith("Access") || dbmsName.StartsWith("Excel"))
             {
@@ -821,7 +821,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                     }
 
                     var innerList = new List<string>();
-                    var anyOuterJoins = queryParts.Group.Tables.Any((c => c.JoiningType != EJoinType.Inner));
+                    var anyOuterJoins = queryParts.Group.Tables.Any((c => (EJoinType)c.JoiningType != EJoinType.Inner));
 
                     foreach (DBMappingSourceBase table in queryParts.Group.Tables)
                     {
@@ -854,7 +854,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
             if(!wasTimeFilter)
             {
                 var innerList = new List<string>();
-                var anyOuterJoins = queryParts.Group.Tables.Any(c => c.JoiningType != EJoinType.Inner);
+                var anyOuterJoins = queryParts.Group.Tables.Any(c => (EJoinType)c.JoiningType != EJoinType.Inner);
                 foreach (DBMappingSourceBase table in queryParts.Group.Tables)
                 {
                     if (table.SourceDocument.Document is LightRecordDocument || table.SourceDocument.Document is Metric)

@@ -13,6 +13,18 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
     [DataContract]
     public class CustomQueryParameterOperand : BaseOperand
     {
+        public CustomQueryParameterOperand()
+        {
+        }
+
+        public CustomQueryParameterOperand(CustomQueryParameter parameter)
+        {
+            Parameter = parameter;
+            Name = parameter == null ? null : parameter.Representation;
+        }
+
+        [DataMember]
+        public CustomQueryParameter Parameter { get; set; }
 
         public override EOperandType OperandType
         {
