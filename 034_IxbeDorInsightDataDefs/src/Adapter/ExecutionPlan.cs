@@ -1,16 +1,50 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.DataDefs.DAL;
+using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
 
 namespace IxbeDor.Insight.DataDefs.Adapter
 {
+    /// <summary>
+    /// A data load plan: its steps, run in order, and when it is scheduled.
+    /// </summary>
+    [XmlRoot("ExecutionPlan")]
     [DataContract]
     [Serializable]
-    public class ExecutionPlan
+    [KnownType(typeof(CodeExecutionStep))]
+    [KnownType(typeof(DataDeleteStep))]
+    [KnownType(typeof(RemoveInvalidRowStep))]
+    [KnownType(typeof(RunPowerShellScriptStep))]
+    [XmlInclude(typeof(CodeExecutionStep))]
+    [XmlInclude(typeof(DataDeleteStep))]
+    [XmlInclude(typeof(RemoveInvalidRowStep))]
+    [XmlInclude(typeof(RunPowerShellScriptStep))]
+    [DocumentSerialization(DocumentSerializationEngine.Xml, Category = "ExecutionPlan", DocumentBuilder = typeof(ExecutionPlanBuilder))]
+    public class ExecutionPlan : DocumentBase, IIdentifiable, IDocumentMarker
     {
+        private List<ExecutionStep> _steps = new List<ExecutionStep>();
+
+        [XmlArray, DataMember]
+        public List<ExecutionStep> Steps
+        {
+            get { return _steps; }
+            set { _steps = value ?? new List<ExecutionStep>(); }
+        }
+
+        [DataMember]
+        public Scheduling Scheduling { get; set; }
+
+        [DataMember, XmlAttribute]
+        public bool Scheduled { get; set; }
+
+        /// <summary>
+        /// An import keeps the existing plan of that id instead of replacing it.
+        /// </summary>
+        [DataMember, XmlAttribute]
+        public bool PreserveOnImport { get; set; }
     }
 }

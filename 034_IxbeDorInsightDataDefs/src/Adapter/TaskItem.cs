@@ -159,6 +159,23 @@ namespace IxbeDor.Insight.DataDefs.Adapter
         }
 
         /// <summary>
+        /// The run's status row: session, plan id and name, executed time, status and whether it
+        /// ran automatically. Derived items append their own columns.
+        /// </summary>
+        public virtual object[] GetDataRow(EDataLoadStatus status, bool isAutomatic)
+        {
+            return new object[]
+            {
+                SessionId,
+                PlanId,
+                PlanName,
+                ExecutedTime,
+                status.ToString(),
+                isAutomatic
+            };
+        }
+
+        /// <summary>
         /// Matches only when the tick counts are equal; DateTimeKind is ignored. For example,
         /// 12:00:00.000 against 12:00:00.001 returns false, so callers must pass times truncated
         /// the same way as ExecutedTime.

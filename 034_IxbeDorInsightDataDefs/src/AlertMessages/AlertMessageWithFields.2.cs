@@ -15,9 +15,8 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
 	/// Adds no members. KnownType repeats MetricAlertMessage so that it resolves when this type is
 	/// the declared type.
 	/// </summary>
-	[DataContract]
 	[KnownType(typeof(MetricAlertMessage))]
-	public abstract class AlertMessageWithFields: BaseAlertMessage
+	public abstract partial class AlertMessageWithFields: BaseAlertMessage
 	{
 		protected AlertMessageWithFields()
 		{

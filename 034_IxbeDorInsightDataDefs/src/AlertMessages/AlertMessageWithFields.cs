@@ -19,7 +19,7 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
     [DataContract]
     [KnownType(typeof(ProcessAlertMessage))]
     [KnownType(typeof(RecordAlertMessage))]
-    public abstract class AlertMessageWithFields : BaseAlertMessage
+    public abstract partial class AlertMessageWithFields : BaseAlertMessage
     {
         private List<AlertMessageField> _fields = new List<AlertMessageField>();
         [DataMember]

@@ -1,17 +1,28 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Runtime.Serialization;
-using System.Xml.Serialization;
-using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DataDefs.DAL;
 
 namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 {
+    /// <summary>
+    /// The users (by id) a role is given to; saving it updates the users' roles.
+    /// </summary>
     [DataContract]
     [Serializable]
-    public class RoleUsers
+    [DocumentSerialization(DocumentSerializationEngine.Xml, Category = "RoleUsers")]
+    public class RoleUsers : InsightObject
     {
+        private List<Guid> _userIds = new List<Guid>();
+
+        [DataMember]
+        public Guid RoleId { get; set; }
+
+        [DataMember]
+        public List<Guid> UserIds
+        {
+            get { return _userIds; }
+            set { _userIds = value ?? new List<Guid>(); }
+        }
     }
 }

@@ -8,6 +8,10 @@ namespace IxbeDor.Insight.DataDefs.DAL
     public enum DocumentSerializationEngine
     {
         Xml,
-        Wcf
+        Wcf,
+        /// <summary>
+        /// Not stored as document data; the object's own repository keeps it.
+        /// </summary>
+        Empty
     }
 }

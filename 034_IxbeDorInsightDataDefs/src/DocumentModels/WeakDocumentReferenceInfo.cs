@@ -1,6 +1,7 @@
 using System;
 using IxbeDor.Insight.Common.Annotations;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
 
 namespace IxbeDor.Insight.DataDefs.DocumentModels
 {

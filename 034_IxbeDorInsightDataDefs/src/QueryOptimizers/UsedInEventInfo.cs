@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using IxbeDor.Insight.Common.Repository.Interface;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 

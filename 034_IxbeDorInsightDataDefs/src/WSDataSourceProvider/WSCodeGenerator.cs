@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Text;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore;
+using DBMetadata = IxbeDor.Insight.DBCore.DBMetadata;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;

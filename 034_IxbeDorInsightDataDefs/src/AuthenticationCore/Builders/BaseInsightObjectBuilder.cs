@@ -67,6 +67,18 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore.Builders
         /// <summary>
         /// Maps the document's own id to its id in the target storage, matched by id and name.
         /// </summary>
+        public void AfterLoad(IDocumentStorage storage, InsightObject obj, InsightObjectsSettings settings)
+        {
+            InternalAfterLoad(storage, (TDoc)obj, settings);
+        }
+
+        /// <summary>
+        /// Reads what the object keeps in the object settings; the base reads nothing.
+        /// </summary>
+        public virtual void InternalAfterLoad(IDocumentStorage storage, TDoc document, InsightObjectsSettings settings)
+        {
+        }
+
         public virtual void UpdateReferences(TDoc obj, ReferenceResolver referenceResolver)
         {
             if (referenceResolver == null)
@@ -78,6 +90,19 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore.Builders
         }
         #endregion
         #region Easy documents loader methods
+
+        /// <summary>
+        /// The stored object settings (one document for all objects).
+        /// </summary>
+        protected static InsightObjectsSettings GetSettings(IDocumentStorage storage)
+        {
+            return storage.LoadOrCreateDocument<InsightObjectsSettings>();
+        }
+
+        protected static void SaveSettings(InsightObjectsSettings settings, IDocumentStorage storage, User user)
+        {
+            storage.SaveDocument(settings, user);
+        }
 
         protected static T TryLoadDocument<T>(IDocumentStorage cache, Guid id) where T : InsightObject
         {

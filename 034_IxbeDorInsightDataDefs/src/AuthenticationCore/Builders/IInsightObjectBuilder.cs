@@ -11,5 +11,10 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore.Builders
     {
         void FillReferences(InsightObject obj, ReferenceResolver referenceResolver);
         void UpdateReferences(InsightObject obj, ReferenceResolver referenceResolver);
+
+        /// <summary>
+        /// Called by the storage after an object was read, with the stored object settings.
+        /// </summary>
+        void AfterLoad(IDocumentStorage storage, InsightObject obj, InsightObjectsSettings settings);
     }
 }

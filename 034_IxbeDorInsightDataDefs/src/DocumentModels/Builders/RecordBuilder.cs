@@ -14,6 +14,7 @@ using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
 using IxbeDor.Insight.DataDefs.EventMapper;
 using IxbeDor.Insight.DataDefs.KPITypeData;
+using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
 using IxbeDor.Insight.DataDefs.Query2;

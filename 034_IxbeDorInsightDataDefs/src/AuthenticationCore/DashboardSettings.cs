@@ -1,0 +1,45 @@
+using System;
+using System.Runtime.Serialization;
+using IxbeDor.Insight.DataDefs.DAL;
+
+namespace IxbeDor.Insight.DataDefs.AuthenticationCore
+{
+    /// <summary>
+    /// Settings shared by all dashboards: the default theme and date format (by id), locale and
+    /// authentication options.
+    /// </summary>
+    [DataContract]
+    [Serializable]
+    [DocumentSerialization(DocumentSerializationEngine.Xml, Category = "DashboardSettings", IsSingleton = true)]
+    public class DashboardSettings : InsightObject
+    {
+        public DashboardSettings()
+        {
+            Name = "DashboardSettings";
+        }
+
+        /// <summary>
+        /// Id of the default theme; empty Guid text for none.
+        /// </summary>
+        [DataMember]
+        public string DefaultTheme { get; set; }
+
+        /// <summary>
+        /// Id of the default date and time format; empty Guid text for none.
+        /// </summary>
+        [DataMember]
+        public string DefaultDateTimeFormat { get; set; }
+
+        [DataMember]
+        public string InsightLocale { get; set; }
+
+        [DataMember]
+        public bool AllowFullPath { get; set; }
+
+        [DataMember]
+        public bool HighAvailabilityEnabled { get; set; }
+
+        [DataMember]
+        public bool UseDefaultProjectToAuthenticate { get; set; }
+    }
+}
