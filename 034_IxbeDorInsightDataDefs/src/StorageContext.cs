@@ -2,7 +2,6 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
-using IxbeDor.Insight.DataDefs.DocumentModels.Helpers;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using System;
@@ -129,7 +128,7 @@ namespace IxbeDor.Insight.DataDefs
         {
             // On Postgres the name is looked up lowercased, so Tables must hold lowercase keys
             // there. Tables must be assigned before this is called.
-            if (databaseType == EDatabaseType.Postgres)
+            if (databaseType == EDatabaseType.PostgreSQL)
             {
                 return Tables.ContainsKey(dbName.ToLower());
             }

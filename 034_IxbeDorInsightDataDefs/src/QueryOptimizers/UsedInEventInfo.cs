@@ -1,10 +1,7 @@
 using System;
 using System.Runtime.Serialization;
-using IxbeDor.Insight.Common.Repository.Interface;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.Common.Serializers;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.DocumentModels.Document;
 
 namespace IxbeDor.Insight.DataDefs.QueryOptimizers
 {

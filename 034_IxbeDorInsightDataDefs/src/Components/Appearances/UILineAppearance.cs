@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Attributes;
-using ApplicationResources.ComponentAttributes;
 
 namespace IxbeDor.Insight.DataDefs.Components.Appearances
 {
@@ -68,7 +67,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [DefaultValue("Line style")]
         [DisplayName("Style name")]
         [DataMember]
-        [CustomEditor(EPropertyGridEditorType.StringCollectionEditor, "styleTypes", "borderStyle")]
+        [CustomEditor(EPropertyGridEditorType.Collection, "styleTypes", "borderStyle")]
         public string LineStyleName
         {
             get

@@ -4,10 +4,10 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Annotations;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
-using IxbeDor.Insight.DataDefs.DocumentModels.DimensionDefinition;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors;
 using IxbeDor.Insight.DatabaseManager;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DBCore;
 
 namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
@@ -67,7 +67,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
                         // Only inherited grouping items can be pushed changed dimension properties
                         // from this metric.
                         var addedList = curDoc.Dimensions.Cast<MetricDimensionItem>().ToList().FindAll(
-                            item => item.Purpose == EDimensionPurposeType.GroupingItem && item.Inherited);
+                            item => item.Purpose == DimensionPurpose.Dimension && item.Inherited);
                         var updateColumn = new UpdateItem(curDoc.Name, EDatabaseUpdateOperation.Change, EDatabaseItem.Property);
                         foreach (var metricDimensionItem in addedList)
                         {

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IxbeDor.Insight.Collections;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Exceptions;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DatabaseManager;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
@@ -14,6 +14,7 @@ using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
 using IxbeDor.Insight.DataDefs.EventMapper;
 using IxbeDor.Insight.DataDefs.KPITypeData;
+using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
 using IxbeDor.Insight.DataDefs.Query2;
@@ -153,7 +154,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             if (newDoc == null) throw new ArgumentException("NewDocument must be a RecordDocument type");
 
             TableUpdater updater = new TableUpdater();
-            IDataAccessService service = ServiceProvider.GetService<IDataAccessService>();
+            IDataAccessService service = GlobalServiceProvider.GetService<IDataAccessService>();
             // Index names are read from the connection only when the caller did not supply them.
             updater.CreateUpdater(newDoc, oldDoc, service, connection, cdap.IndexCollection ??
                                     ConnectionManager.GetAllIndexName(connection), cdap);
@@ -177,7 +178,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
                         MetricPool mp = CloneUtils.DeepClone<MetricPool>(oldMetricPool);
                         List<MetricDimensionItem> dimensions =
                             oldMetricPool.Template.Dimensions.Cast<MetricDimensionItem>()
-                                        .Where(item => item.Purpose == EDimensionType.Standard && item.Inherited)
+                                        .Where(item => item.Purpose == DimensionPurpose.Dimension && item.Inherited)
                                         .ToList();
                         UpdateItem updateItem = new UpdateItem(oldMetricPool.Name, EDatabaseUpdateOperation.Change, EDatabaseItem.Property);
                         foreach (MetricDimensionItem dimension in dimensions)
