@@ -1,6 +1,6 @@
 namespace Ixbedor.Insight.Pdf
 {
-    public class Border : Settings.ICloneable<Border>
+    public class Border : ICloneable<Border>
     {
         public Border() : this(0.0, PdfColor.Empty, LineStyle.Solid)
         {

@@ -24,7 +24,7 @@ namespace Ixbedor.Insight.Pdf {
         public override int GetHashCode() {
             return (R * 397 ^ G) * 397 ^ B;
         }
-        public string GetOptList() {
+        public string GetSettings() {
             // Empty yields no option text at all, which keeps it distinct from black.
             if(this == Empty) {
                 return "";

@@ -112,7 +112,7 @@ namespace Ixbedor.Insight.Pdf.Fonts
         {
             // A failure is cached as -1 too, so each PdfFont falls back to the default without
             // trying the load again.
-            var loaded = _loadedFonts.GetOrAdd(pdfFont, loadingFont =>
+            (bool IsFakeStyle, int FontId) loaded = _loadedFonts.GetOrAdd(pdfFont, loadingFont =>
             {
                 foreach (var font in LoadFontImpl(loadingFont.FontFamily, loadingFont.FontStyle).Where(font => font.FontId >= 0))
                     return font;

@@ -26,7 +26,7 @@ namespace Ixbedor.Insight.Pdf.Settings
         /// Value takes precedence over Percent when both are set; if neither is set the option text
         /// is empty.
         /// </summary>
-        public string GetOptList()
+        public string GetSettings()
         {
             if (this.Value != null)
             {

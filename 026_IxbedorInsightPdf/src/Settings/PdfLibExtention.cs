@@ -92,7 +92,7 @@ namespace Ixbedor.Insight.Pdf.Settings
             foreach (var prop in properties)
             {
                 var value = prop.GetValue(setting);
-                var formater = SettingValueFormaters.GetFormater(prop);
+                var formater = Formaters.SettingValueFormaters.GetFormater(prop);
 
                 var valueAsString = ((value as IPdfLibSetting)?.GetSettings())
                                     ?? ((value as IOptList)?.GetSettings())
