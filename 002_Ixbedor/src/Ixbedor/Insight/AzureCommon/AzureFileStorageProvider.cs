@@ -326,13 +326,13 @@ namespace Ixbedor.Insight.AzureCommon
                 case EStorageContainerType.Temp:
                     containerName = TempContainerName;
                     break;
-                case EStorageContainerType.Licenses:
+                case EStorageContainerType.License:
                     containerName = LicenseContainerName;
                     break;
                 case EStorageContainerType.ImportExport:
                     containerName = ImportContainerName;
                     break;
-                case EStorageContainerType.Sample:
+                case EStorageContainerType.ParserSample:
                     containerName = SampleContainerName;
                     break;
                 // Any other container type, including the project type, maps to the root
