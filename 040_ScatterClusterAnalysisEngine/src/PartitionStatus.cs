@@ -7,6 +7,10 @@ namespace ScatterClusterAnalysis.Engine
   {
     Active,
     Frozen,
-    Ambiguous
+    Ambiguous,
+    /// <summary>No dimension could be split although some bins by value.</summary>
+    SplitError,
+    /// <summary>No dimension could be split within the accuracy asked for.</summary>
+    InaccuracyError
   }
 }

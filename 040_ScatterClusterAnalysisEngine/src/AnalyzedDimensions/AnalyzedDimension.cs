@@ -1,7 +1,6 @@
 using System;
 using IxbeDor.Insight.Common.ClusterAnalysis;
 using IxbeDor.Insight.Common.ClusterAnalysis.Ranges;
-using IxbeDor.Insight.Common.ClusterAnalysis.Series;
 using ScatterClusterAnalysis.Engine.Stuff;
 
 namespace ScatterClusterAnalysis.Engine.AnalyzedDimensions
@@ -33,8 +32,8 @@ namespace ScatterClusterAnalysis.Engine.AnalyzedDimensions
       {
         switch (aDimension.Field.Type)
         {
-          case IxbeDor.Insight.Common.ETypeKind.IntValue:
-          case IxbeDor.Insight.Common.ETypeKind.DoubleValue:
+          case IxbeDor.Insight.Common.ETypeKind.Int:
+          case IxbeDor.Insight.Common.ETypeKind.Float:
             return new NumericDimension(aObjects, aIndex, aDimension.ToString(), aDimension.SeriesId, false, ConverterToDouble.SimpleConverter);
           case IxbeDor.Insight.Common.ETypeKind.DateTime:
             return new NumericDimension(aObjects, aIndex, aDimension.ToString(), aDimension.SeriesId, false, ConverterToDouble.DateTimeConverter);

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.ClusterAnalysis;
-using IxbeDor.Insight.Common.ClusterAnalysis.Series;
 
 namespace ScatterClusterAnalysis.Engine.Stuff
 {
