@@ -26,6 +26,11 @@ namespace PDFlib_dotnet
 
         public double TextEndY { get; private set; }
 
+        // Where the previous fit stopped at a "return" option: the next fit without rewind goes on
+        // below the text placed so far, moved as far as the caller moved the box.
+        private bool _stoppedAtReturn;
+        private XRect _lastBox;
+
         public void Add(string text, OptList opts)
         {
             _style = _style.Clone();
@@ -182,7 +187,10 @@ namespace PDFlib_dotnet
             var placed = new List<(Line Line, double Baseline)>();
             int pos = Position;
             string result;
-            double baseline = box.Top, lastBottom = box.Top;
+            double start = box.Top;
+            if (_stoppedAtReturn && Position > 0)
+                start = Math.Max(box.Top, TextEndY + (box.Top - _lastBox.Top));
+            double baseline = start, lastBottom = start;
             while (true)
             {
                 if (pos >= Atoms.Count)
@@ -197,7 +205,7 @@ namespace PDFlib_dotnet
                     result = line.ReturnName;
                     break;
                 }
-                double lineBaseline = placed.Count == 0 ? box.Top + Distance(line, firstLineDist, line.Leading) : baseline + line.Leading;
+                double lineBaseline = placed.Count == 0 ? start + Distance(line, firstLineDist, line.Leading) : baseline + line.Leading;
                 double bottom = lineBaseline + Distance(line, lastLineDist, 0);
                 if (bottom > box.Bottom + 0.01)
                 {
@@ -211,12 +219,14 @@ namespace PDFlib_dotnet
             }
 
             Position = pos;
-            double height = placed.Count == 0 ? 0 : lastBottom - box.Top;
+            _stoppedAtReturn = result != "_stop" && result != "_boxfull";
+            _lastBox = box;
+            double height = lastBottom - box.Top;
             double dy = 0;
             if (verticalAlign == "center") dy = Math.Max(0, (box.Height - height) / 2);
             else if (verticalAlign == "bottom") dy = Math.Max(0, box.Height - height);
             TextHeight = height;
-            TextEndY = (placed.Count == 0 ? box.Top : lastBottom) + dy;
+            TextEndY = lastBottom + dy;
 
             if (!blind)
             {
