@@ -70,9 +70,9 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
                 StringBuilder sb = new StringBuilder();
                 sb.AppendLine(string.Format("------ {0} properties --------", this.AlertType));
                 // Fields are sorted by Name so the listing order does not depend on list order.
-                foreach (AlertMessageField field in Fields.OrderBy(f => f.Name))
+                foreach (AlertMessageField @field in Fields.OrderBy(f => f.Name))
                 {
-                    sb.AppendLine(string.Format("{0}: {1}", field.Name, field.Value != null ? field.Value.ToString() : "[Undefined value]"));
+                    sb.AppendLine(string.Format("{0}: {1}", @field.Name, @field.Value != null ? @field.Value.ToString() : "[Undefined value]"));
                 }
                 sb.AppendLine("----------------------------");
                 return sb.ToString();

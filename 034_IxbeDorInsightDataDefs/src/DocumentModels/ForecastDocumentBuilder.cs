@@ -229,7 +229,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
             var updater = new TableUpdater();
             IDataAccessService dasp;
             // The return value is ignored, so dasp may be null when it reaches the updater.
-            ServiceProvider.TryGetService(out dasp);
+            GlobalServiceProvider.TryGetService(out dasp);
             updater.CreateUpdater(fm, oldMetric, dasp, connection, indices, cdap);
             return new CheckResponse(updater);
         }
