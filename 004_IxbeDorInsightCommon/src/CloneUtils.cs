@@ -9,9 +9,9 @@ namespace IxbeDor.Insight.Common
     {
         /// <summary>
         /// Clones through a DataContractSerializer round trip, so only data-contract-serializable
-        /// members survive.
+        /// members survive. Callers use it as an extension too (x.DeepClone()).
         /// </summary>
-        public static T DeepClone<T>(T value)
+        public static T DeepClone<T>(this T value)
         {
             // An empty known-types list; subtypes reached through base-typed members must be
             // passed via the other overload.

@@ -22,6 +22,11 @@ namespace IxbeDor.Insight.DataDefs
         ConnectionInformation ConnectionInformation { get; }
 
         /// <summary>
+        /// The project whose documents the storage holds.
+        /// </summary>
+        ProjectDefinition Project { get; }
+
+        /// <summary>
         /// Gets a value indicating whether this instance is a direct storage.
         /// </summary>
         bool IsDirectStorage { get; }

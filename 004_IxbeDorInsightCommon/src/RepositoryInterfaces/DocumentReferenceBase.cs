@@ -96,6 +96,13 @@ namespace IxbeDor.Insight.Common.RepositoryInterfaces
             base.Document = document;
         }
 
+        /// <summary>
+        /// A link to the document a descriptor describes (id and name; the document is not loaded).
+        /// </summary>
+        public DocumentReference(DocumentDescriptor descriptor) : base(descriptor.Id, descriptor.Name)
+        {
+        }
+
         public override Type DocumentType => typeof(T);
 
         /// <summary>

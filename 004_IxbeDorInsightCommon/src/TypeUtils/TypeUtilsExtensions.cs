@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace IxbeDor.Insight.Common.TypeUtils
 {
@@ -73,6 +74,29 @@ namespace IxbeDor.Insight.Common.TypeUtils
             }
 
             return first.From < second.To && second.From < first.To;
+        }
+
+        /// <summary>
+        /// The smallest interval covering all given ones (earliest From, latest To); null and
+        /// invalid intervals are skipped; invalid when none is left.
+        /// </summary>
+        public static DateTimeInterval Envelop(this IEnumerable<DateTimeInterval> intervals)
+        {
+            DateTimeInterval result = null;
+            foreach (var interval in intervals)
+            {
+                if (interval.IsNullOrInvalid())
+                {
+                    continue;
+                }
+                if (result == (DateTimeInterval)null)
+                {
+                    result = interval.Clone();
+                    continue;
+                }
+                result = new DateTimeInterval(interval.From < result.From ? interval.From : result.From, interval.To > result.To ? interval.To : result.To);
+            }
+            return result ?? DateTimeInterval.Invalid();
         }
     }
 }

@@ -17,7 +17,7 @@ namespace IxbeDor.Insight.DataDefs.CalculationParameters
     public class Parameter : DocumentBase
     {
         private string _type;
-        private double? _defaultValue;
+        private object _defaultValue;
 
         /// <summary>
         /// XmlSerializer needs a parameterless constructor to create instances when reading
@@ -41,10 +41,18 @@ namespace IxbeDor.Insight.DataDefs.CalculationParameters
             set { _type = value; }
         }
 
+        /// <summary>
+        /// Type of the value; DefaultValue holds a value of it (String when the document had no
+        /// default).
+        /// </summary>
+        [DataMember]
+        [XmlElement("ValueType")]
+        public Common.ETypeKind ValueType { get; set; }
+
         [XmlElement("DefaultValue")]
         [DataMember]
         [NotNull]
-        public double? DefaultValue
+        public object DefaultValue
         {
             get { return _defaultValue; }
             set { _defaultValue = value; }

@@ -15,11 +15,28 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     [Serializable]
     public class ConfigurationSettings : DocumentBase
     {
+        private LocalizationSettings _localizationSettings = new LocalizationSettings();
+
         /// <summary>
-        /// Locales the project's texts are translated to.
+        /// Locales the project's texts are translated to and the default ones.
         /// </summary>
         [DataMember]
-        public LocaleCollection SupportedLanguages { get; set; } = new LocaleCollection();
+        public LocalizationSettings LocalizationSettings
+        {
+            get { return _localizationSettings; }
+            set { _localizationSettings = value ?? new LocalizationSettings(); }
+        }
+
+        /// <summary>
+        /// Locales the project's texts are translated to (stored in LocalizationSettings since the
+        /// settings were moved there).
+        /// </summary>
+        [XmlIgnore]
+        public LocaleCollection SupportedLanguages
+        {
+            get { return LocalizationSettings.SupportedLocales; }
+            set { LocalizationSettings.SupportedLocales = value; }
+        }
 
         [DataMember]
         public EDataLoadThreadsMode EDataLoadThreadsMode { get; set; }

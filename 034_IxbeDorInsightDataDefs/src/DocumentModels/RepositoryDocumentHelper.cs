@@ -21,7 +21,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         /// Connection of the deploy (data) database as the solution configuration names it; null
         /// when none is configured.
         /// </summary>
-        public static ConnectionInformation GetDataConnection(IDocumentStorage storage)
+        public static ConnectionInformation GetDataConnection(this IDocumentStorage storage)
         {
             if (storage == null)
             {
@@ -48,7 +48,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
             return GetDataConnection(storage);
         }
 
-        public static ConnectionInformation GetDataConnection(ProjectStorageHolder project)
+        public static ConnectionInformation GetDataConnection(this ProjectStorageHolder project)
         {
             if (project == null)
             {
@@ -61,7 +61,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         /// Field a translation table's values are ordered by; "Item Id" (by id) when the table or
         /// its setting is missing.
         /// </summary>
-        public static string GetOrderBy(DocumentReference<TranslationTable> translationTable)
+        public static string GetOrderBy(this DocumentReference<TranslationTable> translationTable)
         {
             TranslationTable table = translationTable == null ? null : translationTable.Document;
             return table == null || string.IsNullOrEmpty(table.OrderByField) ? OrderByItemId : table.OrderByField;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.DataDefs.Components.Appearances;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 
 namespace IxbeDor.Insight.DataDefs.Process
@@ -76,6 +77,18 @@ namespace IxbeDor.Insight.DataDefs.Process
 
         [DataMember]
         public byte[] Image { get; set; }
+
+        /// <summary>
+        /// Place of the step on the process diagram.
+        /// </summary>
+        [DataMember]
+        public ComponentCoordinates Coordinates { get; set; }
+
+        /// <summary>
+        /// TitleOrEvent translated for the user a process definition is made for; not stored.
+        /// </summary>
+        [DataMember, XmlIgnore]
+        public string LocalizedTitle { get; set; }
 
         /// <summary>
         /// The title, or the marking record and value when the step has none.

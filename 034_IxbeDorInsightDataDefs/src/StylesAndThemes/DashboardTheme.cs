@@ -274,6 +274,23 @@ namespace IxbeDor.Insight.DataDefs.StylesAndThemes
 
 
 
+        /// <summary>
+        /// Colorizer that resolves "customColor_Name" colors to the colors of the theme's
+        /// ColorStyles (by style name; a later style of a name wins).
+        /// </summary>
+        public IColorizer GetColorizer()
+        {
+            var customColors = new Dictionary<string, string>();
+            if (_styles != null)
+            {
+                foreach (ColorStyle colorStyle in _styles.OfType<ColorStyle>().Where(s => !string.IsNullOrEmpty(s.Name)))
+                {
+                    customColors[colorStyle.Name] = colorStyle.Color;
+                }
+            }
+            return new Colorizer(customColors);
+        }
+
         public override string ToString()
         {
             return Name;

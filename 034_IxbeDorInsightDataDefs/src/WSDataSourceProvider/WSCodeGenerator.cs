@@ -80,7 +80,7 @@ using System.Collections.Generic;
 
             StringBuilder builder = new StringBuilder(_codeTemplate);
             builder.Replace("<MethodName>",GetPostfixForElement(element,mapper.ExplicitMapper));
-            var type = ws.Type;
+            var type = ws.WSType;
 
             var parent = new WSCodeElement(type, GenerateVariableName(), ws, 0);
             if (!DBMetadata.WSUtils.IsPrimitive(type))
@@ -283,7 +283,7 @@ using System.Collections.Generic;
         /// level becomes the single ChildElements of the current level, so nested lists form one
         /// chain and not a tree.
         /// </summary>
-        private void InsertArray(IFieldList ret, Assembly assembly, HashSet<FieldKey> index, WSCodeElement code)
+        private void InsertArray(DBMetadata.IWSItem ret, Assembly assembly, HashSet<FieldKey> index, WSCodeElement code)
         {
             string name = GenerateVariableName();
             var originalType = ret.Type;
@@ -311,13 +311,13 @@ using System.Collections.Generic;
             _currentLevel.ChildElements = newWSCodeELement;
 
             _currentLevel = newWSCodeELement;
-            foreach (var field in ret.Fields)
+            foreach (DBMetadata.IWSItem field in ((IFieldList)ret).Fields)
             {
                 if (field.ParameterType == DBMetadata.EWSParameterType.Out)
                 {
                     if (field is IFieldList)
                     {
-                        InsertArray((IFieldList) field, assembly,index, newWSCodeELement);
+                        InsertArray(field, assembly,index, newWSCodeELement);
                     }
                     else
                     {

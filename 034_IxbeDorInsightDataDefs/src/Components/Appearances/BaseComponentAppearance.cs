@@ -33,6 +33,66 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [DataMember]
         public bool AutoDrillDown { get; set; }
 
+        private ComponentCoordinates _coordinates = new ComponentCoordinates();
+
+        /// <summary>
+        /// Place of the component on its view.
+        /// </summary>
+        [DataMember]
+        public ComponentCoordinates Coordinates
+        {
+            get { return _coordinates; }
+            set { _coordinates = value ?? new ComponentCoordinates(); }
+        }
+
+        /// <summary>
+        /// Place the component had before the last resize of its view (set by the resizing code).
+        /// </summary>
+        [XmlIgnore]
+        public ComponentCoordinates PreviousCoordinates { get; set; }
+
+        [XmlIgnore]
+        public double X1
+        {
+            get { return Coordinates.X1; }
+            set { Coordinates.X1 = value; }
+        }
+
+        [XmlIgnore]
+        public double Y1
+        {
+            get { return Coordinates.Y1; }
+            set { Coordinates.Y1 = value; }
+        }
+
+        [XmlIgnore]
+        public double X2
+        {
+            get { return Coordinates.X2; }
+            set { Coordinates.X2 = value; }
+        }
+
+        [XmlIgnore]
+        public double Y2
+        {
+            get { return Coordinates.Y2; }
+            set { Coordinates.Y2 = value; }
+        }
+
+        [XmlIgnore]
+        public double Width
+        {
+            get { return Coordinates.Width; }
+            set { Coordinates.Width = value; }
+        }
+
+        [XmlIgnore]
+        public double Height
+        {
+            get { return Coordinates.Height; }
+            set { Coordinates.Height = value; }
+        }
+
         [DataMember]
         public string BorderStyleName { get; set; }
 

@@ -1,16 +1,24 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Runtime.Serialization;
-using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
 
 namespace IxbeDor.Insight.DataDefs.Components.ServiceInterface
 {
+    /// <summary>
+    /// A calculation parameter as the public API lists it.
+    /// </summary>
     [DataContract]
     [Serializable]
     public class ParameterDefinition : BaseDefinition
     {
+        [DataMember]
+        public object DefaultValue { get; set; }
+
+        [DataMember]
+        public ETypeKind ValueType { get; set; }
+
+        [DataMember]
+        public string FormatName { get; set; }
     }
 }

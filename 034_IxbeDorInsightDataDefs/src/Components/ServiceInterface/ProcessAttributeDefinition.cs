@@ -1,14 +1,21 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Runtime.Serialization;
-using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
 
 namespace IxbeDor.Insight.DataDefs.Components.ServiceInterface
 {
-    public class ProcessAttributeDefinition : BaseDefinition
+    /// <summary>
+    /// A property (attribute) of a process as the public API lists it.
+    /// </summary>
+    [DataContract]
+    [Serializable]
+    public class ProcessAttributeDefinition : BaseTypedDefinition
     {
+        [DataMember]
+        public bool UrlField { get; set; }
+
+        [DataMember]
+        public bool HtmlEncode { get; set; }
     }
 }

@@ -95,7 +95,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             return list;
         }
 
-        public static UpdateItem CreateUpdateItem(string propertyName, object newValue, object oldValue, DimensionItem dim, string newValueStr = null, string oldValueStr = null)
+        public static UpdateItem CreateUpdateItem(string propertyName, object newValue, object oldValue, DimensionItem dim = null, string newValueStr = null, string oldValueStr = null)
         {
             // An explicit string wins. Otherwise null becomes the text "null", so old and new
             // texts are never null.
