@@ -1,5 +1,5 @@
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
-using IxbeDor.Insight.DatabaseManager;
+using IxbeDor.Insight.DBCore;
 
 namespace IxbeDor.Insight.ImportExport.Toolkit.SerializerEngine
 {
