@@ -1,4 +1,5 @@
 using System;
+using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore;
 using MySql.Data.MySqlClient;
 
@@ -14,6 +15,8 @@ namespace Insight.Tests
 
         public TestDatabase()
         {
+            // As every host does at its start: settings come from the config file.
+            GlobalServiceProvider.RegisterService<ISettingsManager>(new FileConfigurationSettingsManager());
             Name = "insight_test_" + Guid.NewGuid().ToString("N").Substring(0, 12);
             Execute("CREATE DATABASE `" + Name + "`");
             ConnectionString = Server + "Database=" + Name + ";";

@@ -14,11 +14,6 @@ namespace Insight.Tests.DataBaseManager
     {
         private readonly TestDatabase _database = new TestDatabase();
 
-        public ConnectionManagerTests()
-        {
-            GlobalServiceProvider.RegisterService<ISettingsManager>(new FileConfigurationSettingsManager());
-        }
-
         public void Dispose() => _database.Dispose();
 
         [Fact]
