@@ -262,6 +262,19 @@ namespace IxbeDor.Insight.DBCore
             }
         }
 
+        /// <summary>
+        /// The server (for Oracle the TNS name) the connection string names.
+        /// </summary>
+        [XmlIgnore]
+        public string DataSource
+        {
+            get
+            {
+                string host;
+                return ConnectionParameters.TryGetValue("Host", out host) ? host : null;
+            }
+        }
+
         [XmlIgnore]
         public ConnectionInformation ConnectionInfo => this;
 

@@ -83,7 +83,7 @@ namespace IxbeDor.Insight.Common.TypeUtils
             return start.AddInterval(interval, 1);
         }
 
-        public static DateTime NearestStartTime(DateTime date, ETimeInterval interval, DayOfWeek firstDayOfWeek, DateTime? financialYearStart = null)
+        public static DateTime NearestStartTime(this DateTime date, ETimeInterval interval, DayOfWeek firstDayOfWeek, DateTime? financialYearStart = null)
         {
             switch (interval)
             {

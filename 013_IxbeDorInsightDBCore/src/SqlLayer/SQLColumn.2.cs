@@ -221,6 +221,12 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
             }
         }
 
+        /// <summary>
+        /// Column type written as it is on Oracle (e.g. "NVarChar2(255)") instead of the type
+        /// mapped from Type and Length.
+        /// </summary>
+        public string OracleStringType { get; set; }
+
         private string _specialType;
 
         public string SpecialType

@@ -325,7 +325,9 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
             for (var i = 0; i < columns.Count; i++)
             {
                 var column = columns[i];
-                var type = DBManager.GetCompatibleSQLType(column.Type, column.Length, column.UdtType, environment.ConnectionInfo.DatabaseTypeName, column.SpecialType);
+                var type = !string.IsNullOrEmpty(column.OracleStringType) && environment.ConnectionInfo.DatabaseType == EDatabaseType.Oracle
+                    ? column.OracleStringType
+                    : DBManager.GetCompatibleSQLType(column.Type, column.Length, column.UdtType, environment.ConnectionInfo.DatabaseTypeName, column.SpecialType);
 
                 columnsList.Append(string.Format("\t{0} {1}", column.GetSQL(environment), type));
 

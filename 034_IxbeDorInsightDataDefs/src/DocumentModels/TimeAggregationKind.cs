@@ -18,6 +18,12 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         [EnumMember]
         Last,
         [EnumMember]
-        Average
+        Average,
+        [EnumMember]
+        Min,
+        [EnumMember]
+        Max,
+        [EnumMember]
+        Sum
     }
 }

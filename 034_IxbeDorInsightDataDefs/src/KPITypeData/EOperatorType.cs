@@ -28,6 +28,10 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData
         IsNull,
         IsNotNull,
         GreaterOrEqual,
-        LessOrEqual
+        LessOrEqual,
+        Modulo,
+        BitwiseAnd,
+        BitwiseOr,
+        BitwiseXor
     }
 }

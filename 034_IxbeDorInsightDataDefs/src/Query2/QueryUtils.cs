@@ -9,6 +9,7 @@ using IxbeDor.Insight.DBCore.SQLLayer;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
+using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
 using IxbeDor.Insight.DBCore;
 using System.Collections;
 using System.Collections.Concurrent;

@@ -32,7 +32,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             // Removes the model row by Id from the RModels table in the data database before
             // dropping the Oracle copy.
             SqlDelete deleteQuery = new SqlDelete("RModels");
-            SqlColumn column = new SqlColumn(deleteQuery.From, "Id", DbType.Object, isKey: true);
+            SqlColumn column = new SqlColumn(deleteQuery.From, "Id", DbType.Object, nullable: false);
             deleteQuery.Where.Items.Add(column, SqlOperator.Equal, new SqlConstant(id));
             ConnectionInformation dataConnectionInfo = RepositoryDocumentHelper.GetDataConnection(storage);
             SqlQueryExecutor.ExecuteNonQuery(dataConnectionInfo, deleteQuery);

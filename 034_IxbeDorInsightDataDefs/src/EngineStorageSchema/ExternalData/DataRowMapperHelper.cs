@@ -679,11 +679,11 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                     // A custom part keeps the user-supplied query text instead of a generated one.
                     if (partDescription.IsCustom && part != null)
                     {
-                        partDescription.Query = part.Query;
+                        partDescription.QueryStr = part.QueryStr;
                     }
                     else
                     {
-                        partDescription.Query = GetResultQuery(query, part, _mapping);
+                        partDescription.QueryStr = GetResultQuery(query, part, _mapping);
                     }
                     partDescription.Tables = query.Group.Tables.Select(t => t.AliasOrName).ToArray();
                     queryDescription.PartDescriptions.Add(partDescription);
@@ -745,24 +745,24 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                         // keyword.
                         var external = (connectionInformation.DatabaseType == EDatabaseType.Oracle) ? "u" : "as u";
                         var query = string.Format("insert into {0} ({1}) \nselect * from ({2}) {3}", dataStorageFormated, allColumns, intermediateQuery, external);
-                        partDescription.Query = query;
+                        partDescription.QueryStr = query;
                     }
                     else if (queries.Count == 1)
                     {
                         // With a single query, the SELECT is placed directly after the column
                         // list, with no derived-table wrapper.
-                        partDescription.Query = string.Format("insert into {0} ({2}) \n{1}", dataStorageFormated, queries[0], allColumns);
+                        partDescription.QueryStr = string.Format("insert into {0} ({2}) \n{1}", dataStorageFormated, queries[0], allColumns);
                     }
                 }
                 else
                 {
                     if (queries.Count > 1)
                     {
-                        partDescription.Query = intermediateQuery;
+                        partDescription.QueryStr = intermediateQuery;
                     }
                     else if (queries.Count == 1)
                     {
-                        partDescription.Query = string.Format("{0}", queries[0]);
+                        partDescription.QueryStr = string.Format("{0}", queries[0]);
                     }
                 }
             }
@@ -770,7 +770,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
             {
                 if (partDescription != null)
                 {
-                    partDescription.Query = intermediateQuery;
+                    partDescription.QueryStr = intermediateQuery;
                 }
             }
             return queryDescription;

@@ -49,7 +49,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
             {
                 _logger.Error("Can`t generate query.", ex);
                 var query = new QueryDescription();
-                var part = new QueryDescription.PartDescription {Query = "Can`t generate query. Reason: \n " + ex};
+                var part = new QueryDescription.PartDescription {QueryStr = "Can`t generate query. Reason: \n " + ex};
                 query.PartDescriptions.Add(part);
                 return query;
             }
@@ -69,9 +69,9 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
             {
                 if (queryDescriptionPartDescription.GroupId == partDescription.GroupId)
                 {
-                    if (!partDescription.IsCustom && !partDescription.Query.Equals(queryDescriptionPartDescription.Query))
+                    if (!partDescription.IsCustom && !partDescription.QueryStr.Equals(queryDescriptionPartDescription.QueryStr))
                     {
-                        partDescription.Query = queryDescriptionPartDescription.Query;
+                        partDescription.QueryStr = queryDescriptionPartDescription.QueryStr;
                     }
                     break;
                 }

@@ -23,7 +23,7 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements
         {
         }
 
-        public MathExpression(string definedVariable, bool isBoolean)
+        public MathExpression(string definedVariable, bool isBoolean = false)
         {
             DefinedVariable = definedVariable;
             IsBoolean = isBoolean;

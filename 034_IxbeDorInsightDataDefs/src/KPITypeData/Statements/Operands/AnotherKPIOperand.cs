@@ -1,6 +1,9 @@
 using System;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
+using IxbeDor.Insight.Common;
+using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors;
 
@@ -17,6 +20,19 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
         [XmlAttribute]
         public Guid Id { get; set; }
 
+        /// <summary>
+        /// The metric whose value the operand takes.
+        /// </summary>
+        [DataMember]
+        public DocumentReference<Metric> Metric { get; set; }
+
+        /// <summary>
+        /// Type of the metric's value.
+        /// </summary>
+        [DataMember]
+        [XmlAttribute]
+        public ETypeKind KPIResultType { get; set; }
+
         public override EOperandType OperandType
         {
             get { return EOperandType.AnotherKPI; }
@@ -29,7 +45,9 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
 
         public override object Clone()
         {
-            return MemberwiseClone();
+            var clone = (AnotherKPIOperand)MemberwiseClone();
+            clone.Metric = Metric == null ? null : (DocumentReference<Metric>)Metric.Clone();
+            return clone;
         }
 
         public override string ToString()
