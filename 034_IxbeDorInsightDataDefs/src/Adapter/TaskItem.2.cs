@@ -25,6 +25,18 @@ namespace IxbeDor.Insight.DataDefs.Adapter
 		public DimensionFilterValue DimensionFilterValue { get; set; }
 
 		/// <summary>
+		/// Identifies one report run (the same for the runs made for each filter value).
+		/// </summary>
+		[DataMember]
+		public string InstanceId { get; set; }
+
+		/// <summary>
+		/// The report is made once for each value of its filter.
+		/// </summary>
+		[DataMember]
+		public bool ReportForEachValue { get; set; }
+
+		/// <summary>
 		/// Builds one status row for this run; columns are positional, so any change of order or
 		/// count must match every consumer of the row.
 		/// </summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
@@ -157,6 +158,30 @@ namespace IxbeDor.Insight.DataDefs.Adapter
             get => _sessionId;
             set => _sessionId = value;
         }
+
+        /// <summary>
+        /// Tenant whose project the task runs for (multi-tenant installations).
+        /// </summary>
+        [DataMember]
+        public string TenantId { get; set; }
+
+        /// <summary>
+        /// Period the task loads data for, when it is given one.
+        /// </summary>
+        [DataMember]
+        public Common.TypeUtils.DateTimeInterval DataloadInterval { get; set; }
+
+        /// <summary>
+        /// The task may not run while another task of the same plan runs.
+        /// </summary>
+        [DataMember]
+        public bool DoNotExecuteInParallel { get; set; }
+
+        /// <summary>
+        /// Plans the task may not run together with.
+        /// </summary>
+        [DataMember]
+        public List<Guid> DoNotExecuteInParallelWith { get; set; } = new List<Guid>();
 
         /// <summary>
         /// The run's status row: session, plan id and name, executed time, status and whether it

@@ -13,5 +13,13 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
     [Serializable]
     public class BookmarkDocument : InsightObject
     {
+        [DataMember]
+        public DateTime CreationDateTime { get; set; }
+
+        /// <summary>
+        /// The dashboard snapshot the bookmark shows (deleted with the bookmark).
+        /// </summary>
+        [DataMember]
+        public Guid DashboardSnapshotId { get; set; }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.DBCore;
@@ -41,5 +42,23 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
             get { return _connectionInformation; }
             set { _connectionInformation = value; }
         }
+
+        private List<ConnectionContainerWithId> _connections = new List<ConnectionContainerWithId>();
+
+        /// <summary>
+        /// The connections (each with its id) the object holds.
+        /// </summary>
+        [DataMember]
+        public List<ConnectionContainerWithId> Connections
+        {
+            get { return _connections; }
+            set { _connections = value ?? new List<ConnectionContainerWithId>(); }
+        }
+
+        /// <summary>
+        /// The object holds several connections (one per server of a multi-server setup).
+        /// </summary>
+        [DataMember]
+        public bool IsMultipleConnection { get; set; }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
@@ -53,6 +54,23 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         [DataMember]
         [Browsable(false)]
         public Guid OwnerProjectId { get; set; }
+
+        /// <summary>
+        /// Who sees the object besides its owner (nobody, the roles in VisibleForRoles, admins…).
+        /// </summary>
+        [DataMember]
+        [Browsable(false)]
+        public EInsightObjectVisibility Visibility { get; set; } = EInsightObjectVisibility.Personal;
+
+        private List<Guid> _visibleForRoles = new List<Guid>();
+
+        [DataMember]
+        [Browsable(false)]
+        public List<Guid> VisibleForRoles
+        {
+            get { return _visibleForRoles; }
+            set { _visibleForRoles = value ?? new List<Guid>(); }
+        }
 
         /// <summary>
         /// Name of the object's kind as shown to users and written to logs.

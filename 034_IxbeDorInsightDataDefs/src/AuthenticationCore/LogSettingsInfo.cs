@@ -1,17 +1,38 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
 using System.Runtime.Serialization;
-using System.Xml.Serialization;
-using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.DataDefs.DocumentModels;
 
 namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 {
+    /// <summary>
+    /// The insight log's settings and state: the level that is logged (kept in the insight
+    /// object settings under "LogLevel") and how many records the log holds between which dates.
+    /// </summary>
     [DataContract]
     [Serializable]
     public class LogSettingsInfo : InsightObject
     {
+        public LogSettingsInfo()
+        {
+        }
+
+        public LogSettingsInfo(ELogLevel logLevel, long recordsCount, DateTime firstRecordDate, DateTime lastRecordDate)
+        {
+            LogLevel = logLevel;
+            RecordsCount = recordsCount;
+            FirstRecordDate = firstRecordDate;
+            LastRecordDate = lastRecordDate;
+        }
+
+        [DataMember]
+        public ELogLevel LogLevel { get; set; }
+
+        [DataMember]
+        public long RecordsCount { get; set; }
+
+        [DataMember]
+        public DateTime FirstRecordDate { get; set; }
+
+        [DataMember]
+        public DateTime LastRecordDate { get; set; }
     }
 }

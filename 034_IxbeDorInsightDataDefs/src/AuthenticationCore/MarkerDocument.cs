@@ -13,5 +13,19 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
     [Serializable]
     public class MarkerDocument : InsightObject
     {
+        /// <summary>
+        /// Kind of the marker (a flag of EMarkerType).
+        /// </summary>
+        [DataMember]
+        public EMarkerType Type { get; set; }
+
+        [DataMember]
+        public EMarkerImportance Importance { get; set; }
+
+        /// <summary>
+        /// User properties of the user who set the marker; users must match them to see it.
+        /// </summary>
+        [DataMember]
+        public LoginDataMap UserProperties { get; set; }
     }
 }

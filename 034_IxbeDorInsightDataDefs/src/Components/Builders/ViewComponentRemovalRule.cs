@@ -4,6 +4,7 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace IxbeDor.Insight.DataDefs.Components.Builders
 {

@@ -28,7 +28,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             {
                 if (step is EventExecutionStep)
                 {
-                    foreach (Guid eventGUid in (step as EventExecutionStep).Events.Keys)
+                    foreach (Guid eventGUid in (step as EventExecutionStep).Events.Select(e => e.Id))
                     {
                         // Ids with no stored descriptor are skipped, so a step pointing to a
                         // deleted document adds no reference.
@@ -42,7 +42,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
                 }
                 else if (step is MetricExecutionStep)
                 {
-                    foreach (Guid metricGUid in (step as MetricExecutionStep).Metrics)
+                    foreach (Guid metricGUid in (step as MetricExecutionStep).Metrics.Select(m => m.Id))
                     {
                         if (metrics.Value.ContainsKey(metricGUid))
                         {
