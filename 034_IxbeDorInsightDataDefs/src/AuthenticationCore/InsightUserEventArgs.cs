@@ -9,7 +9,16 @@ using IxbeDor.Insight.DataDefs.DocumentModels;
 
 namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 {
+    /// <summary>
+    /// Tells which user an event (such as a login) is about; the user may be null when unknown.
+    /// </summary>
     public class InsightUserEventArgs : EventArgs
     {
+        public InsightUserEventArgs(InsightUser user)
+        {
+            User = user;
+        }
+
+        public InsightUser User { get; private set; }
     }
 }

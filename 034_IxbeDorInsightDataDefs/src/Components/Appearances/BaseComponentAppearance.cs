@@ -130,7 +130,16 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         public bool ShowAnimation { get; set; }
 
         [DataMember]
-        public bool ShowBorder { get; set; }
+        public bool ShowBorder
+        {
+            get { return _showBorder; }
+            set { _showBorder = value; }
+        }
+
+        /// <summary>
+        /// Components show a border unless told otherwise.
+        /// </summary>
+        protected bool _showBorder = true;
 
         [DataMember]
         public bool ShowContextHelp { get; set; }

@@ -16,5 +16,11 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
 		{
 			get { return EComponentType.Doughnut; }
 		}
+
+		/// <summary>
+		/// Size of the hole in percent of the chart; 0 leaves it to the chart's default.
+		/// </summary>
+		[DataMember]
+		public int InnerSize { get; set; }
 	}
 }

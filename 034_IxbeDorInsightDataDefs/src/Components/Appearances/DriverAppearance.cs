@@ -12,5 +12,16 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
     [Serializable]
     public class DriverAppearance : BaseComponentAppearance
     {
+        /// <summary>
+        /// The driver offers no "no selection" entry.
+        /// </summary>
+        [DataMember]
+        public bool HideNoSelection { get; set; }
+
+        /// <summary>
+        /// Text of the "no selection" entry.
+        /// </summary>
+        [DataMember]
+        public string NoSelectionText { get; set; }
     }
 }

@@ -1,16 +1,19 @@
 using System;
-using System.Collections.Generic;
-using System.ComponentModel;
 using System.Runtime.Serialization;
-using System.Xml.Serialization;
-using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.RepositoryInterfaces;
 
 namespace IxbeDor.Insight.DataDefs.Components.Appearances.Chart
 {
+    /// <summary>
+    /// The value (vertical) axis of a chart.
+    /// </summary>
     [DataContract]
     [Serializable]
-    public class YAxis
+    public class YAxis : AxisBase
     {
+        [DataMember]
+        public bool IsInverse { get; set; }
+
+        [DataMember]
+        public bool IsLogarithmic { get; set; }
     }
 }
