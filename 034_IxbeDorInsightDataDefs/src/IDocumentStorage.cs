@@ -104,7 +104,7 @@ namespace IxbeDor.Insight.DataDefs
         /// </summary>
         /// <param name="documentCategory">The container category.</param>
         /// <returns></returns>
-        IIdentifiable[] GetAllDocuments(string[] documentCategory);
+        IIdentifiable[] GetAllDocuments(params string[] documentCategory);
 
         /// <summary>
         /// Returns true if document is cointained in repository

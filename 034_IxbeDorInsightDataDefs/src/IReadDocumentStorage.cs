@@ -51,6 +51,6 @@ namespace IxbeDor.Insight.DataDefs
 
 		DocumentDescriptor GetDescriptor(Guid id);
 
-		IIdentifiable[] GetAllDocuments(string[] documentCategory);
+		IIdentifiable[] GetAllDocuments(params string[] documentCategory);
     }
 }

@@ -120,6 +120,12 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
             get { return _isAdmin; }
             set { _isAdmin = value; }
         }
+
+        /// <summary>
+        /// Kind of account as stored in INSIGHTUSERS.USERTYPE; it also salts the password hash.
+        /// </summary>
+        [DataMember]
+        public int UserType { get; set; }
         [DataMember]
         public string P1 { get => p1; set => p1 = value; }
         [DataMember]
