@@ -5,6 +5,7 @@ using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
 using System.Xml.Serialization;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using DateTimeFormat = IxbeDor.Insight.DataDefs.AuthenticationCore.DateTimeFormat;
 using IxbeDor.Insight.Common.TypeUtils;
 
 namespace IxbeDor.Insight.DataDefs.AlertMessages

@@ -9,6 +9,7 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.JsonConverters;
 using IxbeDor.Insight.DataDefs.AlertMessages;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using DateTimeFormat = IxbeDor.Insight.DataDefs.AuthenticationCore.DateTimeFormat;
 
 #endregion
 
@@ -193,6 +194,26 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
 			get { return _eMailSettings; }
 			set { _eMailSettings = value; }
 		}
+
+		/// <summary>
+		/// Text of the e-mail sent for the alert; "[Name]" placeholders of EWSAlertFields are
+		/// replaced by their values.
+		/// </summary>
+		[DataMember]
+		public string Template { get; set; }
+
+		/// <summary>
+		/// Answer of the web service called when the alert was raised.
+		/// </summary>
+		[DataMember]
+		public string WSCallResultMessage { get; set; }
+
+		/// <summary>
+		/// E-mail settings kept aside while the message is saved without them.
+		/// </summary>
+		[IgnoreDataMember]
+		[System.Xml.Serialization.XmlIgnore]
+		public EMailSettings TempEMailSettings { get; set; }
 
 		[DataMember]
 		public bool SendRecordData

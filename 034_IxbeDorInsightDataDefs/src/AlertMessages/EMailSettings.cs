@@ -45,5 +45,11 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
             get { return _addonToSubject; }
             set { _addonToSubject = value; }
         }
+
+        /// <summary>
+        /// Why the message is sent now (e.g. "Reassigned", "Escalated").
+        /// </summary>
+        [DataMember]
+        public string Reason { get; set; }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Xml.Serialization;
 using System.Runtime.Serialization;
+using IxbeDor.Insight.DBCore;
 
 namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 {
@@ -207,6 +208,45 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 			set
 			{
 				_enableSsl = value;
+			}
+		}
+
+		/// <summary>
+		/// The stored password (decrypted), kept when the settings come back without Password.
+		/// </summary>
+		string _rawPassword;
+
+		/// <summary>
+		/// The password mail is sent with: Password when one was typed, else the stored one.
+		/// </summary>
+		[XmlIgnore]
+		[IgnoreDataMember]
+		public string RawPassword
+		{
+			get
+			{
+				return string.IsNullOrEmpty(_password) ? _rawPassword : _password;
+			}
+			set
+			{
+				_rawPassword = value;
+			}
+		}
+
+		/// <summary>
+		/// The stored form of the password (CryptoManager); only this form is written to the
+		/// saved document.
+		/// </summary>
+		[IgnoreDataMember]
+		public string CryptedPassword
+		{
+			get
+			{
+				return CryptoManager.Crypt(RawPassword);
+			}
+			set
+			{
+				_rawPassword = CryptoManager.Decrypt(value);
 			}
 		}
 		#endregion

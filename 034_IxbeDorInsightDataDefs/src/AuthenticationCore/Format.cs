@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
@@ -9,9 +10,60 @@ using IxbeDor.Insight.DataDefs.DocumentModels;
 
 namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 {
+    /// <summary>
+    /// A named number format: a .NET numeric format string, or, for an interval format, a value
+    /// in seconds written as a duration.
+    /// </summary>
     [DataContract]
     [Serializable]
     public class Format : InsightObject
     {
+        public Format()
+        {
+        }
+
+        public Format(Guid id, string name, string stringFormat, bool intervalFormat = false)
+            : base(id, name)
+        {
+            StringFormat = stringFormat;
+            IntervalFormat = intervalFormat;
+        }
+
+        [DataMember]
+        public string StringFormat { get; set; }
+
+        /// <summary>
+        /// True when the value is a duration in seconds.
+        /// </summary>
+        [DataMember]
+        public bool IntervalFormat { get; set; }
+
+        /// <summary>
+        /// Writes the value in the user's culture (invariant without one).
+        /// </summary>
+        public string FormatValue(double value, User user)
+        {
+            var culture = user?.UserCultureInfo?.GetCulture() ?? CultureInfo.InvariantCulture;
+            if (IntervalFormat)
+            {
+                var span = TimeSpan.FromSeconds(value);
+                return span.ToString(span.Days != 0 ? @"d\.hh\:mm\:ss" : @"hh\:mm\:ss", culture);
+            }
+            return value.ToString(StringFormat, culture);
+        }
+
+        /// <summary>
+        /// The built-in formats; "Number" is the one used when a name is not found.
+        /// </summary>
+        public static List<Format> GetDefaultFormats()
+        {
+            return new List<Format>
+            {
+                new Format(Guid.Empty, EFormatType.Number.ToString(), "#,##0.##"),
+                new Format(Guid.Empty, "Integer", "#,##0"),
+                new Format(Guid.Empty, "Percent", "0.##%"),
+                new Format(Guid.Empty, "Duration", null, true)
+            };
+        }
     }
 }

@@ -26,7 +26,7 @@ namespace IxbeDor.Insight.DataDefs.Notifications
 			if (aSettings.UseAutentification)
 			{
 				smptClient.UseDefaultCredentials = false;
-				smptClient.Credentials = new NetworkCredential(aSettings.User, aSettings.Password);
+				smptClient.Credentials = new NetworkCredential(aSettings.User, aSettings.RawPassword);
 			}
 
 			return smptClient;
