@@ -281,5 +281,9 @@ namespace IxbeDor.Insight.DataDefs.Components
         // Hook for subclasses to bring their state up to date before storing; the base does
         // nothing.
         public virtual void UpdateBeforeSave() { }
+
+        // Hook for subclasses to restore what they put aside before storing; the base does
+        // nothing.
+        public virtual void UpdateAfterSave() { }
     }
 }

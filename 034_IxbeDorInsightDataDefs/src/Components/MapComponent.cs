@@ -13,5 +13,18 @@ namespace IxbeDor.Insight.DataDefs.Components
     [Serializable]
     public class MapComponent : Component
     {
+        private List<Component> _pinLayers = new List<Component>();
+
+        /// <summary>
+        /// Pin layers drawn on the map, each a component of its own (its series and settings).
+        /// </summary>
+        [DataMember]
+        [Browsable(false)]
+        public List<Component> PinLayers
+        {
+            get { return _pinLayers; }
+            set { _pinLayers = value ?? new List<Component>(); }
+        }
+
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.Serialization;
+using System.Xml.Serialization;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DataService;
@@ -16,13 +17,22 @@ namespace IxbeDor.Insight.DataDefs.Components
     /// </summary>
     [DataContract]
     [Serializable]
+    [KnownType(typeof(DocumentReference<Metric>))]
+    [KnownType(typeof(DocumentReference<MetricGroup.MetricGroupDocument>))]
+    [KnownType(typeof(AutoMetricReference))]
+    [XmlInclude(typeof(DocumentReference<Metric>))]
+    [XmlInclude(typeof(DocumentReference<MetricGroup.MetricGroupDocument>))]
+    [XmlInclude(typeof(AutoMetricReference))]
     public class MetricSeries : BaseSeries
     {
         private List<string> _affectedDriverGroups = new List<string>();
 
+        /// <summary>
+        /// The metric shown: a metric, a metric group or an auto metric of a record field.
+        /// </summary>
         [DataMember]
         [Browsable(false)]
-        public DocumentReference<Metric> Metric { get; set; }
+        public DocumentReferenceBase Metric { get; set; }
 
         /// <summary>
         /// Dimension values the series' metric is limited to.

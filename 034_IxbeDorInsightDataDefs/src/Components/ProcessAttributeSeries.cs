@@ -9,7 +9,17 @@ using IxbeDor.Insight.DataDefs.DocumentModels;
 
 namespace IxbeDor.Insight.DataDefs.Components
 {
+    [DataContract]
+    [Serializable]
     public class ProcessAttributeSeries : BaseSeries
     {
+        /// <summary>
+        /// Id of the process attribute shown.
+        /// </summary>
+        [DataMember]
+        [ReadOnly(true)]
+        [DisplayName("Attribute")]
+        public string AttributePath { get; set; }
+
     }
 }

@@ -13,5 +13,12 @@ namespace IxbeDor.Insight.DataDefs.Components
     [Serializable]
     public class ProcessComponent : Component
     {
+        /// <summary>
+        /// The process the component shows.
+        /// </summary>
+        [DataMember]
+        [Browsable(false)]
+        public DocumentReference<DataDefs.Process.Process> Process { get; set; }
+
     }
 }

@@ -11,7 +11,7 @@ namespace IxbeDor.Insight.DataDefs.Components
     /// </summary>
     [DataContract]
     [Serializable]
-    public class TTSeries : BaseSeries
+    public class TTSeries : BaseSeries, ITTSeries
     {
         [DataMember]
         [Browsable(false)]

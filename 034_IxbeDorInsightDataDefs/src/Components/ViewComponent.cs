@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -62,6 +63,31 @@ namespace IxbeDor.Insight.DataDefs.Components
         {
             get { return _appearance; }
             set { _appearance = value; }
+        }
+
+        private InsightObjectReference<ViewLayout> _activeLayout = new InsightObjectReference<ViewLayout>(Guid.Empty, "Default");
+        private ViewAppearance[] _appearances = new ViewAppearance[0];
+
+        /// <summary>
+        /// The layout the view is shown in; the default layout has the empty id.
+        /// </summary>
+        [DataMember]
+        [Browsable(false)]
+        public InsightObjectReference<ViewLayout> ActiveLayout
+        {
+            get { return _activeLayout; }
+            set { _activeLayout = value ?? new InsightObjectReference<ViewLayout>(Guid.Empty, "Default"); }
+        }
+
+        /// <summary>
+        /// Appearances of the view in the other layouts (each names its layout).
+        /// </summary>
+        [DataMember]
+        [Browsable(false)]
+        public ViewAppearance[] Appearances
+        {
+            get { return _appearances; }
+            set { _appearances = value ?? new ViewAppearance[0]; }
         }
 
         [XmlIgnore]

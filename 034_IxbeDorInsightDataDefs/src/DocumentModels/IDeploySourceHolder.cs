@@ -1,4 +1,5 @@
 using IxbeDor.Insight.DataDefs.Interfaces;
+using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
 
 namespace IxbeDor.Insight.DataDefs.DocumentModels
 {
@@ -8,5 +9,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     public interface IDeploySourceHolder
     {
         DataSource DeploySource { get; set; }
+
+        SolutionConfiguration Configuration { get; set; }
     }
 }

@@ -118,6 +118,25 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     [DefaultValue(null)]
     public MetricPreAggregation PreAggregation { get; set; }
 
+    private List<MpatItem> _mpats = new List<MpatItem>();
+
+    /// <summary>
+    /// Pre-aggregated tables of the metric (MPATs), one per dimension set and time scale.
+    /// </summary>
+    [XmlArray]
+    [DataMember]
+    public List<MpatItem> Mpats {
+      get { return _mpats; }
+      set { _mpats = value ?? new List<MpatItem>(); }
+    }
+
+    /// <summary>
+    /// Indexes of the metric's tables are rebuilt after a data load.
+    /// </summary>
+    [XmlAttribute]
+    [DataMember]
+    public bool RebuildIndexes { get; set; }
+
     [DataMember]
     [DefaultValue(true)]
     public bool UseClusteredIndex {

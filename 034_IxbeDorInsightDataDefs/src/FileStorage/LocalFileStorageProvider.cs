@@ -121,7 +121,7 @@ namespace IxbeDor.Insight.DataDefs.FileStorage
                 lock (Locker)
                 {
                     var directoryItems = GetDirectoryItems(filePathSettings, container, null);
-                    filename = GenerateUniqueFilename(container, directoryItems.Where(f => f.ItemType == EItemType.File).Select(f => f.Name));
+                    filename = GenerateUniqueFilename(container, directoryItems.Where(f => f.ItemType == (int)ENIOSMasterDetailDataNodeTypes.File).Select(f => f.Name));
                     File.Create(filename).Dispose();
                 }
             }

@@ -16,7 +16,7 @@ namespace IxbeDor.Insight.DataDefs.StylesAndThemes
     [DocumentSerialization(DocumentSerializationEngine.Xml,
         Category = "TitleColors",
         DocumentBuilder = typeof(EmptyDocumentBuilder))]
-    public class TitleColorList : DocumentBase
+    public class TitleColorList : DocumentBase, IUserProperties
     {
         public TitleColorList()
         {
@@ -37,6 +37,21 @@ namespace IxbeDor.Insight.DataDefs.StylesAndThemes
                 Name = "TitleColors";
             }
         }
+        /// <summary>
+        /// As TitleColorList(bool), then the given user properties when there are any.
+        /// </summary>
+        public TitleColorList(bool isNew, LoginDataMap userProperties)
+            : this(isNew)
+        {
+            if (userProperties != null)
+            {
+                UserProperties = userProperties;
+            }
+        }
+
+        [DataMember]
+        public LoginDataMap UserProperties { get; set; }
+
         private List<TitleColor> _colors = new List<TitleColor>();
         [DataMember]
         public List<TitleColor> Colors

@@ -341,7 +341,7 @@ using System.Collections.Generic;
             var current = body;
             foreach (var pair in wsItem.TypePath)
             {
-                if (pair.Type != DBMetadata.EStructureType.Name && pair.Type != DBMetadata.EStructureType.Element)
+                if (pair.Type != DBMetadata.EStructureType.Method && pair.Type != DBMetadata.EStructureType.Class)
                 {
                     builder.Append("." + pair.Name);
                 }

@@ -171,11 +171,11 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
             }
             // A type already on this item's path is not expanded again, which also stops cycles
             // through properties.
-            if (element.TypePath.Contains(new StructureType(parameterType.FullName, EStructureType.Field)))
+            if (element.TypePath.Contains(new StructureType(parameterType.FullName, EStructureType.Class)))
             {
                 return;
             }
-            element.AddtoTypePath(parameterType.FullName, EStructureType.Field);
+            element.AddtoTypePath(parameterType.FullName, EStructureType.Class);
             // Level is raised by one for each nested type expansion.
             this.AddPrimitiveType(dbItemsList, parameterType, element, assembly, prefix, s, ++level, set);
         }

@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.DataService;
+using IxbeDor.Insight.DataDefs.DocumentModels;
 
 namespace IxbeDor.Insight.DataDefs.Components.Appearances
 {
@@ -200,5 +201,30 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
 
         [DataMember]
         public bool ZoomByDoubleClick { get; set; }
+
+        private InsightObjectReference<ViewLayout> _viewLayout = new InsightObjectReference<ViewLayout>(Guid.Empty, "Default");
+
+        /// <summary>
+        /// The layout this appearance is for; the default layout has the empty id.
+        /// </summary>
+        [DataMember]
+        [Browsable(false)]
+        public InsightObjectReference<ViewLayout> ViewLayout
+        {
+            get { return _viewLayout; }
+            set { _viewLayout = value ?? new InsightObjectReference<ViewLayout>(Guid.Empty, "Default"); }
+        }
+
+        private HeaderButtonsVisibility _headerButtonsVisibility = new HeaderButtonsVisibility();
+
+        /// <summary>
+        /// Which buttons the component header shows; never null.
+        /// </summary>
+        [DataMember]
+        public HeaderButtonsVisibility HeaderButtonsVisibility
+        {
+            get { return _headerButtonsVisibility ?? (_headerButtonsVisibility = new HeaderButtonsVisibility()); }
+            set { _headerButtonsVisibility = value; }
+        }
     }
 }

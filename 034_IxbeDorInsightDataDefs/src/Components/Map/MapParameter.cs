@@ -1,4 +1,5 @@
 using System;
+using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization;
@@ -12,5 +13,17 @@ namespace IxbeDor.Insight.DataDefs.Components.Map
     [Serializable]
     public class MapParameter
     {
+        /// <summary>
+        /// Request of the map's shape layer data.
+        /// </summary>
+        [DataMember]
+        public DataRequestConfiguration ShapeRequestConfiguration { get; set; }
+
+        /// <summary>
+        /// The answer carries the calculation log.
+        /// </summary>
+        [DataMember]
+        public bool ReturnCalculationLog { get; set; }
+
     }
 }

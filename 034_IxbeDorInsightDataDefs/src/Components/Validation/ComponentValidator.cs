@@ -289,6 +289,15 @@ namespace IxbeDor.Insight.DataDefs.Components.Validation
             return messages;
         }
 
+        /// <summary>
+        /// A translation-table series is valid while its table loads and still has the attribute.
+        /// </summary>
+        internal static bool ValidateTTSeries(IDocumentStorage storage, ITTSeries series)
+        {
+            return storage.TryLoadDocument(series.TranslationTable, out TranslationTable table) &&
+                   table.Items.Contains(series.TTAttributeName);
+        }
+
         private static List<string> ValidateProcessSeries(ProcessComponent component, IDocumentStorage storage, bool addMessages)
         {
             var initialSeriesList = new List<ProcessAttributeSeries>(component.DataDefinition.Series.OfType<ProcessAttributeSeries>());

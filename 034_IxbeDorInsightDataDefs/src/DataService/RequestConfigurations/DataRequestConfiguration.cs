@@ -1,4 +1,5 @@
 using System;
+using IxbeDor.Insight.DataDefs.Components;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization;
@@ -12,5 +13,18 @@ namespace IxbeDor.Insight.DataDefs.DataService.RequestConfigurations
     [Serializable]
     public class DataRequestConfiguration
     {
+        /// <summary>
+        /// Definition of the component the data is asked for (its series, drill-downs, time
+        /// settings).
+        /// </summary>
+        [DataMember]
+        public BaseDataDefinition ComponentDefinition { get; set; }
+
+        /// <summary>
+        /// The answer carries the calculation log.
+        /// </summary>
+        [DataMember]
+        public bool ReturnCalculationLog { get; set; }
+
     }
 }

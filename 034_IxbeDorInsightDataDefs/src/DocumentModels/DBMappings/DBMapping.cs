@@ -311,7 +311,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.DBMappings
         /// <summary>
         /// Gets all mapped fields with given dimension.
         /// </summary>
-        public IEnumerable<Tuple<string, DBMappingSourceBase>> FindMapping([NotNull] DimensionItem dimension)
+        public IEnumerable<(string derivedFieldId, DBMappingSourceBase dbMapping, MappingSourceLink link)> FindMapping([NotNull] DimensionItem dimension)
         {
             if (dimension == null)
             {
@@ -324,13 +324,13 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.DBMappings
         /// <summary>
         /// Gets all mapped fields with given dimension.
         /// </summary>
-        public IEnumerable<Tuple<string, DBMappingSourceBase>> FindMapping([NotNull] string dimensionId)
+        public IEnumerable<(string derivedFieldId, DBMappingSourceBase dbMapping, MappingSourceLink link)> FindMapping([NotNull] string dimensionId)
         {
             if (dimensionId == null) throw new ArgumentNullException("dimensionId");
 
             return from a in RootSources.TreeAsEnumerable(sources => sources.JoinedSources).SelectMany(source => source.Links, (source, link) => new { source, link })
                    where a.link.TargetItem != null && a.link.TargetItem.Equals(dimensionId)
-                   select Tuple.Create(a.link.SourceField, a.source);
+                   select (a.link.SourceField, a.source, a.link);
         }
 
         /// <summary>

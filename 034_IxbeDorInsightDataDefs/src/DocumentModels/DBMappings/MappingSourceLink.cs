@@ -58,6 +58,18 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.DBMappings
             }
         }
 
+        /// <summary>
+        /// Function applied to the source field before it is mapped (e.g. "SUM", "COUNT UNIQUE");
+        /// null when the value is taken as it is.
+        /// </summary>
+        [XmlAttribute, DataMember]
+        public string Transformation { get; set; }
+
+        public bool HasTransformation()
+        {
+            return !string.IsNullOrEmpty(Transformation);
+        }
+
         public event System.EventHandler<DataEventArgs<string>> TargetItemChanging;
 
         protected virtual void OnTargetItemChanging(string newValue)
