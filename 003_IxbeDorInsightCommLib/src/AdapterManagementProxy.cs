@@ -127,7 +127,7 @@ namespace IxbeDor.Insight.CommLib
                         message = $"An error occurred while communicating with the scheduler: {socketError}"; ;
                         break;
                 }
-                _connectionException = new InsightException(message, InsightExceptionType.Technical);
+                _connectionException = new InsightException(message, InsightExceptionType.CantConnectToScheduler);
             }
             _clientDone.Set();
         }
