@@ -83,6 +83,20 @@ namespace IxbeDor.Insight.Storage.Repository
             _documentsCache = new DocumentCache(_excludeFromCache);
 		}
 
+		/// <summary>
+		/// With load balancing other service instances change the same database, so documents are
+		/// not kept in the cache. A given transaction is joined as with BeginTransaction.
+		/// </summary>
+		public DirectDocumentStorage(ConnectionInformation information, bool loadBalancingEnabled, ProjectDefinition project = null, HashSet<string> excludeFromCache = null, IDbTransaction transaction = null)
+			: this(information, project, excludeFromCache)
+		{
+			this._doNotUseCache = loadBalancingEnabled;
+			if (transaction != null)
+			{
+				BeginTransaction(transaction);
+			}
+		}
+
 		public bool IsDirectStorage
 		{
 			get { return true; }
@@ -325,7 +339,7 @@ namespace IxbeDor.Insight.Storage.Repository
 
 		protected virtual void CheckVersion()
 		{
-			DBVersion.CheckVersion(EDBType.MainDB,GetVersion());
+			DBVersion.CheckVersion(EDBType.RepositoryDb,GetVersion());
 		}
 
         protected virtual List<Pair<DocumentContainer, IIdentifiable>> GetAdditionalContaners()
@@ -609,7 +623,7 @@ namespace IxbeDor.Insight.Storage.Repository
 			return TryLoadDocument(id, null, out document);
 		}
 
-		public void SaveDocument([NotNull] IIdentifiable document, User user)
+		public virtual void SaveDocument([NotNull] IIdentifiable document, User user)
 		{
 			if (document == null) throw new ArgumentNullException("document");
 			LoadAllIfNeeded(save: true);
@@ -1455,7 +1469,7 @@ namespace IxbeDor.Insight.Storage.Repository
 			reference.References = reference.References.Where(item =>
 				{
 					DocumentDescriptor descriptor;
-					if (TryGetDescriptor(item.UsedIn, out descriptor))
+					if (TryGetDescriptor(item.UsedInDocumentId, out descriptor))
 					{
 						item.UsedInDocumentCategory = !String.IsNullOrEmpty(item.UsedInDocumentCategory)
 							? item.UsedInDocumentCategory
@@ -2137,7 +2151,7 @@ namespace IxbeDor.Insight.Storage.Repository
 				using (_dblock.LockRead())
 				{
 					var reference = Repository.FindUsages(identifiable.Id, identifiable.Name);
-					return reference.References.Select(item => LoadDocument(item.UsedIn, item.UsedInDocumentName, item.UsedInDocumentCategory)).ToList();
+					return reference.References.Select(item => LoadDocument(item.UsedInDocumentId, item.UsedInDocumentName, item.UsedInDocumentCategory)).ToList();
 				}
 			}
 			CacheContainer cacheContainer;

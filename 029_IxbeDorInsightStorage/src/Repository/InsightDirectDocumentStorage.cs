@@ -40,6 +40,12 @@ namespace IxbeDor.Insight.Storage.Repository
             UseAudit = false;
         }
 
+        public InsightDirectDocumentStorage(ConnectionInformation information, bool loadBalancingEnabled)
+            : base(information, loadBalancingEnabled)
+        {
+            UseAudit = false;
+        }
+
         #endregion
 
         #region Overrides
@@ -76,7 +82,7 @@ namespace IxbeDor.Insight.Storage.Repository
 
         protected override void CheckVersion()
         {
-            DBVersion.CheckVersion(EDBType.DynamicWorkbench, GetVersion());
+            DBVersion.CheckVersion(EDBType.InsightDb, GetVersion());
         }
 
         protected override IEnumerable<IIdentifiable> LoadDocuments(List<DocumentContainer> containers, params string[] notLoadedCategory)

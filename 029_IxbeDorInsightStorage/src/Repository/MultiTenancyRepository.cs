@@ -34,7 +34,7 @@ namespace IxbeDor.Insight.Storage.Repository
         /// </summary>
         protected override void CheckVersion()
         {
-            DBVersion.CheckVersion(EDBType.Tenant, GetVersion(EDBType.Tenant));
+            DBVersion.CheckVersion(EDBType.MultiTenantDb, GetVersion());
         }
 
         public override void SaveDocument(IIdentifiable document, User user)

@@ -374,20 +374,20 @@ namespace IxbeDor.Insight.Storage.Repository
             switch (options)
             {
                 // Keeps only references whose referenced document is missing. It falls through to
-                // LoadAll, which assigns the Where.
-                case ELoadReferenceOptions.LoadNotExist:
+                // All, which assigns the Where.
+                case ELoadReferenceOptions.Dead:
                     sqlMathExpression.AddOperands(
                             SQLOperator.And, new SQLColumn(tblDoc, "DOCUMENTID"), SQLOperator.IsNull);
-                    goto case ELoadReferenceOptions.LoadAll;
+                    goto case ELoadReferenceOptions.All;
                 // Keeps only references whose referenced document exists.
-                case ELoadReferenceOptions.LoadExist:
+                case ELoadReferenceOptions.Alive:
                     sqlMathExpression.AddOperands(
                             SQLOperator.And, new SQLColumn(tblDoc, "DOCUMENTID"), SQLOperator.IsNotNull);
-                    goto case ELoadReferenceOptions.LoadAll;
-                case ELoadReferenceOptions.LoadAll:
+                    goto case ELoadReferenceOptions.All;
+                case ELoadReferenceOptions.All:
                     sel.Where = sqlMathExpression;
                     break;
-                // Any value outside the three handled options is rejected, not treated as LoadAll.
+                // Any value outside the three handled options is rejected, not treated as All.
                 default:
                     throw new ArgumentOutOfRangeException("options");
             }
