@@ -7,7 +7,6 @@ namespace IxbeDor.Insight.Storage
 
     using IxbeDor.Insight.DataDefs;
     using IxbeDor.Insight.DataDefs.Adapter;
-    using IxbeDor.Insight.DataDefs.StandardMetrics;
     using IxbeDor.Insight.Storage.TestData;
 
     /// <summary>

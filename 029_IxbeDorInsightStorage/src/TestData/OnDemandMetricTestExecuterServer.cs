@@ -1,18 +1,10 @@
 using System;
 using System.Collections.Generic;
-using IxbeDor.Insight.Common.Utilities;
-using IxbeDor.Insight.Common.Utilities.MetricParser;
 using IxbeDor.Insight.DataBaseManager;
-using IxbeDor.Insight.DB;
-using IxbeDor.Insight.DB.DBObjects;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataDefs;
-using IxbeDor.Insight.DataDefs.Common;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
-using IxbeDor.Insight.IW;
-using IxbeDor.Insight.Storage.DBManagement;
-using IxbeDor.Insight.Storage.MappingStorage.DimDB;
 
 namespace IxbeDor.Insight.Storage.TestData
 {

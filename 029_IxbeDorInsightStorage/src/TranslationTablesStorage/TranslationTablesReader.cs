@@ -114,7 +114,7 @@ namespace IxbeDor.Insight.Storage.TranslationTablesStorage
             DataRowMapper dataRowMapper = DataRowMapper.Create(definition, storage);
             RowDataMappersBuilder rowDataMappersBuilder = new RowDataMappersBuilder(storage);
             BaseEventMapperGeneratedClass rowMapper = rowDataMappersBuilder.CreateRowMapper(definition);
-            ExternalQueryDefinition queryDefinition = new ExternalQueryDefinition(dataRowMapper, rowMapper);
+            ExternalQueryDefinition queryDefinition = new ExternalQueryDefinition(dataRowMapper, rowMapper, definition.IsInsertSelectQuery);
             queryDefinition.Parameters = parameters;
             // Events with a null date are kept, since lookup rows need not have a date.
             queryDefinition.FilterEventWithNullDate = false;
