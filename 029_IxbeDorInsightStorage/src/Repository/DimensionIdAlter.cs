@@ -166,7 +166,7 @@ namespace IxbeDor.Insight.Storage.Repository
                 {
                     continue;
                 }
-                var usedInDocument = (DocumentBase)_storage.LoadDocument(reference.UsedInDocumentId, reference.UsedInDocumentName);
+                var usedInDocument = (DocumentBase)_storage.LoadDocument(reference.UsedIn, reference.UsedInDocumentName);
                 if (FindDocumentInNodes(parentNode.ChildNodes, usedInDocument) == null)
                 {
                     AddDocumentAsChild(parentNode, usedInDocument); 

@@ -1469,7 +1469,7 @@ namespace IxbeDor.Insight.Storage.Repository
 			reference.References = reference.References.Where(item =>
 				{
 					DocumentDescriptor descriptor;
-					if (TryGetDescriptor(item.UsedInDocumentId, out descriptor))
+					if (TryGetDescriptor(item.UsedIn, out descriptor))
 					{
 						item.UsedInDocumentCategory = !String.IsNullOrEmpty(item.UsedInDocumentCategory)
 							? item.UsedInDocumentCategory
@@ -2151,7 +2151,7 @@ namespace IxbeDor.Insight.Storage.Repository
 				using (_dblock.LockRead())
 				{
 					var reference = Repository.FindUsages(identifiable.Id, identifiable.Name);
-					return reference.References.Select(item => LoadDocument(item.UsedInDocumentId, item.UsedInDocumentName, item.UsedInDocumentCategory)).ToList();
+					return reference.References.Select(item => LoadDocument(item.UsedIn, item.UsedInDocumentName, item.UsedInDocumentCategory)).ToList();
 				}
 			}
 			CacheContainer cacheContainer;
