@@ -2,7 +2,8 @@
 -- (users, roles, their rights and conditions, projects, connections, filters, formats, themes,
 -- fonts, alert messages, settings) read and write, with the columns their queries name, plus
 -- the document tables that InsightDirectDocumentStorage keeps the other admin documents in
--- (Repository.sql holds those; run it on this database too). GUIDs are CHAR(36); flags are
+-- (Repository.sql holds those; run it on this database after this file, whose version rows then
+-- stay). GUIDs are CHAR(36); flags are
 -- TINYINT(1). DBVersion / DBType are what 007 DBVersion expects of an Insight database.
 
 CREATE TABLE IF NOT EXISTS INSIGHTUSERS (
