@@ -7,7 +7,6 @@ namespace IxbeDor.Insight.Storage
     using System.Xml.Serialization;
 
     using IxbeDor.Insight.DataDefs.Adapter;
-    using IxbeDor.Insight.DataDefs.Exceptions;
     using IxbeDor.Insight.DatabaseManager;
     using IxbeDor.Insight.DBCore;
     using IxbeDor.Insight.DBCore.SQLLayer;

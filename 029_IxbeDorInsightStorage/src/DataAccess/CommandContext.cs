@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using IxbeDor.Insight.DataDefs.Querying;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SQLLayer;
 using IxbeDor.Insight.DatabaseManager;

@@ -1,10 +1,7 @@
 using System.Linq;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Field;
 using IxbeDor.Insight.DataBaseManager;
-using IxbeDor.Insight.Common.Data;
 using IxbeDor.Insight.DataDefs.EventMapper.MappingCalculation;
-using IxbeDor.Insight.DBEnviornment;
 
 namespace IxbeDor.Insight.Storage.ExternalData
 {

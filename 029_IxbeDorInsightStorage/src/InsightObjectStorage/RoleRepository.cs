@@ -6,6 +6,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
+using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.DBCore;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 using IxbeDor.Insight.Common.TypeUtils;
@@ -26,7 +27,27 @@ public abstract class BaseEventRecordSaver : BaseDBItemsSaver
 		foreach (var item in aItems)
 		{
 			string columnName = item.DBName;
-			_insertQuery.AddColumn(columnName, TypeConversion.ConvertToDbType(item.Type!.Value));
+			_insertQuery.AddColumn(columnName, GetColumnDbType(item));
+		}
+	}
+
+	/// <summary>
+	/// The column type of a field: its type kind's database type.
+	/// </summary>
+	protected virtual DbType GetColumnDbType(IDBField item)
+	{
+		return TypeConversion.ConvertToDbType(item.Type!.Value);
+	}
+
+	/// <summary>
+	/// Adds the rows of one level of a list; each element is one row. parentId and parentIndexes
+	/// tell where the level stands in a nested list.
+	/// </summary>
+	protected virtual void AddRowValue(object[] aElementsInList, Guid parentId, Stack<long> aParentIndexes)
+	{
+		foreach (object row in aElementsInList)
+		{
+			AddRowValue((object[])row);
 		}
 	}
 }

@@ -4,6 +4,7 @@ using System.Linq;
 
 using IxbeDor.Insight.Common;
 
+using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DataLoad;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 

@@ -16,5 +16,7 @@ namespace IxbeDor.Insight.Storage.Repository
         public Guid ParentId { get; set; }
 
         public string OwnerId { get; set; }
+
+        public string DocumentDescription { get; set; }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using IxbeDor.Insight.DataDefs;
+using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
 using IxbeDor.Insight.DataDefs.EventMapper.MappingCalculation;

@@ -14,7 +14,6 @@ namespace IxbeDor.Insight.Storage.TranslationTablesStorage
     using IxbeDor.Insight.DataDefs.Adapter;
     using IxbeDor.Insight.DataDefs.AuthenticationCore;
     using IxbeDor.Insight.DataDefs.DataLoad;
-    using IxbeDor.Insight.DataDefs.DataLoad.Container;
     using IxbeDor.Insight.DataDefs.DocumentModels;
     using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
     using IxbeDor.Insight.DataDefs.EngineStorageSchema;

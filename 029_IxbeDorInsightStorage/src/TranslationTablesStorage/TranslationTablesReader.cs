@@ -17,10 +17,6 @@ namespace IxbeDor.Insight.Storage.TranslationTablesStorage
     using IxbeDor.Insight.DataDefs.Adapter;
     using IxbeDor.Insight.DataDefs.DataBaseMappingCodeGeneration;
     using IxbeDor.Insight.DataDefs.DataLoad;
-    using IxbeDor.Insight.DataDefs.DataLoad.Container;
-    using IxbeDor.Insight.DataDefs.DataLoad.Container.DataSets;
-    using IxbeDor.Insight.DataDefs.DataLoad.Container.TranslationTables;
-    using IxbeDor.Insight.DataDefs.DataLoad.Interfaces;
     using IxbeDor.Insight.DataDefs.DocumentModels;
     using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
     using IxbeDor.Insight.DataDefs.EngineStorageSchema;
@@ -30,8 +26,6 @@ namespace IxbeDor.Insight.Storage.TranslationTablesStorage
     using IxbeDor.Insight.DataDefs.Process;
     using IxbeDor.Insight.DataDefs.Process.Interfaces;
     using IxbeDor.Insight.DataDefs.TranslationTables;
-    using IxbeDor.Insight.DataDefs.Utils.Mapping.Parameters;
-    using IxbeDor.Insight.DataDefs.WSQueryCore;
     using IxbeDor.Insight.DBCore;
     using IxbeDor.Insight.DBCore.SQLLayer;
     using IxbeDor.Insight.Storage.ExternalData;

@@ -5,7 +5,6 @@ using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
 using IxbeDor.Insight.DataDefs.QueryOptimizers;
-using IxbeDor.Insight.DataDefs.Utilities;
 using IxbeDor.Insight.DBCore.SQLLayer;
 
 namespace IxbeDor.Insight.Storage.ExternalData.QueryOptimization
