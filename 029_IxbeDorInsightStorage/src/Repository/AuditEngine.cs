@@ -143,7 +143,7 @@ namespace IxbeDor.Insight.Storage.Repository
                 fi.AddColumn("USERNAME", DbType.String);
 
                 foreach (AuditEntry entry in _auditList)
-                    fi.AddRow(entry.Date, entry.UserId, entry.DocumentCategory, entry.DocumentName, entry.OperationType, entry.TransactionId.ToString(), entry.Additionalinfo, entry.UserName);
+                    fi.AddRow(new object[] { entry.Date, entry.UserId, entry.DocumentCategory, entry.DocumentName, entry.OperationType, entry.TransactionId.ToString(), entry.Additionalinfo, entry.UserName });
 
                 SQLQueryExecutor.ExecuteNonQuery(_information, fi, transaction);
             }
