@@ -7,6 +7,7 @@ using IxbeDor.Insight.DataDefs.DataLoad;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.FileProcessor;
 using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DatabaseManager;
 
 namespace IxbeDor.Insight.Storage

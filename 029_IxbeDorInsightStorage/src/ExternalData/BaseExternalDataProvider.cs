@@ -19,6 +19,7 @@ using IxbeDor.Insight.DataDefs.Query2;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.ExternalTestExecution;
 using log4net;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DatabaseManager;
 
 namespace IxbeDor.Insight.Storage.ExternalData

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DocumentModels;

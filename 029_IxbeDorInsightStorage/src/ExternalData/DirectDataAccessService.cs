@@ -7,6 +7,7 @@ using IxbeDor.Insight.DataBaseManager.Schemas.Implementation;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DataDefs.HtmlDataService;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.DBMetadata;

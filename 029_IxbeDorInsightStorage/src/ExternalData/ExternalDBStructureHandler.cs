@@ -4,6 +4,7 @@ using IxbeDor.Insight.Common.Annotations;
 using IxbeDor.Insight.DataBaseManager.Schemas;
 using IxbeDor.Insight.DataDefs.Records.TypeDefinition;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.DBCore;
 

@@ -164,7 +164,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
                     client.Credentials = new System.Net.NetworkCredential(autorization.Login, autorization.Password);
                     // ConnectionManager.TimeOut is in seconds and Timeout is in milliseconds, so
                     // 30 becomes 30000.
-                    client.Timeout = IxbeDor.Insight.DatabaseManager.ConnectionManager.TimeOut * 1000;
+                    client.Timeout = IxbeDor.Insight.DataBaseManager.ConnectionManager.TimeOut * 1000;
                     client.Url = info.Connection.ConnectionString;
                 }
                 else

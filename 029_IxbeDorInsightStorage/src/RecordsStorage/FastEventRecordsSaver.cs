@@ -29,11 +29,11 @@ public class FastEventRecordsSaver : BaseEventRecordSaver, IRecordSaver, IDBItem
 		_columnList = columnList;
 		string? mstName = string.IsNullOrEmpty(tName) ? masterRecord.DBName : tName;
 
-		// For Mode_0 and Mode_3 on MS SQL, rows go to the table name with the local temp prefix
+		// For DontSave and OnDemand on MS SQL, rows go to the table name with the local temp prefix
 		// added. Other database types keep the plain name.
-		if (saveEventToRepository == EEventSavingMode.Mode_0 || saveEventToRepository == EEventSavingMode.Mode_3)
+		if (saveEventToRepository == EEventSavingMode.DontSave || saveEventToRepository == EEventSavingMode.OnDemand)
 		{
-			if (information.DatabaseType == EDatabaseType.Mssql)
+			if (information.DatabaseType == EDatabaseType.MS_SQL_Server)
 			{
 				mstName = DBConstants.MsSqlLocalTempTablePrefix + mstName;
 			}

@@ -12,6 +12,7 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.AuthenticationCore.Builders;
 using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
 using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.Storage.InsightObjectStorage;
 
