@@ -122,7 +122,7 @@ namespace IxbeDor.Insight.Storage.DataAccess
             // The key is narrowed to int although select and delete take long, so a key above
             // Int32.MaxValue throws OverflowException here.
             return Convert.ToInt32(DatabaseManager.SQLQueryExecutor.ExecuteScalar(
-                new DatabaseManager.SQLExecutionContext(context.ConnectionInformation, Builder.CreateAutoIncrementSelectCommand(context.ConnectionInformation), context.Transaction), true));
+                context.ConnectionInformation, Builder.CreateAutoIncrementSelectCommand(context.ConnectionInformation), context.Transaction));
         }
 
         /// <summary>

@@ -239,7 +239,7 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
             select.AddColumn(new SQLColumn(table, DATE_TIME_CUSTOM_FORMATS_TABLE_COLUMNS[2]));
             select.AddColumn(new SQLColumn(table, DATE_TIME_CUSTOM_FORMATS_TABLE_COLUMNS[3]));
             select.AddColumn(new SQLColumn(table, DATE_TIME_CUSTOM_FORMATS_TABLE_COLUMNS[4]));
-            select.AddJoin(EJoinType.LeftJoin, table,
+            select.AddJoin(EJoinType.Left, table,
                            new SQLMathExpression(new SQLColumn(from, DATE_TIME_FORMATS_TABLE_COLUMNS[0]),
                                                  SQLOperator.Equal,
                                                  new SQLColumn(table, DATE_TIME_CUSTOM_FORMATS_TABLE_COLUMNS[0])));

@@ -58,7 +58,7 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
 
             var xml = stringWriter.ToString();
 
-            return TypeUtils.TypeConversion.Encoding.GetBytes(xml);
+            return Common.TypeUtils.TypeConversion.Encoding.GetBytes(xml);
         }
 
         public override void Update(ConnectionInformation connectionInfo, Filter document,
@@ -123,7 +123,7 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
                         // constructor gives.
                         if (reader.GetNextColumnValue(ref queryValue))
                         {
-                            var xml = TypeUtils.TypeConversion.Encoding.GetString(queryValue);
+                            var xml = Common.TypeUtils.TypeConversion.Encoding.GetString(queryValue);
                             // Values serialized by GetQueryObject begin with the XML declaration;
                             // anything else is taken as a plain-text entry and becomes a single
                             // AdminQuery built from the raw text.

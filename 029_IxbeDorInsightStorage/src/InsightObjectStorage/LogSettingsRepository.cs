@@ -67,11 +67,11 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage {
                             DateTime lastDate = DateTime.MinValue;
                             reader.GetNextColumnValue(ref lastDate);
 
-                            return new LogSettingsInfo(ELogLevel.SIMPLE, count, firstDate, lastDate);
+                            return new LogSettingsInfo(ELogLevel.LoginLogout, count, firstDate, lastDate);
                         }
             }
             // Reached only if the aggregate query returns no row.
-            return new LogSettingsInfo(ELogLevel.SIMPLE, 0, DateTime.Now, DateTime.Now);
+            return new LogSettingsInfo(ELogLevel.LoginLogout, 0, DateTime.Now, DateTime.Now);
         }
 
         /// <summary>

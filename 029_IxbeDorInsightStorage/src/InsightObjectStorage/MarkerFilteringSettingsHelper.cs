@@ -94,16 +94,16 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
         {
             // Enum columns are read into object and converted with Convert.ToInt32, because the
             // stored type is an integer, not the enum.
-            object em_importance = EMarkerImportance.Gold;
+            object em_importance = EMarkerImportance.Low;
             rdr.GetNextColumnValue(ref em_importance);
 
             bool useTopLevelMarkers = false;
             rdr.GetNextColumnValue(ref useTopLevelMarkers);
 
-            object em_markersType = EMarkerType.Process;
+            object em_markersType = EMarkerType.Info;
             rdr.GetNextColumnValue(ref em_markersType);
 
-            object em_markerVisibility = EInsightObjectVisibility.Private;
+            object em_markerVisibility = EInsightObjectVisibility.Personal;
             rdr.GetNextColumnValue(ref em_markerVisibility);
 
             bool canCreate = true;

@@ -48,7 +48,7 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
             RecordAlertMessage recAlertMessage = (RecordAlertMessage)alertMessage;
             Insert statement = new Insert(RECORD_ALERT_MESSAGES_TABLE, RECORD_ALERT_MESSAGES_TABLE_COLUMNS);            
             statement.Values.Add(new SQLConstant(recAlertMessage.Id));
-            statement.Values.Add(new SQLParameter(DbType.Binary, TypeUtils.TypeConversion.Serialize(recAlertMessage.Fields,true)));
+            statement.Values.Add(new SQLParameter(DbType.Binary, Common.TypeUtils.TypeConversion.Serialize(recAlertMessage.Fields,true)));
             statement.Values.Add(new SQLConstant(recAlertMessage.RecordTime));
             string keyFieldString = null;
             // A key field is stored only when exactly one field is marked as key; with zero or
@@ -73,7 +73,7 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
             // Columns are read in RECORD_ALERT_MESSAGES_TABLE_COLUMNS order after the base class
             // has consumed its own columns.
             rdr.GetNextColumnValue(ref fields);
-            recAlertMessage.Fields = TypeUtils.TypeConversion.Deserialize<List<AlertMessageField>>(fields);
+            recAlertMessage.Fields = Common.TypeUtils.TypeConversion.Deserialize<List<AlertMessageField>>(fields);
             // The current time is only the default used when the reader does not supply a value.
             var datetime = DateTime.Now;
             rdr.GetNextColumnValue(ref datetime);

@@ -304,7 +304,7 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
             var rightsTable = new SQLTable(RIGHTS_TABLE);
             select.AddColumn(new SQLColumn(rightsTable, RIGHTS_TABLE_COLUMNS[1]));
             select.AddColumn(new SQLColumn(rightsTable, RIGHTS_TABLE_COLUMNS[2]));
-            select.AddJoin(EJoinType.LeftJoin, rightsTable, new SQLMathExpression(
+            select.AddJoin(EJoinType.Left, rightsTable, new SQLMathExpression(
                 new SQLColumn(rolesTable, ROLES_TABLE_COLUMNS[0]), SQLOperator.Equal,
                 new SQLColumn(rightsTable, RIGHTS_TABLE_COLUMNS[0])));
             select.OrderItems.Add(new OrderByItem(new SQLColumn(rolesTable, ROLES_TABLE_COLUMNS[0])));

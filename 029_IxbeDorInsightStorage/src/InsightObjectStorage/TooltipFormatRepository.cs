@@ -148,7 +148,7 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
 			// Joins on TOOLTIPFORMATS.ID = TOOLTIPTYPEFORMATS.ID, so the type format table's ID
 			// holds the owning format's ID.
 			select.AddJoin(
-				EJoinType.InnerJoin,
+				EJoinType.Inner,
 				tooltipTypeFormatTable,
 				new SQLMathExpression(
 					new SQLColumn(tooltipFormatTable, TOOLTIP_FORMATS_TABLE_COLUMNS[0]), SQLOperator.Equal,

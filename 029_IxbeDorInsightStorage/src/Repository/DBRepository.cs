@@ -664,7 +664,7 @@ namespace IxbeDor.Insight.Storage.Repository
                 DocumentDescriptor descriptor = container.Descriptor;
                 DateTime now = DateTime.Now;
                 DateTime time = new DateTime(now.Ticks - now.Ticks % TimeSpan.TicksPerSecond, now.Kind);
-                string userId = user == null ? null : user.Id.ToString();
+                string userId = user == null ? null : user.ID;
                 bool exists = Exists(descriptor.Id);
                 ISQLQuery query = exists
                     ? SQLFactory.UpdateDocument(descriptor.Id, descriptor.Name, descriptor.Category, userId, descriptor.Id, container.IsDataChanged,
@@ -783,10 +783,11 @@ namespace IxbeDor.Insight.Storage.Repository
 
         private void StoreActivity(DocumentDescriptor descriptor, EOperationType operation, User user, DateTime time)
         {
+            Guid userGuid;
             var entry = new AuditEntry
             {
                 Date = time,
-                UserId = user == null ? Guid.Empty : user.Id,
+                UserId = user != null && Guid.TryParse(user.ID, out userGuid) ? userGuid : Guid.Empty,
                 UserName = user == null ? null : user.Name,
                 DocumentCategory = descriptor.Category,
                 DocumentName = descriptor.Name,

@@ -61,7 +61,7 @@ namespace IxbeDor.Insight.Storage.TablesManagement
             var tablesCreate = new List<ISQLQuery>();
             var tablesName = new List<string>();
             CreateTable(tableRoot, ref tablesCreate, ref tablesName);
-            SQLQueryExecutor.ExecuteNonQuery(information, tablesCreate, transaction);
+            tablesCreate.ForEach(query => SQLQueryExecutor.ExecuteNonQuery(information, query, transaction));
             ConnectionManager.InsertTableName(tablesName, information, transaction);
             return tablesCreate;
         }
@@ -144,7 +144,7 @@ namespace IxbeDor.Insight.Storage.TablesManagement
             List<ISQLQuery> drop = tablesDrop;
             DropTable(table, ref drop, aConnectionInformation, ref names);
 
-            SQLQueryExecutor.ExecuteNonQuery(aConnectionInformation, tablesDrop, transaction);
+            tablesDrop.ForEach(query => SQLQueryExecutor.ExecuteNonQuery(aConnectionInformation, query, transaction));
 
             ConnectionManager.DeleteTableName(names, aConnectionInformation, transaction);
         }
