@@ -209,7 +209,7 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage {
             bool enforcePasswordPolicy = true;
             rdr.GetNextColumnValue(ref enforcePasswordPolicy);
             return new InsightUser(id, login, name, email, password, canChangePassword,
-                (EPasswordChangeFrequency)Convert.ToInt32(passwordChangeFrequency), lastChangedTime,
+                (EPasswordChangeFrequency)Convert.ToInt32(passwordChangeFrequency), lastChangedTime, false,
                 new[] { p1, p2, p3, p4, p5 }) {
                 UserType = userType,
                 EnforcePasswordPolicy = enforcePasswordPolicy
