@@ -93,13 +93,13 @@ namespace IxbeDor.Insight.Storage.ExternalData
                 {
                     // With a mask the schemas and useView arguments are ignored; the mask alone
                     // selects tables.
-                    cnt = dbSchema.GetTablesCount(tableMask, connectionInfo);
+                    cnt = dbSchema.GetDataBaseTableNames(tableMask, connectionInfo).Length;
                 }
                 else
                 {
                     // Throws inside the try when schemas is null, which is logged and gives a
                     // count of zero.
-                    cnt = dbSchema.GetTablesCount(connectionInfo, schemas.ToList(), useView);
+                    cnt = dbSchema.GetDataBaseTableNames(connectionInfo, schemas.ToList(), useView).Length;
                 }
             }
             catch (Exception e)
@@ -138,11 +138,11 @@ namespace IxbeDor.Insight.Storage.ExternalData
                         // The mask is matched here as a case-sensitive substring of the table
                         // name, after all tables are fetched. GetTablesCount and GetTableNames
                         // pass the mask to the schema instead, so the three can disagree.
-                        tableInfo = dbSchema.GetTables(connectionInfo, schemas, useView).Where(table => table.Name.Contains(tableMask)).ToList();
+                        tableInfo = dbSchema.GetTables(connectionInfo, schemas, useView: useView).Where(table => table.Name.Contains(tableMask)).ToList();
                     }
                     else
                     {
-                        tableInfo = dbSchema.GetTables(connectionInfo, schemas, useView);
+                        tableInfo = dbSchema.GetTables(connectionInfo, schemas, useView: useView);
                     }
 
                     foreach (var dbTable in tableInfo)
@@ -220,14 +220,14 @@ namespace IxbeDor.Insight.Storage.ExternalData
         {
             try
             {
-                if (databaseType == EDatabaseType.WebService)
+                if (databaseType == EDatabaseType.WS)
                 {
                     // The cast throws when the table is not a WSDBTable; the catch below turns
                     // that into a null result.
                     return new DataSourceWSMethod((WSDBTable)table);
                 }
 
-                else if (databaseType == EDatabaseType.SAPBW || databaseType == EDatabaseType.MSAS)
+                else if (databaseType == EDatabaseType.SapBW || databaseType == EDatabaseType.OLAP)
                 {
                     OlapDataSourceTable generatedRecordTable = new OlapDataSourceTable
                     {
@@ -354,7 +354,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
             }
             else
             {
-                tableInfo = dbSchema.GetTableFields(connection, name, owner);
+                tableInfo = dbSchema.GetTableFields(connection, name, owner: owner);
             }
 
             List<DataSourceField> dataSourceFields = new List<DataSourceField>();
@@ -428,13 +428,24 @@ namespace IxbeDor.Insight.Storage.ExternalData
             }
             else
             {
-                tableInfo = dbSchema.GetTableFields(connection, name, owner);
+                tableInfo = dbSchema.GetTableFields(connection, name, owner: owner);
             }
 
             // Unlike GetTableFields, conversion follows DatabaseType rather than the schema's
             // class. A missing table gives a null from FirstOrDefault, and any conversion failure
             // is logged and returns null.
             return ConvertToRecord(connection.DatabaseType, tableInfo);
+        }
+    
+
+        List<DataSourceField> IDataAccessService.GetTableFields(ConnectionInformation connection, string table, Guid id, string owner)
+        {
+            return GetTableFields(connection, table, owner);
+        }
+
+        DataSourceTable IDataAccessService.GetTable(ConnectionInformation connection, string table, Guid id, string owner)
+        {
+            return GetTable(connection, table, owner);
         }
     }
 }

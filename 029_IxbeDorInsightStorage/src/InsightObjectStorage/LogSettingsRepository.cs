@@ -98,8 +98,8 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage {
             SQLColumn dateTime = query.AddColumn(m_colTime);
             // Sorting on the converted number rather than the text means that, for example, "10"
             // ranks above "9".
-            query.OrderItems.Add(new OrderByItem(number, EOrderByDirection.Desc));
-            query.OrderItems.Add(new OrderByItem(dateTime, EOrderByDirection.Desc));
+            query.OrderItems.Add(new OrderByItem(number, EOrderByDirection.Descending));
+            query.OrderItems.Add(new OrderByItem(dateTime, EOrderByDirection.Descending));
             
             // If there is no login entry, the result is 0 and this current time is returned.
             concurrentTime = DateTime.Now;

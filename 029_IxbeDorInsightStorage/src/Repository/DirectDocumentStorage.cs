@@ -71,6 +71,7 @@ namespace IxbeDor.Insight.Storage.Repository
 		private bool _disposed;
 		private bool _doNotUseCache;
 		private HashSet<String> _excludeFromCache;
+		private EStorageType _storageType;
 
 		private static readonly ILog Logger = LogManager.GetLogger(typeof(DirectDocumentStorage));
 
@@ -163,6 +164,19 @@ namespace IxbeDor.Insight.Storage.Repository
 				}
 			}
 			return this._version;
+		}
+
+		/// <summary>
+		/// The kind of storage this is (working copy or copy), as the owner set it.
+		/// </summary>
+		public void SetDataBaseType(EStorageType type)
+		{
+			this._storageType = type;
+		}
+
+		public EStorageType GetDataBaseType()
+		{
+			return this._storageType;
 		}
 
 		public void ClearVersion()

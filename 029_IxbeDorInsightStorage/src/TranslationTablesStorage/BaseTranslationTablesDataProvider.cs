@@ -228,7 +228,7 @@ namespace IxbeDor.Insight.Storage.TranslationTablesStorage
             FastInsert fi = new FastInsert(s, false);
             foreach (DimensionItem item in list.Items)
             {
-                DbType type = TypeUtils.TypeConversion.ConvertToDbType(item.Type);
+                DbType type = Common.TypeUtils.TypeConversion.ConvertToDbType(item.Type);
                 fi.AddColumn(item.DBName, type);
             }
 

@@ -147,7 +147,7 @@ namespace IxbeDor.Insight.Storage.TranslationTablesStorage
                 return DbType.DateTime;
             // On Teradata, date columns of localizable event tables are written as strings, except
             // the "Item Id" column.
-            if ((_db.DatabaseType == EDatabaseType.Teradata) && (_elements.TableKind == ETranslationTableKind.Event) && (_elements.IsLocalizable) && (element.Id != "Item Id") && (element.Type != null && element.Type.Value == ETypeKind.Date))
+            if ((_db.DatabaseType == EDatabaseType.Teradata) && (_elements.TableKind == ETranslationTableKind.Dynamic) && (_elements.IsLocalizable) && (element.Id != "Item Id") && (element.Type != null && element.Type.Value == ETypeKind.DateTime))
             {
                 return DbType.AnsiString;
             }
