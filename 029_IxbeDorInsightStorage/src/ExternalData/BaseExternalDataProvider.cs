@@ -11,17 +11,15 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SQLLayer;
-using IxbeDor.Insight.DBCore.SQLLayer.StatementParser;
-using IxbeDor.Insight.Common.Profiler;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
-using IxbeDor.Insight.DataDefs.TransportInformation;
 using IxbeDor.Insight.DataDefs.Query2;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.ExternalTestExecution;
 using log4net;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DatabaseManager;
 
 namespace IxbeDor.Insight.Storage.ExternalData
