@@ -22,6 +22,11 @@ namespace IxbeDor.Insight.DataDefs
         ConnectionInformation ConnectionInformation { get; }
 
         /// <summary>
+        /// The project whose documents the storage holds.
+        /// </summary>
+        ProjectDefinition Project { get; }
+
+        /// <summary>
         /// Gets a value indicating whether this instance is a direct storage.
         /// </summary>
         bool IsDirectStorage { get; }
@@ -99,7 +104,7 @@ namespace IxbeDor.Insight.DataDefs
         /// </summary>
         /// <param name="documentCategory">The container category.</param>
         /// <returns></returns>
-        IIdentifiable[] GetAllDocuments(string[] documentCategory);
+        IIdentifiable[] GetAllDocuments(params string[] documentCategory);
 
         /// <summary>
         /// Returns true if document is cointained in repository

@@ -28,6 +28,7 @@ using IxbeDor.Insight.DataDefs.ApplicationProperties.Settings;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
 using IxbeDor.Insight.DataDefs.Process;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DatabaseManager;
 using log4net;
 
@@ -70,6 +71,7 @@ namespace IxbeDor.Insight.Storage.Repository
 		private bool _disposed;
 		private bool _doNotUseCache;
 		private HashSet<String> _excludeFromCache;
+		private EStorageType _storageType;
 
 		private static readonly ILog Logger = LogManager.GetLogger(typeof(DirectDocumentStorage));
 
@@ -81,6 +83,20 @@ namespace IxbeDor.Insight.Storage.Repository
 			this._handler = new DocumentHandler();
 		    _excludeFromCache = excludeFromCache ?? GlobalConstants.ExcludeFromCache;
             _documentsCache = new DocumentCache(_excludeFromCache);
+		}
+
+		/// <summary>
+		/// With load balancing other service instances change the same database, so documents are
+		/// not kept in the cache. A given transaction is joined as with BeginTransaction.
+		/// </summary>
+		public DirectDocumentStorage(ConnectionInformation information, bool loadBalancingEnabled, ProjectDefinition project = null, HashSet<string> excludeFromCache = null, IDbTransaction transaction = null)
+			: this(information, project, excludeFromCache)
+		{
+			this._doNotUseCache = loadBalancingEnabled;
+			if (transaction != null)
+			{
+				BeginTransaction(transaction);
+			}
 		}
 
 		public bool IsDirectStorage
@@ -148,6 +164,19 @@ namespace IxbeDor.Insight.Storage.Repository
 				}
 			}
 			return this._version;
+		}
+
+		/// <summary>
+		/// The kind of storage this is (working copy or copy), as the owner set it.
+		/// </summary>
+		public void SetDataBaseType(EStorageType type)
+		{
+			this._storageType = type;
+		}
+
+		public EStorageType GetDataBaseType()
+		{
+			return this._storageType;
 		}
 
 		public void ClearVersion()
@@ -325,7 +354,7 @@ namespace IxbeDor.Insight.Storage.Repository
 
 		protected virtual void CheckVersion()
 		{
-			DBVersion.CheckVersion(EDBType.MainDB,GetVersion());
+			DBVersion.CheckVersion(EDBType.RepositoryDb,GetVersion());
 		}
 
         protected virtual List<Pair<DocumentContainer, IIdentifiable>> GetAdditionalContaners()
@@ -609,7 +638,7 @@ namespace IxbeDor.Insight.Storage.Repository
 			return TryLoadDocument(id, null, out document);
 		}
 
-		public void SaveDocument([NotNull] IIdentifiable document, User user)
+		public virtual void SaveDocument([NotNull] IIdentifiable document, User user)
 		{
 			if (document == null) throw new ArgumentNullException("document");
 			LoadAllIfNeeded(save: true);

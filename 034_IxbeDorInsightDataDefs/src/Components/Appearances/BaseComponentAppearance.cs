@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.DataService;
+using IxbeDor.Insight.DataDefs.DocumentModels;
 
 namespace IxbeDor.Insight.DataDefs.Components.Appearances
 {
@@ -32,6 +33,66 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
 
         [DataMember]
         public bool AutoDrillDown { get; set; }
+
+        private ComponentCoordinates _coordinates = new ComponentCoordinates();
+
+        /// <summary>
+        /// Place of the component on its view.
+        /// </summary>
+        [DataMember]
+        public ComponentCoordinates Coordinates
+        {
+            get { return _coordinates; }
+            set { _coordinates = value ?? new ComponentCoordinates(); }
+        }
+
+        /// <summary>
+        /// Place the component had before the last resize of its view (set by the resizing code).
+        /// </summary>
+        [XmlIgnore]
+        public ComponentCoordinates PreviousCoordinates { get; set; }
+
+        [XmlIgnore]
+        public double X1
+        {
+            get { return Coordinates.X1; }
+            set { Coordinates.X1 = value; }
+        }
+
+        [XmlIgnore]
+        public double Y1
+        {
+            get { return Coordinates.Y1; }
+            set { Coordinates.Y1 = value; }
+        }
+
+        [XmlIgnore]
+        public double X2
+        {
+            get { return Coordinates.X2; }
+            set { Coordinates.X2 = value; }
+        }
+
+        [XmlIgnore]
+        public double Y2
+        {
+            get { return Coordinates.Y2; }
+            set { Coordinates.Y2 = value; }
+        }
+
+        [XmlIgnore]
+        public double Width
+        {
+            get { return Coordinates.Width; }
+            set { Coordinates.Width = value; }
+        }
+
+        [XmlIgnore]
+        public double Height
+        {
+            get { return Coordinates.Height; }
+            set { Coordinates.Height = value; }
+        }
 
         [DataMember]
         public string BorderStyleName { get; set; }
@@ -70,7 +131,16 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         public bool ShowAnimation { get; set; }
 
         [DataMember]
-        public bool ShowBorder { get; set; }
+        public bool ShowBorder
+        {
+            get { return _showBorder; }
+            set { _showBorder = value; }
+        }
+
+        /// <summary>
+        /// Components show a border unless told otherwise.
+        /// </summary>
+        protected bool _showBorder = true;
 
         [DataMember]
         public bool ShowContextHelp { get; set; }
@@ -131,5 +201,30 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
 
         [DataMember]
         public bool ZoomByDoubleClick { get; set; }
+
+        private InsightObjectReference<ViewLayout> _viewLayout = new InsightObjectReference<ViewLayout>(Guid.Empty, "Default");
+
+        /// <summary>
+        /// The layout this appearance is for; the default layout has the empty id.
+        /// </summary>
+        [DataMember]
+        [Browsable(false)]
+        public InsightObjectReference<ViewLayout> ViewLayout
+        {
+            get { return _viewLayout; }
+            set { _viewLayout = value ?? new InsightObjectReference<ViewLayout>(Guid.Empty, "Default"); }
+        }
+
+        private HeaderButtonsVisibility _headerButtonsVisibility = new HeaderButtonsVisibility();
+
+        /// <summary>
+        /// Which buttons the component header shows; never null.
+        /// </summary>
+        [DataMember]
+        public HeaderButtonsVisibility HeaderButtonsVisibility
+        {
+            get { return _headerButtonsVisibility ?? (_headerButtonsVisibility = new HeaderButtonsVisibility()); }
+            set { _headerButtonsVisibility = value; }
+        }
     }
 }
