@@ -65,7 +65,7 @@ namespace PADService
       {
         if (!string.IsNullOrWhiteSpace(this._parentGuid))
         {
-          return PADService.Processor.BatchQueue.FindBatch(this._parentGuid);
+          return Processor.BatchQueue.FindBatch(this._parentGuid);
         }
 
         return null;
@@ -181,7 +181,7 @@ namespace PADService
 
 			Session final = Last.Session is Session20 ? (Session)new Session20() : (Last.Session is Session121 ? (Session)new Session121() : (Last.Session is NumberedSession ? (Session)new NumberedSession() : new Session()));
 
-			Helpers.CopyPublicProperties(Last.Session, final);
+			h.CopyPublicProperties(Last.Session, final);
 
 			if (final is NumberedSession) {
 				((NumberedSession)final).SessionNumber *= -1;

@@ -31,7 +31,7 @@ namespace PADService
     {
       this._maxBatchCacheSize = cacheSize;
 
-      foreach (Batch b in PADService.StageDB.ReadBatches())
+      foreach (Batch b in StageDB.ReadBatches())
       {
         this.Add(b);
 
@@ -99,7 +99,7 @@ namespace PADService
 
     private void Shrink()
     {
-      while (this._cache.Count > PADService.Processor.MaxBatchCacheSize)
+      while (this._cache.Count > Processor.MaxBatchCacheSize)
       {
         Batch obsolete = null;// The least recently used Batch
         foreach (Batch b in this._cache.Values)
@@ -160,7 +160,7 @@ namespace PADService
 
     private Batch Load(BatchDescriptor d)
     {
-      Batch b = PADService.StageDB.ReadBatch(d.BatchGuid);
+      Batch b = StageDB.ReadBatch(d.BatchGuid);
       if (b != null)
       {
         d.Update(b);

@@ -27,6 +27,7 @@ namespace PADService
 
         #region Private Constant Variables
         private static readonly SQLConstant _zero = new SQLConstant(DbType.Int32, 0);
+        private const int SecondsPerDay = 24 * 60 * 60;
         #endregion
 
         #region Private Variables
@@ -128,14 +129,14 @@ namespace PADService
             // maps a module unique id to the function names found for it.
             foreach (DataRow row in functionData.Rows)
             {
-                var module = Helper.str(row, 0);
-                var function = Helper.str(row, 1);
+                var module = h.str(row, 0);
+                var function = h.str(row, 1);
                 List<string> l;
                 if (!_functions.TryGetValue(module, out l))
                 {
                     _functions.Add(module, new List<string> {function});
                 }
-                else if (Helper.v(function) && !l.Contains(function))
+                else if (h.v(function) && !l.Contains(function))
                 {
                     l.Add(function);
                 }
@@ -149,8 +150,8 @@ namespace PADService
         public static bool IsAutomatic(Session s)
         {
             var name = s.ModuleUniqueId;
-            if ((name == "LCI.Mailroom") || (name == "LCI.MailroomInst2") || Helper.moduleEqual(name, "kfxpdf.exe") ||
-                Helper.moduleEqual(name, "fp.exe") || (name == "Galtarix.CMSplit.Sample") || Helper.moduleEqual(name, "ocr.exe"))
+            if ((name == "LCI.Mailroom") || (name == "LCI.MailroomInst2") || h.moduleEqual(name, "kfxpdf.exe") ||
+                h.moduleEqual(name, "fp.exe") || (name == "Galtarix.CMSplit.Sample") || h.moduleEqual(name, "ocr.exe"))
             {
                 return true;
             }
@@ -219,13 +220,13 @@ namespace PADService
             {
                 var session = new ModuleOperator
                 {
-                    ModuleName = Helper.str(row, 0),
-                    Operator = Helper.str(row, 1),
-                    SiteID = Helper.i32(row, 2),
-                    SiteName = Helper.str(row, 3),
-                    UserName = Helper.str(row, 4),
-                    StationId = Helper.str(row, 5),
-                    StartTime = Helper.dt(row, 6)
+                    ModuleName = h.str(row, 0),
+                    Operator = h.str(row, 1),
+                    SiteID = h.i32(row, 2),
+                    SiteName = h.str(row, 3),
+                    UserName = h.str(row, 4),
+                    StationId = h.str(row, 5),
+                    StartTime = h.dt(row, 6)
                 };
 
                 if (!Contains(moduleOperatorData, session))
@@ -277,10 +278,10 @@ namespace PADService
 
             foreach (DataRow row in sql.Multi(_classSelect, "StatsKC").Rows)
             {
-                var moduleName = Helper.str(row, 0);
+                var moduleName = h.str(row, 0);
                 if (!string.IsNullOrWhiteSpace(moduleName))
                 {
-                    var batchClassName = Helper.str(row, 1);
+                    var batchClassName = h.str(row, 1);
                     if (!string.IsNullOrWhiteSpace(batchClassName))
                     {
                         List<string> list;
@@ -365,7 +366,7 @@ namespace PADService
 
             foreach (DataRowView view in data.DefaultView)
             {
-                var name = Helper.str(view.Row, 0);
+                var name = h.str(view.Row, 0);
                 if (!modules.Contains(name))
                 {
                     if (ReferenceEquals(modules, current))
@@ -431,17 +432,17 @@ namespace PADService
 
             foreach (DataRow row in data.Rows)
             {
-                var id = Helper.str(row, 0);
-                var op = Helper.str(row, 1);
+                var id = h.str(row, 0);
+                var op = h.str(row, 1);
                 string last;
                 // The first name seen for an id is kept. A row without a name falls back to the
                 // id, and a later row with a real name replaces it. Rows (u1, empty, t1) then (u1,
                 // "Operator One", t2) give "Operator One".
                 if (!result.TryGetValue(id, out last))
                 {
-                    result.Add(id, Helper.v(op) ? op : id);
+                    result.Add(id, h.v(op) ? op : id);
                 }
-                else if ((last == id) && Helper.v(op) && (op != id))
+                else if ((last == id) && h.v(op) && (op != id))
                 {
                     result[id] = op;
                 }
@@ -450,7 +451,7 @@ namespace PADService
             return result;
         }
 
-        public static DataTable GetFinished(int max, DateTime from, DateTime queueReadUpTo, bool all)
+        public static DataTable GetFinished(int max, DateTime from, DateTime queueReadUpTo, bool all, string[] ids = null)
         {
             if (_finishedQuery == null)
             {
@@ -559,6 +560,10 @@ namespace PADService
 
             _finishedQueryFrom.Value = from;
 
+            // Batches asked for by guid (the API) are looked up as given.
+            if (ids != null)
+                list.AddRange(ids);
+            else
             foreach (var batch in Processor.BatchQueue)
             {
                 if (!batch.Finalized)
@@ -646,8 +651,8 @@ namespace PADService
 
                                 batch = Processor.BatchQueue[batchDescriptor];
 
-                                var from = Helper.d(row, StartDateTimeKey) ?? DateTime.Now;
-                                var to = Helper.d(row, EndDateTimeKey) ?? from;
+                                var from = h.d(row, StartDateTimeKey) ?? DateTime.Now;
+                                var to = h.d(row, EndDateTimeKey) ?? from;
 
                                 // Times from the database are shifted by the database time zone
                                 // offset to get UTC. With an offset of +2 hours, 10:00 becomes
@@ -655,7 +660,7 @@ namespace PADService
                                 from = from.Subtract(tz.GetUtcOffset(from));
                                 to = to.Subtract(tz.GetUtcOffset(to));
 
-                                session = batch.FinalFromLastSession(from, to, Helper.str(row, UserIdKey), Helper.str(row, ModuleUniqueIdKey), Helper.str(row, ModuleNameKey), Helper.str(row, StationIdKey));
+                                session = batch.FinalFromLastSession(from, to, h.str(row, UserIdKey), h.str(row, ModuleUniqueIdKey), h.str(row, ModuleNameKey), h.str(row, StationIdKey));
                             }
                         }
                     }
@@ -819,7 +824,7 @@ namespace PADService
             }
             else
             {
-                var last = _batchesCreatedAndDeletedInScanFrom.AddSeconds(-1 * Constants.SecondsPerDay);
+                var last = _batchesCreatedAndDeletedInScanFrom.AddSeconds(-1 * SecondsPerDay);
                 _batchesCreatedAndDeletedInScanFrom = (from > last) ? from : last;
             }
 
@@ -840,15 +845,15 @@ namespace PADService
                     var row = data.DefaultView[n].Row;
                     if (!row.IsNull(EndDateTimeKey) && !row.IsNull(UserIdKey) && !row.IsNull(ModuleNameKey) && !row.IsNull(ModuleUniqueIdKey))
                     {
-                        var batchGuid = Helper.str(row, BatchGuidKey);
+                        var batchGuid = h.str(row, BatchGuidKey);
 
                         // A batch is skipped when it is already in the queue or already stored.
                         // This check is the only guard against duplicates from overlapping
                         // windows.
                         if ((Processor.BatchQueue.FindBatchDescriptor(batchGuid) == null) && !InsightDataDB.BatchExists(batchGuid))
                         {
-                            var creationDateTime = Helper.d(row, StartDateTimeKey) ?? DateTime.Now;
-                            var receivedDateTime = Helper.d(row, EndDateTimeKey) ?? default(DateTime);
+                            var creationDateTime = h.d(row, StartDateTimeKey) ?? DateTime.Now;
+                            var receivedDateTime = h.d(row, EndDateTimeKey) ?? default(DateTime);
 
                             if (receivedDateTime > _batchesCreatedAndDeletedInScanFrom)
                             {
@@ -862,19 +867,19 @@ namespace PADService
                                             new Session2(
                                                 new Session121
                                                 {
-                                                    ExternalBatchId = Helper.str(row, ExternalBatchIdKey),
-                                                    BatchGuid = Helper.str(row, BatchGuidKey),
-                                                    BatchReferenceId = Helper.str(row, BatchReferenceIdKey),
-                                                    BatchName = Helper.str(row, BatchNameKey),
-                                                    SiteId = Helper.i32(row, SiteIdKey),
-                                                    SiteName = Helper.str(row, SiteNameKey),
-                                                    Priority = Helper.str(row, _priorityKey),
+                                                    ExternalBatchId = h.str(row, ExternalBatchIdKey),
+                                                    BatchGuid = h.str(row, BatchGuidKey),
+                                                    BatchReferenceId = h.str(row, BatchReferenceIdKey),
+                                                    BatchName = h.str(row, BatchNameKey),
+                                                    SiteId = h.i32(row, SiteIdKey),
+                                                    SiteName = h.str(row, SiteNameKey),
+                                                    Priority = h.str(row, _priorityKey),
                                                     BatchCreated = 1,
                                                     BatchCreationDateTime = creationDateTime,
                                                     SessionReceivedTime = DateTime.UtcNow,
-                                                    BatchClassName = Helper.str(row, _batchClassKey),
-                                                    PageCount = Helper.i32(row, _pagesScannedKey),
-                                                    DocumentCount = Helper.i32(row, _documentsCreatedKey),
+                                                    BatchClassName = h.str(row, _batchClassKey),
+                                                    PageCount = h.i32(row, _pagesScannedKey),
+                                                    DocumentCount = h.i32(row, _documentsCreatedKey),
                                                     SessionNumber = 1
                                                 },
                                                 null, false));
@@ -882,10 +887,10 @@ namespace PADService
                             Processor.BatchQueue.Add(batch);
 
                             var session = batch.FinalFromLastSession(creationDateTime, receivedDateTime,
-                                                                    Helper.str(row, UserIdKey),
-                                                                    Helper.str(row, ModuleUniqueIdKey),
-                                                                    Helper.str(row, ModuleNameKey),
-                                                                    Helper.str(row, StationIdKey));
+                                                                    h.str(row, UserIdKey),
+                                                                    h.str(row, ModuleUniqueIdKey),
+                                                                    h.str(row, ModuleNameKey),
+                                                                    h.str(row, StationIdKey));
 
                             batch.Last = null;
                             // The single session both creates and ends the batch.

@@ -5,7 +5,7 @@ using System.ServiceModel;
 using System.Web;
 using System.Reflection;
 using System.Data;
-using IxbeDor.Insight.DBCore.SQLLayer;
+using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.Storage;
 using System.Data.Common;
@@ -144,7 +144,7 @@ public static partial class h
 		return Convert.ToDateTime(r[c]) ;
 	}
 
-	public static DateTime dt(DataRow r, int c, DateTime def)
+	public static DateTime dt(DataRow r, int c, DateTime def = default(DateTime))
 	{
 		if(r.IsNull(c)) return def ;
 		return Convert.ToDateTime(r[c]) ;

@@ -7,7 +7,6 @@ using System.Text;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SQLLayer;
-using GaltarixCaptureDB;
 
 namespace PADService
 {
@@ -31,7 +30,7 @@ namespace PADService
     public static void SaveModuleOrder(string module, int order)
     {
       ModuleOrder.BufferDelete(module);
-      ModuleOrder.Buffer(new u<string, int>(module, order));
+      ModuleOrder.Buffer(new { ModuleName = module, Order = order });
     }
 
     public static void SaveOperator(string id, string name)
@@ -475,12 +474,12 @@ namespace PADService
         if (type == null) return DbType.String;
 
         switch (type) {
-          case ETypeKind.Undefined: return DbType.String;
+          case ETypeKind.String: return DbType.String;
           case ETypeKind.Binary: return DbType.String; //binary not supported
           case ETypeKind.Int: return DbType.Int32;
           case ETypeKind.DateTime: return DbType.DateTime;
-          case ETypeKind.Money: return DbType.Double;
-          case ETypeKind.Boolean: return DbType.Boolean;
+          case ETypeKind.Float: return DbType.Double;
+          case ETypeKind.Bool: return DbType.Boolean;
           case ETypeKind.Guid: return DbType.Guid;
           default: return DbType.String;
         }
@@ -583,7 +582,7 @@ namespace PADService
         _fieldLength = new int[_columns.Count];
         _fieldName = new string[_columns.Count];
         for (int i = 0; i < _columns.Count; i++) {
-          _fieldLength[i] = _columns[i].Type == ETypeKind.Undefined ? _columns[i].Length : -1;
+          _fieldLength[i] = _columns[i].Type == ETypeKind.String ? _columns[i].Length : -1;
           _fieldName[i] = GetNormalizedName(_columns[i].DBName);
         }
 

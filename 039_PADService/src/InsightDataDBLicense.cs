@@ -65,7 +65,7 @@ namespace PADService
             // Only rows from the last LicHistoricalDaysUseToPredict days are loaded.
             statement.Where = new SQLMathExpression(new SQLColumn(statement.From, m_csColumnReceivedDate), SQLOperator.GreaterOrEqual,
                 new SQLParameter(DbType.DateTime, InsightDataDB.Writer.ToInsightTime(DateTime.UtcNow.AddDays(-Processor.LicHistoricalDaysUseToPredict))));
-            statement.OrderItems.Add(new OrderByItem(new SQLColumn(statement.From, m_csColumnReceivedDate), EOrderByDirection.NONE));
+            statement.OrderItems.Add(new OrderByItem(new SQLColumn(statement.From, m_csColumnReceivedDate), EOrderByDirection.None));
             foreach (DataRow item in sql.Table(statement, "InsightData").Rows)
             {
                 // Values are read by position, so these reads must match the AddColumn order
@@ -577,7 +577,7 @@ namespace PADService
             statement.TopRecordsCount = 1;
             // Together with TopRecordsCount 1, this returns only the most recent matching row, or
             // null when none exists.
-            statement.OrderItems.Add(new OrderByItem(new SQLColumn(statement.From, m_csColumnReceivedDate), EOrderByDirection.DESC));
+            statement.OrderItems.Add(new OrderByItem(new SQLColumn(statement.From, m_csColumnReceivedDate), EOrderByDirection.Descending));
             var lics = sql.Table(statement, "InsightData");
             if (lics.Rows.Count > 0)
             {
@@ -593,8 +593,8 @@ namespace PADService
                     ReceivedDate = h.dt(row, idx++, DateTime.MinValue),
                     Remaining = h.i64(row, idx++),
                     FullCount = h.i64(row, idx++),
-                    ExpirationDate = h.dt(row, idx++, PADService.LicensePolling.m_sNullDate),
-                    RenewalDate = h.dt(row, idx++, PADService.LicensePolling.m_sNullDate),
+                    ExpirationDate = h.dt(row, idx++, LicensePolling.m_sNullDate),
+                    RenewalDate = h.dt(row, idx++, LicensePolling.m_sNullDate),
                     LicensePeriods = h.i32(row, idx++),
                     VolumeLicenseType = h.i32(row, idx++)
                 };

@@ -9,7 +9,7 @@ namespace PADService
     #region ValidatedField class
     [Serializable]
     [DataContractAttribute]
-    public class ValidatedField : PADService.Field {
+    public class ValidatedField : Field {
 
         /// <summary>
         /// DataContractSerializer does not run this constructor on deserialization, so it only

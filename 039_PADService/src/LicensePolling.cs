@@ -8,7 +8,6 @@ using Galtarix.SAL.Client;
 using Galtarix.SAL.Client.Constants;
 using Galtarix.SAL.Inf;
 
-using StageSqlDB;
 
 namespace PADService
 {

@@ -90,9 +90,9 @@ namespace PADService
                         using (IDbTransaction tran = sql.Transaction(conn))
                         {
                             FinishedBatch.ClearBuffers();
-                            l<string> guid = new l<string>(s.BatchGuid);
+                            string guid = s.BatchGuid;
                             FinishedBatch.BufferDelete(guid);
-                            FinishedBatch.Buffer(guid);
+                            FinishedBatch.Buffer(new { BatchGuid = guid });
                             FinishedBatch.Write(tran);
                             tran.Commit();
                         }
@@ -199,7 +199,7 @@ namespace PADService
 
         private static void LogSend(string type, Session s)
         {
-            Log.Trace(type, s.BatchGuid, s.ModuleName, s.GetId(), StageDBQueue.GetHash(s), s.GetType().Name);
+            Log.Trace(type, s.BatchGuid, s.ModuleName, Session2.GetId(s), StageDBQueue.GetHash(s), s.GetType().Name);
         }
     }
 }

@@ -1,11 +1,5 @@
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs;
-using IxbeDor.Insight.DataDefs.Docs;
-using IxbeDor.Insight.DataDefs.Docs.Doc;
-using IxbeDor.Insight.DataDefs.Docs.Fld;
-using IxbeDor.Insight.DataDefs.Docs.Fld.TE;
-using IxbeDor.Insight.DataDefs.Docs.Fld.UOP;
-using IxbeDor.Insight.DataDefs.Final;
 using System;
 using System.Diagnostics;
 

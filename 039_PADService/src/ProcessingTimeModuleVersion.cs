@@ -1,11 +1,9 @@
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataDefs.Final;
-using GaltarixLicServer2;
 using System;
 using System.Collections.Generic;
 using IxbeDor.Insight.DBCore.SQLLayer;
 using IxbeDor.Insight.DataBaseManager;
-using static IxbeDor.Insight.Common.h;
+using static PADService.h;
 
 namespace PADService
 {

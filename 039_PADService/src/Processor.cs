@@ -13,8 +13,6 @@ using System.Runtime.Remoting.Messaging;
 using IxbeDor.Insight.ApplicationResources;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.SQLDB;
-using IxbeDor.Insight.DBCore.QueryDB;
 using IxbeDor.Insight.DataDefs;
 using PADService;
 
@@ -262,7 +260,7 @@ namespace PADService
             // Compared against ReceivedTime, which CustomPrepare fills from UtcNow, so both sides
             // are UTC.
             var since = DateTime.UtcNow.Subtract(new TimeSpan(0, 0, 2 * WriteDBInterval));
-            DateTime? lastProcessedEndTime;
+            DateTime lastProcessedEndTime;
 
             var sessions = StageDB.ReadSessions(since, SessionQueueProcessingChunk, out lastProcessedEndTime);
 

@@ -10,9 +10,6 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SQLLayer;
 using IxbeDor.Insight.DataBaseManager;
-using IxbeDor.DynamicConfiguration;
-using IxbeDor.Resources;
-using GaltarixLicServer2;
 namespace PADService
 {
     /// <summary>

@@ -1,4 +1,3 @@
-using ApplicationResources;
 using System;
 
 namespace PADService

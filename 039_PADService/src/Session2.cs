@@ -30,7 +30,7 @@ namespace PADService
     /// Returns a shared empty array when there are no batch fields, so callers must not add to the
     /// result.
     /// </summary>
-    public ICollection<Field2> GetFields() => BatchFields ?? emptyField2Array;
+    public ICollection<Field2> GetFields() => (ICollection<Field2>)BatchFields ?? emptyField2Array;
 
     public void SetChangedFields(Field2[] fields)
     {

@@ -1,6 +1,5 @@
 using System.Configuration;
 
-using ApplicationResources;
 
 namespace PADService
 {

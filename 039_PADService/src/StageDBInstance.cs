@@ -1,16 +1,7 @@
 using IxbeDor.Insight.ApplicationResources;
-using IxbeDor.Insight.Data.LicenseBase;
-using IxbeDor.Insight.Data.log4Net;
-using IxbeDor.Insight.Data.STSModel;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DBCore.SQLLayer;
-using IxbeDor.Insight.SystemServices;
-using IxbeDor.Insight.SystemServices.Server;
-using IxbeDor.Insight.Utils.Licensing.Client.LicenseSignatures;
-using IxbeDor.Insight.Utils.Licensing.Client.LicenseSignatures.SR;
-using KSALicClnt;
-using KSALicSrvInf;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -38,6 +29,18 @@ namespace PADService
 			public DateTime? LastRun;
 			public int Status;
 		}
+
+		#endregion
+
+		#region Status
+
+		// Values of tblInstance.Status. Turf redistribution moves an instance from ONLINE to
+		// TURF_ASSIGNED (new turf written, not yet read) and UPDATING (turf read, queue reloaded)
+		// back to ONLINE; an instance idle for too long is put OFFLINE.
+		public const int ONLINE = 0;
+		public const int OFFLINE = 1;
+		public const int TURF_ASSIGNED = 2;
+		public const int UPDATING = 3;
 
 		#endregion
 
@@ -254,10 +257,10 @@ namespace PADService
 		public static void CreateOrUpdateListenerInfoRecord(
 			string machine,
 			DateTime? lastRunUtc,
-			string url ,
-			int? status,
-			string turf, 
-			string version
+			string url = null,
+			int? status = null,
+			string turf = null, 
+			string version = null
 			)
 		{
 
@@ -349,7 +352,7 @@ namespace PADService
 			if (_updateInstanceTime.AddSeconds(Processor.WriteDBInterval) > System.DateTime.UtcNow)
 				return;
 
-			// A setStatus of -1 leaves Status unchanged, so only LastRun is written, plus Version
+			// A status of -1 leaves Status unchanged, so only LastRun is written, plus Version
 			// and Url the first time.
 			Update(StageDB.MachineName, null, null, -1);
 
@@ -394,9 +397,9 @@ namespace PADService
 		}
 
 		public static void Update(string name, //server name
-								  string turf, // server turf
-			                      string comment, // comment
-								  int setStatus, // status to set
+								  string turf = null, // server turf
+			                      string comment = null, // comment
+								  int status = -1, // status to set
 								  int whereStatus = -1) // status lock
 		{
 			try
@@ -426,8 +429,8 @@ namespace PADService
 					update.AddColumn("Turf", new SQLLayer.SQLConstant(DbType.String, turf));
 
 				// we can set status to 0 (Proceed), so
-				if (setStatus >= 0)
-					update.AddColumn("Status", new SQLLayer.SQLConstant(DbType.Int32, setStatus));
+				if (status >= 0)
+					update.AddColumn("Status", new SQLLayer.SQLConstant(DbType.Int32, status));
 
 				if (comment != null)
 					update.AddColumn("Comment", new SQLLayer.SQLConstant(DbType.String, comment.Length > 999 ? comment.Substring(0, 999) : comment));

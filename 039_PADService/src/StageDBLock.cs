@@ -1,16 +1,7 @@
 using IxbeDor.Insight.ApplicationResources;
-using IxbeDor.Insight.Data.LicenseBase;
-using IxbeDor.Insight.Data.log4Net;
-using IxbeDor.Insight.Data.STSModel;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DBCore.SQLLayer;
-using IxbeDor.Insight.SystemServices;
-using IxbeDor.Insight.SystemServices.Server;
-using IxbeDor.Insight.Utils.Licensing.Client.LicenseSignatures;
-using IxbeDor.Insight.Utils.Licensing.Client.LicenseSignatures.SR;
-using KSALicClnt;
-using KSALicSrvInf;
 using System;
 using System.Data;
 using SQLLayer = IxbeDor.Insight.DBCore.SQLLayer;

@@ -177,7 +177,7 @@ namespace PADService
 			if (sql.Exists(_tblQueue, _dbName))
 				return;
 
-			CreateTable table = new CreateTable(_tblQueue);
+			CreateTable table = new CreateTable(_tblQueue, false);
 			table.AddColumn("Id", DbType.String, 99);
 			table.AddColumn("Type", DbType.String, 99);
 			table.AddColumn("Time", DbType.DateTime);
@@ -244,7 +244,7 @@ namespace PADService
 			return true;
 		}
 
-		public static IEnumerable<T> Read<T>(DateTime? until, int max, string id, string[] hashKeyMap) where T : class
+		public static IEnumerable<T> Read<T>(DateTime? until, int max, string id = null, string[] hashKeyMap = null) where T : class
 		{
 			// This body runs only when enumeration starts, so LastRowsRead is reset then, not at
 			// the call.
@@ -278,7 +278,7 @@ namespace PADService
 
 			// SQLite cannot do dirty reads, so the dirty read transaction is only used on MSSQL
 			ConnectionInformation di = sql.GetConnectionInformation(_dbName);
-			bool isMSSQL = di.DatabaseType == EDatabaseType.SqlServer;
+			bool isMSSQL = di.DatabaseType == EDatabaseType.MS_SQL_Server;
 
 			using (IDbConnection conn = sql.Connection(_dbName))
 			using (IDbTransaction t = sql.Transaction(conn, isMSSQL ? IsolationLevel.ReadUncommitted : IsolationLevel.ReadCommitted))

@@ -1,8 +1,7 @@
 namespace PADService
 {
-	using IxbeDor.Insight.Common.DocumentManager;
-	using IxbeDor.Insight.Common.ProccessManager.ProcessResult.InsightProcessError;
 	using IxbeDor.Insight.DatabaseManager;
+	using IxbeDor.Insight.DataBaseManager;
 	using IxbeDor.Insight.DataDefs.DocumentModels;
 	using IxbeDor.Insight.DBCore;
 	using IxbeDor.Insight.DBCore.SQLLayer;
@@ -187,13 +186,13 @@ namespace PADService
 		public static DataTable Multi(
 			SQLBaseQuery query,
 			string connectionPrefix,
-			SQLColumn column,
+			SQLColumn column=null,
 			IEnumerable<string>
-			lov,
+			lov=null,
 			string
-			v,
+			v=null,
 			IDbTransaction
-			transaction,
+			transaction=null,
 			int
 			max=-1)
 		{
@@ -310,7 +309,7 @@ namespace PADService
 				{
 					CreateTable
 						createTempTableQuery=new CreateTable(
-							tempListTable);
+							tempListTable, false);
 					createTempTableQuery.AddColumn(
 						tempField.Name,
 						tempField.Type,
@@ -342,7 +341,7 @@ namespace PADService
 			// and the delete is run straight away.
 			foreach(var value in lov)
 			{
-				insert.AddRow(value);
+				insert.AddRow(new object[] {value});
 				if(insert.Rows.Count>=
 					Processor.MaxTempTableValues)
 				{
@@ -454,7 +453,7 @@ namespace PADService
 					tempField.Length);
 				foreach(var value in lov)
 				{
-					insert.AddRow(value);
+					insert.AddRow(new object[] {value});
 					if(insert.Rows.Count>=
 						Processor.MaxTempTableValues)
 					{
@@ -525,7 +524,7 @@ namespace PADService
 							{
 								CreateTable
 									createTempTableQuery=new CreateTable(
-										tempListTable);
+										tempListTable, false);
 								createTempTableQuery.AddColumn(
 									tempField.Name,
 									tempField.Type,
@@ -1411,7 +1410,7 @@ namespace PADService
 			FastInsert q,string
 			connectionPrefix,
 			IDbTransaction
-			transaction)
+			transaction=null)
 		{
 			SQLQueryExecutor.ExecuteNonQuery(
 				GetConnectionInformation(connectionPrefix),
@@ -1501,7 +1500,7 @@ namespace PADService
 			{
 				AlterTable
 					version=new AlterTable(
-						table);
+						table, ESQLColumnOperation.Add);
 				// The column is added as nullable with an empty default. length applies only when
 				// it is positive.
 				var c=version.AddColumn(
