@@ -13,7 +13,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
 
-using Installer.Controls;
+using LicServerInfo = Installer.Controls.LicServerInfo;
 
 # region ReSharper Disable
 
@@ -230,7 +230,7 @@ namespace Installer
 				{
 					allSites += "|" + WebSites[i];
 				}
-				WindowsService.RegisterVirtualDirectory(WebSites[i], AppPools[i], IISFolderName, InstallationDirectory, false);
+				IISHelper.RegisterVirtualDirectory(WebSites[i], AppPools[i], IISFolderName, InstallationDirectory, false);
 			}
 
 			string oldInsightKeyFile = null;

@@ -91,11 +91,11 @@ namespace Installer
 				// exception text.
 				if (e.Message == "The operation was canceled by the user")
 				{
-					ErrorBox.ShowErrorBox("Listener Web Service Installer Error", "Installation can't run without administrative privileges", "");
+					ErrorBox.Show(null, "Listener Web Service Installer Error", "Installation can't run without administrative privileges", "");
 				}
 				else
 				{
-					ErrorBox.ShowErrorBox("Listener Web Service Installer Error", e.Message, e.ToString());
+					ErrorBox.Show(null, "Listener Web Service Installer Error", e.Message, e.ToString());
 				}
 				return 2;
 			}

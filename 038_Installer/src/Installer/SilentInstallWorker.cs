@@ -44,7 +44,7 @@ namespace Installer
 				{
 					// Without an AppPools setting, each site keeps its current IIS pool. Sites not
 					// found in IIS stay null and get the default pool below.
-					var websites = Helper.GetWebSiteList(null);
+					var websites = IISHelper.GetWebSiteList(null);
 					for (var i = 0; i < AppPools.Length; i++)
 					{
 						var portal = websites.FirstOrDefault(x => x.Name == WebSites[i]);
@@ -66,7 +66,7 @@ namespace Installer
 				{
 					if (string.IsNullOrEmpty(AppPools[i]))
 					{
-						AppPools[i] = Helper.DefaultAppPool;
+						AppPools[i] = IISHelper.DefaultAppPool;
 					}
 				}
 			}
@@ -199,7 +199,7 @@ namespace Installer
 			}
 
 			// check exist websites
-			var websites = Helper.GetWebSiteList(Protocol);
+			var websites = IISHelper.GetWebSiteList(Protocol);
 			foreach (var website in WebSites)
 			{
 				var    exist   = false;
