@@ -2,11 +2,10 @@ namespace PADService
 {
     /// <summary>
     /// Names of the capture system database query (view) giving the order of process replacements.
-    /// The capture database spells table and column names in upper case.
+    /// The names are those of KCTable and KCColumn (SchemaInfo.cs), grouped per table.
     /// </summary>
     public static class QRYPROCESSREPLACESORDER
     {
-        public const string TABLE = "QRYPROCESSREPLACESORDER";
-
+        public const string TABLE = KCColumn.QryProcessReplacesOrder;
     }
 }

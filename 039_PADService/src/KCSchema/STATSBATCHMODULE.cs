@@ -2,20 +2,20 @@ namespace PADService
 {
     /// <summary>
     /// Names of the capture statistics table with one row per batch processed by a module launch.
-    /// The capture database spells table and column names in upper case.
+    /// The names are those of KCTable and KCColumn (SchemaInfo.cs), grouped per table.
     /// </summary>
     public static class STATSBATCHMODULE
     {
-        public const string TABLE = "STATSBATCHMODULE";
+        public const string TABLE = KCTable.StatsBatchModule;
 
-        public const string FIELD_BATCHGUID = "BATCHGUID";
-        public const string FIELD_DELETED = "DELETED";
-        public const string FIELD_DOCUMENTSCREATED = "DOCUMENTSCREATED";
-        public const string FIELD_ENDDATETIME = "ENDDATETIME";
-        public const string FIELD_EXTERNALBATCHID = "EXTERNALBATCHID";
-        public const string FIELD_MODULELAUNCHID = "MODULELAUNCHID";
-        public const string FIELD_MODULENAME = "MODULENAME";
-        public const string FIELD_PAGESSCANNED = "PAGESSCANNED";
-        public const string FIELD_STARTDATETIME = "STARTDATETIME";
+        public const string FIELD_BATCHGUID = KCColumn.BatchGuid;
+        public const string FIELD_DELETED = KCColumn.Deleted;
+        public const string FIELD_DOCUMENTSCREATED = KCColumn.DocumentsCreated;
+        public const string FIELD_ENDDATETIME = KCColumn.EndDateTime;
+        public const string FIELD_EXTERNALBATCHID = KCColumn.ExternalBatchId;
+        public const string FIELD_MODULELAUNCHID = KCColumn.ModuleLaunchID;
+        public const string FIELD_MODULENAME = KCColumn.ModuleName;
+        public const string FIELD_PAGESSCANNED = KCColumn.PagesScanned;
+        public const string FIELD_STARTDATETIME = KCColumn.StartDateTime;
     }
 }

@@ -2,22 +2,22 @@ namespace PADService
 {
     /// <summary>
     /// Names of the capture statistics table with one row per module launch (user, station, site).
-    /// The capture database spells table and column names in upper case.
+    /// The names are those of KCTable and KCColumn (SchemaInfo.cs), grouped per table.
     /// </summary>
     public static class STATSMODULELAUNCH
     {
-        public const string TABLE = "STATSMODULELAUNCH";
+        public const string TABLE = KCTable.StatsModuleLaunch;
 
-        public const string FIELD_ENDDATETIME = "ENDDATETIME";
-        public const string FIELD_MODULELAUNCHID = "MODULELAUNCHID";
-        public const string FIELD_MODULENAME = "MODULENAME";
-        public const string FIELD_MODULEUNIQUEID = "MODULEUNIQUEID";
-        public const string FIELD_ORPHANED = "ORPHANED";
-        public const string FIELD_SITEID = "SITEID";
-        public const string FIELD_SITENAME = "SITENAME";
-        public const string FIELD_STARTDATETIME = "STARTDATETIME";
-        public const string FIELD_STATIONID = "STATIONID";
-        public const string FIELD_USERID = "USERID";
-        public const string FIELD_USERNAME = "USERNAME";
+        public const string FIELD_ENDDATETIME = KCColumn.EndDateTime;
+        public const string FIELD_MODULELAUNCHID = KCColumn.ModuleLaunchID;
+        public const string FIELD_MODULENAME = KCColumn.ModuleName;
+        public const string FIELD_MODULEUNIQUEID = KCColumn.ModuleUniqueId;
+        public const string FIELD_ORPHANED = KCColumn.Orphaned;
+        public const string FIELD_SITEID = KCColumn.SiteID;
+        public const string FIELD_SITENAME = KCColumn.SiteName;
+        public const string FIELD_STARTDATETIME = KCColumn.StartDateTime;
+        public const string FIELD_STATIONID = KCColumn.StationID;
+        public const string FIELD_USERID = KCColumn.UserId;
+        public const string FIELD_USERNAME = KCColumn.UserName;
     }
 }

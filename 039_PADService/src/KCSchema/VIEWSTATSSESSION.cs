@@ -2,19 +2,19 @@ namespace PADService
 {
     /// <summary>
     /// Names of the capture statistics view of batch sessions (older capture versions without batch guids).
-    /// The capture database spells table and column names in upper case.
+    /// The names are those of KCTable and KCColumn (SchemaInfo.cs), grouped per table.
     /// </summary>
     public static class VIEWSTATSSESSION
     {
-        public const string TABLE = "VIEWSTATSSESSION";
+        public const string TABLE = KCTable.ViewStatSession;
 
-        public const string FIELD_DELETED = "DELETED";
-        public const string FIELD_EXTERNALBATCHID = "EXTERNALBATCHID";
-        public const string FIELD_MODULENAME = "MODULENAME";
-        public const string FIELD_MODULEUNIQUEID = "MODULEUNIQUEID";
-        public const string FIELD_SITEID = "SITEID";
-        public const string FIELD_SITENAME = "SITENAME";
-        public const string FIELD_STATIONID = "STATIONID";
-        public const string FIELD_USERID = "USERID";
+        public const string FIELD_DELETED = KCColumn.Deleted;
+        public const string FIELD_EXTERNALBATCHID = KCColumn.ExternalBatchId;
+        public const string FIELD_MODULENAME = KCColumn.ModuleName;
+        public const string FIELD_MODULEUNIQUEID = KCColumn.ModuleUniqueId;
+        public const string FIELD_SITEID = KCColumn.SiteID;
+        public const string FIELD_SITENAME = KCColumn.SiteName;
+        public const string FIELD_STATIONID = KCColumn.StationID;
+        public const string FIELD_USERID = KCColumn.UserId;
     }
 }
