@@ -44,6 +44,7 @@ namespace IxbeDor.Insight.DBCore
         private const string EndCommentElement = "EndComment";
         private const string DateTimeFieldElement = "DateTimeFieldTemplate";
         private const string AliasTemplateElement = "AliasTemplate";
+        private const string DeleteTemplateElement = "DeleteTemplate";
         private const string DateTimeFormattingStringElement = "DateTimeFormattingString";
 
         private const string FunctionDefinitionElement = "FunctionDefinition";
@@ -311,6 +312,13 @@ namespace IxbeDor.Insight.DBCore
                 {
                     elementWasFound = true;
                     externalQueryTemplate.AliasTemplate = elementValue;
+                }
+
+                elementValue = ReadTemplateElement(reader, DeleteTemplateElement);
+                if (elementValue != null)
+                {
+                    elementWasFound = true;
+                    externalQueryTemplate.DeleteTemplate = elementValue;
                 }
 
                 elementValue = ReadTemplateElement(reader, FieldNameElement);

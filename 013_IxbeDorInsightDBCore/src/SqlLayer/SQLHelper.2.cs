@@ -329,7 +329,9 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
                 columnsList.Append(string.Format("\t{0} {1}", column.GetSQL(environment), type));
 
-                if (column.DefaultValue != null)
+                // A NOT NULL column whose default is the null constant gets no DEFAULT clause: MySQL
+                // rejects "DEFAULT NULL NOT NULL" (invalid default value).
+                if (column.DefaultValue != null && !(!column.CanBeNull && column.DefaultValue is SQLConstant && ((SQLConstant)column.DefaultValue).Value == null))
                 {
                     columnsList.Append(string.Format(" DEFAULT {0}", column.DefaultValue.GetSQL(environment)));
                 }
