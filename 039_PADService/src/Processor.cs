@@ -124,6 +124,9 @@ namespace PADService
         {
             // Logging
             log4net.Config.XmlConfigurator.Configure();
+            // Settings of the database layer (SQL logging etc.), read from this application's
+            // configuration, as every host of the database layer registers them
+            GlobalServiceProvider.RegisterService<ISettingsManager>(new FileConfigurationSettingsManager());
             //FilePath encapculation
             FileDataProvider.SetCurrentAssemblyPath(HostingEnvironment.ApplicationPhysicalPath, true);
         }

@@ -1,0 +1,1 @@
+<%@ Application Inherits="PADService.Global" Language="C#" %>
