@@ -455,7 +455,7 @@ public class InsightDataDBModuleBatchClass
 			}
 
 			_writer.ClearBuffers() ;
-			_writer.Buffer(new { ModuleName = m, BatchClass = cl }) ;	// Sent to database by thread
+			_writer.Buffer(new { ModuleName = m, BatchClassName = cl }) ;	// Sent to database by thread
 			try
 			{
 				using(var c = sql.Connection("InsightData"))
