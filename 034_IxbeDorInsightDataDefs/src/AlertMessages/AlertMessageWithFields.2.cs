@@ -2,14 +2,10 @@
 
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Assert;
 using IxbeDor.Insight.Common.JsonConverters;
-using IxbeDor.Insight.DataBaseManager.DBCore;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AlertMessages;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.MetricDefs;
-using IxbeDor.Insight.DataDefs.Records.RecordModels;
 
 #endregion
 
@@ -19,9 +15,8 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
 	/// Adds no members. KnownType repeats MetricAlertMessage so that it resolves when this type is
 	/// the declared type.
 	/// </summary>
-	[DataContract]
 	[KnownType(typeof(MetricAlertMessage))]
-	public abstract class AlertMessageWithFields: BaseAlertMessage
+	public abstract partial class AlertMessageWithFields: BaseAlertMessage
 	{
 		protected AlertMessageWithFields()
 		{

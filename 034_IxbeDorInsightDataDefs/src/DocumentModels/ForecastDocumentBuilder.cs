@@ -4,13 +4,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Helpers;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.Constants;
 using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
@@ -94,7 +92,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
             // The forecast shares the based-on metric's storage settings object when one exists,
             // so the mode change on the next line also applies to that instance.
             document.StorageSettings = basedOnMetric.StorageSettings ?? new DocumentStorageSettings();
-            document.StorageSettings.SaveToMetricsMart = EEventSavingMode.DoPartialSaving;
+            document.StorageSettings.SaveToMetricsMart = EEventSavingMode.Save;
 
             // Adds the virtual "Data set" dimension once; the Contains check keeps repeated saves
             // from adding it again.
@@ -103,7 +101,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
                 document.Dimensions.Add(new MetricDimensionItem
                 {
                     IsVirtual = true,
-                    Type = ETypeKind.Char,
+                    Type = ETypeKind.String,
                     DBName = "Data_set",
                     Id = "Data set",
                     DisplayName = "Data set",
@@ -147,7 +145,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
                             new Operator(EOperatorType.Subtraction),
                             new AnotherKPIOperand {Metric = new DocumentReference<Metric>(document), Id = operandId02}
                             }),
-                        new MathExpression(new[] {new Constant("2", ETypeKind.Number)})
+                        new MathExpression(new[] {new Constant("2", ETypeKind.Float)})
                     }
                 }
             };

@@ -3,7 +3,6 @@ using System.ComponentModel.Design.Serialization;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataDefs.Components.TimeChart.DatapointStyles;
 using Newtonsoft.Json;
 
 namespace IxbeDor.Insight.DataDefs.Components.Appearances
@@ -76,7 +75,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         /// Initializer and DefaultValue both hold the label style name and must be kept equal.
         /// </summary>
         private string _textStyleName = "Label style";
-        [CustomEditor(EPropertyGridEditorType.Style, "styleTypes", "textStyle")]
+        [CustomEditor(EPropertyGridEditorType.Combo, "styleTypes", "textStyle")]
         [DataMember]
         [DefaultValue("Label style")]
         [DisplayName("Label text style name")]

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.Components.Helpers;
 using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
 
 namespace IxbeDor.Insight.DataDefs.Components.Validation
@@ -74,7 +73,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Validation
 			// Falls back to Guid.Empty when the definition has no series at all.
 			Guid id = definition.Series.FirstOrDefault()?.SeriesId ?? Guid.Empty;
 
-			if (type == EComponentType.ScatterChart || type == EComponentType.BarChart)
+			if (type == EComponentType.Scatter || type == EComponentType.Bar)
 			{
 				if (definition.FindXAxisSeries() == null)
 				{
@@ -82,7 +81,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Validation
 				}
 			}
 
-			if (type == EComponentType.ScatterChart)
+			if (type == EComponentType.Scatter)
 			{
 				if (definition.FindYAxisSeries() == null)
 				{
@@ -145,7 +144,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Validation
 
 		private BaseSeries CreatreDefaultPseudoSeries(RecordDocument record)
 		{
-			RecordSeries series = ComponentsHelper.GetRecordSeries("Count", String.Empty, record.Id, ETypeKind.WholeNumber);
+			RecordSeries series = ComponentsHelper.GetRecordSeries("Count", String.Empty, record.Id, ETypeKind.Int);
 			series.RollUpMethod.RollUpType = KPITypeData.EStatementType.NumberFunctionForEvent;
 			series.InUse = false;
 			series.RequestData = false;

@@ -4,16 +4,15 @@ using System.Data;
 using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.DataBaseManager.SQLLayer.Query;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.DataExecutor;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DataDefs.TranslationTables;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.SQLLayer.Expressions;
+using IxbeDor.Insight.DBCore.SQLLayer;
 using IxbeDor.Insight.DatabaseManager;
+using IxbeDor.Insight.DataBaseManager;
 
 namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
 {
@@ -108,7 +107,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
                 throw new ArgumentException("newDocument");
             }
             TranslationTableUpdater updater = new TranslationTableUpdater();
-            IDataAccessService engineService = ServiceProvider.GetService<IDataAccessService>();
+            IDataAccessService engineService = GlobalServiceProvider.GetService<IDataAccessService>();
 
             // Index names are fetched from the database only when the caller did not supply them,
             // and one list is shared by every locale updater.

@@ -20,7 +20,6 @@ using IxbeDor.Insight.Common.Annotations;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData.ExternalFields;
 using IxbeDor.Insight.DataDefs.Interfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
-using IxbeDor.Insight.DataDefs.QueryBase.Dimension;
 
 namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
 {
@@ -68,7 +67,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
             // temporary table.
             if (dimensionHolder != null && ((IDimensionItemsHolder)dimensionHolder).StoreDataToDatabase == false)
             {
-                if (tableSource.GetDataSource().Connection.DatabaseType == EDatabaseType.SQLServer)
+                if (tableSource.GetDataSource().Connection.DatabaseType == EDatabaseType.MS_SQL_Server)
                 {
                     tableDbName = DBConstants.MsSqlLocalTempTablePrefix + tableDbName;
                 }
@@ -77,7 +76,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
 
             if (_document.IsDirectQuery)
             {
-                if (connection.DatabaseType == EDatabaseType.SQLServer)
+                if (connection.DatabaseType == EDatabaseType.MS_SQL_Server)
                 {
                     // A table on a SQL Server connection other than the deploy source is qualified
                     // with that connection's base name.
@@ -116,7 +115,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
             string tableAliasName = loader.GetFormattedAliasName(new ExternalQueryTemplateValue(string.Empty, tableDbName, tableAlias, connection));
 
             // An unknown database type gets no table alias.
-            if (connection.DatabaseType == EDatabaseType.Unknown)
+            if (connection.DatabaseType == EDatabaseType.Unknown_Database)
             {
                 tableAliasName = null;
             }
@@ -140,7 +139,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
 
             QueryConditionBuilder builder = GetQueryConditionBuilder(connection);
             queryParts.FromPart.AppendFormat(
-                "{4}\t{3} {5}{0} {1} ON {2} ", tableName, tableAliasName, builder.GetCondition(joinCondition), GetTableJoining(tableSource.JoiningType), Environment.NewLine, prefix);
+                "{4}\t{3} {5}{0} {1} ON {2} ", tableName, tableAliasName, builder.GetCondition(joinCondition), GetTableJoining((EJoinType)tableSource.JoiningType), Environment.NewLine, prefix);
 
             if (dbmsName.StartsWith("Access") || dbmsName.StartsWith("Excel"))
             {
@@ -196,7 +195,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
         {
             string fieldName;
             ExternalQueryTemplate loader = DBManager.GetQueryTemplate(information.DatabaseTypeName);
-            if (information.DatabaseType == EDatabaseType.Unknown)
+            if (information.DatabaseType == EDatabaseType.Unknown_Database)
             {
                 addAlias = false;
             }
@@ -278,7 +277,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                     return builder.ToString();
                 }
             }
-            else if (information.DatabaseType == EDatabaseType.LDOLAP)
+            else if (information.DatabaseType == EDatabaseType.InMemoryOLAP)
             {
                 // On LDOLAP, an unknown field yields an empty operand instead of an exception.
                 return "";
@@ -425,7 +424,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
             {
                 // These four databases do not use TOP. Their limit is appended after ORDER BY, or
                 // by wrapping the query for Oracle.
-                if (database.DatabaseType != EDatabaseType.Oracle && database.DatabaseType != EDatabaseType.MySQL && database.DatabaseType != EDatabaseType.PostgreSQL && database.DatabaseType != EDatabaseType.DB2)
+                if (database.DatabaseType != EDatabaseType.Oracle && database.DatabaseType != EDatabaseType.MySql5 && database.DatabaseType != EDatabaseType.PostgreSQL && database.DatabaseType != EDatabaseType.DB2)
                 {
                     builder.AppendFormat(" TOP {0}", originalPart.Top);
                 }
@@ -458,7 +457,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
 
             if (originalPart != null && originalPart.IsUseTop)
             {
-                if (database.DatabaseType == EDatabaseType.MySQL || database.DatabaseType == EDatabaseType.PostgreSQL)
+                if (database.DatabaseType == EDatabaseType.MySql5 || database.DatabaseType == EDatabaseType.PostgreSQL)
                 {
                     builder.AppendLine();
                     builder.AppendFormat(" LIMIT {0}", originalPart.Top);
@@ -496,7 +495,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                     return "LEFT JOIN";
                 case EJoinType.RightOuter:
                     return "RIGHT JOIN";
-                case EJoinType.FullOuter:
+                case EJoinType.FullJoin:
                     return "FULL OUTER JOIN";
                 default:
                     throw new ArgumentException("Unknown table joining type");
@@ -519,7 +518,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                     {
                         var sqlFunctionOperand = (SQLFunctionOperand)expression;
                         bool isAggregateFunction = externalQueryTemplateLoader.FunctionDefinitions.ContainsKey(sqlFunctionOperand.Name)
-                            && externalQueryTemplateLoader.FunctionDefinitions[sqlFunctionOperand.Name].FunctionType == EFunctionType.Aggregation;
+                            && externalQueryTemplateLoader.FunctionDefinitions[sqlFunctionOperand.Name].FunctionType == EFunctionType.Aggregative;
 
                         if (isAggregateFunction)
                         {
@@ -711,7 +710,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                 ExternalQueryTemplate queryTemplate = DBManager.GetQueryTemplate(dbmsName);
 
                 string dataStorageName = documentName;
-                if (connectionInformation.DatabaseType == EDatabaseType.SQLServer)
+                if (connectionInformation.DatabaseType == EDatabaseType.MS_SQL_Server)
                 {
                     if (!storeRecord)
                     {
@@ -822,7 +821,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                     }
 
                     var innerList = new List<string>();
-                    var anyOuterJoins = queryParts.Group.Tables.Any((c => c.JoiningType != EJoinType.Inner));
+                    var anyOuterJoins = queryParts.Group.Tables.Any((c => (EJoinType)c.JoiningType != EJoinType.Inner));
 
                     foreach (DBMappingSourceBase table in queryParts.Group.Tables)
                     {
@@ -855,7 +854,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
             if(!wasTimeFilter)
             {
                 var innerList = new List<string>();
-                var anyOuterJoins = queryParts.Group.Tables.Any(c => c.JoiningType != EJoinType.Inner);
+                var anyOuterJoins = queryParts.Group.Tables.Any(c => (EJoinType)c.JoiningType != EJoinType.Inner);
                 foreach (DBMappingSourceBase table in queryParts.Group.Tables)
                 {
                     if (table.SourceDocument.Document is LightRecordDocument || table.SourceDocument.Document is Metric)
@@ -894,7 +893,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                 foreach (var key in queryPart.NonAggregativeStatementPaths)
                 {
                     DerivedField derivedField = _mapping.FindField(key).Item1 as DerivedField;
-                    EFunctionType functionType = EFunctionType.Undefined;
+                    EFunctionType functionType = EFunctionType.Standard;
                     // A registered transformation replaces the field's own definition. A
                     // transformation with a defined function type is left out of GROUP BY.
                     if (Transformations.ContainsKey(key))
@@ -902,7 +901,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                         derivedField = Transformations[key].First;
                         functionType = Transformations[key].Second;
                     }
-                    if (derivedField != null && !derivedField.InternalCalculation && functionType == EFunctionType.Undefined)
+                    if (derivedField != null && !derivedField.InternalCalculation && functionType == EFunctionType.Standard)
                     {
                         var statement = derivedField.TransformationExpression;
 
