@@ -701,5 +701,118 @@ namespace IxbeDor.Insight.DatabaseManager
 				throw;
 			}
 		}
+
+		#region SQLLayer generation (IxbeDor.Insight.DBCore.SQLLayer)
+
+		/// <summary>
+		/// Text and parameters of a SQLLayer query for this connection. GetSQL names unnamed
+		/// parameters, so the parameters are read after it.
+		/// </summary>
+		private static string[] GetSQLLayerText(ConnectionInformation information, IxbeDor.Insight.DBCore.SQLLayer.ISQLQuery query, out List<SqlParam> parameters)
+		{
+			var environment = new IxbeDor.Insight.DBCore.SQLLayer.QueryEnvironment(information);
+			var multiCommand = query as IxbeDor.Insight.DBCore.SQLLayer.IMultiCommandQuery;
+			string[] texts = multiCommand != null ? multiCommand.GetMultiSQL(environment) : new[] { query.GetSQL(environment) };
+			parameters = query.GetParameters()
+				.Select(p => new SqlParam(p.Name, p.Value ?? DBNull.Value, p.HasType ? p.Type : (DbType?)null))
+				.ToList();
+			return texts;
+		}
+
+		public static int ExecuteNonQuery(ConnectionInformation information, IxbeDor.Insight.DBCore.SQLLayer.ISQLQuery query)
+		{
+			return ExecuteNonQuery(information, query, null, null);
+		}
+
+		public static int ExecuteNonQuery(ConnectionInformation information, IxbeDor.Insight.DBCore.SQLLayer.ISQLQuery query, IDbTransaction transaction)
+		{
+			return ExecuteNonQuery(information, query, transaction?.Connection, transaction);
+		}
+
+		public static int ExecuteNonQuery(ConnectionInformation information, IxbeDor.Insight.DBCore.SQLLayer.ISQLQuery query, IDbConnection connection)
+		{
+			return ExecuteNonQuery(information, query, connection, null);
+		}
+
+		/// <summary>
+		/// A query of several statements runs them one after another; the result is the sum of the
+		/// rows affected.
+		/// </summary>
+		public static int ExecuteNonQuery(ConnectionInformation information, IxbeDor.Insight.DBCore.SQLLayer.ISQLQuery query, IDbConnection connection, IDbTransaction transaction)
+		{
+			List<SqlParam> parameters;
+			int result = 0;
+			foreach (string text in GetSQLLayerText(information, query, out parameters))
+			{
+				result += DirectExecuteNonQuery(information, text, connection, transaction, parameters);
+			}
+			return result;
+		}
+
+		public static ReaderWrapper ExecuteReader(ConnectionInformation information, IxbeDor.Insight.DBCore.SQLLayer.ISQLQuery query)
+		{
+			return ExecuteReader(information, query, null, null);
+		}
+
+		public static ReaderWrapper ExecuteReaderWithCloseConnection(ConnectionInformation information, IxbeDor.Insight.DBCore.SQLLayer.ISQLQuery query)
+		{
+			return ExecuteReader(information, query, null, null);
+		}
+
+		public static ReaderWrapper ExecuteReader(ConnectionInformation information, IxbeDor.Insight.DBCore.SQLLayer.ISQLQuery query, IDbTransaction transaction)
+		{
+			return ExecuteReader(information, query, transaction?.Connection, transaction);
+		}
+
+		public static ReaderWrapper ExecuteReader(ConnectionInformation information, IxbeDor.Insight.DBCore.SQLLayer.ISQLQuery query, IDbConnection connection, IDbTransaction transaction)
+		{
+			List<SqlParam> parameters;
+			string text = GetSQLLayerText(information, query, out parameters).Last();
+			return DirectExecuteReader(information, text, connection, transaction, parameters);
+		}
+
+		public static object ExecuteScalar(ConnectionInformation information, IxbeDor.Insight.DBCore.SQLLayer.ISQLQuery query)
+		{
+			return ExecuteScalar(information, query, null);
+		}
+
+		public static object ExecuteScalar(ConnectionInformation information, IxbeDor.Insight.DBCore.SQLLayer.ISQLQuery query, IDbTransaction transaction)
+		{
+			List<SqlParam> parameters;
+			string text = GetSQLLayerText(information, query, out parameters).Last();
+			return DirectExecuteScalar(information, text, transaction?.Connection, transaction, parameters);
+		}
+
+		/// <summary>
+		/// A SQLLayer bulk insert goes through the SqlFastInsert path with the same table,
+		/// columns and rows.
+		/// </summary>
+		private static SqlFastInsert ToSqlFastInsert(IxbeDor.Insight.DBCore.SQLLayer.FastInsert query)
+		{
+			var result = new SqlFastInsert(query.Table.Name);
+			foreach (IxbeDor.Insight.DBCore.SQLLayer.SQLColumn column in query.Columns)
+			{
+				result.AddColumn(column.Name, column.Type);
+			}
+			result.SetRange(query.Rows);
+			return result;
+		}
+
+		public static void ExecuteNonQuery(ConnectionInformation connectionInfo, IxbeDor.Insight.DBCore.SQLLayer.FastInsert query)
+		{
+			ExecuteNonQuery(connectionInfo, ToSqlFastInsert(query), (IDbTransaction)null);
+		}
+
+		public static void ExecuteNonQuery(ConnectionInformation connectionInfo, IxbeDor.Insight.DBCore.SQLLayer.FastInsert query, IDbTransaction transaction)
+		{
+			ExecuteNonQuery(connectionInfo, ToSqlFastInsert(query), transaction);
+		}
+
+		public static void ExecuteNonQuery(ConnectionInformation connectionInfo, IDbConnection connection, IxbeDor.Insight.DBCore.SQLLayer.FastInsert query)
+		{
+			ExecuteNonQuery(connectionInfo, connection, ToSqlFastInsert(query));
+		}
+
+		#endregion
 	}
 }
