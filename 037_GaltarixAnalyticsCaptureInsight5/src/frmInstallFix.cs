@@ -1,8 +1,5 @@
 using Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.Web.DataServiceExt;
-using Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.Web.DataServices;
-using Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.Web.DataServices.InsightService;
 using Galtarix.Analytics.Capture.Insight54.InstallUtility54.Properties;
-using Galtarix.Analytics.Capture.Insight54.InstallUtility54.Servers;
 using Installer;
 using System;
 using System.Collections.Generic;
