@@ -20,6 +20,23 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
 			Console.WriteLine(message);
 		}
 
+		/// <summary>
+		/// The file the first log4net file appender writes to, or null when none is configured.
+		/// </summary>
+		public static string LogFilePath
+		{
+			get
+			{
+				foreach (IAppender appender in _log.Logger.Repository.GetAppenders())
+				{
+					var fileAppender = appender as FileAppender;
+					if (fileAppender != null)
+						return fileAppender.File;
+				}
+				return null;
+			}
+		}
+
 		public static void LogMessage_Debug(string message)
 		{
 			_log.Debug(message);

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.Web;
 using Galtarix.Analytics.Capture.Insight54.InstallUtility54.Properties;
+using IxbeDor.Insight.DBCore;
 
 namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
 {

@@ -451,7 +451,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
             string strKCDBConfigFile = Path.Combine(m_strTmpWorkingDir, strKCDBConfig);
             // The template is overwritten each run, so the values come only from the current
             // settings.
-            CopyFile(Path.Combine(m_strExecutingDir, BIN_FOLDER + strKCDBConfig), strKCDBConfigFile, bOverwrite: true);
+            CopyFile(Path.Combine(m_strExecutingDir, BIN_FOLDER + strKCDBConfig), strKCDBConfigFile, overWrite: true);
             UpdateXML oUpdXMLKcDB = new UpdateXML(strKCDBConfigFile);
             oUpdXMLKcDB.UpdateXMLAttribute("connection", "databaseTypeName", strKCDBMSType);
             oUpdXMLKcDB.UpdateXMLAttribute("connection", "providerName", IsOracle(strKCDBMSType) ? "odp" : "sql");

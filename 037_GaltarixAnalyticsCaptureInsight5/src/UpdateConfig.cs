@@ -27,7 +27,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
         /// Adds the appSetting when it is missing and saves the file. Returns false on failure
         /// unless throwException is set, in which case the exception is rethrown.
         /// </summary>
-        public bool ChangeConfigValue(string configFile, string name, string value, bool throwException)
+        public bool ChangeConfigValue(string configFile, string name, string value, bool throwException = false)
         {
             Logger.LogMessage(string.Format("Start change config file {0}.", configFile));
 

@@ -22,7 +22,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
         private string                                  m_strConfigFile = string.Empty;
         private string                                  m_strInsightLogin = string.Empty;
         private string                                  m_strInsightPassword = string.Empty;
-        private InsightServiceExistance  m_eInsightServiceExistance = InsightServiceExistance.ServerNotFound;
+        private InsightServiceExistance  m_eInsightServiceExistance = InsightServiceExistance.DoesNotExist;
 
         private ProjectDefinition[]                     m_oProjectDefinitions = new ProjectDefinition[] { };
 
@@ -47,7 +47,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
 
             if (!ReadProjectsFromInsight())
             {
-                ErrorBox.ShowErrorBox(Resources.TitleFix, Resources.ErrMsgInsightNotInstalled, null);
+                ErrorBox.Show(null, Resources.TitleFix, Resources.ErrMsgInsightNotInstalled, null);
                 CloseForm();
             }
 
@@ -81,7 +81,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
             InsightInfo oInsightInfo = new InsightInfo(oWcfDataUri.Scheme, oWcfDataUri.Port.ToString());
             m_eInsightServiceExistance = oInsightInfo.InsightServiceExists();
 
-            if (m_eInsightServiceExistance != InsightServiceExistance.Valid)
+            if (m_eInsightServiceExistance != InsightServiceExistance.Exists)
                 return false;
 
             DialogResult rv = DialogResult.OK;
@@ -174,7 +174,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
                     WriteInstallLog(Resources.InfoMsgFixFinishFailed);
                     WriteInstallLog(String.Format(Resources.InfoMsgLogFile, Logger.LogFilePath));
 
-                    ErrorBox.ShowErrorBox(Resources.TitleMain,
+                    ErrorBox.Show(null, Resources.TitleMain,
                         Resources.InfoMsgFixFinishFailed,
                         String.Format(Resources.InfoMsgLogFile, Logger.LogFilePath));
                 }

@@ -141,7 +141,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
             // service. No matching item leaves the current selection in place.
             var insightInfo = new InsightInfo(GetSelectedItem(cmbProtocol), GetSelectedItem(cmbPort));
             m_eInsightServiceExistance = insightInfo.InsightServiceExists();
-            if (m_eInsightServiceExistance == InsightServiceExistance.Yes)
+            if (m_eInsightServiceExistance == InsightServiceExistance.Exists)
             {
                 bool useDefaultCredentials = false;
                 var result = System.Windows.Forms.DialogResult.OK;
@@ -214,7 +214,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
             cmbViewerAuthentication.Enabled = !chkUpgrade.Checked;
             // Upgrading against a running service requires picking an existing project. In every
             // other case the name is free text.
-            cmbProjectName.DropDownStyle = !chkUpgrade.Checked || m_eInsightServiceExistance != InsightServiceExistance.Yes ? ComboBoxStyle.Simple : ComboBoxStyle.DropDownList;
+            cmbProjectName.DropDownStyle = !chkUpgrade.Checked || m_eInsightServiceExistance != InsightServiceExistance.Exists ? ComboBoxStyle.Simple : ComboBoxStyle.DropDownList;
         }
 
         private void UpdateLicenseFileEnabled()
@@ -600,7 +600,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
             EnableNBButtons();
             control.Focus();
             control.SelectAll();
-            ErrorBox.ShowErrorBox(Resources.TitleMain, message, errorMessage);
+            ErrorBox.Show(null, Resources.TitleMain, message, errorMessage);
         }
 
         /// <summary>
@@ -642,7 +642,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
                 {
                     WriteInstallLog(Resources.InfoMsgSetupFinishFailed);
                     WriteInstallLog(String.Format(Resources.InfoMsgLogFile, Logger.LogFilePath));
-                    ErrorBox.ShowErrorBox(Resources.TitleMain, Resources.InfoMsgSetupFinishFailed,
+                    ErrorBox.Show(null, Resources.TitleMain, Resources.InfoMsgSetupFinishFailed,
                         String.Format(Resources.InfoMsgLogFile, Logger.LogFilePath));
                 }
             }

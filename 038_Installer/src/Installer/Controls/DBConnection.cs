@@ -74,6 +74,15 @@ namespace Installer.Controls
 
         // properties
 
+        /// <summary>
+        /// The Windows account (and its password) the installed services run under, for a
+        /// connection that uses Windows authentication: it is that account, not the person running
+        /// the wizard, that must be able to connect.
+        /// </summary>
+        public string WindowsAuthUser { get; set; }
+
+        public string WindowsAuthPass { get; set; }
+
         public bool ShowTimeout
         {
             get { return timeout.Visible && timeoutlabel.Visible; }

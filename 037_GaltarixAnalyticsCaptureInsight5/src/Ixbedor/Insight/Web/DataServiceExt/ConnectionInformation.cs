@@ -9,6 +9,48 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://schemas.datacontract.org/2004/07/IxbeDor.Insight.DBCore")]
     public partial class ConnectionInformation : object, System.ComponentModel.INotifyPropertyChanged {
         
+        private string connectionStringField;
+        
+        private string databaseTypeNameField;
+        
+        private string providerNameField;
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true, Order=0)]
+        public string ConnectionString {
+            get {
+                return this.connectionStringField;
+            }
+            set {
+                this.connectionStringField = value;
+                this.RaisePropertyChanged("ConnectionString");
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true, Order=1)]
+        public string DatabaseTypeName {
+            get {
+                return this.databaseTypeNameField;
+            }
+            set {
+                this.databaseTypeNameField = value;
+                this.RaisePropertyChanged("DatabaseTypeName");
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true, Order=2)]
+        public string ProviderName {
+            get {
+                return this.providerNameField;
+            }
+            set {
+                this.providerNameField = value;
+                this.RaisePropertyChanged("ProviderName");
+            }
+        }
+        
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         
         protected void RaisePropertyChanged(string propertyName) {

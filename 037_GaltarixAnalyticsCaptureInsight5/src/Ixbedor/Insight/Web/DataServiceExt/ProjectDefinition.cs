@@ -11,6 +11,10 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.
         private string idField;
 
         private string nameField;
+
+        private ConnectionInformation dataConnectionField;
+
+        private ConnectionInformation metaConnectionField;
         
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute(IsNullable=true, Order=0)]
@@ -33,6 +37,30 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.
             set {
                 this.nameField = value;
                 this.RaisePropertyChanged("Name");
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true, Order=2)]
+        public ConnectionInformation DataConnection {
+            get {
+                return this.dataConnectionField;
+            }
+            set {
+                this.dataConnectionField = value;
+                this.RaisePropertyChanged("DataConnection");
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true, Order=3)]
+        public ConnectionInformation MetaConnection {
+            get {
+                return this.metaConnectionField;
+            }
+            set {
+                this.metaConnectionField = value;
+                this.RaisePropertyChanged("MetaConnection");
             }
         }
         
