@@ -12,6 +12,7 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.AuthenticationCore.Builders;
 using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
 using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.Storage.InsightObjectStorage;
 
@@ -37,6 +38,12 @@ namespace IxbeDor.Insight.Storage.Repository
             : base(information)
         {
             // Auditing is switched off for this storage by default.
+            UseAudit = false;
+        }
+
+        public InsightDirectDocumentStorage(ConnectionInformation information, bool loadBalancingEnabled)
+            : base(information, loadBalancingEnabled)
+        {
             UseAudit = false;
         }
 
@@ -76,7 +83,7 @@ namespace IxbeDor.Insight.Storage.Repository
 
         protected override void CheckVersion()
         {
-            DBVersion.CheckVersion(EDBType.DynamicWorkbench, GetVersion());
+            DBVersion.CheckVersion(EDBType.InsightDb, GetVersion());
         }
 
         protected override IEnumerable<IIdentifiable> LoadDocuments(List<DocumentContainer> containers, params string[] notLoadedCategory)

@@ -17,10 +17,6 @@ namespace IxbeDor.Insight.Storage.TranslationTablesStorage
     using IxbeDor.Insight.DataDefs.Adapter;
     using IxbeDor.Insight.DataDefs.DataBaseMappingCodeGeneration;
     using IxbeDor.Insight.DataDefs.DataLoad;
-    using IxbeDor.Insight.DataDefs.DataLoad.Container;
-    using IxbeDor.Insight.DataDefs.DataLoad.Container.DataSets;
-    using IxbeDor.Insight.DataDefs.DataLoad.Container.TranslationTables;
-    using IxbeDor.Insight.DataDefs.DataLoad.Interfaces;
     using IxbeDor.Insight.DataDefs.DocumentModels;
     using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
     using IxbeDor.Insight.DataDefs.EngineStorageSchema;
@@ -30,8 +26,6 @@ namespace IxbeDor.Insight.Storage.TranslationTablesStorage
     using IxbeDor.Insight.DataDefs.Process;
     using IxbeDor.Insight.DataDefs.Process.Interfaces;
     using IxbeDor.Insight.DataDefs.TranslationTables;
-    using IxbeDor.Insight.DataDefs.Utils.Mapping.Parameters;
-    using IxbeDor.Insight.DataDefs.WSQueryCore;
     using IxbeDor.Insight.DBCore;
     using IxbeDor.Insight.DBCore.SQLLayer;
     using IxbeDor.Insight.Storage.ExternalData;
@@ -114,7 +108,7 @@ namespace IxbeDor.Insight.Storage.TranslationTablesStorage
             DataRowMapper dataRowMapper = DataRowMapper.Create(definition, storage);
             RowDataMappersBuilder rowDataMappersBuilder = new RowDataMappersBuilder(storage);
             BaseEventMapperGeneratedClass rowMapper = rowDataMappersBuilder.CreateRowMapper(definition);
-            ExternalQueryDefinition queryDefinition = new ExternalQueryDefinition(dataRowMapper, rowMapper);
+            ExternalQueryDefinition queryDefinition = new ExternalQueryDefinition(dataRowMapper, rowMapper, definition.IsInsertSelectQuery);
             queryDefinition.Parameters = parameters;
             // Events with a null date are kept, since lookup rows need not have a date.
             queryDefinition.FilterEventWithNullDate = false;
