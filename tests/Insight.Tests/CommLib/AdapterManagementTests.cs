@@ -1,0 +1,68 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using IxbeDor.Insight.CommLib;
+using IxbeDor.Insight.Common.Exceptions;
+using IxbeDor.Insight.DataDefs.Adapter;
+using IxbeDor.Insight.DBCore;
+using Xunit;
+
+namespace Insight.Tests.CommLib
+{
+    public class AdapterManagementTests
+    {
+        /// <summary>
+        /// Answers a database size request as the scheduler's manager does, and refuses a password change.
+        /// </summary>
+        private class Manager : IAdapterManager
+        {
+            public TransportCommand SendCommand(TransportCommand command)
+            {
+                if (command is ChangePasswordCommand)
+                    throw new InvalidOperationException("passwords are not changed here");
+                var request = (GetDatabaseSize)command;
+                request.Size = request.Information.DatabaseName == "sales" ? 1024 : 0;
+                return request;
+            }
+        }
+
+        internal static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void ACommandReachesTheStubAndItsAnswerComesBack()
+        {
+            var port = FreePort();
+            var stub = new AdapterManagementStub(new Manager());
+            stub.StartListening(port);
+            try
+            {
+                var proxy = new AdapterManagementProxy("127.0.0.1", port);
+                var request = new GetDatabaseSize { Information = new ConnectionInformation("MySql 5", "cn", "Server=127.0.0.1;Database=sales;") };
+
+                var answer = (GetDatabaseSize)proxy.SendCommandAndCloseConnection(request);
+
+                Assert.Equal(1024, answer.Size);
+                var error = Assert.ThrowsAny<Exception>(() => new AdapterManagementProxy("127.0.0.1", port).SendCommandAndCloseConnection(new ChangePasswordCommand("a", "b", "u")));
+                Assert.Contains("passwords are not changed here", error.Message);
+            }
+            finally
+            {
+                stub.StopListening();
+            }
+        }
+
+        [Fact]
+        public void NoSchedulerListeningIsReportedAsSuch()
+        {
+            var error = Assert.Throws<InsightException>(() => new AdapterManagementProxy("127.0.0.1", FreePort()).SendCommandAndCloseConnection(new GetDatabaseSize()));
+            Assert.Equal(InsightExceptionType.CantConnectToScheduler, error.ExceptionType);
+        }
+    }
+}
