@@ -152,7 +152,7 @@ namespace IxbeDor.Insight.Common.RepositoryInterfaces
         /// <param name="attributeName">name of attribute to find</param>
         /// <param name="documentPart">document part</param>
         /// <returns></returns>
-        public DocumentAttribute FindAttribute(string attributeName, string documentPart)
+        public DocumentAttribute FindAttribute(string attributeName, string documentPart = null)
         {
             if (attributeName == null)
             {

@@ -764,7 +764,7 @@ namespace IxbeDor.Insight.Common.TypeUtils
             return value;
         }
 
-        public static DbType ConvertSQLToDbType(SqlDbType type)
+        public static DbType ConvertSQLToDbType(this SqlDbType type)
         {
             switch (type)
             {

@@ -33,5 +33,29 @@ namespace IxbeDor.Insight.DataDefs.DataBaseMappingCodeGeneration
         /// </summary>
         [DataMember]
         public DataRowMapper ExplicitMapper { get; set; }
+
+        /// <summary>
+        /// Items of the result record (those of the row mapper).
+        /// </summary>
+        public DimensionItemCollection Items
+        {
+            get { return ExplicitMapper.Items; }
+        }
+
+        /// <summary>
+        /// Positions of the key fields in the query row.
+        /// </summary>
+        public IEnumerable<int> GetKeyFields()
+        {
+            return ExplicitMapper.GetKeyFields();
+        }
+
+        /// <summary>
+        /// Position in the query row of the field the element mapper reads.
+        /// </summary>
+        public int GetRealFieldIdx(ElementMapper mapper)
+        {
+            return ExplicitMapper.GetRealFieldIdx(mapper);
+        }
     }
 }

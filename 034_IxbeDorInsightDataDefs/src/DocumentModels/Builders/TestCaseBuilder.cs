@@ -165,7 +165,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             {
                 var context = GetStorageContext(storage);
                 var reference = new DocumentReference<TestGroup>(id);
-                if (cachedStorage.TryLoadDocument(reference, out var result, context))
+                if (cachedStorage.TryLoadDocument(reference, out TestGroup result, context))
                 {
                     return result;
                 }

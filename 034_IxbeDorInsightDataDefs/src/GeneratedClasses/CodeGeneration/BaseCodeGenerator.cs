@@ -143,7 +143,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
              {
                  // Without a default the chain must still end in a value, so it ends in a cast
                  // constant holding the type's default value.
-                 expression.AppendFormat("{0}", GetConstant(new Constant(TypeUtils.TypeConversion.GetDefaultValue(resultType).ToString(),resultType, false), false));
+                 expression.AppendFormat("{0}", GetConstant(new Constant(Common.TypeUtils.TypeConversion.GetDefaultValue(resultType).ToString(),resultType, false), false));
              }
             return expression.ToString();
         }
@@ -487,8 +487,8 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
                         try
                         {
                             var param = new Parameters(addedProperty.TransformationExpression);
-                            var result = GetExpression(param, addedProperty.ValueType);
-                            DelegatesGenerator.AddDelegateFunction(mapper, result);
+                            var expression = GetExpression(param, addedProperty.ValueType);
+                            DelegatesGenerator.AddDelegateFunction(mapper, expression);
 
                         }
                         catch (Exception ex)

@@ -4,6 +4,8 @@ namespace IxbeDor.Insight.DataDefs.KPIInstances.KPIScopes
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
+    using IxbeDor.Insight.Common.FrameworkExtentions;
+    using IxbeDor.Insight.DataDefs.KPIInstances.KPIScopes.Values;
 
 
     [Serializable]

@@ -1,6 +1,8 @@
 using System;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors;
 
@@ -15,6 +17,21 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
     {
         [DataMember]
         public Guid CalendarId { get; set; }
+
+        /// <summary>
+        /// The calendar as a reference (CalendarId and the operand's Name).
+        /// </summary>
+        [XmlIgnore]
+        [IgnoreDataMember]
+        public InsightObjectReference<CalendarObject> Calendar
+        {
+            get { return new InsightObjectReference<CalendarObject>(CalendarId, Name); }
+            set
+            {
+                CalendarId = value == null ? Guid.Empty : value.Id;
+                Name = value == null ? null : value.Name;
+            }
+        }
 
         public override EOperandType OperandType
         {

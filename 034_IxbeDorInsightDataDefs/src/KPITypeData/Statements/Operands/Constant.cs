@@ -73,6 +73,15 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
         /// </summary>
         public static string GetValueRepresentation(string value, ETypeKind type, bool convert)
         {
+            return GetValueRepresentation(value, type, convert, true, true);
+        }
+
+        /// <summary>
+        /// As above; without quoteStrings a string value is written as it is (source text), and
+        /// without invariantDates a date is parsed in the culture the generated code runs in.
+        /// </summary>
+        public static string GetValueRepresentation(string value, ETypeKind type, bool convert, bool quoteStrings, bool invariantDates)
+        {
             if (value == null)
             {
                 return "null";
@@ -94,11 +103,13 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
                 case ETypeKind.Bool:
                     return value.ToLowerInvariant();
                 case ETypeKind.DateTime:
-                    return string.Format("System.DateTime.Parse({0}, System.Globalization.CultureInfo.InvariantCulture)", Quote(value));
+                    return invariantDates
+                        ? string.Format("System.DateTime.Parse({0}, System.Globalization.CultureInfo.InvariantCulture)", Quote(value))
+                        : string.Format("System.DateTime.Parse({0})", Quote(value));
                 case ETypeKind.Guid:
                     return string.Format("new System.Guid({0})", Quote(value));
                 default:
-                    return Quote(value);
+                    return quoteStrings ? Quote(value) : value;
             }
         }
 

@@ -52,6 +52,16 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
             set { _argumentsStatements = value ?? new List<BaseStatement>(); }
         }
 
+        /// <summary>
+        /// Statement given for the argument of that name.
+        /// </summary>
+        [XmlIgnore]
+        public BaseStatement this[string argument]
+        {
+            get { return _argumentsStatements[_arguments.IndexOf(argument)]; }
+            set { _argumentsStatements[_arguments.IndexOf(argument)] = value; }
+        }
+
         [XmlIgnore]
         public override bool Defined
         {

@@ -60,7 +60,7 @@ namespace IxbeDor.Insight.Discovery.Common.MapperControl.Transforms
         /// Examples: SUM on an Int32 field yields Int32 because it has no fixed type. STDEV on an
         /// Int32 field yields Double. COUNT yields Int32 for any field.
         /// </summary>
-        public virtual ETypeKind GetValueType(TypeDefinition.Element field)
+        public virtual ETypeKind GetValueType(DataDefs.Records.TypeDefinition.Element field)
         {
             if (field == null)
                 throw new ArgumentNullException("field");
