@@ -569,12 +569,12 @@ namespace IxbeDor.Insight.DataBaseManager
             }
         }
 
-        public static bool IsTableExist(ConnectionInformation connectionInformation, string tableName)
+        public static bool IsTableExist(this ConnectionInformation connectionInformation, string tableName)
         {
             return IsTableExist(connectionInformation, tableName, null, null);
         }
 
-        public static bool IsTableExist(ConnectionInformation connectionInformation, string tableName, IDbTransaction transaction)
+        public static bool IsTableExist(this ConnectionInformation connectionInformation, string tableName, IDbTransaction transaction)
         {
             return IsTableExist(connectionInformation, tableName, null, transaction);
         }

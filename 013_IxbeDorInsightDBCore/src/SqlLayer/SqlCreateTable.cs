@@ -62,7 +62,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
         /// <param name="tableName">Table name.</param>
         /// <param name="dropIfExists">Whether generate query to drop table if it exists.</param>
         /// <param name="columns">Columns for resulting table.</param>
-        public SqlCreateTable(string tableName, bool dropIfExists, params SqlColumn[] columns)
+        public SqlCreateTable(string tableName, bool dropIfExists = false, params SqlColumn[] columns)
         {
             Table        = GetTable(tableName);
             DropIfExists = dropIfExists;

@@ -127,23 +127,23 @@ namespace IxbeDor.Insight.DataFileProcessor.Common.DataAccess
       }
 
       // The SQL settings are looked up by the connection's database type name.
-      DatabaseConnectionSettings.BaseSqlSettings settings = DBManager.Settings[connectionInformation.DatabaseTypeName];
+      DBCore.DatabaseConnectionSettings.BaseSqlSettings settings = DBManager.Settings[connectionInformation.DatabaseTypeName];
       // The table names must match the ones UpdateDeployDb creates, so the setup is prepared for
       // those same tables.
       string jobFilesSqlCode = settings.BeforeCreateTable("FileParserJobs", connectionInformation);
-      connectionInformation.ExecuteNonQuery(jobFilesSqlCode, transaction);
+      connectionInformation.ExecuteNonQuery(new SqlDirectQuery(jobFilesSqlCode, connectionInformation), transaction);
 
       string logSqlCode = settings.BeforeCreateTable("FileParserParsingLog", connectionInformation);
-      connectionInformation.ExecuteNonQuery(logSqlCode, transaction);
+      connectionInformation.ExecuteNonQuery(new SqlDirectQuery(logSqlCode, connectionInformation), transaction);
 
       string errSqlCode = settings.BeforeCreateTable("FileParserErrorLog", connectionInformation);
-      connectionInformation.ExecuteNonQuery(errSqlCode, transaction);
+      connectionInformation.ExecuteNonQuery(new SqlDirectQuery(errSqlCode, connectionInformation), transaction);
 
       string jobFileAfterSqlCode = settings.BeforeCreateTable("FileParserJobFiles", connectionInformation);
-      connectionInformation.ExecuteNonQuery(jobFileAfterSqlCode, transaction);
+      connectionInformation.ExecuteNonQuery(new SqlDirectQuery(jobFileAfterSqlCode, connectionInformation), transaction);
 
       string taskLogSqlCode = settings.BeforeCreateTable("FileParserTaskLog", connectionInformation);
-      connectionInformation.ExecuteNonQuery(taskLogSqlCode, transaction);
+      connectionInformation.ExecuteNonQuery(new SqlDirectQuery(taskLogSqlCode, connectionInformation), transaction);
     }
   }
 }

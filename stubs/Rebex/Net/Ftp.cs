@@ -1,0 +1,200 @@
+// Stand-in for Rebex.Net.Ftp (paid Rebex.Ftp): the FTP/FTPS client calls 009 makes, handed on to
+// FluentFTP's AsyncFtpClient. Connect opens the control connection (and TLS, asking the given
+// certificate verifier), Login authenticates, transfers run as tasks that Abort cancels.
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using FluentFTP;
+using FluentFTP.Exceptions;
+using Rebex.Legacy;
+using Rebex.Security.Certificates;
+
+namespace Rebex.Net
+{
+    public class Ftp : NetworkSession
+    {
+        private readonly DeferredLoginFtpClient client = new DeferredLoginFtpClient();
+        private readonly object transferLock = new object();
+        private CancellationTokenSource transfer;
+
+        public Ftp()
+        {
+            client.LegacyLogger = OnLog;
+        }
+
+        /// <summary>
+        /// Milliseconds Abort waits for a cancelled transfer to stop.
+        /// </summary>
+        public int AbortTimeout { get; set; } = 60000;
+
+        public bool Passive { get; set; } = true;
+
+        public FtpTransferType TransferType
+        {
+            get => client.Config.DownloadDataType == FtpDataType.ASCII ? FtpTransferType.Ascii : FtpTransferType.Binary;
+            set => client.Config.DownloadDataType = client.Config.UploadDataType = value == FtpTransferType.Ascii ? FtpDataType.ASCII : FtpDataType.Binary;
+        }
+
+        public event FtpTransferProgressEventHandler TransferProgress;
+
+        public event FtpCommandSentEventHandler CommandSent;
+
+        public void Connect(string serverName, int serverPort)
+        {
+            Connect(serverName, serverPort, null, FtpSecurity.Unsecure);
+        }
+
+        public void Connect(string serverName, int serverPort, TlsParameters parameters, FtpSecurity security)
+        {
+            client.Host = serverName;
+            client.Port = serverPort;
+            // No credentials: FluentFTP's connect then stops before the login.
+            client.Credentials = null;
+            client.Config.ConnectTimeout = Timeout;
+            client.Config.ReadTimeout = Timeout;
+            client.Config.DataConnectionConnectTimeout = Timeout;
+            client.Config.DataConnectionReadTimeout = Timeout;
+            client.Config.DataConnectionType = Passive ? FtpDataConnectionType.AutoPassive : FtpDataConnectionType.AutoActive;
+            client.Config.EncryptionMode = security == FtpSecurity.Explicit ? FtpEncryptionMode.Explicit
+                : security == FtpSecurity.Implicit ? FtpEncryptionMode.Implicit : FtpEncryptionMode.None;
+            if (security != FtpSecurity.Unsecure)
+            {
+                var commonName = parameters?.CommonName ?? serverName;
+                var verifier = parameters?.CertificateVerifier;
+                client.ValidateCertificate += (control, e) =>
+                {
+                    var chain = new CertificateChain(e.Certificate, serverName, e.PolicyErrors);
+                    e.Accept = verifier != null
+                        ? verifier.Verify(new TlsSocket(serverName, serverPort), commonName, chain) == TlsCertificateAcceptance.Accept
+                        : chain.Validate(commonName, ValidationOptions.None).Valid;
+                };
+            }
+            Run(token => client.Connect(token));
+        }
+
+        public void Login(string userName, string password)
+        {
+            Run(token => client.Login(userName, password, token));
+        }
+
+        public void ChangeDirectory(string remotePath)
+        {
+            Run(token => client.SetWorkingDirectory(remotePath, token));
+        }
+
+        /// <summary>
+        /// The entries of the current directory.
+        /// </summary>
+        public FtpItemCollection GetList()
+        {
+            FtpListItem[] listing = null;
+            Run(async token => listing = await client.GetListing(token).ConfigureAwait(false));
+            var result = new FtpItemCollection();
+            foreach (var item in listing)
+                result.Add(new FtpItem(item.Name, item.Type == FtpObjectType.File, item.Size, item.Modified));
+            return result;
+        }
+
+        public IAsyncResult BeginGetFile(string remotePath, Stream outputStream, AsyncCallback callback, object state)
+        {
+            CancellationTokenSource cancel;
+            lock (transferLock)
+                transfer = cancel = new CancellationTokenSource();
+            var localPath = (outputStream as FileStream)?.Name;
+            var start = outputStream.CanSeek ? outputStream.Position : 0;
+            long transferred = 0;
+            var progress = new ActionProgress<FtpProgress>(p =>
+            {
+                transferred = p.TransferredBytes;
+                TransferProgress?.Invoke(this, new FtpTransferProgressEventArgs(localPath, remotePath, p.TransferredBytes));
+            });
+
+            var result = new TaskCompletionSource<long>(state);
+            client.DownloadStream(outputStream, remotePath, 0, progress, cancel.Token).ContinueWith(task =>
+            {
+                if (task.IsFaulted)
+                    result.TrySetException(Translate(task.Exception.GetBaseException()));
+                else if (task.IsCanceled)
+                    result.TrySetException(new FtpException("Operation was aborted.", FtpExceptionStatus.OperationAborted));
+                else
+                    result.TrySetResult(outputStream.CanSeek ? outputStream.Position - start : transferred);
+                callback?.Invoke(result.Task);
+            }, TaskScheduler.Default);
+            return result.Task;
+        }
+
+        /// <summary>
+        /// Bytes written to the output stream.
+        /// </summary>
+        public long EndGetFile(IAsyncResult asyncResult)
+        {
+            return ((Task<long>)asyncResult).GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// Cancels the running transfer and waits at most AbortTimeout for it to stop.
+        /// </summary>
+        public void Abort()
+        {
+            lock (transferLock)
+                transfer?.Cancel();
+        }
+
+        public override void Dispose()
+        {
+            Abort();
+            client.Dispose();
+        }
+
+        private void Run(Func<CancellationToken, Task> operation)
+        {
+            try
+            {
+                using (var timeout = new CancellationTokenSource())
+                {
+                    var task = operation(timeout.Token);
+                    if (!task.Wait(Math.Max(Timeout, AbortTimeout) * 2))
+                    {
+                        timeout.Cancel();
+                        throw new FtpException("Timeout exceeded.", FtpExceptionStatus.Timeout);
+                    }
+                }
+            }
+            catch (AggregateException ex)
+            {
+                throw Translate(ex.GetBaseException());
+            }
+        }
+
+        private void OnLog(FtpTraceLevel level, string message)
+        {
+            // FluentFTP logs each command it sends as "Command:  <line>".
+            const string prefix = "Command:";
+            if (message == null || !message.StartsWith(prefix, StringComparison.Ordinal))
+                return;
+            CommandSent?.Invoke(this, new FtpCommandSentEventArgs(message.Substring(prefix.Length).Trim()));
+        }
+
+        private static Exception Translate(Exception ex)
+        {
+            switch (ex)
+            {
+                case FtpException _:
+                    return ex;
+                case FtpCommandException command:
+                    return new FtpException($"{command.Message.TrimEnd('.')} ({command.CompletionCode}).", FtpExceptionStatus.ProtocolError, ex);
+                case OperationCanceledException _:
+                    return new FtpException("Operation was aborted.", FtpExceptionStatus.OperationAborted, ex);
+                case TimeoutException _:
+                    return new FtpException("Timeout exceeded.", FtpExceptionStatus.Timeout, ex);
+                case SocketException _:
+                case IOException _:
+                    return new FtpException(ex.Message, FtpExceptionStatus.ConnectFailure, ex);
+                default:
+                    return new FtpException(ex.Message, FtpExceptionStatus.UnclassifiableError, ex);
+            }
+        }
+    }
+}
