@@ -483,7 +483,7 @@ namespace IxbeDor.Insight.DataFileProcessor
             queryLog.Where.Items.Add(new SqlColumn(queryLog.From, SourceFileColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal,
                 new SqlConstant(remotePath), SqlOperator.And,
                 new SqlColumn(queryLog.From, EventTypeColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal, new SqlConstant(
-                    (int) TaskLogEventType.FileDownloaded), SqlOperator.And);
+                    (int) TaskLogEventType.Completed), SqlOperator.And);
             queryLog.Where.Items.Add(new SqlColumn(queryLog.From, SourceSizeColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal,
                 new SqlConstant(size), SqlOperator.And,
                 new SqlColumn(queryLog.From, DetailsTextColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal, new SqlConstant(modified.ToString("o")));
@@ -507,7 +507,7 @@ namespace IxbeDor.Insight.DataFileProcessor
             SqlUpdate queryUpdate = new SqlUpdate(TaskLogTableName);
             if (message != null) queryUpdate.AddColumn(MessageColumnName, new SqlConstant(message));
             if (details != null) queryUpdate.AddColumn(DetailsTextColumnName, new SqlConstant(details));
-            if (status != TaskLogEventType.Undefined)
+            if (status != TaskLogEventType.Unknown)
             {
                 queryUpdate.AddColumn(EventTypeColumnName, new SqlConstant(DbType.Int32, (int) status));
                 queryUpdate.AddColumn(EventTypeTextColumnName, new SqlConstant(DbType.String, status.ToString()));
@@ -645,7 +645,7 @@ namespace IxbeDor.Insight.DataFileProcessor
         {
             SqlInsert query = CreateAutoIncrementInsert(JobsTableName, JobIdColumnName);
             query.AddColumnAndValue(BatchIdColumnName, DbType.Guid, job.BatchId);
-            query.AddColumnAndValue(StatusColumnName, DbType.Int32, ExecutionStatus.Waiting);
+            query.AddColumnAndValue(StatusColumnName, DbType.Int32, ExecutionStatus.Pending);
             using (IDbConnection connection = ConnectionManager.GetDBConnection(information))
             {
                 SqlQueryExecutor.Retry(information, delegate(IDbTransaction transaction)
@@ -811,11 +811,11 @@ namespace IxbeDor.Insight.DataFileProcessor
 
             switch (status)
             {
-                case ExecutionStatus.InProcess:
+                case ExecutionStatus.Execution:
                     queryUpdate.AddColumn(ExecutionTimeColumnName, new SqlConstant(DateTime.Now));
                     break;
-                case ExecutionStatus.Finished:
-                case ExecutionStatus.Error:
+                case ExecutionStatus.Parsed:
+                case ExecutionStatus.ParsedWithErrors:
                     // DATEDIFF runs in the database against the stored start, but now comes from
                     // this process's local clock. Both must use the same time zone for the
                     // duration to be right.

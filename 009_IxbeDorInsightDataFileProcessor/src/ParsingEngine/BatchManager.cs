@@ -142,7 +142,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
 
                 // Stays Running unless a file reports errors or throws, which sets it to
                 // Completed. Completed is the state the stop-on-error checks look for.
-                var jobStatus = ExecutionStatus.Running;
+                var jobStatus = ExecutionStatus.Execution;
                 _dataAccessManager.SetJobStatus(currentJob.JobId, jobStatus);
 
                 foreach (var jobFile in currentJob.JobFileList)
@@ -151,7 +151,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
 
                     try
                     {
-                        if (jobFile.FileSource == FileSource.File)
+                        if (jobFile.FileSource == FileSource.Filesystem)
                         {
                             using (var parsingManager = new ParsingManager(_dataAccessManager.GetTemplate(jobFile.TemplateId),
                                                                            jobFile.FileName, jobFile, _batch.StopParsingOnError, _dataAccessManager,
@@ -159,19 +159,19 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                             {
                                 // Running is stored before parsing, so the saved row shows the
                                 // file is in progress.
-                                jobFile.Status = ExecutionStatus.Running;
+                                jobFile.Status = ExecutionStatus.Execution;
                                 _dataAccessManager.UpdateJobFileStats(jobFile, jobFile.JobFileId);
                                 jobFile.Status = parsingManager.Parse()
 
-                                                     ? ExecutionStatus.Success
-                                                     : ExecutionStatus.Failed;
+                                                     ? ExecutionStatus.Parsed
+                                                     : ExecutionStatus.Skipped;
 
                                 // Any error count overrides the Success or Failed result with
                                 // Completed, for both the file and the job. A Failed result with
                                 // no errors leaves the job status unchanged.
                                 if (jobFile.ErrorCount > 0)
                                 {
-                                    jobStatus = jobFile.Status = ExecutionStatus.Completed;
+                                    jobStatus = jobFile.Status = ExecutionStatus.ParsedWithErrors;
                                 }
                             }
                         }
@@ -186,20 +186,20 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                     {
                         // An exception ends this file as Completed. The loop goes on to the next
                         // file unless StopParsingOnError is set.
-                        jobStatus = jobFile.Status = ExecutionStatus.Completed;
+                        jobStatus = jobFile.Status = ExecutionStatus.ParsedWithErrors;
                         _parsingLogger.ErrorFinish(ex, jobFile);
                     }
                     // Runs on both the success path and the exception path, so stats are always
                     // stored after each attempt.
                     _dataAccessManager.UpdateJobFileStats(jobFile, jobFile.JobFileId);
 
-                    if (_batch.StopParsingOnError && jobStatus == ExecutionStatus.Completed)
+                    if (_batch.StopParsingOnError && jobStatus == ExecutionStatus.ParsedWithErrors)
                         break;
                 }
 
                 // Still Running here means no file recorded errors or threw.
-                if (jobStatus == ExecutionStatus.Running)
-                    jobStatus = ExecutionStatus.Success;
+                if (jobStatus == ExecutionStatus.Execution)
+                    jobStatus = ExecutionStatus.Parsed;
 
                 _dataAccessManager.SetJobStatus(currentJob.JobId, jobStatus);
 
@@ -256,7 +256,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
 
                 // Stops the remaining jobs of the batch. The id of the stopped job is still
                 // returned.
-                if (jobStatus == ExecutionStatus.Completed && _batch.StopParsingOnError)
+                if (jobStatus == ExecutionStatus.ParsedWithErrors && _batch.StopParsingOnError)
                     break;
             }
 

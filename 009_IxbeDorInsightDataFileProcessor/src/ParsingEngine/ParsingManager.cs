@@ -90,18 +90,18 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                 // Between is true when A < B and A > C, so B is the upper bound and C the lower.
                 // For example, with B = 10 and C = 1, A = 5 passes.
                 case EFilterType.Between: return AB < 0 && AC > 0;
-                case EFilterType.NotBetween: return AB <= 0 && AC >= 0;
-                case EFilterType.StrictLowerThan: return AB < 0;
-                case EFilterType.LowerThan: return AB <= 0;
-                case EFilterType.StrictGreaterThan: return AB > 0;
-                case EFilterType.GreaterThan: return AB >= 0;
-                case EFilterType.Start: return _B.ToString().IndexOf(_A.ToString(), StringComparison.Ordinal) == 0;
-                case EFilterType.End:
+                case EFilterType.Range: return AB <= 0 && AC >= 0;
+                case EFilterType.Less: return AB < 0;
+                case EFilterType.LessOrEqual: return AB <= 0;
+                case EFilterType.Greater: return AB > 0;
+                case EFilterType.GreaterOrEqual: return AB >= 0;
+                case EFilterType.Starts: return _B.ToString().IndexOf(_A.ToString(), StringComparison.Ordinal) == 0;
+                case EFilterType.Ends:
                     string smallText1 = _B.ToString();
                     if (_A.ToString().Length < smallText1.Length) return false;
                     string bigText2 = _A.ToString().Substring(((string)_A.ToString()).Length - smallText1.Length);
                     return smallText1 == bigText2;
-                case EFilterType.Contains: return _A.ToString().Contains(_B.ToString());
+                case EFilterType.Includes: return _A.ToString().Contains(_B.ToString());
                 case EFilterType.Like:
                     {
                         string text = _A.ToString().ToUpper();
@@ -117,8 +117,8 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                     }
                         
                 // Items are compared untrimmed, so "a, b" holds " b" and does not equal "b".
-                case EFilterType.Dictionary: return _B.ToString().Split(',').Any(item => _A.CompareTo(item) == 0);
-                case EFilterType.NotInDictionary: return _B.ToString().Split(',').All(item => _A.CompareTo(item) != 0);
+                case EFilterType.WhereIn: return _B.ToString().Split(',').Any(item => _A.CompareTo(item) == 0);
+                case EFilterType.WhereNotIn: return _B.ToString().Split(',').All(item => _A.CompareTo(item) != 0);
                 default: return false;
             }
         }
@@ -151,14 +151,14 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                     var parsedB = exporter.Parse(record, field, field.ConditionValue, null, reportError: false);
                     var parsedC = exporter.Parse(record, field, field.ConditionValue2, null, reportError: false);
 
-                    if (field.DataType == DataType.Decimal)
+                    if (field.DataType == DataType.Number)
                     {
                         // A passing condition moves on to the next field; the first failing one
                         // stops the whole file.
                         if (Check<double>(field.ConditionOperator, parsedA, parsedB, parsedC))
                             continue;
                     }
-                    else if (field.DataType == DataType.DateTime)
+                    else if (field.DataType == DataType.Date)
                     {
                         if (Check<DateTime>(field.ConditionOperator, parsedA, parsedB, parsedC))
                             continue;

@@ -546,9 +546,9 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
             {
                 switch (type)
                 {
-                    case DataType.DateTime:
+                    case DataType.Date:
                         return DbType.DateTime;
-                    case DataType.Numeric:
+                    case DataType.Number:
                         return DbType.Decimal;
                 }
                 return DbType.String;
@@ -593,7 +593,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                 {
                     switch (field.DataType)
                     {
-                        case DataType.Numeric:
+                        case DataType.Number:
                             {
                                 // With no record there are no separator settings, so the current
                                 // culture is used.
@@ -604,9 +604,9 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
 
                                 // NumberNegativePattern 3 accepts "(1.5)", 0 accepts "- 1.5", and
                                 // 1 accepts "-1.5".
-                                if(record.NegativeNumbersFormat==NegativeNumbersFormat.BrackedMinus)
+                                if(record.NegativeNumbersFormat==NegativeNumbersFormat.Brackets)
                                     info.NumberNegativePattern = info.CurrencyNegativePattern = 3;
-                                else if (record.NegativeNumbersFormat == NegativeNumbersFormat.Minus)
+                                else if (record.NegativeNumbersFormat == NegativeNumbersFormat.TrailingMinus)
                                     info.NumberNegativePattern = info.CurrencyNegativePattern = 0;
                                 else
                                     info.NumberNegativePattern = info.CurrencyNegativePattern = 1;
@@ -620,7 +620,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                                 return double.Parse(value, NumberStyles.Any, info);
                             }
 
-                        case DataType.DateTime:
+                        case DataType.Date:
                             if(!useDateFormat)
                                 return DateTime.Parse(value, CultureInfo.InvariantCulture);
 

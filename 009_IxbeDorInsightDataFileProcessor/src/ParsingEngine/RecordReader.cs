@@ -83,7 +83,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
             if (PreviewMode && template != null && Template.Records.Count == 0)
             {
                 var record = Template.AddRecord("Record1");
-                record.HowToIdentifyRecord = RecordIdentifierBy.DoNotCheck;
+                record.HowToIdentifyRecord = RecordIdentifierBy.AnyNonEmptyLine;
             }
             _parsingLogger = parsingLogger;
         }
@@ -214,7 +214,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                 // Makes preview fields unique.
                 oldFields = new Dictionary<RecordDS, FieldDS[]>(Template.Records.Count);
                 foreach (var record in Template.Records)
-                    if (record.RecordStructure == RecordStructure.Unstructured)
+                    if (record.RecordStructure == RecordStructure.DelimitedFields)
                     {
                         oldFields[record] = record.Fields.ToArray();
                         record.Fields.Clear();
@@ -350,7 +350,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
             }
 
             // end file - result from last lines of the file
-            if (lines != null && rec != null && rec.HowToIdentifyRecord == RecordIdentifierBy.Blocks)
+            if (lines != null && rec != null && rec.HowToIdentifyRecord == RecordIdentifierBy.BlockOfLines)
             {
                 // multi lines
                 var firstRowRead = lastRow.Index - rec.LinesPerRecord + 1;
@@ -474,7 +474,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                 if (Template.FooterSizeInLines <= 0 || !Template.HasFooter)
                     return null;
 
-                var footerIndicator = Template.FooterIndication == FooterIndication.FindFooterIndicator;
+                var footerIndicator = Template.FooterIndication == FooterIndication.OccurrenceOfString;
                 // In indicator mode up to 100 tail rows are scanned for the marker line. Otherwise
                 // twice the footer size is read so that ignored rows at the end still leave enough
                 // real ones.
@@ -593,7 +593,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
 
             if (string.IsNullOrEmpty(field.Prefix) && string.IsNullOrEmpty(field.Postfix))
             {
-                var row = field.RowCountingFrom == VerticalPosition.FirstRow ? field.Row : GetLineFromCharIndex(text, text.Length) - field.Row;
+                var row = field.RowCountingFrom == VerticalPosition.Top ? field.Row : GetLineFromCharIndex(text, text.Length) - field.Row;
                 if (row < 0)
                     return string.Empty;
                 var currentRowBeginning = GetFirstCharIndexFromLine(text, row);
@@ -605,7 +605,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                 var nextRowBeginning = GetFirstCharIndexFromLine(text, row + 1);
                 // The row ends just before its '\n', or at the end of the text on the last row.
                 var currentRowEnding = nextRowBeginning > 0 ? nextRowBeginning - 1 : text.Length;
-                if (field.CountingFrom == HorizontalPosition.FormLineEnd)
+                if (field.CountingFrom == HorizontalPosition.Right)
                     beginning = currentRowEnding - field.Position;
 
                 // This only runs in the branch where Prefix and Postfix are both empty, so the
@@ -977,23 +977,23 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
         /// </summary>
         private RecordDS GetRecordStartingFrom(Row row)
         {
-            if (_currentRecord != null && _currentRecord.HowToIdentifyRecord == RecordIdentifierBy.StartingWith && _currentRecord.UseStopRecordOnEmptyLine)
+            if (_currentRecord != null && _currentRecord.HowToIdentifyRecord == RecordIdentifierBy.RecordStartingFrom && _currentRecord.UseStopRecordOnEmptyLine)
                 if (IsEmpty(row))
                     return _currentRecord = null;
 
-            if (_currentRecord != null && _currentRecord.HowToIdentifyRecord == RecordIdentifierBy.Blocks)
+            if (_currentRecord != null && _currentRecord.HowToIdentifyRecord == RecordIdentifierBy.BlockOfLines)
                 if (!StartsWith(row, _currentRecord.BlockOfLinesStartingFrom))
                     return _currentRecord = null;
 
             foreach (var r in Template.Records)
             {
-                if (r.HowToIdentifyRecord == RecordIdentifierBy.StartingWith && StartsWith(row, r.StartRecordText))
+                if (r.HowToIdentifyRecord == RecordIdentifierBy.RecordStartingFrom && StartsWith(row, r.StartRecordText))
                 {
                     _currentRecord = r;
                     if (!r.UseFirstStringIsRecord)
                         return null;
                 }
-                if (r.HowToIdentifyRecord == RecordIdentifierBy.Blocks && StartsWith(row, r.BlockOfLinesStartingFrom))
+                if (r.HowToIdentifyRecord == RecordIdentifierBy.BlockOfLines && StartsWith(row, r.BlockOfLinesStartingFrom))
                 {
                     // A block record is forced to LinesPerRecord 0 so GetRecords treats it as
                     // open-ended.
@@ -1011,13 +1011,13 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
 
             switch (record.HowToIdentifyRecord)
             {
-                case RecordIdentifierBy.DoNotCheck:
+                case RecordIdentifierBy.AnyNonEmptyLine:
                     // A catch-all record only matches while no other record is open, or while it
                     // is the open one itself.
                     return (_currentRecord == null || _currentRecord == record) && !IsEmpty(row);
-                case RecordIdentifierBy.OccurrencesInRecord:
+                case RecordIdentifierBy.LineHasOccurrencesOfString:
                     return GetNumberOfOccurance(row, record.OccurrenceString) == record.NumberOfOccurences;
-                case RecordIdentifierBy.NumberOfColumns:
+                case RecordIdentifierBy.LineLengthBetween:
                     if (row.Values != null)
                         return row.Values.Length >= record.LengthFrom && row.Values.Length <= record.LengthTo;
                     return row.Text.Length >= record.LengthFrom && row.Text.Length <= record.LengthTo;

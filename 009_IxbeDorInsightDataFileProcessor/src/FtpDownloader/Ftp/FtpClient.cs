@@ -72,7 +72,7 @@ namespace IxbeDor.Insight.DataFileProcessor.FtpDownloader.Ftp
 
         public static FtpClient Create(DownloadTask task, ICancellable cancellable, DataAccessManager dataAccessManager)
         {
-            FtpClient client = task.ServerType == ServerType.SSH
+            FtpClient client = task.ServerType == ServerType.SFtp
                 ? (FtpClient)new RebexSFtpClient(task, cancellable, dataAccessManager)
                 : new RebexFtpClient(task, cancellable, dataAccessManager);
             

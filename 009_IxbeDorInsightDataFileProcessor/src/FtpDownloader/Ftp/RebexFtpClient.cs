@@ -50,7 +50,7 @@ namespace IxbeDor.Insight.DataFileProcessor.FtpDownloader.Ftp
                     CommonName = Task.Host, 
                     CertificateVerifier = verifier, 
                 };
-                var security = Task.SslType == SslType.ExplicitSsl ? FtpSecurity.Explicit : FtpSecurity.Implicit;
+                var security = Task.SslType == SslType.Explicit ? FtpSecurity.Explicit : FtpSecurity.Implicit;
 
                 try
                 {
@@ -75,7 +75,7 @@ namespace IxbeDor.Insight.DataFileProcessor.FtpDownloader.Ftp
 
             this.ThrowIfCancelled();
             Client.Login(Task.UserName, Task.Password);
-            Client.TransferType = Task.TransferType == TransferType.AsciiTransferMode
+            Client.TransferType = Task.TransferType == TransferType.Ascii
                 ? FtpTransferType.Ascii : FtpTransferType.Binary;
         }
 
