@@ -453,9 +453,9 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                     return null;
 
                 var values = new List<string>();
-                foreach (var field in Template.HeaderFields)
+                foreach (var @field in Template.HeaderFields)
                 {
-                    values.Add(GetFieldFromText(field, text));
+                    values.Add(GetFieldFromText(@field, text));
                 }
 
                 // The header always begins at row 1, and its span is the template size even when
@@ -526,9 +526,9 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
 
                 var values = new List<string>();
 
-                foreach (var field in Template.FooterFields)
+                foreach (var @field in Template.FooterFields)
                 {
-                    values.Add(GetFieldFromText(field, text));
+                    values.Add(GetFieldFromText(@field, text));
                 }
 
                 return (_footer = new ParsedRecord("<FOOTER>", values.ToArray(), RowCount - rowCount, rowCount, text));
