@@ -1,5 +1,7 @@
-// Part of the Rebex FTP stand-in: a FluentFTP client whose Connect stops before the login, as
-// Rebex's Connect does; Login then authenticates on the open connection.
+// Part of the Rebex FTP stand-in: a FluentFTP client whose connect pauses where it would log in,
+// so Connect (TCP, greeting, TLS) and Login (USER/PASS and the rest of FluentFTP's connect) are two
+// steps, as in Rebex.
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using FluentFTP;
@@ -8,9 +10,31 @@ namespace Rebex.Net
 {
     internal sealed class DeferredLoginFtpClient : AsyncFtpClient
     {
-        public Task Login(string userName, string password, CancellationToken token)
+        private readonly TaskCompletionSource<bool> loginPoint = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+        private readonly TaskCompletionSource<NetworkCredential> login = new TaskCompletionSource<NetworkCredential>(TaskCreationOptions.RunContinuationsAsynchronously);
+
+        public DeferredLoginFtpClient()
         {
-            return Authenticate(userName, password, "", token);
+            // Only makes the connect reach the login step; the real credentials come from Login.
+            Credentials = new NetworkCredential();
+        }
+
+        /// <summary>
+        /// Completes when the connection is ready for the login.
+        /// </summary>
+        public Task LoginPoint => loginPoint.Task;
+
+        public void Login(string userName, string password)
+        {
+            login.TrySetResult(new NetworkCredential(userName, password));
+        }
+
+        protected override async Task Authenticate(CancellationToken token)
+        {
+            loginPoint.TrySetResult(true);
+            var credentials = await login.Task.ConfigureAwait(false);
+            Credentials = credentials;
+            await Authenticate(credentials.UserName, credentials.Password, "", token).ConfigureAwait(false);
         }
     }
 }

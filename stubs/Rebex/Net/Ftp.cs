@@ -4,6 +4,7 @@
 using System;
 using System.IO;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using FluentFTP;
@@ -18,6 +19,7 @@ namespace Rebex.Net
         private readonly DeferredLoginFtpClient client = new DeferredLoginFtpClient();
         private readonly object transferLock = new object();
         private CancellationTokenSource transfer;
+        private Task connecting;
 
         public Ftp()
         {
@@ -50,8 +52,6 @@ namespace Rebex.Net
         {
             client.Host = serverName;
             client.Port = serverPort;
-            // No credentials: FluentFTP's connect then stops before the login.
-            client.Credentials = null;
             client.Config.ConnectTimeout = Timeout;
             client.Config.ReadTimeout = Timeout;
             client.Config.DataConnectionConnectTimeout = Timeout;
@@ -71,12 +71,15 @@ namespace Rebex.Net
                         : chain.Validate(commonName, ValidationOptions.None).Valid;
                 };
             }
-            Run(token => client.Connect(token));
+            // FluentFTP's connect runs on until the login step, where it waits for Login.
+            connecting = client.Connect();
+            Run(token => Task.WhenAny(connecting, client.LoginPoint).ContinueWith(done => done.Result.GetAwaiter().GetResult(), token));
         }
 
         public void Login(string userName, string password)
         {
-            Run(token => client.Login(userName, password, token));
+            client.Login(userName, password);
+            Run(token => connecting);
         }
 
         public void ChangeDirectory(string remotePath)
@@ -184,7 +187,10 @@ namespace Rebex.Net
                 case FtpException _:
                     return ex;
                 case FtpCommandException command:
-                    return new FtpException($"{command.Message.TrimEnd('.')} ({command.CompletionCode}).", FtpExceptionStatus.ProtocolError, ex);
+                    // FluentFTP's message reads "Code: 530 Message: Login incorrect."; Rebex's
+                    // "Login incorrect (530).".
+                    var text = Regex.Replace(command.Message, @"^Code:\s*\S+\s*Message:\s*", "").TrimEnd('.');
+                    return new FtpException($"{text} ({command.CompletionCode}).", FtpExceptionStatus.ProtocolError, ex);
                 case OperationCanceledException _:
                     return new FtpException("Operation was aborted.", FtpExceptionStatus.OperationAborted, ex);
                 case TimeoutException _:
