@@ -5,6 +5,7 @@ using System.IO.Compression;
 using System.Linq;
 using IxbeDor.Insight.DataDefs.DocumentModels.FileProcessor;
 using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.Storage.DataAccess;
 using IxbeDor.Insight.Storage.ExternalData;
 using IxbeDor.Insight.DataDefs.FileProcessor;
 

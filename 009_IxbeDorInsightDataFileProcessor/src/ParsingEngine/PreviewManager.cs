@@ -5,10 +5,7 @@ using System.Linq;
 
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.DocumentModels.DI;
 using IxbeDor.Insight.DataDefs.DocumentModels.FileProcessor;
-using IxbeDor.Insight.DataDefs.Models;
-using IxbeDor.Insight.DataDefs.Models.Classes;
 using IxbeDor.Insight.DBCore.SqlLayer;
 
 using log4net;

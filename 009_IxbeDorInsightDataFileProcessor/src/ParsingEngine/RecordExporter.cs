@@ -5,10 +5,8 @@ using System.Globalization;
 using System.Linq;
 
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Extensions;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.DocumentModels.DI;
 using IxbeDor.Insight.DataDefs.DocumentModels.FileProcessor;
 using IxbeDor.Insight.DataDefs.FileProcessor;
 using IxbeDor.Insight.DBCore;
