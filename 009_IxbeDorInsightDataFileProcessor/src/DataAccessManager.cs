@@ -256,7 +256,7 @@ namespace IxbeDor.Insight.DataFileProcessor
                             foreach (string table in tables)
                             {
                                 SqlDelete deleteFromQuery = new SqlDelete(table);
-                                deleteFromQuery.Where.Items.Add(new SqlColumn(deleteFromQuery.From, ExportJobIdColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal,
+                                deleteFromQuery.Where.Items.Add(new SqlColumn(deleteFromQuery.From, ExportJobIdColumnName, DbType.Object, nullable: true), SqlOperator.Equal,
                                     new SqlConstant(jobId));
                                 SqlQueryExecutor.ExecuteNonQuery(stagingConnectionInfo, deleteFromQuery, transaction);
                             }
@@ -274,15 +274,15 @@ namespace IxbeDor.Insight.DataFileProcessor
                     // referring to file ids that belong to the deleted job. The update and the
                     // delete share one transaction.
                     SqlUpdate updateQuery = new SqlUpdate(JobFilesTableName);
-                    updateQuery.AddColumn(new SqlColumn(updateQuery.Table, SourceFileIdColumnName, DbType.Object, isLiteral: true),
+                    updateQuery.AddColumn(new SqlColumn(updateQuery.Table, SourceFileIdColumnName, DbType.Object, nullable: true),
                         SqlConstant.Null);
                     SqlSelect requestFiles = new SqlSelect(JobFilesTableName, new[] {JobFileIdColumnName});
-                    requestFiles.Where.Items.Add(new SqlColumn(requestFiles.From, JobIdColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal,
+                    requestFiles.Where.Items.Add(new SqlColumn(requestFiles.From, JobIdColumnName, DbType.Object, nullable: true), SqlOperator.Equal,
                         new SqlConstant(jobId));
-                    updateQuery.Where = SqlOperator.GetIn(new SqlColumn(updateQuery.Table, SourceFileIdColumnName, DbType.Object, isLiteral: true), requestFiles, false).ToSqlMath();
+                    updateQuery.Where = SqlOperator.GetIn(new SqlColumn(updateQuery.Table, SourceFileIdColumnName, DbType.Object, nullable: true), requestFiles, false).ToSqlMath();
                     SqlQueryExecutor.ExecuteNonQuery(connectionInformation, updateQuery, transaction);
                     SqlDelete deleteForm = new SqlDelete(JobsTableName);
-                    deleteForm.Where.Items.Add(new SqlColumn(deleteForm.From, JobIdColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal, new SqlConstant(jobId));
+                    deleteForm.Where.Items.Add(new SqlColumn(deleteForm.From, JobIdColumnName, DbType.Object, nullable: true), SqlOperator.Equal, new SqlConstant(jobId));
                     SqlQueryExecutor.ExecuteNonQuery(connectionInformation, deleteForm, transaction);
 
                     transaction.Commit();
@@ -315,7 +315,7 @@ namespace IxbeDor.Insight.DataFileProcessor
                 SqlInsert insert = new SqlInsert(tableName, select, columns);
                 insert.AddColumn(JobIdColumnName);
                 select.AddColumn(new SqlConstant(newJobId));
-                select.Where.Items.Add(new SqlColumn(select.From, JobIdColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal,
+                select.Where.Items.Add(new SqlColumn(select.From, JobIdColumnName, DbType.Object, nullable: true), SqlOperator.Equal,
                     new SqlConstant(oldJobId));
                 SqlQueryExecutor.ExecuteNonQuery(GetStagingConnection(), insert);
             }
@@ -346,7 +346,7 @@ namespace IxbeDor.Insight.DataFileProcessor
             // column accepts. A missing upper bound becomes DateTime.MaxValue. A BETWEEN on
             // ExecutionTime is always applied, so jobs whose ExecutionTime is NULL never appear in
             // this list, even with no bounds given.
-            requestJobs.Where = SqlOperator.GetBetween(new SqlColumn(requestJobs.From, ExecutionTimeColumnName, DbType.Object, isLiteral: true),
+            requestJobs.Where = SqlOperator.GetBetween(new SqlColumn(requestJobs.From, ExecutionTimeColumnName, DbType.Object, nullable: true),
                     new SqlConstant(executedFrom ?? new DateTime(1753, 01, 01)),
                     new SqlConstant(executedTo ?? DateTime.MaxValue)).ToSqlMath();
             ConnectionInformation connectionInformation = GetDataLoaderConnection();
@@ -354,7 +354,7 @@ namespace IxbeDor.Insight.DataFileProcessor
             {
                 requestJobs.Where.Items.Add(SqlOperator.And);
                 requestJobs.Where.Items.Add(
-                    SqlOperator.GetIn(new SqlColumn(requestJobs.From, StatusColumnName, DbType.Object, isLiteral: true),
+                    SqlOperator.GetIn(new SqlColumn(requestJobs.From, StatusColumnName, DbType.Object, nullable: true),
                         processStatuses, connectionInformation.DatabaseType));
             }
             using (ReaderWrapper reader = SqlQueryExecutor.ExecuteReader(connectionInformation, requestJobs))
@@ -391,9 +391,9 @@ namespace IxbeDor.Insight.DataFileProcessor
             List<JobLogItemDS> items = new List<JobLogItemDS>();
             string[] columnNames = { IdColumnName, DateColumnName, MessageColumnName };
             SqlSelect query = new SqlSelect(ParsingLogTableName, columnNames);
-            query.Where.Items.Add(new SqlColumn(query.From, JobIdColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal, new SqlConstant(jobId));
+            query.Where.Items.Add(new SqlColumn(query.From, JobIdColumnName, DbType.Object, nullable: true), SqlOperator.Equal, new SqlConstant(jobId));
             query.Where.Items.Add(SqlOperator.And);
-            query.Where.Items.Add(new SqlColumn(query.From, IdColumnName, DbType.Object, isLiteral: true), SqlOperator.Greater, new SqlConstant(fromId));
+            query.Where.Items.Add(new SqlColumn(query.From, IdColumnName, DbType.Object, nullable: true), SqlOperator.Greater, new SqlConstant(fromId));
             using (ReaderWrapper reader = SqlQueryExecutor.ExecuteReader(GetDataLoaderConnection(), query))
             {
                 while (reader.Read())
@@ -446,9 +446,9 @@ namespace IxbeDor.Insight.DataFileProcessor
             string[] columnNames = { LogIdColumnName, DateColumnName, MessageColumnName };
             SqlSelect query = new SqlSelect(ErrorLogTableName, columnNames);
             query.TopRecordsCount = count;
-            query.Where.Items.Add(new SqlColumn(query.From, JobIdColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal, new SqlConstant(jobId));
+            query.Where.Items.Add(new SqlColumn(query.From, JobIdColumnName, DbType.Object, nullable: true), SqlOperator.Equal, new SqlConstant(jobId));
             query.Where.Items.Add(SqlOperator.And);
-            query.Where.Items.Add(new SqlColumn(query.From, LogIdColumnName, DbType.Object, isLiteral: true), SqlOperator.Greater, new SqlConstant(fromId));
+            query.Where.Items.Add(new SqlColumn(query.From, LogIdColumnName, DbType.Object, nullable: true), SqlOperator.Greater, new SqlConstant(fromId));
             query.AddOrderByColumn(DateColumnName);
             using (ReaderWrapper reader = SqlQueryExecutor.ExecuteReader(GetDataLoaderConnection(), query))
             {
@@ -479,13 +479,13 @@ namespace IxbeDor.Insight.DataFileProcessor
         {
             SqlSelect queryLog = new SqlSelect(TaskLogTableName);
             queryLog.AddColumn(CreatedColumnName);
-            queryLog.Where.Items.Add(new SqlColumn(queryLog.From, SourceFileColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal,
+            queryLog.Where.Items.Add(new SqlColumn(queryLog.From, SourceFileColumnName, DbType.Object, nullable: true), SqlOperator.Equal,
                 new SqlConstant(remotePath), SqlOperator.And,
-                new SqlColumn(queryLog.From, EventTypeColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal, new SqlConstant(
+                new SqlColumn(queryLog.From, EventTypeColumnName, DbType.Object, nullable: true), SqlOperator.Equal, new SqlConstant(
                     (int) TaskLogEventType.Completed), SqlOperator.And);
-            queryLog.Where.Items.Add(new SqlColumn(queryLog.From, SourceSizeColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal,
+            queryLog.Where.Items.Add(new SqlColumn(queryLog.From, SourceSizeColumnName, DbType.Object, nullable: true), SqlOperator.Equal,
                 new SqlConstant(size), SqlOperator.And,
-                new SqlColumn(queryLog.From, DetailsTextColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal, new SqlConstant(modified.ToString("o")));
+                new SqlColumn(queryLog.From, DetailsTextColumnName, DbType.Object, nullable: true), SqlOperator.Equal, new SqlConstant(modified.ToString("o")));
             using (ReaderWrapper reader = SqlQueryExecutor.ExecuteReader(GetDataLoaderConnection(), queryLog))
             {
                 if (reader.Read())
@@ -511,7 +511,7 @@ namespace IxbeDor.Insight.DataFileProcessor
                 queryUpdate.AddColumn(EventTypeColumnName, new SqlConstant(DbType.Int32, (int) status));
                 queryUpdate.AddColumn(EventTypeTextColumnName, new SqlConstant(DbType.String, status.ToString()));
             }
-            queryUpdate.Where.Items.Add(new SqlColumn(queryUpdate.Table, LogIdColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal,
+            queryUpdate.Where.Items.Add(new SqlColumn(queryUpdate.Table, LogIdColumnName, DbType.Object, nullable: true), SqlOperator.Equal,
                 new SqlConstant(logId));
             SqlQueryExecutor.ExecuteNonQuery(GetDataLoaderConnection(), queryUpdate);
         }
@@ -556,7 +556,7 @@ namespace IxbeDor.Insight.DataFileProcessor
             SqlDelete delete = new SqlDelete(TaskLogTableName);
             delete.Where = new SqlMathExpression(new ISqlOperand[]
             {
-                new SqlColumn(delete.From, LogIdColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal, new SqlConstant(DbType.Int32, id)
+                new SqlColumn(delete.From, LogIdColumnName, DbType.Object, nullable: true), SqlOperator.Equal, new SqlConstant(DbType.Int32, id)
             });
             SqlQueryExecutor.ExecuteNonQuery(GetDataLoaderConnection(), delete);
         }
@@ -585,10 +585,10 @@ namespace IxbeDor.Insight.DataFileProcessor
 
             // Both Created bounds are always applied, including when createdFrom or createdTo is
             // null.
-            query.Where.Items.Add(new SqlColumn(query.From, CreatedColumnName, DbType.Object, isLiteral: true), SqlOperator.GreaterOrEqual,
+            query.Where.Items.Add(new SqlColumn(query.From, CreatedColumnName, DbType.Object, nullable: true), SqlOperator.GreaterOrEqual,
             new SqlConstant(createdFrom));
             query.Where.Items.Add(SqlOperator.And);
-            query.Where.Items.Add(new SqlColumn(query.From, CreatedColumnName, DbType.Object, isLiteral: true), SqlOperator.LessOrEqual,
+            query.Where.Items.Add(new SqlColumn(query.From, CreatedColumnName, DbType.Object, nullable: true), SqlOperator.LessOrEqual,
                 new SqlConstant(createdTo));
 
             using (ReaderWrapper reader = SqlQueryExecutor.ExecuteReader(GetDataLoaderConnection(), query))
@@ -696,7 +696,7 @@ namespace IxbeDor.Insight.DataFileProcessor
             query.AddColumn(ErrorCountColumnName, DbType.Int32, s.ErrorCount);
             query.Where = new SqlMathExpression(new ISqlOperand[]
             {
-                new SqlColumn(query.Table, JobFileIdColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal, new SqlConstant(jobFileId)
+                new SqlColumn(query.Table, JobFileIdColumnName, DbType.Object, nullable: true), SqlOperator.Equal, new SqlConstant(jobFileId)
             });
             SqlQueryExecutor.ExecuteNonQuery(GetDataLoaderConnection(), query);
         }
@@ -722,7 +722,7 @@ namespace IxbeDor.Insight.DataFileProcessor
             sqlGet.AddColumn(StatusColumnName);
             sqlGet.Where = new SqlMathExpression(new ISqlOperand[]
             {
-                new SqlColumn(sqlGet.From, JobIdColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal, paramJobId
+                new SqlColumn(sqlGet.From, JobIdColumnName, DbType.Object, nullable: true), SqlOperator.Equal, paramJobId
             });
 
             // The first reader is disposed before the files are queried, so only one reader is
@@ -751,7 +751,7 @@ namespace IxbeDor.Insight.DataFileProcessor
             sqlGet.AddColumn(ErrorCountColumnName);
             sqlGet.Where = new SqlMathExpression(new ISqlOperand[]
             {
-                new SqlColumn(sqlGet.From, JobIdColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal, new SqlConstant(jobId)
+                new SqlColumn(sqlGet.From, JobIdColumnName, DbType.Object, nullable: true), SqlOperator.Equal, new SqlConstant(jobId)
             });
             using (ReaderWrapper reader = SqlQueryExecutor.ExecuteReader(information, sqlGet))
             {
@@ -803,7 +803,7 @@ namespace IxbeDor.Insight.DataFileProcessor
         public static void SetJobStatus(ConnectionInformation connectionInformation, long jobId, ExecutionStatus status)
         {
             SqlUpdate queryUpdate = new SqlUpdate(JobsTableName);
-            queryUpdate.Where.Items.Add(new SqlColumn(queryUpdate.Table, JobIdColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal,
+            queryUpdate.Where.Items.Add(new SqlColumn(queryUpdate.Table, JobIdColumnName, DbType.Object, nullable: true), SqlOperator.Equal,
                 new SqlConstant(jobId));
 
             queryUpdate.AddColumn(StatusColumnName, new SqlConstant((int) status));
@@ -819,7 +819,7 @@ namespace IxbeDor.Insight.DataFileProcessor
                     // this process's local clock. Both must use the same time zone for the
                     // duration to be right.
                     queryUpdate.AddColumn(DurationColumnName, new SqlFunction("DATEDIFF", new SqlDirectExpression("second"),
-                        new SqlColumn(queryUpdate.Table, ExecutionTimeColumnName, DbType.Object, isLiteral: true),
+                        new SqlColumn(queryUpdate.Table, ExecutionTimeColumnName, DbType.Object, nullable: true),
                         new SqlConstant(DateTime.Now)));
                     break;
             }
@@ -839,20 +839,20 @@ namespace IxbeDor.Insight.DataFileProcessor
             select.AddJoin(SqlJoinType.Inner, table,
                 new SqlMathExpression(new ISqlOperand[]
                 {
-                    new SqlColumn(table, JobIdColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal,
-                    new SqlColumn(select.From, JobIdColumnName, DbType.Object, isLiteral: true)
+                    new SqlColumn(table, JobIdColumnName, DbType.Object, nullable: true), SqlOperator.Equal,
+                    new SqlColumn(select.From, JobIdColumnName, DbType.Object, nullable: true)
                 }));
             select.Columns.AddRange(new[]
             {
-                new SqlColumn(select.From, JobIdColumnName, DbType.Object, isLiteral: true), new SqlColumn(select.From, JobFileIdColumnName, DbType.Object, isLiteral: true),
-                new SqlColumn(select.From, FileNameColumnName, DbType.Object, isLiteral: true),
-                new SqlColumn(table, ExecutionTimeColumnName, DbType.Object, isLiteral: true)
+                new SqlColumn(select.From, JobIdColumnName, DbType.Object, nullable: true), new SqlColumn(select.From, JobFileIdColumnName, DbType.Object, nullable: true),
+                new SqlColumn(select.From, FileNameColumnName, DbType.Object, nullable: true),
+                new SqlColumn(table, ExecutionTimeColumnName, DbType.Object, nullable: true)
             });
             select.Where = new SqlMathExpression(new ISqlOperand[]
             {
-                new SqlColumn(table, BatchIdColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal, new SqlParam(batchId)
+                new SqlColumn(table, BatchIdColumnName, DbType.Object, nullable: true), SqlOperator.Equal, new SqlParam(batchId)
             });
-            select.OrderItems.Add(new SqlOrderBy(new SqlColumn(table, ExecutionTimeColumnName, DbType.Object, isLiteral: true)));
+            select.OrderItems.Add(new SqlOrderBy(new SqlColumn(table, ExecutionTimeColumnName, DbType.Object, nullable: true)));
             using (ReaderWrapper reader = SqlQueryExecutor.ExecuteReader(GetDataLoaderConnection(), select))
             {
                 while (reader.Read())
@@ -872,7 +872,7 @@ namespace IxbeDor.Insight.DataFileProcessor
         public int GetJobStatus(long jobId)
         {
             SqlSelect sqlGet = new SqlSelect(JobsTableName, new[] {StatusColumnName});
-            sqlGet.Where.Items.Add(new SqlColumn(sqlGet.From, JobIdColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal, new SqlConstant(jobId));
+            sqlGet.Where.Items.Add(new SqlColumn(sqlGet.From, JobIdColumnName, DbType.Object, nullable: true), SqlOperator.Equal, new SqlConstant(jobId));
             return Convert.ToInt32(SqlQueryExecutor.ExecuteScalar(GetDataLoaderConnection(), sqlGet));
         }
 
@@ -883,7 +883,7 @@ namespace IxbeDor.Insight.DataFileProcessor
         {
             int jobId = 0;
             SqlSelect sqlGet = new SqlSelect(JobFilesTableName, new[] {JobIdColumnName});
-            sqlGet.Where.Items.Add(new SqlColumn(sqlGet.From, JobFileIdColumnName, DbType.Object, isLiteral: true), SqlOperator.Equal,
+            sqlGet.Where.Items.Add(new SqlColumn(sqlGet.From, JobFileIdColumnName, DbType.Object, nullable: true), SqlOperator.Equal,
                 new SqlConstant(jobFileId));
             using (ReaderWrapper reader = SqlQueryExecutor.ExecuteReader(GetDataLoaderConnection(), sqlGet))
             {
@@ -922,7 +922,7 @@ namespace IxbeDor.Insight.DataFileProcessor
             {
                 requestJobId.From = new SqlTable("DUAL");
             }
-            requestJobId.AddColumn(new SqlAutoIncrementColumn(new SqlTable(table), pk, DbType.Object, isLiteral: true));
+            requestJobId.AddColumn(new SqlAutoIncrementColumn(new SqlTable(table), pk, DbType.Object, nullable: true));
             return requestJobId;
         }
 
@@ -933,7 +933,7 @@ namespace IxbeDor.Insight.DataFileProcessor
         public static SqlInsert CreateAutoIncrementInsert(string table, string pk)
         {
             SqlInsert query = new SqlInsert(table);
-            query.Columns.Add(new SqlAutoIncrementColumn(query.Table, pk, DbType.Object, isLiteral: true));
+            query.Columns.Add(new SqlAutoIncrementColumn(query.Table, pk, DbType.Object, nullable: true));
             query.Values.Add(new SqlAutoIncrementValue(query.Table));
             return query;
         }

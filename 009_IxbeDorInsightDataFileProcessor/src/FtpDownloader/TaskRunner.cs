@@ -35,7 +35,7 @@ namespace IxbeDor.Insight.DataFileProcessor.FtpDownloader
             _dataAccessManager = dataAccessManager;
             _gpgPath = GlobalServiceProvider.GetService<ISettingsManager>().GetSetting("Insight.DataFileProcessor.GPGPath");
             _gpgHome = GlobalServiceProvider.GetService<ISettingsManager>().GetSetting("Insight.DataFileProcessor.GPGHome");
-            _fileStorageManager= new FileStorageManager(_dataAccessManager.GetFilePathSettings(),EStorageContainerType.RootFileProcessor);
+            _fileStorageManager= new FileStorageManager(_dataAccessManager.GetFilePathSettings(),EStorageContainerType.FTPSecretKey);
         }
 
         /// <summary>

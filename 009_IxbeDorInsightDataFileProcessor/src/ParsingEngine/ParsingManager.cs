@@ -147,9 +147,9 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                 // fails a condition.
                 if (field.ConditionOperator != 0 && !string.IsNullOrWhiteSpace(field.ConditionValue) && !string.IsNullOrWhiteSpace(value))
                 {
-                    var parsedA = exporter.Parse(record, field, value, fileDS);
-                    var parsedB = exporter.Parse(record, field, field.ConditionValue, null, reportError: false);
-                    var parsedC = exporter.Parse(record, field, field.ConditionValue2, null, reportError: false);
+                    var parsedA = exporter.Parse(record, field, value, fileDS, _jobFile);
+                    var parsedB = exporter.Parse(record, field, field.ConditionValue, null, null);
+                    var parsedC = exporter.Parse(record, field, field.ConditionValue2, null, null);
 
                     if (field.DataType == DataType.Number)
                     {

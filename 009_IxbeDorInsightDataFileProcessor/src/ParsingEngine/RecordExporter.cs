@@ -287,7 +287,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                     switch (field.Type)
                     {
                         case ETypeKind.String:
-                        case ETypeKind.Char:
+                        case ETypeKind.TextChar:
 
                             if (field.Length > 0)
                                 _length[field.DBName] = field.Length;
@@ -301,7 +301,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
 
                 // On Sybase the auto-increment key column is also listed in the insert, but only
                 // when the key name was added to the column list for a new table.
-                if ((connection.DatabaseType == EDatabaseType.Sybase) && columnsOrder.Contains(recordExporter.PKName))
+                if ((connection.DatabaseType == EDatabaseType.SyBase) && columnsOrder.Contains(recordExporter.PKName))
                     _insert.AddColumn(GetAutoPrimaryKey(_insert.Table));
 
                 if (columnsOrder.Contains(recordExporter.JobIdName))
