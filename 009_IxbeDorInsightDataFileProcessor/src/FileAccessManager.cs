@@ -84,7 +84,7 @@ namespace IxbeDor.Insight.DataFileProcessor
         }
         /// <summary>
         /// Throws when path resolves outside basePath. Both are made absolute and compared
-        /// case-insensitively on backslash boundaries, so "C:\Data\P1" accepts "C:\Data\P1\x.csv"
+        /// case-insensitively on directory-separator boundaries, so "C:\Data\P1" accepts "C:\Data\P1\x.csv"
         /// but rejects "C:\Data\P10\x.csv".
         /// </summary>
         private void CheckPath(string path, string basePath, FileParserDirectoryType? directoryType = null)
@@ -98,13 +98,13 @@ namespace IxbeDor.Insight.DataFileProcessor
             if (path.IndexOfAny(invalidFileNameChars) >= 0)
                 path = Path.GetDirectoryName(path);
 
-            string fullPath = Path.GetFullPath(path).TrimEnd('\\');
-            string fullBasePath = basePath.TrimEnd('\\');
+            string fullPath = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar);
+            string fullBasePath = basePath.TrimEnd(Path.DirectorySeparatorChar);
 
             // Appending the separator stops a sibling folder sharing the base name as a prefix
             // from passing the check.
             bool isInsideBase = fullPath.Equals(fullBasePath, StringComparison.InvariantCultureIgnoreCase)
-                || fullPath.StartsWith(fullBasePath + "\\", StringComparison.InvariantCultureIgnoreCase);
+                || fullPath.StartsWith(fullBasePath + Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase);
 
             if (!isInsideBase)
             {

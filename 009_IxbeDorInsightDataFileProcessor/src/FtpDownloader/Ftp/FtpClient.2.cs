@@ -22,7 +22,7 @@ namespace IxbeDor.Insight.DataFileProcessor.FtpDownloader.Ftp
         private TResult DoAsync<TResult>(Func<IAsyncResult> begin, Func<IAsyncResult, TResult> end)
         {
             var result = default(TResult);
-            DoAsync(begin, ar=> result = end(ar));
+            DoAsync(begin, ar=> { result = end(ar); });
             return result;
         }
 
