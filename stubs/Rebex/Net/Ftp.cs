@@ -20,6 +20,7 @@ namespace Rebex.Net
         private readonly object transferLock = new object();
         private CancellationTokenSource transfer;
         private Task connecting;
+        private bool certificateRejected;
 
         public Ftp()
         {
@@ -27,7 +28,8 @@ namespace Rebex.Net
         }
 
         /// <summary>
-        /// Milliseconds Abort waits for a cancelled transfer to stop.
+        /// Milliseconds an operation may run past Timeout before it is given up (with Timeout, it
+        /// bounds how long Connect, Login, listings and directory changes wait).
         /// </summary>
         public int AbortTimeout { get; set; } = 60000;
 
@@ -69,6 +71,7 @@ namespace Rebex.Net
                     e.Accept = verifier != null
                         ? verifier.Verify(new TlsSocket(serverName, serverPort), commonName, chain) == TlsCertificateAcceptance.Accept
                         : chain.Validate(commonName, ValidationOptions.None).Valid;
+                    certificateRejected = !e.Accept;
                 };
             }
             // FluentFTP's connect runs on until the login step, where it waits for Login.
@@ -137,7 +140,7 @@ namespace Rebex.Net
         }
 
         /// <summary>
-        /// Cancels the running transfer and waits at most AbortTimeout for it to stop.
+        /// Cancels the running transfer; EndGetFile then fails with OperationAborted.
         /// </summary>
         public void Abort()
         {
@@ -158,7 +161,7 @@ namespace Rebex.Net
                 using (var timeout = new CancellationTokenSource())
                 {
                     var task = operation(timeout.Token);
-                    if (!task.Wait(Math.Max(Timeout, AbortTimeout) * 2))
+                    if (!task.Wait(Timeout + AbortTimeout))
                     {
                         timeout.Cancel();
                         throw new FtpException("Timeout exceeded.", FtpExceptionStatus.Timeout);
@@ -167,6 +170,8 @@ namespace Rebex.Net
             }
             catch (AggregateException ex)
             {
+                if (certificateRejected)
+                    throw new FtpException("Server certificate was rejected by the verifier.", FtpExceptionStatus.ConnectFailure, ex.GetBaseException());
                 throw Translate(ex.GetBaseException());
             }
         }
