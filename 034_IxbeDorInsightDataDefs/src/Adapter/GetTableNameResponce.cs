@@ -21,7 +21,7 @@ namespace IxbeDor.Insight.DataDefs.Adapter
             TableNames = tableNames;
         }
 
-        public GetTableNameResponce(string[] tableNames, string additionObject0, string additionObject1, WSAutorization autorizationAdditionObject)
+        public GetTableNameResponce(string[] tableNames, string additionObject0, string additionObject1, WSAutorization autorizationAdditionObject = null)
             : this(tableNames)
         {
             AdditionObject = new[] { additionObject0, additionObject1 };

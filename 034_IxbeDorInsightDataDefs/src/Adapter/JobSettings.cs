@@ -286,6 +286,12 @@ namespace IxbeDor.Insight.DataDefs.Adapter
             set => _eventCount = value;
         }
 
+        /// <summary>
+        /// Tenant the job runs for (empty for the default tenant).
+        /// </summary>
+        [DataMember]
+        public string TenantId { get; set; }
+
         [DataMember]
         public string ProjectName
         {

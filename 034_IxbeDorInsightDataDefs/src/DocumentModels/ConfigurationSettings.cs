@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.DataDefs.ApplicationProperties.Settings;
+using IxbeDor.Insight.DataDefs.XmlSerializable;
 
 namespace IxbeDor.Insight.DataDefs.DocumentModels
 {
@@ -15,6 +16,50 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     [Serializable]
     public class ConfigurationSettings : DocumentBase
     {
+        private ParsingManagerSettings _parsingManager = new ParsingManagerSettings();
+        private ParsingEngineSettings _parsingEngine = new ParsingEngineSettings();
+        private TemplateEditorSettings _templateEditor = new TemplateEditorSettings();
+        private FtpDownloaderServiceSettings _ftpDownloaderService = new FtpDownloaderServiceSettings();
+        private SerializableDictionary<Guid, Guid> _projectThemes = new SerializableDictionary<Guid, Guid>();
+
+        [DataMember]
+        public ParsingManagerSettings ParsingManager
+        {
+            get { return _parsingManager; }
+            set { _parsingManager = value ?? new ParsingManagerSettings(); }
+        }
+
+        [DataMember]
+        public ParsingEngineSettings ParsingEngine
+        {
+            get { return _parsingEngine; }
+            set { _parsingEngine = value ?? new ParsingEngineSettings(); }
+        }
+
+        [DataMember]
+        public TemplateEditorSettings TemplateEditor
+        {
+            get { return _templateEditor; }
+            set { _templateEditor = value ?? new TemplateEditorSettings(); }
+        }
+
+        [DataMember]
+        public FtpDownloaderServiceSettings FtpDownloaderService
+        {
+            get { return _ftpDownloaderService; }
+            set { _ftpDownloaderService = value ?? new FtpDownloaderServiceSettings(); }
+        }
+
+        /// <summary>
+        /// Theme ids of the project: the entry under the empty Guid is the project-wide theme.
+        /// </summary>
+        [DataMember]
+        public SerializableDictionary<Guid, Guid> ProjectThemes
+        {
+            get { return _projectThemes; }
+            set { _projectThemes = value ?? new SerializableDictionary<Guid, Guid>(); }
+        }
+
         private LocalizationSettings _localizationSettings = new LocalizationSettings();
 
         /// <summary>

@@ -91,6 +91,12 @@ namespace IxbeDor.Insight.DataDefs.Process
         public string LocalizedTitle { get; set; }
 
         /// <summary>
+        /// Id of the field giving the time of the step's events (empty: the document's time).
+        /// </summary>
+        [DataMember]
+        public string TimeField { get; set; }
+
+        /// <summary>
         /// The title, or the marking record and value when the step has none.
         /// </summary>
         [XmlIgnore]

@@ -380,5 +380,22 @@ namespace IxbeDor.Insight.DataDefs.Query2
             MySQLFormats.Add("DD MON YYYY HH12:MI:SS:mmm AM", "%d %M %Y %h:%i:%s:%f %p");
             MySQLFormats.Add("DD/MM/YY HH12:MI:SS:mmm AM", "%d/%m/%y %h:%i:%s:%f %p");
         }
+
+        /// <summary>
+        /// The database server's current date and time (CURRENT_TIMESTAMP) as a value of a
+        /// query.
+        /// </summary>
+        public static IxbeDor.Insight.DBCore.SqlLayer.ISqlExpression GetCurrentTimeFunction()
+        {
+            return new IxbeDor.Insight.DBCore.SqlLayer.SqlDirectExpression("CURRENT_TIMESTAMP");
+        }
+
+        /// <summary>
+        /// "Now minus seconds" (this machine's clock) as a parameter of a query.
+        /// </summary>
+        public static IxbeDor.Insight.DBCore.SqlLayer.ISqlExpression SQlTimeMinusSeconds(int seconds)
+        {
+            return new IxbeDor.Insight.DBCore.SqlLayer.SqlParam(DbType.DateTime, DateTime.Now.AddSeconds(-seconds));
+        }
     }
 }
