@@ -27,13 +27,16 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
 
         ~WrappedObject()
         {
-            Dispose();
+            // At process exit the remoting channel to the bridge is gone already.
+            if (!Environment.HasShutdownStarted)
+                Dispose();
         }
 
         public void Dispose()
         {
             _objectWrapper.SendCommand(EWrapperCommand.Dispose, ID, this);
             _objectWrapper.Dispose(ID);
+            GC.SuppressFinalize(this);
         }
     }
 
