@@ -377,9 +377,9 @@ namespace IxbeDor.Insight.DBCore
         #region XML
 
         /// <summary>
-        /// One element holding the connection as attributes: dbms, connectionType, the encrypted
-        /// connectionString and UseProxy. A cloud connection is written as a CloudConnectionInfo
-        /// element.
+        /// One element holding the connection as attributes: dbName, providerName (the form
+        /// SchedulerConsole takes on its command line), the encrypted connectionString and
+        /// UseProxy. A cloud connection is written as a CloudConnectionInfo element.
         /// </summary>
         public static string GetXmlFromConnectionInformation(ConnectionInformation information, string elementName = DefaultElementName)
         {
@@ -402,8 +402,8 @@ namespace IxbeDor.Insight.DBCore
                 else
                 {
                     writer.WriteStartElement(elementName ?? DefaultElementName);
-                    writer.WriteAttributeString("dbms", information.DatabaseTypeName ?? string.Empty);
-                    writer.WriteAttributeString("connectionType", information.ProviderName ?? string.Empty);
+                    writer.WriteAttributeString("dbName", information.DatabaseTypeName ?? string.Empty);
+                    writer.WriteAttributeString("providerName", information.ProviderName ?? string.Empty);
                     writer.WriteAttributeString("connectionString", CryptoManager.Crypt(information.ConnectionString));
                     writer.WriteAttributeString("UseProxy", information.UseProxy ? "true" : "false");
                 }
@@ -446,8 +446,8 @@ namespace IxbeDor.Insight.DBCore
                     CryptoManager.Decrypt(node.GetAttribute("Password")), projectId, "Data DB", application, null);
             }
 
-            var information = new ConnectionInformation(node.GetAttribute("dbms"),
-                node.GetAttribute("connectionType"),
+            var information = new ConnectionInformation(node.GetAttribute("dbName"),
+                node.GetAttribute("providerName"),
                 CryptoManager.Decrypt(node.GetAttribute("connectionString")));
             bool useProxy;
             if (bool.TryParse(node.GetAttribute("UseProxy"), out useProxy))
