@@ -191,6 +191,11 @@ namespace IxbeDor.Insight.DBCore
 
         public string GetString(int i) => DataReader.GetString(i);
 
+        /// <summary>
+        /// The column's text, or defaultValue when it is NULL.
+        /// </summary>
+        public string GetString(int i, string defaultValue) => DataReader.IsDBNull(i) ? defaultValue : DataReader.GetString(i);
+
         public object GetValue(int i) => DataReader.GetValue(i);
 
         public int GetValues(object[] values) => DataReader.GetValues(values);
