@@ -29,18 +29,17 @@ namespace IxbeDor.Insight.DataDefs.Adapter
         /// SELECT column_name, udt_name, data_type, character_maximum_length FROM information_schema.columns WHERE table_name ='account1000_base'
         /// </summary>
         [NotNull]
-        List<DataSourceField> GetTableFields([NotNull] ConnectionInformation connection, [NotNull] string table, System.Guid id, string owner = null);
+        List<DataSourceField> GetTableFields([NotNull] ConnectionInformation connection, [NotNull] string table, string owner = null);
 
         /// <summary>
         /// Gets the table.
         /// </summary>
         /// <param name="connection">The connection.</param>
         /// <param name="table">The table.</param>
-        /// <param name="id">The id.</param>
         /// <param name="owner">The schema.</param>
         /// <returns></returns>
         [NotNull]
-        DataSourceTable GetTable([NotNull] ConnectionInformation connection, [NotNull] string table, System.Guid id, string owner = null);
+        DataSourceTable GetTable([NotNull] ConnectionInformation connection, [NotNull] string table, string owner = null);
 
         /// <summary>
         /// Gets the tables count.

@@ -126,6 +126,12 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         /// </summary>
         [DataMember]
         public int UserType { get; set; }
+
+        /// <summary>
+        /// The password policy (length, change frequency) applies to the user.
+        /// </summary>
+        [DataMember]
+        public bool EnforcePasswordPolicy { get; set; }
         [DataMember]
         public string P1 { get => p1; set => p1 = value; }
         [DataMember]

@@ -220,7 +220,9 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
                 return ERight.All;
             }
             int value;
-            if (documentId != Guid.Empty && _accessRights.TryGetValue(documentId.ToString(), out value))
+            if (documentId != Guid.Empty &&
+                (_accessRights.TryGetValue(AccessRightsHelper.GenerateId(projectId.ToString(), documentId.ToString()), out value) ||
+                 _accessRights.TryGetValue(documentId.ToString(), out value)))
             {
                 return ToRight(value);
             }

@@ -1,0 +1,33 @@
+using System;
+
+namespace IxbeDor.Insight.DataDefs.AuthenticationCore
+{
+    /// <summary>
+    /// Reading access rights: whether a right allows an action and the key of a right to a
+    /// document of a project.
+    /// </summary>
+    public static class AccessRightsHelper
+    {
+        /// <summary>
+        /// Whether the right gives access; read-only access counts unless allowReadOnly is false
+        /// (then only full access does).
+        /// </summary>
+        public static bool CheckRight(ERight right, bool allowReadOnly = true)
+        {
+            return right == ERight.All || (allowReadOnly && right == ERight.ReadOnly);
+        }
+
+        public static bool IsReadOnly(ERight right)
+        {
+            return right == ERight.ReadOnly;
+        }
+
+        /// <summary>
+        /// Key of the right to a document (view) of a project, as stored with the role's rights.
+        /// </summary>
+        public static string GenerateId(string projectId, string documentId)
+        {
+            return string.Format("{0}_{1}", projectId, documentId);
+        }
+    }
+}

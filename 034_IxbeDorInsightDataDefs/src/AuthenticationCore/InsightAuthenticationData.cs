@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using IxbeDor.Insight.DataDefs.AuthenticationCore.Security;
+using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DataDefs.StylesAndThemes;
+using IxbeDor.Insight.DBCore;
+
+namespace IxbeDor.Insight.DataDefs.AuthenticationCore
+{
+    /// <summary>
+    /// Everything the administration client edits, loaded at once: mail and distribution
+    /// settings, authentication, users, roles, projects, shared connections, formats, calendars,
+    /// nodes and their plans, and the licence usage (named and concurrent users).
+    /// </summary>
+    [DataContract]
+    [Serializable]
+    public class InsightAuthenticationData
+    {
+        [DataMember]
+        public DistributionOptions DistributionOptions { get; set; }
+
+        [DataMember]
+        public AuthenticationObject AuthenticationObject { get; set; }
+
+        [DataMember]
+        public EMailNotificationsSettings EMailSettings { get; set; }
+
+        [DataMember]
+        public List<Connection> SharedConnections { get; set; } = new List<Connection>();
+
+        [DataMember]
+        public List<ProjectDefinition> Projects { get; set; } = new List<ProjectDefinition>();
+
+        [DataMember]
+        public List<InsightUser> InsightUsers { get; set; } = new List<InsightUser>();
+
+        [DataMember]
+        public UserMappingsObject UserMappings { get; set; }
+
+        [DataMember]
+        public List<Role> Roles { get; set; } = new List<Role>();
+
+        [DataMember]
+        public List<Filter> Filters { get; set; } = new List<Filter>();
+
+        /// <summary>
+        /// Connection of the admin database.
+        /// </summary>
+        [DataMember]
+        public ConnectionInformation AuthenticationConnectionInformation { get; set; }
+
+        [DataMember]
+        public List<DashboardTheme> Themes { get; set; } = new List<DashboardTheme>();
+
+        [DataMember]
+        public List<IDriverGroup> DriverGroups { get; set; } = new List<IDriverGroup>();
+
+        [DataMember]
+        public List<DateTimeFormat> DateTimeFormats { get; set; } = new List<DateTimeFormat>();
+
+        [DataMember]
+        public List<Format> Formats { get; set; } = new List<Format>();
+
+        [DataMember]
+        public List<CalendarObject> Calendars { get; set; } = new List<CalendarObject>();
+
+        [DataMember]
+        public List<NodeObject> Nodes { get; set; } = new List<NodeObject>();
+
+        [DataMember]
+        public List<NodeObjectPlan> ObjectPlans { get; set; } = new List<NodeObjectPlan>();
+
+        [DataMember]
+        public NodeOptimizationPlan NodeOptimizationPlan { get; set; }
+
+        [DataMember]
+        public List<MapAggregation> MapAggregations { get; set; } = new List<MapAggregation>();
+
+        [DataMember]
+        public List<SQLFunctionDocument> SQLFunctionDocuments { get; set; } = new List<SQLFunctionDocument>();
+
+        [DataMember]
+        public List<ExternalProgram> ExternalPrograms { get; set; } = new List<ExternalProgram>();
+
+        /// <summary>
+        /// Per database kind: provider short name → the name shown.
+        /// </summary>
+        [DataMember]
+        public Dictionary<string, Dictionary<string, string>> DataBaseOptions { get; set; } = new Dictionary<string, Dictionary<string, string>>();
+
+        [DataMember]
+        public List<TooltipFormat> AllTooltipFormats { get; set; } = new List<TooltipFormat>();
+
+        [DataMember]
+        public List<CustomFont> CustomFonts { get; set; } = new List<CustomFont>();
+
+        [DataMember]
+        public List<FontFamily> FontFamilies { get; set; } = new List<FontFamily>();
+
+        [DataMember]
+        public List<ViewLayout> ViewLayouts { get; set; } = new List<ViewLayout>();
+
+        /// <summary>
+        /// Users who have logged in (licence's named users).
+        /// </summary>
+        [DataMember]
+        public int NamedUsers { get; set; }
+
+        /// <summary>
+        /// Highest number of users logged in at once, and when it was reached.
+        /// </summary>
+        [DataMember]
+        public int ConcurrentUsers { get; set; }
+
+        [DataMember]
+        public DateTime ConcurrentTime { get; set; }
+
+        [DataMember]
+        public int NodeServiceDefaultPort { get; set; }
+    }
+}
