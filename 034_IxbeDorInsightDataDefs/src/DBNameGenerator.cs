@@ -22,7 +22,7 @@ namespace IxbeDor.Insight.DataDefs
 		#region Private
 
 		private readonly List<string>			_memoryAttributes = new List<string>();
-		private readonly IDocumentStorage		_repository;
+		private readonly IReadDocumentStorage		_repository;
 		private List<DocumentAttribute>			_documentAttributes;
 
 		#endregion Private
@@ -31,7 +31,7 @@ namespace IxbeDor.Insight.DataDefs
 
 		#region Constructors and Destructors
 
-		public DBNameGenerator(IDocumentStorage repository)
+		public DBNameGenerator(IReadDocumentStorage repository)
 		{
 			_repository = repository;
 			// Attributes are loaded at construction; with a repository they are reloaded on every

@@ -13,7 +13,7 @@ namespace IxbeDor.Insight.DataDefs
     /// <summary>
     /// DocumentStorage
     /// </summary>
-    public interface IDocumentStorage : IDisposable
+    public interface IDocumentStorage : IDisposable, IReadDocumentStorage
     {
         /// <summary>
         /// Gets the connection information.

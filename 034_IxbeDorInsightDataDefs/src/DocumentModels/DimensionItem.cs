@@ -172,6 +172,14 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         [DataMember, XmlAttribute]
         public OlapDimensionDisplayType MdxDisplayType { get; set; }
 
+        /// <summary>
+        /// A copy of the item (see the copy constructor).
+        /// </summary>
+        public DimensionItem Clone()
+        {
+            return new DimensionItem(this);
+        }
+
         public override string ToString()
         {
             return DisplayName ?? Id;

@@ -24,6 +24,13 @@ namespace IxbeDor.Insight.DataDefs.Process
         [DataMember, XmlAttribute]
         public TransitionOrientation SinkOrientation { get; set; }
 
+        /// <summary>
+        /// Seconds by which the sink step may come before the source step and still count as
+        /// following it (0: none).
+        /// </summary>
+        [DataMember, XmlAttribute]
+        public int Tolerance { get; set; }
+
         public override string ToString()
         {
             return SourceNumber + " -> " + SinkNumber;

@@ -48,7 +48,7 @@ namespace IxbeDor.Insight.DataDefs.Project
         /// <summary>
         /// Settings as the project's solution configuration holds them.
         /// </summary>
-        public static LocalizationTables Create(ProjectDefinition project, IDocumentStorage storage)
+        public static LocalizationTables Create(ProjectDefinition project, IReadDocumentStorage storage)
         {
             LocalizationSettings settings = storage == null
                 ? null

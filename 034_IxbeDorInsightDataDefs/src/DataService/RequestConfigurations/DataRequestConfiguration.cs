@@ -26,5 +26,17 @@ namespace IxbeDor.Insight.DataDefs.DataService.RequestConfigurations
         [DataMember]
         public bool ReturnCalculationLog { get; set; }
 
+        /// <summary>
+        /// Totals are calculated with the data.
+        /// </summary>
+        [DataMember]
+        public bool CalculateTotals { get; set; }
+
+        /// <summary>
+        /// Values beyond the shown ones are summed up as "others".
+        /// </summary>
+        [DataMember]
+        public bool ShowOthers { get; set; }
+
     }
 }

@@ -31,7 +31,10 @@ namespace IxbeDor.Insight.DataDefs.DataService.RequestConfigurations
 		CacheReport,
 
 		[EnumMember]
-		Alert
+		Alert,
+
+		[EnumMember]
+		Tooltip
 	}
 
     public interface IDataProcessingRequest

@@ -15,6 +15,17 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors
     }
 
     /// <summary>
+    /// The references to other metrics in the statement, in visit order.
+    /// </summary>
+    public static List<AnotherKPIOperand> FindOperands(IxbeDor.Insight.DataDefs.KPITypeData.Interfaces.BaseStatement statement)
+    {
+      var visitor = new AnotherKpiCollectorVisitor();
+      if (statement != null)
+        visitor.Visit(statement);
+      return visitor.Operands;
+    }
+
+    /// <summary>
     /// Records every reference in visit order, duplicates included, and the base traversal still
     /// runs.
     /// </summary>

@@ -306,5 +306,31 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors
         public virtual void Visit(InstanceFilterSwimlaneGroupsOperand operand)
         {
         }
+            /// <summary>
+        /// The exception a visitor throws for an element it can't handle.
+        /// </summary>
+        public static System.Exception NotSupported(BaseExpressionElement element)
+        {
+            return new System.NotSupportedException(string.Format("{0} is not supported here.", element == null ? "null" : element.GetType().Name));
+        }
+
+        /// <summary>
+        /// A copy of the conditional in which a default that is itself only a conditional is
+        /// merged into the cases (so "if a then x else (if b then y else z)" gives two cases and
+        /// default z).
+        /// </summary>
+        public static ConditionalOperand Flatten(ConditionalOperand operand)
+        {
+            var result = new ConditionalOperand { UseDefault = operand.UseDefault, DefaultStatement = operand.DefaultStatement };
+            result.Cases.AddRange(operand.Cases);
+            while (result.UseDefault && result.DefaultStatement is MathExpression expression &&
+                   expression.ExpressionElements.Count == 1 && expression.ExpressionElements[0] is ConditionalOperand nested)
+            {
+                result.Cases.AddRange(nested.Cases);
+                result.UseDefault = nested.UseDefault;
+                result.DefaultStatement = nested.DefaultStatement;
+            }
+            return result;
+        }
     }
 }

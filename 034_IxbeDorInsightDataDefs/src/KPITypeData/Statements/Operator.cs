@@ -26,6 +26,28 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements
         /// construction.
         /// </summary>
         public Operator() { }
+
+        /// <summary>
+        /// New operators of each kind, for building statements in code.
+        /// </summary>
+        public static Operator Add => new Operator(EOperatorType.Addition);
+        public static Operator Sub => new Operator(EOperatorType.Subtraction);
+        public static Operator Multiply => new Operator(EOperatorType.Multiplication);
+        public static Operator Divide => new Operator(EOperatorType.Division);
+        public static Operator Modulo => new Operator(EOperatorType.Modulo);
+        public static Operator And => new Operator(EOperatorType.And);
+        public static Operator Or => new Operator(EOperatorType.Or);
+        public static Operator Not => new Operator(EOperatorType.Not);
+        public static Operator Equal => new Operator(EOperatorType.Equal);
+        public static Operator NotEqual => new Operator(EOperatorType.NotEqual);
+        public static Operator GreaterThan => new Operator(EOperatorType.GreaterThan);
+        public static Operator LessThan => new Operator(EOperatorType.LessThan);
+        public static Operator GreaterOrEqual => new Operator(EOperatorType.GreaterOrEqual);
+        public static Operator LessOrEqual => new Operator(EOperatorType.LessOrEqual);
+        public static Operator IsNull => new Operator(EOperatorType.IsNull);
+        public static Operator IsNotNull => new Operator(EOperatorType.IsNotNull);
+        public static Operator BitwiseAnd => new Operator(EOperatorType.BitwiseAnd);
+        public static Operator BitwiseOr => new Operator(EOperatorType.BitwiseOr);
         private EOperatorType _operatorType;
 
         /// <summary>

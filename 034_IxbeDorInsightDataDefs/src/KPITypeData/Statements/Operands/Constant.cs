@@ -39,6 +39,15 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
         [XmlAttribute]
         public bool Directly { get; set; }
 
+        /// <summary>
+        /// The value text of a constant written directly into the code, else null.
+        /// </summary>
+        [XmlIgnore]
+        public string DirectValue
+        {
+            get { return Directly ? Value : null; }
+        }
+
         public override EOperandType OperandType
         {
             get { return EOperandType.Constant; }

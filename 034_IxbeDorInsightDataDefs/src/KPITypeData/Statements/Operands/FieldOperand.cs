@@ -48,6 +48,15 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
         [XmlAttribute]
         public string TableAlias { get; set; }
 
+        /// <summary>
+        /// Name of the event (table) the field belongs to: its alias in the mapping.
+        /// </summary>
+        [XmlIgnore]
+        public string EventName
+        {
+            get { return TableAlias; }
+        }
+
         [XmlIgnore]
         public bool IsEventTime
         {

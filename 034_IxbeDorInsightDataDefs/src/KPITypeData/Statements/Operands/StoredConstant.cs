@@ -23,6 +23,23 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
         {
         }
 
+        /// <summary>
+        /// A reference to the constant document with the id and name.
+        /// </summary>
+        public StoredConstant(Guid id, string name)
+        {
+            Constant = new DocumentReference<ConstantDocument>(id, name);
+        }
+
+        /// <summary>
+        /// The operand names no constant document.
+        /// </summary>
+        [XmlIgnore]
+        public bool IsUnknown
+        {
+            get { return Constant == null || Constant.Id == Guid.Empty; }
+        }
+
         public StoredConstant(DocumentReference<ConstantDocument> constant, ETypeKind valueType)
         {
             Constant = constant;
