@@ -34,6 +34,15 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         [Browsable(false)]
         public Guid Id { get; set; }
 
+        /// <summary>
+        /// When the stored document was last changed (set by the storage on load; a save of an
+        /// older copy is refused).
+        /// </summary>
+        [DataMember]
+        [XmlIgnore]
+        [Browsable(false)]
+        public DateTime LastModificationDate { get; set; }
+
         [DataMember]
         [XmlAttribute]
         [DisplayName("Name")]

@@ -58,8 +58,5 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         [XmlAttribute, DataMember]
         [DefaultValue(true)]
         public bool UseClusteredIndex { get; set; } = true;
-
-        [XmlAttribute, DataMember]
-        public DateTime LastModificationDate { get; set; }
     }
 }
