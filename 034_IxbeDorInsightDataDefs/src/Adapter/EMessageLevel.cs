@@ -26,5 +26,13 @@ namespace IxbeDor.Insight.DataDefs.Adapter
         /// Fatal
         /// </summary>
         [Description("Fatal")] Fatal,
+
+        [Description("Debug")] Debug,
+
+        [Description("Message")] Message,
+
+        [Description("Info")] Information = Info,
+
+        [Description("Warning")] Warning = Warn,
     }
 }

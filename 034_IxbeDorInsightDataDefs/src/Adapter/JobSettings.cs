@@ -105,8 +105,8 @@ namespace IxbeDor.Insight.DataDefs.Adapter
         [DataMember]
         public string MasterConnectionStringXML
         {
-            get => DBManager.GetXmlFromConnectionInformation( _masterConnectionString );
-            set => _masterConnectionString = DBManager.CreateConnInfoFromXML(value, "Studio");
+            get => _masterConnectionString == null ? null : DBManager.GetXmlFromConnectionInformation( _masterConnectionString );
+            set => _masterConnectionString = string.IsNullOrEmpty(value) ? null : DBManager.CreateConnInfoFromXML(value, "Studio");
         }
 
         [XmlIgnore]

@@ -8,7 +8,26 @@ using IxbeDor.Insight.Common.RepositoryInterfaces;
 
 namespace IxbeDor.Insight.DataDefs.ExternalTestExecution
 {
-    public class MessageExecutionArgs : EventArgs
+    /// <summary>
+    /// A step of a test that only reports progress (e.g. "BeforeExecuteQuery"), not a result.
+    /// </summary>
+    [DataContract]
+    public class MessageExecutionArgs : TestExecutionArgs
     {
+        public MessageExecutionArgs()
+        {
+        }
+
+        public MessageExecutionArgs(string step, Exception ex, long time, bool isProgress)
+            : base(step, ex, time)
+        {
+            IsProgress = isProgress;
+        }
+
+        /// <summary>
+        /// The step marks progress of the test (shown while it runs).
+        /// </summary>
+        [DataMember]
+        public bool IsProgress { get; set; }
     }
 }

@@ -8,7 +8,20 @@ using IxbeDor.Insight.Common.RepositoryInterfaces;
 
 namespace IxbeDor.Insight.DataDefs.ExternalTestExecution
 {
-    public class SystemExecutionArgs : EventArgs
+    /// <summary>
+    /// A step of a test reported by the test runner itself (finished, cancelled); a test run
+    /// ends with it.
+    /// </summary>
+    [DataContract]
+    public class SystemExecutionArgs : TestExecutionArgs
     {
+        public SystemExecutionArgs()
+        {
+        }
+
+        public SystemExecutionArgs(string step, Exception ex)
+            : base(step, ex, 0)
+        {
+        }
     }
 }
