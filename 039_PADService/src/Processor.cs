@@ -13,8 +13,6 @@ using System.Runtime.Remoting.Messaging;
 using IxbeDor.Insight.ApplicationResources;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.SQLDB;
-using IxbeDor.Insight.DBCore.QueryDB;
 using IxbeDor.Insight.DataDefs;
 using PADService;
 
@@ -126,6 +124,9 @@ namespace PADService
         {
             // Logging
             log4net.Config.XmlConfigurator.Configure();
+            // Settings of the database layer (SQL logging etc.), read from this application's
+            // configuration, as every host of the database layer registers them
+            GlobalServiceProvider.RegisterService<ISettingsManager>(new FileConfigurationSettingsManager());
             //FilePath encapculation
             FileDataProvider.SetCurrentAssemblyPath(HostingEnvironment.ApplicationPhysicalPath, true);
         }
@@ -262,7 +263,7 @@ namespace PADService
             // Compared against ReceivedTime, which CustomPrepare fills from UtcNow, so both sides
             // are UTC.
             var since = DateTime.UtcNow.Subtract(new TimeSpan(0, 0, 2 * WriteDBInterval));
-            DateTime? lastProcessedEndTime;
+            DateTime lastProcessedEndTime;
 
             var sessions = StageDB.ReadSessions(since, SessionQueueProcessingChunk, out lastProcessedEndTime);
 
