@@ -12,5 +12,28 @@ namespace IxbeDor.Insight.DataDefs
     [Serializable]
     public class ChangeDimensionIdResult
     {
+        /// <summary>
+        /// False when a document could not take the new id; nothing was saved then.
+        /// </summary>
+        [DataMember]
+        public bool Success { get; set; }
+
+        [DataMember]
+        public string FailReason { get; set; }
+
+        /// <summary>
+        /// The documents saved with the new id.
+        /// </summary>
+        [DataMember]
+        public DocumentReferenceBase[] ChangedDocuments { get; set; }
+
+        /// <summary>
+        /// Copies of the changed documents as they were before the change.
+        /// </summary>
+        [DataMember]
+        public DocumentModels.DocumentBase[] OldDocuments { get; set; }
+
+        [DataMember]
+        public List<Guid> ModifiedDocumentId { get; set; } = new List<Guid>();
     }
 }

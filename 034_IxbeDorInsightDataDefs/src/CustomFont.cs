@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DataDefs
     /// A font stored with its binary data, which can be left out of XML output.
     /// </summary>
     [DataContract]
-    public class CustomFont
+    public class CustomFont : AuthenticationCore.InsightObject
     {
         /// <summary>
         /// Not written to XML; true by default, so Data is written unless a caller turns this off.
@@ -26,22 +26,6 @@ namespace IxbeDor.Insight.DataDefs
         {
             this.Id = id;
             this.Name = name;
-        }
-
-        [DataMember]
-        [DisplayName("Name")]
-        public string Name
-        {
-            get;
-            set;
-        }
-
-        [DataMember]
-        [DisplayName("Id")]
-        public Guid Id
-        {
-            get;
-            set;
         }
 
         [DataMember]

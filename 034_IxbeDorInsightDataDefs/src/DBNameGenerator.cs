@@ -19,6 +19,11 @@ namespace IxbeDor.Insight.DataDefs
 	{
 		#region Fields
 
+		/// <summary>
+		/// Longest database name a storage without a project allows (Oracle's limit).
+		/// </summary>
+		public const int DefaultMaxDbNameLength = 30;
+
 		#region Private
 
 		private readonly List<string>			_memoryAttributes = new List<string>();

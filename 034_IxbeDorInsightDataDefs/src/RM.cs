@@ -30,7 +30,8 @@ namespace IxbeDor.Insight.DataDefs
         /// <summary>
         /// Double-checked caching: the first check skips the lock once an id is cached; the second
         /// check inside the lock stops two threads from both calling Add, which would throw on a
-        /// duplicate key. A missing resource is cached as null and returned as null.
+        /// duplicate key. A missing resource (or a missing string table) is cached as null and returned
+        /// as its id.
         /// </summary>
         public static string GetString(string resourceId)
         {
@@ -40,19 +41,19 @@ namespace IxbeDor.Insight.DataDefs
                 {
                     if (!_dictionary.ContainsKey(resourceId))
                     {
-                        _dictionary.Add(resourceId, Instance.GetString(resourceId));
+                        _dictionary.Add(resourceId, Lookup(resourceId));
                     }
                 }
             }
             // Each id is cached once under the culture active at its first lookup; later culture
             // changes do not affect strings already cached.
-            return (string)_dictionary[resourceId];
+            return (string)_dictionary[resourceId] ?? resourceId;
         }
 
         /// <summary>
         /// Same caching as the public overload, then fills {0}, {1}... placeholders from objects;
-        /// string.Format throws if the cached text is null or names more placeholders than objects
-        /// supplies.
+        /// string.Format throws if the text names more placeholders than objects supplies. A
+        /// missing text gives the id followed by the objects.
         /// </summary>
         private static string GetString(string resourceId, params object[] objects)
         {
@@ -62,12 +63,37 @@ namespace IxbeDor.Insight.DataDefs
                 {
                     if (!_dictionary.ContainsKey(resourceId))
                     {
-                        _dictionary.Add(resourceId, Instance.GetString(resourceId));
+                        _dictionary.Add(resourceId, Lookup(resourceId));
                     }
                 }
             }
             string res = (string)_dictionary[resourceId];
+            if (res == null)
+            {
+                return objects == null || objects.Length == 0
+                    ? resourceId
+                    : resourceId + ": " + string.Join(", ", objects);
+            }
             return string.Format(res, objects);
+        }
+
+        /// <summary>
+        /// The text of resourceId in the current UI culture. The string table
+        /// (IxbeDor.Insight.DataDefs.Resource) is not part of the sources this assembly is built
+        /// from; without it, or without the id in it, the id itself stands for the text, so a
+        /// message names what happened instead of the lookup throwing
+        /// MissingManifestResourceException.
+        /// </summary>
+        private static string Lookup(string resourceId)
+        {
+            try
+            {
+                return Instance.GetString(resourceId);
+            }
+            catch (MissingManifestResourceException)
+            {
+                return null;
+            }
         }
 
 
@@ -132,6 +158,12 @@ namespace IxbeDor.Insight.DataDefs
             return GetString("EXCEPTION_CantReadEventNodeValue");
 
         }
+    }
+
+
+    public static string EXCEPTION_DocumentNotFound(object id)
+    {
+        return GetString("EXCEPTION_DocumentNotFound", id);
     }
   
 

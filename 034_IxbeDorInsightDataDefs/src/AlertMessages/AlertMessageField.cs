@@ -71,5 +71,13 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
             get { return _isKeyField;  }
             set { _isKeyField = value; }
         }
+
+        /// <summary>
+        /// The value as text in the invariant culture; an empty string when there is none.
+        /// </summary>
+        public string GetStringRepresentation()
+        {
+            return Convert.ToString(_value, System.Globalization.CultureInfo.InvariantCulture);
+        }
     }
 }

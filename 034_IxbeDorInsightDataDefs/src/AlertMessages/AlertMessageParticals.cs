@@ -78,6 +78,12 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
             set { _isTotal = value; }
         }
 
+        /// <summary>
+        /// The user properties the alert's data was read with (its filters).
+        /// </summary>
+        [DataMember]
+        public LoginDataMap UserProperties { get; set; } = new LoginDataMap();
+
         [DataMember]
         public DateTime IntervalStartTime
         {

@@ -27,6 +27,15 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
             _connectionInformation = connectionInformation;
         }
 
+        /// <summary>
+        /// A connection object holding the given connections (029 stores one row per connection).
+        /// </summary>
+        public Connection(Guid connectionId, Guid projectId, string name, List<ConnectionContainerWithId> connections)
+            : this(connectionId, projectId, name, (ConnectionInformation)null)
+        {
+            Connections = connections;
+        }
+
         Guid _projectId;
         [DataMember]
         public Guid ProjectId 

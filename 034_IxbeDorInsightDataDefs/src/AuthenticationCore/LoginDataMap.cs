@@ -13,5 +13,10 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
     [Serializable]
     public class LoginDataMap
     {
+        /// <summary>
+        /// The user's values per filter (user property).
+        /// </summary>
+        [DataMember]
+        public SerializableDictionary<Filter, List<string>> Map { get; set; } = new SerializableDictionary<Filter, List<string>>();
     }
 }

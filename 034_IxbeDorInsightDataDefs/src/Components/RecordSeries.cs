@@ -24,6 +24,12 @@ namespace IxbeDor.Insight.DataDefs.Components
 		#endregion
 
 		#region Properties
+		/// <summary>
+		/// Dimension values the series' records are limited to.
+		/// </summary>
+		[DataMember]
+		public DataService.DimensionFilter DimensionFilter { get; set; } = new DataService.DimensionFilter();
+
 		[DataMember]
 		[Browsable(false)]
 		public DocumentReference<RecordDocument> Record

@@ -12,5 +12,18 @@ namespace IxbeDor.Insight.DataDefs
     [Serializable]
     public class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>
     {
+        public SerializableDictionary()
+        {
+        }
+
+        public SerializableDictionary(IDictionary<TKey, TValue> dictionary)
+            : base(dictionary)
+        {
+        }
+
+        protected SerializableDictionary(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
     }
 }

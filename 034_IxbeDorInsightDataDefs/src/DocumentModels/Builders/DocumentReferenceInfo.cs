@@ -99,6 +99,13 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
         }
 
         /// <summary>
+        /// The reference this one stands under (a data source table's data source), when the
+        /// builder knows it.
+        /// </summary>
+        [CanBeNull]
+        public DocumentReferenceInfo ParentReference { get; set; }
+
+        /// <summary>
         /// Описание зависимости сущностей
         /// </summary>
         [CanBeNull]

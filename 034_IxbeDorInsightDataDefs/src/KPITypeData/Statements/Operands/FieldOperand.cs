@@ -74,9 +74,18 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
             get { return EOperandType.EventField; }
         }
 
-        public override string Representation
+        private string _representation;
+
+        /// <summary>
+        /// The alias and field id ("s.Region"), unless a caller set its own text (029 ChangesNode
+        /// writes it when it renames a field). The base's Representation reads ToString, which
+        /// returns this.
+        /// </summary>
+        [XmlIgnore]
+        public new string Representation
         {
-            get { return string.IsNullOrEmpty(TableAlias) ? FieldId : TableAlias + "." + FieldId; }
+            get { return _representation ?? (string.IsNullOrEmpty(TableAlias) ? FieldId : TableAlias + "." + FieldId); }
+            set { _representation = value; }
         }
 
         public override void Accept(IStatementVisitor visitor)
