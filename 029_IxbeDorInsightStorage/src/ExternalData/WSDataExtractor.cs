@@ -97,7 +97,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
             foreach (var dbField in ((IDBTable)record.SourceDocument.Document).Fields)
             {
                 var wsElement = dbField as DataSourceWSField;
-                if (wsElement != null && wsElement.ParameterType != EWSParameterType.Return)
+                if (wsElement != null && wsElement.ParameterType != EWSParameterType.Out)
                 {
                     if (wsElement.TypePath.Count == 0)
                     {
@@ -114,7 +114,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
                             var structureType = wsElement.TypePath[i];
                             switch (structureType.Type)
                             {
-                                case EStructureType.Struct:
+                                case EStructureType.Class:
                                     var existed = FindObject(structures, wsElement, structureType.Name);
                                     if (existed != null)
                                     {

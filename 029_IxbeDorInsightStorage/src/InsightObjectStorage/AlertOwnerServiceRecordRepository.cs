@@ -148,7 +148,7 @@ internal class AlertOwnerServiceRecordRepository : BaseInsightObjectRepository<A
 		if (rdr.GetNextColumnValue(ref intervalEnd))
 			alertOwner.IntervalEnd = intervalEnd;
 
-		var severity = EAlertSeverityType.Red;
+		var severity = EAlertSeverityType.Critical;
 		rdr.GetNextColumnValue(ref severity);
 		alertOwner.Severity = severity;
 

@@ -91,10 +91,10 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
             update.AddColumn(STATE_COLUMN, new SQLConstant((int)alertMessage.State));
             update.AddColumn(HISTORY_AND_COMMENTS_COLUMN, new SQLParameter(DbType.Binary, string.IsNullOrEmpty(alertMessage.HistoryAndComments) ? DBNull.Value : (object)TypeConversion.Encoding.GetBytes(alertMessage.HistoryAndComments)));
 
-            // The resolver and resolve time are stamped only on the first save in the Resolve
+            // The resolver and resolve time are stamped only on the first save in the Resolved
             // state; a message that already carries a ResolvedTime keeps its original stamp, and
-            // moving back out of Resolve does not clear it.
-            if (alertMessage.State == EAlertStatus.Resolve)
+            // moving back out of Resolved does not clear it.
+            if (alertMessage.State == EAlertStatus.Resolved)
                 if (!alertMessage.ResolvedTime.HasValue)
                 {
                     // Local server time, not UTC; the user argument must be non-null whenever a
@@ -276,7 +276,7 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
             DateTime moment = DateTime.Now;
             rdr.GetNextColumnValue(ref moment);
             alertMessage.Moment = moment;
-            object severity = EAlertSeverityType.Information;
+            object severity = EAlertSeverityType.Informational;
             rdr.GetNextColumnValue(ref severity);
             // Severity and state are read as untyped objects and converted through Int32, since
             // they are stored as integer codes by SaveNew.
@@ -294,7 +294,7 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
             string resolvedUser = null;
             rdr.GetNextColumnValue(ref resolvedUser);
             alertMessage.ResolvedUser = resolvedUser;
-            object state = EAlertStatus.Active;
+            object state = EAlertStatus.Created;
             rdr.GetNextColumnValue(ref state);
             alertMessage.State = (EAlertStatus)Enum.ToObject(typeof(EAlertStatus), Convert.ToInt32(state));
             // The empty arrays are only defaults; Description and HistoryAndComments stay

@@ -18,6 +18,7 @@ using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
 using IxbeDor.Insight.DataDefs.MetricGroup;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataDefs.Records.TypeDefinition;
+using Process = IxbeDor.Insight.DataDefs.Process.Process;
 
 namespace IxbeDor.Insight.Storage.Repository
 {

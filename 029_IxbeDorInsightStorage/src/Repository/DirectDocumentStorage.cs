@@ -313,7 +313,7 @@ namespace IxbeDor.Insight.Storage.Repository
 								Logger.Error("Can`t get reference for document " + cacheContainer.Container.Name, e);
 							}
 						}
-						this._documentsCache.SetReference(references, cacheContainer, save: false,defaultConfiguration:defaultConfiguration);
+						this._documentsCache.SetReference(references, cacheContainer, save: false,configuration:defaultConfiguration);
 					}
 
 					foreach (var cacheContainer in _documentsCache.GetAllDocuments())
