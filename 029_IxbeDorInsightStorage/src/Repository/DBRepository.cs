@@ -648,6 +648,34 @@ namespace IxbeDor.Insight.Storage.Repository
             }
         }
 
+        /// <summary>
+        /// Replaces the references the container holds, in the given transaction when the
+        /// repository has none of its own open.
+        /// </summary>
+        public void UpdateDocumentReferences(DocumentContainer container, IDbTransaction transaction)
+        {
+            bool joined = Transaction == null && transaction != null;
+            if (joined)
+            {
+                BeginTransaction(transaction);
+            }
+            try
+            {
+                InTransaction(() =>
+                {
+                    SaveReferences(container.Id, container.References ?? new List<DocumentReference>());
+                    return true;
+                });
+            }
+            finally
+            {
+                if (joined)
+                {
+                    RemoveConnectionStorage();
+                }
+            }
+        }
+
         #endregion
 
         #region Writing

@@ -573,7 +573,7 @@ namespace IxbeDor.Insight.Storage.Repository
 		public IIdentifiable LoadDocument(IDocumentReference documentReference)
 		{
 			if (documentReference == null) throw new ArgumentNullException("documentReference");
-			string[] category = DocumentHandler.GetAccessInfo(documentReference).GetCategories();
+			string[] category = DocumentHandler.GetAccessInfo(documentReference.DocumentType).GetCategories();
 			return LoadDocument(documentReference.Id, documentReference.Name, category);
 		}
 

@@ -216,13 +216,13 @@ namespace IxbeDor.Insight.Storage.Repository
         /// Caches a parsed document, with a container if one is given. A new category is marked
         /// fully loaded only when singleDocument is true.
         /// </summary>
-        public CacheContainer Set(IIdentifiable document, DocumentContainer container, bool singleDocument = false)
+        public CacheContainer Set(IIdentifiable document, DocumentContainer container, bool save, bool singleDocument = false)
         {
             if (document == null)
             {
                 throw new ArgumentNullException("document");
             }
-            CacheContainer cont = SetContainer(container, document, true, singleDocument);
+            CacheContainer cont = SetContainer(container, document, save, singleDocument);
             if (ExcludeFromCache(document))
             {
                 cont.Document = null;
