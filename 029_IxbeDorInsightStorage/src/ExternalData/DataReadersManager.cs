@@ -167,7 +167,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
             additionalParameters.AddRange(mainReader.ExternalParameters);
             additionalParameters.AddRange(contraints);
 
-            StringBuilder sb = new StringBuilder(mainReader.QueryDescription.FindQuery(parts.Group).Query);
+            StringBuilder sb = new StringBuilder(mainReader.QueryDescription.FindQuery(parts.Group).QueryStr);
 
             List<ParameterContainer> paramTemp = QueryUtils.RearrangeParameters(mainReader.Mapper, sb, parts.Group,
                                                                                 additionalParameters);
@@ -305,7 +305,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
                 parameters.AddRange(externalParameters);
 
                 StringBuilder sb = new StringBuilder(
-                    queryDescription.FindQuery(mapper.TableGroups[0]).Query);
+                    queryDescription.FindQuery(mapper.TableGroups[0]).QueryStr);
 
                 // The connection id is taken out of the parameter list before rearranging and is
                 // then written into the query text as a SQL constant, so the query never binds it

@@ -52,29 +52,17 @@ namespace IxbeDor.Insight.Storage.ExternalData
             // The schema name is added here only; the other overload passes the name unchanged.
             name = ConnectionManager.AddSchemaNameToTableName(name, connectionInfo);
             var schema = ConnectionManager.GetSchema(connectionInfo);
-            // The finally clears the borrowed connection and transaction so the schema object
-            // keeps no hold on them after this call, even on failure.
-            try
-            {
-                schema.Connection = transaction.Connection;
-                schema.Transaction = transaction;
-
-                return InternalGetTableFields(name, id, connectionInfo, schema);
-            }
-            finally
-            {
-                schema.Connection = null;
-                schema.Transaction = null;
-            }
+            // The schema reads on the caller's transaction (schemas take it per call).
+            return InternalGetTableFields(name, id, connectionInfo, schema, transaction);
         }
 
         /// <summary>
         /// Turns each column into an Element with its name and type, in the order EntityTable
         /// returns them; ColumnType.Value throws when a column has no type.
         /// </summary>
-        private static List<IItem> InternalGetTableFields(string name, Guid id, ConnectionInformation connectionInfo, IDataBaseSchema dataBaseSchema)
+        private static List<IItem> InternalGetTableFields(string name, Guid id, ConnectionInformation connectionInfo, IDataBaseSchema dataBaseSchema, System.Data.IDbTransaction transaction = null)
         {
-            var entityTable = EntityTable.GetEntityTable(dataBaseSchema.GetTableFields(connectionInfo, name, null));
+            var entityTable = EntityTable.GetEntityTable(dataBaseSchema.GetTableFields(connectionInfo, name, transaction));
             List<IItem> tableFields = new List<IItem>();
             foreach (var entityColumn in entityTable.EntityColumns)
             {

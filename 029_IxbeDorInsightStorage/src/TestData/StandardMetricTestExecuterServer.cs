@@ -27,7 +27,7 @@ namespace IxbeDor.Insight.Storage.TestData
             ExternalQueryDefinition query = base.CreateQuery(document, dataRowMapper, rowMapper);
             if (!string.IsNullOrEmpty(Sql))
             {
-                query.GetQueryDescription().FindQuery(dataRowMapper.TableGroups[0]).Query = Sql;
+                query.GetQueryDescription().FindQuery(dataRowMapper.TableGroups[0]).QueryStr = Sql;
             }
             return query;
         }
