@@ -29,6 +29,12 @@ namespace IxbeDor.Insight.Common.RepositoryInterfaces
         ProcessStep,
 
         [EnumMember]
-        Scope
+        Scope,
+
+        [EnumMember]
+        Related,
+
+        [EnumMember]
+        DBMappingSourceStatement
 	}
 }
