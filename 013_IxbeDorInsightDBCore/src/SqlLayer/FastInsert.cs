@@ -54,7 +54,7 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
         /// The row array is changed in place, so the caller sees the null values replaced by
         /// DBNull.Value.
         /// </summary>
-        public void AddRow(Object[] row) {
+        public void AddRow(params Object[] row) {
             CheckNullValues(row);
             Rows.Add(row);
         }
