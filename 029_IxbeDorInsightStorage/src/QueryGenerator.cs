@@ -6,6 +6,7 @@ namespace IxbeDor.Insight.Storage
     using System.Threading.Tasks;
     using IxbeDor.Insight.Common;
     using IxbeDor.Insight.DataDefs;
+    using IxbeDor.Insight.DataDefs.AuthenticationCore;
     using IxbeDor.Insight.DataDefs.DocumentModels;
     using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
     using IxbeDor.Insight.DataDefs.GeneratedClasses;
@@ -25,7 +26,7 @@ namespace IxbeDor.Insight.Storage
         /// </summary>
         private static readonly QueryGenerator _instance = new QueryGenerator();
 
-        private Task _task;
+        private System.Threading.Tasks.Task _task;
 
         /// <summary>
         /// Static token captured by each started task; it is replaced only after the old task has
@@ -64,7 +65,7 @@ namespace IxbeDor.Insight.Storage
                     
                 if (_task == null)
                 {
-                    this._task = Task.Factory.StartNew(() => GenerateSync(doc, storage, _token), _token);
+                    this._task = System.Threading.Tasks.Task.Factory.StartNew(() => GenerateSync(doc, storage, _token), _token);
                 }
                 else
                 {
@@ -81,7 +82,7 @@ namespace IxbeDor.Insight.Storage
                         _token = _tokenSource.Token;
                     }
 
-                    _task = Task.Factory.StartNew(() => GenerateSync(doc, storage, _token), _token);
+                    _task = System.Threading.Tasks.Task.Factory.StartNew(() => GenerateSync(doc, storage, _token), _token);
                 }
 
                 // This times only the start-up, including any wait for the cancelled run, not the
@@ -123,7 +124,7 @@ namespace IxbeDor.Insight.Storage
                 {
                     return;
                 }
-                if (table.TableKind == ETranslationTableKind.ExternalTranslationTable)
+                if (table.TableKind == ETranslationTableKind.Dynamic)
                 {
                     GenerateRecordQueries(table, storage);
                 }

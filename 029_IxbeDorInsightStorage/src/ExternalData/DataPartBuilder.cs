@@ -96,11 +96,11 @@ namespace IxbeDor.Insight.Storage.ExternalData
         protected void ExtractData(List<ElementMapper> index, ExternalDataRow dataRow, List<EventValueContainer> data, DimensionItemCollection structure)
         {
             bool overwrite = false;
-            if (DataOwner != EDataOwner.Other)
+            if (DataOwner != EDataOwner.NotMy)
             {
                 foreach (var childBuilder in ChildBuilders)
                 {
-                    if (childBuilder.DataOwner == EDataOwner.Other)
+                    if (childBuilder.DataOwner == EDataOwner.NotMy)
                         overwrite = true;
                 }
             }
@@ -125,9 +125,9 @@ namespace IxbeDor.Insight.Storage.ExternalData
                 // Only non-null timestamp values are converted to event time. When
                 // ConvertOnlyEventTime is set, only the element matching the builder's time
                 // dimension is converted.
-                if (elementMapper.IndexInRecord != -1 && elementMapper.Element.Type == ETypeKind.Timestamp && value != null && !(value.Equals(DBNull.Value)))
+                if (elementMapper.IndexInRecord != -1 && elementMapper.Element.Type == ETypeKind.DateTime && value != null && !(value.Equals(DBNull.Value)))
                 {
-                    DateTime dataTime = (DateTime) TypeConversion.CastObjectToAdapterType(value, ETypeKind.Timestamp);
+                    DateTime dataTime = (DateTime) TypeConversion.CastObjectToAdapterType(value, ETypeKind.DateTime);
                     if (!elementMapper.ConvertOnlyEventTime || elementMapper.Element.Id == Builder.TimeDimensionId)
                         value = Builder.ConstructEventTime(dataTime, elementMapper.TimeZone);
                 }

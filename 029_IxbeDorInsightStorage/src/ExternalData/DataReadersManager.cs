@@ -98,7 +98,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
             // a failed child query yields no rows instead of an exception.
             IRowReader reader = new EmptyRowReader(fieldCount);
             long ticksToExecute = 0;
-            ETestResult result = ETestResult.Successful;
+            ETestResult result = ETestResult.Passed;
             Exception testException = null;
             if (ExecuteQuery != null)
                 ExecuteQuery(new MessageExecutionArgs("BeforeExecuteQuery", null, 0L, true));
@@ -131,7 +131,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
             }
             catch (Exception ex)
             {
-                result = ETestResult.Fail;
+                result = ETestResult.Failed;
                 testException = ex;
                 // The error is logged and reported to listeners but is not rethrown, unlike the
                 // main reader.
@@ -222,7 +222,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
             List<ParameterContainer> paramTemp = new List<ParameterContainer>();
 
             long ticksToExecute = 0;
-            ETestResult result = ETestResult.Successful;
+            ETestResult result = ETestResult.Passed;
             try
             {
                 // The first query template and the first table group always describe the main
@@ -385,7 +385,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
             }
             catch (Exception ex)
             {
-                result = ETestResult.Fail;
+                result = ETestResult.Failed;
                 _logger.Error("Cannot execute main reader.", ex);
                 if (ExecuteQuery != null)
                     ExecuteQuery(new TestQueryExecutionArgs("CreateMainRecord", ex, fakeQuery,

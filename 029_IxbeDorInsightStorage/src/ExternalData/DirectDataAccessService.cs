@@ -436,16 +436,5 @@ namespace IxbeDor.Insight.Storage.ExternalData
             // is logged and returns null.
             return ConvertToRecord(connection.DatabaseType, tableInfo);
         }
-    
-
-        List<DataSourceField> IDataAccessService.GetTableFields(ConnectionInformation connection, string table, Guid id, string owner)
-        {
-            return GetTableFields(connection, table, owner);
-        }
-
-        DataSourceTable IDataAccessService.GetTable(ConnectionInformation connection, string table, Guid id, string owner)
-        {
-            return GetTable(connection, table, owner);
-        }
     }
 }

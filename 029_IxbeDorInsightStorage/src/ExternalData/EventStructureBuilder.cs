@@ -152,7 +152,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
 						flag = true;
 						break;
 					}
-					if (eDataOwner == EDataOwner.MyContinued)
+					if (eDataOwner == EDataOwner.My)
 					{
 						this._state.ReadyToExtract.Add(current);
 					}
@@ -203,7 +203,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
 								flag = true;
 								break;
 							}
-							if (eDataOwner2 == EDataOwner.MyContinued)
+							if (eDataOwner2 == EDataOwner.My)
 							{
 								this._state.ReadyToExtract.Add(current3);
 							}
@@ -426,13 +426,13 @@ namespace IxbeDor.Insight.Storage.ExternalData
 		{
 			switch (relation)
 			{
-			case ERelationContentType.OneToMany:
+			case ERelationContentType.MultipleEvents:
 				return new MultipleDataPartBuilder(this);
-			case ERelationContentType.OneToOne:
+			case ERelationContentType.First:
 				return new FirstDataPartBuilder(this);
-			case ERelationContentType.ManyToOne:
+			case ERelationContentType.Last:
 				return new LastDataPartBuilder(this);
-			case ERelationContentType.Any:
+			case ERelationContentType.None:
 				return new DataPartBuilder(this);
 			default:
 				return null;

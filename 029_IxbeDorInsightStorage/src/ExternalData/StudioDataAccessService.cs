@@ -250,16 +250,5 @@ namespace IxbeDor.Insight.Storage.ExternalData
         #endregion
 
 
-    
-
-        List<DataSourceField> IDataAccessService.GetTableFields(ConnectionInformation connection, string table, Guid id, string owner)
-        {
-            return GetTableFields(connection, table, owner);
-        }
-
-        DataSourceTable IDataAccessService.GetTable(ConnectionInformation connection, string table, Guid id, string owner)
-        {
-            return GetTable(connection, table, owner);
-        }
     }
 }

@@ -94,19 +94,19 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
                 }
             }
 
-            // Known applications without a stored row default to OnlyWindows, so callers always
+            // Known applications without a stored row default to Windows, so callers always
             // find these five keys.
             if (!authObj.AuthenticationTypes.ContainsKey("Studio"))
-                authObj.AuthenticationTypes.Add("Studio", EAuthenticationType.OnlyWindows);
+                authObj.AuthenticationTypes.Add("Studio", EAuthenticationType.Windows);
 
             if (!authObj.AuthenticationTypes.ContainsKey("View"))
-                authObj.AuthenticationTypes.Add("View", EAuthenticationType.OnlyWindows);
+                authObj.AuthenticationTypes.Add("View", EAuthenticationType.Windows);
             if (!authObj.AuthenticationTypes.ContainsKey("Admin"))
-                authObj.AuthenticationTypes.Add("Admin", EAuthenticationType.OnlyWindows);
+                authObj.AuthenticationTypes.Add("Admin", EAuthenticationType.Windows);
             if (!authObj.AuthenticationTypes.ContainsKey("Themes"))
-                authObj.AuthenticationTypes.Add("Themes", EAuthenticationType.OnlyWindows);
+                authObj.AuthenticationTypes.Add("Themes", EAuthenticationType.Windows);
             if (!authObj.AuthenticationTypes.ContainsKey("DataLoad"))
-                authObj.AuthenticationTypes.Add("DataLoad", EAuthenticationType.OnlyWindows);
+                authObj.AuthenticationTypes.Add("DataLoad", EAuthenticationType.Windows);
 
 
             return authObj;

@@ -165,7 +165,7 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
                     return values.Count > 0 && StringComparer.OrdinalIgnoreCase.Compare(values[0], condition.Value) == 0;
                 case EOperation.NotEqual:
                     return values.Count > 0 && StringComparer.OrdinalIgnoreCase.Compare(values[0], condition.Value) != 0;
-                case EOperation.Contains:
+                case EOperation.Include:
                     return values.Count > 0 && Array.Find(condition.Value.Split(','), cv => StringComparer.OrdinalIgnoreCase.Compare(cv.Trim(), values[0]) == 0) != null;
                 case EOperation.In:
                     return values.Any(v => Array.Find(condition.Value.Split(','), cv => StringComparer.OrdinalIgnoreCase.Compare(cv.Trim(), v) == 0) != null);

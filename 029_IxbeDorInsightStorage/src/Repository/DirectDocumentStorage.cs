@@ -2180,7 +2180,7 @@ namespace IxbeDor.Insight.Storage.Repository
 			return new List<IIdentifiable>();
 		}
 
-		public virtual int GetMaxDbNameLength()
+		public virtual MaxDbNameLength GetMaxDbNameLength()
 		{
 			if (this._project != null)
 				return this._project.MaxDbNameLength;

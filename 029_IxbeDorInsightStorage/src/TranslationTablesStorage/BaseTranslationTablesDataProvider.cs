@@ -95,7 +95,7 @@ namespace IxbeDor.Insight.Storage.TranslationTablesStorage
             string tableTempName = StorageSchemaDefinition.GetGuidTableName();
 
             IDataAccessService service;
-            ServiceProvider.TryGetService(out service);
+            GlobalServiceProvider.TryGetService(out service);
 
             List<UpdateItem> updatedItems = new List<UpdateItem>();
             try

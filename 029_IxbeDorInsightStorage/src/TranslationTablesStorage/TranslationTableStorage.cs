@@ -5,6 +5,7 @@ namespace IxbeDor.Insight.Storage.TranslationTablesStorage
     using IxbeDor.Insight.DataBaseManager;
     using IxbeDor.Insight.DatabaseManager;
     using IxbeDor.Insight.DataDefs;
+    using IxbeDor.Insight.DataDefs.ApplicationProperties.Settings;
     using IxbeDor.Insight.DataDefs.DocumentModels;
     using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
     using IxbeDor.Insight.DataDefs.EngineStorageSchema;

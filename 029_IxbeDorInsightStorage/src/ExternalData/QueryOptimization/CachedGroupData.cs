@@ -241,9 +241,9 @@ namespace IxbeDor.Insight.Storage.ExternalData.QueryOptimization
         public List<object[]> Rows => _rows;
 
         /// <summary>
-        /// If the key is not cached: DeathOnNewKey returns no rows. Otherwise the key is loaded
+        /// If the key is not cached: NotExecute returns no rows. Otherwise the key is loaded
         /// from the database, and the rows are stored for every entry only when the lifecycle is
-        /// Persistent.
+        /// OnNewKey.
         /// </summary>
         public IRowReader GetReader(object[] keys, CachedGroupEntry entry, CachedGroupData data)
         {
@@ -255,14 +255,14 @@ namespace IxbeDor.Insight.Storage.ExternalData.QueryOptimization
             }
             else
             {
-                if (data.Accelerator.UpdateLifecycle == EUpdateLifecycle.DeathOnNewKey)
+                if (data.Accelerator.UpdateLifecycle == EUpdateLifecycle.NotExecute)
                 {
                     return new NullRowReader();
                 }
                 else
                 {
                     var additionalData = GetDataForNewKey(key, entry);
-                    if (_accelerator.UpdateLifecycle == EUpdateLifecycle.Persistent)
+                    if (_accelerator.UpdateLifecycle == EUpdateLifecycle.OnNewKey)
                     {
                         foreach (var cachedGroupEntry in _cacheEntries)
                         {

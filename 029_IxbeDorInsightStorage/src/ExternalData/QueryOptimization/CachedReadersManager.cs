@@ -101,14 +101,14 @@ namespace IxbeDor.Insight.Storage.ExternalData.QueryOptimization
         }
 
         /// <summary>
-        /// Only groups created with the Always lifecycle are filled here, across the widest SQL
+        /// Only groups created with the OnSystemStart lifecycle are filled here, across the widest SQL
         /// Server date range so no rows are left out by date.
         /// </summary>
         public void InitCaches()
         {
             foreach (var accelerator in _cachedGroups)
             {
-                if (accelerator.Accelerator.CreateLifecycle == ECreateLifecycle.Always)
+                if (accelerator.Accelerator.CreateLifecycle == ECreateLifecycle.OnSystemStart)
                 {
                     var queryParameters = new List<SQLParameter>();
                     queryParameters.Add(new SQLParameter("<FromDate>", System.Data.SqlTypes.SqlDateTime.MinValue, DbType.DateTime));
