@@ -98,7 +98,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
             // a failed child query yields no rows instead of an exception.
             IRowReader reader = new EmptyRowReader(fieldCount);
             long ticksToExecute = 0;
-            ETestResult result = ETestResult.Successful;
+            ETestResult result = ETestResult.Passed;
             Exception testException = null;
             if (ExecuteQuery != null)
                 ExecuteQuery(new MessageExecutionArgs("BeforeExecuteQuery", null, 0L, true));
@@ -131,7 +131,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
             }
             catch (Exception ex)
             {
-                result = ETestResult.Fail;
+                result = ETestResult.Failed;
                 testException = ex;
                 // The error is logged and reported to listeners but is not rethrown, unlike the
                 // main reader.
@@ -167,7 +167,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
             additionalParameters.AddRange(mainReader.ExternalParameters);
             additionalParameters.AddRange(contraints);
 
-            StringBuilder sb = new StringBuilder(mainReader.QueryDescription.FindQuery(parts.Group).Query);
+            StringBuilder sb = new StringBuilder(mainReader.QueryDescription.FindQuery(parts.Group).QueryStr);
 
             List<ParameterContainer> paramTemp = QueryUtils.RearrangeParameters(mainReader.Mapper, sb, parts.Group,
                                                                                 additionalParameters);
@@ -222,7 +222,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
             List<ParameterContainer> paramTemp = new List<ParameterContainer>();
 
             long ticksToExecute = 0;
-            ETestResult result = ETestResult.Successful;
+            ETestResult result = ETestResult.Passed;
             try
             {
                 // The first query template and the first table group always describe the main
@@ -305,7 +305,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
                 parameters.AddRange(externalParameters);
 
                 StringBuilder sb = new StringBuilder(
-                    queryDescription.FindQuery(mapper.TableGroups[0]).Query);
+                    queryDescription.FindQuery(mapper.TableGroups[0]).QueryStr);
 
                 // The connection id is taken out of the parameter list before rearranging and is
                 // then written into the query text as a SQL constant, so the query never binds it
@@ -385,7 +385,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
             }
             catch (Exception ex)
             {
-                result = ETestResult.Fail;
+                result = ETestResult.Failed;
                 _logger.Error("Cannot execute main reader.", ex);
                 if (ExecuteQuery != null)
                     ExecuteQuery(new TestQueryExecutionArgs("CreateMainRecord", ex, fakeQuery,

@@ -313,7 +313,7 @@ namespace IxbeDor.Insight.Storage.Repository
 								Logger.Error("Can`t get reference for document " + cacheContainer.Container.Name, e);
 							}
 						}
-						this._documentsCache.SetReference(references, cacheContainer, save: false,defaultConfiguration:defaultConfiguration);
+						this._documentsCache.SetReference(references, cacheContainer, save: false,configuration:defaultConfiguration);
 					}
 
 					foreach (var cacheContainer in _documentsCache.GetAllDocuments())
@@ -573,7 +573,7 @@ namespace IxbeDor.Insight.Storage.Repository
 		public IIdentifiable LoadDocument(IDocumentReference documentReference)
 		{
 			if (documentReference == null) throw new ArgumentNullException("documentReference");
-			string[] category = DocumentHandler.GetAccessInfo(documentReference).GetCategories();
+			string[] category = DocumentHandler.GetAccessInfo(documentReference.DocumentType).GetCategories();
 			return LoadDocument(documentReference.Id, documentReference.Name, category);
 		}
 
@@ -2180,7 +2180,7 @@ namespace IxbeDor.Insight.Storage.Repository
 			return new List<IIdentifiable>();
 		}
 
-		public virtual int GetMaxDbNameLength()
+		public virtual MaxDbNameLength GetMaxDbNameLength()
 		{
 			if (this._project != null)
 				return this._project.MaxDbNameLength;
