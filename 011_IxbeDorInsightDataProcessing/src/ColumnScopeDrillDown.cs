@@ -1,4 +1,5 @@
 using System;
+using JetBrains.Annotations;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 
 namespace IxbeDor.Insight.DataProcessing

@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// from the shared Empty result.
     /// </summary>
     [DebuggerDisplay("{" + nameof(DebuggerDisplay) + ", nq}")]
-    internal sealed class RangeResult<TRange, TValue> : IAggregationResult<TValue>
+    internal sealed class RangeResult<TRange, TValue> : IAggregationResult<TValue>, IAggregationResult
     {
         /// <summary>
         /// Only used to build Empty; Minimum, Maximum and Value stay at their defaults and must not

@@ -9,7 +9,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("{DebuggerDisplay, nq}")]
     internal sealed class TimedResult<TValue>
-      : IAggregationResult<TValue>
+      : IAggregationResult<TValue>, IAggregationResult
     {
         /// <summary>
         /// Private, so the no-value state can only be reached through Empty.

@@ -1,6 +1,7 @@
 namespace IxbeDor.Insight.DataProcessing.DataAnalysis
 {
 	using System;
+	using JetBrains.Annotations;
 	using System.Collections.Generic;
 	using System.Data;
 	using System.Globalization;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
+using IxbeDor.Insight.DataProcessing.Metadata;
 using static IxbeDor.Insight.DataProcessing.Expressions.ObjectExpression;
 
 namespace IxbeDor.Insight.DataProcessing.Expressions

@@ -1,4 +1,5 @@
 using IxbeDor.Insight.Common;
+using IxbeDor.Insight.DataProcessing.Metadata;
 using IxbeDor.Insight.DataProcessing.Processes;
 using System;
 using System.Runtime.Serialization;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
+using IxbeDor.Insight.DataProcessing.Metadata;
 
 namespace IxbeDor.Insight.DataProcessing.Expressions
 {

@@ -108,7 +108,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// Merges only adjacent repeats, so [3,3,5,3] becomes [3,5,3]. An empty path gives an empty
 		/// list. The result is always a new list.
 		/// </summary>
-		public static IList<int> CollapsePath(ICollection<int> path)
+		public static IList<int> CollapsePath(this ICollection<int> path)
 		{
 			if (path == null)
 			{
@@ -118,7 +118,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			return CollapsePathCore(path);
 		}
 
-		public static IReadOnlyList<int> CollapsePath(IReadOnlyCollection<int> path)
+		public static IReadOnlyList<int> CollapsePath(this IReadOnlyCollection<int> path)
 		{
 			if (path == null)
 			{
@@ -132,7 +132,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// The null check runs here, when the method is called. Inside the iterator below it would
 		/// be deferred until the first enumeration.
 		/// </summary>
-		public static IEnumerable<int> CollapsePath(IEnumerable<int> path)
+		public static IEnumerable<int> CollapsePath(this IEnumerable<int> path)
 		{
 			if (path == null)
 			{
@@ -254,7 +254,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// <summary>
 		/// Returns the same format as BuildPathStepItem. For example, 7 gives "&lt;7&gt;".
 		/// </summary>
-		public static string ToPathStepItem(int step)
+		public static string ToPathStepItem(this int step)
 		{
 			if (step >= 0 && step < StepItems.Length)
 			{
@@ -277,7 +277,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// A null path gives an empty string, the same as an empty path. For example, [1,12] gives
 		/// "&lt;1&gt;&lt;12&gt;".
 		/// </summary>
-		public static string ToSequenceString(IEnumerable<int> path)
+		public static string ToSequenceString(this IEnumerable<int> path)
 		{
 			if (path == null)
 			{
@@ -323,7 +323,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// postfix or symbol adds nothing. For example, [1,-1,3] with "%" gives
 		/// "&lt;1&gt;%&lt;3&gt;".
 		/// </summary>
-		public static string ToPatternString(IEnumerable<int> path, string anyStepSymbol, string prefix = null,
+		public static string ToPatternString(this IEnumerable<int> path, string anyStepSymbol, string prefix = null,
 			string postfix = null)
 		{
 			if (path == null)
@@ -351,7 +351,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// <summary>
 		/// Collapses before encoding. For example, [4,4,5] gives "&lt;4&gt;&lt;5&gt;".
 		/// </summary>
-		public static string ToCollapsedSequenceString(IEnumerable<int> path)
+		public static string ToCollapsedSequenceString(this IEnumerable<int> path)
 		{
 			if (path == null)
 			{
@@ -368,7 +368,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// empty pieces between "&gt;&lt;", and RemoveEmptyEntries drops them, giving [1,12]. A
 		/// piece that is not an integer causes a FormatException.
 		/// </summary>
-		public static ProcessStepSequence ParseSequence(string value)
+		public static ProcessStepSequence ParseSequence(this string value)
 		{
 			if (string.IsNullOrEmpty(value))
 			{

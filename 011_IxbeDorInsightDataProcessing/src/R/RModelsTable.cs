@@ -1,5 +1,5 @@
 using IxbeDor.Insight.DBCore.SqlLayer;
-using MetadataType = IxbeDor.Insight.Common.MetadataType;
+using MetadataType = IxbeDor.Insight.DataProcessing.MetadataType;
 
 namespace IxbeDor.Insight.DataProcessing.R
 {
