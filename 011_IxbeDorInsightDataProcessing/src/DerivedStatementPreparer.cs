@@ -67,7 +67,7 @@ namespace IxbeDor.Insight.DataProcessing
               ArgumentsStatements = new List<BaseStatement>
               {
                 new MathExpression(new BaseExpressionElement[] { akpiOperand }),
-                new MathExpression(new[] { new Constant("0", ETypeKind.Integer, true) })
+                new MathExpression(new[] { new Constant("0", ETypeKind.Int, true) })
               }
             };
             mathExpression.ExpressionElements[i] = replaceStatement;

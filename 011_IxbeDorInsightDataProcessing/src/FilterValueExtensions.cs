@@ -377,23 +377,23 @@ namespace IxbeDor.Insight.DataProcessing
 				case TypeCode.UInt32:
 				case TypeCode.Int64:
 				case TypeCode.UInt64:
-					return ETypeKind.Integer;
+					return ETypeKind.Int;
 
 				case TypeCode.Single:
 				case TypeCode.Double:
 				case TypeCode.Decimal:
-					return ETypeKind.Decimal;
+					return ETypeKind.Float;
 
 				case TypeCode.Boolean:
-					return ETypeKind.Boolean;
+					return ETypeKind.Bool;
 
 				case TypeCode.DateTime:
 					// Every DateTime is treated as a time-zone-aware date and time.
-					return ETypeKind.DateTimeZ;
+					return ETypeKind.DateTime;
 
 				default:
 					if (value is Guid)
-						return ETypeKind.Uuid;
+						return ETypeKind.Guid;
 
 					if (value is byte[])
 						return ETypeKind.Binary;

@@ -405,7 +405,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             var type = metric.ResultType();
             // Every result type other than Integer maps to Float.
-            return type == ETypeKind.Integer ? ProcessMetricInt : ProcessMetricFloat;
+            return type == ETypeKind.Int ? ProcessMetricInt : ProcessMetricFloat;
         }
 
         #endregion

@@ -397,7 +397,7 @@ namespace IxbeDor.Insight.DataProcessing
                     return ((DerivedMetric)metric).ResultType();
 
                 case MetricKind.Olap:
-                    return ETypeKind.Numeric;
+                    return ETypeKind.Float;
 
                 case MetricKind.AutoMetric:
                     return ((AutoMetric)metric).ResultType();
@@ -427,20 +427,20 @@ namespace IxbeDor.Insight.DataProcessing
             ProcessMetricDefinition definition = metric.Definition;
             if (definition is ProcessCountDefinition)
             {
-                return ETypeKind.Integer;
+                return ETypeKind.Int;
             }
             if (definition is ProcessRatioDefinition)
             {
-                return ETypeKind.Numeric;
+                return ETypeKind.Float;
             }
             if (definition is ProcessTimingDefinition timingDefinition)
             {
                 // Average timing produces a numeric result; Min and Max keep integer durations.
-                return timingDefinition.Aggregation != AggregationType.Average ? ETypeKind.Integer : ETypeKind.Numeric;
+                return timingDefinition.Aggregation != AggregationType.Average ? ETypeKind.Int : ETypeKind.Float;
             }
             if (definition is ProcessQueueDefinition)
             {
-                return ETypeKind.Integer;
+                return ETypeKind.Int;
             }
             throw new ArgumentException($"Unsupported type of process metric definition: {definition.GetType()}", nameof(metric));
         }
@@ -460,7 +460,7 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 throw new ArgumentNullException(nameof(metric));
             }
-            return ETypeKind.Numeric;
+            return ETypeKind.Float;
         }
 
         public static ETypeKind? WeightType(this Metric metric)

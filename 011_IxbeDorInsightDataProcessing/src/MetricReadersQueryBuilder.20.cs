@@ -8,7 +8,7 @@ using IxbeDor.Insight.DataDefs.Groups;
 using IxbeDor.Insight.DBCore.SqlLayer;
 
 using static IxbeDor.Insight.Common.Pair;
-using static IxbeDor.Insight.DBCore.SqlLayer.SqlExtensions;
+using static IxbeDor.Insight.DataProcessing.SqlExtensions;
 
 namespace IxbeDor.Insight.DataProcessing
 {

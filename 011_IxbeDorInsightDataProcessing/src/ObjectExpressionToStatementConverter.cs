@@ -66,12 +66,12 @@ namespace IxbeDor.Insight.DataProcessing
         {
             // TRUE and FALSE are passed to Constant with a third argument of true, which the
             // stored-value path through Value never passes.
-            return new Constant("TRUE", ETypeKind.Boolean, true);
+            return new Constant("TRUE", ETypeKind.Bool, true);
         }
 
         protected override BaseExpressionElement VisitFalse(FalseExpression expression, BaseExpressionElement context)
         {
-            return new Constant("FALSE", ETypeKind.Boolean, true);
+            return new Constant("FALSE", ETypeKind.Bool, true);
         }
 
         protected override BaseExpressionElement VisitConstant(ConstantExpression expression, BaseExpressionElement context)

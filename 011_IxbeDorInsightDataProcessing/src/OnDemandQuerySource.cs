@@ -187,7 +187,7 @@ namespace IxbeDor.Insight.DataProcessing
 			// transform must run before the cast.
 			bool IsDataLossCast(ETypeKind fromType, ETypeKind toType)
 			{
-				return fromType == ETypeKind.Double && toType == ETypeKind.Int64;
+				return fromType == ETypeKind.Float && toType == ETypeKind.Int;
 			}
 
 			if (dimensionId == null)

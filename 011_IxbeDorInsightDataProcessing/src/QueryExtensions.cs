@@ -192,9 +192,9 @@ namespace IxbeDor.Insight.DataProcessing
 				// If either side is already double, the product is already floating point.
 				// Otherwise the value is cast to double so that integer inputs do not truncate the
 				// product or the division.
-				if (value.Type.Kind == ETypeKind.Double || weight.Type.Kind == ETypeKind.Double)
+				if (value.Type.Kind == ETypeKind.Float || weight.Type.Kind == ETypeKind.Float)
 					return value.Expression;
-				return value.AsType(MetadataType.Get(ETypeKind.Double, value.Type.IsNullable));
+				return value.AsType(MetadataType.Get(ETypeKind.Float, value.Type.IsNullable));
 			}
 
 			var valueColumn = CreateValue();

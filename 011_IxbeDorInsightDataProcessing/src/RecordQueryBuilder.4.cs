@@ -319,7 +319,7 @@ namespace IxbeDor.Insight.DataProcessing
             // set, otherwise "*".
             if (!series.HasDimension && series.HasAggregation && series.Aggregation == KPITypeData.EStatementType.RecordCount)
             {
-                return TypedExpression.Create(toRecord ? SqlExtensions.One : SqlConstant.Star, ETypeKind.Numeric);
+                return TypedExpression.Create(toRecord ? SqlExtensions.One : SqlConstant.Star, ETypeKind.Float);
             }
             
             return null;

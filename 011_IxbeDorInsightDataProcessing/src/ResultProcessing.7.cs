@@ -272,13 +272,13 @@ namespace IxbeDor.Insight.DataProcessing
                     case ETypeKind.TextChar:
                         return string.Empty;
 
-                    case ETypeKind.Integer:
+                    case ETypeKind.Int:
                         return 0;
 
-                    case ETypeKind.Double:
+                    case ETypeKind.Float:
                         return 0.0;
 
-                    case ETypeKind.Boolean:
+                    case ETypeKind.Bool:
                         return false;
 
                     case ETypeKind.DateTime:
@@ -332,12 +332,12 @@ namespace IxbeDor.Insight.DataProcessing
                 }
                 switch (type.Kind)
                 {
-                    case ETypeKind.Integer:
+                    case ETypeKind.Int:
                         // Integer arithmetic runs in an unchecked context by default, so results
                         // past the Int32 range wrap around instead of throwing.
                         return Convert.ToInt32(first, Format) - Convert.ToInt32(second, Format);
 
-                    case ETypeKind.Double:
+                    case ETypeKind.Float:
                         return Convert.ToDouble(first, Format) - Convert.ToDouble(second, Format);
                     default:
                         throw new ArgumentException(
@@ -357,10 +357,10 @@ namespace IxbeDor.Insight.DataProcessing
                 }
                 switch (type.Kind)
                 {
-                    case ETypeKind.Integer:
+                    case ETypeKind.Int:
                         return Convert.ToInt32(first, Format) + Convert.ToInt32(second, Format);
 
-                    case ETypeKind.Double:
+                    case ETypeKind.Float:
                         return Convert.ToDouble(first, Format) + Convert.ToDouble(second, Format);
                     default:
                         throw new ArgumentException(
@@ -381,7 +381,7 @@ namespace IxbeDor.Insight.DataProcessing
                 }
                 if (first == null || second == null)
                 {
-                    if ((type.IsNullable && type.Kind == ETypeKind.Integer) || type.Kind == ETypeKind.Double)
+                    if ((type.IsNullable && type.Kind == ETypeKind.Int) || type.Kind == ETypeKind.Float)
                     {
                         return true;
                     }

@@ -480,7 +480,7 @@ namespace IxbeDor.Insight.DataProcessing
                     return ToDateTime(expression);
                 case ETypeKind.Guid:
                     return ToString(expression);
-                case ETypeKind.ByteArray:
+                case ETypeKind.Binary:
                     return ToString(expression);
                 case ETypeKind.LastIndex:
                 default:

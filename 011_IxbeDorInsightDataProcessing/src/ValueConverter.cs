@@ -80,7 +80,7 @@ namespace IxbeDor.Insight.DataProcessing {
 
                     break;
 
-                case ETypeKind.Integer:
+                case ETypeKind.Int:
                     if (IsIntegralNumber(value) || IsFractional(value))
                     {
                         // Convert.ToInt32 rounds fractional values to the nearest even integer, so
@@ -126,7 +126,7 @@ namespace IxbeDor.Insight.DataProcessing {
 
                     break;
 
-                case ETypeKind.Boolean:
+                case ETypeKind.Bool:
                     if (value is bool)
                     {
                         result = value;
@@ -225,7 +225,7 @@ namespace IxbeDor.Insight.DataProcessing {
         /// </remarks>
         public static int ToInt(object value, IFormatProvider format = null)
         {
-            return (int)ConvertValue(value, ETypeKind.Integer, format);
+            return (int)ConvertValue(value, ETypeKind.Int, format);
         }
 
         /// <remarks>
@@ -243,7 +243,7 @@ namespace IxbeDor.Insight.DataProcessing {
         /// </remarks>      
         public static bool ToBool(object value, IFormatProvider format = null)
         {
-            return (bool)ConvertValue(value, ETypeKind.Boolean, format);
+            return (bool)ConvertValue(value, ETypeKind.Bool, format);
         }
 
         /// <remarks>
@@ -288,7 +288,7 @@ namespace IxbeDor.Insight.DataProcessing {
         /// </remarks> 
         public static int? ToIntOrDefault(object value, IFormatProvider format = null, int? @default = null)
         {
-            return (int?)ConvertValueOrDefault(value, ETypeKind.Integer, format, @default);
+            return (int?)ConvertValueOrDefault(value, ETypeKind.Int, format, @default);
         }
 
         /// <remarks>
@@ -306,7 +306,7 @@ namespace IxbeDor.Insight.DataProcessing {
         /// </remarks> 
         public static bool? ToBoolOrDefault(object value, IFormatProvider format = null, bool? @default = null)
         {
-            return (bool?)ConvertValueOrDefault(value, ETypeKind.Boolean, format, @default);
+            return (bool?)ConvertValueOrDefault(value, ETypeKind.Bool, format, @default);
         }
 
         /// <remarks>

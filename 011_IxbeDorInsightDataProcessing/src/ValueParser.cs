@@ -297,9 +297,9 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 case ETypeKind.Nop:
                 case ETypeKind.String: return value ?? string.Empty;
-                case ETypeKind.Integer: return ParseInt32(value, format);
+                case ETypeKind.Int: return ParseInt32(value, format);
                 case ETypeKind.Float: return ParseDouble(value, format);
-                case ETypeKind.Boolean: return ParseBoolean(value, format);
+                case ETypeKind.Bool: return ParseBoolean(value, format);
                 case ETypeKind.DateTime: return ParseDateTime(value, format);
                 case ETypeKind.Guid: return ParseGuid(value);
                 case ETypeKind.Binary: default: throw new ArgumentOutOfRangeException(nameof(type), type, $"Type kind {type} does not supported.");

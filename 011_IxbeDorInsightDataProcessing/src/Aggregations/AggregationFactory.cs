@@ -192,7 +192,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 				case ETypeKind.Text:
 					return typeof(FirstByStringAggregation<TModel, TValue>);
 
-				case ETypeKind.Date:
+				case ETypeKind.DateTime:
 					if (orderByType.IsNullable)
 						return typeof(FirstByNullableDateTimeAggregation<TModel, TValue>);
 
@@ -244,7 +244,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 				case ETypeKind.Text:
 					return typeof(LastByStringAggregation<TModel, TValue>);
 
-				case ETypeKind.Date:
+				case ETypeKind.DateTime:
 					if (orderByType.IsNullable)
 						return typeof(LastByNullableDateTimeAggregation<TModel, TValue>);
 
@@ -362,7 +362,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 				case ETypeKind.Text:
 					return typeof(CountStringAggregation<TModel>);
 
-				case ETypeKind.Date:
+				case ETypeKind.DateTime:
 					if (type.IsNullable)
 						return typeof(CountNullableDateTimeAggregation<TModel>);
 
@@ -376,7 +376,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
 				// Only Count supports ByteArray. Every other selector rejects it in its default
 				// case.
-				case ETypeKind.ByteArray:
+				case ETypeKind.Binary:
 					return typeof(CountByteArrayAggregation<TModel>);
 
 				default:
@@ -419,7 +419,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 				case ETypeKind.Text:
 					return typeof(CountDistinctStringAggregation<TModel>);
 
-				case ETypeKind.Date:
+				case ETypeKind.DateTime:
 					if (type.IsNullable)
 						return typeof(CountDistinctNullableDateTimeAggregation<TModel>);
 
@@ -471,7 +471,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 				case ETypeKind.Text:
 					return typeof(RangeStringAggregation<TModel>);
 
-				case ETypeKind.Date:
+				case ETypeKind.DateTime:
 					if (type.IsNullable)
 						return typeof(RangeNullableDateTimeAggregation<TModel>);
 
@@ -523,7 +523,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 				case ETypeKind.Text:
 					return typeof(MinStringAggregation<TModel>);
 
-				case ETypeKind.Date:
+				case ETypeKind.DateTime:
 					if (type.IsNullable)
 						return typeof(MinNullableDateTimeAggregation<TModel>);
 
@@ -575,7 +575,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 				case ETypeKind.Text:
 					return typeof(MaxStringAggregation<TModel>);
 
-				case ETypeKind.Date:
+				case ETypeKind.DateTime:
 					if (type.IsNullable)
 						return typeof(MaxNullableDateTimeAggregation<TModel>);
 
@@ -627,7 +627,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 				case ETypeKind.Text:
 					return typeof(PercentileStringAggregation<TModel>);
 
-				case ETypeKind.Date:
+				case ETypeKind.DateTime:
 					if (type.IsNullable)
 						return typeof(PercentileNullableDateTimeAggregation<TModel>);
 
@@ -934,7 +934,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 					// Count types are built through their parameterless constructor and never read
 					// the value.
 					if (!key.Value.Type.IsNullable && !key.Value.Type.IsStringOrText() &&
-						key.Value.Type.Kind != ETypeKind.ByteArray)
+						key.Value.Type.Kind != ETypeKind.Binary)
 						return null;
 
 					return new[] {selector(key.Value)};

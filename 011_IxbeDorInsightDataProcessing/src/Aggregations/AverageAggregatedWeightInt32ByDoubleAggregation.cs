@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Aggregated: Weight: AverageAggregatedWeight(Int32, Double). Result: double.
     /// </summary>
     [DebuggerDisplay("<AverageAggregatedWeight, int, double>")]
-    internal sealed partial class AverageAggregatedWeightInt32ByDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>
+    internal sealed partial class AverageAggregatedWeightInt32ByDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>, IAggregation<TModel>
     {
         #region Construction / Destruction
 

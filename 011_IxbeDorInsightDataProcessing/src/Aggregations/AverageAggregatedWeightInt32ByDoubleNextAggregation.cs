@@ -6,7 +6,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// <summary>
     /// Next fo AverageAggregatedWeightInt32ByDoubleAggregation.
     /// </summary>
-    internal sealed class AverageAggregatedWeightInt32ByDoubleNextAggregation : IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>
+    internal sealed class AverageAggregatedWeightInt32ByDoubleNextAggregation : IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregation<IAggregationResult>
     {
         #region Construction
 
@@ -60,7 +60,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// <summary>
         /// Aggregator for AverageAggregatedWeightInt32ByDoubleNextAggregation.
         /// </summary>
-        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregator<IAggregationResult>
         {
             #region Fields
 

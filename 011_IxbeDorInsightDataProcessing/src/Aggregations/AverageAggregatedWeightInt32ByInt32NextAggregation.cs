@@ -6,7 +6,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// <summary>
     /// Next fo AverageAggregatedWeightInt32ByInt32Aggregation.
     /// </summary>
-    internal sealed class AverageAggregatedWeightInt32ByInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>
+    internal sealed class AverageAggregatedWeightInt32ByInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregation<IAggregationResult>
     {
         #region Construction
 
@@ -61,7 +61,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// <summary>
         /// Aggregator for AverageAggregatedWeightInt32ByInt32NextAggregation.
         /// </summary>
-        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregator<IAggregationResult>
         {
             #region Fields
 

@@ -6,7 +6,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// <summary>
     /// Next fo AverageAggregatedWeightInt32ByNullableDoubleAggregation.
     /// </summary>
-    internal sealed class AverageAggregatedWeightInt32ByNullableDoubleNextAggregation : IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>
+    internal sealed class AverageAggregatedWeightInt32ByNullableDoubleNextAggregation : IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregation<IAggregationResult>
     {
         #region Construction
 
@@ -59,7 +59,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// <summary>
         /// Aggregator for AverageAggregatedWeightInt32ByNullableDoubleNextAggregation.
         /// </summary>
-        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregator<IAggregationResult>
         {
             #region Fields
 

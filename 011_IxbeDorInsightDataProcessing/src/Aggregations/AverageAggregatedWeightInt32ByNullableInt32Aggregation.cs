@@ -4,7 +4,7 @@ using IxbeDor.Insight.DataProcessing.Aggregations;
 // ReSharper disable once CheckNamespace
 namespace IxbeDor.Insight.DataProcessing.Aggregations
 {
-    internal sealed partial class AverageAggregatedWeightInt32ByNullableInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>
+    internal sealed partial class AverageAggregatedWeightInt32ByNullableInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>, IAggregation<TModel>
     {
         /// <inheritdoc />
         public IAggregator<TModel, WeightedResult<double, int>> GetAggregator()

@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Aggregated: Weight: AverageAggregatedWeight(Nullable<Int32>, Int32). Result: double.
     /// </summary>
     [DebuggerDisplay("<AverageAggregatedWeight, int?, int>")]
-    internal sealed partial class AverageAggregatedWeightNullableInt32ByInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>
+    internal sealed partial class AverageAggregatedWeightNullableInt32ByInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>, IAggregation<TModel>
     {
         #region Construction / Destruction
 

@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// <summary>
         /// Aggregator for AverageAggregatedWeightNullableInt32ByNullableInt32Aggregation.
         /// </summary>
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>, IAggregator<TModel>
         {
             #region Construction
 

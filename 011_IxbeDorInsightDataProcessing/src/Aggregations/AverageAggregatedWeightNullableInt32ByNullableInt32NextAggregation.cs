@@ -6,7 +6,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// <summary>
     /// Next fo AverageAggregatedWeightNullableInt32ByNullableInt32Aggregation.
     /// </summary>
-    internal sealed class AverageAggregatedWeightNullableInt32ByNullableInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>
+    internal sealed class AverageAggregatedWeightNullableInt32ByNullableInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregation<IAggregationResult>
     {
         #region Construction
 
@@ -59,7 +59,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// <summary>
         /// Aggregator for AverageAggregatedWeightNullableInt32ByNullableInt32NextAggregation.
         /// </summary>
-        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregator<IAggregationResult>
         {
             #region Fields
 

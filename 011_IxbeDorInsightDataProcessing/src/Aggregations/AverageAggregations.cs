@@ -12,7 +12,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// weighted average.
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("<AverageAggregatedWeight, int?, double>")]
-    internal sealed class AverageAggregatedWeightNullableInt32ByDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>
+    internal sealed class AverageAggregatedWeightNullableInt32ByDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>, IAggregation<TModel>
     {
         public AverageAggregatedWeightNullableInt32ByDoubleAggregation(Func<TModel, int?> resultSelector, Func<TModel, double> weightSelector)
         {
@@ -72,7 +72,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// Accumulates one group. State lives only between Reset calls, so one instance can be
         /// reused for group after group.
         /// </summary>
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, double>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, double>>, IAggregator<TModel>
         {
             public Aggregator(AverageAggregatedWeightNullableInt32ByDoubleAggregation<TModel> owner)
             {
@@ -147,7 +147,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// sum(weight). For example, (3, weight 2) and (6, weight 1) give (6 + 6) / 3 = 4, with a total
     /// weight of 3.
     /// </summary>
-    internal sealed class AverageAggregatedWeightNullableInt32ByDoubleNextAggregation : IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>
+    internal sealed class AverageAggregatedWeightNullableInt32ByDoubleNextAggregation : IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregation<IAggregationResult>
     {
         private AverageAggregatedWeightNullableInt32ByDoubleNextAggregation()
         {
@@ -182,7 +182,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return this;
         }
 
-        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregator<IAggregationResult>
         {
             /// <summary>
             /// These hold the running low-order error terms for the compensated sums. They are
@@ -271,7 +271,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// the int?/double variant.
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("<AverageAggregatedWeight, int?, double?>")]
-    internal sealed class AverageAggregatedWeightNullableInt32ByNullableDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>
+    internal sealed class AverageAggregatedWeightNullableInt32ByNullableDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>, IAggregation<TModel>
     {
         public AverageAggregatedWeightNullableInt32ByNullableDoubleAggregation(Func<TModel, int?> resultSelector, Func<TModel, double?> weightSelector)
         {
@@ -318,7 +318,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return AverageAggregatedWeightNullableInt32ByNullableDoubleNextAggregation.Instance;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, double>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, double>>, IAggregator<TModel>
         {
             public Aggregator(AverageAggregatedWeightNullableInt32ByNullableDoubleAggregation<TModel> owner)
             {
@@ -381,7 +381,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Combining stage for the int?/double? variant. It follows the same weighted-mean rule:
     /// sum(value × weight) / sum(weight).
     /// </summary>
-    internal sealed class AverageAggregatedWeightNullableInt32ByNullableDoubleNextAggregation : IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>
+    internal sealed class AverageAggregatedWeightNullableInt32ByNullableDoubleNextAggregation : IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregation<IAggregationResult>
     {
         private AverageAggregatedWeightNullableInt32ByNullableDoubleNextAggregation()
         {
@@ -412,7 +412,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return this;
         }
 
-        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregator<IAggregationResult>
         {
             private double ResultsCompensation;
             private double WeightsCompensation;
@@ -484,7 +484,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// skipping here.
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("<AverageAggregatedWeight, double, int>")]
-    internal sealed class AverageAggregatedWeightDoubleByInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>
+    internal sealed class AverageAggregatedWeightDoubleByInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>, IAggregation<TModel>
     {
         public AverageAggregatedWeightDoubleByInt32Aggregation(Func<TModel, double> resultSelector, Func<TModel, int> weightSelector)
         {
@@ -531,7 +531,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return AverageAggregatedWeightDoubleByInt32NextAggregation.Instance;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>, IAggregator<TModel>
         {
             /// <summary>
             /// Error term for the compensated sum of the group's values. It reduces rounding loss
@@ -602,7 +602,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Combining stage with int weights. Values are summed as compensated doubles, while weights
     /// are summed as plain ints.
     /// </summary>
-    internal sealed class AverageAggregatedWeightDoubleByInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>
+    internal sealed class AverageAggregatedWeightDoubleByInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregation<IAggregationResult>
     {
         private AverageAggregatedWeightDoubleByInt32NextAggregation()
         {
@@ -633,7 +633,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return this;
         }
 
-        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregator<IAggregationResult>
         {
             private double ResultsCompensation;
 
@@ -702,7 +702,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// uses a compensated sum.
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("<AverageAggregatedWeight, double, int?>")]
-    internal sealed class AverageAggregatedWeightDoubleByNullableInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>
+    internal sealed class AverageAggregatedWeightDoubleByNullableInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>, IAggregation<TModel>
     {
         public AverageAggregatedWeightDoubleByNullableInt32Aggregation(Func<TModel, double> resultSelector, Func<TModel, int?> weightSelector)
         {
@@ -749,7 +749,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return AverageAggregatedWeightDoubleByNullableInt32NextAggregation.Instance;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>, IAggregator<TModel>
         {
             private double ResultsCompensation;
 
@@ -811,7 +811,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Combining stage for the double/int? variant. It uses the same rule as the double/int
     /// combiner.
     /// </summary>
-    internal sealed class AverageAggregatedWeightDoubleByNullableInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>
+    internal sealed class AverageAggregatedWeightDoubleByNullableInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregation<IAggregationResult>
     {
         private AverageAggregatedWeightDoubleByNullableInt32NextAggregation()
         {
@@ -842,7 +842,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return this;
         }
 
-        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregator<IAggregationResult>
         {
             private double ResultsCompensation;
 
@@ -907,7 +907,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// is compensated.
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("<AverageAggregatedWeight, double, double>")]
-    internal sealed class AverageAggregatedWeightDoubleByDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>
+    internal sealed class AverageAggregatedWeightDoubleByDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>, IAggregation<TModel>
     {
         public AverageAggregatedWeightDoubleByDoubleAggregation(Func<TModel, double> resultSelector, Func<TModel, double> weightSelector)
         {
@@ -954,7 +954,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return AverageAggregatedWeightDoubleByDoubleNextAggregation.Instance;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, double>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, double>>, IAggregator<TModel>
         {
             private double ResultsCompensation;
 
@@ -1017,7 +1017,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Combining stage for double/double. Both the weighted values and the weights use compensated
     /// sums.
     /// </summary>
-    internal sealed class AverageAggregatedWeightDoubleByDoubleNextAggregation : IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>
+    internal sealed class AverageAggregatedWeightDoubleByDoubleNextAggregation : IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregation<IAggregationResult>
     {
         private AverageAggregatedWeightDoubleByDoubleNextAggregation()
         {
@@ -1048,7 +1048,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return this;
         }
 
-        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregator<IAggregationResult>
         {
             private double ResultsCompensation;
             private double WeightsCompensation;
@@ -1118,7 +1118,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// the count includes every record.
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("<AverageAggregatedWeight, double, double?>")]
-    internal sealed class AverageAggregatedWeightDoubleByNullableDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>
+    internal sealed class AverageAggregatedWeightDoubleByNullableDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>, IAggregation<TModel>
     {
         public AverageAggregatedWeightDoubleByNullableDoubleAggregation(Func<TModel, double> resultSelector, Func<TModel, double?> weightSelector)
         {
@@ -1168,7 +1168,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return AverageAggregatedWeightDoubleByNullableDoubleNextAggregation.Instance;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, double>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, double>>, IAggregator<TModel>
         {
             private double ResultsCompensation;
 
@@ -1230,7 +1230,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Combining stage for the double/double? variant. It uses the same weighted-mean rule with
     /// compensated sums of values and weights.
     /// </summary>
-    internal sealed class AverageAggregatedWeightDoubleByNullableDoubleNextAggregation : IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>
+    internal sealed class AverageAggregatedWeightDoubleByNullableDoubleNextAggregation : IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregation<IAggregationResult>
     {
         private AverageAggregatedWeightDoubleByNullableDoubleNextAggregation()
         {
@@ -1261,7 +1261,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return this;
         }
 
-        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregator<IAggregationResult>
         {
             private double ResultsCompensation;
             private double WeightsCompensation;

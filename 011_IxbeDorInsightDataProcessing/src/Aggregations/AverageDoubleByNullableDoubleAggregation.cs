@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// the record adds nothing to either sum and is effectively skipped.
     /// </summary>
     [DebuggerDisplay("<Average, double, double?>")]
-    internal sealed class AverageDoubleByNullableDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>
+    internal sealed class AverageDoubleByNullableDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>, IAggregation<TModel>
     {
         public AverageDoubleByNullableDoubleAggregation(Func<TModel, double> resultSelector, Func<TModel, double?> weightSelector)
         {
@@ -31,7 +31,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         public IAggregation<WeightedResult<double, double>, WeightedResult<double, double>> Next()
             => AverageDoubleByNullableDoubleNextAggregation.Instance;
 
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, double>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, double>>, IAggregator<TModel>
         {
             public Aggregator(AverageDoubleByNullableDoubleAggregation<TModel> owner)
             {

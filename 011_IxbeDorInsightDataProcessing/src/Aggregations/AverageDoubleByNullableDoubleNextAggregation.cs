@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// (6+4)/4 = 2.5 with weight 4.
     /// </summary>
     internal sealed class AverageDoubleByNullableDoubleNextAggregation :
-        IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>
+        IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregation<IAggregationResult>
     {
         private AverageDoubleByNullableDoubleNextAggregation() { }
 
@@ -20,7 +20,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// </summary>
         public IAggregation<WeightedResult<double, double>, WeightedResult<double, double>> Next() => this;
 
-        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregator<IAggregationResult>
         {
             public Aggregator()
             {

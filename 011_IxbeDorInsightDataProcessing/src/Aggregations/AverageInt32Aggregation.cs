@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// give 12 / 3 = 4.0 with weight 3.
     /// </summary>
     [DebuggerDisplay("<Average, int>")]
-    internal sealed class AverageInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>
+    internal sealed class AverageInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>, IAggregation<TModel>
     {
         public AverageInt32Aggregation(Func<TModel, int> resultSelector)
         {
@@ -55,7 +55,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         #region Aggregator
 
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>, IAggregator<TModel>
         {
             public Aggregator(AverageInt32Aggregation<TModel> owner)
             {

@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// compensated addition.
     /// </summary>
     [DebuggerDisplay("<Average, int, double>")]
-    internal sealed class AverageInt32ByDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>
+    internal sealed class AverageInt32ByDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>, IAggregation<TModel>
     {
         public AverageInt32ByDoubleAggregation(Func<TModel, int> resultSelector, Func<TModel, double> weightSelector)
         {
@@ -56,7 +56,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return AverageInt32ByDoubleNextAggregation.Instance;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, double>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, double>>, IAggregator<TModel>
         {
             private double ResultsCompensation;
             private double WeightsCompensation;

@@ -9,7 +9,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// 3.
     /// </summary>
     [DebuggerDisplay("<Average, int, int>")]
-    internal sealed class AverageInt32ByInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>
+    internal sealed class AverageInt32ByInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>, IAggregation<TModel>
     {
         public AverageInt32ByInt32Aggregation(Func<TModel, int> resultSelector, Func<TModel, int> weightSelector)
         {
@@ -60,7 +60,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         #region Aggregator
 
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>, IAggregator<TModel>
         {
             #region constructors
 

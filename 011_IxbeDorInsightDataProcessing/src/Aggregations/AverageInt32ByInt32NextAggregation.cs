@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// and the sums and weights are added separately. Example: (8.0, weight 3) and (2.0, weight 1)
     /// give (24 + 2) / 4 = 6.5 with weight 4.
     /// </summary>
-    internal sealed class AverageInt32ByInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>
+    internal sealed class AverageInt32ByInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregation<IAggregationResult>
     {
         #region constructors
 
@@ -63,7 +63,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         #region Aggregator
 
-        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregator<IAggregationResult>
         {
             /// <summary>
             /// Carry term for AddValueWithCompensation; it must be cleared in Reset along with

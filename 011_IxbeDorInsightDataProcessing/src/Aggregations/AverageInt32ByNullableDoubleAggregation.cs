@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// 0, so the row is left out of the average.
     /// </summary>
     [DebuggerDisplay("<Average, int, double?>")]
-    internal sealed class AverageInt32ByNullableDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>
+    internal sealed class AverageInt32ByNullableDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>, IAggregation<TModel>
     {
         public AverageInt32ByNullableDoubleAggregation(Func<TModel, int> resultSelector, Func<TModel, double?> weightSelector)
         {
@@ -56,7 +56,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return AverageInt32ByNullableDoubleNextAggregation.Instance;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, double>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, double>>, IAggregator<TModel>
         {
             private double ResultsCompensation;
             private double WeightsCompensation;

@@ -6,7 +6,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Merges partial results from the nullable-double-weight average by summing value times weight
     /// and the weights, each with compensation.
     /// </summary>
-    internal sealed class AverageInt32ByNullableDoubleNextAggregation : IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>
+    internal sealed class AverageInt32ByNullableDoubleNextAggregation : IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregation<IAggregationResult>
     {
         private AverageInt32ByNullableDoubleNextAggregation()
         {
@@ -40,7 +40,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return this;
         }
 
-        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregator<IAggregationResult>
         {
             private double ResultsCompensation;
             private double WeightsCompensation;

@@ -4,7 +4,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     using System.Diagnostics;
 
     [DebuggerDisplay("<Average, int, int?>")]
-    internal sealed class AverageInt32ByNullableInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>
+    internal sealed class AverageInt32ByNullableInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>, IAggregation<TModel>
     {
         public AverageInt32ByNullableInt32Aggregation(Func<TModel, int> resultSelector, Func<TModel, int?> weightSelector)
         {
@@ -56,7 +56,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return AverageInt32ByNullableInt32NextAggregation.Instance;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>, IAggregator<TModel>
         {
             public Aggregator(AverageInt32ByNullableInt32Aggregation<TModel> owner)
             {

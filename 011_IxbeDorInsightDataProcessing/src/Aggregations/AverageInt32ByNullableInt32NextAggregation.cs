@@ -6,7 +6,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Merges partial weighted averages by turning each back into a weighted sum, adding the sums
     /// and dividing by the summed weight; a single shared instance is used.
     /// </summary>
-    internal sealed class AverageInt32ByNullableInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>
+    internal sealed class AverageInt32ByNullableInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregation<IAggregationResult>
     {
         private AverageInt32ByNullableInt32NextAggregation()
         {
@@ -42,7 +42,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return this;
         }
 
-        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregator<IAggregationResult>
         {
             private double ResultsCompensation;
 

@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// weight) before adding. Example: (2.0, weight 1) and (5.0, weight 3) give (2 + 15) / 4 = 4.25
     /// with weight 4.
     /// </summary>
-    internal sealed class AverageInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>
+    internal sealed class AverageInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregation<IAggregationResult>
     {
         #region constructors
 
@@ -63,7 +63,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         #region Aggregator
 
-        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregator<IAggregationResult>
         {
             /// <summary>
             /// Running error term passed by ref to AddValueWithCompensation. It must be reset

@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// all-null stream yields Empty.
     /// </summary>
     [DebuggerDisplay("<Average, double?>")]
-    internal sealed class AverageNullableDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>
+    internal sealed class AverageNullableDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>, IAggregation<TModel>
     {
         public AverageNullableDoubleAggregation(Func<TModel, double?> resultSelector)
         {
@@ -27,7 +27,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         public IAggregation<WeightedResult<double, int>, WeightedResult<double, int>> Next()
             => AverageNullableDoubleNextAggregation.Instance;
 
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>, IAggregator<TModel>
         {
             public Aggregator(AverageNullableDoubleAggregation<TModel> owner)
             {

@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// counts, so nulls pull the average toward zero.
     /// </summary>
     [DebuggerDisplay("<Average, double?, double>")]
-    internal sealed class AverageNullableDoubleByDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>
+    internal sealed class AverageNullableDoubleByDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>, IAggregation<TModel>
     {
         public AverageNullableDoubleByDoubleAggregation(Func<TModel, double?> resultSelector, Func<TModel, double> weightSelector)
         {
@@ -27,7 +27,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         public IAggregation<WeightedResult<double, double>, WeightedResult<double, double>> Next()
             => AverageNullableDoubleByDoubleNextAggregation.Instance;
 
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, double>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, double>>, IAggregator<TModel>
         {
             public Aggregator(AverageNullableDoubleByDoubleAggregation<TModel> owner)
             {

@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// (1+7.5)/2 = 4.25.
     /// </summary>
     internal sealed class AverageNullableDoubleByDoubleNextAggregation :
-        IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>
+        IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregation<IAggregationResult>
     {
         private AverageNullableDoubleByDoubleNextAggregation() { }
 
@@ -17,7 +17,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         public IAggregation<WeightedResult<double, double>, WeightedResult<double, double>> Next() => this;
 
-        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregator<IAggregationResult>
         {
             public Aggregator()
             {

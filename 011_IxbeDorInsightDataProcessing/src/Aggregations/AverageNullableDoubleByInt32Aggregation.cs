@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// counted, so nulls pull the average toward zero instead of being skipped.
     /// </summary>
     [DebuggerDisplay("<Average, double?, int>")]
-    internal sealed class AverageNullableDoubleByInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>
+    internal sealed class AverageNullableDoubleByInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>, IAggregation<TModel>
     {
         public AverageNullableDoubleByInt32Aggregation(Func<TModel, double?> resultSelector, Func<TModel, int> weightSelector)
         {
@@ -27,7 +27,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         public IAggregation<WeightedResult<double, int>, WeightedResult<double, int>> Next()
             => AverageNullableDoubleByInt32NextAggregation.Instance;
 
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>, IAggregator<TModel>
         {
             public Aggregator(AverageNullableDoubleByInt32Aggregation<TModel> owner)
             {

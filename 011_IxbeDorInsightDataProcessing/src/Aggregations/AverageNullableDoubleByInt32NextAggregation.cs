@@ -6,7 +6,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Merges (average, int weight) partials. For example, (2.0, 3) and (4.0, 1) give 10/4 = 2.5
     /// with weight 4.
     /// </summary>
-    internal sealed class AverageNullableDoubleByInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>
+    internal sealed class AverageNullableDoubleByInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregation<IAggregationResult>
     {
         private AverageNullableDoubleByInt32NextAggregation() { }
 
@@ -16,7 +16,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         public IAggregation<WeightedResult<double, int>, WeightedResult<double, int>> Next() => this;
 
-        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregator<IAggregationResult>
         {
             public Aggregator()
             {

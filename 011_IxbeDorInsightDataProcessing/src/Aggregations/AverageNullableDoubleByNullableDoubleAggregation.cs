@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// has a weight counts as 0 and still adds to the divisor.
     /// </summary>
     [DebuggerDisplay("<Average, double?, double?>")]
-    internal sealed class AverageNullableDoubleByNullableDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>
+    internal sealed class AverageNullableDoubleByNullableDoubleAggregation<TModel> : IAggregation<TModel, WeightedResult<double, double>>, IAggregation<TModel>
     {
         public AverageNullableDoubleByNullableDoubleAggregation(Func<TModel, double?> resultSelector, Func<TModel, double?> weightSelector)
         {
@@ -27,7 +27,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         public IAggregation<WeightedResult<double, double>, WeightedResult<double, double>> Next()
             => AverageNullableDoubleByNullableDoubleNextAggregation.Instance;
 
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, double>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, double>>, IAggregator<TModel>
         {
             public Aggregator(AverageNullableDoubleByNullableDoubleAggregation<TModel> owner)
             {

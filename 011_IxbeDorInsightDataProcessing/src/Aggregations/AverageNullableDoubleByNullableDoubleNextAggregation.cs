@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// 1.5 with weight 4.
     /// </summary>
     internal sealed class AverageNullableDoubleByNullableDoubleNextAggregation :
-        IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>
+        IAggregation<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregation<IAggregationResult>
     {
         private AverageNullableDoubleByNullableDoubleNextAggregation() { }
 
@@ -17,7 +17,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         public IAggregation<WeightedResult<double, double>, WeightedResult<double, double>> Next() => this;
 
-        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, double>, WeightedResult<double, double>>, IAggregator<IAggregationResult>
         {
             public Aggregator()
             {

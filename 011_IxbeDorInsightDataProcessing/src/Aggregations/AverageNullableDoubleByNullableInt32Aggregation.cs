@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// weight counts as 0 and still adds to the divisor.
     /// </summary>
     [DebuggerDisplay("<Average, double?, int?>")]
-    internal sealed class AverageNullableDoubleByNullableInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>
+    internal sealed class AverageNullableDoubleByNullableInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>, IAggregation<TModel>
     {
         public AverageNullableDoubleByNullableInt32Aggregation(Func<TModel, double?> resultSelector, Func<TModel, int?> weightSelector)
         {
@@ -27,7 +27,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         public IAggregation<WeightedResult<double, int>, WeightedResult<double, int>> Next()
             => AverageNullableDoubleByNullableInt32NextAggregation.Instance;
 
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>, IAggregator<TModel>
         {
             public Aggregator(AverageNullableDoubleByNullableInt32Aggregation<TModel> owner)
             {

@@ -5,7 +5,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// <summary>
     /// Merges (average, int weight) partials. For example, (1.0, 2) and (4.0, 2) give 10/4 = 2.5.
     /// </summary>
-    internal sealed class AverageNullableDoubleByNullableInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>
+    internal sealed class AverageNullableDoubleByNullableInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregation<IAggregationResult>
     {
         private AverageNullableDoubleByNullableInt32NextAggregation() { }
 
@@ -15,7 +15,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         public IAggregation<WeightedResult<double, int>, WeightedResult<double, int>> Next() => this;
 
-        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregator<IAggregationResult>
         {
             public Aggregator()
             {

@@ -6,7 +6,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Merges (average, count) partials. For example, (3.0, 2) and (6.0, 1) give (6+6)/3 = 4 with
     /// count 3.
     /// </summary>
-    internal sealed class AverageNullableDoubleNextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>
+    internal sealed class AverageNullableDoubleNextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregation<IAggregationResult>
     {
         private AverageNullableDoubleNextAggregation() { }
 
@@ -16,7 +16,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         public IAggregation<WeightedResult<double, int>, WeightedResult<double, int>> Next() => this;
 
-        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregator<IAggregationResult>
         {
             public Aggregator()
             {

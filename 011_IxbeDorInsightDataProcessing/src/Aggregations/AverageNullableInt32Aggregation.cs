@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Plain average of a nullable int; null values are skipped and every other value counts once.
     /// </summary>
     [DebuggerDisplay("<Average, int?>")]
-    internal sealed class AverageNullableInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>
+    internal sealed class AverageNullableInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>, IAggregation<TModel>
     {
         public AverageNullableInt32Aggregation(Func<TModel, int?> resultSelector)
         {
@@ -44,7 +44,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return AverageNullableInt32NextAggregation.Instance;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>, IAggregator<TModel>
         {
             public Aggregator(AverageNullableInt32Aggregation<TModel> owner)
             {

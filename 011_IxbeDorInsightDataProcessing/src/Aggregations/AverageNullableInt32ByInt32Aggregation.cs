@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// weight still counts.
     /// </summary>
     [DebuggerDisplay("<Average, int?, int>")]
-    internal sealed class AverageNullableInt32ByInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>
+    internal sealed class AverageNullableInt32ByInt32Aggregation<TModel> : IAggregation<TModel, WeightedResult<double, int>>, IAggregation<TModel>
     {
         public AverageNullableInt32ByInt32Aggregation(Func<TModel, int?> resultSelector, Func<TModel, int> weightSelector)
         {
@@ -56,7 +56,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return AverageNullableInt32ByInt32NextAggregation.Instance;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<TModel, WeightedResult<double, int>>, IAggregator<TModel>
         {
             public Aggregator(AverageNullableInt32ByInt32Aggregation<TModel> owner)
             {

@@ -6,7 +6,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Merges plain averages of nullable ints, weighting each partial by its count of non-null
     /// values.
     /// </summary>
-    internal sealed class AverageNullableInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>
+    internal sealed class AverageNullableInt32NextAggregation : IAggregation<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregation<IAggregationResult>
     {
         private AverageNullableInt32NextAggregation()
         {
@@ -37,7 +37,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return this;
         }
 
-        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>
+        private sealed class Aggregator : IAggregator<WeightedResult<double, int>, WeightedResult<double, int>>, IAggregator<IAggregationResult>
         {
             private double ResultsCompensation;
 

@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Picks a single timed result from partial results by comparing their Time. It is its own
     /// final step: Next returns null, so nothing merges its output further.
     /// </summary>
-    internal sealed class ByTimeFirstLastNextAggregation<TResult, TValue> : IAggregation<TimedResult<TValue>, TimedResult<TValue>>
+    internal sealed class ByTimeFirstLastNextAggregation<TResult, TValue> : IAggregation<TimedResult<TValue>, TimedResult<TValue>>, IAggregation<IAggregationResult>
         where TResult : IAggregationResult<TValue>
     {
         /// <summary>
@@ -60,7 +60,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         //  Вычисления
         //  ================================================================
 
-        private sealed class Aggregator : IAggregator<TimedResult<TValue>, TimedResult<TValue>>
+        private sealed class Aggregator : IAggregator<TimedResult<TValue>, TimedResult<TValue>>, IAggregator<IAggregationResult>
         {
             public bool IsFirst { get; }
 

@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// and in every merge step after it.
     /// </summary>
     [DebuggerDisplay(@"<Const> Value = {AggregatorInstance.Value.Value}")]
-    internal sealed class ConstAggregation<TModel, TValue> : IAggregation<TModel, ValueResult<TValue>>
+    internal sealed class ConstAggregation<TModel, TValue> : IAggregation<TModel, ValueResult<TValue>>, IAggregation<TModel>
     {
         /// <summary>
         /// A single aggregator is shared by all callers of GetAggregator. This works because it
@@ -55,7 +55,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         //  ================================================================
 
         [DebuggerDisplay(@"Value = {Value.Value}")]
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<TValue>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<TValue>>, IAggregator<TModel>
         {
             public Aggregator(TValue value)
             {

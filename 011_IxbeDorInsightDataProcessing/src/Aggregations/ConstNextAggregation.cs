@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Merge step for constant aggregations. Partial results are ignored and the stored value is
     /// returned. Next returns this, so any number of merge rounds yields the same value.
     /// </summary>
-    internal sealed class ConstNextAggregation<TValue> : IAggregation<ValueResult<TValue>, ValueResult<TValue>>
+    internal sealed class ConstNextAggregation<TValue> : IAggregation<ValueResult<TValue>, ValueResult<TValue>>, IAggregation<IAggregationResult>
     {
         /// <summary>
         /// One aggregator instance is shared by every GetAggregator call. This is harmless because
@@ -50,7 +50,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         //  ================================================================
 
         [DebuggerDisplay(@"Value = {Value.Value}")]
-        private sealed class Aggregator : IAggregator<ValueResult<TValue>, ValueResult<TValue>>
+        private sealed class Aggregator : IAggregator<ValueResult<TValue>, ValueResult<TValue>>, IAggregator<IAggregationResult>
         {
             public Aggregator(ValueResult<TValue> value)
             {

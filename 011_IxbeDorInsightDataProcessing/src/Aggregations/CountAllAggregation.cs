@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Counts every record. Partial counts are summed by CountAllNextAggregation.
     /// </summary>
     [DebuggerDisplay(@"<CountAll>")]
-    internal sealed class CountAllAggregation<TModel> : IAggregation<TModel, ValueResult<int>>
+    internal sealed class CountAllAggregation<TModel> : IAggregation<TModel, ValueResult<int>>, IAggregation<TModel>
     {
         /// <summary>
         /// A shared instance is enough, because the per-run count lives in the aggregator that
@@ -44,7 +44,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         //  ================================================================
 
         [DebuggerDisplay(@"Value = {Value, nq}")]
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>, IAggregator<TModel>
         {
             private int Value { get; set; }
 

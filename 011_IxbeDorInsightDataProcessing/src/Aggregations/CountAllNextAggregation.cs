@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Merge step for counts: it adds up the partial counts. Next returns this, so merging can
     /// repeat in further rounds. For example, partials of 3, 0 and 4 give 7.
     /// </summary>
-    internal sealed class CountAllNextAggregation : IAggregation<ValueResult<int>, ValueResult<int>>
+    internal sealed class CountAllNextAggregation : IAggregation<ValueResult<int>, ValueResult<int>>, IAggregation<IAggregationResult>
     {
         /// <summary>
         /// A singleton that all count aggregations share. Each merge gets a fresh Aggregator, so no
@@ -49,7 +49,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         //  ================================================================
 
         [DebuggerDisplay(@"Value = {Value, nq}")]
-        private sealed class Aggregator : IAggregator<ValueResult<int>, ValueResult<int>>
+        private sealed class Aggregator : IAggregator<ValueResult<int>, ValueResult<int>>, IAggregator<IAggregationResult>
         {
             private int Value { get; set; }
 

@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// CountAllNextAggregation.
     /// </summary>
     [DebuggerDisplay(@"<Count, bool>")]
-    internal sealed class CountBooleanAggregation<TModel> : IAggregation<TModel, ValueResult<int>>
+    internal sealed class CountBooleanAggregation<TModel> : IAggregation<TModel, ValueResult<int>>, IAggregation<TModel>
     {
         public CountBooleanAggregation()
         {
@@ -44,7 +44,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         //  Вычисления
         //  ================================================================
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>, IAggregator<TModel>
         {
             private int Value { get; set; }
 

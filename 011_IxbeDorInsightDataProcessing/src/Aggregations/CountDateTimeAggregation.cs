@@ -9,7 +9,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// counts are summed by CountAllNextAggregation.
     /// </summary>
     [DebuggerDisplay(@"<Count, DateTime>")]
-    internal sealed class CountDateTimeAggregation<TModel> : IAggregation<TModel, ValueResult<int>>
+    internal sealed class CountDateTimeAggregation<TModel> : IAggregation<TModel, ValueResult<int>>, IAggregation<TModel>
     {
         public CountDateTimeAggregation()
         {
@@ -45,7 +45,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         //  Вычисления
         //  ================================================================
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>, IAggregator<TModel>
         {
             private int Value { get; set; }
 

@@ -9,7 +9,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// is skipped, so records whose value is null never change the count.
     /// </summary>
     [DebuggerDisplay("<CountDistinct, int?>")]
-    internal sealed class CountDistinctNullableInt32Aggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>
+    internal sealed class CountDistinctNullableInt32Aggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>, IAggregation<TModel>
     {
         #region Public Constructors
 
@@ -78,7 +78,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// Holds the set of values seen so far. The result is the size of that set, so memory grows
         /// with the number of distinct values, not with the number of records.
         /// </summary>
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>, IAggregator<TModel>
         {
             #region Public Constructors
 
@@ -149,7 +149,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Counts distinct Double values. There is no null to skip, so every record adds its value.
     /// </summary>
     [DebuggerDisplay("<CountDistinct, double>")]
-    internal sealed class CountDistinctDoubleAggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>
+    internal sealed class CountDistinctDoubleAggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>, IAggregation<TModel>
     {
         #region Public Constructors
 
@@ -199,7 +199,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         #region Private Classes
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>, IAggregator<TModel>
         {
             #region Public Constructors
 
@@ -266,7 +266,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Counts distinct non-null Double values. Null results from the selector are ignored.
     /// </summary>
     [DebuggerDisplay("<CountDistinct, double?>")]
-    internal sealed class CountDistinctNullableDoubleAggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>
+    internal sealed class CountDistinctNullableDoubleAggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>, IAggregation<TModel>
     {
         #region Public Constructors
 
@@ -316,7 +316,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         #region Private Classes
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>, IAggregator<TModel>
         {
             #region Public Constructors
 
@@ -382,7 +382,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Counts distinct Boolean values, so the result is always 0, 1 or 2.
     /// </summary>
     [DebuggerDisplay("<CountDistinct, bool>")]
-    internal sealed class CountDistinctBooleanAggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>
+    internal sealed class CountDistinctBooleanAggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>, IAggregation<TModel>
     {
         #region Public Constructors
 
@@ -432,7 +432,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         #region Private Classes
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>, IAggregator<TModel>
         {
             #region Public Constructors
 
@@ -493,7 +493,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// and 2 and null is never counted as a third state.
     /// </summary>
     [DebuggerDisplay("<CountDistinct, bool?>")]
-    internal sealed class CountDistinctNullableBooleanAggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>
+    internal sealed class CountDistinctNullableBooleanAggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>, IAggregation<TModel>
     {
         #region Public Constructors
 
@@ -543,7 +543,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         #region Private Classes
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>, IAggregator<TModel>
         {
             #region Public Constructors
 
@@ -608,7 +608,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// counted as a value.
     /// </summary>
     [DebuggerDisplay("<CountDistinct, string>")]
-    internal sealed class CountDistinctStringAggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>
+    internal sealed class CountDistinctStringAggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>, IAggregation<TModel>
     {
         #region Public Constructors
 
@@ -658,7 +658,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         #region Private Classes
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>, IAggregator<TModel>
         {
             #region Public Constructors
 
@@ -731,7 +731,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// stored with different Kind values counts once.
     /// </summary>
     [DebuggerDisplay("<CountDistinct, DateTime>")]
-    internal sealed class CountDistinctDateTimeAggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>
+    internal sealed class CountDistinctDateTimeAggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>, IAggregation<TModel>
     {
         #region Public Constructors
 
@@ -781,7 +781,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         #region Private Classes
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>, IAggregator<TModel>
         {
             #region Public Constructors
 
@@ -842,7 +842,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Counts distinct non-null DateTime values, skipping records whose date is null.
     /// </summary>
     [DebuggerDisplay("<CountDistinct, DateTime?>")]
-    internal sealed class CountDistinctNullableDateTimeAggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>
+    internal sealed class CountDistinctNullableDateTimeAggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>, IAggregation<TModel>
     {
         #region Public Constructors
 
@@ -892,7 +892,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         #region Private Classes
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>, IAggregator<TModel>
         {
             #region Public Constructors
 
@@ -957,7 +957,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// as a value like any other.
     /// </summary>
     [DebuggerDisplay("<CountDistinct, Guid>")]
-    internal sealed class CountDistinctGuidAggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>
+    internal sealed class CountDistinctGuidAggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>, IAggregation<TModel>
     {
         #region Public Constructors
 
@@ -1007,7 +1007,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         #region Private Classes
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>, IAggregator<TModel>
         {
             #region Public Constructors
 
@@ -1067,7 +1067,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// value.
     /// </summary>
     [DebuggerDisplay("<CountDistinct, Guid?>")]
-    internal sealed class CountDistinctNullableGuidAggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>
+    internal sealed class CountDistinctNullableGuidAggregation<TModel> : IAggregation<TModel, ValueResult<Int32>>, IAggregation<TModel>
     {
         #region Public Constructors
 
@@ -1117,7 +1117,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         #region Private Classes
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<Int32>>, IAggregator<TModel>
         {
             #region Public Constructors
 

@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// separate sets cannot be summed without counting shared values twice.
     /// </summary>
     [DebuggerDisplay(@"<CountDistinct, int>")]
-    internal sealed class CountDistinctInt32Aggregation<TModel> : IAggregation<TModel, ValueResult<int>>
+    internal sealed class CountDistinctInt32Aggregation<TModel> : IAggregation<TModel, ValueResult<int>>, IAggregation<TModel>
     {
         /// <summary>
         /// The selector is required because Add calls it for every record.
@@ -53,7 +53,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         //  Вычисления
         //  ================================================================
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>, IAggregator<TModel>
         {
             public Aggregator(CountDistinctInt32Aggregation<TModel> owner)
             {

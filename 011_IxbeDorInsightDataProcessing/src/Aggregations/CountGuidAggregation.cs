@@ -9,7 +9,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// summed by CountAllNextAggregation.
     /// </summary>
     [DebuggerDisplay(@"<Count, Guid>")]
-    internal sealed class CountGuidAggregation<TModel> : IAggregation<TModel, ValueResult<int>>
+    internal sealed class CountGuidAggregation<TModel> : IAggregation<TModel, ValueResult<int>>, IAggregation<TModel>
     {
         public CountGuidAggregation()
         {
@@ -45,7 +45,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         //  Вычисления
         //  ================================================================
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>, IAggregator<TModel>
         {
             private int Value { get; set; }
 

@@ -9,7 +9,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// CountAllNextAggregation.
     /// </summary>
     [DebuggerDisplay(@"<Count, double?>")]
-    internal sealed class CountNullableDoubleAggregation<TModel> : IAggregation<TModel, ValueResult<int>>
+    internal sealed class CountNullableDoubleAggregation<TModel> : IAggregation<TModel, ValueResult<int>>, IAggregation<TModel>
     {
         public Func<TModel, double?> Selector { get; }
         /// <summary>
@@ -52,7 +52,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         //  Вычисления
         //  ================================================================
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>, IAggregator<TModel>
         {
             public Aggregator(CountNullableDoubleAggregation<TModel> owner)
             {

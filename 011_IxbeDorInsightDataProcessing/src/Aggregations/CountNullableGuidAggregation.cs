@@ -9,7 +9,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// CountAllNextAggregation.
     /// </summary>
     [DebuggerDisplay(@"<Count, Guid?>")]
-    internal sealed class CountNullableGuidAggregation<TModel> : IAggregation<TModel, ValueResult<int>>
+    internal sealed class CountNullableGuidAggregation<TModel> : IAggregation<TModel, ValueResult<int>>, IAggregation<TModel>
     {
         public Func<TModel, Guid?> Selector { get; }
         /// <summary>
@@ -52,7 +52,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         //  Вычисления
         //  ================================================================
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>, IAggregator<TModel>
         {
             public Aggregator(CountNullableGuidAggregation<TModel> owner)
             {

@@ -9,7 +9,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// CountAllNextAggregation.
     /// </summary>
     [DebuggerDisplay(@"<Count, int?>")]
-    internal sealed class CountNullableInt32Aggregation<TModel> : IAggregation<TModel, ValueResult<int>>
+    internal sealed class CountNullableInt32Aggregation<TModel> : IAggregation<TModel, ValueResult<int>>, IAggregation<TModel>
     {
         public Func<TModel, int?> Selector { get; }
         /// <summary>
@@ -52,7 +52,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         //  Вычисления
         //  ================================================================
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>, IAggregator<TModel>
         {
             public Aggregator(CountNullableInt32Aggregation<TModel> owner)
             {

@@ -9,7 +9,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// CountAllNextAggregation.
     /// </summary>
     [DebuggerDisplay(@"<Count, string>")]
-    internal sealed class CountStringAggregation<TModel> : IAggregation<TModel, ValueResult<int>>
+    internal sealed class CountStringAggregation<TModel> : IAggregation<TModel, ValueResult<int>>, IAggregation<TModel>
     {
         public Func<TModel, string> Selector { get; }
         /// <summary>
@@ -52,7 +52,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         //  Вычисления
         //  ================================================================
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>, IAggregator<TModel>
         {
             public Aggregator(CountStringAggregation<TModel> owner)
             {

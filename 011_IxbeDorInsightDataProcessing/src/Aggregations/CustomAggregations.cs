@@ -201,7 +201,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<First, int>")]
     internal sealed class FirstByInt32Aggregation<TModel, TValue> :
-        IAggregation<TModel, ValueResult<TValue>>
+        IAggregation<TModel, ValueResult<TValue>>, IAggregation<TModel>
     {
         public FirstByInt32Aggregation(Func<TModel, TValue> selector, Func<TModel, int> orderBySelector)
         {
@@ -239,7 +239,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             => null;
 
         private sealed class Aggregator :
-            IAggregator<TModel, ValueResult<TValue>>
+            IAggregator<TModel, ValueResult<TValue>>, IAggregator<TModel>
         {
             public Aggregator(FirstByInt32Aggregation<TModel, TValue> owner)
             {
@@ -317,7 +317,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<Last, int>")]
     internal sealed class LastByInt32Aggregation<TModel, TValue> :
-        IAggregation<TModel, ValueResult<TValue>>
+        IAggregation<TModel, ValueResult<TValue>>, IAggregation<TModel>
     {
         public LastByInt32Aggregation(Func<TModel, TValue> selector, Func<TModel, int> orderBySelector)
         {
@@ -352,7 +352,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             => null;
 
         private sealed class Aggregator :
-            IAggregator<TModel, ValueResult<TValue>>
+            IAggregator<TModel, ValueResult<TValue>>, IAggregator<TModel>
         {
             public Aggregator(LastByInt32Aggregation<TModel, TValue> owner)
             {
@@ -419,7 +419,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<First, int?>")]
     internal sealed class FirstByNullableInt32Aggregation<TModel, TValue> :
-        IAggregation<TModel, ValueResult<TValue>>
+        IAggregation<TModel, ValueResult<TValue>>, IAggregation<TModel>
     {
         public FirstByNullableInt32Aggregation(Func<TModel, TValue> selector, Func<TModel, int?> orderBySelector)
         {
@@ -454,7 +454,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             => null;
 
         private sealed class Aggregator :
-            IAggregator<TModel, ValueResult<TValue>>
+            IAggregator<TModel, ValueResult<TValue>>, IAggregator<TModel>
         {
             public Aggregator(FirstByNullableInt32Aggregation<TModel, TValue> owner)
             {
@@ -523,7 +523,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<Last, int?>")]
     internal sealed class LastByNullableInt32Aggregation<TModel, TValue> :
-        IAggregation<TModel, ValueResult<TValue>>
+        IAggregation<TModel, ValueResult<TValue>>, IAggregation<TModel>
     {
         public LastByNullableInt32Aggregation(Func<TModel, TValue> selector, Func<TModel, int?> orderBySelector)
         {
@@ -558,7 +558,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             => null;
 
         private sealed class Aggregator :
-            IAggregator<TModel, ValueResult<TValue>>
+            IAggregator<TModel, ValueResult<TValue>>, IAggregator<TModel>
         {
             public Aggregator(LastByNullableInt32Aggregation<TModel, TValue> owner)
             {
@@ -620,7 +620,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<First, double>")]
     internal sealed class FirstByDoubleAggregation<TModel, TValue> :
-        IAggregation<TModel, ValueResult<TValue>>
+        IAggregation<TModel, ValueResult<TValue>>, IAggregation<TModel>
     {
         public FirstByDoubleAggregation(Func<TModel, TValue> selector, Func<TModel, double> orderBySelector)
         {
@@ -655,7 +655,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             => null;
 
         private sealed class Aggregator :
-            IAggregator<TModel, ValueResult<TValue>>
+            IAggregator<TModel, ValueResult<TValue>>, IAggregator<TModel>
         {
             public Aggregator(FirstByDoubleAggregation<TModel, TValue> owner)
             {
@@ -725,7 +725,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<Last, double>")]
     internal sealed class LastByDoubleAggregation<TModel, TValue> :
-        IAggregation<TModel, ValueResult<TValue>>
+        IAggregation<TModel, ValueResult<TValue>>, IAggregation<TModel>
     {
         public LastByDoubleAggregation(Func<TModel, TValue> selector, Func<TModel, double> orderBySelector)
         {
@@ -760,7 +760,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             => null;
 
         private sealed class Aggregator :
-            IAggregator<TModel, ValueResult<TValue>>
+            IAggregator<TModel, ValueResult<TValue>>, IAggregator<TModel>
         {
             public Aggregator(LastByDoubleAggregation<TModel, TValue> owner)
             {
@@ -829,7 +829,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<First, double?>")]
     internal sealed class FirstByNullableDoubleAggregation<TModel, TValue> :
-        IAggregation<TModel, ValueResult<TValue>>
+        IAggregation<TModel, ValueResult<TValue>>, IAggregation<TModel>
     {
         public FirstByNullableDoubleAggregation(Func<TModel, TValue> selector, Func<TModel, double?> orderBySelector)
         {
@@ -864,7 +864,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             => null;
 
         private sealed class Aggregator :
-            IAggregator<TModel, ValueResult<TValue>>
+            IAggregator<TModel, ValueResult<TValue>>, IAggregator<TModel>
         {
             public Aggregator(FirstByNullableDoubleAggregation<TModel, TValue> owner)
             {
@@ -929,7 +929,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<Last, double?>")]
     internal sealed class LastByNullableDoubleAggregation<TModel, TValue> :
-        IAggregation<TModel, ValueResult<TValue>>
+        IAggregation<TModel, ValueResult<TValue>>, IAggregation<TModel>
     {
         public LastByNullableDoubleAggregation(Func<TModel, TValue> selector, Func<TModel, double?> orderBySelector)
         {
@@ -964,7 +964,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             => null;
 
         private sealed class Aggregator :
-            IAggregator<TModel, ValueResult<TValue>>
+            IAggregator<TModel, ValueResult<TValue>>, IAggregator<TModel>
         {
             public Aggregator(LastByNullableDoubleAggregation<TModel, TValue> owner)
             {
@@ -1029,7 +1029,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<First, bool>")]
     internal sealed class FirstByBooleanAggregation<TModel, TValue> :
-        IAggregation<TModel, ValueResult<TValue>>
+        IAggregation<TModel, ValueResult<TValue>>, IAggregation<TModel>
     {
         public FirstByBooleanAggregation(Func<TModel, TValue> selector, Func<TModel, bool> orderBySelector)
         {
@@ -1064,7 +1064,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             => null;
 
         private sealed class Aggregator :
-            IAggregator<TModel, ValueResult<TValue>>
+            IAggregator<TModel, ValueResult<TValue>>, IAggregator<TModel>
         {
             public Aggregator(FirstByBooleanAggregation<TModel, TValue> owner)
             {
@@ -1133,7 +1133,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<Last, bool>")]
     internal sealed class LastByBooleanAggregation<TModel, TValue> :
-        IAggregation<TModel, ValueResult<TValue>>
+        IAggregation<TModel, ValueResult<TValue>>, IAggregation<TModel>
     {
         public LastByBooleanAggregation(Func<TModel, TValue> selector, Func<TModel, bool> orderBySelector)
         {
@@ -1168,7 +1168,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             => null;
 
         private sealed class Aggregator :
-            IAggregator<TModel, ValueResult<TValue>>
+            IAggregator<TModel, ValueResult<TValue>>, IAggregator<TModel>
         {
             public Aggregator(LastByBooleanAggregation<TModel, TValue> owner)
             {

@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// the key cannot be null.
     /// </summary>
     [DebuggerDisplay("<First, DateTime>")]
-    internal sealed class FirstByDateTimeAggregation<TModel, TValue> : IAggregation<TModel, ValueResult<TValue>>
+    internal sealed class FirstByDateTimeAggregation<TModel, TValue> : IAggregation<TModel, ValueResult<TValue>>, IAggregation<TModel>
     {
         public FirstByDateTimeAggregation(Func<TModel, TValue> selector, Func<TModel, DateTime> orderBySelector)
         {
@@ -45,7 +45,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return null;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<TValue>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<TValue>>, IAggregator<TModel>
         {
             public Aggregator(FirstByDateTimeAggregation<TModel, TValue> owner)
             {

@@ -9,7 +9,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// null keys are skipped.
     /// </summary>
     [DebuggerDisplay("<First, bool?>")]
-    internal sealed class FirstByNullableBooleanAggregation<TModel, TValue> : IAggregation<TModel, ValueResult<TValue>>
+    internal sealed class FirstByNullableBooleanAggregation<TModel, TValue> : IAggregation<TModel, ValueResult<TValue>>, IAggregation<TModel>
     {
         public FirstByNullableBooleanAggregation(Func<TModel, TValue> selector, Func<TModel, bool?> orderBySelector)
         {
@@ -46,7 +46,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return null;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<TValue>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<TValue>>, IAggregator<TModel>
         {
             public Aggregator(FirstByNullableBooleanAggregation<TModel, TValue> owner)
             {

@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Keeps the value of the record with the earliest non-null date key; null keys are skipped.
     /// </summary>
     [DebuggerDisplay("<First, DateTime?>")]
-    internal sealed class FirstByNullableDateTimeAggregation<TModel, TValue> : IAggregation<TModel, ValueResult<TValue>>
+    internal sealed class FirstByNullableDateTimeAggregation<TModel, TValue> : IAggregation<TModel, ValueResult<TValue>>, IAggregation<TModel>
     {
         public FirstByNullableDateTimeAggregation(Func<TModel, TValue> selector, Func<TModel, DateTime?> orderBySelector)
         {
@@ -44,7 +44,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return null;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<TValue>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<TValue>>, IAggregator<TModel>
         {
             public Aggregator(FirstByNullableDateTimeAggregation<TModel, TValue> owner)
             {

@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// null and empty keys are skipped.
     /// </summary>
     [DebuggerDisplay("<First, string>")]
-    internal sealed class FirstByStringAggregation<TModel, TValue> : IAggregation<TModel, ValueResult<TValue>>
+    internal sealed class FirstByStringAggregation<TModel, TValue> : IAggregation<TModel, ValueResult<TValue>>, IAggregation<TModel>
     {
         public FirstByStringAggregation(Func<TModel, TValue> selector, Func<TModel, string> orderBySelector)
         {
@@ -45,7 +45,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return null;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<TValue>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<TValue>>, IAggregator<TModel>
         {
             public Aggregator(FirstByStringAggregation<TModel, TValue> owner)
             {

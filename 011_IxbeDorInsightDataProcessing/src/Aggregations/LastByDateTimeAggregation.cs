@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// key cannot be null.
     /// </summary>
     [DebuggerDisplay("<Last, DateTime>")]
-    internal sealed class LastByDateTimeAggregation<TModel, TValue> : IAggregation<TModel, ValueResult<TValue>>
+    internal sealed class LastByDateTimeAggregation<TModel, TValue> : IAggregation<TModel, ValueResult<TValue>>, IAggregation<TModel>
     {
         public LastByDateTimeAggregation(Func<TModel, TValue> selector, Func<TModel, DateTime> orderBySelector)
         {
@@ -45,7 +45,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return null;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<TValue>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<TValue>>, IAggregator<TModel>
         {
             public Aggregator(LastByDateTimeAggregation<TModel, TValue> owner)
             {

@@ -9,7 +9,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// every record takes part.
     /// </summary>
     [DebuggerDisplay("<Last, Guid>")]
-    internal sealed class LastByGuidAggregation<TModel, TValue> : IAggregation<TModel, ValueResult<TValue>>
+    internal sealed class LastByGuidAggregation<TModel, TValue> : IAggregation<TModel, ValueResult<TValue>>, IAggregation<TModel>
     {
         public LastByGuidAggregation(Func<TModel, TValue> selector, Func<TModel, Guid> orderBySelector)
         {
@@ -46,7 +46,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return null;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<TValue>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<TValue>>, IAggregator<TModel>
         {
             public Aggregator(LastByGuidAggregation<TModel, TValue> owner)
             {

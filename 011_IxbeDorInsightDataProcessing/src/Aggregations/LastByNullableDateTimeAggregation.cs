@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Keeps the value of the record with the latest non-null date key; null keys are skipped.
     /// </summary>
     [DebuggerDisplay("<Last, DateTime?>")]
-    internal sealed class LastByNullableDateTimeAggregation<TModel, TValue> : IAggregation<TModel, ValueResult<TValue>>
+    internal sealed class LastByNullableDateTimeAggregation<TModel, TValue> : IAggregation<TModel, ValueResult<TValue>>, IAggregation<TModel>
     {
         public LastByNullableDateTimeAggregation(Func<TModel, TValue> selector, Func<TModel, DateTime?> orderBySelector)
         {
@@ -44,7 +44,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return null;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<TValue>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<TValue>>, IAggregator<TModel>
         {
             public Aggregator(LastByNullableDateTimeAggregation<TModel, TValue> owner)
             {

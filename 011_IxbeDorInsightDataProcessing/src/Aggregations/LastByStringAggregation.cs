@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// and empty keys are skipped.
     /// </summary>
     [DebuggerDisplay("<Last, string>")]
-    internal sealed class LastByStringAggregation<TModel, TValue> : IAggregation<TModel, ValueResult<TValue>>
+    internal sealed class LastByStringAggregation<TModel, TValue> : IAggregation<TModel, ValueResult<TValue>>, IAggregation<TModel>
     {
         public LastByStringAggregation(Func<TModel, TValue> selector, Func<TModel, string> orderBySelector)
         {
@@ -45,7 +45,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return null;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<TValue>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<TValue>>, IAggregator<TModel>
         {
             public Aggregator(LastByStringAggregation<TModel, TValue> owner)
             {

@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// are combined by MaxDateTimeNextAggregation.
     /// </summary>
     [DebuggerDisplay("<Max, DateTime>")]
-    internal sealed class MaxDateTimeAggregation<TModel> : IAggregation<TModel, ValueResult<DateTime>>
+    internal sealed class MaxDateTimeAggregation<TModel> : IAggregation<TModel, ValueResult<DateTime>>, IAggregation<TModel>
     {
         public MaxDateTimeAggregation(Func<TModel, DateTime> selector)
         {
@@ -49,7 +49,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// Each aggregator keeps its own running maximum. It reads the selector through Owner, so
         /// one aggregation object can hand out many independent aggregators.
         /// </summary>
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<DateTime>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<DateTime>>, IAggregator<TModel>
         {
             public Aggregator(MaxDateTimeAggregation<TModel> owner)
             {

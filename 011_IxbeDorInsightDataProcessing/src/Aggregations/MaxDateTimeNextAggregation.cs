@@ -6,7 +6,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Merge stage for maximum dates. It combines partial results and skips the empty ones,
     /// yielding the latest date that is present or Empty.
     /// </summary>
-    internal sealed class MaxDateTimeNextAggregation : IAggregation<ValueResult<DateTime>, ValueResult<DateTime>>
+    internal sealed class MaxDateTimeNextAggregation : IAggregation<ValueResult<DateTime>, ValueResult<DateTime>>, IAggregation<IAggregationResult>
     {
         private MaxDateTimeNextAggregation()
         {
@@ -48,7 +48,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// Any marks whether Value holds a real date. Without it, an empty start would look the
         /// same as DateTime.MinValue.
         /// </summary>
-        private sealed class Aggregator : IAggregator<ValueResult<DateTime>, ValueResult<DateTime>>
+        private sealed class Aggregator : IAggregator<ValueResult<DateTime>, ValueResult<DateTime>>, IAggregator<IAggregationResult>
         {
             private DateTime Value
             {

@@ -9,7 +9,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// results are merged by MaxGuidNextAggregation.
     /// </summary>
     [DebuggerDisplay("<Max, Guid>")]
-    internal sealed class MaxGuidAggregation<TModel> : IAggregation<TModel, ValueResult<Guid>>
+    internal sealed class MaxGuidAggregation<TModel> : IAggregation<TModel, ValueResult<Guid>>, IAggregation<TModel>
     {
         public MaxGuidAggregation(Func<TModel, Guid> selector)
         {
@@ -50,7 +50,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// Any flags whether Value holds a record's identifier. Without it, Guid.Empty could not be
         /// told apart from nothing seen.
         /// </summary>
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<Guid>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<Guid>>, IAggregator<TModel>
         {
             public Aggregator(MaxGuidAggregation<TModel> owner)
             {

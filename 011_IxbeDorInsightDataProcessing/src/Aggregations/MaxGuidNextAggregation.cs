@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Merge stage for maximum identifiers. It skips partial results that are empty and keeps the
     /// greatest identifier by Comparer&lt;Guid&gt;.Default.
     /// </summary>
-    internal sealed class MaxGuidNextAggregation : IAggregation<ValueResult<Guid>, ValueResult<Guid>>
+    internal sealed class MaxGuidNextAggregation : IAggregation<ValueResult<Guid>, ValueResult<Guid>>, IAggregation<IAggregationResult>
     {
         private MaxGuidNextAggregation()
         {
@@ -48,7 +48,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// Any marks a real value. Guid.Empty can be a genuine result, so it cannot double as the
         /// empty marker.
         /// </summary>
-        private sealed class Aggregator : IAggregator<ValueResult<Guid>, ValueResult<Guid>>
+        private sealed class Aggregator : IAggregator<ValueResult<Guid>, ValueResult<Guid>>, IAggregator<IAggregationResult>
         {
             private Guid Value
             {

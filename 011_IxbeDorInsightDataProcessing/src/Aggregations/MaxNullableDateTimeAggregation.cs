@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// result is Empty when every value was null.
     /// </summary>
     [DebuggerDisplay("<Max, DateTime?>")]
-    internal sealed class MaxNullableDateTimeAggregation<TModel> : IAggregation<TModel, ValueResult<DateTime>>
+    internal sealed class MaxNullableDateTimeAggregation<TModel> : IAggregation<TModel, ValueResult<DateTime>>, IAggregation<TModel>
     {
         public MaxNullableDateTimeAggregation(Func<TModel, DateTime?> selector)
         {
@@ -49,7 +49,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// The running maximum is null until the first date that is present, and that null also
         /// serves as the empty marker.
         /// </summary>
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<DateTime>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<DateTime>>, IAggregator<TModel>
         {
             public Aggregator(MaxNullableDateTimeAggregation<TModel> owner)
             {

@@ -9,7 +9,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// and the result is Empty when every value was null.
     /// </summary>
     [DebuggerDisplay("<Max, Guid?>")]
-    internal sealed class MaxNullableGuidAggregation<TModel> : IAggregation<TModel, ValueResult<Guid>>
+    internal sealed class MaxNullableGuidAggregation<TModel> : IAggregation<TModel, ValueResult<Guid>>, IAggregation<TModel>
     {
         public MaxNullableGuidAggregation(Func<TModel, Guid?> selector)
         {
@@ -49,7 +49,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// <summary>
         /// A null Value marks that nothing has been kept yet, so this aggregator has no Any flag.
         /// </summary>
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<Guid>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<Guid>>, IAggregator<TModel>
         {
             public Aggregator(MaxNullableGuidAggregation<TModel> owner)
             {

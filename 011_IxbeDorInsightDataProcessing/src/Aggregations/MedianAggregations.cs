@@ -9,7 +9,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// example, 1, 2, 3 and 4 give 2.5.
     /// </summary>
     [DebuggerDisplay("<Median, int>")]
-    internal sealed class MedianInt32Aggregation<TModel> : IAggregation<TModel, ValueResult<Double>>
+    internal sealed class MedianInt32Aggregation<TModel> : IAggregation<TModel, ValueResult<Double>>, IAggregation<TModel>
     {
         #region Public Constructors
 
@@ -66,7 +66,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// Keeps every added value in a list, not just a running total, because the median needs
         /// all of them. Memory grows with the number of records.
         /// </summary>
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<Double>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<Double>>, IAggregator<TModel>
         {
             #region Public Constructors
 
@@ -166,7 +166,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// halfway point nor act as zeros.
     /// </summary>
     [DebuggerDisplay("<Median, int?>")]
-    internal sealed class MedianNullableInt32Aggregation<TModel> : IAggregation<TModel, ValueResult<Double>>
+    internal sealed class MedianNullableInt32Aggregation<TModel> : IAggregation<TModel, ValueResult<Double>>, IAggregation<TModel>
     {
         #region Public Constructors
 
@@ -216,7 +216,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         #region Private Classes
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<Double>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<Double>>, IAggregator<TModel>
         {
             #region Public Constructors
 
@@ -307,7 +307,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// selector take part in the ordering under Comparer&lt;Double&gt;.Default.
     /// </summary>
     [DebuggerDisplay("<Median, double>")]
-    internal sealed class MedianDoubleAggregation<TModel> : IAggregation<TModel, ValueResult<Double>>
+    internal sealed class MedianDoubleAggregation<TModel> : IAggregation<TModel, ValueResult<Double>>, IAggregation<TModel>
     {
         #region Public Constructors
 
@@ -357,7 +357,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         #region Private Classes
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<Double>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<Double>>, IAggregator<TModel>
         {
             #region Public Constructors
 
@@ -444,7 +444,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// ordering and the count.
     /// </summary>
     [DebuggerDisplay("<Median, double?>")]
-    internal sealed class MedianNullableDoubleAggregation<TModel> : IAggregation<TModel, ValueResult<Double>>
+    internal sealed class MedianNullableDoubleAggregation<TModel> : IAggregation<TModel, ValueResult<Double>>, IAggregation<TModel>
     {
         #region Public Constructors
 
@@ -494,7 +494,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
         #region Private Classes
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<Double>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<Double>>, IAggregator<TModel>
         {
             #region Public Constructors
 

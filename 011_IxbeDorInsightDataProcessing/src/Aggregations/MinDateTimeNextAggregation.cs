@@ -6,7 +6,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Merge stage for minimum dates. It combines partial results that may be empty and yields the
     /// earliest date that is present, or Empty when none of them holds a value.
     /// </summary>
-    internal sealed class MinDateTimeNextAggregation : IAggregation<ValueResult<DateTime>, ValueResult<DateTime>>
+    internal sealed class MinDateTimeNextAggregation : IAggregation<ValueResult<DateTime>, ValueResult<DateTime>>, IAggregation<IAggregationResult>
     {
         private MinDateTimeNextAggregation()
         {
@@ -50,7 +50,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// The running minimum is only meaningful while Any is true. Value alone cannot tell
         /// "nothing seen" apart from a real DateTime.MinValue.
         /// </summary>
-        private sealed class Aggregator : IAggregator<ValueResult<DateTime>, ValueResult<DateTime>>
+        private sealed class Aggregator : IAggregator<ValueResult<DateTime>, ValueResult<DateTime>>, IAggregator<IAggregationResult>
         {
             private DateTime Value
             {

@@ -9,7 +9,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Comparer&lt;Guid&gt;.Default, which is not the order of the hex text.
     /// </summary>
     [DebuggerDisplay("<Min, Guid>")]
-    internal sealed class MinGuidAggregation<TModel> : IAggregation<TModel, ValueResult<Guid>>
+    internal sealed class MinGuidAggregation<TModel> : IAggregation<TModel, ValueResult<Guid>>, IAggregation<TModel>
     {
         public MinGuidAggregation(Func<TModel, Guid> selector)
         {
@@ -50,7 +50,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// Any separates "no record yet" from a real Guid.Empty value, which is a valid minimum in
         /// its own right.
         /// </summary>
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<Guid>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<Guid>>, IAggregator<TModel>
         {
             public Aggregator(MinGuidAggregation<TModel> owner)
             {

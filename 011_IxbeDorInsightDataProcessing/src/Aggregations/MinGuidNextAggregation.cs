@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Merge stage for minimum identifiers. It skips partial results that are empty and keeps the
     /// smallest identifier by Comparer&lt;Guid&gt;.Default.
     /// </summary>
-    internal sealed class MinGuidNextAggregation : IAggregation<ValueResult<Guid>, ValueResult<Guid>>
+    internal sealed class MinGuidNextAggregation : IAggregation<ValueResult<Guid>, ValueResult<Guid>>, IAggregation<IAggregationResult>
     {
         private MinGuidNextAggregation()
         {
@@ -48,7 +48,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// Any is needed because Guid.Empty can be a real minimum, so it cannot also serve as the
         /// marker for nothing seen.
         /// </summary>
-        private sealed class Aggregator : IAggregator<ValueResult<Guid>, ValueResult<Guid>>
+        private sealed class Aggregator : IAggregator<ValueResult<Guid>, ValueResult<Guid>>, IAggregator<IAggregationResult>
         {
             private Guid Value
             {

@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// skipped, and the result is Empty when every value was null.
     /// </summary>
     [DebuggerDisplay("<Min, DateTime?>")]
-    internal sealed class MinNullableDateTimeAggregation<TModel> : IAggregation<TModel, ValueResult<DateTime>>
+    internal sealed class MinNullableDateTimeAggregation<TModel> : IAggregation<TModel, ValueResult<DateTime>>, IAggregation<TModel>
     {
         public MinNullableDateTimeAggregation(Func<TModel, DateTime?> selector)
         {
@@ -49,7 +49,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// A null Value doubles as "nothing seen yet", so this aggregator needs no separate Any
         /// flag.
         /// </summary>
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<DateTime>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<DateTime>>, IAggregator<TModel>
         {
             public Aggregator(MinNullableDateTimeAggregation<TModel> owner)
             {

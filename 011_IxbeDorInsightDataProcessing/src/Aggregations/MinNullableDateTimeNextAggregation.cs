@@ -6,7 +6,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Merge stage for the nullable minimum. It keeps the earliest date among the partial results
     /// that are not empty.
     /// </summary>
-    internal sealed class MinNullableDateTimeNextAggregation : IAggregation<ValueResult<DateTime>, ValueResult<DateTime>>
+    internal sealed class MinNullableDateTimeNextAggregation : IAggregation<ValueResult<DateTime>, ValueResult<DateTime>>, IAggregation<IAggregationResult>
     {
         private MinNullableDateTimeNextAggregation()
         {
@@ -43,7 +43,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return this;
         }
 
-        private sealed class Aggregator : IAggregator<ValueResult<DateTime>, ValueResult<DateTime>>
+        private sealed class Aggregator : IAggregator<ValueResult<DateTime>, ValueResult<DateTime>>, IAggregator<IAggregationResult>
         {
             private DateTime? Value
             {

@@ -9,7 +9,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// and the result is Empty when every value was null.
     /// </summary>
     [DebuggerDisplay("<Min, Guid?>")]
-    internal sealed class MinNullableGuidAggregation<TModel> : IAggregation<TModel, ValueResult<Guid>>
+    internal sealed class MinNullableGuidAggregation<TModel> : IAggregation<TModel, ValueResult<Guid>>, IAggregation<TModel>
     {
         public MinNullableGuidAggregation(Func<TModel, Guid?> selector)
         {
@@ -49,7 +49,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// <summary>
         /// A null Value means no identifier has been kept yet.
         /// </summary>
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<Guid>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<Guid>>, IAggregator<TModel>
         {
             public Aggregator(MinNullableGuidAggregation<TModel> owner)
             {

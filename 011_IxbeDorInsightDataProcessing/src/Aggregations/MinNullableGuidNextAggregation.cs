@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Merge stage for the nullable minimum identifier. It keeps the smallest identifier among the
     /// partial results that are not empty.
     /// </summary>
-    internal sealed class MinNullableGuidNextAggregation : IAggregation<ValueResult<Guid>, ValueResult<Guid>>
+    internal sealed class MinNullableGuidNextAggregation : IAggregation<ValueResult<Guid>, ValueResult<Guid>>, IAggregation<IAggregationResult>
     {
         private MinNullableGuidNextAggregation()
         {
@@ -44,7 +44,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return this;
         }
 
-        private sealed class Aggregator : IAggregator<ValueResult<Guid>, ValueResult<Guid>>
+        private sealed class Aggregator : IAggregator<ValueResult<Guid>, ValueResult<Guid>>, IAggregator<IAggregationResult>
         {
             private Guid? Value
             {

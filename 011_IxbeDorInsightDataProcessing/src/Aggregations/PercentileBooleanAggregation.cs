@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// so the result is true only once the rank falls among the true values.
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("<Percentile, bool>")]
-    internal sealed class PercentileBooleanAggregation<TModel> : IAggregation<TModel, ValueResult<bool>>
+    internal sealed class PercentileBooleanAggregation<TModel> : IAggregation<TModel, ValueResult<bool>>, IAggregation<TModel>
     {
         public PercentileBooleanAggregation(Func<TModel, bool> selector, double percentile)
         {
@@ -52,7 +52,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return null;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<bool>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<bool>>, IAggregator<TModel>
         {
             public Aggregator(PercentileBooleanAggregation<TModel> owner)
             {

@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// values of different Kind are ranked without conversion.
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("<Percentile, DateTime>")]
-    internal sealed class PercentileDateTimeAggregation<TModel> : IAggregation<TModel, ValueResult<DateTime>>
+    internal sealed class PercentileDateTimeAggregation<TModel> : IAggregation<TModel, ValueResult<DateTime>>, IAggregation<TModel>
     {
         public PercentileDateTimeAggregation(Func<TModel, DateTime> selector, double percentile)
         {
@@ -52,7 +52,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return null;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<DateTime>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<DateTime>>, IAggregator<TModel>
         {
             public Aggregator(PercentileDateTimeAggregation<TModel> owner)
             {

@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Reset.
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("<Percentile, double>")]
-    internal sealed class PercentileDoubleAggregation<TModel> : IAggregation<TModel, ValueResult<double>>
+    internal sealed class PercentileDoubleAggregation<TModel> : IAggregation<TModel, ValueResult<double>>, IAggregation<TModel>
     {
         public PercentileDoubleAggregation(Func<TModel, double> selector, double percentile)
         {
@@ -52,7 +52,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return null;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<double>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<double>>, IAggregator<TModel>
         {
             public Aggregator(PercentileDoubleAggregation<TModel> owner)
             {

@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// is not the order of the text form.
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("<Percentile, Guid>")]
-    internal sealed class PercentileGuidAggregation<TModel> : IAggregation<TModel, ValueResult<Guid>>
+    internal sealed class PercentileGuidAggregation<TModel> : IAggregation<TModel, ValueResult<Guid>>, IAggregation<TModel>
     {
         public PercentileGuidAggregation(Func<TModel, Guid> selector, double percentile)
         {
@@ -52,7 +52,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return null;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<Guid>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<Guid>>, IAggregator<TModel>
         {
             public Aggregator(PercentileGuidAggregation<TModel> owner)
             {

@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// before true.
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("<Percentile, bool?>")]
-    internal sealed class PercentileNullableBooleanAggregation<TModel> : IAggregation<TModel, ValueResult<bool>>
+    internal sealed class PercentileNullableBooleanAggregation<TModel> : IAggregation<TModel, ValueResult<bool>>, IAggregation<TModel>
     {
         public PercentileNullableBooleanAggregation(Func<TModel, bool?> selector, double percentile)
         {
@@ -52,7 +52,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return null;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<bool>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<bool>>, IAggregator<TModel>
         {
             public Aggregator(PercentileNullableBooleanAggregation<TModel> owner)
             {

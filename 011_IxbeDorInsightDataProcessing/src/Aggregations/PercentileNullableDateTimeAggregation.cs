@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// ticks, ignoring Kind.
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("<Percentile, DateTime?>")]
-    internal sealed class PercentileNullableDateTimeAggregation<TModel> : IAggregation<TModel, ValueResult<DateTime>>
+    internal sealed class PercentileNullableDateTimeAggregation<TModel> : IAggregation<TModel, ValueResult<DateTime>>, IAggregation<TModel>
     {
         public PercentileNullableDateTimeAggregation(Func<TModel, DateTime?> selector, double percentile)
         {
@@ -52,7 +52,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return null;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<DateTime>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<DateTime>>, IAggregator<TModel>
         {
             public Aggregator(PercentileNullableDateTimeAggregation<TModel> owner)
             {

@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// count toward the rank.
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("<Percentile, int?>")]
-    internal sealed class PercentileNullableInt32Aggregation<TModel> : IAggregation<TModel, ValueResult<int>>
+    internal sealed class PercentileNullableInt32Aggregation<TModel> : IAggregation<TModel, ValueResult<int>>, IAggregation<TModel>
     {
         public PercentileNullableInt32Aggregation(Func<TModel, int?> selector, double percentile)
         {
@@ -52,7 +52,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return null;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>, IAggregator<TModel>
         {
             public Aggregator(PercentileNullableInt32Aggregation<TModel> owner)
             {

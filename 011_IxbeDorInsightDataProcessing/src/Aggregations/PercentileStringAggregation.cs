@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// than from the default string comparer.
     /// </summary>
     [System.Diagnostics.DebuggerDisplay("<Percentile, string>")]
-    internal sealed class PercentileStringAggregation<TModel> : IAggregation<TModel, ValueResult<string>>
+    internal sealed class PercentileStringAggregation<TModel> : IAggregation<TModel, ValueResult<string>>, IAggregation<TModel>
     {
         public PercentileStringAggregation(Func<TModel, string> selector, double percentile)
         {
@@ -52,7 +52,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             return null;
         }
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<string>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<string>>, IAggregator<TModel>
         {
             public Aggregator(PercentileStringAggregation<TModel> owner)
             {

@@ -6,7 +6,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     // DateTime || DateTime?
 
     [DebuggerDisplay("<Range, DateTime>")]
-    internal sealed class RangeDateTimeAggregation<TModel> : IAggregation<TModel, RangeResult<DateTime, string>>
+    internal sealed class RangeDateTimeAggregation<TModel> : IAggregation<TModel, RangeResult<DateTime, string>>, IAggregation<TModel>
     {
         /// <summary>
         /// Every record counts because DateTime cannot be null, so any group with at least one
@@ -47,7 +47,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
 
 
-        private sealed class Aggregator : IAggregator<TModel, RangeResult<DateTime, string>>
+        private sealed class Aggregator : IAggregator<TModel, RangeResult<DateTime, string>>, IAggregator<TModel>
         {
             public Aggregator(RangeDateTimeAggregation<TModel> owner)
             {
@@ -110,7 +110,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// enough.
     /// </summary>
     internal sealed class RangeDateTimeNextAggregation :
-        IAggregation<RangeResult<DateTime, string>, RangeResult<DateTime, string>>
+        IAggregation<RangeResult<DateTime, string>, RangeResult<DateTime, string>>, IAggregation<IAggregationResult>
     {
         private RangeDateTimeNextAggregation() { }
 
@@ -141,7 +141,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
 
         private sealed class Aggregator :
-            IAggregator<RangeResult<DateTime, string>, RangeResult<DateTime, string>>
+            IAggregator<RangeResult<DateTime, string>, RangeResult<DateTime, string>>, IAggregator<IAggregationResult>
         {
             private DateTime Minimum { get; set; }
 

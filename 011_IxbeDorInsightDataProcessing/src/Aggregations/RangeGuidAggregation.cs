@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     // Guid || Guid?
 
     [DebuggerDisplay("<Range, Guid>")]
-    internal sealed class RangeGuidAggregation<TModel> : IAggregation<TModel, RangeResult<Guid, string>>
+    internal sealed class RangeGuidAggregation<TModel> : IAggregation<TModel, RangeResult<Guid, string>>, IAggregation<TModel>
     {
         /// <summary>
         /// Every record counts because Guid cannot be null; order follows
@@ -48,7 +48,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
 
 
-        private sealed class Aggregator : IAggregator<TModel, RangeResult<Guid, string>>
+        private sealed class Aggregator : IAggregator<TModel, RangeResult<Guid, string>>, IAggregator<TModel>
         {
             public Aggregator(RangeGuidAggregation<TModel> owner)
             {
@@ -107,7 +107,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Merges partial Guid ranges from sub-groups; it is stateless, so one shared instance is
     /// enough.
     /// </summary>
-    internal sealed class RangeGuidNextAggregation : IAggregation<RangeResult<Guid, string>, RangeResult<Guid, string>>
+    internal sealed class RangeGuidNextAggregation : IAggregation<RangeResult<Guid, string>, RangeResult<Guid, string>>, IAggregation<IAggregationResult>
     {
         private RangeGuidNextAggregation() { }
 
@@ -138,7 +138,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
 
         private sealed class Aggregator :
-            IAggregator<RangeResult<Guid, string>, RangeResult<Guid, string>>
+            IAggregator<RangeResult<Guid, string>, RangeResult<Guid, string>>, IAggregator<IAggregationResult>
         {
             private Guid Minimum { get; set; }
 

@@ -6,7 +6,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     // DateTime || DateTime?
 
     [DebuggerDisplay("<Range, DateTime?>")]
-    internal sealed class RangeNullableDateTimeAggregation<TModel> : IAggregation<TModel, RangeResult<DateTime, string>>
+    internal sealed class RangeNullableDateTimeAggregation<TModel> : IAggregation<TModel, RangeResult<DateTime, string>>, IAggregation<TModel>
     {
         /// <summary>
         /// Records with a null date are skipped; the result type matches the plain DateTime
@@ -47,7 +47,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
 
 
-        private sealed class Aggregator : IAggregator<TModel, RangeResult<DateTime, string>>
+        private sealed class Aggregator : IAggregator<TModel, RangeResult<DateTime, string>>, IAggregator<TModel>
         {
             public Aggregator(RangeNullableDateTimeAggregation<TModel> owner)
             {
@@ -111,7 +111,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// the same as for plain dates.
     /// </summary>
     internal sealed class RangeNullableDateTimeNextAggregation :
-        IAggregation<RangeResult<DateTime, string>, RangeResult<DateTime, string>>
+        IAggregation<RangeResult<DateTime, string>, RangeResult<DateTime, string>>, IAggregation<IAggregationResult>
     {
         private RangeNullableDateTimeNextAggregation() { }
 
@@ -141,7 +141,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
 
         private sealed class Aggregator :
-            IAggregator<RangeResult<DateTime, string>, RangeResult<DateTime, string>>
+            IAggregator<RangeResult<DateTime, string>, RangeResult<DateTime, string>>, IAggregator<IAggregationResult>
         {
             private DateTime Minimum { get; set; }
 

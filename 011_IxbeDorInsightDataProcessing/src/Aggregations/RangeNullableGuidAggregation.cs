@@ -7,7 +7,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     // Guid || Guid?
 
     [DebuggerDisplay("<Range, Guid?>")]
-    internal sealed class RangeNullableGuidAggregation<TModel> : IAggregation<TModel, RangeResult<Guid, string>>
+    internal sealed class RangeNullableGuidAggregation<TModel> : IAggregation<TModel, RangeResult<Guid, string>>, IAggregation<TModel>
     {
         /// <summary>
         /// Records with a null Guid are skipped; the result type matches the plain Guid version, so
@@ -48,7 +48,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
 
 
-        private sealed class Aggregator : IAggregator<TModel, RangeResult<Guid, string>>
+        private sealed class Aggregator : IAggregator<TModel, RangeResult<Guid, string>>, IAggregator<TModel>
         {
             public Aggregator(RangeNullableGuidAggregation<TModel> owner)
             {
@@ -111,7 +111,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Merges partial Guid ranges from sub-groups; nulls were already dropped in the first stage.
     /// </summary>
     internal sealed class RangeNullableGuidNextAggregation :
-        IAggregation<RangeResult<Guid, string>, RangeResult<Guid, string>>
+        IAggregation<RangeResult<Guid, string>, RangeResult<Guid, string>>, IAggregation<IAggregationResult>
     {
         private RangeNullableGuidNextAggregation() { }
 
@@ -141,7 +141,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
 
         private sealed class Aggregator :
-            IAggregator<RangeResult<Guid, string>, RangeResult<Guid, string>>
+            IAggregator<RangeResult<Guid, string>, RangeResult<Guid, string>>, IAggregator<IAggregationResult>
         {
             private Guid Minimum { get; set; }
 

@@ -6,7 +6,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     // string
 
     [DebuggerDisplay("<Range, string>")]
-    internal sealed class RangeStringAggregation<TModel> : IAggregation<TModel, RangeResult<string, string>>
+    internal sealed class RangeStringAggregation<TModel> : IAggregation<TModel, RangeResult<string, string>>, IAggregation<TModel>
     {
         /// <summary>
         /// Range over text values taken from each record by the selector; null and empty strings
@@ -48,7 +48,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
 
 
-        private sealed class Aggregator : IAggregator<TModel, RangeResult<string, string>>
+        private sealed class Aggregator : IAggregator<TModel, RangeResult<string, string>>, IAggregator<TModel>
         {
             public Aggregator(RangeStringAggregation<TModel> owner)
             {
@@ -123,7 +123,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// enough.
     /// </summary>
     internal sealed class RangeStringNextAggregation :
-        IAggregation<RangeResult<string, string>, RangeResult<string, string>>
+        IAggregation<RangeResult<string, string>, RangeResult<string, string>>, IAggregation<IAggregationResult>
     {
         private RangeStringNextAggregation() { }
 
@@ -158,7 +158,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
 
         private sealed class Aggregator :
-            IAggregator<RangeResult<string, string>, RangeResult<string, string>>
+            IAggregator<RangeResult<string, string>, RangeResult<string, string>>, IAggregator<IAggregationResult>
         {
             private string Minimum { get; set; }
 

@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<Spread, double>")]
     internal sealed class SpreadDoubleAggregation<TModel>
-      :   IAggregation<TModel, RangeResult<double, double>>
+      :   IAggregation<TModel, RangeResult<double, double>>, IAggregation<TModel>
     {
         public SpreadDoubleAggregation(Func<TModel, double> selector)
         {
@@ -65,7 +65,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// Holds the running state for one pass. Each GetAggregator call gets its own instance, so
         /// passes never share state.
         /// </summary>
-        private sealed class Aggregator : IAggregator<TModel, RangeResult<double, double>>
+        private sealed class Aggregator : IAggregator<TModel, RangeResult<double, double>>, IAggregator<TModel>
         {
             public Aggregator(SpreadDoubleAggregation<TModel> owner)
             {
@@ -136,7 +136,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<Spread, double?>")]
     internal sealed class SpreadNullableDoubleAggregation<TModel>
-      :   IAggregation<TModel, RangeResult<double, double>>
+      :   IAggregation<TModel, RangeResult<double, double>>, IAggregation<TModel>
     {
         public SpreadNullableDoubleAggregation(Func<TModel, double?> selector)
         {
@@ -179,7 +179,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
 
 
-        private sealed class Aggregator : IAggregator<TModel, RangeResult<double, double>>
+        private sealed class Aggregator : IAggregator<TModel, RangeResult<double, double>>, IAggregator<TModel>
         {
             public Aggregator(SpreadNullableDoubleAggregation<TModel> owner)
             {

@@ -6,7 +6,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     // Int32
 
     [DebuggerDisplay("<Spread, int>")]
-    internal sealed class SpreadInt32Aggregation<TModel> : IAggregation<TModel, RangeResult<int, int>>
+    internal sealed class SpreadInt32Aggregation<TModel> : IAggregation<TModel, RangeResult<int, int>>, IAggregation<TModel>
     {
         /// <summary>
         /// Range of whole numbers where Value is the difference between highest and lowest, e.g. 3
@@ -57,7 +57,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
 
 
-        private sealed class Aggregator : IAggregator<TModel, RangeResult<int, int>>
+        private sealed class Aggregator : IAggregator<TModel, RangeResult<int, int>>, IAggregator<TModel>
         {
             public Aggregator(SpreadInt32Aggregation<TModel> owner)
             {

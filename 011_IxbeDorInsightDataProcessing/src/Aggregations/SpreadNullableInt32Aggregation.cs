@@ -6,7 +6,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     // Int32?
 
     [DebuggerDisplay("<Spread, int?>")]
-    internal sealed class SpreadNullableInt32Aggregation<TModel> : IAggregation<TModel, RangeResult<int, int>>
+    internal sealed class SpreadNullableInt32Aggregation<TModel> : IAggregation<TModel, RangeResult<int, int>>, IAggregation<TModel>
     {
         /// <summary>
         /// Like the plain int spread, but records with a null value are skipped.
@@ -54,7 +54,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
 
 
-        private sealed class Aggregator : IAggregator<TModel, RangeResult<int, int>>
+        private sealed class Aggregator : IAggregator<TModel, RangeResult<int, int>>, IAggregator<TModel>
         {
             public Aggregator(SpreadNullableInt32Aggregation<TModel> owner)
             {

@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<StdDev, int>")]
     internal sealed class StdDevInt32Aggregation<TModel>
-      :   IAggregation<TModel, ValueResult<double>>
+      :   IAggregation<TModel, ValueResult<double>>, IAggregation<TModel>
     {
         public StdDevInt32Aggregation(Func<TModel, int> selector)
         {
@@ -50,7 +50,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
 
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<double>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<double>>, IAggregator<TModel>
         {
             public Aggregator(StdDevInt32Aggregation<TModel> owner)
             {
@@ -136,7 +136,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<StdDev, int?>")]
     internal sealed class StdDevNullableInt32Aggregation<TModel>
-      :   IAggregation<TModel, ValueResult<double>>
+      :   IAggregation<TModel, ValueResult<double>>, IAggregation<TModel>
     {
         public StdDevNullableInt32Aggregation(Func<TModel, int?> selector)
         {
@@ -173,7 +173,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
 
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<double>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<double>>, IAggregator<TModel>
         {
             public Aggregator(StdDevNullableInt32Aggregation<TModel> owner)
             {
@@ -244,7 +244,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<StdDev, double>")]
     internal sealed class StdDevDoubleAggregation<TModel>
-      :   IAggregation<TModel, ValueResult<double>>
+      :   IAggregation<TModel, ValueResult<double>>, IAggregation<TModel>
     {
         public StdDevDoubleAggregation(Func<TModel, double> selector)
         {
@@ -281,7 +281,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
 
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<double>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<double>>, IAggregator<TModel>
         {
             public Aggregator(StdDevDoubleAggregation<TModel> owner)
             {
@@ -347,7 +347,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<StdDev, double?>")]
     internal sealed class StdDevNullableDoubleAggregation<TModel>
-      :   IAggregation<TModel, ValueResult<double>>
+      :   IAggregation<TModel, ValueResult<double>>, IAggregation<TModel>
     {
         public StdDevNullableDoubleAggregation(Func<TModel, double?> selector)
         {
@@ -384,7 +384,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
 
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<double>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<double>>, IAggregator<TModel>
         {
             public Aggregator(StdDevNullableDoubleAggregation<TModel> owner)
             {

@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<Sum, int>")]
     internal sealed class SumInt32Aggregation<TModel>
-      :   IAggregation<TModel, ValueResult<int>>
+      :   IAggregation<TModel, ValueResult<int>>, IAggregation<TModel>
     {
         public SumInt32Aggregation(Func<TModel, int> selector)
         {
@@ -51,7 +51,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
 
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>, IAggregator<TModel>
         {
             public Aggregator(SumInt32Aggregation<TModel> owner)
             {
@@ -108,7 +108,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// the aggregator that each GetAggregator call returns.
     /// </summary>
     internal sealed class SumInt32NextAggregation
-      :   IAggregation<ValueResult<int>, ValueResult<int>>
+      :   IAggregation<ValueResult<int>, ValueResult<int>>, IAggregation<IAggregationResult>
     {
         private SumInt32NextAggregation()
         {
@@ -146,7 +146,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
 
 
-        private sealed class Aggregator : IAggregator<ValueResult<int>, ValueResult<int>>
+        private sealed class Aggregator : IAggregator<ValueResult<int>, ValueResult<int>>, IAggregator<IAggregationResult>
         {
             private int Value { get; set; }
             private bool Any { get; set; }
@@ -209,7 +209,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<Sum, int?>")]
     internal sealed class SumNullableInt32Aggregation<TModel>
-      :   IAggregation<TModel, ValueResult<int>>
+      :   IAggregation<TModel, ValueResult<int>>, IAggregation<TModel>
     {
         public SumNullableInt32Aggregation(Func<TModel, int?> selector)
         {
@@ -246,7 +246,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
 
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<int>>, IAggregator<TModel>
         {
             public Aggregator(SumNullableInt32Aggregation<TModel> owner)
             {
@@ -303,7 +303,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// shared through Instance.
     /// </summary>
     internal sealed class SumNullableInt32NextAggregation
-      :   IAggregation<ValueResult<int>, ValueResult<int>>
+      :   IAggregation<ValueResult<int>, ValueResult<int>>, IAggregation<IAggregationResult>
     {
         private SumNullableInt32NextAggregation()
         {
@@ -337,7 +337,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
 
 
-        private sealed class Aggregator : IAggregator<ValueResult<int>, ValueResult<int>>
+        private sealed class Aggregator : IAggregator<ValueResult<int>, ValueResult<int>>, IAggregator<IAggregationResult>
         {
             private int Value { get; set; }
             private bool Any { get; set; }
@@ -395,7 +395,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<Sum, double>")]
     internal sealed class SumDoubleAggregation<TModel>
-      :   IAggregation<TModel, ValueResult<double>>
+      :   IAggregation<TModel, ValueResult<double>>, IAggregation<TModel>
     {
         public SumDoubleAggregation(Func<TModel, double> selector)
         {
@@ -432,7 +432,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
 
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<double>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<double>>, IAggregator<TModel>
         {
             public Aggregator(SumDoubleAggregation<TModel> owner)
             {
@@ -494,7 +494,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// from Next.
     /// </summary>
     internal sealed class SumDoubleNextAggregation
-      :   IAggregation<ValueResult<double>, ValueResult<double>>
+      :   IAggregation<ValueResult<double>, ValueResult<double>>, IAggregation<IAggregationResult>
     {
         private SumDoubleNextAggregation()
         {
@@ -528,7 +528,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
 
         
-        private sealed class Aggregator : IAggregator<ValueResult<double>, ValueResult<double>>
+        private sealed class Aggregator : IAggregator<ValueResult<double>, ValueResult<double>>, IAggregator<IAggregationResult>
         {
             private double Value { get; set; }
             private bool Any { get; set; }
@@ -587,7 +587,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// </summary>
     [DebuggerDisplay("<Sum, double?>")]
     internal sealed class SumNullableDoubleAggregation<TModel>
-      :   IAggregation<TModel, ValueResult<double>>
+      :   IAggregation<TModel, ValueResult<double>>, IAggregation<TModel>
     {
         public SumNullableDoubleAggregation(Func<TModel, double?> selector)
         {
@@ -624,7 +624,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
 
 
-        private sealed class Aggregator : IAggregator<TModel, ValueResult<double>>
+        private sealed class Aggregator : IAggregator<TModel, ValueResult<double>>, IAggregator<TModel>
         {
             public Aggregator(SumNullableDoubleAggregation<TModel> owner)
             {
@@ -682,7 +682,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     /// Combining step for nullable double sums, shared through Instance.
     /// </summary>
     internal sealed class SumNullableDoubleNextAggregation
-      :   IAggregation<ValueResult<double>, ValueResult<double>>
+      :   IAggregation<ValueResult<double>, ValueResult<double>>, IAggregation<IAggregationResult>
     {
         private SumNullableDoubleNextAggregation()
         {
@@ -716,7 +716,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         }
         
 
-        private sealed class Aggregator : IAggregator<ValueResult<double>, ValueResult<double>>
+        private sealed class Aggregator : IAggregator<ValueResult<double>, ValueResult<double>>, IAggregator<IAggregationResult>
         {
             private double Value { get; set; }
             private bool Any { get; set; }

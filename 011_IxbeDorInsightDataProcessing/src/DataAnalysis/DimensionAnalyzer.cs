@@ -171,13 +171,13 @@ namespace IxbeDor.Insight.DataProcessing.DataAnalysis
 		{
 			switch (typeKind)
 			{
-				case ETypeKind.Boolean:
+				case ETypeKind.Bool:
 					return 1;
 
-				case ETypeKind.Integer:
+				case ETypeKind.Int:
 					return 4;
 
-				case ETypeKind.Decimal:
+				case ETypeKind.Float:
 					return 8;
 
 				case ETypeKind.Guid:

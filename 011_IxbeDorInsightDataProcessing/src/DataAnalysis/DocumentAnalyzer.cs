@@ -137,7 +137,7 @@ namespace IxbeDor.Insight.DataProcessing.DataAnalysis
 
             var optimization = new DocumentOptimization(document);
 
-            var additionalFields = document.Items.Where(item => item.Type == ETypeKind.Date).ToList();
+            var additionalFields = document.Items.Where(item => item.Type == ETypeKind.DateTime).ToList();
             // The cast to IDBName throws InvalidCastException if the document does not implement
             // it.
             var query = AnalyzerQueryBuilder.GetDocumentAnalysisQuery(document, ((IDBName)document).DBName, additionalFields);
@@ -164,7 +164,7 @@ namespace IxbeDor.Insight.DataProcessing.DataAnalysis
 
             var optimization = new DocumentOptimization(process);
 
-            var additionalFields = process.Items.Where(item => item.Type == ETypeKind.Date).ToList();
+            var additionalFields = process.Items.Where(item => item.Type == ETypeKind.DateTime).ToList();
             var query = AnalyzerQueryBuilder.GetDocumentAnalysisQuery(process, process.StepDBName, additionalFields);
 
             // Passing the nested table name stores the step-table count in NestedRowCounts instead

@@ -344,12 +344,12 @@ namespace IxbeDor.Insight.DataProcessing.DataAnalysis
 			{
 				case ETypeKind.Int:
 					return new IntDimensionAnalyzer(dimension, this);
-				case ETypeKind.Double:
+				case ETypeKind.Float:
 					return new DoubleDimensionAnalyzer(dimension, this);
 				case ETypeKind.String:
 				case ETypeKind.EnumString:
 					return new StringDimensionAnalyzer(dimension, this);
-				case ETypeKind.Boolean:
+				case ETypeKind.Bool:
 					return new BooleanDimensionAnalyzer(dimension, this);
 				case ETypeKind.DateTime:
 					return new DateTimeDimensionAnalyzer(dimension, this);

@@ -108,12 +108,12 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		public static ProcessPropertyItem IsViolator { get; } = new ProcessPropertyItem("Violator",
 																						"IsViolator",
 																						"Violator",
-																						ETypeKind.Boolean);
+																						ETypeKind.Bool);
 
 		public static ProcessPropertyItem IsFinished { get; } = new ProcessPropertyItem("IsFinished",
 																						"IsFinished",
 																						"IsFinished",
-																						ETypeKind.Boolean);
+																						ETypeKind.Bool);
 
 		public static ProcessPropertyItem Created { get; } = new ProcessPropertyItem("CreationTime",
 																					 "Created",
@@ -128,7 +128,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		public static ProcessPropertyItem Step { get; } = new ProcessPropertyItem("CurrentStep",
 																				  "Step",
 																				  "CurrentStep",
-																				  ETypeKind.Integer);
+																				  ETypeKind.Int);
 
 		public static MetadataItemReadOnlyCollection<string, ProcessAttributeItem> KnownAttributes { get; }
 
@@ -152,16 +152,16 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 
 		public static ProcessAttributeItem PreviousStep { get; } = new ProcessAttributeItem("PreviousStep",
 																							"__PreviousStep",
-																							ETypeKind.Integer,
+																							ETypeKind.Int,
 																							nullable: true);
 
 		public static ProcessAttributeItem Ordinal { get; } = new ProcessAttributeItem("Ordinal",
 																					   "__Ordinal",
-																					   ETypeKind.Integer);
+																					   ETypeKind.Int);
 
 		public static ProcessAttributeItem IsReopened { get; } = new ProcessAttributeItem("IsReopened",
 																						   "__IsReopened",
-																						   ETypeKind.Boolean);
+																						   ETypeKind.Bool);
 
 		public static ProcessAttributeItem PreviousTime { get; } = new ProcessAttributeItem("PreviousTime",
 																							"__PreviousTime",

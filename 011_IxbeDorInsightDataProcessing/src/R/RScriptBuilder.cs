@@ -172,11 +172,11 @@ namespace IxbeDor.Insight.DataProcessing.R
                 case ETypeKind.String:
                 case ETypeKind.Guid:
                     return CallFunction("is.character", variableName);
-                case ETypeKind.Int32:
+                case ETypeKind.Int:
                     return CallFunction("is.integer", variableName);
-                case ETypeKind.Double:
+                case ETypeKind.Float:
                     return CallFunction("is.double", variableName);
-                case ETypeKind.Boolean:
+                case ETypeKind.Bool:
                     return CallFunction("is.logical", variableName);
                 case ETypeKind.DateTime:
                     return CallFunction("is", variableName, RTextBuilder.FormatStringLiteral("POSIXct"));
@@ -195,11 +195,11 @@ namespace IxbeDor.Insight.DataProcessing.R
                 case ETypeKind.String:
                 case ETypeKind.Guid:
                     return CallFunction("as.character", variableName);
-                case ETypeKind.Int32:
+                case ETypeKind.Int:
                     return CallFunction("as.integer", variableName);
-                case ETypeKind.Double:
+                case ETypeKind.Float:
                     return CallFunction("as.double", variableName);
-                case ETypeKind.Boolean:
+                case ETypeKind.Bool:
                     return CallFunction("as.logical", variableName);
                 case ETypeKind.DateTime:
                     return CallFunction("as.POSIXct", variableName);
@@ -261,8 +261,8 @@ namespace IxbeDor.Insight.DataProcessing.R
             }
 
             // A logical result is stored as integer, so TRUE/FALSE become 1/0.
-            if (currentType.Kind == ETypeKind.Boolean)
-                ConvertVariableType(builder, resultVariableName, ETypeKind.Int32, "Convert logical value to integer in order to save to database");
+            if (currentType.Kind == ETypeKind.Bool)
+                ConvertVariableType(builder, resultVariableName, ETypeKind.Int, "Convert logical value to integer in order to save to database");
         }
 
         private static void ConvertVariableType(RTextBuilder builder, string variableName, ETypeKind typeKind, string? comment = null)

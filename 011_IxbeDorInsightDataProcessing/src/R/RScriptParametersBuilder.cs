@@ -84,7 +84,7 @@ namespace IxbeDor.Insight.DataProcessing.R
 
             // The key column is shared by every group's query and is also used to write results
             // back to the same table.
-            var keyColumn = new SqlColumn(dataTable, keyColumnDbName, ETypeKind.Integer.ToDbType(), true)
+            var keyColumn = new SqlColumn(dataTable, keyColumnDbName, ETypeKind.Int.ToDbType(), true)
             {
                 AliasPrefix = "KeyColumnAlias"
             };
