@@ -40,7 +40,7 @@ namespace IxbeDor.Insight.DataProcessing
 
         public override bool StoreDataToDatabase => false;
 
-        public EEventSavingMode SaveEventToRepository => EEventSavingMode.Batch;
+        public EEventSavingMode SaveEventToRepository => EEventSavingMode.Save;
 
         public override string TimeDimensionId { get; set; }
 

@@ -16,14 +16,14 @@ namespace IxbeDor.Insight.DataProcessing
         /// </summary>
         public static readonly ReadOnlyDictionary<ETimeInterval, string> Names = new Dictionary<ETimeInterval, string>
         {
-            [ETimeInterval.Second] = nameof(ETimeInterval.Second),
-            [ETimeInterval.Minute] = nameof(ETimeInterval.Minute),
-            [ETimeInterval.Hour] = nameof(ETimeInterval.Hour),
-            [ETimeInterval.Day] = nameof(ETimeInterval.Day),
-            [ETimeInterval.Week] = nameof(ETimeInterval.Week),
-            [ETimeInterval.Month] = nameof(ETimeInterval.Month),
-            [ETimeInterval.Quarter] = nameof(ETimeInterval.Quarter),
-            [ETimeInterval.Year] = nameof(ETimeInterval.Year),
+            [ETimeInterval.Second1] = nameof(ETimeInterval.Second1),
+            [ETimeInterval.Minute1] = nameof(ETimeInterval.Minute1),
+            [ETimeInterval.Hour1] = nameof(ETimeInterval.Hour1),
+            [ETimeInterval.Day1] = nameof(ETimeInterval.Day1),
+            [ETimeInterval.Week1] = nameof(ETimeInterval.Week1),
+            [ETimeInterval.Month1] = nameof(ETimeInterval.Month1),
+            [ETimeInterval.Quarter1] = nameof(ETimeInterval.Quarter1),
+            [ETimeInterval.Year1] = nameof(ETimeInterval.Year1),
         }.AsReadOnly();
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace IxbeDor.Insight.DataProcessing
   {
     public static Type GetRuntimeType(this ETypeKind typeKind, bool nullable)
     {
-      return TypeUtils.TypedReader.GetTypeKindType(typeKind, nullable);
+      return Common.TypeUtils.TypedReader.GetTypeKindType(typeKind, nullable);
     }
 
     public static Type GetRuntimeType(this MetadataType type)

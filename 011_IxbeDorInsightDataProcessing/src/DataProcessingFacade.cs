@@ -226,30 +226,30 @@ namespace IxbeDor.Insight.DataProcessing
 
                 switch (item.FilterType)
                 {
-                    case EFilterType.EqualTo:
+                    case EFilterType.Equal:
                         // Single-value operators read Values[0], and range operators read
                         // Values[0] and Values[1], so the value list must hold that many entries.
                         return ObjectExpression.Equal(left, ObjectExpression.Constant(convert(item.Values[0])));
-                    case EFilterType.EqualToIgnoreCase:
+                    case EFilterType.EqualsIgnoreCase:
                         return ObjectExpression.Equal(left, ObjectExpression.Constant(convert(item.Values[0])), true);
-                    case EFilterType.NotEqualTo:
+                    case EFilterType.NotEqual:
                         return ObjectExpression.NotEqual(left, ObjectExpression.Constant(convert(item.Values[0])));
-                    case EFilterType.LessThan:
+                    case EFilterType.Less:
                         return ObjectExpression.LessThan(left, ObjectExpression.Constant(convert(item.Values[0])));
-                    case EFilterType.LessThanOrEqual:
+                    case EFilterType.LessOrEqual:
                         return ObjectExpression.LessThanOrEqual(left, ObjectExpression.Constant(convert(item.Values[0])));
-                    case EFilterType.GreaterThan:
+                    case EFilterType.Greater:
                         return ObjectExpression.GreaterThan(left, ObjectExpression.Constant(convert(item.Values[0])));
-                    case EFilterType.GreaterThanOrEqual:
+                    case EFilterType.GreaterOrEqual:
                         return ObjectExpression.GreaterThanOrEqual(left, ObjectExpression.Constant(convert(item.Values[0])));
-                    case EFilterType.StartsWith:
+                    case EFilterType.Starts:
                         // Pattern operators do not type-convert the value. Its string form is
                         // wrapped with SQL wildcards, so a % or _ typed by the user also acts as a
                         // wildcard.
                         return ObjectExpression.Like(left, ValueConverter.ToString(item.Values[0]) + '%');
-                    case EFilterType.EndsWith:
+                    case EFilterType.Ends:
                         return ObjectExpression.Like(left, '%' + ValueConverter.ToString(item.Values[0]));
-                    case EFilterType.Contains:
+                    case EFilterType.Includes:
                         return ObjectExpression.Like(left, '%' + ValueConverter.ToString(item.Values[0]) + '%');
                     case EFilterType.Like:
                         return ObjectExpression.Like(left, ValueConverter.ToString(item.Values[0]));
@@ -259,13 +259,13 @@ namespace IxbeDor.Insight.DataProcessing
                         return ObjectExpression.IsNull(left);
                     case EFilterType.Between:
                         return ObjectExpression.Between(left, ObjectExpression.Constant(convert(item.Values[0])), ObjectExpression.Constant(convert(item.Values[1])));
-                    case EFilterType.NotBetween:
+                    case EFilterType.Range:
                         return ObjectExpression.And(
                             ObjectExpression.GreaterThanOrEqual(left, ObjectExpression.Constant(convert(item.Values[0]))),
                             ObjectExpression.LessThan(left, ObjectExpression.Constant(convert(item.Values[1]))));
-                    case EFilterType.In:
+                    case EFilterType.WhereIn:
                         return ObjectExpression.In(left, item.Values.Select(v => ObjectExpression.Constant(convert(v))));
-                    case EFilterType.NotIn:
+                    case EFilterType.WhereNotIn:
                         return ObjectExpression.NotIn(left, item.Values.Select(v => ObjectExpression.Constant(convert(v))));
                     default:
                         throw FilterValue.UnexpectedFilterType(item);

@@ -64,21 +64,21 @@ namespace IxbeDor.Insight.DataProcessing
             switch (value)
             {
                 case Frequency.Seconds:
-                    return ETimeInterval.SECOND;
+                    return ETimeInterval.Second1;
                 case Frequency.Minutes:
-                    return ETimeInterval.MINUTE;
+                    return ETimeInterval.Minute1;
                 case Frequency.Hours:
-                    return ETimeInterval.HOUR;
+                    return ETimeInterval.Hour1;
                 case Frequency.Days:
-                    return ETimeInterval.DAY;
+                    return ETimeInterval.Day1;
                 case Frequency.Weeks:
-                    return ETimeInterval.WEEK;
+                    return ETimeInterval.Week1;
                 case Frequency.Months:
-                    return ETimeInterval.MONTH;
+                    return ETimeInterval.Month1;
                 case Frequency.Quarters:
-                    return ETimeInterval.QUARTER;
+                    return ETimeInterval.Quarter1;
                 case Frequency.Years:
-                    return ETimeInterval.YEAR;
+                    return ETimeInterval.Year1;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(value), value, string.Empty);
             }
@@ -96,21 +96,21 @@ namespace IxbeDor.Insight.DataProcessing
         {
             switch (value)
             {
-                case ETimeInterval.SECOND:
+                case ETimeInterval.Second1:
                     return Frequency.Seconds;
-                case ETimeInterval.MINUTE:
+                case ETimeInterval.Minute1:
                     return Frequency.Minutes;
-                case ETimeInterval.HOUR:
+                case ETimeInterval.Hour1:
                     return Frequency.Hours;
-                case ETimeInterval.DAY:
+                case ETimeInterval.Day1:
                     return Frequency.Days;
-                case ETimeInterval.WEEK:
+                case ETimeInterval.Week1:
                     return Frequency.Weeks;
-                case ETimeInterval.MONTH:
+                case ETimeInterval.Month1:
                     return Frequency.Months;
-                case ETimeInterval.QUARTER:
+                case ETimeInterval.Quarter1:
                     return Frequency.Quarters;
-                case ETimeInterval.YEAR:
+                case ETimeInterval.Year1:
                     return Frequency.Years;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(value), value, string.Empty);

@@ -96,7 +96,7 @@ namespace IxbeDor.Insight.DataProcessing
             ETimeInterval max = times.Max.Frequency;
             // Times are joined only when some drill-down is finer than a day; otherwise the query
             // reads the dates table alone.
-            bool timesExist = max.CompareTo(ETimeInterval.day) < 0;
+            bool timesExist = max.CompareTo(ETimeInterval.Day1) < 0;
             InnerQuery datesQuery = GetDatesQuery(times, calendar);
             ISqlExpression date = datesQuery.Value;
             
@@ -104,7 +104,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             // Moves a time-of-day value onto the current date by adding the whole days between the
             // shared first date and that date, so a single datetime expression carries both parts.
-            var setDate = new Func<ISqlExpression, ISqlExpression>(time => time.DateAdd(ETimeInterval.day,SqlExtensions.DateDiff(ETimeInterval.day, new SqlConstant(StorageSchemaDefinition.DatesTimesFirstDate), date)));
+            var setDate = new Func<ISqlExpression, ISqlExpression>(time => time.DateAdd(ETimeInterval.Day1,SqlExtensions.DateDiff(ETimeInterval.Day1, new SqlConstant(StorageSchemaDefinition.DatesTimesFirstDate), date)));
 
             var drilldownsExpression = (timesExist ? datesQuery.DrillDowns.Concat(Pair.ChangeValue(timesQuery.DrillDowns, item => setDate(item.Value))) : datesQuery.DrillDowns);
             var drilldownsDictionary = DrillDownReadOnlyDictionary<ISqlExpression>.Create(drilldownsExpression);
@@ -127,13 +127,13 @@ namespace IxbeDor.Insight.DataProcessing
                 // and once to the combined datetime at the precision of the times source, joined
                 // by AND.
                 filter = timesExist 
-                    ? intervalFilter(ETimeInterval.day, date).Concat(SqlOperator.And.Single()).Concat(intervalFilter(timesQuery.Precision, setDate(timesQuery.Value))) 
-                    : intervalFilter(ETimeInterval.day, date);
+                    ? intervalFilter(ETimeInterval.Day1, date).Concat(SqlOperator.And.Single()).Concat(intervalFilter(timesQuery.Precision, setDate(timesQuery.Value))) 
+                    : intervalFilter(ETimeInterval.Day1, date);
             }
             // DISTINCT is needed only when the coarsest requested level is coarser than the source
             // rows: coarser than second when times are joined, coarser than day otherwise, because
             // truncating finer rows then yields duplicate values.
-            SqlSelect query = new SqlSelect(datesQuery.Source, drilldownsDictionary.Values, null, joins, filter) { Distinct = max > (timesExist ? ETimeInterval.second : ETimeInterval.day) };
+            SqlSelect query = new SqlSelect(datesQuery.Source, drilldownsDictionary.Values, null, joins, filter) { Distinct = max > (timesExist ? ETimeInterval.Second1 : ETimeInterval.Day1) };
             return new DateTimeValuesQuery(query, drilldownsDictionary);
         }
 
@@ -174,8 +174,8 @@ namespace IxbeDor.Insight.DataProcessing
             }
             SqlTable datesTable = new SqlTable("Dates");
             SqlColumn dateColumn = new SqlColumn(datesTable, "Value", DbType.Object, true);
-            DrillDownReadOnlyDictionary<ISqlExpression> drilldownsDictionary = DateTimeValuesQuery.BuildDrillDowns(dateColumn, drilldowns, ETimeInterval.day, ETimeInterval.year, calendar);
-            return new InnerQuery(datesTable, drilldownsDictionary, ETimeInterval.day, dateColumn);
+            DrillDownReadOnlyDictionary<ISqlExpression> drilldownsDictionary = DateTimeValuesQuery.BuildDrillDowns(dateColumn, drilldowns, ETimeInterval.Day1, ETimeInterval.Year1, calendar);
+            return new InnerQuery(datesTable, drilldownsDictionary, ETimeInterval.Day1, dateColumn);
         }
 
         private static InnerQuery GetTimesQuery(IEnumerable<ColumnTimeDrillDown> drilldowns, CalendarOptions calendar)
@@ -186,11 +186,11 @@ namespace IxbeDor.Insight.DataProcessing
             }
             SqlTable timesTable = new SqlTable("Times");
             SqlColumn timeColumn = new SqlColumn(timesTable, "Value", DbType.Object, true);
-            DrillDownReadOnlyDictionary<ISqlExpression> drilldownsDictionary = DateTimeValuesQuery.BuildDrillDowns(timeColumn, drilldowns, ETimeInterval.second, ETimeInterval.hour, calendar);
+            DrillDownReadOnlyDictionary<ISqlExpression> drilldownsDictionary = DateTimeValuesQuery.BuildDrillDowns(timeColumn, drilldowns, ETimeInterval.Second1, ETimeInterval.Hour1, calendar);
             // When seconds are requested, the times table is used as is, at second precision.
-            if (drilldownsDictionary.ContainsKey(ETimeInterval.second))
+            if (drilldownsDictionary.ContainsKey(ETimeInterval.Second1))
             {
-                return new InnerQuery(timesTable, drilldownsDictionary, ETimeInterval.second, timeColumn);
+                return new InnerQuery(timesTable, drilldownsDictionary, ETimeInterval.Second1, timeColumn);
             }
             else
             {

@@ -65,7 +65,7 @@ namespace IxbeDor.Insight.DataProcessing
 
         public TValue this[Frequency frequency] { get => this.KeysDictionary[DrillDownCollection.CreateKey(frequency)]; }
 
-        public TValue this[TypeUtils.ETimeInterval frequency] { get => this.KeysDictionary[DrillDownCollection.CreateKey(frequency)]; }
+        public TValue this[Common.TypeUtils.ETimeInterval frequency] { get => this.KeysDictionary[DrillDownCollection.CreateKey(frequency)]; }
 
         public TValue this[ColumnDrillDown key]
         {
@@ -110,7 +110,7 @@ namespace IxbeDor.Insight.DataProcessing
             return this.KeysDictionary.ContainsKey(DrillDownCollection.CreateKey(frequency));
         }
 
-        public bool ContainsKey(TypeUtils.ETimeInterval frequency)
+        public bool ContainsKey(Common.TypeUtils.ETimeInterval frequency)
         {
             return this.KeysDictionary.ContainsKey(DrillDownCollection.CreateKey(frequency));
         }
@@ -130,7 +130,7 @@ namespace IxbeDor.Insight.DataProcessing
             return this.KeysDictionary.TryGetValue(DrillDownCollection.CreateKey(frequency), out value);
         }
 
-        public bool TryGetValue(TypeUtils.ETimeInterval frequency, out TValue value)
+        public bool TryGetValue(Common.TypeUtils.ETimeInterval frequency, out TValue value)
         {
             return this.KeysDictionary.TryGetValue(DrillDownCollection.CreateKey(frequency), out value);
         }
@@ -150,7 +150,7 @@ namespace IxbeDor.Insight.DataProcessing
             return this.KeysDictionary.GetValueOrDefault(DrillDownCollection.CreateKey(frequency), @default);
         }
 
-        public TValue GetValueOrDefault(TypeUtils.ETimeInterval frequency, TValue @default = default(TValue))
+        public TValue GetValueOrDefault(Common.TypeUtils.ETimeInterval frequency, TValue @default = default(TValue))
         {
             return this.KeysDictionary.GetValueOrDefault(DrillDownCollection.CreateKey(frequency), @default);
         }

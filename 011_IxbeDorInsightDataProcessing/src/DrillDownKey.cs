@@ -86,14 +86,14 @@ namespace IxbeDor.Insight.DataProcessing {
       // Whitelists the eight supported intervals; any other value throws rather than making a
       // timed key that the drill-down cannot handle.
       switch (frequency) {
-        case ETimeInterval.Years:
-        case ETimeInterval.Quarters:
-        case ETimeInterval.Months:
-        case ETimeInterval.Weeks:
-        case ETimeInterval.Days:
-        case ETimeInterval.Hours:
-        case ETimeInterval.Minutes:
-        case ETimeInterval.Seconds:
+        case ETimeInterval.Year1:
+        case ETimeInterval.Quarter1:
+        case ETimeInterval.Month1:
+        case ETimeInterval.Week1:
+        case ETimeInterval.Day1:
+        case ETimeInterval.Hour1:
+        case ETimeInterval.Minute1:
+        case ETimeInterval.Second1:
           break;
 
         default:

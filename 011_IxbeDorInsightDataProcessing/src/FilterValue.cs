@@ -133,8 +133,8 @@ namespace IxbeDor.Insight.DataProcessing
                 case EFilterType.Or:
                 case EFilterType.IsNotNull:
                 case EFilterType.IsNull:
-                case EFilterType.In:
-                case EFilterType.NotIn:
+                case EFilterType.WhereIn:
+                case EFilterType.WhereNotIn:
                 {
                     return Tuple.Create(type, FilterValue.EmptyValues);
                 }
@@ -155,19 +155,19 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 case EFilterType.Equal:
                 case EFilterType.NotEqual:
-                case EFilterType.LessThan:
-                case EFilterType.LessThanOrEqual:
-                case EFilterType.GreaterThan:
-                case EFilterType.GreaterThanOrEqual:
+                case EFilterType.Less:
+                case EFilterType.LessOrEqual:
+                case EFilterType.Greater:
+                case EFilterType.GreaterOrEqual:
                 case EFilterType.Starts:
                 case EFilterType.Ends:
                 case EFilterType.Includes:
-                case EFilterType.EqualIgnoreCase:
+                case EFilterType.EqualsIgnoreCase:
                 case EFilterType.Like:
                 case EFilterType.And:
                 case EFilterType.Or:
-                case EFilterType.In:
-                case EFilterType.NotIn:
+                case EFilterType.WhereIn:
+                case EFilterType.WhereNotIn:
                 {
                     return Tuple.Create(type, new ReadOnlyCollection<object>(new[] { value }));
                 }
@@ -189,8 +189,8 @@ namespace IxbeDor.Insight.DataProcessing
                 case EFilterType.Range:
                 case EFilterType.And:
                 case EFilterType.Or:
-                case EFilterType.In:
-                case EFilterType.NotIn:
+                case EFilterType.WhereIn:
+                case EFilterType.WhereNotIn:
                 {
                     return Tuple.Create(type, new ReadOnlyCollection<object>(new[] { value1, value2 }));
                 }
@@ -228,8 +228,8 @@ namespace IxbeDor.Insight.DataProcessing
                     {
                         case EFilterType.And:
                         case EFilterType.Or:
-                        case EFilterType.In:
-                        case EFilterType.NotIn:
+                        case EFilterType.WhereIn:
+                        case EFilterType.WhereNotIn:
                         {
                             return Tuple.Create(type, new ReadOnlyCollection<object>(values));
                         }
@@ -250,13 +250,13 @@ namespace IxbeDor.Insight.DataProcessing
 
         public static FilterValue Range(object left, object right) => new FilterValue(EFilterType.Range, left, right);
 
-        public static FilterValue LessThan(object value) => new FilterValue(EFilterType.LessThan, value);
+        public static FilterValue LessThan(object value) => new FilterValue(EFilterType.Less, value);
 
-        public static FilterValue LessThanOrEqual(object value) => new FilterValue(EFilterType.LessThanOrEqual, value);
+        public static FilterValue LessThanOrEqual(object value) => new FilterValue(EFilterType.LessOrEqual, value);
 
-        public static FilterValue GreaterThan(object value) => new FilterValue(EFilterType.GreaterThan, value);
+        public static FilterValue GreaterThan(object value) => new FilterValue(EFilterType.Greater, value);
 
-        public static FilterValue GreaterThanOrEqual(object value) => new FilterValue(EFilterType.GreaterThanOrEqual, value);
+        public static FilterValue GreaterThanOrEqual(object value) => new FilterValue(EFilterType.GreaterOrEqual, value);
 
         public static FilterValue Starts(object value) => new FilterValue(EFilterType.Starts, value);
 
@@ -266,15 +266,15 @@ namespace IxbeDor.Insight.DataProcessing
 
         public static FilterValue Like(object value) => new FilterValue(EFilterType.Like, value);
 
-        public static FilterValue EqualIgnoreCase(object value) => new FilterValue(EFilterType.EqualIgnoreCase, value);
+        public static FilterValue EqualIgnoreCase(object value) => new FilterValue(EFilterType.EqualsIgnoreCase, value);
 
         public static FilterValue And(IEnumerable<object> values) => new FilterValue(EFilterType.And, values);
 
         public static FilterValue Or(IEnumerable<object> values) => new FilterValue(EFilterType.Or, values);
 
-        public static FilterValue In(IEnumerable<object> values) => new FilterValue(EFilterType.In, values);
+        public static FilterValue In(IEnumerable<object> values) => new FilterValue(EFilterType.WhereIn, values);
 
-        public static FilterValue NotIn(IEnumerable<object> values) => new FilterValue(EFilterType.NotIn, values);
+        public static FilterValue NotIn(IEnumerable<object> values) => new FilterValue(EFilterType.WhereNotIn, values);
 
         /// <summary>
         /// This trims values to the count the type uses, so that a later constructor call with them
@@ -296,22 +296,22 @@ namespace IxbeDor.Insight.DataProcessing
                 }
                 case EFilterType.Equal:
                 case EFilterType.NotEqual:
-                case EFilterType.LessThan:
-                case EFilterType.LessThanOrEqual:
-                case EFilterType.GreaterThan:
-                case EFilterType.GreaterThanOrEqual:
+                case EFilterType.Less:
+                case EFilterType.LessOrEqual:
+                case EFilterType.Greater:
+                case EFilterType.GreaterOrEqual:
                 case EFilterType.Starts:
                 case EFilterType.Ends:
                 case EFilterType.Includes:
-                case EFilterType.EqualIgnoreCase:
+                case EFilterType.EqualsIgnoreCase:
                 case EFilterType.Like:
                 {
                     return values.Take(1).ToArray();
                 }
                 case EFilterType.And:
                 case EFilterType.Or:
-                case EFilterType.In:
-                case EFilterType.NotIn:
+                case EFilterType.WhereIn:
+                case EFilterType.WhereNotIn:
                 {
                     // List types keep every value in its original order.
                     return values.ToArray();
@@ -338,8 +338,8 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 case EFilterType.And:
                 case EFilterType.Or:
-                case EFilterType.In:
-                case EFilterType.NotIn:
+                case EFilterType.WhereIn:
+                case EFilterType.WhereNotIn:
                 {
                     return FilterValue.UnorderedComparer;
                 }
@@ -360,8 +360,8 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 case EFilterType.And:
                 case EFilterType.Or:
-                case EFilterType.In:
-                case EFilterType.NotIn:
+                case EFilterType.WhereIn:
+                case EFilterType.WhereNotIn:
                 {
                     return !Sequence.Any((IReadOnlyCollection<object>)this.Values);
                 }
@@ -383,14 +383,14 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 case EFilterType.Equal:
                 case EFilterType.NotEqual:
-                case EFilterType.LessThan:
-                case EFilterType.LessThanOrEqual:
-                case EFilterType.GreaterThan:
-                case EFilterType.GreaterThanOrEqual:
+                case EFilterType.Less:
+                case EFilterType.LessOrEqual:
+                case EFilterType.Greater:
+                case EFilterType.GreaterOrEqual:
                 case EFilterType.Starts:
                 case EFilterType.Ends:
                 case EFilterType.Includes:
-                case EFilterType.EqualIgnoreCase:
+                case EFilterType.EqualsIgnoreCase:
                 case EFilterType.Like:
                 {
                     // Single cannot throw here, because the constructors give these types exactly
@@ -414,11 +414,11 @@ namespace IxbeDor.Insight.DataProcessing
                     // And (b)".
                     return string.Join($" {this.FilterType} ", this.Values.Select(item => '(' + format(item) + ')'));
                 }
-                case EFilterType.In:
+                case EFilterType.WhereIn:
                 {
                     return $"In ({string.Join(", ", this.Values.Select(item => '"' + format(item) + '"'))})";
                 }
-                case EFilterType.NotIn:
+                case EFilterType.WhereNotIn:
                 {
                     return $"Not In ({string.Join(", ", this.Values.Select(item => '"' + format(item) + '"'))})";
                 }

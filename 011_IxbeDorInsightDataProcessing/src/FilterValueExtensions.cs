@@ -218,7 +218,7 @@ namespace IxbeDor.Insight.DataProcessing
 				case EFilterType.Equal:
 					return simpleExpression(true, false);
 
-				case EFilterType.EqualIgnoreCase:
+				case EFilterType.EqualsIgnoreCase:
 					return simpleExpression(true, true);
 
 				case EFilterType.NotEqual:
@@ -227,7 +227,7 @@ namespace IxbeDor.Insight.DataProcessing
 				case EFilterType.Between:
 					return new[] { expression, SqlExtensions.OpBetween, operand(0), SqlExtensions.OpAnd, operand(1) };
 
-				case EFilterType.NotBetween:
+				case EFilterType.Range:
 					return new[] { expression, SqlExtensions.OpGreaterThanOrEqual, operand(0), SqlExtensions.OpAnd, expression, SqlExtensions.OpLessThan, operand(1) };
 
 				case EFilterType.Less:
@@ -236,19 +236,19 @@ namespace IxbeDor.Insight.DataProcessing
 				case EFilterType.LessOrEqual:
 					return new[] { expression, SqlExtensions.OpLessThanOrEqual, operand(0) };
 
-				case EFilterType.More:
+				case EFilterType.Greater:
 					return new[] { expression, SqlExtensions.OpGreaterThan, operand(0) };
 
-				case EFilterType.MoreOrEqual:
+				case EFilterType.GreaterOrEqual:
 					return new[] { expression, SqlExtensions.OpGreaterThanOrEqual, operand(0) };
 
-				case EFilterType.StartsWith:
+				case EFilterType.Starts:
 					return like(LikeFilterKind.Starts);
 
-				case EFilterType.EndsWith:
+				case EFilterType.Ends:
 					return like(LikeFilterKind.Ends);
 
-				case EFilterType.Contains:
+				case EFilterType.Includes:
 					return like(LikeFilterKind.Includes);
 
 				case EFilterType.Like:
@@ -286,10 +286,10 @@ namespace IxbeDor.Insight.DataProcessing
 				case EFilterType.IsNotNull:
 					return isNull(false);
 
-				case EFilterType.IsOneOf:
-				case EFilterType.IsNotIn:
+				case EFilterType.WhereIn:
+				case EFilterType.WhereNotIn:
 				{
-					bool positive = filter.FilterType == EFilterType.IsOneOf;
+					bool positive = filter.FilterType == EFilterType.WhereIn;
 					var distinct = filter.Values.Distinct().ToList();
 					switch (distinct.Count)
 					{
@@ -343,7 +343,7 @@ namespace IxbeDor.Insight.DataProcessing
 					}
 				}
 
-				case EFilterType.None:
+				case EFilterType.Unknown:
 				default:
 					throw new ArgumentException($"Unsupported filter type: {filter.FilterType} for operand {expression}.", nameof(filter));
 			}
@@ -466,7 +466,7 @@ namespace IxbeDor.Insight.DataProcessing
 				case EFilterType.Equal:
 					return equal(0, true, true);
 
-				case EFilterType.EqualIgnoreCase:
+				case EFilterType.EqualsIgnoreCase:
 					return equal(0, true, true);
 
 				case EFilterType.NotEqual:
@@ -475,7 +475,7 @@ namespace IxbeDor.Insight.DataProcessing
 				case EFilterType.Between:
 					return value != null && notNull(0) && notNull(1) && compare(0) >= 0 && compare(1) <= 0;
 
-				case EFilterType.NotBetween:
+				case EFilterType.Range:
 					return value != null && notNull(0) && notNull(1) && compare(0) >= 0 && compare(1) < 0;
 
 				case EFilterType.Less:
@@ -484,19 +484,19 @@ namespace IxbeDor.Insight.DataProcessing
 				case EFilterType.LessOrEqual:
 					return value != null && notNull(0) && compare(0) <= 0;
 
-				case EFilterType.More:
+				case EFilterType.Greater:
 					return value != null && notNull(0) && compare(0) > 0;
 
-				case EFilterType.MoreOrEqual:
+				case EFilterType.GreaterOrEqual:
 					return value != null && notNull(0) && compare(0) >= 0;
 
-				case EFilterType.StartsWith:
+				case EFilterType.Starts:
 					return toString.Invoke(value).StartsWith(toString.Invoke(operandAt(0)), true, format as System.Globalization.CultureInfo);
 
-				case EFilterType.EndsWith:
+				case EFilterType.Ends:
 					return toString.Invoke(value).EndsWith(toString.Invoke(operandAt(0)), true, format as System.Globalization.CultureInfo);
 
-				case EFilterType.Contains:
+				case EFilterType.Includes:
 					return toString.Invoke(value).Contains(toString.Invoke(operandAt(0)), StringComparison.OrdinalIgnoreCase);
 
 				case EFilterType.Like:
@@ -517,13 +517,13 @@ namespace IxbeDor.Insight.DataProcessing
 				case EFilterType.IsNotNull:
 					return isNull(false);
 
-				case EFilterType.IsOneOf:
+				case EFilterType.WhereIn:
 					return indexes.Any(index => equal(index, true, true));
 
-				case EFilterType.IsNotIn:
+				case EFilterType.WhereNotIn:
 					return !indexes.Any(index => equal(index, true, true));
 
-				case EFilterType.None:
+				case EFilterType.Unknown:
 				default:
 					throw new ArgumentException($"Unsupported filter type: {filter.FilterType} for operand \"{value}\".", nameof(filter));
 			}
@@ -540,7 +540,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 			// Negative filters must hold for every value. All other filters need just one matching
 			// value.
-			var all = filter.FilterType == EFilterType.IsNotNull || filter.FilterType == EFilterType.NotEqual || filter.FilterType == EFilterType.IsNotIn;
+			var all = filter.FilterType == EFilterType.IsNotNull || filter.FilterType == EFilterType.NotEqual || filter.FilterType == EFilterType.WhereNotIn;
 			var func = all ? new Func<IEnumerable<object>, Func<object, bool>, bool>(Enumerable.All) : Enumerable.Any;
 			return func(values, value => IsSatisfy(filter, value, databaseType));
 		}
@@ -670,7 +670,7 @@ namespace IxbeDor.Insight.DataProcessing
 							var equalItems = item.Select(filter => filter.Values.Single()).Distinct().ToList();
 							if (equalItems.Count == 1)
 							{
-								var equalFilter = new FilterValue(EFilterType.IsOneOf, equalItems.Single());
+								var equalFilter = new FilterValue(EFilterType.WhereIn, equalItems.Single());
 								yield return equalFilter.FilterType.CreateGrouping(Sequence.Single(equalFilter));
 							}
 							else
@@ -712,8 +712,8 @@ namespace IxbeDor.Insight.DataProcessing
 			{
 				switch (item.Key)
 				{
-					case EFilterType.IsOneOf:
-					case EFilterType.IsNotIn:
+					case EFilterType.WhereIn:
+					case EFilterType.WhereNotIn:
 						var filter = ReduceWhereInIterator(item.Key, item);
 						yield return item.Key.CreateGrouping(Sequence.Single(filter));
 						break;
@@ -730,7 +730,7 @@ namespace IxbeDor.Insight.DataProcessing
 			if (items == null)
 				throw new ArgumentNullException(nameof(items));
 
-			var isOneOf = filterType == EFilterType.IsOneOf;
+			var isOneOf = filterType == EFilterType.WhereIn;
 			var values = items.Select(item => item.Values.AsEnumerable());
 			// IsOneOf sets are intersected because every one of them must hold. IsNotIn sets are
 			// united because each excludes its own values. For example, {1,2,3} and {2,3,4}
@@ -755,7 +755,7 @@ namespace IxbeDor.Insight.DataProcessing
 			{
 				switch (item.Key)
 				{
-					case EFilterType.IsOneOf:
+					case EFilterType.WhereIn:
 						whereIn = item;
 						if (whereNotIn != null)
 						{
@@ -765,7 +765,7 @@ namespace IxbeDor.Insight.DataProcessing
 						}
 						break;
 
-					case EFilterType.IsNotIn:
+					case EFilterType.WhereNotIn:
 						whereNotIn = item;
 						if (whereIn != null)
 						{
@@ -869,7 +869,7 @@ namespace IxbeDor.Insight.DataProcessing
 			if (!result.Any())
 				return FalseGrouping;
 
-			return EFilterType.IsOneOf.CreateGrouping(new[] { FilterValue.In(result) });
+			return EFilterType.WhereIn.CreateGrouping(new[] { FilterValue.In(result) });
 		}
 
 		internal static FilterValue CorrectInTypeFilter<TKey, TCollection>(FilterValue filter, ETypeKind typeKind) where TCollection : IEnumerable<FilterValue>

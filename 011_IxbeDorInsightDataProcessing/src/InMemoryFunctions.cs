@@ -536,28 +536,28 @@ namespace IxbeDor.Insight.DataProcessing {
             if (date == null) {
                 throw new ArgumentNullException(nameof(date));
             }
-            return date.Value.IntervalStart(ETimeInterval.kWeek, dayOfWeek);
+            return date.Value.IntervalStart(ETimeInterval.Week1, dayOfWeek);
         }
 
         private static DateTime? AddSeconds(DateTime? date, int? number) {
             if (HasNullArgument(date, number)) {
                 return null;
             }
-            return date.Value.AddInterval(ETimeInterval.kSecond, number.Value);
+            return date.Value.AddInterval(ETimeInterval.Second1, number.Value);
         }
 
         private static DateTime? AddDays(DateTime? date, int? number) {
             if (HasNullArgument(date, number)) {
                 return null;
             }
-            return date.Value.AddInterval(ETimeInterval.kDay, number.Value);
+            return date.Value.AddInterval(ETimeInterval.Day1, number.Value);
         }
 
         private static DateTime? AddMonths(DateTime? date, int? number) {
             if (HasNullArgument(date, number)) {
                 return null;
             }
-            return date.Value.AddInterval(ETimeInterval.kMonth, number.Value);
+            return date.Value.AddInterval(ETimeInterval.Month1, number.Value);
         }
 
         private static DateTime? YearStartFinancial(DateTime? date, int? shift) {
@@ -567,14 +567,14 @@ namespace IxbeDor.Insight.DataProcessing {
             // The month of the financial year start is shift % 11 + 1. Example: shift 3 gives
             // April, and shift 11 wraps to January. A negative shift can give a month of 0 or
             // below, and then the DateTime constructor throws.
-            return date.Value.IntervalStart(ETimeInterval.kYear, new CalendarOptions(new DateTime(date.Value.Year, (shift.Value % 11) + 1, 1), DayOfWeek.Monday));
+            return date.Value.IntervalStart(ETimeInterval.Year1, new CalendarOptions(new DateTime(date.Value.Year, (shift.Value % 11) + 1, 1), DayOfWeek.Monday));
         }
 
         private static DateTime? QuarterStartFinancial(DateTime? date, int? shift) {
             if (HasNullArgument(date, shift)) {
                 return null;
             }
-            return date.Value.IntervalStart(ETimeInterval.kQuarter, new CalendarOptions(new DateTime(date.Value.Year, (shift.Value % 11) + 1, 1), DayOfWeek.Monday));
+            return date.Value.IntervalStart(ETimeInterval.Quarter1, new CalendarOptions(new DateTime(date.Value.Year, (shift.Value % 11) + 1, 1), DayOfWeek.Monday));
         }
 
         private static DateTime CurrentDateTime() {
@@ -586,30 +586,30 @@ namespace IxbeDor.Insight.DataProcessing {
         }
 
         private static DateTime? HourStart(DateTime? date) {
-            return IntervalStartFunc(date, ETimeInterval.kHour);
+            return IntervalStartFunc(date, ETimeInterval.Hour1);
         }
         private static DateTime? DayStart(DateTime? date) {
-            return IntervalStartFunc(date, ETimeInterval.kDay);
+            return IntervalStartFunc(date, ETimeInterval.Day1);
         }
 
         private static DateTime? MinuteStart(DateTime? date) {
-            return IntervalStartFunc(date, ETimeInterval.kMinute);
+            return IntervalStartFunc(date, ETimeInterval.Minute1);
         }
 
         private static DateTime? SecondStart(DateTime? date) {
-            return IntervalStartFunc(date, ETimeInterval.kSecond);
+            return IntervalStartFunc(date, ETimeInterval.Second1);
         }
 
         private static DateTime? MonthStart(DateTime? date) {
-            return IntervalStartFunc(date, ETimeInterval.kMonth);
+            return IntervalStartFunc(date, ETimeInterval.Month1);
         }
 
         private static DateTime? QuarterStart(DateTime? date) {
-            return IntervalStartFunc(date, ETimeInterval.kQuarter);
+            return IntervalStartFunc(date, ETimeInterval.Quarter1);
         }
 
         private static DateTime? YearStart(DateTime? date) {
-            return IntervalStartFunc(date, ETimeInterval.kYear);
+            return IntervalStartFunc(date, ETimeInterval.Year1);
         }
 
         private static DateTime? WeekStartMonday(DateTime? date) {

@@ -208,8 +208,8 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 switch (processTimingDefinition.Aggregation)
                 {
-                    case AggregationType.Max:
-                    case AggregationType.Min:
+                    case AggregationType.Maximum:
+                    case AggregationType.Minimum:
                         return true;
 
                     default:
@@ -583,8 +583,8 @@ namespace IxbeDor.Insight.DataProcessing
                 return processTimingDefinition.Aggregation switch
                 {
                     AggregationType.Average => AggregationKind.Average,
-                    AggregationType.Max => AggregationKind.Max,
-                    AggregationType.Min => AggregationKind.Min,
+                    AggregationType.Maximum => AggregationKind.Max,
+                    AggregationType.Minimum => AggregationKind.Min,
                     _ => throw new InvalidOperationException(string.Format("Unsupported {0}::{1} = {2}", nameof(ProcessTimingDefinition), nameof(ProcessTimingDefinition.Aggregation), processTimingDefinition.Aggregation)),
                 };
             }
@@ -624,9 +624,8 @@ namespace IxbeDor.Insight.DataProcessing
             }
             switch (record.SaveEventToRepository)
             {
-                // Records that are not stored, or store only their mapping, are virtual.
-                case EEventSavingMode.NotStore:
-                case EEventSavingMode.StoreMapping:
+                // Records that are not stored, only queried on demand, are virtual.
+                case EEventSavingMode.OnDemand:
                     return true;
 
                 default:
@@ -814,7 +813,7 @@ namespace IxbeDor.Insight.DataProcessing
             var item = (MetricDimensionItem)metric.Dimensions[metric.ValueDimensionId];
             switch (item.TimeAggregation)
             {
-                case TimeAggregationKind.None:
+                case TimeAggregationKind.Regular:
                     return null;
 
                 case TimeAggregationKind.First:
@@ -962,7 +961,7 @@ namespace IxbeDor.Insight.DataProcessing
             }
             // An item scale of Unknown falls back to the metric's calculation interval, which
             // throws for unstored metrics.
-            if (item.Scale != ETimeInterval.Unknown)
+            if (item.Scale != ETimeInterval.Default)
             {
                 return item.Scale;
             }
@@ -975,7 +974,7 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 throw new ArgumentNullException(nameof(document));
             }
-            return document.SaveEventToRepository == EEventSavingMode.NotStore;
+            return document.SaveEventToRepository == EEventSavingMode.OnDemand;
         }
 
         public static bool IsOnDemand(this Metric metric)
@@ -1397,7 +1396,7 @@ namespace IxbeDor.Insight.DataProcessing
             }
             // Falls back to the format registered for Unknown when the frequency has none; missing
             // both throws.
-            var format = document.ApplyedDateFormat.GetItemOrDefault(frequency) ?? document.ApplyedDateFormat.GetItemOrDefault(ETimeInterval.Unknown);
+            var format = document.ApplyedDateFormat.GetItemOrDefault(frequency) ?? document.ApplyedDateFormat.GetItemOrDefault(ETimeInterval.Default);
             if (format == null)
             {
                 throw new ArgumentException(string.Format("Time format \"{0}\" for OLAP document {1} is not found.", frequency, document.Name));

@@ -246,7 +246,7 @@ namespace IxbeDor.Insight.DataProcessing
 				// Called for the side effect of caching the interval while the parameters are at
 				// hand.
 				if (@interval != null) @interval.Interval(parameters); // this caches the interval for the generator.  Otherwise it's in the wrong time zone.
-				else TypeUtils.DateTimeInterval.Infinity();
+				else Common.TypeUtils.DateTimeInterval.Infinity();
 			}
 
 			public IDictionary<ColumnAggregation, ResultCell> Results { get; private set; }

@@ -122,13 +122,13 @@ namespace IxbeDor.Insight.DataProcessing
 
             switch (filter.FilterType)
             {
-                case TypeUtils.EFilterType.Equal:
+                case Common.TypeUtils.EFilterType.Equal:
                     // Single throws unless an Equal filter holds exactly one value.
                     if (Equals(filter.Values.Single(), filterValue))
                         return null;
                     break;
 
-                case TypeUtils.EFilterType.In:
+                case Common.TypeUtils.EFilterType.WhereIn:
                     // An In filter is dropped only when its one value matches; a wider list still
                     // narrows the data and is kept.
                     if (filter.Values.Count == 1 && Equals(filter.Values.Single(), filterValue))

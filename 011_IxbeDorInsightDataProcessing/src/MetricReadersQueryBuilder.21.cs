@@ -439,7 +439,7 @@ namespace IxbeDor.Insight.DataProcessing
         [DebuggerDisplay("DbName = {DbName}")]
         private sealed class PreaggregatedTableKey
         {
-            public PreaggregatedTableKey(string dbName, ReadOnlyHashSet<string> dimensions, TypeUtils.ETimeInterval interval)
+            public PreaggregatedTableKey(string dbName, ReadOnlyHashSet<string> dimensions, Common.TypeUtils.ETimeInterval interval)
             {
                 if (dbName == null)
                     throw new ArgumentNullException("dbName");
@@ -454,7 +454,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             public ReadOnlyHashSet<string> Dimensions { get; }
 
-            public TypeUtils.ETimeInterval Interval { get; }
+            public Common.TypeUtils.ETimeInterval Interval { get; }
         }
 
         [DebuggerDisplay("DbName = {DbName}, IsGroupingRequired={IsGroupingRequired}")]

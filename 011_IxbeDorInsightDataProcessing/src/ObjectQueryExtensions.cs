@@ -192,9 +192,9 @@ namespace IxbeDor.Insight.DataProcessing
 							});
 					var result = Tuple.Create(intPeriodStart, date);
 
-					result = shiftFunc(result, ETimeInterval.Years);
-					result = shiftFunc(result, ETimeInterval.Months);
-					result = shiftFunc(result, ETimeInterval.Days);
+					result = shiftFunc(result, ETimeInterval.Year1);
+					result = shiftFunc(result, ETimeInterval.Month1);
+					result = shiftFunc(result, ETimeInterval.Day1);
 
 					return result.Item2;
 				});
@@ -346,8 +346,8 @@ namespace IxbeDor.Insight.DataProcessing
 				return interval;
 			if (storageSettings == null ||
 				storageSettings.Granulation == null ||
-				storageSettings.SaveToMetricsMart == EEventSavingMode.Disabled ||
-				storageSettings.SaveToMetricsMart == EEventSavingMode.Remote)
+				storageSettings.SaveToMetricsMart == EEventSavingMode.DontSave ||
+				storageSettings.SaveToMetricsMart == EEventSavingMode.OnDemand)
 			{
 				return interval;
 			}

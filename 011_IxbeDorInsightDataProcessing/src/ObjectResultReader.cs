@@ -138,7 +138,7 @@ namespace IxbeDor.Insight.DataProcessing
                 {
                     return null;
                 }
-                return TypeUtils.TypedReader.GetTypedNullableValue(reader, index, expression.Type.Kind);
+                return Common.TypeUtils.TypedReader.GetTypedNullableValue(reader, index, expression.Type.Kind);
             };
         }
     }

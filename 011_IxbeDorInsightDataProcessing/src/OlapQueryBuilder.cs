@@ -161,7 +161,7 @@ namespace IxbeDor.Insight.DataProcessing
             if (drilldownFilters != null && metric.Dimensions.TryGetItem(drilldownFilters.DimensionKey, out var dimension))
             {
                 var folder = CreateOlapScopeDimension(fields.GetFieldByFullName(dimension.DBName), dimension);
-                var filterType = drilldownFilters.Include ? EFilterType.EqualTo : EFilterType.NotEqualTo;
+                var filterType = drilldownFilters.Include ? EFilterType.Equal : EFilterType.NotEqual;
                 // The Include flag picks equality or inequality; the result is added even when
                 // CreateFilterOrNull returns null.
                 var mdx = OlapFilter.CreateFilterOrNull(folder, filterType, drilldownFilters.Values, null);
@@ -290,10 +290,10 @@ namespace IxbeDor.Insight.DataProcessing
 
                 // The configured day format is preferred, then a day-level field from the cube,
                 // then a member name built from the date-time field.
-                var dateFieldId = document.ApplyedDateFormat.FirstOrDefault(item => item.Interval == ETimeInterval.Days)?.FieldId;
+                var dateFieldId = document.ApplyedDateFormat.FirstOrDefault(item => item.Interval == ETimeInterval.Day1)?.FieldId;
                 if (dateFieldId == null)
                 {
-                    var itemTeMP = document.OlapCube.Document.GetTimeFields(document.DateTimeField, document.DateLevelName).FirstOrDefault(item => OlapTimeFormats.GetInterval(item) == ETimeInterval.Days)?.Id;
+                    var itemTeMP = document.OlapCube.Document.GetTimeFields(document.DateTimeField, document.DateLevelName).FirstOrDefault(item => OlapTimeFormats.GetInterval(item) == ETimeInterval.Day1)?.Id;
                     dateFieldId = itemTeMP ?? $"[{document.DateTimeField}].[{document.DateTimeField}].[{document.DateTimeField}]";
                 }
 

@@ -82,8 +82,8 @@ namespace IxbeDor.Insight.DataProcessing
             if (drillDownKey.IsTimed)
             {
                 var timeVal = drillDownKey.Frequency;
-                // A Total frequency means no time bucketing, so the raw time expression is used.
-                if (timeVal == ETimeInterval.Total || time == null)
+                // A Default frequency means no time bucketing, so the raw time expression is used.
+                if (timeVal == ETimeInterval.Default || time == null)
                     return time;
                 return time.Transform(item => item.Measure(timeVal, calendar));
             }

@@ -61,7 +61,7 @@ namespace IxbeDor.Insight.DataProcessing
                 throw new ArgumentNullException(nameof(selector));
 
             // An empty sequence gives true, because All holds for no items.
-            return filters.Select(selector).All(item => item.FilterType == TypeUtils.EFilterType.List || item.FilterType == TypeUtils.EFilterType.HierMembers);
+            return filters.Select(selector).All(item => item.FilterType == Common.TypeUtils.EFilterType.WhereIn || item.FilterType == Common.TypeUtils.EFilterType.Equal);
         }
 
         internal static IDictionary<string, IList<object>> GetFilterValues(IEnumerable<KeyValuePair<string, FilterValue>> filters)

@@ -453,7 +453,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             return TypedExpression.Typed(SqlExtensions.Math(
                     new SqlCase(SqlExtensions.Math(calendar.WorkingMinutesBefore.Expression, SqlExtensions.OpAdd,
-                            SqlExtensions.DateDiff(ETimeInterval.Minute, calendar.StartTime.Expression, date.Expression)),
+                            SqlExtensions.DateDiff(ETimeInterval.Minute1, calendar.StartTime.Expression, date.Expression)),
                         new KeyValuePair<ISqlExpression, ISqlExpression>(
                             SqlExtensions.Math(date.Expression, SqlExtensions.OpLessThanOrEqual, calendarInfo.FirstStart.Expression),
                             SqlExtensions.Zero),
@@ -483,7 +483,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             return
                 TypedExpression.Typed(new SqlCase(
-                    SqlExtensions.DateAdd(calendar.StartTime.Expression, ETimeInterval.Minute,
+                    SqlExtensions.DateAdd(calendar.StartTime.Expression, ETimeInterval.Minute1,
                         SqlExtensions.Math(resultMinutes.Expression, SqlExtensions.OpSubtract,
                             calendar.WorkingMinutesBefore.Expression)),
                     new KeyValuePair<ISqlExpression, ISqlExpression>(
@@ -509,7 +509,7 @@ namespace IxbeDor.Insight.DataProcessing
             if (resultTime == null)
                 throw new ArgumentNullException(nameof(resultTime));
 
-            return TypedExpression.Typed(new SqlCase(SqlExtensions.DateAdd(calendar.Day.Expression, ETimeInterval.Second, resultTime.Expression),
+            return TypedExpression.Typed(new SqlCase(SqlExtensions.DateAdd(calendar.Day.Expression, ETimeInterval.Second1, resultTime.Expression),
                 new KeyValuePair<ISqlExpression, ISqlExpression>(
                     SqlExtensions.Math(daysToAdd.Expression, SqlExtensions.OpEqual, SqlExtensions.Zero), sourceDate.Expression),
                   new KeyValuePair<ISqlExpression, ISqlExpression>(
@@ -559,7 +559,7 @@ namespace IxbeDor.Insight.DataProcessing
                 new SqlCase(SqlExtensions.Math(
                         calendar.WorkingMinutesBefore.Expression,
                         SqlOperator.Add,
-                        SqlExtensions.DateDiff(ETimeInterval.Minute,
+                        SqlExtensions.DateDiff(ETimeInterval.Minute1,
                             calendar.StartTime.Expression, date.Expression)),
 
                     new KeyValuePair<ISqlExpression, ISqlExpression>(
@@ -712,8 +712,8 @@ namespace IxbeDor.Insight.DataProcessing
         //-----------------------------------------------------------------------------------------
         private static ISqlExpression GetMinutesFromDayStartExpression(ISqlExpression date)
         {
-            ISqlExpression dayStart = SqlExtensions.IntervalStart(date, ETimeInterval.Day);
-            return SqlExtensions.DateDiff(ETimeInterval.Second, dayStart, date);
+            ISqlExpression dayStart = SqlExtensions.IntervalStart(date, ETimeInterval.Day1);
+            return SqlExtensions.DateDiff(ETimeInterval.Second1, dayStart, date);
         }
 
         //-----------------------------------------------------------------------------------------

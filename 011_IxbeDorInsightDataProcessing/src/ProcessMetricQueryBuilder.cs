@@ -114,7 +114,7 @@ namespace IxbeDor.Insight.DataProcessing
 			ITypedExpression<ISqlExpression> result;
 			switch (definition.Aggregation)
 			{
-				case AggregationType.Mean:
+				case AggregationType.Average:
 					// The mean is taken as a float so averaging seconds is not cut to an integer.
 					result = SqlExtensions.Average(timev.AsType(MetadataType.NullableFloat)).Typed(MetadataType.NullableFloat);
 					break;
@@ -154,7 +154,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 			// Each pair is measured in seconds. When an instance reaches the target step several
 			// times after one start, the minimum keeps only the earliest arrival.
-			var value = SqlExtensions.Min(SqlExtensions.DateDiff(ETimeInterval.Second, stepsFirst.Changed.Expression, stepsSecond.Changed.Expression)).Typed(MetadataType.NullableInt);
+			var value = SqlExtensions.Min(SqlExtensions.DateDiff(ETimeInterval.Second1, stepsFirst.Changed.Expression, stepsSecond.Changed.Expression)).Typed(MetadataType.NullableInt);
 
 			join.AddColumn(stepsFirst.InstanceId.Expression);
 			join.AddColumn(stepsFirst.Changed.Expression);
@@ -309,8 +309,8 @@ namespace IxbeDor.Insight.DataProcessing
 			var days = new SqlFunction("DATEDIFF_IN_DAYS", stepFrom, time);
 			var condExpr = SqlExtensions.Math(days, SqlExtensions.OpGreaterThan, SqlExtensions.Zero);
 			//if there more than one day then we calculate (n-1)day in seconds + 1st day in seconds (because the interval between the time and the date of the step must be trimmed for the fist day)
-			var thenaexpr = SqlExtensions.Math(days, SqlExtensions.OpMultiply, SecondsInDay, SqlExtensions.OpAdd, SqlExtensions.DateDiff(ETimeInterval.Second, SqlExtensions.DateAdd(stepFrom, ETimeInterval.Day, days), time));
-			var elseexpr = SqlExtensions.DateDiff(ETimeInterval.Second, stepFrom, time);
+			var thenaexpr = SqlExtensions.Math(days, SqlExtensions.OpMultiply, SecondsInDay, SqlExtensions.OpAdd, SqlExtensions.DateDiff(ETimeInterval.Second1, SqlExtensions.DateAdd(stepFrom, ETimeInterval.Day1, days), time));
+			var elseexpr = SqlExtensions.DateDiff(ETimeInterval.Second1, stepFrom, time);
 			// Each row yields seconds in the queue and the rows are averaged, so the Duration
 			// measure is the mean waiting time in seconds over all rows in the group.
 			return SqlExtensions.Average(SqlExtensions.IfThenElse(condExpr, thenaexpr, elseexpr)).Typed(MetadataType.NullableInt);
@@ -505,7 +505,7 @@ namespace IxbeDor.Insight.DataProcessing
 					case DrillDownKind.DateTime:
 						// A time drill-down with an Unknown frequency, or a metric with no time
 						// column, gets a null expression rather than an exception.
-						if (key.Frequency == ETimeInterval.Unknown || context.Time == null)
+						if (key.Frequency == ETimeInterval.Default || context.Time == null)
 							return null;
 						return context.Time.Expression.Measure(key.Frequency, calendar).Typed(MetadataType.NullableDateTime);
 					case DrillDownKind.SwimlaneGroup:

@@ -96,12 +96,12 @@ namespace IxbeDor.Insight.DataProcessing
                                 : new[] { table.Id, table.Name, table.Description, table.User, table.Started, table.Ended };
             ISQLOperand[] condition = current ? new ISQLOperand[] { table.Ended, SqlExtensions.OpIsNull } : null;
             OrderByItem[] ordering = current
-                                   ? new[] { new OrderByItem(table.Started, EOrderByDirection.Desc) }
+                                   ? new[] { new OrderByItem(table.Started, EOrderByDirection.Descending) }
                                    : new[]
                                      {
                                          new OrderByItem(SqlExtensions.IfThenElse(SqlExtensions.Math(new ISQLOperand[] { table.Ended, SqlExtensions.OpIsNull }), SqlExtensions.Zero, SqlExtensions.One)),
-                                         new OrderByItem(table.Ended, EOrderByDirection.Desc),
-                                         new OrderByItem(table.Started, EOrderByDirection.Desc)
+                                         new OrderByItem(table.Ended, EOrderByDirection.Descending),
+                                         new OrderByItem(table.Started, EOrderByDirection.Descending)
                                      };
             var cmd = new Select(table.Table, columns, null, null, condition, null, ordering) { TopRecordsCount = 1 };
             using (var reader = SQLQueryExecutor.ExecuteReader(connectionInformation, cmd))

@@ -291,7 +291,7 @@ namespace IxbeDor.Insight.DataProcessing
 		/// </summary>
 		public QueryDrillDown this[string dimensionId] => this[Key(dimensionId)];
 
-		public QueryDrillDown this[TypeUtils.ETimeInterval frequency] => this[Key(frequency)];
+		public QueryDrillDown this[Common.TypeUtils.ETimeInterval frequency] => this[Key(frequency)];
 
 		public QueryDrillDown this[Frequency frequency] => this[Key(frequency)];
 
@@ -300,7 +300,7 @@ namespace IxbeDor.Insight.DataProcessing
 			return new DrillDownKey(dimensionId);
 		}
 
-		private DrillDownKey Key(TypeUtils.ETimeInterval frequency)
+		private DrillDownKey Key(Common.TypeUtils.ETimeInterval frequency)
 		{
 			return new DrillDownKey(frequency);
 		}
@@ -317,7 +317,7 @@ namespace IxbeDor.Insight.DataProcessing
 			return Contains(Key(dimensionId));
 		}
 
-		public bool Contains(TypeUtils.ETimeInterval frequency)
+		public bool Contains(Common.TypeUtils.ETimeInterval frequency)
 		{
 			return Contains(Key(frequency));
 		}
@@ -332,7 +332,7 @@ namespace IxbeDor.Insight.DataProcessing
 			return Remove(Key(dimensionId));
 		}
 
-		public bool Remove(TypeUtils.ETimeInterval frequency)
+		public bool Remove(Common.TypeUtils.ETimeInterval frequency)
 		{
 			return Remove(Key(frequency));
 		}
@@ -347,7 +347,7 @@ namespace IxbeDor.Insight.DataProcessing
 			return base.TryGetItem(Key(dimensionId), out value);
 		}
 
-		public new bool TryGetItem(TypeUtils.ETimeInterval frequency, out QueryDrillDown value)
+		public new bool TryGetItem(Common.TypeUtils.ETimeInterval frequency, out QueryDrillDown value)
 		{
 			return base.TryGetItem(Key(frequency), out value);
 		}
@@ -362,7 +362,7 @@ namespace IxbeDor.Insight.DataProcessing
 			return base.GetItemOrDefault(Key(dimensionId), @default);
 		}
 
-		public new QueryDrillDown GetItemOrDefault(TypeUtils.ETimeInterval frequency, QueryDrillDown @default = null)
+		public new QueryDrillDown GetItemOrDefault(Common.TypeUtils.ETimeInterval frequency, QueryDrillDown @default = null)
 		{
 			return base.GetItemOrDefault(Key(frequency), @default);
 		}
@@ -435,7 +435,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 		public QueryDrillDown this[string dimensionId] => Items[dimensionId];
 
-		public QueryDrillDown this[TypeUtils.ETimeInterval frequency] => Items[frequency];
+		public QueryDrillDown this[Common.TypeUtils.ETimeInterval frequency] => Items[frequency];
 
 		public QueryDrillDown this[Frequency frequency] => Items[frequency];
 
@@ -444,7 +444,7 @@ namespace IxbeDor.Insight.DataProcessing
 			return Items.Contains(dimensionId);
 		}
 
-		public bool Contains(TypeUtils.ETimeInterval frequency)
+		public bool Contains(Common.TypeUtils.ETimeInterval frequency)
 		{
 			return Items.Contains(frequency);
 		}
@@ -459,7 +459,7 @@ namespace IxbeDor.Insight.DataProcessing
 			return Items.TryGetItem(dimensionId, out value);
 		}
 
-		public new bool TryGetItem(TypeUtils.ETimeInterval frequency, out QueryDrillDown value)
+		public new bool TryGetItem(Common.TypeUtils.ETimeInterval frequency, out QueryDrillDown value)
 		{
 			return Items.TryGetItem(frequency, out value);
 		}
@@ -474,7 +474,7 @@ namespace IxbeDor.Insight.DataProcessing
 			return Items.GetItemOrDefault(dimensionId, @default);
 		}
 
-		public new QueryDrillDown GetItemOrDefault(TypeUtils.ETimeInterval frequency, QueryDrillDown @default = null)
+		public new QueryDrillDown GetItemOrDefault(Common.TypeUtils.ETimeInterval frequency, QueryDrillDown @default = null)
 		{
 			return Items.GetItemOrDefault(frequency, @default);
 		}

@@ -305,14 +305,14 @@ namespace IxbeDor.Insight.DataProcessing
 
 			switch (value.SaveEventToRepository)
 			{
-				case EEventSavingMode.Disabled:
+				case EEventSavingMode.DontSave:
 					return false;
 
-				case EEventSavingMode.Denormalized:
-				case EEventSavingMode.Normalized:
+				case EEventSavingMode.Overwrite:
+				case EEventSavingMode.Save:
 					return true;
 
-				case EEventSavingMode.DenormalizedWithMapping:
+				case EEventSavingMode.OnDemand:
 					// With mapping, the record counts as internal if any mapping source is
 					// internal.
 					return ((IDBMappingDocument)value).IsInternal(deploy);
@@ -433,14 +433,14 @@ namespace IxbeDor.Insight.DataProcessing
 
 			switch (value.SaveEventToRepository)
 			{
-				case EEventSavingMode.Disabled:
+				case EEventSavingMode.DontSave:
 					return false;
 
-				case EEventSavingMode.Denormalized:
-				case EEventSavingMode.Normalized:
+				case EEventSavingMode.Overwrite:
+				case EEventSavingMode.Save:
 					return value.CanEdit();
 
-				case EEventSavingMode.DenormalizedWithMapping:
+				case EEventSavingMode.OnDemand:
 					return ((IDBMappingDocument)value).IsEditable();
 
 				default:
@@ -640,9 +640,9 @@ namespace IxbeDor.Insight.DataProcessing
 				// NoFill sorts ascending and FillWithValues sorts descending. Any other fill adds
 				// no sort direction.
 				case EDrillDownFillType.NoFill:
-					return SqlOrderByDirection.Asc;
+					return SqlOrderByDirection.Ascending;
 				case EDrillDownFillType.FillWithValues:
-					return SqlOrderByDirection.Desc;
+					return SqlOrderByDirection.Descending;
 				default:
 					return SqlOrderByDirection.None;
 			}
@@ -655,9 +655,9 @@ namespace IxbeDor.Insight.DataProcessing
 				// Top sorts descending so the largest values come first, and Bottom sorts
 				// ascending.
 				case DrillDownFilterType.Top:
-					return SqlOrderByDirection.Desc;
+					return SqlOrderByDirection.Descending;
 				case DrillDownFilterType.Bottom:
-					return SqlOrderByDirection.Asc;
+					return SqlOrderByDirection.Ascending;
 				default:
 					return SqlOrderByDirection.None;
 			}
@@ -736,7 +736,7 @@ namespace IxbeDor.Insight.DataProcessing
 				throw new ArgumentNullException(nameof(scopes));
 
 			// NotSet has no grain to compare against, so it is rejected.
-			if (frequency == ETimeInterval.NotSet)
+			if (frequency == ETimeInterval.Default)
 				throw new ArgumentOutOfRangeException(nameof(frequency), frequency, string.Empty);
 
 			// A time drill-down coarser than the stored frequency needs re-grouping. So does
@@ -1301,13 +1301,13 @@ namespace IxbeDor.Insight.DataProcessing
 			switch (summaryType)
 			{
 				case ESummaryType.Week:
-					return ETimeInterval.Week;
+					return ETimeInterval.Week1;
 
 				case ESummaryType.Month:
-					return ETimeInterval.Month;
+					return ETimeInterval.Month1;
 
 				case ESummaryType.Year:
-					return ETimeInterval.Year;
+					return ETimeInterval.Year1;
 
 				default:
 					var message = $@"Unsupported summary type: {summaryType}.";
@@ -1425,9 +1425,9 @@ namespace IxbeDor.Insight.DataProcessing
 
 				 var boundOfSummaryType = expression.IntervalStart(freq, key.CalendarOptions);
 				 var current = Tuple.Create(truncatedDate, boundOfSummaryType);
-				 current = truncated(current, ETimeInterval.Week);
-				 current = truncated(current, ETimeInterval.Date);
-				 current = truncated(current, ETimeInterval.Second);
+				 current = truncated(current, ETimeInterval.Week1);
+				 current = truncated(current, ETimeInterval.Day1);
+				 current = truncated(current, ETimeInterval.Second1);
 
 				 return current.Item2;
 			 }
@@ -1497,7 +1497,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 			// Moving averages are not allowed when the interval is NotSet, or when any time
 			// drill-down is finer than the interval.
-			return interval != ETimeInterval.NotSet && !drilldowns.OfType<ColumnTimeDrillDown>().Any(item => item.Frequency < interval);
+			return interval != ETimeInterval.Default && !drilldowns.OfType<ColumnTimeDrillDown>().Any(item => item.Frequency < interval);
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Analyzer issue.")]
 		internal static DateTimeDuration GetMovingAverage(IEnumerable<ColumnDrillDown> drilldowns, DateTimeDuration value)
@@ -1976,8 +1976,8 @@ namespace IxbeDor.Insight.DataProcessing
 		public static SqlOrderByDirection Direction(this SortOptions options)
 		{
 			return options.IsAscending
-					   ? SqlOrderByDirection.Asc
-					   : SqlOrderByDirection.Desc;
+					   ? SqlOrderByDirection.Ascending
+					   : SqlOrderByDirection.Descending;
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "It is method extension.")]
 		public static string ToXml(this ConnectionInformation value)

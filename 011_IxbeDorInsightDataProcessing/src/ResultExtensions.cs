@@ -149,9 +149,9 @@ namespace IxbeDor.Insight.DataProcessing
 			if(row        == null) throw new ArgumentNullException("row");
 			if(parameters == null) throw new ArgumentNullException("parameters");
 
-			// Starting at Eternity lets any real frequency replace the candidate on the first
+			// Starting at Year1, the largest frequency, lets any real frequency replace the candidate on the first
 			// timed drilldown.
-			const ETimeInterval largestTimeInterval = ETimeInterval.Eternity;
+			const ETimeInterval largestTimeInterval = ETimeInterval.Year1;
 
 			var         candidateInterval = null as DateTimeInterval;
 			var         candidateFrequency  = largestTimeInterval;

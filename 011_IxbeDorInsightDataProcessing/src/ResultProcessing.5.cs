@@ -43,7 +43,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 			if (drillDownKey.IsTimed)
 			{
-				return GetSortKeyFunc<DateTime>(drillDownKey, parameters)(source, row => row.DrillDowns[indexScope].Time ?? TypeUtils.DateTimeInterval.InfinityFrom);
+				return GetSortKeyFunc<DateTime>(drillDownKey, parameters)(source, row => row.DrillDowns[indexScope].Time ?? Common.TypeUtils.DateTimeInterval.InfinityFrom);
 			}
 
 			if (orderBySeries == null)
@@ -87,7 +87,7 @@ namespace IxbeDor.Insight.DataProcessing
 				if (value is DateTime)
 				{
 					return GetSortKeyFunc<DateTime>(drillDownKey, parameters)(source,
-						row => (DateTime)(row.Values[sortIndex].Result() ?? TypeUtils.DateTimeInterval.InfinityFrom));
+						row => (DateTime)(row.Values[sortIndex].Result() ?? Common.TypeUtils.DateTimeInterval.InfinityFrom));
 				}
 			}
 

@@ -559,13 +559,13 @@ namespace IxbeDor.Insight.DataProcessing
 
         private static readonly ReadOnlyDictionary<ETimeInterval, string> IntervalFunctions = new Dictionary<ETimeInterval, string>
         {
-            [ETimeInterval.Year] = "YEAR_START",
-            [ETimeInterval.Quarter] = "QUARTER_START",
-            [ETimeInterval.Month] = "MONTH_START",
-            [ETimeInterval.Day] = "DAY_START",
-            [ETimeInterval.Hour] = "HOUR_START",
-            [ETimeInterval.Min] = "MINUTE_START",
-            [ETimeInterval.Sec] = "SECOND_START",
+            [ETimeInterval.Year1] = "YEAR_START",
+            [ETimeInterval.Quarter1] = "QUARTER_START",
+            [ETimeInterval.Month1] = "MONTH_START",
+            [ETimeInterval.Day1] = "DAY_START",
+            [ETimeInterval.Hour1] = "HOUR_START",
+            [ETimeInterval.Minute1] = "MINUTE_START",
+            [ETimeInterval.Second1] = "SECOND_START",
         }.AsReadOnly();
 
         private static readonly ReadOnlyDictionary<DayOfWeek, string> WeekIntervalFunctions = new Dictionary<DayOfWeek, string>
@@ -581,8 +581,8 @@ namespace IxbeDor.Insight.DataProcessing
 
         private static readonly ReadOnlyDictionary<ETimeInterval, string> IntervalFinancialFunctions = new Dictionary<ETimeInterval, string>
         {
-            [ETimeInterval.Year] = "FINANCIAL_YEAR_START",
-            [ETimeInterval.Quarter] = "FINANCIAL_QUARTER_START",
+            [ETimeInterval.Year1] = "FINANCIAL_YEAR_START",
+            [ETimeInterval.Quarter1] = "FINANCIAL_QUARTER_START",
         }.AsReadOnly();
 
         public static ISqlExpression IntervalStart(ISqlExpression expression, ETimeInterval interval, CalendarOptions calendar = default)
@@ -615,7 +615,7 @@ namespace IxbeDor.Insight.DataProcessing
                 // of the week. Every other interval missing from both tables is rejected here.
                 switch (interval)
                 {
-                    case ETimeInterval.Week:
+                    case ETimeInterval.Week1:
                         // The table covers all seven DayOfWeek values, so only an undefined enum
                         // value makes this indexer throw.
                         functionName = WeekIntervalFunctions[firstDayOfWeek];
@@ -653,28 +653,28 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 // Min jumps straight to Sec after one factor of 60. Hour enters below and reaches
                 // Min, so it collects both factors.
-                case ETimeInterval.Min:
+                case ETimeInterval.Minute1:
                     multiplier *= 60;
-                    goto case ETimeInterval.Sec;
-                case ETimeInterval.Hour:
+                    goto case ETimeInterval.Second1;
+                case ETimeInterval.Hour1:
                     multiplier *= 60;
-                    goto case ETimeInterval.Min;
-                case ETimeInterval.Sec:
+                    goto case ETimeInterval.Minute1;
+                case ETimeInterval.Second1:
                     functionName = "ADD_SECONDS";
                     break;
-                case ETimeInterval.Week:
+                case ETimeInterval.Week1:
                     multiplier *= 7;
-                    goto case ETimeInterval.Day;
-                case ETimeInterval.Day:
+                    goto case ETimeInterval.Day1;
+                case ETimeInterval.Day1:
                     functionName = "ADD_DAYS";
                     break;
-                case ETimeInterval.Year:
+                case ETimeInterval.Year1:
                     multiplier *= 12;
-                    goto case ETimeInterval.Month;
-                case ETimeInterval.Quarter:
+                    goto case ETimeInterval.Month1;
+                case ETimeInterval.Quarter1:
                     multiplier *= 3;
-                    goto case ETimeInterval.Month;
-                case ETimeInterval.Month:
+                    goto case ETimeInterval.Month1;
+                case ETimeInterval.Month1:
                     functionName = "ADD_MONTHS";
                     break;
                 default:
@@ -713,11 +713,11 @@ namespace IxbeDor.Insight.DataProcessing
 
         private static readonly ReadOnlyDictionary<ETimeInterval, int> Seconds = new Dictionary<ETimeInterval, int>
         {
-            [ETimeInterval.Sec] = 1,
-            [ETimeInterval.Min] = 60,
-            [ETimeInterval.Hour] = 3600,
-            [ETimeInterval.Day] = 86400,
-            [ETimeInterval.Week] = 604800,
+            [ETimeInterval.Second1] = 1,
+            [ETimeInterval.Minute1] = 60,
+            [ETimeInterval.Hour1] = 3600,
+            [ETimeInterval.Day1] = 86400,
+            [ETimeInterval.Week1] = 604800,
         }.AsReadOnly();
 
         /// <summary>
@@ -738,18 +738,18 @@ namespace IxbeDor.Insight.DataProcessing
 
         public static ISqlExpression Weekday(ISqlExpression expression)
         {
-            return DatePart(expression, ETimeInterval.Week);
+            return DatePart(expression, ETimeInterval.Week1);
         }
 
         public static ISqlExpression GetHour(ISqlExpression expression)
         {
-            return DatePart(expression, ETimeInterval.Hour);
+            return DatePart(expression, ETimeInterval.Hour1);
         }
 
         private static readonly ReadOnlyDictionary<ETimeInterval, string> DatePartFunctions = new Dictionary<ETimeInterval, string>
         {
-            [ETimeInterval.Hour] = "GET_HOUR",
-            [ETimeInterval.Week] = "WEEKDAY",
+            [ETimeInterval.Hour1] = "GET_HOUR",
+            [ETimeInterval.Week1] = "WEEKDAY",
         }.AsReadOnly();
 
         public static ISqlExpression DatePart(ISqlExpression expression, ETimeInterval part)

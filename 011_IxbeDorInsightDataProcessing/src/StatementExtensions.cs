@@ -286,16 +286,14 @@ namespace IxbeDor.Insight.DataProcessing
 					return EStatementType.First;
 				case AggregationType.Last:
 					return EStatementType.Last;
-				case AggregationType.Max:
+				case AggregationType.Maximum:
 					return EStatementType.Max;
-				case AggregationType.Min:
+				case AggregationType.Minimum:
 					return EStatementType.Min;
 				case AggregationType.CountDistinct:
 					return EStatementType.CountDistinct;
-				case AggregationType.StdDev:
+				case AggregationType.OneStandardDeviation:
 					return EStatementType.StdDev;
-				case AggregationType.Percentile:
-					return EStatementType.Percentile;
 				case AggregationType.Median:
 					return EStatementType.Median;
 				case AggregationType.Spread:
@@ -338,9 +336,9 @@ namespace IxbeDor.Insight.DataProcessing
 				case EStatementType.BusinessUserLast:
 					return AggregationType.Last;
 				case EStatementType.Min:
-					return AggregationType.Min;
+					return AggregationType.Minimum;
 				case EStatementType.Max:
-					return AggregationType.Max;
+					return AggregationType.Maximum;
 				case EStatementType.Sum:
 				case EStatementType.BusinessAccountSum:
 				case EStatementType.BusinessDeviceSum:
@@ -355,7 +353,7 @@ namespace IxbeDor.Insight.DataProcessing
 				case EStatementType.BusinessUserAvg:
 					return AggregationType.Average;
 				case EStatementType.StdDev:
-					return AggregationType.StdDev;
+					return AggregationType.OneStandardDeviation;
 				case EStatementType.Median:
 					return AggregationType.Median;
 				case EStatementType.Spread:
@@ -379,13 +377,13 @@ namespace IxbeDor.Insight.DataProcessing
 					return AggregationKind.First;
 				case AggregationType.Last:
 					return AggregationKind.Last;
-				case AggregationType.Max:
+				case AggregationType.Maximum:
 					return AggregationKind.Max;
-				case AggregationType.Min:
+				case AggregationType.Minimum:
 					return AggregationKind.Min;
 				case AggregationType.CountDistinct:
 					return AggregationKind.CountDistinct;
-				case AggregationType.StdDev:
+				case AggregationType.OneStandardDeviation:
 					return AggregationKind.StdDev;
 				case AggregationType.Median:
 					return AggregationKind.Median;

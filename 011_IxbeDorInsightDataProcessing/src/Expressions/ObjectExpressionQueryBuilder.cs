@@ -381,7 +381,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 
 			var from = GetConstantValue<int>(expression.From);
 			var to = GetConstantValue<int>(expression.To);
-			var intervalFrequency = ((TypeUtils.ETimeInterval)GetConstantValue<int>(expression.IntervalFrequency));
+			var intervalFrequency = ((Common.TypeUtils.ETimeInterval)GetConstantValue<int>(expression.IntervalFrequency));
 			var intervalLength = GetConstantValue<int>(expression.IntervalLength);
 			var process = MetadataService.GetProcess(State.Project.Processes[expression.ProcessId]);
 			var instanceTable = new ProcessInstancesTable(new SqlTable(process.DbName, null), process);

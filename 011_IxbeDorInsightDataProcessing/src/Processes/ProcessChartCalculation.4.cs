@@ -84,7 +84,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 				       {
 					       DataRows = log.Execute(() => rows.ToList(), "Calculate DataRows"),
 					       TimeInterval = parameters.TimeInterval.ToInterval(),
-					       LastAvailableDate = parameters.TimeInterval.Right ?? TypeUtils.DateTimeInterval.InfinityTo,
+					       LastAvailableDate = parameters.TimeInterval.Right ?? Common.TypeUtils.DateTimeInterval.InfinityTo,
 					       TotalAmount = totalCount.Value ?? -1
 				       };
 		}
@@ -200,7 +200,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			return new TrellisSwimlaneChartData
 				       {
 					       TrellisData = charts.ToList(),
-					       LastAvailableDate = parameters.TimeInterval.Right ?? TypeUtils.DateTimeInterval.InfinityTo
+					       LastAvailableDate = parameters.TimeInterval.Right ?? Common.TypeUtils.DateTimeInterval.InfinityTo
 				       };
 		}
 	}

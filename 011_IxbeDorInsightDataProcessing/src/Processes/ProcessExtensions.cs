@@ -647,10 +647,10 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			switch (filterType)
 			{
 				case EFilterType.Equal:
-				case EFilterType.In:
+				case EFilterType.WhereIn:
 					return true;
 				case EFilterType.NotEqual:
-				case EFilterType.NotIn:
+				case EFilterType.WhereNotIn:
 					return false;
 				default:
 					return null;
@@ -902,9 +902,9 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 					return filter.Values.Single() == null ? FilterValue.NotIn(allValues) : filter;
 				case EFilterType.NotEqual:
 					return filter.Values.Single() == null ? FilterValue.In(allValues) : filter;
-				case EFilterType.In:
+				case EFilterType.WhereIn:
 					return filter.Values.Any(item => item == null) ? FilterValue.NotIn(allValues.Except(filter.Values)) : filter;
-				case EFilterType.NotIn:
+				case EFilterType.WhereNotIn:
 					return filter.Values.Any(item => item == null) ? FilterValue.In(allValues.Except(filter.Values)) : filter;
 				case EFilterType.And:
 					// And and Or are rewritten recursively, so nested null tests are reduced too.
@@ -912,18 +912,14 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 				case EFilterType.Or:
 					return FilterValue.Or(filter.Values.Cast<FilterValue>().ReduceNullFilterValues(allValues));
 				// These types carry no null test to rewrite and are passed through unchanged.
-				case EFilterType.None:
+				case EFilterType.Unknown:
 				case EFilterType.Like:
-				case EFilterType.True:
-				case EFilterType.False:
-				case EFilterType.StartsWith:
-				case EFilterType.EndsWith:
+				case EFilterType.Starts:
+				case EFilterType.Ends:
 				case EFilterType.Greater:
 				case EFilterType.GreaterOrEqual:
 				case EFilterType.Less:
 				case EFilterType.LessOrEqual:
-				case EFilterType.Regexp:
-				case EFilterType.Not:
 					return filter;
 				// A filter type missing from this list throws instead of passing through silently.
 				default:

@@ -39,7 +39,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes {
 			ITypedExpression<ISqlExpression> ordinal      = WithAliasPrefix(new SqlColumn(column.Table, column.Name, column.Type, column.IsNullable, column.DefaultValue).Typed(context.Steps.Ordinal.Type), OrdinalAlias);
 			// Duration is the difference in whole seconds between interval start and end. It is
 			// cast to float so averages and spread are not truncated.
-			ITypedExpression<ISqlExpression> time         = WithAliasPrefix(SqlExtensions.DateDiff(ETimeInterval.Second, parameters.IntervalStart.Expression, parameters.IntervalEnd.Expression).ToFloat().Typed(MetadataType.Float), TimeAlias);
+			ITypedExpression<ISqlExpression> time         = WithAliasPrefix(SqlExtensions.DateDiff(ETimeInterval.Second1, parameters.IntervalStart.Expression, parameters.IntervalEnd.Expression).ToFloat().Typed(MetadataType.Float), TimeAlias);
 			ITypedExpression<ISqlExpression> fromStep     = WithAliasPrefix(parameters.FromStep, FromStepAlias);
 			ITypedExpression<ISqlExpression> toStep       = WithAliasPrefix(parameters.ToStep, ToStepAlias);
 			// Null expressions and columns whose alias the caller did not request are dropped. The
