@@ -27,7 +27,7 @@ namespace IxbeDor.Insight.DataProcessing
 
       new StatementVisitor  
       {
-        OperatorAction = op => hasDivision |= op.OperatorType == EOperatorType.Divide
+        OperatorAction = op => hasDivision |= op.OperatorType == EOperatorType.Division
       }.Visit(statement);
 
 

@@ -551,31 +551,31 @@ namespace IxbeDor.Insight.DataProcessing
 		{
 			switch (value)
 			{
-				case EOperatorType.Plus:
+				case EOperatorType.Addition:
 					return SqlOperator.Add;
-				case EOperatorType.Minus:
+				case EOperatorType.Subtraction:
 					return SqlOperator.Subtract;
-				case EOperatorType.Multiply:
+				case EOperatorType.Multiplication:
 					return SqlOperator.Multiply;
 				case EOperatorType.Division:
 					return SqlOperator.Divide;
-				case EOperatorType.LeftParen:
+				case EOperatorType.LeftBracket:
 					return SqlOperator.LeftBracket;
-				case EOperatorType.RightParen:
+				case EOperatorType.RightBracket:
 					return SqlOperator.RightBracket;
-				case EOperatorType.AND:
+				case EOperatorType.And:
 					return SqlOperator.And;
-				case EOperatorType.OR:
+				case EOperatorType.Or:
 					return SqlOperator.Or;
-				case EOperatorType.NOT:
+				case EOperatorType.Not:
 					return SqlOperator.Not;
 				case EOperatorType.Equal:
 					return SqlOperator.Equal;
 				case EOperatorType.NotEqual:
 					return SqlOperator.NotEqual;
-				case EOperatorType.Greater:
+				case EOperatorType.GreaterThan:
 					return SqlOperator.Greater;
-				case EOperatorType.Less:
+				case EOperatorType.LessThan:
 					return SqlOperator.Less;
 				case EOperatorType.IsNull:
 					return SqlOperator.IsNull;

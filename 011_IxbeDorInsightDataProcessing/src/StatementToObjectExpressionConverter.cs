@@ -340,7 +340,7 @@ namespace IxbeDor.Insight.DataProcessing
       }
 
       Operator @operator = statementOperator.Operator;
-      if (@operator.OperatorType == EOperatorType.LeftBrackets || @operator.OperatorType == EOperatorType.RightBrackets)
+      if (@operator.OperatorType == EOperatorType.LeftBracket || @operator.OperatorType == EOperatorType.RightBracket)
       {
         throw SyntaxError($"Unpaired bracket {@operator}.");
       }
@@ -384,10 +384,10 @@ namespace IxbeDor.Insight.DataProcessing
 
       switch (@operator.OperatorType)
       {
-        case EOperatorType.Plus:
+        case EOperatorType.Addition:
           State.PushOperand(ObjectExpression.Plus(argument));
           break;
-        case EOperatorType.Minus:
+        case EOperatorType.Subtraction:
           State.PushOperand(ObjectExpression.Minus(argument));
           break;
         case EOperatorType.Not:
@@ -421,16 +421,16 @@ namespace IxbeDor.Insight.DataProcessing
 
       switch (@operator.OperatorType)
       {
-        case EOperatorType.Plus:
+        case EOperatorType.Addition:
           State.PushOperand(ObjectExpression.Add(first, second));
           break;
-        case EOperatorType.Minus:
+        case EOperatorType.Subtraction:
           State.PushOperand(ObjectExpression.Subtract(first, second));
           break;
-        case EOperatorType.Multiply:
+        case EOperatorType.Multiplication:
           State.PushOperand(ObjectExpression.Multiply(first, second));
           break;
-        case EOperatorType.Divide:
+        case EOperatorType.Division:
           State.PushOperand(ObjectExpression.Divide(first, second));
           break;
         case EOperatorType.And:
@@ -451,10 +451,10 @@ namespace IxbeDor.Insight.DataProcessing
         case EOperatorType.LessThan:
           State.PushOperand(ObjectExpression.LessThan(first, second));
           break;
-        case EOperatorType.GreaterThanOrEqual:
+        case EOperatorType.GreaterOrEqual:
           State.PushOperand(ObjectExpression.GreaterThanOrEqual(first, second));
           break;
-        case EOperatorType.LessThanOrEqual:
+        case EOperatorType.LessOrEqual:
           State.PushOperand(ObjectExpression.LessThanOrEqual(first, second));
           break;
         case EOperatorType.BitwiseOr:
@@ -480,7 +480,7 @@ namespace IxbeDor.Insight.DataProcessing
       while (State.Current.HasOperators)
       {
         var poppedOperator = State.PopOperator();
-        if (poppedOperator.Operator.OperatorType == EOperatorType.LeftBrackets)
+        if (poppedOperator.Operator.OperatorType == EOperatorType.LeftBracket)
         {
           return;
         }
@@ -501,21 +501,21 @@ namespace IxbeDor.Insight.DataProcessing
       EOperatorType operatorType = statementOperator.Operator.OperatorType;
       switch (statementOperator.Operator.OperatorType)
       {
-        case EOperatorType.Plus:
-        case EOperatorType.Minus:
+        case EOperatorType.Addition:
+        case EOperatorType.Subtraction:
           // A previously recorded capacity takes priority; otherwise plus or minus with at most
           // one operand available is treated as unary, for example the leading minus in "-a".
           return statementOperator.SupposedCapacity ?? (State.Current.OperandsCount <= 1 ? OperatorCapacity.Unary : OperatorCapacity.Binary);
-        case EOperatorType.Multiply:
-        case EOperatorType.Divide:
+        case EOperatorType.Multiplication:
+        case EOperatorType.Division:
         case EOperatorType.And:
         case EOperatorType.Or:
         case EOperatorType.Equal:
         case EOperatorType.NotEqual:
         case EOperatorType.GreaterThan:
         case EOperatorType.LessThan:
-        case EOperatorType.GreaterThanOrEqual:
-        case EOperatorType.LessThanOrEqual:
+        case EOperatorType.GreaterOrEqual:
+        case EOperatorType.LessOrEqual:
         case EOperatorType.BitwiseOr:
         case EOperatorType.BitwiseAnd:
         case EOperatorType.Modulo:
@@ -609,10 +609,10 @@ namespace IxbeDor.Insight.DataProcessing
       // is pushed without reducing anything on the stack.
       OperatorCapacity? unaryMinus = State.Current.Previous is Operator ? OperatorCapacity.Unary : (OperatorCapacity?)null;
 
-      if (@operator.OperatorType == EOperatorType.RightBrackets)
+      if (@operator.OperatorType == EOperatorType.RightBracket)
       {
         ProcessRightBracket();
-      } else if (@operator.OperatorType == EOperatorType.LeftBrackets)
+      } else if (@operator.OperatorType == EOperatorType.LeftBracket)
       {
         State.PushOperator(new StatementOperator(@operator));
       } else if (unaryMinus == OperatorCapacity.Unary)

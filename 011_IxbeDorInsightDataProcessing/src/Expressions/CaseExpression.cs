@@ -1,5 +1,6 @@
 using IxbeDor.Insight.Common;
 using System;
+using IxbeDor.Insight.DataProcessing.Metadata;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
@@ -10,7 +11,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 	/// <summary>
 	/// An expression that represents match/case expression. (Similar to switch statement.)
 	/// </summary>
-	[DataContract(Namespace = Constants.DataContractsNamespace)]
+	[DataContract(Namespace = DataProcessingSerializationHelper.Namespace)]
 	public sealed class CaseExpression : ObjectExpression, IEquatable<CaseExpression>
 	{
 		#region .ctor / Data Members
@@ -153,7 +154,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 	/// Represents a single section of the <see cref="CaseExpression"/> that consists from condition
 	/// and expected expression if condition evaluates to true.
 	/// </summary>
-	[DataContract(Namespace = Constants.DataContractsNamespace)]
+	[DataContract(Namespace = DataProcessingSerializationHelper.Namespace)]
 	public sealed class CaseSection :  IEquatable<CaseSection>
 	{
 		/// <summary>

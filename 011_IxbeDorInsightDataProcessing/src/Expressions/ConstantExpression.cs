@@ -1,4 +1,5 @@
 using System;
+using IxbeDor.Insight.DataProcessing.Metadata;
 using System.Runtime.Serialization;
 
 namespace IxbeDor.Insight.DataProcessing.Expressions
@@ -6,7 +7,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 	/// <summary>
 	/// Represents a constant (boolean/numeric/date, etc).
 	/// </summary>
-	[DataContract(Namespace = Constants.DataContractsNamespace)]
+	[DataContract(Namespace = DataProcessingSerializationHelper.Namespace)]
 	public sealed class ConstantExpression : ObjectExpression, IEquatable<ConstantExpression>
 	{
 		#region .ctor / Data Members

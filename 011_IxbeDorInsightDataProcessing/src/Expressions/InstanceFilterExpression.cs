@@ -1,4 +1,5 @@
 using System;
+using IxbeDor.Insight.DataProcessing.Metadata;
 using System.Runtime.Serialization;
 
 namespace IxbeDor.Insight.DataProcessing.Expressions
@@ -6,7 +7,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 	/// <summary>
 	/// Represents an expression that filter processes by that are related to given instance.
 	/// </summary>
-	[DataContract(Namespace = Constants.DataContractsNamespace)]
+	[DataContract(Namespace = DataProcessingSerializationHelper.Namespace)]
 	public sealed class InstanceFilterExpression : ProcessFilterExpression, IEquatable<InstanceFilterExpression>
 	{
 		#region .ctor / Data Members

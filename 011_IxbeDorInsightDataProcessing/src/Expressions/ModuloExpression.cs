@@ -1,4 +1,5 @@
 using System;
+using IxbeDor.Insight.DataProcessing.Metadata;
 using System.Runtime.Serialization;
 
 namespace IxbeDor.Insight.DataProcessing.Expressions
@@ -6,7 +7,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 	/// <summary>
 	/// Represents a modulo operation in an expression.
 	/// </summary>
-	[DataContract(Namespace = Constants.DataContractsNamespace)]
+	[DataContract(Namespace = DataProcessingSerializationHelper.Namespace)]
 	public sealed class ModuloExpression : BinaryExpression, IEquatable<ModuloExpression>
 	{
 		#region .ctor / Data Members

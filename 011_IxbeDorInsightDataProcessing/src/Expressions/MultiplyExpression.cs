@@ -1,4 +1,5 @@
 using System;
+using IxbeDor.Insight.DataProcessing.Metadata;
 using System.Runtime.Serialization;
 
 namespace IxbeDor.Insight.DataProcessing.Expressions
@@ -6,7 +7,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 	/// <summary>
 	/// Represents an 'multiply' operation in an expression.
 	/// </summary>
-	[DataContract(Namespace = Constants.DataContractsNamespace)]
+	[DataContract(Namespace = DataProcessingSerializationHelper.Namespace)]
 	public sealed class MultiplyExpression : BinaryExpression, IEquatable<MultiplyExpression>
 	{
 		#region .ctor / Data Members
