@@ -137,7 +137,7 @@ namespace IxbeDor.Insight.DataProcessing
     /// <param name="statementType">
     /// The statement type value to test.
     /// </param>
-    public static bool IsFirstLast(EStatementType statementType)
+    public static bool IsFirstLast(this EStatementType statementType)
     {
       // Statement types with no aggregation kind are never First or Last.
       var aggregationKind = statementType.AsAggregationKind();

@@ -193,7 +193,7 @@ namespace IxbeDor.Insight.DataProcessing
 			}
 		}
 
-		public static string SecureConnectionString(ConnectionInformation? input)
+		public static string SecureConnectionString(this ConnectionInformation? input)
 		{
 			if (input == null)
 			{

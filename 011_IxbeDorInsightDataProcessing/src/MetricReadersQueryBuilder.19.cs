@@ -17,7 +17,7 @@ using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataProcessing.Processes;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using ProcessDefDimensionId = IxbeDor.Insight.Common.Pair<string, IxbeDor.Insight.Common.ObjectId>;
+using ProcessDefDimensionId = IxbeDor.Insight.Common.Pair<string, IxbeDor.Insight.DataProcessing.ObjectId>;
 
 namespace IxbeDor.Insight.DataProcessing
 {

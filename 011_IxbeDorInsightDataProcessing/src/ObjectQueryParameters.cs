@@ -281,7 +281,7 @@ public sealed class ObjectQueryParameters : IQueryParameters
 
     /// <inheritdoc />
     [DataMember(EmitDefaultValue = false)]
-    public PagingOptions? Paging { get; set; }
+    public PagingOptions Paging { get; set; }
 
     /// <inheritdoc />
     [DataMember(EmitDefaultValue = true)]

@@ -87,7 +87,7 @@ namespace IxbeDor.Insight.DataProcessing
 		[SuppressMessage("Performance", "CA1802:Use literals where appropriate", Justification = "Extensibility.")]
 		[SuppressMessage("Reliability", "CA2000:Dispose objects before losing scope", Justification = "It is discarded object.")]
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Incorrect warning.")]
-		public static string GenerateTableName(EDatabaseType databaseType, object prefix = null)
+		public static string GenerateTableName(this EDatabaseType databaseType, object prefix = null)
 		{
 			return UniqueTableNameGenerator.GetName(databaseType, prefix);
 		}
@@ -233,7 +233,7 @@ namespace IxbeDor.Insight.DataProcessing
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Analyzer issue.")]
 		[SuppressMessage("Reliability", "CA2000:Dispose objects before losing scope", Justification = "Analyzer issue.")]
-		internal static GroupingResult GroupAverage(ITypedExpression<ISqlExpression> value, ITypedExpression<ISqlExpression> weight = null)
+		internal static GroupingResult GroupAverage(this ITypedExpression<ISqlExpression> value, ITypedExpression<ISqlExpression> weight = null)
 		{
 			if (value == null)
 				throw new ArgumentNullException(nameof(value));
@@ -259,7 +259,7 @@ namespace IxbeDor.Insight.DataProcessing
 		}
 
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Analyzer issue.")]
-		public static GroupingResult GroupResult(AggregationKind? aggregation, ITypedExpression<ISqlExpression> value, ITypedExpression<ISqlExpression> weight = null)
+		public static GroupingResult GroupResult(this AggregationKind? aggregation, ITypedExpression<ISqlExpression> value, ITypedExpression<ISqlExpression> weight = null)
 		{
 			if (value == null)
 				throw new ArgumentNullException(nameof(value));
@@ -509,7 +509,7 @@ namespace IxbeDor.Insight.DataProcessing
 		}
 
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Exception.")]
-		public static bool CanMakeSingleQuery(ConnectionInformation first, ConnectionInformation second, ISqlQuery query = null)
+		public static bool CanMakeSingleQuery(this ConnectionInformation first, ConnectionInformation second, ISqlQuery query = null)
 		{
 			bool HasDatabaseSupport(ConnectionInformation information)
 			{
@@ -1033,7 +1033,7 @@ namespace IxbeDor.Insight.DataProcessing
 			return result;
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Internal method.")]
-		internal static ISqlOperand[] GetEqualsCondition(ISqlExpression left, ISqlExpression right, bool nullable)
+		internal static ISqlOperand[] GetEqualsCondition(this ISqlExpression left, ISqlExpression right, bool nullable)
 		{
 			if (!nullable)
 			{
@@ -1056,7 +1056,7 @@ namespace IxbeDor.Insight.DataProcessing
 			return condition.Math(); // math is logical bracket
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Internal method.")]
-		internal static ISqlExpression MakeEquals(ISqlExpression left, ISqlExpression right, bool nullable)
+		internal static ISqlExpression MakeEquals(this ISqlExpression left, ISqlExpression right, bool nullable)
 		{
 			if (!nullable)
 			{
@@ -1267,7 +1267,7 @@ namespace IxbeDor.Insight.DataProcessing
 		}
 
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Internal method.")]
-		public static ISqlExpression Shift(ISqlExpression expression, DateTimeDuration value)
+		public static ISqlExpression Shift(this ISqlExpression expression, DateTimeDuration value)
 		{
 			if (expression == null)
 				throw new ArgumentNullException(nameof(expression));
@@ -1279,12 +1279,12 @@ namespace IxbeDor.Insight.DataProcessing
 			return expression.DateAdd(value.IntervalType, value.IntervalCount);
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Internal method.")]
-		public static ISqlExpression Measure(ISqlExpression expression, ETimeInterval scale, CalendarOptions calendar = default)
+		public static ISqlExpression Measure(this ISqlExpression expression, ETimeInterval scale, CalendarOptions calendar = default)
 		{
 			return expression.IntervalStart(scale, calendar);
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Internal method.")]
-		public static ISqlExpression Measure(ISqlExpression expression, ETimeInterval scale, DayOfWeek firstDayOfWeek, DateTime? financialYearStart = null)
+		public static ISqlExpression Measure(this ISqlExpression expression, ETimeInterval scale, DayOfWeek firstDayOfWeek, DateTime? financialYearStart = null)
 		{
 			return SqlExtensions.IntervalStart(expression, scale, firstDayOfWeek, financialYearStart);
 		}
@@ -1500,7 +1500,7 @@ namespace IxbeDor.Insight.DataProcessing
 			return interval != ETimeInterval.Default && !drilldowns.OfType<ColumnTimeDrillDown>().Any(item => item.Frequency < interval);
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Analyzer issue.")]
-		internal static DateTimeDuration GetMovingAverage(IEnumerable<ColumnDrillDown> drilldowns, DateTimeDuration value)
+		internal static DateTimeDuration GetMovingAverage(this IEnumerable<ColumnDrillDown> drilldowns, DateTimeDuration value)
 		{
 			if (value.IsNullOrEmpty() || !IsMovingAverageAllowed(drilldowns, value.IntervalType))
 				return null;
@@ -1640,7 +1640,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Analyzer issue.")]
 		[SuppressMessage("Security", "CA5362:Potential reference cycle causing denial of service", Justification = "Analyzer issue.")]
-		public static object ParseFixedValue(string fixedValue)
+		public static object ParseFixedValue(this string fixedValue)
 		{
 			if (string.IsNullOrEmpty(fixedValue))
 				return null;
@@ -1996,7 +1996,7 @@ namespace IxbeDor.Insight.DataProcessing
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Internal method.")]
 		[SuppressMessage("Design", "AV1561:Minimize the number of catch clauses in a try statement", Justification = "Need to handle the case explicitly.")]
-		public static ConnectionInformation FromXml(string value)
+		public static ConnectionInformation FromXml(this string value)
 		{
 			if (value == null)
 				throw new ArgumentNullException(nameof(value));
@@ -2194,14 +2194,14 @@ namespace IxbeDor.Insight.DataProcessing
 			inner.OrderItems.Clear();
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Exception.")]
-		public static SqlExists BuildExists(ISqlCode source, IEnumerable<ISqlOperand> where, EDatabaseType databaseType, bool negative = false)
+		public static SqlExists BuildExists(this ISqlCode source, IEnumerable<ISqlOperand> where, EDatabaseType databaseType, bool negative = false)
 		{
 			// Any other source is wrapped in a new select, so only a passed-in SqlSelect is
 			// modified.
 			return BuildExists(source as SqlSelect ?? new SqlSelect(source), where, databaseType, negative);
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Exception.")]
-		public static SqlExists BuildExists(SqlSelect source, IEnumerable<ISqlOperand> where, EDatabaseType databaseType, bool negative = false)
+		public static SqlExists BuildExists(this SqlSelect source, IEnumerable<ISqlOperand> where, EDatabaseType databaseType, bool negative = false)
 		{
 			if (source == null)
 				throw new ArgumentNullException(nameof(source));

@@ -632,7 +632,7 @@ namespace IxbeDor.Insight.DataProcessing
             // ArgumentNullException there.
             return IsAllColumnsNotMandatory(parameters?.Series, parameters?.DrillDowns);
         }
-        public static bool IsAllColumnsNotMandatory(IEnumerable<ReaderColumn> columns, IEnumerable<ReaderColumn> drilldowns)
+        public static bool IsAllColumnsNotMandatory(this IEnumerable<ReaderColumn> columns, IEnumerable<ReaderColumn> drilldowns)
         {
             if (columns == null)
             {

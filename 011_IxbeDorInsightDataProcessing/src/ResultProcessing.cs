@@ -46,7 +46,7 @@ namespace IxbeDor.Insight.DataProcessing
         /// </returns>
         /// <seealso cref="AsNullable(object)"/>
         [ExcludeFromCodeCoverage]
-        public static bool IsNullable(object value) => value == null || value is string str && str.Length == 0;
+        public static bool IsNullable(this object value) => value == null || value is string str && str.Length == 0;
 
         /// <summary>
         /// Fills the rows of the translation table with the empty translation names values.

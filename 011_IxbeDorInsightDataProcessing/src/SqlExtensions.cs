@@ -221,27 +221,27 @@ namespace IxbeDor.Insight.DataProcessing
             return Aggregate("COUNT", argument, distinct, partitionBy);
         }
 
-        public static SqlFunction Sum(ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
+        public static SqlFunction Sum(this ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
         {
             return Aggregate("SUM", argument, distinct, partitionBy);
         }
 
-        public static SqlFunction Average(ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
+        public static SqlFunction Average(this ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
         {
             return Aggregate("AVG", argument, distinct, partitionBy);
         }
 
-        public static SqlFunction Min(ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
+        public static SqlFunction Min(this ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
         {
             return Aggregate("MIN", argument, distinct, partitionBy);
         }
 
-        public static SqlFunction Max(ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
+        public static SqlFunction Max(this ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
         {
             return Aggregate("MAX", argument, distinct, partitionBy);
         }
 
-        public static SqlFunction StdDev(ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
+        public static SqlFunction StdDev(this ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
         {
             return Aggregate("STDEV", argument, distinct, partitionBy);
         }
@@ -285,7 +285,7 @@ namespace IxbeDor.Insight.DataProcessing
             return RankingWindow("ROW_NUMBER", new[] { orderBy }, partitionBy);
         }
 
-        public static SqlFunction RowNumber(IEnumerable<SqlOrderBy> orderBy, params ISqlExpression[] partitionBy)
+        public static SqlFunction RowNumber(this IEnumerable<SqlOrderBy> orderBy, params ISqlExpression[] partitionBy)
         {
             if (orderBy == null)
                 throw new ArgumentNullException(nameof(orderBy));
@@ -293,7 +293,7 @@ namespace IxbeDor.Insight.DataProcessing
             return RankingWindow("ROW_NUMBER", orderBy, partitionBy);
         }
 
-        public static SqlFunction Rank(SqlOrderBy orderBy, params ISqlExpression[] partitionBy)
+        public static SqlFunction Rank(this SqlOrderBy orderBy, params ISqlExpression[] partitionBy)
         {
             if (orderBy == null)
                 throw new ArgumentNullException(nameof(orderBy));
@@ -341,7 +341,7 @@ namespace IxbeDor.Insight.DataProcessing
             return RankingWindow("NTILE", orderBy, partitionBy);
         }
 
-        public static SqlFunction PercentileDisc(ISqlExpression percentile, SqlOrderBy withinGroup, IEnumerable<SqlOrderBy> orderBy = null, params ISqlExpression[] partitionBy)
+        public static SqlFunction PercentileDisc(this ISqlExpression percentile, SqlOrderBy withinGroup, IEnumerable<SqlOrderBy> orderBy = null, params ISqlExpression[] partitionBy)
         {
             // PERCENTILE_DISC is always built with a WITHIN GROUP ordering, so one is required
             // here.
@@ -351,7 +351,7 @@ namespace IxbeDor.Insight.DataProcessing
             return RankingWindow("PERCENTILE_DISC", percentile, withinGroup, orderBy, partitionBy);
         }
 
-        public static SqlFunction Median(ISqlExpression value, IEnumerable<SqlOrderBy> orderBy = null, params ISqlExpression[] partitionBy)
+        public static SqlFunction Median(this ISqlExpression value, IEnumerable<SqlOrderBy> orderBy = null, params ISqlExpression[] partitionBy)
         {
             if (value == null)
                 throw new ArgumentNullException(nameof(value));
@@ -376,7 +376,7 @@ namespace IxbeDor.Insight.DataProcessing
             return Coalesce(items.AsEnumerable());
         }
 
-        public static ISqlExpression Coalesce(IEnumerable<ISqlExpression> items)
+        public static ISqlExpression Coalesce(this IEnumerable<ISqlExpression> items)
         {
             if (items == null)
                 throw new ArgumentNullException(nameof(items));
@@ -409,7 +409,7 @@ namespace IxbeDor.Insight.DataProcessing
             return new SqlFunction("ISNULL", check, replacement);
         }
 
-        public static ISqlExpression NullIf(ISqlExpression expression, ISqlExpression comparison)
+        public static ISqlExpression NullIf(this ISqlExpression expression, ISqlExpression comparison)
         {
             if (expression == null)
                 throw new ArgumentNullException(nameof(expression));
@@ -441,7 +441,7 @@ namespace IxbeDor.Insight.DataProcessing
             return new SqlFunction("TO_DATE", expression);
         }
 
-        public static SqlFunction ToInt(ISqlExpression expression)
+        public static SqlFunction ToInt(this ISqlExpression expression)
         {
             if (expression == null)
                 throw new ArgumentNullException(nameof(expression));
@@ -449,7 +449,7 @@ namespace IxbeDor.Insight.DataProcessing
             return new SqlFunction("TO_INT", expression);
         }
 
-        public static SqlFunction ToFloat(ISqlExpression expression)
+        public static SqlFunction ToFloat(this ISqlExpression expression)
         {
             if (expression == null)
                 throw new ArgumentNullException(nameof(expression));
@@ -488,7 +488,7 @@ namespace IxbeDor.Insight.DataProcessing
             }
         }
 
-        public static SqlFunction ToLower(ISqlExpression expression)
+        public static SqlFunction ToLower(this ISqlExpression expression)
         {
             if (expression == null)
                 throw new ArgumentNullException(nameof(expression));
@@ -523,7 +523,7 @@ namespace IxbeDor.Insight.DataProcessing
             return args.Aggregate<ISqlExpression, ISqlExpression>(null, (seed, item) => seed == null ? item : Concat(seed, item));
         }
 
-        public static ISqlExpression Replace(ISqlExpression source, ISqlExpression oldValue, ISqlExpression newValue)
+        public static ISqlExpression Replace(this ISqlExpression source, ISqlExpression oldValue, ISqlExpression newValue)
         {
             if (source == null)
                 throw new ArgumentNullException(nameof(source));
@@ -585,12 +585,12 @@ namespace IxbeDor.Insight.DataProcessing
             [ETimeInterval.Quarter1] = "FINANCIAL_QUARTER_START",
         }.AsReadOnly();
 
-        public static ISqlExpression IntervalStart(ISqlExpression expression, ETimeInterval interval, CalendarOptions calendar = default)
+        public static ISqlExpression IntervalStart(this ISqlExpression expression, ETimeInterval interval, CalendarOptions calendar = default)
         {
             return IntervalStart(expression, interval, calendar.FirstDayOfWeek, calendar.YearStart);
         }
 
-        public static ISqlExpression IntervalStart(ISqlExpression expression, ETimeInterval interval, DayOfWeek firstDayOfWeek, DateTime? financialYearStart = null)
+        public static ISqlExpression IntervalStart(this ISqlExpression expression, ETimeInterval interval, DayOfWeek firstDayOfWeek, DateTime? financialYearStart = null)
         {
             if (expression == null)
                 throw new ArgumentNullException(nameof(expression));
@@ -628,7 +628,7 @@ namespace IxbeDor.Insight.DataProcessing
             return new SqlFunction(functionName, arguments.ToArray());
         }
 
-        public static ISqlExpression DateAdd(ISqlExpression expression, ETimeInterval interval, int count = 1)
+        public static ISqlExpression DateAdd(this ISqlExpression expression, ETimeInterval interval, int count = 1)
         {
             if (expression == null)
                 throw new ArgumentNullException(nameof(expression));
@@ -686,7 +686,7 @@ namespace IxbeDor.Insight.DataProcessing
             return Tuple.Create(functionName, multiplier);
         }
 
-        public static ISqlExpression DateAdd(ISqlExpression expression, DateTimeDuration shift)
+        public static ISqlExpression DateAdd(this ISqlExpression expression, DateTimeDuration shift)
         {
             if (shift == null)
                 throw new ArgumentNullException(nameof(shift));
@@ -694,7 +694,7 @@ namespace IxbeDor.Insight.DataProcessing
             return DateAdd(expression, shift.IntervalType, shift.IntervalCount);
         }
 
-        public static ISqlExpression DateAdd(ISqlExpression expression, ETimeInterval interval, ISqlExpression count)
+        public static ISqlExpression DateAdd(this ISqlExpression expression, ETimeInterval interval, ISqlExpression count)
         {
             if (expression == null)
                 throw new ArgumentNullException(nameof(expression));
@@ -848,19 +848,19 @@ namespace IxbeDor.Insight.DataProcessing
             return GetIntervalFilter(time, from, to, includeEnd);
         }
 
-        public static ISqlOperand[] GetIntervalFilter(ISqlExpression time, DateTimeRange range, bool includeEnd = false)
+        public static ISqlOperand[] GetIntervalFilter(this ISqlExpression time, DateTimeRange range, bool includeEnd = false)
         {
             return CreateFilter(range.ToInterval(), time, includeEnd);
         }
 
-        public static ISqlOperand[] GetIntervalFilter(ISqlExpression time, DateTime? start, DateTime? end, bool includeEnd = false)
+        public static ISqlOperand[] GetIntervalFilter(this ISqlExpression time, DateTime? start, DateTime? end, bool includeEnd = false)
         {
             // A missing start or end is replaced by the matching infinity marker, which
             // CreateFilter then drops again.
             return CreateFilter(new DateTimeInterval(start ?? DateTimeInterval.InfinityFrom, end ?? DateTimeInterval.InfinityTo), time, includeEnd);
         }
 
-        public static ISqlOperand[] GetIntervalFilter(ISqlExpression time, ISqlExpression start, ISqlExpression end, bool includeEnd = false)
+        public static ISqlOperand[] GetIntervalFilter(this ISqlExpression time, ISqlExpression start, ISqlExpression end, bool includeEnd = false)
         {
             if (time == null)
                 throw new ArgumentNullException(nameof(time));
@@ -892,7 +892,7 @@ namespace IxbeDor.Insight.DataProcessing
             }
         }
 
-        public static ISqlOperand[] CreateLike(ISqlExpression expression, string pattern, char escape = '\0', bool negative = false)
+        public static ISqlOperand[] CreateLike(this ISqlExpression expression, string pattern, char escape = '\0', bool negative = false)
         {
             SqlConstant patternConstant = new SqlConstant(pattern);
             // A '\0' escape means no ESCAPE clause is emitted.

@@ -207,7 +207,7 @@ namespace IxbeDor.Insight.DataProcessing
 		/// The match is exact and case-sensitive. Unknown names return null. "COUNT(*)" is the only
 		/// spelling that maps to CountAll.
 		/// </summary>
-		public static AggregationKind? GetAggregationKind(String function)
+		public static AggregationKind? GetAggregationKind(this String function)
 		{
 			switch (function)
 			{

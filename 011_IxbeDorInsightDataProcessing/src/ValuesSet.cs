@@ -16,7 +16,7 @@ namespace IxbeDor.Insight.DataProcessing
             return new ValuesSet<T>(negative, values);
         }
 
-        public static ValuesSet<T> Positive<T>(IEnumerable<T> values)
+        public static ValuesSet<T> Positive<T>(this IEnumerable<T> values)
         {
             return Create(false, values);
         }

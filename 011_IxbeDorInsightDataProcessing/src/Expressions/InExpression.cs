@@ -39,7 +39,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
         /// Always typed as Bool whatever the operand type, since IN yields a truth value.
         /// </summary>
         internal InExpression(ObjectExpression expression, bool isNot, IEnumerable<ObjectExpression> values)
-            : base(Metadata.MetadataType.Bool)
+            : base(MetadataType.Bool)
         {
             // The operand is required because Equals, GetHashCode and Clone read it without null
             // checks.

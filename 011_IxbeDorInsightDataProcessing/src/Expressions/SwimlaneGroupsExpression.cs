@@ -27,7 +27,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
         /// Always typed as Bool, since it acts as a filter.
         /// </summary>
         internal SwimlaneGroupsExpression(ObjectId processId, IEnumerable<ObjectId> items)
-            : base(processId, Metadata.MetadataType.Bool)
+            : base(processId, MetadataType.Bool)
         {
             // A null sequence becomes an empty collection, so Items is never null and null and
             // empty compare equal.

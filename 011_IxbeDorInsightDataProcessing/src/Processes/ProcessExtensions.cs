@@ -97,7 +97,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// Expanded comparison treats [1,1,2] and [1,2] as different paths. Collapsed comparison
 		/// treats them as the same.
 		/// </summary>
-		public static EqualityComparer<IReadOnlyList<int>> GetPathEqualityComparer(bool collapsed)
+		public static EqualityComparer<IReadOnlyList<int>> GetPathEqualityComparer(this bool collapsed)
 		{
 			return collapsed ? CollapsedPathEqualityComparer : ExpandedPathEqualityComparer;
 		}
@@ -222,7 +222,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// The result is as long as the collapsed path, and its sum equals the input count. An
 		/// empty path gives an empty list.
 		/// </summary>
-		public static IReadOnlyList<int> GetCollapsedPathLength(IReadOnlyCollection<int> expandedPath)
+		public static IReadOnlyList<int> GetCollapsedPathLength(this IReadOnlyCollection<int> expandedPath)
 		{
 			if (expandedPath == null)
 			{
