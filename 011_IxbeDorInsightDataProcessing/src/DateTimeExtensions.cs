@@ -23,22 +23,22 @@ namespace IxbeDor.Insight.DataProcessing
 
         #region Date and Time Range Extensions
 
-        public static DateTime Max(DateTime left, DateTime right)
+        public static DateTime Max(this DateTime left, DateTime right)
         {
             return left >= right ? left : right;
         }
 
-        public static DateTime? Max(DateTime? left, DateTime? right)
+        public static DateTime? Max(this DateTime? left, DateTime? right)
         {
             return left.HasValue && right.HasValue ? Max(left.Value, right.Value) : (DateTime?) null;
         }
 
-        public static DateTime Min(DateTime left, DateTime right)
+        public static DateTime Min(this DateTime left, DateTime right)
         {
             return left <= right ? left : right;
         }
 
-        public static DateTime? Min(DateTime? left, DateTime? right)
+        public static DateTime? Min(this DateTime? left, DateTime? right)
         {
             return left.HasValue && right.HasValue ? Min(left.Value, right.Value) : (DateTime?) null;
         }

@@ -337,12 +337,24 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 using (var timerLogging = parameters.Log.StartStopwatch("PostProcessResults"))
                 {
+                    // Runs one step over every row set, timed under the step's name.
+                    void processResult(Action<KeyValuePair<ItemCollection<DrillDownKey>, ItemCollection<ResultRow>>, ResultProcessingParameters> step, string name)
+                    {
+                        using (parameters.Log.StartStopwatch(name))
+                        {
+                            foreach (var item in rows)
+                            {
+                                step(item, parameters);
+                            }
+                        }
+                    }
+
                     // Time buckets are adjusted before missing rows are inserted, so inserted rows
                     // line up with the adjusted bounds. Cumulative values come last so that they
                     // include the filled and fixed rows.
                     processResult(AjustTimeBounds, "AjustTimeBounds");
 
-                    processResult(InsertMissingRows, "InsertMissingRows");
+                    processResult((s, p) => InsertMissingRows(s, p.Parameters, intervalFilter), "InsertMissingRows");
 
                     if (parameters.Parameters.IsRecordQuery())
                     {
@@ -374,7 +386,7 @@ namespace IxbeDor.Insight.DataProcessing
             using (var timerLogging = parameters.Log.StartStopwatch("JoinResults"))
             {
                 var newTable =
-                    new ResultTable(JoinResults(rows, parameters.Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals)), totalCells, table.OtherCells, table.ColumnIntervals, calculatedRowCount: table.TotalRowCount)
+                    new ResultTable(JoinResults(rows, parameters.Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals)), totalCells, table.OtherCells, table.ColumnIntervals, totalRowCount: table.TotalRowCount)
                     {
                         // This is the row count of the set keyed by exactly one drill-down, or
                         // null when there is no such set.

@@ -100,6 +100,26 @@ namespace IxbeDor.Insight.DataProcessing
         }
 
         /// <summary>
+        /// Prepares one row set: rows outside the interval filter are dropped. With completely set,
+        /// the set also gets the post-processing steps (time bounds, missing rows, fixed values,
+        /// absent lines and cumulative values).
+        /// </summary>
+        private static void Process(KeyValuePair<ItemCollection<DrillDownKey>, ItemCollection<ResultRow>> resultSet, ResultProcessingParameters parameters, Func<DateTime, ETimeInterval, bool> intervalFilter, bool completely)
+        {
+            if (parameters == null) {
+                throw new ArgumentNullException("parameters");
+            }
+            FilterRows(resultSet, parameters.Parameters, intervalFilter);
+            if (completely) {
+                AjustTimeBounds(resultSet, parameters);
+                InsertMissingRows(resultSet, parameters.Parameters, intervalFilter);
+                ApplyFixedValues(resultSet, parameters);
+                ApplyAbsentLines(resultSet, parameters);
+                ApplyCumulativeValues(resultSet, parameters);
+            }
+        }
+
+        /// <summary>
         /// Drops the rows whose finest timed value falls outside the filter. The collection is
         /// rewritten only when at least one row was removed.
         /// </summary>
@@ -290,10 +310,85 @@ namespace IxbeDor.Insight.DataProcessing
                 select row).ToList<ItemCollection<ResultDrillDown>>();
             // Matches each combination to its existing rows by drill-down values. DefaultIfEmpty
             // yields a single null for combinations with no row.
-            List<ResultRow> rows = allKeys.GroupJoin<ItemCollection<ResultDrillDown>, ResultRow, ICollection<ResultDrillDown>, KeyValuePair<ItemCollection<ResultDrillDown>, IEnumerable<ResultRow>>>(resultSet.Value, (ItemCollection<ResultDrillDown> item) => item, (ResultRow row) => row.DrillDowns, (ItemCollection<ResultDrillDown> key, IEnumerable<ResultRow> matches) => Pair.Create<ItemCollection<ResultDrillDown>, IEnumerable<ResultRow>>(key, matches.DefaultIfEmpty<ResultRow>()), ResultProcessing.DrillDownCollectionComparer).SelectMany<KeyValuePair<ItemCollection<ResultDrillDown>, IEnumerable<ResultRow>>, ResultRow>((KeyValuePair<ItemCollection<ResultDrillDown>, IEnumerable<ResultRow>> pair) => CompleteRows(pair)).ToList<ResultRow>();
+            List<ResultRow> rows = allKeys.GroupJoin<ItemCollection<ResultDrillDown>, ResultRow, ICollection<ResultDrillDown>, KeyValuePair<ItemCollection<ResultDrillDown>, IEnumerable<ResultRow>>>(resultSet.Value, (ItemCollection<ResultDrillDown> item) => item, (ResultRow row) => row.DrillDowns, (ItemCollection<ResultDrillDown> key, IEnumerable<ResultRow> matches) => Pair.Create<ItemCollection<ResultDrillDown>, IEnumerable<ResultRow>>(key, matches.DefaultIfEmpty<ResultRow>()), ResultProcessing.DrillDownCollectionComparer).SelectMany<KeyValuePair<ItemCollection<ResultDrillDown>, IEnumerable<ResultRow>>, ResultRow>((KeyValuePair<ItemCollection<ResultDrillDown>, IEnumerable<ResultRow>> pair) => CompleteRows(pair, resultSet.Value[0].Values.Count)).ToList<ResultRow>();
             IList<ResultRow> resultRows = ResultProcessing.ApplySort(resultSet.Key, parameters, rows);
             resultSet.Value.Clear();
             ((ICollection<ResultRow>)resultSet.Value).AddRange<ResultRow>(resultRows);
+        }
+
+        /// <summary>
+        /// The interval of the given frequency that contains the date, in the query's calendar.
+        /// </summary>
+        private static DateTimeInterval GetFrequencyInterval(DateTime date, ETimeInterval frequency, ObjectQueryParameters parameters)
+        {
+            if (parameters == null) {
+                throw new ArgumentNullException("parameters");
+            }
+            return date.Interval(frequency, parameters.Calendar);
+        }
+
+        /// <summary>
+        /// Adds the time value of one base interval, unless the interval filter rejects the
+        /// interval (for example a non-working period of a custom calendar).
+        /// </summary>
+        private static void AddBaseValue(ICollection<ResultDrillDown> baseValues, DateTime? from, ETimeInterval frequency, Func<DateTime, ETimeInterval, bool> intervalFilter)
+        {
+            if (baseValues == null) {
+                throw new ArgumentNullException("baseValues");
+            }
+            if (intervalFilter == null) {
+                throw new ArgumentNullException("intervalFilter");
+            }
+            if (from.HasValue && !intervalFilter(from.Value, frequency)) {
+                return;
+            }
+            baseValues.Add(new ResultDrillDown(from, frequency));
+        }
+
+        /// <summary>
+        /// Puts one time combination and one non-time combination together in the column order of
+        /// the set. The null-time combination is paired only with the non-time values that
+        /// occurred with a null time; other pairs give null.
+        /// </summary>
+        private static ItemCollection<ResultDrillDown> CombineDrillDowns(ItemCollection<ResultDrillDown> times, ItemCollection<ResultDrillDown> scopes, IReadOnlyList<int> timeIndexes, IReadOnlyList<int> scopeIndexes, ISet<ICollection<ResultDrillDown>> scopeNulls)
+        {
+            if (times == null) {
+                throw new ArgumentNullException("times");
+            }
+            if (scopes == null) {
+                throw new ArgumentNullException("scopes");
+            }
+            if (timeIndexes == null) {
+                throw new ArgumentNullException("timeIndexes");
+            }
+            if (scopeIndexes == null) {
+                throw new ArgumentNullException("scopeIndexes");
+            }
+            if (scopeNulls == null) {
+                throw new ArgumentNullException("scopeNulls");
+            }
+            if (times.Count > 0 && !times[0].Time.HasValue && !scopeNulls.Contains(scopes)) {
+                return null;
+            }
+            ResultDrillDown[] values = new ResultDrillDown[timeIndexes.Count + scopeIndexes.Count];
+            for (int i = 0; i < timeIndexes.Count; i++) {
+                values[timeIndexes[i]] = times[i];
+            }
+            for (int i = 0; i < scopeIndexes.Count; i++) {
+                values[scopeIndexes[i]] = scopes[i];
+            }
+            return new ItemCollection<ResultDrillDown>(values.ToList());
+        }
+
+        /// <summary>
+        /// Returns the existing rows of one drill-down combination, or, when it has none (the
+        /// single null left by DefaultIfEmpty), a new row with empty cells.
+        /// </summary>
+        private static IEnumerable<ResultRow> CompleteRows(KeyValuePair<ItemCollection<ResultDrillDown>, IEnumerable<ResultRow>> pair, int valuesCount)
+        {
+            foreach (ResultRow row in pair.Value) {
+                yield return row ?? new ResultRow(pair.Key, Enumerable.Repeat(ResultCell.Empty, valuesCount), false);
+            }
         }
 
         /// <summary>

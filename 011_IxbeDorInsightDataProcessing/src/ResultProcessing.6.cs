@@ -50,14 +50,14 @@ namespace IxbeDor.Insight.DataProcessing
             }
         }
 
-        internal static DateTime cti(IList<ResultDrillDown> row, int idx)
+        internal static DateTime GetStartIntereval(IList<ResultDrillDown> row, int idx)
         {
             // A drill-down with no time value sorts and compares as the open start of the
             // interval, InfinityFrom.
             return row[idx].Time ?? Common.TypeUtils.DateTimeInterval.InfinityFrom;
         }
         
-        internal static MetadataType ctk(object fixedValue)
+        internal static MetadataType GetFixedValueType(object fixedValue)
         {
             // A fixed value given as text is parsed first, so its type comes from the parsed value
             // and not from the string. Text that parses to null counts as a nullable string.

@@ -228,7 +228,7 @@ namespace IxbeDor.Insight.DataProcessing
             // Main rows are copied without filtering; only partial rows pass through the mandatory
             // filter. Parts are ordered by ascending key count, so the shorter drill-down groups
             // come first in the resulting PartialRows.
-            return new ResultTable(totalCells: totalCells)
+            return new ResultTable(totals: totalCells)
             {
                 Rows = { from row in result.Rows select row },
 

@@ -161,7 +161,7 @@ namespace IxbeDor.Insight.DataProcessing.TestProject
 
             switch (testCasesEMailOptions)
             {
-                case TestCasesEMailOptions.NotSelected:
+                case TestCasesEMailOptions.Failed:
                     // Runs with no comparison count as not identical. The explicit IS NULL is
                     // needed because SQL's <> is never true for NULL. The brackets keep the OR
                     // from binding with the session condition.
