@@ -17,7 +17,7 @@ namespace IxbeDor.Insight.DataProcessing
             IEnumerable<ColumnDrillDown> drilldowns,
             Func<ColumnDrillDown, MetadataType> typer,
             Func<string, string> nameTransformer = null,
-            NameGenerator nameGenerator = null)
+            DBCore.NameGenerator nameGenerator = null)
         {
             if (table == null)
                 throw new ArgumentNullException(nameof(table));
@@ -41,6 +41,22 @@ namespace IxbeDor.Insight.DataProcessing
                 .Select(a => Pair.Create(a.a.a.a.a.item, (ITypedExpression<SqlColumn>)a.column));
 
             return mapping.ToDrillDownDictionary().AsReadOnly();
+        }
+
+        /// <summary>
+        /// Creates one column per drill-down of the query, typed as the query's drill-down
+        /// expression.
+        /// </summary>
+        public static DrillDownReadOnlyDictionary<ITypedExpression<SqlColumn>> GetDrillDowns<TQuery>(
+            SqlTable table,
+            IDrillDownsQuery<TQuery> query,
+            DBCore.NameGenerator nameGenerator = null)
+            where TQuery : ISqlQuery
+        {
+            if (query == null)
+                throw new ArgumentNullException(nameof(query));
+
+            return GetDrillDowns(table, query.DrillDowns.Keys, item => query.DrillDowns[item].Type, null, nameGenerator);
         }
 
         /// <summary>

@@ -161,7 +161,7 @@ namespace IxbeDor.Insight.DataProcessing
 			IEnumerable<(T Column, MetadataType Type)> items,
 			IDictionary<T, SqlColumn> dictionary,
 			ICollection<SqlColumn> columns,
-			NameGenerator namer,
+			DBCore.NameGenerator namer,
 			Func<T, string> nameSelector ) where T : ReaderColumn
 		{
 			if( table == null )
@@ -197,7 +197,7 @@ namespace IxbeDor.Insight.DataProcessing
 			IEnumerable<(TKey Column, TSubKey Subtype, MetadataType Type)> items,
 			IDictionary<TKey, IDictionary<TSubKey, SqlColumn>> dictionary,
 			ICollection<SqlColumn> columns,
-			NameGenerator namer,
+			DBCore.NameGenerator namer,
 			Func<TKey, string> nameSelector ) where TKey : ReaderColumn
 		{
 			if( table == null )

@@ -35,7 +35,7 @@ namespace IxbeDor.Insight.DataProcessing {
                     select condition1;
 
                 return new SqlJoin(
-                    SqlJoinType.Join, result.Table,
+                    SqlJoinType.Inner, result.Table,
                     SqlExtensions.Math(Sequence.JoinMany(onPart, SqlOperator.And).ToArray()), false);
             }
         }

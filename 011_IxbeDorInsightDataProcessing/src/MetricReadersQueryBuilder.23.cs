@@ -34,7 +34,7 @@ namespace IxbeDor.Insight.DataProcessing
                 // A right outer join is used only for the first join when all dimension values
                 // must be shown, so every value of the joined table is kept. All other cases use a
                 // left outer join, which keeps the rows already present.
-                var joinType = !(joinResult == null && fcm.IsShowAllDimensionValues(drilldown)) ? SqlJoinType.LeftOuterJoin : SqlJoinType.RightOuterJoin;
+                var joinType = !(joinResult == null && fcm.IsShowAllDimensionValues(drilldown)) ? SqlJoinType.LeftOuter : SqlJoinType.RightOuter;
                 return new SqlJoin(joinType, table.Source, eq);
             }
         }

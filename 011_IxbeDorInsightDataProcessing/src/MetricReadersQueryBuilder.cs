@@ -366,7 +366,7 @@ namespace IxbeDor.Insight.DataProcessing {
 
       // AllShapes uses a full outer join, so shapes without metric rows and metric rows without
       // shapes both stay; a left join keeps only the shape side complete.
-      var joinType = Parameters.GeoParameters.AllShapes ? SqlJoinType.FullOuter : SqlJoinType.LeftOuter;
+      var joinType = Parameters.GeoParameters.AllShapes ? SqlJoinType.Full : SqlJoinType.LeftOuter;
       sqlSelect.AddJoin(joinType, metricMultiQuery.Select, onCondition);
 
       //NOTE: OrderBy column will be available only after it is added to GROUP BY clause.

@@ -48,11 +48,11 @@
             var ng = ColumnNameGenerator();
             // Column type follows the query's expression type; a weight column exists only when
             // the query has a weight.
-            this.Result = CreateColumn(this.Table, ResultName, query.Result.Type, null);
-            this.Weight = query.Weight != null ? CreateColumn(this.Table, WeightName, query.Weight.Type, null) : null;
+            this.Result = QueryExtensions.CreateColumn(this.Table, ResultName, query.Result.Type, null);
+            this.Weight = query.Weight != null ? QueryExtensions.CreateColumn(this.Table, WeightName, query.Weight.Type, null) : null;
             // Must run before GetDrillDowns so generated drill-down names cannot clash with the
             // result or weight columns.
-            ng.AddNames(this.Result.Expression.Name, this.Weight?.Expression.Name);
+            ng.AddNames(new[] { this.Result.Expression.Name, this.Weight?.Expression.Name });
             this.DrillDowns = DrillDownsResult.GetDrillDowns(this.Table, query, ng);
             this.Query = query;
             // Column order is result, then weight if present, then drill-downs; capacity e.g. 1 +

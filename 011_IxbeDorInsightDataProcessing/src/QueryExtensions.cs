@@ -100,7 +100,7 @@ namespace IxbeDor.Insight.DataProcessing
 			return GenerateTableName(parameters.SourceId.DeployDatabaseType, prefix);
 		}
 		[SuppressMessage("Naming", "CA1720:Identifiers should not contain type names", Justification = "Internal method.")]
-		internal static NameGenerator ColumnNameGenerator()
+		internal static DBCore.NameGenerator ColumnNameGenerator()
 		{
 			return DbStringName.CreateNameGenerator(null, null, null, 0, null, 1, false);
 		}

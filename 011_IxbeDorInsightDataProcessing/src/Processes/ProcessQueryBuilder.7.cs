@@ -63,7 +63,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			/// A single generator per context keeps variable names unique across all subqueries
 			/// built for one query.
 			/// </summary>
-			public MySqlContext(NameGenerator variableNameGenerator)
+			public MySqlContext(DBCore.NameGenerator variableNameGenerator)
 			{
 				if (variableNameGenerator == null)
 					throw new ArgumentNullException(nameof(variableNameGenerator));
@@ -75,7 +75,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 
 			#region Properties (1)
 
-			public NameGenerator VariableNameGenerator { get; }
+			public DBCore.NameGenerator VariableNameGenerator { get; }
 
 			#endregion Properties (1)
 
@@ -109,7 +109,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 				// Attention! perform cross join because we need this join cancel the restriction of where condition
 				var percentileColumns = GetPercentileIndexColumns(parameters.TimeStatistics, partitionCountQuery.GetColumn(ProcessQueryBuilder.CountAlias));
 				builder.Items.Add(percentileColumns);
-				builder.Joins.Add(new SqlJoin(SqlJoinType.Cross, partitionCountQuery.Source, condition));
+				builder.Joins.Add(new SqlJoin(SqlJoin.CrossJoinType, partitionCountQuery.Source, condition));
 
 				return SubQuery.Create(builder);
 			}
@@ -204,7 +204,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			/// </remarks>
 			private static SqlSelectBuilder WrapWithMySqlRowNumberColumn(SqlSelectBuilder sourceBuilder,
 				IEnumerable<ITypedExpression<ISqlExpression>> groupByColumns,
-				IEnumerable<ITypedExpression<ISqlExpression>> orderByColumns, string rowNumberColumnAlias, NameGenerator variableNameGenerator)
+				IEnumerable<ITypedExpression<ISqlExpression>> orderByColumns, string rowNumberColumnAlias, DBCore.NameGenerator variableNameGenerator)
 			{
 				if (sourceBuilder == null)
 					throw new ArgumentNullException(nameof(sourceBuilder));
@@ -274,7 +274,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 				// last column.
 				resultBuilder.Items.Add(sourceBuilder.Items.Select(item => TypedExpression.Alias(item, subSelect)).Concat(groupByVars).Append(rowNumber));
 				// Attention! perform Cross join instead of where condition because we need the query execut the reset immediatly before the resultset
-				resultBuilder.Joins.Add(new SqlJoin(SqlJoinType.Cross, rowVarInitSql, null, true));
+				resultBuilder.Joins.Add(new SqlJoin(SqlJoin.CrossJoinType, rowVarInitSql, null, true));
 				resultBuilder.Where.Add(whereExp);
 
 				return resultBuilder;
@@ -385,7 +385,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 				// Only MySQL gets the session variable context; every other database type uses
 				// window functions via the common context.
 				DataBaseContext = BuilderContext.DatabaseType == EDatabaseType.MySql
-					? new MySqlContext(new NameGenerator(null, null, null, 0, 0, 1, false, null, null, null))
+					? new MySqlContext(new DBCore.NameGenerator(null, null, null, 0, 0, 1, false, null, null, null))
 					: (IDataBaseContext)new CommonContext(BuilderContext.DatabaseType);
 			}
 
