@@ -21,33 +21,28 @@ namespace IxbeDor.Insight.DataProcessing
             // When any drill-down shows all dimension values, translations are applied to a
             // wrapped copy, so the query itself stays unchanged unless a translation is actually
             // applied.
-            var resultQuery = nulls ? query.Wrap() : query; //We need the condition to differ nulls from real NULL values
-            var applied = false;
+            var scope = new TranslationJoinScope { builder = this, nulls = nulls, hasGroupBy = hasGroupBy };
+            scope.resultQuery = nulls ? query.Wrap() : query; //We need the condition to differ nulls from real NULL values
 
             // Columns with the same resolved drill-down key and translation table share one
             // memoized translation query copy, so each lookup table is joined at most once.
             var joinComparer =
-                Comparers.Create<ReaderColumn, Tuple<DrillDownKey, ObjectId?>>(x => Tuple.Create(x.DrillDown?.ResolveKey(), x.TranslationTableId));
-            var join = Lambda.Memoize(column => this
-                    .BuildTranslationQueryCopyWithResultExpression(column.TranslationQuery, column.TranslationTableId)
-                , joinComparer);
+                Comparers.Create<ReaderColumn, Tuple<DrillDownKey, ObjectId?>>(scope.GetColumnKey);
+            scope.join = Lambda.Memoize<ReaderColumn, Tuple<ITranslationQuery<ISqlQuery>, ITypedExpression<ISqlExpression>>>(scope.GetJoinedQuery, joinComparer);
 
-            // The lead option applies when the column's stream level is below the source level;
-            // the key includes it, so the same drill-down at both levels yields two expressions.
+            // Columns with the same drill-down key and translation options share one memoized
+            // translated value.
             var addComparer =
-                Comparers.Create<ReaderColumn, Tuple<DrillDownKey, TranslationOptions>>(
-                    x => Tuple.Create(x.DrillDown.ResolveKey(), x.StreamKey.Level < resultQuery.Source.Level ? TranslationOptions.Lead : TranslationOptions.None));
-            var add = Lambda.Memoize(column => this
-                    .BuildTranslationExpression(query.Results, column.DrillDown)
-                , addComparer);
+                Comparers.Create<ReaderColumn, Tuple<DrillDownKey, TranslationOptions>>(scope.GetColumnTranslationKey);
+            scope.add = Lambda.Memoize<ReaderColumn, ITypedExpression<ISqlExpression>>(scope.AddColumn, addComparer);
 
             //Handles selection of multiple result translation tables
             foreach (var column in Parameters.Results.Where(QueryExtensions.IsTranslationTable))
             {
-                ApplyResultTranslationTable(column, join, add);
+                scope.AddAggregation(column);
             }
 
-            var translatable = resultQuery.Source.DrillDowns.Keys.Where(item => item.HasTranslation());
+            var translatable = scope.resultQuery.Source.DrillDowns.Keys.Where(item => item.HasTranslation());
             // Materialized here because the loop below may change the wrapped query's drill-downs,
             // and a lazy sequence over them would be enumerated while they change.
             if (nulls)
@@ -57,13 +52,13 @@ namespace IxbeDor.Insight.DataProcessing
 
             foreach (var column in translatable)
             {
-                ApplyDrillDownTranslationTable(column, join, add);
+                scope.AddDrillDown(column);
             }
 
             // Reports wrapping only when a wrapped query is also what gets returned; a wrap with
             // no translation applied is thrown away.
-            wrapped = (nulls & applied);
-            return applied ? resultQuery : query;
+            wrapped = (nulls & scope.applied);
+            return scope.applied ? scope.resultQuery : query;
         }
 
         private SqlTable GetTableCopy(MetricResult source, ICollection<IQueryResult<ISqlQuery>> queries)

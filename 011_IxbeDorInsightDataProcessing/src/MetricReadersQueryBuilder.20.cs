@@ -52,10 +52,70 @@ namespace IxbeDor.Insight.DataProcessing
                 let name = names != null
                                ? TypedExpression.Typed<ISqlExpression>(SqlExtensions.Coalesce(names), table.Translation.Type)
                                : null
-                let drillJoin = CreateDrillDownJoin(table, id, joinResult)
+                let drillJoin = CreateDrillDownJoin(table, drilldown, columns, joinResult)
                 let expr = new JoinedDrillDownExpression(id, name, table, drillJoin)
                 select Pair.Create(drilldown, expr),
                 0);
+        }
+
+        /// <summary>
+        /// Drill-downs are placed in the order of the requested drill-downs.
+        /// </summary>
+        private int GetDrillDownOrder(IGrouping<ColumnDrillDown, ITypedExpression<SqlColumn>> drilldown, JoinResult joinResult)
+        {
+            if (drilldown == null) { throw new ArgumentNullException(nameof(drilldown)); }
+
+            return OrderByDrillDownSelector(drilldown.Key);
+        }
+
+        /// <summary>
+        /// The translation table joined for the drill-down: the one the join result was built
+        /// from when it has the same key, otherwise the drill-down's own; null without a
+        /// translation.
+        /// </summary>
+        private ITranslationQuery<ISqlQuery> GetDrillDownTable(ColumnDrillDown drilldown, JoinResult joinResult)
+        {
+            return new TranslationQueryScope { joinResult = joinResult, builder = this }.GetTranslationQuery(drilldown);
+        }
+
+        /// <summary>
+        /// The drill-down's expression in the join result, which comes first in the drill-down's
+        /// coalesce; null when there is no join result or it has no such drill-down.
+        /// </summary>
+        private static ITypedExpression<ISqlExpression> GetDrillDownJoinExpression(ColumnDrillDown drilldown, ITypedExpression<ISqlExpression> tableExpression, JoinResult joinResult)
+        {
+            if (drilldown == null) { throw new ArgumentNullException(nameof(drilldown)); }
+
+            if (joinResult == null || !joinResult.DrillDowns.TryGetValue(drilldown, out var expression))
+            {
+                return null;
+            }
+
+            // The translation table's own value is already among the identifiers.
+            return tableExpression != null && Equals(expression.Expression, tableExpression.Expression) ? null : expression;
+        }
+
+        /// <summary>
+        /// The name shown for a value the translation table does not hold: the value itself, in
+        /// the type of the translated names.
+        /// </summary>
+        private static ISqlExpression GetDrillDownName(ITypedExpression<ISqlExpression> identifier, ITranslationQuery<ISqlQuery> table)
+        {
+            if (identifier == null) { throw new ArgumentNullException(nameof(identifier)); }
+            if (table == null) { throw new ArgumentNullException(nameof(table)); }
+
+            return Equals(identifier.Type?.Kind, table.Translation.Type?.Kind)
+                ? identifier.Expression
+                : SqlExtensions.ToType(identifier.Expression, table.Translation.Type.Kind);
+        }
+
+        /// <summary>
+        /// Joins the drill-down's translation table on the drill-down columns of the results;
+        /// null without a table or when the table is the one the join result was built from.
+        /// </summary>
+        private SqlJoin CreateDrillDownJoin(ITranslationQuery<ISqlQuery> table, ColumnDrillDown drilldown, IEnumerable<ITypedExpression<ISqlExpression>> columns, JoinResult joinResult)
+        {
+            return table == null ? null : new zi { joinResult = joinResult, fcm = this }.JoinTranslatedQuery(table, drilldown, columns);
         }
     }
 }

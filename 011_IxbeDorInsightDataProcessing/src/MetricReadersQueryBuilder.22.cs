@@ -10,6 +10,9 @@ namespace IxbeDor.Insight.DataProcessing {
     internal sealed partial class MetricReadersQueryBuilder {
 
         private sealed partial class JoinConditionScope {
+            public DrillDownDictionary<ITypedExpression<SqlColumn>> columns;
+            public JoinDrillDownsScope exy;
+
             internal ISqlOperand[] GetJoinedCondition(KeyValuePair<ColumnDrillDown, ITypedExpression<SqlColumn>> pair) {
                 // The first result that brings a drill-down records its column; each later result
                 // is joined to that first column, not to the previous one.
@@ -38,6 +41,14 @@ namespace IxbeDor.Insight.DataProcessing {
                     SqlJoinType.Inner, result.Table,
                     SqlExtensions.Math(Sequence.JoinMany(onPart, SqlOperator.And).ToArray()), false);
             }
+        }
+
+        /// <summary>
+        /// The builder and the requested drill-downs shared by the join conditions of one join.
+        /// </summary>
+        private sealed class JoinDrillDownsScope {
+            public MetricReadersQueryBuilder exo;
+            public IEnumerable<ColumnDrillDown> queryDrillDowns;
         }
 
         private sealed class MetricOperandScope {

@@ -11,6 +11,9 @@ namespace IxbeDor.Insight.DataProcessing
     {
         private sealed partial class zi
         {
+            public JoinResult joinResult;
+            public MetricReadersQueryBuilder fcm;
+
             /// <summary>
             /// Returns null when the table is the translation the current join result was built
             /// from, since it cannot be joined to itself.
