@@ -141,7 +141,7 @@ namespace IxbeDor.Insight.DataProcessing
 
         private MetricResultCollection Results { get; } = new MetricResultCollection();
 
-        private IDictionary<(ObjectId, string Expression, AggregationType AggregationType), AutoMetric> AutoMetrics { get; } = new Dictionary<(ObjectId, string Expression, AggregationType AggregationType), AutoMetric>();
+        private IDictionary<(ObjectId objectId, string fieldId, AggregationType aggregationType), AutoMetric> AutoMetrics { get; } = new Dictionary<(ObjectId objectId, string fieldId, AggregationType aggregationType), AutoMetric>();
 
         private IOrderedDictionary<TranslationOptions, TranslationTableResult> TranslationTableResults { get; } = new OrderedDictionary<TranslationOptions, TranslationTableResult>();
 

@@ -153,7 +153,7 @@ namespace IxbeDor.Insight.DataProcessing
             if (key == null)
                 throw new ArgumentNullException(nameof(key));
 
-            return Results.GetItemOrDefault(key, defaultValue: null);
+            return Results.GetItemOrDefault(key, @default: null);
         }
 
 		/// <summary>
@@ -263,7 +263,7 @@ namespace IxbeDor.Insight.DataProcessing
                     preAggregatedTableResult.IsGroupingRequired;
 
             var queryResult = isGroupingRequired ?
-                key.GroupResult(value, weight, applyGroupFunc: false) :
+                key.GroupResult(value, weight, byTime: false) :
                 new GroupingResult(value, weight);
 
             queryResult.ApplyGroupResult(select);
@@ -272,7 +272,7 @@ namespace IxbeDor.Insight.DataProcessing
             // IsShouldGroupMetricByTimeDrilldown relies on this case.
             var time = ((MetadataItem<string>)metadata.Time) != null ?
                 table.CreateColumn((MetadataItem<string>)metadata.Time).AsSimple() :
-                GetDefaultTimeExpression();
+                QueryExtensions.GetDefaultTimeExpression();
 
             var dimensions = key.DimensionExpressions(table);
 
@@ -298,8 +298,8 @@ namespace IxbeDor.Insight.DataProcessing
                 time,
                 drillDowns,
                 dimensions,
-                processes: null,
-                source: null
+                queries: null,
+                external: null
             );
 
             ApplyFilters(key, query);

@@ -125,7 +125,7 @@ namespace IxbeDor.Insight.DataProcessing
 
                     // Translation-table values are not in GROUP BY, so under grouping they are
                     // wrapped in Min() to stay legal SQL.
-                    var result1 = !group ? source : TypedExpression.Typed(source.Expression.Min(), source.Type);
+                    var result1 = !group ? source.AsSimple() : TypedExpression.Typed<ISqlExpression>(source.Expression.Min(), source.Type);
                     totalresults.Results.Add(item, result1);
 
                     sql.Columns.Add(result1.Expression);
@@ -314,7 +314,7 @@ namespace IxbeDor.Insight.DataProcessing
                     .Select(item => item.Value.Expression);
                 required.AddRange(columns);
                 var filter = BuildMandatoryFilter(required);
-                query.Sql.Where.AndAdd(filter);
+                query.Select.Where.AndAdd(filter);
             }
 
             // Filters are applied only for a single breakdown dimension.
@@ -324,6 +324,47 @@ namespace IxbeDor.Insight.DataProcessing
             }
 
             return query;
+        }
+
+        /// <summary>
+        /// For each series: its result column and weight as read from the joined result tables,
+        /// the column and weight to select (regrouped by the metric's aggregation when grouping)
+        /// and the result it comes from. Under outer joins the columns are nullable. Series that
+        /// read the same result share one regrouped expression.
+        /// </summary>
+        private IEnumerable<Tuple<ColumnAggregation, ITypedExpression<ISqlExpression>, ITypedExpression<ISqlExpression>, ITypedExpression<ISqlExpression>, ITypedExpression<ISqlExpression>, MetricResult>> MergeOriginalResults(
+            IReadOnlyDictionary<ColumnAggregation, MetricResult> source, bool group, bool outer)
+        {
+            if (source == null) throw new ArgumentNullException(nameof(source));
+
+            var grouped = new Dictionary<MetricResult, GroupingResult>();
+            foreach (var item in source)
+            {
+                var category = item.Value;
+                ITypedExpression<ISqlExpression> column = category.Result;
+                ITypedExpression<ISqlExpression> weight = category.Weight;
+                if (outer)
+                {
+                    column = column.WithNullable(true);
+                    weight = weight?.WithNullable(true);
+                }
+
+                var total = column;
+                var totalWeight = weight;
+                if (group)
+                {
+                    if (!grouped.TryGetValue(category, out var groupingResult))
+                    {
+                        groupingResult = category.Key.GroupResult(column, weight);
+                        grouped.Add(category, groupingResult);
+                    }
+
+                    total = groupingResult.Result;
+                    totalWeight = groupingResult.Weight;
+                }
+
+                yield return Tuple.Create(item.Key, column, weight, total, totalWeight, category);
+            }
         }
     }
 }
