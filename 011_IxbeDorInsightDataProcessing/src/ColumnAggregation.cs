@@ -49,6 +49,7 @@ namespace IxbeDor.Insight.DataProcessing
 			SubAggregations = other.SubAggregations.ToHashSet().AsReadOnly();
 			ShowAsTrendline = other.ShowAsTrendline;
 			TrendlineProjection = other.TrendlineProjection;
+			GeoOptions = other.GeoOptions;
 			// The collection is shared with the source, not copied, unlike the other collections
 			// above.
 			CellPaintingItems = other.CellPaintingItems;
@@ -124,6 +125,11 @@ namespace IxbeDor.Insight.DataProcessing
 		public bool ShowAsTrendline { get; set; }
 
 		public int TrendlineProjection { get; set; }
+
+		/// <summary>
+		/// Set on the series that places the pins of a pin layer; null on every other series.
+		/// </summary>
+		public GeoSeriesOptions? GeoOptions { get; set; }
 
 		/// <summary>
 		/// No default is supplied, so this stays null until it is assigned or copied from another

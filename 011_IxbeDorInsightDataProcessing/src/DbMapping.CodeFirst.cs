@@ -57,7 +57,7 @@ namespace IxbeDor.Insight.DataProcessing
 
     public static ReadOnlyDictionary<string, DbMapping> GetForJson (Type type)
     {
-      var settings = JsonConverters.SerializerSettings.JsonDeserializerSettings();
+      var settings = Common.JsonConverters.SerializerSettings.JsonDeserializerSettings();
 
       // JSON names are used only when the settings carry a DefaultContractResolver, because that
       // type's naming strategy rewrites the name, for example to camel case. Otherwise the

@@ -204,7 +204,7 @@ namespace IxbeDor.Insight.DataProcessing
     /// </summary>
     /// <seealso cref="StringComparer"/>
     /// <seealso cref="DimensionComparers.GetEqualityComparer"/>
-    public static IEqualityComparer EqualityComparer { get; } = new UniversalEqualityComparer();
+    public static EqualityComparer<object> EqualityComparer { get; } = new UniversalEqualityComparer();
 
     /// <summary>
     /// <para>

@@ -3,6 +3,7 @@ using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 
 namespace IxbeDor.Insight.DataProcessing

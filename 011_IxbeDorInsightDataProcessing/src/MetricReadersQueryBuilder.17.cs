@@ -168,7 +168,7 @@ namespace IxbeDor.Insight.DataProcessing
         throw new ArgumentNullException(nameof (range));
       // When both the table and the metric are weekly, the range-alignment check is skipped. Any
       // other combination must fit the range exactly.
-      if ((table.Interval.GetKindOrDefault() != ETimeIntervalKind.Weeks || metricInterval.GetKindOrDefault() != ETimeIntervalKind.Weeks) && !MetricReadersQueryBuilder.IsFitIntoRange(table.Interval, range))
+      if ((table.Interval != ETimeInterval.Week1 || metricInterval != ETimeInterval.Week1) && !MetricReadersQueryBuilder.IsFitIntoRange(table.Interval, range))
         return false;
       // A null dimension set skips this check. Otherwise the table must carry every requested
       // dimension.

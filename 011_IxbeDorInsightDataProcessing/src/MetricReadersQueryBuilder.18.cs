@@ -7,17 +7,10 @@ namespace IxbeDor.Insight.DataProcessing
     using Common.TypeUtils;
     using DBCore;
     using DBCore.SqlLayer;
-    using DataBase;
     using DataDefs.AuthenticationCore;
-    using DataDefs.ContextItems;
-    using DataDefs.DataModels.Definitions;
     using DataDefs.DocumentModels;
-    using DataDefs.DocumentModels.ProcessMining;
-    using DataDefs.Extensions;
-    using static DataDefs.DocumentModels.PredictionDescriptor;
-    using static SqlLayerExtensions;
-    using static DataDefs.DocumentModels.CalculatedMetricExtensions;
-    using static Helper;
+    using static DataDefs.Extensions;
+    using static DBCore.SqlLayer.SqlLayerExtensions;
 
     /// <summary>
     /// Класс занимается построением запросов для выборки данных из метрик.

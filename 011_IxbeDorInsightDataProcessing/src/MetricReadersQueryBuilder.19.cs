@@ -47,8 +47,8 @@ namespace IxbeDor.Insight.DataProcessing
 			var databaseType = Parameters.ConnectionInformation.DatabaseType;
 			// Common filters and final filters are joined with AND into a single restriction on
 			// the translation table rows.
-			var valueRestrictions = Parameters.CommonFilters.SelectMaybeMany(Parameters.ToSqlOperands, databaseType, null, false)
-				.Concat(Parameters.FinalFilters.SelectMaybeMany(Parameters.ToSqlOperands, databaseType, null));
+			var valueRestrictions = Parameters.CommonFilters.Where(item => scope.Fields.ContainsKey(item.Key)).SelectMany(item => item.Value, (item, filter) => filter.ToSqlOperands(scope[item.Key], databaseType))
+				.Concat(Parameters.FinalFilters.Where(item => scope.Fields.ContainsKey(item.Key)).SelectMany(item => item.Value, (item, filter) => filter.ToSqlOperands(scope[item.Key], databaseType)));
 			query.Where.AndAdd(valueRestrictions.JoinMany(SqlExtensions.OpAnd));
 			if (column.ResultFilter != null)
 			{

@@ -114,7 +114,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             // The parameter is looked up in the project by both id and name, and the name is also
             // passed on to the query parameter.
-            DocumentReference<CalculationParameters.Parameter> parameter = new DocumentReference<CalculationParameters.Parameter>(State.Project.GetParameter(expression.Id, expression.Name));
+            DocumentReference<DataDefs.CalculationParameters.Parameter> parameter = new DocumentReference<DataDefs.CalculationParameters.Parameter>(State.Project.GetParameter(expression.Id, expression.Name));
             return new CustomQueryParameterOperand(new CustomQueryParameter(ECustomQueryParameter.Parameter, parameter, expression.Name));
         }
 

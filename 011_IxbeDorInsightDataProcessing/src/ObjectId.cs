@@ -6,7 +6,7 @@ namespace IxbeDor.Insight.DataProcessing
     using IxbeDor.Insight.Common;
     using IxbeDor.Insight.Common.RepositoryInterfaces;
     using IxbeDor.Insight.DataDefs;
-    using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers.DocumentHandler;
+    using static IxbeDor.Insight.DataDefs.ArchetypeDataHandlers.DocumentHandler;
     using IxbeDor.Insight.DataDefs.Components.Process;
     using IxbeDor.Insight.DataDefs.DocumentModels;
     using IxbeDor.Insight.DataDefs.MetricGroup;

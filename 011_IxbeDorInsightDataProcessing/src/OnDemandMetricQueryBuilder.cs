@@ -52,6 +52,12 @@ namespace IxbeDor.Insight.DataProcessing
             return commonFilters.Concat(userFilters).Concat(pivotFilters);
         }
 
+        internal static IEnumerable<string> GetExternalFiltersKeys(MetricResultKey key, ReaderParameters parameters)
+        {
+            // The dimensions the external filters are on, each named once.
+            return GetExternalFilters(key, parameters).Select(item => item.Key).Distinct();
+        }
+
         internal static bool CanByUsedInCustomQuery<T>(IEnumerable<T> filters, Func<T, FilterValue> selector)
         {
             if (filters == null)

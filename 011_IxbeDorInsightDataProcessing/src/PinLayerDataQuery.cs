@@ -168,7 +168,7 @@ namespace IxbeDor.Insight.DataProcessing
 			var translations = parameters.Results.Where(item => item.HasTranslationTable()).Select(item => Pair.Create((ReaderColumn)item, query.TranslationIndex(item)));
 			// A custom query takes the first query of its on-demand result, an on-demand query
 			// takes the result itself, and any other type passes no queries.
-			var queryResult = query.Context.Type == RecordQueryBuilder.EQueryType.Custom ? query.Context.OnDemandResult.Query.Queries[0] : query.Context.Type == RecordQueryBuilder.EQueryType.OnDemand ? query.Context.OnDemandResult : null;
+			var queryResult = query.Context.Type == RecordQueryBuilder.EQueryType.Custom ? query.Context.OnDemandResult.Query.Queries[0] : query.Context.Type == RecordQueryBuilder.EQueryType.OnDemandBase ? query.Context.OnDemandResult : null;
 			var queries = queryResult == null ? null : new List<IQueryResult<ISQLQuery>> { queryResult };
 
 			return new PinLayerDataQuery(query.Select, keyOrZip, country, latitude, longitude, null, results, translations, queries);

@@ -18,6 +18,7 @@ using IxbeDor.Insight.DataProcessing.QueryDefinition.DataSource;
 
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.Utils;
 
 using ProcessModel = IxbeDor.Insight.DataDefs.Process.Process;
@@ -141,6 +142,19 @@ namespace IxbeDor.Insight.DataProcessing {
            
             FilePathSettings = filePathSettings;
 
+        }
+        /// <summary>
+        /// Builds the project once its metadata and deploy databases are found to have the versions
+        /// this build expects; a mismatch throws DbVersionException.
+        /// </summary>
+        public static Project CreateChecked (ProjectDefinition project, IReadDocumentStorage storage) {
+            if (project == null) {
+                throw new ArgumentNullException (nameof (project));
+            }
+            DBVersion.Check (project.MetaConnection, EDBType.RepositoryDb);
+            var result = new Project (project, storage);
+            DBVersion.Check (result.DeployConnection, EDBType.DeployDb);
+            return result;
         }
         public Guid Id => SourceId.ProjectId;
         public string Name => SourceId.ProjectName;

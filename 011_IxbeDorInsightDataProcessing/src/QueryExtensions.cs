@@ -728,7 +728,7 @@ namespace IxbeDor.Insight.DataProcessing
 		}
 
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Internal method.")]
-		internal static bool IsGroupingRequired(ICollection<ColumnDrillDown> drilldowns, IEnumerable<string> scopes, ETimeInterval frequency)
+		internal static bool IsGroupingRequired(this ICollection<ColumnDrillDown> drilldowns, IEnumerable<string> scopes, ETimeInterval frequency)
 		{
 			if (drilldowns == null)
 				throw new ArgumentNullException(nameof(drilldowns));

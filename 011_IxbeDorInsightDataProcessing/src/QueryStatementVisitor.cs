@@ -67,7 +67,7 @@ namespace IxbeDor.Insight.DataProcessing
         protected override string GetDbName(string dimensionId)
         {
             // Process properties are looked up in the same dimension map as fields.
-            return this.Dimensions.GetItem(dimensionId).DBName;
+            return this.Dimensions[dimensionId].DBName;
         }
 
         /// <summary>

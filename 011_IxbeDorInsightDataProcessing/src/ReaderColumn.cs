@@ -120,9 +120,9 @@ namespace IxbeDor.Insight.DataProcessing
             if (Translation != null)
             {
                 buffer.AppendSeparator(", ");
-                // A knowledge-base translation is written in full. Any other source is logged only
+                // A translation-table translation is written in full. Any other source is logged only
                 // as its source name in braces.
-                if (Translation.Source == ETranslationSource.KnowledgeBase)
+                if (Translation.Source == TranslationSource.TranslationTable)
                 {
                     buffer.Append(Translation);
                 }

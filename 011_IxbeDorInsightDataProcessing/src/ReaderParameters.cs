@@ -491,6 +491,15 @@ namespace IxbeDor.Insight.DataProcessing
         /// <summary>
         /// Only plain results are checked; the metrics inside metric groups are not.
         /// </summary>
+        /// <summary>
+        /// The series that places the pins of a pin layer request; Single throws unless exactly one
+        /// series has pin options.
+        /// </summary>
+        public ColumnAggregation GetGeoPinSeries()
+        {
+            return Series.Single(item => item.GeoOptions.HasValue);
+        }
+
         public bool HasSubAggregations()
         {
             return Results.Any(item => item.SubAggregations.Any());

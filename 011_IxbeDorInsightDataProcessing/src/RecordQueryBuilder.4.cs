@@ -1,6 +1,7 @@
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs;
+using KPITypeData = IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataProcessing.Processes;
 using IxbeDor.Insight.DBCore;

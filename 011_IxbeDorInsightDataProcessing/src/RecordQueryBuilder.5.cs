@@ -307,9 +307,8 @@ namespace IxbeDor.Insight.DataProcessing
                 var onDemandConnection = record.GetOnDemandConnection(resultConnection, onDemandTables);
                 switch (type)
                 {
-                    case EQueryType.OnDemand:
+                    case EQueryType.OnDemandBase:
                     case EQueryType.OnDemandPagging:
-                    case EQueryType.OnDemandCount:
                         OnDemandConnection = onDemandConnection;
                         ResultConnection = resultConnection;
                         break;

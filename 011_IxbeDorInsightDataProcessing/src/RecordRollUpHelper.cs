@@ -1,6 +1,7 @@
 namespace IxbeDor.Insight.DataProcessing {
     using IxbeDor.Insight.Common;
     using IxbeDor.Insight.DataDefs;
+    using KPITypeData = IxbeDor.Insight.DataDefs.KPITypeData;
     using IxbeDor.Insight.DBCore;
     using IxbeDor.Insight.DBCore.SqlLayer;
     using System;

@@ -302,7 +302,7 @@ namespace IxbeDor.Insight.DataProcessing
                 // Drilldowns with no filter value are left out. The order of the key follows
                 // drillDowns, which must match the order of the trailing drilldowns in sub-result
                 // rows for the lookup in RowBuilder to hit.
-                var columnScopes = drillDowns.Select(item => new { item, value = getFilterValue(item) }).Where(a => a.value != null).Select(a => a.item.Pair(a.value)).ToOrderedDictionary();
+                var columnScopes = drillDowns.Select(item => new { item, value = getFilterValue(item) }).Where(a => a.value != null).Select(a => Pair.Create(a.item, a.value)).ToOrderedDictionary();
                 var column = new ColumnKey(columnScopes.AsReadOnly(), index);
                 return column;
             }
@@ -351,7 +351,7 @@ namespace IxbeDor.Insight.DataProcessing
                             return series.Interval == interval ? null : (object)series.Interval;
                         };
 
-                var columnScopes = drillDowns.Select(item => new { item, value = getFilterValue(item) }).Where(a => a.value != null).Select(a => a.item.Pair(a.value)).ToOrderedDictionary();
+                var columnScopes = drillDowns.Select(item => new { item, value = getFilterValue(item) }).Where(a => a.value != null).Select(a => Pair.Create(a.item, a.value)).ToOrderedDictionary();
                 var column = new ColumnKey(columnScopes.AsReadOnly(), index);
                 return column;
             }
@@ -511,7 +511,7 @@ namespace IxbeDor.Insight.DataProcessing
                                                         item = joined.item,
                                                         result = RotateResult(joined.set, results, joined.item.Key.Count)
                                                     })
-                                    .Select(a => a.item.Key.Pair(a.result))
+                                    .Select(a => Pair.Create(a.item.Key, a.result))
                             }
                         },
                         processingParameters);
@@ -576,7 +576,7 @@ namespace IxbeDor.Insight.DataProcessing
                 // maps to exactly one filter value.
                 this.DimensionIdsFilters = new ItemMultiDictionary<DrillDownKey, FilterValue>();
                 if (dimensionsIdFilters != null)
-                    this.DimensionIdsFilters.AddRange(dimensionsIdFilters.Select(item => item.Key.Pair(new[] { item.Value }.ToItemCollection())));
+                    this.DimensionIdsFilters.AddRange(dimensionsIdFilters.Select(item => Pair.Create(item.Key, new[] { item.Value }.ToItemCollection())));
             }
 
             /// <summary>

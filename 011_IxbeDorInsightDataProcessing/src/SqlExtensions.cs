@@ -100,6 +100,14 @@ namespace IxbeDor.Insight.DataProcessing
             return new SqlMathExpression(arguments);
         }
 
+        /// <summary>
+        /// The operands in one bracketed expression; the extension form of <see cref="Math(ISqlOperand[])"/>.
+        /// </summary>
+        public static SqlMathExpression Math(this IEnumerable<ISqlOperand> arguments)
+        {
+            return new SqlMathExpression(arguments.ToArray());
+        }
+
         public static SqlSelect AddWhere(this SqlSelect select, ISqlExpression expression)
         {
             if (select == null)

@@ -244,7 +244,7 @@ namespace IxbeDor.Insight.DataProcessing
         /// <returns>
         /// A hash code value for this instance.
         /// </returns>
-        public override int GetHashCode() => Source.GetHashCode() ^ RotateRight(ObjectId.GetHashCode(), 1) ^ RotateRight(FieldName.GetHashCode(), 2) ^ RotateRight(DimensionKey.GetHashCode(), 3);
+        public override int GetHashCode() => Source.GetHashCode() ^ Comparers.RotateRight(ObjectId.GetHashCode(), 1) ^ Comparers.RotateRight(FieldName.GetHashCode(), 2) ^ Comparers.RotateRight(DimensionKey.GetHashCode(), 3);
 
         /// <summary>
         /// Returns a <see cref="System.String" /> that represents this instance.

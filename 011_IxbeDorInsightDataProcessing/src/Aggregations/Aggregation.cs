@@ -36,7 +36,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 			return aggregator.GetResult();
 		}
 
-		public static object Aggregate<TModel>(this IAggregation<TModel> aggregation, IEnumerable<TModel> items)
+		public static IAggregationResult Aggregate<TModel>(this IAggregation<TModel> aggregation, IEnumerable<TModel> items)
 		{
 			if (aggregation == null)
 				throw new ArgumentNullException(nameof(aggregation));

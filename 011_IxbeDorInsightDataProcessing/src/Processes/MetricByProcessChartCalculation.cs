@@ -12,7 +12,6 @@ namespace IxbeDor.Insight.DataProcessing.Processes
     using DataDefs.DataService.Process;
     using DataDefs.MetaObjects;
     using DataDefs.Tables;
-    using Diagram;
 
     #endregion
 

@@ -209,7 +209,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
       if (values == null)
         throw new ArgumentNullException("values");
 
-      Bottlenecks.ProcessBottleneck bottleneck;
+      ProcessBottleneck bottleneck;
       // A step with no rule gets no condition.
       if (!this.Parameters.Bottlenecks.TryGetValue(step, out bottleneck) || bottleneck == null)
         return null;

@@ -202,7 +202,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			SourceId sourceId,
 			ObjectId objectId,
 			ProcessItemKind itemKind,
-			CalendarOptions calendar = CalendarOptions.Regular)
+			CalendarOptions calendar = default(CalendarOptions))
 		{
 			// Only sourceId is checked for null. The other keys are non-nullable in this
 			// signature.
@@ -298,7 +298,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 
 			// Each bottleneck is cloned as well as the dictionary, so the two instances do not
 			// share bottleneck objects.
-			this.Bottlenecks                    = other.Bottlenecks.Clone(item => item.Clone());
+			this.Bottlenecks                    = other.Bottlenecks.Clone(cloneValue: item => item.Clone());
 			this.TransitionColorConditions      = other.TransitionColorConditions.Clone();
 			this.MetricByProcessChart           = other.MetricByProcessChart != null ? new QuerySeries(other.MetricByProcessChart, true) : null;
 
