@@ -26,7 +26,7 @@ namespace IxbeDor.Insight.DataProcessing
             Project project,
             MetricPool metricPool,
             DateTimeInterval interval,
-            EDatabaseType deployDatabaseType = EDatabaseType.Sql,
+            EDatabaseType deployDatabaseType = EDatabaseType.Unknown_Database,
             ConfigurationSettings configuration = null,
             DateTimeOffset? currentTime = null,
             IOnDemandTables onDemandTables = null)
@@ -45,7 +45,7 @@ namespace IxbeDor.Insight.DataProcessing
             Project project,
             MetricPool metricPool,
             DateTimeInterval interval,
-            EDatabaseType deployDatabaseType = EDatabaseType.Sql,
+            EDatabaseType deployDatabaseType = EDatabaseType.Unknown_Database,
             ConfigurationSettings configuration = null,
             DateTimeOffset? currentTime = null,
             IOnDemandTables onDemandTables = null)

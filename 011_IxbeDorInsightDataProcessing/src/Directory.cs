@@ -649,7 +649,7 @@ namespace IxbeDor.Insight.DataProcessing {
 			var actualConnection = value ?? Deploy;
 			// Only MySQL connections are changed, to allow user variables. Other database types
 			// are used as given.
-			var effectiveConnection = actualConnection.DatabaseType == EDatabaseType.MySql ? actualConnection.AllowUserVariablesInMySql() : actualConnection;
+			var effectiveConnection = actualConnection.DatabaseType == EDatabaseType.MySql5 ? actualConnection.AllowUserVariablesInMySql() : actualConnection;
 
 			this.FilePathSettings = filePathSettings;
 			// The created context owns the database connection and is released in Dispose.

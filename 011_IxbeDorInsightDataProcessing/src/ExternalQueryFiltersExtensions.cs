@@ -226,7 +226,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             // Only SQL Server connections trigger this, and only metrics that are database mapping
             // documents are checked.
-            return connection.DatabaseType == EDatabaseType.SqlServer &&
+            return connection.DatabaseType == EDatabaseType.MS_SQL_Server &&
                 query.Results.Select(item => project.Metrics[item.Key.ObjectId]).OfType<IDBMappingDocument>()
                     .Any(item => !OnDemandMetricQueryBuilder.CanApplyJoinFilter(item, deploy));
         }

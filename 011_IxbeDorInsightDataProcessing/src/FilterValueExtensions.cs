@@ -134,7 +134,7 @@ namespace IxbeDor.Insight.DataProcessing
 			var isStringType = typeKind == ETypeKind.String || typeKind == ETypeKind.None;
 			// For these two database types an empty string is treated like NULL, so empty-value
 			// checks become IS NULL.
-			var isEmptyStringIsNull = databaseType == EDatabaseType.PostgreSql || databaseType == EDatabaseType.x2GIS;
+			var isEmptyStringIsNull = databaseType == EDatabaseType.PostgreSQL || databaseType == EDatabaseType.x2GIS;
 			// Each operand is built at most once and only when a branch asks for it by index.
 			var operand = Lambda.Memoize<int, ISqlExpression>(operandAt, null, filter.Values.Count);
 			// The column has a known type that is not a string, so it cannot hold an empty string.
@@ -307,7 +307,7 @@ namespace IxbeDor.Insight.DataProcessing
 							bool hasEmpty = distinct.RemoveAll(IsValueEmpty) > 0;
 							// For MsAccess and OdbcDataSource, the column is converted to a string
 							// before the IN comparison.
-							ISqlExpression left = databaseType == EDatabaseType.MsAccess || databaseType == EDatabaseType.OdbcDataSource ? SqlExtensions.ToString(expression) : expression;
+							ISqlExpression left = databaseType == EDatabaseType.Access || databaseType == EDatabaseType.OdbcDataSource ? SqlExtensions.ToString(expression) : expression;
 							if (hasEmpty)
 							{
 								// The empty string is added back as a real value only where this
@@ -574,11 +574,11 @@ namespace IxbeDor.Insight.DataProcessing
 
 			switch (databaseType)
 			{
-				case EDatabaseType.MsSql:
+				case EDatabaseType.MS_SQL_Server:
 					return EscapeLikePattern(pattern, MsSqlLikeOpenBrace);
 
-				case EDatabaseType.MySql:
-				case EDatabaseType.PostgreSql:
+				case EDatabaseType.MySql5:
+				case EDatabaseType.PostgreSQL:
 					return EscapeLikePattern(pattern);
 
 				default:

@@ -955,7 +955,7 @@ namespace IxbeDor.Insight.DataProcessing {
             if (HasNullArgument(source, pattern)) {
                 return false;
             }
-            return LikeOperator.IsLike(source, pattern, EDatabaseType.kMemory);
+            return LikeOperator.IsLike(source, pattern, EDatabaseType.InMemoryOLAP);
         }
 
         private static Tuple<Expression, MetadataType> GetAggregation<TModel>(string functionName, params Expression[] parameters) {

@@ -48,14 +48,14 @@ namespace IxbeDor.Insight.DataProcessing
             // default branch of BuildExpression is not reached from here.
             switch (resultKey.DatabaseType)
             {
-                case EDatabaseType.SQLServer:
-                case EDatabaseType.MySql:
+                case EDatabaseType.MS_SQL_Server:
+                case EDatabaseType.MySql5:
                 case EDatabaseType.Oracle:
                     databaseType = resultKey.DatabaseType;
                     break;
 
                 default:
-                    databaseType = EDatabaseType.SQLServer;
+                    databaseType = EDatabaseType.MS_SQL_Server;
                     break;
             }
 
@@ -76,10 +76,10 @@ namespace IxbeDor.Insight.DataProcessing
 
             switch (key.DatabaseType)
             {
-                case EDatabaseType.SQLServer:
+                case EDatabaseType.MS_SQL_Server:
                     return BuildMSSQLExpression(key.Pattern);
 
-                case EDatabaseType.MySql:
+                case EDatabaseType.MySql5:
                     return BuildMySqlExpression(key.Pattern);
 
                 case EDatabaseType.Oracle:

@@ -268,7 +268,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 				// On FireBird, subselect results are wrapped with Reference() before entering the
 				// filter; other databases use the expression as is.
-				Func<ISqlExpression, ISqlOperand> wrap = Parameters.ConnectionInformation.DatabaseType == EDatabaseType.FireBird
+				Func<ISqlExpression, ISqlOperand> wrap = Parameters.ConnectionInformation.DatabaseType == EDatabaseType.Firebird
 					? item => item.Is<SqlSelect>()
 						? item.Reference()
 						: item

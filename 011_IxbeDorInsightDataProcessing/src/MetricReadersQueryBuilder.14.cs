@@ -80,7 +80,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             // Only an MS SQL temporary table is copied through a separate query, which is added to
             // the batch; every other table is copied in memory only.
-            if (source.Table.IsTemporary && databaseType == EDatabaseType.MsSql)
+            if (source.Table.IsTemporary && databaseType == EDatabaseType.MS_SQL_Server)
             {
                 var result = this.CreateCopy(source);
                 queries.Add(result);

@@ -181,7 +181,7 @@ namespace IxbeDor.Insight.DataProcessing
             // the caller uses the correlated-subquery form there.
             if (key.DrillDowns.Count == 0
                 || !FirstLastHelper.IsFirstLast(firstLast)
-                || Parameters.ConnectionInformation.DatabaseType == EDatabaseType.MicrosoftAccess)
+                || Parameters.ConnectionInformation.DatabaseType == EDatabaseType.Access)
                 return null;
 
             var inner = BuildSpecialTimeInnterQuery(key);

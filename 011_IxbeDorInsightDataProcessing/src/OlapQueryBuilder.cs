@@ -308,9 +308,9 @@ namespace IxbeDor.Insight.DataProcessing
             var cube = new OlapCube(document.OlapCube.Document.TechnicalName);
             switch (databaseType)
             {
-                case EDatabaseType.SqlServerOlap:
+                case EDatabaseType.OLAP:
                     return new OlapSelect(cube, measures.Values, olapDimensions, timeInterval, filters);
-                case EDatabaseType.SapBw:
+                case EDatabaseType.SapBW:
                     var olapDocument = document.OlapCube.Document;
                     return new SapBwSelect(cube, measures.Values, olapDimensions, timeInterval, filters, olapDocument.SapVariables);
                 default:

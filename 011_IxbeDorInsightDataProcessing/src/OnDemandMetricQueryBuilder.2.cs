@@ -384,10 +384,10 @@ namespace IxbeDor.Insight.DataProcessing
             // Only SQL Server, Oracle and MySQL have a first/last plan. Other engines throw.
             switch (connection.DatabaseType)
             {
-                case EDatabaseType.SqlServer:
+                case EDatabaseType.MS_SQL_Server:
                 case EDatabaseType.Oracle:
                     return GetFirstLastGenteral(type, metric, key, parameters, queryParameters, requestedDimensions);
-                case EDatabaseType.MySql:
+                case EDatabaseType.MySql5:
                     return GetFirstLastMySql(type, metric, key, parameters, queryParameters, requestedDimensions);
                 default:
                     throw new ArgumentException("First Last functions is not supported for this database type.");
@@ -493,7 +493,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             switch (connection.DatabaseType)
             {
-                case EDatabaseType.MySql:
+                case EDatabaseType.MySql5:
                     return GetPercentileQueryForMySql(metric, key, parameters, queryParameters, dimensions);
                 case EDatabaseType.Oracle:
                     return GetPercentileQueryForOracle(metric, key, parameters, queryParameters, dimensions);
@@ -509,7 +509,7 @@ namespace IxbeDor.Insight.DataProcessing
             if (parameters == null) throw new ArgumentNullException(nameof(parameters));
             var connection = metric.GetOnDemandConnection(parameters);
             
-            if (connection.DatabaseType == EDatabaseType.MySql)
+            if (connection.DatabaseType == EDatabaseType.MySql5)
                 return GetPercentileRankForMySql(getQuery);
             return GetPercentileRankGeneral(getQuery);
         }

@@ -29,7 +29,7 @@ namespace IxbeDor.Insight.DataProcessing
             // Join filters need either an internal metric or a connection that allows a single
             // query; MySQL connections are also refused when the metric is a percentile metric.
             return (metric.IsInternal(deploy) || QueryExtensions.CanMakeSingleQuery(connection, deploy)) &&
-                   (connection.DatabaseType != EDatabaseType.MySql || !HasPercentile(metric));
+                   (connection.DatabaseType != EDatabaseType.MySql5 || !HasPercentile(metric));
         }
 
         internal static IEnumerable<KeyValuePair<string, FilterValue>> GetExternalFilters(MetricResultKey key, ReaderParameters parameters)

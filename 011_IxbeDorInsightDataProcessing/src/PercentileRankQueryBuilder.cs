@@ -68,7 +68,7 @@ namespace IxbeDor.Insight.DataProcessing
             EDatabaseType databaseType = this.Parameters.ConnectionInformation.DatabaseType;
             return databaseType switch
             {
-                EDatabaseType.MySQL => BuildForMySql(metricResult, copyTable),
+                EDatabaseType.MySql5 => BuildForMySql(metricResult, copyTable),
                 _ => BuildGeneral(metricResult)
             };
         }

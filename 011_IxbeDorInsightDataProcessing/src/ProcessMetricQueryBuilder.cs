@@ -347,7 +347,7 @@ namespace IxbeDor.Insight.DataProcessing
 			var timeval = DateTimeValuesQuery.Build(new[] { timeDrillDown }, parameters.Calendar, parameters.TimeInterval);
 			// On MySQL the list of period times gets an extra condition that drops rows whose
 			// rownum is -1.
-			if (parameters.ConnectionInformation.DatabaseType == EDatabaseType.MySQL)
+			if (parameters.ConnectionInformation.DatabaseType == EDatabaseType.MySql5)
 				timeval.Query.Where.AndAdd(new SqlDirectExpression("rownum"), SqlExtensions.OpNotEqual, SqlExtensions.MinusOne);
 			var rowespecial = timeval.DrillDowns[timeDrillDown].Expression;
 

@@ -135,7 +135,7 @@ namespace IxbeDor.Insight.DataProcessing
         /// With an id, only that session is closed, and only if still open, so ending it twice
         /// keeps the first end time. Without an id, every open session is closed.
         /// </summary>
-        private static Update EndSessionQuery(DateTime ended, Guid? sessionId = default(Guid?), EDatabaseType databaseType = EDatabaseType.AzureSql)
+        private static Update EndSessionQuery(DateTime ended, Guid? sessionId = default(Guid?), EDatabaseType databaseType = EDatabaseType.MicrosoftAzure)
         {
             var table = new ProfilerSessionsTable(databaseType);
             // The table is built for the default database type here and not the caller's, so only

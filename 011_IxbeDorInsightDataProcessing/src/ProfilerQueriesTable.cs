@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DataProcessing
         /// On Oracle the id column gets no default, so the database generates none; on other types
         /// it defaults to a new guid.
         /// </summary>
-        public ProfilerQueriesTable(EDatabaseType databaseType = EDatabaseType.MSSQL)
+        public ProfilerQueriesTable(EDatabaseType databaseType = EDatabaseType.MS_SQL_Server)
         {
             var guid = databaseType == EDatabaseType.Oracle ? null : SqlExtensions.CreateGuid();
 

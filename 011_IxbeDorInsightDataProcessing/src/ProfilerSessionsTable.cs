@@ -10,16 +10,16 @@ namespace IxbeDor.Insight.DataProcessing
     /// </summary>
     public sealed class ProfilerSessionsTable
     {
-        public ProfilerSessionsTable(EDatabaseType databaseType = EDatabaseType.AzureSql)
+        public ProfilerSessionsTable(EDatabaseType databaseType = EDatabaseType.MicrosoftAzure)
         {
             const string tableName = "ProfilerSessions";
-            // LocalDb gets no server-side defaults for id and start time, so inserts must supply
+            // MySQL gets no server-side defaults for id and start time, so inserts must supply
             // both, as StartSession does.
-            var idDefault = databaseType != EDatabaseType.LocalDb ? SqlExtensions.CreateGuid() : null;
-            var startedDefault = databaseType != EDatabaseType.LocalDb ? SqlExtensions.CurrentDateTime() : null;
+            var idDefault = databaseType != EDatabaseType.MySql5 ? SqlExtensions.CreateGuid() : null;
+            var startedDefault = databaseType != EDatabaseType.MySql5 ? SqlExtensions.CurrentDateTime() : null;
             // Only these two types make the strings non-null with an empty default; other types
             // allow nulls, which reading with GetString cannot handle.
-            var nonNullString = databaseType == EDatabaseType.SqlServer || databaseType == EDatabaseType.AzureSql;
+            var nonNullString = databaseType == EDatabaseType.MS_SQL_Server || databaseType == EDatabaseType.MicrosoftAzure;
 
             this.Table = new SQLTable(tableName);
 

@@ -145,10 +145,10 @@ namespace IxbeDor.Insight.DataProcessing
 				switch (databaseType)
 				{
 					case null:
-					case EDatabaseType.MsSqlServer:
+					case EDatabaseType.MS_SQL_Server:
 					case EDatabaseType.MicrosoftAzure:
 					// Azure is not supported formally, but it is SQL Server with few bugs.
-					case EDatabaseType.PostgreSql:
+					case EDatabaseType.PostgreSQL:
 						return true;
 				}
 				return false;
@@ -515,8 +515,8 @@ namespace IxbeDor.Insight.DataProcessing
 			{
 				switch (information?.DatabaseType)
 				{
-					case EDatabaseType.MsSqlServer:
-					case EDatabaseType.MySql:
+					case EDatabaseType.MS_SQL_Server:
+					case EDatabaseType.MySql5:
 					case EDatabaseType.MicrosoftAzure: // Azure is not supported formally, but it is SQL Server with few bugs.
 						return true;
 				}
@@ -563,12 +563,12 @@ namespace IxbeDor.Insight.DataProcessing
 			// also forced on both, because it may differ without mattering here.
 			switch (first.DatabaseType)
 			{
-				case EDatabaseType.MsSqlServer:
+				case EDatabaseType.MS_SQL_Server:
 					firstBuilder[@"Initial Catalog"] = @"DefaultDatabase";
 					secondBuilder[@"Initial Catalog"] = @"DefaultDatabase";
 					break;
 
-				case EDatabaseType.MySql:
+				case EDatabaseType.MySql5:
 					firstBuilder[@"Database"] = @"DefaultDatabase";
 					secondBuilder[@"Database"] = @"DefaultDatabase";
 					firstBuilder[MySqlAllowUserVariablesKey] = true;
@@ -590,7 +590,7 @@ namespace IxbeDor.Insight.DataProcessing
 		{
 			if (connectionInformation == null)
 				throw new ArgumentNullException(nameof(connectionInformation));
-			if (connectionInformation.DatabaseType != EDatabaseType.MySql)
+			if (connectionInformation.DatabaseType != EDatabaseType.MySql5)
 				throw new ArgumentException(@"Connection database type is not MySql", nameof(connectionInformation));
 
 			var builder = GetConnectionStringBuilder(connectionInformation);
@@ -2211,7 +2211,7 @@ namespace IxbeDor.Insight.DataProcessing
 			// existing WHERE.
 			source.Columns.Clear();
 			source.Columns.Add(One);
-			if (databaseType == EDatabaseType.MsSqlServer || databaseType == EDatabaseType.MySql)
+			if (databaseType == EDatabaseType.MS_SQL_Server || databaseType == EDatabaseType.MySql5)
 				source.TopRecordsCount = 1;
 
 			if (where != null)

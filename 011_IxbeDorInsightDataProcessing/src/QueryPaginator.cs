@@ -234,7 +234,7 @@ namespace IxbeDor.Insight.DataProcessing
         /// window wrapped in an outer select. The returned paginator may be a new instance, so
         /// callers must use the result.
         /// </summary>
-        public static IQueryPaginator<TQuery> Paginate<TQuery>(this IQueryPaginator<TQuery> source, PagingOptions paging, EDatabaseType databaseType = EDatabaseType.Unknown, bool needTotalCount = false)
+        public static IQueryPaginator<TQuery> Paginate<TQuery>(this IQueryPaginator<TQuery> source, PagingOptions paging, EDatabaseType databaseType = EDatabaseType.Unknown_Database, bool needTotalCount = false)
         {
             if (source == null)
             {
@@ -331,7 +331,7 @@ namespace IxbeDor.Insight.DataProcessing
         /// The returned TotalCount is the column index of the total-count value in the result
         /// select, not a row count; it is null when no total was added.
         /// </summary>
-        public static (SqlSelect Select, int? TotalCount) Paginate(this SqlSelect source, PagingOptions paging, IEnumerable<SqlOrderBy> orderBy, EDatabaseType databaseType = EDatabaseType.Unknown, bool needTotalCount = false)
+        public static (SqlSelect Select, int? TotalCount) Paginate(this SqlSelect source, PagingOptions paging, IEnumerable<SqlOrderBy> orderBy, EDatabaseType databaseType = EDatabaseType.Unknown_Database, bool needTotalCount = false)
         {
             var paginator = 
                 new QueryPaginator.SimpleQueryPaginator(new QueryPaginator.SimplePaginableQuery(source), orderBy)

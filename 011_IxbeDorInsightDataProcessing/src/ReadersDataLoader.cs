@@ -147,7 +147,7 @@ namespace IxbeDor.Insight.DataProcessing
                 // source counts as untested.
                 switch (dataSource?.Connection.DatabaseType)
                 {
-                    case DBCore.EDatabaseType.MSSql:
+                    case DBCore.EDatabaseType.MS_SQL_Server:
                     case DBCore.EDatabaseType.SnappyData:
                     case DBCore.EDatabaseType.Denodo:
                         return true; 
@@ -262,10 +262,10 @@ namespace IxbeDor.Insight.DataProcessing
             // Each connection must be one of the listed database types. A single other type
             // rejects the whole record.
             return !connections.All(connection =>
-                    connection.DatabaseType == DBCore.EDatabaseType.MSSql ||
+                    connection.DatabaseType == DBCore.EDatabaseType.MS_SQL_Server ||
                     connection.DatabaseType == DBCore.EDatabaseType.Denodo ||
                     connection.DatabaseType == DBCore.EDatabaseType.SnappyData ||
-                    connection.DatabaseType == DBCore.EDatabaseType.Binary
+                    connection.DatabaseType == DBCore.EDatabaseType.Unknown_Database
                 );
         }
 

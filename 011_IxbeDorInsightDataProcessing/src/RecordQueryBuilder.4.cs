@@ -256,8 +256,8 @@ namespace IxbeDor.Insight.DataProcessing
 
             // Postgres pages with offset and limit on the select itself and needs no ROW_NUMBER
             // wrapper. The database checked depends on whether the query is on-demand paging.
-            if (((ondemandDatabaseType == EDatabaseType.Postgress) && !query.IsOnDemandPagging()) 
-                || ((query.Context.OnDemandConnection != null) && (query.Context.OnDemandConnection.DatabaseType == EDatabaseType.Postgress) && query.IsOnDemandPagging() ))
+            if (((ondemandDatabaseType == EDatabaseType.PostgreSQL) && !query.IsOnDemandPagging()) 
+                || ((query.Context.OnDemandConnection != null) && (query.Context.OnDemandConnection.DatabaseType == EDatabaseType.PostgreSQL) && query.IsOnDemandPagging() ))
             {
                 query.Select.StartFromRecord = startIndex;
                 query.Select.TopRecordsCount = Parameters.Paging.Size;
@@ -279,7 +279,7 @@ namespace IxbeDor.Insight.DataProcessing
             // MySql gets the plain constant and other databases get a "select 1" subquery.
             if (orderByItems.Count == 0)
             {
-                orderByItems.Add(new SqlOrderBy(ondemandDatabaseType != EDatabaseType.MySql
+                orderByItems.Add(new SqlOrderBy(ondemandDatabaseType != EDatabaseType.MySql5
                     ? (ISqlExpression)new SqlSelect(columns: new[] { SqlExtensions.One })
                     : SqlExtensions.One, SqlOrderByDirection.Ascending));
             }
@@ -418,8 +418,8 @@ namespace IxbeDor.Insight.DataProcessing
         private static Boolean HasSingleQuerySupport(EDatabaseType databaseType)
         {
             return databaseType == EDatabaseType.Oracle ||
-                   databaseType == EDatabaseType.Postgress ||
-                   databaseType == EDatabaseType.MySql;
+                   databaseType == EDatabaseType.PostgreSQL ||
+                   databaseType == EDatabaseType.MySql5;
         }
         #endregion
     }

@@ -184,7 +184,7 @@ namespace IxbeDor.Insight.DataProcessing
                 // series rejects its cell.
                 return row.DrillDowns.Count <= 1 && SeriesesFilters
                     .Any(series => series.Value
-                        .Any(f => !f.IsSatisfy(row.Values[series.Key].Result(), EDatabaseType.MSSQL)));
+                        .Any(f => !f.IsSatisfy(row.Values[series.Key].Result(), EDatabaseType.MS_SQL_Server)));
             }
 
             private bool IsFilteredByDrillDowns(ResultRow row)
@@ -197,7 +197,7 @@ namespace IxbeDor.Insight.DataProcessing
                 // Rows without drill-downs are never dropped by drill-down filters.
                 return row.DrillDowns.Any() && TopLevelDrilldownFilters
                            .Any(filters => filters.Value
-                               .Any(filter => !filter.IsSatisfy(row.DrillDowns[filters.Key].Result(), EDatabaseType.MSSQL)));
+                               .Any(filter => !filter.IsSatisfy(row.DrillDowns[filters.Key].Result(), EDatabaseType.MS_SQL_Server)));
             }
         }
 

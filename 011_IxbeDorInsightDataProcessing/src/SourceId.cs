@@ -105,7 +105,7 @@ namespace IxbeDor.Insight.DataProcessing
             }
             else
             {
-                DeployDatabaseType = EDatabaseType.Unknown;
+                DeployDatabaseType = EDatabaseType.Unknown_Database;
             }
         }
 

@@ -224,7 +224,7 @@ namespace IxbeDor.Insight.DataProcessing
             return Aggregate("COUNT(*)", null, false, partitionBy);
         }
 
-        public static SqlFunction Count(ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
+        public static SqlFunction Count(this ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
         {
             return Aggregate("COUNT", argument, distinct, partitionBy);
         }

@@ -262,7 +262,7 @@ namespace IxbeDor.Insight.DataProcessing
             var values = operands.Skip(1);
             // The IN expression is always built for SQL Server, whatever database the table
             // belongs to.
-            var inExpr = SqlOperator.GetIn(src, values, EDatabaseType.SqlServer, operand.IsNegative).ToSqlMath();
+            var inExpr = SqlOperator.GetIn(src, values, EDatabaseType.MS_SQL_Server, operand.IsNegative).ToSqlMath();
             Stack.Add(inExpr);
         }
     }

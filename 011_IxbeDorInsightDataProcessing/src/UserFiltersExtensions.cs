@@ -147,7 +147,7 @@ namespace IxbeDor.Insight.DataProcessing
             [NotNull] this IReadOnlyDictionary<UserFilterKey, TValue> filters,
             [NotNull] IEnumerable<DimensionMetadata> dimensions,
             [NotNull] Func<DimensionMetadata, ISqlExpression> operands,
-            EDatabaseType databaseType = EDatabaseType.All,
+            EDatabaseType databaseType = EDatabaseType.Unknown_Database,
             IFormatProvider format = null)
             where TValue : IEnumerable<string>
         {
@@ -180,7 +180,7 @@ namespace IxbeDor.Insight.DataProcessing
         (
             [NotNull] this IReadOnlyDictionary<UserFilterKey, TValue> filters,
             [NotNull] IEnumerable<DimensionMetadata> dimensions,
-            EDatabaseType databaseType = EDatabaseType.All,
+            EDatabaseType databaseType = EDatabaseType.Unknown_Database,
             IFormatProvider format = null
         )
             where TValue : IEnumerable<string>

@@ -1,6 +1,5 @@
 using IxbeDor.Insight.Common;
 using System;
-using IxbeDor.Insight.DataProcessing.Metadata;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
@@ -11,7 +10,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 	/// <summary>
 	/// An expression that represents match/case expression. (Similar to switch statement.)
 	/// </summary>
-	[DataContract(Namespace = DataProcessingSerializationHelper.Namespace)]
+	[DataContract(Namespace = Constants.DataContractsNamespace)]
 	public sealed class CaseExpression : ObjectExpression, IEquatable<CaseExpression>
 	{
 		#region .ctor / Data Members
@@ -154,7 +153,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 	/// Represents a single section of the <see cref="CaseExpression"/> that consists from condition
 	/// and expected expression if condition evaluates to true.
 	/// </summary>
-	[DataContract(Namespace = DataProcessingSerializationHelper.Namespace)]
+	[DataContract(Namespace = Constants.DataContractsNamespace)]
 	public sealed class CaseSection :  IEquatable<CaseSection>
 	{
 		/// <summary>

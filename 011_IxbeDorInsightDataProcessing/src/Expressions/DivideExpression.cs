@@ -1,13 +1,13 @@
 using System;
-using IxbeDor.Insight.DataProcessing.Metadata;
 using System.Runtime.Serialization;
+using IxbeDor.Insight.Common;
 
 namespace IxbeDor.Insight.DataProcessing.Expressions
 {
 	/// <summary>
 	/// Represents a divide operation in an expression.
 	/// </summary>
-	[DataContract(Namespace = DataProcessingSerializationHelper.Namespace)]
+	[DataContract(Namespace = Constants.DataContractsNamespace)]
 	public sealed class DivideExpression : BinaryExpression, IEquatable<DivideExpression>
 	{
 		#region .ctor / Data Members

@@ -1,13 +1,13 @@
 using System;
-using IxbeDor.Insight.DataProcessing.Metadata;
 using System.Runtime.Serialization;
+using IxbeDor.Insight.Common;
 
 namespace IxbeDor.Insight.DataProcessing.Expressions
 {
 	/// <summary>
 	/// Represents an expression that filter processes by that are related to given instance.
 	/// </summary>
-	[DataContract(Namespace = DataProcessingSerializationHelper.Namespace)]
+	[DataContract(Namespace = Constants.DataContractsNamespace)]
 	public sealed class InstanceFilterExpression : ProcessFilterExpression, IEquatable<InstanceFilterExpression>
 	{
 		#region .ctor / Data Members

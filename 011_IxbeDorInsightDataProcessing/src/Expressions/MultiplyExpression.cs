@@ -1,13 +1,13 @@
 using System;
-using IxbeDor.Insight.DataProcessing.Metadata;
 using System.Runtime.Serialization;
+using IxbeDor.Insight.Common;
 
 namespace IxbeDor.Insight.DataProcessing.Expressions
 {
 	/// <summary>
 	/// Represents an 'multiply' operation in an expression.
 	/// </summary>
-	[DataContract(Namespace = DataProcessingSerializationHelper.Namespace)]
+	[DataContract(Namespace = Constants.DataContractsNamespace)]
 	public sealed class MultiplyExpression : BinaryExpression, IEquatable<MultiplyExpression>
 	{
 		#region .ctor / Data Members

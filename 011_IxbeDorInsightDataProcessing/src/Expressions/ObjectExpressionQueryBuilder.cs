@@ -501,7 +501,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 				// Every path of every selected group is fed into one IN list on the full path
 				// column; a negated selection produces NOT IN.
 				var paths = items.Values.Select(item => new { item, swimlaneGroup = swimlaneGroups[item] }).SelectMany(a => a.swimlaneGroup.Paths, (a, path) => path);
-				var query = SqlOperator.GetIn(State.InstancesTable.FullPath.Expression, paths, EDatabaseType.Object, items.IsNegative);
+				var query = SqlOperator.GetIn(State.InstancesTable.FullPath.Expression, paths, EDatabaseType.Unknown_Database, items.IsNegative);
 
 				Add(query);
 			}
@@ -651,7 +651,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 			// First throws if the block is empty.
 			var baseOutput = SingleOrMath(queryArguments.First());
 			var itemOutput = SingleOrMath(queryArguments.Skip(1));
-			var item = SqlOperator.GetIn(baseOutput, itemOutput, EDatabaseType.Object, expression.IsNot);
+			var item = SqlOperator.GetIn(baseOutput, itemOutput, EDatabaseType.Unknown_Database, expression.IsNot);
 
 			Add(item);
 		}

@@ -678,7 +678,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			// Reversed as a multi-map, so groups that share a name are all picked by one filter.
 			IDictionary<TValue, IList<TKey>> reversed = values.ToMultiDictionary(item => item.Value, item => item.Key);
 			var valuesSets = filters.Select(filter =>
-				reversed.Where(item => filter.IsSatisfy(item.Key, EDatabaseType.Source)).SelectMany(item => item.Value))
+				reversed.Where(item => filter.IsSatisfy(item.Key, EDatabaseType.Unknown_Database)).SelectMany(item => item.Value))
 				.ToList();
 
 			return valuesSets.Any() ? ValuesSet.Positive(valuesSets.Aggregate((acc, item) => acc.Intersect(item))) : ValuesSet<TKey>.All;

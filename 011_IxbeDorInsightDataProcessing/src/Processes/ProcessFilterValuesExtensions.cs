@@ -14,7 +14,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 	/// </summary>
 	public static class ProcessFilterValuesExtensions
 	{
-		public static IReadOnlyDictionary<DrillDownKey, ITypedExpression<ISqlExpression>> ApplyProcesses(this ProcessFilterValues filters, Process process, SqlSelect select, ReaderParameters parameters, IReadOnlyDictionary<string, ITypedExpression<ISqlExpression>> dimensions, DimensionMetadataCollection metadata, bool hasDrilldowns, EDatabaseType databaseType = EDatabaseType.MsSql, IFormatProvider formatProvider = null)
+		public static IReadOnlyDictionary<DrillDownKey, ITypedExpression<ISqlExpression>> ApplyProcesses(this ProcessFilterValues filters, Process process, SqlSelect select, ReaderParameters parameters, IReadOnlyDictionary<string, ITypedExpression<ISqlExpression>> dimensions, DimensionMetadataCollection metadata, bool hasDrilldowns, EDatabaseType databaseType = EDatabaseType.MS_SQL_Server, IFormatProvider formatProvider = null)
 		{
 			if (filters == null)
 				throw new ArgumentNullException(nameof(filters));
@@ -72,7 +72,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
             return Tuple.Create(body, drillDowns, properties);
         }
 
-        public static void ApplyFilter(this ProcessFilterValues filters, SqlSelect select, IReadOnlyDictionary<string, ITypedExpression<ISqlExpression>> dimensions, EDatabaseType databaseType = EDatabaseType.MsSql, IFormatProvider formatProvider = null, bool toHaving = false)
+        public static void ApplyFilter(this ProcessFilterValues filters, SqlSelect select, IReadOnlyDictionary<string, ITypedExpression<ISqlExpression>> dimensions, EDatabaseType databaseType = EDatabaseType.MS_SQL_Server, IFormatProvider formatProvider = null, bool toHaving = false)
         {
             if (filters == null)
                 throw new ArgumentNullException(nameof(filters));
@@ -115,7 +115,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                           .Distinct(ProcessFilterValues.PropertiesSetComparer);
         }
 
-        private static IEnumerable<ISqlOperand> BuildFilter(ProcessFilterValues.View filters, ISet<string> set, IReadOnlyDictionary<string, ITypedExpression<ISqlExpression>> dimensions, EDatabaseType databaseType = EDatabaseType.MsSql, IFormatProvider formatProvider = null)
+        private static IEnumerable<ISqlOperand> BuildFilter(ProcessFilterValues.View filters, ISet<string> set, IReadOnlyDictionary<string, ITypedExpression<ISqlExpression>> dimensions, EDatabaseType databaseType = EDatabaseType.MS_SQL_Server, IFormatProvider formatProvider = null)
         {
             if (filters == null)
                 throw new ArgumentNullException(nameof(filters));

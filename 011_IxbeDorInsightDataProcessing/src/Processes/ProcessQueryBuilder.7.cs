@@ -355,7 +355,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			{
 				// SQLite gets a null check on the path instead of the non-empty string check used
 				// by the other databases.
-				return DatabaseType == EDatabaseType.SqlLite
+				return DatabaseType == EDatabaseType.SQLite
 					? StringIsNotNull(path)
 					: StringIsNotEmpty(path);
 			}
@@ -384,7 +384,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 				TimeStatistics = new HashSet<TimeStatisticsKind>();
 				// Only MySQL gets the session variable context; every other database type uses
 				// window functions via the common context.
-				DataBaseContext = BuilderContext.DatabaseType == EDatabaseType.MySql
+				DataBaseContext = BuilderContext.DatabaseType == EDatabaseType.MySql5
 					? new MySqlContext(new DBCore.NameGenerator(null, null, null, 0, 0, 1, false, null, null, null))
 					: (IDataBaseContext)new CommonContext(BuilderContext.DatabaseType);
 			}

@@ -99,9 +99,9 @@ namespace IxbeDor.Insight.DataProcessing.Processes
             var ordinal = context.Steps.Ordinal;
             ITypedExpression<ISqlExpression> transitionNumber;
             // The step ordinal is used directly as the transition number only when no steps are
-            // removed or merged, or for the Percentile database type; otherwise the numbering is
+            // removed or merged, or for an unknown database type; otherwise the numbering is
             // recomputed per instance.
-            if (!Parameters.CollapsePaths && !Parameters.ExcludeStepsFilter.Any() || context.DatabaseType == EDatabaseType.Percentile)
+            if (!Parameters.CollapsePaths && !Parameters.ExcludeStepsFilter.Any() || context.DatabaseType == EDatabaseType.Unknown_Database)
             {
                 transitionNumber = ordinal;
             }

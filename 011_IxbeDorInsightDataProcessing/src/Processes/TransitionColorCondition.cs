@@ -48,7 +48,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
         /// A missing statistic never matches, whatever the filter.
         /// </summary>
         public bool IsSatisfy(TimeSpan? value)
-            => value.HasValue && Filter.IsSatisfy(value.Value, EDatabaseType.Undefined, null);
+            => value.HasValue && Filter.IsSatisfy(value.Value, EDatabaseType.Unknown_Database, null);
 
         public override string ToString()
             => new LogBuilder()

@@ -43,7 +43,7 @@ namespace IxbeDor.Insight.DataProcessing.R
             {
                 switch (connection.DatabaseType)
                 {
-                    case EDatabaseType.MsSql:   return new MsSqlRScriptBuilderFactory(parameters);
+                    case EDatabaseType.MS_SQL_Server:   return new MsSqlRScriptBuilderFactory(parameters);
                     case EDatabaseType.Oracle:  return new OracleRScriptBuilderFactory(parameters);
                     default:
                         throw new ArgumentOutOfRangeException("type", connection.DatabaseType,

@@ -85,9 +85,9 @@ namespace IxbeDor.Insight.DataProcessing.R
             var defaultRowsAtTime        = NormalizeRowsAtTimeValue(RProcessingSettings.RServerRowsAtTime(settings));
             var databaseRowsAtTime = new Dictionary<EDatabaseType, Int32>(3)
             {
-                [EDatabaseType.MsSql]  = NormalizeRowsAtTimeValue(RProcessingSettings.RServerRowsAtTimeMsSql(settings,  defaultRowsAtTime)),
+                [EDatabaseType.MS_SQL_Server]  = NormalizeRowsAtTimeValue(RProcessingSettings.RServerRowsAtTimeMsSql(settings,  defaultRowsAtTime)),
                 [EDatabaseType.Oracle] = NormalizeRowsAtTimeValue(RProcessingSettings.RServerRowsAtTimeOracle(settings, defaultRowsAtTime)),
-                [EDatabaseType.MySql]  = NormalizeRowsAtTimeValue(RProcessingSettings.RServerRowsAtTimeMySql(settings,  defaultRowsAtTime))
+                [EDatabaseType.MySql5]  = NormalizeRowsAtTimeValue(RProcessingSettings.RServerRowsAtTimeMySql(settings,  defaultRowsAtTime))
             };
             // Settings are read first. A missing path or folder returns null rather than throwing,
             // which the factory reports as an unconfigured R server.

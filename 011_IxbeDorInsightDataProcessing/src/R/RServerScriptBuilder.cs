@@ -288,7 +288,7 @@ namespace IxbeDor.Insight.DataProcessing.R
             ConnectionInformation connectionInformation = Parameters.Connection;
             // A temporary SQL Server result table lives in tempdb, so the channel is pointed there
             // instead of the configured database.
-            string databaseName = (connectionInformation.DatabaseType == EDatabaseType.MsSql && (Parameters.ResultTable?.IsTemporary ?? false))
+            string databaseName = (connectionInformation.DatabaseType == EDatabaseType.MS_SQL_Server && (Parameters.ResultTable?.IsTemporary ?? false))
                 ? SqlServerTempDbName
                 : null;
 
@@ -300,7 +300,7 @@ namespace IxbeDor.Insight.DataProcessing.R
                 int rowsAtTime = Environment.GetRowsAtTime(connectionInformation.DatabaseType);
                 builder.Text($"{connectionVariable} <- odbcDriverConnect(\"{connectionString}\", rows_at_time = {rowsAtTime}");
 
-                if (Parameters.Connection.DatabaseType == EDatabaseType.MySql)
+                if (Parameters.Connection.DatabaseType == EDatabaseType.MySql5)
                 {
                     // RODBC is told not to trust the row count that the MySQL driver reports.
                     builder.Text($", believeNRows = FALSE").NewLine();
