@@ -36,7 +36,7 @@ namespace IxbeDor.Insight.DataProcessing
         /// </summary>
         public bool RebuildIndexes { get => true; set { } }
 
-        public override EKPIKind MetricKind => EKPIKind.Auto;
+        public override EKPIKind MetricKind => EKPIKind.Event;
 
         public override bool StoreDataToDatabase => false;
 

@@ -117,7 +117,7 @@ namespace IxbeDor.Insight.DataProcessing
                 // The connection is cloned first, so the file processing changes the copy and not
                 // the caller's ConnectionInformation.
                 var clonedConnection = value.Clone();
-                var fileStorageManager = new FileStorageManager(filePathSettings, EStorageContainerType.ETL);
+                var fileStorageManager = new FileStorageManager(filePathSettings, EStorageContainerType.DataSourceFile);
                 fileStorageManager.ProcessFileConnection(clonedConnection);
                 return clonedConnection;
             }

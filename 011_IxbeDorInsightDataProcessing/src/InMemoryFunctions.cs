@@ -1014,7 +1014,7 @@ namespace IxbeDor.Insight.DataProcessing {
             // COUNT(*) has no value dimension. Its metadata type is fixed as NullableInt above, so
             // the null dimension is never dereferenced.
             var modelType = hasArguments ? TypeToMetadataType(typeof(TModel)) : null;
-            var dimension = hasArguments ? new DimensionMetadata("DerivedAggregation", "DerivedAggregation", null, modelType, DimensionPurpose.kGeneral) : null;
+            var dimension = hasArguments ? new DimensionMetadata("DerivedAggregation", "DerivedAggregation", null, modelType, DimensionPurpose.Dimension) : null;
             var aggregationKey = new AggregationKey(kind, dimension, null, null, precision, false);
             var constantExpression = Expression.Constant(DerivedAggregationFactory<TModel>.Instance.GetAggregation(aggregationKey));
             // An explicit result type, used for counts, averages and deviations, takes priority.

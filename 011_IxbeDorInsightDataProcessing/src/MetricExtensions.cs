@@ -590,12 +590,12 @@ namespace IxbeDor.Insight.DataProcessing
             }
             if (metric.Definition is ProcessQueueDefinition processQueueDefinition)
             {
-                // Average queue counts are combined by summing; maximum counts by taking the
+                // Queue lengths are combined by summing; queue ages by taking the
                 // maximum.
                 return processQueueDefinition.Measure switch
                 {
-                    ProcessQueueMeasure.AverageCount => AggregationKind.Sum,
-                    ProcessQueueMeasure.MaximumCount => AggregationKind.Max,
+                    ProcessQueueMeasure.Length => AggregationKind.Sum,
+                    ProcessQueueMeasure.Age => AggregationKind.Max,
                     _ => throw new InvalidOperationException(string.Format("Unsupported {0}::{1} = {2}", nameof(ProcessQueueDefinition), nameof(ProcessQueueDefinition.Measure), processQueueDefinition.Measure)),
                 };
             }

@@ -120,7 +120,7 @@ namespace IxbeDor.Insight.DataProcessing
 			foreach (DimensionMetadata item in metadata.Fields)
 			{
 				var column = table.CreateColumn(item);
-				if (item.Kind == DimensionPurpose.Metric)
+				if (item.Kind == DimensionPurpose.Value)
 				{
 					var metric = metadata.Metrics[item];
 					// A metric's weight resolves only to a weight column created above; when the
@@ -133,7 +133,7 @@ namespace IxbeDor.Insight.DataProcessing
 				}
 				// Attributes are grouped when no dimension set is given, when the set names them,
 				// or when they carry a filter, even if the set leaves them out.
-				if (item.Kind == DimensionPurpose.Attribute && (dimensions == null || dimensions.Contains(item.Key) || item.Filter != null))
+				if (item.Kind == DimensionPurpose.Dimension && (dimensions == null || dimensions.Contains(item.Key) || item.Filter != null))
 					AddGrouping(item, column);
 			}
 

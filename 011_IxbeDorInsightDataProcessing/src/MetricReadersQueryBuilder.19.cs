@@ -57,13 +57,11 @@ namespace IxbeDor.Insight.DataProcessing
 				var resultRestrictions = column.ResultFilter.ToSqlOperands(customSource, databaseType);
 				query.Where.AndAdd(resultRestrictions);
 			}
-			// Each user filter dimension gets its own query parameter, tagged with the table and
-			// field so its value can be bound to the right column type.
+			// Each user filter dimension restricts the column of its field in the translation
+			// table.
 			var userFilterRestrictions = Parameters.UserFilters.GetSqlOperands(translationTable.Dimensions(), dimension =>
 				{
-					var parameter = query.Scope.AddParameter(dimension.Type);
-					parameter.ColumnInfo(translationTable.Id, dimension.FieldName);
-					return parameter;
+					return scope[dimension.Key].Expression;
 				}, databaseType);
 			query.Where.AndAdd(userFilterRestrictions);
 			var columns = new QueryColumns();

@@ -126,9 +126,9 @@ namespace IxbeDor.Insight.DataProcessing
             if (drillDowns == null) throw new ArgumentNullException(nameof(drillDowns));
             if (dimensions == null) throw new ArgumentNullException(nameof(dimensions));
             if (time == null) throw new ArgumentNullException(nameof(time));
-            // Only lookup dimensions count for ordering. Other dimensions get index -1 and keep
+            // Only dimension-purpose items count for ordering. Other dimensions get index -1 and keep
             // their relative order, because OrderBy is stable.
-            var dimensionKeys = querySource.Document.Items.Where(item => item.Purpose == DimensionPurpose.ForLookup).Select(item => item.Id).ToList();
+            var dimensionKeys = querySource.Document.Items.Where(item => item.Purpose == DimensionPurpose.Dimension).Select(item => item.Id).ToList();
             // Drill-downs with no expression (unknown dimension or non-timed kinds of other types)
             // are dropped before ordering.
             return drillDowns.Select(item => new {item, exp = GetDrillDown(item.Key, querySource, dimensions, time, calendar)}).Where(a => a.exp != null)

@@ -263,8 +263,8 @@ namespace IxbeDor.Insight.DataProcessing
 		/// </summary>
 		internal Dictionary<string, ITypedExpression<ISqlExpression>> GetDimensions(IEnumerable<string> dimensionsIds = null)
 		{
-			// With no ids given, only items whose purpose is Group are taken.
-			var dims = dimensionsIds ?? Document.Items.Where(item => item.Purpose == DimensionPurpose.Group).Select(item => item.Id);
+			// With no ids given, only items whose purpose is Dimension are taken.
+			var dims = dimensionsIds ?? Document.Items.Where(item => item.Purpose == DimensionPurpose.Dimension).Select(item => item.Id);
 			// Dimensions that resolve to null are dropped, so the dictionary can have fewer keys
 			// than were asked for; duplicate ids make ToDictionary throw.
 			return dims

@@ -296,11 +296,11 @@ namespace IxbeDor.Insight.DataProcessing
 
             switch (operand.Type)
             {
-                case IsBusinessDateFunctionType.Date:
+                case IsBusinessDateFunctionType.Day:
                     column = GetIsBusinessDayExpression(calendar);
                     break;
 
-                case IsBusinessDateFunctionType.Date_Time:
+                case IsBusinessDateFunctionType.Time:
                     column = GetIsBusinessTimeExpression(calendar, date);
                     break;
 

@@ -110,12 +110,12 @@ namespace IxbeDor.Insight.DataProcessing
             }
             else
             {
-                // Report instance parameters are named after their option, all others after their parameter type.
+                // Stored parameters are named after their document, all others after their parameter type.
                 ECustomQueryParameter parameterType = customParameter.Parameter.QueryParameterType;
                 // Without parameters, a named query parameter is emitted to be bound later.
                 SqlDirectExpression expression =
                     new SqlDirectExpression(QueryUtils.GetParameterName(
-                        parameterType == ECustomQueryParameter.ReportInstanceParameter
+                        parameterType == ECustomQueryParameter.Parameter
                             ? ((DocumentReferenceBase)customParameter.Parameter.Parameter).Name
                             : Enum.GetName(typeof(ECustomQueryParameter), parameterType)));
 

@@ -279,10 +279,10 @@ namespace IxbeDor.Insight.DataProcessing
 			Func<ITypedExpression<ISqlExpression>, ITypedExpression<ISqlExpression>, ITypedExpression<ISqlExpression>, ITypedExpression<ISqlExpression>> buildValue;
 			switch (definition.Measure)
 			{
-				case ProcessQueueMeasure.Duration:
+				case ProcessQueueMeasure.Age:
 					buildValue = (stepFrom, time, instance) => GetQueueLengthExperssion(stepFrom.Expression, time.Expression);
 					break;
-				case ProcessQueueMeasure.Count:
+				case ProcessQueueMeasure.Length:
 					buildValue = (stepFrom, time, instance) => SqlExtensions.Count(instance.Expression, true).Typed(MetadataType.NullableInt);
 					break;
 				default:

@@ -120,6 +120,22 @@ namespace IxbeDor.Insight.DataProcessing
 			return new SqlReference(expression, owner);
 		}
 
+		/// <summary>
+		/// Adds to a wrapping select a column that reads the expression from the select it wraps,
+		/// and returns that column typed as the expression.
+		/// </summary>
+		internal static ITypedExpression<ISqlExpression> CreateAndAddColumn(this SqlSelect select, ITypedExpression<ISqlExpression> expression, SqlSelect source)
+		{
+			if (select == null)
+				throw new ArgumentNullException(nameof(select));
+			if (expression == null)
+				throw new ArgumentNullException(nameof(expression));
+
+			var column = expression.Alias(source);
+			select.AddColumn(column.Expression);
+			return column;
+		}
+
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Internal method.")]
 		public static bool IsCalculateRowCountSupported(this PagingOptions paging, CalculateRowCountMode mode, EDatabaseType? databaseType = null)
 		{
@@ -637,11 +653,11 @@ namespace IxbeDor.Insight.DataProcessing
 		{
 			switch (fill)
 			{
-				// NoFill sorts ascending and FillWithValues sorts descending. Any other fill adds
+				// Min (bottom) sorts ascending and Max (top) sorts descending. Any other fill adds
 				// no sort direction.
-				case EDrillDownFillType.NoFill:
+				case EDrillDownFillType.Min:
 					return SqlOrderByDirection.Ascending;
-				case EDrillDownFillType.FillWithValues:
+				case EDrillDownFillType.Max:
 					return SqlOrderByDirection.Descending;
 				default:
 					return SqlOrderByDirection.None;

@@ -203,9 +203,9 @@ namespace IxbeDor.Insight.DataProcessing
 
 
             var parameterType = operand.Parameter.QueryParameterType;
-            // A PropertyValue operand is replaced only when a value exists for its representation.
+            // A stored-parameter operand is replaced only when a value exists for its representation.
             // Otherwise it falls through and throws below.
-            if (parameterType == ECustomQueryParameter.PropertyValue && Values.ContainsKey(operand.Parameter.Representation))
+            if (parameterType == ECustomQueryParameter.Parameter && Values.ContainsKey(operand.Parameter.Representation))
             {
                 var valueType = operand.Parameter.Parameter.Document.ValueType;
                 var value = Values[operand.Parameter.Representation];
@@ -301,7 +301,7 @@ namespace IxbeDor.Insight.DataProcessing
             // statement order. Date bounds and operands without a parameter are skipped.
             Action<CustomQueryParameter> addParameter=  parameter =>
                 {
-                    if (parameter.QueryParameterType == ECustomQueryParameter.PropertyValue
+                    if (parameter.QueryParameterType == ECustomQueryParameter.Parameter
                         && parameter.Parameter != null
                         && !set.Contains(parameter.Parameter.Id))
                     {

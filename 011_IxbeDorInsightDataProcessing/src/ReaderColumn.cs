@@ -20,7 +20,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 
 
-            AbsentValuesFillType = EAbsentValuesFillType.EmptyString;
+            AbsentValuesFillType = EAbsentValuesFillType.None;
             FixedValue = string.Empty;
             Visible = true;
             IsMandatory = true;
@@ -151,7 +151,7 @@ namespace IxbeDor.Insight.DataProcessing
                 .ValueFalse("Visible", Visible)
                 .Value(string.Format("{0} / {1}", "Index", "Level"), !builder.Context.Parameters.UseMetricReaders, string.Format("{0} / {1}", Index, Level))
                 .Value("AbsentValuesFillType", AbsentValuesFillType)
-                .Value("FixedValue", AbsentValuesFillType == EAbsentValuesFillType.EnterFixedValue, FixedValue)
+                .Value("FixedValue", AbsentValuesFillType == EAbsentValuesFillType.FixedValue, FixedValue)
                 .Value("IsMandatory", builder.Context.ShouldLogIsMandatory(), IsMandatory);
         }
 

@@ -38,7 +38,7 @@ namespace IxbeDor.Insight.DataProcessing
                 .Select(a => new
                 {
                     a,
-                    expr = a.column.SortColumn(a.a.item.Value.ByTranslation ? ESortType.Lexicographic : ESortType.Natural)
+                    expr = a.column.SortColumn(a.a.item.Value.ByTranslation ? ESortType.ByDimensionName : ESortType.ByDimensionId)
                 })
                 .Where(a => added.Add(Tuple.Create(a.expr, a.a.a.item.Value)))
                 .Select(

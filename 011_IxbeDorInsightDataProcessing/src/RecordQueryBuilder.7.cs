@@ -115,15 +115,15 @@ namespace IxbeDor.Insight.DataProcessing
 			}
 			
 			/// <summary>
-			/// Value and Key sorting use the raw column, falling back to the translation; every
+			/// Series-id and dimension-id sorting use the raw column, falling back to the translation; every
 			/// other sort type uses the displayed result.
 			/// </summary>
 			public ITypedExpression<ISqlExpression> SortColumn(ESortType type)
 			{
 				switch(type)
 				{
-					case ESortType.Value:
-					case ESortType.Key: 
+					case ESortType.BySeriesId:
+					case ESortType.ByDimensionId:
 						return Value ?? Translation;
 					
 					default:

@@ -165,7 +165,7 @@ namespace IxbeDor.Insight.DataProcessing
 			if (parameters == null)
 				throw new ArgumentNullException("parameters");
 			List<Tuple<QuerySeries, int, MetadataType, bool>> seriesWithAbsent =
-				GetSeriesWithAbsent(resultSet, parameters, item => item == EAbsentValuesFillType.Linear || item == EAbsentValuesFillType.Previous);
+				GetSeriesWithAbsent(resultSet, parameters, item => item == EAbsentValuesFillType.Line || item == EAbsentValuesFillType.LastValue);
 
 			if (seriesWithAbsent.Count == 0)
 				return;
@@ -198,7 +198,7 @@ namespace IxbeDor.Insight.DataProcessing
 					object updated =
 						row.Values[currentIndex].Result();
 
-					if (series.Item1.AbsentValuesFillType == EAbsentValuesFillType.Linear)
+					if (series.Item1.AbsentValuesFillType == EAbsentValuesFillType.Line)
 					{
 						// Returns null when no earlier or later non-null value exists in the same
 						// scope. Leading and trailing gaps are therefore left empty rather than
@@ -236,7 +236,7 @@ namespace IxbeDor.Insight.DataProcessing
 								updated = stepped;
 						}
 					}
-					else if (series.Item1.AbsentValuesFillType == EAbsentValuesFillType.Previous)
+					else if (series.Item1.AbsentValuesFillType == EAbsentValuesFillType.LastValue)
 					{
 						// With a descending first drill-down the earlier value in time lies later
 						// in the row list, so the search runs forward instead of backward.
@@ -284,7 +284,7 @@ namespace IxbeDor.Insight.DataProcessing
 					.Select(a => new { a, beforeType = QuerySeriesTypeBuilder.GetTypeBeforeAbsentValue(parameters.Parameters, drilldowns, a.item.Key, a.metadata) })
 					.Select(a => new { a, type = QuerySeriesTypeBuilder.GetTypeAfterAbsentValue(parameters.Parameters, drilldowns, a.a.item.Key, a.a.metadata) })
 					.Select(a => new { a, absentChangeType = a.a.beforeType != a.type })
-					.Select(a => Tuple.Create(a.a.a.item.Key, a.a.a.item.Value, a.a.type, a.absentChangeType))
+					.Select(a => Tuple.Create(a.a.a.a.item.Key, a.a.a.a.item.Value, a.a.type, a.absentChangeType))
 					.ToList();
 
 			return series;

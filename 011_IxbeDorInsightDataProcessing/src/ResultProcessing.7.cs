@@ -38,7 +38,7 @@ namespace IxbeDor.Insight.DataProcessing
                 return (from series in Parameters.Serieses
                         where series != null
                         from field in GetFieldsByTypeAndId(series.Source.ObjectId)
-                        let key = field.Kind != DimensionPurpose.TimeSeries ? field.Key : GetSeriesName(series)
+                        let key = field.Kind != DimensionPurpose.Time ? field.Key : GetSeriesName(series)
                         group field by key
                         into g
                         select Pair.Create(g.Key, g.First().Type)).ToDictionary();

@@ -193,9 +193,9 @@ namespace IxbeDor.Insight.DataProcessing
                 throw new ArgumentNullException(nameof(customQueryParameter));
 
             var param = customQueryParameter.Parameter;
-            // AlwaysConvert parameters are read from the supplied parameter values right away; the
+            // Stored parameters are read from the supplied parameter values right away; the
             // other types are left to the subclass, which must return a value or conversion fails.
-            if (param.QueryParameterType == ECustomQueryParameter.AlwaysConvert)
+            if (param.QueryParameterType == ECustomQueryParameter.Parameter)
             {
                 if (param.Parameter == null)
                     throw new ArgumentException("Reference to the Parameter document is empty.", nameof(customQueryParameter));

@@ -458,7 +458,7 @@ namespace IxbeDor.Insight.DataProcessing
 				var filterExpression = querySource.GetExpression(filterStatement);
 				if (filterExpression != null)
 				{
-					// Without an actual interval the time_from and time_to placeholders are left
+					// Without an actual interval the FromDate and ToDate placeholders are left
 					// as they are in the filter expression.
 					if (interval.IsActual())
 					{
@@ -680,13 +680,13 @@ namespace IxbeDor.Insight.DataProcessing
 			private ISqlExpression From { get; }
 			private ISqlExpression To { get; }
 
-			private static readonly string FromName = QueryUtils.GetParameterName(ECustomQueryParameter.time_from.ToString());
-			private static readonly string ToName = QueryUtils.GetParameterName(ECustomQueryParameter.time_to.ToString());
+			private static readonly string FromName = QueryUtils.GetParameterName(ECustomQueryParameter.FromDate.ToString());
+			private static readonly string ToName = QueryUtils.GetParameterName(ECustomQueryParameter.ToDate.ToString());
 
 			protected override bool VisitMathExpression(SqlMathExpression value, bool context)
 			{
 				// Placeholders are swapped in place inside the expression tree. The return value
-				// is true once any time_from or time_to placeholder has been replaced, here or in
+				// is true once any FromDate or ToDate placeholder has been replaced, here or in
 				// a nested item.
 				for (var i = 0; i < value.Items.Count; i++)
 				{

@@ -770,7 +770,7 @@ namespace IxbeDor.Insight.DataProcessing
           statement = ObjectExpression.ExternalParameter("ToDate", MetadataType.NullableDateTime);
           break;
 
-        case ECustomQueryParameter.DocumentParameter:
+        case ECustomQueryParameter.Parameter:
           VerifyDocument(customQueryParameter.Parameter, parameterOperand);
           // Stored parameters are always typed as nullable, regardless of the parameter's value
           // type.
@@ -923,7 +923,7 @@ namespace IxbeDor.Insight.DataProcessing
 
       // The working-days variant expects four arguments and the others three, yet only the first
       // three are used below.
-      int expectedItems = operand.Type == DateDiffBusinessFunctionType.DateDiffWorkingDays ? 4 : 3;
+      int expectedItems = operand.Type == DateDiffBusinessFunctionType.Days ? 4 : 3;
       int? argumentsCount = ((FunctionOperand)operand).ArgumentsStatements?.Count;
       if (argumentsCount != expectedItems)
       {
@@ -946,13 +946,13 @@ namespace IxbeDor.Insight.DataProcessing
     {
       switch (type)
       {
-        case DateDiffBusinessFunctionType.DateDiffWorkingDays:
+        case DateDiffBusinessFunctionType.Days:
           return Frequency.Days;
 
-        case DateDiffBusinessFunctionType.DateDiffWorkingHours:
+        case DateDiffBusinessFunctionType.Hours:
           return Frequency.Hours;
 
-        case DateDiffBusinessFunctionType.DateDiffWorkingMinutes:
+        case DateDiffBusinessFunctionType.Minutes:
           return Frequency.Minutes;
 
         default:
@@ -978,9 +978,9 @@ namespace IxbeDor.Insight.DataProcessing
       ObjectExpression date = processed[0];
       ObjectExpression calendarId = processed[1];
       
-      // Only the IsBusinessDateTimeOptional type sets the optional flag; every other type is
+      // Only the Time type sets the optional flag; every other type is
       // treated as not optional.
-      bool isOptional = operand.Type == IsBusinessDateFunctionType.IsBusinessDateTimeOptional;
+      bool isOptional = operand.Type == IsBusinessDateFunctionType.Time;
       IsBusinessDateFunctionExpression statement = ObjectExpression.IsBusinessDateFunction(date, calendarId, isOptional);
       State.PushOperand(statement, operand);
     }
@@ -1060,7 +1060,7 @@ namespace IxbeDor.Insight.DataProcessing
       ObjectExpression to = ProcessStatement(operand.To);
       ObjectExpression intervalType = ProcessStatement(operand.Duration.IntervalType);
       ObjectExpression intervalCount = ProcessStatement(operand.Duration.IntervalCount);
-      bool isInside = operand.Comparison == FilterTransitionBetweenComparison.Inside;
+      bool isInside = operand.Comparison == FilterTransitionBetweenComparison.AtMost;
       ProcessFilterTransitionBetweenStepsExpression statement = ObjectExpression.ProcessFilterTransitionBetweenSteps(processId, from, to, intervalType, intervalCount, isInside);
       State.PushOperand(statement, operand);
     }

@@ -18,8 +18,8 @@ namespace IxbeDor.Insight.DataProcessing.Processes
         /// </summary>
         private static readonly ReadOnlyDictionary<ProcessMatchLevel, ETransitionValidity> MatchLevels = new Dictionary<ProcessMatchLevel, ETransitionValidity>(3)
         {
-            [ProcessMatchLevel.None] = ETransitionValidity.Fail,
-            [ProcessMatchLevel.Valid] = ETransitionValidity.Valid,
+            [ProcessMatchLevel.None] = ETransitionValidity.Wrong,
+            [ProcessMatchLevel.Valid] = ETransitionValidity.Correct,
             [ProcessMatchLevel.Partial] = ETransitionValidity.Partial,
         }.AsReadOnly();
 

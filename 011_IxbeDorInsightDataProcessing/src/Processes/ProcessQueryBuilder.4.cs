@@ -560,10 +560,10 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                 case EIntervalMatching.Intersected:
                     return GetIntersectedIntervalFilter(table.Created.Expression, table.Changed.Expression, range);
 
-                case EIntervalMatching.Created:
+                case EIntervalMatching.Started:
                     return table.Created.Expression.GetIntervalFilter(range);
 
-                case EIntervalMatching.Changed:
+                case EIntervalMatching.Finished:
                     return table.Changed.Expression.GetIntervalFilter(range);
 
                 case EIntervalMatching.Included:

@@ -173,13 +173,13 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                 DateTime? left = dateTimeRange.Left;
                 DateTime? right = dateTimeRange.Right;
                 switch (matching) {
-                    // The right bound of an Intersected filter goes into startedRight. The block
+                    // The right bound of a Default filter goes into startedRight. The block
                     // after the loop decides whether it moves to the covered range.
-                    case EIntervalMatching.Intersected:
+                    case EIntervalMatching.Default:
                         coveredLeft = maxOrOther(coveredLeft, left);
                         startedRight = minOrOther(startedRight, right);
                         continue;
-                    case EIntervalMatching.IntersectedPartially:
+                    case EIntervalMatching.Intersected:
                         intersectedLeft = maxOrOther(intersectedLeft, left);
                         intersectedRight = minOrOther(intersectedRight, right);
                         continue;
@@ -187,11 +187,11 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                         startedLeft = maxOrOther(startedLeft, left);
                         startedRight = minOrOther(startedRight, right);
                         continue;
-                    case EIntervalMatching.Completed:
+                    case EIntervalMatching.Finished:
                         finishedLeft = maxOrOther(finishedLeft, left);
                         finishedRight = minOrOther(finishedRight, right);
                         continue;
-                    case EIntervalMatching.StartedAndCompleted:
+                    case EIntervalMatching.Included:
                         startedLeft = maxOrOther(startedLeft, left);
                         finishedRight = minOrOther(finishedRight, right);
                         continue;
@@ -210,15 +210,15 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                 }
             }
             // Each kind is yielded at most once, and only when at least one of its bounds is set.
-            // The order is Intersected, Started, Completed, IntersectedPartially.
+            // The order is Default, Started, Finished, Intersected.
             if (coveredLeft.HasValue)
-                yield return Tuple.Create(EIntervalMatching.Intersected, createCheckedInterval(coveredLeft, coveredRight));
+                yield return Tuple.Create(EIntervalMatching.Default, createCheckedInterval(coveredLeft, coveredRight));
             if (startedLeft.HasValue || startedRight.HasValue)
                 yield return Tuple.Create(EIntervalMatching.Started, createCheckedInterval(startedLeft, startedRight));
             if (finishedLeft.HasValue || finishedRight.HasValue)
-                yield return Tuple.Create(EIntervalMatching.Completed, createCheckedInterval(finishedLeft, finishedRight));
+                yield return Tuple.Create(EIntervalMatching.Finished, createCheckedInterval(finishedLeft, finishedRight));
             if (intersectedLeft.HasValue || intersectedRight.HasValue)
-                yield return Tuple.Create(EIntervalMatching.IntersectedPartially, createCheckedInterval(intersectedLeft, intersectedRight));
+                yield return Tuple.Create(EIntervalMatching.Intersected, createCheckedInterval(intersectedLeft, intersectedRight));
         }
 
         private sealed partial class CommonContext : IDataBaseContext {

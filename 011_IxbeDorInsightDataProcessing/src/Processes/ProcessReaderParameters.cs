@@ -381,7 +381,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// <remarks>
 		/// <para>Does not test if <see cref="TimeInterval"/> specifies "now" as single value.</para>
 		/// </remarks>
-		public bool HasFilters(DateTimeRange interval, EIntervalMatching matching = EIntervalMatching.ByFact)
+		public bool HasFilters(DateTimeRange interval, EIntervalMatching matching = EIntervalMatching.Default)
 		{
 			// Any interval or matching mode that differs from this instance's own counts as a
 			// filter, even when no other filter is set. The default matching is ByFact.

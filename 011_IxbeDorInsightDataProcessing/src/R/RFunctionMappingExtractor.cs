@@ -207,7 +207,7 @@ namespace IxbeDor.Insight.DataProcessing.R
                     Id = name,
                     DisplayName = name,
                     DBName = dimensionDbNameGenerator.GetUniqueDBNameForDimension(field.Id, names),
-                    Purpose = DimensionPurpose.Metric,
+                    Purpose = DimensionPurpose.Value,
                     Type = field.Type ?? ETypeKind.Raw // it doesn't allow null types
                 };
 

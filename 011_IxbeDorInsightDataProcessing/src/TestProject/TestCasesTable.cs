@@ -12,7 +12,7 @@ namespace IxbeDor.Insight.DataProcessing.TestProject
         public static MetadataType LongNullableNameType { get; } = MetadataType.NullableString.WithLength(255);
 
         private static readonly string KindDefaultValue = TestCaseKind.Default.ToString();
-        private static readonly string RequestSourceDefaultValue = EDataRequestSource.Default.ToString();
+        private static readonly string RequestSourceDefaultValue = EDataRequestSource.Unknown.ToString();
 
         public const string TableName = "InsightTestCases";
         public TestCasesTable(): this("TestCases")
