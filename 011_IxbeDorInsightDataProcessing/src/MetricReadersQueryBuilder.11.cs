@@ -181,7 +181,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             // A single unnamed series stands for the one derived value; its result is looked up by
             // this same instance below.
-            var serie = new ColumnAggregation(alias: null);
+            var serie = new ColumnAggregation(name: null);
 
             var topQuery = CreateOptimizedSingleQueryResult(singleParameters, new[] { serie }, derived.ChildKeys, false,
                 item => CreateDerivedSingleResult(keys, item, derived));

@@ -209,7 +209,7 @@ namespace IxbeDor.Insight.DataProcessing
                 throw new ArgumentNullException(nameof(series));
             }
 
-            var olapQueryBuilder = new OlapQueryBuilder(this.Project, this.Parameters, forceAllColumnHavingAggregations: false);
+            var olapQueryBuilder = new OlapQueryBuilder(this.Project, this.Parameters, canUseSubset: false);
 
             var (query, results) = olapQueryBuilder.GetOptimizedQuery(keys, series);
 

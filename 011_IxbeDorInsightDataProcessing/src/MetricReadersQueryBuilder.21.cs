@@ -197,7 +197,7 @@ namespace IxbeDor.Insight.DataProcessing
 
                 var (query, connection) = BuildMultiQuery(filters);
 
-                return new ExternalQuery(query.Select, connection, null, null, null, null, null, query.Queries, false);
+                return new ExternalQuery(query.Select, connection, (IEnumerable<ExpressionIndex>)null, null, null, null, null, query.Queries, false);
             }
 
             public (MetricMultiQuery, ConnectionInformation) BuildMultiQuery(ExternalQueryFilters externalQueryFilters = null)
@@ -211,9 +211,9 @@ namespace IxbeDor.Insight.DataProcessing
                     return (null, null);
                 }
 
-                // The connection is resolved only after a query item exists, so an empty result
-                // returns (null, null) without touching the connection.
-                var connection = Key.Metric.GetOnDemandConnection(Parameters);
+                // The query runs on the connection the single-query parameters chose; an empty
+                // result returns (null, null) above.
+                var connection = SingleParameters.ConnectionInformation;
 
                 return (
                     Builder.BuildOptimizedQueries(Key, Series, item, SingleParameters, TopLevel),

@@ -11,6 +11,7 @@ namespace IxbeDor.Insight.DataProcessing
     using IxbeDor.Insight.Common;
     using IxbeDor.Insight.DataProcessing.Processes;
     using IxbeDor.Insight.DatabaseManager;
+    using IxbeDor.Insight.DataBaseManager;
     using IxbeDor.Insight.DBCore;
     using IxbeDor.Insight.DBCore.SQLLayer;
 

@@ -385,7 +385,7 @@ namespace IxbeDor.Insight.DataProcessing
             }
 
             // R functions, or disabling the optimization, always rule out a single query.
-            if (HasRFunctions || Parameters.SingleQueryOptimizationMode == EOptimizationMode.No)
+            if (HasRFunctions || Parameters.SingleQueryOptimizationMode == SingleQueryOptimizationMode.None)
             {
                 return false;
             }

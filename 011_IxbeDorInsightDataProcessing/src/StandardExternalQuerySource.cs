@@ -81,7 +81,7 @@ namespace IxbeDor.Insight.DataProcessing
             // DatabaseProcessing.
             if (metric.OptimizedQueryStrategy == DataDefs.EngineStorageSchema.ExternalData.ExternalKPI.ECalculationMethod.DatabaseProcessing)
             {
-                return new ExternalQuery(null, externalConnection, null, null, null, null, null, null, true);
+                return new ExternalQuery(null, externalConnection, (System.Collections.Generic.IEnumerable<ExpressionIndex>)null, null, null, null, null, null, true);
             }
 
             var builder = new StandardOnDemandMetricQueryBuilder(Project, effFilters.ProcessFilterValues);

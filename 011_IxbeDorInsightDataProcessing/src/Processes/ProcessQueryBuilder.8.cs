@@ -15,6 +15,7 @@ using IxbeDor.Insight.DataProcessing.DataStorage.Tables;
 using IxbeDor.Insight.DataProcessing.Expressions;
 using IxbeDor.Insight.DataProcessing.Expressions.Renderers;
 using IxbeDor.Insight.DataProcessing.Resources;
+using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.DBCore.TimeHelpers;
 using JetBrains.Annotations;
