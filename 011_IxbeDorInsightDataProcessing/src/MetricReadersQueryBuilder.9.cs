@@ -31,17 +31,12 @@ namespace IxbeDor.Insight.DataProcessing
             IEnumerable<SqlJoin> CrossJoinResults(IEnumerable<MetricResult> source) =>
                 source.Select(item => SqlJoin.Cross(item.Table));
 
-            // A result counts as conditioned when any drilldown or pivot filter has a value or it
-            // has drill-in items; the second list is the exact complement, so every result lands
-            // in exactly one of the two lists.
+            // A result counts as conditioned when any drilldown has a value; the second list is
+            // the exact complement, so every result lands in exactly one of the two lists.
             var withConditions = resultList.FindAll(item =>
-                item.DrillDowns.Any(col => col.Value != null) || 
-                item.PivotFilters.Any(col => col.Value != null) || 
-                item.DrillInItems.Any());
+                item.DrillDowns.Any(col => col.Value != null));
             var withoutConditions = resultList.FindAll(item =>
-                item.DrillDowns.All(col => col.Value == null) && 
-                item.PivotFilters.All(col => col.Value == null) && 
-                !item.DrillInItems.Any());
+                item.DrillDowns.All(col => col.Value == null));
             // Null-valued dimension members only matter when showNullValues is set and some result
             // needs a join condition; otherwise rows without data are filtered out.
             var filterWithoutNulls = !(showNullValues && Sequence.Any(withConditions));
@@ -93,7 +88,7 @@ namespace IxbeDor.Insight.DataProcessing
             // Results with join conditions are ordered before those without any, and all are left
             // joined so rows of the drilldown source survive even where a result has no data.
             var conditionJoins = withConditions
-                .Select(item => new {item, conditions = item.GetConditions().ToList()})
+                .Select(item => new {item, conditions = GetConditions(item, value).ToList()})
                 .OrderByDescending(item => item.conditions.Any())
                 .Select(item => new
                 {
@@ -113,6 +108,17 @@ namespace IxbeDor.Insight.DataProcessing
             return JoinResult.Create(select, dd, outerResults, value.TranslationTable);
         }
         
+        /// <summary>
+        /// The ON part of a result's join to the drilldown source: each drilldown the result has a
+        /// column for equals the source's column of that drilldown.
+        /// </summary>
+        private IEnumerable<ISqlOperand[]> GetConditions(MetricResult result, DrillDownTableValue source)
+        {
+            return result.DrillDowns
+                .Where(column => column.Value != null && source.DrillDowns.ContainsKey(column.Key))
+                .Select(column => GetEqualsCondition(column.Key.Key, source.DrillDowns[column.Key].Expression, column.Value.Expression));
+        }
+
         /// <summary>
         /// Returns false when the drilldown is the one used as the drilldown filter, because that
         /// path must go through the drilldown table.
@@ -201,11 +207,11 @@ namespace IxbeDor.Insight.DataProcessing
                 if (Sequence.Any(drillDownsWithoutTranslations))
                 {
                     var drillDownTableQuery = CreateDrillDownsQuery(key);
-                    query = JoinTranslationsAndUnion(translations, crossJoinQuery, drillDownTableQuery);
+                    query = JoinTranslationsAndUnion(translations.AsReadOnly(), crossJoinQuery, drillDownTableQuery);
                 }
                 else
                 {
-                    query = CreateDrillDownsTranslationsSelect(translations, crossJoinQuery, out var simple);
+                    query = CreateDrillDownsTranslationsSelect(translations.AsReadOnly(), crossJoinQuery, out var simple);
                 }
                     
                 // Cross joins and unions can repeat combinations; Distinct keeps each dimension

@@ -148,7 +148,7 @@ namespace IxbeDor.Insight.DataProcessing
                             new SqlSelect(item.Source.Select, allColumns.Values.Expressions()),
                             allColumns,
                             new[] { item.Part },
-                            externalResults);
+                            externalResults.Results);
 
                         return BuildResult(query, parameters); 
                     }
@@ -158,7 +158,7 @@ namespace IxbeDor.Insight.DataProcessing
                     item.Source.Select, 
                     columns, 
                     new[] { item.Part },
-                    externalResults);
+                    externalResults.Results);
 
                 return BuildResult(selectQuery, parameters);
             }
@@ -294,7 +294,7 @@ namespace IxbeDor.Insight.DataProcessing
                 .Columns
                 .ToDictionary(
                     item => item.Name, 
-                    item => TypedExpression.Create(item, Record.Items[item.Name].Type));
+                    item => TypedExpression.Create<ISqlExpression>(item, Record.Items[item.Name].Type));
             var query = new OnDemandRecordQuery(
                 new SqlSelect(result.Table, resultColumns.Values.Expressions()), 
                 resultColumns, 
@@ -552,7 +552,7 @@ namespace IxbeDor.Insight.DataProcessing
                            // it is a process filter
                            || parameters.ProcessFilters.SelectMany(item => item.Properties).Contains(columnId)
                            // it is a time column
-                           || parameters.TimeInterval.IsActual() && parameters.TimeColumnName.Or(record.TimeDimensionId) == columnId;
+                           || parameters.TimeInterval.IsActual && parameters.TimeColumnName.Or(record.TimeDimensionId) == columnId;
                 return false;
             }
             return true;

@@ -219,11 +219,11 @@ namespace IxbeDor.Insight.DataProcessing
                 return;
             }
 
-            var metadataService = new MetadataService(id => DataProviderExtensions.GetProviderForProject(id, null));
-            var drilldowns = resultSet.Key.Select(item => item.DrillDown.GetQueryDrillDown()).ToList();
+            var metadataService = new MetadataService(id => parameters.Project);
+            var drilldowns = resultSet.Key.Select(item => parameters.Parameters.DrillDowns[item]).ToList();
             // Maps each cumulative series to its column index and metadata type. Series whose type
             // cannot be resolved are left unchanged.
-            var idxComulative = Sequence.Indexed(parameters.Parameters.Serieses).Where(pair => pair.Key.IsCumulative).Select(pair => new { type = drilldowns.GetType(pair.Key.DataMapIndex, metadataService), pair }).Where(a => a.type != null).Select(a => Pair.Create(a.pair.Value, a.type)).ToDictionary();
+            var idxComulative = Sequence.Indexed(parameters.Parameters.Serieses).Where(pair => pair.Key.IsCumulative).Select(pair => new { type = QuerySeriesTypeBuilder.GetTypeAfterAbsentValue(parameters.Parameters, drilldowns, pair.Key, metadataService.GetMetadata(parameters.Parameters.SourceId, pair.Key.Source.ObjectId)), pair }).Where(a => a.type != null).Select(a => Pair.Create(a.pair.Value, a.type)).ToDictionary();
 
             if (idxComulative.Count == 0)
             {
@@ -239,7 +239,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             var idxTime = timeIdx.LastOrDefault();
 
-            var orderedRows = idxTime != null ? resultRows.OrderBy(item => item.DrillDowns[idxTime.Value].Result<DateTimeInterval>().GetPeriodStart()) : resultRows.AsEnumerable();
+            var orderedRows = idxTime != null ? resultRows.OrderBy(item => GetStartIntereval(item.DrillDowns, idxTime.Value)) : resultRows.AsEnumerable();
 
             // With a single drill-down there is no scope to group by, so every row accumulates
             // onto the one before it.
@@ -289,7 +289,11 @@ namespace IxbeDor.Insight.DataProcessing
                     return;
                 }
 
-                SumRows(previous, current, idxComulative);
+                // The running totals replace the current row's cells, so the next row adds onto
+                // them.
+                var sums = SumRows(previous.Values, current.Values, idxComulative);
+                for (var i = 0; i < sums.Count; i++)
+                    current.Values[i] = sums[i];
             }
         }
 
