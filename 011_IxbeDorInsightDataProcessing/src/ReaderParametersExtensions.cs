@@ -192,9 +192,9 @@ namespace IxbeDor.Insight.DataProcessing
 
         #region Visitors
         /// <summary>
-        /// The set is typed as object because Record may add other kinds of entries; only the
-        /// ObjectId entries are returned. When addTo is supplied, it is filled in place and shared
-        /// with the caller.
+        /// The documents the parameters read: series metrics (or the records of auto metrics),
+        /// metric group members, translation tables, process documents and those of process
+        /// filters. When addTo is supplied, it is filled in place and shared with the caller.
         /// </summary>
         private static IEnumerable<ObjectId> GetDocuments(ReaderParameters parameters, Project project, ISet<object> addTo)
         {
@@ -203,16 +203,14 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 foreach(var item in objects)
                 {
-                    set.Add(item);
+                    Add(item);
                 }
             };
             bool Add(ObjectId objectId)
             {
-                return set.Add(objectId);
-            };
-            void Record(ReaderColumn column)
-            {
-                column.Record(set);
+                // A column with no document of its own (a translation-table column) has an empty
+                // id, which names no document.
+                return objectId != default(ObjectId) && set.Add(objectId);
             };
             void Translation(ReaderColumn column)
             {
@@ -223,116 +221,49 @@ namespace IxbeDor.Insight.DataProcessing
                     AddMany(items);
                 }
             }
-            Add(parameters.ProjectInfoDocId);
-            Add(parameters.ProjectId);
-            AddMany(parameters.Filters);
-            Add(parameters.TimePeriod);
-            parameters.Series.Bind(
-                column => Add(column.ObjectId),
-                (column, calc) =>
+            // A series reads its metric, or for an auto metric the record it rolls up; a metric
+            // group adds its member metrics too.
+            foreach (var column in parameters.Series)
+            {
+                Translation(column);
+                Add(column.ObjectId);
+                if (column is MetricGroupColumn group)
                 {
-                    column.Process(
-                        aggregation =>
-                        {
-                            // Auto metrics have no document of their own, so the column records
-                            // its dependencies itself instead of adding its ObjectId.
-                            if (aggregation.IsAutoMetric())
-                            {
-                                Record(aggregation);
-                                return;
-                            }
-                            Add(aggregation.ObjectId);
-                        },
-                        group =>
-                        {
-                            foreach (var item in group.Metrics)
-                            {
-                                if (item.IsAutoMetric())
-                                {
-                                    Record(item);
-                                    continue;
-                                }
-                                Add(item.ObjectId);
-                            }
-                        });
-                });
-            parameters.DrillDowns.Bind(
-                column => Add(column.ObjectId),
-                (column, calc) =>
-                {
-                    Translation(column);
-                    var key = column.Key;
-                    // Process drill-down kinds depend on the process document, and
-                    // filter-definition drill-downs also depend on the filter definition.
-                    switch (key.Kind)
+                    foreach (var item in group.Metrics)
                     {
-                        case DrillDownKind.SwimlaneGroup:
-                        case DrillDownKind.ProcessStep:
-                        case DrillDownKind.ProcessTransition:
-                            Add(key.ProcessId);
-                            break;
-                        case DrillDownKind.ProcessFilterDefinition:
-                            Add(key.ProcessId);
-                            Add(key.ProcessFilterDefinitionId);
-                            break;
+                        Translation(item);
+                        Add(item.ObjectId);
                     }
-                    Record(column);
-                });
-            parameters.InclusionGroups.Bind(
-                column => Translation(column),
-                (column, calc) =>
+                }
+                foreach (var process in column.ProcessFilters)
                 {
-                    column.Process(
-                        aggregation =>
-                        {
-                            // A translation-table aggregation depends on its chain of tables, not
-                            // on a recorded column.
-                            if (aggregation.IsTranslationTable())
-                            {
-                                Translation(aggregation);
-                                return;
-                            }
-                            Record(aggregation);
-                        },
-                        group =>
-                        {
-                            foreach (var item in group.Metrics)
-                            {
-                                Translation(item);
-                                if (!item.IsTranslationTable())
-                                {
-                                    Record(item);
-                                }
-                            }
-                        });
-                });
-            parameters.ExclusionGroups.Bind(
-                column => Translation(column),
-                (column, calc) =>
+                    GetDocuments(process, project, set);
+                }
+            }
+            foreach (var column in parameters.DrillDowns)
+            {
+                Translation(column);
+                var key = column.Key;
+                // Process drill-down kinds depend on the process document, and
+                // filter-definition drill-downs also depend on the filter definition.
+                switch (key.Kind)
                 {
-                    column.Process(
-                        aggregation =>
-                        {
-                            if (aggregation.IsTranslationTable())
-                            {
-                                Translation(aggregation);
-                                return;
-                            }
-                            Record(aggregation);
-                        },
-                        group =>
-                        {
-                            foreach (var item in group.Metrics)
-                            {
-                                Translation(item);
-                                if (!item.IsTranslationTable())
-                                {
-                                    Record(item);
-                                }
-                            }
-                        });
-                });
-            AddMany(parameters.TemporalFilters);
+                    case DrillDownKind.SwimlaneGroup:
+                    case DrillDownKind.ProcessStep:
+                    case DrillDownKind.ProcessTransition:
+                        Add(key.ProcessId);
+                        break;
+                    case DrillDownKind.ProcessFilterDefinition:
+                        Add(key.ProcessId);
+                        Add(key.ProcessFilterDefinitionId);
+                        break;
+                }
+                Add(column.ObjectId);
+            }
+            foreach (var process in parameters.ProcessFilters)
+            {
+                GetDocuments(process, project, set);
+            }
 
             return set.OfType<ObjectId>().ToList();
         }
@@ -378,8 +309,8 @@ namespace IxbeDor.Insight.DataProcessing
         #region Process Parameters Collection
 
         /// <summary>
-        /// Two branches decide how columns are collected: when metric readers are used, columns add
-        /// their own ObjectIds; otherwise each column records its own dependencies.
+        /// The process itself, the translation tables of its translated properties and
+        /// drill-downs, the documents its series read, and those of nested process filters.
         /// </summary>
         private static IEnumerable<ObjectId> GetDocuments(ProcessReaderParameters parameters, Project project, ISet<object> addTo)
         {
@@ -388,242 +319,60 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 foreach (var item in objects)
                 {
-                    set.Add(item);
+                    Add(item);
                 }
             };
             bool Add(ObjectId objectId)
             {
-                return set.Add(objectId);
+                return objectId != default(ObjectId) && set.Add(objectId);
             };
-            void Record(ReaderColumn column)
+            void Translation(ObjectReference? translation)
             {
-                column.Record(set);
-            };
-            void Translation(ReaderColumn column)
-            {
-                if (column.HasTranslationTable())
+                if (translation.HasValue && translation.Value.ObjectId.ObjectType == ObjectType.TranslationTable)
                 {
-                    var items = GetTranslationTables(project, column.Translation.ObjectId, column.Translation.FieldName)
+                    var items = GetTranslationTables(project, translation.Value.ObjectId, translation.Value.Name)
                         .Select(table => table.ObjectId());
                     AddMany(items);
                 }
             }
-            Add(parameters.ProjectInfoDocId);
-            AddMany(parameters.Filters);
-            Add(parameters.TimePeriod);
-            if (parameters.UseMetricReaders)
+            Add(parameters.ObjectId);
+            if (parameters.ApplyTranslations)
             {
-                void DrilldownKey(DrillDownKey key)
+                var process = project.Processes[parameters.ObjectId];
+                foreach (string property in parameters.Properties)
                 {
-                    switch (key.Kind)
+                    var item = process.Items[property];
+                    if (item.TranslationTable != null)
                     {
-                        case DrillDownKind.SwimlaneGroup:
-                        case DrillDownKind.ProcessStep:
-                        case DrillDownKind.ProcessTransition:
-                            Add(key.ProcessId);
-                            break;
-                        case DrillDownKind.ProcessFilterDefinition:
-                            Add(key.ProcessId);
-                            Add(key.ProcessFilterDefinitionId);
-                            break;
+                        AddMany(GetTranslationTables(project, ObjectId.TranslationTable(item.TranslationTable.Id)).Select(table => table.ObjectId()));
                     }
                 }
-                void Metric(ColumnAggregation column)
-                {
-                    // Group members are visited first; the group column then goes through the same
-                    // translation or ObjectId check as any other column.
-                    if (column is MetricGroupColumn group)
-                    {
-                        foreach(var item in group.Metrics)
-                        {
-                            Metric(item);
-                        }
-                    }
-                    if (column.IsTranslationTable())
-                    {
-                        Translation(column);
-                        return;
-                    }
-                    Add(column.ObjectId);
-                }
-                void Drilldown(ColumnDrillDown column)
-                {
-                    Translation(column);
-                    DrilldownKey(column.Key);
-                }
-                parameters.Series.Bind(
-                    column => Metric(column),
-                    (column, calc) => column.Process(item => Metric(item), _ => Add(column.ObjectId)));
-                parameters.DrillDowns.Bind(
-                    column => Metric(column),
-                    (column, calc) => Drilldown(column));
-                parameters.InclusionGroups.Bind(
-                    column => Translation(column),
-                    (column, calc) => column.Process(
-                        item => Metric(item),
-                        group =>
-                        {
-                            foreach (var item in group.Metrics)
-                            {
-                                Metric(item);
-                            }
-                        }));
-                parameters.ExclusionGroups.Bind(
-                    column => Translation(column),
-                    (column, calc) => column.Process(
-                        item => Metric(item),
-                        group =>
-                        {
-                            foreach (var item in group.Metrics)
-                            {
-                                Metric(item);
-                            }
-                        }));
             }
-            else
+            foreach (var drillDown in parameters.DrillDowns)
             {
-                void RecordAll(ColumnAggregation column)
+                Translation(drillDown.Translation);
+                var key = drillDown.Key;
+                switch (key.Kind)
                 {
-                    if (column is MetricGroupColumn group)
-                    {
-                        foreach (var item in group.Metrics)
-                        {
-                            RecordAll(item);
-                        }
-                    }
-                    Record(column);
+                    case DrillDownKind.SwimlaneGroup:
+                    case DrillDownKind.ProcessStep:
+                    case DrillDownKind.ProcessTransition:
+                        Add(key.ProcessId);
+                        break;
+                    case DrillDownKind.ProcessFilterDefinition:
+                        Add(key.ProcessId);
+                        Add(key.ProcessFilterDefinitionId);
+                        break;
                 }
-                void Drilldown(ColumnDrillDown column)
-                {
-                    Translation(column);
-                    Record(column);
-                }
-                parameters.Series.Bind(
-                    column => RecordAll(column),
-                    (column, calc) => column.Process(item => RecordAll(item), _ => Add(column.ObjectId)));
-                parameters.DrillDowns.Bind(
-                    column => Drilldown(column),
-                    (column, calc) => Drilldown(column));
-                parameters.InclusionGroups.Bind(
-                    column => Translation(column),
-                    (column, calc) => column.Process(
-                        item =>
-                        {
-                            Translation(item);
-                            if (!item.IsTranslationTable())
-                            {
-                                RecordAll(item);
-                            }
-                        },
-                        group =>
-                        {
-                            foreach (var item in group.Metrics)
-                            {
-                                Translation(item);
-                                if (!item.IsTranslationTable())
-                                {
-                                    RecordAll(item);
-                                }
-                            }
-                        }));
-                parameters.ExclusionGroups.Bind(
-                    column => Translation(column),
-                    (column, calc) => column.Process(
-                        item =>
-                        {
-                            Translation(item);
-                            if (!item.IsTranslationTable())
-                            {
-                                RecordAll(item);
-                            }
-                        },
-                        group =>
-                        {
-                            foreach (var item in group.Metrics)
-                            {
-                                Translation(item);
-                                if (!item.IsTranslationTable())
-                                {
-                                    RecordAll(item);
-                                }
-                            }
-                        }));
             }
-
-            // The current project is always included; each activity may then add further projects
-            // that the request uses.
-            var projects = new List<ObjectId>() { parameters.ProjectId };
-            foreach (var item in ActivityBase.GetAll())
+            foreach (var series in parameters.Serieses)
             {
-                item.GetProjectsUse(parameters, projects);
+                Add(series.Source.ObjectId);
             }
-            AddMany(projects);
-
-            // Without a process library both dictionaries are null, and the statistics and
-            // calculations that depend on them add nothing.
-            var stepIdsDict = parameters.Project?.ProcessLibrary?.GetStepsIdDictionary();
-            var calculationsDict = parameters.Project?.ProcessLibrary?.GetCalculationsIdDictionary();
-
-            var groupStatistics = stepIdsDict != null ?
-                GetTimeStatisticsDefinitionIds(parameters.SwimlaneTimeStatistics, stepIdsDict) :
-                Enumerable.Empty<ObjectId>();
-            AddMany(groupStatistics);
-            
-            var stepStatistics = stepIdsDict != null ?
-                GetTimeStatisticsDefinitionIds(parameters.StepTimeStatistics, stepIdsDict) : 
-                Enumerable.Empty<ObjectId>();
-            AddMany(stepStatistics);
-            
-            var transitionStatistics = stepIdsDict != null ?
-                GetTimeStatisticsDefinitionIds(parameters.TransitionTimeStatistics, stepIdsDict) : 
-                Enumerable.Empty<ObjectId>();
-            AddMany(transitionStatistics);
-
-            var filterDefinitions = ((stepIdsDict != null) && (calculationsDict != null)) ?
-                GetProcessFilterDefinitionIds(parameters.FilterDefinitions, stepIdsDict, calculationsDict) :
-                Enumerable.Empty<ObjectId>();
-            AddMany(filterDefinitions);
-
-            var transitionCalculations = 
-                stepIdsDict != null ? GetProcessTransitionCalculationStepIds(parameters.TransitionCalculationsFilter, stepIdsDict) : 
-                Enumerable.Empty<ObjectId>();
-            AddMany(transitionCalculations);
-
-            var stepCalculations = 
-                ((stepIdsDict != null) && (calculationsDict != null)) ? GetProcessStepCalculationIds(parameters.StepCalculationsFilter, stepIdsDict, calculationsDict) :
-                Enumerable.Empty<ObjectId>();
-            AddMany(stepCalculations);
-
-            var swimlaneCalculations = 
-                (calculationsDict != null) ? GetProcessSwimlaneCalculationIds(parameters.SwimlaneCalculationsFilter, calculationsDict) :
-                Enumerable.Empty<ObjectId>();
-            AddMany(swimlaneCalculations);
-
-            // Only bottleneck entries whose ObjectId is set and resolves in the project are added;
-            // unresolved ones are skipped silently.
-            var bottlenecksItems = from item in parameters.BottleneckBySteps
-                                   where item.Value.ObjectId.HasValue
-                                   let id = project.ResolveObject(item.Value.ObjectId.Value)
-                                   where id.HasValue
-                                   select id.Value;
-            AddMany(bottlenecksItems);
-
-            // Each process filter depends both on its column's translation tables and on whatever
-            // the column records.
-            void Translations(IEnumerable<ProcessReaderFilter> filters)
+            foreach (var filter in parameters.ProcessFilters)
             {
-                foreach (var item in filters)
-                {
-                    Translation(item.Column);
-                    Record(item.Column);
-                }
-            };
-            Translations(parameters.StepFilters);
-            Translations(parameters.TransitionFilters);
-            Translations(parameters.ActivityFilters);
-            Translations(parameters.ExceptionFilters);
-            Translations(parameters.SwimlaneFilters);
-            Translations(parameters.InstanceMetricFilters);
+                GetDocuments(filter, project, set);
+            }
             return set.OfType<ObjectId>().ToList();
         }
         public static bool IsAllSeriesNotMandatory(this ReaderParameters parameters)

@@ -443,7 +443,7 @@ namespace IxbeDor.Insight.DataProcessing
             // GetSpecialDimension covers series that have no record column; if neither source
             // finds one, the series is rejected.
             ITypedExpression<ISqlExpression> dimension =
-                resultQuery.Dimension(series.Value) ?? GetSpecialDimension(series);
+                resultQuery.Dimension(series.Value) ?? GetSpecialDimension(series, resultQuery.Level.ToRecords);
 
             if (dimension is null)
             {

@@ -117,7 +117,7 @@ namespace IxbeDor.Insight.DataProcessing
                 // aggregated rows.
                 query.Select.AddFilter(
                     new SqlMathExpression(dimensionFilters),
-                    having: !query.Level.ToRecords);
+                    group: !query.Level.ToRecords);
             }
         }
 
