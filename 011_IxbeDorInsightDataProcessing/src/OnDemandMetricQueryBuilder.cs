@@ -2,6 +2,7 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataProcessing.Processes;
 using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.DBCore.SqlLayer;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -100,7 +101,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             if(!(key.Metric is IDBMappingDocument metric) ||
                 metric.DBMapping.RootSources.Count > 1 ||
-                metric.DBMapping.RootSources[0].MappingSources(false).Any(item => item.JoiningType != EJoiningTypes.Default))
+                metric.DBMapping.RootSources[0].MappingSources(false).Any(item => item.JoiningType != SqlJoinType.Inner))
                 return key.GetUserFilters(parameters);
 
             // User filters are read here only for a single root source whose mapping sources all

@@ -261,8 +261,8 @@ namespace IxbeDor.Insight.DataProcessing
 			// For the root, outer-joined means some joined source is left-joined to it; for any
 			// other source, it means the source itself is right-joined.
 			if (Equals(source, rootSource))
-				return source.JoinedSources.Any(item => item.JoiningType == SqlJoinType.Left || item.JoiningType == SqlJoinType.RightToLeft);
-			return source.JoiningType == SqlJoinType.Right || source.JoiningType == SqlJoinType.RightToLeft;
+				return source.JoinedSources.Any(item => item.JoiningType == SqlJoinType.Left || item.JoiningType == SqlJoinType.RightOuter);
+			return source.JoiningType == SqlJoinType.Right || source.JoiningType == SqlJoinType.RightOuter;
 		}
 
 		private static (string SourceDbName, string AliasPrefix) SourceDatabaseName(DBMappingSourceBase source, BuildSourceParameters buildParameters)

@@ -193,7 +193,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                 TimeInterval = Parameters.TimeInterval.ToInterval(),
                 AllowNullsInDimensionValues = Project.ConfigurationSettings.AllowNullsInDimensionValues,
                 UseFullJoinForResults = true,
-                ProcessFilters = processFilter.Single().AsReadOnly(),
+                ProcessFilters = Sequence.Single(processFilter).AsReadOnly(),
                 CommonFilters = Pair.ChangeValueType<string, ItemCollection<FilterValue>, IList<FilterValue>>(Parameters.DimensionIdFilters, (IList<FilterValue>)null)
                     .ToDictionary((IEqualityComparer<string>)null)
                     .AsReadOnly(),

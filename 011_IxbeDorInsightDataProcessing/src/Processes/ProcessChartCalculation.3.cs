@@ -107,7 +107,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
             var instanceGroup = CreateInstanceGroup<TInstanceModel, TStepModel>(null, null, instancesCollection);
             if (drilldownKey == null)
             {
-                return instanceGroup.Single();
+                return Sequence.Single(instanceGroup);
             }
 
             IEnumerable<InstanceGroup<TInstanceModel, TStepModel>> instanceGroups;

@@ -127,17 +127,15 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                                                                                {
                                                                                    d.fromStep,
                                                                                    d.toStep,
-                                                                                   minmax = new MinMax
-                                                                                   {
-                                                                                       Min = a.lengths.Select(length => (int?) length[d.index]).Min(),
-                                                                                       Max = a.lengths.Select(length => (int?) length[d.index]).Max()
-                                                                                   }
+                                                                                   minmax = a.lengths.Aggregate(default(MinMax), (current, length) => current.Aggregate(length[d.index])),
+                                                                                   statistics = a.laneItem.TransitionStatistics?.ElementAtOrDefault(d.index)
                                                                                })
                                                                               .Select(e => new
                                                                                {
                                                                                    e.minmax,
                                                                                    e.fromStep,
                                                                                    e.toStep,
+                                                                                   e.statistics,
                                                                                    node = graph[e.toStep]
                                                                                })
                                                                               .Select(e => new
@@ -146,6 +144,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                                                                                    e.node,
                                                                                    e.fromStep,
                                                                                    e.toStep,
+                                                                                   e.statistics,
                                                                                    matchLevel = e.node.MatchLevel(e.fromStep)
                                                                                })
                                                                               .Select(e =>
@@ -156,7 +155,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                                                                                               e.fromStep,
                                                                                               e.toStep,
                                                                                               e.matchLevel,
-                                                                                              statistics = e.node.GetTruncatedHistogram(parameters.QuantilesLevel)
+                                                                                              e.statistics
                                                                                           })
                                                                               .Select(f => new
                                                                                {
