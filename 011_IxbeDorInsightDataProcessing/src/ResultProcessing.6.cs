@@ -625,7 +625,7 @@ namespace IxbeDor.Insight.DataProcessing
 
                 // Each parent row is emitted directly before its sorted children. The root has no
                 // row, so it adds nothing.
-                return branch.Row == null ? result : branch.Row.Single().Concat(result);
+                return branch.Row == null ? result : Sequence.Single(branch.Row).Concat(result);
             }
         }
 

@@ -33,77 +33,42 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 
 			var graph = ProcessGraph.Create(process);
 
-			//calculate process paths
-			var pathComparer = parameters.CollapsePaths.GetPathEqualityComparer();
-			// paths is a deferred query. ProcessPaths and StepsData each enumerate it, so the
-			// grouping and all resolvers run once for each.
-			var instancesList = instanceGroup.Instances;
-			// Instances are ordered by guid before grouping so that each path group lists its
-			// instances in a repeatable order, since GroupBy keeps first-seen order.
-			var paths = instancesList
-				.OrderBy(ie => selectors.GetGuid(ie.Key))
-				.GroupBy(ie =>
+			// The instances become the items the database path reads: each instance's steps in time
+			// order give its full path, and the moves along it give the time each transition took.
+			var instances = instanceGroup.Instances
+				.Select(instance => instance.OrderBy(step => selectors.GetCreated(step)).ThenBy(step => selectors.GetOrdinal(step)).ToList())
+				.Where(steps => steps.Count > 0)
+				.Select(steps => new
 				{
-					// Steps are ordered by time. OrderBy is stable, so steps with equal timestamps
-					// keep their source order and still give the same path.
-					var stepsList = ie.OrderBy(it => selectors.GetStepDateTime(it.Key));
-					var intStepsList = stepsList.Select(it => selectors.GetStepId(it.Key)).ToList();
-					// The step id list is the grouping key. Whether two lists count as one path is
-					// decided by the comparer chosen through CollapsePaths, not by plain list
-					// equality.
-					return (IReadOnlyList<int>)intStepsList;
-				}, pathComparer) //all steps of every instance are ordered by dateTime and grouped by path
-				.Select(pathItems => new { path = pathItems, pathItems = (pathItems as IReadOnlyCollection<IGrouping<TInstanceModel, TStepModel>>) ?? pathItems.ToList() })
-				.Select(pathGroup =>
-				{
-					//calculate sum of transition time in lanes
-					var laneTimes = parameters.LaneTimeResolvers.Select(laneTimeResolver => laneTimeResolver.Accumulate(pathGroup.pathItems)).ToList();
-
-					return new
-					{
-						pathGroup,
-						laneTimes,
-						timeStatictics = TimeStatictics.Calculate(laneTimes)
-					};
+					path = (IReadOnlyList<int>)steps.Select(step => selectors.GetCurrentStep(step)).ToList(),
+					times = steps.Select(step => selectors.GetCreated(step)).ToList(),
 				})
-				.Select(a =>
-				{
-					//create path steps data: step info, time and probability by transitions
-					var transitions = graph.Build(a.pathGroup.path).ToArray();
-					// The probability and time resolvers are built per path from that path's own
-					// transitions, so their values are not shared across paths.
-					var probabilityResolver = parameters.ProbabilityResolver(transitions);
-					var timeResolvers = parameters.TimeResolvers(transitions);
-					var pathSteps = graph.BuildWithSteps(a.pathGroup.path, probabilityResolver, timeResolvers).Cast<ProcessStepData>().ToList();
+				.ToList();
 
-					return new
-					{
-						a.pathGroup,
-						a.laneTimes,
-						a.timeStatictics,
-						pathData = new ProcessPath(a.pathGroup.path, selectors.GetProcessStep, pathSteps)
-					};
-				})
-				.OrderByDescending(a => a.pathGroup.pathItems.Count)
-				.ThenBy(a => a.pathData.Path.ToSequenceString()) //sort paths by path identifiers in case of equals, to provide consistant result even id compare paths with different number of steps
-				.Select(a => a.pathData);
+			var fullPathItems = instances
+				.GroupBy(item => item.path, PathComparer)
+				.Select(group => new ProcessPathGroupingItem(group.Key, group.Count()))
+				.ToList();
 
-			//prepare result
-			var TrellisChartValue = new TrellisChartValue<SwimlaneChartValue>()
+			IEnumerable<SwimlaneItem> pathItems = null;
+			IEnumerable<SwimlaneTransitionItem> transitionItems = null;
+			// Collapsed lanes are built from the full paths alone, as they are for read data.
+			if (!parameters.CollapsePaths)
 			{
-				Key = instanceGroup.Key,
-				Text = ValueFormatAssistant.FormatValueByDefault(instanceGroup.Translation),
-				Value = new SwimlaneChartValue
-				{
-					ProcessPaths = LogExtensions.Execute(log, () => paths.ToList(), "Calculate ProcessPaths", null),
-					StepsData = LogExtensions.Execute(log, () => paths.GetStepsData(parameters, graph, selectors), "Calculate StepsData", null)
-				}
-			};
+				var groups = instances.GroupBy(item => item.path, PathComparer).ToList();
+				pathItems = groups
+					.Select(group => new SwimlaneItem(group.Key, group.Count(), GetTimeSpanStatistics(group.Select(item => item.times[item.times.Count - 1] - item.times[0]))))
+					.ToList();
+				transitionItems = groups
+					.SelectMany(group => Enumerable.Range(0, group.Key.Count).Select(index => new SwimlaneTransitionItem(
+						group.Key,
+						index,
+						group.Count(),
+						index == 0 ? null : GetTimeSpanStatistics(group.Select(item => item.times[index] - item.times[index - 1])))))
+					.ToList();
+			}
 
-			// The total is summed from the materialized ProcessPaths list. An empty instance group
-			// gives no paths and a count of 0.
-			TrellisChartValue.Value.InstancesCount = TrellisChartValue.Value.ProcessPaths.Sum(item => item.InstancesCount);
-			return TrellisChartValue;
+			return CalculateSwimlaneChartValue(parameters, graph, transitionItems, pathItems, fullPathItems, instanceGroup.Key, instanceGroup.Translation, log);
 		}
 	}
 }

@@ -156,5 +156,20 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                 .Select(kind => Pair.Create(kind, statistics.GetValue(kind)?.TotalSeconds))
                 .ToList();
         }
+
+        /// <summary>
+        /// The statistics of the durations as lane items hold them; no durations give none.
+        /// </summary>
+        private static IEnumerable<KeyValuePair<TimeStatisticsKind, TimeSpan?>> GetTimeSpanStatistics(IEnumerable<TimeSpan> durations)
+        {
+            var statistics = TimeStatictics.Calculate(durations);
+            if (statistics == null)
+                return null;
+
+            return Enum.GetValues(typeof(TimeStatisticsKind))
+                .Cast<TimeStatisticsKind>()
+                .Select(kind => Pair.Create(kind, statistics.GetValue(kind)))
+                .ToList();
+        }
     }
 }
