@@ -178,64 +178,28 @@ namespace IxbeDor.Insight.DataProcessing
             if (joinTranslations)
             {
                 tablesBySeries = new Dictionary<string, IDictionary<Guid, TranslationTableQuery>>();
-                // Named columns are skipped, and so are series whose column has no translation
-                // table, so only translated dimensions get an entry in tablesBySeries.
-                level.GetIncludeAdditional()
-                     .Where(item => !BaseQuery.IsNamedColumn(item.DimensionId))
-                     .ForEach(series =>
-                     {
-                         ColumnSettings column = Record.GetColumn(series.DimensionId);
-                         if (column?.TranslationTableId is null)
-                         {
-                             return;
-                         }
-                         (select.InternalFrom ?? select.From).GetAndCheckColumn(series.DimensionId);
-                         IDictionary<Guid, TranslationTableQuery> tables = new Dictionary<Guid, TranslationTableQuery>();
-                         TranslationTable[] additionalTranslations = series.WeightCached?.Translations?.AdditionalTables?.ToArray();
-                         // When the select wraps an inner select, translations are built against
-                         // that inner select rather than the outer wrapper.
-                         SqlSelect defaultSelect = select.InternalFrom is null ? select : (SqlSelect)select.From;
-                         // One query is built for the default table plus one for each additional
-                         // table; for example, two additional tables give a count of three.
-                         int tablesCount = additionalTranslations?.Length + 1 ?? 1;
-                         TranslationTableQuery[] translationTableQuery = TranslationHelper.FormTranslationQuery(series.DimensionId, tablesCount, column.TranslationTableId.Value, defaultSelect, Record, select.From as SqlSelect);
+                // Each translated dimension left-joins its translation table once, on the
+                // dimension's value; series of the same dimension and table share that join. The
+                // tables are keyed by dimension id, as BaseQuery.Translation looks them up.
+                foreach (var series in level.GetIncludeAdditional().Where(item => item.HasTranslation && !string.IsNullOrEmpty(item.DimensionId)))
+                {
+                    var translationTableId = series.Translation.TranslationTable.Id;
+                    if (!tablesBySeries.TryGetValue(series.DimensionId, out var tables))
+                    {
+                        tables = new Dictionary<Guid, TranslationTableQuery>();
+                        tablesBySeries.Add(series.DimensionId, tables);
+                    }
 
-                         for (int i = 0; i < (additionalTranslations?.Length ?? 0); i++)
-                         {
-                             TranslationTable translation = additionalTranslations[i];
-                             // Contains and DoesNotContain filters are left out of the additional
-                             // translation; a table that is left with no columns gets no query.
-                             ICollection<TranslationProvider> additionalColumns = series.AdditionalColumns
-                                                                                        .Where(col => col.TranslationTableId == translation.Id &&
-                                                                                                      (col.FilterParameters.Operation != EFilterOperation.Contains &&
-                                                                                                       col.FilterParameters.Operation != EFilterOperation.DoesNotContain)).ToList();
-                             if (!additionalColumns.Any())
-                             {
-                                 continue;
-                             }
-                             // The additional query works on a copy, with distinct and ordering
-                             // removed, so the default select is left as it was.
-                             SqlSelect defaultQuery = defaultSelect.Clone();
-                             defaultQuery.DistinctRecords = false;
-                             defaultQuery.OrderItems.Clear();
-                             // Each additional query is aliased after the first translation
-                             // query's table, so every table joins the same translation alias.
-                             TranslationTableQuery query = new TranslationTableQueryProvider(translation.Id, defaultQuery, series.DimensionId, FilterOperationExtensions.GetFiltersDescriptions(additionalColumns.ToList(), Record).ToList()).QueryBuilder(translationTableQuery.FirstOrDefault().TableAliace.Alias, false);
-                             if (query.Query != null)
-                             {
-                                 query.Query.InternalFrom = defaultSelect;
-                             }
-                             tables.Add(translation.Id, query);
-                         }
+                    var column = dimensions.GetValueOrDefault(series.DimensionId);
+                    if (column == null || tables.ContainsKey(translationTableId))
+                    {
+                        continue;
+                    }
 
-                         // The first query is keyed by the first additional table when there is
-                         // one, otherwise by the column's own table. If that id was already added
-                         // in the loop, Add throws.
-                         tables.Add(additionalTranslations?.FirstOrDefault()?.Id ?? column.TranslationTableId.Value, translationTableQuery.FirstOrDefault());
-                         // Keys are series titles, so two series with the same title make Add
-                         // throw.
-                         tablesBySeries.Add(series.Title, tables);
-                     });
+                    var translationTableQuery = new TranslationTableQuery(GetTranslation(translationTableId), Parameters.Locale);
+                    select.JoinedTables.Add(SqlJoin.Left(translationTableQuery.Source, column.Expression.MakeEquals(translationTableQuery.Value.Expression, true)));
+                    tables.Add(translationTableId, translationTableQuery);
+                }
             }
 
             return new BaseQuery(level, select, dimensions, tablesBySeries, context);
