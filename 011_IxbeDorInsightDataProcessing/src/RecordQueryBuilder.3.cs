@@ -71,21 +71,14 @@ namespace IxbeDor.Insight.DataProcessing
             var filters = query.Level
                 .Where(item => item.HasFilter)
                 .Select(item => new { item, column = query.SeriesColumns[item.Key] })
-                .Select(a => new { a, item = a.item.SelectFilter(groupQuery ? a.column.Expression : null, dataBaseType) })
                 .ToList();
 
-            void AddFilter(bool groupBy)
+            // Filters on aggregated series of a grouped query go to HAVING and are added first;
+            // the others restrict rows in WHERE.
+            foreach (var a in filters.OrderBy(a => !(groupQuery && a.item.HasAggregation)))
             {
-                var oldValues = filters
-                    .Where(a => !a.item.Item1.GroupedItem.IsEmpty() == groupBy)
-                    .Select(a => Pair.Create(a.item.Item1.Key, a.item.Item2)).ToList();
-                filterValuesAggregator.Add(query.Select, oldValues, expr => expr.Expression, dataBaseType);
+                filterValuesAggregator.Add(query.Select, a.item.ColumnName, a.item.ResultFilter, a.column.Result, dataBaseType, !(groupQuery && a.item.HasAggregation));
             }
-
-            // Filters on grouped items are added before the others, so the aggregator receives
-            // them as two separate batches.
-            AddFilter(groupBy: true);
-            AddFilter(groupBy: false);
 
             // On Redshift an aggregated level refers to series through their column alias instead
             // of repeating the expression.
@@ -97,15 +90,14 @@ namespace IxbeDor.Insight.DataProcessing
             // the time column is left out here, because the time filter already restricts it.
             var dimensionFilters = query.Level
                 .Where(item => item.IsMandatory && item.HasDimension)
-                .Where(item => groupQuery || !hasTimeCondition || item.Source.Type != DataItemSourceType.Column || item.Source.ColumnUserName?.Equals(TimeColumnName, StringComparison.OrdinalIgnoreCase) != true)
+                .Where(item => groupQuery || !hasTimeCondition || item.DimensionId?.Equals(TimeColumnName, StringComparison.OrdinalIgnoreCase) != true)
                 .Select(item => new { item, column = query.SeriesColumns[item.Key] })
                 .Select(a => new
                 {
                     a,
-                    item = ((asAlias ? a.item.AsAlias(new ColumnSource(null, a.column.Key)) : null) ??
-                            a.item.SelectLowCardinalitySqlExpresion(groupQuery ? a.column.Expression : null, dataBaseType)).AsMath()
+                    item = (asAlias ? a.column.Result.Alias(query.Select) : a.column.Result).Expression
                 })
-                .Select(a => a.item.Expression)
+                .Select(a => new ISqlOperand[] { a.item, SqlExtensions.OpIsNotNull })
                 .JoinMany<ISqlOperand>(SqlOperator.Or)
                 .ToArray();
 
@@ -134,6 +126,8 @@ namespace IxbeDor.Insight.DataProcessing
             }
 
             var connectionInformation = baseQuery.Context.ResultConnection;
+            ITypedExpression<ISqlExpression> GetColumn(string dimensionId) => baseQuery.Dimension(dimensionId);
+            ISqlExpression GetProcessColumn(string dimensionId) => baseQuery.Dimension(dimensionId)?.Expression;
 
             // For on-demand records the common filters are pushed into every on-demand query part,
             // unless the caller asks for the main select.
@@ -241,6 +235,26 @@ namespace IxbeDor.Insight.DataProcessing
                             filterValuesAggregator.Add(select, item.Key, item.Value, column, connectionInformation.DatabaseType, having);
                         }
                     });
+        }
+
+        /// <summary>
+        /// The filters set on the requested columns themselves, each on the record dimension it
+        /// names; filters on dimensions the query lacks are left out.
+        /// </summary>
+        private IEnumerable<ISqlOperand> GetMetricFilters(IBaseQuery baseQuery)
+        {
+            var databaseType = baseQuery.Context.ResultConnection.DatabaseType;
+            return Parameters.Series
+                .SelectMany(column => column.Filters)
+                .Where(filter => filter.Key.IsDimension)
+                .Select(filter => new { filter, column = baseQuery.Dimension(filter.Key.DimensionId) })
+                .Where(a => a.column != null)
+                .SelectMany(a => a.filter.Value, (a, value) => (ISqlOperand)value.ToSqlOperands(a.column, databaseType).Math());
+        }
+
+        private static IList<FilterValue> ToFilterList(FilterValue filter)
+        {
+            return new List<FilterValue> { filter };
         }
 
         public bool ShouldApplyExternalFilters(ReaderParameters parameters, ConnectionInformation connectionInformation, IBaseQuery query)
