@@ -16,7 +16,7 @@ namespace IxbeDor.Insight.DataProcessing
     /// <summary>
     /// Tracks a database session. Must be disposed after use.
     /// </summary>
-    public sealed class ConnectionContext : IConnectionContext
+    public sealed class ConnectionContext : IConnectionContext, IDisposable
     {
         /// <summary>
         /// A process-wide sequence shared by all contexts. Interlocked keeps the ids unique across

@@ -84,7 +84,7 @@ namespace IxbeDor.Insight.DataProcessing
         /// </summary>
         public static LogBuilder CustomFilters<TCollection>([NotNull] this LogBuilder builder, [CanBeNull] DataProcessingLogContext logContext, [NotNull] string name, IEnumerable<KeyValuePair<DrillDownKey, TCollection>> values, Func<DrillDownKey, string> key = null) where TCollection : IEnumerable<FilterValue>
         {
-            return builder.MultiDictionaryWithKey(
+            return builder.MultiDictionaryWithKey<DrillDownKey, TCollection, FilterValue>(
                 name,
                 values,
                 (itemKey, itemValue) =>

@@ -710,6 +710,10 @@ namespace IxbeDor.Insight.DataProcessing {
 			: this(DrillDownKey.ProcessStep(processId)) {
 		}
 
+		internal ProcessStepDrillDownColumn(DrillDownKey key)
+			: base(key) {
+		}
+
 		public ProcessStepDrillDownColumn(ProcessStepDrillDownColumn other)
 			: base(other) {
 		}
@@ -724,6 +728,10 @@ namespace IxbeDor.Insight.DataProcessing {
 
 		public ProcessTransitionDrillDownColumn(ObjectId processId)
 			: this(DrillDownKey.ProcessTransition(processId)) {
+		}
+
+		internal ProcessTransitionDrillDownColumn(DrillDownKey key)
+			: base(key) {
 		}
 
 		public ProcessTransitionDrillDownColumn(ProcessTransitionDrillDownColumn other)

@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DataProcessing
     /// The debugger view borrows the framework dictionary view by its assembly-qualified type name.
     /// </summary>
     [Serializable, DebuggerDisplay("Count = {Count}"), DebuggerTypeProxy("System.Collections.Generic.Mscorlib_DictionaryDebugView`2, mscorlib, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089")]
-    public sealed class DrillDownDictionary<TValue> : IOrderedDictionary<ColumnDrillDown, TValue>
+    public sealed class DrillDownDictionary<TValue> : IOrderedDictionary<ColumnDrillDown, TValue>, IReadOnlyDictionary<ColumnDrillDown, TValue>
     {
         #region Construction...
 

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore;
 
 namespace IxbeDor.Insight.DataProcessing
@@ -10,7 +11,7 @@ namespace IxbeDor.Insight.DataProcessing
     /// </summary>
     public sealed class LightConnectionContext : IConnectionContext
     {
-        public LightConnectionContext(ConnectionInformation value, IDbConnection connection)
+        public LightConnectionContext(ConnectionInformation value, IDbConnection connection, LogWriter log = null)
         {
             if (value == null)
                 throw new ArgumentNullException("value");
@@ -19,6 +20,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             Value = value;
             DbConnection = connection;
+            Log = log;
         }
 
         /// <summary>
@@ -32,5 +34,10 @@ namespace IxbeDor.Insight.DataProcessing
         public ConnectionInformation Value { get; private set; }
 
         public IDbConnection DbConnection { get; private set; }
+
+        /// <summary>
+        /// Null when no log was given.
+        /// </summary>
+        public LogWriter Log { get; }
     }
 }

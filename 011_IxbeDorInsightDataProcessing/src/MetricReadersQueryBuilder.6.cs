@@ -393,7 +393,7 @@ namespace IxbeDor.Insight.DataProcessing
 				select,
 				query.Columns,
 				columns,
-                drillDowns: items.SkipLast(1));
+                requestedDrillDowns: items.SkipLast(1));
 		}
 	}
 }

@@ -207,11 +207,11 @@ namespace IxbeDor.Insight.DataProcessing
                 if (Sequence.Any(drillDownsWithoutTranslations))
                 {
                     var drillDownTableQuery = CreateDrillDownsQuery(key);
-                    query = JoinTranslationsAndUnion(translations.AsReadOnly(), crossJoinQuery, drillDownTableQuery);
+                    query = JoinTranslationsAndUnion(translations, crossJoinQuery, drillDownTableQuery);
                 }
                 else
                 {
-                    query = CreateDrillDownsTranslationsSelect(translations.AsReadOnly(), crossJoinQuery, out var simple);
+                    query = CreateDrillDownsTranslationsSelect(translations, crossJoinQuery, out var simple);
                 }
                     
                 // Cross joins and unions can repeat combinations; Distinct keeps each dimension

@@ -493,7 +493,7 @@ namespace IxbeDor.Insight.DataProcessing
             // The accessor is picked by the ObjectType of the input id, and the result keeps that
             // type. Id and name come from the stored document, so a resolved id reflects the
             // document's current name rather than the one in the input.
-            if (DocumentAccessor.TryGet(project.GetAccessor(value.ObjectType), value, out target))
+            if (DocumentAccessor.TryGet<IIdentifiable>(project.GetAccessor(value.ObjectType), value, out target))
             {
                 result = new ObjectId(target.Id, target.Name, value.ObjectType);
                 return true;

@@ -430,7 +430,7 @@ public sealed class ObjectQueryParameters : IQueryParameters
            .ValueFilters(nameof(CustomValueFilters), CustomValueFilters)
            .Collection(nameof(SwimlaneGroups), SwimlaneGroups, item => item.ToLogString(log))
            .Collection(nameof(ProcessFilterDefinitions), ProcessFilterDefinitions, item => item.ToLogString(log))
-           .MultiDictionary(nameof(UserFilters), UserFilters)
+           .MultiDictionary<UserFilterKey, ItemHashSet<string>, string>(nameof(UserFilters), UserFilters)
            .Dictionary(nameof(Parameters), Parameters, item => log.Context.FormatParameter(item.Key, item.Value))
            .Collection(nameof(ProcessFilters), ProcessFilters, item => item.ToLogString(log), false)
            .Collection(nameof(ProcessFilterValues), ProcessFilterValues, item => item.ToLogString(log.WithContext<DataProcessingLogContext>(log.Context)), false);

@@ -74,7 +74,7 @@ namespace IxbeDor.Insight.DataProcessing
         [CanBeNull]
         private static ITypedExpression<ISqlExpression> GetDrillDown([NotNull] DrillDownKey drillDownKey, [NotNull] OnDemandQuerySource querySource,
             [NotNull] IDictionary<string, ITypedExpression<ISqlExpression>> dimensions, [CanBeNull] ITypedExpression<ISqlExpression> time,
-            CalendarOptions calendar = null)
+            CalendarOptions calendar = default)
         {
             if (dimensions == null) throw new ArgumentNullException(nameof(dimensions));
             if (querySource == null) throw new ArgumentNullException(nameof(querySource));
@@ -120,7 +120,7 @@ namespace IxbeDor.Insight.DataProcessing
         [NotNull]
         static protected DrillDownDictionary<ITypedExpression<ISqlExpression>> GetDrillDowns([NotNull] OnDemandQuerySource querySource,
             [NotNull] IEnumerable<ColumnDrillDown> drillDowns, [NotNull] IDictionary<string, ITypedExpression<ISqlExpression>> dimensions,
-            [NotNull] ITypedExpression<ISqlExpression> time, [CanBeNull] CalendarOptions calendar = null)
+            [NotNull] ITypedExpression<ISqlExpression> time, [CanBeNull] CalendarOptions calendar = default)
         {
             if (querySource == null) throw new ArgumentNullException(nameof(querySource));
             if (drillDowns == null) throw new ArgumentNullException(nameof(drillDowns));
@@ -526,7 +526,7 @@ namespace IxbeDor.Insight.DataProcessing
             var desc = GetPercentileDescription(metric);
             var innerExpr = querySource.GetExpression(desc.Argument);
             var percentileValue = desc.Percent != null ? querySource.GetExpression(desc.Percent) : null;
-            var resultType = MetadataType.Get(metric.ResultType());
+            var resultType = MetadataType.Get(metric.ResultType(), true);
             var result = TypedExpression.Typed(querySource.GetExpression(desc.Statement, element =>
             {
                 if (!(element is SpecialAggregationFunctionOperand func))
@@ -914,7 +914,7 @@ namespace IxbeDor.Insight.DataProcessing
         {
             var querySource = CreateSource(metric, key, parameters, queryParameters, dimensions);
             var desc = GetPercentileDescription(metric);
-            var resultType = MetadataType.Get(metric.ResultType());
+            var resultType = MetadataType.Get(metric.ResultType(), true);
             var argument = TypedExpression.Typed(querySource.GetExpression(desc.Argument), resultType);
             var time = querySource.GetTime(key.TimeShift());
             var dimensionValues = querySource.GetDimensions(metric.BrowsableDimensionKeys());

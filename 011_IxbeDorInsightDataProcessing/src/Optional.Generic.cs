@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace IxbeDor.Insight.DataProcessing
 {
@@ -8,7 +9,7 @@ namespace IxbeDor.Insight.DataProcessing
     /// null.
     /// </summary>
     [Serializable]
-    public readonly struct Optional<T>
+    public readonly struct Optional<T> : IEquatable<Optional<T>>
     {
         private readonly T value;
 
@@ -41,9 +42,45 @@ namespace IxbeDor.Insight.DataProcessing
             }
         }
 
+        /// <summary>
+        /// The value when one is held, otherwise the given default.
+        /// </summary>
+        public T GetValueOrDefault(T defaultValue = default(T))
+        {
+            return HasValue ? value : defaultValue;
+        }
+
         public static implicit operator Optional<T>(T value)
         {
             return new Optional<T>(value);
+        }
+
+        /// <summary>
+        /// Two values are equal when neither is set, or both are set to equal values.
+        /// </summary>
+        public bool Equals(Optional<T> other)
+        {
+            return HasValue == other.HasValue && (!HasValue || EqualityComparer<T>.Default.Equals(value, other.value));
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is Optional<T> other && Equals(other);
+        }
+
+        public override int GetHashCode()
+        {
+            return HasValue && value != null ? EqualityComparer<T>.Default.GetHashCode(value) : 0;
+        }
+
+        public static bool operator ==(Optional<T> left, Optional<T> right)
+        {
+            return left.Equals(right);
+        }
+
+        public static bool operator !=(Optional<T> left, Optional<T> right)
+        {
+            return !left.Equals(right);
         }
 
         public override string ToString()

@@ -27,6 +27,18 @@ namespace IxbeDor.Insight.DataProcessing
         }
 
         /// <summary>
+        /// Initializes a <see cref="ProcessFilterDefinitionDrillDownColumn"/> class instance from the specified drill-down
+        /// column key.
+        /// </summary>
+        /// <param name="key">
+        /// Process filter definition drill-down key.
+        /// </param>
+        internal ProcessFilterDefinitionDrillDownColumn([NotNull] DrillDownKey key)
+            : base(key)
+        {
+        }
+
+        /// <summary>
         /// Clone constructor.
         /// </summary>
         /// <param name="other">

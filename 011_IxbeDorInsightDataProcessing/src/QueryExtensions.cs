@@ -1156,7 +1156,7 @@ namespace IxbeDor.Insight.DataProcessing
 			return result.Key.Interval;
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "MetricResultKey is record.")]
-		internal static DateTimeInterval CalculateInterval(MetricResultKey key)
+		internal static DateTimeInterval CalculateInterval(this MetricResultKey key)
 		{
 			if (key == null)
 				throw new ArgumentNullException(nameof(key));
@@ -1721,7 +1721,7 @@ namespace IxbeDor.Insight.DataProcessing
 		}
 
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "It is method extension.")]
-		internal static IReadOnlyDictionary<string, FilterValue> GetUserFilters(MetricResultKey key, ReaderParameters parameters, string dimension = null)
+		internal static IReadOnlyDictionary<string, FilterValue> GetUserFilters(this MetricResultKey key, ReaderParameters parameters, string dimension = null)
 		{
 			if (key == null)
 				throw new ArgumentNullException(nameof(key));

@@ -16,7 +16,7 @@ namespace IxbeDor.Insight.DataProcessing
 	public sealed class ResultCell : IResultValue
 	{
 		public ResultCell
-			( object                                     value,
+			( object                                     value         = null,
 				object                                     translation   = null,
 				object                                     original      = null,
 				IEnumerable<KeyValuePair<AggregationKind, object>> subaggregations = null

@@ -19,6 +19,15 @@ namespace IxbeDor.Insight.DataProcessing
         }
 
         /// <summary>
+        /// Initializes a new instance for the specified drill-down column key.
+        /// </summary>
+        /// <param name="key">The swimlane group drill-down key.</param>
+        internal SwimlaneGroupDrillDownColumn(DrillDownKey key)
+            : base(key)
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="SwimlaneGroupDrillDownColumn"/> class.
         /// </summary>
         /// <param name="other">The other column.</param>

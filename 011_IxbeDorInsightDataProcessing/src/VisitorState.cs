@@ -55,7 +55,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 		public void CopyTo(VisitorParameters<TResult> parameters)
 		{
-			parameters?.CopyFrom(this);
+			parameters?.CopyFrom<TExpression>(this);
 		}
 
 		public void CopyTo<T>(VisitorParameters<T> parameters)

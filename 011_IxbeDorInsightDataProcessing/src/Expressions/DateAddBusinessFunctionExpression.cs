@@ -84,7 +84,7 @@ public sealed class DateAddBusinessFunctionExpression : FunctionExpression, IEqu
     /// <summary>
     ///     Dispatches to the specific visit method for this node type.
     /// </summary>
-    internal override TContext? AcceptVisitor<TContext>(ObjectExpressionContextualVisitor<TContext> visitor,
+    internal override TContext AcceptVisitor<TContext>(ObjectExpressionContextualVisitor<TContext> visitor,
         TContext context) =>
         visitor == null ? default : visitor.DoVisitDateAddBusinessFunction(this, context);
 

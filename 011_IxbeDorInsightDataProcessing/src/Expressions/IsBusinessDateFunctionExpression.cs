@@ -73,7 +73,7 @@ public sealed class IsBusinessDateFunctionExpression : FunctionExpression, IEqua
     /// <summary>
     ///     Dispatches to the specific visit method for this node type.
     /// </summary>
-    internal override TContext? AcceptVisitor<TContext>(ObjectExpressionContextualVisitor<TContext> visitor, TContext context) =>
+    internal override TContext AcceptVisitor<TContext>(ObjectExpressionContextualVisitor<TContext> visitor, TContext context) =>
         visitor == null ? default : visitor.DoVisitIsBusinessDateFunction(this, context);
 
     /// <summary>

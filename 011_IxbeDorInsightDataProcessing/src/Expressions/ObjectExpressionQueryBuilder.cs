@@ -251,7 +251,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 			if (expression == null)
 				throw new ArgumentNullException(nameof(expression));
 
-			var values = expression.Values.ChangeValueType(item => Convert.ToString(item, State.FormatProvider));
+			var values = expression.Values.ChangeValueType((object item) => Convert.ToString(item, State.FormatProvider));
 			var defaultValue = Convert.ToString(expression.DefaultValue, State.FormatProvider);
 			var item = new SqlDirectExpression(values, defaultValue);
 

@@ -135,7 +135,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
               QueryParameters = QueryParameters,
           };
 
-          parameters.CopyFrom(this);
+          parameters.CopyFrom<ObjectExpression>(this);
           return parameters;
         }
       }

@@ -290,7 +290,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                 {
                     // Any step with no finished flag makes the outcome unknown, so neither
                     // property is written.
-                    if (step.IsFinished == null)
+                    if (!step.IsFinished.HasValue)
                     {
                         finished = null;
                         reopened = null;
