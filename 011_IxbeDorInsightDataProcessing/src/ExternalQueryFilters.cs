@@ -15,12 +15,12 @@ namespace IxbeDor.Insight.DataProcessing
         }
 
         public ExternalQueryFilters(DrillDownFilterValues drillDownFilterValues = null, 
-            IReadOnlyDictionary<ProcessFilterKey, ProcessFilterValues> processFiltersValues = null)
+            IReadOnlyDictionary<ProcessFilterKey, ProcessFilterValues> processFilterValues = null)
         {
             DrillDownFilterValues = drillDownFilterValues;
             // A null argument becomes an empty dictionary, so ProcessFilterValues never starts as
             // null.
-            ProcessFilterValues = processFiltersValues ?? Sequence.EmptyReadOnlyDictionary<ProcessFilterKey, ProcessFilterValues>();
+            ProcessFilterValues = processFilterValues ?? Sequence.EmptyReadOnlyDictionary<ProcessFilterKey, ProcessFilterValues>();
         }
 
         public DrillDownFilterValues DrillDownFilterValues { get; set; }
@@ -31,7 +31,7 @@ namespace IxbeDor.Insight.DataProcessing
         /// returns a copy with every list capped at maxItemCount, so large filters do not flood the
         /// log.
         /// </summary>
-        public ExternalQueryFilters PrepareForLogging(int maxItemCount)
+        public ExternalQueryFilters PrepareForLogging(int maxItemCount = QueryExecution.MaxLoggedResults)
         {
             if (DrillDownFilterValues?.Values.Count > maxItemCount |
                 ProcessFilterValues.Values.Any(item => item.Rows.Count > maxItemCount))

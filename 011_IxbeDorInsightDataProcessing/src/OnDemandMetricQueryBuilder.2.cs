@@ -1051,7 +1051,7 @@ namespace IxbeDor.Insight.DataProcessing
             /// </summary>
             public bool NeedFilterForMain => Time != null && QuerySource != null;
 
-            internal MetricQuery ToMetricQuery([NotNull] MetricResultKey key, [CanBeNull] ExternalQuerySource external)
+            internal MetricQuery ToMetricQuery([NotNull] MetricResultKey key, [CanBeNull] ExternalQuerySource external = null)
             {
                 if (key == null) throw new ArgumentNullException(nameof(key));
                 // When the outer query has no source of its own, external results come from the

@@ -137,8 +137,8 @@ namespace IxbeDor.Insight.DataProcessing {
             // SourceId is built only after both connections are resolved; MetadataConnection is
             // not null-checked, so a project without MetaConnection fails here.
             SourceId = new SourceId (project.Id, project.Name,
-                metadataConnectionXml: MetadataConnection.ToXml (),
-                deployConnectionXml: DeployConnection.ToXml (), DeployConnection.DatabaseType);
+                metadata: MetadataConnection.ToXml (),
+                deploy: DeployConnection.ToXml (), DeployConnection.DatabaseType);
            
             FilePathSettings = filePathSettings;
 

@@ -1072,7 +1072,7 @@ namespace IxbeDor.Insight.DataProcessing
 			return condition.Math(); // math is logical bracket
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Internal method.")]
-		internal static ISqlExpression MakeEquals(this ISqlExpression left, ISqlExpression right, bool nullable)
+		internal static ISqlExpression MakeEquals(this ISqlExpression left, ISqlExpression right, bool nullable = false)
 		{
 			if (!nullable)
 			{

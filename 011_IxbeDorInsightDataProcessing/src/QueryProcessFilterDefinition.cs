@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Comparers;
+using static IxbeDor.Insight.Common.Comparers;
 using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataProcessing.Expressions;
 

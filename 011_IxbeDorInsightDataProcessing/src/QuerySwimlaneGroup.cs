@@ -4,7 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Comparers;
+using static IxbeDor.Insight.Common.Comparers;
 using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataProcessing.Processes;
 

@@ -802,7 +802,7 @@ namespace IxbeDor.Insight.DataProcessing
                     item => item.ToExpressionString(builder.FormatProvider));
             }
 
-            builder.MultiDictionary(nameof(UserFilters), UserFilters);
+            builder.MultiDictionary<UserFilterKey, IReadOnlyCollection<string>, string>(nameof(UserFilters), UserFilters);
             builder.Dictionary(nameof(ParameterValues), ParameterValues, item => builder.Context.FormatParameter(item.Key, item.Value));
 
             if (GeoParameters != null) 

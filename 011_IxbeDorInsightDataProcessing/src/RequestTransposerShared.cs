@@ -495,7 +495,7 @@ namespace IxbeDor.Insight.DataProcessing
                 var processingParameters = new ResultProcessingParameters(parameters, this.Project, Log);
                 return
                     ResultProcessing.Process(
-                        new ResultTable(totals: totals, totalRowsCount: totalRowsCount)
+                        new ResultTable(totals: totals, totalRowCount: totalRowsCount)
                         {
                             PartialRows =
                             {
@@ -505,7 +505,8 @@ namespace IxbeDor.Insight.DataProcessing
                                                     {
                                                         item,
                                                         set = ResultProcessing.JoinResults(item.Value, false)
-                                                    },
+                                                    })
+                                    .Select(
                                         (joined) => new
                                                     {
                                                         item = joined.item,

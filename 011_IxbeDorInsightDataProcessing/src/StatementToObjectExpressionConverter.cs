@@ -841,6 +841,37 @@ namespace IxbeDor.Insight.DataProcessing
       State.PushOperand(statement, operand);
     }
 
+    void IStatementVisitor.Visit(PropertyOperand operand)
+    {
+      if (operand == null)
+      {
+        throw new ArgumentNullException(nameof(operand));
+      }
+
+      // A plain property reference reads the property's own value, without its translation.
+      ProcessObjectMetadata processMetadata = MetadataService.GetProcess(GetCurrentDocument<Insight.DataDefs.Process.Process>(operand));
+      MetadataType type = processMetadata.Dimensions.GetItemOrDefault(operand.PropertyId)?.Type;
+      var statement = ObjectExpression.ProcessProperty(processMetadata.ObjectId, operand.PropertyId, false, type);
+
+      State.PushOperand(statement, operand);
+    }
+
+    void IStatementVisitor.Visit(ExpressionFunctionOperand functionOperand)
+    {
+      if (functionOperand == null)
+      {
+        throw new ArgumentNullException(nameof(functionOperand));
+      }
+
+      // Expression functions are called by name like database functions, with the result type
+      // worked out from the converted arguments.
+      List<ObjectExpression> arguments = ProcessStatements(functionOperand.ArgumentsStatements).ToList();
+      MetadataType functionType = GetFunctionResultType(functionOperand.Name, arguments);
+
+      DatabaseFunctionExpression statement = ObjectExpression.DatabaseFunction(functionOperand.Name, arguments, functionType);
+      State.PushOperand(statement, functionOperand);
+    }
+
     void IStatementVisitor.Visit(SpecialAggregationFunctionOperand functionOperand)
     {
       if (functionOperand == null)

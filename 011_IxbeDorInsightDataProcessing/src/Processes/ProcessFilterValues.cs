@@ -408,7 +408,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			/// <summary>
 			/// A default slice has no row and yields an empty drill-down list.
 			/// </summary>
-			public IReadOnlyList<object> DrillDowns => Properties.Row?.DrillDowns ?? Sequence.EmptyReadOnlyList<object>();
+			public IReadOnlyList<object> DrillDowns => (IReadOnlyList<object>)Properties.Row?.DrillDowns ?? Sequence.EmptyReadOnlyList<object>();
 
 			private static IEqualityComparer<IReadOnlyCollection<object>> DrillDownsComparer { get; } = Comparers.CollectionReadOnly<object>();
 

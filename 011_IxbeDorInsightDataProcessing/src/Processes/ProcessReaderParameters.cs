@@ -466,7 +466,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 				.Value("GetSwimlaneGroupsFilterExpression", this.GetSwimlaneGroupsFilterExpression(builder.Context.Project), item => item.ToLogString(builder))
 				.Value("GetInstanceFiltersExpression", instanceFilter != this.InstanceFilter, instanceFilter, item => item.ToLogString(builder))
 
-				.MultiDictionary(nameof(this.UserFilters), this.UserFilters)
+				.MultiDictionary<UserFilterKey, ItemHashSet<string>, string>(nameof(this.UserFilters), this.UserFilters)
 				.Dictionary(nameof(this.ParameterValues), this.ParameterValues, item => builder.Context.FormatParameter(item.Key, item.Value))
 				.Value("<" + nameof(this.UserFilters) + " has empty values!" + ">", this.UserFilters.HasEmptyUserFilters(builder.Context?.Dimensions))
 

@@ -102,11 +102,11 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// </summary>
 		private void Initialize()
 		{
-			StepName = ProcessMetadata.GetOptional(ProcessMetadata.StepName, Attributes);
-			Key = ProcessMetadata.GetOptional(ProcessMetadata.Key, Attributes);
-			PreviousStep = ProcessMetadata.GetOptional(ProcessMetadata.PreviousStep, Attributes);
-			Ordinal = ProcessMetadata.GetOptional(ProcessMetadata.Ordinal, Attributes);
-			PreviousTime = ProcessMetadata.GetOptional(ProcessMetadata.PreviousTime, Attributes);
+			StepName = ProcessMetadata.GetOptional<string>(ProcessMetadata.StepName, Attributes);
+			Key = ProcessMetadata.GetOptional<string>(ProcessMetadata.Key, Attributes);
+			PreviousStep = ProcessMetadata.GetOptional<int?>(ProcessMetadata.PreviousStep, Attributes);
+			Ordinal = ProcessMetadata.GetOptional<int>(ProcessMetadata.Ordinal, Attributes);
+			PreviousTime = ProcessMetadata.GetOptional<DateTime?>(ProcessMetadata.PreviousTime, Attributes);
 		}
 
 		#endregion

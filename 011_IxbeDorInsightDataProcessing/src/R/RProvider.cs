@@ -47,7 +47,7 @@ namespace IxbeDor.Insight.DataProcessing.R
             var dataFrameSelect = reader.BuildRDataFrameSelect();
 
             var parametersR = RScriptParametersBuilder.CreateRModelGenerationParameters(project, model, dataFrameSelect,
-                parameters.ConnectionInformation, dateTimeRange);
+                parameters.ConnectionInformation, dateTimeRange, DateTime.Now, null);
 
             var factory = CreateFactory(parametersR);
             var builder = factory.CreateBuilder();

@@ -56,7 +56,7 @@ namespace IxbeDor.Insight.DataProcessing.R
             {
                 return new RServerScriptBuilderFactory(parameters, environment);
             }
-            // This exception is created with withReport set to true.
+            // This exception is created with its message shown to the client.
             throw CreateNotConfiguredException();
         }
 
@@ -72,7 +72,7 @@ namespace IxbeDor.Insight.DataProcessing.R
 
         private static Exception CreateNotConfiguredException()
         {
-            return new DataProcessingException("R server is not configured. Please look at documentation on how to configure R server.", withReport: true);
+            return new DataProcessingException("R server is not configured. Please look at documentation on how to configure R server.", showMessageForClient: true);
         }
 
         private sealed class MsSqlRScriptBuilderFactory: RScriptBuilderFactory

@@ -187,6 +187,22 @@ namespace IxbeDor.Insight.DataProcessing.TestProject {
       public double? DurationDifference { get; }
 
       /// <summary>
+      /// The comparison is the one stored with the test run. The duration difference is the
+      /// change against the expected run as a share of the expected duration (0.25 is 25% slower)
+      /// and is null without an expected run of some duration.
+      /// </summary>
+      private TestRunRow(TestCaseView testCase, TestRun testRun, TestRun expectedTestRun, string componentPath) {
+        TestCase = testCase;
+        TestRun = testRun;
+        ExpectedTestRun = expectedTestRun;
+        ComponentPath = componentPath;
+        Comparison = testRun?.Comparison;
+        DurationDifference = testRun != null && expectedTestRun != null && expectedTestRun.TotalDuration > TimeSpan.Zero
+          ? (testRun.TotalDuration - expectedTestRun.TotalDuration).TotalMilliseconds / expectedTestRun.TotalDuration.TotalMilliseconds
+          : (double?)null;
+      }
+
+      /// <summary>
       /// The expected view is optional. When it is null, ExpectedTestRun is null and the expected
       /// duration and difference columns stay empty.
       /// </summary>
