@@ -977,7 +977,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			}
 
 			return process.Steps.SelectMany(step => step.VariableMapping, (step, mapping) => new {step, mapping})
-				.Where(a => a.mapping.Direction.HasFlag(VariableMappingDirections.Out))
+				.Where(a => a.mapping.Direction.HasFlag(ELinkDirection.FromRecordToProcess))
 				.Select(a => a.mapping.ProcessPropertyId).Distinct();
 		}
 

@@ -142,7 +142,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			// Only mappings whose direction includes the Process flag count. The same property
 			// mapped by several steps appears once.
 			return process.Steps.SelectMany(step => step.VariableMapping, (step, mapping) => new { step, mapping })
-				.Where(item => item.mapping.Direction.HasFlag(VariableMapping.MappingDirection.Process))
+				.Where(item => item.mapping.Direction.HasFlag(ELinkDirection.FromRecordToProcess))
 				.Select(item => item.mapping.ProcessPropertyId)
 				.ToHashSet();
 		}
@@ -154,7 +154,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 
 			// There is one set per step. Steps with no process-direction mapping are dropped, and
 			// steps with the same property set, in any order, give a single entry.
-			return process.Steps.Select(step => new { step, group = step.VariableMapping.Where(mapping => mapping.Direction.HasFlag(VariableMapping.MappingDirection.Process)).Select(mapping => mapping.ProcessPropertyId) })
+			return process.Steps.Select(step => new { step, group = step.VariableMapping.Where(mapping => mapping.Direction.HasFlag(ELinkDirection.FromRecordToProcess)).Select(mapping => mapping.ProcessPropertyId) })
 				.Select(item => new { item, hashSet = new ItemHashSet<string>(item.group) })
 				.Where(item => item.hashSet.Any())
 				.Select(item => item.hashSet)

@@ -50,7 +50,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
             // A key is kept only when the step writes it outward and both a property expression
             // and a dimension expression exist for it, so the lookups below cannot miss.
             return new ProcessDimensionLinks(process.Steps.Select(step => new { step, keys = step.VariableMapping
-                    .Where(mapping => (mapping.Direction & VariableDirection.Outgoing) == VariableDirection.Outgoing && properties.ContainsKey(mapping.ProcessPropertyId)
+                    .Where(mapping => (mapping.Direction & ELinkDirection.FromRecordToProcess) == ELinkDirection.FromRecordToProcess && properties.ContainsKey(mapping.ProcessPropertyId)
                         && rights.ContainsKey(mapping.ProcessPropertyId)).Select(mapping => mapping.ProcessPropertyId).ToList() })
                 .Where(a => a.keys.Any()).Select(a => (IReadOnlyList<string>)a.keys).Distinct(DimensionNamesComparer).Select(keys => new { keys, links = keys
                     .Select(key => new { key, expression = properties[key] }).Select(a => new { a, right = rights[a.key] })

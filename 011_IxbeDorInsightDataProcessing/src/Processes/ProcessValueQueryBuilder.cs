@@ -203,7 +203,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                 {
                     step,
                     properties = step.VariableMapping
-                        .Where(mapping => (mapping.Direction & VariableMappingDirection.GetValue) == VariableMappingDirection.GetValue)
+                        .Where(mapping => (mapping.Direction & ELinkDirection.FromRecordToProcess) == ELinkDirection.FromRecordToProcess)
                         .Select(mapping => mapping.ProcessPropertyId).ToList().AsReadOnly()
                 })
                 .Where(a => a.properties.Any())   // some steps wont have keys
