@@ -208,7 +208,7 @@ namespace IxbeDor.Insight.DataProcessing {
         public static ETypeKind ResultType(KPITypeData.EStatementType type, ETypeKind fieldType) {
             // A statement type with no roll-up, or a roll-up built without a result type, falls
             // back to the field's own type.
-            return StatementRollUp.GetValueOrDefault(type)?.ResultType.Kind ?? fieldType;
+            return StatementRollUp.GetValueOrDefault(type)?.ResultType?.Kind ?? fieldType;
         }
 
         public static KPITypeData.EStatementType GetSuitableAggregation(ETypeKind type, KPITypeData.EStatementType stype) {

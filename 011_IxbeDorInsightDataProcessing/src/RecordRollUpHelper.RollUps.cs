@@ -1,0 +1,98 @@
+namespace IxbeDor.Insight.DataProcessing {
+    using IxbeDor.Insight.Common;
+    using IxbeDor.Insight.DBCore;
+    using IxbeDor.Insight.DBCore.SqlLayer;
+    using KPITypeData = IxbeDor.Insight.DataDefs.KPITypeData;
+
+    public sealed partial class RecordRollUpHelper {
+
+        /// <summary>
+        /// The roll-ups a record column can be aggregated with: the statement types each stands for
+        /// (the first is the one Aggregation dispatches on), the field types it accepts, its SQL
+        /// form and its result type; a roll-up without a result type keeps the field's type.
+        /// First and last have no SQL form here, as FirstLastHelper builds them, and display text
+        /// is the constant text itself.
+        /// </summary>
+        private static RecordRollUpCollection GetRollUps() {
+            var numbers = new[] { ETypeKind.Int, ETypeKind.Float, ETypeKind.Duration };
+            var ordered = new[] { ETypeKind.Int, ETypeKind.Float, ETypeKind.Duration, ETypeKind.DateTime, ETypeKind.String, ETypeKind.Text };
+            var all = new[] { ETypeKind.String, ETypeKind.Int, ETypeKind.Float, ETypeKind.Bool, ETypeKind.DateTime, ETypeKind.Guid, ETypeKind.Text, ETypeKind.Duration, ETypeKind.Binary };
+
+            return new RecordRollUpCollection(new[] {
+                new RecordRollUpBuilder(ERollUpType.Sum,
+                        KPITypeData.EStatementType.Sum, KPITypeData.EStatementType.BusinessAccountSum, KPITypeData.EStatementType.BusinessDeviceSum,
+                        KPITypeData.EStatementType.BusinessProductSum, KPITypeData.EStatementType.BusinessUserSum)
+                    .AddTypes(numbers)
+                    .SetFunction(column => column.Transform(item => item.Sum()))
+                    .Build(),
+                // A weight turns the average into sum(value * weight) / sum(weight).
+                new RecordRollUpBuilder(ERollUpType.Avg,
+                        KPITypeData.EStatementType.Average, KPITypeData.EStatementType.Avg, KPITypeData.EStatementType.BusinessAccountAvg,
+                        KPITypeData.EStatementType.BusinessDeviceAvg, KPITypeData.EStatementType.BusinessProductAvg, KPITypeData.EStatementType.BusinessUserAvg)
+                    .AddTypes(numbers)
+                    .SetResultType(MetadataType.NullableFloat)
+                    .SetFunction((column, weight) => weight == null
+                        ? column.Transform(item => item.Average(), MetadataType.NullableFloat)
+                        : TypedExpression.Typed<ISqlExpression>(
+                            SqlExtensions.Math(SqlExtensions.Math(column.Expression, SqlExtensions.OpMultiply, weight.Expression).Sum(), SqlExtensions.OpDivide, weight.Expression.Sum()),
+                            MetadataType.NullableFloat))
+                    .Build(),
+                new RecordRollUpBuilder(ERollUpType.Count,
+                        KPITypeData.EStatementType.Count, KPITypeData.EStatementType.RecordCount, KPITypeData.EStatementType.BusinessAccountCount,
+                        KPITypeData.EStatementType.BusinessDeviceCount, KPITypeData.EStatementType.BusinessProductCount, KPITypeData.EStatementType.BusinessUserCount)
+                    .AddTypes(all)
+                    .SetResultType(MetadataType.Int)
+                    .SetFunction(column => column.Transform(item => item.Count(), MetadataType.Int))
+                    .Build(),
+                new RecordRollUpBuilder(ERollUpType.CountDistinct,
+                        KPITypeData.EStatementType.CountDistinct, KPITypeData.EStatementType.BusinessAccountCountDistinct,
+                        KPITypeData.EStatementType.BusinessProductCountDistinct, KPITypeData.EStatementType.BusinessUserCountDistinct)
+                    .AddTypes(all)
+                    .SetResultType(MetadataType.Int)
+                    .SetFunction(column => column.Transform(item => item.Count(true), MetadataType.Int))
+                    .Build(),
+                new RecordRollUpBuilder(ERollUpType.First,
+                        KPITypeData.EStatementType.First, KPITypeData.EStatementType.Earliest, KPITypeData.EStatementType.BusinessAccountFirst,
+                        KPITypeData.EStatementType.BusinessDeviceFirst, KPITypeData.EStatementType.BusinessProductFirst, KPITypeData.EStatementType.BusinessUserFirst)
+                    .AddTypes(all)
+                    .Build(),
+                new RecordRollUpBuilder(ERollUpType.Last,
+                        KPITypeData.EStatementType.Last, KPITypeData.EStatementType.Latest, KPITypeData.EStatementType.RecentValue,
+                        KPITypeData.EStatementType.BusinessAccountLast, KPITypeData.EStatementType.BusinessDeviceLast,
+                        KPITypeData.EStatementType.BusinessProductLast, KPITypeData.EStatementType.BusinessUserLast)
+                    .AddTypes(all)
+                    .Build(),
+                new RecordRollUpBuilder(ERollUpType.Min, KPITypeData.EStatementType.Min)
+                    .AddTypes(ordered)
+                    .SetFunction(column => column.Transform(item => item.Min()))
+                    .Build(),
+                new RecordRollUpBuilder(ERollUpType.Max, KPITypeData.EStatementType.Max)
+                    .AddTypes(ordered)
+                    .SetFunction(column => column.Transform(item => item.Max()))
+                    .Build(),
+                // MySQL has no STDEV; its sample deviation is STDDEV_SAMP.
+                new RecordRollUpBuilder(ERollUpType.StdDev, KPITypeData.EStatementType.StdDev)
+                    .AddTypes(numbers)
+                    .SetResultType(MetadataType.NullableFloat)
+                    .SetFunction(column => column.Transform(item => item.StdDev(), MetadataType.NullableFloat))
+                    .SetFunction(column => column.Transform(item => SqlExtensions.Aggregate("STDDEV_SAMP", item), MetadataType.NullableFloat), EDatabaseType.MySql5)
+                    .Build(),
+                new RecordRollUpBuilder(ERollUpType.Spread, KPITypeData.EStatementType.Spread)
+                    .AddTypes(numbers)
+                    .SetResultType(MetadataType.NullableFloat)
+                    .SetFunction(column => column.Transform(item => SqlExtensions.Spread(item), MetadataType.NullableFloat))
+                    .Build(),
+                // The range is shown as text, "min - max".
+                new RecordRollUpBuilder(ERollUpType.Range, KPITypeData.EStatementType.Range)
+                    .AddTypes(ordered)
+                    .SetResultType(MetadataType.String)
+                    .SetFunction(column => column.Transform(item => SqlExtensions.Math(item.Min(), SqlExtensions.OpConcat, new SqlConstant(" - "), SqlExtensions.OpConcat, item.Max()), MetadataType.NullableString))
+                    .Build(),
+                new RecordRollUpBuilder(ERollUpType.DisplayText, KPITypeData.EStatementType.DisplayText, KPITypeData.EStatementType.Const)
+                    .AddTypes(all)
+                    .SetResultType(MetadataType.String)
+                    .Build(),
+            });
+        }
+    }
+}
