@@ -4,11 +4,9 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Assert;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.MetricDefs;
 using System.Xml.Serialization;
 
 
@@ -38,7 +36,7 @@ namespace IxbeDor.Insight.DataDefs.Alerts
 		/// By default the alert is checked once a day, starting when the object is constructed, in
 		/// local time.
 		/// </summary>
-		private DateTimeDuration _checkInterval = new DateTimeDuration(1, ETimeInterval.Day);
+		private DateTimeDuration _checkInterval = new DateTimeDuration(1, ETimeInterval.Day1);
 		private DateTime _startFrom = DateTime.Now;
 		/// <summary>
 		/// Empty means the backward check is off; see CheckBackwardEnabled.

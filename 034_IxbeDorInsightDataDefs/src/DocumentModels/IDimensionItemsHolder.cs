@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Annotations;
 using IxbeDor.Insight.DataDefs.Interfaces;
 
@@ -7,7 +8,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     /// <summary>
     /// Items must not be null; StoreDataToDatabase is not serialized to XML.
     /// </summary>
-    public interface IDimensionItemsHolder : IDBName
+    public interface IDimensionItemsHolder : IDBName, IIdentifiable
     {
         string TimeDimensionId { get; }
         [NotNull]

@@ -2,8 +2,6 @@ using System.ComponentModel;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Attributes;
-using IxbeDor.Insight.DataDefs.Data;
-using ApplicationResources.ComponentAttributes;
 
 namespace IxbeDor.Insight.DataDefs.Components.Appearances
 {
@@ -64,7 +62,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [DisplayName("Date time format name")]
         [DefaultValue("Full")]
         [Category("Time window appearance")]
-        [CustomEditor(EPropertyGridEditorType.StringCollectionEditor, "dateFullArrray")]
+        [CustomEditor(EPropertyGridEditorType.Collection, "dateFullArrray")]
         [DataMember]
         public string DateTimeFormatName
         {
