@@ -9,5 +9,13 @@ namespace IxbeDor.Insight.Common
         {
             return value ?? default(T);
         }
+
+        /// <summary>
+        /// True only when the value is there and true.
+        /// </summary>
+        public static bool IsTrue(this bool? value)
+        {
+            return value == true;
+        }
     }
 }

@@ -99,7 +99,7 @@ namespace IxbeDor.Insight.Common
         /// Wraps a list without copying, so later changes to it show through; any other sequence
         /// is copied first. A null sequence gives an empty list.
         /// </summary>
-        public static ReadOnlyCollection<T> AsReadOnlyList<T>(this IEnumerable<T> source)
+        public static IReadOnlyList<T> AsReadOnlyList<T>(this IEnumerable<T> source)
         {
             switch (source)
             {
@@ -418,6 +418,88 @@ namespace IxbeDor.Insight.Common
                 throw new ArgumentNullException(nameof(source));
 
             return source as ReadOnlyCollection<T> ?? new ReadOnlyCollection<T>(source);
+        }
+
+        /// <summary>
+        /// A read-only view of the collection without copying it (a collection that is already
+        /// read-only is returned as it is).
+        /// </summary>
+        public static IReadOnlyCollection<T> AsReadOnly<T>(this ICollection<T> source)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+
+            return source as IReadOnlyCollection<T> ?? source.ToList().AsReadOnly();
+        }
+
+        /// <summary>
+        /// The items with the separator between each two of them: [a, b, c] with s gives
+        /// a, s, b, s, c.
+        /// </summary>
+        public static IEnumerable<T> Join<T>(this IEnumerable<T> source, T separator)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+
+            return source.Select(item => new[] { item }).JoinMany(separator);
+        }
+
+        /// <summary>
+        /// True when both sequences hold the same distinct items, in any order.
+        /// </summary>
+        public static bool SetEquals<T>(this IEnumerable<T> source, IEnumerable<T> other)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+
+            return new HashSet<T>(source).SetEquals(other);
+        }
+
+        /// <summary>
+        /// True for a null or an empty sequence.
+        /// </summary>
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> source)
+        {
+            return source == null || !source.Any();
+        }
+
+        /// <summary>
+        /// Splits the sequence into runs of consecutive items with equal keys: keys a, a, b, a give
+        /// [a, a], [b], [a]. Items are read lazily, one run ahead at most.
+        /// </summary>
+        public static IEnumerable<IReadOnlyList<T>> SequenceGroup<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector, IEqualityComparer<TKey> comparer = null)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+            if (keySelector == null)
+                throw new ArgumentNullException(nameof(keySelector));
+
+            return Iterator(comparer ?? EqualityComparer<TKey>.Default);
+
+            IEnumerable<IReadOnlyList<T>> Iterator(IEqualityComparer<TKey> keyComparer)
+            {
+                List<T> run = null;
+                var runKey = default(TKey);
+                foreach (var item in source)
+                {
+                    var key = keySelector(item);
+                    if (run != null && !keyComparer.Equals(runKey, key))
+                    {
+                        yield return run.AsReadOnly();
+                        run = null;
+                    }
+
+                    if (run == null)
+                    {
+                        run = new List<T>();
+                        runKey = key;
+                    }
+                    run.Add(item);
+                }
+
+                if (run != null)
+                    yield return run.AsReadOnly();
+            }
         }
 
         /// <summary>

@@ -269,6 +269,14 @@ namespace IxbeDor.Insight.Common.TypeUtils
             return new DateTimeInterval(from, to);
         }
 
+        /// <summary>
+        /// True when the moment lies in the interval: From included, To excluded.
+        /// </summary>
+        public bool Contains(DateTime value)
+        {
+            return FromTicks <= value.Ticks && value.Ticks < ToTicks;
+        }
+
         #endregion
 
         #region Overrides of Objects
