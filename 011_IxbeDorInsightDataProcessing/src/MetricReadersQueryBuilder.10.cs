@@ -21,10 +21,10 @@ namespace IxbeDor.Insight.DataProcessing
                 .Select(result => new 
                 {
                     result,
-                    fields = new[] { "__DrillDown.ContextId".AsSqlField(),
-                        "__DrillDown.ContextIncarnation".AsSqlField(),
-                    }.Concat(result.DrillDowns.OrderBy(pair => OrderByDrillDownSelector(pair.Key)).Select(
-                        pair => pair.Key.ColumnName.AsSqlField()))
+                    // Only the drill-down columns, in the order the pairing below relies on (no
+                    // drill-down table holds context columns).
+                    fields = result.DrillDowns.OrderBy(pair => OrderByDrillDownSelector(pair.Key)).Select(
+                        pair => pair.Value.Expression)
                 })
                 .Select(a => new SqlSelect(a.result.Table, a.fields))
                 .ToList();

@@ -34,9 +34,24 @@ namespace IxbeDor.Insight.DataProcessing
         {
             // In the plain mode only unary and binary operators are walked into; other operator
             // kinds are not searched.
-            continueVisiting = (Options != FindOptions.WithoutTransformations || value.Type == SqlOperatorType.Unary ||
-                                value.Type == SqlOperatorType.Binary);
+            continueVisiting = (Options != FindOptions.WithoutTransformations || IsUnaryOrBinary(value.Type));
             return context;
+        }
+
+        // Operators of one or two operands; In, Between, brackets and Escape are the other kinds.
+        private static Boolean IsUnaryOrBinary(SqlOperatorType type)
+        {
+            switch (type)
+            {
+                case SqlOperatorType.In:
+                case SqlOperatorType.Between:
+                case SqlOperatorType.LeftBracket:
+                case SqlOperatorType.RightBracket:
+                case SqlOperatorType.Escape:
+                    return false;
+                default:
+                    return true;
+            }
         }
 
         protected override IList<SqlFunction> OnSelectVisiting(SqlSelect value, IList<SqlFunction> context,
@@ -106,7 +121,7 @@ namespace IxbeDor.Insight.DataProcessing
             ISQLFunctionDefinition definition;
             // A name with no known definition for this connection is never treated as an
             // aggregate.
-            return QueryTemplateLoader.Instance.TryGetSQLFunction(function.Name, ConnectionInformation, out definition) && definition.FunctionType == EFunctionType.Aggregate;
+            return QueryTemplateLoader.Instance.TryGetSQLFunction(function.Name, ConnectionInformation, out definition) && definition.FunctionType == EFunctionType.Aggregative;
         }
 
         public static IList<SqlFunction> FindAll(ISqlCode sql, ConnectionInformation information = null)

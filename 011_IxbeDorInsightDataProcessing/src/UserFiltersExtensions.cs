@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Extensions;
+using static IxbeDor.Insight.Common.Extensions;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DBCore;

@@ -66,6 +66,20 @@ namespace IxbeDor.Insight.DBCore
         [EnumMember]
         x2GIS,
         [EnumMember]
-        InMemoryOLAP
+        InMemoryOLAP,
+        [EnumMember]
+        Redshift,
+        [EnumMember]
+        Snowflake,
+        [EnumMember]
+        BigQuery,
+        [EnumMember]
+        Denodo,
+        [EnumMember]
+        SnappyData,
+        [EnumMember]
+        Firebird,
+        [EnumMember]
+        OdbcDataSource
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Microsoft.VisualBasic;
-using IxbeDor.Insight.Common.Extensions;
+using static IxbeDor.Insight.Common.Extensions;
 using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.Process;

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Extensions;
+using static IxbeDor.Insight.Common.Extensions;
 using IxbeDor.Insight.DataDefs.Chart;
 using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataDefs.DataService.Process;
