@@ -364,6 +364,17 @@ namespace IxbeDor.Insight.Common
             return new ReadOnlyOrderedDictionary<TKey, TValue>(source);
         }
 
+        /// <summary>
+        /// The dictionary itself, typed as <see cref="IDictionary{TKey, TValue}"/> (no copy).
+        /// </summary>
+        public static IDictionary<TKey, TValue> AsDictionary<TKey, TValue>(this IDictionary<TKey, TValue> source)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+
+            return source;
+        }
+
         public static ReadOnlyOrderedDictionary<TKey, TValue> AsReadOnly<TKey, TValue>(this IOrderedDictionary<TKey, TValue> source)
         {
             // Returns an existing read-only ordered wrapper unchanged instead of wrapping it

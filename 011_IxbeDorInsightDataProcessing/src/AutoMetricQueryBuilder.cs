@@ -194,7 +194,7 @@ namespace IxbeDor.Insight.DataProcessing
 			if (querySource == null) { throw new ArgumentNullException(nameof(querySource)); }
 			// An inactive or missing interval, or a metric without a time column, adds no date
 			// filter.
-			if (interval?.IsActual() == true && time != null)
+			if (interval?.IsActual == true && time != null)
 			{
 				var dateFilter = interval.CreateFilter(time.Expression, false);
 				querySource.Select.AddFilter(dateFilter);

@@ -118,7 +118,7 @@ namespace IxbeDor.Insight.DataProcessing
                 // the caller's ConnectionInformation.
                 var clonedConnection = value.Clone();
                 var fileStorageManager = new FileStorageManager(filePathSettings, EStorageContainerType.DataSourceFile);
-                fileStorageManager.ProcessFileConnection(clonedConnection);
+                fileStorageManager.ProcessFileConnection(clonedConnection, null);
                 return clonedConnection;
             }
             return value!;

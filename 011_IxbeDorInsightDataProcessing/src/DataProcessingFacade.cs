@@ -273,8 +273,8 @@ namespace IxbeDor.Insight.DataProcessing
             };
 
             // Pattern and swimlane expressions are added only when their lists are non-empty.
-            var pattern = filter.Pattern.Any() ? ObjectExpression.ProcessFilterPattern(metadata.ObjectId, filter.Pattern).Single() : Enumerable.Empty<ObjectExpression>();
-            var swimlaneGroups = filter.SwimlaneGroups.Any() ? ObjectExpression.SwimlaneGroups(metadata.ObjectId, filter.SwimlaneGroups).Single() : Enumerable.Empty<ObjectExpression>();
+            var pattern = filter.Pattern.Any() ? Sequence.Single(ObjectExpression.ProcessFilterPattern(metadata.ObjectId, filter.Pattern)) : Enumerable.Empty<ObjectExpression>();
+            var swimlaneGroups = filter.SwimlaneGroups.Any() ? Sequence.Single(ObjectExpression.SwimlaneGroups(metadata.ObjectId, filter.SwimlaneGroups)) : Enumerable.Empty<ObjectExpression>();
             var conditions = filter.Conditions.SelectMany(condition => condition.Value, (condition, item) => filterValue(condition.Key, item));
             var instanceFilters = filter.InstanceFilters.Select(item => ObjectExpression.InstanceFilter(item.Item1, item.Item2));
 

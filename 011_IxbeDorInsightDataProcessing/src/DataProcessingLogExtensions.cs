@@ -50,7 +50,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 
             var childBuilder = builder.CreateChild();
-            var childBuilderString = childBuilder.ChildPrefix(hasValue: true) +
+            var childBuilderString = childBuilder.ChildPrefix(complex: true) +
                               builder
                                   .Value("Negative", set.IsNegative)
                                   .Collection(
@@ -65,15 +65,15 @@ namespace IxbeDor.Insight.DataProcessing
                                               return "NotFound: " + builder.Context?.FormatDocument(ObjectType.SwimlaneGroup, item);
 
                                           var subChildBuilder = childBuilder.CreateChild();
-                                          return subChildBuilder.ChildPrefix(hasValue: true) +
+                                          return subChildBuilder.ChildPrefix(complex: true) +
                                                  subChildBuilder
                                                      .Value("Value", value.ObjectId)
                                                      .Collection(
                                                          "Lanes",
                                                          value.Paths) +
-                                                 subChildBuilder.ChildSuffix(hasValue: true);
+                                                 subChildBuilder.ChildSuffix(complex: true);
                                       }) +
-                              builder.ChildSuffix(hasValue: true);
+                              builder.ChildSuffix(complex: true);
             return childBuilderString;
         }
 

@@ -242,7 +242,7 @@ namespace IxbeDor.Insight.DataProcessing
 			switch (kind)
 			{
 			case AggregationKind.Average:
-				return ESubAggregationMode.Avg;
+				return ESubAggregationMode.Average;
 			case AggregationKind.StdDev:
 				return ESubAggregationMode.StdDev;
 			case AggregationKind.Count:

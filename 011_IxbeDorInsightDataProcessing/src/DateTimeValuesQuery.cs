@@ -113,7 +113,7 @@ namespace IxbeDor.Insight.DataProcessing
             // by the optional range filter.
             SqlJoin[] joins = timesExist ? new[] { SqlJoin.Cross(timesQuery.Source) } : null;
             IEnumerable<ISqlOperand> filter = null;
-            if (interval.IsActual())
+            if (interval.IsActual)
             {
                 var intervalFilter = new Func<ETimeInterval, ISqlExpression, ISqlOperand[]>((precision, expr) =>
                 {
@@ -121,13 +121,13 @@ namespace IxbeDor.Insight.DataProcessing
                     // given precision, so a value whose interval begins before the start is still
                     // included.
                     DateTime from = interval.From.IntervalStart(precision, calendar);
-                    return interval.ChangeFrom(from).CreateFilter(expr, caseSensitive: false);
+                    return interval.ChangeFrom(from).CreateFilter(expr, includeEnd: false);
                 });
                 // With times joined, the range is applied twice: once to the date at day precision
                 // and once to the combined datetime at the precision of the times source, joined
                 // by AND.
                 filter = timesExist 
-                    ? intervalFilter(ETimeInterval.Day1, date).Concat(SqlOperator.And.Single()).Concat(intervalFilter(timesQuery.Precision, setDate(timesQuery.Value))) 
+                    ? intervalFilter(ETimeInterval.Day1, date).Concat(Sequence.Single(SqlOperator.And)).Concat(intervalFilter(timesQuery.Precision, setDate(timesQuery.Value))) 
                     : intervalFilter(ETimeInterval.Day1, date);
             }
             // DISTINCT is needed only when the coarsest requested level is coarser than the source

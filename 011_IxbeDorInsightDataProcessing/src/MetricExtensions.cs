@@ -666,7 +666,7 @@ namespace IxbeDor.Insight.DataProcessing
             // The first custom part's query is returned; a missing description or no custom part
             // gives an empty string, never null.
             return document.DBMapping.QueryDescription?.PartDescriptions.OrEmpty()
-                .Where(item => item.IsCustom).Select(item => item.Query).FirstOrDefault() ?? string.Empty;
+                .Where(item => item.IsCustom).Select(item => item.QueryStr).FirstOrDefault() ?? string.Empty;
         }
 
         public static bool IsVirtual(this Metric value)

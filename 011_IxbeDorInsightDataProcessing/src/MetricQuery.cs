@@ -188,8 +188,8 @@ namespace IxbeDor.Insight.DataProcessing
             { foreach (var item in drilldowns) { drilldowncopy[item.Key] = item.Value; } }
             IQueryResult<ISqlQuery> result = source;
             // Selects exactly the result table's columns with no joins, grouping, filter or sort.
-            var query = new SqlSelect(result.Table, result.Columns, sources: null, joins: null, aggregate: null,
-                condition: null, sort: null);
+            var query = new SqlSelect(result.Table, result.Columns, having: null, joins: null, groupBy: null,
+                where: null, orderBy: null);
             return new MetricQuery(query, source.Result, source.Weight, null, drilldowncopy, dimensions, queries);
         }
 

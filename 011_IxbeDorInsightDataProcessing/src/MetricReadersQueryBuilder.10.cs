@@ -72,8 +72,9 @@ namespace IxbeDor.Insight.DataProcessing
                 var joins = results.Skip(1)
                     .Select(result => new SqlJoin(
                         // TableDrillDown might have another column order, so we order it by results columns order
-                        result.result.Table, SqlJoinType.RightOuter, columns
-                            .Select(drilldown => result.result.DrillDowns[drilldown.Key].Expression.AsSqlExpression().IdentityEquals(drilldown.Value.Expression))))
+                        SqlJoinType.RightOuter, result.result.Table, columns
+                            .Select(drilldown => result.result.DrillDowns[drilldown.Key].Expression.AsSqlExpression().MakeEquals(drilldown.Value.Expression, true))
+                            .Join<ISqlOperand>(SqlExtensions.OpAnd).ToSqlMath()))
                     .ToList();
 
                 union = new SqlSelect(table,

@@ -128,7 +128,7 @@ namespace IxbeDor.Insight.DataProcessing
                     // ResultOf gives for the two.
                     if (fixedValue != null)
                     {
-                        var fixedValueType = MetadataType.FromValue(fixedValue, isList: false);
+                        var fixedValueType = MetadataType.FromValue(fixedValue, nullable: false);
 
                         return isNumeric || isString
                             ? expr.Transform(item => new ISqlExpression[] { item, new SqlConstant(fixedValue) }.Coalesce(), MetadataType.ResultOf(expr.Type, fixedValueType))
@@ -324,7 +324,7 @@ namespace IxbeDor.Insight.DataProcessing
                     ? expr.GetIntervalFilter(
                         key.Interval.To.AddInterval(-key.MovingAverage),
                         key.Interval.To,
-                        noParams: false)
+                        includeEnd: false)
 
                     : key.HasMovingAverageDrillDown()
                         ? SqlOperator.GetBetween(
@@ -335,7 +335,7 @@ namespace IxbeDor.Insight.DataProcessing
                         : expr.GetIntervalFilter(
                             query.DrillDownAlias(new DrillDownKey(freq.Value)).Expression.DateAdd(freq.Value, 1).DateAdd(-key.MovingAverage),
                             query.DrillDownAlias(new DrillDownKey(freq.Value)).Expression.DateAdd(freq.Value, 1),
-                            noParams: false);
+                            includeEnd: false);
 
             return SqlJoin.Right(query.Query, nonTimedClauses.Append(dateClauses).JoinMany(SqlExtensions.OpAnd).ToArray().Math());
         }

@@ -163,10 +163,10 @@ namespace IxbeDor.Insight.DataProcessing
             // A null set of single-use translations is passed straight to the conversion.
             SingleTimeUsedTranslations = singleTimeUsedTranslations.ToReadOnlyHashSet();
 
-            // Buffered logging is built only when the project enables reader logging, and is
-            // disabled unless logging is on globally or for these parameters.
+            // Buffered logging is built only when the project enables reader logging, and logs
+            // only exceptions unless logging is on globally or for these parameters.
             bool disableLogging = !DataProcessingSettings.Instance.IsReadersLoggingEnabled() && !Parameters.IsLoggingEnabled;
-            Log = Project.ConfigurationSettings.LogKPIReaders ? LogWriter.CreateBuffered(disableLogging: disableLogging) : null;
+            Log = Project.ConfigurationSettings.LogKPIReaders ? LogWriter.CreateBuffered(onlyExceptions: disableLogging) : null;
 
             TranslationMap = Project.LocalizationTables.GetTranslationMap(Parameters.Locale);
             // Kept as a read-only copy taken before AllDrillDowns can grow.

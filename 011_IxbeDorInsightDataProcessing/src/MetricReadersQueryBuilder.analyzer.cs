@@ -65,7 +65,7 @@ namespace IxbeDor.Insight.DataProcessing
                 // The history value goes first so the column order matches the delta branch:
                 // result, then drill-downs.
                 lcolumns.Insert(0, historyResult.Expression);
-                lselect = new SqlSelect(original.Table, lcolumns, join: new[] {ljoin});
+                lselect = new SqlSelect(original.Table, lcolumns, joins: new[] {ljoin});
             }
             return new MetricQuery(lselect, historyResult, ldrillDowns, lQueryResult);
         }

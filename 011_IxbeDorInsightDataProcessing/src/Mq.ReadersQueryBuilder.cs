@@ -50,7 +50,7 @@ namespace IxbeDor.Insight.DataProcessing
                 }
                 else
                 {
-                    query = JoinResultsQuery(results, currentDrillDowns, addPrefix: false, appendDrillDowns: false,
+                    query = JoinResultsQuery(results, currentDrillDowns, weights: false, group: false,
                                              skipAbsentValues);
                     if (!skipPaging)
                         query = ApplyPaging(query);
@@ -61,18 +61,18 @@ namespace IxbeDor.Insight.DataProcessing
                 && totalsMode == CalculateTotalsMode.Totals)
             {
                 // The first drill-down result is reused when present; with no drill-down at all
-                // its drill-downs are appended, otherwise append is left unset.
+                // it collapses into the grand total, otherwise it is not grouped.
                 if (FirstDrillDownResult != null)
                 {
                     query = GetResultsQueryFromResult(keys, FirstDrillDownResult,
-                                                      append: currentDrillDowns.Any() ? (bool?) null : true,
+                                                      totals: currentDrillDowns.Any() ? (bool?) null : true,
                                                       skipAbsentValues);
                     query.RequestedDrillDowns.AddRange(currentDrillDowns);
                 }
                 else
                 {
                     var results = GetResults(keys);
-                    query = JoinResultsQuery(results, currentDrillDowns, addPrefix: false, appendDrillDowns: true, skipAbsentValues);
+                    query = JoinResultsQuery(results, currentDrillDowns, weights: false, group: true, skipAbsentValues);
                 }
             }
             else
@@ -135,7 +135,7 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 // Absent values are always skipped in this cached result, whatever the caller
                 // passed.
-                var firstQuery = JoinResultsQuery(results, new[] {firstDrillDown}, addPrefix: true, appendDrillDowns: drilldowns.Count > 1, true);
+                var firstQuery = JoinResultsQuery(results, new[] {firstDrillDown}, weights: true, group: drilldowns.Count > 1, true);
                 var firstTable = Parameters.GenerateTableName(FirstDrillDownTablePrefix);
                 FirstDrillDownResult = new MetricMultiResult(firstTable, firstQuery);
             }
@@ -144,16 +144,16 @@ namespace IxbeDor.Insight.DataProcessing
 
             if (drilldowns.Count == 1)
             {
-                query = GetResultsQueryFromResult(keys, firstResult, append: null, skipAbsentValues, 
-                                                  firstResult.Single());
+                query = GetResultsQueryFromResult(keys, firstResult, totals: null, skipAbsentValues, 
+                                                  Sequence.Single(firstResult));
                 query.RequestedDrillDowns.AddRange(drilldowns);
                 if (!skipPaging)
                     query = ApplyPaging(query);
             }
             else
             {
-                query = JoinResultsQuery(results, drilldowns, addPrefix: false, appendDrillDowns: false, skipAbsentValues, 
-                                         firstResult.Single());
+                query = JoinResultsQuery(results, drilldowns, weights: false, group: false, skipAbsentValues, 
+                                         Sequence.Single(firstResult));
                 // Deeper levels are inner-joined to the first drill-down table on its key, so only
                 // the first-level values kept there survive.
                 var newDrillDown = query.Source.DrillDowns[firstDrillDown];
@@ -176,7 +176,7 @@ namespace IxbeDor.Insight.DataProcessing
             // same key narrowed to the drill-downs it shares with them; the drill-down filter
             // usage is carried over in both cases.
             var keyPairs = keys.Select(item => new {item, totals = item.Value.Totals(drilldowns)?.Change(drillDownFilterUsage: item.Value.DrillDownFilterUsage)})
-                               .Select(a => new {a, key = a.totals ?? a.item.Value.Change(drillDowns: a.item.Value.DrillDowns.Intersect(drilldowns), drillDownFilterUsage: a.item.Value.DrillDownFilterUsage)})
+                               .Select(a => new {a, key = a.totals ?? a.item.Value.Change(drilldowns: a.item.Value.DrillDowns.Intersect(drilldowns), drillDownFilterUsage: a.item.Value.DrillDownFilterUsage)})
                                .Select(a => new {a, result = FindResult(a.key)})
                                .Select(a => new {a, additiveResult = a.result == null && a.a.a.totals != null
                                                                          ? FindAdditiveResult(a.a.key)
@@ -225,7 +225,7 @@ namespace IxbeDor.Insight.DataProcessing
                                            .Count() <= 1 ? queryParams2 : queryParams;
             var results = queryParams3.ToOrderedDictionary(item => item.Key, item => item.Result);
 
-            return JoinResultsQuery(results, drilldowns, addPrefix: false, appendDrillDowns: true, skipAbsentValues);
+            return JoinResultsQuery(results, drilldowns, weights: false, group: true, skipAbsentValues);
         }
     }
 }

@@ -147,7 +147,7 @@ namespace IxbeDor.Insight.DataProcessing
                 throw new ArgumentNullException(nameof(expression));
             }
 
-            SQLFunctionOperand function = new SQLFunctionOperand(Enumerable.Empty<string>())
+            SQLFunctionOperand function = new SQLFunctionOperand(Enumerable.Empty<string>(), default)
             {
                 Name = expression.Name
             };

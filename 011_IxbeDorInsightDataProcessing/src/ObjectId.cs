@@ -11,6 +11,7 @@ namespace IxbeDor.Insight.DataProcessing
     using IxbeDor.Insight.DataDefs.DocumentModels;
     using IxbeDor.Insight.DataDefs.MetricGroup;
     using IxbeDor.Insight.DataDefs.Process;
+    using Process = IxbeDor.Insight.DataDefs.Process.Process;
     using Newtonsoft.Json;
     using IxbeDor.Insight.DataDefs.AuthenticationCore;
 

@@ -57,11 +57,11 @@ namespace IxbeDor.Insight.DataProcessing
 		{
 			switch (summaryType)
 			{
-				case ESummaryType.Monthly:
+				case ESummaryType.MonthToDate:
 					return Frequency.Months;
-				case ESummaryType.Quarterly:
+				case ESummaryType.QuarterToDate:
 					return Frequency.Quarters;
-				case ESummaryType.Yearly:
+				case ESummaryType.YearToDate:
 					return Frequency.Years;
 				default:
 					var message = $"Unsupported summary type: {summaryType}.";

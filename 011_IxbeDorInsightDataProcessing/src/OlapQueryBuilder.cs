@@ -14,6 +14,7 @@ namespace IxbeDor.Insight.DataProcessing
     using IxbeDor.Insight.DBCore;
     using IxbeDor.Insight.DBCore.Sap;
     using IxbeDor.Insight.DBCore.SqlLayer;
+    using OlapMeasure = IxbeDor.Insight.DBCore.SqlLayer.OlapMeasure;
 
     /// <summary>
     /// Class which helps to build <see cref="IQuery"/> for olap metric.
@@ -281,7 +282,7 @@ namespace IxbeDor.Insight.DataProcessing
             OlapFormattedDateDimension timeInterval = null;
             // An actual interval restricts the cube by a day-level date range, so a day format
             // must exist.
-            if (key.Interval.IsActual())
+            if (key.Interval.IsActual)
             {
                 if (!document.UseTimeFilter())
                 {

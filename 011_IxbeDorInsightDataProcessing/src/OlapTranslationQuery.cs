@@ -87,13 +87,13 @@ namespace IxbeDor.Insight.DataProcessing
         translation = item => item.Value;
         break;
 
-      case OlapDimensionDisplayType.NameKey:
-        // NameKey puts the name first, so a name "Paris" with key 7 reads "Paris 7".
+      case OlapDimensionDisplayType.TextKey:
+        // TextKey puts the name first, so a name "Paris" with key 7 reads "Paris 7".
         translation = item => item.Value.Transform(v => SqlExtensions.Concat(v.Expression, Space, keyExpression.Expression));
         break;
 
-      case OlapDimensionDisplayType.KeyName:
-        // KeyName puts the key first, so the same row reads "7 Paris".
+      case OlapDimensionDisplayType.KeyText:
+        // KeyText puts the key first, so the same row reads "7 Paris".
         translation = item => item.Value.Transform(v => SqlExtensions.Concat(keyExpression.Expression, Space, v.Expression));
         break;
 

@@ -152,10 +152,10 @@ namespace IxbeDor.Insight.DataProcessing
                     return VisitDontSaveRecordCore(value);
 
                 case EEventSavingMode .Save:
-                case EEventSavingMode .SaveAndOverwrite:
+                case EEventSavingMode .Overwrite:
                     return VisitSaveAndOverwriteRecordCore(value);
 
-                case EEventSavingMode .AsNeeded:
+                case EEventSavingMode .OnDemand:
                     return VisitOnDemandRecordCore(value);
 
                 default:

@@ -152,13 +152,13 @@ namespace IxbeDor.Insight.DataProcessing
 
             // Get the measure values of the copy, sorted ascending
             SqlSelect sorted = new SqlSelect(
-                queryable: copyQueriedTable,
-                select: new[] { groupByMeasureCopy.Expression },
+                source: copyQueriedTable,
+                columns: new[] { groupByMeasureCopy.Expression },
                 orderBy: new[] { new SqlOrderBy(groupByMeasureCopy.Expression) });
 
             // Use a user variable to provide a row number for calculating the rank. The variable increments for each row of the sorted values.
             SqlSelect rowSelect = new SqlSelect(
-                select: new[] { SqlExtensions.Math(RowVariable, AssignOp, new SqlConstant(-2)) });
+                columns: new[] { SqlExtensions.Math(RowVariable, AssignOp, new SqlConstant(-2)) });
             // rowSelect is joined with no condition, so the variable is set to -2 before the rows
             // are numbered.
             SqlJoin cross = new SqlJoin(SqlJoinType.Inner, rowSelect, null, true);
@@ -200,8 +200,8 @@ namespace IxbeDor.Insight.DataProcessing
 
             // Select the total row count
             SqlSelect rankCountSelect = new SqlSelect(
-                queryable: tableRankCopy,
-                select: new [] { rankCount });
+                source: tableRankCopy,
+                columns: new [] { rankCount });
 
             // Reference the total row count
             SqlReference rankReference = rankCount.Reference(rankCountSelect);
@@ -222,8 +222,8 @@ namespace IxbeDor.Insight.DataProcessing
             // The total-count join uses 1 = 1, so its single row is attached to every row; the
             // ranked join matches each row to its measure value's rank.
             SqlSelect select = new SqlSelect(
-                queryable: metricResult.Table,
-                select: columns,
+                source: metricResult.Table,
+                columns: columns,
                 joins: new[]
                 {
                     new SqlJoin(SqlJoinType.Inner, rankCountSelect, SqlExtensions.Math(SqlExtensions.One, SqlExtensions.OpEqual, SqlExtensions.One), false),

@@ -95,12 +95,12 @@ namespace IxbeDor.Insight.DataProcessing
             SQLColumn[] columns = current
                                 ? new[] { table.Id, table.Name, table.Description, table.User, table.Started }
                                 : new[] { table.Id, table.Name, table.Description, table.User, table.Started, table.Ended };
-            ISQLOperand[] condition = current ? new ISQLOperand[] { table.Ended, SqlExtensions.OpIsNull } : null;
+            ISQLOperand[] condition = current ? new ISQLOperand[] { table.Ended, SQLOperator.IsNull } : null;
             OrderByItem[] ordering = current
                                    ? new[] { new OrderByItem(table.Started, EOrderByDirection.Descending) }
                                    : new[]
                                      {
-                                         new OrderByItem(SqlExtensions.IfThenElse(SqlExtensions.Math(new ISQLOperand[] { table.Ended, SqlExtensions.OpIsNull }), SqlExtensions.Zero, SqlExtensions.One)),
+                                         new OrderByItem(new SQLCase(new KeyValuePair<ISQLExpression, ISQLExpression>(new SQLMathExpression(table.Ended, SQLOperator.IsNull), new SQLConstant(0)), new SQLConstant(1))),
                                          new OrderByItem(table.Ended, EOrderByDirection.Descending),
                                          new OrderByItem(table.Started, EOrderByDirection.Descending)
                                      };
@@ -143,8 +143,8 @@ namespace IxbeDor.Insight.DataProcessing
             // names shared by all types can be relied on.
             var values = new[] { Pair.Create<SQLColumn, ISQLExpression>(table.Ended, new SQLConstant(ended)) };
             var condition = sessionId.HasValue
-                          ? new ISQLOperand[] { table.Id, SqlExtensions.OpEqual, new SQLConstant(sessionId), SqlExtensions.OpAnd, table.Ended, SqlExtensions.OpIsNull } 
-                          : new ISQLOperand[] { table.Ended, SqlExtensions.OpIsNull };
+                          ? new ISQLOperand[] { table.Id, SQLOperator.Equal, new SQLConstant(sessionId), SQLOperator.And, table.Ended, SQLOperator.IsNull } 
+                          : new ISQLOperand[] { table.Ended, SQLOperator.IsNull };
             var cmd = new Update(table.Table, values, condition);
             return cmd;
         }
@@ -181,8 +181,8 @@ namespace IxbeDor.Insight.DataProcessing
             if (connectionInformation == null) throw new ArgumentNullException(nameof(connectionInformation));
 
             var queries = new ProfilerQueriesTable(connectionInformation.DatabaseType);
-            var condition = new ISQLOperand[] { queries.SessionId, SqlExtensions.OpEqual, new SQLConstant(sessionId) };
-            var cmd = new Select(queries.Table, Sequence.Single(SqlExtensions.CountAll()), null, null, condition);
+            var condition = new ISQLOperand[] { queries.SessionId, SQLOperator.Equal, new SQLConstant(sessionId) };
+            var cmd = new Select(queries.Table, Sequence.Single(new SQLFunction("COUNT(*)")), null, null, condition);
             var result = SQLQueryExecutor.ExecuteScalar(connectionInformation, cmd);
             // A count normally never yields DBNull; this guards providers that return it for an
             // empty result.
@@ -207,19 +207,19 @@ namespace IxbeDor.Insight.DataProcessing
             if (connectionInformation == null) throw new ArgumentNullException(nameof(connectionInformation));
 
             var queries = new ProfilerQueriesTable(connectionInformation.DatabaseType);
-            var condition = new List<ISQLOperand> { queries.SessionId, SqlExtensions.OpEqual, new SQLConstant(sessionId) };
+            var condition = new List<ISQLOperand> { queries.SessionId, SQLOperator.Equal, new SQLConstant(sessionId) };
             // Each project matches by id, or also by name when a name is given: (Id = a OR Name =
             // n) OR (Id = b). The group is then bracketed and ANDed with the session filter. No
             // projects or an empty list means all projects of the session.
             var projectConditions = (projects ?? Enumerable.Empty<SourceId>())
-                .Select(sourceId => new { sourceId, condition = new ISQLOperand[] { queries.ProjectId, SqlExtensions.OpEqual, new SQLConstant(sourceId.ProjectId) } })
-                .Select(a => new { a, namedCondition = new ISQLOperand[] { queries.ProjectName, SqlExtensions.OpEqual, new SQLConstant(a.sourceId.ProjectName) } })
-                .Select(a => string.IsNullOrEmpty(a.a.sourceId.ProjectName) ? a.a.condition : a.a.condition.Concat(new ISQLOperand[] { SqlExtensions.OpOr }).Concat(a.namedCondition))
-                .JoinMany(SqlExtensions.OpOr).ToArray();
+                .Select(sourceId => new { sourceId, condition = new ISQLOperand[] { queries.ProjectId, SQLOperator.Equal, new SQLConstant(sourceId.ProjectId) } })
+                .Select(a => new { a, namedCondition = new ISQLOperand[] { queries.ProjectName, SQLOperator.Equal, new SQLConstant(a.sourceId.ProjectName) } })
+                .Select(a => string.IsNullOrEmpty(a.a.sourceId.ProjectName) ? a.a.condition : a.a.condition.Concat(new ISQLOperand[] { SQLOperator.Or }).Concat(a.namedCondition))
+                .JoinMany(SQLOperator.Or).ToArray();
             if (projectConditions.Any())
             {
-                condition.Add(SqlExtensions.OpAnd);
-                condition.Add(SqlExtensions.Math(projectConditions));
+                condition.Add(SQLOperator.And);
+                condition.Add(new SQLMathExpression(projectConditions));
             }
 
             var failedQueries = 0;
@@ -305,14 +305,14 @@ namespace IxbeDor.Insight.DataProcessing
                     var queries = new ProfilerQueriesTable(connectionInformation.DatabaseType);
                     // Correlated condition: a query is deleted when its session exists and has
                     // ended.
-                    var condition = new ISQLOperand[] { queries.SessionId, SqlExtensions.OpEqual, sessions.Id, SqlExtensions.OpAnd, sessions.Ended, SqlExtensions.OpIsNotNull };
+                    var condition = new ISQLOperand[] { queries.SessionId, SQLOperator.Equal, sessions.Id, SQLOperator.And, sessions.Ended, SQLOperator.IsNotNull };
                     var subSelect = new Select(sessions.Table, new [] {SQLConstant.STAR}, null, null, condition);
                     // Queries go first so no query row is left pointing at a deleted session,
                     // which a foreign key would reject.
                     var deleteQueriesCommand = new Delete(queries.Table, new ISQLOperand[] { new SqlExists(subSelect) });
                     SQLQueryExecutor.ExecuteNonQuery(connectionInformation, deleteQueriesCommand, connection, tran);
 
-                    var deleteSessionsCommand = new Delete(sessions.Table, new ISQLOperand[] { sessions.Ended, SqlExtensions.OpIsNotNull });
+                    var deleteSessionsCommand = new Delete(sessions.Table, new ISQLOperand[] { sessions.Ended, SQLOperator.IsNotNull });
                     SQLQueryExecutor.ExecuteNonQuery(connectionInformation, deleteSessionsCommand, connection, tran);
 
                     tran.Commit();

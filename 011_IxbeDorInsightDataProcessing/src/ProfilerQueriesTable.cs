@@ -12,7 +12,7 @@ namespace IxbeDor.Insight.DataProcessing
         /// </summary>
         public ProfilerQueriesTable(EDatabaseType databaseType = EDatabaseType.MS_SQL_Server)
         {
-            var guid = databaseType == EDatabaseType.Oracle ? null : SqlExtensions.CreateGuid();
+            var guid = databaseType == EDatabaseType.Oracle ? null : new SQLFunction("GETGUID");
 
             // A null schema leaves the table name unqualified.
             Table = new SQLTable("ProfilerQueries", (string)null);

@@ -1316,13 +1316,13 @@ namespace IxbeDor.Insight.DataProcessing
 		{
 			switch (summaryType)
 			{
-				case ESummaryType.Week:
-					return ETimeInterval.Week1;
+				case ESummaryType.QuarterToDate:
+					return ETimeInterval.Quarter1;
 
-				case ESummaryType.Month:
+				case ESummaryType.MonthToDate:
 					return ETimeInterval.Month1;
 
-				case ESummaryType.Year:
+				case ESummaryType.YearToDate:
 					return ETimeInterval.Year1;
 
 				default:
@@ -1424,7 +1424,7 @@ namespace IxbeDor.Insight.DataProcessing
 					 // days, then seconds. The SQL expression then ends at the same offset inside
 					 // its period as the date does inside its own. A count of zero or less leaves
 					 // them unchanged.
-					 var count = (int)TimeIntervalUtils.GetIntervalCount(value.Item1, date, interval, inclusive: true);
+					 var count = (int)TimeIntervalUtils.GetIntervalCount(value.Item1, date, interval, roundToLeft: true);
 					 if (count <= 0)
 						 return value;
 

@@ -317,7 +317,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             // Row numbers start at 1 and the window is inclusive, e.g. start 20, size 10 selects
             // rows 21 to 30.
-            var startValue = new SqlConstant(paging.StartIndex + 1), endValue = new SqlConstant(paging.EndIndex + 1);
+            var startValue = new SqlConstant(paging.StartIndex + 1); var endValue = new SqlConstant(paging.EndIndex + 1);
 
             var between = SqlOperator.GetBetween(rowNumberReference, startValue, endValue).ToSqlMath();
 

@@ -179,7 +179,7 @@ namespace IxbeDor.Insight.DataProcessing
                 .Value(nameof(IsCumulative), IsCumulative)
                 .Value(nameof(IsPercentileRank), IsPercentileRank)
                 .Collection(nameof(SubAggregations), SubAggregations.OrderBy(item => item))
-                .Collection(nameof(Children), Children, item => item.ToLogString(log), isMultiline: true);
+                .Collection(nameof(Children), Children, item => item.ToLogString(log), complex: true);
 
             return log.ChildPrefix() + result + log.ChildSuffix();
         }

@@ -298,7 +298,7 @@ namespace IxbeDor.Insight.DataProcessing
                         // inferred from its display text.
                         return this.State.Series.RollUpMethod == null
                                    ? input.WithIsNullable(true)
-                                   : MetadataType.FromValue(this.State.Series.RollUpMethod.DisplayText, isNullable: true);
+                                   : MetadataType.FromValue(this.State.Series.RollUpMethod.DisplayText, nullable: true);
                     case AggregationKind.Range:
                         // The result is always String and keeps the input's nullability.
                         return MetadataType.String.WithIsNullable(input.IsNullable);
@@ -458,7 +458,7 @@ namespace IxbeDor.Insight.DataProcessing
                         return MetadataType.NullableString;
                     // The fill value's own type replaces the input type, even when the two kinds
                     // differ.
-                    return MetadataType.FromValue(actualValue, isNullable: false);
+                    return MetadataType.FromValue(actualValue, nullable: false);
                 }
 
                 return input;

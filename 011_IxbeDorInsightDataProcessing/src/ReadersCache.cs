@@ -174,7 +174,7 @@ namespace IxbeDor.Insight.DataProcessing
             // metric that refers to itself.
             IEnumerable<ObjectId> ResolveDependencies(ObjectId id)
             {
-              if (!project.Metrics.TryGet(id, out DerivedMetric derived)) return id.Single();
+              if (!project.Metrics.TryGet(id, out DerivedMetric derived)) return Sequence.Single(id);
 
               var kpiOperands = new AnotherKpiCollectorVisitor();
               kpiOperands.Visit(derived.Statement);

@@ -524,7 +524,7 @@ namespace IxbeDor.Insight.DataProcessing
             }
             else
             {
-                var query = result.Query.Select;
+                ISqlQuery query = result.Query.Select;
 
                 if (processFilterValues != null)
                 {
@@ -753,7 +753,7 @@ namespace IxbeDor.Insight.DataProcessing
                 throw new ArgumentNullException(nameof(buildQuery));
             }
 
-            var readerQuery = query.Select;
+            ISqlQuery readerQuery = query.Select;
 
             if (processFilterValues != null && builder.ShouldApplyExternalFilters(parameters, query.Context.ResultConnection, query.InternalQuery))
             {

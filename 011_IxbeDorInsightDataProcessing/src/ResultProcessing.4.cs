@@ -42,7 +42,7 @@ namespace IxbeDor.Insight.DataProcessing
                     // Unless empty intervals are shown across the whole requested range, the
                     // working calendar is computed only for the span the data covers, clipped to
                     // the requested range.
-                    if (parameters.ShowAllTimeIntervals != EShowAllTimeIntervals.ShowEmptyWithinOrderBy) {
+                    if (parameters.ShowAllTimeIntervals != EShowAllTimeIntervals.All) {
                         DateTime minTime = timedRows.Value[0].DrillDowns[timeIndex].Time.Value;
                         DateTime maxTime = minTime;
                         foreach (ResultRow row in timedRows.Value) {
@@ -162,7 +162,7 @@ namespace IxbeDor.Insight.DataProcessing
                 throw new ArgumentNullException("intervalFilter");
             }
             ItemCollection<ResultRow> rows = resultSet.Value;
-            if (parameters.ShowAllTimeIntervals == EShowAllTimeIntervals.DontShow || rows.Count == 0 || rows[0].DrillDowns.Count == 0)
+            if (parameters.ShowAllTimeIntervals == EShowAllTimeIntervals.None || rows.Count == 0 || rows[0].DrillDowns.Count == 0)
             {
                 return null;
             }
@@ -208,7 +208,7 @@ namespace IxbeDor.Insight.DataProcessing
             DateTimeInterval range = parameters.TimeInterval.ToInterval();
             // When empty intervals are shown within the requested range, the span is widened to
             // the range boundaries where the data stops short of them.
-            if (parameters.ShowAllTimeIntervals == EShowAllTimeIntervals.ShowEmptyWithinOrderBy && !range.IsInfinity) {
+            if (parameters.ShowAllTimeIntervals == EShowAllTimeIntervals.All && !range.IsInfinity) {
                 DateTimeInterval startInterval = GetFrequencyInterval(firstInterval.From, frequency, parameters);
                 if (!range.IsFromInfinity && !startInterval.Contains(range.From)) {
                     DateTime dateTime = range.From.Min(firstInterval.From);

@@ -213,8 +213,8 @@ namespace IxbeDor.Insight.DataProcessing
             var filter = new MandatoryFilter(project, parameters, isSinglePart);
             if (!filter.HasFilters) return result;
 
-            // The shortest drill-down key among the parts is passed to every row check; -1 marks
-            // that there are no partial rows at all.
+            // Rows of the part with the shortest drill-down key are checked by value, the others by
+            // the drill-down prefixes dropped there; -1 marks that there are no partial rows at all.
             var minDrillDownsCount = result.PartialRows.Any()
                 ? result.PartialRows.Min(part => part.Key.Count)
                 : -1;
@@ -238,7 +238,7 @@ namespace IxbeDor.Insight.DataProcessing
                         from partial in result.PartialRows
                         orderby partial.Key.Count
                         select partial
-                    let rows = from row in partial.Value where !filter.IsFilteredRow(row, minDrillDownsCount) select row
+                    let rows = from row in partial.Value where !filter.IsFilteredRow(row, partial.Key.Count == minDrillDownsCount) select row
                     select Pair.Create(partial.Key, rows.AsItemCollection())
                 },
 

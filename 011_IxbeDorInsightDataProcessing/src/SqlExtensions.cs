@@ -406,7 +406,7 @@ namespace IxbeDor.Insight.DataProcessing
             }
         }
 
-        public static ISqlExpression IsNull(ISqlExpression check, ISqlExpression replacement)
+        public static ISqlExpression IsNull(this ISqlExpression check, ISqlExpression replacement)
         {
             if (check == null)
                 throw new ArgumentNullException(nameof(check));
@@ -512,7 +512,7 @@ namespace IxbeDor.Insight.DataProcessing
             return new SqlFunction("UPPER", expression);
         }
 
-        public static ISqlExpression Concat(ISqlExpression string1, ISqlExpression string2)
+        public static ISqlExpression Concat(this ISqlExpression string1, ISqlExpression string2)
         {
             if (string1 == null)
                 throw new ArgumentNullException(nameof(string1));

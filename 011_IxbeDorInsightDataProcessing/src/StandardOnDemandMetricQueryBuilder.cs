@@ -405,10 +405,10 @@ namespace IxbeDor.Insight.DataProcessing
 			if (deploySource == null)
 				throw new ArgumentNullException(nameof(deploySource));
 
-			// Moves the requested interval back by the deploy source's TimeShift, in milliseconds,
-			// before the bounds are written into the filter. For example, a TimeShift of 3600000
+			// Moves the requested interval back by the deploy source's TimeShift, in hours,
+			// before the bounds are written into the filter. For example, a TimeShift of 1
 			// moves both bounds one hour earlier.
-			var utcInterval = interval.AddInterval(ETimeInterval.Millisecond, -deploySource.TimeShift);
+			var utcInterval = interval.AddInterval(ETimeInterval.Hour1, -deploySource.TimeShift);
 
 			var from = new SqlConstant(utcInterval.From);
 			var to = new SqlConstant(utcInterval.To);
@@ -460,7 +460,7 @@ namespace IxbeDor.Insight.DataProcessing
 				{
 					// Without an actual interval the FromDate and ToDate placeholders are left
 					// as they are in the filter expression.
-					if (interval.IsActual())
+					if (interval.IsActual)
 					{
 						var (from, to) = GetTimeInterval(interval, deploySource);
 						TimeConstantsReplacer.Replace(filterExpression, from, to);

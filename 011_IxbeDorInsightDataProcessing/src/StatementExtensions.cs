@@ -692,7 +692,7 @@ namespace IxbeDor.Insight.DataProcessing
 				ConnectionInformation connectionInformation = this.MappingDocument.DBMapping.GetBaseConnection().Connection;
 
 				return (QueryTemplateLoader.Instance.TryGetSQLFunction(operand.Name, connectionInformation, out ISQLFunctionDefinition definition) &&
-						(definition.FunctionType == EFunctionType.GroupBy));
+						(definition.FunctionType == EFunctionType.Aggregative));
 			}
 			#endregion
 			#region Overrides of StatementVisitor

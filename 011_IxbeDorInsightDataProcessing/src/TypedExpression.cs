@@ -89,6 +89,12 @@ namespace IxbeDor.Insight.DataProcessing
             where T : ISqlExpression => Array.ConvertAll(expressions, item => item.Expression);
 
         /// <summary>
+        /// Extracts untyped expressions from the listed typed expressions, in their order.
+        /// </summary>
+        public static T[] Expressions<T>(ITypedExpression<T> expression, params ITypedExpression<T>[] expressions)
+            where T : ISqlExpression => Expressions(new[] { expression }.Concat(expressions).ToArray());
+
+        /// <summary>
         /// Extracts types from <paramref name="expressions"/> sequence.
         /// </summary>
         /// <param name="expressions">The sequence.</param>

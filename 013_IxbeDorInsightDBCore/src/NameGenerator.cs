@@ -130,6 +130,14 @@ namespace IxbeDor.Insight.DBCore
         }
 
         /// <summary>
+        /// Marks the listed names as taken (null names are skipped).
+        /// </summary>
+        public void AddNames(params string[] names)
+        {
+            AddNames((IEnumerable<string>)names);
+        }
+
+        /// <summary>
         /// A generator that gives every item one name, asked for the first time the item is seen.
         /// </summary>
         public NameGenerator<T> CreateTyped<T>(IEqualityComparer<T> comparer = null)

@@ -57,6 +57,36 @@ namespace IxbeDor.Insight.Common.TypeUtils
             return value == null ? null : new DateTimeDuration(-value.IntervalCount, value.IntervalType);
         }
 
+        /// <summary>
+        /// The same interval type with count intervals fewer (3 days - 1 is 2 days).
+        /// </summary>
+        public static DateTimeDuration operator -(DateTimeDuration value, int count)
+        {
+            return value == null ? null : new DateTimeDuration(value.IntervalCount - count, value.IntervalType);
+        }
+
+        /// <summary>
+        /// The date moved forward by the duration along the calendar.
+        /// </summary>
+        public static DateTime operator +(DateTime date, DateTimeDuration duration)
+        {
+            if (duration == null)
+                throw new ArgumentNullException(nameof(duration));
+
+            return date.AddInterval(duration.IntervalType, duration.IntervalCount);
+        }
+
+        /// <summary>
+        /// The date moved back by the duration along the calendar.
+        /// </summary>
+        public static DateTime operator -(DateTime date, DateTimeDuration duration)
+        {
+            if (duration == null)
+                throw new ArgumentNullException(nameof(duration));
+
+            return date.AddInterval(duration.IntervalType, -duration.IntervalCount);
+        }
+
         public static bool operator ==(DateTimeDuration left, DateTimeDuration right)
         {
             return ReferenceEquals(left, right) || (!ReferenceEquals(left, null) && left.Equals(right));

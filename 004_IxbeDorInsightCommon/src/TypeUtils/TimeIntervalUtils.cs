@@ -489,12 +489,31 @@ namespace IxbeDor.Insight.Common.TypeUtils
         }
 
         /// <summary>
+        /// Moves the date by the duration's intervals; a negative count moves it back.
+        /// </summary>
+        public static DateTime AddInterval(this DateTime date, DateTimeDuration duration)
+        {
+            if (duration == null)
+                throw new ArgumentNullException(nameof(duration));
+
+            return date.AddInterval(duration.IntervalType, duration.IntervalCount);
+        }
+
+        /// <summary>
         /// Shifts both ends of the interval by the duration.
         /// </summary>
         public static DateTimeInterval AddInterval(this DateTimeInterval value, DateTimeDuration duration)
         {
             return new DateTimeInterval(value.From.AddInterval(duration.IntervalType, duration.IntervalCount),
                 value.To.AddInterval(duration.IntervalType, duration.IntervalCount));
+        }
+
+        /// <summary>
+        /// Shifts both ends of the interval by a number of calendar intervals.
+        /// </summary>
+        public static DateTimeInterval AddInterval(this DateTimeInterval value, ETimeInterval interval, int intervalCount)
+        {
+            return new DateTimeInterval(value.From.AddInterval(interval, intervalCount), value.To.AddInterval(interval, intervalCount));
         }
 
         public static DateTime Truncate(this DateTime dateTime, TimeSpan timeSpan)

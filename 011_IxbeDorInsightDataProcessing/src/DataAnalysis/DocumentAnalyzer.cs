@@ -12,6 +12,7 @@ using IxbeDor.Insight.DataDefs.ArchetypeMetadata.Storage;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Process;
+using Process = IxbeDor.Insight.DataDefs.Process.Process;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.Definitions;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;

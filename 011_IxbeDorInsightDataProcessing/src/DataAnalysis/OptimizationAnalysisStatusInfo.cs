@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 
 using Newtonsoft.Json;
 
+using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 
 namespace IxbeDor.Insight.DataProcessing.DataAnalysis

@@ -109,7 +109,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
         /// <typeparam name="TContext">type of context</typeparam>
         /// <returns>context after invoking visitor methods on this instance and all inner expressions</returns>
         internal override TContext AcceptVisitor<TContext>(ObjectExpressionContextualVisitor<TContext> visitor, TContext context)
-            => visitor?.DoVisitDirect(this, context) ?? default;
+            => visitor == null ? default : visitor.DoVisitDirect(this, context);
 
         /// <summary>
         ///   Checks whether another object is equal to this instance.

@@ -51,7 +51,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
         /// <typeparam name="TContext">type of context</typeparam>
         /// <returns>context after invoking visitor methods on this instance and all inner expressions</returns>
         internal override TContext AcceptVisitor<TContext>(ObjectExpressionContextualVisitor<TContext> visitor, TContext context)
-            => visitor?.DoVisitIsNull(this, context) ?? default;
+            => visitor == null ? default : visitor.DoVisitIsNull(this, context);
 
         /// <summary>
         ///   Checks of another <see cref="IsNullExpression" /> is equal to this instance

@@ -148,7 +148,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
         /// <typeparam name="TContext">type of context</typeparam>
         /// <returns>context after invoking visitor methods on this instance and all inner expressions</returns>
         internal override TContext AcceptVisitor<TContext>(ObjectExpressionContextualVisitor<TContext> visitor, TContext context)
-            => visitor?.DoVisitProcessFilterMissingSteps(this, context) ?? default;
+            => visitor == null ? default : visitor.DoVisitProcessFilterMissingSteps(this, context);
 
         /// <summary>
         ///   Checks whether another object is equal to this instance.
@@ -266,7 +266,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
         /// <typeparam name="TContext">type of context</typeparam>
         /// <returns>context after invoking visitor methods on this instance and all inner expressions</returns>
         internal override TContext AcceptVisitor<TContext>(ObjectExpressionContextualVisitor<TContext> visitor, TContext context)
-            => visitor?.DoVisitProcessFilterStepRepetition(this, context) ?? default;
+            => visitor == null ? default : visitor.DoVisitProcessFilterStepRepetition(this, context);
 
         /// <summary>
         ///   Checks whether another object is equal to this instance.
@@ -435,7 +435,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
         /// <typeparam name="TContext">type of context</typeparam>
         /// <returns>context after invoking visitor methods on this instance and all inner expressions</returns>
         internal override TContext AcceptVisitor<TContext>(ObjectExpressionContextualVisitor<TContext> visitor, TContext context)
-            => visitor?.DoVisitProcessFilterTransitionBetweenSteps(this, context) ?? default;
+            => visitor == null ? default : visitor.DoVisitProcessFilterTransitionBetweenSteps(this, context);
 
         /// <summary>
         ///   Checks whether another object is equal to this instance.

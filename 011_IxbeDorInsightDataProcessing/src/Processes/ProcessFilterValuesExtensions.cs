@@ -112,7 +112,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
             return filters.PropertiesSets.Select(set => new { set, intersect = set.Intersect(keys).ToHashSet().AsReadOnly() })
                           .Where(a => a.intersect.Any())
                           .Select(a => a.intersect)
-                          .Distinct(ProcessFilterValues.PropertiesSetComparer);
+                          .Distinct<ReadOnlyHashSet<string>>(ProcessFilterValues.PropertiesSetComparer);
         }
 
         private static IEnumerable<ISqlOperand> BuildFilter(ProcessFilterValues.View filters, ISet<string> set, IReadOnlyDictionary<string, ITypedExpression<ISqlExpression>> dimensions, EDatabaseType databaseType = EDatabaseType.MS_SQL_Server, IFormatProvider formatProvider = null)

@@ -6,6 +6,7 @@ using System.Linq;
 
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.Process;
+using Process = IxbeDor.Insight.DataDefs.Process.Process;
 
 namespace IxbeDor.Insight.DataProcessing.Processes
 {

@@ -137,7 +137,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 
             var query = new ProcessQuery(
                 new SqlSelect(context.Instances.Table, context.Columns.Expressions(), joins: context.Joins,
-                              whereItems: context.Where.Items, orderBy: orderBy), context.Metadata, instanceId,
+                              where: context.Where.Items, orderBy: orderBy), context.Metadata, instanceId,
                 properties, attributes, translations, context.Queries);
 
             return Tuple.Create(query, context);
@@ -247,7 +247,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                                                        {
                                                            query.Value.Expression,
                                                            query.Translation.Expression
-                                                       }, whereItems: where);
+                                                       }, where: where);
 
                 ExpressionIndex filteredValue = query.Value.Alias(filteredSource, 0);
                 translationValue = query.Translation.Alias(filteredSource, 0);

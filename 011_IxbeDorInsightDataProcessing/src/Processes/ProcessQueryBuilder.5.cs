@@ -221,7 +221,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
         {
             if (instances == null) throw new ArgumentNullException(nameof(instances));
 
-            var expression = collapsePaths ? instances.CollapsedPath.Expression : instances.FullPath.Expression;
+            ISqlExpression expression = collapsePaths ? instances.CollapsedPath.Expression : instances.FullPath.Expression;
 
             // Each excluded step's path item is replaced with an empty string inside the SQL path
             // expression, so selected paths are compared as if those steps never occurred. With no

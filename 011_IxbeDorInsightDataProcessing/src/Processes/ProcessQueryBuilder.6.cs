@@ -250,7 +250,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
             // A left join keeps rows whose step has no entry in the translation view.
             var join = SqlJoin.Left(query.Query, query.Value.Expression, table.Step.Expression, false);
             var expression = query.GetTranslatedValue();
-            context.AddTranslation(ProcessMetadata.Step.Key, expression, join);
+            context.AddTranslation(ProcessMetadata.Step.Key, expression, new[] { join });
         }
 
         private static readonly SqlDirectExpression AssignOp = new SqlDirectExpression(":=");

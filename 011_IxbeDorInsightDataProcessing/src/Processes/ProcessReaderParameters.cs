@@ -470,8 +470,8 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 				.Dictionary(nameof(this.ParameterValues), this.ParameterValues, item => builder.Context.FormatParameter(item.Key, item.Value))
 				.Value("<" + nameof(this.UserFilters) + " has empty values!" + ">", this.UserFilters.HasEmptyUserFilters(builder.Context?.Dimensions))
 
-				.Collection(nameof(this.ProcessFilters), this.ProcessFilters, item => item.ToLogString(builder), collapse:false)
-				.Collection(nameof(this.ProcessFilterValues), this.ProcessFilterValues, item => item.ToLogString(builder.WithContext<DataProcessingLogContext>(builder.Context)), collapse:false);
+				.Collection(nameof(this.ProcessFilters), this.ProcessFilters, item => item.ToLogString(builder), complex: true)
+				.Collection(nameof(this.ProcessFilterValues), this.ProcessFilterValues, item => item.ToLogString(builder.WithContext<DataProcessingLogContext>(builder.Context)), complex: true);
 
 			return result.ToString();
 		}

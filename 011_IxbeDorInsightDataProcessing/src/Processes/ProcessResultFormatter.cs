@@ -47,7 +47,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes {
 		/// Logs each group of a grouped chart through the given per-value logger, prefixing a
 		/// header per group key.
 		/// </summary>
-		private static void Log<TValue>(StringBuilder builder, TrellisChartBaseData<TValue> data, Action<StringBuilder, TValue> log) {
+		private static void Log<TValue>(StringBuilder builder, TrellisChartBaseData<TValue> data, Action<StringBuilder, TValue> log) where TValue : new() {
 			if(builder == null)
 				throw new ArgumentNullException("builder");
 			if(data == null)

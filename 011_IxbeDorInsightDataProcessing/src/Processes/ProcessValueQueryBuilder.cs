@@ -7,6 +7,7 @@ using IxbeDor.Insight.DBCore.Metadata;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.DataDefs.Opm.Metadata;
 using IxbeDor.Insight.DataDefs.Process;
+using Process = IxbeDor.Insight.DataDefs.Process.Process;
 
 namespace IxbeDor.Insight.DataProcessing.Processes
 {
@@ -118,7 +119,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 
             var select = new SqlSelect(
                 steps.Table,
-                selectExpressions: stepIndex.Values,
+                columns: stepIndex.Values,
                 joins: new[] { SqlJoin.Inner(instances.Table, join) }
             );
 

@@ -134,7 +134,7 @@ namespace IxbeDor.Insight.DataProcessing.R
             }
 
             var parameters = RScriptBuilderParameters.Create(builderParameters, hideSensitiveData, addComments,
-                dependencyNodePaths: null, logToOutput);
+                modelFiles: null, logToOutput);
 
             return builder.Build(parameters);
         }

@@ -53,7 +53,7 @@ namespace IxbeDor.Insight.DataProcessing.R
             var builder = factory.CreateBuilder();
 
             var builderParameters = RScriptBuilderParameters.Create(hideSensitiveData: true, addComments: true,
-                dependencyNodePaths: null, logToOutput: false);
+                modelFiles: null, logToOutput: false);
 
             var result = builder.Build(builderParameters);
 

@@ -114,8 +114,7 @@ namespace IxbeDor.Insight.DataProcessing.R
 
             // The executed script is built without comments or output logging. The logged copy
             // adds both but hides the password and paths.
-            bool includeResultConversion = log.IsVerboseEnabled();
-            RScriptBuilderParameters builderParameters = RScriptBuilderParameters.Create(addComments: false, logToOutput: false, modelFileNames: modelFileNames, includeResultConversion: includeResultConversion);
+            RScriptBuilderParameters builderParameters = RScriptBuilderParameters.Create(addComments: false, logToOutput: false, modelFiles: modelFileNames);
             if (log.IsEnabled())
             {
                 RScript rScript = builder.Build(builderParameters, addComments: true, logToOutput: true, hideSensitiveData: true);
@@ -147,7 +146,7 @@ namespace IxbeDor.Insight.DataProcessing.R
                         var rscriptProcess = Process.Start(startInfo);
                         if (rscriptProcess == null)
                         {
-                            throw new DataProcessingException($"Could not start process \"{ExecutorPath}\" for unknown reason.", message: "Could not start R script executor.", innerException: null);
+                            throw new DataProcessingException($"Could not start process \"{ExecutorPath}\" for unknown reason.", clientMessage: "Could not start R script executor.", innerException: null);
                         }
 
                         // Stdout is read to the end before stderr. A script that writes a lot to
@@ -170,11 +169,11 @@ namespace IxbeDor.Insight.DataProcessing.R
                     }
                     catch (Win32Exception win32Exception) when (win32Exception.NativeErrorCode == ERROR_FILE_NOT_FOUND)
                     {
-                        throw new DataProcessingException($"{ScriptExecutable} not found at {ExecutorPath}", message: "Could not start R script executor.", innerException: win32Exception);
+                        throw new DataProcessingException($"{ScriptExecutable} not found at {ExecutorPath}", clientMessage: "Could not start R script executor.", innerException: win32Exception);
                     }
                     catch (System.IO.FileNotFoundException fileNotFoundException)
                     {
-                        throw new DataProcessingException($"{ScriptExecutable} not found at {ExecutorPath}", message: "Could not start R script executor.", innerException: fileNotFoundException);
+                        throw new DataProcessingException($"{ScriptExecutable} not found at {ExecutorPath}", clientMessage: "Could not start R script executor.", innerException: fileNotFoundException);
                     }
                 }
             }
