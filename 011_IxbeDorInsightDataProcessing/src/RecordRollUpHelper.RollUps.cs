@@ -70,12 +70,11 @@ namespace IxbeDor.Insight.DataProcessing {
                     .AddTypes(ordered)
                     .SetFunction(column => column.Transform(item => item.Max()))
                     .Build(),
-                // MySQL has no STDEV; its sample deviation is STDDEV_SAMP.
+                // STDEV is rendered per dialect by the query templates (STDDEV_SAMP on MySQL).
                 new RecordRollUpBuilder(ERollUpType.StdDev, KPITypeData.EStatementType.StdDev)
                     .AddTypes(numbers)
                     .SetResultType(MetadataType.NullableFloat)
                     .SetFunction(column => column.Transform(item => item.StdDev(), MetadataType.NullableFloat))
-                    .SetFunction(column => column.Transform(item => SqlExtensions.Aggregate("STDDEV_SAMP", item), MetadataType.NullableFloat), EDatabaseType.MySql5)
                     .Build(),
                 new RecordRollUpBuilder(ERollUpType.Spread, KPITypeData.EStatementType.Spread)
                     .AddTypes(numbers)
