@@ -107,7 +107,7 @@ namespace IxbeDor.Insight.DataProcessing
         private string Translate(string value)
         {
             // A missing translation becomes an empty string, so callers never receive null.
-            return Project.LocalizationTables.Translate(value, TranslationMap) ?? string.Empty;
+            return DataDefs.Project.LocalizationTables.Translate(value, TranslationMap) ?? string.Empty;
         }
 
         /// <summary>

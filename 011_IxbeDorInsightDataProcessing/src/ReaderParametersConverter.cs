@@ -164,7 +164,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 			var translationMap = project.LocalizationTables.GetTranslationMap(parameters.Locale);
 
-			string Localize(string name) => Project.LocalizationTables.Translate(name, translationMap);
+			string Localize(string name) => DataDefs.Project.LocalizationTables.Translate(name, translationMap);
 
 			switch (column.Key.Kind)
 			{

@@ -113,7 +113,7 @@ namespace IxbeDor.Insight.DataProcessing
 			// With no translations the text comes back unchanged, so Project is never touched when
 			// it is null.
 			if (translations.Any())
-				return Project.LocalizationTables.Translate(value, translations);
+				return DataDefs.Project.LocalizationTables.Translate(value, translations);
 
 			return value;
 		}
