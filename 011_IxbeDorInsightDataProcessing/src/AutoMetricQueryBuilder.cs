@@ -7,8 +7,6 @@ using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
-using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operations;
-using IxbeDor.Insight.DataDefs.ProcessAssembly;
 using IxbeDor.Insight.DataProcessing.Processes;
 using IxbeDor.Insight.DBCore.SqlLayer;
 

@@ -1,7 +1,6 @@
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataBaseManager;
-using IxbeDor.Insight.DataBaseManager.ExtensionMethods;
 using IxbeDor.Insight.DataDefs.FileStorage;
 using IxbeDor.Insight.DataDefs.Interfaces;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
-using IxbeDor.Insight.Common.Utils;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;

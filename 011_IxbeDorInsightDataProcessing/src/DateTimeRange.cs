@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.Runtime.Serialization;
-using IxbeDor.Insight.DataDefs.Serialization;
 using Newtonsoft.Json;
 
 namespace IxbeDor.Insight.DataProcessing

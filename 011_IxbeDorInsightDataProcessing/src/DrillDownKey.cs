@@ -7,7 +7,6 @@ using System.Linq;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
-using IxbeDor.Insight.Common.TypeUtils.Ex;
 using static IxbeDor.Insight.Common.Constants;
 
 namespace IxbeDor.Insight.DataProcessing {

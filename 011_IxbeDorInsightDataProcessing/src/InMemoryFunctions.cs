@@ -9,10 +9,8 @@ using System.Linq.Expressions;
 using System.Reflection;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
-using IxbeDor.Insight.Common.Utils;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataProcessing.Aggregations;
-using IxbeDor.Insight.DataProcessing.Errors;
 using IxbeDor.Insight.DBCore;
 // ReSharper disable PossibleInvalidOperationException
 

@@ -6,7 +6,6 @@ using System.Linq;
 
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.DataProcessing.Extensions;
 
 namespace IxbeDor.Insight.DataProcessing
 {

@@ -5,12 +5,9 @@ using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.DocumentModels.Bases;
-using IxbeDor.Insight.DataManager;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.DataProcessing.Processes;
-using IxbeDor.Insight.DataProcessing.Utils;
 
 namespace IxbeDor.Insight.DataProcessing
 {

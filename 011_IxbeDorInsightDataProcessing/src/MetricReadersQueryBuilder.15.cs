@@ -1,21 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IxbeDor.Insight.DataDefs.DataService.Results;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.DataProcessing.MetricReaders;
-using IxbeDor.Insight.DataProcessing.MetricReaders.Operations;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DataProcessing.Diagnostics;
 using IxbeDor.Insight.DataProcessing.Processes;
-using IxbeDor.Insight.DataProcessing.Writers;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataDefs.DataDefinitions;
 using IxbeDor.Insight.DataDefs.DataService;
-using IxbeDor.Insight.DataDefs.DataService.Filtering;
 using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
-using IxbeDor.Insight.DataDefs.DataService.Sorting;
-using IxbeDor.Insight.DataProcessing.Mapping;
 using Newtonsoft.Json.Linq;
 
 namespace IxbeDor.Insight.DataProcessing

@@ -6,11 +6,8 @@ using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataBaseManager;
-using IxbeDor.Insight.DataDefs.Aggregation;
 using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.DBCore.SqlLayer.Builders;
-using IxbeDor.Insight.DBCore.SqlLayer.Security;
 
 using Newtonsoft.Json.Linq;
 

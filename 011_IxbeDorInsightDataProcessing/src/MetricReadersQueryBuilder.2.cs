@@ -6,16 +6,7 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.Objects;
-using IxbeDor.Insight.DataProcessing.CustomFields;
-using IxbeDor.Insight.DataProcessing.DatabaseObjectCollectionUtils;
-using IxbeDor.Insight.DataProcessing.DimensionSearchIndexUtils;
-using IxbeDor.Insight.DataProcessing.DocumentAccessors;
-using IxbeDor.Insight.DataProcessing.Localization;
 using IxbeDor.Insight.DataProcessing.Processes;
-using IxbeDor.Insight.DataProcessing.ProjectSchemaUtils;
-using IxbeDor.Insight.DocumentModel.Metrics;
-using IxbeDor.Insight.DocumentModels;
 
 namespace IxbeDor.Insight.DataProcessing
 {

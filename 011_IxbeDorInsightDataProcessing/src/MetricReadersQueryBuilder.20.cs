@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataDefs.ComponentModel;
-using IxbeDor.Insight.DataDefs.Groups;
 using IxbeDor.Insight.DBCore.SqlLayer;
 
 using static IxbeDor.Insight.Common.Pair;

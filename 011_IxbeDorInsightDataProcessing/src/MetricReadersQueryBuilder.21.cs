@@ -2,7 +2,6 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Interfaces;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.Dbms;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using System;
 using System.Collections;

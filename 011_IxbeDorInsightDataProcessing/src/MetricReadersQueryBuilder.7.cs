@@ -4,14 +4,8 @@ using System.Data;
 using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
-using IxbeDor.Insight.DBCore.DbInfoProviders;
-using IxbeDor.Insight.DBCore.DbQueries;
-using IxbeDor.Insight.DBCore.DbQueries.AutoQueryEditing;
-using IxbeDor.Insight.DBCore.DbQueries.QueryValues;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.DBCore.Utils;
 using IxbeDor.Insight.DataDefs;
-using IxbeDor.Insight.DataDefs.GainlessReaders;
 
 namespace IxbeDor.Insight.DataProcessing
 {

@@ -2,7 +2,6 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.Components.Process;
-using IxbeDor.Insight.DataDefs.Context;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.MetricGroup;
 using System;

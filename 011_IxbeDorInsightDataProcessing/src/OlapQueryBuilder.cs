@@ -6,7 +6,6 @@ namespace IxbeDor.Insight.DataProcessing
     using System.Linq;
 
     using IxbeDor.Insight.Common;
-    using IxbeDor.Insight.Common.Models;
     using IxbeDor.Insight.Common.TypeUtils;
     using IxbeDor.Insight.DataDefs;
     using IxbeDor.Insight.DataDefs.DocumentModels;

@@ -9,7 +9,6 @@ using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.OnDemand;
 using IxbeDor.Insight.DBCore.SqlLayer;
 
 namespace IxbeDor.Insight.DataProcessing

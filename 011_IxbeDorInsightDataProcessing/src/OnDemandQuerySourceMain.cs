@@ -8,11 +8,9 @@ using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataDefs.EventMapper;
-using IxbeDor.Insight.DataDefs.KPITypeData.Functions;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.OnDemand;
 using IxbeDor.Insight.DBCore.SqlLayer;
 
 namespace IxbeDor.Insight.DataProcessing

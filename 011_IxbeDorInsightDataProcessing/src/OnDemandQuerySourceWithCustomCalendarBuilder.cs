@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.DataAccess;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;
@@ -12,19 +11,14 @@ using IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataDefs.EventMapper;
-using IxbeDor.Insight.DataDefs.KPITypeData.Dimen;
-using IxbeDor.Insight.DataDefs.KPITypeData.Filters;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
-using IxbeDor.Insight.DataDefs.KPITypeData.Joins;
 using IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
 using IxbeDor.Insight.DataProcessing.Expressions;
-using IxbeDor.Insight.DataProcessing.Queries;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataBaseManager;
-using IxbeDor.Insight.DBCore.Pivot;
 
 namespace IxbeDor.Insight.DataProcessing
 {

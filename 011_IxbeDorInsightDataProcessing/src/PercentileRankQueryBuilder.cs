@@ -4,9 +4,7 @@ using System.Linq;
 
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DataDefs.Collections;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
-using IxbeDor.Insight.DataDefs.Kpi;
 using IxbeDor.Insight.DataDefs.Query2;
 using IxbeDor.Insight.DBCore.SqlLayer;
 

@@ -8,13 +8,8 @@ using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataProcessing.Processes;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.Dimensions;
-using IxbeDor.Insight.ProjectDefs;
-using IxbeDor.Insight.DocumentModels.Metrics;
-using IxbeDor.Insight.DataDefs.TimeSeries;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.DataTransforming;
 
 namespace IxbeDor.Insight.DataProcessing
 {

@@ -10,16 +10,11 @@ using IxbeDor.Insight.DataDefs.CalculationParameters;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
 using IxbeDor.Insight.DataDefs.MetricGroup;
-using IxbeDor.Insight.DataDefs.PerspectiveValues;
-using IxbeDor.Insight.DataDefs.SavedAnalysis;
-using IxbeDor.Insight.DataDefs.ProjectExport;
 using IxbeDor.Insight.DataDefs.Project;
-using IxbeDor.Insight.DataProcessing.QueryDefinition.DataSource;
 
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataBaseManager;
-using IxbeDor.Insight.Utils;
 
 using ProcessModel = IxbeDor.Insight.DataDefs.Process.Process;
 

@@ -2,7 +2,6 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.Query;
 using IxbeDor.Insight.Storage.Repository;
 using Newtonsoft.Json;
 using System;

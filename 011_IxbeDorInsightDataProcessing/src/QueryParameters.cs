@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.EntityVisitors;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.CalculationParameters;
 using IxbeDor.Insight.DataDefs.DocumentModels;
@@ -19,7 +18,6 @@ using IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
 using IxbeDor.Insight.DataDefs.Query2;
-using IxbeDor.Insight.DBCore.PropertiesAccessPolicies.PropertiesUnits;
 using IxbeDor.Insight.DBCore.SqlLayer;
 
 

@@ -9,7 +9,6 @@ using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataProcessing.Expressions;
-using IxbeDor.Insight.DataProcessing.Reader;
 using IxbeDor.Insight.DataProcessing.Processes;
 using IxbeDor.Insight.Common.Login;
 

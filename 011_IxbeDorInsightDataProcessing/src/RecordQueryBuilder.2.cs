@@ -8,9 +8,6 @@ using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataProcessing.R;
-using IxbeDor.Insight.Dimensions;
-using IxbeDor.Insight.Util;
-using IxbeDor.Insight.DataDefs.DTOModels;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using log4net.Util.TypeConverters;
 

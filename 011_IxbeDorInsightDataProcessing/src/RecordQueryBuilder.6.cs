@@ -4,7 +4,6 @@ using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.Iterator;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using System;
 using System.Collections;

@@ -4,21 +4,12 @@ using System.Collections.ObjectModel;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataProcessing.R;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataBaseManager.Common;
-using IxbeDor.Insight.DataDefs.Managers.Interface;
 using System.Collections.Generic;
-using IxbeDor.Insight.DataBaseManager.DataAccess.Base;
-using IxbeDor.Insight.DataBaseManager.DataAccess.Tables;
-using IxbeDor.Insight.DataBaseManager.DataAccess.Queries;
 using IxbeDor.Insight.DataDefs;
-using IxbeDor.Insight.DataInfo.LoadModule;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using Queries = IxbeDor.Insight.DataBaseManager.DataAccess.Queries;
 
 using static IxbeDor.Insight.Common.Sequence;
-using IxbeDor.Insight.DataDefs.Managers;
-using IxbeDor.Insight.DataDefs.Managers.Providers;
 using IxbeDor.Insight.DataProcessing.Processes;
 
 namespace IxbeDor.Insight.DataProcessing

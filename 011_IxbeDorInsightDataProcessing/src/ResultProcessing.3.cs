@@ -4,10 +4,7 @@ using System.Data.Common;
 using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
-using IxbeDor.Insight.DataBaseManager.Common;
 using IxbeDor.Insight.DataDefs;
-using IxbeDor.Insight.DataDefs.Queries;
-using IxbeDor.Insight.DataProcessing.Extensions;
 using Newtonsoft.Json.Linq;
 
 namespace IxbeDor.Insight.DataProcessing

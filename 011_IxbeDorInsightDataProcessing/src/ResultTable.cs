@@ -6,7 +6,6 @@ using System.Runtime.Serialization;
 using System.Text;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
-using IxbeDor.Insight.DataDefs.AggregationCore;
 using IxbeDor.Insight.DataDefs.DataService;
 
 namespace IxbeDor.Insight.DataProcessing

@@ -4,7 +4,6 @@ using System.Linq;
 
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.DataDefs.DBMapping;
 using IxbeDor.Insight.DBCore;
 
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.EventMapper;
-using IxbeDor.Insight.DataDefs.RootObjectAttributes;
 using IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
@@ -12,7 +11,6 @@ using IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataProcessing.Expressions;
-using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Constants;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
 

@@ -1,4 +1,3 @@
-using IxbeDor.Insight.Common.Logging;
 
 namespace IxbeDor.Insight.DataProcessing
 {

@@ -1,6 +1,4 @@
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataDefs.Queries;
-using IxbeDor.Insight.DataDefs.Translation;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.DataDefs;
 using System.Collections.Generic;

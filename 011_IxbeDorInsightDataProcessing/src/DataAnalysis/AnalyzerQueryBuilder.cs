@@ -6,7 +6,6 @@ namespace IxbeDor.Insight.DataProcessing.DataAnalysis
 	using System.Data;
 	using IxbeDor.Insight.Common;
 	using IxbeDor.Insight.DataDefs.DocumentModels;
-	using IxbeDor.Insight.DataProcessing.SqlLayer;
 	using IxbeDor.Insight.DBCore.SqlLayer;
 
 	internal sealed class AnalyzerQueryBuilder

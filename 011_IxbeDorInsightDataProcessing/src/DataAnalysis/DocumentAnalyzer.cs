@@ -8,13 +8,11 @@ using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs;
-using IxbeDor.Insight.DataDefs.ArchetypeMetadata.Storage;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Process;
 using Process = IxbeDor.Insight.DataDefs.Process.Process;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.Definitions;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.Interfaces;
 

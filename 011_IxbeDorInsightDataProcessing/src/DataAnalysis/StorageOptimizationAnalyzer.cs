@@ -9,7 +9,6 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Interfaces;
 using IxbeDor.Insight.DataDefs.Process;
-using IxbeDor.Insight.DataProcessing.DataAnalysis.Builder;
 using IxbeDor.Insight.DBCore.SqlLayer;
 namespace IxbeDor.Insight.DataProcessing.DataAnalysis
 {

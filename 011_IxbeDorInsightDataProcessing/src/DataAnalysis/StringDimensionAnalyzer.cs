@@ -3,7 +3,6 @@ using System.Data;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.NativeTypes;
 using static System.StringComparer;
 
 namespace IxbeDor.Insight.DataProcessing.DataAnalysis

@@ -10,8 +10,6 @@ namespace IxbeDor.Insight.DataProcessing.Processes
     using DataDefs;
     using DataDefs.Components.Process;
     using DataDefs.DataService.Process;
-    using DataDefs.MetaObjects;
-    using DataDefs.Tables;
 
     #endregion
 

@@ -5,9 +5,7 @@ using System.Linq;
 
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.Components.Process;
-using IxbeDor.Insight.DataDefs.Components.ValueInterval;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.DataProviders.SqlDB;
 
 namespace IxbeDor.Insight.DataProcessing.Processes
 {

@@ -1,13 +1,6 @@
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataAccess.Bases;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.AuthenticationTables;
-using IxbeDor.Insight.DataDefs.Charts;
 using IxbeDor.Insight.DataDefs.Components.Process;
-using IxbeDor.Insight.DataDefs.Components.Search;
-using IxbeDor.Insight.DataDefs.DataBase;
-using IxbeDor.Insight.DataDefs.Dimensions;
-using IxbeDor.Insight.DataDefs.DimensionTables;
 using IxbeDor.Insight.DataDefs.Process;
 using System;
 using System.Collections.Generic;

@@ -1,9 +1,7 @@
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.Components.Process;
-using IxbeDor.Insight.DataDefs.Enums;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.SqlBuilder;
 using System;
 using System.Collections.Generic;
 using System.Linq;

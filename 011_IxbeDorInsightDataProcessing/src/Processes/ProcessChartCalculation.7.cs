@@ -8,9 +8,6 @@ using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataDefs.DataService.Process;
-using IxbeDor.Insight.DataProcessing.ProcessReader;
-using IxbeDor.Insight.DataProcessing.QueryAlgorithms;
-using IxbeDor.Insight.DataProcessing.Process;
 
 namespace IxbeDor.Insight.DataProcessing.Processes
 {

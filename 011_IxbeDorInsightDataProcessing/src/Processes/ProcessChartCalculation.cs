@@ -1,15 +1,11 @@
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Functional;
 using IxbeDor.Insight.Common.TypeUtils;
-using IxbeDor.Insight.DataDefs.Components.Core;
 using IxbeDor.Insight.DataDefs.Components.Process;
-using IxbeDor.Insight.DataDefs.Models.Processes;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using DiffChecker = IxbeDor.Insight.DataDefs.Process.DifferenceChecker;
 
 namespace IxbeDor.Insight.DataProcessing.Processes
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataProcessing.Expressions.Renderers;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using JetBrains.Annotations;
 

@@ -1,12 +1,8 @@
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
-using IxbeDor.Insight.DataDefs.AddIn;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataDefs.Project;
-using IxbeDor.Insight.DataProcessing.DataReaders;
 using IxbeDor.Insight.DataProcessing.Expressions;
-using IxbeDor.Insight.DataProcessing.Expressions.Renderers;
-using IxbeDor.Insight.DataProcessing.ModelFiltering;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using JetBrains.Annotations;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using IxbeDor.Insight.DataProcessing.Expressions.Renderers;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using JetBrains.Annotations;
 

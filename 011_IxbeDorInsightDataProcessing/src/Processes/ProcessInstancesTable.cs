@@ -1,5 +1,4 @@
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DBCore.Data;
 using IxbeDor.Insight.DBCore.SqlLayer;
 
 namespace IxbeDor.Insight.DataProcessing.Processes

@@ -5,12 +5,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DataBase;
-using IxbeDor.Insight.DataDefs.Attribute;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.DBCore.Tables;
-using IxbeDor.Insight.DBCore.Tables.ProjectTable;
 using ETimeInterval = IxbeDor.Insight.Common.TypeUtils.ETimeInterval;
 
 namespace IxbeDor.Insight.DataProcessing.Processes {

@@ -12,9 +12,7 @@ using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataProcessing.Expressions;
-using IxbeDor.Insight.DBCore.SqlBuilder;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.DbManager;
 
 namespace IxbeDor.Insight.DataProcessing.Processes
 {

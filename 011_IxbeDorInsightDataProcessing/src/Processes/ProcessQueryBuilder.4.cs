@@ -10,8 +10,6 @@ namespace IxbeDor.Insight.DataProcessing.Processes
     using IxbeDor.Insight.Common;
     using IxbeDor.Insight.DataDefs;
     using IxbeDor.Insight.DataDefs.Components;
-    using IxbeDor.Insight.DataDefs.Internal;
-    using IxbeDor.Insight.DataDefs.Internal.Process;
     using IxbeDor.Insight.DataDefs.Process;
     using IxbeDor.Insight.DataProcessing.Expressions;
     using IxbeDor.Insight.DBCore.SqlLayer;

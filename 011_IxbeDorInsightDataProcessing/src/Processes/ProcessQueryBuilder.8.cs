@@ -4,20 +4,11 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataBaseManager;
-using IxbeDor.Insight.DataDefs.AddIn;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataDefs.Project;
-using IxbeDor.Insight.DataProcessing.DataReaders;
-using IxbeDor.Insight.DataProcessing.DataReaders.Fields;
-using IxbeDor.Insight.DataProcessing.DataReaders.Functions;
-using IxbeDor.Insight.DataProcessing.DataStorage.Metadata;
-using IxbeDor.Insight.DataProcessing.DataStorage.Tables;
 using IxbeDor.Insight.DataProcessing.Expressions;
-using IxbeDor.Insight.DataProcessing.Expressions.Renderers;
-using IxbeDor.Insight.DataProcessing.Resources;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.DBCore.TimeHelpers;
 using JetBrains.Annotations;
 
 namespace IxbeDor.Insight.DataProcessing.Processes

@@ -10,7 +10,6 @@ using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;
-using IxbeDor.Insight.DataProcessing.Internal;
 
 namespace IxbeDor.Insight.DataProcessing.Processes
 {

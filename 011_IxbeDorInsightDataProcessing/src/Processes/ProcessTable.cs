@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DBCore.Data;
 using IxbeDor.Insight.DBCore.SqlLayer;
 
 namespace IxbeDor.Insight.DataProcessing.Processes

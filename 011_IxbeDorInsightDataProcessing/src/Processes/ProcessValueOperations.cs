@@ -1,7 +1,6 @@
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.DataDefs;
-using IxbeDor.Insight.DataDefs.Metadata;
 using IxbeDor.Insight.DataDefs.Process;
 using System;
 using System.Collections.Generic;

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DBCore.Metadata;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.DataDefs.Opm.Metadata;
 
 namespace IxbeDor.Insight.DataProcessing.Processes
 {

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DBCore.Metadata;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.DataDefs.Opm.Metadata;
 using IxbeDor.Insight.DataDefs.Process;
 using Process = IxbeDor.Insight.DataDefs.Process.Process;
 

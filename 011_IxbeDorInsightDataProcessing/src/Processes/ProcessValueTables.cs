@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DBCore.Data;
 using IxbeDor.Insight.DBCore.SqlLayer;
 
 

@@ -1,6 +1,5 @@
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.Linq;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.DataDefs;
 using Newtonsoft.Json;

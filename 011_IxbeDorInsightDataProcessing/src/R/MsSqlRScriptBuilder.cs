@@ -3,8 +3,6 @@ using System.Data;
 using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataBaseManager;
-using IxbeDor.Insight.DataProcessing.DataAccess.DataTypes;
-using IxbeDor.Insight.DataProcessing.DataAccess.RTable;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
 // ReSharper disable StringLiteralTypo

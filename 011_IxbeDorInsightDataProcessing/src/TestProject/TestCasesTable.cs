@@ -3,7 +3,6 @@ namespace IxbeDor.Insight.DataProcessing.TestProject
     using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
     using IxbeDor.Insight.DataDefs.DocumentModels;
     using DBCore.SqlLayer;
-    using static IxbeDor.Insight.DataDefs.TypeSpecification;
 
     public sealed class TestCasesTable: DbTableSchema
     {

@@ -1,5 +1,4 @@
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataDefs.TestProject;
 using System;
 using System.Diagnostics.CodeAnalysis;
 
