@@ -774,7 +774,7 @@ namespace IxbeDor.Insight.DataProcessing
           VerifyDocument(customQueryParameter.Parameter, parameterOperand);
           // Stored parameters are always typed as nullable, regardless of the parameter's value
           // type.
-          MetadataType metadataType = MetadataType.Get(customQueryParameter.Parameter.Document.ValueType, isNullable: true);
+          MetadataType metadataType = MetadataType.Get(customQueryParameter.Parameter.Document.ValueType, nullable: true);
           statement = ObjectExpression.StoredParameter(customQueryParameter.Parameter.Id, customQueryParameter.Parameter.Name, metadataType);
           break;
 
