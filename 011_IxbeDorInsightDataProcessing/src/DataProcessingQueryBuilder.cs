@@ -4,6 +4,7 @@ using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.StorageModel;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
+using ExternalKPI = IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData.ExternalKPI;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using System;
