@@ -62,9 +62,9 @@ namespace IxbeDor.Insight.DataProcessing
         if (this.IsDrillDownFilterApplicable(key))
           hashSet.Add(this.Parameters.DrillDownFilter.DrillDown.Name);
         StandardMetric metric = (StandardMetric) (object) key.Metric;
-        // A matching custom query or an on-demand strategy means the metric is computed
+        // A matching custom query or the empty-data strategy means the metric is computed
         // differently from its stored rows, so a cached sum cannot stand in for it.
-        if (!string.IsNullOrEmpty(MetricExtensions.FindCustomQuery(metric, key.DrillDowns, (IEnumerable<string>) hashSet)) || metric.OptimizedQueryStrategy == ExternalKPI.ECalculationMethod.OnDemand)
+        if (!string.IsNullOrEmpty(MetricExtensions.FindCustomQuery(metric, key.DrillDowns, (IEnumerable<string>) hashSet)) || metric.OptimizedQueryStrategy == ExternalKPI.ECalculationMethod.EmptyData)
           return false;
       }
       return true;

@@ -36,9 +36,9 @@ namespace IxbeDor.Insight.DataProcessing
         public override bool IsDirectQuery(ExternalQueryFilters? filters = null)
         {
             var metric = (StandardMetric)Key.Metric;
-            // A DatabaseProcessing metric counts as direct even when no custom template matches.
+            // An EmptyData metric counts as direct even when no custom template matches.
             // This agrees with BuildQuery, which returns a query with no SQL in that case.
-            if (metric.OptimizedQueryStrategy == DataDefs.EngineStorageSchema.ExternalData.ExternalKPI.ECalculationMethod.DatabaseProcessing)
+            if (metric.OptimizedQueryStrategy == DataDefs.EngineStorageSchema.ExternalData.ExternalKPI.ECalculationMethod.EmptyData)
             {
                 return true;
             }
@@ -78,8 +78,8 @@ namespace IxbeDor.Insight.DataProcessing
             }
 
             // Checked only after the custom query, so a matching custom query wins over
-            // DatabaseProcessing.
-            if (metric.OptimizedQueryStrategy == DataDefs.EngineStorageSchema.ExternalData.ExternalKPI.ECalculationMethod.DatabaseProcessing)
+            // EmptyData.
+            if (metric.OptimizedQueryStrategy == DataDefs.EngineStorageSchema.ExternalData.ExternalKPI.ECalculationMethod.EmptyData)
             {
                 return new ExternalQuery(null, externalConnection, (System.Collections.Generic.IEnumerable<ExpressionIndex>)null, null, null, null, null, null, true);
             }

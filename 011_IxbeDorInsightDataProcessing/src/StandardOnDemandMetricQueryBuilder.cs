@@ -388,9 +388,9 @@ namespace IxbeDor.Insight.DataProcessing
 				}
 			}
 
-			// A metric with the Custom strategy and no usable custom query yields null instead of
+			// A metric with the EmptyData strategy and no usable custom query yields null instead of
 			// a generated query.
-			if (metric.OptimizedQueryStrategy == ECalculationMethod.Custom)
+			if (metric.OptimizedQueryStrategy == ECalculationMethod.EmptyData)
 				return null;
 
 			return base.GetSqlQuery(key, query, parameters, externalQueryFilters);
