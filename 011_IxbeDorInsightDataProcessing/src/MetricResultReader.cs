@@ -242,10 +242,10 @@ namespace IxbeDor.Insight.DataProcessing {
                     value.Values.AddRange(cells);
                     values.Add(value);
 
-                    // Table requests that are not flat stop once the shared count reaches
+                    // Dashboard requests that are not flat stop once the shared count reaches
                     // MaxNumberOfRows. The check runs before the increment, so one extra row is
                     // read before the throw. The exception reports the page size, not the limit.
-                    if(!parameters.FlatResult && parameters.Source == EDataRequestSource.Table && parameters.MaxNumberOfRows <= rowCount) {
+                    if(!parameters.FlatResult && parameters.Source == EDataRequestSource.Dashboard && parameters.MaxNumberOfRows <= rowCount) {
                         throw new TooManyRowsException(parameters.Paging.Size);
                     }
 

@@ -114,7 +114,7 @@ namespace IxbeDor.Insight.DataProcessing
             ProjectCalendars projectCalendars =
                 GlobalServiceProvider.GetService<ICalendarProvider>().GetProjectCalendars(project);
             var converter = new StatementToObjectExpressionConverter(project, mainSource.Document);
-            SqlSelect wrapperSelect = dimensions.Any(item => item.functionType == EOperandType.FnDateAddBusiness)
+            SqlSelect wrapperSelect = dimensions.Any(item => item.functionType == EOperandType.DateAddBusinessFunction)
                 ? new SqlSelect(mainSource.Select)
                 : null;
             var builder = new OnDemandQuerySourceWithCustomCalendarBuilder(

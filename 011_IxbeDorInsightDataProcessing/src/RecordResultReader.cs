@@ -436,7 +436,7 @@ namespace IxbeDor.Insight.DataProcessing
                             // page. Example: with start index 0 and a maximum of 1000, the 1000th
                             // row read throws.
                             int actual = parameters.Paging.StartIndex + rows.Count;
-                            if (!parameters.FlatResult && parameters.Source == EDataRequestSource.Ui && parameters.MaxNumberOfRows <= actual)
+                            if (!parameters.FlatResult && parameters.Source == EDataRequestSource.Dashboard && parameters.MaxNumberOfRows <= actual)
                             {
                                 throw new TooManyRowsException(parameters.Paging.Size);
                             }
