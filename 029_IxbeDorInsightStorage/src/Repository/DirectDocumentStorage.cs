@@ -28,6 +28,7 @@ using IxbeDor.Insight.DataDefs.ApplicationProperties.Settings;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
 using IxbeDor.Insight.DataDefs.Process;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DatabaseManager;
 using log4net;
 
@@ -81,6 +82,20 @@ namespace IxbeDor.Insight.Storage.Repository
 			this._handler = new DocumentHandler();
 		    _excludeFromCache = excludeFromCache ?? GlobalConstants.ExcludeFromCache;
             _documentsCache = new DocumentCache(_excludeFromCache);
+		}
+
+		/// <summary>
+		/// With load balancing other service instances change the same database, so documents are
+		/// not kept in the cache. A given transaction is joined as with BeginTransaction.
+		/// </summary>
+		public DirectDocumentStorage(ConnectionInformation information, bool loadBalancingEnabled, ProjectDefinition project = null, HashSet<string> excludeFromCache = null, IDbTransaction transaction = null)
+			: this(information, project, excludeFromCache)
+		{
+			this._doNotUseCache = loadBalancingEnabled;
+			if (transaction != null)
+			{
+				BeginTransaction(transaction);
+			}
 		}
 
 		public bool IsDirectStorage
@@ -325,7 +340,7 @@ namespace IxbeDor.Insight.Storage.Repository
 
 		protected virtual void CheckVersion()
 		{
-			DBVersion.CheckVersion(EDBType.MainDB,GetVersion());
+			DBVersion.CheckVersion(EDBType.RepositoryDb,GetVersion());
 		}
 
         protected virtual List<Pair<DocumentContainer, IIdentifiable>> GetAdditionalContaners()
@@ -609,7 +624,7 @@ namespace IxbeDor.Insight.Storage.Repository
 			return TryLoadDocument(id, null, out document);
 		}
 
-		public void SaveDocument([NotNull] IIdentifiable document, User user)
+		public virtual void SaveDocument([NotNull] IIdentifiable document, User user)
 		{
 			if (document == null) throw new ArgumentNullException("document");
 			LoadAllIfNeeded(save: true);
