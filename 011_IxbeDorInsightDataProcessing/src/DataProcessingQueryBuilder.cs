@@ -2,7 +2,6 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.DocumentModels.StorageModel;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
 using ExternalKPI = IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData.ExternalKPI;
 using IxbeDor.Insight.DBCore;

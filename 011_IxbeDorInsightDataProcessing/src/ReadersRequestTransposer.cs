@@ -7,8 +7,6 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DBCore.Constants;
-using IxbeDor.Insight.DBCore.Documents;
 
 namespace IxbeDor.Insight.DataProcessing
 {
