@@ -99,7 +99,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 				// A transformed link or a link onto a derived field is taken as it stands, without
 				// checking that the source document holds the field.
-				if (sourceLink.HasTransformation || mapping.DerivedFields.Contains(linkSource))
+				if (sourceLink.HasTransformation() || mapping.DerivedFields.Contains(linkSource))
 					return new MappingLink(linkPath, linkSource, dimensionId, sourceLink.Transformation);
 
 				if (mapping.SourceDocument.Document is IDimensionItemsHolder table && table.Items.Contains(linkSource))
