@@ -6,7 +6,7 @@ using IxbeDor.Insight.DataDefs.KPITypeData;
 namespace IxbeDor.Insight.DataProcessing
 {
   /// <summary>
-  /// Represents implementation of the <see cref="EStatementType.First"/> and <see cref="EStatementType.Last"/> operations
+  /// Represents implementation of the <see cref="EStatementType.FirstFunctionForEvent"/> and <see cref="EStatementType.LASTFunctionForEvent"/> operations
   /// for the "Trend" data grid category.
   /// </summary>
   internal static class FirstLastHelper

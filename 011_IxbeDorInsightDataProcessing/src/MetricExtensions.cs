@@ -743,22 +743,22 @@ namespace IxbeDor.Insight.DataProcessing
             switch (item.TimeAggregation)
             {
                 case TimeAggregationKind.First:
-                    return EStatementType.First;
+                    return EStatementType.FirstFunctionForEvent;
 
                 case TimeAggregationKind.Last:
-                    return EStatementType.Last;
+                    return EStatementType.LASTFunctionForEvent;
 
                 case TimeAggregationKind.Average:
-                    return EStatementType.Average;
+                    return EStatementType.MEANFunctionForEvent;
 
                 case TimeAggregationKind.Max:
-                    return EStatementType.Max;
+                    return EStatementType.MaximumFunctionForEvent;
 
                 case TimeAggregationKind.Min:
-                    return EStatementType.Min;
+                    return EStatementType.MinimumFunctionForEvent;
 
                 case TimeAggregationKind.Sum:
-                    return EStatementType.Summ;
+                    return EStatementType.SUMFunctionForEvent;
 
                 default:
                     return null;
@@ -899,7 +899,7 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 throw new ArgumentNullException(nameof(document));
             }
-            return document.Aggregation == EStatementType.Percentile;
+            return document.Aggregation == EStatementType.NumberOfDiviationsFunctionForEvent;
         }
 
         internal static bool IsFirstLast(this AutoMetric document)

@@ -1646,7 +1646,7 @@ namespace IxbeDor.Insight.DataProcessing
 				throw new ArgumentNullException(nameof(column));
 
 			return column.RollUpMethod != null &&
-				   column.RollUpMethod.RollUpType != EStatementType.None;
+				   column.RollUpMethod.RollUpType != EStatementType.MathExpression;
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "ColumnAggregation is record.")]
 		public static bool IsAutoMetric(this ColumnAggregation column)
@@ -2168,7 +2168,7 @@ namespace IxbeDor.Insight.DataProcessing
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Analyzer issue.")]
 		public static bool IsNullOrEmpty(this RecordRollUpMethod value)
 		{
-			return value == null || value.RollUpType == EStatementType.None;
+			return value == null || value.RollUpType == EStatementType.MathExpression;
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "It is record.")]
 		public static string ToLogString(this RecordRollUpMethod value)

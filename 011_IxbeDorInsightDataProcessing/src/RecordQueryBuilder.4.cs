@@ -167,11 +167,11 @@ namespace IxbeDor.Insight.DataProcessing
         private Level GetTotalLevel()
         {
             // No total level is built unless some visible, non-fake, aggregated series rolls up by
-            // something other than RecentValue.
+            // something other than the last value.
             if (!Parameters
                 .Results
                 .Where(item => item.Visible && !item.Fake && item.HasAggregation())
-                .Where(item => item.RollUpMethod.RollUpType != KPITypeData.EStatementType.RecentValue)
+                .Where(item => item.RollUpMethod.RollUpType != KPITypeData.EStatementType.LASTFunctionForEvent)
                 .Select(item => 1)
                 .Any())
             {
@@ -318,7 +318,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             // A record count with no dimension counts a constant: 1 per record when toRecord is
             // set, otherwise "*".
-            if (!series.HasDimension && series.HasAggregation && series.Aggregation == KPITypeData.EStatementType.RecordCount)
+            if (!series.HasDimension && series.HasAggregation && series.Aggregation == KPITypeData.EStatementType.NumberFunctionForEvent)
             {
                 return TypedExpression.Create(toRecord ? SqlExtensions.One : SqlConstant.Star, ETypeKind.Float);
             }

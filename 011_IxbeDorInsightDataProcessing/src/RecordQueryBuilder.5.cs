@@ -34,7 +34,7 @@ namespace IxbeDor.Insight.DataProcessing
                 if (record == null) throw new ArgumentNullException("record");
 
                 Title = column.Title;
-                Aggregation = EStatementType.None;
+                Aggregation = EStatementType.MathExpression;
                 IsMandatory = column.IsMandatory;
                 Value = record.Items.GetItemOrDefault(column.Name);
                 Translation = GetTranslationField(column, getTranslation);
@@ -49,7 +49,7 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 if (drillDown == null) { throw new ArgumentNullException("drillDown"); }
 
-                Key = new SeriesKey(drillDown.Name, null, EStatementType.None, null, null);
+                Key = new SeriesKey(drillDown.Name, null, EStatementType.MathExpression, null, null);
                 IsAdditional = isAdditional;
 
                 var (hasField, hasDirect) = CheckFieldAndDirect(record, drillDown.Name);
@@ -124,7 +124,7 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 if (column is ColumnDrillDown drilldown)
                 {
-                    return new SeriesKey(drilldown.Name, null, EStatementType.None, null, null);
+                    return new SeriesKey(drilldown.Name, null, EStatementType.MathExpression, null, null);
                 }
 
                 return CreateAggregationKey(record, (ColumnAggregation)column, toRecord, getTranslation);
@@ -160,7 +160,7 @@ namespace IxbeDor.Insight.DataProcessing
                     return new SeriesKey(dimensionId, column.Translation?.FieldName, type, text, rollUp.ReferencedField);
                 }
 
-                return new SeriesKey(dimensionId, column.Translation?.FieldName, EStatementType.None, null, null);
+                return new SeriesKey(dimensionId, column.Translation?.FieldName, EStatementType.MathExpression, null, null);
             }
 
             private static (bool hasField, bool hasDirect) CheckFieldAndDirect(RecordDocument record, string dimensionId)
@@ -242,11 +242,11 @@ namespace IxbeDor.Insight.DataProcessing
             /// <summary>
             /// A drill-down is a series with no aggregation that is not a translation series.
             /// </summary>
-            public bool IsDrillDown => Aggregation == EStatementType.None && !IsTranslationSeries;
+            public bool IsDrillDown => Aggregation == EStatementType.MathExpression && !IsTranslationSeries;
 
             public bool HasAggregation
             {
-                get { return Aggregation != EStatementType.None && Aggregation != EStatementType.PlottingCoordinate && Aggregation != EStatementType.Filter; }
+                get { return Aggregation != EStatementType.MathExpression && Aggregation != EStatementType.CaseConditionStatement && Aggregation != EStatementType.ConditionStatement; }
             }
 
             public bool CanSort(ConnectionInformation connection, bool toRecord = false)
@@ -257,7 +257,7 @@ namespace IxbeDor.Insight.DataProcessing
 
                 // Plotting coordinates are sortable only when reading into records, and constants
                 // only when they have a direct expression.
-                if (Aggregation != EStatementType.PlottingCoordinate || toRecord)
+                if (Aggregation != EStatementType.CaseConditionStatement || toRecord)
                 {
                     if (!IsConstant || HasDirect)
                     {

@@ -142,7 +142,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 			private string TranslationField { get; }
 
-			public SeriesKey(string dimensionId, string translationField = null, EStatementType aggregation = EStatementType.SUM, string text = null, string weightId = null)
+			public SeriesKey(string dimensionId, string translationField = null, EStatementType aggregation = EStatementType.SUMFunctionForEvent, string text = null, string weightId = null)
 			{
 				DimensionId = dimensionId;
 				Aggregation = aggregation;

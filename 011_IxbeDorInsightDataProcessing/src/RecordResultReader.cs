@@ -418,7 +418,7 @@ namespace IxbeDor.Insight.DataProcessing
                                 }
 
                                 var value = accessor(field.Value);
-                                if (value != null && column.HasAggregation() && column.RollUpMethod.RollUpType == EStatementType.Count && !query.Level.ToRecords)
+                                if (value != null && column.HasAggregation() && column.RollUpMethod.RollUpType == EStatementType.NumberFunctionForEvent && !query.Level.ToRecords)
                                 {
                                     // In case of BigQuery Sum over integers will be converted to BIGINT by default.
                                     value = Convert.ToInt32(value);

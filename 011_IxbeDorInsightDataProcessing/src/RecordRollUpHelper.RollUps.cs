@@ -20,15 +20,15 @@ namespace IxbeDor.Insight.DataProcessing {
 
             return new RecordRollUpCollection(new[] {
                 new RecordRollUpBuilder(ERollUpType.Sum,
-                        KPITypeData.EStatementType.Sum, KPITypeData.EStatementType.BusinessAccountSum, KPITypeData.EStatementType.BusinessDeviceSum,
-                        KPITypeData.EStatementType.BusinessProductSum, KPITypeData.EStatementType.BusinessUserSum)
+                        KPITypeData.EStatementType.SUMFunctionForEvent, KPITypeData.EStatementType.SUMFunctionForSubprocesses, KPITypeData.EStatementType.SUMFunctionForArray,
+                        KPITypeData.EStatementType.SUMFunctionForProcesses, KPITypeData.EStatementType.SUMFunctionForProcessStates)
                     .AddTypes(numbers)
                     .SetFunction(column => column.Transform(item => item.Sum()))
                     .Build(),
                 // A weight turns the average into sum(value * weight) / sum(weight).
                 new RecordRollUpBuilder(ERollUpType.Avg,
-                        KPITypeData.EStatementType.Average, KPITypeData.EStatementType.Avg, KPITypeData.EStatementType.BusinessAccountAvg,
-                        KPITypeData.EStatementType.BusinessDeviceAvg, KPITypeData.EStatementType.BusinessProductAvg, KPITypeData.EStatementType.BusinessUserAvg)
+                        KPITypeData.EStatementType.MEANFunctionForEvent, KPITypeData.EStatementType.MEANWeightedByFunctionForEvent, KPITypeData.EStatementType.MEANFunctionForSubprocesses,
+                        KPITypeData.EStatementType.MEANFunctionForArray, KPITypeData.EStatementType.MEANFunctionForProcesses, KPITypeData.EStatementType.MEANFunctionForProcessStates)
                     .AddTypes(numbers)
                     .SetResultType(MetadataType.NullableFloat)
                     .SetFunction((column, weight) => weight == null
@@ -38,56 +38,56 @@ namespace IxbeDor.Insight.DataProcessing {
                             MetadataType.NullableFloat))
                     .Build(),
                 new RecordRollUpBuilder(ERollUpType.Count,
-                        KPITypeData.EStatementType.Count, KPITypeData.EStatementType.RecordCount, KPITypeData.EStatementType.BusinessAccountCount,
-                        KPITypeData.EStatementType.BusinessDeviceCount, KPITypeData.EStatementType.BusinessProductCount, KPITypeData.EStatementType.BusinessUserCount)
+                        KPITypeData.EStatementType.NumberFunctionForEvent, KPITypeData.EStatementType.NumberFunctionForEvent, KPITypeData.EStatementType.NumberFunctionForSubprocesses,
+                        KPITypeData.EStatementType.NumberFunctionForArray, KPITypeData.EStatementType.NumberFunctionForProcesses, KPITypeData.EStatementType.NumberFunctionForProcessStates)
                     .AddTypes(all)
                     .SetResultType(MetadataType.Int)
                     .SetFunction(column => column.Transform(item => item.Count(), MetadataType.Int))
                     .Build(),
                 new RecordRollUpBuilder(ERollUpType.CountDistinct,
-                        KPITypeData.EStatementType.CountDistinct, KPITypeData.EStatementType.BusinessAccountCountDistinct,
-                        KPITypeData.EStatementType.BusinessProductCountDistinct, KPITypeData.EStatementType.BusinessUserCountDistinct)
+                        KPITypeData.EStatementType.CountDistinctFunctionForEvent, KPITypeData.EStatementType.CountDistinctFunctionForSubprocesses,
+                        KPITypeData.EStatementType.CountDistinctFunctionForProcesses, KPITypeData.EStatementType.CountDistinctFunctionForProcessStates)
                     .AddTypes(all)
                     .SetResultType(MetadataType.Int)
                     .SetFunction(column => column.Transform(item => item.Count(true), MetadataType.Int))
                     .Build(),
                 new RecordRollUpBuilder(ERollUpType.First,
-                        KPITypeData.EStatementType.First, KPITypeData.EStatementType.Earliest, KPITypeData.EStatementType.BusinessAccountFirst,
-                        KPITypeData.EStatementType.BusinessDeviceFirst, KPITypeData.EStatementType.BusinessProductFirst, KPITypeData.EStatementType.BusinessUserFirst)
+                        KPITypeData.EStatementType.FirstFunctionForEvent, KPITypeData.EStatementType.SortByAndTakeFirstFunctionForEvent, KPITypeData.EStatementType.FirstFunctionForSubprocesses,
+                        KPITypeData.EStatementType.FirstFunctionForArray, KPITypeData.EStatementType.FirstFunctionForProcesses, KPITypeData.EStatementType.FirstFunctionForProcessStates)
                     .AddTypes(all)
                     .Build(),
                 new RecordRollUpBuilder(ERollUpType.Last,
-                        KPITypeData.EStatementType.Last, KPITypeData.EStatementType.Latest, KPITypeData.EStatementType.RecentValue,
-                        KPITypeData.EStatementType.BusinessAccountLast, KPITypeData.EStatementType.BusinessDeviceLast,
-                        KPITypeData.EStatementType.BusinessProductLast, KPITypeData.EStatementType.BusinessUserLast)
+                        KPITypeData.EStatementType.LASTFunctionForEvent, KPITypeData.EStatementType.SortByAndTakeLastFunctionForEvent, KPITypeData.EStatementType.LASTFunctionForEvent,
+                        KPITypeData.EStatementType.LASTFunctionForSubprocesses, KPITypeData.EStatementType.LastFunctionForArray,
+                        KPITypeData.EStatementType.LASTFunctionForProcesses, KPITypeData.EStatementType.LASTFunctionForProcessStates)
                     .AddTypes(all)
                     .Build(),
-                new RecordRollUpBuilder(ERollUpType.Min, KPITypeData.EStatementType.Min)
+                new RecordRollUpBuilder(ERollUpType.Min, KPITypeData.EStatementType.MinimumFunctionForEvent)
                     .AddTypes(ordered)
                     .SetFunction(column => column.Transform(item => item.Min()))
                     .Build(),
-                new RecordRollUpBuilder(ERollUpType.Max, KPITypeData.EStatementType.Max)
+                new RecordRollUpBuilder(ERollUpType.Max, KPITypeData.EStatementType.MaximumFunctionForEvent)
                     .AddTypes(ordered)
                     .SetFunction(column => column.Transform(item => item.Max()))
                     .Build(),
                 // STDEV is rendered per dialect by the query templates (STDDEV_SAMP on MySQL).
-                new RecordRollUpBuilder(ERollUpType.StdDev, KPITypeData.EStatementType.StdDev)
+                new RecordRollUpBuilder(ERollUpType.StdDev, KPITypeData.EStatementType.OneStandartDiviationFunctionForEvent)
                     .AddTypes(numbers)
                     .SetResultType(MetadataType.NullableFloat)
                     .SetFunction(column => column.Transform(item => item.StdDev(), MetadataType.NullableFloat))
                     .Build(),
-                new RecordRollUpBuilder(ERollUpType.Spread, KPITypeData.EStatementType.Spread)
+                new RecordRollUpBuilder(ERollUpType.Spread, KPITypeData.EStatementType.SpreadFunctionForEvent)
                     .AddTypes(numbers)
                     .SetResultType(MetadataType.NullableFloat)
                     .SetFunction(column => column.Transform(item => SqlExtensions.Spread(item), MetadataType.NullableFloat))
                     .Build(),
                 // The range is shown as text, "min - max".
-                new RecordRollUpBuilder(ERollUpType.Range, KPITypeData.EStatementType.Range)
+                new RecordRollUpBuilder(ERollUpType.Range, KPITypeData.EStatementType.DisplayRangeMinMaxFunctionForEvent)
                     .AddTypes(ordered)
                     .SetResultType(MetadataType.String)
                     .SetFunction(column => column.Transform(item => SqlExtensions.Math(item.Min(), SqlExtensions.OpConcat, new SqlConstant(" - "), SqlExtensions.OpConcat, item.Max()), MetadataType.NullableString))
                     .Build(),
-                new RecordRollUpBuilder(ERollUpType.DisplayText, KPITypeData.EStatementType.DisplayText, KPITypeData.EStatementType.Const)
+                new RecordRollUpBuilder(ERollUpType.DisplayText, KPITypeData.EStatementType.DisplayTextFunctionForEvent, KPITypeData.EStatementType.DisplayTextFunctionForEvent)
                     .AddTypes(all)
                     .SetResultType(MetadataType.String)
                     .Build(),

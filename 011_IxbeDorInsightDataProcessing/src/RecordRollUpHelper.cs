@@ -198,7 +198,7 @@ namespace IxbeDor.Insight.DataProcessing {
             if (funcType.HasExpression) {
                 return funcType.Aggregate(column, weight, ConnectionInformation.DatabaseType);
             }
-            else if (funcType.Statements[0] == KPITypeData.EStatementType.DisplayText) {
+            else if (funcType.Statements[0] == KPITypeData.EStatementType.DisplayTextFunctionForEvent) {
                 return TypedExpression.Create(new SqlConstant(displayText), ETypeKind.String);
             }
 
@@ -213,7 +213,7 @@ namespace IxbeDor.Insight.DataProcessing {
 
         public static KPITypeData.EStatementType GetSuitableAggregation(ETypeKind type, KPITypeData.EStatementType stype) {
             // Count is returned as asked without checking the field type.
-            if (stype == KPITypeData.EStatementType.Count) {
+            if (stype == KPITypeData.EStatementType.NumberFunctionForEvent) {
                 return stype;
             }
 
@@ -228,7 +228,7 @@ namespace IxbeDor.Insight.DataProcessing {
             statement = RollUps.FirstOrDefault(item => item.Types.Contains(type));
 
             // Count is the last resort when no roll-up accepts the field type.
-            return statement?.Statements[0] ?? KPITypeData.EStatementType.Count;
+            return statement?.Statements[0] ?? KPITypeData.EStatementType.NumberFunctionForEvent;
         }
 
     }

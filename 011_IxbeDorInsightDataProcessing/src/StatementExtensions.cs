@@ -48,82 +48,82 @@ namespace IxbeDor.Insight.DataProcessing
 		}
 
 		/// <summary>
-		/// Invalid is the only statement type treated as empty.
+		/// EmptyStatement is the only statement type treated as empty.
 		/// </summary>
 		public static Boolean IsEmpty(this EStatementType value)
 		{
-			return value == EStatementType.Invalid;
+			return value == EStatementType.EmptyStatement;
 		}
 
 		/// <summary>
 		/// Returns null for statement types that do not aggregate by themselves, such as
-		/// Expression, Field or Percentile. Throws for values not listed, so a new statement type
-		/// must be added here explicitly. The Business* variants collapse onto the same kind as
+		/// MathExpression, Formula or the condition statements. Throws for values not listed, so a new statement type
+		/// must be added here explicitly. The array, sub-process, process and process-state variants collapse onto the same kind as
 		/// their plain counterparts.
 		/// </summary>
 		public static AggregationKind? AsAggregationKind(this EStatementType value)
 		{
 			switch (value)
 			{
-				case EStatementType.Count:
-				case EStatementType.BusinessAccountCount:
-				case EStatementType.BusinessDeviceCount:
-				case EStatementType.BusinessProductCount:
-				case EStatementType.BusinessUserCount:
+				case EStatementType.NumberFunctionForEvent:
+				case EStatementType.NumberFunctionForSubprocesses:
+				case EStatementType.NumberFunctionForArray:
+				case EStatementType.NumberFunctionForProcesses:
+				case EStatementType.NumberFunctionForProcessStates:
 					return AggregationKind.Count;
-				case EStatementType.CountDistinct:
-				case EStatementType.BusinessAccountCountDistinct:
-				case EStatementType.BusinessProductCountDistinct:
-				case EStatementType.BusinessUserCountDistinct:
+				case EStatementType.CountDistinctFunctionForEvent:
+				case EStatementType.CountDistinctFunctionForSubprocesses:
+				case EStatementType.CountDistinctFunctionForProcesses:
+				case EStatementType.CountDistinctFunctionForProcessStates:
 					return AggregationKind.CountDistinct;
-				case EStatementType.First:
-				case EStatementType.Earliest:
-				case EStatementType.BusinessAccountFirst:
-				case EStatementType.BusinessDeviceFirst:
-				case EStatementType.BusinessProductFirst:
-				case EStatementType.BusinessUserFirst:
+				case EStatementType.FirstFunctionForEvent:
+				case EStatementType.SortByAndTakeFirstFunctionForEvent:
+				case EStatementType.FirstFunctionForSubprocesses:
+				case EStatementType.FirstFunctionForArray:
+				case EStatementType.FirstFunctionForProcesses:
+				case EStatementType.FirstFunctionForProcessStates:
 					return AggregationKind.First;
-				case EStatementType.Last:
-				case EStatementType.Latest:
-				case EStatementType.BusinessAccountLast:
-				case EStatementType.BusinessDeviceLast:
-				case EStatementType.BusinessProductLast:
-				case EStatementType.BusinessUserLast:
+				case EStatementType.LASTFunctionForEvent:
+				case EStatementType.SortByAndTakeLastFunctionForEvent:
+				case EStatementType.LASTFunctionForSubprocesses:
+				case EStatementType.LastFunctionForArray:
+				case EStatementType.LASTFunctionForProcesses:
+				case EStatementType.LASTFunctionForProcessStates:
 					return AggregationKind.Last;
-				case EStatementType.Const:
+				case EStatementType.DisplayTextFunctionForEvent:
 					return AggregationKind.Const;
-				case EStatementType.Min:
+				case EStatementType.MinimumFunctionForEvent:
 					return AggregationKind.Min;
-				case EStatementType.Max:
+				case EStatementType.MaximumFunctionForEvent:
 					return AggregationKind.Max;
-				case EStatementType.Range:
+				case EStatementType.DisplayRangeMinMaxFunctionForEvent:
 					return AggregationKind.Range;
-				case EStatementType.Sum:
-				case EStatementType.BusinessAccountSum:
-				case EStatementType.BusinessDeviceSum:
-				case EStatementType.BusinessProductSum:
-				case EStatementType.BusinessUserSum:
+				case EStatementType.SUMFunctionForEvent:
+				case EStatementType.SUMFunctionForSubprocesses:
+				case EStatementType.SUMFunctionForArray:
+				case EStatementType.SUMFunctionForProcesses:
+				case EStatementType.SUMFunctionForProcessStates:
 					return AggregationKind.Sum;
-				case EStatementType.Average:
-				case EStatementType.Avg:
-				case EStatementType.BusinessAccountAvg:
-				case EStatementType.BusinessDeviceAvg:
-				case EStatementType.BusinessProductAvg:
-				case EStatementType.BusinessUserAvg:
+				case EStatementType.MEANFunctionForEvent:
+				case EStatementType.MEANWeightedByFunctionForEvent:
+				case EStatementType.MEANFunctionForSubprocesses:
+				case EStatementType.MEANFunctionForArray:
+				case EStatementType.MEANFunctionForProcesses:
+				case EStatementType.MEANFunctionForProcessStates:
 					return AggregationKind.Average;
-				case EStatementType.StdDev:
+				case EStatementType.OneStandartDiviationFunctionForEvent:
 					return AggregationKind.StdDev;
-				case EStatementType.Median:
+				case EStatementType.MedianFunctionForEvent:
 					return AggregationKind.Median;
-				case EStatementType.Spread:
+				case EStatementType.SpreadFunctionForEvent:
 					return AggregationKind.Spread;
-				case EStatementType.Invalid:
-				case EStatementType.Expression:
-				case EStatementType.Constant:
-				case EStatementType.Variable:
-				case EStatementType.DataType:
-				case EStatementType.Field:
-				case EStatementType.Percentile:
+				case EStatementType.EmptyStatement:
+				case EStatementType.MathExpression:
+				case EStatementType.Formula:
+				case EStatementType.ConditionStatement:
+				case EStatementType.CaseConditionStatement:
+				case EStatementType.SupplyChainKPIFunction:
+				case EStatementType.NumberOfDiviationsFunctionForEvent:
 					return null;
 				default:
 					throw new ArgumentOutOfRangeException(nameof(value), value, String.Empty);
@@ -267,7 +267,7 @@ namespace IxbeDor.Insight.DataProcessing
 		}
 
 		/// <summary>
-		/// Each stored setting maps to the plain statement type, never to a Business* variant.
+		/// Each stored setting maps to the plain statement type, never to an array or process variant.
 		/// Values not listed throw.
 		/// </summary>
 		public static EStatementType ToStatementType(this AggregationType value)
@@ -275,27 +275,27 @@ namespace IxbeDor.Insight.DataProcessing
 			switch (value)
 			{
 				case AggregationType.Sum:
-					return EStatementType.Sum;
+					return EStatementType.SUMFunctionForEvent;
 				case AggregationType.Average:
-					return EStatementType.Average;
+					return EStatementType.MEANFunctionForEvent;
 				case AggregationType.Count:
-					return EStatementType.Count;
+					return EStatementType.NumberFunctionForEvent;
 				case AggregationType.First:
-					return EStatementType.First;
+					return EStatementType.FirstFunctionForEvent;
 				case AggregationType.Last:
-					return EStatementType.Last;
+					return EStatementType.LASTFunctionForEvent;
 				case AggregationType.Maximum:
-					return EStatementType.Max;
+					return EStatementType.MaximumFunctionForEvent;
 				case AggregationType.Minimum:
-					return EStatementType.Min;
+					return EStatementType.MinimumFunctionForEvent;
 				case AggregationType.CountDistinct:
-					return EStatementType.CountDistinct;
+					return EStatementType.CountDistinctFunctionForEvent;
 				case AggregationType.OneStandardDeviation:
-					return EStatementType.StdDev;
+					return EStatementType.OneStandartDiviationFunctionForEvent;
 				case AggregationType.Median:
-					return EStatementType.Median;
+					return EStatementType.MedianFunctionForEvent;
 				case AggregationType.Spread:
-					return EStatementType.Spread;
+					return EStatementType.SpreadFunctionForEvent;
 				default:
 					throw new ArgumentOutOfRangeException(nameof(value), value, null);
 			}
@@ -308,53 +308,53 @@ namespace IxbeDor.Insight.DataProcessing
 		{
 			switch (value)
 			{
-				case EStatementType.Count:
-				case EStatementType.BusinessAccountCount:
-				case EStatementType.BusinessDeviceCount:
-				case EStatementType.BusinessProductCount:
-				case EStatementType.BusinessUserCount:
+				case EStatementType.NumberFunctionForEvent:
+				case EStatementType.NumberFunctionForSubprocesses:
+				case EStatementType.NumberFunctionForArray:
+				case EStatementType.NumberFunctionForProcesses:
+				case EStatementType.NumberFunctionForProcessStates:
 					return AggregationType.Count;
-				case EStatementType.CountDistinct:
-				case EStatementType.BusinessAccountCountDistinct:
-				case EStatementType.BusinessProductCountDistinct:
-				case EStatementType.BusinessUserCountDistinct:
+				case EStatementType.CountDistinctFunctionForEvent:
+				case EStatementType.CountDistinctFunctionForSubprocesses:
+				case EStatementType.CountDistinctFunctionForProcesses:
+				case EStatementType.CountDistinctFunctionForProcessStates:
 					return AggregationType.CountDistinct;
-				case EStatementType.First:
-				case EStatementType.Earliest:
-				case EStatementType.BusinessAccountFirst:
-				case EStatementType.BusinessDeviceFirst:
-				case EStatementType.BusinessProductFirst:
-				case EStatementType.BusinessUserFirst:
+				case EStatementType.FirstFunctionForEvent:
+				case EStatementType.SortByAndTakeFirstFunctionForEvent:
+				case EStatementType.FirstFunctionForSubprocesses:
+				case EStatementType.FirstFunctionForArray:
+				case EStatementType.FirstFunctionForProcesses:
+				case EStatementType.FirstFunctionForProcessStates:
 					return AggregationType.First;
-				case EStatementType.Last:
-				case EStatementType.Latest:
-				case EStatementType.BusinessAccountLast:
-				case EStatementType.BusinessDeviceLast:
-				case EStatementType.BusinessProductLast:
-				case EStatementType.BusinessUserLast:
+				case EStatementType.LASTFunctionForEvent:
+				case EStatementType.SortByAndTakeLastFunctionForEvent:
+				case EStatementType.LASTFunctionForSubprocesses:
+				case EStatementType.LastFunctionForArray:
+				case EStatementType.LASTFunctionForProcesses:
+				case EStatementType.LASTFunctionForProcessStates:
 					return AggregationType.Last;
-				case EStatementType.Min:
+				case EStatementType.MinimumFunctionForEvent:
 					return AggregationType.Minimum;
-				case EStatementType.Max:
+				case EStatementType.MaximumFunctionForEvent:
 					return AggregationType.Maximum;
-				case EStatementType.Sum:
-				case EStatementType.BusinessAccountSum:
-				case EStatementType.BusinessDeviceSum:
-				case EStatementType.BusinessProductSum:
-				case EStatementType.BusinessUserSum:
+				case EStatementType.SUMFunctionForEvent:
+				case EStatementType.SUMFunctionForSubprocesses:
+				case EStatementType.SUMFunctionForArray:
+				case EStatementType.SUMFunctionForProcesses:
+				case EStatementType.SUMFunctionForProcessStates:
 					return AggregationType.Sum;
-				case EStatementType.Average:
-				case EStatementType.Avg:
-				case EStatementType.BusinessAccountAvg:
-				case EStatementType.BusinessDeviceAvg:
-				case EStatementType.BusinessProductAvg:
-				case EStatementType.BusinessUserAvg:
+				case EStatementType.MEANFunctionForEvent:
+				case EStatementType.MEANWeightedByFunctionForEvent:
+				case EStatementType.MEANFunctionForSubprocesses:
+				case EStatementType.MEANFunctionForArray:
+				case EStatementType.MEANFunctionForProcesses:
+				case EStatementType.MEANFunctionForProcessStates:
 					return AggregationType.Average;
-				case EStatementType.StdDev:
+				case EStatementType.OneStandartDiviationFunctionForEvent:
 					return AggregationType.OneStandardDeviation;
-				case EStatementType.Median:
+				case EStatementType.MedianFunctionForEvent:
 					return AggregationType.Median;
-				case EStatementType.Spread:
+				case EStatementType.SpreadFunctionForEvent:
 					return AggregationType.Spread;
 				default:
 					throw new ArgumentOutOfRangeException(nameof(value), value, null);
