@@ -7,10 +7,8 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.Exceptions;
 
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.DBCore.SqlLayer.Extensions.Contrib;
 
 namespace IxbeDor.Insight.DataProcessing
 {
@@ -120,7 +118,7 @@ namespace IxbeDor.Insight.DataProcessing
 			foreach (DimensionMetadata item in metadata.Fields)
 			{
 				var column = table.CreateColumn(item);
-				if (item.Kind == DimensionPurpose.Metric)
+				if (item.Kind == DimensionPurpose.Value)
 				{
 					var metric = metadata.Metrics[item];
 					// A metric's weight resolves only to a weight column created above; when the
@@ -133,7 +131,7 @@ namespace IxbeDor.Insight.DataProcessing
 				}
 				// Attributes are grouped when no dimension set is given, when the set names them,
 				// or when they carry a filter, even if the set leaves them out.
-				if (item.Kind == DimensionPurpose.Attribute && (dimensions == null || dimensions.Contains(item.Key) || item.Filter != null))
+				if (item.Kind == DimensionPurpose.Dimension && (dimensions == null || dimensions.Contains(item.Key) || item.Filter != null))
 					AddGrouping(item, column);
 			}
 

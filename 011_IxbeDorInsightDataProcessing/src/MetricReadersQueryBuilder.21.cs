@@ -2,7 +2,6 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Interfaces;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.Dbms;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using System;
 using System.Collections;
@@ -197,7 +196,7 @@ namespace IxbeDor.Insight.DataProcessing
 
                 var (query, connection) = BuildMultiQuery(filters);
 
-                return new ExternalQuery(query.Select, connection, null, null, null, null, null, query.Queries, false);
+                return new ExternalQuery(query.Select, connection, (IEnumerable<ExpressionIndex>)null, null, null, null, null, query.Queries, false);
             }
 
             public (MetricMultiQuery, ConnectionInformation) BuildMultiQuery(ExternalQueryFilters externalQueryFilters = null)
@@ -211,9 +210,9 @@ namespace IxbeDor.Insight.DataProcessing
                     return (null, null);
                 }
 
-                // The connection is resolved only after a query item exists, so an empty result
-                // returns (null, null) without touching the connection.
-                var connection = Key.Metric.GetOnDemandConnection(Parameters);
+                // The query runs on the connection the single-query parameters chose; an empty
+                // result returns (null, null) above.
+                var connection = SingleParameters.ConnectionInformation;
 
                 return (
                     Builder.BuildOptimizedQueries(Key, Series, item, SingleParameters, TopLevel),
@@ -439,7 +438,7 @@ namespace IxbeDor.Insight.DataProcessing
         [DebuggerDisplay("DbName = {DbName}")]
         private sealed class PreaggregatedTableKey
         {
-            public PreaggregatedTableKey(string dbName, ReadOnlyHashSet<string> dimensions, TypeUtils.ETimeInterval interval)
+            public PreaggregatedTableKey(string dbName, ReadOnlyHashSet<string> dimensions, Common.TypeUtils.ETimeInterval interval)
             {
                 if (dbName == null)
                     throw new ArgumentNullException("dbName");
@@ -454,7 +453,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             public ReadOnlyHashSet<string> Dimensions { get; }
 
-            public TypeUtils.ETimeInterval Interval { get; }
+            public Common.TypeUtils.ETimeInterval Interval { get; }
         }
 
         [DebuggerDisplay("DbName = {DbName}, IsGroupingRequired={IsGroupingRequired}")]

@@ -3,9 +3,6 @@ using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.DocumentModels.Filters;
-using IxbeDor.Insight.DataDefs.DocumentModels.SqlSource;
-using IxbeDor.Insight.DataDefs.Expressions.Time;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using Newtonsoft.Json;
 using System;
@@ -107,7 +104,7 @@ namespace IxbeDor.Insight.DataProcessing
         private string Translate(string value)
         {
             // A missing translation becomes an empty string, so callers never receive null.
-            return Project.LocalizationTables.Translate(value, TranslationMap) ?? string.Empty;
+            return DataDefs.Project.LocalizationTables.Translate(value, TranslationMap) ?? string.Empty;
         }
 
         /// <summary>
@@ -153,7 +150,7 @@ namespace IxbeDor.Insight.DataProcessing
             if (key == null)
                 throw new ArgumentNullException(nameof(key));
 
-            return Results.GetItemOrDefault(key, defaultValue: null);
+            return Results.GetItemOrDefault(key, @default: null);
         }
 
 		/// <summary>
@@ -263,7 +260,7 @@ namespace IxbeDor.Insight.DataProcessing
                     preAggregatedTableResult.IsGroupingRequired;
 
             var queryResult = isGroupingRequired ?
-                key.GroupResult(value, weight, applyGroupFunc: false) :
+                key.GroupResult(value, weight, byTime: false) :
                 new GroupingResult(value, weight);
 
             queryResult.ApplyGroupResult(select);
@@ -272,7 +269,7 @@ namespace IxbeDor.Insight.DataProcessing
             // IsShouldGroupMetricByTimeDrilldown relies on this case.
             var time = ((MetadataItem<string>)metadata.Time) != null ?
                 table.CreateColumn((MetadataItem<string>)metadata.Time).AsSimple() :
-                GetDefaultTimeExpression();
+                QueryExtensions.GetDefaultTimeExpression();
 
             var dimensions = key.DimensionExpressions(table);
 
@@ -298,8 +295,8 @@ namespace IxbeDor.Insight.DataProcessing
                 time,
                 drillDowns,
                 dimensions,
-                processes: null,
-                source: null
+                queries: null,
+                external: null
             );
 
             ApplyFilters(key, query);

@@ -1,4 +1,5 @@
 using System;
+using JetBrains.Annotations;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
@@ -73,7 +74,7 @@ namespace IxbeDor.Insight.DataProcessing
         [CanBeNull]
         private static ITypedExpression<ISqlExpression> GetDrillDown([NotNull] DrillDownKey drillDownKey, [NotNull] OnDemandQuerySource querySource,
             [NotNull] IDictionary<string, ITypedExpression<ISqlExpression>> dimensions, [CanBeNull] ITypedExpression<ISqlExpression> time,
-            CalendarOptions calendar = null)
+            CalendarOptions calendar = default)
         {
             if (dimensions == null) throw new ArgumentNullException(nameof(dimensions));
             if (querySource == null) throw new ArgumentNullException(nameof(querySource));
@@ -81,8 +82,8 @@ namespace IxbeDor.Insight.DataProcessing
             if (drillDownKey.IsTimed)
             {
                 var timeVal = drillDownKey.Frequency;
-                // A Total frequency means no time bucketing, so the raw time expression is used.
-                if (timeVal == ETimeInterval.Total || time == null)
+                // A Default frequency means no time bucketing, so the raw time expression is used.
+                if (timeVal == ETimeInterval.Default || time == null)
                     return time;
                 return time.Transform(item => item.Measure(timeVal, calendar));
             }
@@ -119,15 +120,15 @@ namespace IxbeDor.Insight.DataProcessing
         [NotNull]
         static protected DrillDownDictionary<ITypedExpression<ISqlExpression>> GetDrillDowns([NotNull] OnDemandQuerySource querySource,
             [NotNull] IEnumerable<ColumnDrillDown> drillDowns, [NotNull] IDictionary<string, ITypedExpression<ISqlExpression>> dimensions,
-            [NotNull] ITypedExpression<ISqlExpression> time, [CanBeNull] CalendarOptions calendar = null)
+            [NotNull] ITypedExpression<ISqlExpression> time, [CanBeNull] CalendarOptions calendar = default)
         {
             if (querySource == null) throw new ArgumentNullException(nameof(querySource));
             if (drillDowns == null) throw new ArgumentNullException(nameof(drillDowns));
             if (dimensions == null) throw new ArgumentNullException(nameof(dimensions));
             if (time == null) throw new ArgumentNullException(nameof(time));
-            // Only lookup dimensions count for ordering. Other dimensions get index -1 and keep
+            // Only dimension-purpose items count for ordering. Other dimensions get index -1 and keep
             // their relative order, because OrderBy is stable.
-            var dimensionKeys = querySource.Document.Items.Where(item => item.Purpose == DimensionPurpose.ForLookup).Select(item => item.Id).ToList();
+            var dimensionKeys = querySource.Document.Items.Where(item => item.Purpose == DimensionPurpose.Dimension).Select(item => item.Id).ToList();
             // Drill-downs with no expression (unknown dimension or non-timed kinds of other types)
             // are dropped before ordering.
             return drillDowns.Select(item => new {item, exp = GetDrillDown(item.Key, querySource, dimensions, time, calendar)}).Where(a => a.exp != null)
@@ -383,10 +384,10 @@ namespace IxbeDor.Insight.DataProcessing
             // Only SQL Server, Oracle and MySQL have a first/last plan. Other engines throw.
             switch (connection.DatabaseType)
             {
-                case EDatabaseType.SqlServer:
+                case EDatabaseType.MS_SQL_Server:
                 case EDatabaseType.Oracle:
                     return GetFirstLastGenteral(type, metric, key, parameters, queryParameters, requestedDimensions);
-                case EDatabaseType.MySql:
+                case EDatabaseType.MySql5:
                     return GetFirstLastMySql(type, metric, key, parameters, queryParameters, requestedDimensions);
                 default:
                     throw new ArgumentException("First Last functions is not supported for this database type.");
@@ -492,7 +493,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             switch (connection.DatabaseType)
             {
-                case EDatabaseType.MySql:
+                case EDatabaseType.MySql5:
                     return GetPercentileQueryForMySql(metric, key, parameters, queryParameters, dimensions);
                 case EDatabaseType.Oracle:
                     return GetPercentileQueryForOracle(metric, key, parameters, queryParameters, dimensions);
@@ -508,7 +509,7 @@ namespace IxbeDor.Insight.DataProcessing
             if (parameters == null) throw new ArgumentNullException(nameof(parameters));
             var connection = metric.GetOnDemandConnection(parameters);
             
-            if (connection.DatabaseType == EDatabaseType.MySql)
+            if (connection.DatabaseType == EDatabaseType.MySql5)
                 return GetPercentileRankForMySql(getQuery);
             return GetPercentileRankGeneral(getQuery);
         }
@@ -525,7 +526,7 @@ namespace IxbeDor.Insight.DataProcessing
             var desc = GetPercentileDescription(metric);
             var innerExpr = querySource.GetExpression(desc.Argument);
             var percentileValue = desc.Percent != null ? querySource.GetExpression(desc.Percent) : null;
-            var resultType = MetadataType.Get(metric.ResultType());
+            var resultType = MetadataType.Get(metric.ResultType(), true);
             var result = TypedExpression.Typed(querySource.GetExpression(desc.Statement, element =>
             {
                 if (!(element is SpecialAggregationFunctionOperand func))
@@ -913,7 +914,7 @@ namespace IxbeDor.Insight.DataProcessing
         {
             var querySource = CreateSource(metric, key, parameters, queryParameters, dimensions);
             var desc = GetPercentileDescription(metric);
-            var resultType = MetadataType.Get(metric.ResultType());
+            var resultType = MetadataType.Get(metric.ResultType(), true);
             var argument = TypedExpression.Typed(querySource.GetExpression(desc.Argument), resultType);
             var time = querySource.GetTime(key.TimeShift());
             var dimensionValues = querySource.GetDimensions(metric.BrowsableDimensionKeys());
@@ -1050,7 +1051,7 @@ namespace IxbeDor.Insight.DataProcessing
             /// </summary>
             public bool NeedFilterForMain => Time != null && QuerySource != null;
 
-            internal MetricQuery ToMetricQuery([NotNull] MetricResultKey key, [CanBeNull] ExternalQuerySource external)
+            internal MetricQuery ToMetricQuery([NotNull] MetricResultKey key, [CanBeNull] ExternalQuerySource external = null)
             {
                 if (key == null) throw new ArgumentNullException(nameof(key));
                 // When the outer query has no source of its own, external results come from the

@@ -10,9 +10,9 @@ namespace IxbeDor.Insight.DataProcessing
         /// On Oracle the id column gets no default, so the database generates none; on other types
         /// it defaults to a new guid.
         /// </summary>
-        public ProfilerQueriesTable(EDatabaseType databaseType = EDatabaseType.MSSQL)
+        public ProfilerQueriesTable(EDatabaseType databaseType = EDatabaseType.MS_SQL_Server)
         {
-            var guid = databaseType == EDatabaseType.Oracle ? null : SqlExtensions.CreateGuid();
+            var guid = databaseType == EDatabaseType.Oracle ? null : new SQLFunction("GETGUID");
 
             // A null schema leaves the table name unqualified.
             Table = new SQLTable("ProfilerQueries", (string)null);

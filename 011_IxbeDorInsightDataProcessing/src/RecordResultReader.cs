@@ -1,4 +1,5 @@
 using System;
+using JetBrains.Annotations;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics.CodeAnalysis;
@@ -417,7 +418,7 @@ namespace IxbeDor.Insight.DataProcessing
                                 }
 
                                 var value = accessor(field.Value);
-                                if (value != null && column.HasAggregation() && column.RollUpMethod.RollUpType == EStatementType.Count && !query.Level.ToRecords)
+                                if (value != null && column.HasAggregation() && column.RollUpMethod.RollUpType == EStatementType.NumberFunctionForEvent && !query.Level.ToRecords)
                                 {
                                     // In case of BigQuery Sum over integers will be converted to BIGINT by default.
                                     value = Convert.ToInt32(value);
@@ -435,7 +436,7 @@ namespace IxbeDor.Insight.DataProcessing
                             // page. Example: with start index 0 and a maximum of 1000, the 1000th
                             // row read throws.
                             int actual = parameters.Paging.StartIndex + rows.Count;
-                            if (!parameters.FlatResult && parameters.Source == EDataRequestSource.Ui && parameters.MaxNumberOfRows <= actual)
+                            if (!parameters.FlatResult && parameters.Source == EDataRequestSource.Dashboard && parameters.MaxNumberOfRows <= actual)
                             {
                                 throw new TooManyRowsException(parameters.Paging.Size);
                             }
@@ -523,7 +524,7 @@ namespace IxbeDor.Insight.DataProcessing
             }
             else
             {
-                var query = result.Query.Select;
+                ISqlQuery query = result.Query.Select;
 
                 if (processFilterValues != null)
                 {
@@ -752,7 +753,7 @@ namespace IxbeDor.Insight.DataProcessing
                 throw new ArgumentNullException(nameof(buildQuery));
             }
 
-            var readerQuery = query.Select;
+            ISqlQuery readerQuery = query.Select;
 
             if (processFilterValues != null && builder.ShouldApplyExternalFilters(parameters, query.Context.ResultConnection, query.InternalQuery))
             {

@@ -50,14 +50,14 @@ namespace IxbeDor.Insight.DataProcessing
             }
         }
 
-        internal static DateTime cti(IList<ResultDrillDown> row, int idx)
+        internal static DateTime GetStartIntereval(IList<ResultDrillDown> row, int idx)
         {
             // A drill-down with no time value sorts and compares as the open start of the
             // interval, InfinityFrom.
             return row[idx].Time ?? Common.TypeUtils.DateTimeInterval.InfinityFrom;
         }
         
-        internal static MetadataType ctk(object fixedValue)
+        internal static MetadataType GetFixedValueType(object fixedValue)
         {
             // A fixed value given as text is parsed first, so its type comes from the parsed value
             // and not from the string. Text that parses to null counts as a nullable string.
@@ -184,7 +184,7 @@ namespace IxbeDor.Insight.DataProcessing
                 // series rejects its cell.
                 return row.DrillDowns.Count <= 1 && SeriesesFilters
                     .Any(series => series.Value
-                        .Any(f => !f.IsSatisfy(row.Values[series.Key].Result(), EDatabaseType.MSSQL)));
+                        .Any(f => !f.IsSatisfy(row.Values[series.Key].Result(), EDatabaseType.MS_SQL_Server)));
             }
 
             private bool IsFilteredByDrillDowns(ResultRow row)
@@ -197,7 +197,7 @@ namespace IxbeDor.Insight.DataProcessing
                 // Rows without drill-downs are never dropped by drill-down filters.
                 return row.DrillDowns.Any() && TopLevelDrilldownFilters
                            .Any(filters => filters.Value
-                               .Any(filter => !filter.IsSatisfy(row.DrillDowns[filters.Key].Result(), EDatabaseType.MSSQL)));
+                               .Any(filter => !filter.IsSatisfy(row.DrillDowns[filters.Key].Result(), EDatabaseType.MS_SQL_Server)));
             }
         }
 
@@ -625,7 +625,7 @@ namespace IxbeDor.Insight.DataProcessing
 
                 // Each parent row is emitted directly before its sorted children. The root has no
                 // row, so it adds nothing.
-                return branch.Row == null ? result : branch.Row.Single().Concat(result);
+                return branch.Row == null ? result : Sequence.Single(branch.Row).Concat(result);
             }
         }
 

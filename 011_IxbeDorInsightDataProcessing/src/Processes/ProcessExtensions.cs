@@ -97,7 +97,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// Expanded comparison treats [1,1,2] and [1,2] as different paths. Collapsed comparison
 		/// treats them as the same.
 		/// </summary>
-		public static EqualityComparer<IReadOnlyList<int>> GetPathEqualityComparer(bool collapsed)
+		public static EqualityComparer<IReadOnlyList<int>> GetPathEqualityComparer(this bool collapsed)
 		{
 			return collapsed ? CollapsedPathEqualityComparer : ExpandedPathEqualityComparer;
 		}
@@ -108,7 +108,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// Merges only adjacent repeats, so [3,3,5,3] becomes [3,5,3]. An empty path gives an empty
 		/// list. The result is always a new list.
 		/// </summary>
-		public static IList<int> CollapsePath(ICollection<int> path)
+		public static IList<int> CollapsePath(this ICollection<int> path)
 		{
 			if (path == null)
 			{
@@ -118,7 +118,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			return CollapsePathCore(path);
 		}
 
-		public static IReadOnlyList<int> CollapsePath(IReadOnlyCollection<int> path)
+		public static IReadOnlyList<int> CollapsePath(this IReadOnlyCollection<int> path)
 		{
 			if (path == null)
 			{
@@ -132,7 +132,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// The null check runs here, when the method is called. Inside the iterator below it would
 		/// be deferred until the first enumeration.
 		/// </summary>
-		public static IEnumerable<int> CollapsePath(IEnumerable<int> path)
+		public static IEnumerable<int> CollapsePath(this IEnumerable<int> path)
 		{
 			if (path == null)
 			{
@@ -222,7 +222,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// The result is as long as the collapsed path, and its sum equals the input count. An
 		/// empty path gives an empty list.
 		/// </summary>
-		public static IReadOnlyList<int> GetCollapsedPathLength(IReadOnlyCollection<int> expandedPath)
+		public static IReadOnlyList<int> GetCollapsedPathLength(this IReadOnlyCollection<int> expandedPath)
 		{
 			if (expandedPath == null)
 			{
@@ -254,7 +254,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// <summary>
 		/// Returns the same format as BuildPathStepItem. For example, 7 gives "&lt;7&gt;".
 		/// </summary>
-		public static string ToPathStepItem(int step)
+		public static string ToPathStepItem(this int step)
 		{
 			if (step >= 0 && step < StepItems.Length)
 			{
@@ -277,7 +277,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// A null path gives an empty string, the same as an empty path. For example, [1,12] gives
 		/// "&lt;1&gt;&lt;12&gt;".
 		/// </summary>
-		public static string ToSequenceString(IEnumerable<int> path)
+		public static string ToSequenceString(this IEnumerable<int> path)
 		{
 			if (path == null)
 			{
@@ -323,7 +323,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// postfix or symbol adds nothing. For example, [1,-1,3] with "%" gives
 		/// "&lt;1&gt;%&lt;3&gt;".
 		/// </summary>
-		public static string ToPatternString(IEnumerable<int> path, string anyStepSymbol, string prefix = null,
+		public static string ToPatternString(this IEnumerable<int> path, string anyStepSymbol, string prefix = null,
 			string postfix = null)
 		{
 			if (path == null)
@@ -351,7 +351,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// <summary>
 		/// Collapses before encoding. For example, [4,4,5] gives "&lt;4&gt;&lt;5&gt;".
 		/// </summary>
-		public static string ToCollapsedSequenceString(IEnumerable<int> path)
+		public static string ToCollapsedSequenceString(this IEnumerable<int> path)
 		{
 			if (path == null)
 			{
@@ -368,7 +368,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// empty pieces between "&gt;&lt;", and RemoveEmptyEntries drops them, giving [1,12]. A
 		/// piece that is not an integer causes a FormatException.
 		/// </summary>
-		public static ProcessStepSequence ParseSequence(string value)
+		public static ProcessStepSequence ParseSequence(this string value)
 		{
 			if (string.IsNullOrEmpty(value))
 			{
@@ -647,10 +647,10 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			switch (filterType)
 			{
 				case EFilterType.Equal:
-				case EFilterType.In:
+				case EFilterType.WhereIn:
 					return true;
 				case EFilterType.NotEqual:
-				case EFilterType.NotIn:
+				case EFilterType.WhereNotIn:
 					return false;
 				default:
 					return null;
@@ -678,7 +678,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			// Reversed as a multi-map, so groups that share a name are all picked by one filter.
 			IDictionary<TValue, IList<TKey>> reversed = values.ToMultiDictionary(item => item.Value, item => item.Key);
 			var valuesSets = filters.Select(filter =>
-				reversed.Where(item => filter.IsSatisfy(item.Key, EDatabaseType.Source)).SelectMany(item => item.Value))
+				reversed.Where(item => filter.IsSatisfy(item.Key, EDatabaseType.Unknown_Database)).SelectMany(item => item.Value))
 				.ToList();
 
 			return valuesSets.Any() ? ValuesSet.Positive(valuesSets.Aggregate((acc, item) => acc.Intersect(item))) : ValuesSet<TKey>.All;
@@ -902,9 +902,9 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 					return filter.Values.Single() == null ? FilterValue.NotIn(allValues) : filter;
 				case EFilterType.NotEqual:
 					return filter.Values.Single() == null ? FilterValue.In(allValues) : filter;
-				case EFilterType.In:
+				case EFilterType.WhereIn:
 					return filter.Values.Any(item => item == null) ? FilterValue.NotIn(allValues.Except(filter.Values)) : filter;
-				case EFilterType.NotIn:
+				case EFilterType.WhereNotIn:
 					return filter.Values.Any(item => item == null) ? FilterValue.In(allValues.Except(filter.Values)) : filter;
 				case EFilterType.And:
 					// And and Or are rewritten recursively, so nested null tests are reduced too.
@@ -912,18 +912,14 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 				case EFilterType.Or:
 					return FilterValue.Or(filter.Values.Cast<FilterValue>().ReduceNullFilterValues(allValues));
 				// These types carry no null test to rewrite and are passed through unchanged.
-				case EFilterType.None:
+				case EFilterType.Unknown:
 				case EFilterType.Like:
-				case EFilterType.True:
-				case EFilterType.False:
-				case EFilterType.StartsWith:
-				case EFilterType.EndsWith:
+				case EFilterType.Starts:
+				case EFilterType.Ends:
 				case EFilterType.Greater:
 				case EFilterType.GreaterOrEqual:
 				case EFilterType.Less:
 				case EFilterType.LessOrEqual:
-				case EFilterType.Regexp:
-				case EFilterType.Not:
 					return filter;
 				// A filter type missing from this list throws instead of passing through silently.
 				default:
@@ -981,7 +977,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			}
 
 			return process.Steps.SelectMany(step => step.VariableMapping, (step, mapping) => new {step, mapping})
-				.Where(a => a.mapping.Direction.HasFlag(VariableMappingDirections.Out))
+				.Where(a => a.mapping.Direction.HasFlag(ELinkDirection.FromRecordToProcess))
 				.Select(a => a.mapping.ProcessPropertyId).Distinct();
 		}
 

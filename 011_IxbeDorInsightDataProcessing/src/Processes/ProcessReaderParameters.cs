@@ -202,7 +202,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			SourceId sourceId,
 			ObjectId objectId,
 			ProcessItemKind itemKind,
-			CalendarOptions calendar = CalendarOptions.Regular)
+			CalendarOptions calendar = default(CalendarOptions))
 		{
 			// Only sourceId is checked for null. The other keys are non-nullable in this
 			// signature.
@@ -298,7 +298,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 
 			// Each bottleneck is cloned as well as the dictionary, so the two instances do not
 			// share bottleneck objects.
-			this.Bottlenecks                    = other.Bottlenecks.Clone(item => item.Clone());
+			this.Bottlenecks                    = other.Bottlenecks.Clone(cloneValue: item => item.Clone());
 			this.TransitionColorConditions      = other.TransitionColorConditions.Clone();
 			this.MetricByProcessChart           = other.MetricByProcessChart != null ? new QuerySeries(other.MetricByProcessChart, true) : null;
 
@@ -381,7 +381,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// <remarks>
 		/// <para>Does not test if <see cref="TimeInterval"/> specifies "now" as single value.</para>
 		/// </remarks>
-		public bool HasFilters(DateTimeRange interval, EIntervalMatching matching = EIntervalMatching.ByFact)
+		public bool HasFilters(DateTimeRange interval, EIntervalMatching matching = EIntervalMatching.Default)
 		{
 			// Any interval or matching mode that differs from this instance's own counts as a
 			// filter, even when no other filter is set. The default matching is ByFact.
@@ -466,12 +466,12 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 				.Value("GetSwimlaneGroupsFilterExpression", this.GetSwimlaneGroupsFilterExpression(builder.Context.Project), item => item.ToLogString(builder))
 				.Value("GetInstanceFiltersExpression", instanceFilter != this.InstanceFilter, instanceFilter, item => item.ToLogString(builder))
 
-				.MultiDictionary(nameof(this.UserFilters), this.UserFilters)
+				.MultiDictionary<UserFilterKey, ItemHashSet<string>, string>(nameof(this.UserFilters), this.UserFilters)
 				.Dictionary(nameof(this.ParameterValues), this.ParameterValues, item => builder.Context.FormatParameter(item.Key, item.Value))
 				.Value("<" + nameof(this.UserFilters) + " has empty values!" + ">", this.UserFilters.HasEmptyUserFilters(builder.Context?.Dimensions))
 
-				.Collection(nameof(this.ProcessFilters), this.ProcessFilters, item => item.ToLogString(builder), collapse:false)
-				.Collection(nameof(this.ProcessFilterValues), this.ProcessFilterValues, item => item.ToLogString(builder.WithContext<DataProcessingLogContext>(builder.Context)), collapse:false);
+				.Collection(nameof(this.ProcessFilters), this.ProcessFilters, item => item.ToLogString(builder), complex: true)
+				.Collection(nameof(this.ProcessFilterValues), this.ProcessFilterValues, item => item.ToLogString(builder.WithContext<DataProcessingLogContext>(builder.Context)), complex: true);
 
 			return result.ToString();
 		}

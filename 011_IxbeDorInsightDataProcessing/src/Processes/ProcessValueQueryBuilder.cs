@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DBCore.Metadata;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.DataDefs.Opm.Metadata;
 using IxbeDor.Insight.DataDefs.Process;
+using Process = IxbeDor.Insight.DataDefs.Process.Process;
 
 namespace IxbeDor.Insight.DataProcessing.Processes
 {
@@ -118,7 +117,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 
             var select = new SqlSelect(
                 steps.Table,
-                selectExpressions: stepIndex.Values,
+                columns: stepIndex.Values,
                 joins: new[] { SqlJoin.Inner(instances.Table, join) }
             );
 
@@ -203,7 +202,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                 {
                     step,
                     properties = step.VariableMapping
-                        .Where(mapping => (mapping.Direction & VariableMappingDirection.GetValue) == VariableMappingDirection.GetValue)
+                        .Where(mapping => (mapping.Direction & ELinkDirection.FromRecordToProcess) == ELinkDirection.FromRecordToProcess)
                         .Select(mapping => mapping.ProcessPropertyId).ToList().AsReadOnly()
                 })
                 .Where(a => a.properties.Any())   // some steps wont have keys

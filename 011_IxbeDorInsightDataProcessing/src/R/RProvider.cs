@@ -47,13 +47,13 @@ namespace IxbeDor.Insight.DataProcessing.R
             var dataFrameSelect = reader.BuildRDataFrameSelect();
 
             var parametersR = RScriptParametersBuilder.CreateRModelGenerationParameters(project, model, dataFrameSelect,
-                parameters.ConnectionInformation, dateTimeRange);
+                parameters.ConnectionInformation, dateTimeRange, DateTime.Now, null);
 
             var factory = CreateFactory(parametersR);
             var builder = factory.CreateBuilder();
 
             var builderParameters = RScriptBuilderParameters.Create(hideSensitiveData: true, addComments: true,
-                dependencyNodePaths: null, logToOutput: false);
+                modelFiles: null, logToOutput: false);
 
             var result = builder.Build(builderParameters);
 
