@@ -1,0 +1,58 @@
+using System;
+using System.Threading;
+using Insight.Tests.CommLib;
+using IxbeDor.Insight.CommLib;
+using IxbeDor.Insight.DataDefs.Adapter;
+using Xunit;
+
+namespace Insight.Tests.Scheduler
+{
+    /// <summary>
+    /// The scheduler service (027) under mono-service on a free port, its master database a
+    /// TestDatabase holding ServerLog; the data-load program it runs is /bin/true (exit code 0).
+    /// </summary>
+    public class SchedulerTests : IDisposable
+    {
+        private readonly TestDatabase _master = new TestDatabase();
+        private readonly int _port = AdapterManagementTests.FreePort();
+        private readonly MonoService _scheduler;
+
+        public SchedulerTests()
+        {
+            TestDatabase.Execute("CREATE TABLE ServerLog (Id INT AUTO_INCREMENT PRIMARY KEY, Pid CHAR(36), Date DATETIME, Level VARCHAR(50), ShortDescription TEXT, " +
+                "Description TEXT, InformationType VARCHAR(50), Information TEXT)", _master.ConnectionString);
+            _scheduler = new MonoService("IxbeDor.Insight.Scheduler.exe", _port, "SchedulerPort", _port.ToString(), "ServerPath", "/bin/true",
+                "MasterDBConnectionString", _master.ConnectionString, "MasterDBName", "MySql 5", "MasterDBProviderName", "cn", "HighAvailability", "false");
+        }
+
+        public void Dispose()
+        {
+            _scheduler.Dispose();
+            _master.Dispose();
+        }
+
+        /// <summary>The task's result row (ShortDescription, Level), as SchedulerConsole polls it.</summary>
+        private string Result(Guid session)
+        {
+            for (var deadline = DateTime.Now.AddSeconds(30); DateTime.Now < deadline; Thread.Sleep(200))
+            {
+                var row = _master.Scalar("SELECT CONCAT(ShortDescription, ' ', Level) FROM ServerLog WHERE InformationType = '2' AND Pid = '" + session + "'");
+                if (row != null)
+                    return (string)row;
+            }
+            return "no ServerLog row\n" + _scheduler.Output;
+        }
+
+        [Fact]
+        public void ATaskSentAsTheConsoleSendsItRunsAndItsEndIsLoggedUnderItsSession()
+        {
+            var settings = new JobSettings { ProjectName = "sales", SessionId = Guid.NewGuid(), ProcessAllEvents = true };
+            var task = new TaskItem(settings) { ProjectName = "sales", SessionId = settings.SessionId };
+
+            var response = (CurrentTimeResponse)new AdapterManagementProxy("127.0.0.1", _port).SendCommandAndCloseConnection(task);
+
+            Assert.Equal(settings.SessionId, response.ProcessId);
+            Assert.Equal("Data load completed. 0", Result(response.ProcessId));
+        }
+    }
+}
