@@ -48,6 +48,12 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         /// <summary>
         /// Service key authentication
         /// </summary>
-        ServiceKey = 100
+        ServiceKey = 100,
+
+        /// <summary>
+        /// Nobody may open the object (a new view, until the administrator chooses how users
+        /// authenticate for it).
+        /// </summary>
+        Deny
     }
 }

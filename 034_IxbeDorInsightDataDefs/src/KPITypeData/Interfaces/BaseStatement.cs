@@ -29,6 +29,7 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Interfaces
         /// Type of the statement's value.
         /// </summary>
         [DataMember]
+        [XmlAttribute]
         public virtual ETypeKind ValueType { get; set; }
 
         /// <summary>

@@ -32,6 +32,7 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements
       get { return _statementType; }
     }
 
+    [System.Xml.Serialization.XmlAttribute]
     public override ETypeKind ValueType
     {
       get
