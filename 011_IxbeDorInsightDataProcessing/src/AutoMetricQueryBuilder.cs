@@ -7,8 +7,6 @@ using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
-using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operations;
-using IxbeDor.Insight.DataDefs.ProcessAssembly;
 using IxbeDor.Insight.DataProcessing.Processes;
 using IxbeDor.Insight.DBCore.SqlLayer;
 
@@ -194,7 +192,7 @@ namespace IxbeDor.Insight.DataProcessing
 			if (querySource == null) { throw new ArgumentNullException(nameof(querySource)); }
 			// An inactive or missing interval, or a metric without a time column, adds no date
 			// filter.
-			if (interval?.IsActual() == true && time != null)
+			if (interval?.IsActual == true && time != null)
 			{
 				var dateFilter = interval.CreateFilter(time.Expression, false);
 				querySource.Select.AddFilter(dateFilter);

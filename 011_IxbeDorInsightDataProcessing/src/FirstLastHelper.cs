@@ -6,7 +6,7 @@ using IxbeDor.Insight.DataDefs.KPITypeData;
 namespace IxbeDor.Insight.DataProcessing
 {
   /// <summary>
-  /// Represents implementation of the <see cref="EStatementType.First"/> and <see cref="EStatementType.Last"/> operations
+  /// Represents implementation of the <see cref="EStatementType.FirstFunctionForEvent"/> and <see cref="EStatementType.LASTFunctionForEvent"/> operations
   /// for the "Trend" data grid category.
   /// </summary>
   internal static class FirstLastHelper
@@ -137,7 +137,7 @@ namespace IxbeDor.Insight.DataProcessing
     /// <param name="statementType">
     /// The statement type value to test.
     /// </param>
-    public static bool IsFirstLast(EStatementType statementType)
+    public static bool IsFirstLast(this EStatementType statementType)
     {
       // Statement types with no aggregation kind are never First or Last.
       var aggregationKind = statementType.AsAggregationKind();

@@ -21,10 +21,10 @@ namespace IxbeDor.Insight.DataProcessing
                 .Select(result => new 
                 {
                     result,
-                    fields = new[] { "__DrillDown.ContextId".AsSqlField(),
-                        "__DrillDown.ContextIncarnation".AsSqlField(),
-                    }.Concat(result.DrillDowns.OrderBy(pair => OrderByDrillDownSelector(pair.Key)).Select(
-                        pair => pair.Key.ColumnName.AsSqlField()))
+                    // Only the drill-down columns, in the order the pairing below relies on (no
+                    // drill-down table holds context columns).
+                    fields = result.DrillDowns.OrderBy(pair => OrderByDrillDownSelector(pair.Key)).Select(
+                        pair => pair.Value.Expression)
                 })
                 .Select(a => new SqlSelect(a.result.Table, a.fields))
                 .ToList();
@@ -72,8 +72,9 @@ namespace IxbeDor.Insight.DataProcessing
                 var joins = results.Skip(1)
                     .Select(result => new SqlJoin(
                         // TableDrillDown might have another column order, so we order it by results columns order
-                        result.result.Table, SqlJoinType.RightOuter, columns
-                            .Select(drilldown => result.result.DrillDowns[drilldown.Key].Expression.AsSqlExpression().IdentityEquals(drilldown.Value.Expression))))
+                        SqlJoinType.RightOuter, result.result.Table, columns
+                            .Select(drilldown => result.result.DrillDowns[drilldown.Key].Expression.AsSqlExpression().MakeEquals(drilldown.Value.Expression, true))
+                            .Join<ISqlOperand>(SqlExtensions.OpAnd).ToSqlMath()))
                     .ToList();
 
                 union = new SqlSelect(table,

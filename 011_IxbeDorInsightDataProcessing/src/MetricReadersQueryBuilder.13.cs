@@ -1,15 +1,13 @@
 using System;
+using JetBrains.Annotations;
 using System.Collections.Generic;
 using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.DocumentModels.Bases;
-using IxbeDor.Insight.DataManager;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.DataProcessing.Processes;
-using IxbeDor.Insight.DataProcessing.Utils;
 
 namespace IxbeDor.Insight.DataProcessing
 {
@@ -267,7 +265,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 				// On FireBird, subselect results are wrapped with Reference() before entering the
 				// filter; other databases use the expression as is.
-				Func<ISqlExpression, ISqlOperand> wrap = Parameters.ConnectionInformation.DatabaseType == EDatabaseType.FireBird
+				Func<ISqlExpression, ISqlOperand> wrap = Parameters.ConnectionInformation.DatabaseType == EDatabaseType.Firebird
 					? item => item.Is<SqlSelect>()
 						? item.Reference()
 						: item

@@ -7,6 +7,7 @@ using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
+using ExternalKPI = IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData.ExternalKPI;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
 
@@ -61,9 +62,9 @@ namespace IxbeDor.Insight.DataProcessing
         if (this.IsDrillDownFilterApplicable(key))
           hashSet.Add(this.Parameters.DrillDownFilter.DrillDown.Name);
         StandardMetric metric = (StandardMetric) (object) key.Metric;
-        // A matching custom query or an on-demand strategy means the metric is computed
+        // A matching custom query or the empty-data strategy means the metric is computed
         // differently from its stored rows, so a cached sum cannot stand in for it.
-        if (!string.IsNullOrEmpty(MetricExtensions.FindCustomQuery(metric, key.DrillDowns, (IEnumerable<string>) hashSet)) || metric.OptimizedQueryStrategy == ExternalKPI.ECalculationMethod.OnDemand)
+        if (!string.IsNullOrEmpty(MetricExtensions.FindCustomQuery(metric, key.DrillDowns, (IEnumerable<string>) hashSet)) || metric.OptimizedQueryStrategy == ExternalKPI.ECalculationMethod.EmptyData)
           return false;
       }
       return true;
@@ -168,7 +169,7 @@ namespace IxbeDor.Insight.DataProcessing
         throw new ArgumentNullException(nameof (range));
       // When both the table and the metric are weekly, the range-alignment check is skipped. Any
       // other combination must fit the range exactly.
-      if ((table.Interval.GetKindOrDefault() != ETimeIntervalKind.Weeks || metricInterval.GetKindOrDefault() != ETimeIntervalKind.Weeks) && !MetricReadersQueryBuilder.IsFitIntoRange(table.Interval, range))
+      if ((table.Interval != ETimeInterval.Week1 || metricInterval != ETimeInterval.Week1) && !MetricReadersQueryBuilder.IsFitIntoRange(table.Interval, range))
         return false;
       // A null dimension set skips this check. Otherwise the table must carry every requested
       // dimension.

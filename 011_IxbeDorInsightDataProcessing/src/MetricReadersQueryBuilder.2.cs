@@ -6,16 +6,7 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.Objects;
-using IxbeDor.Insight.DataProcessing.CustomFields;
-using IxbeDor.Insight.DataProcessing.DatabaseObjectCollectionUtils;
-using IxbeDor.Insight.DataProcessing.DimensionSearchIndexUtils;
-using IxbeDor.Insight.DataProcessing.DocumentAccessors;
-using IxbeDor.Insight.DataProcessing.Localization;
 using IxbeDor.Insight.DataProcessing.Processes;
-using IxbeDor.Insight.DataProcessing.ProjectSchemaUtils;
-using IxbeDor.Insight.DocumentModel.Metrics;
-using IxbeDor.Insight.DocumentModels;
 
 namespace IxbeDor.Insight.DataProcessing
 {
@@ -122,13 +113,13 @@ namespace IxbeDor.Insight.DataProcessing
 
             switch (filter.FilterType)
             {
-                case TypeUtils.EFilterType.Equal:
+                case Common.TypeUtils.EFilterType.Equal:
                     // Single throws unless an Equal filter holds exactly one value.
                     if (Equals(filter.Values.Single(), filterValue))
                         return null;
                     break;
 
-                case TypeUtils.EFilterType.In:
+                case Common.TypeUtils.EFilterType.WhereIn:
                     // An In filter is dropped only when its one value matches; a wider list still
                     // narrows the data and is kept.
                     if (filter.Values.Count == 1 && Equals(filter.Values.Single(), filterValue))
@@ -141,7 +132,7 @@ namespace IxbeDor.Insight.DataProcessing
 
         private MetricResultCollection Results { get; } = new MetricResultCollection();
 
-        private IDictionary<(ObjectId, string Expression, AggregationType AggregationType), AutoMetric> AutoMetrics { get; } = new Dictionary<(ObjectId, string Expression, AggregationType AggregationType), AutoMetric>();
+        private IDictionary<(ObjectId objectId, string fieldId, AggregationType aggregationType), AutoMetric> AutoMetrics { get; } = new Dictionary<(ObjectId objectId, string fieldId, AggregationType aggregationType), AutoMetric>();
 
         private IOrderedDictionary<TranslationOptions, TranslationTableResult> TranslationTableResults { get; } = new OrderedDictionary<TranslationOptions, TranslationTableResult>();
 
@@ -163,10 +154,10 @@ namespace IxbeDor.Insight.DataProcessing
             // A null set of single-use translations is passed straight to the conversion.
             SingleTimeUsedTranslations = singleTimeUsedTranslations.ToReadOnlyHashSet();
 
-            // Buffered logging is built only when the project enables reader logging, and is
-            // disabled unless logging is on globally or for these parameters.
+            // Buffered logging is built only when the project enables reader logging, and logs
+            // only exceptions unless logging is on globally or for these parameters.
             bool disableLogging = !DataProcessingSettings.Instance.IsReadersLoggingEnabled() && !Parameters.IsLoggingEnabled;
-            Log = Project.ConfigurationSettings.LogKPIReaders ? LogWriter.CreateBuffered(disableLogging: disableLogging) : null;
+            Log = Project.ConfigurationSettings.LogKPIReaders ? LogWriter.CreateBuffered(onlyExceptions: disableLogging) : null;
 
             TranslationMap = Project.LocalizationTables.GetTranslationMap(Parameters.Locale);
             // Kept as a read-only copy taken before AllDrillDowns can grow.

@@ -66,12 +66,12 @@ namespace IxbeDor.Insight.DataProcessing
         {
             // TRUE and FALSE are passed to Constant with a third argument of true, which the
             // stored-value path through Value never passes.
-            return new Constant("TRUE", ETypeKind.Boolean, true);
+            return new Constant("TRUE", ETypeKind.Bool, true);
         }
 
         protected override BaseExpressionElement VisitFalse(FalseExpression expression, BaseExpressionElement context)
         {
-            return new Constant("FALSE", ETypeKind.Boolean, true);
+            return new Constant("FALSE", ETypeKind.Bool, true);
         }
 
         protected override BaseExpressionElement VisitConstant(ConstantExpression expression, BaseExpressionElement context)
@@ -114,7 +114,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             // The parameter is looked up in the project by both id and name, and the name is also
             // passed on to the query parameter.
-            DocumentReference<CalculationParameters.Parameter> parameter = new DocumentReference<CalculationParameters.Parameter>(State.Project.GetParameter(expression.Id, expression.Name));
+            DocumentReference<DataDefs.CalculationParameters.Parameter> parameter = new DocumentReference<DataDefs.CalculationParameters.Parameter>(State.Project.GetParameter(expression.Id, expression.Name));
             return new CustomQueryParameterOperand(new CustomQueryParameter(ECustomQueryParameter.Parameter, parameter, expression.Name));
         }
 
@@ -147,7 +147,7 @@ namespace IxbeDor.Insight.DataProcessing
                 throw new ArgumentNullException(nameof(expression));
             }
 
-            SQLFunctionOperand function = new SQLFunctionOperand(Enumerable.Empty<string>())
+            SQLFunctionOperand function = new SQLFunctionOperand(Enumerable.Empty<string>(), default)
             {
                 Name = expression.Name
             };

@@ -6,11 +6,12 @@ namespace IxbeDor.Insight.DataProcessing
     using IxbeDor.Insight.Common;
     using IxbeDor.Insight.Common.RepositoryInterfaces;
     using IxbeDor.Insight.DataDefs;
-    using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers.DocumentHandler;
+    using static IxbeDor.Insight.DataDefs.ArchetypeDataHandlers.DocumentHandler;
     using IxbeDor.Insight.DataDefs.Components.Process;
     using IxbeDor.Insight.DataDefs.DocumentModels;
     using IxbeDor.Insight.DataDefs.MetricGroup;
     using IxbeDor.Insight.DataDefs.Process;
+    using Process = IxbeDor.Insight.DataDefs.Process.Process;
     using Newtonsoft.Json;
     using IxbeDor.Insight.DataDefs.AuthenticationCore;
 

@@ -9,7 +9,6 @@ using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataProcessing.Expressions;
-using IxbeDor.Insight.DataProcessing.Reader;
 using IxbeDor.Insight.DataProcessing.Processes;
 using IxbeDor.Insight.Common.Login;
 
@@ -491,6 +490,15 @@ namespace IxbeDor.Insight.DataProcessing
         /// <summary>
         /// Only plain results are checked; the metrics inside metric groups are not.
         /// </summary>
+        /// <summary>
+        /// The series that places the pins of a pin layer request; Single throws unless exactly one
+        /// series has pin options.
+        /// </summary>
+        public ColumnAggregation GetGeoPinSeries()
+        {
+            return Series.Single(item => item.GeoOptions.HasValue);
+        }
+
         public bool HasSubAggregations()
         {
             return Results.Any(item => item.SubAggregations.Any());
@@ -793,7 +801,7 @@ namespace IxbeDor.Insight.DataProcessing
                     item => item.ToExpressionString(builder.FormatProvider));
             }
 
-            builder.MultiDictionary(nameof(UserFilters), UserFilters);
+            builder.MultiDictionary<UserFilterKey, IReadOnlyCollection<string>, string>(nameof(UserFilters), UserFilters);
             builder.Dictionary(nameof(ParameterValues), ParameterValues, item => builder.Context.FormatParameter(item.Key, item.Value));
 
             if (GeoParameters != null) 

@@ -1,6 +1,7 @@
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs;
+using KPITypeData = IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataProcessing.Processes;
 using IxbeDor.Insight.DBCore;
@@ -166,11 +167,11 @@ namespace IxbeDor.Insight.DataProcessing
         private Level GetTotalLevel()
         {
             // No total level is built unless some visible, non-fake, aggregated series rolls up by
-            // something other than RecentValue.
+            // something other than the last value.
             if (!Parameters
                 .Results
                 .Where(item => item.Visible && !item.Fake && item.HasAggregation())
-                .Where(item => item.RollUpMethod.RollUpType != KPITypeData.EStatementType.RecentValue)
+                .Where(item => item.RollUpMethod.RollUpType != KPITypeData.EStatementType.LASTFunctionForEvent)
                 .Select(item => 1)
                 .Any())
             {
@@ -255,8 +256,8 @@ namespace IxbeDor.Insight.DataProcessing
 
             // Postgres pages with offset and limit on the select itself and needs no ROW_NUMBER
             // wrapper. The database checked depends on whether the query is on-demand paging.
-            if (((ondemandDatabaseType == EDatabaseType.Postgress) && !query.IsOnDemandPagging()) 
-                || ((query.Context.OnDemandConnection != null) && (query.Context.OnDemandConnection.DatabaseType == EDatabaseType.Postgress) && query.IsOnDemandPagging() ))
+            if (((ondemandDatabaseType == EDatabaseType.PostgreSQL) && !query.IsOnDemandPagging()) 
+                || ((query.Context.OnDemandConnection != null) && (query.Context.OnDemandConnection.DatabaseType == EDatabaseType.PostgreSQL) && query.IsOnDemandPagging() ))
             {
                 query.Select.StartFromRecord = startIndex;
                 query.Select.TopRecordsCount = Parameters.Paging.Size;
@@ -278,7 +279,7 @@ namespace IxbeDor.Insight.DataProcessing
             // MySql gets the plain constant and other databases get a "select 1" subquery.
             if (orderByItems.Count == 0)
             {
-                orderByItems.Add(new SqlOrderBy(ondemandDatabaseType != EDatabaseType.MySql
+                orderByItems.Add(new SqlOrderBy(ondemandDatabaseType != EDatabaseType.MySql5
                     ? (ISqlExpression)new SqlSelect(columns: new[] { SqlExtensions.One })
                     : SqlExtensions.One, SqlOrderByDirection.Ascending));
             }
@@ -317,9 +318,9 @@ namespace IxbeDor.Insight.DataProcessing
 
             // A record count with no dimension counts a constant: 1 per record when toRecord is
             // set, otherwise "*".
-            if (!series.HasDimension && series.HasAggregation && series.Aggregation == KPITypeData.EStatementType.RecordCount)
+            if (!series.HasDimension && series.HasAggregation && series.Aggregation == KPITypeData.EStatementType.NumberFunctionForEvent)
             {
-                return TypedExpression.Create(toRecord ? SqlExtensions.One : SqlConstant.Star, ETypeKind.Numeric);
+                return TypedExpression.Create(toRecord ? SqlExtensions.One : SqlConstant.Star, ETypeKind.Float);
             }
             
             return null;
@@ -384,7 +385,7 @@ namespace IxbeDor.Insight.DataProcessing
             }
 
             // R functions, or disabling the optimization, always rule out a single query.
-            if (HasRFunctions || Parameters.SingleQueryOptimizationMode == EOptimizationMode.No)
+            if (HasRFunctions || Parameters.SingleQueryOptimizationMode == SingleQueryOptimizationMode.None)
             {
                 return false;
             }
@@ -417,8 +418,8 @@ namespace IxbeDor.Insight.DataProcessing
         private static Boolean HasSingleQuerySupport(EDatabaseType databaseType)
         {
             return databaseType == EDatabaseType.Oracle ||
-                   databaseType == EDatabaseType.Postgress ||
-                   databaseType == EDatabaseType.MySql;
+                   databaseType == EDatabaseType.PostgreSQL ||
+                   databaseType == EDatabaseType.MySql5;
         }
         #endregion
     }

@@ -4,7 +4,6 @@ using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.Iterator;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using System;
 using System.Collections;
@@ -143,7 +142,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 			private string TranslationField { get; }
 
-			public SeriesKey(string dimensionId, string translationField = null, EStatementType aggregation = EStatementType.SUM, string text = null, string weightId = null)
+			public SeriesKey(string dimensionId, string translationField = null, EStatementType aggregation = EStatementType.SUMFunctionForEvent, string text = null, string weightId = null)
 			{
 				DimensionId = dimensionId;
 				Aggregation = aggregation;

@@ -7,6 +7,7 @@ using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
+using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
 
 namespace IxbeDor.Insight.DataProcessing
@@ -193,9 +194,9 @@ namespace IxbeDor.Insight.DataProcessing
                 throw new ArgumentNullException(nameof(customQueryParameter));
 
             var param = customQueryParameter.Parameter;
-            // AlwaysConvert parameters are read from the supplied parameter values right away; the
+            // Stored parameters are read from the supplied parameter values right away; the
             // other types are left to the subclass, which must return a value or conversion fails.
-            if (param.QueryParameterType == ECustomQueryParameter.AlwaysConvert)
+            if (param.QueryParameterType == ECustomQueryParameter.Parameter)
             {
                 if (param.Parameter == null)
                     throw new ArgumentException("Reference to the Parameter document is empty.", nameof(customQueryParameter));
@@ -262,7 +263,7 @@ namespace IxbeDor.Insight.DataProcessing
             var values = operands.Skip(1);
             // The IN expression is always built for SQL Server, whatever database the table
             // belongs to.
-            var inExpr = SqlOperator.GetIn(src, values, EDatabaseType.SqlServer, operand.IsNegative).ToSqlMath();
+            var inExpr = SqlOperator.GetIn(src, values, EDatabaseType.MS_SQL_Server, operand.IsNegative).ToSqlMath();
             Stack.Add(inExpr);
         }
     }

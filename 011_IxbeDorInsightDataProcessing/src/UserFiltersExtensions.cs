@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Extensions;
+using static IxbeDor.Insight.Common.Extensions;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DBCore;
@@ -147,7 +147,7 @@ namespace IxbeDor.Insight.DataProcessing
             [NotNull] this IReadOnlyDictionary<UserFilterKey, TValue> filters,
             [NotNull] IEnumerable<DimensionMetadata> dimensions,
             [NotNull] Func<DimensionMetadata, ISqlExpression> operands,
-            EDatabaseType databaseType = EDatabaseType.All,
+            EDatabaseType databaseType = EDatabaseType.Unknown_Database,
             IFormatProvider format = null)
             where TValue : IEnumerable<string>
         {
@@ -180,7 +180,7 @@ namespace IxbeDor.Insight.DataProcessing
         (
             [NotNull] this IReadOnlyDictionary<UserFilterKey, TValue> filters,
             [NotNull] IEnumerable<DimensionMetadata> dimensions,
-            EDatabaseType databaseType = EDatabaseType.All,
+            EDatabaseType databaseType = EDatabaseType.Unknown_Database,
             IFormatProvider format = null
         )
             where TValue : IEnumerable<string>

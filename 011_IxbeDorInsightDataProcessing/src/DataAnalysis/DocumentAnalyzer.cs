@@ -1,4 +1,5 @@
 using System;
+using JetBrains.Annotations;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
@@ -7,12 +8,11 @@ using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs;
-using IxbeDor.Insight.DataDefs.ArchetypeMetadata.Storage;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Process;
+using Process = IxbeDor.Insight.DataDefs.Process.Process;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.Definitions;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.Interfaces;
 
@@ -136,7 +136,7 @@ namespace IxbeDor.Insight.DataProcessing.DataAnalysis
 
             var optimization = new DocumentOptimization(document);
 
-            var additionalFields = document.Items.Where(item => item.Type == ETypeKind.Date).ToList();
+            var additionalFields = document.Items.Where(item => item.Type == ETypeKind.DateTime).ToList();
             // The cast to IDBName throws InvalidCastException if the document does not implement
             // it.
             var query = AnalyzerQueryBuilder.GetDocumentAnalysisQuery(document, ((IDBName)document).DBName, additionalFields);
@@ -163,7 +163,7 @@ namespace IxbeDor.Insight.DataProcessing.DataAnalysis
 
             var optimization = new DocumentOptimization(process);
 
-            var additionalFields = process.Items.Where(item => item.Type == ETypeKind.Date).ToList();
+            var additionalFields = process.Items.Where(item => item.Type == ETypeKind.DateTime).ToList();
             var query = AnalyzerQueryBuilder.GetDocumentAnalysisQuery(process, process.StepDBName, additionalFields);
 
             // Passing the nested table name stores the step-table count in NestedRowCounts instead

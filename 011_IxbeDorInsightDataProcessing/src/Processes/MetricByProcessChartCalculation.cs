@@ -10,9 +10,6 @@ namespace IxbeDor.Insight.DataProcessing.Processes
     using DataDefs;
     using DataDefs.Components.Process;
     using DataDefs.DataService.Process;
-    using DataDefs.MetaObjects;
-    using DataDefs.Tables;
-    using Diagram;
 
     #endregion
 
@@ -194,7 +191,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                 TimeInterval = Parameters.TimeInterval.ToInterval(),
                 AllowNullsInDimensionValues = Project.ConfigurationSettings.AllowNullsInDimensionValues,
                 UseFullJoinForResults = true,
-                ProcessFilters = processFilter.Single().AsReadOnly(),
+                ProcessFilters = Sequence.Single(processFilter).AsReadOnly(),
                 CommonFilters = Pair.ChangeValueType<string, ItemCollection<FilterValue>, IList<FilterValue>>(Parameters.DimensionIdFilters, (IList<FilterValue>)null)
                     .ToDictionary((IEqualityComparer<string>)null)
                     .AsReadOnly(),
