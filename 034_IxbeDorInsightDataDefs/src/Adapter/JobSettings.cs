@@ -7,6 +7,7 @@ using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
+using IxbeDor.Insight.DataDefs.DataLoad;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DBCore;
 
@@ -23,7 +24,7 @@ namespace IxbeDor.Insight.DataDefs.Adapter
         private bool _useHistoryDate;
         private int _eventCount;
         private bool _processAllEvents;
-        private List< Pair<string, string>> _filters = new List<Pair<string, string>>();
+        private List<DataLoadFilter> _filters = new List<DataLoadFilter>();
         private Guid _sessionId;
         private DataSource _connection;
         private ConnectionInformation _masterConnectionString;
@@ -75,7 +76,7 @@ namespace IxbeDor.Insight.DataDefs.Adapter
         }
 
         [DataMember]
-        public List<Pair<string, string>> Filters
+        public List<DataLoadFilter> Filters
         {
             get => _filters;
             set => _filters = value;
@@ -247,7 +248,7 @@ namespace IxbeDor.Insight.DataDefs.Adapter
             {
                 string name = node.GetAttribute( "name" );
                 string value = node.GetAttribute( "value" );
-                _filters.Add( new Pair<string, string>( name, value ) );
+                _filters.Add( new DataLoadFilter( name, value ) );
             }
         }
 
@@ -363,9 +364,10 @@ namespace IxbeDor.Insight.DataDefs.Adapter
             }
 
             res.Append( "<Filters>" );
-            foreach ( Pair<string, string> filter in _filters )
+            foreach ( DataLoadFilter filter in _filters )
+            foreach ( string value in filter.FilterValues )
             {
-                res.AppendFormat( "<Filter name=\"{0}\" value=\"{1}\" />", filter.First, filter.Second );
+                res.AppendFormat( "<Filter name=\"{0}\" value=\"{1}\" />", filter.FilterName, value );
             }
 
             res.Append( "</Filters>" );
