@@ -301,7 +301,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
       int i = 0;
       foreach (DBMappingSourceBase record in _mapping.RootSources)
       {
-        DataSource dataSource = record.GetDataSource();
+        DataSource dataSource = GetDataSource(record);
         TableGroup group = new TableGroup(dataSource);
         QueryParts queryParts = new QueryParts(group);
         queryParts.ConnectionId = dataSource.Id;
@@ -451,7 +451,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
     private GenerateQueryException BuildTableGroups(QueryParts queryParts, DBMappingSourceBase parentTable, DBMappingSourceBase table, Guid namedConnectionInfoId, ref int parametersCount, QueryParts firstPart)
     {
       GenerateQueryException ex = null;
-      DataSource tableDataSource = table.GetDataSource();
+      DataSource tableDataSource = GetDataSource(table);
       bool ofTheSameConnection = Helper.IsDirectQuery() || tableDataSource.Id == namedConnectionInfoId;
       if (!ofTheSameConnection)
       {
@@ -1132,6 +1132,70 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
     public static DataRowMapper Create(IDBMappingDocument record, IDocumentStorage storage)
     {
       return Create(record, record.Items, storage, record.Name, record.Id, record.IsInsertSelectQuery);
+    }
+
+    /// <summary>
+    /// The mapper built for one connection of the record's base data source (a source with
+    /// several connections is loaded through each in turn): the base source's tables are read
+    /// through that connection; null keeps the source's own. Source documents listed in tables
+    /// are read from their on-demand tables.
+    /// </summary>
+    public static DataRowMapper Create(IDBMappingDocument record, IDocumentStorage storage, ConnectionInformation connection, IOnDemandTables tables = null)
+    {
+      DataRowMapper mapper = new DataRowMapper(record, record.Items, storage, record.Name, record.Id);
+      mapper._connection = connection;
+      mapper.OnDemandTables = tables;
+      GenerateQueryException exception;
+      mapper.InternalCreateMapper(out exception);
+      if (exception != null)
+      {
+        throw exception;
+      }
+
+      return mapper;
+    }
+
+    public static DataRowMapper Create(IDBMappingDocument record, IDocumentStorage storage, IOnDemandTables tables)
+    {
+      return Create(record, storage, (ConnectionInformation)null, tables);
+    }
+
+    private ConnectionInformation _connection;
+
+    /// <summary>
+    /// Tables of the on-demand source documents; null when none.
+    /// </summary>
+    public IOnDemandTables OnDemandTables { get; private set; }
+
+    /// <summary>
+    /// The source's data source; the record's base data source comes with the connection the
+    /// mapper was built for, when one was given.
+    /// </summary>
+    internal DataSource GetDataSource(DBMappingSourceBase source)
+    {
+      DataSource dataSource = source.GetDataSource();
+      DataSource baseSource = _mapping.GetBaseConnection();
+      if (_connection == null || dataSource == null || baseSource == null || dataSource.Id != baseSource.Id || Equals(dataSource.Connection, _connection))
+      {
+        return dataSource;
+      }
+
+      return new DataSource(dataSource.Name, _connection)
+      {
+        Id = dataSource.Id,
+        FailureCondition = dataSource.FailureCondition,
+        KeyQueryType = dataSource.KeyQueryType,
+        KeyQueryReturnType = dataSource.KeyQueryReturnType,
+        Tables = dataSource.Tables,
+        TriesCount = dataSource.TriesCount,
+        TimeBetweenTries = dataSource.TimeBetweenTries,
+        TimeShift = dataSource.TimeShift,
+        ConvertOnlyEventTime = dataSource.ConvertOnlyEventTime,
+        UseSchema = dataSource.UseSchema,
+        WSAutorization = dataSource.WSAutorization,
+        AssemblyData = dataSource.AssemblyData,
+        TypeName = dataSource.TypeName
+      };
     }
   }
 }

@@ -58,11 +58,12 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
         {
             IDBTable tableElement = (IDBTable)tableSource.SourceDocument.Document;
             string tableAlias = GetAliasName(tableSource.AliasOrName);
-            var connection = tableSource.GetDataSource().Connection;
+            var connection = _mapper.GetDataSource(tableSource).Connection;
             string dbmsName = connection.DatabaseTypeName;
             ExternalQueryTemplate loader = DBManager.GetQueryTemplate(dbmsName);
-            string tableDbName = tableElement.DBName;
-            var dimensionHolder = tableSource.SourceDocument.Document as IDBMappingDocument;
+            TableDescription onDemandTable = _mapper.OnDemandTables?.GetTableOrDefault(tableSource.SourceDocument.Id);
+            string tableDbName = onDemandTable?.GetDBTableName(connection) ?? tableElement.DBName;
+            var dimensionHolder = onDemandTable != null ? null : tableSource.SourceDocument.Document as IDBMappingDocument;
             // A dimension that is not stored to the database is read from a SQL Server local
             // temporary table.
             if (dimensionHolder != null && ((IDimensionItemsHolder)dimensionHolder).StoreDataToDatabase == false)
