@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using Insight.Tests.CommLib;
 using IxbeDor.Insight.CommLib;
@@ -53,6 +55,27 @@ namespace Insight.Tests.Scheduler
 
             Assert.Equal(settings.SessionId, response.ProcessId);
             Assert.Equal("Data load completed. 0", Result(response.ProcessId));
+        }
+
+        /// <summary>SchedulerConsole (041) run as from the command line; its exit code and output.</summary>
+        private Tuple<int, string> Console(int port)
+        {
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(MonoService.Bin, "IxbeDor.Insight.SchedulerConsole.exe") + "\" 127.0.0.1 " + port + " sales /bin/true " +
+                "\"connectionString='" + _master.ConnectionString + "' dbName='MySql 5' providerName='cn'\" \"\" \"\" True") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var console = Process.Start(start))
+            {
+                var output = console.StandardOutput.ReadToEnd();
+                console.WaitForExit();
+                return Tuple.Create(console.ExitCode, output);
+            }
+        }
+
+        [Fact]
+        public void TheConsoleExitsWithTheLevelOfTheResultRowOrWith4WhenNoSchedulerListens()
+        {
+            var run = Console(_port);
+            Assert.True(run.Item1 == 0 && run.Item2.Contains("Data load completed."), run.Item2 + _scheduler.Output);
+            Assert.Equal(4, Console(AdapterManagementTests.FreePort()).Item1);
         }
     }
 }
