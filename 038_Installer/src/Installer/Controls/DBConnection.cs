@@ -149,7 +149,8 @@ namespace Installer.Controls
         public string DBMS
         {
             get { return (string)dbms.SelectedItem; }
-            set { dbms.SelectedItem = value; }
+            // A name not in the list leaves the selection as it is (as .NET's ComboBox does; Mono's would clear it).
+            set { if (value == null || dbms.Items.Contains(value)) dbms.SelectedItem = value; }
         }
 
         public string Provider
