@@ -13,5 +13,16 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
     [Serializable]
     public class CalendarObject : InsightObject
     {
+        [DataMember]
+        public CalendarSchedule MainSchedule { get; set; } = new CalendarSchedule();
+
+        [DataMember]
+        public List<CalendarSchedule> TempSchedules { get; set; } = new List<CalendarSchedule>();
+
+        [DataMember]
+        public List<CalendarException> Exceptions { get; set; } = new List<CalendarException>();
+
+        [DataMember]
+        public DateTime LastModificationDate { get; set; }
     }
 }

@@ -9,7 +9,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
 	/// After deserialization the lists can be null if the data lacks them.
 	/// </summary>
 	[DataContract]
-	public class SwimlaneChartData
+	public class SwimlaneChartData : BaseProcessChartData<SwimlaneChartValue>
 	{
 		#region Private members
 		private List<ProcessPath> _processPaths = new List<ProcessPath>();
@@ -43,16 +43,18 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
 
 		#endregion
 
-		[DataMember]
-		public DateTime LastAvailableDate
+		/// <summary>
+		/// The response's date (base member); kept here for callers typed to this class.
+		/// </summary>
+		public new DateTime LastAvailableDate
 		{
 			get
 			{
-				return this.lastAvailableDate;
+				return base.LastAvailableDate;
 			}
 			set
 			{
-				this.lastAvailableDate = value;
+				base.LastAvailableDate = value;
 			}
 		}
 	}

@@ -1,0 +1,13 @@
+namespace IxbeDor.Insight.DataDefs.SpatialTypes
+{
+    public static class GeometryRectExtensions
+    {
+        /// <summary>
+        /// True for a null rectangle or one that covers no area.
+        /// </summary>
+        public static bool IsNullOrEmpty(this GeometryRect rect)
+        {
+            return rect == null || rect.IsEmpty;
+        }
+    }
+}
