@@ -18,5 +18,48 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         /// </summary>
         [DataMember]
         public SerializableDictionary<Filter, List<string>> Map { get; set; } = new SerializableDictionary<Filter, List<string>>();
+
+        /// <summary>
+        /// The stored value list of the filter with this id (changes to it change the map); an
+        /// empty list when the map has no such filter.
+        /// </summary>
+        public List<string> GetValues(Guid filterId)
+        {
+            foreach (var item in Map)
+            {
+                if (item.Key != null && item.Key.Id == filterId)
+                {
+                    return item.Value ?? new List<string>();
+                }
+            }
+            return new List<string>();
+        }
+
+        /// <summary>
+        /// The stored value list of the filter with this name; an empty list when there is none.
+        /// </summary>
+        public List<string> GetValues(string filterName)
+        {
+            foreach (var item in Map)
+            {
+                if (item.Key != null && item.Key.Name == filterName)
+                {
+                    return item.Value ?? new List<string>();
+                }
+            }
+            return new List<string>();
+        }
+
+        public bool ContainsName(string filterName)
+        {
+            foreach (var item in Map.Keys)
+            {
+                if (item != null && item.Name == filterName)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
     }
 }

@@ -107,6 +107,18 @@ namespace IxbeDor.Insight.DataDefs.DataService
             get { return _cellPaintingItem; }
             set { _cellPaintingItem = value; }
         }
+
+        /// <summary>
+        /// The translated (display) value the source gave for the cell, if any.
+        /// </summary>
+        [DataMember]
+        public object RawValue { get; set; }
+
+        /// <summary>
+        /// Drill-down key of a scope cell, formatted; null for value cells.
+        /// </summary>
+        [DataMember]
+        public string DrillId { get; set; }
         #endregion
 
         public override string ToString()

@@ -15,7 +15,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
    [Serializable]
    [System.Runtime.Serialization.KnownType(typeof(InsightObject))]
    [System.Runtime.Serialization.DataContract]
-   public class InsightObjectReference<T> : DocumentReferenceBase
+   public class InsightObjectReference<T> : DocumentReferenceBase, IDocumentReference<T>
       where T : InsightObject
    {
       public InsightObjectReference()

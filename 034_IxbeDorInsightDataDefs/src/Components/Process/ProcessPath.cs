@@ -13,5 +13,25 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
     [Serializable]
     public class ProcessPath
     {
+        [DataMember]
+        public int InstancesCount { get; set; }
+
+        /// <summary>
+        /// Share of all instances that took this path, from 0 to 1.
+        /// </summary>
+        [DataMember]
+        public double Percent { get; set; }
+
+        [DataMember]
+        public List<ProcessTransition> Transitions { get; set; } = new List<ProcessTransition>();
+
+        [DataMember]
+        public DataService.Process.ProcessTimeStatistics TimeStatistics { get; set; }
+
+        /// <summary>
+        /// Sum of the step costs along the path.
+        /// </summary>
+        [DataMember]
+        public double Cost { get; set; }
     }
 }

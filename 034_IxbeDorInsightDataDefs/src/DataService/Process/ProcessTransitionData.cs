@@ -95,5 +95,50 @@ namespace IxbeDor.Insight.DataDefs.DataService.Process
     /// </summary>
     [DataMember]
     public double PercentTo { get { return _percentTo; } set { _percentTo = value; } }
+
+    [DataMember]
+    [JsonConverter(typeof(JsonTimeSpanConverter))]
+    public TimeSpan? MinTime { get; set; }
+
+    [DataMember]
+    [JsonConverter(typeof(JsonTimeSpanConverter))]
+    public TimeSpan? MaxTime { get; set; }
+
+    /// <summary>
+    /// The time members above as one statistics object; setting it copies its values in (null
+    /// clears them).
+    /// </summary>
+    public ProcessTimeStatistics TimeStatistics
+    {
+      get
+      {
+        return new ProcessTimeStatistics
+        {
+          AverageTime = AverageTime,
+          MinTime = MinTime,
+          MaxTime = MaxTime,
+          StdDevTime = StdDevTime,
+          MedianTime = MedianTime,
+          Percentile75Time = Percentile75Time,
+          Percentile90Time = Percentile90Time
+        };
+      }
+      set
+      {
+        AverageTime = value?.AverageTime;
+        MinTime = value?.MinTime;
+        MaxTime = value?.MaxTime;
+        StdDevTime = value?.StdDevTime;
+        MedianTime = value?.MedianTime;
+        Percentile75Time = value?.Percentile75Time;
+        Percentile90Time = value?.Percentile90Time;
+      }
+    }
+
+    /// <summary>
+    /// Value of the metric shown on the chart for this transition; null when it has none.
+    /// </summary>
+    [DataMember]
+    public double? MetricValue { get; set; }
   }
 }
