@@ -975,7 +975,9 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 throw new ArgumentNullException(nameof(document));
             }
-            return document.SaveEventToRepository == EEventSavingMode.OnDemand;
+            // Only records carry a saving mode; a metric is on demand when it is not stored, other
+            // mapping documents (translation tables, R models) are stored.
+            return document is Metric metric ? metric.IsOnDemand() : (document as LightRecordDocument)?.SaveEventToRepository == EEventSavingMode.OnDemand;
         }
 
         public static bool IsOnDemand(this Metric metric)
@@ -1403,6 +1405,32 @@ namespace IxbeDor.Insight.DataProcessing
                 throw new ArgumentException(string.Format("Time format \"{0}\" for OLAP document {1} is not found.", frequency, document.Name));
             }
             return format;
+        }
+
+        /// <summary>
+        /// Parser of the current row's date for a timed drill-down: the time levels are read from
+        /// the reader's columns, the year level's column first (see OlapTimeFormats.GetParser).
+        /// </summary>
+        public static Func<DateTime> CreateParser(this OlapDocument document, System.Data.IDataReader reader, ETimeInterval interval)
+        {
+            if (document == null)
+            {
+                throw new ArgumentNullException(nameof(document));
+            }
+            if (reader == null)
+            {
+                throw new ArgumentNullException(nameof(reader));
+            }
+            var yearField = document.TimeField(ETimeInterval.Year1);
+            var yearStart = Enumerable.Range(0, reader.FieldCount)
+                .First(index => reader.GetName(index).StartsWith(yearField.FullName, StringComparison.OrdinalIgnoreCase));
+            var parse = OlapTimeFormats.GetParser(document, interval, yearStart);
+            return () =>
+            {
+                var values = new object[reader.FieldCount];
+                reader.GetValues(values);
+                return parse(values);
+            };
         }
 
         public static DataSourceOlapField MeasureField(this OlapMetric metric, OlapDocument document)

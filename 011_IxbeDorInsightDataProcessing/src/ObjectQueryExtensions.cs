@@ -402,7 +402,7 @@ namespace IxbeDor.Insight.DataProcessing
 				return null;
 
 			var metricPool = project.MetricPools.Get(parameters.ObjectId.Value) as MetricPool;
-			return metricPool == null ? null : metricPool.StorageSettings;
+			return metricPool == null ? null : metricPool.Template.StorageSettings;
 		}
 
 		public static IReadOnlyList<DateTimeRange> CalculateCustomIntervals(this ObjectQueryParameters parameters,

@@ -7,6 +7,7 @@ using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DataDefs.SpatialTypes;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataProcessing.Expressions;
 using IxbeDor.Insight.DataProcessing.Processes;

@@ -3,7 +3,6 @@ using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataDefs.Process;
-using IxbeDor.Insight.DataDefs.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -10,6 +10,7 @@ using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Components;
+using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataProcessing.Expressions;
 using IxbeDor.Insight.DBCore;
@@ -1537,7 +1538,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			{
 				case ETransitionTimeData.Average:
 					return TimeStatisticsKind.Average;
-				case ETransitionTimeData.StdDev:
+				case ETransitionTimeData.Deviation:
 					return TimeStatisticsKind.StdDev;
 				case ETransitionTimeData.Median:
 					return TimeStatisticsKind.Median;
