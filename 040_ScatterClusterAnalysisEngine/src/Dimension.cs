@@ -118,8 +118,8 @@ namespace ScatterClusterAnalysis.Engine
 
                 switch (_field.Type)
                 {
-                    case ETypeKind.Bool:
-                    case ETypeKind.String:
+                    case ETypeKind.Int:
+                    case ETypeKind.Float:
                     case ETypeKind.DateTime:
                         return false;
 
