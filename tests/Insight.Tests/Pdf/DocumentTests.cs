@@ -1,0 +1,66 @@
+using System.Diagnostics;
+using System.IO;
+using System.Windows;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using Ixbedor.Insight.Pdf;
+using Ixbedor.Insight.Pdf.Fonts;
+using Xunit;
+
+namespace Insight.Tests.Pdf
+{
+    public class DocumentTests
+    {
+        [Fact]
+        public void ATableTooLongForOnePageGoesOnUnderItsHeaderOnTheNextPage()
+        {
+            byte[] pdf;
+            using (var document = new Document(new DocumentOptions { CustomFonts = new FontFamily[0], InsightFonts = new FontDescription[0] }))
+            {
+                var page = document.Pages.AddPage(595, 842);
+                page.Graphics.DrawTextBox(new Rect(40, 40, 500, 30), "Sales by region", new PdfTextStyle(new PdfFont("Arial"), 14, new PdfColor(0, 0, 0)));
+                var style = new TableStyle(new PdfFont("Arial"), 10, new PdfColor(0, 0, 0));
+                var table = page.Graphics.CreateTable(style);
+                table.Columns.AddRange(new double[] { 200, 200 });
+                var header = table.Rows.NewRow(style, true);
+                header.Cells.Add("Region", 1);
+                header.Cells.Add("Amount", 1);
+                for (int i = 1; i <= 80; i++)
+                {
+                    var row = table.Rows.NewRow();
+                    row.Cells.Add("Region " + i, 1);
+                    row.Cells.Add((i * 10).ToString(), 1);
+                }
+                foreach (var piece in table.Draw(new Rect(40, 80, 400, 700)))
+                    if (!piece.IsFinished)
+                    {
+                        document.Pages.AddPage(595, 842);
+                        table.Continue(new Rect(40, 40, 400, 760));
+                    }
+                document.Bookmarks.Add(new Bookmark("Sales", page));
+                pdf = document.Generate();
+            }
+
+            var pages = PdfToText(pdf).Split('\f');
+            Assert.Contains("Sales by region", pages[0]);
+            Assert.Contains("Region 1 ", pages[0]);
+            Assert.DoesNotContain("Region 80", pages[0]);
+            Assert.Contains("Region", pages[1].TrimStart().Split('\n')[0]);
+            Assert.Contains("Amount", pages[1].TrimStart().Split('\n')[0]);
+            Assert.Contains("Region 80", pages[1]);
+            Assert.Contains("800", pages[1]);
+        }
+
+        private static string PdfToText(byte[] pdf)
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllBytes(file, pdf);
+            using (var process = Process.Start(new ProcessStartInfo("pdftotext", "-layout \"" + file + "\" -") { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                var text = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                File.Delete(file);
+                return text;
+            }
+        }
+    }
+}
