@@ -13,5 +13,12 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
     [Serializable]
     public class DataSourceTableBuilder : DocumentBuilderBase<DataSourceTable>
     {
+        /// <summary>
+        /// A table's fields refer to no other document.
+        /// </summary>
+        protected override IEnumerable<DocumentReferenceInfo> InternalGetReference(DataSourceTable document, IDocumentStorage storage)
+        {
+            return new DocumentReferenceInfo[0];
+        }
     }
 }

@@ -13,5 +13,13 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
     [Serializable]
     public class EmptyDocumentBuilder : DocumentBuilderBase<IIdentifiable>
     {
+        /// <summary>
+        /// A document without a builder refers to nothing (the base's two InternalGetReference
+        /// overloads call each other, so every builder overrides one).
+        /// </summary>
+        protected override IEnumerable<DocumentReferenceInfo> InternalGetReference(IIdentifiable document, IDocumentStorage storage)
+        {
+            return new DocumentReferenceInfo[0];
+        }
     }
 }
