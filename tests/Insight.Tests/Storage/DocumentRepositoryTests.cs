@@ -1,0 +1,50 @@
+using System;
+using System.IO;
+using IxbeDor.Insight.Common.Exceptions;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DataDefs.CalculationParameters;
+using IxbeDor.Insight.Storage.Repository;
+using Xunit;
+
+namespace Insight.Tests.Storage
+{
+    public class DocumentRepositoryTests : IDisposable
+    {
+        private readonly TestDatabase _database = new TestDatabase();
+
+        public DocumentRepositoryTests()
+        {
+            // The repository's tables, as the product ships them.
+            var script = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "MySql", "Repository.sql"));
+            TestDatabase.Execute(script, _database.ConnectionString + "Allow User Variables=true;");
+        }
+
+        public void Dispose() => _database.Dispose();
+
+        [Fact]
+        public void ADocumentIsSavedListedLoadedAndDeleted()
+        {
+            var storage = new DirectDocumentStorage(_database.Connection);
+            var user = new User { ID = Guid.NewGuid().ToString(), Name = "tester" };
+            var parameter = new Parameter(Guid.NewGuid(), "Region") { Type = "text", ValueType = IxbeDor.Insight.Common.ETypeKind.String, DefaultValue = "North" };
+
+            storage.SaveDocument(parameter, user);
+
+            var loaded = new DirectDocumentStorage(_database.Connection).LoadDocument<Parameter>(parameter.Id);
+            Assert.Equal("Region", loaded.Name);
+            Assert.Equal("text", loaded.Type);
+            Assert.Equal("North", loaded.DefaultValue);
+            Assert.Single(storage.GetAllDocuments<Parameter>());
+
+            storage.Delete(parameter.Id, user);
+            Assert.False(new DirectDocumentStorage(_database.Connection).IsDocumentExists(parameter.Id, "Parameter"));
+        }
+
+        [Fact]
+        public void LoadingADocumentThatIsNotThereFails()
+        {
+            var storage = new DirectDocumentStorage(_database.Connection);
+            Assert.ThrowsAny<RepositoryIOException>(() => storage.LoadDocument<Parameter>(Guid.NewGuid()));
+        }
+    }
+}
