@@ -13,6 +13,7 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
     ///  The p1,p2,p3,p4,p5 parameters hold additional user data.
     /// </summary>
     [DataContract]
+    [DAL.DocumentSerialization(DAL.DocumentSerializationEngine.Wcf, Category = "InsightUser", DocumentBuilder = typeof(Builders.InsightUserBuilder))]
     public class InsightUser : InsightObject
     {
         private string _login;

@@ -9,6 +9,7 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
     /// </summary>
     [DataContract]
     [Serializable]
+    [DAL.DocumentSerialization(DAL.DocumentSerializationEngine.Wcf, Category = "LogSettingsInfo", DocumentBuilder = typeof(Builders.LogSettingsInfoBuilder))]
     public class LogSettingsInfo : InsightObject
     {
         public LogSettingsInfo()

@@ -14,7 +14,7 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
     /// </summary>
     [DataContract]
     [Serializable]
-    [DocumentSerialization(DocumentSerializationEngine.Xml, Category = "Role")]
+    [DocumentSerialization(DocumentSerializationEngine.Wcf, Category = "Role")]
     public class Role : InsightObject
     {
         /// <summary>
