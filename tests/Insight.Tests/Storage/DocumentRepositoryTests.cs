@@ -16,7 +16,7 @@ namespace Insight.Tests.Storage
         {
             // The repository's tables, as the product ships them.
             var script = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "MySql", "Repository.sql"));
-            TestDatabase.Execute(script, _database.ConnectionString + "Allow User Variables=true;");
+            TestDatabase.Execute(script, _database.ConnectionString);
         }
 
         public void Dispose() => _database.Dispose();

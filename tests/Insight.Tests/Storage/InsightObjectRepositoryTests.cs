@@ -14,7 +14,7 @@ namespace Insight.Tests.Storage
         {
             // The admin database: its own tables, then the document tables it also holds.
             foreach (var file in new[] { "Admin.sql", "Repository.sql" })
-                TestDatabase.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "MySql", file)), _database.ConnectionString + "Allow User Variables=true;");
+                TestDatabase.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "MySql", file)), _database.ConnectionString);
         }
 
         public void Dispose() => _database.Dispose();
