@@ -1,0 +1,59 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using IxbeDor.Insight.Common.Repository;
+using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
+using IxbeDor.Insight.DataDefs.Components;
+using IxbeDor.Insight.DataDefs.Components.Appearances;
+using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DataDefs.TranslationTables;
+using Xunit;
+
+namespace Insight.Tests.DataDefs
+{
+    public class DocumentSerializationTests
+    {
+        /// <summary>
+        /// Saves the document into a container and reads it back as the document storage does.
+        /// </summary>
+        private static T RoundTrip<T>(T document, string category, out string xml) where T : DocumentBase
+        {
+            var handler = new DocumentHandler();
+            var container = new DocumentContainer(new DocumentDescriptor(document.Id, category, document.Name, true));
+            handler.GetSerializer(typeof(T)).Save(container, document);
+            xml = Encoding.UTF8.GetString(container.Data);
+            return (T)handler.DeserializeDocument(container);
+        }
+
+        [Fact]
+        public void AViewAndATranslationTableComeBackFromTheirStoredForm()
+        {
+            var series = new RecordSeries { Record = new DocumentReference<RecordDocument>(Guid.NewGuid(), "Orders"), FieldPath = "Amount" };
+            series.Appearance.Caption = "Total";
+            var grid = new Component { Id = Guid.NewGuid(), Name = "Grid", Appearances = new BaseComponentAppearance[] { new RecordGridAppearance() } };
+            grid.DataDefinition.Series.Add(series);
+            var view = new ViewComponent { Id = Guid.NewGuid(), Name = "Sales" };
+            view.Children.Add(grid);
+
+            var back = (Component)RoundTrip(view, "View", out _).Children.Single();
+            var backSeries = (RecordSeries)back.DataDefinition.Series.Single();
+            Assert.Equal("Amount", backSeries.FieldPath);
+            Assert.Equal("Orders", backSeries.Record.Name);
+            Assert.Equal("Total", backSeries.Appearance.Caption);
+            Assert.IsType<RecordGridAppearance>(back.Appearances.Single());
+
+            // Static rows are stored as item/key/value pairs (the form the database updater edits).
+            var table = new TranslationTable { Id = Guid.NewGuid(), Name = "Regions" };
+            var row = new TranslationTableElement();
+            row["Item Id"] = "N";
+            row["Name"] = "North";
+            table.StaticElements.Add(row);
+            var backTable = RoundTrip(table, "TranslationTable", out var xml);
+            Assert.Contains("<TranslationTableElement><item><key><string>Item Id</string></key>", Regex.Replace(xml, @">\s+<", "><"));
+            Assert.Equal("North", backTable.StaticElements.Single().Name);
+            Assert.Equal(new[] { "Item Id", "Name" }, backTable.StaticElements.Single().Keys);
+        }
+    }
+}
