@@ -105,12 +105,32 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         public WSAutorization WSAutorization { get; set; }
 
         /// <summary>
-        /// Web service sources: the proxy assembly (base64) and the client type created from it.
+        /// Web service sources: the C# source of the client proxy (WSStubGenerator.GenerateCode)
+        /// and the client type created from it.
         /// </summary>
         [DataMember]
         public string AssemblyData { get; set; }
 
         [DataMember]
         public string TypeName { get; set; }
+
+        /// <summary>
+        /// The client proxy compiled from AssemblyData (once per instance); null without it.
+        /// </summary>
+        [XmlIgnore, IgnoreDataMember]
+        public System.Reflection.Assembly Assembly
+        {
+            get
+            {
+                if (_assembly == null && !string.IsNullOrEmpty(AssemblyData))
+                {
+                    _assembly = System.Reflection.Assembly.Load(IxbeDor.Insight.DBCore.DBMetadata.WSUtils.CompileSource(AssemblyData));
+                }
+                return _assembly;
+            }
+        }
+
+        [NonSerialized]
+        private System.Reflection.Assembly _assembly;
     }
 }
