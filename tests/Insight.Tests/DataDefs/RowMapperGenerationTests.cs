@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using IxbeDor.Insight.Common;
+using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.DataDefs;
+using IxbeDor.Insight.DataDefs.DataBaseMappingCodeGeneration;
+using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
+using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
+using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
+using IxbeDor.Insight.DataDefs.EventMapper;
+using IxbeDor.Insight.DataDefs.EventMapper.MappingCalculation;
+using IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration;
+using IxbeDor.Insight.DataDefs.KPITypeData;
+using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
+using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
+using IxbeDor.Insight.DBCore;
+using Xunit;
+
+namespace Insight.Tests.DataDefs
+{
+    public class RowMapperGenerationTests
+    {
+        /// <summary>
+        /// A document storage holding a few documents in memory (load, get all, singleton).
+        /// </summary>
+        private class MemoryStorage : RealProxy
+        {
+            private readonly List<IIdentifiable> _documents;
+
+            public MemoryStorage(params IIdentifiable[] documents) : base(typeof(IDocumentStorage)) { _documents = documents.ToList(); }
+
+            public override IMessage Invoke(IMessage message)
+            {
+                var call = (IMethodCallMessage)message;
+                var method = (MethodInfo)call.MethodBase;
+                var type = method.IsGenericMethod ? method.GetGenericArguments()[0] : typeof(IIdentifiable);
+                var found = _documents.Where(type.IsInstanceOfType).ToList();
+                object result;
+                if (method.Name == "GetAllDocuments")
+                {
+                    var array = Array.CreateInstance(method.ReturnType.GetElementType(), found.Count);
+                    Array.Copy(found.ToArray(), array, found.Count);
+                    result = array;
+                }
+                else if (method.Name == "LoadOrCreateDocument")
+                    result = found.FirstOrDefault() ?? Activator.CreateInstance(type);
+                else if (method.Name == "LoadDocument")
+                    result = found.First(d => d.Id == ((call.Args[0] as IDocumentReference)?.Id ?? (Guid)call.Args[0]));
+                else
+                    throw new NotSupportedException(method.Name);
+                return new ReturnMessage(result, call.Args, call.ArgCount, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void AGeneratedMapperTurnsASourceRowIntoARecordRow()
+        {
+            var dataSource = new DataSource("ds", new ConnectionInformation("MySql 5", "cn", "Server=127.0.0.1;Database=sales;")) { Id = Guid.NewGuid() };
+            var table = new DataSourceTable { Id = Guid.NewGuid(), Name = "orders" };
+            table.Fields.Add(new DataSourceField("amount", ETypeKind.Float));
+            table.Fields.Add(new DataSourceField("region", ETypeKind.String));
+            var record = new RecordDocument { Id = Guid.NewGuid(), Name = "Orders" };
+            record.Items.Add(new DimensionItem { Id = "Amount", Type = ETypeKind.Float, DBName = "AMOUNT" });
+            record.Items.Add(new DimensionItem { Id = "Region", Type = ETypeKind.String, DBName = "REGION" });
+            record.Items.Add(new DimensionItem { Id = "Double", Type = ETypeKind.Float, DBName = "DOUBLEAMOUNT" });
+            var source = new DBMappingSource<DataSourceTable> { SourceDocument = new DocumentReference<DataSourceTable>(table), DeploySource = dataSource, Alias = "o" };
+            source.Links.Add(new MappingSourceLink("amount", "Amount"));
+            source.Links.Add(new MappingSourceLink("region", "Region"));
+            var twice = new MathExpression();
+            twice.ExpressionElements.Add(new FieldOperand("amount", ETypeKind.Float) { TableAlias = "o" });
+            twice.ExpressionElements.Add(new Operator(EOperatorType.Multiplication));
+            twice.ExpressionElements.Add(new Constant("2", ETypeKind.Float));
+            source.DerivedFields.Add(new DerivedField(twice, ETypeKind.Float, "double") { InternalCalculation = true });
+            source.Links.Add(new MappingSourceLink("double", "Double"));
+            record.DBMapping.RootSources.Add(source);
+            var storage = (IDocumentStorage)new MemoryStorage(dataSource, table, record,
+                new SolutionConfiguration { Id = Guid.NewGuid(), DataSource = new DocumentReference<DataSource>(dataSource) }).GetTransparentProxy();
+
+            // As the storage's row mapper builder does it.
+            var generator = new BaseCodeGenerator(DataRowMapper.Create(record, storage, dataSource.Connection), storage, record.DBMapping);
+            var code = generator.GenerateDataRowMapperClass(new GeneratedRowMapperDefinition(generator.Mapper));
+            var assembly = Assembly.Load(ModuleGenerator.CreateAssembly(new List<string> { code }));
+            var mapper = (BaseEventMapperGeneratedClass)Activator.CreateInstance(assembly.GetTypes().Single(typeof(BaseEventMapperGeneratedClass).IsAssignableFrom));
+
+            Assert.Equal(record.Id, mapper.RecordId);
+            Assert.Equal(new object[] { 10.0, "North", 20.0 }, ((object[])mapper.MapData(new object[] { 10.0, "North" })).Take(3));
+        }
+    }
+}
