@@ -33,6 +33,12 @@ namespace IxbeDor.Insight.DataDefs.ExternalTestExecution
             _info = info;
         }
 
+        public ConnectTodatabaseExecutionArgs(ConnectionInformation info, string step, Exception ex, long time, bool isProgress)
+            : this(info, step, ex, time)
+        {
+            IsProgress = isProgress;
+        }
+
         /// <summary>
         /// Uses HTML line breaks; ToVisualRepresentation builds the same content with
         /// Environment.NewLine.

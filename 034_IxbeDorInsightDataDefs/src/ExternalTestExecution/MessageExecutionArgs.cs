@@ -19,15 +19,8 @@ namespace IxbeDor.Insight.DataDefs.ExternalTestExecution
         }
 
         public MessageExecutionArgs(string step, Exception ex, long time, bool isProgress)
-            : base(step, ex, time)
+            : base(step, ex, time, isProgress)
         {
-            IsProgress = isProgress;
         }
-
-        /// <summary>
-        /// The step marks progress of the test (shown while it runs).
-        /// </summary>
-        [DataMember]
-        public bool IsProgress { get; set; }
     }
 }

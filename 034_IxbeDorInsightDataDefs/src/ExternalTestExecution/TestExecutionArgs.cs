@@ -54,6 +54,18 @@ namespace IxbeDor.Insight.DataDefs.ExternalTestExecution
         }
 
         /// <summary>
+        /// Also marks whether the step is progress of the test run (shown while it runs); the
+        /// data readers mark a failed step so only when debugging.
+        /// </summary>
+        public TestExecutionArgs(string step, Exception ex, long time, bool isProgress)
+            : this(step, ex, time)
+        {
+            IsProgress = isProgress;
+        }
+
+        public bool IsProgress { get; set; }
+
+        /// <summary>
         /// Level is left out of JSON.
         /// </summary>
         [JsonIgnore]

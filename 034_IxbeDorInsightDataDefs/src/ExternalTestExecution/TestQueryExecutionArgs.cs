@@ -28,6 +28,12 @@ namespace IxbeDor.Insight.DataDefs.ExternalTestExecution
 			_result = result;
 		}
 
+		public TestQueryExecutionArgs(string step, Exception ex, string query, List<ParameterContainer> parameters, ETestResult result, long time, bool isProgress)
+			: this(step, ex, query, parameters, result, time)
+		{
+			IsProgress = isProgress;
+		}
+
 		public ETestResult Result
 		{
 			get
