@@ -34,8 +34,10 @@ namespace IxbeDor.Insight.DataDefs.Query2
         /// Rearrange Parameter to match information representation
         /// </summary>
         /// <param name="tableGroup">Should have TableGroup as CachedTableGroup will throw size exceed exception </param>
-        public static List<ParameterContainer> RearrangeParameters(DataRowMapper mapper, StringBuilder query, TableGroup tableGroup, List<ParameterContainer> parameters, DataSource information)
+        public static List<ParameterContainer> RearrangeParameters(DataRowMapper mapper, StringBuilder query, TableGroup tableGroup, List<ParameterContainer> parameters, DataSource information = null)
         {
+            // Without a source the query is for the group's own connection.
+            information = information ?? tableGroup.NamedConnectionInfo;
             // Web service sources get the parameter list back unchanged and the query text is not
             // touched.
             if (information.IsWS)
@@ -396,6 +398,61 @@ namespace IxbeDor.Insight.DataDefs.Query2
         public static IxbeDor.Insight.DBCore.SqlLayer.ISqlExpression SQlTimeMinusSeconds(int seconds)
         {
             return new IxbeDor.Insight.DBCore.SqlLayer.SqlParam(DbType.DateTime, DateTime.Now.AddSeconds(-seconds));
+        }
+
+        /// <summary>
+        /// Runs a query text whose parameters RearrangeParameters named (on the given connection,
+        /// opened by the caller); the rows are read into memory.
+        /// </summary>
+        public static IDataReader ExecuteReader(IDbConnection connection, ConnectionInformation information, string query, List<ParameterContainer> parameters)
+        {
+            return IxbeDor.Insight.DataBaseManager.SqlDirectQueryExecutor.ExecuteReader(information, query, connection, null, ToSqlParams(parameters));
+        }
+
+        public static int ExecuteNonQuery(IDbConnection connection, ConnectionInformation information, string query, List<ParameterContainer> parameters)
+        {
+            return IxbeDor.Insight.DataBaseManager.SqlDirectQueryExecutor.ExecuteNonQuery(information, query, connection, null, ToSqlParams(parameters));
+        }
+
+        /// <summary>
+        /// The parameters bound under the names GetParameterName wrote into the query.
+        /// </summary>
+        private static List<IxbeDor.Insight.DBCore.SqlLayer.SqlParam> ToSqlParams(IEnumerable<ParameterContainer> parameters)
+        {
+            return (parameters ?? Enumerable.Empty<ParameterContainer>())
+                .Select(p => new IxbeDor.Insight.DBCore.SqlLayer.SqlParam(p.Name.Replace("<", "").Replace(">", "").Replace(".", "").Replace(" ", "_"), p.Value, TypeConversion.ConvertToDbType(p.Type)))
+                .ToList();
+        }
+
+        /// <summary>
+        /// Puts the data-load filters into the query: each &lt;FilterName&gt; in the text becomes the
+        /// filter's condition text (its values, space-separated), as given on the command line
+        /// ("/filter1=AND Country='USA'") or by the job. Returns the text to show in logs and test
+        /// results, where a password filter's values read *** when hideSecrets is set. A web
+        /// service source has no query text: nothing changes.
+        /// </summary>
+        public static string AddFiltersToQuery(DataSource information, ref string query, List<DataLoad.DataLoadFilter> filters, bool hideSecrets)
+        {
+            if (query == null || filters == null || (information != null && information.IsWS))
+            {
+                return query;
+            }
+
+            string shown = query;
+            foreach (DataLoad.DataLoadFilter filter in filters)
+            {
+                if (string.IsNullOrEmpty(filter.FilterName))
+                {
+                    continue;
+                }
+
+                string placeholder = GetParameterName(filter.FilterName);
+                string condition = string.Join(" ", filter.FilterValues);
+                query = query.Replace(placeholder, condition);
+                shown = shown.Replace(placeholder, hideSecrets && filter.FilterName == "UserProperties::Password" ? "***" : condition);
+            }
+
+            return shown;
         }
     }
 }
