@@ -257,6 +257,17 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
         }
 
         /// <summary>
+        /// A builder writing constants as literals (as derived-field expressions are written into
+        /// the select list) or as parameters.
+        /// </summary>
+        public QueryConditionBuilder GetQueryConditionBuilder(ConnectionInformation information, bool constantsAsLiterals)
+        {
+            QueryConditionBuilder builder = GetQueryConditionBuilder(information);
+            builder.ConvertConstantsToParameters = !constantsAsLiterals;
+            return builder;
+        }
+
+        /// <summary>
         /// Resolves a field reference into SQL. A derived field is expanded into its parenthesized
         /// expression; a table field is qualified with its source alias.
         /// </summary>
@@ -1055,6 +1066,15 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                 return QueryUtils.ConvertParamToContainer(param);
             }
             return new List<ParameterContainer>();
+        }
+
+        /// <summary>
+        /// The statement's parameters; none when its constants are written as literals (a derived
+        /// field's expression).
+        /// </summary>
+        public List<ParameterContainer> GetTriggerParameter(ConnectionInformation information, ref int startIndex, BaseStatement statement, bool constantsAsLiterals)
+        {
+            return constantsAsLiterals ? new List<ParameterContainer>() : GetTriggerParameter(information, ref startIndex, statement);
         }
 
         public List<CustomQueryParameter> GetExternalQueryParameters(TableGroup tableGroup)

@@ -106,6 +106,15 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
             return _sqlParameters;
         }
 
+        /// <summary>
+        /// The parameters named from 0 on.
+        /// </summary>
+        public List<SQLParameter> GetConditionParameters(BaseStatement statement)
+        {
+            int index = 0;
+            return GetConditionParameters(statement, ref index);
+        }
+
         public override void Visit(MathExpression mathExpression)
         {
             // Nested expressions keep their own precedence.
