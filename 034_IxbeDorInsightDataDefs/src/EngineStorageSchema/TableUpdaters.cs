@@ -550,6 +550,54 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
             updater.AddSpecialFields( list, holder );
             return list;
         }
+
+        /// <summary>
+        /// Creates a table of the translation table's structure under tableName (its columns, the
+        /// fixed dimension columns and its indexes) and registers the name. Returns what was
+        /// created (the indexes among them, for callers that drop them by name afterwards).
+        /// </summary>
+        public static List<UpdateItem> CreateTable( TranslationTable structure, IDocumentStorage storage, ConnectionInformation data, string tableName,
+            IDbConnection connection, IDbTransaction transaction, IndexCollection collection )
+        {
+            TranslationTable table = structure.DeepClone<TranslationTable>();
+            table.DBName = tableName;
+            var updater = new TranslationTableUpdater();
+            updater.CreateUpdater( table, null, null, data, collection, null );
+
+            foreach( UpdateItem item in updater.Updates.Where( item => item.Item != EDatabaseItem.Index ) )
+            {
+                ISQLQuery query = GetModifyQuery( item, data );
+                if( query != null )
+                {
+                    _logger.Info( query.GetSQL( data ) );
+                    IxbeDor.Insight.DatabaseManager.SQLQueryExecutor.ExecuteNonQuery( data, query, connection, transaction );
+                }
+            }
+            foreach( UpdateItem item in updater.Updates.Where( item => item.Item == EDatabaseItem.Index && item.Operation == EDatabaseUpdateOperation.Create ) )
+            {
+                ISQLQuery query = GetQuery( item, data );
+                _logger.Info( query.GetSQL( data ) );
+                IxbeDor.Insight.DatabaseManager.SQLQueryExecutor.ExecuteNonQuery( data, query, connection, transaction );
+            }
+            IxbeDor.Insight.DataBaseManager.ConnectionManager.InsertTableName( new[] { tableName }, data, transaction );
+            return updater.Updates;
+        }
+
+        /// <summary>
+        /// Drops the table and takes its name out of the table-name registry.
+        /// </summary>
+        public static void DropTable( ConnectionInformation information, string tableName, IDbTransaction transaction = null, IDbConnection connection = null )
+        {
+            ISQLQuery query = new DropTable( tableName );
+            _logger.Info( query.GetSQL( information ) );
+            IxbeDor.Insight.DatabaseManager.SQLQueryExecutor.ExecuteNonQuery( information, query, connection ?? transaction?.Connection, transaction );
+            IxbeDor.Insight.DataBaseManager.ConnectionManager.DeleteTableName( new[] { tableName }, information, transaction );
+        }
+
+        public static void DropTable( string tableName, IDbConnection connection, ConnectionInformation information )
+        {
+            DropTable( information, tableName, null, connection );
+        }
     }
 
 }
