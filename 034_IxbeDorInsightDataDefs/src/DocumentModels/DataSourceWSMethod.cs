@@ -256,6 +256,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     /// Leaf field of a web-service method: a parameter or result member with its index and type
     /// name.
     /// </summary>
+    [DataContract]
     public class DataSourceWSField : DataSourceField, DBCore.DBMetadata.IWSItem
     {
         [NonSerialized]

@@ -13,7 +13,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     /// description; the storage serializes derived documents by their DocumentSerialization
     /// attribute.
     /// </summary>
-    [DataContract]
+    [DataContract(IsReference = true)]
     [Serializable]
     public abstract class DocumentBase : IIdentifiable
     {
