@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Repository;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
@@ -54,6 +55,8 @@ namespace Insight.Tests.DataDefs
             Assert.Contains("<TranslationTableElement><item><key><string>Item Id</string></key>", Regex.Replace(xml, @">\s+<", "><"));
             Assert.Equal("North", backTable.StaticElements.Single().Name);
             Assert.Equal(new[] { "Item Id", "Name" }, backTable.StaticElements.Single().Keys);
+            // The data-contract form (services, and the copies made for localized tables).
+            Assert.Equal("North", table.DeepClone().StaticElements.Single().Name);
         }
     }
 }
