@@ -834,7 +834,7 @@ namespace IxbeDor.Insight.DatabaseUpdater
                 // order follows the list. For names a,b,c, c goes first, then b before it, then a,
                 // giving a,b,c. Only the first child of each name moves, and unlisted children
                 // stay after them in their old order.
-                foreach (string elemName in elemntNames.Reverse())
+                foreach (string elemName in Enumerable.Reverse(elemntNames))
                 {
                     XElement el = Element.Element(nmps + elemName);
                     if (el != null)

@@ -124,8 +124,8 @@ namespace IxbeDor.Insight.DatabaseUpdater.Core
 			if (!currentVersion.Equals("0"))
 			{
 				var c = updater.GetVersion(currentVersion);
-				if ((updater._aScriptsContainer.DBType == EDBType.Project ||
-				     updater._aScriptsContainer.DBType == EDBType.Repository) &&
+				if ((updater._aScriptsContainer.DBType == EDBType.RepositoryDb ||
+				     updater._aScriptsContainer.DBType == EDBType.DeployDb) &&
 				    c < new Version("4.3"))
 				{
 					throw new DBUpdaterException($"Incorrect Database version '{currentVersion}'. " +
@@ -205,13 +205,13 @@ namespace IxbeDor.Insight.DatabaseUpdater.Core
 			var src = new Dictionary<EDBType, string>()
 			{
 				{
-					EDBType.Administration, "Admin"
+					EDBType.InsightDb, "Admin"
 				},
 				{
-					EDBType.Project, "Project"
+					EDBType.RepositoryDb, "Project"
 				},
 				{
-					EDBType.Repository, "Project data"
+					EDBType.DeployDb, "Project data"
 				},
 			};
 

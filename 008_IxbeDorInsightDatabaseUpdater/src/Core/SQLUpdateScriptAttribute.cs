@@ -12,10 +12,10 @@ namespace IxbeDor.Insight.DatabaseUpdater.Core
 		public string SourceVersion;
 		public string DestinationVersion;
 
-		public SQLUpdateScriptAttribute(string aSourceVersion, string aDestinationVersion)
+		public SQLUpdateScriptAttribute(string v1, string v2)
 		{
-			SourceVersion = aSourceVersion;
-			DestinationVersion = aDestinationVersion;
+			SourceVersion = v1;
+			DestinationVersion = v2;
 		}
 	}
 }

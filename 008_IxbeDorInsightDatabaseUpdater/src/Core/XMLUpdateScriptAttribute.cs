@@ -21,13 +21,13 @@ namespace IxbeDor.Insight.DatabaseUpdater.Core
 		/// <summary>
 		/// Constructor for XML Update Script
 		/// </summary>
-		/// <param name="aSourceVersion">Source version database</param>
-		/// <param name="aDestinationVersion">Destination version of database</param>
-		public XMLUpdateScriptAttribute(string aSourceVersion, string aDestinationVersion)
+		/// <param name="v1">Source version database</param>
+		/// <param name="v2">Destination version of database</param>
+		public XMLUpdateScriptAttribute(string v1, string v2)
 		{
 			// Source and destination form one link in the upgrade chain keyed by source version.
-			SourceVersion = aSourceVersion;
-			DestinationVersion = aDestinationVersion;
+			SourceVersion = v1;
+			DestinationVersion = v2;
 		}
 	}
 }

@@ -35,7 +35,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
     {
         private readonly Guid _projectId;
 
-        public DeployUpdateScriptContainer(Guid projectId, UpdaterContext context) : base(EDBType.Deploy, context)
+        public DeployUpdateScriptContainer(Guid projectId, UpdaterContext context) : base(EDBType.DeployDb, context)
         {
             _projectId = projectId;
         }
@@ -425,7 +425,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         [SQLUpdateScript("5.2.1777", "5.2.1867")]
         public void ConvertToBigIntTaskDurationField(ConnectionInformation aConnectionInformation, IDbTransaction aTransaction)
         {
-            if (aConnectionInformation.DatabaseType != EDatabaseType.MySQL)
+            if (aConnectionInformation.DatabaseType != EDatabaseType.MySql5)
             {
                 return;
             }
@@ -1041,7 +1041,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         [SQLUpdateScript("5.5.0.788", "5.5.0.826")]
         public void ChangeColumnLenghtForProcessingMetadata_Name(ConnectionInformation aConnectionInformation, IDbTransaction aTransaction)
         {
-            if (aConnectionInformation.DatabaseType == EDatabaseType.SQLServer || aConnectionInformation.DatabaseType == EDatabaseType.Oracle)
+            if (aConnectionInformation.DatabaseType == EDatabaseType.MS_SQL_Server || aConnectionInformation.DatabaseType == EDatabaseType.Oracle)
             {
                 // Widens Name to the largest string length the connection reports. This applies to
                 // SQL Server and Oracle only.
@@ -1058,7 +1058,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         [SQLUpdateScript("5.5.0.826", "5.5.0.827")]
         public void ChangeColumnForServerLog_Information(ConnectionInformation aConnectionInformation, IDbTransaction aTransaction)
         {
-            if (aConnectionInformation.DatabaseType == EDatabaseType.SQLServer)
+            if (aConnectionInformation.DatabaseType == EDatabaseType.MS_SQL_Server)
             {
                 var sqlAlter = new SqlAlterTable("ServerLog", SqlColumnOperation.AlterColumns);
                 // A length of -1 is passed for each of the three columns. Each column is changed
@@ -1516,7 +1516,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                 string tableLiteral = table.Replace("'", "''");
                 switch (aConnectionInformation.DatabaseType)
                 {
-                    case EDatabaseType.SQLServer:
+                    case EDatabaseType.MS_SQL_Server:
                         // SQL Server: the existing default constraint has a generated name, so it
                         // is looked up and dropped before the new default is added.
                         return new SqlDirectQuery($@"
@@ -1536,7 +1536,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                     case EDatabaseType.Oracle:
                         return new SqlDirectQuery($"ALTER TABLE {table} MODIFY({column} DEFAULT 1)", aConnectionInformation);
 
-                    case EDatabaseType.MySQL:
+                    case EDatabaseType.MySql5:
                         return new SqlDirectQuery($"ALTER TABLE {table} ALTER COLUMN {column} SET DEFAULT 1", aConnectionInformation);
 
                     // Any other database type throws, and it does so while the queries are being

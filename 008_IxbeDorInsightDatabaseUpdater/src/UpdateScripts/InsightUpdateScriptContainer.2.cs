@@ -7,7 +7,6 @@ using IxbeDor.Insight.DatabaseUpdater.Core;
 using IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Helpers;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.Repositaries;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;

@@ -1,19 +1,11 @@
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Json;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DatabaseUpdater.Core;
-using IxbeDor.Insight.DatabaseUpdater.Core.DataTransfer;
-using IxbeDor.Insight.DatabaseUpdater.Core.DataTransfer.Xml;
-using IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Xml;
 using IxbeDor.Insight.DataBaseManager;
-using IxbeDor.Insight.DataBaseManager.Settings;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.DBCore.Utils;
-using IxbeDor.Insight.DBCore.Validator;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.GlobalizationCore;
 using IxbeDor.Insight.DataFileProcessor;
 using IxbeDor.Insight.Storage;
 using Microsoft.SqlServer.Types;
@@ -24,14 +16,6 @@ using System.Linq;
 using System.Collections.Concurrent;
 using log4net;
 using System.Xml.Serialization;
-using IxbeDor.Insight.DataProcessing.Items;
-using IxbeDor.Insight.DataProcessing.View;
-using IxbeDor.Insight.DataDefs.Drivers;
-using IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Legacy;
-using IxbeDor.Insight.DataProcessing.Filtering;
-using IxbeDor.Insight.DataProcessing.Mapping;
-using IxbeDor.Insight.DataProcessing.Loading;
-using IxbeDor.Insight.DatabaseUpdater.Core.Deserialization;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 {

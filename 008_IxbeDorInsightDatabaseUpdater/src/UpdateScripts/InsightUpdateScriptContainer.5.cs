@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Core;
-using IxbeDor.Insight.Common.Interfaces;
 using IxbeDor.Insight.Common.Repository;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.Common.ServerApplication.Interfaces;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DBCore;
@@ -13,32 +10,10 @@ using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataProcessing;
-using IxbeDor.Insight.ProjectRepository;
-using IxbeDor.Insight.FileSystem;
-using IxbeDor.Insight.DataDefs.DataAgregateScopes;
 using System.Globalization;
 using IxbeDor.Insight.DatabaseUpdater.Core;
-using IxbeDor.Insight.Common.Repository.RepositoryConfig;
-using IxbeDor.Insight.RepositoryAccess;
-using IxbeDor.Insight.ClientApplication.ClientApplicationActions.Commands;
-using IxbeDor.Insight.ClientApplication.ClientApplicationActions.Commands.Projects;
-using IxbeDor.Insight.Scheduler.ScheduleDefinition;
-using IxbeDor.Insight.Workspace;
-using IxbeDor.Insight.RightsModel;
-using IxbeDor.Insight.ClientApplication.ClientApplicationActions.Commands.Users;
 using System.Text;
-using IxbeDor.Insight.Scheduler.ScheduleDefinition.QueryActionDefs;
-using IxbeDor.Insight.ClientApplication;
 using System.Data;
-using IxbeDor.Insight.DataCore.Data;
-using IxbeDor.Insight.DataCore.Data.AgesLabels;
-using IxbeDor.Insight.DataCore.Data.AnalyzeTypes;
-using IxbeDor.Insight.WebPublishing.CoreEntities.Designer.Args.BaseObject;
-using IxbeDor.Insight.DatabaseUpdater.SecuritySettings;
-using IxbeDor.Insight.DataAccessModel.DataDefs.UIObjects.QueryAction;
-using IxbeDor.Insight.DataAccessModel.Entry;
-using IxbeDor.Insight.DataAccessModel.DataMining;
-using IxbeDor.Insight.DataCore;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 {

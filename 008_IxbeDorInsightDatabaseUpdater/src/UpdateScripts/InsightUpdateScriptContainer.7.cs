@@ -4,12 +4,9 @@ using IxbeDor.Insight.DatabaseUpdater.Core;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Interfaces;
-using IxbeDor.Insight.DataProcessing.Transfer;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.Storage.DataTransfer;
 using IxbeDor.Insight.Storage.Repository;
-using IxbeDor.Insight.Storage.Repository.Columns;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -17,12 +14,9 @@ using System.Data.SqlTypes;
 using System.Linq;
 using System.Xml.Linq;
 using IxbeDor.Insight.Common.Repository;
-using IxbeDor.Insight.DataBaseManager.Migration;
-using IxbeDor.Insight.DataDefs.NullSafety;
 using Microsoft.SqlServer.Types;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation;
-using IxbeDor.Insight.DataBaseManager.Cryptography;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 {

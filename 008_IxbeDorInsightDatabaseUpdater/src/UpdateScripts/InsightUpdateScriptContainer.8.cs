@@ -10,16 +10,6 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.DataDefs.EffectiveSettingsDefinitions.MetadataEditor;
-using IxbeDor.Insight.DataDefs.SettingsDefinitions.CubeProcess;
-using IxbeDor.Insight.DataDefs.SettingsDefinitions.CubeView;
-using IxbeDor.Insight.DataDefs.SettingsDefinitions.Dashboard;
-using IxbeDor.Insight.DataDefs.SettingsDefinitions.Datasource;
-using IxbeDor.Insight.DataDefs.SettingsDefinitions.DataVisualization;
-using IxbeDor.Insight.DataDefs.SettingsDefinitions.Datawarehouse;
-using IxbeDor.Insight.DataDefs.SettingsDefinitions.ExcelCubeView;
-using IxbeDor.Insight.DataDefs.SettingsDefinitions.MetadataUniverse;
-using IxbeDor.Insight.DataDefs.SettingsDefinitions.Report;
 using DatabaseUpdater.Properties;
 using log4net;
 

@@ -18,7 +18,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
         #region Constructors
 
-        public InsightUpdateScriptContainer(UpdaterContext updaterContext) : base(EDBType.MsSql, updaterContext)
+        public InsightUpdateScriptContainer(UpdaterContext updaterContext) : base(EDBType.InsightDb, updaterContext)
         {
         }
 

@@ -6,15 +6,7 @@ using System.Xml.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Repository;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.Common.XMLExchange;
 using IxbeDor.Insight.DatabaseUpdater.Core;
-using IxbeDor.Insight.DataProcessing.DataAdapter.BaseDataAdapter;
-using IxbeDor.Insight.DataProcessing.DataProvider;
-using IxbeDor.Insight.DataProcessing.DataProvider.XmlDataProvider;
-using IxbeDor.Insight.DataProcessing.DataSchemaCollection;
-using IxbeDor.Insight.DataProcessing.DataSet;
-using IxbeDor.Insight.DataProcessing.DataUpdatedArg;
-using IxbeDor.Insight.DataProcessing.DataSchemaCollection.DataSchema;
 using System.Collections.Generic;
 using IxbeDor.Insight.DatabaseUpdater.UpdateScripts;
 using IxbeDor.Insight.DataDefs;
@@ -24,12 +16,8 @@ using System.Xml;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.Storage.Repository;
 using IxbeDor.Insight.DataDefs.StylesAndThemes;
-using IxbeDor.Insight.DataDefs.AppDataObjects;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DataProcessing.DataCache;
-using IxbeDor.Insight.DataProcessing.DataUpdatedArg.ProcessingParams;
-using IxbeDor.Insight.DataProcessing.ProcessingAppObjectTools;
 // ReSharper disable InconsistentNaming
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts

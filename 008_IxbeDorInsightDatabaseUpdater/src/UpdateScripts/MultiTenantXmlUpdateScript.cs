@@ -41,7 +41,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 		public System.Collections.Generic.List<IxbeDor.Insight.DatabaseUpdater.Core.XMLContainer> AddDefaultDatabaseServer(System.Collections.Generic.List<IxbeDor.Insight.DatabaseUpdater.Core.XMLContainer> containers) {
 			// PostgreSQL stores get no default server entry here, and the list comes back
 			// unchanged.
-			if (_multiTenantConnectionInfo.ConnectionInfo.Clone().DatabaseType == DBCore.EDatabaseType.POSTGRES) {
+			if (_multiTenantConnectionInfo.ConnectionInfo.Clone().DatabaseType == DBCore.EDatabaseType.PostgreSQL) {
 				return containers;
 			}
 
@@ -98,7 +98,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
 				// For PostgreSQL the user and password are cleared as well, leaving only the
 				// server-level part of the connection string.
-				if (connectionInfo.DatabaseType == DBCore.EDatabaseType.POSTGRES) {
+				if (connectionInfo.DatabaseType == DBCore.EDatabaseType.PostgreSQL) {
 					connectionParams["User"] = string.Empty;
 					connectionParams["Password"] = string.Empty;
 				}
@@ -159,10 +159,10 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 		private static readonly System.Xml.Linq.XName _xsiType = _xsi + "type";
 		
 		/// <summary>
-		/// Scripts in this container are bound to the ONEDBASE database type. The attribute adds
+		/// Scripts in this container are bound to the MultiTenantDb database type. The attribute adds
 		/// the XML and SQL steps of MultiTenantXmlUpdateScript to them.
 		/// </summary>
-		public MultiTenantUpdateScriptContainer(IxbeDor.Insight.DatabaseUpdater.Core.UpdaterContext updaterContext) : base(IxbeDor.Insight.DBCore.EDBType.ONEDBASE, updaterContext) {
+		public MultiTenantUpdateScriptContainer(IxbeDor.Insight.DatabaseUpdater.Core.UpdaterContext updaterContext) : base(IxbeDor.Insight.DBCore.EDBType.MultiTenantDb, updaterContext) {
 		}
 		
 		[IxbeDor.Insight.DatabaseUpdater.Core.SQLUpdateScript("5.0.0","6.0.0.0")]

@@ -1,22 +1,13 @@
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.ImportReadableObjects.ReadableRepositoryObjects;
 using IxbeDor.Insight.Common.Repository;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.Common.XmlLoader;
 using IxbeDor.Insight.DatabaseUpdater.Core;
 using IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Helpers;
 using IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.ApplicationProperties.Settings;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.DataSources.Databases;
-using IxbeDor.Insight.DataDefs.ImportInstructionInformation;
 using IxbeDor.Insight.DataDefs.Project;
-using IxbeDor.Insight.DataDefs.WizardRecords.Records;
-using IxbeDor.Insight.DataFileProcessor.DataSource;
-using IxbeDor.Insight.DataProcessing.StoredData;
-using IxbeDor.Insight.DataProcessing.StoredData.MetricData;
-using IxbeDor.Insight.Debugging;
 using IxbeDor.Insight.Storage;
 using log4net;
 using System;
@@ -27,15 +18,11 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Serialization;
-using IxbeDor.Insight.DataBaseManager.GeoProvider;
 using System.Data.Common;
-using IxbeDor.Insight.DataDefs.Project.Repository.SchemaVersions;
 using System.Collections;
 using System.Security.Cryptography;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.DBCore.SqlLayer.SqlBuilder;
-using IxbeDor.Insight.DBCore.SqlLayer.SqlCode;
 using Microsoft.SqlServer.Types;
 using SqlColumn = IxbeDor.Insight.DBCore.SqlLayer.SqlColumn;
 using SqlParam = IxbeDor.Insight.DBCore.SqlLayer.SqlParam;
@@ -52,7 +39,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         #region Constructors
 
         public RepositoryUpdateScriptContainer(Guid projectId, UpdaterContext context)
-            : base(EDBType.RepositoryDB, context)
+            : base(EDBType.RepositoryDb, context)
         {
             this._projectId = projectId;
         }

@@ -4,11 +4,9 @@ using System.Linq;
 using System.Xml.Linq;
 using IxbeDor.Insight.DatabaseUpdater.Core;
 using IxbeDor.Insight.DataDefs;
-using IxbeDor.Insight.Storage.ProcessEventManager;
 using IxbeDor.Insight.Storage.Repository;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
-using Version = IxbeDor.Insight.DataDefs.Version;
 using IxbeDor.Insight.Common;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts

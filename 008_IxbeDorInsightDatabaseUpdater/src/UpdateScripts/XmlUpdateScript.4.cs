@@ -11,7 +11,6 @@ using IxbeDor.Insight.DatabaseUpdater.Core;
 using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.Components.Appearances;
 using IxbeDor.Insight.DataDefs.Components.ExtendedChart;
-using IxbeDor.Insight.DataDefs.Expressions.Elements;
 using log4net;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts

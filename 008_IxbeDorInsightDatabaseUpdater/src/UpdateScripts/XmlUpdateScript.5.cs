@@ -1,17 +1,9 @@
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DatabaseUpdater.Core;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.Columns;
-using IxbeDor.Insight.DBCore.Filters;
-using IxbeDor.Insight.Common.Enums;
 using IxbeDor.Insight.DataDefs.Components;
-using IxbeDor.Insight.DataDefs.Components.BaseChart;
 using IxbeDor.Insight.DataDefs.Components.ExtendedChart;
-using IxbeDor.Insight.DataDefs.Components.StackedChart;
-using IxbeDor.Insight.DataDefs.Projects;
 using IxbeDor.Insight.DatabaseManager;
-using IxbeDor.Insight.DatabaseManager.DataAccess;
-using IxbeDor.Insight.DatabaseManager.DataAccess.Converters;
 using Source.Code.Common;
 using System;
 using System.Collections.Generic;

@@ -5,22 +5,15 @@ using System.Xml.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DatabaseUpdater.Core;
-using IxbeDor.Insight.DatabaseUpdater.DatabaseUpdate;
 using IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation;
 using IxbeDor.Insight.DBCore;
 using Microsoft.SqlServer.Types;
-using Constants = IxbeDor.Insight.DataDefs.Constants;
 using IO = System.IO;
 using System;
 using System.Data.SqlTypes;
-using IxbeDor.Insight.Common.LogMessages;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.Resources;
-using IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation.SolutionCommon;
-using IxbeDor.Insight.DataProcessing.CleanUp;
-using IxbeDor.Insight.DataProcessing.ExecutionPlanSteps;
 using static IxbeDor.Insight.Common.Constants;
-using static IxbeDor.Insight.DataDefs.Constants;
 using PlatformConstants = IxbeDor.Insight.Common.Constants;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts {

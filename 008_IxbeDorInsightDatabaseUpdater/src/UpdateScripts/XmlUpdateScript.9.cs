@@ -11,29 +11,7 @@ using IxbeDor.Insight.DatabaseUpdater.Core;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.Storage.Repository;
 using IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation;
-using IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation.Dimension;
-using IxbeDor.Insight.DatabaseUpdater.UpdateScripts.RevertedScripts;
-using IxbeDor.Insight.DataDefs.AdministrationTableConfiguration;
 using IxbeDor.Insight.DataDefs.Components;
-using IxbeDor.Insight.DataDefs.DataSources;
-using IxbeDor.Insight.DataDefs.DataStorageContainers;
-using IxbeDor.Insight.DataDefs.DataStorageContainers.DataSources;
-using IxbeDor.Insight.DataDefs.DataStorageContainers.Metrics;
-using IxbeDor.Insight.DataDefs.DataStorageContainers.TranslationTableAndMap;
-using IxbeDor.Insight.DataDefs.DataStorageProcessingSteps;
-using IxbeDor.Insight.DataDefs.Datasources;
-using IxbeDor.Insight.DataDefs.DataSourceTransferObjects;
-using IxbeDor.Insight.DataDefs.Dimensions;
-using IxbeDor.Insight.DataDefs.ExecutionSteps;
-using IxbeDor.Insight.DataDefs.Fields;
-using IxbeDor.Insight.DataDefs.ShapeFiles;
-using IxbeDor.Insight.DataDefs.ReadData;
-using IxbeDor.Insight.DataDefs.PresentationSteps;
-using IxbeDor.Insight.DataDefs.TextSeries;
-using IxbeDor.Insight.DataDefs.TextSeries.Text;
-using IxbeDor.Insight.DataDefs.Views;
-using IxbeDor.Insight.Common.Enums;
-using IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation.PresentationSteps;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 {

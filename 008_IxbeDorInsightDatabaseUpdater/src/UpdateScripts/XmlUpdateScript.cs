@@ -10,19 +10,10 @@ using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.Components.Map;
 using IxbeDor.Insight.DataDefs.Components.Appearances;
 using IxbeDor.Insight.DataDefs.Components.Appearances.Map;
-using IxbeDor.Insight.DataDefs.Components.ComponentBinding;
-using IxbeDor.Insight.DataDefs.Components.ComponentBinding.Filter;
 using Filter = IxbeDor.Insight.DataDefs.Components.Filter;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.Interfaces;
-using IxbeDor.Insight.DataDefs.Components.ComponentBinding.Sorting;
 using log4net;
-using IxbeDor.Insight.DataDefs.Components.Chart.Appearance;
-using static IxbeDor.Insight.DatabaseUpdater.DBCore.Constants;
-using IxbeDor.Insight.Storage.Serializers;
 using IxbeDor.Insight.Storage;
-using IxbeDor.Insight.DataDefs.Conditions;
-using IxbeDor.Insight.DataDefs.Components.Bindings;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 {

@@ -1,13 +1,9 @@
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Repository;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.Common.Storage;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.Data;
-using IxbeDor.Insight.DataDefs.DateTimeFormat;
-using IxbeDor.Insight.DataDefs.DateTimeFormat.Interfaces;
 using IxbeDor.Insight.DataDefs.Reports;
 using IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Helpers;
 using IxbeDor.Insight.DBCore;
@@ -23,7 +19,6 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using log4net;
-using IxbeDor.Insight.DataDefs.Projects;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation
 {
@@ -1180,15 +1175,15 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation
             // enum name.
             var dbTypeToDbName = new Dictionary<EDatabaseType, string>
 {
-    { EDatabaseType.msaccess, "MS SQL Server" },
-    { EDatabaseType.mysql5, "MySql 5" },
-    { EDatabaseType.db2, "IBM DB2" },
-    { EDatabaseType.db2as400, "IBM DB2 on AS400" },
-    { EDatabaseType.other, "Others..." },
-    { EDatabaseType.webService, "Web Service" },
-    { EDatabaseType.analysisServices, "Analysis Services" },
-    { EDatabaseType.intercashe, "InterSystems Cache" },
-    { EDatabaseType.sapbw, "SAP BW" }
+    { EDatabaseType.MS_SQL_Server, "MS SQL Server" },
+    { EDatabaseType.MySql5, "MySql 5" },
+    { EDatabaseType.DB2, "IBM DB2" },
+    { EDatabaseType.DB2AS400, "IBM DB2 on AS400" },
+    { EDatabaseType.Unknown_Database, "Others..." },
+    { EDatabaseType.WS, "Web Service" },
+    { EDatabaseType.OLAP, "Analysis Services" },
+    { EDatabaseType.InterSystemsCache, "InterSystems Cache" },
+    { EDatabaseType.SapBW, "SAP BW" }
 };
             Func<EDatabaseType, string> getDbName = databaseType =>
             {
