@@ -1,5 +1,4 @@
 using IxbeDor.Insight.ApplicationResources;
-using IxbeDor.Insight.ApplicationResources.Generated;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.DataBaseManager;
@@ -11,9 +10,6 @@ using IxbeDor.Insight.DataDefs.StylesAndThemes;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DBCore.SQLLayer;
 using IxbeDor.Insight.InsightDataBaseManager.Code;
-using IxbeDor.Insight.InsightDataBaseManager.DBManagers;
-using IxbeDor.Insight.InsightDataBaseManager.Storage;
-using IxbeDor.Insight.Node.NodeOptimization;
 using IxbeDor.Insight.Storage;
 using Ixbedor.Insight.Node;
 using System;

@@ -1,7 +1,6 @@
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.InsightDataBaseManager.Authentication;
-using IxbeDor.Insight.Storage.Extensions;
 
 namespace IxbeDor.Insight.InsightDataBaseManager.CommonInsightSettings
 {

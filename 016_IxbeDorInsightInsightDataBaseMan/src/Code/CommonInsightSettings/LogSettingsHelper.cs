@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using IxbeDor.Insight.Common.TypeUtils;
-using IxbeDor.Insight.DataDefs.Authentication;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SQLLayer;
 using IxbeDor.Insight.InsightDataBaseManager.Authentication;
-using IxbeDor.Insight.InsightDataBaseManager.Authentication.Users;
 using log4net.Util;
 
 namespace IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings
