@@ -117,11 +117,8 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders
         /// </summary>
         public override string CreateConnectionString(ConnectionInformation information, string newDbName)
         {
-            if (string.IsNullOrEmpty(newDbName))
-            {
-                return information.ConnectionString;
-            }
-            var builder = new MySqlConnectionStringBuilder(information.ConnectionString) { Database = newDbName };
+            // An empty name gives the server's connection without a database (ConnectionManager.GetMasterConnectionString).
+            var builder = new MySqlConnectionStringBuilder(information.ConnectionString) { Database = newDbName ?? string.Empty };
             return builder.ConnectionString;
         }
 

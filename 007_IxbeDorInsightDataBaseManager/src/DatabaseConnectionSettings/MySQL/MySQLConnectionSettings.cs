@@ -206,12 +206,11 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.MySQL
             }
             if (isMeta)            
             {
-                // The trailing space is part of the path string passed to Path.Combine.
-                location = System.IO.Path.Combine(FileDataProvider.GetCurrentAssemblyPath(), @"DatabaseScripts\MySQL\BAMRepositoryMySQL.sql ");
+                location = System.IO.Path.Combine(FileDataProvider.GetCurrentAssemblyPath(), @"DatabaseScripts\MySQL\BAMRepositoryMySQL.sql");
             }
             else
             {
-                location = System.IO.Path.Combine(FileDataProvider.GetCurrentAssemblyPath(), @"DatabaseScripts\MySQL\BAMDeployMySQL.sql ");
+                location = System.IO.Path.Combine(FileDataProvider.GetCurrentAssemblyPath(), @"DatabaseScripts\MySQL\BAMDeployMySQL.sql");
             }
             string line;
              StringBuilder builder = new StringBuilder();
@@ -239,7 +238,7 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.MySQL
         public override void CreateInsightDBFromScript(string dbName, bool createDatabase, ConnectionInformation info)
         {
             
-            var location = System.IO.Path.Combine(FileDataProvider.GetCurrentAssemblyPath(), @"DatabaseScripts\MySQL\CreateInsightDBMySQL.sql ");
+            var location = System.IO.Path.Combine(FileDataProvider.GetCurrentAssemblyPath(), @"DatabaseScripts\MySQL\CreateInsightDBMySQL.sql");
             CreateDbFromScript(dbName, info, location);
         }
 
