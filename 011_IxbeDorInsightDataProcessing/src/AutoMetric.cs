@@ -36,11 +36,11 @@ namespace IxbeDor.Insight.DataProcessing
         /// </summary>
         public bool RebuildIndexes { get => true; set { } }
 
-        public override EKPIKind MetricKind => EKPIKind.Auto;
+        public override EKPIKind MetricKind => EKPIKind.Event;
 
         public override bool StoreDataToDatabase => false;
 
-        public EEventSavingMode SaveEventToRepository => EEventSavingMode.Batch;
+        public EEventSavingMode SaveEventToRepository => EEventSavingMode.Save;
 
         public override string TimeDimensionId { get; set; }
 

@@ -6,11 +6,8 @@ using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataBaseManager;
-using IxbeDor.Insight.DataDefs.Aggregation;
 using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using IxbeDor.Insight.DBCore.SqlLayer.Builders;
-using IxbeDor.Insight.DBCore.SqlLayer.Security;
 
 using Newtonsoft.Json.Linq;
 
@@ -128,7 +125,7 @@ namespace IxbeDor.Insight.DataProcessing
                     // ResultOf gives for the two.
                     if (fixedValue != null)
                     {
-                        var fixedValueType = MetadataType.FromValue(fixedValue, isList: false);
+                        var fixedValueType = MetadataType.FromValue(fixedValue, nullable: false);
 
                         return isNumeric || isString
                             ? expr.Transform(item => new ISqlExpression[] { item, new SqlConstant(fixedValue) }.Coalesce(), MetadataType.ResultOf(expr.Type, fixedValueType))
@@ -324,7 +321,7 @@ namespace IxbeDor.Insight.DataProcessing
                     ? expr.GetIntervalFilter(
                         key.Interval.To.AddInterval(-key.MovingAverage),
                         key.Interval.To,
-                        noParams: false)
+                        includeEnd: false)
 
                     : key.HasMovingAverageDrillDown()
                         ? SqlOperator.GetBetween(
@@ -335,7 +332,7 @@ namespace IxbeDor.Insight.DataProcessing
                         : expr.GetIntervalFilter(
                             query.DrillDownAlias(new DrillDownKey(freq.Value)).Expression.DateAdd(freq.Value, 1).DateAdd(-key.MovingAverage),
                             query.DrillDownAlias(new DrillDownKey(freq.Value)).Expression.DateAdd(freq.Value, 1),
-                            noParams: false);
+                            includeEnd: false);
 
             return SqlJoin.Right(query.Query, nonTimedClauses.Append(dateClauses).JoinMany(SqlExtensions.OpAnd).ToArray().Math());
         }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.DataAccess;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;
@@ -12,19 +11,14 @@ using IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataDefs.EventMapper;
-using IxbeDor.Insight.DataDefs.KPITypeData.Dimen;
-using IxbeDor.Insight.DataDefs.KPITypeData.Filters;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
-using IxbeDor.Insight.DataDefs.KPITypeData.Joins;
 using IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
 using IxbeDor.Insight.DataProcessing.Expressions;
-using IxbeDor.Insight.DataProcessing.Queries;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataBaseManager;
-using IxbeDor.Insight.DBCore.Pivot;
 
 namespace IxbeDor.Insight.DataProcessing
 {
@@ -120,7 +114,7 @@ namespace IxbeDor.Insight.DataProcessing
             ProjectCalendars projectCalendars =
                 GlobalServiceProvider.GetService<ICalendarProvider>().GetProjectCalendars(project);
             var converter = new StatementToObjectExpressionConverter(project, mainSource.Document);
-            SqlSelect wrapperSelect = dimensions.Any(item => item.functionType == EOperandType.FnDateAddBusiness)
+            SqlSelect wrapperSelect = dimensions.Any(item => item.functionType == EOperandType.DateAddBusinessFunction)
                 ? new SqlSelect(mainSource.Select)
                 : null;
             var builder = new OnDemandQuerySourceWithCustomCalendarBuilder(
@@ -296,11 +290,11 @@ namespace IxbeDor.Insight.DataProcessing
 
             switch (operand.Type)
             {
-                case IsBusinessDateFunctionType.Date:
+                case IsBusinessDateFunctionType.Day:
                     column = GetIsBusinessDayExpression(calendar);
                     break;
 
-                case IsBusinessDateFunctionType.Date_Time:
+                case IsBusinessDateFunctionType.Time:
                     column = GetIsBusinessTimeExpression(calendar, date);
                     break;
 
@@ -453,7 +447,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             return TypedExpression.Typed(SqlExtensions.Math(
                     new SqlCase(SqlExtensions.Math(calendar.WorkingMinutesBefore.Expression, SqlExtensions.OpAdd,
-                            SqlExtensions.DateDiff(ETimeInterval.Minute, calendar.StartTime.Expression, date.Expression)),
+                            SqlExtensions.DateDiff(ETimeInterval.Minute1, calendar.StartTime.Expression, date.Expression)),
                         new KeyValuePair<ISqlExpression, ISqlExpression>(
                             SqlExtensions.Math(date.Expression, SqlExtensions.OpLessThanOrEqual, calendarInfo.FirstStart.Expression),
                             SqlExtensions.Zero),
@@ -483,7 +477,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             return
                 TypedExpression.Typed(new SqlCase(
-                    SqlExtensions.DateAdd(calendar.StartTime.Expression, ETimeInterval.Minute,
+                    SqlExtensions.DateAdd(calendar.StartTime.Expression, ETimeInterval.Minute1,
                         SqlExtensions.Math(resultMinutes.Expression, SqlExtensions.OpSubtract,
                             calendar.WorkingMinutesBefore.Expression)),
                     new KeyValuePair<ISqlExpression, ISqlExpression>(
@@ -509,7 +503,7 @@ namespace IxbeDor.Insight.DataProcessing
             if (resultTime == null)
                 throw new ArgumentNullException(nameof(resultTime));
 
-            return TypedExpression.Typed(new SqlCase(SqlExtensions.DateAdd(calendar.Day.Expression, ETimeInterval.Second, resultTime.Expression),
+            return TypedExpression.Typed(new SqlCase(SqlExtensions.DateAdd(calendar.Day.Expression, ETimeInterval.Second1, resultTime.Expression),
                 new KeyValuePair<ISqlExpression, ISqlExpression>(
                     SqlExtensions.Math(daysToAdd.Expression, SqlExtensions.OpEqual, SqlExtensions.Zero), sourceDate.Expression),
                   new KeyValuePair<ISqlExpression, ISqlExpression>(
@@ -559,7 +553,7 @@ namespace IxbeDor.Insight.DataProcessing
                 new SqlCase(SqlExtensions.Math(
                         calendar.WorkingMinutesBefore.Expression,
                         SqlOperator.Add,
-                        SqlExtensions.DateDiff(ETimeInterval.Minute,
+                        SqlExtensions.DateDiff(ETimeInterval.Minute1,
                             calendar.StartTime.Expression, date.Expression)),
 
                     new KeyValuePair<ISqlExpression, ISqlExpression>(
@@ -712,8 +706,8 @@ namespace IxbeDor.Insight.DataProcessing
         //-----------------------------------------------------------------------------------------
         private static ISqlExpression GetMinutesFromDayStartExpression(ISqlExpression date)
         {
-            ISqlExpression dayStart = SqlExtensions.IntervalStart(date, ETimeInterval.Day);
-            return SqlExtensions.DateDiff(ETimeInterval.Second, dayStart, date);
+            ISqlExpression dayStart = SqlExtensions.IntervalStart(date, ETimeInterval.Day1);
+            return SqlExtensions.DateDiff(ETimeInterval.Second1, dayStart, date);
         }
 
         //-----------------------------------------------------------------------------------------

@@ -20,7 +20,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 
 
-            AbsentValuesFillType = EAbsentValuesFillType.EmptyString;
+            AbsentValuesFillType = EAbsentValuesFillType.None;
             FixedValue = string.Empty;
             Visible = true;
             IsMandatory = true;
@@ -120,9 +120,9 @@ namespace IxbeDor.Insight.DataProcessing
             if (Translation != null)
             {
                 buffer.AppendSeparator(", ");
-                // A knowledge-base translation is written in full. Any other source is logged only
+                // A translation-table translation is written in full. Any other source is logged only
                 // as its source name in braces.
-                if (Translation.Source == ETranslationSource.KnowledgeBase)
+                if (Translation.Source == TranslationSource.TranslationTable)
                 {
                     buffer.Append(Translation);
                 }
@@ -151,7 +151,7 @@ namespace IxbeDor.Insight.DataProcessing
                 .ValueFalse("Visible", Visible)
                 .Value(string.Format("{0} / {1}", "Index", "Level"), !builder.Context.Parameters.UseMetricReaders, string.Format("{0} / {1}", Index, Level))
                 .Value("AbsentValuesFillType", AbsentValuesFillType)
-                .Value("FixedValue", AbsentValuesFillType == EAbsentValuesFillType.EnterFixedValue, FixedValue)
+                .Value("FixedValue", AbsentValuesFillType == EAbsentValuesFillType.FixedValue, FixedValue)
                 .Value("IsMandatory", builder.Context.ShouldLogIsMandatory(), IsMandatory);
         }
 

@@ -46,7 +46,7 @@ namespace IxbeDor.Insight.DataProcessing
         /// </returns>
         /// <seealso cref="AsNullable(object)"/>
         [ExcludeFromCodeCoverage]
-        public static bool IsNullable(object value) => value == null || value is string str && str.Length == 0;
+        public static bool IsNullable(this object value) => value == null || value is string str && str.Length == 0;
 
         /// <summary>
         /// Fills the rows of the translation table with the empty translation names values.
@@ -213,8 +213,8 @@ namespace IxbeDor.Insight.DataProcessing
             var filter = new MandatoryFilter(project, parameters, isSinglePart);
             if (!filter.HasFilters) return result;
 
-            // The shortest drill-down key among the parts is passed to every row check; -1 marks
-            // that there are no partial rows at all.
+            // Rows of the part with the shortest drill-down key are checked by value, the others by
+            // the drill-down prefixes dropped there; -1 marks that there are no partial rows at all.
             var minDrillDownsCount = result.PartialRows.Any()
                 ? result.PartialRows.Min(part => part.Key.Count)
                 : -1;
@@ -228,7 +228,7 @@ namespace IxbeDor.Insight.DataProcessing
             // Main rows are copied without filtering; only partial rows pass through the mandatory
             // filter. Parts are ordered by ascending key count, so the shorter drill-down groups
             // come first in the resulting PartialRows.
-            return new ResultTable(totalCells: totalCells)
+            return new ResultTable(totals: totalCells)
             {
                 Rows = { from row in result.Rows select row },
 
@@ -238,7 +238,7 @@ namespace IxbeDor.Insight.DataProcessing
                         from partial in result.PartialRows
                         orderby partial.Key.Count
                         select partial
-                    let rows = from row in partial.Value where !filter.IsFilteredRow(row, minDrillDownsCount) select row
+                    let rows = from row in partial.Value where !filter.IsFilteredRow(row, partial.Key.Count == minDrillDownsCount) select row
                     select Pair.Create(partial.Key, rows.AsItemCollection())
                 },
 

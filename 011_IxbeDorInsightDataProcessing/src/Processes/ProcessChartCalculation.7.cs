@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Microsoft.VisualBasic;
-using IxbeDor.Insight.Common.Extensions;
+using static IxbeDor.Insight.Common.Extensions;
 using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataDefs.DataService.Process;
-using IxbeDor.Insight.DataProcessing.ProcessReader;
-using IxbeDor.Insight.DataProcessing.QueryAlgorithms;
-using IxbeDor.Insight.DataProcessing.Process;
 
 namespace IxbeDor.Insight.DataProcessing.Processes
 {

@@ -10,8 +10,6 @@ namespace IxbeDor.Insight.DataProcessing.Processes
     using IxbeDor.Insight.Common;
     using IxbeDor.Insight.DataDefs;
     using IxbeDor.Insight.DataDefs.Components;
-    using IxbeDor.Insight.DataDefs.Internal;
-    using IxbeDor.Insight.DataDefs.Internal.Process;
     using IxbeDor.Insight.DataDefs.Process;
     using IxbeDor.Insight.DataProcessing.Expressions;
     using IxbeDor.Insight.DBCore.SqlLayer;
@@ -137,7 +135,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 
             var query = new ProcessQuery(
                 new SqlSelect(context.Instances.Table, context.Columns.Expressions(), joins: context.Joins,
-                              whereItems: context.Where.Items, orderBy: orderBy), context.Metadata, instanceId,
+                              where: context.Where.Items, orderBy: orderBy), context.Metadata, instanceId,
                 properties, attributes, translations, context.Queries);
 
             return Tuple.Create(query, context);
@@ -247,7 +245,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                                                        {
                                                            query.Value.Expression,
                                                            query.Translation.Expression
-                                                       }, whereItems: where);
+                                                       }, where: where);
 
                 ExpressionIndex filteredValue = query.Value.Alias(filteredSource, 0);
                 translationValue = query.Translation.Alias(filteredSource, 0);
@@ -560,10 +558,10 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                 case EIntervalMatching.Intersected:
                     return GetIntersectedIntervalFilter(table.Created.Expression, table.Changed.Expression, range);
 
-                case EIntervalMatching.Created:
+                case EIntervalMatching.Started:
                     return table.Created.Expression.GetIntervalFilter(range);
 
-                case EIntervalMatching.Changed:
+                case EIntervalMatching.Finished:
                     return table.Changed.Expression.GetIntervalFilter(range);
 
                 case EIntervalMatching.Included:

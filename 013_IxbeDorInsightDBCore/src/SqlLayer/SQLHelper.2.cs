@@ -325,11 +325,15 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
             for (var i = 0; i < columns.Count; i++)
             {
                 var column = columns[i];
-                var type = DBManager.GetCompatibleSQLType(column.Type, column.Length, column.UdtType, environment.ConnectionInfo.DatabaseTypeName, column.SpecialType);
+                var type = !string.IsNullOrEmpty(column.OracleStringType) && environment.ConnectionInfo.DatabaseType == EDatabaseType.Oracle
+                    ? column.OracleStringType
+                    : DBManager.GetCompatibleSQLType(column.Type, column.Length, column.UdtType, environment.ConnectionInfo.DatabaseTypeName, column.SpecialType);
 
                 columnsList.Append(string.Format("\t{0} {1}", column.GetSQL(environment), type));
 
-                if (column.DefaultValue != null)
+                // A NOT NULL column whose default is the null constant gets no DEFAULT clause: MySQL
+                // rejects "DEFAULT NULL NOT NULL" (invalid default value).
+                if (column.DefaultValue != null && !(!column.CanBeNull && column.DefaultValue is SQLConstant && ((SQLConstant)column.DefaultValue).Value == null))
                 {
                     columnsList.Append(string.Format(" DEFAULT {0}", column.DefaultValue.GetSQL(environment)));
                 }

@@ -14,7 +14,6 @@ namespace IxbeDor.Insight.Storage.TranslationTablesStorage
     using IxbeDor.Insight.DataDefs.Adapter;
     using IxbeDor.Insight.DataDefs.AuthenticationCore;
     using IxbeDor.Insight.DataDefs.DataLoad;
-    using IxbeDor.Insight.DataDefs.DataLoad.Container;
     using IxbeDor.Insight.DataDefs.DocumentModels;
     using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
     using IxbeDor.Insight.DataDefs.EngineStorageSchema;
@@ -96,7 +95,7 @@ namespace IxbeDor.Insight.Storage.TranslationTablesStorage
             string tableTempName = StorageSchemaDefinition.GetGuidTableName();
 
             IDataAccessService service;
-            ServiceProvider.TryGetService(out service);
+            GlobalServiceProvider.TryGetService(out service);
 
             List<UpdateItem> updatedItems = new List<UpdateItem>();
             try
@@ -229,7 +228,7 @@ namespace IxbeDor.Insight.Storage.TranslationTablesStorage
             FastInsert fi = new FastInsert(s, false);
             foreach (DimensionItem item in list.Items)
             {
-                DbType type = TypeUtils.TypeConversion.ConvertToDbType(item.Type);
+                DbType type = Common.TypeUtils.TypeConversion.ConvertToDbType(item.Type);
                 fi.AddColumn(item.DBName, type);
             }
 

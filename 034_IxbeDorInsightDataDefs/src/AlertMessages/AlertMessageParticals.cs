@@ -5,6 +5,7 @@ using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
 using System.Xml.Serialization;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using DateTimeFormat = IxbeDor.Insight.DataDefs.AuthenticationCore.DateTimeFormat;
 using IxbeDor.Insight.Common.TypeUtils;
 
 namespace IxbeDor.Insight.DataDefs.AlertMessages
@@ -76,6 +77,12 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
             get { return _isTotal; }
             set { _isTotal = value; }
         }
+
+        /// <summary>
+        /// The user properties the alert's data was read with (its filters).
+        /// </summary>
+        [DataMember]
+        public LoginDataMap UserProperties { get; set; } = new LoginDataMap();
 
         [DataMember]
         public DateTime IntervalStartTime

@@ -9,6 +9,7 @@ using IxbeDor.Insight.DBCore.SQLLayer;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
+using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
 using IxbeDor.Insight.DBCore;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -378,6 +379,23 @@ namespace IxbeDor.Insight.DataDefs.Query2
             MySQLFormats.Add("YYYY-MM-DD HH24:MI:SS.mmm", "%Y-%m-%d %T.%f");
             MySQLFormats.Add("DD MON YYYY HH12:MI:SS:mmm AM", "%d %M %Y %h:%i:%s:%f %p");
             MySQLFormats.Add("DD/MM/YY HH12:MI:SS:mmm AM", "%d/%m/%y %h:%i:%s:%f %p");
+        }
+
+        /// <summary>
+        /// The database server's current date and time (CURRENT_TIMESTAMP) as a value of a
+        /// query.
+        /// </summary>
+        public static IxbeDor.Insight.DBCore.SqlLayer.ISqlExpression GetCurrentTimeFunction()
+        {
+            return new IxbeDor.Insight.DBCore.SqlLayer.SqlDirectExpression("CURRENT_TIMESTAMP");
+        }
+
+        /// <summary>
+        /// "Now minus seconds" (this machine's clock) as a parameter of a query.
+        /// </summary>
+        public static IxbeDor.Insight.DBCore.SqlLayer.ISqlExpression SQlTimeMinusSeconds(int seconds)
+        {
+            return new IxbeDor.Insight.DBCore.SqlLayer.SqlParam(DbType.DateTime, DateTime.Now.AddSeconds(-seconds));
         }
     }
 }

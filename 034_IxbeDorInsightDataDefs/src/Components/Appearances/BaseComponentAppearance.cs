@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.DataService;
+using IxbeDor.Insight.DataDefs.DocumentModels;
 
 namespace IxbeDor.Insight.DataDefs.Components.Appearances
 {
@@ -13,6 +14,90 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
     /// </summary>
     [DataContract]
     [Serializable]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.AreaRangeAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.AreaRangeAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.BoxPlotAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.BoxPlotAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.CategorizedChartAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.CategorizedChartAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ChartAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ChartAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.DoughnutAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.DoughnutAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.DriverAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.DriverAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ExtendedCategorizedChartAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ExtendedCategorizedChartAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.FileUploaderAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.FileUploaderAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.FunnelAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.FunnelAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.GridAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.GridAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.LanguageSelectionAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.LanguageSelectionAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.Map.MapPinAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.Map.MapPinAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ParameterDriverAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ParameterDriverAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.PeriodDriverAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.PeriodDriverAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.PieAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.PieAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.PieSemiCircleAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.PieSemiCircleAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.PolarChartAreaAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.PolarChartAreaAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.PolarChartColumnAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.PolarChartColumnAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.PolarChartLineAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.PolarChartLineAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.PolarChartScatterAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.PolarChartScatterAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ProcessControlAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ProcessControlAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ProcessGridAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ProcessGridAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ProcessTrellisAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ProcessTrellisAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.PyramidAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.PyramidAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.RecordFormAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.RecordFormAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.RecordGridAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.RecordGridAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.RecordTimeChartAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.RecordTimeChartAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.RegressionAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.RegressionAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ReportSubscriptionAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ReportSubscriptionAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ScatterChartAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ScatterChartAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.SearchPanelAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.SearchPanelAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.SparkLineAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.SparkLineAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.TimeDriverAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.TimeDriverAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.TimeWindowAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.TimeWindowAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.TrafficLightAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.TrafficLightAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.TreeMapAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.TreeMapAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.TrellisAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.TrellisAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.UILineAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.UILineAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ViewAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ViewAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ViewHolderAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ViewHolderAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.WaterfallAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.WaterfallAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Process.SwimlaneChartAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Process.SwimlaneChartAppearance))]
     public abstract class BaseComponentAppearance
     {
         /// <summary>
@@ -130,7 +215,16 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         public bool ShowAnimation { get; set; }
 
         [DataMember]
-        public bool ShowBorder { get; set; }
+        public bool ShowBorder
+        {
+            get { return _showBorder; }
+            set { _showBorder = value; }
+        }
+
+        /// <summary>
+        /// Components show a border unless told otherwise.
+        /// </summary>
+        protected bool _showBorder = true;
 
         [DataMember]
         public bool ShowContextHelp { get; set; }
@@ -191,5 +285,30 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
 
         [DataMember]
         public bool ZoomByDoubleClick { get; set; }
+
+        private InsightObjectReference<ViewLayout> _viewLayout = new InsightObjectReference<ViewLayout>(Guid.Empty, "Default");
+
+        /// <summary>
+        /// The layout this appearance is for; the default layout has the empty id.
+        /// </summary>
+        [DataMember]
+        [Browsable(false)]
+        public InsightObjectReference<ViewLayout> ViewLayout
+        {
+            get { return _viewLayout; }
+            set { _viewLayout = value ?? new InsightObjectReference<ViewLayout>(Guid.Empty, "Default"); }
+        }
+
+        private HeaderButtonsVisibility _headerButtonsVisibility = new HeaderButtonsVisibility();
+
+        /// <summary>
+        /// Which buttons the component header shows; never null.
+        /// </summary>
+        [DataMember]
+        public HeaderButtonsVisibility HeaderButtonsVisibility
+        {
+            get { return _headerButtonsVisibility ?? (_headerButtonsVisibility = new HeaderButtonsVisibility()); }
+            set { _headerButtonsVisibility = value; }
+        }
     }
 }

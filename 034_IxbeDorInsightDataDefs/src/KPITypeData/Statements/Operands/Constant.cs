@@ -39,6 +39,15 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
         [XmlAttribute]
         public bool Directly { get; set; }
 
+        /// <summary>
+        /// The value text of a constant written directly into the code, else null.
+        /// </summary>
+        [XmlIgnore]
+        public string DirectValue
+        {
+            get { return Directly ? Value : null; }
+        }
+
         public override EOperandType OperandType
         {
             get { return EOperandType.Constant; }
@@ -73,6 +82,15 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
         /// </summary>
         public static string GetValueRepresentation(string value, ETypeKind type, bool convert)
         {
+            return GetValueRepresentation(value, type, convert, true, true);
+        }
+
+        /// <summary>
+        /// As above; without quoteStrings a string value is written as it is (source text), and
+        /// without invariantDates a date is parsed in the culture the generated code runs in.
+        /// </summary>
+        public static string GetValueRepresentation(string value, ETypeKind type, bool convert, bool quoteStrings, bool invariantDates)
+        {
             if (value == null)
             {
                 return "null";
@@ -94,11 +112,13 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
                 case ETypeKind.Bool:
                     return value.ToLowerInvariant();
                 case ETypeKind.DateTime:
-                    return string.Format("System.DateTime.Parse({0}, System.Globalization.CultureInfo.InvariantCulture)", Quote(value));
+                    return invariantDates
+                        ? string.Format("System.DateTime.Parse({0}, System.Globalization.CultureInfo.InvariantCulture)", Quote(value))
+                        : string.Format("System.DateTime.Parse({0})", Quote(value));
                 case ETypeKind.Guid:
                     return string.Format("new System.Guid({0})", Quote(value));
                 default:
-                    return Quote(value);
+                    return quoteStrings ? Quote(value) : value;
             }
         }
 
