@@ -33,6 +33,22 @@ namespace IxbeDor.Insight.Common.TypeUtils
         Quarters,
 
         [EnumMember]
-        Years
+        Years,
+
+        // Format kinds of the first admin database's date-time formats (008 InsightUpdateScriptContainer).
+        [EnumMember]
+        Time,
+
+        [EnumMember]
+        DateTime,
+
+        [EnumMember]
+        DateTime24,
+
+        [EnumMember]
+        Date,
+
+        [EnumMember]
+        DateDayOfWeekWithYear
     }
 }

@@ -26,6 +26,16 @@ namespace IxbeDor.Insight.Common.TypeUtils
         Months = 5,
 
         [EnumMember]
-        Years = 7
+        Years = 7,
+
+        // Intervals of the first admin database's date-time formats (008 InsightUpdateScriptContainer).
+        [EnumMember]
+        Hour15 = 8,
+
+        [EnumMember]
+        Minute15 = 9,
+
+        [EnumMember]
+        Minute5 = 10
     }
 }

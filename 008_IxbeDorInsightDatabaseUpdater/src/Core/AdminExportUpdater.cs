@@ -12,6 +12,7 @@ using IxbeDor.Insight.DatabaseUpdater.UpdateScripts;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
 
 namespace IxbeDor.Insight.DatabaseUpdater.Core
 {

@@ -12,6 +12,7 @@ using IxbeDor.Insight.DataDefs.Query2;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using log4net;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
 
 namespace IxbeDor.Insight.DatabaseUpdater.Core
 {

@@ -7,6 +7,8 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
     public static class CategoryDocument
     {
         public const string Calendar = nameof(Calendar);
+        public const string Company = nameof(Company);
+        public const string Component = nameof(Component);
         public const string Constant = nameof(Constant);
         public const string DataCachingAccelerator = nameof(DataCachingAccelerator);
         public const string DataSource = nameof(DataSource);

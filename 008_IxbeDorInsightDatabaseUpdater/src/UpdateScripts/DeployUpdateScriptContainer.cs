@@ -75,7 +75,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         [SQLUpdateScript("5.0.101536", "5.0.101537")]
         public void Script09(ConnectionInformation aConnectionInformation, IDbTransaction aTransaction)
         {
-            var sqlTable = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.AddColumns);
+            var sqlTable = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.Add);
             sqlTable.AddColumn("RowId", DbType.Guid, true);
             sqlTable.AddColumn("ProcessId", DbType.Int32, true);
             sqlTable.AddColumn("ErrorMessage", DbType.String, true);
@@ -91,18 +91,18 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             // The other databases alter the column in place.
             if (aConnectionInformation.DatabaseType == EDatabaseType.Oracle)
             {
-                var sqlAlter = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.DropColumns);
+                var sqlAlter = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.Drop);
                 sqlAlter.AddColumn("Error");
                 SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlAlter, aTransaction);
 
-                var sqlTable2 = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.AddColumns);
+                var sqlTable2 = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.Add);
                 var c = sqlTable2.AddColumn("Error", DbType.String, true);
                 c.Length = 0;
                 SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlTable2, aTransaction);
             }
             else
             {
-                var sqlTable = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.AlterColumns);
+                var sqlTable = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.Alter);
 
                 // Length 0 is set on the String column for long text.
                 var c = sqlTable.AddColumn("Error", DbType.String, true); ;
@@ -114,7 +114,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         [SQLUpdateScript("5.0.102614", "5.0.103688")]
         public void Script11(ConnectionInformation aConnectionInformation, IDbTransaction aTransaction)
         {
-            var sqlTable = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.AddColumns);
+            var sqlTable = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.Add);
             
             var c = sqlTable.AddColumn("Query", DbType.String, true); ;
             c.Length = 0;
@@ -165,7 +165,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
             if (hasTaskName == null)
             {
-                var alterTable = new SqlAlterTable("FileParserTaskLog", SqlColumnOperation.AddColumns);
+                var alterTable = new SqlAlterTable("FileParserTaskLog", SqlColumnOperation.Add);
                 alterTable.AddColumn("TaskName", DbType.AnsiString, columnIsNull: true).Length = 255;
                 alterTable.AddColumn("ServerName", DbType.AnsiString, columnIsNull: true).Length = 255;
                 SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, alterTable, aTransaction);
@@ -349,7 +349,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         [SQLUpdateScript("5.2.1030", "5.2.1210")]
         public void AddFieldToTaskTable(ConnectionInformation information, IDbTransaction transaction)
         {
-            var sqlAlter = new SqlAlterTable("Tasks", SqlColumnOperation.AddColumns);
+            var sqlAlter = new SqlAlterTable("Tasks", SqlColumnOperation.Add);
             // A non-nullable boolean column.
             sqlAlter.AddColumn("DoNotExecuteParallel", DbType.Boolean, false, false);
             SqlQueryExecutor.ExecuteNonQuery(information, sqlAlter, transaction);
@@ -358,7 +358,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         [SQLUpdateScript("5.2.1210", "5.2.1270")]
         public void AddFieldhistoryDateTable(ConnectionInformation information, IDbTransaction transaction)
         {
-            var sqlAlter = new SqlAlterTable("HistoryDate", SqlColumnOperation.AddColumns);
+            var sqlAlter = new SqlAlterTable("HistoryDate", SqlColumnOperation.Add);
             sqlAlter.AddColumn("Connection", DbType.String);
             SqlQueryExecutor.ExecuteNonQuery(information, sqlAlter, transaction);
         }
@@ -479,18 +479,18 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             // alter it in place.
             if (aConnectionInformation.DatabaseType == EDatabaseType.Oracle)
             {
-                var sqlAlter = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.DropColumns);
+                var sqlAlter = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.Drop);
                 sqlAlter.AddColumn(nameof(ProcessingMetadata.ErrorMessage));
                 SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlAlter, aTransaction);
 
-                var sqlTable2 = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.AddColumns);
+                var sqlTable2 = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.Add);
                 var c = sqlTable2.AddColumn(nameof(ProcessingMetadata.ErrorMessage), DbType.String, true);
                 c.Length = 0;
                 SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlTable2, aTransaction);
             }
             else
             {
-                var sqlAlter = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.AlterColumns);
+                var sqlAlter = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.Alter);
                 var c = sqlAlter.AddColumn(nameof(ProcessingMetadata.ErrorMessage), DbType.String, true);
                 c.Length = 0;
                 SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlAlter, aTransaction);
@@ -559,7 +559,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                     // every row.
                     if (!columns.Any(c => c.ColumnName == newColumnName))
                     {
-                        var sqlTable = new SqlAlterTable(tableName, SqlColumnOperation.AddColumns);
+                        var sqlTable = new SqlAlterTable(tableName, SqlColumnOperation.Add);
                         sqlTable.Columns.Add(new SqlColumn(sqlTable.Table, newColumnName, DbType.String, true)
                         {
                             Length = 255
@@ -752,7 +752,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             // Adds the column only when the table exists. The column itself is not checked.
             if (ConnectionManager.IsTableExist(aConnectionInformation, "ReportTasks"))
             {
-                var sqlAlter = new SqlAlterTable("ReportTasks", SqlColumnOperation.AddColumns);
+                var sqlAlter = new SqlAlterTable("ReportTasks", SqlColumnOperation.Add);
                 sqlAlter.Columns.Add(new SqlColumn(sqlAlter.Table, "InstanceId", DbType.String, true)
                 {
                     Length = 50
@@ -773,7 +773,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
             if (needCreateColumns)
             {
-                var sqlAlter = new SqlAlterTable("Tasks", SqlColumnOperation.AddColumns);
+                var sqlAlter = new SqlAlterTable("Tasks", SqlColumnOperation.Add);
                 sqlAlter.AddColumn("From", DbType.DateTime, true);
                 sqlAlter.AddColumn("To", DbType.DateTime, true);
                 sqlAlter.AddColumn("HistoricDataload", DbType.Boolean, true);
@@ -787,7 +787,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         {
             if (ConnectionManager.IsTableExist(aConnectionInformation, "ReportTasks"))
             {
-                var sqlAlter = new SqlAlterTable("ReportTasks", SqlColumnOperation.AddColumns);
+                var sqlAlter = new SqlAlterTable("ReportTasks", SqlColumnOperation.Add);
                 sqlAlter.Columns.Add(new SqlColumn(sqlAlter.Table, nameof(ReportTask.ReportForEachValue), DbType.Boolean, true));
                 SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlAlter, aTransaction);
             }
@@ -860,7 +860,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
                     if (!cols.Contains("__CollapsedPath"))
                     {
-                        var sqlAlter = new SqlAlterTable(table, SqlColumnOperation.AddColumns);
+                        var sqlAlter = new SqlAlterTable(table, SqlColumnOperation.Add);
                         sqlAlter.Columns.Add(new SqlColumn(sqlAlter.Table, "__CollapsedPath", DbType.String, true)
                         {
                             Length = 4000
@@ -915,7 +915,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
             if (needCreateColumns)
             {
-                var sqlAlter = new SqlAlterTable("Tasks", SqlColumnOperation.AddColumns);
+                var sqlAlter = new SqlAlterTable("Tasks", SqlColumnOperation.Add);
                 sqlAlter.AddColumn("From", DbType.DateTime, true);
                 sqlAlter.AddColumn("To", DbType.DateTime, true);
                 sqlAlter.AddColumn("HistoricDataload", DbType.Boolean, true);
@@ -1046,7 +1046,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                 // Widens Name to the largest string length the connection reports. This applies to
                 // SQL Server and Oracle only.
                 var maxLength = ConnectionManager.GetMaxStringLength(aConnectionInformation);
-                var sqlAlter = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.AlterColumns);
+                var sqlAlter = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.Alter);
                 sqlAlter.Columns.Add(new SqlColumn(sqlAlter.Table, "Name", DbType.String, true)
                 {
                     Length = maxLength
@@ -1060,17 +1060,17 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         {
             if (aConnectionInformation.DatabaseType == EDatabaseType.MS_SQL_Server)
             {
-                var sqlAlter = new SqlAlterTable("ServerLog", SqlColumnOperation.AlterColumns);
+                var sqlAlter = new SqlAlterTable("ServerLog", SqlColumnOperation.Alter);
                 // A length of -1 is passed for each of the three columns. Each column is changed
                 // in its own ALTER statement.
                 sqlAlter.Columns.Add(new SqlColumn(sqlAlter.Table, "Information", DbType.String, true) { Length = -1 });
                 SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlAlter, aTransaction);
 
-                sqlAlter = new SqlAlterTable("ServerLog", SqlColumnOperation.AlterColumns);
+                sqlAlter = new SqlAlterTable("ServerLog", SqlColumnOperation.Alter);
                 sqlAlter.Columns.Add(new SqlColumn(sqlAlter.Table, "ShortDescription", DbType.String, true) { Length = -1 });
                 SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlAlter, aTransaction);
 
-                sqlAlter = new SqlAlterTable("ServerLog", SqlColumnOperation.AlterColumns);
+                sqlAlter = new SqlAlterTable("ServerLog", SqlColumnOperation.Alter);
                 sqlAlter.Columns.Add(new SqlColumn(sqlAlter.Table, "Description", DbType.String, true) { Length = -1 });
                 SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlAlter, aTransaction);
             }
@@ -1129,7 +1129,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             var cols = ConnectionManager.GetSchema(information).GetTableFields(information, "Tasks", transaction).Columns.OfType<DBColumn>().Select(c => c.ColumnName).ToHashSet();
             if (!cols.Contains(nameof(Task.IsTaskCanRecovered)))
             {
-                var sqlAlter = new SqlAlterTable("Tasks", SqlColumnOperation.AddColumns);
+                var sqlAlter = new SqlAlterTable("Tasks", SqlColumnOperation.Add);
                 sqlAlter.AddColumn(nameof(Task.IsTaskCanRecovered), DbType.Boolean, false, false);
                 sqlAlter.AddColumn(nameof(Task.IsTaskRecoverable), DbType.Boolean, false, false);
                 sqlAlter.AddColumn(nameof(Task.SchedulerId), DbType.String).Length = 250;
@@ -1421,7 +1421,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                 throw new ArgumentNullException(nameof(information));
             }
             var testRunSessionsTable = new TestRunSessionsTable();
-            var sqlAlter = new SqlAlterTable(testRunSessionsTable.Table, SqlColumnOperation.AddColumns, testRunSessionsTable.ErrorOccurred.Expression);
+            var sqlAlter = new SqlAlterTable(testRunSessionsTable.Table, SqlColumnOperation.Add, testRunSessionsTable.ErrorOccurred.Expression);
             SqlQueryExecutor.ExecuteNonQuery(information, sqlAlter, transaction);
         }
 
@@ -1449,13 +1449,13 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             foreach (var mp in pools)
             {
                 // The Weight is not mapped, so we need to drop the column
-                var sqlAlter = new SqlAlterTable(mp.DBName, SqlColumnOperation.DropColumns, "__Weight");
+                var sqlAlter = new SqlAlterTable(mp.DBName, SqlColumnOperation.Drop, "__Weight");
                 SqlQueryExecutor.ExecuteNonQuery(connection, sqlAlter, transaction);
                 foreach (var item in mp.Template.Mpats
                     .Where(mpat => ConnectionManager.IsTableExist(connection, mpat.DBName))
                     .Where(mpat => ConnectionManager.ColumnExists(connection, mpat.DBName, "__Weight", null)))
                 {
-                    var mpatAlter = new SqlAlterTable(item.DBName, SqlColumnOperation.DropColumns, "__Weight");
+                    var mpatAlter = new SqlAlterTable(item.DBName, SqlColumnOperation.Drop, "__Weight");
                     SqlQueryExecutor.ExecuteNonQuery(connection, mpatAlter, transaction);
                 }
             }
@@ -1467,7 +1467,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             var cols = ConnectionManager.GetSchema(information).GetTableFields(information, "Tasks", transaction).Columns.OfType<DBColumn>().Select(c => c.ColumnName).ToHashSet();
             if (!cols.Contains("DoNotExecuteParallelWith"))
             {
-                var sqlAlter = new SqlAlterTable("Tasks", SqlColumnOperation.AddColumns);
+                var sqlAlter = new SqlAlterTable("Tasks", SqlColumnOperation.Add);
                 // Length 0 is used for long text here, as in the ErrorMessage and Query columns.
                 sqlAlter.AddColumn("DoNotExecuteParallelWith", DbType.String, true).Length = 0;
                 SqlQueryExecutor.ExecuteNonQuery(information, sqlAlter, transaction);
@@ -1596,7 +1596,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         [SQLUpdateScript("6.1.0.1014", "6.2.0.540")]
         public static void DropInformationColumn(ConnectionInformation information, IDbTransaction transaction)
         {
-            var sqlAlter = new SqlAlterTable("ServerLog", SqlColumnOperation.DropColumns);
+            var sqlAlter = new SqlAlterTable("ServerLog", SqlColumnOperation.Drop);
             sqlAlter.AddColumn("Information");
             SqlQueryExecutor.ExecuteNonQuery(information, sqlAlter, transaction);
         }

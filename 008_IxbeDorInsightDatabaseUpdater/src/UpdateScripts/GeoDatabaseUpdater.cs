@@ -316,7 +316,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
             CopyData(fromConnectionInfo, fromTableName, toDbConnectionInfo, toDbTransaction, toTableName, columns);
 
-            var sqlUpdate = new SqlAlterTable(toTableName);
+            var sqlUpdate = new SqlAlterTable(toTableName, SqlColumnOperation.Add);
             // UpdateID is added to a table that already holds rows, so it is given
             // updateColumnValue as its value.
             sqlUpdate.AddColumn("UpdateID", DbType.Guid, false, updateColumnValue);

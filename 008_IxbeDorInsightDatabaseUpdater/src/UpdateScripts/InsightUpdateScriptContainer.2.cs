@@ -305,11 +305,11 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
 			var sqlSelect = new SqlSelect("SETTINGS", "VALUE");
 			sqlSelect.Where = new SqlMathExpression
-			{
+			(
 				new SqlColumn(sqlSelect.From, "SETTINGNAME"),
 				SqlOperator.Equal,
 				new SqlConstant("AuthenticationType")
-			};
+			);
 			var value = SqlQueryExecutor.ExecuteScalar(aConnectionInformation, sqlSelect);
 			// Rows with no AuthenticationType setting, or a NULL value, are left as they are.
 			if (value != null && value != DBNull.Value && value != null)
@@ -322,11 +322,11 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 				{
 					var sqlUpdate = new SqlUpdate("SETTINGS");
 					sqlUpdate.Where = new SqlMathExpression
-					{
+					(
 						new SqlColumn(sqlSelect.From, "SETTINGNAME"),
 						SqlOperator.Equal,
 						new SqlConstant("AuthenticationType")
-					};
+					);
 					sqlUpdate.AddColumn("VALUE", new SqlConstant((authValue-1).ToString()));
 					SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlUpdate);
 				}
@@ -336,7 +336,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 		[SQLUpdateScript("5.0.106362", "5.0.106363")]
 		public void TempScript(ConnectionInformation information, IDbTransaction transaction)
 		{
-			var createTable = new SqlAlterTable("ProjectIndex");
+			var createTable = new SqlAlterTable("ProjectIndex", SqlColumnOperation.Add);
 			createTable.AddColumn("DocumentCategory", DbType.String).Length = 255;
 			// This runs without the passed transaction.
 			SqlQueryExecutor.ExecuteNonQuery(information, createTable);
@@ -345,7 +345,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 		[SQLUpdateScript("5.0.106363", "5.0.106490")]
 		public void CreateAdminUser(ConnectionInformation information, IDbTransaction transaction)
 		{
-			var addAdminUserColumn = new SqlAlterTable("INSIGHTUSERS");
+			var addAdminUserColumn = new SqlAlterTable("INSIGHTUSERS", SqlColumnOperation.Add);
 			// ISADMIN is added before any row is set or inserted, because both the update and the
 			// insert below write to it.
 			addAdminUserColumn.AddColumn("ISADMIN", DbType.Boolean, true);
@@ -355,9 +355,9 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 			updateAdminField.AddColumn("ISADMIN", new SqlConstant(true));
 			var id = AdministratorUser.DefaultStudioUserId;
 			updateAdminField.Where = new SqlMathExpression
-				{new SqlColumn(updateAdminField.Table, "USERID"), SqlOperator.Equal, new SqlConstant(id)
+				(new SqlColumn(updateAdminField.Table, "USERID"), SqlOperator.Equal, new SqlConstant(id)
 				, SqlOperator.Or
-				, new SqlColumn(updateAdminField.Table, "LOGIN"), SqlOperator.Equal, new SqlConstant("Administrator")};
+				, new SqlColumn(updateAdminField.Table, "LOGIN"), SqlOperator.Equal, new SqlConstant("Administrator"));
 			// The update matches either the default administrator id or the login "Administrator",
 			// so an account that already exists under either one is promoted instead of a second
 			// one being created.

@@ -23,6 +23,7 @@ using SqlColumn = IxbeDor.Insight.DBCore.SqlLayer.SqlColumn;
 using SqlInsert = IxbeDor.Insight.DBCore.SqlLayer.SqlInsert;
 using SqlTable = IxbeDor.Insight.DBCore.SqlLayer.SqlTable;
 using System.Text;
+using IxbeDor.Insight.DataDefs;
 
 #endregion
 
@@ -36,7 +37,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 			// Both password settings are removed in one statement; a missing row is not an error,
 			// since the delete simply matches nothing.
 			var deleteTransaction = new SqlDelete("SETTINGS");
-			deleteTransaction.Where = new SqlMathExpression(deleteTransaction.From.Column("SETTINGNAME"), SqlOperator.Equal, new SqlConstant("AdminPassword"), SqlOperator.Or, deleteTransaction.From.Column("SETTINGNAME"), SqlOperator.Equal, new SqlConstant("EnvAdminPassword"));
+			deleteTransaction.Where = new SqlMathExpression(deleteTransaction.From.CreateColumn("SETTINGNAME"), SqlOperator.Equal, new SqlConstant("AdminPassword"), SqlOperator.Or, deleteTransaction.From.CreateColumn("SETTINGNAME"), SqlOperator.Equal, new SqlConstant("EnvAdminPassword"));
 
 			SqlQueryExecutor.ExecuteNonQuery(information, deleteTransaction, transaction);
 
@@ -76,7 +77,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 		[SQLUpdateScript("5.0.106519", "5.0.107282")]
 		public void ChangeLastAuthorIdType(ConnectionInformation aConnectionInformation, IDbTransaction aTransaction)
 		{
-			var sqlAlterQuery = new SqlAlterTable("TBLDOCUMENT", SqlColumnOperation.AlterColumn);
+			var sqlAlterQuery = new SqlAlterTable("TBLDOCUMENT", SqlColumnOperation.Alter);
 
 			// The author id becomes a string column of length 255, so it can hold values that are
 			// not Guids.
@@ -108,9 +109,9 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 						// Access2007 becomes Access, MySql4 becomes MySql, and Excel2007 becomes
 						// Excel.
 						var sqlUpdate = new SqlUpdate(sqlTable,
-						                              new[] { new KeyValuePair<SqlColumn, ISqlExpression>(sqlTable.Column("DBTYPE"), strAccessForReplace) },
+						                              new[] { new KeyValuePair<SqlColumn, ISqlExpression>(sqlTable.CreateColumn("DBTYPE"), strAccessForReplace) },
 						                              null,
-						                              new ISqlOperand[] { sqlTable.Column("DBTYPE"), SqlOperator.Equal, strAccess2007ForReplace });
+						                              new ISqlOperand[] { sqlTable.CreateColumn("DBTYPE"), SqlOperator.Equal, strAccess2007ForReplace });
 
 						strAccess2007ForReplace.Value = "Access2007";
 						strAccessForReplace.Value = "Access";
@@ -140,7 +141,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 		[SQLUpdateScript("5.0.108133", "5.0.108463")]
 		public void ChangeSettingTableColumn(ConnectionInformation aConnectionInformation, IDbTransaction aTransaction)
 		{
-			var sqlQuery = new SqlAlterTable("SETTINGS", SqlColumnOperation.AlterColumn);
+			var sqlQuery = new SqlAlterTable("SETTINGS", SqlColumnOperation.Alter);
 			// The column becomes a nullable AnsiString.
 			sqlQuery.AddColumn("VALUE", DbType.AnsiString, true);
 			SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlQuery, aTransaction);
@@ -239,7 +240,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 			}
 			// The column is dropped after the loop whatever the outcome for each project.
 			// Languages that were not moved are no longer kept in this table.
-			var sqlAlterQuery = new SqlAlterTable("PROJECTS", SqlColumnOperation.DropColumn);
+			var sqlAlterQuery = new SqlAlterTable("PROJECTS", SqlColumnOperation.Drop);
 			sqlAlterQuery.AddColumn("LANGUAGES");
 			SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlAlterQuery, aTransaction);
 		}
@@ -252,7 +253,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 			var tableName = "ProjectIndex";
 
 			// DocumentPart is widened to a string of length 2000.
-			var alterTableQuery = new SqlAlterTable(tableName, SqlColumnOperation.AlterColumn);
+			var alterTableQuery = new SqlAlterTable(tableName, SqlColumnOperation.Alter);
 
 			var column = alterTableQuery.AddColumn("DocumentPart", DbType.String);
 
@@ -267,10 +268,10 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 			// Имя таблицы
 			var tableName = "INSIGHTLOG";
 
-			var alterTableQuery = new SqlAlterTable(tableName, SqlColumnOperation.AddColumn);
+			var alterTableQuery = new SqlAlterTable(tableName, SqlColumnOperation.Add);
 
 			// The column is nullable, so existing log rows keep null.
-			alterTableQuery.AddColumn("ApplicationType", DbType.String, isNullable: true);
+			alterTableQuery.AddColumn("ApplicationType", DbType.String, canBeNull: true);
 
 			SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, alterTableQuery, aTransaction);
 		}
@@ -286,9 +287,9 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 		[SQLUpdateScript("5.0.109250", "5.1.108000")]
 		public void Script47(ConnectionInformation aConnectionInformation, IDbTransaction aTransaction)
 		{
-			var sqlAlterQuery = new SqlAlterTable("ROLES", SqlColumnOperation.AddColumn);
-			sqlAlterQuery.AddColumn("DEFAULTPHONEPROJECTID", DbType.Guid, isNullable: true);
-			sqlAlterQuery.AddColumn("DEFAULTPADPROJECTID", DbType.Guid, isNullable: true);
+			var sqlAlterQuery = new SqlAlterTable("ROLES", SqlColumnOperation.Add);
+			sqlAlterQuery.AddColumn("DEFAULTPHONEPROJECTID", DbType.Guid, canBeNull: true);
+			sqlAlterQuery.AddColumn("DEFAULTPADPROJECTID", DbType.Guid, canBeNull: true);
 
 			SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlAlterQuery, aTransaction);
 
@@ -296,8 +297,8 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 			// DEFAULTPROJECTID. The columns must exist first, which is why the alter runs before
 			// it.
 			var sqlUpdateQuery = new SqlUpdate("ROLES");
-			sqlUpdateQuery.AddColumn("DEFAULTPHONEPROJECTID", sqlUpdateQuery.Table.Column("DEFAULTPROJECTID"));
-			sqlUpdateQuery.AddColumn("DEFAULTPADPROJECTID", sqlUpdateQuery.Table.Column("DEFAULTPROJECTID"));
+			sqlUpdateQuery.AddColumn("DEFAULTPHONEPROJECTID", sqlUpdateQuery.Table.CreateColumn("DEFAULTPROJECTID"));
+			sqlUpdateQuery.AddColumn("DEFAULTPADPROJECTID", sqlUpdateQuery.Table.CreateColumn("DEFAULTPROJECTID"));
 
 			SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlUpdateQuery, aTransaction);
 		}
@@ -308,7 +309,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 			var sqlSelectEmptyDimension = new SqlSelect("SETTINGS", "VALUE");
 			// Only the first matching setting row is read.
 			sqlSelectEmptyDimension.TopRecordsCount = 1;
-			sqlSelectEmptyDimension.Where.Items.Add(sqlSelectEmptyDimension.From.Column("SETTINGNAME"),
+			sqlSelectEmptyDimension.Where.Items.Add(sqlSelectEmptyDimension.From.CreateColumn("SETTINGNAME"),
 				SqlOperator.Equal,
 				new SqlConstant("EmptyDimensionName"));
 
@@ -384,10 +385,10 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 		{
 			// ID is the only column that does not allow nulls.
 			var sqlSessionCreateQuery = new SqlCreateTable("SESSIONS");
-			sqlSessionCreateQuery.AddColumn("ID", DbType.Guid, isNullable: false);
-			sqlSessionCreateQuery.AddColumn("USERID", DbType.String, isNullable: true);
-			sqlSessionCreateQuery.AddColumn("LOGINTIME", DbType.DateTime, isNullable: true);
-			sqlSessionCreateQuery.AddColumn("DATA", DbType.Binary, isNullable: true);
+			sqlSessionCreateQuery.AddColumn("ID", DbType.Guid, nullable: false);
+			sqlSessionCreateQuery.AddColumn("USERID", DbType.String, nullable: true);
+			sqlSessionCreateQuery.AddColumn("LOGINTIME", DbType.DateTime, nullable: true);
+			sqlSessionCreateQuery.AddColumn("DATA", DbType.Binary, nullable: true);
 
 			SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlSessionCreateQuery, aTransaction);
 		}

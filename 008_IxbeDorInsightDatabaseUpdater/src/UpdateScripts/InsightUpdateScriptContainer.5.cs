@@ -14,6 +14,7 @@ using System.Globalization;
 using IxbeDor.Insight.DatabaseUpdater.Core;
 using System.Text;
 using System.Data;
+using IxbeDor.Insight.DataDefs.AuthenticationCore.Security;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 {
@@ -45,7 +46,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
 			// The default applies when the setting is missing or not an integer. A number is cast
 			// without a range check.
-			EAuthenticationType type = EAuthenticationType.ViewerAuthentication;
+			EAuthenticationType type = EAuthenticationType.Insight;
 
 			if (val != null)
 			{
@@ -74,7 +75,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 			application.Value = "Studio";
 			if (useStudioSettingsAsDesigner != null && String.Equals("true", useStudioSettingsAsDesigner.ToString(), StringComparison.InvariantCultureIgnoreCase))
 			{
-				authentication.Value = EAuthenticationType.StudioAuthentication.ToString();				
+				authentication.Value = EAuthenticationType.Insight.ToString();				
 			}
 
 			SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, insert, aTransaction);
@@ -178,12 +179,12 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 					if (srcId == Guid.Empty)
 					{
 						userRule.SessionProperty = expression;
-						userRule.RuleType = EMappingRuleType.Session;
+						userRule.RuleType = EMappingRuleType.SessionProperty;
 					}
 					else
 					{
 						userRule.AddQuery(null, expression);
-						userRule.RuleType = EMappingRuleType.User;
+						userRule.RuleType = EMappingRuleType.Query;
 					}
 
 					return userRule;
@@ -274,7 +275,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 		public void AddColumnToDBConnectionTable2(ConnectionInformation info, IDbTransaction transaction)
 		{
 			var alter = new SqlAlterTable("PROJECTDBCONNECTIONS", SqlColumnOperation.Add);
-			alter.AddColumn("ISMULTIPLE", DbType.Boolean, defaultValue: false);
+			alter.AddColumn("ISMULTIPLE", DbType.Boolean, true, defaultValue: false);
 			SqlQueryExecutor.ExecuteNonQuery(info, alter, transaction);
 		}
 

@@ -48,7 +48,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             queryDBProjectInfo.Columns.Add(new SqlColumn(projDbConnectionsTable, "DBPROVIDER"));
             queryDBProjectInfo.Columns.Add(new SqlColumn(queryDBProjectInfo.From, "NAME"));
             queryDBProjectInfo.Columns.Add(new SqlColumn(queryDBProjectInfo.From, "PROJECTID"));
-            queryDBProjectInfo.JoinedTables.Add(new SqlJoin(SqlJoinType.LeftJoin, projDbConnectionsTable,
+            queryDBProjectInfo.JoinedTables.Add(new SqlJoin(SqlJoinType.Left, projDbConnectionsTable,
                 new SqlMathExpression(
                     new SqlColumn(queryDBProjectInfo.From, "PROJECTID"), SqlOperator.Equal, new SqlColumn(projDbConnectionsTable, "PROJECTID")), false));
 
@@ -80,7 +80,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             
             // The column drop runs after the read, as the select above does not reference it but
             // the reader must be finished before schema changes on the same transaction.
-            SqlAlterTable dropFileParserSampleDirectory = new SqlAlterTable("PROJECTS", SqlColumnOperation.Remove, "FILEPARSERSAMPLEDIRECTORY");
+            SqlAlterTable dropFileParserSampleDirectory = new SqlAlterTable("PROJECTS", SqlColumnOperation.Drop, "FILEPARSERSAMPLEDIRECTORY");
             SqlQueryExecutor.ExecuteNonQuery(info, dropFileParserSampleDirectory, transaction);
             
             // These query objects are built once and reused for every project database; only the
@@ -347,7 +347,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             // The group always uses the fixed default id, so other code can locate it by that
             // constant whatever name it ends up with.
             DocumentContainer groupContainer = new DocumentContainer(new DocumentDescriptor(Constants.DefaultGlobalGroupId, "GlobalDriverGroup", groupName, true),
-                TypeConversion.Serialize(new IxbeDor.Insight.DataDefs.GlobalDriverGroup(Constants.DefaultGlobalGroupId, groupName, false), true));
+                TypeConversion.Serialize(new IxbeDor.Insight.DataDefs.AuthenticationCore.GlobalDriverGroup(Constants.DefaultGlobalGroupId, groupName, false), true));
             postfix(aConnectionInformation, aTransaction, new List<XMLContainer> { new XMLContainer(groupContainer) });
         }
 
@@ -373,7 +373,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         {
             // CurrentTime is dropped and re-added because its type changes from a 64-bit integer
             // to DateTime; any stored values in the column are lost.
-            SqlAlterTable query2 = new SqlAlterTable("Schedulers", SqlColumnOperation.Remove);
+            SqlAlterTable query2 = new SqlAlterTable("Schedulers", SqlColumnOperation.Drop);
             query2.AddColumn("CurrentTime");
             SqlQueryExecutor.ExecuteNonQuery(information, query2, transaction);
             SqlAlterTable query3 = new SqlAlterTable("Schedulers", SqlColumnOperation.Add);

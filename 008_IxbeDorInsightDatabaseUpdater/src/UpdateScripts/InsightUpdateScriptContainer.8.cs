@@ -10,8 +10,9 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using DatabaseUpdater.Properties;
+using IxbeDor.Insight.DatabaseUpdater.Properties;
 using log4net;
+using IxbeDor.Insight.DataDefs;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 {
@@ -66,7 +67,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                         var id = reader.GetTypedGuid(0);
                         var name = reader.GetTypedString(1);
                         var data = reader.GetTypedBinary(2);
-                        CustomFont font = new IxbeDor.Insight.DataDefs.AuthenticationCore.CustomFont()
+                        CustomFont font = new IxbeDor.Insight.DataDefs.CustomFont()
                         {
 
                             Id = id,
@@ -108,15 +109,15 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             public SqlColumn Started { get; }
             public SqlColumn Ended { get; }
 
-            public ProfilerSessionsTable(EDatabaseType databaseType = EDatabaseType.MsSql)
+            public ProfilerSessionsTable(EDatabaseType databaseType = EDatabaseType.MS_SQL_Server)
             {
                 // On MySql the id and start time get no default expression, so inserts there must
                 // supply both values themselves.
-                SqlFunction idExpression = databaseType != EDatabaseType.MySql ? SqlExtensions.CreateGuid() : null;
-                SqlFunction startedExpression = databaseType != EDatabaseType.MySql ? SqlExtensions.CurrentDateTime() : null;
+                SqlFunction idExpression = databaseType != EDatabaseType.MySql5 ? SqlExtensions.CreateGuid() : null;
+                SqlFunction startedExpression = databaseType != EDatabaseType.MySql5 ? SqlExtensions.CurrentDateTime() : null;
                 // Name, Description and User are nullable only on SQLite and MsSql, and not null
                 // on other databases; all three default to an empty string.
-                bool isNull = databaseType == EDatabaseType.SQLite || databaseType == EDatabaseType.MsSql;
+                bool isNull = databaseType == EDatabaseType.SQLite || databaseType == EDatabaseType.MS_SQL_Server;
 
                 Table = new SqlTable("ProfilerSessions", null);
                 Id = new SqlColumn(Table, "ProfilerSessionId", DbType.Guid, false, idExpression);
@@ -143,9 +144,9 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             public SqlColumn Query { get; }
             public SqlColumn ExecutionTime { get; }
 
-            public ProfilerQueriesTable(EDatabaseType databaseType = EDatabaseType.MsSql)
+            public ProfilerQueriesTable(EDatabaseType databaseType = EDatabaseType.MS_SQL_Server)
             {
-                SqlFunction idExpression = databaseType != EDatabaseType.MySql ? SqlExtensions.CreateGuid() : null;
+                SqlFunction idExpression = databaseType != EDatabaseType.MySql5 ? SqlExtensions.CreateGuid() : null;
 
                 Table = new SqlTable("ProfilerQueries", null);
                 Id = new SqlColumn(Table, "ProfilerQueryId", DbType.Guid, false, idExpression);

@@ -55,14 +55,14 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                     // stored as written. They are replaced here with the FYYYY/FYY forms, so the
                     // stored values differ from the "yyyy" and "QQQQ, yyyy" entries in
                     // GetStandartFormats.
-                    if (format2.Interval == EIntervalType.Hour)
+                    if (format2.Interval == EIntervalType.Hours)
                     {
-                        if (format2.Frequency == EFrequencyFormat.Year)
+                        if (format2.Frequency == EFrequencyFormat.Years)
                         {
                             longFormat = "FYYYY";
                             shortFormat = "FYY";
                         }
-                        else if (format2.Frequency == EFrequencyFormat.Quarter)
+                        else if (format2.Frequency == EFrequencyFormat.Quarters)
                         {
                              longFormat = "QQQQ, FYYYY";
                             shortFormat = "QQ FYY";
@@ -145,37 +145,37 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                     Formats =
                     {
 
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour, EFrequencyFormat.Time, "hh:mm:ss tt", "hh:mm:ss tt"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hours, EFrequencyFormat.Time, "hh:mm:ss tt", "hh:mm:ss tt"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Hour15, EFrequencyFormat.Time, "hh:mm:ss tt", "hh:mm:ss tt"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Minute15, EFrequencyFormat.Time, "hh:mm:ss tt", "hh:mm:ss tt"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Minute5, EFrequencyFormat.Time, "hh:mm:ss tt", "hh:mm:ss tt"),
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Minute, EFrequencyFormat.Time, "mm:ss", "mm:ss"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Minutes, EFrequencyFormat.Time, "mm:ss", "mm:ss"),
 
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour, EFrequencyFormat.DateTime, "MM/dd/yy hh:mm tt", "MM/dd hh:mm tt"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hours, EFrequencyFormat.DateTime, "MM/dd/yy hh:mm tt", "MM/dd hh:mm tt"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Hour15, EFrequencyFormat.DateTime, "MM/dd hh:mm tt", "MM/dd hh:mm tt"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Minute15, EFrequencyFormat.DateTime, "MM/dd hh:mm tt", "MM/dd hh:mm tt"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Minute5, EFrequencyFormat.DateTime, "hh:mm tt", "hh:mm tt"),
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Minute, EFrequencyFormat.DateTime, "hh:mm tt", "hh:mm tt"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Minutes, EFrequencyFormat.DateTime, "hh:mm tt", "hh:mm tt"),
 
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour, EFrequencyFormat.DateTime24, "MM/dd/yy hh:mm tt", "MM/dd hh:mm tt"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hours, EFrequencyFormat.DateTime24, "MM/dd/yy hh:mm tt", "MM/dd hh:mm tt"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Hour15, EFrequencyFormat.DateTime24, "MM/dd hh:mm tt", "MM/dd hh:mm tt"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Minute15, EFrequencyFormat.DateTime24, "MM/dd hh:mm tt", "MM/dd hh:mm tt"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Minute5, EFrequencyFormat.DateTime24, "hh:mm tt", "hh:mm tt"),
 
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour, EFrequencyFormat.Date, "MM/dd/yy", "MM/dd/yy"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hours, EFrequencyFormat.Date, "MM/dd/yy", "MM/dd/yy"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Hour15, EFrequencyFormat.Date, "MM/dd", "MM/dd"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Minute15, EFrequencyFormat.Date, "dddd, MM/dd", "ddd, MM/dd"),
 
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour, EFrequencyFormat.DateDayOfWeekWithYear, "dddd, MM/dd/yy", "ddd, MM/dd/yy"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hours, EFrequencyFormat.DateDayOfWeekWithYear, "dddd, MM/dd/yy", "ddd, MM/dd/yy"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Hour15, EFrequencyFormat.DateDayOfWeekWithYear, "dddd, MM/dd", "ddd, MM/dd"),
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Week, EFrequencyFormat.DateDayOfWeekWithYear, "dddd, MM/dd", "ddd, MM/dd"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Weeks, EFrequencyFormat.DateDayOfWeekWithYear, "dddd, MM/dd", "ddd, MM/dd"),
 
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour, EFrequencyFormat.Month, "MMMM yyyy", "MMM yy"),
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour15, EFrequencyFormat.Month, "MMMM", "MMM"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hours, EFrequencyFormat.Months, "MMMM yyyy", "MMM yy"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour15, EFrequencyFormat.Months, "MMMM", "MMM"),
 
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour, EFrequencyFormat.Quarter, "QQQQ, yyyy", "QQ yy"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hours, EFrequencyFormat.Quarters, "QQQQ, yyyy", "QQ yy"),
 
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour, EFrequencyFormat.Year, "yyyy", "yy"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hours, EFrequencyFormat.Years, "yyyy", "yy"),
                     },
 
                     NamedFormats = new List<DateTimeNamedFormat>
@@ -191,38 +191,38 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                     Formats =
                     {
 
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour, EFrequencyFormat.Time, "HH:mm:ss tt", "HH:mm:ss tt"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hours, EFrequencyFormat.Time, "HH:mm:ss tt", "HH:mm:ss tt"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Hour15, EFrequencyFormat.Time, "HH:mm:ss tt", "HH:mm:ss tt"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Minute15, EFrequencyFormat.Time, "HH:mm:ss tt", "HH:mm:ss tt"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Minute5, EFrequencyFormat.Time, "HH:mm:ss tt", "HH:mm:ss tt"),
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Minute, EFrequencyFormat.Time, "mm:ss", "mm:ss"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Minutes, EFrequencyFormat.Time, "mm:ss", "mm:ss"),
 
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour, EFrequencyFormat.DateTime, "dd/MM/yy HH:mm tt", "dd/MM HH:mm tt"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hours, EFrequencyFormat.DateTime, "dd/MM/yy HH:mm tt", "dd/MM HH:mm tt"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Hour15, EFrequencyFormat.DateTime, "dd/MM HH:mm tt", "dd/MM HH:mm tt"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Minute15, EFrequencyFormat.DateTime, "dd/MM HH:mm tt", "dd/MM HH:mm tt"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Minute5, EFrequencyFormat.DateTime, "HH:mm tt", "HH:mm tt"),
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Minute, EFrequencyFormat.DateTime, "HH:mm tt", "HH:mm tt"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Minutes, EFrequencyFormat.DateTime, "HH:mm tt", "HH:mm tt"),
 
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour, EFrequencyFormat.DateTime24, "dd/MM/yy HH:mm", "dd/MM HH:mm"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hours, EFrequencyFormat.DateTime24, "dd/MM/yy HH:mm", "dd/MM HH:mm"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Hour15, EFrequencyFormat.DateTime24, "dd/MM HH:mm", "dd/MM HH:mm"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Minute15, EFrequencyFormat.DateTime24, "dd/MM HH:mm", "dd/MM HH:mm"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Minute5, EFrequencyFormat.DateTime24, "HH:mm", "HH:mm"),
 
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour, EFrequencyFormat.Date, "dd/MM/yy", "dd/MM/yy"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hours, EFrequencyFormat.Date, "dd/MM/yy", "dd/MM/yy"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Hour15, EFrequencyFormat.Date, "dd/MM", "dd/MM"),
 
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Minute15, EFrequencyFormat.Date, "dddd, dd/MM", "ddd, dd/MM"),
 
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour, EFrequencyFormat.DateDayOfWeekWithYear, "dddd, dd/MM/yy", "ddd, dd/MM/yy"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hours, EFrequencyFormat.DateDayOfWeekWithYear, "dddd, dd/MM/yy", "ddd, dd/MM/yy"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Hour15, EFrequencyFormat.DateDayOfWeekWithYear, "dddd, dd/MM", "ddd, dd/MM"),
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Week, EFrequencyFormat.DateDayOfWeekWithYear, "dddd, dd/MM", "ddd, dd/MM"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Weeks, EFrequencyFormat.DateDayOfWeekWithYear, "dddd, dd/MM", "ddd, dd/MM"),
 
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour, EFrequencyFormat.Month, "MMMM yyyy", "MMM yy"),
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour15, EFrequencyFormat.Month, "MMMM", "MMM"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hours, EFrequencyFormat.Months, "MMMM yyyy", "MMM yy"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour15, EFrequencyFormat.Months, "MMMM", "MMM"),
 
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour, EFrequencyFormat.Quarter, "QQQQ, yyyy", "QQ yy"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hours, EFrequencyFormat.Quarters, "QQQQ, yyyy", "QQ yy"),
 
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour, EFrequencyFormat.Year, "yyyy", "yy"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hours, EFrequencyFormat.Years, "yyyy", "yy"),
                     },
 
                     NamedFormats = new List<DateTimeNamedFormat>
@@ -371,7 +371,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         private static void InsertFormats(ConnectionInformation aConnectionInformation, IDbTransaction aTransaction)
         {
             // One FORMATS row is written for each entry in Format.DefaultFormats.
-            foreach (var format in Format.DefaultFormats as IEnumerable<Format>)
+            foreach (var format in Format.GetDefaultFormats() as IEnumerable<Format>)
             {
                 var lInsert = new SqlInsert("FORMATS",
                     new[] {"ID", "NAME", "FORMAT", "INTERVALFORMAT"});

@@ -18,6 +18,7 @@ using IxbeDor.Insight.Storage.Repository;
 using IxbeDor.Insight.DataDefs.StylesAndThemes;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.DataDefs.AuthenticationCore.Security;
 // ReSharper disable InconsistentNaming
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
@@ -212,7 +213,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                             authenticationTypesElement.Add(AddKeyValue("View", tpValue));
                             if (useInsightUsersForDesigner)
                             {
-                                authenticationTypesElement.Add(AddKeyValue("Studio", EAuthenticationType.InsightAppServer.ToString()));
+                                authenticationTypesElement.Add(AddKeyValue("Studio", EAuthenticationType.Insight.ToString()));
                             }
 
                             rootElement.Add(authenticationTypesElement);

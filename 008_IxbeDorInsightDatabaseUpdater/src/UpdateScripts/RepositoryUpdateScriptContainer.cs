@@ -56,13 +56,13 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         [SQLUpdateScript("5.0.104993", "5.0.105015")]
         public void RScript30(ConnectionInformation aConnectionInformation, IDbTransaction aTransaction)
         {
-            var alterQuery = new SqlAlterTable("AUDITDATA", SqlColumnOperation.Modify);
+            var alterQuery = new SqlAlterTable("AUDITDATA", SqlColumnOperation.Alter);
             alterQuery.AddColumn("USERID", DbType.AnsiString).Length = 255;
             SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, alterQuery, aTransaction);
 
             if (aConnectionInformation.DatabaseType != EDatabaseType.Oracle)
             {
-                alterQuery = new SqlAlterTable("TBLDOCUMENT", SqlColumnOperation.Modify);
+                alterQuery = new SqlAlterTable("TBLDOCUMENT", SqlColumnOperation.Alter);
                 alterQuery.AddColumn("LASTAUTHORID", DbType.String).Length = 255;
                 SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, alterQuery, aTransaction);
             }
@@ -81,7 +81,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             var containers = new List<DocumentContainer>();
             using (var repositoryDBWrapper = new DBRepositoryWraper(aConnectionInformation, aTransaction))
             {
-                containers = repositoryDBWrapper.GetContainers(new[] { DataCategory.Component.ToString() });
+                containers = repositoryDBWrapper.GetContainers(new[] { CategoryDocument.Component.ToString() });
             }
             foreach (var documentContainer in containers)
             {
@@ -116,7 +116,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         public void MoveComponentsToView(ConnectionInformation aConnectionInformation, IDbTransaction aTransaction)
         {
             Dictionary<Guid, Guid> componentViewReferTable = null;
-            var viewExtrot = new DBVersionDescriptor { Categories = new[] { DataCategory.Component.ToString() } };
+            var viewExtrot = new DBVersionDescriptor { Categories = new[] { CategoryDocument.Component.ToString() } };
 
             // MoveComponentsToView returns the components to turn into views and fills
             // componentViewReferTable with entries that map a component id to a view id; the
@@ -144,7 +144,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                 var sqlQuery = new SqlUpdate("TBLDOCUMENT");
                 sqlQuery.Where = new SqlMathExpression(new SqlColumn(sqlQuery.Table, "DOCUMENTID"), SqlOperator.Equal,
                                                           new SqlConstant(item.Container.Id));
-                sqlQuery.AddColumn("DOCUMENTCATEGORY", new SqlConstant(DataCategory.View.ToString()));
+                sqlQuery.AddColumn("DOCUMENTCATEGORY", new SqlConstant(CategoryDocument.View.ToString()));
                 object data = item.Container.Data;
                 // An empty data array is stored as NULL, the same as missing data, so no
                 // zero-length blob is written.
@@ -167,7 +167,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             // is no settings document or it fails to parse, default settings are used.
             var localization = GetProjectLocalizationSettings(aConnectionInformation, aTransaction);
 
-            var viewExtrot = new DBVersionDescriptor { Categories = new[] { DataCategory.TranslationTable.ToString() } };
+            var viewExtrot = new DBVersionDescriptor { Categories = new[] { CategoryDocument.TranslationTable.ToString() } };
             var containers = prefix(aConnectionInformation, aTransaction, viewExtrot);
 
             var localizationScript = new DataBaseEncapsulateTTElementsScript(localization.GetCustomLocales().ToList(), aConnectionInformation, aTransaction);
@@ -193,7 +193,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         {
             // The category is the Company category name followed by ".ConfigurationSettings"; only
             // the first matching container is read.
-            var viewExtrot = new DBVersionDescriptor { Categories = new[] { DataCategory.Company.ToString() + ".ConfigurationSettings" } };
+            var viewExtrot = new DBVersionDescriptor { Categories = new[] { CategoryDocument.Company.ToString() + ".ConfigurationSettings" } };
 
             var container = prefix(aConnectionInformation, aTransaction, viewExtrot).FirstOrDefault();
 
@@ -262,8 +262,8 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             selectQuery.Columns.Add(new SqlColumn(joinTable, "ATTRIBUTEVALUE"));
 
             var joinOperand = new SqlMathExpression(new SqlColumn(selectQuery.From, "DOCUMENTID"), SqlOperator.Equal, new SqlColumn(joinTable, "DOCUMENTID"));
-            selectQuery.JoinedTables.Add(new SqlJoin(SqlJoinType.InnerJoin, joinTable, joinOperand, false));
-            selectQuery.Where = new SqlMathExpression(new SqlColumn(selectQuery.From, "DOCUMENTCATEGORY"), SqlOperator.Equal, new SqlConstant(DataCategory.TranslationTable.ToString()), SqlOperator.And, new SqlColumn(joinTable, "ATTRIBUTENAME"), SqlOperator.Equal, new SqlConstant("TableName"));
+            selectQuery.JoinedTables.Add(new SqlJoin(SqlJoinType.Inner, joinTable, joinOperand, false));
+            selectQuery.Where = new SqlMathExpression(new SqlColumn(selectQuery.From, "DOCUMENTCATEGORY"), SqlOperator.Equal, new SqlConstant(CategoryDocument.TranslationTable.ToString()), SqlOperator.And, new SqlColumn(joinTable, "ATTRIBUTENAME"), SqlOperator.Equal, new SqlConstant("TableName"));
 
             var tableNames = new List<string>();
 
@@ -524,7 +524,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                 // Only view items whose ProjectId is empty are kept, which means views from the
                 // same project; the reference is recorded under the holder component's name.
                 var viewHolders =
-                    from viewHolder in XElementWrap.Load(wraper.GetContainers(DataCategory.View.ToString())).First("Children").Where("BaseComponent", xmlnsNamespace + "type", "ViewHolder")
+                    from viewHolder in XElementWrap.Load(wraper.GetContainers(CategoryDocument.View.ToString())).First("Children").Where("BaseComponent", xmlnsNamespace + "type", "ViewHolder")
                     from viewItem in viewHolder.First("Views").Where("ViewItem").First("View")
                     where viewItem.First("ProjectId").GetGuid() == Guid.Empty
                     select new
@@ -758,7 +758,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
             if (aConnectionInformation.DatabaseType != EDatabaseType.Oracle)
             {
-                var alterQuery = new SqlAlterTable("TBLDOCUMENTREFERENCES", SqlColumnOperation.Modify);
+                var alterQuery = new SqlAlterTable("TBLDOCUMENTREFERENCES", SqlColumnOperation.Alter);
                 // After this change USEDINDOCUMENTID is a Guid column outside Oracle, so reference
                 // inserts in later steps bind it as DbType.Guid rather than as a string.
                 alterQuery.Columns.Add(new SqlColumn(alterQuery.Table, "USEDINDOCUMENTID", DbType.Guid, true));
@@ -777,7 +777,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             using (var wraper = new DBRepositoryWraper(aConnectionInformation, aTransaction))
             {
                 var metaDataDocuments = wraper.GetContainers(containerTypes);             
-                var calendarIdByNames = AdminDataAccessUtils.ReadDocumentsIdNames(aConnectionInformation, aTransaction, "__CalendarIdByNames", DataCategory.Calendar.ToString());
+                var calendarIdByNames = AdminDataAccessUtils.ReadDocumentsIdNames(aConnectionInformation, aTransaction, "__CalendarIdByNames", CategoryDocument.Calendar.ToString());
                 // UpdateDocumentReferenceForCalendar marks the containers whose data it changed,
                 // and only those containers are saved afterwards.
                 XmlUpdateScript.UpdateDocumentReferenceForCalendar(metaDataDocuments.Select(c => new XMLContainer(c)).ToList(), calendarIdByNames);
@@ -926,9 +926,9 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                     new SqlColumn(deleteQuery.From, "DOCUMENTCATEGORY"), 
                     new[] 
                     {
-                        DataCategory.Regression.ToString(),
-                        DataCategory.FileProviderDownloaderCompany.ToString(),
-                        DataCategory.FileProviderItem.ToString(),
+                        CategoryDocument.Regression.ToString(),
+                        CategoryDocument.FileProviderDownloaderCompany.ToString(),
+                        CategoryDocument.FileProviderItem.ToString(),
                         "Assembly"
                     }));
             SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, deleteQuery, aTransaction);

@@ -279,8 +279,8 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             var recordRegex = @"\[[^::]+::[^::]+::[^\]]+\]";
             Enum.TryParse(menuItem.First("ExecuteAction").GetValue(""), out EExecuteAction menuAction);
             Enum.TryParse(menuItem.First("ViewHolderContent").GetValue(""), out EViewHolderContent viewHolder);
-            var requiresRecordRef = menuAction == EExecuteAction.OpenPage || menuAction == EExecuteAction.OpenURL
-                                                                          || viewHolder == EViewHolderContent.PageUrl;
+            var requiresRecordRef = menuAction == EExecuteAction.DisplayView || menuAction == EExecuteAction.DisplayUrl
+                                                                          || viewHolder == EViewHolderContent.Url;
             if (requiresRecordRef)
             {
                 var url = menuItem.First("Url").GetValue("");

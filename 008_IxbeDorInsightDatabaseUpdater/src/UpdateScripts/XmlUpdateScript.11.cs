@@ -11,6 +11,12 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.FileStorage;
 using log4net;
+using SolutionConfigDocument = IxbeDor.Insight.DataDefs.DocumentModels.Configuration.SolutionConfiguration;
+using ExecutionPlan = IxbeDor.Insight.DataDefs.Adapter.ExecutionPlan;
+using Record = IxbeDor.Insight.DataDefs.DocumentModels.RecordDocument;
+using View = IxbeDor.Insight.DataDefs.Components.ViewComponent;
+using FileProviderTemplate = IxbeDor.Insight.DataDefs.DocumentModels.FileProcessor.ParsingTemplateDS;
+using FileProviderDownloaderServer = IxbeDor.Insight.DataDefs.DocumentModels.FileProcessor.ServerDS;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 {
@@ -163,9 +169,9 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             // sources, uploaded sample files and secret keyrings each move to their own storage
             // area.
             var filePathSettings = new FilePathSettings(projectRootDirectory, fileParserRootDirectory, newTenantFolder, true);
-            var newDataSourceFolder = storageProvider.GetBasePath(filePathSettings, EStorageContainerType.DataSource);
-            var newUploadedFilesFolder = storageProvider.GetBasePath(filePathSettings, EStorageContainerType.UploadedFile);
-            var newSecretKeyringFolder = storageProvider.GetBasePath(filePathSettings, EStorageContainerType.SecretKeyring);
+            var newDataSourceFolder = storageProvider.GetBasePath(filePathSettings, EStorageContainerType.DataSourceFile);
+            var newUploadedFilesFolder = storageProvider.GetBasePath(filePathSettings, EStorageContainerType.ParserSample);
+            var newSecretKeyringFolder = storageProvider.GetBasePath(filePathSettings, EStorageContainerType.FTPSecretKey);
             // Stays empty for providers that cannot use paths as connection strings; the path
             // helpers return before reading it in that case.
             var dataSourceFilesFolder = string.Empty;
@@ -425,7 +431,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
             var newTenantFolder = GlobalServiceProvider.GetService<ITenantFolderProvider>().GetFolderForTenant(tenantId);
             var filePathSettings = new FilePathSettings(projectRootDirectory, fileParserRootDirectory, newTenantFolder, true);
-            var newDataSourceFolder = storageProvider.GetBasePath(filePathSettings, EStorageContainerType.DataSource);
+            var newDataSourceFolder = storageProvider.GetBasePath(filePathSettings, EStorageContainerType.DataSourceFile);
             var dataSourceFilesFolder = string.Empty;
             if (storageProvider.CanUsePathAsConnString)
             {

@@ -4,7 +4,6 @@ using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.Components.ExtendedChart;
 using IxbeDor.Insight.DatabaseManager;
-using Source.Code.Common;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -352,7 +351,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                                         var chartViewElem = originalAppearance.Element("ChartView");
                                         if (chartViewElem != null)
                                         {
-                                            EChartType chartType = EChartType.NONE;
+                                            EChartType chartType = EChartType.Default;
                                             var chartTypeElem = chartViewElem.Element("ChartType");
                                             if (chartTypeElem != null)
                                             {
@@ -361,7 +360,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                                                 chartType = (EChartType)Enum.Parse(typeof(EChartType), chartTypeElem.Value);
                                             }
 
-                                            EGroupingType groupingType = EGroupingType.NoGrouping;
+                                            EGroupingType groupingType = EGroupingType.None;
                                             var groupingTypeElem = chartViewElem.Element("GroupingType");
                                             if (groupingTypeElem != null)
                                             {

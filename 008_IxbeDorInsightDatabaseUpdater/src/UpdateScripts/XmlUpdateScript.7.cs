@@ -118,7 +118,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts {
 								// CurrentTimeStamp. Only an explicit value other than "true" gives
 								// CurrentTime.
 								if (roundAttribute == null || roundAttribute.Value == "true") {
-									schedulingEl.Add(new XAttribute("ToDateOption",EToDateOption.CurrentTimeStamp.ToString()));
+									schedulingEl.Add(new XAttribute("ToDateOption",EToDateOption.CurrentTime.ToString()));
 								} else {
 									schedulingEl.Add(new XAttribute("ToDateOption",EToDateOption.CurrentTime.ToString()));
 								}

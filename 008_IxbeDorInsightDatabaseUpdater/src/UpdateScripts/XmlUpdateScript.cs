@@ -10,7 +10,7 @@ using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.Components.Map;
 using IxbeDor.Insight.DataDefs.Components.Appearances;
 using IxbeDor.Insight.DataDefs.Components.Appearances.Map;
-using Filter = IxbeDor.Insight.DataDefs.Components.Filter;
+using Filter = IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DBCore;
 using log4net;
 using IxbeDor.Insight.Storage;

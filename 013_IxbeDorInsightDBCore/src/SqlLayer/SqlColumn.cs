@@ -49,6 +49,11 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 			IsNullable = nullable;
 		}
 
+		public SqlColumn(SqlTable table, string name, bool nullable)
+			: this(table, name, DbType.Object, nullable)
+		{
+		}
+
 		/// <summary>
 		/// A value that is not already an expression is wrapped in a constant of the column type,
 		/// so a null default still becomes a constant rather than no default.

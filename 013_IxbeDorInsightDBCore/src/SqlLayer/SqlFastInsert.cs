@@ -96,7 +96,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
         /// The row is normalised in place before it is stored, so the caller's array is changed
         /// too.
         /// </summary>
-        public void AddRow(object[] row)
+        public void AddRow(params object[] row)
         {
             CheckNullValues(row);
             Rows.Add(row);

@@ -3,6 +3,7 @@ using IxbeDor.Insight.Storage.Repository;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Helpers
 {

@@ -19,6 +19,7 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using log4net;
+using IxbeDor.Insight.DataDefs;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation
 {
@@ -923,7 +924,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation
             {
                 select.AddColumn(new SqlColumn(tableObj, col, DbType.Object));
             }
-            select.AddJoin(SqlJoinType.InnerJoin, tableObj,
+            select.AddJoin(SqlJoinType.Inner, tableObj,
                 new SqlMathExpression(new SqlColumn(baseaAlert, "ALERTMESSAGEID", DbType.Object),
                 SqlOperator.Equal, new SqlColumn(tableObj, "ALERTMESSAGEID", DbType.Object)));
             select.OrderItems.Add(new SqlOrderBy(new SqlColumn(baseaAlert, "ALERTMESSAGEID", DbType.Object)));
@@ -1274,7 +1275,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation
             var roleColumn = new[] { "USERID", "ROLEID" };
 
             select.AddColumn(new SqlColumn(roleTable, roleColumn[1], DbType.Object));
-            select.JoinedTables.Add(new SqlJoin(SqlJoinType.LeftJoin, roleTable,
+            select.JoinedTables.Add(new SqlJoin(SqlJoinType.Left, roleTable,
                 new SqlMathExpression(
                 new SqlColumn(userTable, columns[0], DbType.Object),
                 SqlOperator.Equal, new SqlColumn(roleTable, roleColumn[0], DbType.Object)),
@@ -1397,7 +1398,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation
             var roleRightsColumn = new[] { "ROLEID", "COMPONENTID", "RIGHT" };
             select.AddColumn(new SqlColumn(roleRightTable, roleRightsColumn[1], DbType.Object));
             select.AddColumn(new SqlColumn(roleRightTable, roleRightsColumn[2], DbType.Object));
-            select.AddJoin(SqlJoinType.LeftJoin, roleRightTable, new SqlMathExpression(
+            select.AddJoin(SqlJoinType.Left, roleRightTable, new SqlMathExpression(
                 new SqlColumn(table, columns[0], DbType.Object),
                 SqlOperator.Equal, new SqlColumn(roleRightTable, roleRightsColumn[0], DbType.Object)));
             select.OrderItems.Add(new SqlOrderBy(new SqlColumn(table, columns[0], DbType.Object)));
@@ -1668,11 +1669,11 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation
             XDocument xDoc = new XDocument(node);
             // Every application starts as Authentication; stored rows override it, and unknown
             // application names are added as they are.
-            dic.Add("Studio", EAuthenticationType.Authentication.ToString());
-            dic.Add("View", EAuthenticationType.Authentication.ToString());
-            dic.Add("Admin", EAuthenticationType.Authentication.ToString());
-            dic.Add("Themes", EAuthenticationType.Authentication.ToString());
-            dic.Add("DataLoad", EAuthenticationType.Authentication.ToString());
+            dic.Add("Studio", EAuthenticationType.Insight.ToString());
+            dic.Add("View", EAuthenticationType.Insight.ToString());
+            dic.Add("Admin", EAuthenticationType.Insight.ToString());
+            dic.Add("Themes", EAuthenticationType.Insight.ToString());
+            dic.Add("DataLoad", EAuthenticationType.Insight.ToString());
             using (var reader = SqlQueryExecutor.ExecuteReader(information, select, transaction))
             {
                 while (reader.ReadAndResetColumnIndex())
@@ -1754,7 +1755,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation
             selectFormat.AddColumn(new SqlColumn(customFormatsTable, customFormatsColumn[2], DbType.Object));
             selectFormat.AddColumn(new SqlColumn(customFormatsTable, customFormatsColumn[3], DbType.Object));
             selectFormat.AddColumn(new SqlColumn(customFormatsTable, customFormatsColumn[4], DbType.Object));
-            selectFormat.AddJoin(SqlJoinType.LeftJoin, customFormatsTable, new SqlMathExpression(
+            selectFormat.AddJoin(SqlJoinType.Left, customFormatsTable, new SqlMathExpression(
                 new SqlColumn(table, columns[0], DbType.Object),
                 SqlOperator.Equal, new SqlColumn(customFormatsTable, customFormatsColumn[0], DbType.Object)));
             selectFormat.OrderItems.Add(new SqlOrderBy(new SqlColumn(table, columns[0], DbType.Object)));
@@ -1999,7 +2000,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation
 
             select.AddColumn(new SqlColumn(tooltipTypeTable, tooltipTypeColumn[1], DbType.Object));
             select.AddColumn(new SqlColumn(tooltipTypeTable, tooltipTypeColumn[2], DbType.Object));
-            select.AddJoin(SqlJoinType.LeftJoin, tooltipTypeTable, new SqlMathExpression(
+            select.AddJoin(SqlJoinType.Left, tooltipTypeTable, new SqlMathExpression(
                 new SqlColumn(table, columns[0], DbType.Object),
                 SqlOperator.Equal, new SqlColumn(tooltipTypeTable, tooltipTypeColumn[0], DbType.Object)));
             select.OrderItems.Add(new SqlOrderBy(new SqlColumn(table, columns[0], DbType.Object)));
