@@ -233,7 +233,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.Core
 		/// Each step runs and commits in its own transaction together with its version record, so a
 		/// failure leaves the database at the last completed step.
 		/// </summary>
-		private void UpdateDB(IProcessingCallBack aProcessingCallBack)
+		internal void UpdateDB(IProcessingCallBack aProcessingCallBack)
 		{
 			var currentVersion = GetCurrentVersion();
 			// The current version must occur in at least one step, either as a source or as a

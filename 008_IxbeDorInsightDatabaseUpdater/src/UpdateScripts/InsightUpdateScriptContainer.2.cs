@@ -179,7 +179,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 						reader.GetNextColumnValue(ref title);
 						string color = null;
 						reader.GetNextColumnValue(ref color);
-						result.Colors.Add(new TitleColor(color, title));
+						result.Colors.Add(new TitleColor { Color = color, Title = title });
 					}
 					catch (Exception)
 					{

@@ -347,7 +347,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             // The group always uses the fixed default id, so other code can locate it by that
             // constant whatever name it ends up with.
             DocumentContainer groupContainer = new DocumentContainer(new DocumentDescriptor(Constants.DefaultGlobalGroupId, "GlobalDriverGroup", groupName, true),
-                TypeConversion.Serialize(new IxbeDor.Insight.DataDefs.AuthenticationCore.GlobalDriverGroup(Constants.DefaultGlobalGroupId, groupName, false), true));
+                TypeConversion.Serialize(new IxbeDor.Insight.DataDefs.AuthenticationCore.GlobalDriverGroup { Id = Constants.DefaultGlobalGroupId, Name = groupName, IsLocal = false }, true));
             postfix(aConnectionInformation, aTransaction, new List<XMLContainer> { new XMLContainer(groupContainer) });
         }
 
