@@ -12,6 +12,7 @@ using IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings;
 using IxbeDor.Insight.InsightDataBaseManager.CommonInsightSettings;
 using IxbeDor.Insight.DataDefs;
 using UserSettings = IxbeDor.Insight.DataDefs.UserSettings;
+using IxbeDor.Insight.DataDefs.AuthenticationCore.Security;
 
 namespace IxbeDor.Insight.InsightDataBaseManager
 {

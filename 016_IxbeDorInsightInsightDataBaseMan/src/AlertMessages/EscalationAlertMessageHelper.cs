@@ -22,7 +22,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager.AlertMessages
                 var now = DateTime.Now;
                 // Only the Active state counts, so overdue alerts in any other state are left out.
                 var result = cache.Storage.GetAllDocuments<BaseAlertMessage>().Where(message => message.EscalationTime < now 
-                && message.State == EAlertStatus.Active && BaseAlertMessage.CheckAlert(message, user))
+                && message.State == EAlertStatus.Created && BaseAlertMessage.CheckAlert(message, user))
                         .Select(message => new EscalationAlertMessage() { AlertMessage = message }).ToList();
                 return result;
             }

@@ -20,7 +20,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager.AlertMessages
                 // Closed alerts and alerts that CheckAlert rejects for this user are left out.
                 var result = cache.Storage.GetAllDocuments<BaseAlertMessage>()
                     .Where(message => message is ProcessAlertMessage
-                    && message.State != EAlertStatus.Closed
+                    && message.State != EAlertStatus.Resolved
                     && BaseAlertMessage.CheckAlert(message, user))
                     .GroupBy(message => ((ProcessAlertMessage)message).ProcessId)
                     .Select(messages => new GroupProcessAlertMessage {
@@ -38,7 +38,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager.AlertMessages
             {
                 var messages = cache.Storage.GetAllDocuments<BaseAlertMessage>()
                    .Where(message => message is ProcessAlertMessage
-                   && message.State != EAlertStatus.Closed
+                   && message.State != EAlertStatus.Resolved
                    && ((ProcessAlertMessage)message).ProcessId == id
                    && BaseAlertMessage.CheckAlert(message, user));
                 // An Id with no matching alerts still returns a group, with an empty list and no

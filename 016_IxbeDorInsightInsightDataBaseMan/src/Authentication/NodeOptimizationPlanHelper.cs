@@ -2,6 +2,7 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using System;
 using System.Collections.Generic;
+using IxbeDor.Insight.DataDefs;
 
 namespace IxbeDor.Insight.InsightDataBaseManager.Authentication
 {

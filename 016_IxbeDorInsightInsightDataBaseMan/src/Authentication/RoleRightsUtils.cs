@@ -123,11 +123,11 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Authentication
                     return values.Count > 0 && StringComparer.OrdinalIgnoreCase.Compare(values[0], condition.Value) == 0;
                 case EOperation.NotEqual:
                     return values.Count > 0 && StringComparer.OrdinalIgnoreCase.Compare(values[0], condition.Value) != 0;
-                case EOperation.Contains:
+                case EOperation.In:
                     // Condition.Value is a comma-separated list; each item is trimmed before a
                     // case-insensitive match, so "a, B" matches "b".
                     return values.Count > 0 && Array.Find(condition.Value.Split(','), cv => StringComparer.OrdinalIgnoreCase.Compare(cv.Trim(), values[0]) == 0) != null;
-                case EOperation.ContainsAny:
+                case EOperation.Include:
                     return values.Any(v => Array.Find(condition.Value.Split(','), cv => StringComparer.OrdinalIgnoreCase.Compare(cv.Trim(), v) == 0) != null);
             }
 

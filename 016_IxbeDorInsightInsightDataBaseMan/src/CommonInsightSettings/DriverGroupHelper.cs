@@ -1,5 +1,6 @@
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.InsightDataBaseManager.Authentication;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
 
 namespace IxbeDor.Insight.InsightDataBaseManager.CommonInsightSettings
 {

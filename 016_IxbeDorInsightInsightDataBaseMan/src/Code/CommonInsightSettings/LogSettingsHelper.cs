@@ -41,7 +41,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings
                     SQLOperator.And, valueColumn,
                     SQLOperator.IsNotNull,
                     SQLOperator.And, new SQLFunction("LENGTH", valueColumn), SQLOperator.Greater, new SQLConstant(0),
-                    SQLOperator.And, new SQLColumn(table, "ApplicationType"), SQLOperator.Equal, new SQLConstant(EApplicationType.Designer.ToString()));
+                    SQLOperator.And, new SQLColumn(table, "ApplicationType"), SQLOperator.Equal, new SQLConstant(EApplicationType.Studio.ToString()));
 
             var valueColumnAlias = valueColumn.Alias(query);
             var dateTimeColumnAlias = dateTimeColumn.Alias(query);
