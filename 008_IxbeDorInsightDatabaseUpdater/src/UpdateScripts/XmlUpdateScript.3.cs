@@ -360,7 +360,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                         // StepDBName "Orders" requests "Orders_Sim". The generator makes it unique
                         // within the scope for this container id, and any existing StepDBNameSim
                         // is overwritten.
-                        string uniqueDBName = dbNameGenerator.GetUniqueDBName($"{stepDBName.Value}_Sim", EDBNameScopeType.GetScopedBytMask, xmlContainer.Container.Id);
+                        string uniqueDBName = dbNameGenerator.GetUniqueDBName($"{stepDBName.Value}_Sim", EDBNameScopeType.TableName, xmlContainer.Container.Id);
 
                         if (stepDBNameSim != null)
                             stepDBNameSim.Value = uniqueDBName;
@@ -376,7 +376,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
                         // This follows the same rule as the step table: DBName plus "_Sim", made
                         // unique, overwriting any existing DBNameSim.
-                        string uniqueDBName = dbNameGenerator.GetUniqueDBName($"{dbName.Value}_Sim", EDBNameScopeType.GetScopedBytMask, xmlContainer.Container.Id);
+                        string uniqueDBName = dbNameGenerator.GetUniqueDBName($"{dbName.Value}_Sim", EDBNameScopeType.TableName, xmlContainer.Container.Id);
 
                         if (dbNameSim != null)
                             dbNameSim.Value = uniqueDBName;

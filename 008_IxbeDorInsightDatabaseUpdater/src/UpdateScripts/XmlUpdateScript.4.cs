@@ -12,6 +12,7 @@ using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.Components.Appearances;
 using IxbeDor.Insight.DataDefs.Components.ExtendedChart;
 using log4net;
+using ExtendedChartConverter = IxbeDor.Insight.DataDefs.Components.ExtendedChartConverter;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 {
@@ -163,10 +164,10 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 				else switch (xsiType.Value)
 				{
 					case "ProcessSimulationAppearance":
-						ConvertChartAppearance(appearance.Element("ChartAppearance"), EComponentType.ProcessSimulationView);
+						ConvertChartAppearance(appearance.Element("ChartAppearance"), EComponentType.ProcessChart);
 						break;
 					case "ProcessAgingChartAppearance":
-						ConvertChartAppearance(appearance.Element("ChartAppearance"), EComponentType.ProcessAgingView);
+						ConvertChartAppearance(appearance.Element("ChartAppearance"), EComponentType.ProcessAgingChart);
 						break;
 					case "CombineChartAppearance":
 						ConvertCombineChart(component, appearance);
@@ -234,8 +235,8 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 				// the component's Dimension2 drill-down.
 				switch (componentType)
 				{
-					case EComponentType.LineChartView:
-					case EComponentType.GridView:
+					case EComponentType.Line:
+					case EComponentType.MetricGrid:
 						break;
 					default:
 						GetOrCreateElement(series, "DrillDownId").Value = drillDown;
@@ -260,10 +261,10 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
 			// Line charts always drill down by data series; other types use the in-use Dimension2
 			// drill-down for their half.
-			string firstDrillDown = firstType == EComponentType.LineChartView
+			string firstDrillDown = firstType == EComponentType.Line
 				? "DataSeries"
 				: GetSecondDrillDowns(component, true);
-			string secondDrillDown = secondType == EComponentType.LineChartView
+			string secondDrillDown = secondType == EComponentType.Line
 				? "DataSeries"
 				: GetSecondDrillDowns(component, false);
 
@@ -282,7 +283,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 				EComponentType componentType = first ? firstType : secondType;
 				XElement chartView = SaveChartView(appearance, componentType, true);
 				// When both halves are line charts, every converted series is set to grouping.
-				if (firstType == EComponentType.LineChartView && secondType == EComponentType.LineChartView)
+				if (firstType == EComponentType.Line && secondType == EComponentType.Line)
 				{
 					GetOrCreateElement(chartView, "GroupingType").Value = "Grouping";
 				}

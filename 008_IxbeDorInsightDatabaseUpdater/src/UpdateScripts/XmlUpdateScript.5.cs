@@ -10,6 +10,7 @@ using System.Data;
 using System.Data.SqlTypes;
 using System.Linq;
 using System.Xml.Linq;
+using ExtendedChartConverter = IxbeDor.Insight.DataDefs.Components.ExtendedChartConverter;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 {
@@ -220,17 +221,17 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         {
             var stackedChartComponents = new HashSet<EComponentType>
             {
-                EComponentType.COMPONENTTYPE_STACKEDBARCHART,
-                EComponentType.COMPONENTTYPE_GROUPEDBARCHART,
-                EComponentType.COMPONENTTYPE_FULLSTACKEDBARCHART,
-                EComponentType.COMPONENTTYPE_HORIZONTALSTACKEDBARCHART,
-                EComponentType.COMPONENTTYPE_HORIZONTALGROUPEDBARCHART,
-                EComponentType.COMPONENTTYPE_HORIZONTALFULLSTACKEDBARCHART,
-                EComponentType.COMPONENTTYPE_STACKEDAREACHART,
-                EComponentType.COMPONENTTYPE_FULLSTACKEDAREACHART,
-                EComponentType.COMPONENTTYPE_STACKEDFASTLINECHART,
-                EComponentType.COMPONENTTYPE_FULLSTACKEDFASTLINECHART,
-                EComponentType.COMPONENTTYPE_STACKEDPIECHART
+                EComponentType.StackedBar,
+                EComponentType.GroupBar,
+                EComponentType.StackedBar100,
+                EComponentType.HorizontalStackedBar,
+                EComponentType.HorizontalGroupBar,
+                EComponentType.HorizontalStackedBar100,
+                EComponentType.StackedArea,
+                EComponentType.StackedArea100,
+                EComponentType.StackedLine,
+                EComponentType.StackedLine,
+                EComponentType.Pie
             };
 
             // This picks the first component type whose view matches all three values. If none

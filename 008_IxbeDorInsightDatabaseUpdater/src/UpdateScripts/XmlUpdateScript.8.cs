@@ -45,7 +45,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
 				var searchPanel =
 					doc.First("Children")
-					   .Where("BaseComponent", "type", ComponentTypeEnum.SearchPanel.ToString())
+					   .Where("BaseComponent", "type", EComponentType.SearchPanel.ToString())
 					   .First("SetExecuteAction");
 				// Only a SetExecuteAction whose value is exactly SaveUserSettings is renamed;
 				// other actions stay as they are.
@@ -148,7 +148,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 			Action<XElementWrap> updateView = doc =>
 			{
 				var parameterDrivers = doc.All("Children")
-					.Where("BaseComponent", _xsi + "type", ComponentTypeEnum.ParameterDriver.ToString())
+					.Where("BaseComponent", _xsi + "type", EComponentType.ParameterDriver.ToString())
 					.First("ParameterValue");
 				List<XElementWrap> nilsToRemove = new List<XElementWrap>();
 
@@ -287,7 +287,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 				return needsUpdate;
 			};
 
-			ExpressionUpdater.ProcessDocuments(containers, updateNodeFunc);
+			BaseExpressionUpdater.ProcessDocuments(containers, updateNodeFunc);
 
 			return containers;
 		}
@@ -327,7 +327,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 				return needsUpdate;
 			};
 
-			return ExpressionUpdater.ProcessDocuments(containers, updateNodeFunc);
+			return BaseExpressionUpdater.ProcessDocuments(containers, updateNodeFunc);
 		}
 
 		[XmlUpdate(UpdateTypes.MetricPool)]
@@ -437,7 +437,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 				return needsUpdate;
 			};
 
-			return ExpressionUpdater.ProcessDocuments(containers, updateNodeFunc);
+			return BaseExpressionUpdater.ProcessDocuments(containers, updateNodeFunc);
 		}
 
 		[XmlUpdate(UpdateTypes.Record, UpdateTypes.MetricPool, UpdateTypes.MetricStandard, UpdateTypes.TranslationTable,
@@ -487,7 +487,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 				return needsUpdate;
 			};
 
-			return ExpressionUpdater.ProcessDocuments(containers, updateNodeFunc);
+			return BaseExpressionUpdater.ProcessDocuments(containers, updateNodeFunc);
 		}
 
 		[XmlUpdate(UpdateTypes.View)]

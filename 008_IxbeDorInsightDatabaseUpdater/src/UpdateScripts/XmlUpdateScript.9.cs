@@ -12,6 +12,7 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.Storage.Repository;
 using IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation;
 using IxbeDor.Insight.DataDefs.Components;
+using IxbeDor.Insight.DataDefs.Adapter;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 {

@@ -11,6 +11,7 @@ using IxbeDor.Insight.DataDefs.Components.Map;
 using IxbeDor.Insight.DataDefs.Components.Appearances;
 using IxbeDor.Insight.DataDefs.Components.Appearances.Map;
 using Filter = IxbeDor.Insight.DataDefs.Components;
+using MapPinAppearance = IxbeDor.Insight.DataDefs.Components.Appearances.Map.MapPinAppearance;
 using IxbeDor.Insight.DBCore;
 using log4net;
 using IxbeDor.Insight.Storage;
@@ -591,7 +592,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         /// Walks a slash-separated path of child names, taking the first match at each step;
         /// returns null as soon as any step is missing.
         /// </summary>
-        private XElement FindElement(XElement root, string path)
+        private static XElement FindElement(XElement root, string path)
         {
             foreach (var name in path.Split('/'))
             {
