@@ -166,8 +166,8 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             if (hasTaskName == null)
             {
                 var alterTable = new SqlAlterTable("FileParserTaskLog", SqlColumnOperation.Add);
-                alterTable.AddColumn("TaskName", DbType.AnsiString, columnIsNull: true).Length = 255;
-                alterTable.AddColumn("ServerName", DbType.AnsiString, columnIsNull: true).Length = 255;
+                alterTable.AddColumn("TaskName", DbType.AnsiString, canBeNull: true).Length = 255;
+                alterTable.AddColumn("ServerName", DbType.AnsiString, canBeNull: true).Length = 255;
                 SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, alterTable, aTransaction);
             }
         }
@@ -219,7 +219,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                           .Where(c => c.Type == DbType.Decimal)
                           .Select(c => c.ColumnName)
                           .Intersect(holder.Items
-                          .Where(it => it.Type == ETypeKind.Boolean)
+                          .Where(it => it.Type == ETypeKind.Bool)
                           .Select(c => c.DBName))
                           .ToHashSet();
 
@@ -398,11 +398,11 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                 {
                     if (doc is IStorableDocument storableDoc
                         && storableDoc.StorageSettings != null
-                        && storableDoc.StorageSettings.SaveToMetricsMart != EEventSavingMode.DoNoSave)
+                        && storableDoc.StorageSettings.SaveToMetricsMart != EEventSavingMode.DontSave)
                     {
                         if (doc is IDBTable dbTable && ConnectionManager.IsTableExist(aConnectionInformation, dbTable.DBName, aTransaction))
                         {
-                            var tableBoolColumns = dbTable.Fields.Where(f => f.Type == ETypeKind.Boolean).ToDictionary(c => c.DBName, c => DbType.Boolean);
+                            var tableBoolColumns = dbTable.Fields.Where(f => f.Type == ETypeKind.Bool).ToDictionary(c => c.DBName, c => DbType.Boolean);
                             try
                             {
                                 // Passes a null transaction, so this type change does not run in
