@@ -6,6 +6,7 @@ using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.DataDefs.DAL;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.DatabaseConnectionSettings;
 
@@ -17,6 +18,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     /// </summary>
     [DataContract]
     [Serializable]
+    [DocumentSerialization(DocumentSerializationEngine.Xml, Category = "DataSource", DocumentBuilder = typeof(DataSourceBuilder))]
     public class DataSource : DocumentBase
     {
         private List<ConnectionContainer> _connections = new List<ConnectionContainer>();

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DAL;
 
 namespace IxbeDor.Insight.DataDefs.DocumentModels.Configuration
@@ -15,6 +16,23 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Configuration
     [DocumentSerialization(DocumentSerializationEngine.Xml, Category = "SolutionConfigDocument")]
     public class SolutionConfiguration : DocumentBase
     {
+        public SolutionConfiguration()
+        {
+        }
+
+        /// <summary>
+        /// The storage creates the project's one configuration with this on first use (as ProjectSettings).
+        /// </summary>
+        public SolutionConfiguration(bool isNew)
+        {
+            if (isNew)
+            {
+                Id = Guid.NewGuid();
+                OwnerId = AdministratorUser.DefaultStudioUserId.ToString("B");
+                Name = "SolutionConfiguration";
+            }
+        }
+
         [DataMember]
         public DocumentReference<DataSource> DataSource { get; set; }
 
