@@ -415,6 +415,30 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
         }
 
         /// <summary>
+        /// Starting from an empty expression, OrAdd(a) then OrAdd(b) gives "a OR b"; an empty
+        /// operand list adds nothing.
+        /// </summary>
+        public static SqlMathExpression OrAdd(this SqlMathExpression expression, params ISqlOperand[] operands)
+        {
+            if (expression == null)
+            {
+                throw new ArgumentNullException(nameof(expression));
+            }
+
+            if (operands != null && operands.Length > 0)
+            {
+                if (!expression.IsEmpty())
+                {
+                    expression.Items.Add(SqlOperator.Or);
+                }
+
+                expression.Items.Add(operands);
+            }
+
+            return expression;
+        }
+
+        /// <summary>
         /// Wraps the operands in brackets, e.g. a OR b becomes ( a OR b ), so the group acts as one
         /// operand after an AND. With skipAddBraces the input is returned unchanged.
         /// </summary>

@@ -27,7 +27,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
             PropertyIndexes = new Dictionary<string, int>();
             // An empty or null table name falls back to the process table. A temporary table makes
             // the insert target a local temporary table.
-            _insertQuery = new SqlFastInsert(string.IsNullOrEmpty(tableName) ? Process.DBName : tableName, false);
+            _insertQuery = new DBCore.SQLLayer.FastInsert(string.IsNullOrEmpty(tableName) ? Process.DBName : tableName, false);
             _insertQuery.Table.IsLocalTemporaryTable = temporary;
 
             Action<string, ETypeKind> addColumn = delegate(string name, ETypeKind type)

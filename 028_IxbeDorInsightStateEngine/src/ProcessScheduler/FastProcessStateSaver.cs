@@ -29,7 +29,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
             PropertyIndexes = new Dictionary<string, int>(Process.Items.Count);
             // An empty or null table name falls back to the step table rather than the instance
             // table.
-            _insertQuery = new SqlFastInsert(string.IsNullOrEmpty(tableName) ? Process.StepDBName : tableName, false);
+            _insertQuery = new DBCore.SQLLayer.FastInsert(string.IsNullOrEmpty(tableName) ? Process.StepDBName : tableName, false);
             _insertQuery.Table.IsLocalTemporaryTable = temporary;
 
             Action<string, Common.ETypeKind> addColumn = delegate(string name, Common.ETypeKind type)

@@ -196,7 +196,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
 
 			// Path length accumulates per added step on top of the stored full path length of an
 			// existing run.
-			FullPathLength += current.Key.GetPathStepLength();
+			FullPathLength += ProcessExtensions.GetPathStepLength(current.Key);
 
 			// The caller gets the variables as they were before this step's variables are merged
 			// in.

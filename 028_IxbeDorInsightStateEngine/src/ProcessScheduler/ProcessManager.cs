@@ -18,6 +18,8 @@ using IxbeDor.Insight.DBCore.SqlLayer;
 namespace IxbeDor.Insight.StateEngine.ProcessScheduler
 {
     using static Extensions;
+    using Process = IxbeDor.Insight.DataDefs.Process.Process;
+    using NameGenerator = IxbeDor.Insight.DataProcessing.NameGenerator;
     using static ProcessGraphExtensions;
 
     /// <summary>
@@ -299,7 +301,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
                 throw new ArgumentNullException(nameof(instance));
             if (item == null)
                 throw new ArgumentNullException(nameof(item));
-            var itemStepLength = item.Step.GetPathStepLength();
+            var itemStepLength = ProcessExtensions.GetPathStepLength(item.Step);
             var maxLength = FullPathMaxLength;
             // The sum is checked against the FullPath column size. For example, with a limit of
             // 4000, a path of 3990 and a step of length 15 give 4005, so the step is rejected.
@@ -309,13 +311,13 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
                 {
                     var builder = new StringBuilder();
                     builder.Append($"<Failed>: Adding step ");
-                    LogBuilder.Create(builder)
+                    LogBuilder.Create(builder: builder)
                         .Required("Step", item.Step)
                         .Value("Key", item.Key)
                         .Required("Time", item.Time)
                         .Dictionary("Values", ProcessItem(item.Values));
                     builder.Append($" will exceed the maximum length limit ({maxLength}) for the column [{Process.DBName}]::[{ProcessMetadata.FullPath.DbName}] in instance ");
-                    LogBuilder.Create(builder)
+                    LogBuilder.Create(builder: builder)
                         .Value("InstanceId", !instance.IsNew, instance.InstanceId)
                         .Dictionary("Variables", ProcessItem(instance.Variables));
                     builder.Append(".");
@@ -435,7 +437,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
             {
                 var changed = new SqlColumn(query.GetTable(tableName), timeDbName, DbType.Object, true);
                 var filter = SqlExtensions.CreateFilter(interval, changed, includeRightBorder);
-                query.Where.AddOperands(filter);
+                query.Where.AndAdd(filter);
             }
 
             return connection.ExecuteNonQuery(query, Log);
@@ -461,7 +463,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
                 // The chunk range is logged only when more than one chunk is needed.
                 if (count > chunk)
                     Log.Print($"/* Deleting a chunk of updated instances [{lowerBound}..{lowerBound + size - 1}] */");
-                var updatedInstancesList = new ArraySegment<Guid>(instances, lowerBound, size).List();
+                var updatedInstancesList = new ArraySegment<Guid>(instances, lowerBound, size).ToList();
                 var where = SqlOperator.GetIn(instanceIdColumn.Expression, updatedInstancesList);
                 var deleteQuery = new SqlDelete(instanceTable, where);
                 result += connection.ExecuteNonQuery(deleteQuery, log);
@@ -490,7 +492,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
             // Converts the timeout from milliseconds to whole seconds: 0.5 is added before the
             // cast truncates, so a value such as 60000 gives 60 seconds. Sub-second precision is
             // lost, so a timeout below 500 ms can round to zero seconds.
-            var oneSecond = new DateTimeDuration((int)(Process.TimeoutInterval / 1000 + 0.5), ETimeInterval.Second);
+            var oneSecond = new DateTimeDuration((int)(Process.TimeoutInterval / 1000 + 0.5), ETimeInterval.Second1);
             var now = DataLoadTime;
             // An instance becomes a violator only while IsFinished is 0 and Changed plus the
             // timeout is earlier than DataLoadTime. DataLoadTime is the load moment, not the wall
@@ -513,7 +515,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
             // Instances changed on or after the interval start are rebuilt from their stored
             // steps. They are also put into ProcessedInstances so they are rewritten even if no
             // new record touches them; their stored steps in the window were just deleted.
-            if (interval.IsActual() && !interval.IsFromInfinity)
+            if (interval.IsActual && !interval.IsFromInfinity)
             {
                 var stopwatch = Stopwatch.StartNew();
                 var query = BuildTruncatedProcessesQuery(Process, interval);
@@ -579,7 +581,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
                     {
                         new SqlColumn(table, dbName, DbType.Object, true), finished.Value ? SqlExtensions.OpNotEqual : SqlExtensions.OpEqual, SqlExtensions.Zero
                     };
-                    filters.AndAll(operands);
+                    filters.AndAdd(operands);
                 }
 
                 if (filter != null)
@@ -588,7 +590,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
                     // Changed or dimension columns, therefore refer to instances even when steps
                     // are selected.
                     var operands = filter.Invoke(instances);
-                    filters.AndAll(operands);
+                    filters.AndAdd(operands);
                 }
                 return filters;
             }
@@ -693,7 +695,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
                 throw new ArgumentNullException(nameof(process));
 
             Func<SqlTable, ISqlOperand[]> filter = null;
-            if (interval.IsActual() && !interval.IsFromInfinity)
+            if (interval.IsActual && !interval.IsFromInfinity)
             {
                 filter = table =>
                     new ISqlOperand[] {
@@ -845,7 +847,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
 
                 // Virtual records on SQL Server are first copied into a temporary table per time
                 // field, and the union reads from those tables.
-                var useTempTable = connection.Value.DatabaseType == EDatabaseType.Sql && document.IsVirtual;
+                var useTempTable = connection.Value.DatabaseType == EDatabaseType.MS_SQL_Server && document.IsVirtual;
                 var selects = (from step in stepGroups
                                let parameters = new RecordItemQueryParameters(document, step.Key, interval, includeRightBorder, fields, step.Value, true, false)
                                let itemQuery = BuildRecordItemQuery(parameters)
@@ -961,18 +963,18 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
             {
                 // Non-virtual record tables keep only rows whose __IsValidValue is not 0.
                 var localFilter = new SqlColumn(table, "__IsValidValue", DbType.Object, true);
-                filters.AndAll(localFilter, SqlExtensions.OpNotEqual, SqlShadowCopy.ShadowCopy(SqlExtensions.Zero));
+                filters.AndAdd(localFilter, SqlExtensions.OpNotEqual, SqlShadowCopy.ShadowCopy(SqlExtensions.Zero));
             }
             if (!parameters.Interval.IsInfinity)
             {
                 var intervalFilter = timeColumn.Expression.GetIntervalFilter(parameters.Interval, parameters.IncludeRightBorder);
-                filters.AndAll(intervalFilter);
+                filters.AndAdd(intervalFilter);
             }
             else
             {
                 // Even with an infinite interval, rows without a time are excluded, because every
                 // record needs a time.
-                filters.AndAll(timeColumn.Expression, SqlExtensions.OpIsNotNull);
+                filters.AndAdd(timeColumn.Expression, SqlExtensions.OpIsNotNull);
             }
 
             // Rows are restricted to those whose discriminating field holds one of the steps'
@@ -986,8 +988,8 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
                     var conditions = when.Single();
                     var condition = conditions.First();
                     var list = new SqlList(conditions.Select(item => item.Value));
-                    var filterIn = SqlOperator.GetIn(condition.Field, list);
-                    filters.AndAll(filterIn);
+                    var filterIn = SqlOperator.GetIn(condition.Field, (ISqlExpression)list);
+                    filters.AndAdd(filterIn);
                     break;
                 }
 
@@ -998,9 +1000,9 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
                     {
                         var condition = conditions.First();
                         var list = new SqlList(conditions.Select(item => item.Value));
-                        filter.OrAll(condition.Field, SqlExtensions.OpIn, list);
+                        filter.OrAdd(condition.Field, SqlExtensions.OpIn, list);
                     }
-                    filters.And(filter);
+                    filters.AndAdd(filter);
                     break;
                 }
             }
@@ -1012,7 +1014,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
             return (recordQuery, select);
         }
 
-        private (RecordItemQuery Query, SqlSelect Select) BuildRecordItemQueryWithTempTable(RecordItemQueryParameters parameters, RecordItemQuery sourceQuery, EDatabaseType databaseType = EDatabaseType.Sql)
+        private (RecordItemQuery Query, SqlSelect Select) BuildRecordItemQueryWithTempTable(RecordItemQueryParameters parameters, RecordItemQuery sourceQuery, EDatabaseType databaseType = EDatabaseType.MS_SQL_Server)
         {
             if (parameters == null)
                 throw new ArgumentNullException(nameof(parameters));
