@@ -1,7 +1,6 @@
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataBaseManager;
-using IxbeDor.Insight.DataBaseManager.ExtensionMethods;
 using IxbeDor.Insight.DataDefs.FileStorage;
 using IxbeDor.Insight.DataDefs.Interfaces;
 
@@ -16,7 +15,7 @@ namespace IxbeDor.Insight.DataProcessing
     /// <summary>
     /// Tracks a database session. Must be disposed after use.
     /// </summary>
-    public sealed class ConnectionContext : IConnectionContext
+    public sealed class ConnectionContext : IConnectionContext, IDisposable
     {
         /// <summary>
         /// A process-wide sequence shared by all contexts. Interlocked keeps the ids unique across
@@ -117,8 +116,8 @@ namespace IxbeDor.Insight.DataProcessing
                 // The connection is cloned first, so the file processing changes the copy and not
                 // the caller's ConnectionInformation.
                 var clonedConnection = value.Clone();
-                var fileStorageManager = new FileStorageManager(filePathSettings, EStorageContainerType.ETL);
-                fileStorageManager.ProcessFileConnection(clonedConnection);
+                var fileStorageManager = new FileStorageManager(filePathSettings, EStorageContainerType.DataSourceFile);
+                fileStorageManager.ProcessFileConnection(clonedConnection, null);
                 return clonedConnection;
             }
             return value!;

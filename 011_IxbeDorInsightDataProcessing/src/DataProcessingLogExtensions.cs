@@ -1,4 +1,5 @@
 using System;
+using JetBrains.Annotations;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -49,7 +50,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 
             var childBuilder = builder.CreateChild();
-            var childBuilderString = childBuilder.ChildPrefix(hasValue: true) +
+            var childBuilderString = childBuilder.ChildPrefix(complex: true) +
                               builder
                                   .Value("Negative", set.IsNegative)
                                   .Collection(
@@ -64,15 +65,15 @@ namespace IxbeDor.Insight.DataProcessing
                                               return "NotFound: " + builder.Context?.FormatDocument(ObjectType.SwimlaneGroup, item);
 
                                           var subChildBuilder = childBuilder.CreateChild();
-                                          return subChildBuilder.ChildPrefix(hasValue: true) +
+                                          return subChildBuilder.ChildPrefix(complex: true) +
                                                  subChildBuilder
                                                      .Value("Value", value.ObjectId)
                                                      .Collection(
                                                          "Lanes",
                                                          value.Paths) +
-                                                 subChildBuilder.ChildSuffix(hasValue: true);
+                                                 subChildBuilder.ChildSuffix(complex: true);
                                       }) +
-                              builder.ChildSuffix(hasValue: true);
+                              builder.ChildSuffix(complex: true);
             return childBuilderString;
         }
 
@@ -83,7 +84,7 @@ namespace IxbeDor.Insight.DataProcessing
         /// </summary>
         public static LogBuilder CustomFilters<TCollection>([NotNull] this LogBuilder builder, [CanBeNull] DataProcessingLogContext logContext, [NotNull] string name, IEnumerable<KeyValuePair<DrillDownKey, TCollection>> values, Func<DrillDownKey, string> key = null) where TCollection : IEnumerable<FilterValue>
         {
-            return builder.MultiDictionaryWithKey(
+            return builder.MultiDictionaryWithKey<DrillDownKey, TCollection, FilterValue>(
                 name,
                 values,
                 (itemKey, itemValue) =>

@@ -2,8 +2,8 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.DocumentModels.StorageModel;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
+using ExternalKPI = IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData.ExternalKPI;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using System;
@@ -26,7 +26,7 @@ namespace IxbeDor.Insight.DataProcessing
             Project project,
             MetricPool metricPool,
             DateTimeInterval interval,
-            EDatabaseType deployDatabaseType = EDatabaseType.Sql,
+            EDatabaseType deployDatabaseType = EDatabaseType.Unknown_Database,
             ConfigurationSettings configuration = null,
             DateTimeOffset? currentTime = null,
             IOnDemandTables onDemandTables = null)
@@ -45,7 +45,7 @@ namespace IxbeDor.Insight.DataProcessing
             Project project,
             MetricPool metricPool,
             DateTimeInterval interval,
-            EDatabaseType deployDatabaseType = EDatabaseType.Sql,
+            EDatabaseType deployDatabaseType = EDatabaseType.Unknown_Database,
             ConfigurationSettings configuration = null,
             DateTimeOffset? currentTime = null,
             IOnDemandTables onDemandTables = null)

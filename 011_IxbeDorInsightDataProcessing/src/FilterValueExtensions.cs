@@ -134,7 +134,7 @@ namespace IxbeDor.Insight.DataProcessing
 			var isStringType = typeKind == ETypeKind.String || typeKind == ETypeKind.None;
 			// For these two database types an empty string is treated like NULL, so empty-value
 			// checks become IS NULL.
-			var isEmptyStringIsNull = databaseType == EDatabaseType.PostgreSql || databaseType == EDatabaseType.x2GIS;
+			var isEmptyStringIsNull = databaseType == EDatabaseType.PostgreSQL || databaseType == EDatabaseType.x2GIS;
 			// Each operand is built at most once and only when a branch asks for it by index.
 			var operand = Lambda.Memoize<int, ISqlExpression>(operandAt, null, filter.Values.Count);
 			// The column has a known type that is not a string, so it cannot hold an empty string.
@@ -218,7 +218,7 @@ namespace IxbeDor.Insight.DataProcessing
 				case EFilterType.Equal:
 					return simpleExpression(true, false);
 
-				case EFilterType.EqualIgnoreCase:
+				case EFilterType.EqualsIgnoreCase:
 					return simpleExpression(true, true);
 
 				case EFilterType.NotEqual:
@@ -227,7 +227,7 @@ namespace IxbeDor.Insight.DataProcessing
 				case EFilterType.Between:
 					return new[] { expression, SqlExtensions.OpBetween, operand(0), SqlExtensions.OpAnd, operand(1) };
 
-				case EFilterType.NotBetween:
+				case EFilterType.Range:
 					return new[] { expression, SqlExtensions.OpGreaterThanOrEqual, operand(0), SqlExtensions.OpAnd, expression, SqlExtensions.OpLessThan, operand(1) };
 
 				case EFilterType.Less:
@@ -236,19 +236,19 @@ namespace IxbeDor.Insight.DataProcessing
 				case EFilterType.LessOrEqual:
 					return new[] { expression, SqlExtensions.OpLessThanOrEqual, operand(0) };
 
-				case EFilterType.More:
+				case EFilterType.Greater:
 					return new[] { expression, SqlExtensions.OpGreaterThan, operand(0) };
 
-				case EFilterType.MoreOrEqual:
+				case EFilterType.GreaterOrEqual:
 					return new[] { expression, SqlExtensions.OpGreaterThanOrEqual, operand(0) };
 
-				case EFilterType.StartsWith:
+				case EFilterType.Starts:
 					return like(LikeFilterKind.Starts);
 
-				case EFilterType.EndsWith:
+				case EFilterType.Ends:
 					return like(LikeFilterKind.Ends);
 
-				case EFilterType.Contains:
+				case EFilterType.Includes:
 					return like(LikeFilterKind.Includes);
 
 				case EFilterType.Like:
@@ -286,10 +286,10 @@ namespace IxbeDor.Insight.DataProcessing
 				case EFilterType.IsNotNull:
 					return isNull(false);
 
-				case EFilterType.IsOneOf:
-				case EFilterType.IsNotIn:
+				case EFilterType.WhereIn:
+				case EFilterType.WhereNotIn:
 				{
-					bool positive = filter.FilterType == EFilterType.IsOneOf;
+					bool positive = filter.FilterType == EFilterType.WhereIn;
 					var distinct = filter.Values.Distinct().ToList();
 					switch (distinct.Count)
 					{
@@ -307,7 +307,7 @@ namespace IxbeDor.Insight.DataProcessing
 							bool hasEmpty = distinct.RemoveAll(IsValueEmpty) > 0;
 							// For MsAccess and OdbcDataSource, the column is converted to a string
 							// before the IN comparison.
-							ISqlExpression left = databaseType == EDatabaseType.MsAccess || databaseType == EDatabaseType.OdbcDataSource ? SqlExtensions.ToString(expression) : expression;
+							ISqlExpression left = databaseType == EDatabaseType.Access || databaseType == EDatabaseType.OdbcDataSource ? SqlExtensions.ToString(expression) : expression;
 							if (hasEmpty)
 							{
 								// The empty string is added back as a real value only where this
@@ -343,7 +343,7 @@ namespace IxbeDor.Insight.DataProcessing
 					}
 				}
 
-				case EFilterType.None:
+				case EFilterType.Unknown:
 				default:
 					throw new ArgumentException($"Unsupported filter type: {filter.FilterType} for operand {expression}.", nameof(filter));
 			}
@@ -377,23 +377,23 @@ namespace IxbeDor.Insight.DataProcessing
 				case TypeCode.UInt32:
 				case TypeCode.Int64:
 				case TypeCode.UInt64:
-					return ETypeKind.Integer;
+					return ETypeKind.Int;
 
 				case TypeCode.Single:
 				case TypeCode.Double:
 				case TypeCode.Decimal:
-					return ETypeKind.Decimal;
+					return ETypeKind.Float;
 
 				case TypeCode.Boolean:
-					return ETypeKind.Boolean;
+					return ETypeKind.Bool;
 
 				case TypeCode.DateTime:
 					// Every DateTime is treated as a time-zone-aware date and time.
-					return ETypeKind.DateTimeZ;
+					return ETypeKind.DateTime;
 
 				default:
 					if (value is Guid)
-						return ETypeKind.Uuid;
+						return ETypeKind.Guid;
 
 					if (value is byte[])
 						return ETypeKind.Binary;
@@ -466,7 +466,7 @@ namespace IxbeDor.Insight.DataProcessing
 				case EFilterType.Equal:
 					return equal(0, true, true);
 
-				case EFilterType.EqualIgnoreCase:
+				case EFilterType.EqualsIgnoreCase:
 					return equal(0, true, true);
 
 				case EFilterType.NotEqual:
@@ -475,7 +475,7 @@ namespace IxbeDor.Insight.DataProcessing
 				case EFilterType.Between:
 					return value != null && notNull(0) && notNull(1) && compare(0) >= 0 && compare(1) <= 0;
 
-				case EFilterType.NotBetween:
+				case EFilterType.Range:
 					return value != null && notNull(0) && notNull(1) && compare(0) >= 0 && compare(1) < 0;
 
 				case EFilterType.Less:
@@ -484,19 +484,19 @@ namespace IxbeDor.Insight.DataProcessing
 				case EFilterType.LessOrEqual:
 					return value != null && notNull(0) && compare(0) <= 0;
 
-				case EFilterType.More:
+				case EFilterType.Greater:
 					return value != null && notNull(0) && compare(0) > 0;
 
-				case EFilterType.MoreOrEqual:
+				case EFilterType.GreaterOrEqual:
 					return value != null && notNull(0) && compare(0) >= 0;
 
-				case EFilterType.StartsWith:
+				case EFilterType.Starts:
 					return toString.Invoke(value).StartsWith(toString.Invoke(operandAt(0)), true, format as System.Globalization.CultureInfo);
 
-				case EFilterType.EndsWith:
+				case EFilterType.Ends:
 					return toString.Invoke(value).EndsWith(toString.Invoke(operandAt(0)), true, format as System.Globalization.CultureInfo);
 
-				case EFilterType.Contains:
+				case EFilterType.Includes:
 					return toString.Invoke(value).Contains(toString.Invoke(operandAt(0)), StringComparison.OrdinalIgnoreCase);
 
 				case EFilterType.Like:
@@ -517,13 +517,13 @@ namespace IxbeDor.Insight.DataProcessing
 				case EFilterType.IsNotNull:
 					return isNull(false);
 
-				case EFilterType.IsOneOf:
+				case EFilterType.WhereIn:
 					return indexes.Any(index => equal(index, true, true));
 
-				case EFilterType.IsNotIn:
+				case EFilterType.WhereNotIn:
 					return !indexes.Any(index => equal(index, true, true));
 
-				case EFilterType.None:
+				case EFilterType.Unknown:
 				default:
 					throw new ArgumentException($"Unsupported filter type: {filter.FilterType} for operand \"{value}\".", nameof(filter));
 			}
@@ -540,7 +540,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 			// Negative filters must hold for every value. All other filters need just one matching
 			// value.
-			var all = filter.FilterType == EFilterType.IsNotNull || filter.FilterType == EFilterType.NotEqual || filter.FilterType == EFilterType.IsNotIn;
+			var all = filter.FilterType == EFilterType.IsNotNull || filter.FilterType == EFilterType.NotEqual || filter.FilterType == EFilterType.WhereNotIn;
 			var func = all ? new Func<IEnumerable<object>, Func<object, bool>, bool>(Enumerable.All) : Enumerable.Any;
 			return func(values, value => IsSatisfy(filter, value, databaseType));
 		}
@@ -574,11 +574,11 @@ namespace IxbeDor.Insight.DataProcessing
 
 			switch (databaseType)
 			{
-				case EDatabaseType.MsSql:
+				case EDatabaseType.MS_SQL_Server:
 					return EscapeLikePattern(pattern, MsSqlLikeOpenBrace);
 
-				case EDatabaseType.MySql:
-				case EDatabaseType.PostgreSql:
+				case EDatabaseType.MySql5:
+				case EDatabaseType.PostgreSQL:
 					return EscapeLikePattern(pattern);
 
 				default:
@@ -670,7 +670,7 @@ namespace IxbeDor.Insight.DataProcessing
 							var equalItems = item.Select(filter => filter.Values.Single()).Distinct().ToList();
 							if (equalItems.Count == 1)
 							{
-								var equalFilter = new FilterValue(EFilterType.IsOneOf, equalItems.Single());
+								var equalFilter = new FilterValue(EFilterType.WhereIn, equalItems.Single());
 								yield return equalFilter.FilterType.CreateGrouping(Sequence.Single(equalFilter));
 							}
 							else
@@ -712,8 +712,8 @@ namespace IxbeDor.Insight.DataProcessing
 			{
 				switch (item.Key)
 				{
-					case EFilterType.IsOneOf:
-					case EFilterType.IsNotIn:
+					case EFilterType.WhereIn:
+					case EFilterType.WhereNotIn:
 						var filter = ReduceWhereInIterator(item.Key, item);
 						yield return item.Key.CreateGrouping(Sequence.Single(filter));
 						break;
@@ -730,7 +730,7 @@ namespace IxbeDor.Insight.DataProcessing
 			if (items == null)
 				throw new ArgumentNullException(nameof(items));
 
-			var isOneOf = filterType == EFilterType.IsOneOf;
+			var isOneOf = filterType == EFilterType.WhereIn;
 			var values = items.Select(item => item.Values.AsEnumerable());
 			// IsOneOf sets are intersected because every one of them must hold. IsNotIn sets are
 			// united because each excludes its own values. For example, {1,2,3} and {2,3,4}
@@ -755,7 +755,7 @@ namespace IxbeDor.Insight.DataProcessing
 			{
 				switch (item.Key)
 				{
-					case EFilterType.IsOneOf:
+					case EFilterType.WhereIn:
 						whereIn = item;
 						if (whereNotIn != null)
 						{
@@ -765,7 +765,7 @@ namespace IxbeDor.Insight.DataProcessing
 						}
 						break;
 
-					case EFilterType.IsNotIn:
+					case EFilterType.WhereNotIn:
 						whereNotIn = item;
 						if (whereIn != null)
 						{
@@ -869,7 +869,7 @@ namespace IxbeDor.Insight.DataProcessing
 			if (!result.Any())
 				return FalseGrouping;
 
-			return EFilterType.IsOneOf.CreateGrouping(new[] { FilterValue.In(result) });
+			return EFilterType.WhereIn.CreateGrouping(new[] { FilterValue.In(result) });
 		}
 
 		internal static FilterValue CorrectInTypeFilter<TKey, TCollection>(FilterValue filter, ETypeKind typeKind) where TCollection : IEnumerable<FilterValue>

@@ -16,9 +16,7 @@ using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
-using IxbeDor.Insight.DataDefs.DataService.ResultContexts;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.DocumentModels.TypeConverters;
 using IxbeDor.Insight.DataDefs.Olap;
 using IxbeDor.Insight.DataDefs.SpatialTypes;
 using IxbeDor.Insight.DataProcessing.Processes;
@@ -242,10 +240,10 @@ namespace IxbeDor.Insight.DataProcessing {
                     value.Values.AddRange(cells);
                     values.Add(value);
 
-                    // Table requests that are not flat stop once the shared count reaches
+                    // Dashboard requests that are not flat stop once the shared count reaches
                     // MaxNumberOfRows. The check runs before the increment, so one extra row is
                     // read before the throw. The exception reports the page size, not the limit.
-                    if(!parameters.FlatResult && parameters.Source == EDataRequestSource.Table && parameters.MaxNumberOfRows <= rowCount) {
+                    if(!parameters.FlatResult && parameters.Source == EDataRequestSource.Dashboard && parameters.MaxNumberOfRows <= rowCount) {
                         throw new TooManyRowsException(parameters.Paging.Size);
                     }
 

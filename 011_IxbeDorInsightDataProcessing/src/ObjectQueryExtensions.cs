@@ -57,11 +57,11 @@ namespace IxbeDor.Insight.DataProcessing
 		{
 			switch (summaryType)
 			{
-				case ESummaryType.Monthly:
+				case ESummaryType.MonthToDate:
 					return Frequency.Months;
-				case ESummaryType.Quarterly:
+				case ESummaryType.QuarterToDate:
 					return Frequency.Quarters;
-				case ESummaryType.Yearly:
+				case ESummaryType.YearToDate:
 					return Frequency.Years;
 				default:
 					var message = $"Unsupported summary type: {summaryType}.";
@@ -192,9 +192,9 @@ namespace IxbeDor.Insight.DataProcessing
 							});
 					var result = Tuple.Create(intPeriodStart, date);
 
-					result = shiftFunc(result, ETimeInterval.Years);
-					result = shiftFunc(result, ETimeInterval.Months);
-					result = shiftFunc(result, ETimeInterval.Days);
+					result = shiftFunc(result, ETimeInterval.Year1);
+					result = shiftFunc(result, ETimeInterval.Month1);
+					result = shiftFunc(result, ETimeInterval.Day1);
 
 					return result.Item2;
 				});
@@ -346,8 +346,8 @@ namespace IxbeDor.Insight.DataProcessing
 				return interval;
 			if (storageSettings == null ||
 				storageSettings.Granulation == null ||
-				storageSettings.SaveToMetricsMart == EEventSavingMode.Disabled ||
-				storageSettings.SaveToMetricsMart == EEventSavingMode.Remote)
+				storageSettings.SaveToMetricsMart == EEventSavingMode.DontSave ||
+				storageSettings.SaveToMetricsMart == EEventSavingMode.OnDemand)
 			{
 				return interval;
 			}
@@ -402,7 +402,7 @@ namespace IxbeDor.Insight.DataProcessing
 				return null;
 
 			var metricPool = project.MetricPools.Get(parameters.ObjectId.Value) as MetricPool;
-			return metricPool == null ? null : metricPool.StorageSettings;
+			return metricPool == null ? null : metricPool.Template.StorageSettings;
 		}
 
 		public static IReadOnlyList<DateTimeRange> CalculateCustomIntervals(this ObjectQueryParameters parameters,

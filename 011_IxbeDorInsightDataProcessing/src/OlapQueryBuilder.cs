@@ -6,7 +6,6 @@ namespace IxbeDor.Insight.DataProcessing
     using System.Linq;
 
     using IxbeDor.Insight.Common;
-    using IxbeDor.Insight.Common.Models;
     using IxbeDor.Insight.Common.TypeUtils;
     using IxbeDor.Insight.DataDefs;
     using IxbeDor.Insight.DataDefs.DocumentModels;
@@ -14,6 +13,7 @@ namespace IxbeDor.Insight.DataProcessing
     using IxbeDor.Insight.DBCore;
     using IxbeDor.Insight.DBCore.Sap;
     using IxbeDor.Insight.DBCore.SqlLayer;
+    using OlapMeasure = IxbeDor.Insight.DBCore.SqlLayer.OlapMeasure;
 
     /// <summary>
     /// Class which helps to build <see cref="IQuery"/> for olap metric.
@@ -161,7 +161,7 @@ namespace IxbeDor.Insight.DataProcessing
             if (drilldownFilters != null && metric.Dimensions.TryGetItem(drilldownFilters.DimensionKey, out var dimension))
             {
                 var folder = CreateOlapScopeDimension(fields.GetFieldByFullName(dimension.DBName), dimension);
-                var filterType = drilldownFilters.Include ? EFilterType.EqualTo : EFilterType.NotEqualTo;
+                var filterType = drilldownFilters.Include ? EFilterType.Equal : EFilterType.NotEqual;
                 // The Include flag picks equality or inequality; the result is added even when
                 // CreateFilterOrNull returns null.
                 var mdx = OlapFilter.CreateFilterOrNull(folder, filterType, drilldownFilters.Values, null);
@@ -281,7 +281,7 @@ namespace IxbeDor.Insight.DataProcessing
             OlapFormattedDateDimension timeInterval = null;
             // An actual interval restricts the cube by a day-level date range, so a day format
             // must exist.
-            if (key.Interval.IsActual())
+            if (key.Interval.IsActual)
             {
                 if (!document.UseTimeFilter())
                 {
@@ -290,10 +290,10 @@ namespace IxbeDor.Insight.DataProcessing
 
                 // The configured day format is preferred, then a day-level field from the cube,
                 // then a member name built from the date-time field.
-                var dateFieldId = document.ApplyedDateFormat.FirstOrDefault(item => item.Interval == ETimeInterval.Days)?.FieldId;
+                var dateFieldId = document.ApplyedDateFormat.FirstOrDefault(item => item.Interval == ETimeInterval.Day1)?.FieldId;
                 if (dateFieldId == null)
                 {
-                    var itemTeMP = document.OlapCube.Document.GetTimeFields(document.DateTimeField, document.DateLevelName).FirstOrDefault(item => OlapTimeFormats.GetInterval(item) == ETimeInterval.Days)?.Id;
+                    var itemTeMP = document.OlapCube.Document.GetTimeFields(document.DateTimeField, document.DateLevelName).FirstOrDefault(item => OlapTimeFormats.GetInterval(item) == ETimeInterval.Day1)?.Id;
                     dateFieldId = itemTeMP ?? $"[{document.DateTimeField}].[{document.DateTimeField}].[{document.DateTimeField}]";
                 }
 
@@ -308,9 +308,9 @@ namespace IxbeDor.Insight.DataProcessing
             var cube = new OlapCube(document.OlapCube.Document.TechnicalName);
             switch (databaseType)
             {
-                case EDatabaseType.SqlServerOlap:
+                case EDatabaseType.OLAP:
                     return new OlapSelect(cube, measures.Values, olapDimensions, timeInterval, filters);
-                case EDatabaseType.SapBw:
+                case EDatabaseType.SapBW:
                     var olapDocument = document.OlapCube.Document;
                     return new SapBwSelect(cube, measures.Values, olapDimensions, timeInterval, filters, olapDocument.SapVariables);
                 default:

@@ -2,6 +2,7 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataProcessing.Processes;
 using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.DBCore.SqlLayer;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -29,7 +30,7 @@ namespace IxbeDor.Insight.DataProcessing
             // Join filters need either an internal metric or a connection that allows a single
             // query; MySQL connections are also refused when the metric is a percentile metric.
             return (metric.IsInternal(deploy) || QueryExtensions.CanMakeSingleQuery(connection, deploy)) &&
-                   (connection.DatabaseType != EDatabaseType.MySql || !HasPercentile(metric));
+                   (connection.DatabaseType != EDatabaseType.MySql5 || !HasPercentile(metric));
         }
 
         internal static IEnumerable<KeyValuePair<string, FilterValue>> GetExternalFilters(MetricResultKey key, ReaderParameters parameters)
@@ -52,6 +53,12 @@ namespace IxbeDor.Insight.DataProcessing
             return commonFilters.Concat(userFilters).Concat(pivotFilters);
         }
 
+        internal static IEnumerable<string> GetExternalFiltersKeys(MetricResultKey key, ReaderParameters parameters)
+        {
+            // The dimensions the external filters are on, each named once.
+            return GetExternalFilters(key, parameters).Select(item => item.Key).Distinct();
+        }
+
         internal static bool CanByUsedInCustomQuery<T>(IEnumerable<T> filters, Func<T, FilterValue> selector)
         {
             if (filters == null)
@@ -61,7 +68,7 @@ namespace IxbeDor.Insight.DataProcessing
                 throw new ArgumentNullException(nameof(selector));
 
             // An empty sequence gives true, because All holds for no items.
-            return filters.Select(selector).All(item => item.FilterType == TypeUtils.EFilterType.List || item.FilterType == TypeUtils.EFilterType.HierMembers);
+            return filters.Select(selector).All(item => item.FilterType == Common.TypeUtils.EFilterType.WhereIn || item.FilterType == Common.TypeUtils.EFilterType.Equal);
         }
 
         internal static IDictionary<string, IList<object>> GetFilterValues(IEnumerable<KeyValuePair<string, FilterValue>> filters)
@@ -94,7 +101,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             if(!(key.Metric is IDBMappingDocument metric) ||
                 metric.DBMapping.RootSources.Count > 1 ||
-                metric.DBMapping.RootSources[0].MappingSources(false).Any(item => item.JoiningType != EJoiningTypes.Default))
+                metric.DBMapping.RootSources[0].MappingSources(false).Any(item => item.JoiningType != SqlJoinType.Inner))
                 return key.GetUserFilters(parameters);
 
             // User filters are read here only for a single root source whose mapping sources all

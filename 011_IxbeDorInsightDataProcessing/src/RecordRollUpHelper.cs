@@ -1,6 +1,7 @@
 namespace IxbeDor.Insight.DataProcessing {
     using IxbeDor.Insight.Common;
     using IxbeDor.Insight.DataDefs;
+    using KPITypeData = IxbeDor.Insight.DataDefs.KPITypeData;
     using IxbeDor.Insight.DBCore;
     using IxbeDor.Insight.DBCore.SqlLayer;
     using System;
@@ -197,7 +198,7 @@ namespace IxbeDor.Insight.DataProcessing {
             if (funcType.HasExpression) {
                 return funcType.Aggregate(column, weight, ConnectionInformation.DatabaseType);
             }
-            else if (funcType.Statements[0] == KPITypeData.EStatementType.DisplayText) {
+            else if (funcType.Statements[0] == KPITypeData.EStatementType.DisplayTextFunctionForEvent) {
                 return TypedExpression.Create(new SqlConstant(displayText), ETypeKind.String);
             }
 
@@ -207,12 +208,12 @@ namespace IxbeDor.Insight.DataProcessing {
         public static ETypeKind ResultType(KPITypeData.EStatementType type, ETypeKind fieldType) {
             // A statement type with no roll-up, or a roll-up built without a result type, falls
             // back to the field's own type.
-            return StatementRollUp.GetValueOrDefault(type)?.ResultType.Kind ?? fieldType;
+            return StatementRollUp.GetValueOrDefault(type)?.ResultType?.Kind ?? fieldType;
         }
 
         public static KPITypeData.EStatementType GetSuitableAggregation(ETypeKind type, KPITypeData.EStatementType stype) {
             // Count is returned as asked without checking the field type.
-            if (stype == KPITypeData.EStatementType.Count) {
+            if (stype == KPITypeData.EStatementType.NumberFunctionForEvent) {
                 return stype;
             }
 
@@ -227,7 +228,7 @@ namespace IxbeDor.Insight.DataProcessing {
             statement = RollUps.FirstOrDefault(item => item.Types.Contains(type));
 
             // Count is the last resort when no roll-up accepts the field type.
-            return statement?.Statements[0] ?? KPITypeData.EStatementType.Count;
+            return statement?.Statements[0] ?? KPITypeData.EStatementType.NumberFunctionForEvent;
         }
 
     }

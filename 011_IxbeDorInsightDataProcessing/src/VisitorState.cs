@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Globalization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
@@ -54,7 +55,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 		public void CopyTo(VisitorParameters<TResult> parameters)
 		{
-			parameters?.CopyFrom(this);
+			parameters?.CopyFrom<TExpression>(this);
 		}
 
 		public void CopyTo<T>(VisitorParameters<T> parameters)
@@ -112,7 +113,7 @@ namespace IxbeDor.Insight.DataProcessing
 			// With no translations the text comes back unchanged, so Project is never touched when
 			// it is null.
 			if (translations.Any())
-				return Project.LocalizationTables.Translate(value, translations);
+				return DataDefs.Project.LocalizationTables.Translate(value, translations);
 
 			return value;
 		}

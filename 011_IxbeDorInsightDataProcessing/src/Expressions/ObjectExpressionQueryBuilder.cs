@@ -251,7 +251,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 			if (expression == null)
 				throw new ArgumentNullException(nameof(expression));
 
-			var values = expression.Values.ChangeValueType(item => Convert.ToString(item, State.FormatProvider));
+			var values = expression.Values.ChangeValueType((object item) => Convert.ToString(item, State.FormatProvider));
 			var defaultValue = Convert.ToString(expression.DefaultValue, State.FormatProvider);
 			var item = new SqlDirectExpression(values, defaultValue);
 
@@ -381,7 +381,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 
 			var from = GetConstantValue<int>(expression.From);
 			var to = GetConstantValue<int>(expression.To);
-			var intervalFrequency = ((TypeUtils.ETimeInterval)GetConstantValue<int>(expression.IntervalFrequency));
+			var intervalFrequency = ((Common.TypeUtils.ETimeInterval)GetConstantValue<int>(expression.IntervalFrequency));
 			var intervalLength = GetConstantValue<int>(expression.IntervalLength);
 			var process = MetadataService.GetProcess(State.Project.Processes[expression.ProcessId]);
 			var instanceTable = new ProcessInstancesTable(new SqlTable(process.DbName, null), process);
@@ -501,7 +501,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 				// Every path of every selected group is fed into one IN list on the full path
 				// column; a negated selection produces NOT IN.
 				var paths = items.Values.Select(item => new { item, swimlaneGroup = swimlaneGroups[item] }).SelectMany(a => a.swimlaneGroup.Paths, (a, path) => path);
-				var query = SqlOperator.GetIn(State.InstancesTable.FullPath.Expression, paths, EDatabaseType.Object, items.IsNegative);
+				var query = SqlOperator.GetIn(State.InstancesTable.FullPath.Expression, paths, EDatabaseType.Unknown_Database, items.IsNegative);
 
 				Add(query);
 			}
@@ -651,7 +651,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 			// First throws if the block is empty.
 			var baseOutput = SingleOrMath(queryArguments.First());
 			var itemOutput = SingleOrMath(queryArguments.Skip(1));
-			var item = SqlOperator.GetIn(baseOutput, itemOutput, EDatabaseType.Object, expression.IsNot);
+			var item = SqlOperator.GetIn(baseOutput, itemOutput, EDatabaseType.Unknown_Database, expression.IsNot);
 
 			Add(item);
 		}

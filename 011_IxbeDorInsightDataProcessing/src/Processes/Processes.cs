@@ -1,6 +1,5 @@
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.Linq;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.DataDefs;
 using Newtonsoft.Json;
@@ -102,11 +101,11 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// </summary>
 		private void Initialize()
 		{
-			StepName = ProcessMetadata.GetOptional(ProcessMetadata.StepName, Attributes);
-			Key = ProcessMetadata.GetOptional(ProcessMetadata.Key, Attributes);
-			PreviousStep = ProcessMetadata.GetOptional(ProcessMetadata.PreviousStep, Attributes);
-			Ordinal = ProcessMetadata.GetOptional(ProcessMetadata.Ordinal, Attributes);
-			PreviousTime = ProcessMetadata.GetOptional(ProcessMetadata.PreviousTime, Attributes);
+			StepName = ProcessMetadata.GetOptional<string>(ProcessMetadata.StepName, Attributes);
+			Key = ProcessMetadata.GetOptional<string>(ProcessMetadata.Key, Attributes);
+			PreviousStep = ProcessMetadata.GetOptional<int?>(ProcessMetadata.PreviousStep, Attributes);
+			Ordinal = ProcessMetadata.GetOptional<int>(ProcessMetadata.Ordinal, Attributes);
+			PreviousTime = ProcessMetadata.GetOptional<DateTime?>(ProcessMetadata.PreviousTime, Attributes);
 		}
 
 		#endregion
