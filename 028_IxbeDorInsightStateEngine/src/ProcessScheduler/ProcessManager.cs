@@ -440,7 +440,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
                 query.Where.AndAdd(filter);
             }
 
-            return connection.ExecuteNonQuery(query, Log);
+            return connection.ExecuteNonQuery(query);
         }
 
         private int DeleteUpdatedInstances(IConnectionContext connection, Guid[] instances)
@@ -466,7 +466,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
                 var updatedInstancesList = new ArraySegment<Guid>(instances, lowerBound, size).ToList();
                 var where = SqlOperator.GetIn(instanceIdColumn.Expression, updatedInstancesList);
                 var deleteQuery = new SqlDelete(instanceTable, where);
-                result += connection.ExecuteNonQuery(deleteQuery, log);
+                result += connection.ExecuteNonQuery(deleteQuery);
             }
 
             return result;
@@ -502,7 +502,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
                 isFinishedColumn, SqlExtensions.OpEqual, SqlExtensions.Zero,
                 SqlExtensions.OpAnd,
                 SqlExtensions.DateAdd(changedColumn, oneSecond), SqlExtensions.OpLessThan, new SqlConstant(now.LocalDateTime));
-            return connection.ExecuteNonQuery(query, log);
+            return connection.ExecuteNonQuery(query);
         }
 
         /// <summary>
@@ -760,7 +760,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
             // opens only on enumeration. The reader closes when enumeration ends or is disposed.
             IEnumerable<ProcessInstanceItem> ReadItems()
             {
-                using (var reader = connection.ExecuteReader(query.Query, parameters, null, log))
+                using (var reader = connection.ExecuteReader(query.Query, parameters, null))
                 {
                     // Step rows are grouped per instance and the instance is recalculated from its
                     // steps, using the process timeout.
@@ -1201,8 +1201,8 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
                 var commands = new SqlDropTableCollection();
                 try
                 {
-                    connection.ExecuteInsert(query.Queries, commands, Log);
-                    using (var reader = connection.ExecuteReader(query.Query, Log).WithLogging(Log))
+                    connection.ExecuteInsert(query.Queries, commands);
+                    using (var reader = connection.ExecuteReader(query.Query).WithLogging(Log))
                     {
                         while (reader.Read())
                         {
@@ -1227,7 +1227,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
                 }
                 finally
                 {
-                    connection.ExecuteBatch(commands, Log);
+                    connection.ExecuteBatch(commands);
                 }
             }
         }
