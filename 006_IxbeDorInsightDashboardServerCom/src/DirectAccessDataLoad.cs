@@ -20,7 +20,6 @@ using IxbeDor.Insight.DataDefs.DataLoad;
 using IxbeDor.Insight.DataDefs.DocumentModels.FileProcessor;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.Storage;
-using IxbeDor.Insight.DataBaseManager.Models;
 using IxbeDor.Insight.StateEngine.ProcessScheduler;
 using IxbeDor.Insight.DataFileProcessor;
 using IxbeDor.Insight.DataFileProcessor.FtpDownloader;
@@ -207,7 +206,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
 
 			try
 			{
-				TranslationTablesStorage.BaseTranslationTablesDataProvider.Merge(tt, events, DataConnectionInformation, true, Storage, connection, null, null, null);
+				BaseTranslationTablesDataProvider.Merge(tt, events, DataConnectionInformation, true, Storage, connection, null, null, null);
 			}
 			finally
 			{
@@ -362,7 +361,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
 					// Columns 0 and 1 hold the MIN and MAX of the date column for each group of
 					// overwrite values. The overwrite columns follow from index 2, which is why
 					// values are read at i + 2 below.
-					subSelect.AddColumns(new SqlFunction("MIN", new SqlColumn(subSelect.From, fromColumnName)), new SqlFunction("MAX", new SqlColumn(subSelect.From, fromColumnName)));
+					subSelect.AddColumns(new ISqlExpression[] { new SqlFunction("MIN", new SqlColumn(subSelect.From, fromColumnName)), new SqlFunction("MAX", new SqlColumn(subSelect.From, fromColumnName)) });
 					foreach (Pair<string, ETypeKind> column in overwriteColumns)
 					{
 						subSelect.AddColumn(column.First);
@@ -526,7 +525,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
 			SqlSelect query;
 			// On SQL Server without a batch, MIN and MAX each become a scalar subquery of a select
 			// with no table. AliasPrefix keeps their generated aliases apart.
-			if (DataConnectionInformation.DatabaseType == EDatabaseType.MicrosoftSqlServer && batchId == Guid.Empty)
+			if (DataConnectionInformation.DatabaseType == EDatabaseType.MS_SQL_Server && batchId == Guid.Empty)
 			{
 				query = new SqlSelect();
 				query.Columns.Add(GetSubSelect("MIN"));
@@ -806,7 +805,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
 			// its name afterwards. Otherwise rows are copied and the destination table is kept.
 			if (replaceTable)
 			{
-				if (DataConnectionInformation.DatabaseType == EDatabaseType.MySql)
+				if (DataConnectionInformation.DatabaseType == EDatabaseType.MySql5)
 				{
 					ReplaceTableMySql(sourceTable.TableName, holder.DBName);
 				}

@@ -4,21 +4,17 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.StateEngine.ProcessScheduler;
-using IxbeDor.Insight.StateEngine.Scripting;
 using IxbeDor.Insight.DataDefs.DataLoad;
 using IxbeDor.Insight.Storage;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DataService;
-using IxbeDor.Insight.DataDefs.Domain;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
-using IxbeDor.Insight.DataDefs.Enums;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataDefs.Process.Interfaces;
-using IxbeDor.Insight.DataDefs.Task.Infos;
 
 namespace IxbeDor.Insight.DashboardServer.Common
 {

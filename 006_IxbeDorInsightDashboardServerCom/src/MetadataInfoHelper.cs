@@ -26,7 +26,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
         }
 
         /// <summary>
-        /// Inserts the opening InProgress row for a run and returns its new RowId, which later
+        /// Inserts the opening Started row for a run and returns its new RowId, which later
         /// success or error updates must pass back as the key.
         /// </summary>
         public Guid InsertMetadataInf(Guid batchId, TimeSpan processingTime, InfoContainer container)
@@ -41,7 +41,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
          {
              new ColumnValue(DbType.Guid, id, "RowId"),
             new ColumnValue(DbType.Guid, batchId, "BatchId"),
-             new ColumnValue(DbType.String, EDataLoadStatus.InProgress.ToString(), "Status"),
+             new ColumnValue(DbType.String, EDataLoadStatus.Started.ToString(), "Status"),
              new ColumnValue(DbType.DateTime, container.DatLoadTime, "Date"),
              new ColumnValue(DbType.String, container.ObjectType, "ObjectType"),
              new ColumnValue(DbType.String, container.Name, "Name", true),
@@ -152,7 +152,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
         {
             var list = new List<ColumnValue>
             {
-                new ColumnValue(DbType.String, EDataLoadStatus.Error.ToString(), "Status"),
+                new ColumnValue(DbType.String, EDataLoadStatus.Failed.ToString(), "Status"),
                 new ColumnValue(DbType.AnsiStringFixedLength, e.ToString(), "Error"),
                 new ColumnValue(DbType.AnsiStringFixedLength, e.Message, "ErrorMessage"),
                 new ColumnValue(DbType.String, span.ToString(), "ExecutionTime")
@@ -168,7 +168,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
             var list = new List<ColumnValue>
             {
                 new ColumnValue(DbType.Int32, container.OverwriteCount, "RowDeleted"),
-                new ColumnValue(DbType.String, EDataLoadStatus.Completed.ToString(), "Status"),
+                new ColumnValue(DbType.String, EDataLoadStatus.Success.ToString(), "Status"),
                 new ColumnValue(DbType.DateTime, container.StartOverwriteDate, "DeleteFrom"),
                 new ColumnValue(DbType.DateTime, container.EndOverwriteDate, "DeleteTo"),
                 new ColumnValue(DbType.Boolean, container.RecordInTheFuture, "IncludeRightBorder"),

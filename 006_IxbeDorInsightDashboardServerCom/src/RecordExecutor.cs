@@ -1,5 +1,6 @@
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
+using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.DataLoad;
@@ -220,7 +221,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
                         {
                             // The range starts inverted (InfinityTo, InfinityFrom), so the first
                             // real value becomes both minimum and maximum.
-                            executeResult.Times.Add(masterDimension.Id, new Pair<DateTime, DateTime>(TypeUtils.DateTimeInterval.InfinityTo, TypeUtils.DateTimeInterval.InfinityFrom));
+                            executeResult.Times.Add(masterDimension.Id, new Pair<DateTime, DateTime>(DateTimeInterval.InfinityTo, DateTimeInterval.InfinityFrom));
                         }
 
                         var pair = executeResult.Times[masterDimension.Id];

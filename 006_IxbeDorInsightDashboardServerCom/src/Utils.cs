@@ -1,17 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using IxbeDor.Insight.Common.Extensions;
-using IxbeDor.Insight.Common.ResultTypes;
-using IxbeDor.Insight.Common.Security;
-using IxbeDor.Insight.DashboardDocuments;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs;
-using IxbeDor.Insight.DataDefs.Dashboard;
-using IxbeDor.Insight.DataDefs.DataLoad.DL;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
-using IxbeDor.Insight.DataDefs.Enums;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.Storage;
 
