@@ -4,6 +4,7 @@ using IxbeDor.Insight.Common.Repository;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DatabaseManager;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.AlertMessages;
@@ -269,7 +270,7 @@ namespace Ixbedor.Insight.DocumentServiceClient
 		
 		[OperationContract]
 
-		int DeleteOldItems(Guid sessionId, String tableName, List<Pair<String, ETypeKind>> overwriteColumns,EColumnsScheme columnsScheme,
+		int DeleteOldItems(Guid sessionId, String tableName, List<IxbeDor.Insight.Common.Pair<String, ETypeKind>> overwriteColumns,EColumnsScheme columnsScheme,
 			DateFilter overwriteDateFilter, bool includeEndDate, String fromColumnName, Guid batchId, Boolean byOverwriteDimension);
 
 		
@@ -436,7 +437,7 @@ namespace Ixbedor.Insight.DocumentServiceClient
 
 		
 		[OperationContract]
-		IEvent[] DataLoadForDimension(ComponentToken token, Guid sessionId, TranslationTable translationTable, List<EngineStorageSchema.ParameterContainer> getParameters, Guid batchId, List<DataLoadFilter> filters, Guid rowId);
+		IEvent[] DataLoadForDimension(ComponentToken token, Guid sessionId, TranslationTable translationTable, List<IxbeDor.Insight.DataDefs.EngineStorageSchema.ParameterContainer> getParameters, Guid batchId, List<DataLoadFilter> filters, Guid rowId);
 
 		
 		[OperationContract]

@@ -20,12 +20,12 @@ namespace Ixbedor.Insight.DocumentServiceClient
         /// Without login and password, service parameters are used for login instead of user
         /// credentials.
         /// </summary>
-        public ProjectResolver(string dataServiceUrl, bool remoteConnection = false, EApplicationType applicationType = EApplicationType.Metadata)
+        public ProjectResolver(string dataServiceUrl, bool remoteConnection = false, EApplicationType applicationType = EApplicationType.Undefined)
             : this(dataServiceUrl, null, null, remoteConnection, applicationType)
         {
         }
 
-        public ProjectResolver(string dataServiceUrl, string login, string password, bool remoteConnection = false, EApplicationType applicationType = EApplicationType.Metadata)
+        public ProjectResolver(string dataServiceUrl, string login, string password, bool remoteConnection = false, EApplicationType applicationType = EApplicationType.Undefined)
         {
             if (string.IsNullOrEmpty(dataServiceUrl))
                 throw new ArgumentNullException(nameof(dataServiceUrl));

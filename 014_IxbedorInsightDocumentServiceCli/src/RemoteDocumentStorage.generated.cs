@@ -43,6 +43,16 @@ namespace Ixbedor.Insight.DocumentServiceClient
 
             return Do(() => _componentDataService.GetVersion(_token, type));
         }
+        /// <summary>
+        /// The version of the project repository (metadata) database.
+        /// </summary>
+        public string GetVersion() => GetVersion(EDBType.RepositoryDb);
+        private EStorageType _storageType;
+        /// <summary>
+        /// Kept on the client, as the owner set it; the service is not told.
+        /// </summary>
+        public void SetDataBaseType(EStorageType type) => _storageType = type;
+        public EStorageType GetDataBaseType() => _storageType;
         public void ClearVersion()
         {
             Do(() => _componentDataService.ClearVersion(_token));
@@ -248,6 +258,7 @@ namespace Ixbedor.Insight.DocumentServiceClient
             // Only the id is sent, and user and category stay on the client.
             return Do(() => _componentDataService.DeleteDocumentNew(_token, id));
         }
+        public IEnumerable<DocumentDescriptor> Delete(Guid id, User user) => Delete(id, user, null);
         /// <summary>
         /// Only the single-id overload is refused. The overload taking a category and an id array
         /// forwards to the service.
@@ -356,7 +367,7 @@ namespace Ixbedor.Insight.DocumentServiceClient
             return Do(() => _componentDataService.GetDependedDocument(_token, identifiable));
         }
 
-        public int GetMaxDbNameLength() => Do(() => _componentDataService.GetMaxDbNameLength(_token));
+        public MaxDbNameLength GetMaxDbNameLength() => Do(() => _componentDataService.GetMaxDbNameLength(_token));
 
         public string GetDocumentPath(Guid id) => Do(() => _componentDataService.GetDocumentPath(_token, id));
 
@@ -384,5 +395,11 @@ namespace Ixbedor.Insight.DocumentServiceClient
         }
 
         public void CleanupReferences() => throw new NotSupportedException();
+
+        public string GetDocumentDescription(Guid id) => throw new NotSupportedException();
+
+        public void SetDocumentDescription(Guid id, string description) => throw new NotSupportedException();
+
+        public DocumentReference FindDocumentPartUsage(Guid documentId, string category, string documentPart) => throw new NotSupportedException();
     }
 }

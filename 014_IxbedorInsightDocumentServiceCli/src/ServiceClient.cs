@@ -2,7 +2,6 @@ using System;
 using System.ServiceModel;
 using System.Threading;
 
-using IxbeDor.Insight.DataDefs.Core;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using log4net;

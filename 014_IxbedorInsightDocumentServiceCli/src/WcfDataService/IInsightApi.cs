@@ -18,13 +18,13 @@ namespace WcfDataService
         bool IsMultiTenantMode();
 
         /// <summary>
-        /// A null tenantId leaves the tenant unset; the default EApplicationType is InsightViewer.
+        /// A null tenantId leaves the tenant unset; the default EApplicationType is Viewer.
         /// </summary>
         [OperationContract]
-        Guid Login(string login, string password, string tenantId = null, EApplicationType applicationType = EApplicationType.InsightViewer);
+        Guid Login(string login, string password, string tenantId = null, EApplicationType applicationType = EApplicationType.Viewer);
 
         [OperationContract]
-        Guid LoginEx(Dictionary<string, List<string>> parameters, string tenantId = null, EApplicationType applicationType = EApplicationType.InsightViewer);
+        Guid LoginEx(Dictionary<string, List<string>> parameters, string tenantId = null, EApplicationType applicationType = EApplicationType.Viewer);
 
         /// <summary>
         /// Lists tenants for the session; check IsMultiTenantMode before passing a tenantId to
