@@ -191,15 +191,15 @@ namespace IxbeDor.Insight.DashboardServer
 				return 0;
 			}
 
-			var schema = EColumnsScheme.Simple;
+			var schema = EColumnsScheme.Record;
 			if (item.Document is TranslationTable)
 			{
-				schema = EColumnsScheme.Tt;
+				schema = EColumnsScheme.Record;
 			}
 
 			if (item.Document is MetricPool || item.Document is Metric)
 			{
-				schema = EColumnsScheme.StandardMetric;
+				schema = EColumnsScheme.Metric;
 			}
 
 			var service = GlobalServiceProvider.GetService<IDataLoad>();
@@ -236,7 +236,7 @@ namespace IxbeDor.Insight.DashboardServer
 
 		protected override EColumnsScheme GetColumnsScheme()
 		{
-			return EColumnsScheme.Simple;
+			return EColumnsScheme.Record;
 		}
 
 

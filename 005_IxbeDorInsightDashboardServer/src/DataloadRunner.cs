@@ -9,7 +9,6 @@ using System.IO;
 using System.Threading;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataDefs.Adapter;
-using IxbeDor.Insight.DataDefs.Constants;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
@@ -27,6 +26,7 @@ using IxbeDor.Insight.StateEngine;
 
 namespace IxbeDor.Insight.DashboardServer
 {
+#if false // repeat: SortedResultItem is built from ExecutorWithRewrite.cs (the fuller copy: also a (level, tasks) constructor and a settable Level)
     public class SortedResultItem
     {
         private readonly List<Task> _parallelTasks;
@@ -65,6 +65,7 @@ namespace IxbeDor.Insight.DashboardServer
             }
         }
     }
+#endif
     public class DataloadRunner : IExecutor
     {
         private static readonly ILog _logger = LogManager.GetLogger(typeof(DataloadRunner));

@@ -410,7 +410,7 @@ namespace IxbeDor.Insight.DashboardServer
             {
                 // A null range is treated as no dated rows, so nothing needs deleting and only the
                 // optimization flags are set.
-                var dateRange = _dataLoad.GetDateRange(_tableWithData.GetDBTableName(_connection), Guid.Empty, EColumnsScheme.UseAggregatedTables, document.Time().DBName);
+                var dateRange = _dataLoad.GetDateRange(_tableWithData.GetDBTableName(_connection), Guid.Empty, EColumnsScheme.Metric, document.Time().DBName);
 
                 if (dateRange == null)
                 {

@@ -8,7 +8,6 @@ using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataDefs.FileStorage;
-using IxbeDor.Insight.DataDefs.Yaml;
 using IxbeDor.Insight.DashboardServer.Common;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.Common;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.DataDefs.ActivityData;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataDefs.EventMapper;

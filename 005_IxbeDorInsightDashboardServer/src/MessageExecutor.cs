@@ -1,7 +1,6 @@
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.Yaml;
 using IxbeDor.Insight.Storage;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore.SqlLayer;

@@ -23,8 +23,8 @@ using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.Storage;
-using IxbeDor.Insight.Storage.Document.Dashboard;
 using IxbeDor.Insight.Storage.ExternalData;
+using ConnectionContainer = IxbeDor.Insight.DataDefs.ConnectionContainer;
 using log4net;
 using IxbeDor.Insight.StateEngine;
 using MetricPool = IxbeDor.Insight.DataDefs.DocumentModels.MetricPool;
@@ -519,7 +519,7 @@ namespace IxbeDor.Insight.DashboardServer
                 try
                 {
                     var dateFieldNames = GetDateFieldNames(task);
-                    var num = dataLoadLocal.DeleteOldItems(dbName, overwriteColumn, EColumnsScheme.WithID,
+                    var num = dataLoadLocal.DeleteOldItems(dbName, overwriteColumn, EColumnsScheme.Metric,
                         new DateFilter(dateTimeInterval), false, dateFieldNames, _container.BatchId,
                         separateDateRangeByOverwriteField, tempTableDbName);
                     if (string.IsNullOrEmpty(((IDimensionItemsHolder) metricPool).TimeDimensionId))
@@ -557,7 +557,7 @@ namespace IxbeDor.Insight.DashboardServer
 
         protected override EColumnsScheme GetColumnsScheme()
         {
-            return EColumnsScheme.WithID;
+            return EColumnsScheme.Metric;
         }
 
         protected override string GetTableName(Task item, out bool isTempTable)

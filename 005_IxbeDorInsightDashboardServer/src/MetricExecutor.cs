@@ -27,6 +27,7 @@ using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.StateEngine;
 using IxbeDor.Insight.Storage;
 using IxbeDor.Insight.Storage.ExternalData;
+using ConnectionContainer = IxbeDor.Insight.DataDefs.ConnectionContainer;
 
 namespace IxbeDor.Insight.DashboardServer
 {

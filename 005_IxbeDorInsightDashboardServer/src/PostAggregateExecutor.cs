@@ -285,7 +285,7 @@ namespace IxbeDor.Insight.DashboardServer
 
 		protected override EColumnsScheme GetColumnsScheme()
 		{
-			return EColumnsScheme.KPIScheme;
+			return EColumnsScheme.Metric;
 		}
 
 		protected override string GetTableName(Task item, out bool isTempTable)

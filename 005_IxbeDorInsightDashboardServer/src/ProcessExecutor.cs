@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using IxbeDor.Insight.ApplicationResources;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.DateTimeExtensions;
 using IxbeDor.Insight.DashboardServer.Common;
 using IxbeDor.Insight.DashboardServer.WinApp;
 using IxbeDor.Insight.DataDefs;
@@ -14,8 +13,6 @@ using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.Storage;
 using log4net;
-using IxbeDor.Insight.DataBaseManager.RequestProcessing;
-using IxbeDor.Insight.DataDefs.Users;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.StateEngine.ProcessScheduler;
 

@@ -25,6 +25,7 @@ using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.StateEngine;
 using IxbeDor.Insight.Storage;
 using IxbeDor.Insight.Storage.ExternalData;
+using ConnectionContainer = IxbeDor.Insight.DataDefs.ConnectionContainer;
 using log4net;
 
 namespace IxbeDor.Insight.DashboardServer
@@ -417,7 +418,7 @@ namespace IxbeDor.Insight.DashboardServer
 
         protected override EColumnsScheme GetColumnsScheme()
         {
-            return EColumnsScheme.Complex;
+            return EColumnsScheme.Record;
         }
 
         protected override string GetDateFieldNames(Storage.Task item)

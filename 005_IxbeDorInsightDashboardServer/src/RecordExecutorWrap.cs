@@ -32,7 +32,6 @@ namespace IxbeDor.Insight.DashboardServer
 	using IxbeDor.Insight.StateEngine;
 	using IxbeDor.Insight.Storage;
 	using IxbeDor.Insight.Storage.ExternalData;
-	using IxbeDor.Insight.Storage.Interfaces;
 
     public class RecordExecutorWrap : ExecutorWithRewrite
 	{
@@ -567,7 +566,7 @@ namespace IxbeDor.Insight.DashboardServer
 
 		protected override EColumnsScheme GetColumnsScheme()
 		{
-			return EColumnsScheme.NoTimeCheck;
+			return EColumnsScheme.Record;
 		}
 		
 		protected override string GetDateFieldNames(Task item)

@@ -85,7 +85,7 @@ namespace IxbeDor.Insight.DashboardServer
                         if (!string.IsNullOrEmpty(error))
                         {
                             sb.AppendLine(error);
-                            dataServiceClient.SetJobStatus(jobId, ExecutionStatus.Error);
+                            dataServiceClient.SetJobStatus(jobId, ExecutionStatus.ParsedWithErrors);
                         }
                     }
 

@@ -7,7 +7,6 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DashboardServer.Common;
 using IxbeDor.Insight.DataDefs.Adapter;
-using IxbeDor.Insight.DataDefs.Adapter.ExecuteExtension;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
 using IxbeDor.Insight.Storage;
 using Task = System.Threading.Tasks.Task;

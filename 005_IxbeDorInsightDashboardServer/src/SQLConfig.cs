@@ -8,7 +8,6 @@ using System.Linq;
 using IxbeDor.Insight.ApplicationResources;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.Common.SettingsServices;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DashboardServer.Common;
 using IxbeDor.Insight.DashboardServer.WinApp;

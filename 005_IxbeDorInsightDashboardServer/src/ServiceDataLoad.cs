@@ -16,14 +16,12 @@ using ColumnValue = IxbeDor.Insight.DataDefs.ColumnValue;
 using Process = IxbeDor.Insight.DataDefs.Process.Process;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataDefs.AuthorizationService;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.StateEngine.ProcessScheduler;
 using IxbeDor.Insight.DashboardServer.Common;
 using IxbeDor.Insight.DataDefs.Process.Interfaces;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.ConnectionListener;
 using IxbeDor.Insight.DBCore.SQLLayer;
 using DateFilter = IxbeDor.Insight.DataDefs.DateFilter;
 

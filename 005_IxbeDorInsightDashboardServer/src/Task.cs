@@ -2,7 +2,6 @@ using System;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.DocumentModels.Mapping;
 using IxbeDor.Insight.DataDefs.Process;
 
 namespace IxbeDor.Insight.DashboardServer

@@ -3,17 +3,12 @@ using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.DataLoad;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using System.Linq;
-using IxbeDor.Insight.DataDefs.DocumentModels.Nodes;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.Storage;
 using TableDescription = IxbeDor.Insight.DataDefs.TableDescription;
 using ColumnDescription = IxbeDor.Insight.DataDefs.ColumnDescription;
-using IxbeDor.Insight.DataDefs.MetricTableDesigner;
-using IxbeDor.Insight.DataDefs.MetricTableDesigner.MetricPool;
 using IxbeDor.Insight.DataDefs.Project;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.SchemaTypes;
-using IxbeDor.Insight.DataDefs.Constants;
 
 namespace IxbeDor.Insight.DashboardServer
 {
@@ -35,7 +30,7 @@ namespace IxbeDor.Insight.DashboardServer
 
         protected override EColumnsScheme GetColumnsScheme()
         {
-            return EColumnsScheme.LowerCase;
+            return EColumnsScheme.Record;
         }
 
         /// <summary>

@@ -64,6 +64,13 @@ namespace Ixbedor.Insight.DocumentServiceClient
                 );
         }
 
+        public void RunJob(long jobId)
+        {
+            Do(
+                () => _componentDataService.RunJob(_token, jobId)
+                );
+        }
+
         public void AddServerLog(Guid id, LogItem item, Guid sessionId)
         {
             Do(
@@ -319,7 +326,7 @@ namespace Ixbedor.Insight.DocumentServiceClient
         /// <summary>
         /// The sessionId parameter is not passed on; the row is inserted using the component token.
         /// </summary>
-        public void InsertRow(Guid sessionId, string tableName, List<ColumnValue> values)
+        public virtual void InsertRow(Guid sessionId, string tableName, List<ColumnValue> values)
         {
             Do(() => _componentDataService.InsertRow(_token, tableName, values), "InsertRow");
         }

@@ -103,7 +103,7 @@ namespace Ixbedor.Insight.DocumentServiceClient
             {
                 if (!IsExternalSession)
                 {
-                    Do(service => ((ILoginProvider)service).LogoutAsync(null, _token));
+                    Do(service => ((ILoginProvider)service).Logout(null, _token));
                 }
             }
         }
