@@ -12,6 +12,7 @@ using IxbeDor.Insight.DataDefs.Query2;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using log4net;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
 
 namespace IxbeDor.Insight.DatabaseUpdater.Core
 {
@@ -124,8 +125,8 @@ namespace IxbeDor.Insight.DatabaseUpdater.Core
 			if (!currentVersion.Equals("0"))
 			{
 				var c = updater.GetVersion(currentVersion);
-				if ((updater._aScriptsContainer.DBType == EDBType.Project ||
-				     updater._aScriptsContainer.DBType == EDBType.Repository) &&
+				if ((updater._aScriptsContainer.DBType == EDBType.RepositoryDb ||
+				     updater._aScriptsContainer.DBType == EDBType.DeployDb) &&
 				    c < new Version("4.3"))
 				{
 					throw new DBUpdaterException($"Incorrect Database version '{currentVersion}'. " +
@@ -205,13 +206,13 @@ namespace IxbeDor.Insight.DatabaseUpdater.Core
 			var src = new Dictionary<EDBType, string>()
 			{
 				{
-					EDBType.Administration, "Admin"
+					EDBType.InsightDb, "Admin"
 				},
 				{
-					EDBType.Project, "Project"
+					EDBType.RepositoryDb, "Project"
 				},
 				{
-					EDBType.Repository, "Project data"
+					EDBType.DeployDb, "Project data"
 				},
 			};
 
@@ -232,7 +233,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.Core
 		/// Each step runs and commits in its own transaction together with its version record, so a
 		/// failure leaves the database at the last completed step.
 		/// </summary>
-		private void UpdateDB(IProcessingCallBack aProcessingCallBack)
+		internal void UpdateDB(IProcessingCallBack aProcessingCallBack)
 		{
 			var currentVersion = GetCurrentVersion();
 			// The current version must occur in at least one step, either as a source or as a

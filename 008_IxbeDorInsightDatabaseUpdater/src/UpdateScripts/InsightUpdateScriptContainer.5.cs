@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Core;
-using IxbeDor.Insight.Common.Interfaces;
 using IxbeDor.Insight.Common.Repository;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.Common.ServerApplication.Interfaces;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DBCore;
@@ -13,32 +10,11 @@ using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataProcessing;
-using IxbeDor.Insight.ProjectRepository;
-using IxbeDor.Insight.FileSystem;
-using IxbeDor.Insight.DataDefs.DataAgregateScopes;
 using System.Globalization;
 using IxbeDor.Insight.DatabaseUpdater.Core;
-using IxbeDor.Insight.Common.Repository.RepositoryConfig;
-using IxbeDor.Insight.RepositoryAccess;
-using IxbeDor.Insight.ClientApplication.ClientApplicationActions.Commands;
-using IxbeDor.Insight.ClientApplication.ClientApplicationActions.Commands.Projects;
-using IxbeDor.Insight.Scheduler.ScheduleDefinition;
-using IxbeDor.Insight.Workspace;
-using IxbeDor.Insight.RightsModel;
-using IxbeDor.Insight.ClientApplication.ClientApplicationActions.Commands.Users;
 using System.Text;
-using IxbeDor.Insight.Scheduler.ScheduleDefinition.QueryActionDefs;
-using IxbeDor.Insight.ClientApplication;
 using System.Data;
-using IxbeDor.Insight.DataCore.Data;
-using IxbeDor.Insight.DataCore.Data.AgesLabels;
-using IxbeDor.Insight.DataCore.Data.AnalyzeTypes;
-using IxbeDor.Insight.WebPublishing.CoreEntities.Designer.Args.BaseObject;
-using IxbeDor.Insight.DatabaseUpdater.SecuritySettings;
-using IxbeDor.Insight.DataAccessModel.DataDefs.UIObjects.QueryAction;
-using IxbeDor.Insight.DataAccessModel.Entry;
-using IxbeDor.Insight.DataAccessModel.DataMining;
-using IxbeDor.Insight.DataCore;
+using IxbeDor.Insight.DataDefs.AuthenticationCore.Security;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 {
@@ -70,7 +46,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
 			// The default applies when the setting is missing or not an integer. A number is cast
 			// without a range check.
-			EAuthenticationType type = EAuthenticationType.ViewerAuthentication;
+			EAuthenticationType type = EAuthenticationType.Insight;
 
 			if (val != null)
 			{
@@ -99,7 +75,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 			application.Value = "Studio";
 			if (useStudioSettingsAsDesigner != null && String.Equals("true", useStudioSettingsAsDesigner.ToString(), StringComparison.InvariantCultureIgnoreCase))
 			{
-				authentication.Value = EAuthenticationType.StudioAuthentication.ToString();				
+				authentication.Value = EAuthenticationType.Insight.ToString();				
 			}
 
 			SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, insert, aTransaction);
@@ -203,12 +179,12 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 					if (srcId == Guid.Empty)
 					{
 						userRule.SessionProperty = expression;
-						userRule.RuleType = EMappingRuleType.Session;
+						userRule.RuleType = EMappingRuleType.SessionProperty;
 					}
 					else
 					{
 						userRule.AddQuery(null, expression);
-						userRule.RuleType = EMappingRuleType.User;
+						userRule.RuleType = EMappingRuleType.Query;
 					}
 
 					return userRule;
@@ -299,7 +275,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 		public void AddColumnToDBConnectionTable2(ConnectionInformation info, IDbTransaction transaction)
 		{
 			var alter = new SqlAlterTable("PROJECTDBCONNECTIONS", SqlColumnOperation.Add);
-			alter.AddColumn("ISMULTIPLE", DbType.Boolean, defaultValue: false);
+			alter.AddColumn("ISMULTIPLE", DbType.Boolean, true, defaultValue: false);
 			SqlQueryExecutor.ExecuteNonQuery(info, alter, transaction);
 		}
 
