@@ -136,7 +136,7 @@ namespace IxbeDor.Insight.DashboardServer
             }
             catch (Exception ex)
             {
-                ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.ErrorMessage, Resource.TaskFailed, ex));
+                ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Error, Resource.TaskFailed, ex));
                 throw;
             }
         }

@@ -43,7 +43,7 @@ namespace IxbeDor.Insight.DashboardServer
 
         public override void ExecuteInner(Task task)
         {
-            var container = _container.GetRecordContainer(task.Event, EExecuteObject.TranslationTable);
+            var container = _container.GetRecordContainer(task.Event, EExecuteObject.TT);
             var timer = Stopwatch.StartNew();
 
             var table = task.TranslationTable;

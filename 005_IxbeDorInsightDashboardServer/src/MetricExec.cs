@@ -90,10 +90,10 @@ namespace IxbeDor.Insight.DashboardServer
             var metricStep = Step as MetricExecutionStep;
             if (metricStep != null)
             {
-                // An explicit Rebuild mode on the step forces index switching. AsIs keeps the
+                // An explicit RebuildAll mode on the step forces index switching. UseRecordSettings keeps the
                 // document's setting, and any other mode turns switching off.
-                _rebuildIndexes = metricStep.RebuildIndexesMode == ERebuildIndexesMode.Rebuild ||
-                                  (metricStep.RebuildIndexesMode == ERebuildIndexesMode.AsIs && _rebuildIndexes);
+                _rebuildIndexes = metricStep.RebuildIndexesMode == ERebuildIndexesMode.RebuildAll ||
+                                  (metricStep.RebuildIndexesMode == ERebuildIndexesMode.UseRecordSettings && _rebuildIndexes);
             }
         }
 

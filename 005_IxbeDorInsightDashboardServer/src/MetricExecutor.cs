@@ -108,10 +108,10 @@ namespace IxbeDor.Insight.DashboardServer
             var metricStep = Step as MetricExecutionStep;
             if (metricStep != null)
             {
-                // The step setting overrides the document: Always forces a rebuild, FromDocument
+                // The step setting overrides the document: RebuildAll forces a rebuild, UseRecordSettings
                 // keeps the document's flag, and any other mode turns it off.
-                rebuildIndexes = metricStep.RebuildIndexesMode == ERebuildIndexesMode.Always
-                                 || (metricStep.RebuildIndexesMode == ERebuildIndexesMode.FromDocument && rebuildIndexes);
+                rebuildIndexes = metricStep.RebuildIndexesMode == ERebuildIndexesMode.RebuildAll
+                                 || (metricStep.RebuildIndexesMode == ERebuildIndexesMode.UseRecordSettings && rebuildIndexes);
             }
 
             if (rebuildIndexes)

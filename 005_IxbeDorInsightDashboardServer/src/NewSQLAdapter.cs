@@ -280,9 +280,9 @@ namespace IxbeDor.Insight.DashboardServer
             container.Settings.StartDate = new DateTime(Math.Max(container.Settings.StartDate.Ticks, SqlDateTime.MinValue.Value.Ticks));
             if (!container.Settings.DateIntervalIsDefined && plan.Scheduling != null)
             {
-                if (plan.Scheduling.ToDateOption == EToDateOption.Now)
+                if (plan.Scheduling.ToDateOption == EToDateOption.CurrentTime)
                     container.Settings.EndDate = container.Settings.EndDate.RoundTo(plan.Scheduling.RoundToDate);
-                if (plan.Scheduling.ToDateOption == EToDateOption.InfinityFuture)
+                if (plan.Scheduling.ToDateOption == EToDateOption.Future)
                     container.Settings.EndDate = DateTimeInterval.InfinityTo;
 
                 // With a custom from-date, the start date is derived from the end date shifted
@@ -737,7 +737,7 @@ namespace IxbeDor.Insight.DashboardServer
                             message: ex.Message));
                     if (ex.NotificationType != ENotificationType.None && executer.ExecutionPlan != null && !string.IsNullOrEmpty(executer.ExecutionPlan.Name))
                     {
-                        if (ex.NotificationType == ENotificationType.Info)
+                        if (ex.NotificationType == ENotificationType.Success)
                         {
                             Config.BatchResultsNotificationTool.SendInfoMessage(executer.ExecutionPlan.Name, times, Config.GetCurrentProjectName, true);
                         }

@@ -76,10 +76,10 @@ namespace IxbeDor.Insight.DashboardServer
 				var rowId = NewSQLAdapter.AddMetaDataInfo(executionContainer, ic, Step);
 
 				var overrideMode = metricPool.Template.RebuildIndexes;
-				// The step setting wins: Yes forces index switching, UseConfiguration defers to
+				// The step setting wins: RebuildAll forces index switching, UseRecordSettings defers to
 				// the template flag, and any other mode disables it.
 				if (metricExecutionStep != null)
-					overrideMode = metricExecutionStep.RebuildIndexesMode == ERebuildIndexesMode.Yes || metricExecutionStep.RebuildIndexesMode == ERebuildIndexesMode.UseConfiguration && overrideMode;
+					overrideMode = metricExecutionStep.RebuildIndexesMode == ERebuildIndexesMode.RebuildAll || metricExecutionStep.RebuildIndexesMode == ERebuildIndexesMode.UseRecordSettings && overrideMode;
 				// Existing indexes on the target table are switched off for the bulk work.
 				if (overrideMode)
 					loader.SwitchExistIndexesByTableNames(new[] {metricPool.Template.DBName}, overwrite: false, allSearchedTables: false);

@@ -59,9 +59,9 @@ namespace IxbeDor.Insight.DashboardServer
             base.Init();
             IDBMappingDocument record = this._task.Record;
             // On-demand records never rebuild indexes. For an event step, the step mode decides:
-            // Always forces a rebuild, and WithEvent rebuilds only if the record also asks for it.
+            // RebuildAll forces a rebuild, and UseRecordSettings rebuilds only if the record also asks for it.
             // Any other step uses only the record's flag.
-            this._rebuildIndexes = !this._isOnDemandRecord && (!(this.Step is EventExecutionStep evExecStep) ? record.RebuildIndexes : (evExecStep.RebuildIndexesMode == ERebuildIndexesMode.Always || evExecStep.RebuildIndexesMode == ERebuildIndexesMode.WithEvent && record.RebuildIndexes));
+            this._rebuildIndexes = !this._isOnDemandRecord && (!(this.Step is EventExecutionStep evExecStep) ? record.RebuildIndexes : (evExecStep.RebuildIndexesMode == ERebuildIndexesMode.RebuildAll || evExecStep.RebuildIndexesMode == ERebuildIndexesMode.UseRecordSettings && record.RebuildIndexes));
             this._infoContainer.TimeFieldName = record.TimeDimensionId;
             // The range starts inverted (From at the upper infinity, To at the lower), so no time
             // has been seen yet.

@@ -107,10 +107,10 @@ namespace IxbeDor.Insight.DashboardServer
 			var eventExecutionStep = Step as EventExecutionStep;
 			if (eventExecutionStep != null)
 			{
-				// On-demand records never rebuild indexes. Auto mode defers to the record's own
+				// On-demand records never rebuild indexes. UseRecordSettings defers to the record's own
 				// setting.
-				isRebuildIndex = !isOndemand && (eventExecutionStep.RebuildIndexesMode == ERebuildIndexesMode.Always ||
-												 eventExecutionStep.RebuildIndexesMode == ERebuildIndexesMode.Auto && record.RebuildIndexes);
+				isRebuildIndex = !isOndemand && (eventExecutionStep.RebuildIndexesMode == ERebuildIndexesMode.RebuildAll ||
+												 eventExecutionStep.RebuildIndexesMode == ERebuildIndexesMode.UseRecordSettings && record.RebuildIndexes);
 			}
 			else
 				isRebuildIndex = !isOndemand && record.RebuildIndexes;

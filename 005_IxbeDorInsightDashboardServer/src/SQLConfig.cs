@@ -133,7 +133,7 @@ namespace IxbeDor.Insight.DashboardServer
             }
             catch (Exception e)
             {
-                ServerLoggerWrap.AddToLog(EMessageLevel.Waning, "Cant read history dates.", e);
+                ServerLoggerWrap.AddToLog(EMessageLevel.Warning, "Cant read history dates.", e);
             }
 
             RProvider = RProvider.Create(SettingsManager.Instance);

@@ -24,7 +24,7 @@ namespace IxbeDor.Insight.DashboardServer
         {
         }
 
-        protected override EExecuteObject DocumentType => EExecuteObject.TranslationTable;
+        protected override EExecuteObject DocumentType => EExecuteObject.TT;
 
         protected override string EventName => _task.TranslationTable.Name;
 

@@ -7,7 +7,9 @@ using IxbeDor.Insight.DashboardServer.Common;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
 using IxbeDor.Insight.Storage.Repository;
 using log4net;
 
@@ -48,7 +50,8 @@ namespace IxbeDor.Insight.DashboardServer.WinApp
         /// <summary>
         /// Runs the task's data load against its project and returns the exit code: fatal when
         /// the engine can't be set up (master database, project, solution), error when a step
-        /// fails, success otherwise.
+        /// fails, warning when the run was stopped on purpose (StopExecutionException), success
+        /// otherwise.
         /// </summary>
         public static int Run(TaskItem item)
         {
@@ -82,6 +85,11 @@ namespace IxbeDor.Insight.DashboardServer.WinApp
             {
                 adapter.Execute(solution, dataSource.Connection);
                 return (int)EMessageLevel.Info;
+            }
+            catch (StopExecutionException ex)
+            {
+                _logger.Warn($"Task {item.SessionId} of project '{item.ProjectName}' stopped: {ex.Message}");
+                return (int)EMessageLevel.Warning;
             }
             catch (Exception ex)
             {
