@@ -7,6 +7,7 @@ using IxbeDor.Insight.DataDefs.Interfaces;
 using IxbeDor.Insight.ApplicationResources;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.Common;
+using TypeUtils = IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DashboardServer.Common;
 using IxbeDor.Insight.DashboardServer.WinApp;
 using IxbeDor.Insight.Storage;

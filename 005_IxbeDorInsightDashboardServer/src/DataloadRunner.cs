@@ -546,7 +546,7 @@ namespace IxbeDor.Insight.DashboardServer
                     // and the level goes on with the next task.
                     if (_container.CancelExecutionIfAnyStepFails)
                     {
-                        DataLoad.WriteStatus(_container.Settings, EDataLoadStatus.Error, executor.Watch.Elapsed, ex);
+                        DataLoad.WriteStatus(_container.Settings, EDataLoadStatus.Failed, executor.Watch.Elapsed, ex);
 
                         throw new ServerException("Cancel execution.", ex);
                     }

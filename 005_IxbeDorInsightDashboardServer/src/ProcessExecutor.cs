@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using IxbeDor.Insight.ApplicationResources;
 using IxbeDor.Insight.Common;
+using TypeUtils = IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DashboardServer.Common;
 using IxbeDor.Insight.DashboardServer.WinApp;
 using IxbeDor.Insight.DataDefs;
