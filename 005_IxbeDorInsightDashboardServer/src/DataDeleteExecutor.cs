@@ -63,7 +63,7 @@ namespace IxbeDor.Insight.DashboardServer
 
 					item.Document = doc;
 					var dataTimer = DateTime.Now;
-					var subContainer = executionContainer.GetRecordContainer(Guid.NewGuid(), EExecuteObject.Load, true);
+					var subContainer = executionContainer.GetRecordContainer(Guid.NewGuid(), EExecuteObject.DataDelete, true);
 					subContainer.Name = doc.Name;
 
 					// For a pool the setting comes from its template. Documents that are none of

@@ -64,7 +64,7 @@ namespace IxbeDor.Insight.DashboardServer
             if (storableDocument == null)
                 return true;
             var settings = storableDocument.StorageSettings;
-            return settings == null || settings.SaveToMetricsMart == EEventSavingMode.NotSave;
+            return settings == null || settings.SaveToMetricsMart == EEventSavingMode.DontSave;
         }
 
         private bool CanExecute(IIdentifiable document)
@@ -259,7 +259,7 @@ namespace IxbeDor.Insight.DashboardServer
             var project = new Project(Config.GetCurrentProject, Config.Repository, null, null);
             var onDemandTables = _container.GetOnDemandTables();
             var sqlQuery = DataProcessingQueryBuilder.BuildMetricPoolInsert(project, metricPool, _dateTimeInterval,
-                EDatabaseType.MsSql, null, null, onDemandTables);
+                EDatabaseType.MS_SQL_Server, null, null, onDemandTables);
             var tempParams = sqlParameters.ToList();
             var sqlParameters2Execution = new List<SqlParam>();
             foreach (var parameter in sqlQuery.GetParameters())

@@ -104,12 +104,12 @@ namespace IxbeDor.Insight.DashboardServer
                 var sc = _repository.LoadOrCreateDocument<SolutionConfiguration>();
                 switch (sc.Configuration.EDataLoadThreadsMode)
                 {
-                    case EDataLoadThreadsMode.SpecificNumberOfThreads:
+                    case EDataLoadThreadsMode.FixedThreadCount:
                         {
                             _maxAdapterThreadsCount = sc.Configuration.MaxAdapterThreadsCount;
                             break;
                         }
-                    case EDataLoadThreadsMode.EqualsNumberOfCPUAvailable:
+                    case EDataLoadThreadsMode.Auto:
                         {
                             _maxAdapterThreadsCount = Environment.ProcessorCount;
                             break;

@@ -62,7 +62,7 @@ namespace IxbeDor.Insight.DashboardServer
 
 				ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Information, $@"Begin post aggregate process for Metric: {metricPool.Name}"));
 				var begin = DateTime.Now;
-				var ic = executionContainer.GetRecordContainer(metricPool.Id, EExecuteObject.Kpi);
+				var ic = executionContainer.GetRecordContainer(metricPool.Id, EExecuteObject.Metric);
 				// An unset upper bound (CLR minimum, SQL minimum or the open-interval marker)
 				// falls back to the job's configured end date.
 				if (ic.To == DateTime.MinValue || ic.To == SqlDateTime.MinValue.Value || ic.To == DateTimeInterval.InfinityFrom)

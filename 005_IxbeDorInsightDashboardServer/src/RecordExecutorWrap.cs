@@ -32,6 +32,7 @@ namespace IxbeDor.Insight.DashboardServer
 	using IxbeDor.Insight.StateEngine;
 	using IxbeDor.Insight.Storage;
 	using IxbeDor.Insight.Storage.ExternalData;
+	using ConnectionContainer = IxbeDor.Insight.DataDefs.ConnectionContainer;
 
     public class RecordExecutorWrap : ExecutorWithRewrite
 	{
@@ -479,8 +480,8 @@ namespace IxbeDor.Insight.DashboardServer
 
         private static bool IsOndemand(IDBMappingDocument record)
 		{
-			return record.SaveEventToRepository == EEventSavingMode.DoNotSaveEvent ||
-				   record.SaveEventToRepository == EEventSavingMode.DoNotSaveForReal;
+			return record.SaveEventToRepository == EEventSavingMode.DontSave ||
+				   record.SaveEventToRepository == EEventSavingMode.OnDemand;
 		}
 
 		private RecordExecutor CreateExecutor(IDBMappingDocument record, ConnectionInformation information)

@@ -69,7 +69,7 @@ namespace IxbeDor.Insight.DashboardServer
                 }
             }
 
-            var entryInfoContainer = new InfoContainer(EExecuteObject.RunExternalProgram, Guid.Empty)
+            var entryInfoContainer = new InfoContainer(EExecuteObject.ExternalProgram, Guid.Empty)
             {
                 From = startDate,
                 To = endDate,

@@ -41,7 +41,7 @@ namespace IxbeDor.Insight.DashboardServer
         public override void Execute(ExecutionContainer executionContainer)
         {
             var dataLoad = GlobalServiceProvider.GetService<IDataLoad>();
-            var entryInfoContainer = executionContainer.GetRecordContainer(Guid.NewGuid(), EExecuteObject.RunFileParserJob, true);
+            var entryInfoContainer = executionContainer.GetRecordContainer(Guid.NewGuid(), EExecuteObject.FileParser, true);
             entryInfoContainer.Name = _step.Name;
             var id = NewSQLAdapter.AddMetaDataInfo(executionContainer, entryInfoContainer, Step);
 
@@ -102,7 +102,7 @@ namespace IxbeDor.Insight.DashboardServer
                 var stagingConnection = Config.Connections[configurationSettings.ParsingManager.StagingConnectionGuid];
                 var jobIdColumn = configurationSettings.ParsingEngine.ExportJobIdColumnName;
                 var jobIdsCollection = jobIds.FindAll(i => i > 0);
-                var sqlMath = SqlOperator.GetIn(new SqlColumn(new SqlTable(""), jobIdColumn, DbType.Object, true), jobIdsCollection, EDatabaseType.MsSql, false).ToSqlMath();
+                var sqlMath = SqlOperator.GetIn(new SqlColumn(new SqlTable(""), jobIdColumn, DbType.Object, true), jobIdsCollection, EDatabaseType.MS_SQL_Server, false).ToSqlMath();
                 var jobFilterSql = "AND " + sqlMath.GetSql(new SqlQueryEnvironment(stagingConnection.Connection));
                 // Only the first value of an existing "filterJobId" filter is replaced. Any
                 // further values stay as they are.
