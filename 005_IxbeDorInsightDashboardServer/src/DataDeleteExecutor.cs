@@ -7,6 +7,7 @@ using IxbeDor.Insight.DataDefs.Interfaces;
 using IxbeDor.Insight.ApplicationResources;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.Common;
+using TypeUtils = IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DashboardServer.Common;
 using IxbeDor.Insight.DashboardServer.WinApp;
 using IxbeDor.Insight.Storage;
@@ -62,7 +63,7 @@ namespace IxbeDor.Insight.DashboardServer
 
 					item.Document = doc;
 					var dataTimer = DateTime.Now;
-					var subContainer = executionContainer.GetRecordContainer(Guid.NewGuid(), EExecuteObject.Load, true);
+					var subContainer = executionContainer.GetRecordContainer(Guid.NewGuid(), EExecuteObject.DataDelete, true);
 					subContainer.Name = doc.Name;
 
 					// For a pool the setting comes from its template. Documents that are none of
@@ -191,15 +192,15 @@ namespace IxbeDor.Insight.DashboardServer
 				return 0;
 			}
 
-			var schema = EColumnsScheme.Simple;
+			var schema = EColumnsScheme.Record;
 			if (item.Document is TranslationTable)
 			{
-				schema = EColumnsScheme.Tt;
+				schema = EColumnsScheme.Record;
 			}
 
 			if (item.Document is MetricPool || item.Document is Metric)
 			{
-				schema = EColumnsScheme.StandardMetric;
+				schema = EColumnsScheme.Metric;
 			}
 
 			var service = GlobalServiceProvider.GetService<IDataLoad>();
@@ -236,7 +237,7 @@ namespace IxbeDor.Insight.DashboardServer
 
 		protected override EColumnsScheme GetColumnsScheme()
 		{
-			return EColumnsScheme.Simple;
+			return EColumnsScheme.Record;
 		}
 
 

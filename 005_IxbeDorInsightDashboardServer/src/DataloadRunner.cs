@@ -9,7 +9,6 @@ using System.IO;
 using System.Threading;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataDefs.Adapter;
-using IxbeDor.Insight.DataDefs.Constants;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
@@ -27,6 +26,7 @@ using IxbeDor.Insight.StateEngine;
 
 namespace IxbeDor.Insight.DashboardServer
 {
+#if false // repeat: SortedResultItem is built from ExecutorWithRewrite.cs (the fuller copy: also a (level, tasks) constructor and a settable Level)
     public class SortedResultItem
     {
         private readonly List<Task> _parallelTasks;
@@ -65,6 +65,7 @@ namespace IxbeDor.Insight.DashboardServer
             }
         }
     }
+#endif
     public class DataloadRunner : IExecutor
     {
         private static readonly ILog _logger = LogManager.GetLogger(typeof(DataloadRunner));
@@ -135,7 +136,7 @@ namespace IxbeDor.Insight.DashboardServer
             }
             catch (Exception ex)
             {
-                ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.ErrorMessage, Resource.TaskFailed, ex));
+                ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Error, Resource.TaskFailed, ex));
                 throw;
             }
         }
@@ -545,7 +546,7 @@ namespace IxbeDor.Insight.DashboardServer
                     // and the level goes on with the next task.
                     if (_container.CancelExecutionIfAnyStepFails)
                     {
-                        DataLoad.WriteStatus(_container.Settings, EDataLoadStatus.Error, executor.Watch.Elapsed, ex);
+                        DataLoad.WriteStatus(_container.Settings, EDataLoadStatus.Failed, executor.Watch.Elapsed, ex);
 
                         throw new ServerException("Cancel execution.", ex);
                     }

@@ -23,8 +23,8 @@ using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.Storage;
-using IxbeDor.Insight.Storage.Document.Dashboard;
 using IxbeDor.Insight.Storage.ExternalData;
+using ConnectionContainer = IxbeDor.Insight.DataDefs.ConnectionContainer;
 using log4net;
 using IxbeDor.Insight.StateEngine;
 using MetricPool = IxbeDor.Insight.DataDefs.DocumentModels.MetricPool;
@@ -64,7 +64,7 @@ namespace IxbeDor.Insight.DashboardServer
             if (storableDocument == null)
                 return true;
             var settings = storableDocument.StorageSettings;
-            return settings == null || settings.SaveToMetricsMart == EEventSavingMode.NotSave;
+            return settings == null || settings.SaveToMetricsMart == EEventSavingMode.DontSave;
         }
 
         private bool CanExecute(IIdentifiable document)
@@ -90,10 +90,10 @@ namespace IxbeDor.Insight.DashboardServer
             var metricStep = Step as MetricExecutionStep;
             if (metricStep != null)
             {
-                // An explicit Rebuild mode on the step forces index switching. AsIs keeps the
+                // An explicit RebuildAll mode on the step forces index switching. UseRecordSettings keeps the
                 // document's setting, and any other mode turns switching off.
-                _rebuildIndexes = metricStep.RebuildIndexesMode == ERebuildIndexesMode.Rebuild ||
-                                  (metricStep.RebuildIndexesMode == ERebuildIndexesMode.AsIs && _rebuildIndexes);
+                _rebuildIndexes = metricStep.RebuildIndexesMode == ERebuildIndexesMode.RebuildAll ||
+                                  (metricStep.RebuildIndexesMode == ERebuildIndexesMode.UseRecordSettings && _rebuildIndexes);
             }
         }
 
@@ -259,7 +259,7 @@ namespace IxbeDor.Insight.DashboardServer
             var project = new Project(Config.GetCurrentProject, Config.Repository, null, null);
             var onDemandTables = _container.GetOnDemandTables();
             var sqlQuery = DataProcessingQueryBuilder.BuildMetricPoolInsert(project, metricPool, _dateTimeInterval,
-                EDatabaseType.MsSql, null, null, onDemandTables);
+                EDatabaseType.MS_SQL_Server, null, null, onDemandTables);
             var tempParams = sqlParameters.ToList();
             var sqlParameters2Execution = new List<SqlParam>();
             foreach (var parameter in sqlQuery.GetParameters())
@@ -519,7 +519,7 @@ namespace IxbeDor.Insight.DashboardServer
                 try
                 {
                     var dateFieldNames = GetDateFieldNames(task);
-                    var num = dataLoadLocal.DeleteOldItems(dbName, overwriteColumn, EColumnsScheme.WithID,
+                    var num = dataLoadLocal.DeleteOldItems(dbName, overwriteColumn, EColumnsScheme.Metric,
                         new DateFilter(dateTimeInterval), false, dateFieldNames, _container.BatchId,
                         separateDateRangeByOverwriteField, tempTableDbName);
                     if (string.IsNullOrEmpty(((IDimensionItemsHolder) metricPool).TimeDimensionId))
@@ -557,7 +557,7 @@ namespace IxbeDor.Insight.DashboardServer
 
         protected override EColumnsScheme GetColumnsScheme()
         {
-            return EColumnsScheme.WithID;
+            return EColumnsScheme.Metric;
         }
 
         protected override string GetTableName(Task item, out bool isTempTable)

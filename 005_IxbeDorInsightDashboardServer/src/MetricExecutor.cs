@@ -27,6 +27,7 @@ using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.StateEngine;
 using IxbeDor.Insight.Storage;
 using IxbeDor.Insight.Storage.ExternalData;
+using ConnectionContainer = IxbeDor.Insight.DataDefs.ConnectionContainer;
 
 namespace IxbeDor.Insight.DashboardServer
 {
@@ -107,10 +108,10 @@ namespace IxbeDor.Insight.DashboardServer
             var metricStep = Step as MetricExecutionStep;
             if (metricStep != null)
             {
-                // The step setting overrides the document: Always forces a rebuild, FromDocument
+                // The step setting overrides the document: RebuildAll forces a rebuild, UseRecordSettings
                 // keeps the document's flag, and any other mode turns it off.
-                rebuildIndexes = metricStep.RebuildIndexesMode == ERebuildIndexesMode.Always
-                                 || (metricStep.RebuildIndexesMode == ERebuildIndexesMode.FromDocument && rebuildIndexes);
+                rebuildIndexes = metricStep.RebuildIndexesMode == ERebuildIndexesMode.RebuildAll
+                                 || (metricStep.RebuildIndexesMode == ERebuildIndexesMode.UseRecordSettings && rebuildIndexes);
             }
 
             if (rebuildIndexes)

@@ -62,7 +62,7 @@ namespace IxbeDor.Insight.DashboardServer
 
 				ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Information, $@"Begin post aggregate process for Metric: {metricPool.Name}"));
 				var begin = DateTime.Now;
-				var ic = executionContainer.GetRecordContainer(metricPool.Id, EExecuteObject.Kpi);
+				var ic = executionContainer.GetRecordContainer(metricPool.Id, EExecuteObject.Metric);
 				// An unset upper bound (CLR minimum, SQL minimum or the open-interval marker)
 				// falls back to the job's configured end date.
 				if (ic.To == DateTime.MinValue || ic.To == SqlDateTime.MinValue.Value || ic.To == DateTimeInterval.InfinityFrom)
@@ -76,10 +76,10 @@ namespace IxbeDor.Insight.DashboardServer
 				var rowId = NewSQLAdapter.AddMetaDataInfo(executionContainer, ic, Step);
 
 				var overrideMode = metricPool.Template.RebuildIndexes;
-				// The step setting wins: Yes forces index switching, UseConfiguration defers to
+				// The step setting wins: RebuildAll forces index switching, UseRecordSettings defers to
 				// the template flag, and any other mode disables it.
 				if (metricExecutionStep != null)
-					overrideMode = metricExecutionStep.RebuildIndexesMode == ERebuildIndexesMode.Yes || metricExecutionStep.RebuildIndexesMode == ERebuildIndexesMode.UseConfiguration && overrideMode;
+					overrideMode = metricExecutionStep.RebuildIndexesMode == ERebuildIndexesMode.RebuildAll || metricExecutionStep.RebuildIndexesMode == ERebuildIndexesMode.UseRecordSettings && overrideMode;
 				// Existing indexes on the target table are switched off for the bulk work.
 				if (overrideMode)
 					loader.SwitchExistIndexesByTableNames(new[] {metricPool.Template.DBName}, overwrite: false, allSearchedTables: false);
@@ -285,7 +285,7 @@ namespace IxbeDor.Insight.DashboardServer
 
 		protected override EColumnsScheme GetColumnsScheme()
 		{
-			return EColumnsScheme.KPIScheme;
+			return EColumnsScheme.Metric;
 		}
 
 		protected override string GetTableName(Task item, out bool isTempTable)

@@ -32,7 +32,7 @@ namespace IxbeDor.Insight.DashboardServer
 	using IxbeDor.Insight.StateEngine;
 	using IxbeDor.Insight.Storage;
 	using IxbeDor.Insight.Storage.ExternalData;
-	using IxbeDor.Insight.Storage.Interfaces;
+	using ConnectionContainer = IxbeDor.Insight.DataDefs.ConnectionContainer;
 
     public class RecordExecutorWrap : ExecutorWithRewrite
 	{
@@ -108,10 +108,10 @@ namespace IxbeDor.Insight.DashboardServer
 			var eventExecutionStep = Step as EventExecutionStep;
 			if (eventExecutionStep != null)
 			{
-				// On-demand records never rebuild indexes. Auto mode defers to the record's own
+				// On-demand records never rebuild indexes. UseRecordSettings defers to the record's own
 				// setting.
-				isRebuildIndex = !isOndemand && (eventExecutionStep.RebuildIndexesMode == ERebuildIndexesMode.Always ||
-												 eventExecutionStep.RebuildIndexesMode == ERebuildIndexesMode.Auto && record.RebuildIndexes);
+				isRebuildIndex = !isOndemand && (eventExecutionStep.RebuildIndexesMode == ERebuildIndexesMode.RebuildAll ||
+												 eventExecutionStep.RebuildIndexesMode == ERebuildIndexesMode.UseRecordSettings && record.RebuildIndexes);
 			}
 			else
 				isRebuildIndex = !isOndemand && record.RebuildIndexes;
@@ -480,8 +480,8 @@ namespace IxbeDor.Insight.DashboardServer
 
         private static bool IsOndemand(IDBMappingDocument record)
 		{
-			return record.SaveEventToRepository == EEventSavingMode.DoNotSaveEvent ||
-				   record.SaveEventToRepository == EEventSavingMode.DoNotSaveForReal;
+			return record.SaveEventToRepository == EEventSavingMode.DontSave ||
+				   record.SaveEventToRepository == EEventSavingMode.OnDemand;
 		}
 
 		private RecordExecutor CreateExecutor(IDBMappingDocument record, ConnectionInformation information)
@@ -567,7 +567,7 @@ namespace IxbeDor.Insight.DashboardServer
 
 		protected override EColumnsScheme GetColumnsScheme()
 		{
-			return EColumnsScheme.NoTimeCheck;
+			return EColumnsScheme.Record;
 		}
 		
 		protected override string GetDateFieldNames(Task item)

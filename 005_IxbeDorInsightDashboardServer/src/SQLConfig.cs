@@ -8,7 +8,6 @@ using System.Linq;
 using IxbeDor.Insight.ApplicationResources;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.Common.SettingsServices;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DashboardServer.Common;
 using IxbeDor.Insight.DashboardServer.WinApp;
@@ -134,7 +133,7 @@ namespace IxbeDor.Insight.DashboardServer
             }
             catch (Exception e)
             {
-                ServerLoggerWrap.AddToLog(EMessageLevel.Waning, "Cant read history dates.", e);
+                ServerLoggerWrap.AddToLog(EMessageLevel.Warning, "Cant read history dates.", e);
             }
 
             RProvider = RProvider.Create(SettingsManager.Instance);
