@@ -17,7 +17,7 @@ namespace Ixbedor.Insight.Node
         /// Compiles a filter into a test on an untyped value; a value of the wrong type, or that
         /// cannot be converted, yields false instead of throwing.
         /// </summary>
-        public static Expression<Func<object, bool>> Build(FilterValue filter, EDatabaseType databaseType = EDatabaseType.Unknown, IFormatProvider format = null)
+        public static Expression<Func<object, bool>> Build(FilterValue filter, EDatabaseType databaseType = EDatabaseType.Unknown_Database, IFormatProvider format = null)
         {
             if (filter == null)
             {
@@ -100,7 +100,7 @@ namespace Ixbedor.Insight.Node
         /// Turns one filter operand into an expression: nested filters become sub-tests, plain
         /// values become constants of the common type.
         /// </summary>
-        private static Expression ExtractFilterValue(object value, Type valueType, ETypeKind? typeKind, ParameterExpression testParameter, EDatabaseType databaseType = EDatabaseType.Unknown, IFormatProvider format = null)
+        private static Expression ExtractFilterValue(object value, Type valueType, ETypeKind? typeKind, ParameterExpression testParameter, EDatabaseType databaseType = EDatabaseType.Unknown_Database, IFormatProvider format = null)
         {
             if (value == null)
             {
@@ -147,7 +147,7 @@ namespace Ixbedor.Insight.Node
             Type valueType,
             ETypeKind? typeKind,
             ParameterExpression testParameter,
-            EDatabaseType databaseType = EDatabaseType.Unknown, IFormatProvider format = null)
+            EDatabaseType databaseType = EDatabaseType.Unknown_Database, IFormatProvider format = null)
         {
             if (filter == null)
             {

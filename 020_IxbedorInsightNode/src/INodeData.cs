@@ -70,7 +70,7 @@ namespace Ixbedor.Insight.Node
 		DateTime? GetLastDate(
 			SourceId sourceid,
 			ObjectId objectId,
-			ItemMultiDictionary<UserFilterKey, string> filters,
+			UserFilterValues filters,
 			CalculationOptions options = null);
 	}
 }

@@ -10,6 +10,7 @@ namespace Ixbedor.Insight.Node
     using IxbeDor.Insight.Common.TypeUtils;
     using IxbeDor.Insight.DataProcessing;
     using IxbeDor.Insight.DataProcessing.Expressions;
+    using JetBrains.Annotations;
 
     /// <summary>
     /// Converts an object expression tree into a LINQ expression, in one of three modes:

@@ -29,15 +29,15 @@ namespace Ixbedor.Insight.Node
 
         private Frequency MaFrequency { get; set; }
 
-        private TypeUtils.ETimeInterval MaInterval { get; set; }
+        private ETimeInterval MaInterval { get; set; }
 
         private int RowTimeDdIndex { get; set; }
 
-        private TypeUtils.ETimeInterval ResultInterval { get; set; }
+        private ETimeInterval ResultInterval { get; set; }
 
         private int SeriesesCount { get; set; }
 
-        private TypeUtils.ETimeInterval CalculationInterval { get; set; }
+        private ETimeInterval CalculationInterval { get; set; }
 
         public MovingAverageCalculation(ResultTable table, ObjectQueryParameters originalParameters,
             IList<QueryDrillDown> resultDrillDowns, ObjectQueryParameters parameters)

@@ -100,7 +100,7 @@ namespace Ixbedor.Insight.Node
 			}
 
 			var parentUsersFilters = parameters.UserFilters
-				.GetFilterValues(metricDimensions, EDatabaseType.ADB, null)
+				.GetFilterValues(metricDimensions, EDatabaseType.Unknown_Database, null)
 				.ToMultiDictionary(item => item.Key.Key, item => item.Value);
 
 			// Only the first requested series is used as the template for every operand series.

@@ -9,6 +9,7 @@ namespace Ixbedor.Insight.Node
     using System.Threading;
     using System.Threading.Tasks;
     using IxbeDor.Insight.Common;
+    using IxbeDor.Insight.Common.TypeUtils;
     using IxbeDor.Insight.DataDefs.DocumentModels;
     using IxbeDor.Insight.DataProcessing;
     using IxbeDor.Insight.DataProcessing.Processes;
@@ -661,7 +662,7 @@ namespace Ixbedor.Insight.Node
             return totals;
         }
 
-        private static IEnumerable<DateTimeRange> GetIntervals(IEnumerable<object> values, TypeUtils.ETimeInterval frequency, CalendarOptions calendar = null)
+        private static IEnumerable<DateTimeRange> GetIntervals(IEnumerable<object> values, ETimeInterval frequency, CalendarOptions calendar = default)
         {
             if (values == null)
             {

@@ -11,6 +11,7 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.OnDemandCalculation;
 using IxbeDor.Insight.DataDefs.Expressions;
 using IxbeDor.Insight.DataProcessing;
+using JetBrains.Annotations;
 
 namespace Ixbedor.Insight.Node
 {

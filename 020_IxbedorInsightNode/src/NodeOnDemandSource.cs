@@ -137,7 +137,7 @@ namespace Ixbedor.Insight.Node
 		}
 
 		private ICollection<ItemCollection<object>> ApplyDimensionFilters(NodeOnDemandRowAccessor accessor, ICollection<ItemCollection<object>> rows,
-			EDatabaseType databaseType = EDatabaseType.Unknown, IFormatProvider format = null)
+			EDatabaseType databaseType = EDatabaseType.Unknown_Database, IFormatProvider format = null)
 		{
 			if (accessor == null)
 				throw new ArgumentNullException("accessor");
@@ -173,7 +173,7 @@ namespace Ixbedor.Insight.Node
 		}
 
 		private static System.Linq.Expressions.Expression<Func<ItemCollection<object>, bool>> BuildFilter(
-			IEnumerable<FilterValue> filter, int valueIdx, EDatabaseType databaseType = EDatabaseType.Unknown, IFormatProvider format = null)
+			IEnumerable<FilterValue> filter, int valueIdx, EDatabaseType databaseType = EDatabaseType.Unknown_Database, IFormatProvider format = null)
 		{
 			Func<IEnumerable<FilterValue>, System.Linq.Expressions.Expression<Func<object, bool>>> buildPredicate = items =>
 			{

@@ -10,6 +10,7 @@ using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.Expressions;
 using IxbeDor.Insight.DataProcessing;
 using Qip = IxbeDor.Insight.DataProcessing.ObjectQueryParameters;
+using JetBrains.Annotations;
 
 namespace Ixbedor.Insight.Node
 {

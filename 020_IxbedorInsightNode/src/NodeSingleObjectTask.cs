@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataProcessing;
+using JetBrains.Annotations;
 
 namespace Ixbedor.Insight.Node
 {

@@ -597,9 +597,9 @@ namespace Ixbedor.Insight.Node
 
         /// <summary>
         /// The pattern is interpreted by LikeOperator.IsLike under the given database dialect,
-        /// which defaults to NonSql.
+        /// which defaults to Unknown_Database (SQL Server rules).
         /// </summary>
-        protected static Expression Like(Expression value, string pattern, EDatabaseType databaseType = EDatabaseType.NonSql)
+        protected static Expression Like(Expression value, string pattern, EDatabaseType databaseType = EDatabaseType.Unknown_Database)
         {
             if (value == null)
                 throw new ArgumentNullException("value");

@@ -1,6 +1,7 @@
 using System;
 
 using IxbeDor.Insight.DataProcessing;
+using JetBrains.Annotations;
 
 namespace Ixbedor.Insight.Node.ModelBuilder
 {

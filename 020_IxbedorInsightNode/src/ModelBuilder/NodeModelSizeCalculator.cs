@@ -5,6 +5,7 @@ using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataProcessing;
+using JetBrains.Annotations;
 #pragma warning disable 618
 
 namespace Ixbedor.Insight.Node.ModelBuilder

@@ -4,6 +4,7 @@ using System.Linq;
 
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataProcessing;
+using JetBrains.Annotations;
 
 namespace Ixbedor.Insight.Node.ModelBuilder
 {

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 
 using IxbeDor.Insight.DataProcessing;
+using JetBrains.Annotations;
 
 namespace Ixbedor.Insight.Node.ModelBuilder
 {
