@@ -348,5 +348,32 @@ namespace IxbeDor.Insight.Common
         ? new ConcurrentDictionary<TKey, TValue>(concurrencyLevel.Value, capacity, comparer ?? EqualityComparer<TKey>.Default)
         : new ConcurrentDictionary<TKey, TValue>(comparer ?? EqualityComparer<TKey>.Default);
     }
+
+    /// <summary>
+    ///   Fixed-point combinator: makes a recursive function from <paramref name="f" />, which gets
+    ///   the function itself to call for the recursive step.
+    /// </summary>
+    public static Func<T, TResult> Y<T, TResult>(Func<Func<T, TResult>, Func<T, TResult>> f)
+    {
+      if (f == null)
+        throw new ArgumentNullException(nameof(f));
+
+      Func<T, TResult> result = null;
+      result = value => f(result)(value);
+      return result;
+    }
+
+    /// <summary>
+    ///   Fixed-point combinator for a recursive action of two arguments.
+    /// </summary>
+    public static Action<T1, T2> Y<T1, T2>(Func<Action<T1, T2>, Action<T1, T2>> f)
+    {
+      if (f == null)
+        throw new ArgumentNullException(nameof(f));
+
+      Action<T1, T2> result = null;
+      result = (arg1, arg2) => f(result)(arg1, arg2);
+      return result;
+    }
   }
 }

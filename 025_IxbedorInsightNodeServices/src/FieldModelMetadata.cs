@@ -38,7 +38,7 @@ namespace Ixbedor.Insight.Node.Services
             // property key; this sequence is lazy, so it is evaluated only when the metadata reads
             // it.
             var ptAttributes = property.GetCustomAttributes<DimensionProcessPropertyAttribute>()
-                .Select(attribute => new { attribute, objectId = new ObjectId(attribute.ObjectId, attribute.ObjectName, ObjectType.Dimension) })
+                .Select(attribute => new { attribute, objectId = new ObjectId(attribute.ObjectId, attribute.ObjectName, ObjectType.Process) })
                 .Select(x => new ObjectReference(x.objectId, x.attribute.PropertyKey));
 
 

@@ -88,7 +88,7 @@ namespace Ixbedor.Insight.Node.Services
 			// With no drill-downs, a single empty key set produces one ungrouped row. When column
 			// totals are requested it is skipped, because the totals step below computes that same
 			// row.
-			return ((Parameters.CalculateTotalsMode & TotalsMode.Columns) != TotalsMode.Columns)
+			return ((Parameters.CalculateTotalsMode & CalculateTotalsMode.Totals) != CalculateTotalsMode.Totals)
 					? Sequence.Single(Sequence.EmptyReadOnlyList<DrillDownKey>())
 					: Enumerable.Empty<ICollection<DrillDownKey>>();
 		}
@@ -368,7 +368,7 @@ namespace Ixbedor.Insight.Node.Services
 				table.PartialRows.Add(drilldowns.AsItemCollection(), resultRows);
 			}
 
-			if ((Parameters.CalculateTotalsMode & TotalsMode.Columns) == TotalsMode.Columns)
+			if ((Parameters.CalculateTotalsMode & CalculateTotalsMode.Totals) == CalculateTotalsMode.Totals)
 			{
 				// Column totals regroup the last pass's groupings with no keys, so no source rows
 				// are read again. If no pass ran, totals is null and Calculate reads the rows

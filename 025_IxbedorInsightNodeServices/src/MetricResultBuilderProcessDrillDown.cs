@@ -110,9 +110,9 @@ namespace Ixbedor.Insight.Node.Services
             switch (drilldown.Kind)
             {
                 case DrillDownKind.ProcessFilterDefinition: return DrillDownManager.GetProcessFilterDefinition(row.DrillDowns, drilldown);
-                case DrillDownKind.Swimlane: return DrillDownManager.GetSwimlaneGroup(row.DrillDowns, drilldown);
-                case DrillDownKind.Step: return DrillDownManager.GetProcessStep(row.DrillDowns, drilldown);
-                case DrillDownKind.Transition: return DrillDownManager.GetProcessTransition(row.DrillDowns, drilldown);
+                case DrillDownKind.SwimlaneGroup: return DrillDownManager.GetSwimlaneGroup(row.DrillDowns, drilldown);
+                case DrillDownKind.ProcessStep: return DrillDownManager.GetProcessStep(row.DrillDowns, drilldown);
+                case DrillDownKind.ProcessTransition: return DrillDownManager.GetProcessTransition(row.DrillDowns, drilldown);
                 default:
                     throw DrillDownKey.UnsupportedKind(drilldown);
             }

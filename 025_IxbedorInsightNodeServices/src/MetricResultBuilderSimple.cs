@@ -5,6 +5,7 @@ using System.Threading;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataProcessing.Aggregations;
+using TypeUtils = IxbeDor.Insight.Common.TypeUtils;
 
 namespace Ixbedor.Insight.Node.Services
 {

@@ -99,7 +99,7 @@ namespace Ixbedor.Insight.Node.Services
             // time series and metrics also use time comparers
             switch (Metadata.ObjectId.ObjectType)
             {
-                case ObjectType.TimeSeries:
+                case ObjectType.MetricPool:
                 case ObjectType.Metric:
                     // Only time series and metrics get time comparers.
                     MetricResultBuilder<TModel, TModel>.PreBuildTimeComparers();

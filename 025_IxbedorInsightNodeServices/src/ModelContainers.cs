@@ -58,15 +58,15 @@ namespace Ixbedor.Insight.Node.Services
 				.ToDictionary(item => item, item => new ReaderWriterLockSlim())
 				.AsReadOnly();
 
-			// Maps (source, object) to every plan that depends on it. An inference plan is also
+			// Maps (source, object) to every plan that depends on it. A metric pool plan is also
 			// reachable through each metric object in its metadata, so an update to a metric
-			// reaches the inference container as well as the metric's own plan.
+			// reaches the metric pool container as well as the metric's own plan.
 			Plans = Containers
 				.Values
 				.Select(container => new
 				{
 					container,
-					objects = container.Plan.ObjectId.ObjectType == ObjectType.Inference
+					objects = container.Plan.ObjectId.ObjectType == ObjectType.MetricPool
 						? container.Metadata.Metrics.Select(item => item.ObjectId)
 						: Enumerable.Empty<ObjectId>()
 				})
@@ -173,7 +173,7 @@ namespace Ixbedor.Insight.Node.Services
 				using (log.StartStopwatch("Building assembly for {0}", serverPlan.ServerKey))
 				{
 					Ixbedor.Insight.Node.ModelBuilder.Builder.Build(serverPlan, serverPlan.ServerKey, stream, projects, AssemblyVersion,
-						Node.Services.Properties.Settings.Default.UseBitOptimization);
+						Properties.Settings.Default.UseBitOptimization);
 				}
 
 				return stream.ToArray();
@@ -210,11 +210,11 @@ namespace Ixbedor.Insight.Node.Services
 				// here and disposed on failure.
 				assemblyBytes = VerifyAssembly(assemblyBytes, log) ?? GenerateAssembly(serverPlan, projects, log);
 
-				if (!String.IsNullOrEmpty(Node.Services.Properties.Settings.Default.SaveModelDllPath))
+				if (!String.IsNullOrEmpty(Properties.Settings.Default.SaveModelDllPath))
 				{
 					var random = Path.GetRandomFileName();
 					using (var fileStream = new FileStream(
-						Path.Combine(Node.Services.Properties.Settings.Default.SaveModelDllPath, "NodeModel-" + random + ".dll"),
+						Path.Combine(Properties.Settings.Default.SaveModelDllPath, "NodeModel-" + random + ".dll"),
 						FileMode.Create, FileAccess.Write))
 					using (var stream = new BinaryWriter(fileStream))
 							stream.Write(assemblyBytes);
@@ -259,17 +259,17 @@ namespace Ixbedor.Insight.Node.Services
 
 			switch (plan.ObjectId.ObjectType)
 			{
-				case ObjectType.Event:
-				case ObjectType.Entity:
-				case ObjectType.Inference:
-				case ObjectType.ServiceLevel:
+				case ObjectType.Record:
+				case ObjectType.Metric:
+				case ObjectType.MetricPool:
+				case ObjectType.TranslationTable:
 					return typeof(MetricsMartObjectContainer<>).MakeGenericType(modelType);
 
 				case ObjectType.Process:
 					// Process models name their step model type through this attribute, and it
 					// becomes the second generic argument.
 					var attribute = ModelMetadata.GetRequiredAttribute<ProcessStepModelTypeAttribute>(modelType);
-					return typeof(Node.Services.Processes.ProcessObjectContainer<,>).MakeGenericType(modelType, attribute.Value);
+					return typeof(Processes.ProcessObjectContainer<,>).MakeGenericType(modelType, attribute.Value);
 
 				default:
 					throw new InvalidOperationException($"Can not create a container for unsupported ObjectType: {plan.ObjectId.ObjectType}.");
@@ -295,7 +295,7 @@ namespace Ixbedor.Insight.Node.Services
 
 				using (Log.StartStopwatch("Loading project {0}", sourceId))
 				{
-					Projects[sourceId].Storage.LoadAllDocumentIntoCache(false);
+					((IxbeDor.Insight.DataDefs.IDocumentStorage)Projects[sourceId].Storage).LoadAllDocumentIntoCache(false);
 				}
 			}
 		}

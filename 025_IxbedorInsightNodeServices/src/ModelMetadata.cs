@@ -62,7 +62,7 @@ namespace Ixbedor.Insight.Node.Services
             var objectPlanAttribute = GetRequiredAttribute<ObjectPlanAttribute>(ModelType);
             ObjectPlanKey = objectPlanAttribute.Key;
             IsComplete = objectPlanAttribute.IsComplete;
-            ObjectId = GetRequiredAttribute<ObjectIdAttribute>(ModelType).GetObjectId();
+            ObjectId = ObjectIdAttribute.GetObjectId(GetRequiredAttribute<ObjectIdAttribute>(ModelType));
             DbName = GetRequiredAttribute<DbNameAttribute>(ModelType).Value;
             var metricPoolAttribute = ModelType.GetCustomAttribute<MetricPoolAttribute>();
             if(metricPoolAttribute != null)
@@ -75,7 +75,7 @@ namespace Ixbedor.Insight.Node.Services
             RowTimes = new FieldModelMetadataCollection();
             Metrics = new ObjectModelMetadataCollection<MetricModelMetadata>();
             // Duplicate linked process ids collapse into one entry.
-            LinkedProcesses = ModelType.GetCustomAttributes<LinkedProcessAttribute>().Select(attrubute => attrubute.GetObjectId()).ToHashSet().AsReadOnly();
+            LinkedProcesses = ModelType.GetCustomAttributes<LinkedProcessAttribute>().Select(attrubute => LinkedProcessAttribute.GetObjectId(attrubute)).ToHashSet().AsReadOnly();
             
             var items = new System.Collections.Generic.List<FieldModelMetadata>();
             foreach(var property in modelType.GetProperties(BindingFlags.Instance | BindingFlags.Public))
@@ -262,10 +262,10 @@ namespace Ixbedor.Insight.Node.Services
             var metric = Metrics[objectId];
             // Keeps every non-metric field plus only the requested metric, and the weight field
             // only for a weighted average. Example: fields A (dimension), W (weight), M1 (Sum), M2
-            // (WeightedAverage) give A, M1 for M1 and A, W, M2 for M2. The reference check works
+            // (Average) give A, M1 for M1 and A, W, M2 for M2. The reference check works
             // because the same instance was added to both Metrics and Fields.
-            var dimensions = Fields.Where(item => (item.Metadata.Kind != DimensionPurpose.Metric || ReferenceEquals(item, metric))
-                && (item.Metadata.Kind != DimensionPurpose.Weight || metric.Aggregation == AggregationKind.WeightedAverage)).Select(item => item.Metadata);
+            var dimensions = Fields.Where(item => (item.Metadata.Kind != DimensionPurpose.Value || ReferenceEquals(item, metric))
+                && (item.Metadata.Kind != DimensionPurpose.Weight || metric.Aggregation == AggregationKind.Average)).Select(item => item.Metadata);
 
             // The metric uses its own DbName, not the pool's.
             return new MetricObjectMetadata(objectId, metric.Metadata.DbName, MetricKind.Value, dimensions, metric.Aggregation, metric.ByTimeAggregation, MetricPoolCalculationInterval.Value);
@@ -349,7 +349,7 @@ namespace Ixbedor.Insight.Node.Services
                     var optimization = (item.Optimization != DimensionOptimizationPlan.Empty) ? $" -> {{ {item.Optimization} }}" : null;
                     // Marks the row-time field when its own kind is something else, giving for
                     // example "Dimension, RowTime".
-                    var kind = ((item.Metadata.Kind != DimensionPurpose.RowTime) && ReferenceEquals(item, RowTime))
+                    var kind = ((item.Metadata.Kind != DimensionPurpose.Time) && ReferenceEquals(item, RowTime))
                             ? $"{item.Metadata.Kind}, RowTime"
                             : item.Metadata.Kind.ToString();
                     if(item is MetricModelMetadata metric)

@@ -14,7 +14,7 @@ using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataProcessing.Processes;
-using IxbeDor.Insight.DatabaseManager;
+using IxbeDor.Insight.DataBaseManager;
 using Microsoft.VisualBasic.Devices;
 
 namespace Ixbedor.Insight.Node.Services
@@ -60,7 +60,7 @@ namespace Ixbedor.Insight.Node.Services
         private CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
         private readonly object RunningTasksLock = new object();
 
-        private LogWriter Log { get; } = LogWriter.Create(typeof(NodeService), synchronous: false);
+        private LogWriter Log { get; } = LogWriter.Create(typeof(NodeService));
 
         private LogWriter ErrorLog { get; }
 

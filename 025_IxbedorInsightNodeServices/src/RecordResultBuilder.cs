@@ -403,7 +403,7 @@ namespace Ixbedor.Insight.Node.Services
 				{
 					applyTranslations(Parameters.DrillDowns.Keys(), result.Rows);
 				}
-				if (Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Automatic))
+				if (Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals))
 				{
 					// Totals are translated as one row with no drill-down keys, so only series
 					// cells are affected.

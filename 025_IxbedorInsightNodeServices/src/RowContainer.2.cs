@@ -6,11 +6,10 @@ using System.Linq.Expressions;
 using System.Threading;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataProcessing;
-using Ixbedor.Insight.Node.Compiler.Expressions.Common;
 using Ixbedor.Insight.Node.Model;
 using Ixbedor.Insight.Node.Services.Optimizations;
 using static IxbeDor.Insight.Common.Diagnostics;
-using static IxbeDor.Insight.DataProcessing.StringExtensions;
+using TypeUtils = IxbeDor.Insight.Common.TypeUtils;
 
 namespace Ixbedor.Insight.Node.Services {
     internal sealed partial class RowContainer<TModel> {

@@ -9,15 +9,10 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 
 using Ixbedor.Insight.Node.Model;
-using Ixbedor.Insight.Node.Model.Kernel;
 using Ixbedor.Insight.Node.ModelBuilder;
-using Ixbedor.Insight.Node.Services.Diagnostics;
 using Ixbedor.Insight.Node.Services.Optimizations;
-using Ixbedor.Insight.Node.Utilities;
 
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataBaseManager.Common.IO;
-using IxbeDor.Insight.DataBaseManager.Common.Statements;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DBCore;
 

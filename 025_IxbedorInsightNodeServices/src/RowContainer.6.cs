@@ -12,7 +12,6 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataProcessing;
-using Convert = Ixbedor.Insight.Node.ModelBuilder.Convert;
 
 namespace Ixbedor.Insight.Node.Services
 {

@@ -1,4 +1,3 @@
-using Ixbedor.Insight.Node.Model.Processes;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

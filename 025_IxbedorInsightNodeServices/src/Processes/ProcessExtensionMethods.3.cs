@@ -5,7 +5,6 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataProcessing.Processes;
-using Ixbedor.Insight.Node.Model.Processes;
 
 namespace Ixbedor.Insight.Node.Services.Processes
 {

@@ -1,5 +1,4 @@
 using IxbeDor.Insight.Common.Exceptions;
-using Ixbedor.Insight.Node.Models.Processes;
 using System;
 
 namespace Ixbedor.Insight.Node.Services.Processes

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading;
-using Ixbedor.Insight.Node.Model.Entities;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Components.Process;
@@ -13,8 +12,6 @@ using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataProcessing.Processes;
-using IxbeDor.Insight.Node.ModelBuilder.Data;
-using IxbeDor.Insight.Node.Services.DataPresenters;
 
 namespace Ixbedor.Insight.Node.Services.Processes
 {
