@@ -57,24 +57,24 @@ namespace Ixbedor.Insight.Node.Services {
             var plan = DefaultPlan;
             var indexedKeys = plan.Dimensions.Take(plan.IndexingDepth).Select((dim, ind) => new KeyValuePair<string, int>(dim.Key, ind)).ToDictionary();
             var combinable = drilldowns.All(dd => {
-                // A drilldown can be grouped in the container only when it uses the dimension
-                // directly, not through a reference to another key, and the dimension is within
-                // the plan's indexing depth.
-                if(!dd.Dimension.Key.Equals(dd.Dimension.Reference, StringComparison.OrdinalIgnoreCase)) {
+                // A drilldown can be grouped in the container only when it is a dimension
+                // drill-down (not a time or process one) and the dimension is within the plan's
+                // indexing depth.
+                if(!dd.IsDimension) {
                     return false;
                 }
-                return indexedKeys.ContainsKey(dd.Dimension.Key);
+                return indexedKeys.ContainsKey(dd.DimensionId);
             });
             if(combinable) {
                 var container = IndManager.GetMatchedIndexedContainer(plan.Key);
                 if(container == null) {
                     return false;
                 }
-                var dimKeys = drilldowns.Where(dd => dd.Dimension.Key.Equals(dd.ModelDimension.DimensionId, StringComparison.OrdinalIgnoreCase)).Select(dd => dd.Dimension.Key).ToList();
+                var dimKeys = drilldowns.Where(dd => dd.IsDimension).Select(dd => dd.DimensionId).ToList();
                 if(dimKeys.Any()) {
                     var avgRowCount = dimKeys.Sum(key => {
                         var groupIndex = indexedKeys[key];
-                        var indexKeys = container.DimensionKeysMappings.Keys;
+                        var indexKeys = container.DimensionIndexSetMappings.Keys;
                         Dbg.Assert(indexKeys.Count > 0);
                         // The estimated group count grows with the dimension's indexing depth:
                         // with 10 mapping keys and depth index 1, groupCount is 10 / 2 * 2 = 10.

@@ -247,19 +247,19 @@ namespace Ixbedor.Insight.Node.Services
             {
                 EFilterType.NotEqual,
                 EFilterType.Equal,
-                EFilterType.In,
-                EFilterType.NotIn
+                EFilterType.WhereIn,
+                EFilterType.WhereNotIn
             };
 
             var fastForIndexedTypes = new HashSet<EFilterType>
             {
-                EFilterType.Contains,
-                EFilterType.StartWith,
-                EFilterType.EndWith,
+                EFilterType.Includes,
+                EFilterType.Starts,
+                EFilterType.Ends,
                 EFilterType.Greater,
-                EFilterType.GreaterEqual,
+                EFilterType.GreaterOrEqual,
                 EFilterType.Less,
-                EFilterType.LessEqual
+                EFilterType.LessOrEqual
             };
 
             // Text and comparison filters count as fast only on indexed dimensions, where they can
@@ -353,24 +353,24 @@ namespace Ixbedor.Insight.Node.Services
             {
                 var mappings = (IndexInfo<TDimension>[]) indexedContainer.DimensionIndexSetMappings[dimensionId];
 
-                var containsRule = AdjustFilters(fastFilters, EFilterType.Contains,
+                var containsRule = AdjustFilters(fastFilters, EFilterType.Includes,
                     (indexedValue, filterValue) => indexedValue.Contains(filterValue, StringComparison.InvariantCultureIgnoreCase), mappings,
                     transformation);
 
-                var startsWithRule = AdjustFilters(fastFilters, EFilterType.StartWith,
+                var startsWithRule = AdjustFilters(fastFilters, EFilterType.Starts,
                     (indexedValue, filterValue) => indexedValue.StartsWith(filterValue, StringComparison.InvariantCultureIgnoreCase), mappings,
                     transformation);
 
-                var endsWithRule = AdjustFilters(fastFilters, EFilterType.EndWith,
+                var endsWithRule = AdjustFilters(fastFilters, EFilterType.Ends,
                     (indexedValue, filterValue) => indexedValue.EndsWith(filterValue, StringComparison.InvariantCultureIgnoreCase), mappings,
                     transformation);
 
                 var compareFilterTypes = new HashSet<EFilterType>
                 {
                     EFilterType.Greater,
-                    EFilterType.GreaterEqual,
+                    EFilterType.GreaterOrEqual,
                     EFilterType.Less,
-                    EFilterType.LessEqual
+                    EFilterType.LessOrEqual
                 };
 
                 var satisfyRule = AdjustFiltersSatisfy(fastFilters.Where(i => compareFilterTypes.Contains(i.FilterType)).ToList(),
@@ -401,7 +401,7 @@ namespace Ixbedor.Insight.Node.Services
             var eqFilterTypes = new HashSet<EFilterType>
             {
                 EFilterType.Equal,
-                EFilterType.In
+                EFilterType.WhereIn
             };
             // Equal and In values are united. A row passes if its value is any of them.
             var positiveValues = new HashSet<TDimension>(GetValues<TDimension, TValue>(fastFilters, type, transformation, eqFilterTypes, true), comparer);
@@ -430,7 +430,7 @@ namespace Ixbedor.Insight.Node.Services
             var neqFilterTypes = new HashSet<EFilterType>
             {
                 EFilterType.NotEqual,
-                EFilterType.NotIn
+                EFilterType.WhereNotIn
             };
             // NotEqual and NotIn values are united, and rows holding any of them are dropped.
             var negativeValues = new HashSet<TDimension>(GetValues<TDimension, TValue>(fastFilters, type, transformation, 
@@ -492,7 +492,7 @@ namespace Ixbedor.Insight.Node.Services
                 if (values.Any())
                 {
                     var matched = mappings
-                        .Select(item => new {key = item, value = ValueConverter.ToString(item.Key)})
+                        .Select(item => new {key = item, value = ValueConverter.ToString(item.Value)})
                         .Where(b => values.Any(value => filterFunc(b.value, value)))
                         .Select(b => b.value)
                         .ToList();
@@ -534,7 +534,7 @@ namespace Ixbedor.Insight.Node.Services
             }
 
             var matchedValues = mappings
-                .Select(item => new { key = item, value = (object) item.Key})
+                .Select(item => new { key = item, value = (object) item.Value})
                 .Where(b => sourceFilters.All(c => filterFunc(c, b.value)))
                 .Select(b => b.value)
                 .ToList();
@@ -562,16 +562,16 @@ namespace Ixbedor.Insight.Node.Services
                 {
                     // in case of boolean type we assume that all crosskey values are NOT EQUAL,
                     // so adjust corresponding filter values
-                    if (type == MetadataType.Boolean && !isPositiveFilterType)
+                    if (type == MetadataType.Bool && !isPositiveFilterType)
                     {
-                        var all = MetadataBuilder.CurrentMetadata.DimensionMembers(filter.DimensionId).ToList();
+                        var all = new object[] { true, false }.Cast<TValue>().ToList();
 
-                        var transformValues = all.Select(value => transformation.Transformation(value));
+                        var transformValues = all.Select(value => transformation.Get(value));
                         var inverseList = transformValues.Where(member => !filter.Values.Contains(member)).ToList();
                         return inverseList;
                     }
 
-                    return filter.Values.Select(value => transformation.Transformation(value)).ToList();
+                    return filter.Values.Select(value => transformation.Get(value)).ToList();
                 })
                 .ToList();
 

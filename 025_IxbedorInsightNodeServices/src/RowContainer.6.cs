@@ -378,16 +378,16 @@ namespace Ixbedor.Insight.Node.Services
 
                     switch (item.Action)
                     {
-                        case EditRowAction.Modify:
+                        case EditRowAction.Add:
                             newRowset.Add(item.Row);
-                            // Modify sets the cursor to the edited index, not past it, so the
+                            // Add sets the cursor to the edited index, not past it, so the
                             // while loop above has already copied everything before it and the old
                             // row at that index is copied next.
                             lastSourceItemIndex = currentRowSetIndex;
                             break;
-                        case EditRowAction.Append:
+                        case EditRowAction.Update:
                             newRowset.Add(item.Row);
-                            // Append adds the new row and then skips the source row at this index.
+                            // Update adds the new row and then skips the source row at this index.
                             lastSourceItemIndex = currentRowSetIndex + 1;
                             break;
                         case EditRowAction.Delete:

@@ -2,6 +2,7 @@ namespace Ixbedor.Insight.Node.Services
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
 
     using IxbeDor.Insight.Common.TypeUtils;
 
@@ -47,6 +48,11 @@ namespace Ixbedor.Insight.Node.Services
             public IDictionary<string, double> DimensionAvgRowCountPerValue { get; private set; }
 
             public ETimeInterval Interval { get; }
+
+            /// <summary>
+            /// The number of rows in all row sets.
+            /// </summary>
+            public int Count => this.RowSets.Sum(rowSet => rowSet.Rows.Count);
 
             /// <summary>
             /// Returns null when the accessor finds no time for the row; indexes must be within

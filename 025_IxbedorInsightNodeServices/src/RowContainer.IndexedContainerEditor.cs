@@ -139,7 +139,7 @@ namespace Ixbedor.Insight.Node.Services
                 newRows =
                     updates.Where(updateGroup => !updateGroup.Key.HasValue)
                            .SelectMany(updateGroup => updateGroup, (updateGroup, update) => new { updateGroup, update })
-                           .Where(b => b.update.Action == EditRowAction.Insert)
+                           .Where(b => b.update.Action == EditRowAction.Add)
                            .Select(b => b.update.Row)
                            .ToList();
 
@@ -152,7 +152,7 @@ namespace Ixbedor.Insight.Node.Services
                 var model = default(TModel);
                 switch (row.Action)
                 {
-                    case EditRowAction.Insert:
+                    case EditRowAction.Add:
                         // The duplicate check is against the key index only, so two inserts with
                         // the same key in one batch both pass this check.
                         var modelKey = this.GetModelKey(row);
