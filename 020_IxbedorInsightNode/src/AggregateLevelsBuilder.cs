@@ -70,7 +70,7 @@ namespace Ixbedor.Insight.Node
                     // Row counts are kept out of the additive group even when their kind reports
                     // additive, so they are always computed directly rather than summed from finer
                     // levels.
-                    if (supportAdditive && kind.IsAdditive() && (kind != AggregationKind.RowCount))
+                    if (supportAdditive && kind.IsAdditive() && (kind != AggregationKind.CountAll))
                     {
                         sadditive.Add(item);
                         // Indexes stay parallel to the series list, so each level records the
@@ -96,7 +96,7 @@ namespace Ixbedor.Insight.Node
             };
 
             // No aggregation
-            if (parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.CalculateGrandTotal))
+            if (parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals))
             {
                 // The grand total uses an empty key list and all series. It is never mapped to
                 // records.
@@ -188,7 +188,7 @@ namespace Ixbedor.Insight.Node
                     // This is the same split as in the record query but without the
                     // supportAdditive switch, so additive kinds other than row count always go to
                     // the additive list.
-                    if (kind.IsAdditive() && (kind != AggregationKind.RowCount))
+                    if (kind.IsAdditive() && (kind != AggregationKind.CountAll))
                     {
                         sadditive.Add(item);
                         iadditive.Add(indexes[i]);
@@ -212,7 +212,7 @@ namespace Ixbedor.Insight.Node
             };
 
             // No aggregation
-            if (parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.CalculateGrandTotal))
+            if (parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals))
             {
                 addLevel(new Collection<QueryDrillDown>(), series, Enumerable.Range(0, series.Count).ToList());
             }
@@ -287,7 +287,7 @@ namespace Ixbedor.Insight.Node
             };
 
             // No aggregation
-            if (parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.CalculateGrandTotal) || !drillDowns.Any())
+            if (parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals) || !drillDowns.Any())
             {
                 addLevel(new Collection<QueryDrillDown>(), series, Enumerable.Range(0, series.Count).ToList());
             }

@@ -38,8 +38,8 @@ namespace Ixbedor.Insight.Node
 
          switch (kpi.Kind())
          {
-            case MetricKind.Analytic:
-            case MetricKind.Analytic2:
+            case MetricKind.StandardOnDemand:
+            case MetricKind.StandardSaved:
                var analyticKpi = (StandardMetric)kpi;
 
                DataSource dataSource = (DataSource)project.SolutionConfiguration.DataSource.Document;

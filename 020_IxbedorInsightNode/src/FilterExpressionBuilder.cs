@@ -189,7 +189,7 @@ namespace Ixbedor.Insight.Node
                 case EFilterType.Equal:
                     return equal(0);
 
-                case EFilterType.Identical:
+                case EFilterType.EqualsIgnoreCase:
                     return equal(0);
 
                 case EFilterType.NotEqual: 
@@ -202,34 +202,34 @@ namespace Ixbedor.Insight.Node
                         Expression.LessThanOrEqual(values[0], testParameter),
                         Expression.LessThanOrEqual(testParameter, values[1]));
 
-                case EFilterType.NotBetween:
+                case EFilterType.Range:
                     return Expression.And(
                         Expression.LessThanOrEqual(values[0], testParameter),
                         Expression.LessThan(testParameter, values[1]));
 
-                case EFilterType.LessThan:
+                case EFilterType.Less:
                     return Expression.LessThan(testParameter, values[0]);
 
-                case EFilterType.LessThanOrEqual:
+                case EFilterType.LessOrEqual:
                     return Expression.LessThanOrEqual(testParameter, values[0]);
 
-                case EFilterType.GreaterThan:
+                case EFilterType.Greater:
                     return Expression.GreaterThan(testParameter, values[0]);
 
-                case EFilterType.GreaterThanOrEqual:
+                case EFilterType.GreaterOrEqual:
                     return Expression.GreaterThanOrEqual(testParameter, values[0]);
 
-                case EFilterType.StartsWith:                    
+                case EFilterType.Starts:                    
                     return Expression.Call(testParameter, StringsHelper.StartsWithInfo, values[0],
                         Expression.Constant(true), Expression.Constant(culture, typeof(CultureInfo)));
 
-                case EFilterType.EndsWith:                    
+                case EFilterType.Ends:                    
                     return Expression.Call(testParameter, StringsHelper.EndsWithInfo, values[0],
                         Expression.Constant(true), Expression.Constant(culture, typeof(CultureInfo)));
 
                 // IndexOf of zero or more means the operand occurs in the tested string, ignoring
                 // case.
-                case EFilterType.Contains:                    
+                case EFilterType.Includes:                    
                     return Expression.GreaterThanOrEqual(Expression.Call(testParameter, StringsHelper.IndexOfInfo, values[0],Expression.Constant(StringComparison.InvariantCultureIgnoreCase)),Expression.Constant(0));
 
                 case EFilterType.Like:
@@ -242,14 +242,14 @@ namespace Ixbedor.Insight.Node
                 case EFilterType.Or:
                     return Expression.Or(values[0], values[1]);
 
-                case EFilterType.IsNotBlank:
+                case EFilterType.IsNotNull:
                     return Expression.NotEqual(testParameter, Expression.Constant(null));
 
-                case EFilterType.IsBlank:
+                case EFilterType.IsNull:
                     return Expression.Equal(testParameter, Expression.Constant(null));
 
                 // Builds a chain of ORs over equality with each value, so one match suffices.
-                case EFilterType.OneOf:
+                case EFilterType.WhereIn:
                         Expression expression = null;
                         foreach (var item in values.Select((item, idx) => equal(idx)))
                         {
@@ -259,7 +259,7 @@ namespace Ixbedor.Insight.Node
                         return expression;
 
                 // Requires inequality with every value; AndAlso stops at the first equal value.
-                case EFilterType.NotOneOf:
+                case EFilterType.WhereNotIn:
                         Expression expr = null;
                         foreach (var item in values.Select((item, idx) => Expression.Not(equal(idx))))
                         {

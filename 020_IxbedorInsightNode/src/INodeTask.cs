@@ -4,12 +4,8 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using IxbeDor.Insight.DataDefs.Components;
-using IxbeDor.Insight.DataDefs.DBSchemas;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
-using IxbeDor.Insight.DataDefs.Operations;
 using IxbeDor.Insight.DataProcessing;
-using IxbeDor.Insight.DataProcessing.Operations;
-using IxbeDor.Insight.DBCore.Tables;
 
 namespace Ixbedor.Insight.Node
 {

@@ -175,7 +175,7 @@ namespace Ixbedor.Insight.Node
       // kind switch.
       var isRatioFunc = new Func<SourceId, ObjectId?, bool>((SourceId sourceId, ObjectId? objectId) =>
       {
-        if (!objectId.HasValue || objectId.Value.ObjectType != ObjectType.MetricDefinition)
+        if (!objectId.HasValue || objectId.Value.ObjectType != ObjectType.Metric)
           return false;
 
         Project project = GetProject(sourceId);
@@ -199,7 +199,7 @@ namespace Ixbedor.Insight.Node
       {
         return NodeSummaryTypeTask.Create(this, parameters);
       }
-      else if (parameters.ObjectId.Value.ObjectType == ObjectType.MetricDefinition)
+      else if (parameters.ObjectId.Value.ObjectType == ObjectType.Metric)
       {
         Project project = GetProject(parameters.SourceId);
         MetricDefinition definition = project.Metrics[parameters.ObjectId.Value];
@@ -259,16 +259,16 @@ namespace Ixbedor.Insight.Node
       {
         switch (parameters.ObjectId.Value.ObjectType)
         {
-          case ObjectType.DimensionDefinition:
+          case ObjectType.Record:
             if (parameters.IsAutoMetricQuery())
               return CreateAutoMetricTask(parameters);
             else
               return CreateRecordTask(parameters);
 
-          case ObjectType.Dimension:
+          case ObjectType.TranslationTable:
             return CreateSingleObjectTask(parameters);
 
-          case ObjectType.MetricDefinition:
+          case ObjectType.Metric:
           case ObjectType.MetricPool:
             return CreateMetricTask(parameters);
 
@@ -359,7 +359,7 @@ namespace Ixbedor.Insight.Node
         {
           switch (key.Kind)
           {
-            case DrillDownKind.Process:
+            case DrillDownKind.SwimlaneGroup:
               return string.Format("SG - {0}", key.ProcessId.Name);
 
             case DrillDownKind.ProcessFilterDefinition:

@@ -83,7 +83,7 @@ namespace Ixbedor.Insight.Node
 			if (calculation == null) throw new ArgumentNullException(nameof(calculation));
 			if (parameters == null) throw new ArgumentNullException(nameof(parameters));
 			if (parameters.ObjectId == null) throw new ArgumentException("parameters.ObjectId == null", nameof(parameters));
-			if (parameters.ObjectId.Value.ObjectType != ObjectType.DerivedMetric) throw new ArgumentException($"ObjectQueryParameters::ObjectId = {parameters.ObjectId}, not {ObjectType.DerivedMetric}.", nameof(parameters));
+			if (parameters.ObjectId.Value.ObjectType != ObjectType.Metric) throw new ArgumentException($"ObjectQueryParameters::ObjectId = {parameters.ObjectId}, not {ObjectType.Metric}.", nameof(parameters));
 
 			var project = calculation.GetProject(parameters.SourceId);
 			var metric = (DerivedMetric)project.Metrics[parameters.ObjectId.Value];
@@ -223,12 +223,11 @@ namespace Ixbedor.Insight.Node
 			ObjectId processId;
 			switch (metric.Kind())
 			{
-				case MetricKind.ValueStream:
-				case MetricKind.Fact:
+				case MetricKind.StandardOnDemand:
+				case MetricKind.StandardSaved:
 					processId = ObjectId.MetricPool(project.MetricPools[metric.ParentId]);
 					break;
-				case MetricKind.Process:
-				case MetricKind.Interaction:
+				case MetricKind.ProcessOnDemand:
 					processId = metricId;
 					break;
 				default:
@@ -239,10 +238,10 @@ namespace Ixbedor.Insight.Node
 			// Children keep totals undeletable when the parent asks for that, or when the first
 			// drill-down is a dimension the operand metric lacks, since the child cannot split by
 			// it and its total must stay.
-			var childrenDrilldownMode = parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.DonNotAllowDelete)
+			var childrenDrilldownMode = parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals)
 										|| basisReferenceDrilldown != null
 										&& basisReferenceDrilldown.Key.IsDimension
-										&& !metric.Dimensions.Contains(basisReferenceDrilldown.Key.DimensionId) ? CalculateTotalsMode.DonNotAllowDelete : CalculateTotalsMode.None;
+										&& !metric.Dimensions.Contains(basisReferenceDrilldown.Key.DimensionId) ? CalculateTotalsMode.Totals : CalculateTotalsMode.None;
 
 			var childrenFilters = metricFilters.Where(item => key.Dimensions.Contains(item.Key));
 
@@ -255,14 +254,14 @@ namespace Ixbedor.Insight.Node
 				{
 					switch (drillDownKey.Kind)
 					{
-						case DrillDownKind.Total:
+						case DrillDownKind.DateTime:
 							return true;
 						case DrillDownKind.Dimension:
 							return key.Dimensions.Contains(drillDownKey.DimensionId);
-						case DrillDownKind.Process:
-						case DrillDownKind.RelatedProcess:
-						case DrillDownKind.RelatedFact:
-						case DrillDownKind.RelatedValueStream:
+						case DrillDownKind.SwimlaneGroup:
+						case DrillDownKind.ProcessFilterDefinition:
+						case DrillDownKind.ProcessStep:
+						case DrillDownKind.ProcessTransition:
 							return newMetricProcessDimencions.IsLinkedToProcess(drillDownKey.ProcessId);
 						default:
 							return false;
@@ -395,12 +394,12 @@ namespace Ixbedor.Insight.Node
 
 			// Other cells and total cells are only recomputed when the matching totals mode flag
 			// is set; otherwise they keep the joined operand values.
-			if (Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.RemoveSubTotals))
+			if (Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Others))
 			{
 				replace(result.OtherCells);
 			}
 
-			if (Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.DonNotAllowDelete))
+			if (Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals))
 			{
 				replace(result.TotalCells);
 			}

@@ -112,7 +112,7 @@ namespace Ixbedor.Insight.Node
                 AllSerieses = { resultSeries },
                 DrillDowns = { drillDown },
                 Paging = new PagingOption(drillDownFilter.StartIndex, drillDownFilter.Count),
-                CalculateTotalsMode = CalculateTotalsMode.Off,
+                CalculateTotalsMode = CalculateTotalsMode.None,
                 DimensionIdFilters = { parameters.DimensionIdFilters },
                 ProcessFilter = parameters.ProcessFilter,
                 ProcessFilterValues = { parameters.GetProcessFilterValues(resultSeries, project) },

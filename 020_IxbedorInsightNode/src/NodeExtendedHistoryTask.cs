@@ -119,7 +119,7 @@ namespace Ixbedor.Insight.Node
                         (o, h) => h == 0 ? null : (double?)o / h);
                     return cells => CalculateExtendedHistory(cells, intCalculator);
 
-                case ETypeKind.Double:
+                case ETypeKind.Float:
                     var doubleCalculator = GetCalculateFunction<double?>(
                         History,
                         (o, h) => (o ?? 0d) - (h ?? 0d),

@@ -35,7 +35,7 @@ namespace Ixbedor.Insight.Node
 
 			// Translation lookups are added only when the query does not itself target a
 			// translation object.
-			if (!parameters.ObjectId.HasValue || parameters.ObjectId.Value.ObjectType != ObjectType.Translation)
+			if (!parameters.ObjectId.HasValue || parameters.ObjectId.Value.ObjectType != ObjectType.TranslationTable)
 			{
 				return GetTranslations(parameters).Select(item => calculation.CreateSimpleTask(item)).ToList().AsReadOnly();
 			}

@@ -99,7 +99,7 @@ namespace Ixbedor.Insight.Node
 				}
 			}
 
-			if (parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Grand))
+			if (parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals))
 			{
 				// The grand total is only built for a bounded time range that has at least one
 				// drill-down.
@@ -210,7 +210,7 @@ namespace Ixbedor.Insight.Node
 
 			// When only totals were produced, a row with no drill-downs carrying the total cells
 			// is added so the table still has a partial row set.
-			if (Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Grand) && resultTable.PartialRows.Count == 0)
+			if (Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals) && resultTable.PartialRows.Count == 0)
 			{
 				var dummyRow = new ResultRow(new ItemCollection<ResultDrillDown>(), resultTable.TotalCells);
 				resultTable.PartialRows.Add(new ItemCollection<DrillDownKey>(), new ItemCollection<ResultRow>{ dummyRow });

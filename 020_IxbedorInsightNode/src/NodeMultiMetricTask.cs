@@ -163,7 +163,7 @@ namespace Ixbedor.Insight.Node
         /// </summary>
         private static bool HasTotalsWithFinalFilter(ObjectQueryParameters parameters)
         {
-            if ((parameters.CalculateTotalsMode & CalculateTotalsMode.OnlyTotals) == CalculateTotalsMode.OnlyTotals)
+            if ((parameters.CalculateTotalsMode & CalculateTotalsMode.Totals) == CalculateTotalsMode.Totals)
             {
                 if (parameters.FinalFilters.Any())
                 {
@@ -302,7 +302,7 @@ namespace Ixbedor.Insight.Node
             ObjectReference container = source.Source;
             switch (container.ObjectId.ObjectType)
             {
-                case ObjectType.AutoMetric:
+                case ObjectType.Record:
                     return GetAutoMetricSeriesParameters(calculation, parameters, toRemove);
                 case ObjectType.Metric:
                     return GetMetricSeriesParameters(calculation, parameters, toRemove);
@@ -375,14 +375,13 @@ namespace Ixbedor.Insight.Node
 
             switch (metric.Kind())
             {
-                case MetricKind.HasPoolAggregation:
-                case MetricKind.ProcessMap:
+                case MetricKind.StandardOnDemand:
+                case MetricKind.StandardSaved:
                     // Pool-aggregated and process-map metrics are computed against their parent
                     // metric pool, so the query targets the pool rather than the metric itself.
                     objectId = ObjectId.MetricPool(project.MetricPools[metric.ParentId, null]);
                     break;
-                case MetricKind.InstantAggregation:
-                case MetricKind.LinkedDocuments:
+                case MetricKind.ProcessOnDemand:
                     objectId = series.Source.ObjectId;
                     break;
                 default:
@@ -441,12 +440,12 @@ namespace Ixbedor.Insight.Node
                                                            {
                                                                case DrillDownKind.Dimension:
                                                                    return dimensions.Contains(key.DimensionId);
-                                                               case DrillDownKind.InstanceID:
-                                                               case DrillDownKind.Calendar:
-                                                               case DrillDownKind.ActivityID:
-                                                               case DrillDownKind.LocationId:
+                                                               case DrillDownKind.SwimlaneGroup:
+                                                               case DrillDownKind.ProcessFilterDefinition:
+                                                               case DrillDownKind.ProcessStep:
+                                                               case DrillDownKind.ProcessTransition:
                                                                    return linkedProcesses.Contains(key.ProcessId);
-                                                               case DrillDownKind.Metric:
+                                                               case DrillDownKind.DateTime:
                                                                    return true;
                                                                default:
                                                                    throw DrillDownKey.UnsupportedKind(key);
@@ -576,7 +575,7 @@ namespace Ixbedor.Insight.Node
             // filters and the top/bottom filter, so it yields one total row over the base data.
             var totals = new ObjectQueryParameters(parameters, true, series => new QuerySeries(series, true) {ResultFilter = null })
                          {
-                             CalculateTotalsMode = CalculateTotalsMode.OnlyTotals,
+                             CalculateTotalsMode = CalculateTotalsMode.Totals,
                              DrillDownFilter = null
                          };
 
@@ -606,11 +605,11 @@ namespace Ixbedor.Insight.Node
             // (NotIn), giving the remainder. The full totals mode restricts to them (In).
             if (filter != null && filter.HasValues)
             {
-                if (totalsMode == CalculateTotalsMode.OnlyTotalsWithoutOthers)
+                if (totalsMode == CalculateTotalsMode.Others)
                 {
                     setFilterValues(filter.DimensionId(), filter.Values, true);
                 }
-                else if (totalsMode == CalculateTotalsMode.OnlyTotals)
+                else if (totalsMode == CalculateTotalsMode.Totals)
                 {
                     setFilterValues(filter.DimensionId(), filter.Values, false);
                 }
@@ -618,7 +617,7 @@ namespace Ixbedor.Insight.Node
 
             // When the result holds partial rows, totals are restricted to the values of the
             // single-key partial row set. The First call throws if no such set exists.
-            if (result.HasPartialRows && totalsMode != CalculateTotalsMode.OnlyTotalsWithoutOthers)
+            if (result.HasPartialRows && totalsMode != CalculateTotalsMode.Others)
             {
                 var partialKeys = result.PartialRows.Keys.First(key => key.Count == 1);
                 ItemCollection<ResultRow> rows = result.PartialRows[partialKeys];
@@ -633,12 +632,12 @@ namespace Ixbedor.Insight.Node
 
                 switch (key.Kind)
                 {
-                    case DrillDownKind.InstanceID:
-                    case DrillDownKind.Calendar:
-                    case DrillDownKind.ActivityID:
-                    case DrillDownKind.LocationId:
+                    case DrillDownKind.SwimlaneGroup:
+                    case DrillDownKind.ProcessFilterDefinition:
+                    case DrillDownKind.ProcessStep:
+                    case DrillDownKind.ProcessTransition:
                         break;
-                    case DrillDownKind.Metric:
+                    case DrillDownKind.DateTime:
                     {
                         // For time drill-downs, each row value becomes one interval of the key's
                         // frequency. For example, a monthly value of 15 March yields the range
@@ -749,13 +748,13 @@ namespace Ixbedor.Insight.Node
             // includeOthersInTotals passes the full mode, which may include the OtherTotals flag,
             // to CalculateTotals. Otherwise plain OnlyTotals is used.
             IEnumerable<ResultCell> totals = 
-                (this.Parameters.CalculateTotalsMode & CalculateTotalsMode.OnlyTotals) == CalculateTotalsMode.OnlyTotals ? 
-                await this.CalculateTotals(result, includeOthersInTotals ? this.Parameters.CalculateTotalsMode : CalculateTotalsMode.OnlyTotals, cancellationToken).ConfigureAwait(false) : 
+                (this.Parameters.CalculateTotalsMode & CalculateTotalsMode.Totals) == CalculateTotalsMode.Totals ? 
+                await this.CalculateTotals(result, includeOthersInTotals ? this.Parameters.CalculateTotalsMode : CalculateTotalsMode.Totals, cancellationToken).ConfigureAwait(false) : 
                 Enumerable.Repeat(ResultCell.Empty, this.Parameters.Serieses.Count);
 
             IEnumerable<ResultCell> otherses =
-                (this.Parameters.CalculateTotalsMode & CalculateTotalsMode.OtherTotals) == CalculateTotalsMode.OtherTotals ?
-                    await this.CalculateTotals(result, CalculateTotalsMode.OnlyTotalsWithoutOthers, cancellationToken).ConfigureAwait(false) :
+                (this.Parameters.CalculateTotalsMode & CalculateTotalsMode.Others) == CalculateTotalsMode.Others ?
+                    await this.CalculateTotals(result, CalculateTotalsMode.Others, cancellationToken).ConfigureAwait(false) :
                     null;
             
             if (totals != null || otherses != null)
@@ -849,7 +848,7 @@ namespace Ixbedor.Insight.Node
             
             // Without a final filter the base already produced the regular totals. Only the
             // "other" totals need this extra pass.
-            if ((this.Parameters.CalculateTotalsMode & CalculateTotalsMode.OtherTotals) == CalculateTotalsMode.OtherTotals)
+            if ((this.Parameters.CalculateTotalsMode & CalculateTotalsMode.Others) == CalculateTotalsMode.Others)
             {
                 processed1 = await this.
                     WithTotalsAndOthers(

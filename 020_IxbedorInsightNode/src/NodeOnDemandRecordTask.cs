@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Ixbedor.Insight.Node.OnDemand;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.OnDemandCalculation;
-using IxbeDor.Insight.DataDefs.Expressions;
 using IxbeDor.Insight.DataProcessing;
 using JetBrains.Annotations;
 
@@ -187,7 +184,7 @@ namespace Ixbedor.Insight.Node
                     // kind.
                     var aggregation = !series.Source.HasName &&
                         rollUp.RollUpType == KPITypeData.EStatementType.Expression
-                        ? AggregationKind.Expression
+                        ? (AggregationKind?)null
                         : rollUp.RollUpType.AsAggregationKind();
 
                     descriptions.Add(series, new NodeOnDemandSource.ValueDescription(
@@ -208,7 +205,7 @@ namespace Ixbedor.Insight.Node
                 {
                     weightKey,
                     description = new NodeOnDemandSource.ValueDescription(
-                        AggregationKind.CalculatedWeight, dimension, null, null, false)
+                        AggregationKind.Sum, dimension, null, null, false)
                 };
 
             // Series descriptions and weight descriptions go in separately, and weights are keyed

@@ -1,6 +1,5 @@
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
-using IxbeDor.Insight.DataDefs.Operations;
 using IxbeDor.Insight.DataProcessing;
 
 namespace Ixbedor.Insight.Node

@@ -207,9 +207,9 @@ namespace Ixbedor.Insight.Node
                 {
                     case DrillDownKind.Dimension:
                         return new ColumnKey(key.DimensionId);
-                    case DrillDownKind.Process:
-                    case DrillDownKind.ProcessSalesTransactionCount:
-                    case DrillDownKind.ProcessTimeDimension:
+                    case DrillDownKind.SwimlaneGroup:
+                    case DrillDownKind.ProcessStep:
+                    case DrillDownKind.ProcessTransition:
                         return new ColumnKey(null, processId: key.ProcessId);
                     case DrillDownKind.ProcessFilterDefinition:
                         return new ColumnKey(null, processId: key.ProcessId, processFilterDefinitionId: key.ProcessFilterDefinitionId);
@@ -232,7 +232,7 @@ namespace Ixbedor.Insight.Node
 
             public static ColumnKey WeightFrom(string dimensionId)
             {
-                return new ColumnKey(dimensionId, AggregationKind.Weight);
+                return new ColumnKey(dimensionId, AggregationKind.Sum);
             }
 
             public string DimensionId { get; }

@@ -91,7 +91,7 @@ namespace Ixbedor.Insight.Node
 				foreach (var parameter in TransposedRequest.TransposedParameters) {
 					// With vertical totals, single-key sub-queries on a key outside the requested
 					// drill downs stay unfiltered so totals cover all values.
-					if (Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Vertical) && parameter.DrillDowns.Count == 1 && !Parameters.DrillDowns.Contains(parameter.DrillDowns.First())) {
+					if (Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals) && parameter.DrillDowns.Count == 1 && !Parameters.DrillDowns.Contains(parameter.DrillDowns.First())) {
 						continue;
 					}
 					// This mutates the shared request parameters, so running the task again adds

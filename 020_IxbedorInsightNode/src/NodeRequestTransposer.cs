@@ -106,7 +106,7 @@ namespace Ixbedor.Insight.Node
                 .ToList();
 
             DrillDownKey? totalDrillDown = null;
-            if (parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Base))
+            if (parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals))
             {
                 // The totals query keeps none of the request's own drill-downs, only the
                 // transposed fields of the first level. Join later finds it by its single
@@ -630,7 +630,7 @@ namespace Ixbedor.Insight.Node
                     .ToDictionary();
 
                 IList<ResultCell> totals = null;
-                if (Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Base))
+                if (Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals))
                 {
                     var key = TotalDrillDown.Value;
                     // First throws if no sub-result has exactly the total drill-down, so the

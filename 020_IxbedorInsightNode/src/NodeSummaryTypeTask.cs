@@ -103,7 +103,7 @@ internal sealed class NodeSummaryTypeTask : NodeMultiTask
 			{
 				MetricIntervalOptions = parameters.MetricIntervalOptions.WithSummaryType(summaryType),
 				CalculateSubTotals = false,
-				CalculateTotalsMode = parameters.DrillDowns.Any() ? parameters.CalculateTotalsMode : CalculateTotalsMode.TotalsByColumns,
+				CalculateTotalsMode = parameters.DrillDowns.Any() ? parameters.CalculateTotalsMode : CalculateTotalsMode.Totals,
 			};
 
 			newQueryParameters.ApplyUserDefinedIntrerval(calculation);
@@ -172,7 +172,7 @@ internal sealed class NodeSummaryTypeTask : NodeMultiTask
 
 		// Column totals are skipped for right-open time intervals and when there are no
 		// drill-downs. The main child already yields totals in that case.
-		if ((parameters.CalculateTotalsMode & CalculateTotalsMode.TotalsByColumns) == CalculateTotalsMode.TotalsByColumns && !parameters.TimeInterval.IsRightInfinity && parameters.DrillDowns.Count > 0)
+		if ((parameters.CalculateTotalsMode & CalculateTotalsMode.Totals) == CalculateTotalsMode.Totals && !parameters.TimeInterval.IsRightInfinity && parameters.DrillDowns.Count > 0)
 		{
 			var newQueryParameters = new ObjectQueryParameters(
 				parameters, true, series => new QuerySeries(series, true)
@@ -309,7 +309,7 @@ internal sealed class NodeSummaryTypeTask : NodeMultiTask
 			}
 		}
 
-		if ((Parameters.CalculateTotalsMode & CalculateTotalsMode.TotalsByColumns) == CalculateTotalsMode.TotalsByColumns || !Parameters.DrillDowns.Any())
+		if ((Parameters.CalculateTotalsMode & CalculateTotalsMode.Totals) == CalculateTotalsMode.Totals || !Parameters.DrillDowns.Any())
 		{
 			// Only when no partial rows were produced are the total cells exposed as a single
 			// non-total row with empty keys.

@@ -40,9 +40,9 @@ namespace Ixbedor.Insight.Node
 
             // ObjectId is nullable; the null check above must come first or reading Value would
             // throw.
-            if (parameters.ObjectId.Value.ObjectType != ObjectType.AutoMetric)
+            if (parameters.ObjectId.Value.ObjectType != ObjectType.Record)
             {
-                throw new ArgumentException($"ObjectQueryParameters::ObjectId is {parameters.ObjectId}, not {ObjectType.AutoMetric}.", nameof(parameters));
+                throw new ArgumentException($"ObjectQueryParameters::ObjectId is {parameters.ObjectId}, not {ObjectType.Record}.", nameof(parameters));
             }
 
             var recordTask = NodeRecordTask.CreateForAutoMetric(calculation, parameters);

@@ -522,10 +522,10 @@ namespace Ixbedor.Insight.Node
                 case ObjectExpressionKind.Not:
                 case ObjectExpressionKind.BitwiseNot:
                     return Expression.Not(value);
-                case ObjectExpressionKind.UnaryPlus:
+                case ObjectExpressionKind.Plus:
                     return Expression.UnaryPlus(value);
                 // Negation is checked, so negating int.MinValue throws OverflowException.
-                case ObjectExpressionKind.UnaryMinus:
+                case ObjectExpressionKind.Minus:
                     return Expression.NegateChecked(value);
                 default:
                     throw ObjectExpression.UnexpectedKind(kind);
@@ -550,13 +550,13 @@ namespace Ixbedor.Insight.Node
             {
                 // The logical and bitwise kinds map to the same node. On bool this is a
                 // non-short-circuit logical operation; on int it is bitwise.
-                case ObjectExpressionKind.LogicalAnd:
+                case ObjectExpressionKind.And:
                 case ObjectExpressionKind.BitwiseAnd:
                     return Expression.And(left, right);
-                case ObjectExpressionKind.LogicalOr:
+                case ObjectExpressionKind.Or:
                 case ObjectExpressionKind.BitwiseOr:
                     return Expression.Or(left, right);
-                case ObjectExpressionKind.BitwiseExclOr:
+                case ObjectExpressionKind.BitwiseXor:
                     return Expression.ExclusiveOr(left, right);
                 case ObjectExpressionKind.Equal:
                     return Equals(left, right, isIgnoreCase);
@@ -588,7 +588,7 @@ namespace Ixbedor.Insight.Node
                 // DivideByZeroException, while double gives Infinity or NaN.
                 case ObjectExpressionKind.Divide:
                     return Expression.Divide(left, right);
-                case ObjectExpressionKind.Modulus:
+                case ObjectExpressionKind.Modulo:
                     return Expression.Modulo(left, right);
                 default:
                     throw ObjectExpression.UnexpectedKind(kind);

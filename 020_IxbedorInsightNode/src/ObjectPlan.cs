@@ -57,7 +57,7 @@ namespace Ixbedor.Insight.Node
             SourceId = sourceId;
             ObjectId = objectId;
             // New plans default to daily collection until the caller changes it.
-            Frequency = Frequency.Day;
+            Frequency = Frequency.Days;
             // Both collections start empty and have private setters, so callers fill them in place
             // rather than replacing them.
             Dimensions = new DimensionPlanCollection();

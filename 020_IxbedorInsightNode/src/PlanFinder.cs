@@ -65,7 +65,7 @@ namespace Ixbedor.Insight.Node {
             if (plan == null)
                 throw new ArgumentNullException("plan");
 
-            var metadataService = MetadataService.Create(projects);
+            var metadataService = new MetadataService(sourceId => projects[sourceId]);
             return Create(metadataService, new[] {plan});
         }
 

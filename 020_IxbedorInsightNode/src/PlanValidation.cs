@@ -86,9 +86,9 @@ namespace Ixbedor.Insight.Node
             switch (objectType)
             {
                 case ObjectType.Record:
-                case ObjectType.Analytics:
-                case ObjectType.Item:
-                case ObjectType.Incident:
+                case ObjectType.MetricPool:
+                case ObjectType.TranslationTable:
+                case ObjectType.Process:
                     break;
                 default:
                     // An unsupported type is reported but checking continues, so one plan can
@@ -116,7 +116,7 @@ namespace Ixbedor.Insight.Node
 
             // An item plan is accepted when either of these two dimensions is present, and
             // reported only when both are missing.
-            if ((objectType == ObjectType.Item) && !dimensions.Contains("Item Id") &&
+            if ((objectType == ObjectType.TranslationTable) && !dimensions.Contains("Item Id") &&
                 !dimensions.Contains("Name"))
             {
                 yield return string.Format(

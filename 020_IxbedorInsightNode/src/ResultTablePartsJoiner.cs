@@ -64,7 +64,7 @@ namespace Ixbedor.Insight.Node
                 var joined = Join(tables, mapping, byOrder);
                 // A level with no drilldowns yields one row, and with row totals on, it becomes
                 // the table totals instead of a partial block.
-                if (level.Key.Count == 0 && Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Rows) && joined.HasRows())
+                if (level.Key.Count == 0 && Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals) && joined.HasRows())
                 {
                     result.TotalCells.AddRange(joined.GetRows().First().Values);
                 }
@@ -349,7 +349,7 @@ namespace Ixbedor.Insight.Node
             // A drilldown shows all values when the request asks for it or its translation table
             // does, but never when it is the drilldown being filtered.
             return
-                (Parameters.ShowAllDimensionValues == ShowAllDimensionValues.TableCode || translationTable.ShowAllValues) &&
+                (Parameters.ShowAllDimensionValues == ShowAllDimensionValues.Yes || translationTable.ShowAllValues) &&
                 (Parameters.DrillDownFilter == null || Parameters.DrillDownFilter.DrillDown.Key != drillDown.Key);
         }
 
@@ -796,7 +796,7 @@ namespace Ixbedor.Insight.Node
             {
                 // totals are joined only for the part with the shortest drilldowns
                 bool joinTotal = part.Key.Count == maxDrillDownsCount &&
-                                 Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Rows) &&
+                                 Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals) &&
                                  part.Any(item => item.ResultTable.TotalCells.Any());
 
                 // Records queries without drilldowns have no key to match rows on, so their rows

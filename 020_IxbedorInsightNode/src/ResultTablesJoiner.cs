@@ -44,7 +44,7 @@ namespace Ixbedor.Insight.Node
             var result = new ResultTable(null, null, null, null);
             result.PartialRows.AddRange(rowsParts);
 
-            if (parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.CalculateSeriesSummary))
+            if (parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals))
             {
                 // Total cells are appended in results order, which matches the offsets
                 // OrderByMappings computes from the same collection.

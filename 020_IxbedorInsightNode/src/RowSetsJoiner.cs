@@ -46,7 +46,7 @@ namespace Ixbedor.Insight.Node
                     case EJoinType.Right:
                     case EJoinType.LeftOuter:
                     case EJoinType.RightOuter:
-                    case EJoinType.FullOuter:
+                    case EJoinType.FullJoin:
                         return OutherJoin(first, second, comparer, joinType);
                     default:
                         throw new ArgumentOutOfRangeException(nameof(joinType), joinType, null);
@@ -72,7 +72,7 @@ namespace Ixbedor.Insight.Node
         {
             // When this is true, first is the side whose every row is kept. For Right joins the
             // sides are swapped so that the kept side is always passed as left.
-            var reverseJoin = joinType == EJoinType.Left || joinType == EJoinType.LeftOuter || joinType == EJoinType.FullOuter;
+            var reverseJoin = joinType == EJoinType.Left || joinType == EJoinType.LeftOuter || joinType == EJoinType.FullJoin;
             var left = reverseJoin ? first : second;
             var right = reverseJoin ? second : first;
 
@@ -82,7 +82,7 @@ namespace Ixbedor.Insight.Node
                 // After a swap the plan is reversed so its left-hand tests and hashes apply to the
                 // new left set.
                 rows = DoHashJoin(left, right, reverseJoin ? conditionPlan : conditionPlan.GetReversed(),
-                                  true, joinType == EJoinType.FullOuter);
+                                  true, joinType == EJoinType.FullJoin);
             }
             else
             {
@@ -100,7 +100,7 @@ namespace Ixbedor.Insight.Node
                         temp.Add(leftItem.Concat(right.EmptyRow()));
                 }
 
-                if (joinType == EJoinType.FullOuter)
+                if (joinType == EJoinType.FullJoin)
                 {
                     // This scans every left row for each right row, which is quadratic, but only
                     // for FullOuter on the nested-loop path.

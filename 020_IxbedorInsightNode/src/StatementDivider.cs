@@ -54,7 +54,7 @@ namespace Ixbedor.Insight.Node
                 TimeDimensionId = timeDimensionId;
                 switch (@operator)
                 {
-                    case EOperatorType.LessThanOrEqual:
+                    case EOperatorType.LessOrEqual:
                         Interval = DateTimeInterval.Create(end: dateTime);
                         break;
                     case EOperatorType.GreaterThan:
@@ -295,7 +295,7 @@ namespace Ixbedor.Insight.Node
             {
                 return null;
             }
-            else if (filedId != null && (@operator == EOperatorType.LessThanOrEqual || @operator == EOperatorType.GreaterThan))
+            else if (filedId != null && (@operator == EOperatorType.LessOrEqual || @operator == EOperatorType.GreaterThan))
             {
                 return new TimeFilter(filedId.FieldId, (DateTime) contant.GetValue(), @operator);
             }
@@ -420,24 +420,24 @@ namespace Ixbedor.Insight.Node
             {
                 case EOperatorType.And:
                     return EFilterType.Between;
-                case EOperatorType.Eq:
-                    return EFilterType.EqualsExactly;
+                case EOperatorType.Equal:
+                    return EFilterType.Equal;
                 case EOperatorType.GreaterThan:
-                    return EFilterType.GreaterThan;
-                case EOperatorType.GreaterThanOrEqual:
-                    return EFilterType.GreaterThanOrEqual;
+                    return EFilterType.Greater;
+                case EOperatorType.GreaterOrEqual:
+                    return EFilterType.GreaterOrEqual;
                 case EOperatorType.IsNotNull:
                     return EFilterType.IsNotNull;
                 case EOperatorType.IsNull:
                     return EFilterType.IsNull;
                 case EOperatorType.LessThan:
-                    return EFilterType.LessThan;
-                case EOperatorType.LessThanOrEqual:
-                    return EFilterType.LessThanOrEqual;
-                case EOperatorType.NotEq:
-                    return EFilterType.NotEqualsExactly;
+                    return EFilterType.Less;
+                case EOperatorType.LessOrEqual:
+                    return EFilterType.LessOrEqual;
+                case EOperatorType.NotEqual:
+                    return EFilterType.NotEqual;
                 case EOperatorType.Or:
-                    return EFilterType.InRange;
+                    return EFilterType.WhereIn;
                 default:
                     return null;
             }
@@ -448,9 +448,9 @@ namespace Ixbedor.Insight.Node
             switch (@operator)
             {
                 case EOperatorType.GreaterThan:
-                case EOperatorType.GreaterThanOrEqual:
+                case EOperatorType.GreaterOrEqual:
                 case EOperatorType.LessThan:
-                case EOperatorType.LessThanOrEqual:
+                case EOperatorType.LessOrEqual:
                     return true;
                 default:
                     return false;
@@ -463,12 +463,12 @@ namespace Ixbedor.Insight.Node
             {
                 case EOperatorType.LessThan:
                     return EOperatorType.GreaterThan;
-                case EOperatorType.LessThanOrEqual:
-                    return EOperatorType.GreaterThanOrEqual;
+                case EOperatorType.LessOrEqual:
+                    return EOperatorType.GreaterOrEqual;
                 case EOperatorType.GreaterThan:
                     return EOperatorType.LessThan;
-                case EOperatorType.GreaterThanOrEqual:
-                    return EOperatorType.LessThanOrEqual;
+                case EOperatorType.GreaterOrEqual:
+                    return EOperatorType.LessOrEqual;
                 default:
                     throw new ArgumentException("Rotate is only allowed for relational operators", "@operator");
             }
@@ -488,16 +488,16 @@ namespace Ixbedor.Insight.Node
             {
                 { EOperatorType.IsNull, 7 },
                 { EOperatorType.IsNotNull, 7 },
-                { EOperatorType.Minus, 6 },
-                { EOperatorType.Add, 6 },
-                { EOperatorType.Div, 5 },
-                { EOperatorType.Mult, 5 },
+                { EOperatorType.Subtraction, 6 },
+                { EOperatorType.Addition, 6 },
+                { EOperatorType.Division, 5 },
+                { EOperatorType.Multiplication, 5 },
                 { EOperatorType.GreaterThan, 4 },
                 { EOperatorType.LessThan, 4 },
-                { EOperatorType.GreaterThanOrEqual, 4 },
-                { EOperatorType.LessThanOrEqual, 4 },
-                { EOperatorType.Eq, 4 },
-                { EOperatorType.NotEq, 4 },
+                { EOperatorType.GreaterOrEqual, 4 },
+                { EOperatorType.LessOrEqual, 4 },
+                { EOperatorType.Equal, 4 },
+                { EOperatorType.NotEqual, 4 },
                 { EOperatorType.And, 3 },
                 { EOperatorType.Or, 2 },
                 { EOperatorType.LeftBracket, 1 },

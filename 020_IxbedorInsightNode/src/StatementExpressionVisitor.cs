@@ -560,9 +560,9 @@ namespace Ixbedor.Insight.Node
                 switch (constant.ValueType)
                 {
                     case ETypeKind.String:
-                    case ETypeKind.MultiLineText:
+                    case ETypeKind.Text:
                         return !nullable ? string.Empty : (string)null;
-                    case ETypeKind.Integer:
+                    case ETypeKind.Int:
                         return !nullable ? (int?)0 : null;
                     case ETypeKind.Float:
                         return !nullable ? (double?)0 : null;
@@ -758,7 +758,7 @@ namespace Ixbedor.Insight.Node
 
             switch (parameter.QueryParameterType)
             {
-                case ECustomQueryParameter.CalculationParameter:
+                case ECustomQueryParameter.Parameter:
                     {
                         object value;
 
@@ -1005,18 +1005,18 @@ namespace Ixbedor.Insight.Node
                 case "YEAR_START":
                 case "FINANCIAL_YEAR_START":
                     {
-                        return intervalStartCalculate(arguments[0], ETimeInterval.Year, "FINANCIAL_YEAR_START");
+                        return intervalStartCalculate(arguments[0], ETimeInterval.Year1, "FINANCIAL_YEAR_START");
                     }
 
                 case "QUARTER_START":
                 case "FINANCIAL_QUARTER_START":
                     {
-                        return intervalStartCalculate(arguments[0], ETimeInterval.Quarter, "FINANCIAL_QUARTER_START");
+                        return intervalStartCalculate(arguments[0], ETimeInterval.Quarter1, "FINANCIAL_QUARTER_START");
                     }
 
                 case "MONTH_START":
                     {
-                        return intervalStartCalculate(arguments[0], ETimeInterval.Month, null);
+                        return intervalStartCalculate(arguments[0], ETimeInterval.Month1, null);
                     }
 
                 case "WEEK_START_MONDAY":
@@ -1034,22 +1034,22 @@ namespace Ixbedor.Insight.Node
 
                 case "DAY_START":
                     {
-                        return intervalStartCalculate(arguments[0], ETimeInterval.Day, null);
+                        return intervalStartCalculate(arguments[0], ETimeInterval.Day1, null);
                     }
 
                 case "HOUR_START":
                     {
-                        return intervalStartCalculate(arguments[0], ETimeInterval.Hour, null);
+                        return intervalStartCalculate(arguments[0], ETimeInterval.Hour1, null);
                     }
 
                 case "MINUTE_START":
                     {
-                        return intervalStartCalculate(arguments[0], ETimeInterval.Minute, null);
+                        return intervalStartCalculate(arguments[0], ETimeInterval.Minute1, null);
                     }
 
                 case "SECOND_START":
                     {
-                        return intervalStartCalculate(arguments[0], ETimeInterval.Second, null);
+                        return intervalStartCalculate(arguments[0], ETimeInterval.Second1, null);
                     }
 
                 case "NVL":
@@ -1130,7 +1130,7 @@ namespace Ixbedor.Insight.Node
                 // takes exactly one argument, that is the same argument whose value is read below.
                 var argumentType = TypeToMetadataType(arguments.Last().Type);
                 dimension = new DimensionMetadata("DerivedAggregation", "DerivedAggregation", null, argumentType,
-                                                    DimensionPurpose.None,
+                                                    DimensionPurpose.Value,
                                                     null, null, null);
             }
 
@@ -1152,7 +1152,7 @@ namespace Ixbedor.Insight.Node
                     break;
 
                 case "AVG":
-                    derivedAggregationType = AggregationKind.Avg;
+                    derivedAggregationType = AggregationKind.Average;
                     resultType = MetadataType.NullableFloat;
                     break;
 
@@ -1165,7 +1165,7 @@ namespace Ixbedor.Insight.Node
                     break;
 
                 case "STDEV":
-                    derivedAggregationType = AggregationKind.StDev;
+                    derivedAggregationType = AggregationKind.StdDev;
                     resultType = MetadataType.NullableFloat;
                     break;
 
@@ -1334,7 +1334,7 @@ namespace Ixbedor.Insight.Node
             // Week starts ignore the visitor's CalendarOptions. They combine
             // CalendarOptions.YearStart with the weekday named by the function.
             CalendarOptions calendarSettings = new CalendarOptions(CalendarOptions.YearStart, dayOfWeek);
-            ConstantExpression measurementConstant = Expression.Constant(ETimeInterval.Week);
+            ConstantExpression measurementConstant = Expression.Constant(ETimeInterval.Week1);
             ConstantExpression calendarOptionsConstant = Expression.Constant(calendarSettings);
             return Expression.Call(IntervalStart, date, measurementConstant, calendarOptionsConstant);
         }
@@ -1492,9 +1492,9 @@ namespace Ixbedor.Insight.Node
 
                 // полагаемся на то, что при первом входе, left содержит свой первый операнд
                 while (
-                    Context.CurrenOperator == EOperatorType.Greater ||
+                    Context.CurrenOperator == EOperatorType.GreaterThan ||
                     Context.CurrenOperator == EOperatorType.GreaterOrEqual ||
-                    Context.CurrenOperator == EOperatorType.Less ||
+                    Context.CurrenOperator == EOperatorType.LessThan ||
                     Context.CurrenOperator == EOperatorType.LessOrEqual)
                 {
                     EOperatorType? oper = Context.CurrenOperator;
@@ -1515,7 +1515,7 @@ namespace Ixbedor.Insight.Node
 
                     switch (oper)
                     {
-                        case EOperatorType.Greater:
+                        case EOperatorType.GreaterThan:
                             left = Expression.GreaterThan(left, right);
                             break;
 
@@ -1523,7 +1523,7 @@ namespace Ixbedor.Insight.Node
                             left = Expression.GreaterThanOrEqual(left, right);
                             break;
 
-                        case EOperatorType.Less:
+                        case EOperatorType.LessThan:
                             left = Expression.LessThan(left, right);
                             break;
 
@@ -1542,7 +1542,7 @@ namespace Ixbedor.Insight.Node
                 this.Multiplicative(out left);
 
                 // полагаемся на то, что при первом входе, left содержит свой первый операнд
-                while (Context.CurrenOperator == EOperatorType.Plus || Context.CurrenOperator == EOperatorType.Minus)
+                while (Context.CurrenOperator == EOperatorType.Addition || Context.CurrenOperator == EOperatorType.Subtraction)
                 {
                     var oper = Context.CurrenOperator;
 
@@ -1560,7 +1560,7 @@ namespace Ixbedor.Insight.Node
 
                     switch (oper)
                     {
-                        case EOperatorType.Plus:
+                        case EOperatorType.Addition:
                             Expression additiveExpression;
 
                             // Plus becomes string concatenation when either side has priority
@@ -1577,7 +1577,7 @@ namespace Ixbedor.Insight.Node
                             left = additiveExpression;
                             break;
 
-                        case EOperatorType.Minus:
+                        case EOperatorType.Subtraction:
                             left = Expression.Subtract(left, right);
                             break;
 
@@ -1592,7 +1592,7 @@ namespace Ixbedor.Insight.Node
                 this.Unary(out left);
 
                 // полагаемся на то, что при первом входе, left содержит свой первый операнд
-                while (Context.CurrenOperator == EOperatorType.Multiplicative || Context.CurrenOperator == EOperatorType.Divide)
+                while (Context.CurrenOperator == EOperatorType.Multiplication || Context.CurrenOperator == EOperatorType.Division)
                 {
                     var oper = Context.CurrenOperator;
 
@@ -1610,11 +1610,11 @@ namespace Ixbedor.Insight.Node
 
                     switch (oper)
                     {
-                        case EOperatorType.Multiplicative:
+                        case EOperatorType.Multiplication:
                             left = Expression.Multiply(left, right);
                             break;
 
-                        case EOperatorType.Divide:
+                        case EOperatorType.Division:
                             // Division follows the unified type, so two ints divide as integers: 7
                             // / 2 gives 3, and a zero int divisor throws at evaluation time.
                             left = Expression.Divide(left, right);
@@ -1630,7 +1630,7 @@ namespace Ixbedor.Insight.Node
             {
                 EOperatorType? oper = null;
 
-                if (Context.CurrenOperator == EOperatorType.Plus || Context.CurrenOperator == EOperatorType.Minus)
+                if (Context.CurrenOperator == EOperatorType.Addition || Context.CurrenOperator == EOperatorType.Subtraction)
                 {
                     oper = Context.CurrenOperator;
                     // Only a leading plus or minus is consumed. The operand it applies to is
@@ -1645,11 +1645,11 @@ namespace Ixbedor.Insight.Node
                     case null:
                         break;
 
-                    case EOperatorType.Plus:
+                    case EOperatorType.Addition:
                         result = Expression.MakeUnary(ExpressionType.UnaryPlus, result, result.Type);
                         break;
 
-                    case EOperatorType.Minus:
+                    case EOperatorType.Subtraction:
                         result = Expression.MakeUnary(ExpressionType.Negate, result, result.Type);
                         break;
 
@@ -1666,11 +1666,11 @@ namespace Ixbedor.Insight.Node
             {
                 // A bracket restarts at the lowest-precedence level. The matching closing bracket
                 // must follow, or the statement is rejected.
-                if (Context.CurrenOperator == EOperatorType.OpenBracket)
+                if (Context.CurrenOperator == EOperatorType.LeftBracket)
                 {
                     Context.Next();
                     this.Or(out result);
-                    if (Context.CurrenOperator != EOperatorType.ClosedBracket)
+                    if (Context.CurrenOperator != EOperatorType.RightBracket)
                     {
                         throw new ArgumentException("Invalid brackets");
                     }

@@ -66,17 +66,17 @@ namespace Ixbedor.Insight.Node
                     case ETypeKind.DateTime:
                         converter = DateTimeTransformations(transform.Name);
                         break;
-                    case ETypeKind.Boolean:
+                    case ETypeKind.Bool:
                         converter = BooleanTransformations(transform.Name);
                         break;
                     case ETypeKind.Float:
                         converter = FloatTransformations(transform.Name);
                         break;
-                    case ETypeKind.Integer:
+                    case ETypeKind.Int:
                         converter = IntTransformations(transform.Name);
                         break;
                     case ETypeKind.String:
-                    case ETypeKind.MultiString:
+                    case ETypeKind.Text:
                         converter = StringTransformations(transform.Name);
                         break;
                     default:
@@ -233,7 +233,7 @@ namespace Ixbedor.Insight.Node
                 case RTRIM: return item => item == null ? null : ((string)item).TrimEnd();
                 // The length is boxed as int, so the lambda can return either null or a number.
                 case LENGTH: return item => item == null ? null : (object)((string)item).Length;
-                case TO_INT: return item => ValueConverter.ConvertValueOrDefault(item, ETypeKind.Integer);
+                case TO_INT: return item => ValueConverter.ConvertValueOrDefault(item, ETypeKind.Int);
                 case TO_DECIMAL: return item => ValueConverter.ConvertValueOrDefault(item, ETypeKind.Float);
                 case TO_DATE: return item => ValueConverter.ConvertValueOrDefault(item, ETypeKind.DateTime);
                 default:
@@ -282,7 +282,7 @@ namespace Ixbedor.Insight.Node
                 // negative input gives NaN.
                 case SQRT: return item => FloatConvert(((int?)item).HasValue ? new double?(((int?)item).GetValueOrDefault()) : ((double?)null), Math.Sqrt);
                 default:
-                    throw TransformUnsupported(name, "name", ETypeKind.Integer);
+                    throw TransformUnsupported(name, "name", ETypeKind.Int);
             }
         }
 
@@ -298,12 +298,12 @@ namespace Ixbedor.Insight.Node
                 // Boolean values support only numeric conversion through ValueConverter, and every
                 // other name is rejected below.
                 case TO_INT:
-                    return item => ValueConverter.ConvertValueOrDefault(item, ETypeKind.Integer);
+                    return item => ValueConverter.ConvertValueOrDefault(item, ETypeKind.Int);
                 case TO_DECIMAL:
                     return item => ValueConverter.ConvertValueOrDefault(item, ETypeKind.Float);
             }
 
-            throw new ArgumentException(string.Format("Transformation {0} is unsupported for type {1}", name, ETypeKind.Boolean));
+            throw new ArgumentException(string.Format("Transformation {0} is unsupported for type {1}", name, ETypeKind.Bool));
         }
 
         /// <summary>

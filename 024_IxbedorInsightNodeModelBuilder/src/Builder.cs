@@ -136,13 +136,11 @@ namespace Ixbedor.Insight.Node.ModelBuilder
             assembly.AssemblyReferences.Add(modelAssemblyReference);
 
 
-            // One name generator is shared across all plans, so generated names are produced from
-            // a single generator for the whole assembly.
-            var nameGenerator = new NameGenerator();
+            // Each plan's descriptor names its members with its own generator; plan type names come from the plan keys.
             foreach (var objectPlan in serverPlan.Plans)
             {
                 var metadata = context.Metadata[objectPlan.SourceId, objectPlan.ObjectId];
-                var planDescriptor = NodeModelDescriptorBuilder.CreateObjectPlanDescriptor(objectPlan, metadata, useBitOptimization, nameGenerator);
+                var planDescriptor = NodeModelDescriptorBuilder.CreateObjectPlanDescriptor(objectPlan, metadata, useBitOptimization);
                 var typeDefinition = CreateTypeDefinition(context, planDescriptor);
                 AddTypeToAssembly(assembly, typeDefinition);
             }
@@ -794,19 +792,19 @@ namespace Ixbedor.Insight.Node.ModelBuilder
             ITypeReference descriptorType;
             switch (typeDescriptor.ValueType)
             {
-                case ValueType.TypeCode:
+                case ValueType.FromTypeCode:
                     descriptorType = context.GetTypeReferenceFromTypeCode(typeDescriptor.TypeCode);
                     break;
-                case ValueType.SystemType:
+                case ValueType.FromSystemType:
                     descriptorType = CreateTypeReference(context.Host, typeDescriptor.SystemType);
                     break;
-                case ValueType.ByteArray:
+                case ValueType.ByteArrayType:
                     descriptorType = context.ByteArrayType;
                     break;
-                case ValueType.ReadOnlyCollectionInt:
+                case ValueType.ReadOnlyCollectionIntType:
                     descriptorType = context.ReadOnlyCollectionIntType;
                     break;
-                case ValueType.UserType:
+                case ValueType.ProcessStepCollectionType:
                     var nestedDescriptor = GetTypeDefinitionFromPlanDescriptor(context, typeDescriptor.UserType);
                     descriptorType = context.GetIReadOnlyCollectionType(nestedDescriptor);
                     break;
@@ -1040,7 +1038,7 @@ namespace Ixbedor.Insight.Node.ModelBuilder
 
             // Kind fields become compile-time constants holding the metadata key, so readers get
             // the value without a field load.
-            if (fieldDescriptor.DescriptorKind == DescriptorKind.Kind)
+            if (fieldDescriptor.DescriptorKind == DescriptorKind.MetadataKey)
             {
                 field.IsCompileTimeConstant = true;
                 field.CompileTimeValue
@@ -1217,7 +1215,7 @@ namespace Ixbedor.Insight.Node.ModelBuilder
                 MethodDefinition = cctor,
                 Operations = new OperationCollection
                 {                    
-                    planDescriptor.Properties.Values.Where(d => d.DescriptorKind == DescriptorKind.LinkedProcessProperty)
+                    planDescriptor.Properties.Values.Where(d => d.DescriptorKind == DescriptorKind.ObjectId)
                         .Select(item => new OperationCollection()
                         {
                             { OperationCode.Ldstr, item.ObjectId.Id.ToString() },
@@ -1617,13 +1615,13 @@ namespace Ixbedor.Insight.Node.ModelBuilder
             // Linked-process properties carry no attributes, while process path and process step
             // properties carry only their marker. Every other property is treated as a dimension
             // and must have metadata and an entry in IndexedValueProperties.
-            if (propertyDescriptor.DescriptorKind == DescriptorKind.LinkedProcessProperty)
+            if (propertyDescriptor.DescriptorKind == DescriptorKind.ObjectId)
                 return Enumerable.Empty<ICustomAttribute>();
 
-            if (propertyDescriptor.DescriptorKind == DescriptorKind.ProcessPath)
+            if (propertyDescriptor.DescriptorKind == DescriptorKind.ProcessPathCollection)
                 return Sequence.Single<ICustomAttribute>(CreateProcessPathAttribute(context));
 
-            if (propertyDescriptor.DescriptorKind == DescriptorKind.ProcessSteps)
+            if (propertyDescriptor.DescriptorKind == DescriptorKind.ProcessStepCollection)
                 return Sequence.Single<ICustomAttribute>(CreateProcessStepAttribute(context));
             
 
@@ -1659,7 +1657,7 @@ namespace Ixbedor.Insight.Node.ModelBuilder
 
             // Metric dimensions also carry the metric's object id and aggregation. For these,
             // propertyDescriptor.Metric must be set.
-            if (dimension.Kind == DimensionPurpose.Metric)
+            if (dimension.Kind == DimensionPurpose.Value)
             {
                 attributes.Add(CreateObjectIdAttribute(context, propertyDescriptor.Metric.ObjectId));
                 attributes.Add(CreateMetricAggregationAttribute(context, propertyDescriptor.Metric));

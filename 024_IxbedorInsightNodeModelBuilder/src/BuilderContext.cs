@@ -1,10 +1,7 @@
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataDefs.DataSetModels;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.ModelFactories;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataProcessing.Processes;
-using IxbeDor.Insight.DataProcessing.Queries;
 using Ixbedor.Insight.Node.Model;
 using Microsoft.Cci;
 using Microsoft.Cci.MutableCodeModel;
@@ -50,7 +47,7 @@ namespace Ixbedor.Insight.Node.ModelBuilder
 		/// </exception>
 		public BuilderContext(MetadataReaderHost host, ProjectContainer projects)
 		{
-			// Only host is checked; projects is passed on to MetadataService.Create as given, so a
+			// Only host is checked; projects is read by MetadataService on demand, so a
 			// null container is not rejected at this point.
 			if (host == null)
 				throw new ArgumentNullException(nameof(host));
@@ -59,7 +56,7 @@ namespace Ixbedor.Insight.Node.ModelBuilder
 			// else in the class assigns it.
 			IsAggressiveInlining = true;
 			Host = host;
-			Metadata = MetadataService.Create(projects);
+			Metadata = new MetadataService(sourceId => projects[sourceId]);
 
 			// The attribute types referenced below belong to the assembly that holds
 			// ObjectPlanAttribute, and this reference identifies that assembly.

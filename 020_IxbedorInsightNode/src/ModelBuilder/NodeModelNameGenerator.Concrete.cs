@@ -143,7 +143,7 @@ namespace Ixbedor.Insight.Node.ModelBuilder
 					string dictioKey;
 					switch (field.ObjectId.ObjectType)
 					{
-						case ObjectType.Translation:
+						case ObjectType.TranslationTable:
 							// The raw key is compared here, not the prepared one, so "Item Id"
 							// must match exactly, including the space.
 							if (field.Metadata.Key == "Item Id")
@@ -159,7 +159,7 @@ namespace Ixbedor.Insight.Node.ModelBuilder
 								dictioKey = field.Metadata.Kind.ToString();
 							}
 							break;
-						case ObjectType.ProcessStep:
+						case ObjectType.Process:
 							// Process step values are split into attribute and property fields so
 							// the same key can appear once in each group.
 							dictioKey = field.IsProcessAttribute ? ProcessAttributePrefix : ProcessPropertyPrefix;

@@ -88,13 +88,13 @@ namespace Ixbedor.Insight.Node.ModelBuilder
 					return CreateByteArrayType();
 				case ETypeKind.Bool:
 					return CreateFromTypeCode(TypeCode.Boolean);
-				case ETypeKind.Date:
+				case ETypeKind.DateTime:
 					return CreateFromTypeCode(TypeCode.DateTime);
-				case ETypeKind.Double:
+				case ETypeKind.Float:
 					return CreateFromTypeCode(TypeCode.Double);
 				case ETypeKind.Guid:
 					return CreateFromSystemType(typeof(Guid));
-				case ETypeKind.Int32:
+				case ETypeKind.Int:
 					return CreateFromTypeCode(TypeCode.Int32);
 				case ETypeKind.String:
 				case ETypeKind.Text:

@@ -283,23 +283,23 @@ namespace Ixbedor.Insight.Node.ModelBuilder
 		{
 			switch (plan.Frequency)
 			{
-				case Frequency.Hour:
+				case Frequency.Hours:
 					// Counts are rounded up so a partial period still gets its own row set; 90
 					// minutes at hourly frequency gives 2.
 					return (ulong)Math.Ceiling(interval.TotalHours);
-				case Frequency.Minute:
+				case Frequency.Minutes:
 					return (ulong)Math.Ceiling(interval.TotalMinutes);
-				case Frequency.Month:
+				case Frequency.Months:
 					// Months, quarters and years use fixed 30, 90 and 365 day lengths, so the
 					// result is approximate.
 					return (ulong)Math.Ceiling(interval.TotalDays / 30d);
-				case Frequency.Quarter:
+				case Frequency.Quarters:
 					return (ulong)Math.Ceiling(interval.TotalDays / 90d);
-				case Frequency.Second:
+				case Frequency.Seconds:
 					return (ulong)Math.Ceiling(interval.TotalSeconds);
-				case Frequency.Week:
+				case Frequency.Weeks:
 					return (ulong)Math.Ceiling(interval.TotalDays / 7d);
-				case Frequency.Year:
+				case Frequency.Years:
 					return (ulong)Math.Ceiling(interval.TotalDays / 365d);
 				default:
 					// Any other frequency, including daily, is counted in days.
