@@ -31,5 +31,13 @@ namespace IxbeDor.Insight.Common
         {
             return string.IsNullOrEmpty(value);
         }
+
+        /// <summary>
+        /// Extension form of string.Format (current culture).
+        /// </summary>
+        public static string FormatWith(this string format, params object[] args)
+        {
+            return string.Format(format, args);
+        }
     }
 }

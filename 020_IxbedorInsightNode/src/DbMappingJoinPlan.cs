@@ -84,7 +84,7 @@ namespace Ixbedor.Insight.Node
                     // Aliases must be unique across all root sources, because Add throws on a
                     // duplicate key.
                     bySourceData.Add(source.AliasOrName, sourceQuery);
-                    itemList.Add(new JoinItem(source.AliasOrName, source.JoinCondition, source.JoiningType));
+                    itemList.Add(new JoinItem(source.AliasOrName, source.JoinCondition, (EJoinType)source.JoiningType));
                 }
 
                 items.Add(itemList.AsReadOnly());
@@ -116,13 +116,13 @@ namespace Ixbedor.Insight.Node
             // Metric pool queries derive their interval from the parameters, while all others use
             // the stored TimeInterval as it is.
             var interval = parameters.IsMetricPoolQuery()
-                ? parameters.CalculateInterval()
+                ? parameters.CalculateInterval(null)
                 : parameters.TimeInterval;
 
             var divider = new StatementDivider(document, project, interval.ToInterval(), parameters.Parameters);
             var predicate = new List<BaseStatement>();
 
-            foreach (var source in document.Sources(false))
+            foreach (var source in document.DBMapping.RootSources.SelectMany(root => root.Sources(true)))
             {
                 if (useTimeFilter && source.TimeFilter != null)
                     predicate.Add(source.TimeFilter);

@@ -158,7 +158,7 @@ namespace Ixbedor.Insight.Node
 			// occurrence.
 			if (plan.Document.DBMapping.Distinct)
 			{
-				var rowsComparer = DimensionComparers.GetEqualityComparer<object>().Collection();
+				var rowsComparer = Comparers.Collection(DimensionComparers.GetEqualityComparer<object>());
 				var itemCollectionComparer = Comparers.Create<ItemCollection<object>>(
 					(f, s) => rowsComparer.Equals(f, s),
 					item => rowsComparer.GetHashCode(item));
@@ -245,7 +245,7 @@ namespace Ixbedor.Insight.Node
 					new[] { Expression.Constant(arrayIndex, typeof(int)) });
 
 				// A field with no type falls back to the default enum value's runtime type.
-				Type targetType = field.Item1.Type.GetValueOrDefault().GetRuntimeType();
+				Type targetType = field.Item1.Type.GetValueOrDefault().GetRuntimeType(false);
 
 				return Expression.Convert(arrayAccess, targetType);
 			};
@@ -302,7 +302,7 @@ namespace Ixbedor.Insight.Node
 				var fieldExpression = Expression.Constant(fieldOperand);
 				var invocation = Expression.Invoke(getValue, firstPart, secondPart, fieldExpression);
 
-				Type targetType = field.Item1.Type.GetValueOrDefault().GetRuntimeType();
+				Type targetType = field.Item1.Type.GetValueOrDefault().GetRuntimeType(false);
 
 				return Expression.Convert(invocation, targetType);
 			};
@@ -373,7 +373,7 @@ namespace Ixbedor.Insight.Node
 				var fieldExpression = Expression.Constant(fieldOperand);
 				var body = Expression.Invoke(getRowFieldValue, rowParam, fieldExpression);
 
-				Type targetType = field.Item1.Type.GetValueOrDefault().GetRuntimeType();
+				Type targetType = field.Item1.Type.GetValueOrDefault().GetRuntimeType(false);
 
 				return Expression.Convert(body, targetType);
 			};

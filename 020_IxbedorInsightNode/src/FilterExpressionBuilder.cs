@@ -45,7 +45,7 @@ namespace Ixbedor.Insight.Node
 
             // Types with a known kind are converted through ValueConverter, so for example a
             // string "5" can match an int filter; other types must already be exactly that type.
-            var typeKind = valueType.GetTypeKind();
+            var typeKind = TypeConversion.GetTypeKind(valueType);
             if (typeKind != null)
             {
                 var castResult = Expression.Parameter(typeof(object), "castResult");

@@ -75,7 +75,7 @@ namespace Ixbedor.Insight.Node
             MetadataService metadataService,
             SourceId sourceId,
             ObjectId objectId,
-            ItemMultiDictionary<UserFilterKey, string> userFilters)
+            UserFilterValues userFilters)
         {
             if (metadataService == null)
             {

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using IxbeDor.Insight.Common;
+using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataProcessing.Processes;
 
@@ -179,7 +180,7 @@ namespace Ixbedor.Insight.Node
           return false;
 
         Project project = GetProject(sourceId);
-        MetricDefinition definition = project.Metrics[objectId.Value];
+        Metric definition = project.Metrics[objectId.Value];
         return definition.Kind() == MetricKind.Derived;
       });
 
@@ -202,11 +203,11 @@ namespace Ixbedor.Insight.Node
       else if (parameters.ObjectId.Value.ObjectType == ObjectType.Metric)
       {
         Project project = GetProject(parameters.SourceId);
-        MetricDefinition definition = project.Metrics[parameters.ObjectId.Value];
+        Metric definition = project.Metrics[parameters.ObjectId.Value];
 
         switch (definition.Kind())
         {
-          case MetricKind.OnDemand:
+          case MetricKind.ProcessOnDemand:
             return CreateProcessOnDemandMetricTask(parameters);
 
           case MetricKind.Derived:

@@ -201,7 +201,7 @@ namespace Ixbedor.Insight.Node
 			result.AllSerieses.Add(serieses);
 			result.TimeInterval = keyParameters.TimeInterval;
 			result.DimensionIdFilters.Add(keyParameters.DimensionIdFilters);
-			result.ProcessFilter = keyParameters.ProcessFilter;
+			result.ProcessFilters.Add(keyParameters.ProcessFilters);
 			result.ProcessFilterValues.Add(keyParameters.ProcessFilterValues);
 			result.FinalFilters.Add(keyParameters.FinalFilters);
 			result.UserFilters.Add(keyParameters.UserFilters);
@@ -295,7 +295,7 @@ namespace Ixbedor.Insight.Node
 			result.CalculateTotalsMode = parameters.CalculateTotalsMode | childrenDrilldownMode;
 			result.DimensionIdFilters.Add(parameters.DimensionIdFilters);
 			result.DimensionIdFilters.Add(childrenFilters);
-			result.ProcessFilter = parameters.ProcessFilter;
+			result.ProcessFilters.Add(parameters.ProcessFilters);
 			result.ProcessFilterValues.Add(parameters.GetProcessFilterValues(newSeries, project));
 			// Only user filters attached to the operand's own dimensions and present in the parent
 			// request are passed on.
@@ -325,7 +325,7 @@ namespace Ixbedor.Insight.Node
 			{
 				var metricObject = MetadataService.GetMetric(metricOperand.Metric.Document);
 				// The type is forced to nullable so empty cells can flow into the expression.
-				var type = operandsParameters[metricOperand.Id].GetTypeAfterAggregation(parameters.DrillDowns, parameters.Serieses[0], metricObject).WithIsNullable(true);
+				var type = QuerySeriesTypeBuilder.GetTypeAfterAggregation(operandsParameters[metricOperand.Id], parameters.DrillDowns, parameters.Serieses[0], metricObject).WithIsNullable(true);
 
 				var operandIndex = mapping[metricOperand.Id];
 
@@ -373,7 +373,7 @@ namespace Ixbedor.Insight.Node
 		protected override async Task<ResultTable> CalculateAsync(System.Threading.CancellationToken cancellationToken = default(System.Threading.CancellationToken))
 		{
 			var childrenResults = await CalculateChildren(Children, cancellationToken).ConfigureAwait(false);
-			var result = JoinChildren(Parameters, Children, childrenResults);
+			var result = JoinChildren(Parameters, Children, childrenResults, Mappings);
 
 			Action<IList<ResultCell>> replace = cells =>
 				{

@@ -47,8 +47,8 @@ namespace Ixbedor.Insight.Node
             // The first child gives the current values, with history removed from every series.
             var newParameters = new ObjectQueryParameters(
                 parameters,
-                options: true,
-                updateSeries: item => new QuerySeries(item, deep: true)
+                fullCopy: true,
+                createSeries: item => new QuerySeries(item, fullCopy: true)
                 {
                     History = null
                 });
@@ -56,8 +56,8 @@ namespace Ixbedor.Insight.Node
             // off, so the child does no calculation of its own.
             var originalParameters = new ObjectQueryParameters(
                 parameters,
-                options: true,
-                updateSeries: item => new QuerySeries(item, deep: true)
+                fullCopy: true,
+                createSeries: item => new QuerySeries(item, fullCopy: true)
                 {
                     History = new HistoryOptions(history.Period, percent: false, delta: false, percentFromOriginal: false, deltaFromOriginal: false)
                 });
@@ -208,10 +208,10 @@ namespace Ixbedor.Insight.Node
 
             // The series list is appended a second time, so the joined table holds one cell per
             // series for each of the two children.
-            var temp = new ObjectQueryParameters(Parameters, options: true, updateSeries: null);
+            var temp = new ObjectQueryParameters(Parameters, fullCopy: true, createSeries: null);
             temp.AllSerieses.Add(Parameters.AllSerieses);
 
-            var result = JoinChildren(temp, Children, childrenResults, Mappings, plus: false);
+            var result = JoinChildren(temp, Children, childrenResults, Mappings, fullJoin: false);
             return CalculateExtendedHistory(result);
         }
 

@@ -81,7 +81,7 @@ namespace Ixbedor.Insight.Node {
 			return SerializeToXml ( ObjectPlanSerializer, value, formatted );
 		}
 
-		public static IEnumerable<KeyValuePair<string, FilterValue>> MakeUserFilters ( ItemMultiDictionary<UserFilterKey, string> filters, DimensionMetadataCollection dimensions ) {
+		public static IEnumerable<KeyValuePair<string, FilterValue>> MakeUserFilters ( UserFilterValues filters, DimensionMetadataCollection dimensions ) {
 			if ( dimensions == null ) {
 				throw new ArgumentNullException ( "dimensions" );
 			}
@@ -249,13 +249,13 @@ namespace Ixbedor.Insight.Node {
 											   select Pair.Create ( item.Key.DimensionId, item.Value ) );
 			// Custom filters, swimlane groups and process filter definitions are kept only when
 			// they belong to this metric's process.
-			result.CustomIdFilters.Add ( parameters.CustomIdFilters.Where ( item => item.Key.ProcessIdOrDefault ( default ( ObjectId ) ) == processId ) );
-			result.CustomValueFilters.Add ( parameters.CustomValueFilters.Where ( item => item.Key.ProcessIdOrDefault ( default ( ObjectId ) ) == processId ) );
+			result.CustomIdFilters.Add ( parameters.CustomIdFilters.Where ( item => item.Key.ProcessIdOrNull ( ) == processId ) );
+			result.CustomValueFilters.Add ( parameters.CustomValueFilters.Where ( item => item.Key.ProcessIdOrNull ( ) == processId ) );
 			result.SwimlaneGroups.Add ( parameters.SwimlaneGroups.Where ( item => item.ProcessId == processId ) );
 			result.ProcessFilterDefinitions.Add ( parameters.ProcessFilterDefinitions.Where ( item => item.ProcessId == processId ) );
 			// A process filter aimed at another process is dropped.
-			result.ProcessFilter = parameters.ProcessFilter != null && parameters.ProcessFilter.ObjectId == processId ? parameters.ProcessFilter : null;
-			result.ProcessFilterValues = parameters.ProcessFilterValues.GetItemOrDefault ( processId, null );
+			result.ProcessFilters.Add ( parameters.ProcessFilters.Where ( item => item.ObjectId == processId ) );
+			result.ProcessFilterValues.Add ( parameters.ProcessFilterValues.Where ( item => item.Key.ProcessId == processId ) );
 			return result;
 		}
 
@@ -266,7 +266,7 @@ namespace Ixbedor.Insight.Node {
 			if ( querySeries == null ) {
 				throw new ArgumentNullException ( "querySeries" );
 			}
-			return from processId in ProcessExtensions.GetLinkedProcesses ( querySeries, project )
+			return from processId in MetadataService.Create ( project ) [ project.SourceId, querySeries.Source.ObjectId ].Dimensions.SelectMany ( item => item.ProcessProperties ).Select ( item => item.ObjectId ).Distinct ( )
 				   let key = ProcessFilterKey.Create<ItemCollection<FilterValue>> ( processId, querySeries.Filters )
 				   let processFilterValues = parameters.ProcessFilterValues.GetItemOrDefault ( key, null )
 				   where processFilterValues != null

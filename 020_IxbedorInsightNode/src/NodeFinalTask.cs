@@ -21,6 +21,19 @@ namespace Ixbedor.Insight.Node
 		protected bool SkipPostProcessing { get; }
 
 
+		/// <summary>
+		/// Without explicit children the task runs its series tasks followed by its translation
+		/// tasks.
+		/// </summary>
+		protected NodeFinalTask(NodeCalculation calculation, ObjectQueryParameters parameters, IReadOnlyCollection<INodeTask> serieses, IEnumerable<ResultSeriesMapping> mappings, IReadOnlyCollection<INodeTask> translations, IReadOnlyCollection<INodeTask> children, bool skipPostProcessing)
+			: base(calculation, parameters, children ?? serieses.Concat(translations).ToList(), mappings)
+		{
+			Serieses = serieses.ToList().AsReadOnly();
+			Translations = translations.ToList().AsReadOnly();
+			SkipPostProcessing = skipPostProcessing;
+		}
+
+
 		protected static IReadOnlyList<INodeTask> GetTranslationTasks(NodeCalculation calculation, ObjectQueryParameters parameters)
 		{
 			if (calculation == null)
@@ -197,7 +210,7 @@ namespace Ixbedor.Insight.Node
 			IEnumerable<Task<ResultTable>> translationTasks = Translations.Select(item => item.CalculateAsync(cancellationToken));
 			// Results come back in input order, so results[0] is the main table and each later
 			// element lines up with the Translations list in order.
-			ResultTable[] results = await Task.WhenAll(multiTask.Single().Concat(translationTasks)).ConfigureAwait(false);
+			ResultTable[] results = await Task.WhenAll(Sequence.Single(multiTask).Concat(translationTasks)).ConfigureAwait(false);
 			ResultTable result = results.First();
 			Project project = Calculation.GetProject(Parameters.SourceId);
 

@@ -98,10 +98,10 @@ namespace Ixbedor.Insight.Node
             // here would cut rows before totals and "other" values are derived.
             if (HasTotalsWithFinalFilter(parameters))
             {
-                var finalQuery = new ObjectQueryParameters(parameters, keepSerieses: true)
+                var finalQuery = new ObjectQueryParameters(parameters, fullCopy: true)
                 {
                     CalculateTotalsMode = CalculateTotalsMode.None,
-                    Paging = null
+                    Paging = default(PagingOptions)
                 };
                 // skipPostProcessing is set on the inner task because the outer task runs
                 // ResultProcessing once after totals and paging.
@@ -452,7 +452,7 @@ namespace Ixbedor.Insight.Node
                                                            }
                                                        };
 
-            var queryParameters = new ObjectQueryParameters(parameters, keepSerieses: false)
+            var queryParameters = new ObjectQueryParameters(parameters, fullCopy: false)
                                   {
                                       ObjectId = objectId
                                   };
@@ -474,7 +474,7 @@ namespace Ixbedor.Insight.Node
             queryParameters.CustomIdFilters.Add(parameters.CustomIdFilters);
             queryParameters.CustomValueFilters.Add(parameters.CustomValueFilters);
             queryParameters.SwimlaneGroups.Add(parameters.SwimlaneGroups);
-            queryParameters.ProcessFilter = parameters.ProcessFilter;
+            queryParameters.ProcessFilters.Add(parameters.ProcessFilters);
             // Process filter values are resolved per series and project rather than copied as they
             // are.
             queryParameters.ProcessFilterValues.Add(parameters.GetProcessFilterValues(series, project));
@@ -527,7 +527,7 @@ namespace Ixbedor.Insight.Node
             // Process filter values are narrowed to the processes the totals query depends on.
             // Filters for processes outside the query are removed before the totals tasks are
             // built.
-            var processes = query.GetDependedProcesses(project).ToHashSet();
+            var processes = query.GetDependedProcesses(MetadataService.Create(project)).ToHashSet();
             var values = query.ProcessFilterValues.Where(item => processes.Contains(item.Key.ProcessId)).ToList();
 
             query.ProcessFilterValues.Clear();
@@ -835,9 +835,8 @@ namespace Ixbedor.Insight.Node
                 result = this.ApplyPaging(result);
 
                 Project project = this.Calculation.GetProject(this.Parameters.SourceId);
-                // Totals are already present, so post-processing is told not to compute them
-                // again.
-                ResultProcessingParameters parameters = new ResultProcessingParameters(this.Parameters, project, null, calculateTotals: false);
+                // Totals are already present; post-processing works on the rows.
+                ResultProcessingParameters parameters = new ResultProcessingParameters(this.Parameters, project, skipProcessing: false, firstChartDrillDown: null);
                 ResultTable processed = ResultProcessing.Process(result, parameters);
 
                 return processed;

@@ -83,7 +83,7 @@ namespace Ixbedor.Insight.Node
             // one numeric type but declared as another.
             if (columnType != dimension.Type)
             {
-                getterExpression = getterExpression.ExpressionConvert(dimension.Type.GetRuntimeType());
+                getterExpression = InMemoryFunctions.ExpressionConvert(getterExpression, dimension.Type.GetRuntimeType());
             }
 
             return Expression.Lambda(getterExpression, ItemCollectionAccessor.Parameter);

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using IxbeDor.Insight.DataDefs;
+using KPITypeData = IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.Common;
@@ -183,7 +184,7 @@ namespace Ixbedor.Insight.Node
                     // an expression, and every other roll-up maps straight to its aggregation
                     // kind.
                     var aggregation = !series.Source.HasName &&
-                        rollUp.RollUpType == KPITypeData.EStatementType.Expression
+                        rollUp.RollUpType == KPITypeData.EStatementType.MathExpression
                         ? (AggregationKind?)null
                         : rollUp.RollUpType.AsAggregationKind();
 

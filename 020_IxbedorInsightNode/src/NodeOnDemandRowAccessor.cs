@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs;
+using KPITypeData = IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DBCore;
 using ColumnKey = Ixbedor.Insight.Node.NodeOnDemandRowExtractor.ColumnKey;
@@ -169,7 +170,7 @@ namespace Ixbedor.Insight.Node
             }
 
             ItemCollection<ResultCell> cells = level.Series
-                .Select((QuerySeries item) => new { item, isCount = level.ToRecords && (item.Source.HasName == false && !item.RollUpMethod.IsNullOrEmpty() && item.RollUpMethod.RollUpType == KPITypeData.EStatementType.Count) })
+                .Select((QuerySeries item) => new { item, isCount = level.ToRecords && (item.Source.HasName == false && !item.RollUpMethod.IsNullOrEmpty() && item.RollUpMethod.RollUpType == KPITypeData.EStatementType.NumberFunctionForEvent) })
                 .Select(a => new { a, value = (a.isCount) ? 1 : Get(row, a.item, !level.ToRecords) })
                 .Select(a => new ResultCell(a.value, null, null, null))
                 .ToItemCollection();

@@ -297,7 +297,7 @@ namespace Ixbedor.Insight.Node
 			result.TimeDimensionId = timeFilter?.TimeDimensionId;
 			result.DisplayRecordsOnLatestLevel = true;
 			result.DimensionIdFilters.Add(parameters.DimensionIdFilters);
-			result.ProcessFilter = parameters.ProcessFilter;
+			result.ProcessFilters.Add(parameters.ProcessFilters);
 			result.ProcessFilterValues.Add(parameters.ProcessFilterValues);
 			result.UserFilters.Add(parameters.UserFilters);
 			return result;
@@ -314,7 +314,7 @@ namespace Ixbedor.Insight.Node
 			var result = new ObjectQueryParameters(parameters, false, null) { ObjectId = translationId };
 			result.AllSerieses.Add(from item in translationTable.Dimensions()
 				where requestedFields == null || requestedFields.Contains(item.Key)
-				let reference = new ObjectReference(translationId, (string)item)
+				let reference = new ObjectReference(translationId, item.Key)
 				select new QuerySeries(reference, reference.ToString(), null));
 			result.UserFilters.Add(parameters.UserFilters);
 			return result;
@@ -379,7 +379,7 @@ namespace Ixbedor.Insight.Node
 			result.UserFilters.Add(parameters.UserFilters);
 			result.DimensionIdFilters.Add(parameters.DimensionIdFilters);
 			result.FinalFilters.Add(finalFilters);
-			result.ProcessFilter = parameters.ProcessFilter;
+			result.ProcessFilters.Add(parameters.ProcessFilters);
 			result.ProcessFilterValues.Add(parameters.ProcessFilterValues);
 			return result;
 		}

@@ -23,7 +23,7 @@ namespace Ixbedor.Insight.Node
             [NotNull] IEnumerable<INodeTask> translations,
             [NotNull] RecordDocument record,
             bool skipPostProcessing)
-            : base(calculation, parameters, series.Single(), mappings, 
+            : base(calculation, parameters, Sequence.Single(series), mappings, 
             translations.AsReadOnlyCollection(), null, skipPostProcessing)
         {
             if (record == null)

@@ -76,6 +76,7 @@ namespace Ixbedor.Insight.Node
 		}
 
 		protected override async Task<ResultTable> CalculateAsync(CancellationToken cancellationToken = new CancellationToken()) {
+			int? totalRowsCount = null;
 			if (PagingFilter != null) {
 				// The paging filter runs first and on its own, because its rows become an In
 				// filter added to every sub-query before they start.
@@ -88,6 +89,7 @@ namespace Ixbedor.Insight.Node
 				// otherwise.
 				var filterValue = FilterValue.In(filterCalc.GetRows().Select(item => item.DrillDowns.Single().Value));
 				var filterKey = PagingFilter.Parameters.DrillDowns.First().Key;
+				totalRowsCount = filterCalc.TotalRowCount;
 				foreach (var parameter in TransposedRequest.TransposedParameters) {
 					// With vertical totals, single-key sub-queries on a key outside the requested
 					// drill downs stay unfiltered so totals cover all values.
@@ -103,7 +105,7 @@ namespace Ixbedor.Insight.Node
 			// Zip relies on results keeping the order of Children to pair each result with its own
 			// parameters.
 			var pool = Children.Zip(results, (first, second) => Pair.Create(first.Parameters, second)).ToList();
-			return TransposedRequest.Join(pool);
+			return TransposedRequest.Join(pool, totalRowsCount);
 		}
 
 		public override string ToString() {

@@ -416,7 +416,7 @@ namespace Ixbedor.Insight.Node
                 DrillDowns = { drillDowns.Concat(transposedDrillDowns) },
                 AllSerieses = { series },
                 CalculateSubTotals = transposedLevel.CalculateSubTotals,
-                Paging = transposedLevel.CalculateSubTotals ? parameters.Paging : null
+                Paging = transposedLevel.CalculateSubTotals ? parameters.Paging : default(PagingOptions)
             };
 
             var mapping = new Dictionary<QuerySeries, QuerySeries> { { parameters.Serieses[0], series } };
@@ -505,9 +505,9 @@ namespace Ixbedor.Insight.Node
             transposed.CustomCalendar = parameters.CustomCalendar;
             transposed.MetricIdForDrillDownToRecords = parameters.MetricIdForDrillDownToRecords;
             // Every query leaves here without paging, whatever was set before this call.
-            transposed.Paging = null;
+            transposed.Paging = default(PagingOptions);
             transposed.Parameters.AddRange(parameters.Parameters);
-            transposed.ProcessFilter = parameters.ProcessFilter;
+            transposed.ProcessFilters.Add(parameters.ProcessFilters);
             transposed.MetricIntervalOptions = parameters.MetricIntervalOptions;
             transposed.ShowAllDimensionValues = parameters.ShowAllDimensionValues;
             transposed.ShowAllTimeIntervals = parameters.ShowAllTimeIntervals;
@@ -648,8 +648,8 @@ namespace Ixbedor.Insight.Node
 
                 sr.PartialRows.Add(resultRows.AsEnumerable());
 
-                var processingParameters = new ResultProcessingParameters(Parameters, Project, Log, false);
-                return sr.Process(processingParameters);
+                var processingParameters = new ResultProcessingParameters(Parameters, Project, false, log: Log);
+                return ResultProcessing.Process(sr, processingParameters);
             }
 
             #endregion

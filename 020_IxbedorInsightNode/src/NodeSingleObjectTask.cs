@@ -34,9 +34,8 @@ namespace Ixbedor.Insight.Node
             if (task == null)
                 return null;
 
-            // The simple task must enumerate to exactly one element; Single() throws on anything
-            // else.
-            var children = task.Single();
+            // The simple task is the only child.
+            var children = Sequence.Single(task);
             // Series at index i reads column i of child 0.
             var mappings = parameters.Serieses.Select((series, index) =>
                 new ResultSeriesMapping(0, index));

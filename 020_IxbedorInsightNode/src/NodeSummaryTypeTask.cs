@@ -259,9 +259,9 @@ internal sealed class NodeSummaryTypeTask : NodeMultiTask
 				var resultRows = summaryTypeCalc.CalculateSummaryType().AsItemCollection();
 
 				var metadata = MetadataService.GetMetric(Calculation.GetProject(Parameters.SourceId).Metrics[Parameters.Serieses[0].Source.ObjectId]);
-				var type = Parameters.GetTypeBeforeMovingAverage(Parameters.DrillDowns, Parameters.Serieses[0], metadata);
+				var type = QuerySeriesTypeBuilder.GetTypeBeforeMovingAverage(Parameters, Parameters.DrillDowns, Parameters.Serieses[0], metadata);
 
-				var rawType = TypeConversion.GetTypeKindType(type.Kind, false);
+				var rawType = TypedReader.GetTypeKindType(type.Kind, false);
 				var resultType = type.IsNullable ? type.GetRuntimeType() : null;
 
 				// The runtime type of the first non-null value decides whether the whole column is
@@ -315,7 +315,7 @@ internal sealed class NodeSummaryTypeTask : NodeMultiTask
 			// non-total row with empty keys.
 			if (result.PartialRows.Count == 0)
 			{
-				var total = new ResultRow(new ItemCollection<ResultDrillDown>(), result.TotalCells, isTotal: false);
+				var total = new ResultRow(new ItemCollection<ResultDrillDown>(), result.TotalCells, fake: false);
 				result.PartialRows.Add(new ItemCollection<DrillDownKey>(), new ItemCollection<ResultRow> {total});
 			}
 		}

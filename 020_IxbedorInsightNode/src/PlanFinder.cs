@@ -106,7 +106,7 @@ namespace Ixbedor.Insight.Node {
         }
 
         public PlanFinderResult FindLastDatePlanKey(SourceId sourceId, ObjectId objectId,
-            ItemMultiDictionary<UserFilterKey, string> filters, LogWriter log = null) {
+            UserFilterValues filters, LogWriter log = null) {
             if (sourceId == null)
                 throw new ArgumentNullException("sourceId");
 
@@ -300,13 +300,13 @@ namespace Ixbedor.Insight.Node {
                     string head = groupByPlan.Count > 1
                         ? $"There are {groupByPlan.Count} object plans for the object, but they can not be used for the following reasons:"
                         : "There is 1 object plan for the object, but it can not be used for the following reasons:";
-                    log.Append(head, newline : true);
+                    log.Append(head, delimeted : true);
 
                     foreach (var group in groupByPlan) {
                         var serverNames = string.Join(", ", group.Select(item => $"\"{item.ServerKey}\""));
                         var details = group.First().FailureDetails;
-                        log.Append($"Object plan \"{group.Key}\" on server {serverNames}:", newline : true);
-                        log.Append($" - {details}", newline : true);
+                        log.Append($"Object plan \"{group.Key}\" on server {serverNames}:", delimeted : true);
+                        log.Append($" - {details}", delimeted : true);
                     }
                     return new ReadOnlyObjectPlansCollection(log.ToString());
                 }
@@ -330,7 +330,7 @@ namespace Ixbedor.Insight.Node {
         }
 
         private IPlanFinderParameters GetPlanFinderParameters(SourceId sourceId, ObjectId objectId,
-            ItemMultiDictionary<UserFilterKey, string> filters) {
+            UserFilterValues filters) {
             return LastDateQueryPlanFinderParameters.Create(MetadataService, sourceId, objectId, filters);
         }
 

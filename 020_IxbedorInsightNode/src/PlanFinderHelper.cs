@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using IxbeDor.Insight.Common;
+using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataProcessing;
 
 namespace Ixbedor.Insight.Node
@@ -28,7 +29,7 @@ namespace Ixbedor.Insight.Node
 		}
 
 		public static IEnumerable<KeyValuePair<string, IEnumerable<FilterValue>>> GetUserFilters(
-			ObjectMetadata metadata, ItemMultiDictionary<UserFilterKey, string> userFilters)
+			ObjectMetadata metadata, UserFilterValues userFilters)
 		{
 			if (metadata == null)
 			{
@@ -40,13 +41,13 @@ namespace Ixbedor.Insight.Node
 			}
 			// Both maps throw on duplicate names or ids; a match by id is tried before a match by
 			// name.
-			Dictionary<string, ItemCollection<string>> names = userFilters.ToDictionary(item => item.Key.Name, item => item.Value);
-			Dictionary<Guid, ItemCollection<string>> ids = userFilters.ToDictionary(item => item.Key.Id, item => item.Value);
+			Dictionary<string, ItemHashSet<string>> names = userFilters.ToDictionary(item => item.Key.Name, item => item.Value);
+			Dictionary<Guid, ItemHashSet<string>> ids = userFilters.ToDictionary(item => item.Key.Id, item => item.Value);
 			return metadata.Dimensions
 				.Where(dimension => (dimension.Filter != null))
 				.Select(dimension => new { dimension, filters = (ids.GetValueOrDefault(dimension.Filter.Id) ?? names.GetValueOrDefault(dimension.Filter.Name)) })
 				.Where(a => a.filters != null)
-				.Select(a => Pair.Create(a.dimension.Key, Sequence.Single(FilterValue.In(a.filters))));
+				.Select(a => Pair.Create<string, IEnumerable<FilterValue>>(a.dimension.Key, Sequence.Single(FilterValue.In(a.filters))));
 		}
 
 		public static bool IsAppropriateByDimensions(ObjectPlan objectPlan, IEnumerable<string> dimensions, LogBuilder log)
@@ -83,7 +84,7 @@ namespace Ixbedor.Insight.Node
 			}
 			// Collects the raw values of every filter of one type, so several Include filters on a
 			// dimension act as one list.
-			Func<IEnumerable<FilterValue>, TypeUtils.EFilterType, IList<object>> getValues = (item, type) => item.Where(filter => filter.FilterType == type).SelectMany(filter => filter.Values).ToList();
+			Func<IEnumerable<FilterValue>, EFilterType, IList<object>> getValues = (item, type) => item.Where(filter => filter.FilterType == type).SelectMany(filter => filter.Values).ToList();
 			// Only plan dimensions with stored values constrain the query; a dimension without
 			// values never rejects it.
 			foreach (var plan in objectPlan.Dimensions.Where(x => x.Values.Any()))
@@ -94,8 +95,8 @@ namespace Ixbedor.Insight.Node
 					log.AppendFormat("Plan dimension \"{0}\" has filter and the query has none. Can not calculate.", plan.Key);
 					return false;
 				}
-				IList<object> queryIncludeValues = getValues(queryFilter, TypeUtils.EFilterType.Include);
-				IList<object> queryExcludeValues = getValues(queryFilter, TypeUtils.EFilterType.Exclude);
+				IList<object> queryIncludeValues = getValues(queryFilter, EFilterType.WhereIn);
+				IList<object> queryExcludeValues = getValues(queryFilter, EFilterType.WhereNotIn);
 				// When a query both includes and excludes, the excluded values are removed from
 				// the include list and the query is then treated as include-only, e.g. include
 				// {A,B,C} exclude {B} becomes include {A,C}.

@@ -556,7 +556,7 @@ namespace Ixbedor.Insight.Node
                 {
                     var drillDown = drillDownRowPair.Key;
                     var partialRows = drillDownRowPair.Value;
-                    var joinResult = new ResultTable(partialRows, totalCells, columnIntervals: columnIntervals);
+                    var joinResult = new ResultTable(partialRows, totalCells, intervals: columnIntervals);
 
                     yield return new ResultPart(drillDown, indexes, joinResult);
                 }
@@ -583,7 +583,7 @@ namespace Ixbedor.Insight.Node
                 if (lastCount != curr && lastCount != null)
                 {
                     // last table have total
-                    var previousTable = new ResultTable(part, totalCells, columnIntervals: columnIntervals);
+                    var previousTable = new ResultTable(part, totalCells, intervals: columnIntervals);
                     part = new ItemCollection<ResultRow>();
                     // create interval [0,curr)
 
@@ -596,7 +596,7 @@ namespace Ixbedor.Insight.Node
                 part.Add(row);
             }
 
-            yield return new ResultPart(drillDowns, indexes, new ResultTable(part, totalCells, columnIntervals: columnIntervals));
+            yield return new ResultPart(drillDowns, indexes, new ResultTable(part, totalCells, intervals: columnIntervals));
         }
 
         static void SetByIndex(IList<ResultCell> destination, IList<int> destinationIndexes, IList<ResultCell> source)

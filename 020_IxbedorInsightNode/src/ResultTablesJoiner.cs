@@ -325,7 +325,7 @@ namespace Ixbedor.Insight.Node
                             // and one empty cell per series. This keeps the column count equal to
                             // Serieses.Count.
                             int emptyDrillDownsCount = partialRow.Key != null ? partialRow.Key.Count : 0;
-                            var emptyDrillDowns = Enumerable.Repeat(new ResultDrillDown(), emptyDrillDownsCount);
+                            var emptyDrillDowns = Enumerable.Repeat(new ResultDrillDown(null), emptyDrillDownsCount);
                             var emptyCells = Enumerable.Repeat(ResultCell.Empty, tableInfo.Item1.Serieses.Count);
 
                             rows = new ItemCollection<ResultRow>
@@ -418,7 +418,7 @@ namespace Ixbedor.Insight.Node
             {
                 // No dimension is shared with the rows joined so far, so every pair matches and
                 // the join becomes a cross product.
-                return new JoinConditionPlan<RowSetsPartRow<ObjectQueryParameters, IQueryColumn>>((f, s) => true);
+                return new JoinConditionPlan<RowSetsPartRow<ObjectQueryParameters, IQueryColumn>>((f, s) => true, null, null);
             }
 
             Func<RowSetsPartRow<ObjectQueryParameters, IQueryColumn>, RowSetsPartRow<ObjectQueryParameters, IQueryColumn>, bool> comparerFunc =

@@ -20,7 +20,7 @@ namespace Ixbedor.Insight.Node
                 throw new ArgumentNullException(nameof(rows));
 
             return rows.Select(row => new {row, drillDowns = row.DrillDowns.Select(item => item.Value)})
-                       .Select(a => new {a.row, values = a.row.Values.Select(item => item.Value)})
+                       .Select(a => new {a.row, a.drillDowns, values = a.row.Values.Select(item => item.Value)})
                        .Select(a => a.drillDowns.Concat(a.values).ToItemCollection<object>())
                        .ToList();
         }

@@ -55,10 +55,10 @@ namespace Ixbedor.Insight.Node
                 switch (@operator)
                 {
                     case EOperatorType.LessOrEqual:
-                        Interval = DateTimeInterval.Create(end: dateTime);
+                        Interval = DateTimeInterval.Create(null, to: dateTime);
                         break;
                     case EOperatorType.GreaterThan:
-                        Interval = DateTimeInterval.Create(start: dateTime);
+                        Interval = DateTimeInterval.Create(from: dateTime, null);
                         break;
                     default: throw new ArgumentException("@operator");
                 }

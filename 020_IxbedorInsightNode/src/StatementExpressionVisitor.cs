@@ -181,9 +181,9 @@ namespace Ixbedor.Insight.Node
         {
             // стоит отметить, что локализация и значения переменных передаются по ссылке
             return new StatementExpressionVisitor(
-                this.Project,
-                this.Locale,
-                this.KnownVariables,
+                this.State.Project,
+                this.State.Locale,
+                this.State.KnownVariables,
                 this.MetricVisit,
                 this.DimensionVisit,
                 this.AggregationArgument,
@@ -344,11 +344,11 @@ namespace Ixbedor.Insight.Node
                 throw new ArgumentNullException("operand");
             }
 
-            this.BeginBlock();
+            this.Stack.BeginBlock();
             this.Visit(operand);
             // The operand must push exactly one expression into the block. Single throws if it
             // pushed none or more than one.
-            return this.EndBlock<Expression>().Single();
+            return this.Stack.EndBlock<Expression>().Single();
         }
 
         /// <summary> Преобразовывает <paramref name="source"/> в выражение типа <paramref name="type"/> </summary>
@@ -515,7 +515,7 @@ namespace Ixbedor.Insight.Node
             }
 
             var expression = this.MetricVisit.Invoke(metricOperand);
-            this.Add(expression);
+            this.Stack.Add(expression);
         }
 
         /// <summary> Выполняет обработку операнда-константы </summary>
@@ -530,12 +530,12 @@ namespace Ixbedor.Insight.Node
                 throw new ArgumentNullException(nameof(constant));
             }
 
-            var type = constant.ValueType.GetRuntimeType();
+            var type = constant.ValueType.GetRuntimeType(false);
             object value = GetConstantValue(constant);
             // A null value is emitted as a null constant of the nullable form of the declared
             // type. That keeps it typed, so IsNull does not treat it as an untyped null.
             var expression = value != null ? Expression.Constant(value) : Expression.Constant(null, GetNullableType(type));
-            this.Add(expression);
+            this.Stack.Add(expression);
         }
 
         /// <summary> Преобразовывает <paramref name="constant"/> в значение CLR </summary>
@@ -606,7 +606,7 @@ namespace Ixbedor.Insight.Node
             // cannot interleave with this visitor's open block.
             var calculator = new StatementCalculator(mathExpression, this.CreateCopy);
             var expression = calculator.BuildExpression();
-            this.Add(expression);
+            this.Stack.Add(expression);
         }
 
         /// <summary> Выполняет обработку условного операнда </summary>
@@ -618,9 +618,9 @@ namespace Ixbedor.Insight.Node
         /// </exception>
         public override void Visit(ConditionalOperand conditionalOperand)
         {
-            this.BeginBlock();
+            this.Stack.BeginBlock();
             base.Visit(conditionalOperand);
-            var items = this.EndBlock<Expression>();
+            var items = this.Stack.EndBlock<Expression>();
 
             // формируем необходимый результирующий тип
             // для проверки, осуществляем приведение типов
@@ -640,7 +640,7 @@ namespace Ixbedor.Insight.Node
                 finalExpression = Expression.Condition(inputs[i], result, finalExpression);
             }
 
-            this.Add(finalExpression);
+            this.Stack.Add(finalExpression);
         }
 
         /// <summary> Выполняет обработку операнда-ссылки на константу </summary>
@@ -655,13 +655,13 @@ namespace Ixbedor.Insight.Node
                 throw new ArgumentNullException(nameof(constant));
             }
 
-            var constantDocument = this.GetDocument<ConstantDocument>(constant.ConstantId, constant.Name, constant);
-            string value = this.Localize(constantDocument);
-            var type = constantDocument.Type.GetRuntimeType();
+            var constantDocument = this.State.GetDocument<ConstantDocument>(constant.ConstantId, constant.Name, constant);
+            string value = this.State.Localize(constantDocument);
+            var type = constantDocument.Type.GetRuntimeType(false);
             // Stored constants are kept as localized strings, and the target type comes from the
             // constant document. A non-string target goes through Expression.Convert from string.
             var expression = Convert(Expression.Constant(value), type);
-            this.Add(expression);
+            this.Stack.Add(expression);
         }
 
         /// <summary> Выполняет обработку операнда-SQL-функции </summary>
@@ -684,12 +684,12 @@ namespace Ixbedor.Insight.Node
                 throw new ArgumentNullException(nameof(sqlFunction));
             }
 
-            this.BeginBlock();
+            this.Stack.BeginBlock();
             base.Visit(sqlFunction);
-            var arguments = this.EndBlock<Expression>();
+            var arguments = this.Stack.EndBlock<Expression>();
 
             var sqlFunctionExpression = this.CreateFunction(sqlFunction.Name, arguments);
-            this.Add(sqlFunctionExpression);
+            this.Stack.Add(sqlFunctionExpression);
         }
 
         /// <summary> Выполняет обработку операнда-вычисляемой-функции </summary>
@@ -712,12 +712,12 @@ namespace Ixbedor.Insight.Node
                 throw new ArgumentNullException(nameof(functionOperand));
             }
 
-            this.BeginBlock();
+            this.Stack.BeginBlock();
             base.Visit(functionOperand);
-            var arguments = this.EndBlock<Expression>();
+            var arguments = this.Stack.EndBlock<Expression>();
 
             var result = this.CreateFunction(functionOperand.Name, arguments);
-            this.Add(result);
+            this.Stack.Add(result);
         }
 
         /// <summary> Выполняет обработку операнда-ссылки на поле </summary>
@@ -736,7 +736,7 @@ namespace Ixbedor.Insight.Node
             }
 
             var expression = this.DimensionVisit.Invoke(eventFieldOperand);
-            this.Add(expression);
+            this.Stack.Add(expression);
         }
 
         /// <summary> Выполняет обработку операнда-ссылки на параметр </summary>
@@ -766,14 +766,14 @@ namespace Ixbedor.Insight.Node
                         // document's default value is used.
                         if (!this.Parameters.TryGetValue(parameter.Parameter.Id, out value))
                         {
-                            value = this.GetDocument<IxbeDor.Insight.DataDefs.CalculationParameters.Parameter>(parameter.Parameter.Id, parameter.Parameter.Name, customQueryParameter).DefaultValue;
+                            value = this.State.GetDocument<IxbeDor.Insight.DataDefs.CalculationParameters.Parameter>(parameter.Parameter.Id, parameter.Parameter.Name, customQueryParameter).DefaultValue;
                         }
 
                         // The constant's static type is the runtime type of the value, so a null
                         // value gives an untyped object null that IsNull treats as null.
                         Expression expression = Expression.Constant(value);
 
-                        this.Add(expression);
+                        this.Stack.Add(expression);
 
                         break;
                     }
@@ -793,7 +793,7 @@ namespace Ixbedor.Insight.Node
             }
 
             var expression = Expression.Constant(null);
-            this.Add(expression);
+            this.Stack.Add(expression);
         }
 
         /// <summary> Выполняет обработку <paramref name="op"/> </summary>
@@ -807,13 +807,13 @@ namespace Ixbedor.Insight.Node
 
         public override void Visit(SpecialAggregationFunctionOperand functionOperand)
         {
-            this.BeginBlock();
+            this.Stack.BeginBlock();
             base.Visit(functionOperand);
-            var arguments = this.EndBlock<Expression>();
+            var arguments = this.Stack.EndBlock<Expression>();
 
             var functionExpression = this.CreateFunction(functionOperand.Name, arguments);
 
-            this.Add(functionExpression);
+            this.Stack.Add(functionExpression);
         }
 
         /// <summary> Создаёт выражение для sql-функции или вычисляемой функции </summary>

@@ -180,7 +180,7 @@ namespace Ixbedor.Insight.Node.Services
                 // The block declares every per-field local plus the result variable; its last
                 // expression (the model) is the block's value, so the compiled delegate returns
                 // the new instance.
-                return Expression.Block(typeof(TModel), variables.Concat(variable.Single()), body);
+                return Expression.Block(typeof(TModel), variables.Concat(Sequence.Single(variable)), body);
             };
             ReadRowMethod = LambdaFunc<IDataRecord, TModel>(readModelExpr, RecordParameter);
 

@@ -147,9 +147,9 @@ namespace Ixbedor.Insight.Node.ModelBuilder
 			modelDescriptor.AddValueDescriptor(valueDescriptor, context);
 
 			// добавить вес
-			if (metricPoolMetadata.Weight != null)
+			foreach (var weight in metricPoolMetadata.Weights)
 			{
-				var weightValueDescriptor = ObjectPlanValueDescriptor.Create(context.ObjectId, metricPoolMetadata.Weight, false, context.UseBitOptimization, null);
+				var weightValueDescriptor = ObjectPlanValueDescriptor.Create(context.ObjectId, weight, false, context.UseBitOptimization, null);
 				modelDescriptor.AddValueDescriptor(weightValueDescriptor, context);
 			}
 
