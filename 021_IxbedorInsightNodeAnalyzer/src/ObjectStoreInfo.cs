@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataProcessing;
+using JetBrains.Annotations;
 
 namespace Ixbedor.Insight.Node.Analyzer
    {

@@ -19,10 +19,6 @@ namespace Ixbedor.Insight.Node.Analyzer
 	/// </summary>
 	internal static partial class QueryAnalyzer
 	{
-		private const int DefaultDistinctValuesCount = 1000;
-
-		private const int DefaultStringAverageLength = 20;
-
 		/// <summary>
 		/// Weights per filter kind; equality and pattern searches rank highest, range comparisons
 		/// next, and null checks, suffix patterns and similarity lowest.

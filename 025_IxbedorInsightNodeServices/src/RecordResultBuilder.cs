@@ -313,7 +313,7 @@ namespace Ixbedor.Insight.Node.Services
 			return filtered;
 		}
 
-		private IEnumerable<TModel> ApplyDimensionFilters(IEnumerable<TModel> rows, EDatabaseType databaseType = EDatabaseType.Microsoft_SQL_Server, IFormatProvider? format = null)
+		private IEnumerable<TModel> ApplyDimensionFilters(IEnumerable<TModel> rows, EDatabaseType databaseType = EDatabaseType.MS_SQL_Server, IFormatProvider? format = null)
 		{
 			Func<IEnumerable<FilterValue>, Expression<Func<object, bool>>> buildFilter = (items) =>
 			{
@@ -781,7 +781,7 @@ namespace Ixbedor.Insight.Node.Services
 			ObjectQueryParameters parameters,
 			IReadOnlyDictionary<string, ICollection<FilterValue>> filters,
 			ModelContainers modelContainers,
-			EDatabaseType databaseType = EDatabaseType.Microsoft_SQL_Server,
+			EDatabaseType databaseType = EDatabaseType.MS_SQL_Server,
 			IFormatProvider? format = null,
 			CancellationToken cancellationToken = default)
 		{

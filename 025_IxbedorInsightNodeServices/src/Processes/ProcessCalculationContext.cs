@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.Components;
@@ -7,6 +8,7 @@ using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataProcessing.Processes;
+using JetBrains.Annotations;
 
 namespace Ixbedor.Insight.Node.Services.Processes
 {
