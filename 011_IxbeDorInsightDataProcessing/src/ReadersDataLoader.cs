@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
-using IxbeDor.Insight.DataBaseManager.Readers;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DataLoad;
 using IxbeDor.Insight.DataDefs.DocumentModels;
@@ -47,7 +46,7 @@ namespace IxbeDor.Insight.DataProcessing
             // The record is deep-cloned before StorageSettings is cleared, so the caller's record
             // keeps its storage settings. Clearing them on the clone means the load does not pick
             // up the record's own stored output settings.
-            record = record.DeepCloneOrNull();
+            record = CloneUtils.DeepCloneOrNull(record);
             record.StorageSettings = null;
 
             var dataQuery = record.DBMapping.QueryDescription;
@@ -61,7 +60,7 @@ namespace IxbeDor.Insight.DataProcessing
                 .Items.Select(item => GenerateColumnAggregationForDimension(item.Id))
                 .ToReadOnlyList();
 
-            var parameters = new ReaderParameters(project.SourceId, record: record.ObjectId())
+            var parameters = new ReaderParameters(project.SourceId, objectId: record.ObjectId())
             {
                 Series = influentialDimensions,
                 SingleQueryOptimizationMode = mode,
