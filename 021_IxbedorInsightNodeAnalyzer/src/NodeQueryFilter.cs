@@ -83,11 +83,11 @@ namespace Ixbedor.Insight.Node.Analyzer
 					// Calculated and MetricGroup metrics are not accepted here by kind; they fall
 					// through to the storage and managed-mapping checks below like any other
 					// document.
-					case MetricKind.Calculated:
-					case MetricKind.MetricGroup:
+					case MetricKind.StandardOnDemand:
+					case MetricKind.StandardSaved:
 						break;
-					case MetricKind.DerivedFromKpi:
-					case MetricKind.DerivedFromMetricPool:
+					case MetricKind.AutoMetric:
+					case MetricKind.ProcessOnDemand:
 						return true;
 					case MetricKind.Derived:
 						var derivedMetric = (DerivedMetric)document;
@@ -267,7 +267,7 @@ namespace Ixbedor.Insight.Node.Analyzer
 
 		private bool IsShowAllDimensionValues()
 		{
-			if (Parameters.ShowAllDimensionValues == ShowAllDimensionValues.All)
+			if (Parameters.ShowAllDimensionValues == ShowAllDimensionValues.Yes)
 			{
 				return Parameters.DrillDowns
 								 .Where(drillDown => drillDown.Translation.HasValue)
@@ -278,7 +278,7 @@ namespace Ixbedor.Insight.Node.Analyzer
 								 .Any();
 			}
 
-			return Parameters.ShowAllDimensionValues != ShowAllDimensionValues.Nothing;
+			return Parameters.ShowAllDimensionValues != ShowAllDimensionValues.No;
 		}
 
 		private bool HasFinalFilter()
@@ -376,9 +376,9 @@ namespace Ixbedor.Insight.Node.Analyzer
 			{
 				case ObjectType.Metric:
 					return project.Metrics[objectId];
-				case ObjectType.LightRecord:
+				case ObjectType.Record:
 					return project.Records[objectId];
-				case ObjectType.SummaryMetric:
+				case ObjectType.MetricPool:
 					return project.MetricPools[objectId];
 				case ObjectType.TranslationTable:
 					return project.TranslationTables[objectId];

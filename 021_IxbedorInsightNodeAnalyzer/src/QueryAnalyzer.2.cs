@@ -42,7 +42,7 @@ namespace Ixbedor.Insight.Node.Analyzer
                 }
                 switch (objectId.ObjectType)
                 {
-                    case ObjectType.Model:
+                    case ObjectType.MetricPool:
                         return string.IsNullOrEmpty(document.TimeDimensionId) ? EmptyRequiredDimensions : Sequence.Single(document.TimeDimensionId);
                     case ObjectType.Process:
                         var processDocument = (Process)document;
@@ -55,9 +55,9 @@ namespace Ixbedor.Insight.Node.Analyzer
             var serversPlan = GroupByNodes(ExpandQueries(parameters.ProjectResolver, parameters.Queries)
                 .Where(query => query.ObjectId.HasValue
                                 && !(query.ObjectId.Value.ObjectType == ObjectType.Metric && query.DrillDowns.Count > 2)
-                                && query.ObjectId.Value.ObjectType != ObjectType.Report)
+                                && query.ObjectId.Value.ObjectType != ObjectType.RModel)
                 .Select(query => new { query, objectId = query.GetEffectiveObjectId(parameters.ProjectResolver) })
-                .Where(d => d.objectId != ObjectId.Default)
+                .Where(d => d.objectId != null)
                 .GroupBy(d => new { d.query.SourceId, ObjectId = d.objectId.Value },
                     d => d.query)
                 .Select(queries => new { queries, project = parameters.ProjectResolver.GetProject(queries.Key.SourceId) })

@@ -39,7 +39,7 @@ namespace Ixbedor.Insight.Node.Analyzer
 					// message.
 					return project != null
 						&& string.IsNullOrEmpty(NodeQueryFilter.Satisfy(project, objectQuery))
-						&& query.ObjectId?.ObjectType != ObjectType.Series;
+						&& query.ObjectId?.ObjectType != ObjectType.MetricGroup;
 				})
 				.SelectMany(query =>
 				{
@@ -52,7 +52,7 @@ namespace Ixbedor.Insight.Node.Analyzer
 					// Expanded steps without an object id or of series type are discarded, so an
 					// expansion may yield nothing.
 					return calculation.Parameters
-						.Where(item => item.ObjectId != null && item.ObjectId.Value.ObjectType != ObjectType.Series);
+						.Where(item => item.ObjectId != null && item.ObjectId.Value.ObjectType != ObjectType.MetricGroup);
 				});
 		}
 

@@ -224,7 +224,7 @@ namespace Ixbedor.Insight.Node.Analyzer
 				throw new ArgumentNullException(nameof(metadata));
 			}
 
-			if (metadata.ObjectId.ObjectType == ObjectType.ProcessContainer)
+			if (metadata.ObjectId.ObjectType == ObjectType.Process)
 			{
 				// A process container is expected to carry exactly one nested descriptor; Single
 				// throws if there are none or several.

@@ -26,16 +26,16 @@ namespace Ixbedor.Insight.Node.Analyzer
 		private static readonly ReadOnlyDictionary<EFilterType, int> IndexedFilterWeights = new Dictionary<EFilterType, int>
 		{
 			{ EFilterType.Equal, 7 },
-			{ EFilterType.EqualToAny, 7 },
-			{ EFilterType.FindFragment, 7 },
-			{ EFilterType.FindPattern, 7 },
-			{ EFilterType.GreaterEqual, 5 },
-			{ EFilterType.GreaterThan, 5 },
-			{ EFilterType.LessEqual, 5 },
-			{ EFilterType.LessThan, 5 },
+			{ EFilterType.WhereIn, 7 },
+			{ EFilterType.Includes, 7 },
+			{ EFilterType.Starts, 7 },
+			{ EFilterType.GreaterOrEqual, 5 },
+			{ EFilterType.Greater, 5 },
+			{ EFilterType.LessOrEqual, 5 },
+			{ EFilterType.Less, 5 },
 			{ EFilterType.IsNotNull, 3 },
-			{ EFilterType.FindPatternInEnd, 3 },
-			{ EFilterType.SimilarTo, 3 },
+			{ EFilterType.Ends, 3 },
+			{ EFilterType.Like, 3 },
 		}.AsReadOnly();
 
 		private static readonly IEnumerable<KeyValuePair<string, FilterValue>> EmptyFiltersSequence = Enumerable.Empty<KeyValuePair<string, FilterValue>>();

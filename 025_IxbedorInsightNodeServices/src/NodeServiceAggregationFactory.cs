@@ -46,7 +46,7 @@ namespace Ixbedor.Insight.Node.Services
             Expression selector;
             // Transformation applies only to NotSpecified dimensions that have one registered.
             // GetBack maps the stored property type back to the dimension's runtime type.
-            if (dimension.Kind == DimensionPurpose.NotSpecified && Optimizations.HasTransformation(dimension.Key))
+            if (dimension.Kind == DimensionPurpose.Dimension && Optimizations.HasTransformation(dimension.Key))
             {
                 var runtimeType = dimension.Type.GetRuntimeType();
                 var optimizationType = typeof(Optimizations.IValueTransformation<,>).MakeGenericType(runtimeType, field.PropertyInfo.PropertyType);

@@ -42,7 +42,7 @@ namespace Ixbedor.Insight.Node.Services
 
                 // A row time or requested field that is not a date compiles to a throw, so the
                 // error comes up only when the accessor is called, not while it is built.
-                if (field.Metadata.Type.Kind != ETypeKind.Date)
+                if (field.Metadata.Type.Kind != ETypeKind.DateTime)
                     return Expression.Throw(Expression.New(InvalidOperationExceptionCtor, ModelFieldTypeIsNotDateTime), type);
 
                 Expression expression = GetTypedValueExpression(model, field, optimizations);
@@ -83,7 +83,7 @@ namespace Ixbedor.Insight.Node.Services
                 // Other date fields get their own cases; the row time field is skipped so its key
                 // does not appear twice in the switch, which Expression.Switch rejects.
                 cases = metadata.Fields
-                    .Where(dimension => dimension.Metadata.Type.Kind == ETypeKind.Date &&
+                    .Where(dimension => dimension.Metadata.Type.Kind == ETypeKind.DateTime &&
                                         (metadata.RowTime == null || dimension.Metadata != metadata.RowTime.Metadata))
                     .Select(dimension => new { dimension, target = Expression.Constant(dimension.Metadata.Key) })
                     .Select(b => new { b, time = time(b.dimension) })
@@ -294,18 +294,18 @@ namespace Ixbedor.Insight.Node.Services
         private static readonly IReadOnlyDictionary<Tuple<ETypeKind, bool>, MethodInfo> ReadValueMethodNames =
             new Dictionary<Tuple<ETypeKind, bool>, MethodInfo>(Enum.GetNames(typeof(ETypeKind)).Length * 2)
             {
-                { Tuple.Create(ETypeKind.Flag, false), MethodInfo((Func<IDataRecord, int, bool>) TypedReader.GetTypedSafeBool) },
-                { Tuple.Create(ETypeKind.Flag, true), MethodInfo((Func<IDataRecord, int, bool?>) TypedReader.GetTypedNullableBool) },
-                { Tuple.Create(ETypeKind.Integer, false), MethodInfo((Func<IDataRecord, int, int>) TypedReader.GetTypedSafeInt) },
-                { Tuple.Create(ETypeKind.Integer, true), MethodInfo((Func<IDataRecord, int, int?>) TypedReader.GetTypedNullableInt) },
+                { Tuple.Create(ETypeKind.Bool, false), MethodInfo((Func<IDataRecord, int, bool>) TypedReader.GetTypedSafeBool) },
+                { Tuple.Create(ETypeKind.Bool, true), MethodInfo((Func<IDataRecord, int, bool?>) TypedReader.GetTypedNullableBool) },
+                { Tuple.Create(ETypeKind.Int, false), MethodInfo((Func<IDataRecord, int, int>) TypedReader.GetTypedSafeInt) },
+                { Tuple.Create(ETypeKind.Int, true), MethodInfo((Func<IDataRecord, int, int?>) TypedReader.GetTypedNullableInt) },
                 { Tuple.Create(ETypeKind.Float, false), MethodInfo((Func<IDataRecord, int, double>) TypedReader.GetTypedSafeFloat) },
                 { Tuple.Create(ETypeKind.Float, true), MethodInfo((Func<IDataRecord, int, double?>) TypedReader.GetTypedNullableFloat) },
                 { Tuple.Create(ETypeKind.String, false), MethodInfo((Func<IDataRecord, int, String>) TypedReader.GetTypedSafeString) },
                 { Tuple.Create(ETypeKind.String, true), MethodInfo((Func<IDataRecord, int, String>) TypedReader.GetTypedNullableString) },
-                { Tuple.Create(ETypeKind.Date, false), MethodInfo((Func<IDataRecord, int, DateTime>) TypedReader.GetTypedSafeDateTime) },
-                { Tuple.Create(ETypeKind.Date, true), MethodInfo((Func<IDataRecord, int, DateTime?>) TypedReader.GetTypedNullableDateTime) },
-                { Tuple.Create(ETypeKind.IdentifierGuid, false), MethodInfo((Func<IDataRecord, int, Guid>) TypedReader.GetTypedSafeGuid) },
-                { Tuple.Create(ETypeKind.IdentifierGuid, true), MethodInfo((Func<IDataRecord, int, Guid?>) TypedReader.GetTypedNullableGuid) },
+                { Tuple.Create(ETypeKind.DateTime, false), MethodInfo((Func<IDataRecord, int, DateTime>) TypedReader.GetTypedSafeDateTime) },
+                { Tuple.Create(ETypeKind.DateTime, true), MethodInfo((Func<IDataRecord, int, DateTime?>) TypedReader.GetTypedNullableDateTime) },
+                { Tuple.Create(ETypeKind.Guid, false), MethodInfo((Func<IDataRecord, int, Guid>) TypedReader.GetTypedSafeGuid) },
+                { Tuple.Create(ETypeKind.Guid, true), MethodInfo((Func<IDataRecord, int, Guid?>) TypedReader.GetTypedNullableGuid) },
                 { Tuple.Create(ETypeKind.Text, false), MethodInfo((Func<IDataRecord, int, String>) TypedReader.GetTypedSafeText) },
                 { Tuple.Create(ETypeKind.Text, true), MethodInfo((Func<IDataRecord, int, String>) TypedReader.GetTypedNullableText) },
                 { Tuple.Create(ETypeKind.Binary, false), MethodInfo((Func<IDataRecord, int, byte[]>) TypedReader.GetTypedSafeBinary) },

@@ -19,7 +19,7 @@ namespace Ixbedor.Insight.Node.Services
 
             // Grouping is needed only when the model has fields other than keys and attributes and
             // the stored data is not complete; complete data is read row by row.
-            var applyGroupBy = model.Fields.Any(item => item.Metadata.Kind != DimensionPurpose.Key && item.Metadata.Kind != DimensionPurpose.Attribute) && !model.IsComplete;
+            var applyGroupBy = model.Fields.Any(item => item.Metadata.Kind != DimensionPurpose.Dimension && item.Metadata.Kind != DimensionPurpose.Time) && !model.IsComplete;
 
             // Under grouping, a metric column is wrapped in its aggregation and the weight column
             // in its grouped form; every other field is returned as the plain column.
@@ -29,11 +29,11 @@ namespace Ixbedor.Insight.Node.Services
                 if (applyGroupBy)
                     switch (field.Kind)
                     {
-                        case DimensionPurpose.Metric:
+                        case DimensionPurpose.Value:
                             var item = metrics[field.Name];
                             // A weighted average needs the model's weight column; without a weight
                             // the aggregation gets null instead.
-                            var weighted = model.Weight != null && item.Aggregation == AggregationKind.WeightedAvg
+                            var weighted = model.Weight != null && item.Aggregation == AggregationKind.Average
                                 ? table.CreateColumn(model.Weight.Metadata) : null;
                             return QueryExtensions.GroupResult(item.Aggregation, k, weighted).Result;
                         case DimensionPurpose.Weight:
@@ -44,14 +44,14 @@ namespace Ixbedor.Insight.Node.Services
 
             var expressions = model.Fields.Select(item => new
                 {metadata = item.Metadata, item})
-                .Where(b => b.metadata.Kind != DimensionPurpose.Key || plan.Dimensions.Contains(b.metadata.Key))
+                .Where(b => b.metadata.Kind != DimensionPurpose.Dimension || plan.Dimensions.Contains(b.metadata.Key))
                 .Select(b => expr(b.metadata));
 
             // The grouping keys are the requested key fields plus every attribute field, so
             // attributes stay in the grouped output; without grouping this stays null.
             var keys = applyGroupBy
                 ? model.Fields.Select(item => new {metadata = item.Metadata, item})
-                    .Where(b => b.metadata.Kind == DimensionPurpose.Key && plan.Dimensions.Contains(b.metadata.Key) || b.metadata.Kind == DimensionPurpose.Attribute)
+                    .Where(b => b.metadata.Kind == DimensionPurpose.Dimension && plan.Dimensions.Contains(b.metadata.Key) || b.metadata.Kind == DimensionPurpose.Time)
                     .Select(b => new SQLColumn(table, b.metadata.DbName))
                 : null;
             var validated = model.Metadata.HasIsValidValue

@@ -312,7 +312,7 @@ namespace Ixbedor.Insight.Node.Services
                     // mapped back through the transformation before testing. Without a
                     // transformation, the value is boxed as it is.
                     object convertedValue = transformation != null ? transformation.GetBack(value) : value;
-                    bool found = filters.All(item => item.IsSatisfy(convertedValue, EDatabaseType.Other));
+                    bool found = filters.All(item => item.IsSatisfy(convertedValue, EDatabaseType.Unknown_Database));
                     if (!intervalStart.HasValue && found)
                     {
                         intervalStart = i;

@@ -208,9 +208,9 @@ namespace Ixbedor.Insight.Node.Services
 
             editor = null;
 
-            if (metadata.ObjectId.ObjectType != ObjectType.Table)
+            if (metadata.ObjectId.ObjectType != ObjectType.DataSourceTable)
             {
-                return $"Container contains [{metadata.ObjectId.ObjectType}], but only {ObjectType.Table} is possible to edit";
+                return $"Container contains [{metadata.ObjectId.ObjectType}], but only {ObjectType.DataSourceTable} is possible to edit";
             }
 
             if (!modelKeySet.Any())

@@ -15,9 +15,9 @@ namespace Ixbedor.Insight.Node.Services {
 
             switch (type.Kind) {
                 case ETypeKind.String:
-                case ETypeKind.Reference:
+                case ETypeKind.Text:
                     return String.Empty;
-                case ETypeKind.ByteArray:
+                case ETypeKind.Binary:
                     // A non-nullable byte array gets an empty array instead of null.
                     return type.IsNullable ? default(Object) : new Byte[0];
                 default:
@@ -44,7 +44,7 @@ namespace Ixbedor.Insight.Node.Services {
 
             String s;
             switch (type.Kind) {
-                case ETypeKind.Boolean:
+                case ETypeKind.Bool:
                     // Calling .Value throws when the parser returns null, so text that cannot be
                     // read fails here.
                     Boolean? b = ValueParser.ParseBoolean(value, format);
@@ -52,24 +52,24 @@ namespace Ixbedor.Insight.Node.Services {
                 case ETypeKind.DateTime:
                     DateTime? dt = ValueParser.ParseDateTime(value, format);
                     return dt.Value;
-                case ETypeKind.Double:
+                case ETypeKind.Float:
                     Double? d = ValueParser.ParseDouble(value, format);
                     return d.Value;
                 case ETypeKind.Guid:
                     Guid? g = ValueParser.ParseGuid(value);
                     return g.Value;
-                case ETypeKind.Integer:
+                case ETypeKind.Int:
                     Int32? i = ValueParser.ParseInt32(value, format);
                     return i.Value;
                 case ETypeKind.String:
-                case ETypeKind.Reference:
+                case ETypeKind.Text:
                     s = value ?? String.Empty;
                     // Text longer than type.Length is cut to that length, e.g. "abcdef" with
                     // Length 4 gives "abcd"; a null Length leaves it unchanged.
                     return type.Length.HasValue && s.Length > type.Length.GetValueOrDefault()
                             ? s.Substring(0, (Int32)type.Length)
                             : s;
-                case ETypeKind.ByteArray:
+                case ETypeKind.Binary:
                 default:
                     // Byte arrays can be made only from empty text; any other text is rejected.
                     throw new NotSupportedException(String.Format("Type {0} does not supported.", type));

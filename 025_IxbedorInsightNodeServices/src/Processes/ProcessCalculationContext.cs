@@ -178,7 +178,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
 			// silently, so IsStisfyDrillDownProcessInstanceFilters throws KeyNotFoundException for
 			// their keys.
 			IEnumerable<KeyValuePair<DrillDownKey, ProcessFilter<TInstanceModel>>> drillDownProcessInstanceFilters =
-				parameters.DrillDowns.Where(drillDown => drillDown.Key.Kind == DrillDownKind.ProcessFilter)
+				parameters.DrillDowns.Where(drillDown => drillDown.Key.Kind == DrillDownKind.ProcessFilterDefinition)
 										.Select(drillDown => new { drillDown, expression = parameters.ProcessFilterDefinitions.GetItemOrDefault(drillDown.Key.ProcessFilterDefinitionId)?.Expression })
 										.Where(b => b.expression != null)
 										.Select(b => new { b, instanceFilter = filterBuilder.GetExpressionFilter(b.expression) })

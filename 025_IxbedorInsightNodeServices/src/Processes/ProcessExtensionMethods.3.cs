@@ -68,7 +68,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
             var filterProcessIds = processFilter?.ExpandProcessFilters().Select(item => item.ObjectId) ?? Enumerable.Empty<ObjectId>();
 
             var drillDownProcessIds = from filter in ids.Concat(values).Concat(seriesFilterList)
-                                      where filter.Key.Kind == DrillDownKind.Oid || filter.Key.Kind == DrillDownKind.PrimaryKey
+                                      where filter.Key.IsProcess
                                       select filter.Key.ProcessId;
 
             // ToHashSet removes duplicates, so a process named by both the report filter and a

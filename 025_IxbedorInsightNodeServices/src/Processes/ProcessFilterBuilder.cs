@@ -155,7 +155,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
                     from filters in filterGroup
                     let translator = translations[filterGroup.Key]
                     from translation in translator
-                    where filters.Any(filter => !FilterValueExtensions.IsSatisfy(filter, translation.Value, EDatabaseType.MSSqlServer, null))
+                    where filters.Any(filter => !FilterValueExtensions.IsSatisfy(filter, translation.Value, EDatabaseType.MS_SQL_Server, null))
                     select new
                     {
                         filterGroup = filterGroup,
@@ -261,8 +261,8 @@ namespace Ixbedor.Insight.Node.Services.Processes
             // other mode leaves creation open on the left.
             switch (parameters.IntervalMatching)
             {
-                case EIntervalMatching.ExtendIntervalStarted:
-                case EIntervalMatching.AbsoluteCross:
+                case EIntervalMatching.Started:
+                case EIntervalMatching.Included:
                 {
                     nullable = parameters.TimeInterval.Left;
                     break;
@@ -307,7 +307,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
             }
             // This mode does not restrict the changed date at all. Its interval is applied instead
             // by GetExtendedIntervalFilter, which recomputes it under ExtendIntervalStarted.
-            if (intervalMatching == EIntervalMatching.ExtendIntervalFinished)
+            if (intervalMatching == EIntervalMatching.Default)
             {
                 return DateTimeRange.Infinity;
             }
@@ -315,8 +315,8 @@ namespace Ixbedor.Insight.Node.Services.Processes
             // takes the interval's Left as the lower bound on the changed date.
             switch (intervalMatching)
             {
-                case EIntervalMatching.MatchFirstEventInterval:
-                case EIntervalMatching.AbsoluteCross:
+                case EIntervalMatching.Finished:
+                case EIntervalMatching.Included:
                 {
                     nullable = parameters.TimeInterval.Right;
                     break;
@@ -385,18 +385,18 @@ namespace Ixbedor.Insight.Node.Services.Processes
 
             switch (parameters.IntervalMatching)
             {
-                case EIntervalMatching.ExtendIntervalFinished:
+                case EIntervalMatching.Default:
                 {
                     // ExtendIntervalStarted is passed on purpose instead of the parameters' own
                     // mode, because the own mode would return Infinity above. The result is [Left,
                     // RightChangedDate or unbounded), since ExtendIntervalStarted does not take
                     // the interval's Right.
                     dateTimeRange = GetContainerChangedInterval(parameters, instanceFilter,
-                        EIntervalMatching.ExtendIntervalStarted);
+                        EIntervalMatching.Started);
                     break;
                 }
 
-                case EIntervalMatching.MatchLastEventInterval:
+                case EIntervalMatching.Intersected:
                 {
                     dateTimeRange = parameters.TimeInterval;
                     break;
@@ -886,7 +886,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
                 DateTime createdDate = DataAccessor.GetInstanceCreated(instance);
                 switch (IntervalMatching)
                 {
-                    case EIntervalMatching.ExtendIntervalFinished:
+                    case EIntervalMatching.Default:
                         {
                             // In this mode, an instance must be created before the interval's
                             // Right, and a missing Right rejects every instance. After that,
@@ -909,7 +909,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
                             return changedDate >= Interval.Left.Value;
                         }
 
-                    case EIntervalMatching.MatchLastEventInterval:
+                    case EIntervalMatching.Intersected:
                         {
                             if (!IsDateInRange(createdDate, Interval.Left, Interval.Right))
                             {
@@ -918,17 +918,17 @@ namespace Ixbedor.Insight.Node.Services.Processes
                             return true;
                         }
 
-                    case EIntervalMatching.ExtendIntervalStarted:
+                    case EIntervalMatching.Started:
                         {
                             return IsDateInRange(createdDate, Interval.Left, Interval.Right);
                         }
 
-                    case EIntervalMatching.MatchFirstEventInterval:
+                    case EIntervalMatching.Finished:
                         {
                             return IsDateInRange(createdDate, Interval.Left, Interval.Right);
                         }
 
-                    case EIntervalMatching.AbsoluteCross:
+                    case EIntervalMatching.Included:
                         {
                             if (IsDateInRange(createdDate, Interval.Left, Interval.Right))
                             {
@@ -979,7 +979,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
                 DateTime dateChanged = DataAccessor.GetInstanceChanged(instance);
                 switch (IntervalMatching)
                 {
-                    case EIntervalMatching.ExtendIntervalFinished:
+                    case EIntervalMatching.Default:
                         {
                             // The lower bound applies only to finished instances. Unfinished
                             // instances are checked only against Right, by their changed date.
@@ -988,7 +988,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
                                 isFinished ? Interval.Left : default(DateTime?), Interval.Right);
                         }
 
-                    case EIntervalMatching.MatchLastEventInterval:
+                    case EIntervalMatching.Intersected:
                         {
                             if (!IsDateInRange(DataAccessor.GetInstanceCreated(instance), Interval.Left, Interval.Right))
                             {
@@ -1221,7 +1221,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
                            b = b,
                            filter = filter
                        })
-                       .Where(b => !FilterValueExtensions.IsSatisfy(b.filter, b.b.value, EDatabaseType.MSSqlServer, null))
+                       .Where(b => !FilterValueExtensions.IsSatisfy(b.filter, b.b.value, EDatabaseType.MS_SQL_Server, null))
                        .Any();
             }
 

@@ -95,8 +95,8 @@ namespace Ixbedor.Insight.Node.Services.Processes
             if (expression == null)
                 throw new ArgumentNullException("expression");
 
-            if (expression.Kind != ObjectExpressionKind.Value &&
-                expression.Kind != ObjectExpressionKind.Group)
+            if (expression.Kind != ObjectExpressionKind.ProcessProperty &&
+                expression.Kind != ObjectExpressionKind.ProcessAttribute)
             {
                 throw ObjectExpression.UnexpectedKind(expression);
             }

@@ -59,10 +59,10 @@ namespace Ixbedor.Insight.Node.Services.Processes
 			// SelectInstances uses this to decide whether to load and filter steps.
 			GetStepsFromContainer = parameters.ItemKind != ProcessItemKind.Instances;
 			// A Process-kind drill-down splits results by step transition rather than by instance.
-			HasProcessStepDrillDown = parameters.DrillDowns.Any(item => item.Key.Kind == DrillDownKind.Process);
+			HasProcessStepDrillDown = parameters.DrillDowns.Any(item => item.Key.Kind == DrillDownKind.ProcessTransition);
 			// Process-related drill-downs of any other kind need a value computed per instance,
 			// either from this process or from another one.
-			HasProcessInstanceDrillDown = parameters.DrillDowns.Any(item => item.Key.IsProcess && item.Key.Kind != DrillDownKind.Process);
+			HasProcessInstanceDrillDown = parameters.DrillDowns.Any(item => item.Key.IsProcess && item.Key.Kind != DrillDownKind.ProcessTransition);
 			Context = ProcessCalculationContext<TInstanceModel, TStepModel>.Create(parameters, Project, Process, dataAccessor, GetStepsFromContainer, timeDimensionKey);
 			// Maps each swimlane path of this process to its group id. ToDictionary throws if two
 			// groups of this process list the same path.
@@ -217,7 +217,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
 			var properties = ProcessFilterValues.GetPropertiesSets(builder.Process);
 			// Property drill-down dimensions are added to the requested properties so each filter
 			// row also carries their translated values.
-			var drillDownIds = parameters.DrillDowns.Where(item => item.Key.Kind == DrillDownKind.Property).Select(item => item.Key.DimensionId);
+			var drillDownIds = parameters.DrillDowns.Where(item => item.Key.Kind == DrillDownKind.Dimension).Select(item => item.Key.DimensionId);
 			var propertyKeys = parameters.Properties.Concat(drillDownIds).ToList();
 
 			// The query is lazy until AsItemCollection; one accessor lookup is made per property
@@ -322,7 +322,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
 					   let filteredSteps = steps.WithStepsFilters(Context).ToList()
 					   where filteredSteps.Any()
 					   from step in steps.Distinct(transitionComparer)
-					   let drillDowns = DrillDownManager.GetDrillDowns(key => key.Kind == DrillDownKind.Process ? GetProcessProcessTransition(step) : DrillDownManager.GetValueOrDefault(instanceDrillDowns, key))
+					   let drillDowns = DrillDownManager.GetDrillDowns(key => key.Kind == DrillDownKind.ProcessTransition ? GetProcessProcessTransition(step) : DrillDownManager.GetValueOrDefault(instanceDrillDowns, key))
 					   select new InstanceWithSteps<TInstanceModel, TStepModel>(instance, filteredSteps, drillDowns);
 			}
 			// This branch runs for every item kind other than Instances when no transition
@@ -350,15 +350,15 @@ namespace Ixbedor.Insight.Node.Services.Processes
 					// Instances whose full path belongs to no swimlane group of this process fall
 					// into the shared "other" group.
 					return SwimlaneGroups.GetValueOrDefault(DataAccessor.GetInstanceFullPath(instance), SwimlaneGroup.OtherGroupId);
-				case DrillDownKind.IsViolator:
+				case DrillDownKind.ProcessFilterDefinition:
 					return Context.IsStisfyDrillDownProcessInstanceFilters(key, instance);
-				case DrillDownKind.Step:
+				case DrillDownKind.ProcessStep:
 					return DataAccessor.GetInstanceStep(instance);
-				case DrillDownKind.Process:
+				case DrillDownKind.ProcessTransition:
 					// Process-kind keys are answered by GetProcessProcessTransition in the step
 					// branch and are not expected here; null is returned rather than throwing.
 					return null; // не должно быть
-				case DrillDownKind.Property:
+				case DrillDownKind.Dimension:
 				default:
 					throw DrillDownKey.UnsupportedKind(key);
 			}
@@ -376,12 +376,12 @@ namespace Ixbedor.Insight.Node.Services.Processes
 					// A missing group value from the other process also maps to the "other" group,
 					// matching this process's fallback.
 					return (Guid?) dd ?? SwimlaneGroup.OtherGroupId;
-				case DrillDownKind.IsViolator:
+				case DrillDownKind.ProcessFilterDefinition:
 					// A missing violator value stays null instead of becoming false.
 					return (bool?) dd;
-				case DrillDownKind.Step:
-				case DrillDownKind.Process:
-				case DrillDownKind.Property:
+				case DrillDownKind.ProcessStep:
+				case DrillDownKind.ProcessTransition:
+				case DrillDownKind.Dimension:
 				default:
 					throw DrillDownKey.UnsupportedKind(key);
 			}
