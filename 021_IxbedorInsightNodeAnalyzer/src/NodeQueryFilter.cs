@@ -133,7 +133,7 @@ namespace Ixbedor.Insight.Node.Analyzer
 					}
 				};
 
-			var flitertems = document.Sources(true)
+			var flitertems = document.DBMapping.RootSources.SelectMany(root => root.Sources(true))
 									 .Where(item => !item.DataFilter.IsNullOrEmpty())
 									 .Select(item => item.DataFilter);
 			if (includeTimeFilter)

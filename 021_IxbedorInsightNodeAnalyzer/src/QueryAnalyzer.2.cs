@@ -5,6 +5,7 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataProcessing;
+using IxbeDor.Insight.DataProcessing.Processes;
 
 namespace Ixbedor.Insight.Node.Analyzer
 {
@@ -30,10 +31,10 @@ namespace Ixbedor.Insight.Node.Analyzer
             }
 
             var dimensionsStore = parameters.DimensionStores.ToDictionary(item => Tuple.Create(item.SourceId, item.Key));
-            var objectStoreInfos = parameters.ObjectStores.Select(d => new {item = d, objectId = d.GetObjectId()})
+            var objectStoreInfos = parameters.ObjectStores.Select(d => new {item = d, objectId = (ObjectId?)d.ObjectId})
                 .Where(d => d.objectId.HasValue).Select(d => new {d, key = Tuple.Create(d.item.SourceId, d.objectId.Value)})
                 .ToDictionary(d => d.key, d => d.d.item);
-            Func<string, bool> log = message => parameters.Log.Print(message);
+            Action<string> log = message => parameters.Log.Print(message);
             Func<ObjectId, IDimensionItemsHolder, IEnumerable<string>> getPredefinedDimensions = (objectId, document) =>
             {
                 if (document == null)
@@ -46,7 +47,7 @@ namespace Ixbedor.Insight.Node.Analyzer
                         return string.IsNullOrEmpty(document.TimeDimensionId) ? EmptyRequiredDimensions : Sequence.Single(document.TimeDimensionId);
                     case ObjectType.Process:
                         var processDocument = (Process)document;
-                        return processDocument.GetProcessIdsProperties().Concat(ProcessRequiredDimensions);
+                        return processDocument.GetProcessKeys().Concat(ProcessRequiredDimensions);
                     default:
                         return EmptyRequiredDimensions;
                 }

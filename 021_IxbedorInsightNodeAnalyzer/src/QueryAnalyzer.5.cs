@@ -136,7 +136,7 @@ namespace Ixbedor.Insight.Node.Analyzer
 				var drillDownFilter = query.DrillDownFilter;
 				if (drillDownFilter != null && !drillDownFilter.HasValues)
 				{
-					return Pair.Create(drillDownFilter.DimensionId(), FilterValue.IsNotNull).Single();
+					return Sequence.Single(Pair.Create(drillDownFilter.DimensionId(), FilterValue.IsNotNull));
 				}
 				return EmptyFiltersSequence;
 			},

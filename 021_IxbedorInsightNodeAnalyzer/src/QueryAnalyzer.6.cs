@@ -205,7 +205,7 @@ namespace Ixbedor.Insight.Node.Analyzer
 						"  \"{0}\" ({1}) : {2} = {3:fs}",
 						plan.ObjectPlan.Key,
 						plan.ObjectPlan.ObjectId,
-						string.Join(", ", plan.ObjectPlan.Dimensions.Select(item => (item.Key.HasValue ? item.Key.Value.ToString() : "<null>"))),
+						string.Join(", ", plan.ObjectPlan.Dimensions.Select(item => (item.Key ?? "<null>"))),
 						plan.RequiredMemory
 					);
 				}
@@ -220,7 +220,7 @@ namespace Ixbedor.Insight.Node.Analyzer
 			}
 
 			// Throws ArgumentException when two nodes share a key.
-			var nodesDictionary = nodes.ToDictionary(item => item.Key);
+			var nodesDictionary = nodes.ToDictionary(item => item.ServerKey);
 			// Nodes with no free memory are dropped; among equal free memory, the higher weight
 			// comes first. For example, 10 GB available with 4 GB allocated gives 6 GB free.
 			var availableMemory = nodesDictionary.Values
