@@ -200,7 +200,7 @@ namespace Ixbedor.Insight.Node.Analyzer
 				throw new ArgumentNullException(nameof(plan));
 			}
 
-			var metadata = document.GetMetadata(plan.ObjectId);
+			var metadata = MetadataService.GetMetadata(document, plan.ObjectId);
 			var descriptor = NodeModelSizeCalculator.CreateObjectPlanDescriptor(plan, metadata, true);
 
 			// The main table is measured with no table name; only the nested process steps are

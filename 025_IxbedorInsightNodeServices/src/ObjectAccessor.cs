@@ -110,7 +110,7 @@ namespace Ixbedor.Insight.Node.Services
                         .Select(dimension => new { dimension, target = Expression.Constant(dimension.Metadata.Key) })
                         .Select(b => new { b, value = GetTypedValueExpression(model, b.dimension, optimizations) })
                         .Select(b => new { b, boxed = Expression.Convert(b.value, typeof(object)) })
-                        .Select(b => Expression.SwitchCase(b.boxed, b.b.target))
+                        .Select(b => Expression.SwitchCase(b.boxed, b.b.b.target))
                         .ToArray();
 
                 // As with times, a model with no fields compiles straight to the throw.

@@ -34,7 +34,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
             GetInstanceCollapsedPath = GetInstanceSelector<string>(ProcessMetadata.CollapsedPath.Key);
             // This call and the two PreviousTime and PreviousStep calls pass the metadata value
             // itself rather than its Key, unlike the other dimensions.
-            GetInstanceViolator = GetInstanceSelector<bool>(ProcessMetadata.IsViolator);
+            GetInstanceViolator = GetInstanceSelector<bool>(ProcessMetadata.IsViolator.Key);
             GetInstanceIsFinished = GetInstanceSelector<bool>(ProcessMetadata.IsFinished.Key);
             GetInstanceCreated = GetInstanceSelector<DateTime>(ProcessMetadata.Created.Key);
             GetInstanceChanged = GetInstanceSelector<DateTime>(ProcessMetadata.Changed.Key);
@@ -52,8 +52,8 @@ namespace Ixbedor.Insight.Node.Services.Processes
             GetStepIsFinished = GetStepSelector<bool>(ProcessMetadata.IsFinished.Key);
             GetStepCreated = GetStepSelector<DateTime>(ProcessMetadata.Created.Key);
             GetStepChanged = GetStepSelector<DateTime>(ProcessMetadata.Changed.Key);
-            GetStepPreviousTime = GetStepSelector<DateTime?>(ProcessMetadata.PreviousTime);
-            GetStepPreviousStep = GetStepSelector<int?>(ProcessMetadata.PreviousStep);
+            GetStepPreviousTime = GetStepSelector<DateTime?>(ProcessMetadata.PreviousTime.Key);
+            GetStepPreviousStep = GetStepSelector<int?>(ProcessMetadata.PreviousStep.Key);
             GetStepOrdinal = GetStepSelector<int>(ProcessMetadata.Ordinal.Key);
 
             // A fresh accessor starts with no translations; WithTranslations derives translated

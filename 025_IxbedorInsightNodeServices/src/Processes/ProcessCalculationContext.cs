@@ -125,7 +125,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
 			var filterValuesMetadata = (series != null) ? MetadataService.GetMetadata(project, series.Source.ObjectId) : dataAccessor.Instances.Metadata.Metadata;
 			IEnumerable<RowContainerProcessFilter<TInstanceModel>> valueContainerFilters = parameters.ProcessFilterValues.ToContainerProcessValueFilters(dataAccessor.Instances,
 																																						filterValuesMetadata,
-																																						parameters.ProcessFilter,
+																																						parameters.ProcessFilters.FirstOrDefault(item => item.ObjectId == parameters.ObjectId),
 																																						parameters.CustomIdFilters,
 																																						parameters.CustomValueFilters,
 																																						processValueFilters);
@@ -212,7 +212,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
 			ProcessReaderParameters queue = parameters;
 			while ((queue != null) && set.Add(queue))
 			{
-				queue = ((queue.ProcessFilter?.ObjectId) == (queue.ObjectId)) ? queue.ProcessFilter : null;
+				queue = queue.ProcessFilters.FirstOrDefault(item => item.ObjectId == queue.ObjectId);
 				if (queue != null)
 					result.Add(queue);
 			}
