@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading;
 
 namespace IxbeDor.Insight.Common
 {
@@ -638,6 +639,27 @@ namespace IxbeDor.Insight.Common
         private static class EmptyDictionaryHolder<TKey, TValue>
         {
             public static readonly ReadOnlyDictionary<TKey, TValue> Dictionary = new ReadOnlyDictionary<TKey, TValue>(new Dictionary<TKey, TValue>());
+        }
+
+        /// <summary>
+        /// The items of the sequence, enumerated lazily; a cancelled token stops the enumeration with
+        /// OperationCanceledException before the next item.
+        /// </summary>
+        public static IEnumerable<T> WithCancellation<T>(this IEnumerable<T> source, CancellationToken cancellationToken)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+
+            return WithCancellationIterator(source, cancellationToken);
+        }
+
+        private static IEnumerable<T> WithCancellationIterator<T>(IEnumerable<T> source, CancellationToken cancellationToken)
+        {
+            foreach (var item in source)
+            {
+                cancellationToken.ThrowIfCancellationRequested();
+                yield return item;
+            }
         }
     }
 }

@@ -857,7 +857,7 @@ namespace Ixbedor.Insight.Node.Services
 			{
 				// Clauses are joined with AndAlso, so a row must pass every translated filter and
 				// evaluation stops at the first failure.
-				var andClause = andClauseExpresssion is null ? filterClause : Expression.AndAlso(andClauseExpresssion, filterClause);
+				var andClause = andClauseExpresssion is null ? (Expression)filterClause : Expression.AndAlso(andClauseExpresssion, filterClause);
 				andClauseExpresssion = andClause;
 			}
 

@@ -146,7 +146,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
 
             // Step ids are read once at build time into a set, so each row only does hash lookups.
             var steps = Expression.Constant(
-                expression.Steps.Select(item => (int) item.GetConstantValue()).ToHashSet());
+                expression.Steps.Select(item => (int) item.GetConstantValue().Value).ToHashSet());
 
             var function = Expression.Call(
                 IsSatisfyMisingStepsMethod,

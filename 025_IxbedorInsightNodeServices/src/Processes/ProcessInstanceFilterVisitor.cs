@@ -54,7 +54,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
             // Anchored at both ends with ".*" between steps, so the steps must appear in this
             // order, with anything allowed between them.
             return new Regex(
-                pattern: steps.ToPatternString(separator: ".*", start: "^", end: "$"),
+                pattern: steps.ToPatternString(anyStepSymbol: ".*", prefix: "^", postfix: "$"),
                 options: RegexOptions.Compiled | RegexOptions.Singleline | RegexOptions.CultureInvariant);
         }
     }

@@ -108,7 +108,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
 					// All steps in the span of the changed instances are selected from the
 					// container, not only the steps just read, so each instance gets its full step
 					// list.
-					var actualChangedSteps = StepRows.Select(changedRange, RowContainerFilters<TStepModel>.Empty, logger: Log, cancellationToken: cancellationToken);
+					var actualChangedSteps = StepRows.Select(changedRange, RowContainerFilters<TStepModel>.Empty, log: Log, cancellationToken: cancellationToken);
 
 					UpdateInstanceStepLinks(changedInstances, actualChangedSteps);
 				}
