@@ -79,7 +79,7 @@ namespace Ixbedor.Insight.Node.Services
 
             // Only property sets made up of mapped fields are kept, and each one becomes its own
             // holder.
-            var drillDownHolders = filterValues.PropertiesSets.FilterSets(dimensions.Keys)
+            var drillDownHolders = ProcessFilterValues.FilterSets(filterValues.PropertiesSets, dimensions.Keys)
                                                               .Select(filteredSet => new { filteredSet, values = filterValues.CreateView().GetPropertiesAndDrillDowns(filteredSet.ToReadOnlyList()) })
                                                               .Select(b => new { b, holder = CreateHolder(b.filteredSet.Select(key => dimensions[key]), b.values, processFilterContext) })
                                                               .Select(b => b.holder)

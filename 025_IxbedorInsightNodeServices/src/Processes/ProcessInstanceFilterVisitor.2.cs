@@ -217,7 +217,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
             // matched against the full path, never the collapsed one.
             var pattern = Expression.Constant(
                 ProcessInstanceFilterVisitor.GetPatternRegex(
-                    expression.Steps.Select(item => item.GetStepFromExpression())));
+                    expression.Steps.Select(item => ProcessExtensions.GetStepFromExpression(item))));
 
             var function = Expression.Call(
                 IsSatisfyStepsPatternMethod,
