@@ -1,24 +1,16 @@
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DatabaseUpdater.Core;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.Columns;
-using IxbeDor.Insight.DBCore.Filters;
-using IxbeDor.Insight.Common.Enums;
 using IxbeDor.Insight.DataDefs.Components;
-using IxbeDor.Insight.DataDefs.Components.BaseChart;
 using IxbeDor.Insight.DataDefs.Components.ExtendedChart;
-using IxbeDor.Insight.DataDefs.Components.StackedChart;
-using IxbeDor.Insight.DataDefs.Projects;
 using IxbeDor.Insight.DatabaseManager;
-using IxbeDor.Insight.DatabaseManager.DataAccess;
-using IxbeDor.Insight.DatabaseManager.DataAccess.Converters;
-using Source.Code.Common;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlTypes;
 using System.Linq;
 using System.Xml.Linq;
+using ExtendedChartConverter = IxbeDor.Insight.DataDefs.Components.ExtendedChartConverter;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 {
@@ -229,17 +221,17 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         {
             var stackedChartComponents = new HashSet<EComponentType>
             {
-                EComponentType.COMPONENTTYPE_STACKEDBARCHART,
-                EComponentType.COMPONENTTYPE_GROUPEDBARCHART,
-                EComponentType.COMPONENTTYPE_FULLSTACKEDBARCHART,
-                EComponentType.COMPONENTTYPE_HORIZONTALSTACKEDBARCHART,
-                EComponentType.COMPONENTTYPE_HORIZONTALGROUPEDBARCHART,
-                EComponentType.COMPONENTTYPE_HORIZONTALFULLSTACKEDBARCHART,
-                EComponentType.COMPONENTTYPE_STACKEDAREACHART,
-                EComponentType.COMPONENTTYPE_FULLSTACKEDAREACHART,
-                EComponentType.COMPONENTTYPE_STACKEDFASTLINECHART,
-                EComponentType.COMPONENTTYPE_FULLSTACKEDFASTLINECHART,
-                EComponentType.COMPONENTTYPE_STACKEDPIECHART
+                EComponentType.StackedBar,
+                EComponentType.GroupBar,
+                EComponentType.StackedBar100,
+                EComponentType.HorizontalStackedBar,
+                EComponentType.HorizontalGroupBar,
+                EComponentType.HorizontalStackedBar100,
+                EComponentType.StackedArea,
+                EComponentType.StackedArea100,
+                EComponentType.StackedLine,
+                EComponentType.StackedLine,
+                EComponentType.Pie
             };
 
             // This picks the first component type whose view matches all three values. If none
@@ -360,7 +352,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                                         var chartViewElem = originalAppearance.Element("ChartView");
                                         if (chartViewElem != null)
                                         {
-                                            EChartType chartType = EChartType.NONE;
+                                            EChartType chartType = EChartType.Default;
                                             var chartTypeElem = chartViewElem.Element("ChartType");
                                             if (chartTypeElem != null)
                                             {
@@ -369,7 +361,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                                                 chartType = (EChartType)Enum.Parse(typeof(EChartType), chartTypeElem.Value);
                                             }
 
-                                            EGroupingType groupingType = EGroupingType.NoGrouping;
+                                            EGroupingType groupingType = EGroupingType.None;
                                             var groupingTypeElem = chartViewElem.Element("GroupingType");
                                             if (groupingTypeElem != null)
                                             {

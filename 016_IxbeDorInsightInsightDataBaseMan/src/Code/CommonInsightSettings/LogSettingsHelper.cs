@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using IxbeDor.Insight.Common.TypeUtils;
-using IxbeDor.Insight.DataDefs.Authentication;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SQLLayer;
 using IxbeDor.Insight.InsightDataBaseManager.Authentication;
-using IxbeDor.Insight.InsightDataBaseManager.Authentication.Users;
 using log4net.Util;
 
 namespace IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings
@@ -43,7 +41,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings
                     SQLOperator.And, valueColumn,
                     SQLOperator.IsNotNull,
                     SQLOperator.And, new SQLFunction("LENGTH", valueColumn), SQLOperator.Greater, new SQLConstant(0),
-                    SQLOperator.And, new SQLColumn(table, "ApplicationType"), SQLOperator.Equal, new SQLConstant(EApplicationType.Designer.ToString()));
+                    SQLOperator.And, new SQLColumn(table, "ApplicationType"), SQLOperator.Equal, new SQLConstant(EApplicationType.Studio.ToString()));
 
             var valueColumnAlias = valueColumn.Alias(query);
             var dateTimeColumnAlias = dateTimeColumn.Alias(query);

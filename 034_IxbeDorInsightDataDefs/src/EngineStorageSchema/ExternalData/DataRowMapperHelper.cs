@@ -58,11 +58,12 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
         {
             IDBTable tableElement = (IDBTable)tableSource.SourceDocument.Document;
             string tableAlias = GetAliasName(tableSource.AliasOrName);
-            var connection = tableSource.GetDataSource().Connection;
+            var connection = _mapper.GetDataSource(tableSource).Connection;
             string dbmsName = connection.DatabaseTypeName;
             ExternalQueryTemplate loader = DBManager.GetQueryTemplate(dbmsName);
-            string tableDbName = tableElement.DBName;
-            var dimensionHolder = tableSource.SourceDocument.Document as IDBMappingDocument;
+            TableDescription onDemandTable = _mapper.OnDemandTables?.GetTableOrDefault(tableSource.SourceDocument.Id);
+            string tableDbName = onDemandTable?.GetDBTableName(connection) ?? tableElement.DBName;
+            var dimensionHolder = onDemandTable != null ? null : tableSource.SourceDocument.Document as IDBMappingDocument;
             // A dimension that is not stored to the database is read from a SQL Server local
             // temporary table.
             if (dimensionHolder != null && ((IDimensionItemsHolder)dimensionHolder).StoreDataToDatabase == false)
@@ -253,6 +254,17 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
         public QueryConditionBuilder GetQueryConditionBuilder(ConnectionInformation information)
         {
             return new QueryConditionBuilder(information, DBManager.GetQueryTemplate(information.DatabaseTypeName), GetTableFieldOperand, _constants, _parameters);
+        }
+
+        /// <summary>
+        /// A builder writing constants as literals (as derived-field expressions are written into
+        /// the select list) or as parameters.
+        /// </summary>
+        public QueryConditionBuilder GetQueryConditionBuilder(ConnectionInformation information, bool constantsAsLiterals)
+        {
+            QueryConditionBuilder builder = GetQueryConditionBuilder(information);
+            builder.ConvertConstantsToParameters = !constantsAsLiterals;
+            return builder;
         }
 
         /// <summary>
@@ -1054,6 +1066,15 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                 return QueryUtils.ConvertParamToContainer(param);
             }
             return new List<ParameterContainer>();
+        }
+
+        /// <summary>
+        /// The statement's parameters; none when its constants are written as literals (a derived
+        /// field's expression).
+        /// </summary>
+        public List<ParameterContainer> GetTriggerParameter(ConnectionInformation information, ref int startIndex, BaseStatement statement, bool constantsAsLiterals)
+        {
+            return constantsAsLiterals ? new List<ParameterContainer>() : GetTriggerParameter(information, ref startIndex, statement);
         }
 
         public List<CustomQueryParameter> GetExternalQueryParameters(TableGroup tableGroup)
