@@ -12,18 +12,18 @@ namespace IxbeDor.Insight.DataProcessing
     public sealed class ColumnTimeDrillDown : ColumnDrillDown
     {
         /// <summary>
-        /// Display names per interval, mirroring the enum member names.
+        /// Display names per interval: the enum member names without their "1".
         /// </summary>
         public static readonly ReadOnlyDictionary<ETimeInterval, string> Names = new Dictionary<ETimeInterval, string>
         {
-            [ETimeInterval.Second1] = nameof(ETimeInterval.Second1),
-            [ETimeInterval.Minute1] = nameof(ETimeInterval.Minute1),
-            [ETimeInterval.Hour1] = nameof(ETimeInterval.Hour1),
-            [ETimeInterval.Day1] = nameof(ETimeInterval.Day1),
-            [ETimeInterval.Week1] = nameof(ETimeInterval.Week1),
-            [ETimeInterval.Month1] = nameof(ETimeInterval.Month1),
-            [ETimeInterval.Quarter1] = nameof(ETimeInterval.Quarter1),
-            [ETimeInterval.Year1] = nameof(ETimeInterval.Year1),
+            [ETimeInterval.Second1] = "Second",
+            [ETimeInterval.Minute1] = "Minute",
+            [ETimeInterval.Hour1] = "Hour",
+            [ETimeInterval.Day1] = "Day",
+            [ETimeInterval.Week1] = "Week",
+            [ETimeInterval.Month1] = "Month",
+            [ETimeInterval.Quarter1] = "Quarter",
+            [ETimeInterval.Year1] = "Year",
         }.AsReadOnly();
 
         /// <summary>
