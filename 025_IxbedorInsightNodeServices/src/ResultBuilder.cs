@@ -102,7 +102,7 @@ namespace Ixbedor.Insight.Node.Services
 		/// <summary>Gives the model row behind a row of Wrap.</summary>
 		protected abstract TModel GetModel(TValue row);
 
-		protected IEnumerable<TValue> Select(CancellationToken cancellationToken = default)
+		public IEnumerable<TValue> Select(CancellationToken cancellationToken = default)
 		{
 			return SelectCore(cancellationToken);
 		}

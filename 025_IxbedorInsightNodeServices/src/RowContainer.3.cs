@@ -571,7 +571,7 @@ namespace Ixbedor.Insight.Node.Services
                         return inverseList;
                     }
 
-                    return filter.Values.Select(value => transformation.Get(value)).ToList();
+                    return filter.Values.Select(value => transformation.Get((TValue)value)).ToList();
                 })
                 .ToList();
 
