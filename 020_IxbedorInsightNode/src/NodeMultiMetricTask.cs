@@ -9,6 +9,7 @@ namespace Ixbedor.Insight.Node
     using System.Threading;
     using System.Threading.Tasks;
     using IxbeDor.Insight.Common;
+    using IxbeDor.Insight.Common.TypeUtils;
     using IxbeDor.Insight.DataDefs.DocumentModels;
     using IxbeDor.Insight.DataProcessing;
     using IxbeDor.Insight.DataProcessing.Processes;
@@ -97,10 +98,10 @@ namespace Ixbedor.Insight.Node
             // here would cut rows before totals and "other" values are derived.
             if (HasTotalsWithFinalFilter(parameters))
             {
-                var finalQuery = new ObjectQueryParameters(parameters, keepSerieses: true)
+                var finalQuery = new ObjectQueryParameters(parameters, fullCopy: true)
                 {
                     CalculateTotalsMode = CalculateTotalsMode.None,
-                    Paging = null
+                    Paging = default(PagingOptions)
                 };
                 // skipPostProcessing is set on the inner task because the outer task runs
                 // ResultProcessing once after totals and paging.
@@ -162,7 +163,7 @@ namespace Ixbedor.Insight.Node
         /// </summary>
         private static bool HasTotalsWithFinalFilter(ObjectQueryParameters parameters)
         {
-            if ((parameters.CalculateTotalsMode & CalculateTotalsMode.OnlyTotals) == CalculateTotalsMode.OnlyTotals)
+            if ((parameters.CalculateTotalsMode & CalculateTotalsMode.Totals) == CalculateTotalsMode.Totals)
             {
                 if (parameters.FinalFilters.Any())
                 {
@@ -301,7 +302,7 @@ namespace Ixbedor.Insight.Node
             ObjectReference container = source.Source;
             switch (container.ObjectId.ObjectType)
             {
-                case ObjectType.AutoMetric:
+                case ObjectType.Record:
                     return GetAutoMetricSeriesParameters(calculation, parameters, toRemove);
                 case ObjectType.Metric:
                     return GetMetricSeriesParameters(calculation, parameters, toRemove);
@@ -374,14 +375,13 @@ namespace Ixbedor.Insight.Node
 
             switch (metric.Kind())
             {
-                case MetricKind.HasPoolAggregation:
-                case MetricKind.ProcessMap:
+                case MetricKind.StandardOnDemand:
+                case MetricKind.StandardSaved:
                     // Pool-aggregated and process-map metrics are computed against their parent
                     // metric pool, so the query targets the pool rather than the metric itself.
                     objectId = ObjectId.MetricPool(project.MetricPools[metric.ParentId, null]);
                     break;
-                case MetricKind.InstantAggregation:
-                case MetricKind.LinkedDocuments:
+                case MetricKind.ProcessOnDemand:
                     objectId = series.Source.ObjectId;
                     break;
                 default:
@@ -440,19 +440,19 @@ namespace Ixbedor.Insight.Node
                                                            {
                                                                case DrillDownKind.Dimension:
                                                                    return dimensions.Contains(key.DimensionId);
-                                                               case DrillDownKind.InstanceID:
-                                                               case DrillDownKind.Calendar:
-                                                               case DrillDownKind.ActivityID:
-                                                               case DrillDownKind.LocationId:
+                                                               case DrillDownKind.SwimlaneGroup:
+                                                               case DrillDownKind.ProcessFilterDefinition:
+                                                               case DrillDownKind.ProcessStep:
+                                                               case DrillDownKind.ProcessTransition:
                                                                    return linkedProcesses.Contains(key.ProcessId);
-                                                               case DrillDownKind.Metric:
+                                                               case DrillDownKind.DateTime:
                                                                    return true;
                                                                default:
                                                                    throw DrillDownKey.UnsupportedKind(key);
                                                            }
                                                        };
 
-            var queryParameters = new ObjectQueryParameters(parameters, keepSerieses: false)
+            var queryParameters = new ObjectQueryParameters(parameters, fullCopy: false)
                                   {
                                       ObjectId = objectId
                                   };
@@ -474,7 +474,7 @@ namespace Ixbedor.Insight.Node
             queryParameters.CustomIdFilters.Add(parameters.CustomIdFilters);
             queryParameters.CustomValueFilters.Add(parameters.CustomValueFilters);
             queryParameters.SwimlaneGroups.Add(parameters.SwimlaneGroups);
-            queryParameters.ProcessFilter = parameters.ProcessFilter;
+            queryParameters.ProcessFilters.Add(parameters.ProcessFilters);
             // Process filter values are resolved per series and project rather than copied as they
             // are.
             queryParameters.ProcessFilterValues.Add(parameters.GetProcessFilterValues(series, project));
@@ -527,7 +527,7 @@ namespace Ixbedor.Insight.Node
             // Process filter values are narrowed to the processes the totals query depends on.
             // Filters for processes outside the query are removed before the totals tasks are
             // built.
-            var processes = query.GetDependedProcesses(project).ToHashSet();
+            var processes = query.GetDependedProcesses(MetadataService.Create(project)).ToHashSet();
             var values = query.ProcessFilterValues.Where(item => processes.Contains(item.Key.ProcessId)).ToList();
 
             query.ProcessFilterValues.Clear();
@@ -575,7 +575,7 @@ namespace Ixbedor.Insight.Node
             // filters and the top/bottom filter, so it yields one total row over the base data.
             var totals = new ObjectQueryParameters(parameters, true, series => new QuerySeries(series, true) {ResultFilter = null })
                          {
-                             CalculateTotalsMode = CalculateTotalsMode.OnlyTotals,
+                             CalculateTotalsMode = CalculateTotalsMode.Totals,
                              DrillDownFilter = null
                          };
 
@@ -605,11 +605,11 @@ namespace Ixbedor.Insight.Node
             // (NotIn), giving the remainder. The full totals mode restricts to them (In).
             if (filter != null && filter.HasValues)
             {
-                if (totalsMode == CalculateTotalsMode.OnlyTotalsWithoutOthers)
+                if (totalsMode == CalculateTotalsMode.Others)
                 {
                     setFilterValues(filter.DimensionId(), filter.Values, true);
                 }
-                else if (totalsMode == CalculateTotalsMode.OnlyTotals)
+                else if (totalsMode == CalculateTotalsMode.Totals)
                 {
                     setFilterValues(filter.DimensionId(), filter.Values, false);
                 }
@@ -617,7 +617,7 @@ namespace Ixbedor.Insight.Node
 
             // When the result holds partial rows, totals are restricted to the values of the
             // single-key partial row set. The First call throws if no such set exists.
-            if (result.HasPartialRows && totalsMode != CalculateTotalsMode.OnlyTotalsWithoutOthers)
+            if (result.HasPartialRows && totalsMode != CalculateTotalsMode.Others)
             {
                 var partialKeys = result.PartialRows.Keys.First(key => key.Count == 1);
                 ItemCollection<ResultRow> rows = result.PartialRows[partialKeys];
@@ -632,12 +632,12 @@ namespace Ixbedor.Insight.Node
 
                 switch (key.Kind)
                 {
-                    case DrillDownKind.InstanceID:
-                    case DrillDownKind.Calendar:
-                    case DrillDownKind.ActivityID:
-                    case DrillDownKind.LocationId:
+                    case DrillDownKind.SwimlaneGroup:
+                    case DrillDownKind.ProcessFilterDefinition:
+                    case DrillDownKind.ProcessStep:
+                    case DrillDownKind.ProcessTransition:
                         break;
-                    case DrillDownKind.Metric:
+                    case DrillDownKind.DateTime:
                     {
                         // For time drill-downs, each row value becomes one interval of the key's
                         // frequency. For example, a monthly value of 15 March yields the range
@@ -661,7 +661,7 @@ namespace Ixbedor.Insight.Node
             return totals;
         }
 
-        private static IEnumerable<DateTimeRange> GetIntervals(IEnumerable<object> values, TypeUtils.ETimeInterval frequency, CalendarOptions calendar = null)
+        private static IEnumerable<DateTimeRange> GetIntervals(IEnumerable<object> values, ETimeInterval frequency, CalendarOptions calendar = default)
         {
             if (values == null)
             {
@@ -748,13 +748,13 @@ namespace Ixbedor.Insight.Node
             // includeOthersInTotals passes the full mode, which may include the OtherTotals flag,
             // to CalculateTotals. Otherwise plain OnlyTotals is used.
             IEnumerable<ResultCell> totals = 
-                (this.Parameters.CalculateTotalsMode & CalculateTotalsMode.OnlyTotals) == CalculateTotalsMode.OnlyTotals ? 
-                await this.CalculateTotals(result, includeOthersInTotals ? this.Parameters.CalculateTotalsMode : CalculateTotalsMode.OnlyTotals, cancellationToken).ConfigureAwait(false) : 
+                (this.Parameters.CalculateTotalsMode & CalculateTotalsMode.Totals) == CalculateTotalsMode.Totals ? 
+                await this.CalculateTotals(result, includeOthersInTotals ? this.Parameters.CalculateTotalsMode : CalculateTotalsMode.Totals, cancellationToken).ConfigureAwait(false) : 
                 Enumerable.Repeat(ResultCell.Empty, this.Parameters.Serieses.Count);
 
             IEnumerable<ResultCell> otherses =
-                (this.Parameters.CalculateTotalsMode & CalculateTotalsMode.OtherTotals) == CalculateTotalsMode.OtherTotals ?
-                    await this.CalculateTotals(result, CalculateTotalsMode.OnlyTotalsWithoutOthers, cancellationToken).ConfigureAwait(false) :
+                (this.Parameters.CalculateTotalsMode & CalculateTotalsMode.Others) == CalculateTotalsMode.Others ?
+                    await this.CalculateTotals(result, CalculateTotalsMode.Others, cancellationToken).ConfigureAwait(false) :
                     null;
             
             if (totals != null || otherses != null)
@@ -835,9 +835,8 @@ namespace Ixbedor.Insight.Node
                 result = this.ApplyPaging(result);
 
                 Project project = this.Calculation.GetProject(this.Parameters.SourceId);
-                // Totals are already present, so post-processing is told not to compute them
-                // again.
-                ResultProcessingParameters parameters = new ResultProcessingParameters(this.Parameters, project, null, calculateTotals: false);
+                // Totals are already present; post-processing works on the rows.
+                ResultProcessingParameters parameters = new ResultProcessingParameters(this.Parameters, project, skipProcessing: false, firstChartDrillDown: null);
                 ResultTable processed = ResultProcessing.Process(result, parameters);
 
                 return processed;
@@ -848,7 +847,7 @@ namespace Ixbedor.Insight.Node
             
             // Without a final filter the base already produced the regular totals. Only the
             // "other" totals need this extra pass.
-            if ((this.Parameters.CalculateTotalsMode & CalculateTotalsMode.OtherTotals) == CalculateTotalsMode.OtherTotals)
+            if ((this.Parameters.CalculateTotalsMode & CalculateTotalsMode.Others) == CalculateTotalsMode.Others)
             {
                 processed1 = await this.
                     WithTotalsAndOthers(

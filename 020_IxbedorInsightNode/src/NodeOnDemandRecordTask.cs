@@ -3,14 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Ixbedor.Insight.Node.OnDemand;
 using IxbeDor.Insight.DataDefs;
+using KPITypeData = IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.OnDemandCalculation;
-using IxbeDor.Insight.DataDefs.Expressions;
 using IxbeDor.Insight.DataProcessing;
+using JetBrains.Annotations;
 
 namespace Ixbedor.Insight.Node
 {
@@ -185,8 +184,8 @@ namespace Ixbedor.Insight.Node
                     // an expression, and every other roll-up maps straight to its aggregation
                     // kind.
                     var aggregation = !series.Source.HasName &&
-                        rollUp.RollUpType == KPITypeData.EStatementType.Expression
-                        ? AggregationKind.Expression
+                        rollUp.RollUpType == KPITypeData.EStatementType.MathExpression
+                        ? (AggregationKind?)null
                         : rollUp.RollUpType.AsAggregationKind();
 
                     descriptions.Add(series, new NodeOnDemandSource.ValueDescription(
@@ -207,7 +206,7 @@ namespace Ixbedor.Insight.Node
                 {
                     weightKey,
                     description = new NodeOnDemandSource.ValueDescription(
-                        AggregationKind.CalculatedWeight, dimension, null, null, false)
+                        AggregationKind.Sum, dimension, null, null, false)
                 };
 
             // Series descriptions and weight descriptions go in separately, and weights are keyed

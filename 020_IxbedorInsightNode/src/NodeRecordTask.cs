@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Ixbedor.Insight.Node.OnDemand;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.OnDemandCalculation;
 using IxbeDor.Insight.DataDefs.Components;
-using IxbeDor.Insight.DataDefs.Expressions;
 using IxbeDor.Insight.DataProcessing;
 using Qip = IxbeDor.Insight.DataProcessing.ObjectQueryParameters;
+using JetBrains.Annotations;
 
 namespace Ixbedor.Insight.Node
 {
@@ -25,7 +23,7 @@ namespace Ixbedor.Insight.Node
             [NotNull] IEnumerable<INodeTask> translations,
             [NotNull] RecordDocument record,
             bool skipPostProcessing)
-            : base(calculation, parameters, series.Single(), mappings, 
+            : base(calculation, parameters, Sequence.Single(series), mappings, 
             translations.AsReadOnlyCollection(), null, skipPostProcessing)
         {
             if (record == null)

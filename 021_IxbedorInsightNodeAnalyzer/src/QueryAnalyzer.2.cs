@@ -5,6 +5,7 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataProcessing;
+using IxbeDor.Insight.DataProcessing.Processes;
 
 namespace Ixbedor.Insight.Node.Analyzer
 {
@@ -30,10 +31,10 @@ namespace Ixbedor.Insight.Node.Analyzer
             }
 
             var dimensionsStore = parameters.DimensionStores.ToDictionary(item => Tuple.Create(item.SourceId, item.Key));
-            var objectStoreInfos = parameters.ObjectStores.Select(d => new {item = d, objectId = d.GetObjectId()})
+            var objectStoreInfos = parameters.ObjectStores.Select(d => new {item = d, objectId = (ObjectId?)d.ObjectId})
                 .Where(d => d.objectId.HasValue).Select(d => new {d, key = Tuple.Create(d.item.SourceId, d.objectId.Value)})
                 .ToDictionary(d => d.key, d => d.d.item);
-            Func<string, bool> log = message => parameters.Log.Print(message);
+            Action<string> log = message => parameters.Log.Print(message);
             Func<ObjectId, IDimensionItemsHolder, IEnumerable<string>> getPredefinedDimensions = (objectId, document) =>
             {
                 if (document == null)
@@ -42,11 +43,11 @@ namespace Ixbedor.Insight.Node.Analyzer
                 }
                 switch (objectId.ObjectType)
                 {
-                    case ObjectType.Model:
+                    case ObjectType.MetricPool:
                         return string.IsNullOrEmpty(document.TimeDimensionId) ? EmptyRequiredDimensions : Sequence.Single(document.TimeDimensionId);
                     case ObjectType.Process:
                         var processDocument = (Process)document;
-                        return processDocument.GetProcessIdsProperties().Concat(ProcessRequiredDimensions);
+                        return processDocument.GetProcessKeys().Concat(ProcessRequiredDimensions);
                     default:
                         return EmptyRequiredDimensions;
                 }
@@ -55,9 +56,9 @@ namespace Ixbedor.Insight.Node.Analyzer
             var serversPlan = GroupByNodes(ExpandQueries(parameters.ProjectResolver, parameters.Queries)
                 .Where(query => query.ObjectId.HasValue
                                 && !(query.ObjectId.Value.ObjectType == ObjectType.Metric && query.DrillDowns.Count > 2)
-                                && query.ObjectId.Value.ObjectType != ObjectType.Report)
+                                && query.ObjectId.Value.ObjectType != ObjectType.RModel)
                 .Select(query => new { query, objectId = query.GetEffectiveObjectId(parameters.ProjectResolver) })
-                .Where(d => d.objectId != ObjectId.Default)
+                .Where(d => d.objectId != null)
                 .GroupBy(d => new { d.query.SourceId, ObjectId = d.objectId.Value },
                     d => d.query)
                 .Select(queries => new { queries, project = parameters.ProjectResolver.GetProject(queries.Key.SourceId) })

@@ -136,7 +136,7 @@ namespace Ixbedor.Insight.Node.Analyzer
 				var drillDownFilter = query.DrillDownFilter;
 				if (drillDownFilter != null && !drillDownFilter.HasValues)
 				{
-					return Pair.Create(drillDownFilter.DimensionId(), FilterValue.IsNotNull).Single();
+					return Sequence.Single(Pair.Create(drillDownFilter.DimensionId(), FilterValue.IsNotNull));
 				}
 				return EmptyFiltersSequence;
 			},
@@ -200,7 +200,7 @@ namespace Ixbedor.Insight.Node.Analyzer
 				throw new ArgumentNullException(nameof(plan));
 			}
 
-			var metadata = document.GetMetadata(plan.ObjectId);
+			var metadata = MetadataService.GetMetadata(document, plan.ObjectId);
 			var descriptor = NodeModelSizeCalculator.CreateObjectPlanDescriptor(plan, metadata, true);
 
 			// The main table is measured with no table name; only the nested process steps are
@@ -224,7 +224,7 @@ namespace Ixbedor.Insight.Node.Analyzer
 				throw new ArgumentNullException(nameof(metadata));
 			}
 
-			if (metadata.ObjectId.ObjectType == ObjectType.ProcessContainer)
+			if (metadata.ObjectId.ObjectType == ObjectType.Process)
 			{
 				// A process container is expected to carry exactly one nested descriptor; Single
 				// throws if there are none or several.

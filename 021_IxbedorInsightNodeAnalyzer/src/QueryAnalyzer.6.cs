@@ -19,10 +19,6 @@ namespace Ixbedor.Insight.Node.Analyzer
 	/// </summary>
 	internal static partial class QueryAnalyzer
 	{
-		private const int DefaultDistinctValuesCount = 1000;
-
-		private const int DefaultStringAverageLength = 20;
-
 		/// <summary>
 		/// Weights per filter kind; equality and pattern searches rank highest, range comparisons
 		/// next, and null checks, suffix patterns and similarity lowest.
@@ -30,16 +26,16 @@ namespace Ixbedor.Insight.Node.Analyzer
 		private static readonly ReadOnlyDictionary<EFilterType, int> IndexedFilterWeights = new Dictionary<EFilterType, int>
 		{
 			{ EFilterType.Equal, 7 },
-			{ EFilterType.EqualToAny, 7 },
-			{ EFilterType.FindFragment, 7 },
-			{ EFilterType.FindPattern, 7 },
-			{ EFilterType.GreaterEqual, 5 },
-			{ EFilterType.GreaterThan, 5 },
-			{ EFilterType.LessEqual, 5 },
-			{ EFilterType.LessThan, 5 },
+			{ EFilterType.WhereIn, 7 },
+			{ EFilterType.Includes, 7 },
+			{ EFilterType.Starts, 7 },
+			{ EFilterType.GreaterOrEqual, 5 },
+			{ EFilterType.Greater, 5 },
+			{ EFilterType.LessOrEqual, 5 },
+			{ EFilterType.Less, 5 },
 			{ EFilterType.IsNotNull, 3 },
-			{ EFilterType.FindPatternInEnd, 3 },
-			{ EFilterType.SimilarTo, 3 },
+			{ EFilterType.Ends, 3 },
+			{ EFilterType.Like, 3 },
 		}.AsReadOnly();
 
 		private static readonly IEnumerable<KeyValuePair<string, FilterValue>> EmptyFiltersSequence = Enumerable.Empty<KeyValuePair<string, FilterValue>>();
@@ -209,7 +205,7 @@ namespace Ixbedor.Insight.Node.Analyzer
 						"  \"{0}\" ({1}) : {2} = {3:fs}",
 						plan.ObjectPlan.Key,
 						plan.ObjectPlan.ObjectId,
-						string.Join(", ", plan.ObjectPlan.Dimensions.Select(item => (item.Key.HasValue ? item.Key.Value.ToString() : "<null>"))),
+						string.Join(", ", plan.ObjectPlan.Dimensions.Select(item => (item.Key ?? "<null>"))),
 						plan.RequiredMemory
 					);
 				}
@@ -224,7 +220,7 @@ namespace Ixbedor.Insight.Node.Analyzer
 			}
 
 			// Throws ArgumentException when two nodes share a key.
-			var nodesDictionary = nodes.ToDictionary(item => item.Key);
+			var nodesDictionary = nodes.ToDictionary(item => item.ServerKey);
 			// Nodes with no free memory are dropped; among equal free memory, the higher weight
 			// comes first. For example, 10 GB available with 4 GB allocated gives 6 GB free.
 			var availableMemory = nodesDictionary.Values

@@ -313,7 +313,7 @@ namespace Ixbedor.Insight.Node.Services
 			return filtered;
 		}
 
-		private IEnumerable<TModel> ApplyDimensionFilters(IEnumerable<TModel> rows, EDatabaseType databaseType = EDatabaseType.Microsoft_SQL_Server, IFormatProvider? format = null)
+		private IEnumerable<TModel> ApplyDimensionFilters(IEnumerable<TModel> rows, EDatabaseType databaseType = EDatabaseType.MS_SQL_Server, IFormatProvider? format = null)
 		{
 			Func<IEnumerable<FilterValue>, Expression<Func<object, bool>>> buildFilter = (items) =>
 			{
@@ -403,7 +403,7 @@ namespace Ixbedor.Insight.Node.Services
 				{
 					applyTranslations(Parameters.DrillDowns.Keys(), result.Rows);
 				}
-				if (Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Automatic))
+				if (Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals))
 				{
 					// Totals are translated as one row with no drill-down keys, so only series
 					// cells are affected.
@@ -781,7 +781,7 @@ namespace Ixbedor.Insight.Node.Services
 			ObjectQueryParameters parameters,
 			IReadOnlyDictionary<string, ICollection<FilterValue>> filters,
 			ModelContainers modelContainers,
-			EDatabaseType databaseType = EDatabaseType.Microsoft_SQL_Server,
+			EDatabaseType databaseType = EDatabaseType.MS_SQL_Server,
 			IFormatProvider? format = null,
 			CancellationToken cancellationToken = default)
 		{
@@ -857,7 +857,7 @@ namespace Ixbedor.Insight.Node.Services
 			{
 				// Clauses are joined with AndAlso, so a row must pass every translated filter and
 				// evaluation stops at the first failure.
-				var andClause = andClauseExpresssion is null ? filterClause : Expression.AndAlso(andClauseExpresssion, filterClause);
+				var andClause = andClauseExpresssion is null ? (Expression)filterClause : Expression.AndAlso(andClauseExpresssion, filterClause);
 				andClauseExpresssion = andClause;
 			}
 

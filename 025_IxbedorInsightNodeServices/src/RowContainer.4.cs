@@ -9,15 +9,10 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 
 using Ixbedor.Insight.Node.Model;
-using Ixbedor.Insight.Node.Model.Kernel;
 using Ixbedor.Insight.Node.ModelBuilder;
-using Ixbedor.Insight.Node.Services.Diagnostics;
 using Ixbedor.Insight.Node.Services.Optimizations;
-using Ixbedor.Insight.Node.Utilities;
 
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataBaseManager.Common.IO;
-using IxbeDor.Insight.DataBaseManager.Common.Statements;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DBCore;
 
@@ -317,7 +312,7 @@ namespace Ixbedor.Insight.Node.Services
                     // mapped back through the transformation before testing. Without a
                     // transformation, the value is boxed as it is.
                     object convertedValue = transformation != null ? transformation.GetBack(value) : value;
-                    bool found = filters.All(item => item.IsSatisfy(convertedValue, EDatabaseType.Other));
+                    bool found = filters.All(item => item.IsSatisfy(convertedValue, EDatabaseType.Unknown_Database));
                     if (!intervalStart.HasValue && found)
                     {
                         intervalStart = i;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.Components;
@@ -7,6 +8,7 @@ using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataProcessing.Processes;
+using JetBrains.Annotations;
 
 namespace Ixbedor.Insight.Node.Services.Processes
 {
@@ -123,7 +125,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
 			var filterValuesMetadata = (series != null) ? MetadataService.GetMetadata(project, series.Source.ObjectId) : dataAccessor.Instances.Metadata.Metadata;
 			IEnumerable<RowContainerProcessFilter<TInstanceModel>> valueContainerFilters = parameters.ProcessFilterValues.ToContainerProcessValueFilters(dataAccessor.Instances,
 																																						filterValuesMetadata,
-																																						parameters.ProcessFilter,
+																																						parameters.ProcessFilters.FirstOrDefault(item => item.ObjectId == parameters.ObjectId),
 																																						parameters.CustomIdFilters,
 																																						parameters.CustomValueFilters,
 																																						processValueFilters);
@@ -176,7 +178,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
 			// silently, so IsStisfyDrillDownProcessInstanceFilters throws KeyNotFoundException for
 			// their keys.
 			IEnumerable<KeyValuePair<DrillDownKey, ProcessFilter<TInstanceModel>>> drillDownProcessInstanceFilters =
-				parameters.DrillDowns.Where(drillDown => drillDown.Key.Kind == DrillDownKind.ProcessFilter)
+				parameters.DrillDowns.Where(drillDown => drillDown.Key.Kind == DrillDownKind.ProcessFilterDefinition)
 										.Select(drillDown => new { drillDown, expression = parameters.ProcessFilterDefinitions.GetItemOrDefault(drillDown.Key.ProcessFilterDefinitionId)?.Expression })
 										.Where(b => b.expression != null)
 										.Select(b => new { b, instanceFilter = filterBuilder.GetExpressionFilter(b.expression) })
@@ -210,7 +212,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
 			ProcessReaderParameters queue = parameters;
 			while ((queue != null) && set.Add(queue))
 			{
-				queue = ((queue.ProcessFilter?.ObjectId) == (queue.ObjectId)) ? queue.ProcessFilter : null;
+				queue = queue.ProcessFilters.FirstOrDefault(item => item.ObjectId == queue.ObjectId);
 				if (queue != null)
 					result.Add(queue);
 			}

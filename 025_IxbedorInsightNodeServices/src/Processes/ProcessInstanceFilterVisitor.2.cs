@@ -95,8 +95,8 @@ namespace Ixbedor.Insight.Node.Services.Processes
             if (expression == null)
                 throw new ArgumentNullException("expression");
 
-            if (expression.Kind != ObjectExpressionKind.Value &&
-                expression.Kind != ObjectExpressionKind.Group)
+            if (expression.Kind != ObjectExpressionKind.ProcessProperty &&
+                expression.Kind != ObjectExpressionKind.ProcessAttribute)
             {
                 throw ObjectExpression.UnexpectedKind(expression);
             }
@@ -146,7 +146,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
 
             // Step ids are read once at build time into a set, so each row only does hash lookups.
             var steps = Expression.Constant(
-                expression.Steps.Select(item => (int) item.GetConstantValue()).ToHashSet());
+                expression.Steps.Select(item => (int) item.GetConstantValue().Value).ToHashSet());
 
             var function = Expression.Call(
                 IsSatisfyMisingStepsMethod,
@@ -217,7 +217,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
             // matched against the full path, never the collapsed one.
             var pattern = Expression.Constant(
                 ProcessInstanceFilterVisitor.GetPatternRegex(
-                    expression.Steps.Select(item => item.GetStepFromExpression())));
+                    expression.Steps.Select(item => ProcessExtensions.GetStepFromExpression(item))));
 
             var function = Expression.Call(
                 IsSatisfyStepsPatternMethod,
