@@ -15,7 +15,7 @@ namespace IxbeDor.Insight.DataProcessing
         /// Merges result sets keyed by drill-down depth into one list where each row is followed by
         /// its deeper rows. showOthers drops parent rows that end up with no child rows.
         /// </summary>
-        internal static IList<ResultRow> JoinResults(IDictionary<ItemCollection<DrillDownKey>, ItemCollection<ResultRow>> rows, Boolean showOthers)
+        public static IList<ResultRow> JoinResults(IDictionary<ItemCollection<DrillDownKey>, ItemCollection<ResultRow>> rows, Boolean showOthers)
         {
             if (rows == null)
             {
