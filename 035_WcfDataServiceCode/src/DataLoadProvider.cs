@@ -64,7 +64,7 @@ namespace WcfDataService.Code
     /// Static entry points for data-load sessions. Each session is a DirectAccessDataLoad kept in
     /// SessionProvider under its session id, and every later call looks it up by that id.
     /// </summary>
-    public static class DataLoadProvider
+    public partial class DataLoadProvider
     {
         private static readonly ILog _logger = LogManager.GetLogger(typeof(DataLoadProvider));
         

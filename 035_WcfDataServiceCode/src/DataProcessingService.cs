@@ -20,27 +20,9 @@ namespace WcfDataService.Code
 	/// Holds the single master node used for node calculations and swaps it under a reader/writer
 	/// lock, so requests read a stable reference while updates replace it.
 	/// </summary>
-	internal sealed class DataProcessingService : IDisposable
+	internal sealed partial class DataProcessingService : IDisposable
 	{
-		public DataProcessingService(ServiceProvider services)
-		{
-			if (services == null)
-				throw new ArgumentNullException("services");
 
-			Services = services;
-
-			Log = new LogParameter
-			{
-				Logger = LogManager.GetLogger(typeof(DataProcessingService)),
-				LogAllMessages = true
-			};
-
-			MasterNodeLock = new ReaderWriterLockSlim();
-		}
-
-		public ServiceProvider Services { get; private set; }
-
-		public LogParameter Log { get; private set; }
 
 		private ReaderWriterLockSlim MasterNodeLock { get; set; }
 
@@ -187,25 +169,8 @@ namespace WcfDataService.Code
 			}
 		}
 
-		/// <summary>
-		/// Tries the node first and queries the database only when the node path returns null.
-		/// </summary>
-		public ResultTable GetValues(ReaderParameters parameters, Project project, LogParameter log = null)
-		{
 			#region Extensive Logging
-			using (log.Begin("DataProcessingServices::GetValues", null))
 			#endregion
-			{
-				var stopwatch = Stopwatch.StartNew();
-
-				var result = GetNodeValues(parameters, project, log)
-										 ?? GetDatabaseValues(parameters, project, log);
-
-				stopwatch.Stop();
-
-				return result;
-			}
-		}
 
 		/// <summary>
 		/// Map layers come only from the metric reader, so record-based parameters are rejected. A

@@ -35,7 +35,7 @@ namespace WcfDataService
 {
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall, ConcurrencyMode = ConcurrencyMode.Multiple, IncludeExceptionDetailInFaults = true)]
     [AspNetCompatibilityRequirements(RequirementsMode = AspNetCompatibilityRequirementsMode.Required)]
-    public class DataService : IComponentDataService, IDocumentService, ILoginProvider
+    public partial class DataService : IComponentDataService, IDocumentService, ILoginProvider
 
     {
         private readonly WebServiceProvider _provider;

@@ -55,9 +55,9 @@ namespace WcfDataService
         AspNetCompatibilityRequirementsMode.Required)]
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall,
         ConcurrencyMode = ConcurrencyMode.Multiple, IncludeExceptionDetailInFaults = true)]
-    public class DataService : IComponentDataService, IDocumentService, ILoginProvider
+    public partial class DataService : IComponentDataService, IDocumentService, ILoginProvider
     {
-        private static readonly log4net.ILog _logger;
+
 
         static DataService()
         {
@@ -65,32 +65,6 @@ namespace WcfDataService
             DBManager.UseOracle10Features = Properties.Settings.Default.UseOracle10Features;
         }
 
-        [OperationLogger]
-        public AuthenticationType GetAuthenticationType()
-        {
-            return ServiceProvider.Instance.LoginService.GetAuthenticationType();
-        }
-
-        [OperationLogger]
-        public Guid Login(ParametersDictionary parameters, out User user)
-        {
-            return ServiceProvider.Instance.Login(parameters, out user);
-        }
-
-        public bool IsCloud()
-        {
-            return ServiceProvider.Instance.IsCloud;
-        }
-
-        public Guid ChangePassword(ParametersDictionary parameters, string password, out User user)
-        {
-            return ServiceProvider.Instance.ChangePassword(parameters, password, out user);
-        }
-
-        public void Logout(ComponentToken token)
-        {
-            ServiceProvider.Instance.LoginService.Logout(token.SessionId);
-        }
 
         public void CheckSession(ComponentToken token)
         {
@@ -119,10 +93,6 @@ namespace WcfDataService
             return ServiceProvider.Instance.GetAlertData(token, alertId, dateTimeInterval);
         }
 
-        public User GetCurrentUser(ComponentToken token)
-        {
-            return ServiceProvider.Instance.GetCurrentUser(token, true);
-        }
 
         public string TestConnection(ConnectionInformation connection)
         {
@@ -166,22 +136,6 @@ namespace WcfDataService
 
         #region Document Service
 
-        // DocumentBase
-        public DocumentBase LoadDocumentNew(ComponentToken token, Guid documentId, string documentName, params string[] categories)
-        {
-            return ServiceProvider.Instance.DocumentProvider.LoadDocument(token, documentId, documentName, categories);
-        }
-
-        public bool TryLoadDocument(ComponentToken token, Guid documentId, string documentName, string[] documentCategory, out DocumentBase document)
-        {
-            return ServiceProvider.Instance.DocumentProvider.TryLoadDocument(token, documentId, documentName, documentCategory, out document);
-        }
-
-        public void SaveDocumentNew(ComponentToken token, DocumentBase document)
-        {
-            ServiceProvider.Instance.DocumentProvider.SaveDocument(token, document);
-        }
-
         // DocumentDescriptor
         public void SaveDescriptor(ComponentToken token, DocumentDescriptor document)
         {
@@ -203,20 +157,6 @@ namespace WcfDataService
             ServiceProvider.Instance.DocumentProvider.SetDocumentDescription(token, id, description);
         }
 
-        public DocumentDescriptor GetDescriptorById(ComponentToken token, Guid id)
-        {
-            return ServiceProvider.Instance.DocumentProvider.GetContainerById(token, id);
-        }
-
-        public bool TryGetDescriptor(ComponentToken token, Guid id, out DocumentDescriptor descriptor)
-        {
-            return ServiceProvider.Instance.DocumentProvider.TryGetDescriptor(token, id, out descriptor);
-        }
-
-        public List<DocumentAttribute> GetDocumentAttributes(ComponentToken token, string attributeName, string category)
-        {
-            return ServiceProvider.Instance.DocumentProvider.GetDocumentAttributes(token, attributeName, category);
-        }
 
         public void SaveAttributes(ComponentToken token, DocumentDescriptor container)
         {
@@ -233,10 +173,6 @@ namespace WcfDataService
             return ServiceProvider.Instance.DocumentProvider.FindUsages(token, id, category);
         }
 
-        public bool IsDocumentExists(ComponentToken token, Guid id, string name, params string[] category)
-        {
-            return ServiceProvider.Instance.DocumentProvider.IsDocumentExists(token, id, name, category);
-        }
 
         public DocumentDescriptor[] GetDocumentsReferencedTo(ComponentToken token, Guid guid)
         {
@@ -283,20 +219,12 @@ namespace WcfDataService
             return ServiceProvider.Instance.DocumentProvider.LoadAllDescriptors(token, documentCategory);
         }
 
-        public DocumentDescriptor[] GetDescriptorsByCategoryies(ComponentToken token, string[] categories)
-        {
-            return ServiceProvider.Instance.LoadAllDescriptors(token, categories);
-        }
 
         public List<DocumentDescriptor> FindChildDocuments(ComponentToken token, Guid id, string name, string category)
         {
             return ServiceProvider.Instance.DocumentProvider.FindChildDocuments(token, id, name, category);
         }
 
-        public DocumentBase[] LoadDocumentsByCategory(ComponentToken token, params string[] documentCategory)
-        {
-            return ServiceProvider.Instance.DocumentProvider.LoadDocumentsByCategory(token, documentCategory);
-        }
 
         public CheckResponse CheckDocumentBeforeSave(ComponentToken token, IIdentifiable newDocument, CheckDocumentAdditionParameters cdap)
         {
@@ -322,11 +250,6 @@ namespace WcfDataService
             return ServiceProvider.Instance.DocumentProvider.SaveJob(dataConnection, job, jobId);
         }
 
-        public void SetJobStatus(ComponentToken token, Int64 jobId, ExecutionStatus status)
-        {
-            ConnectionInformation dataConnection = GetPublishDbConnection(token);
-            ServiceProvider.Instance.DocumentProvider.SetJobStatus(dataConnection, jobId, status);
-        }
 
         public void DeleteJob(ComponentToken token, Int64 jobId, bool isDeleteLoadedData)
         {
@@ -361,19 +284,6 @@ namespace WcfDataService
             return ServiceProvider.Instance.DocumentProvider.RunBatch(batchId);
         }
 
-        public void RunJob(ComponentToken token, Int64 jobId)
-        {
-            var client = DataFileProcessorClient.Create();
-            if (client != null)
-            {
-                client.RunJob(token, jobId);
-                return;
-            }
-            ConnectionInformation dataConnection = GetPublishDbConnection(token);
-            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
-            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
-            ServiceProvider.Instance.DocumentProvider.RunJob(jobId);
-        }
 
         public MultiSortingList<JobDetails> GetJobList(ComponentToken token, ExecutionStatus[] statuses, DateTime? executedFrom, DateTime? executedTo)
         {
@@ -383,13 +293,6 @@ namespace WcfDataService
             return ServiceProvider.Instance.DocumentProvider.GetJobList(statuses, executedFrom, executedTo);
         }
 
-        public List<String> GetBatchFiles(ComponentToken token, BatchFileDS batchFile)
-        {
-            ConnectionInformation dataConnection = GetPublishDbConnection(token);
-            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
-            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
-            return BatchManager.GetFiles(batchFile);
-        }
 
         public JobLogDS GetJobLog(ComponentToken token, Int64 jobId, Int64 fromId)
         {
@@ -474,18 +377,6 @@ namespace WcfDataService
             return ServiceProvider.Instance.DocumentProvider.GetDirectoryItems(token, directory, includeFiles);
         }
 
-        public PreviewTemplateDS PreviewTemplateFile(ComponentToken token, ParsingTemplateDS templateDs)
-        {
-            var client = DataFileProcessorClient.Create();
-            if (client != null)
-            {
-                return client.PreviewTemplateFile(token, templateDs);
-            }
-            ConnectionInformation dataConnection = GetPublishDbConnection(token);
-            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
-            FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
-            return ServiceProvider.Instance.DocumentProvider.PreviewTemplateFile(templateDs);
-        }
 
         public string LoadTextFromPosition(ComponentToken token, int currentLine, ParsingTemplateDS templateDs)
         {
@@ -519,22 +410,7 @@ namespace WcfDataService
             return DataAccessManager.GetStagingDataSource();
         }
 
-        public IEnumerable<string> GetSheetNames(string fileName)
-        {
-            var client = DataFileProcessorClient.Create();
-            if (client != null)
-            {
-                return client.GetSheetNames(fileName);
-            }
-            return PreviewManager.GetSheetNames(fileName);
-        }
-
         #endregion File Processor
-
-        public DocumentBase LoadOrCreateDocuments(ComponentToken token, string category)
-        {
-            return ServiceProvider.Instance.DocumentProvider.LoadOrCreateDocument(token, category);
-        }
 
         public List<LogItem> GetLogs(ComponentToken token, LogItemsFilter filter)
         {
@@ -662,27 +538,12 @@ namespace WcfDataService
             return Do(() => TaskProgressProvider.Instance.GetTaskProgress(taskDescriptor));
         }
 
-        public void CheckDbVersion(ConnectionInformation connection)
-        {
-            try
-            {
-                DBVersion.Check(connection, IxbeDor.Insight.DBCore.EDBType.Any);
-            }
-            catch (DbVersionException exception)
-            {
-                throw new FaultException<DbVersionExceptionFault>(new DbVersionExceptionFault(exception), "");
-            }
-        }
 
         public IxbeDor.Insight.DBCore.EDBType GetDbType(ConnectionInformation connection)
         {
             return DBVersion.GetCurrentDBType(connection);
         }
 
-        public void Update(ComponentToken token)
-        {
-            ServiceProvider.Instance.Update(token);
-        }
 
         public TaskProgress StartUpdateDB(ComponentToken token, IxbeDor.Insight.DBCore.EDBType dbType)
         {
@@ -746,10 +607,6 @@ namespace WcfDataService
             return ConnectionManager.IsDatabaseExists(connectionInformation, databaseName);
         }
 
-        public bool IsDatabaseExistsOld(ComponentToken token, ConnectionInformation connectionInformation)
-        {
-            return ConnectionManager.IsDatabaseExists(connectionInformation);
-        }
 
         #endregion Database manager
 
@@ -777,23 +634,6 @@ namespace WcfDataService
         }
 
 
-        public Guid StartExecuteTest(ComponentToken token, ExecuteTestCommand testCommand)
-        {
-            IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
-            var result = TestServer.GetInstance().StartExecuteTest(testCommand, storage);
-            return result.TestId;
-        }
-
-        public GetTestResult GetResult(GetTestResult result)
-        {
-            return TestServer.GetInstance().GetResult(result);
-        }
-
-        public void CancelTest(StopExecuteTestCommand command)
-        {
-            TestServer.GetInstance().CancelTest(command);
-        }
-
         #endregion Test Executer
 
         public EMailNotificationsSettings GetMailNotificationsSettings(ComponentToken token)
@@ -802,16 +642,6 @@ namespace WcfDataService
             return emailSettings.FirstOrDefault();
         }
 
-        public List<InsightObject> GetAllObjects(Guid sessionId, string[] objectTypes)
-        {
-            return ServiceProvider.Instance.LoginService.GetAllObjects(sessionId, objectTypes);
-        }
-
-        [System.Diagnostics.Conditional("DEBUG")]
-        private void DebugSleep(int second = 65)
-        {
-            Thread.Sleep(second * 1000);
-        }
 
         #region Data load module
 
@@ -824,64 +654,6 @@ namespace WcfDataService
             }, sessionId, "StartDataLoadSession");
         }
 
-        protected void Do(Action method)
-        {
-            Do(method, Guid.Empty, null);
-        }
-
-        protected void Do(Action method, Guid sessionId, string methodName = null)
-        {
-            if (!string.IsNullOrEmpty(methodName))
-            {
-                _logger.Info(">>>" + methodName + " == " + sessionId);
-            }
-            try
-            {
-                method();
-            }
-            catch (Exception exception)
-            {
-                _logger.Error(exception);
-                throw new FaultException<ExceptionDetail>(new ExceptionDetail(exception), exception.Message);
-            }
-            finally
-            {
-
-                if (!string.IsNullOrEmpty(methodName))
-                {
-                    _logger.Info("<<<" + methodName + " == " + sessionId);
-                }
-            }
-        }
-
-        protected T Do<T>(Func<T> method)
-        {
-            return Do(method, Guid.Empty, null);
-        }
-
-        protected T Do<T>(Func<T> method, Guid sessionId, string methodName = null)
-        {
-            if (!string.IsNullOrEmpty(methodName))
-            {
-                _logger.Info(">>>" + methodName + " == " + sessionId);
-            }
-            try
-            {
-                return method();
-            }
-            catch (Exception exception)
-            {
-                _logger.Error(exception);
-                throw new FaultException<ExceptionDetail>(new ExceptionDetail(exception), exception.Message);
-            }
-            finally
-            {
-                if (!string.IsNullOrEmpty(methodName))
-                {
-                    _logger.Info("<<<" + methodName + " == " + sessionId);
-                }
-            }
-        }
 
         public void EndDataLoadSession(Guid sessionId)
         {
@@ -958,22 +730,6 @@ namespace WcfDataService
             }, sessionId, "DeleteItems");
         }
 
-        public void InsertRow(Guid sessionId, string tableName, List<ColumnValue> values)
-        {
-            Do(() =>
-            {
-                DataLoadProvider.GetDirectAccessDataLoad(sessionId).InsertRow(tableName, values);
-            }, sessionId, "InsertRow");
-        }
-
-        public void UpdateRow(Guid sessionId, string tableName, List<ColumnValue> values, ColumnValue key)
-        {
-            Do(
-                () =>
-                {
-                    DataLoadProvider.GetDirectAccessDataLoad(sessionId).UpdateRow(tableName, values, key);
-                }, sessionId, "UpdateRow");
-        }
 
         public IxbeDor.Insight.Common.TypeUtils.DateTimeInterval GetDateRange(Guid sessionId, string tableName, Guid batchId,
             IxbeDor.Insight.DataDefs.DataLoad.EColumnsScheme columnsScheme,
@@ -1096,17 +852,9 @@ namespace WcfDataService
                 return DataLoadProvider.DataLoadForDimension(token, sessionId, translationTable, getParameters, batchId, filters, rowId);
             }, sessionId, "DataLoadForDimension");
         }
+
         #endregion
         #region Scheduler
-        public ProjectDefinition[] GetAllProjectForScheduler(ComponentToken token, string name, Guid id)
-        {
-            return ServiceProvider.Instance.GetAllProjectForScheduler(token, name, id);
-        }
-
-        public void DataLoadComplete(ComponentToken token, InfoContainer[] infos)
-        {
-            ServiceProvider.Instance.OnDataChanged(token, infos);
-        }
         #endregion
         #region Editing
         public void EditRecord(ComponentToken token, IxbeDor.Insight.DataProcessing.Editing.EditRecordData data)
@@ -1157,10 +905,6 @@ namespace WcfDataService
             return SchedulerProvider.Instance.CheckDataLoad(token);
         }
 
-        public List<TaskItem> GetScheduledTasks(ComponentToken token, DateTime now)
-        {
-            return SchedulerProvider.Instance.GetScheduledTasks(token, now);
-        }
         #endregion
 
         public SerializableDictionary<string, DateTime> GetLastModificationTimeForDocuments(ComponentToken token)
@@ -1174,10 +918,6 @@ namespace WcfDataService
         }
 
         #region Import/Export
-        public String ExportProject(ComponentToken token, bool exportData)
-        {
-            return ServiceProvider.Instance.ImportExportProvider.ExportProject(token, null, exportData);
-        }
 
         public List<ExportDocument> GetExportDocuments(ComponentToken token)
         {
@@ -1196,16 +936,6 @@ namespace WcfDataService
             ServiceProvider.Instance.ImportExportProvider.ImportProjectData(token, importOptions);
         }
 
-        public byte[] ExportAdminData(Guid sessionId)
-        {
-            var data = ServiceProvider.Instance.LoginService.AdminDbImportExportProvider.ExportAdminData(sessionId);
-            return IxbeDor.Insight.Common.TypeUtils.TypeConversion.SerializeDataContract(data);
-        }
-
-        public void ImportAdminData(Guid sessionId, byte[] data, bool overwrite)
-        {
-            ServiceProvider.Instance.LoginService.AdminDbImportExportProvider.ImportAdminData(sessionId, data, overwrite);
-        }
 
         #endregion
 

@@ -6,7 +6,7 @@ using IxbeDor.Insight.DashboardServer.Common;
 
 namespace WcfDataService.Code
 {
-    public class DataLoadProvider
+    public partial class DataLoadProvider
     {
         /// <summary>
         /// Every operation resolves the project's data connection through this provider.

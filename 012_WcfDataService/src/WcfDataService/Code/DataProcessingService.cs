@@ -19,7 +19,7 @@ using ConnectionInformation = IxbeDor.Insight.DBCore.ConnectionInformation;
 
 namespace WcfDataService.Code
 {
-	internal sealed class DataProcessingService
+	internal sealed partial class DataProcessingService
 	{
 		public LogWriter Log { get; } = LogWriter.Create(DataProcessingModel.LoggerType, useLogFile: false);
 

@@ -32,7 +32,7 @@ namespace WcfDataService.Code
   /// swimlane groups and process filter definitions are returned without a per-user check. Names
   /// are localized for the given user.
   /// </summary>
-  public static class DocumentDataProvider
+  public static partial class DocumentDataProvider
   {
     /// <summary>
     /// A metric that throws while being converted is logged and left out, so one broken document

@@ -21,7 +21,7 @@ namespace WcfDataService.Code
   /// apart from TitleColors, each call returns whatever the store holds, with no caching or
   /// filtering.
   /// </summary>
-  public static class DocumentsHelper
+  public static partial class DocumentsHelper
   {
     /// <summary>
     /// Callers get at least one element, because an empty store makes this method create the list

@@ -15,7 +15,7 @@ namespace WcfDataService.Code
     /// <summary>
     /// Implements a caching layer for readers 
     /// </summary>
-    internal sealed class ReadersCache : IReadersCache, IDisposable
+    internal sealed partial class ReadersCache : IReadersCache, IDisposable
     {
         /// <summary>
         /// Runtime representation of a key of a cache entry.

@@ -24,7 +24,7 @@ namespace WcfDataService.Code.PdfHelpers
    /// <summary>
    /// Fills label templates for PDF export with property, filter and data values.
    /// </summary>
-   internal static class TextDataProvider
+   internal static partial class TextDataProvider
    {
       public static string ReplaceTextTemplates(this LabelComponent labelComponent, SessionDocuments sessionDocuments, ProjectStorageHolder project, string source, System.Collections.Generic.List<FilterGroup> affectedGroups,
          System.Collections.Generic.IEnumerable<GroupFilter> filters, System.Guid[] parentIds, System.Collections.Generic.IEnumerable<IDriverGroup> driverGroups, LoginDataMap userProperties)

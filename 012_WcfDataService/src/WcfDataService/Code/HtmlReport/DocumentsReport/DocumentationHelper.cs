@@ -21,7 +21,7 @@ using IxbeDor.Insight.InsightDataBaseManager;
 
 namespace WcfDataService.Code.HtmlReport.DocumentsReport
 {
-	internal static class DocumentationHelper
+	internal static partial class DocumentationHelper
 	{
 		public static void AddUsages(this ReportInsightDocument document, Session session,
 			ProjectStorageHolder project, DocumentBase documentBase)
