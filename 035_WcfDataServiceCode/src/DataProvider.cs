@@ -255,7 +255,7 @@ namespace WcfDataService.Code
 			out ClusterResult clusterResult)
 		{
 			clusterResult = null;
-			if (dataRequestConfiguration.ComponentType == EComponentType.SCATTER)
+			if (dataRequestConfiguration.ComponentType == EComponentType.Scatter)
 			{
 				if (dataRequestConfiguration.ClusterConfiguration != null)
 				{

@@ -152,7 +152,7 @@ namespace WcfDataService.Code
             Func<DateTimeRange, int> getIntervalUnitsCount;
             switch (frequency)
             {
-                case Frequency.Day:
+                case Frequency.Days:
                     getIntervalUnitsCount = range =>
                     {
                         // Ranges starting on the same day of year as the previous range add
@@ -168,11 +168,11 @@ namespace WcfDataService.Code
                         return (int)(Range(range)).TotalDays + 1;
                     };
                     break;
-                case Frequency.Hour:
+                case Frequency.Hours:
                     // Hours and minutes are truncated, so a 90-minute range counts as 1 hour.
                     getIntervalUnitsCount = range => (int)Range(range).TotalHours;
                     break;
-                case Frequency.Minute:
+                case Frequency.Minutes:
                     getIntervalUnitsCount = range => (int)Range(range).TotalMinutes;
                     break;
                 default:

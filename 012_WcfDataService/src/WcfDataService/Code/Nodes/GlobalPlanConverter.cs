@@ -406,19 +406,19 @@ namespace WcfDataService.Code.Nodes
 
             switch (frequency)
             {
-                case Frequency.Second:
+                case Frequency.Seconds:
                     return (int) (intervalEnd - intervalStart).TotalSeconds;
-                case Frequency.Minute:
+                case Frequency.Minutes:
                     return (int)(intervalEnd - intervalStart).TotalMinutes;
-                case Frequency.Hour:
+                case Frequency.Hours:
                     return (int) (intervalEnd - intervalStart).TotalHours;
-                case Frequency.Day:
+                case Frequency.Days:
                     return (int) (intervalEnd - intervalStart).TotalDays;
-                case Frequency.Month:
+                case Frequency.Months:
                     // The month count uses calendar fields, so January 31 to February 1 counts as
                     // 1.
                     return (intervalEnd.Year - intervalStart.Year) * 12 + intervalEnd.Month - intervalStart.Month;
-                case Frequency.Year:
+                case Frequency.Years:
                     return intervalEnd.Year - intervalStart.Year;
                 default:
                     throw new ArgumentOutOfRangeException("timeInterval");
