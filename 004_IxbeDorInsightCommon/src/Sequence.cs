@@ -6,8 +6,9 @@ using System.Linq;
 namespace IxbeDor.Insight.Common
 {
     /// <summary>
-    /// Sequence helpers. Members whose names LINQ also has (Single, Any, Concat) are plain static
-    /// methods, not extensions, so they never compete with System.Linq at a call site.
+    /// Sequence helpers. Members whose LINQ namesakes take the same arguments (Single, Any, Concat of
+    /// two sequences) are plain static methods, not extensions, so they never compete with
+    /// System.Linq at a call site.
     /// </summary>
     public static class Sequence
     {
@@ -98,7 +99,7 @@ namespace IxbeDor.Insight.Common
         /// Wraps a list without copying, so later changes to it show through; any other sequence
         /// is copied first. A null sequence gives an empty list.
         /// </summary>
-        public static ReadOnlyCollection<T> AsReadOnlyList<T>(this IEnumerable<T> source)
+        public static IReadOnlyList<T> AsReadOnlyList<T>(this IEnumerable<T> source)
         {
             switch (source)
             {
@@ -179,12 +180,13 @@ namespace IxbeDor.Insight.Common
         }
 
         /// <summary>
-        /// Copies the sequence into a read-only hash set with the given (or default) comparer.
+        /// Copies the sequence into a read-only hash set with the given (or default) comparer. A
+        /// null sequence gives the empty set.
         /// </summary>
         public static ReadOnlyHashSet<T> ToReadOnlyHashSet<T>(this IEnumerable<T> source, IEqualityComparer<T> comparer = null)
         {
             if (source == null)
-                throw new ArgumentNullException(nameof(source));
+                return ReadOnlyHashSet<T>.Empty;
 
             return new ReadOnlyHashSet<T>(source, comparer);
         }
@@ -224,9 +226,10 @@ namespace IxbeDor.Insight.Common
         }
 
         /// <summary>
-        /// The sequence followed by one more item. A null sequence gives just the item.
+        /// The sequence followed by one more item. A null sequence gives just the item. Where the
+        /// argument is itself a sequence of the item type, LINQ's Concat is the better match.
         /// </summary>
-        public static IEnumerable<T> Concat<T>(IEnumerable<T> source, T item)
+        public static IEnumerable<T> Concat<T>(this IEnumerable<T> source, T item)
         {
             return (source ?? Enumerable.Empty<T>()).Concat(new[] { item });
         }
@@ -392,6 +395,111 @@ namespace IxbeDor.Insight.Common
                 throw new ArgumentNullException(nameof(source));
 
             return source.Take(2).Count() == 2;
+        }
+
+        /// <summary>
+        /// The prefixes of the sequence, shortest first: [a, b, c] gives [a], [a, b], [a, b, c].
+        /// </summary>
+        public static IEnumerable<ReadOnlyCollection<T>> Iters<T>(this IEnumerable<T> source)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+
+            var items = source.ToList();
+            return Enumerable.Range(1, items.Count).Select(count => items.Take(count).ToList().AsReadOnly());
+        }
+
+        /// <summary>
+        /// Wraps the list in a read-only view without copying it.
+        /// </summary>
+        public static ReadOnlyCollection<T> AsReadOnly<T>(this IList<T> source)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+
+            return source as ReadOnlyCollection<T> ?? new ReadOnlyCollection<T>(source);
+        }
+
+        /// <summary>
+        /// A read-only view of the collection without copying it (a collection that is already
+        /// read-only is returned as it is).
+        /// </summary>
+        public static IReadOnlyCollection<T> AsReadOnly<T>(this ICollection<T> source)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+
+            return source as IReadOnlyCollection<T> ?? source.ToList().AsReadOnly();
+        }
+
+        /// <summary>
+        /// The items with the separator between each two of them: [a, b, c] with s gives
+        /// a, s, b, s, c.
+        /// </summary>
+        public static IEnumerable<T> Join<T>(this IEnumerable<T> source, T separator)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+
+            return source.Select(item => new[] { item }).JoinMany(separator);
+        }
+
+        /// <summary>
+        /// True when both sequences hold the same distinct items, in any order.
+        /// </summary>
+        public static bool SetEquals<T>(this IEnumerable<T> source, IEnumerable<T> other)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+
+            return new HashSet<T>(source).SetEquals(other);
+        }
+
+        /// <summary>
+        /// True for a null or an empty sequence.
+        /// </summary>
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> source)
+        {
+            return source == null || !source.Any();
+        }
+
+        /// <summary>
+        /// Splits the sequence into runs of consecutive items with equal keys: keys a, a, b, a give
+        /// [a, a], [b], [a]. Items are read lazily, one run ahead at most.
+        /// </summary>
+        public static IEnumerable<IReadOnlyList<T>> SequenceGroup<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector, IEqualityComparer<TKey> comparer = null)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+            if (keySelector == null)
+                throw new ArgumentNullException(nameof(keySelector));
+
+            return Iterator(comparer ?? EqualityComparer<TKey>.Default);
+
+            IEnumerable<IReadOnlyList<T>> Iterator(IEqualityComparer<TKey> keyComparer)
+            {
+                List<T> run = null;
+                var runKey = default(TKey);
+                foreach (var item in source)
+                {
+                    var key = keySelector(item);
+                    if (run != null && !keyComparer.Equals(runKey, key))
+                    {
+                        yield return run.AsReadOnly();
+                        run = null;
+                    }
+
+                    if (run == null)
+                    {
+                        run = new List<T>();
+                        runKey = key;
+                    }
+                    run.Add(item);
+                }
+
+                if (run != null)
+                    yield return run.AsReadOnly();
+            }
         }
 
         /// <summary>

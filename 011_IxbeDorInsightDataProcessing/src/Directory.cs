@@ -649,7 +649,7 @@ namespace IxbeDor.Insight.DataProcessing {
 			var actualConnection = value ?? Deploy;
 			// Only MySQL connections are changed, to allow user variables. Other database types
 			// are used as given.
-			var effectiveConnection = actualConnection.DatabaseType == EDatabaseType.MySql ? actualConnection.AllowUserVariablesInMySql() : actualConnection;
+			var effectiveConnection = actualConnection.DatabaseType == EDatabaseType.MySql5 ? actualConnection.AllowUserVariablesInMySql() : actualConnection;
 
 			this.FilePathSettings = filePathSettings;
 			// The created context owns the database connection and is released in Dispose.
@@ -710,6 +710,10 @@ namespace IxbeDor.Insight.DataProcessing {
 			: this(DrillDownKey.ProcessStep(processId)) {
 		}
 
+		internal ProcessStepDrillDownColumn(DrillDownKey key)
+			: base(key) {
+		}
+
 		public ProcessStepDrillDownColumn(ProcessStepDrillDownColumn other)
 			: base(other) {
 		}
@@ -724,6 +728,10 @@ namespace IxbeDor.Insight.DataProcessing {
 
 		public ProcessTransitionDrillDownColumn(ObjectId processId)
 			: this(DrillDownKey.ProcessTransition(processId)) {
+		}
+
+		internal ProcessTransitionDrillDownColumn(DrillDownKey key)
+			: base(key) {
 		}
 
 		public ProcessTransitionDrillDownColumn(ProcessTransitionDrillDownColumn other)

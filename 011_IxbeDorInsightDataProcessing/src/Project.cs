@@ -10,15 +10,11 @@ using IxbeDor.Insight.DataDefs.CalculationParameters;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
 using IxbeDor.Insight.DataDefs.MetricGroup;
-using IxbeDor.Insight.DataDefs.PerspectiveValues;
-using IxbeDor.Insight.DataDefs.SavedAnalysis;
-using IxbeDor.Insight.DataDefs.ProjectExport;
 using IxbeDor.Insight.DataDefs.Project;
-using IxbeDor.Insight.DataProcessing.QueryDefinition.DataSource;
 
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.Utils;
+using IxbeDor.Insight.DataBaseManager;
 
 using ProcessModel = IxbeDor.Insight.DataDefs.Process.Process;
 
@@ -136,11 +132,24 @@ namespace IxbeDor.Insight.DataProcessing {
             // SourceId is built only after both connections are resolved; MetadataConnection is
             // not null-checked, so a project without MetaConnection fails here.
             SourceId = new SourceId (project.Id, project.Name,
-                metadataConnectionXml: MetadataConnection.ToXml (),
-                deployConnectionXml: DeployConnection.ToXml (), DeployConnection.DatabaseType);
+                metadata: MetadataConnection.ToXml (),
+                deploy: DeployConnection.ToXml (), DeployConnection.DatabaseType);
            
             FilePathSettings = filePathSettings;
 
+        }
+        /// <summary>
+        /// Builds the project once its metadata and deploy databases are found to have the versions
+        /// this build expects; a mismatch throws DbVersionException.
+        /// </summary>
+        public static Project CreateChecked (ProjectDefinition project, IReadDocumentStorage storage) {
+            if (project == null) {
+                throw new ArgumentNullException (nameof (project));
+            }
+            DBVersion.Check (project.MetaConnection, EDBType.RepositoryDb);
+            var result = new Project (project, storage);
+            DBVersion.Check (result.DeployConnection, EDBType.DeployDb);
+            return result;
         }
         public Guid Id => SourceId.ProjectId;
         public string Name => SourceId.ProjectName;

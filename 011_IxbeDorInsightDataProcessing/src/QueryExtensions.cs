@@ -87,7 +87,7 @@ namespace IxbeDor.Insight.DataProcessing
 		[SuppressMessage("Performance", "CA1802:Use literals where appropriate", Justification = "Extensibility.")]
 		[SuppressMessage("Reliability", "CA2000:Dispose objects before losing scope", Justification = "It is discarded object.")]
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Incorrect warning.")]
-		public static string GenerateTableName(EDatabaseType databaseType, object prefix = null)
+		public static string GenerateTableName(this EDatabaseType databaseType, object prefix = null)
 		{
 			return UniqueTableNameGenerator.GetName(databaseType, prefix);
 		}
@@ -100,7 +100,7 @@ namespace IxbeDor.Insight.DataProcessing
 			return GenerateTableName(parameters.SourceId.DeployDatabaseType, prefix);
 		}
 		[SuppressMessage("Naming", "CA1720:Identifiers should not contain type names", Justification = "Internal method.")]
-		internal static NameGenerator ColumnNameGenerator()
+		internal static DBCore.NameGenerator ColumnNameGenerator()
 		{
 			return DbStringName.CreateNameGenerator(null, null, null, 0, null, 1, false);
 		}
@@ -118,6 +118,22 @@ namespace IxbeDor.Insight.DataProcessing
 		public static SqlReference Reference(this ISqlCode expression, ISqlCode owner = null)
 		{
 			return new SqlReference(expression, owner);
+		}
+
+		/// <summary>
+		/// Adds to a wrapping select a column that reads the expression from the select it wraps,
+		/// and returns that column typed as the expression.
+		/// </summary>
+		internal static ITypedExpression<ISqlExpression> CreateAndAddColumn(this SqlSelect select, ITypedExpression<ISqlExpression> expression, SqlSelect source)
+		{
+			if (select == null)
+				throw new ArgumentNullException(nameof(select));
+			if (expression == null)
+				throw new ArgumentNullException(nameof(expression));
+
+			var column = expression.Alias(source);
+			select.AddColumn(column.Expression);
+			return column;
 		}
 
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Internal method.")]
@@ -145,10 +161,10 @@ namespace IxbeDor.Insight.DataProcessing
 				switch (databaseType)
 				{
 					case null:
-					case EDatabaseType.MsSqlServer:
+					case EDatabaseType.MS_SQL_Server:
 					case EDatabaseType.MicrosoftAzure:
 					// Azure is not supported formally, but it is SQL Server with few bugs.
-					case EDatabaseType.PostgreSql:
+					case EDatabaseType.PostgreSQL:
 						return true;
 				}
 				return false;
@@ -192,9 +208,9 @@ namespace IxbeDor.Insight.DataProcessing
 				// If either side is already double, the product is already floating point.
 				// Otherwise the value is cast to double so that integer inputs do not truncate the
 				// product or the division.
-				if (value.Type.Kind == ETypeKind.Double || weight.Type.Kind == ETypeKind.Double)
+				if (value.Type.Kind == ETypeKind.Float || weight.Type.Kind == ETypeKind.Float)
 					return value.Expression;
-				return value.AsType(MetadataType.Get(ETypeKind.Double, value.Type.IsNullable));
+				return value.AsType(MetadataType.Get(ETypeKind.Float, value.Type.IsNullable));
 			}
 
 			var valueColumn = CreateValue();
@@ -233,7 +249,7 @@ namespace IxbeDor.Insight.DataProcessing
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Analyzer issue.")]
 		[SuppressMessage("Reliability", "CA2000:Dispose objects before losing scope", Justification = "Analyzer issue.")]
-		internal static GroupingResult GroupAverage(ITypedExpression<ISqlExpression> value, ITypedExpression<ISqlExpression> weight = null)
+		internal static GroupingResult GroupAverage(this ITypedExpression<ISqlExpression> value, ITypedExpression<ISqlExpression> weight = null)
 		{
 			if (value == null)
 				throw new ArgumentNullException(nameof(value));
@@ -259,7 +275,7 @@ namespace IxbeDor.Insight.DataProcessing
 		}
 
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Analyzer issue.")]
-		public static GroupingResult GroupResult(AggregationKind? aggregation, ITypedExpression<ISqlExpression> value, ITypedExpression<ISqlExpression> weight = null)
+		public static GroupingResult GroupResult(this AggregationKind? aggregation, ITypedExpression<ISqlExpression> value, ITypedExpression<ISqlExpression> weight = null)
 		{
 			if (value == null)
 				throw new ArgumentNullException(nameof(value));
@@ -305,14 +321,14 @@ namespace IxbeDor.Insight.DataProcessing
 
 			switch (value.SaveEventToRepository)
 			{
-				case EEventSavingMode.Disabled:
+				case EEventSavingMode.DontSave:
 					return false;
 
-				case EEventSavingMode.Denormalized:
-				case EEventSavingMode.Normalized:
+				case EEventSavingMode.Overwrite:
+				case EEventSavingMode.Save:
 					return true;
 
-				case EEventSavingMode.DenormalizedWithMapping:
+				case EEventSavingMode.OnDemand:
 					// With mapping, the record counts as internal if any mapping source is
 					// internal.
 					return ((IDBMappingDocument)value).IsInternal(deploy);
@@ -433,14 +449,14 @@ namespace IxbeDor.Insight.DataProcessing
 
 			switch (value.SaveEventToRepository)
 			{
-				case EEventSavingMode.Disabled:
+				case EEventSavingMode.DontSave:
 					return false;
 
-				case EEventSavingMode.Denormalized:
-				case EEventSavingMode.Normalized:
+				case EEventSavingMode.Overwrite:
+				case EEventSavingMode.Save:
 					return value.CanEdit();
 
-				case EEventSavingMode.DenormalizedWithMapping:
+				case EEventSavingMode.OnDemand:
 					return ((IDBMappingDocument)value).IsEditable();
 
 				default:
@@ -509,14 +525,14 @@ namespace IxbeDor.Insight.DataProcessing
 		}
 
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Exception.")]
-		public static bool CanMakeSingleQuery(ConnectionInformation first, ConnectionInformation second, ISqlQuery query = null)
+		public static bool CanMakeSingleQuery(this ConnectionInformation first, ConnectionInformation second, ISqlQuery query = null)
 		{
 			bool HasDatabaseSupport(ConnectionInformation information)
 			{
 				switch (information?.DatabaseType)
 				{
-					case EDatabaseType.MsSqlServer:
-					case EDatabaseType.MySql:
+					case EDatabaseType.MS_SQL_Server:
+					case EDatabaseType.MySql5:
 					case EDatabaseType.MicrosoftAzure: // Azure is not supported formally, but it is SQL Server with few bugs.
 						return true;
 				}
@@ -563,12 +579,12 @@ namespace IxbeDor.Insight.DataProcessing
 			// also forced on both, because it may differ without mattering here.
 			switch (first.DatabaseType)
 			{
-				case EDatabaseType.MsSqlServer:
+				case EDatabaseType.MS_SQL_Server:
 					firstBuilder[@"Initial Catalog"] = @"DefaultDatabase";
 					secondBuilder[@"Initial Catalog"] = @"DefaultDatabase";
 					break;
 
-				case EDatabaseType.MySql:
+				case EDatabaseType.MySql5:
 					firstBuilder[@"Database"] = @"DefaultDatabase";
 					secondBuilder[@"Database"] = @"DefaultDatabase";
 					firstBuilder[MySqlAllowUserVariablesKey] = true;
@@ -590,7 +606,7 @@ namespace IxbeDor.Insight.DataProcessing
 		{
 			if (connectionInformation == null)
 				throw new ArgumentNullException(nameof(connectionInformation));
-			if (connectionInformation.DatabaseType != EDatabaseType.MySql)
+			if (connectionInformation.DatabaseType != EDatabaseType.MySql5)
 				throw new ArgumentException(@"Connection database type is not MySql", nameof(connectionInformation));
 
 			var builder = GetConnectionStringBuilder(connectionInformation);
@@ -637,12 +653,12 @@ namespace IxbeDor.Insight.DataProcessing
 		{
 			switch (fill)
 			{
-				// NoFill sorts ascending and FillWithValues sorts descending. Any other fill adds
+				// Min (bottom) sorts ascending and Max (top) sorts descending. Any other fill adds
 				// no sort direction.
-				case EDrillDownFillType.NoFill:
-					return SqlOrderByDirection.Asc;
-				case EDrillDownFillType.FillWithValues:
-					return SqlOrderByDirection.Desc;
+				case EDrillDownFillType.Min:
+					return SqlOrderByDirection.Ascending;
+				case EDrillDownFillType.Max:
+					return SqlOrderByDirection.Descending;
 				default:
 					return SqlOrderByDirection.None;
 			}
@@ -655,9 +671,9 @@ namespace IxbeDor.Insight.DataProcessing
 				// Top sorts descending so the largest values come first, and Bottom sorts
 				// ascending.
 				case DrillDownFilterType.Top:
-					return SqlOrderByDirection.Desc;
+					return SqlOrderByDirection.Descending;
 				case DrillDownFilterType.Bottom:
-					return SqlOrderByDirection.Asc;
+					return SqlOrderByDirection.Ascending;
 				default:
 					return SqlOrderByDirection.None;
 			}
@@ -728,7 +744,7 @@ namespace IxbeDor.Insight.DataProcessing
 		}
 
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Internal method.")]
-		internal static bool IsGroupingRequired(ICollection<ColumnDrillDown> drilldowns, IEnumerable<string> scopes, ETimeInterval frequency)
+		internal static bool IsGroupingRequired(this ICollection<ColumnDrillDown> drilldowns, IEnumerable<string> scopes, ETimeInterval frequency)
 		{
 			if (drilldowns == null)
 				throw new ArgumentNullException(nameof(drilldowns));
@@ -736,7 +752,7 @@ namespace IxbeDor.Insight.DataProcessing
 				throw new ArgumentNullException(nameof(scopes));
 
 			// NotSet has no grain to compare against, so it is rejected.
-			if (frequency == ETimeInterval.NotSet)
+			if (frequency == ETimeInterval.Default)
 				throw new ArgumentOutOfRangeException(nameof(frequency), frequency, string.Empty);
 
 			// A time drill-down coarser than the stored frequency needs re-grouping. So does
@@ -1033,7 +1049,7 @@ namespace IxbeDor.Insight.DataProcessing
 			return result;
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Internal method.")]
-		internal static ISqlOperand[] GetEqualsCondition(ISqlExpression left, ISqlExpression right, bool nullable)
+		internal static ISqlOperand[] GetEqualsCondition(this ISqlExpression left, ISqlExpression right, bool nullable)
 		{
 			if (!nullable)
 			{
@@ -1056,7 +1072,7 @@ namespace IxbeDor.Insight.DataProcessing
 			return condition.Math(); // math is logical bracket
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Internal method.")]
-		internal static ISqlExpression MakeEquals(ISqlExpression left, ISqlExpression right, bool nullable)
+		internal static ISqlExpression MakeEquals(this ISqlExpression left, ISqlExpression right, bool nullable = false)
 		{
 			if (!nullable)
 			{
@@ -1140,7 +1156,7 @@ namespace IxbeDor.Insight.DataProcessing
 			return result.Key.Interval;
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "MetricResultKey is record.")]
-		internal static DateTimeInterval CalculateInterval(MetricResultKey key)
+		internal static DateTimeInterval CalculateInterval(this MetricResultKey key)
 		{
 			if (key == null)
 				throw new ArgumentNullException(nameof(key));
@@ -1267,7 +1283,7 @@ namespace IxbeDor.Insight.DataProcessing
 		}
 
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Internal method.")]
-		public static ISqlExpression Shift(ISqlExpression expression, DateTimeDuration value)
+		public static ISqlExpression Shift(this ISqlExpression expression, DateTimeDuration value)
 		{
 			if (expression == null)
 				throw new ArgumentNullException(nameof(expression));
@@ -1279,12 +1295,12 @@ namespace IxbeDor.Insight.DataProcessing
 			return expression.DateAdd(value.IntervalType, value.IntervalCount);
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Internal method.")]
-		public static ISqlExpression Measure(ISqlExpression expression, ETimeInterval scale, CalendarOptions calendar = default)
+		public static ISqlExpression Measure(this ISqlExpression expression, ETimeInterval scale, CalendarOptions calendar = default)
 		{
 			return expression.IntervalStart(scale, calendar);
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Internal method.")]
-		public static ISqlExpression Measure(ISqlExpression expression, ETimeInterval scale, DayOfWeek firstDayOfWeek, DateTime? financialYearStart = null)
+		public static ISqlExpression Measure(this ISqlExpression expression, ETimeInterval scale, DayOfWeek firstDayOfWeek, DateTime? financialYearStart = null)
 		{
 			return SqlExtensions.IntervalStart(expression, scale, firstDayOfWeek, financialYearStart);
 		}
@@ -1300,14 +1316,14 @@ namespace IxbeDor.Insight.DataProcessing
 		{
 			switch (summaryType)
 			{
-				case ESummaryType.Week:
-					return ETimeInterval.Week;
+				case ESummaryType.QuarterToDate:
+					return ETimeInterval.Quarter1;
 
-				case ESummaryType.Month:
-					return ETimeInterval.Month;
+				case ESummaryType.MonthToDate:
+					return ETimeInterval.Month1;
 
-				case ESummaryType.Year:
-					return ETimeInterval.Year;
+				case ESummaryType.YearToDate:
+					return ETimeInterval.Year1;
 
 				default:
 					var message = $@"Unsupported summary type: {summaryType}.";
@@ -1408,7 +1424,7 @@ namespace IxbeDor.Insight.DataProcessing
 					 // days, then seconds. The SQL expression then ends at the same offset inside
 					 // its period as the date does inside its own. A count of zero or less leaves
 					 // them unchanged.
-					 var count = (int)TimeIntervalUtils.GetIntervalCount(value.Item1, date, interval, inclusive: true);
+					 var count = (int)TimeIntervalUtils.GetIntervalCount(value.Item1, date, interval, roundToLeft: true);
 					 if (count <= 0)
 						 return value;
 
@@ -1425,9 +1441,9 @@ namespace IxbeDor.Insight.DataProcessing
 
 				 var boundOfSummaryType = expression.IntervalStart(freq, key.CalendarOptions);
 				 var current = Tuple.Create(truncatedDate, boundOfSummaryType);
-				 current = truncated(current, ETimeInterval.Week);
-				 current = truncated(current, ETimeInterval.Date);
-				 current = truncated(current, ETimeInterval.Second);
+				 current = truncated(current, ETimeInterval.Week1);
+				 current = truncated(current, ETimeInterval.Day1);
+				 current = truncated(current, ETimeInterval.Second1);
 
 				 return current.Item2;
 			 }
@@ -1497,10 +1513,10 @@ namespace IxbeDor.Insight.DataProcessing
 
 			// Moving averages are not allowed when the interval is NotSet, or when any time
 			// drill-down is finer than the interval.
-			return interval != ETimeInterval.NotSet && !drilldowns.OfType<ColumnTimeDrillDown>().Any(item => item.Frequency < interval);
+			return interval != ETimeInterval.Default && !drilldowns.OfType<ColumnTimeDrillDown>().Any(item => item.Frequency < interval);
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Analyzer issue.")]
-		internal static DateTimeDuration GetMovingAverage(IEnumerable<ColumnDrillDown> drilldowns, DateTimeDuration value)
+		internal static DateTimeDuration GetMovingAverage(this IEnumerable<ColumnDrillDown> drilldowns, DateTimeDuration value)
 		{
 			if (value.IsNullOrEmpty() || !IsMovingAverageAllowed(drilldowns, value.IntervalType))
 				return null;
@@ -1630,7 +1646,7 @@ namespace IxbeDor.Insight.DataProcessing
 				throw new ArgumentNullException(nameof(column));
 
 			return column.RollUpMethod != null &&
-				   column.RollUpMethod.RollUpType != EStatementType.None;
+				   column.RollUpMethod.RollUpType != EStatementType.MathExpression;
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "ColumnAggregation is record.")]
 		public static bool IsAutoMetric(this ColumnAggregation column)
@@ -1640,7 +1656,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Analyzer issue.")]
 		[SuppressMessage("Security", "CA5362:Potential reference cycle causing denial of service", Justification = "Analyzer issue.")]
-		public static object ParseFixedValue(string fixedValue)
+		public static object ParseFixedValue(this string fixedValue)
 		{
 			if (string.IsNullOrEmpty(fixedValue))
 				return null;
@@ -1705,7 +1721,7 @@ namespace IxbeDor.Insight.DataProcessing
 		}
 
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "It is method extension.")]
-		internal static IReadOnlyDictionary<string, FilterValue> GetUserFilters(MetricResultKey key, ReaderParameters parameters, string dimension = null)
+		internal static IReadOnlyDictionary<string, FilterValue> GetUserFilters(this MetricResultKey key, ReaderParameters parameters, string dimension = null)
 		{
 			if (key == null)
 				throw new ArgumentNullException(nameof(key));
@@ -1976,8 +1992,8 @@ namespace IxbeDor.Insight.DataProcessing
 		public static SqlOrderByDirection Direction(this SortOptions options)
 		{
 			return options.IsAscending
-					   ? SqlOrderByDirection.Asc
-					   : SqlOrderByDirection.Desc;
+					   ? SqlOrderByDirection.Ascending
+					   : SqlOrderByDirection.Descending;
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "It is method extension.")]
 		public static string ToXml(this ConnectionInformation value)
@@ -1996,7 +2012,7 @@ namespace IxbeDor.Insight.DataProcessing
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Internal method.")]
 		[SuppressMessage("Design", "AV1561:Minimize the number of catch clauses in a try statement", Justification = "Need to handle the case explicitly.")]
-		public static ConnectionInformation FromXml(string value)
+		public static ConnectionInformation FromXml(this string value)
 		{
 			if (value == null)
 				throw new ArgumentNullException(nameof(value));
@@ -2152,7 +2168,7 @@ namespace IxbeDor.Insight.DataProcessing
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Analyzer issue.")]
 		public static bool IsNullOrEmpty(this RecordRollUpMethod value)
 		{
-			return value == null || value.RollUpType == EStatementType.None;
+			return value == null || value.RollUpType == EStatementType.MathExpression;
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "It is record.")]
 		public static string ToLogString(this RecordRollUpMethod value)
@@ -2194,14 +2210,14 @@ namespace IxbeDor.Insight.DataProcessing
 			inner.OrderItems.Clear();
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Exception.")]
-		public static SqlExists BuildExists(ISqlCode source, IEnumerable<ISqlOperand> where, EDatabaseType databaseType, bool negative = false)
+		public static SqlExists BuildExists(this ISqlCode source, IEnumerable<ISqlOperand> where, EDatabaseType databaseType, bool negative = false)
 		{
 			// Any other source is wrapped in a new select, so only a passed-in SqlSelect is
 			// modified.
 			return BuildExists(source as SqlSelect ?? new SqlSelect(source), where, databaseType, negative);
 		}
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "Exception.")]
-		public static SqlExists BuildExists(SqlSelect source, IEnumerable<ISqlOperand> where, EDatabaseType databaseType, bool negative = false)
+		public static SqlExists BuildExists(this SqlSelect source, IEnumerable<ISqlOperand> where, EDatabaseType databaseType, bool negative = false)
 		{
 			if (source == null)
 				throw new ArgumentNullException(nameof(source));
@@ -2211,7 +2227,7 @@ namespace IxbeDor.Insight.DataProcessing
 			// existing WHERE.
 			source.Columns.Clear();
 			source.Columns.Add(One);
-			if (databaseType == EDatabaseType.MsSqlServer || databaseType == EDatabaseType.MySql)
+			if (databaseType == EDatabaseType.MS_SQL_Server || databaseType == EDatabaseType.MySql5)
 				source.TopRecordsCount = 1;
 
 			if (where != null)

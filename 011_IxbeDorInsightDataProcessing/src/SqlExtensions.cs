@@ -100,6 +100,14 @@ namespace IxbeDor.Insight.DataProcessing
             return new SqlMathExpression(arguments);
         }
 
+        /// <summary>
+        /// The operands in one bracketed expression; the extension form of <see cref="Math(ISqlOperand[])"/>.
+        /// </summary>
+        public static SqlMathExpression Math(this IEnumerable<ISqlOperand> arguments)
+        {
+            return new SqlMathExpression(arguments.ToArray());
+        }
+
         public static SqlSelect AddWhere(this SqlSelect select, ISqlExpression expression)
         {
             if (select == null)
@@ -216,32 +224,32 @@ namespace IxbeDor.Insight.DataProcessing
             return Aggregate("COUNT(*)", null, false, partitionBy);
         }
 
-        public static SqlFunction Count(ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
+        public static SqlFunction Count(this ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
         {
             return Aggregate("COUNT", argument, distinct, partitionBy);
         }
 
-        public static SqlFunction Sum(ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
+        public static SqlFunction Sum(this ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
         {
             return Aggregate("SUM", argument, distinct, partitionBy);
         }
 
-        public static SqlFunction Average(ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
+        public static SqlFunction Average(this ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
         {
             return Aggregate("AVG", argument, distinct, partitionBy);
         }
 
-        public static SqlFunction Min(ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
+        public static SqlFunction Min(this ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
         {
             return Aggregate("MIN", argument, distinct, partitionBy);
         }
 
-        public static SqlFunction Max(ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
+        public static SqlFunction Max(this ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
         {
             return Aggregate("MAX", argument, distinct, partitionBy);
         }
 
-        public static SqlFunction StdDev(ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
+        public static SqlFunction StdDev(this ISqlExpression argument, bool distinct = false, params ISqlExpression[] partitionBy)
         {
             return Aggregate("STDEV", argument, distinct, partitionBy);
         }
@@ -285,7 +293,7 @@ namespace IxbeDor.Insight.DataProcessing
             return RankingWindow("ROW_NUMBER", new[] { orderBy }, partitionBy);
         }
 
-        public static SqlFunction RowNumber(IEnumerable<SqlOrderBy> orderBy, params ISqlExpression[] partitionBy)
+        public static SqlFunction RowNumber(this IEnumerable<SqlOrderBy> orderBy, params ISqlExpression[] partitionBy)
         {
             if (orderBy == null)
                 throw new ArgumentNullException(nameof(orderBy));
@@ -293,7 +301,7 @@ namespace IxbeDor.Insight.DataProcessing
             return RankingWindow("ROW_NUMBER", orderBy, partitionBy);
         }
 
-        public static SqlFunction Rank(SqlOrderBy orderBy, params ISqlExpression[] partitionBy)
+        public static SqlFunction Rank(this SqlOrderBy orderBy, params ISqlExpression[] partitionBy)
         {
             if (orderBy == null)
                 throw new ArgumentNullException(nameof(orderBy));
@@ -341,7 +349,7 @@ namespace IxbeDor.Insight.DataProcessing
             return RankingWindow("NTILE", orderBy, partitionBy);
         }
 
-        public static SqlFunction PercentileDisc(ISqlExpression percentile, SqlOrderBy withinGroup, IEnumerable<SqlOrderBy> orderBy = null, params ISqlExpression[] partitionBy)
+        public static SqlFunction PercentileDisc(this ISqlExpression percentile, SqlOrderBy withinGroup, IEnumerable<SqlOrderBy> orderBy = null, params ISqlExpression[] partitionBy)
         {
             // PERCENTILE_DISC is always built with a WITHIN GROUP ordering, so one is required
             // here.
@@ -351,7 +359,7 @@ namespace IxbeDor.Insight.DataProcessing
             return RankingWindow("PERCENTILE_DISC", percentile, withinGroup, orderBy, partitionBy);
         }
 
-        public static SqlFunction Median(ISqlExpression value, IEnumerable<SqlOrderBy> orderBy = null, params ISqlExpression[] partitionBy)
+        public static SqlFunction Median(this ISqlExpression value, IEnumerable<SqlOrderBy> orderBy = null, params ISqlExpression[] partitionBy)
         {
             if (value == null)
                 throw new ArgumentNullException(nameof(value));
@@ -376,7 +384,7 @@ namespace IxbeDor.Insight.DataProcessing
             return Coalesce(items.AsEnumerable());
         }
 
-        public static ISqlExpression Coalesce(IEnumerable<ISqlExpression> items)
+        public static ISqlExpression Coalesce(this IEnumerable<ISqlExpression> items)
         {
             if (items == null)
                 throw new ArgumentNullException(nameof(items));
@@ -398,7 +406,7 @@ namespace IxbeDor.Insight.DataProcessing
             }
         }
 
-        public static ISqlExpression IsNull(ISqlExpression check, ISqlExpression replacement)
+        public static ISqlExpression IsNull(this ISqlExpression check, ISqlExpression replacement)
         {
             if (check == null)
                 throw new ArgumentNullException(nameof(check));
@@ -409,7 +417,7 @@ namespace IxbeDor.Insight.DataProcessing
             return new SqlFunction("ISNULL", check, replacement);
         }
 
-        public static ISqlExpression NullIf(ISqlExpression expression, ISqlExpression comparison)
+        public static ISqlExpression NullIf(this ISqlExpression expression, ISqlExpression comparison)
         {
             if (expression == null)
                 throw new ArgumentNullException(nameof(expression));
@@ -441,7 +449,7 @@ namespace IxbeDor.Insight.DataProcessing
             return new SqlFunction("TO_DATE", expression);
         }
 
-        public static SqlFunction ToInt(ISqlExpression expression)
+        public static SqlFunction ToInt(this ISqlExpression expression)
         {
             if (expression == null)
                 throw new ArgumentNullException(nameof(expression));
@@ -449,7 +457,7 @@ namespace IxbeDor.Insight.DataProcessing
             return new SqlFunction("TO_INT", expression);
         }
 
-        public static SqlFunction ToFloat(ISqlExpression expression)
+        public static SqlFunction ToFloat(this ISqlExpression expression)
         {
             if (expression == null)
                 throw new ArgumentNullException(nameof(expression));
@@ -480,7 +488,7 @@ namespace IxbeDor.Insight.DataProcessing
                     return ToDateTime(expression);
                 case ETypeKind.Guid:
                     return ToString(expression);
-                case ETypeKind.ByteArray:
+                case ETypeKind.Binary:
                     return ToString(expression);
                 case ETypeKind.LastIndex:
                 default:
@@ -488,7 +496,7 @@ namespace IxbeDor.Insight.DataProcessing
             }
         }
 
-        public static SqlFunction ToLower(ISqlExpression expression)
+        public static SqlFunction ToLower(this ISqlExpression expression)
         {
             if (expression == null)
                 throw new ArgumentNullException(nameof(expression));
@@ -504,7 +512,7 @@ namespace IxbeDor.Insight.DataProcessing
             return new SqlFunction("UPPER", expression);
         }
 
-        public static ISqlExpression Concat(ISqlExpression string1, ISqlExpression string2)
+        public static ISqlExpression Concat(this ISqlExpression string1, ISqlExpression string2)
         {
             if (string1 == null)
                 throw new ArgumentNullException(nameof(string1));
@@ -523,7 +531,7 @@ namespace IxbeDor.Insight.DataProcessing
             return args.Aggregate<ISqlExpression, ISqlExpression>(null, (seed, item) => seed == null ? item : Concat(seed, item));
         }
 
-        public static ISqlExpression Replace(ISqlExpression source, ISqlExpression oldValue, ISqlExpression newValue)
+        public static ISqlExpression Replace(this ISqlExpression source, ISqlExpression oldValue, ISqlExpression newValue)
         {
             if (source == null)
                 throw new ArgumentNullException(nameof(source));
@@ -559,13 +567,13 @@ namespace IxbeDor.Insight.DataProcessing
 
         private static readonly ReadOnlyDictionary<ETimeInterval, string> IntervalFunctions = new Dictionary<ETimeInterval, string>
         {
-            [ETimeInterval.Year] = "YEAR_START",
-            [ETimeInterval.Quarter] = "QUARTER_START",
-            [ETimeInterval.Month] = "MONTH_START",
-            [ETimeInterval.Day] = "DAY_START",
-            [ETimeInterval.Hour] = "HOUR_START",
-            [ETimeInterval.Min] = "MINUTE_START",
-            [ETimeInterval.Sec] = "SECOND_START",
+            [ETimeInterval.Year1] = "YEAR_START",
+            [ETimeInterval.Quarter1] = "QUARTER_START",
+            [ETimeInterval.Month1] = "MONTH_START",
+            [ETimeInterval.Day1] = "DAY_START",
+            [ETimeInterval.Hour1] = "HOUR_START",
+            [ETimeInterval.Minute1] = "MINUTE_START",
+            [ETimeInterval.Second1] = "SECOND_START",
         }.AsReadOnly();
 
         private static readonly ReadOnlyDictionary<DayOfWeek, string> WeekIntervalFunctions = new Dictionary<DayOfWeek, string>
@@ -581,16 +589,16 @@ namespace IxbeDor.Insight.DataProcessing
 
         private static readonly ReadOnlyDictionary<ETimeInterval, string> IntervalFinancialFunctions = new Dictionary<ETimeInterval, string>
         {
-            [ETimeInterval.Year] = "FINANCIAL_YEAR_START",
-            [ETimeInterval.Quarter] = "FINANCIAL_QUARTER_START",
+            [ETimeInterval.Year1] = "FINANCIAL_YEAR_START",
+            [ETimeInterval.Quarter1] = "FINANCIAL_QUARTER_START",
         }.AsReadOnly();
 
-        public static ISqlExpression IntervalStart(ISqlExpression expression, ETimeInterval interval, CalendarOptions calendar = default)
+        public static ISqlExpression IntervalStart(this ISqlExpression expression, ETimeInterval interval, CalendarOptions calendar = default)
         {
             return IntervalStart(expression, interval, calendar.FirstDayOfWeek, calendar.YearStart);
         }
 
-        public static ISqlExpression IntervalStart(ISqlExpression expression, ETimeInterval interval, DayOfWeek firstDayOfWeek, DateTime? financialYearStart = null)
+        public static ISqlExpression IntervalStart(this ISqlExpression expression, ETimeInterval interval, DayOfWeek firstDayOfWeek, DateTime? financialYearStart = null)
         {
             if (expression == null)
                 throw new ArgumentNullException(nameof(expression));
@@ -615,7 +623,7 @@ namespace IxbeDor.Insight.DataProcessing
                 // of the week. Every other interval missing from both tables is rejected here.
                 switch (interval)
                 {
-                    case ETimeInterval.Week:
+                    case ETimeInterval.Week1:
                         // The table covers all seven DayOfWeek values, so only an undefined enum
                         // value makes this indexer throw.
                         functionName = WeekIntervalFunctions[firstDayOfWeek];
@@ -628,7 +636,7 @@ namespace IxbeDor.Insight.DataProcessing
             return new SqlFunction(functionName, arguments.ToArray());
         }
 
-        public static ISqlExpression DateAdd(ISqlExpression expression, ETimeInterval interval, int count = 1)
+        public static ISqlExpression DateAdd(this ISqlExpression expression, ETimeInterval interval, int count = 1)
         {
             if (expression == null)
                 throw new ArgumentNullException(nameof(expression));
@@ -653,28 +661,28 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 // Min jumps straight to Sec after one factor of 60. Hour enters below and reaches
                 // Min, so it collects both factors.
-                case ETimeInterval.Min:
+                case ETimeInterval.Minute1:
                     multiplier *= 60;
-                    goto case ETimeInterval.Sec;
-                case ETimeInterval.Hour:
+                    goto case ETimeInterval.Second1;
+                case ETimeInterval.Hour1:
                     multiplier *= 60;
-                    goto case ETimeInterval.Min;
-                case ETimeInterval.Sec:
+                    goto case ETimeInterval.Minute1;
+                case ETimeInterval.Second1:
                     functionName = "ADD_SECONDS";
                     break;
-                case ETimeInterval.Week:
+                case ETimeInterval.Week1:
                     multiplier *= 7;
-                    goto case ETimeInterval.Day;
-                case ETimeInterval.Day:
+                    goto case ETimeInterval.Day1;
+                case ETimeInterval.Day1:
                     functionName = "ADD_DAYS";
                     break;
-                case ETimeInterval.Year:
+                case ETimeInterval.Year1:
                     multiplier *= 12;
-                    goto case ETimeInterval.Month;
-                case ETimeInterval.Quarter:
+                    goto case ETimeInterval.Month1;
+                case ETimeInterval.Quarter1:
                     multiplier *= 3;
-                    goto case ETimeInterval.Month;
-                case ETimeInterval.Month:
+                    goto case ETimeInterval.Month1;
+                case ETimeInterval.Month1:
                     functionName = "ADD_MONTHS";
                     break;
                 default:
@@ -686,7 +694,7 @@ namespace IxbeDor.Insight.DataProcessing
             return Tuple.Create(functionName, multiplier);
         }
 
-        public static ISqlExpression DateAdd(ISqlExpression expression, DateTimeDuration shift)
+        public static ISqlExpression DateAdd(this ISqlExpression expression, DateTimeDuration shift)
         {
             if (shift == null)
                 throw new ArgumentNullException(nameof(shift));
@@ -694,7 +702,7 @@ namespace IxbeDor.Insight.DataProcessing
             return DateAdd(expression, shift.IntervalType, shift.IntervalCount);
         }
 
-        public static ISqlExpression DateAdd(ISqlExpression expression, ETimeInterval interval, ISqlExpression count)
+        public static ISqlExpression DateAdd(this ISqlExpression expression, ETimeInterval interval, ISqlExpression count)
         {
             if (expression == null)
                 throw new ArgumentNullException(nameof(expression));
@@ -713,11 +721,11 @@ namespace IxbeDor.Insight.DataProcessing
 
         private static readonly ReadOnlyDictionary<ETimeInterval, int> Seconds = new Dictionary<ETimeInterval, int>
         {
-            [ETimeInterval.Sec] = 1,
-            [ETimeInterval.Min] = 60,
-            [ETimeInterval.Hour] = 3600,
-            [ETimeInterval.Day] = 86400,
-            [ETimeInterval.Week] = 604800,
+            [ETimeInterval.Second1] = 1,
+            [ETimeInterval.Minute1] = 60,
+            [ETimeInterval.Hour1] = 3600,
+            [ETimeInterval.Day1] = 86400,
+            [ETimeInterval.Week1] = 604800,
         }.AsReadOnly();
 
         /// <summary>
@@ -738,18 +746,18 @@ namespace IxbeDor.Insight.DataProcessing
 
         public static ISqlExpression Weekday(ISqlExpression expression)
         {
-            return DatePart(expression, ETimeInterval.Week);
+            return DatePart(expression, ETimeInterval.Week1);
         }
 
         public static ISqlExpression GetHour(ISqlExpression expression)
         {
-            return DatePart(expression, ETimeInterval.Hour);
+            return DatePart(expression, ETimeInterval.Hour1);
         }
 
         private static readonly ReadOnlyDictionary<ETimeInterval, string> DatePartFunctions = new Dictionary<ETimeInterval, string>
         {
-            [ETimeInterval.Hour] = "GET_HOUR",
-            [ETimeInterval.Week] = "WEEKDAY",
+            [ETimeInterval.Hour1] = "GET_HOUR",
+            [ETimeInterval.Week1] = "WEEKDAY",
         }.AsReadOnly();
 
         public static ISqlExpression DatePart(ISqlExpression expression, ETimeInterval part)
@@ -848,19 +856,19 @@ namespace IxbeDor.Insight.DataProcessing
             return GetIntervalFilter(time, from, to, includeEnd);
         }
 
-        public static ISqlOperand[] GetIntervalFilter(ISqlExpression time, DateTimeRange range, bool includeEnd = false)
+        public static ISqlOperand[] GetIntervalFilter(this ISqlExpression time, DateTimeRange range, bool includeEnd = false)
         {
             return CreateFilter(range.ToInterval(), time, includeEnd);
         }
 
-        public static ISqlOperand[] GetIntervalFilter(ISqlExpression time, DateTime? start, DateTime? end, bool includeEnd = false)
+        public static ISqlOperand[] GetIntervalFilter(this ISqlExpression time, DateTime? start, DateTime? end, bool includeEnd = false)
         {
             // A missing start or end is replaced by the matching infinity marker, which
             // CreateFilter then drops again.
             return CreateFilter(new DateTimeInterval(start ?? DateTimeInterval.InfinityFrom, end ?? DateTimeInterval.InfinityTo), time, includeEnd);
         }
 
-        public static ISqlOperand[] GetIntervalFilter(ISqlExpression time, ISqlExpression start, ISqlExpression end, bool includeEnd = false)
+        public static ISqlOperand[] GetIntervalFilter(this ISqlExpression time, ISqlExpression start, ISqlExpression end, bool includeEnd = false)
         {
             if (time == null)
                 throw new ArgumentNullException(nameof(time));
@@ -892,7 +900,7 @@ namespace IxbeDor.Insight.DataProcessing
             }
         }
 
-        public static ISqlOperand[] CreateLike(ISqlExpression expression, string pattern, char escape = '\0', bool negative = false)
+        public static ISqlOperand[] CreateLike(this ISqlExpression expression, string pattern, char escape = '\0', bool negative = false)
         {
             SqlConstant patternConstant = new SqlConstant(pattern);
             // A '\0' escape means no ESCAPE clause is emitted.

@@ -8,7 +8,6 @@ using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
-using IxbeDor.Insight.DataDefs.DocumentModels.ExplorerControl;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData.ExternalKPI;
 using IxbeDor.Insight.DataDefs.KPITypeData;
@@ -389,9 +388,9 @@ namespace IxbeDor.Insight.DataProcessing
 				}
 			}
 
-			// A metric with the Custom strategy and no usable custom query yields null instead of
+			// A metric with the EmptyData strategy and no usable custom query yields null instead of
 			// a generated query.
-			if (metric.OptimizedQueryStrategy == ECalculationMethod.Custom)
+			if (metric.OptimizedQueryStrategy == ECalculationMethod.EmptyData)
 				return null;
 
 			return base.GetSqlQuery(key, query, parameters, externalQueryFilters);
@@ -405,10 +404,10 @@ namespace IxbeDor.Insight.DataProcessing
 			if (deploySource == null)
 				throw new ArgumentNullException(nameof(deploySource));
 
-			// Moves the requested interval back by the deploy source's TimeShift, in milliseconds,
-			// before the bounds are written into the filter. For example, a TimeShift of 3600000
+			// Moves the requested interval back by the deploy source's TimeShift, in hours,
+			// before the bounds are written into the filter. For example, a TimeShift of 1
 			// moves both bounds one hour earlier.
-			var utcInterval = interval.AddInterval(ETimeInterval.Millisecond, -deploySource.TimeShift);
+			var utcInterval = interval.AddInterval(ETimeInterval.Hour1, -deploySource.TimeShift);
 
 			var from = new SqlConstant(utcInterval.From);
 			var to = new SqlConstant(utcInterval.To);
@@ -458,9 +457,9 @@ namespace IxbeDor.Insight.DataProcessing
 				var filterExpression = querySource.GetExpression(filterStatement);
 				if (filterExpression != null)
 				{
-					// Without an actual interval the time_from and time_to placeholders are left
+					// Without an actual interval the FromDate and ToDate placeholders are left
 					// as they are in the filter expression.
-					if (interval.IsActual())
+					if (interval.IsActual)
 					{
 						var (from, to) = GetTimeInterval(interval, deploySource);
 						TimeConstantsReplacer.Replace(filterExpression, from, to);
@@ -680,13 +679,13 @@ namespace IxbeDor.Insight.DataProcessing
 			private ISqlExpression From { get; }
 			private ISqlExpression To { get; }
 
-			private static readonly string FromName = QueryUtils.GetParameterName(ECustomQueryParameter.time_from.ToString());
-			private static readonly string ToName = QueryUtils.GetParameterName(ECustomQueryParameter.time_to.ToString());
+			private static readonly string FromName = QueryUtils.GetParameterName(ECustomQueryParameter.FromDate.ToString());
+			private static readonly string ToName = QueryUtils.GetParameterName(ECustomQueryParameter.ToDate.ToString());
 
 			protected override bool VisitMathExpression(SqlMathExpression value, bool context)
 			{
 				// Placeholders are swapped in place inside the expression tree. The return value
-				// is true once any time_from or time_to placeholder has been replaced, here or in
+				// is true once any FromDate or ToDate placeholder has been replaced, here or in
 				// a nested item.
 				for (var i = 0; i < value.Items.Count; i++)
 				{

@@ -340,7 +340,7 @@ namespace IxbeDor.Insight.DataProcessing
       }
 
       Operator @operator = statementOperator.Operator;
-      if (@operator.OperatorType == EOperatorType.LeftBrackets || @operator.OperatorType == EOperatorType.RightBrackets)
+      if (@operator.OperatorType == EOperatorType.LeftBracket || @operator.OperatorType == EOperatorType.RightBracket)
       {
         throw SyntaxError($"Unpaired bracket {@operator}.");
       }
@@ -384,10 +384,10 @@ namespace IxbeDor.Insight.DataProcessing
 
       switch (@operator.OperatorType)
       {
-        case EOperatorType.Plus:
+        case EOperatorType.Addition:
           State.PushOperand(ObjectExpression.Plus(argument));
           break;
-        case EOperatorType.Minus:
+        case EOperatorType.Subtraction:
           State.PushOperand(ObjectExpression.Minus(argument));
           break;
         case EOperatorType.Not:
@@ -421,16 +421,16 @@ namespace IxbeDor.Insight.DataProcessing
 
       switch (@operator.OperatorType)
       {
-        case EOperatorType.Plus:
+        case EOperatorType.Addition:
           State.PushOperand(ObjectExpression.Add(first, second));
           break;
-        case EOperatorType.Minus:
+        case EOperatorType.Subtraction:
           State.PushOperand(ObjectExpression.Subtract(first, second));
           break;
-        case EOperatorType.Multiply:
+        case EOperatorType.Multiplication:
           State.PushOperand(ObjectExpression.Multiply(first, second));
           break;
-        case EOperatorType.Divide:
+        case EOperatorType.Division:
           State.PushOperand(ObjectExpression.Divide(first, second));
           break;
         case EOperatorType.And:
@@ -451,10 +451,10 @@ namespace IxbeDor.Insight.DataProcessing
         case EOperatorType.LessThan:
           State.PushOperand(ObjectExpression.LessThan(first, second));
           break;
-        case EOperatorType.GreaterThanOrEqual:
+        case EOperatorType.GreaterOrEqual:
           State.PushOperand(ObjectExpression.GreaterThanOrEqual(first, second));
           break;
-        case EOperatorType.LessThanOrEqual:
+        case EOperatorType.LessOrEqual:
           State.PushOperand(ObjectExpression.LessThanOrEqual(first, second));
           break;
         case EOperatorType.BitwiseOr:
@@ -480,7 +480,7 @@ namespace IxbeDor.Insight.DataProcessing
       while (State.Current.HasOperators)
       {
         var poppedOperator = State.PopOperator();
-        if (poppedOperator.Operator.OperatorType == EOperatorType.LeftBrackets)
+        if (poppedOperator.Operator.OperatorType == EOperatorType.LeftBracket)
         {
           return;
         }
@@ -501,21 +501,21 @@ namespace IxbeDor.Insight.DataProcessing
       EOperatorType operatorType = statementOperator.Operator.OperatorType;
       switch (statementOperator.Operator.OperatorType)
       {
-        case EOperatorType.Plus:
-        case EOperatorType.Minus:
+        case EOperatorType.Addition:
+        case EOperatorType.Subtraction:
           // A previously recorded capacity takes priority; otherwise plus or minus with at most
           // one operand available is treated as unary, for example the leading minus in "-a".
           return statementOperator.SupposedCapacity ?? (State.Current.OperandsCount <= 1 ? OperatorCapacity.Unary : OperatorCapacity.Binary);
-        case EOperatorType.Multiply:
-        case EOperatorType.Divide:
+        case EOperatorType.Multiplication:
+        case EOperatorType.Division:
         case EOperatorType.And:
         case EOperatorType.Or:
         case EOperatorType.Equal:
         case EOperatorType.NotEqual:
         case EOperatorType.GreaterThan:
         case EOperatorType.LessThan:
-        case EOperatorType.GreaterThanOrEqual:
-        case EOperatorType.LessThanOrEqual:
+        case EOperatorType.GreaterOrEqual:
+        case EOperatorType.LessOrEqual:
         case EOperatorType.BitwiseOr:
         case EOperatorType.BitwiseAnd:
         case EOperatorType.Modulo:
@@ -609,10 +609,10 @@ namespace IxbeDor.Insight.DataProcessing
       // is pushed without reducing anything on the stack.
       OperatorCapacity? unaryMinus = State.Current.Previous is Operator ? OperatorCapacity.Unary : (OperatorCapacity?)null;
 
-      if (@operator.OperatorType == EOperatorType.RightBrackets)
+      if (@operator.OperatorType == EOperatorType.RightBracket)
       {
         ProcessRightBracket();
-      } else if (@operator.OperatorType == EOperatorType.LeftBrackets)
+      } else if (@operator.OperatorType == EOperatorType.LeftBracket)
       {
         State.PushOperator(new StatementOperator(@operator));
       } else if (unaryMinus == OperatorCapacity.Unary)
@@ -770,11 +770,11 @@ namespace IxbeDor.Insight.DataProcessing
           statement = ObjectExpression.ExternalParameter("ToDate", MetadataType.NullableDateTime);
           break;
 
-        case ECustomQueryParameter.DocumentParameter:
+        case ECustomQueryParameter.Parameter:
           VerifyDocument(customQueryParameter.Parameter, parameterOperand);
           // Stored parameters are always typed as nullable, regardless of the parameter's value
           // type.
-          MetadataType metadataType = MetadataType.Get(customQueryParameter.Parameter.Document.ValueType, isNullable: true);
+          MetadataType metadataType = MetadataType.Get(customQueryParameter.Parameter.Document.ValueType, nullable: true);
           statement = ObjectExpression.StoredParameter(customQueryParameter.Parameter.Id, customQueryParameter.Parameter.Name, metadataType);
           break;
 
@@ -839,6 +839,37 @@ namespace IxbeDor.Insight.DataProcessing
       var statement = ObjectExpression.ProcessProperty(processMetadata.ObjectId, operand.PropertyId, operand.ApplyTT, type);
 
       State.PushOperand(statement, operand);
+    }
+
+    void IStatementVisitor.Visit(PropertyOperand operand)
+    {
+      if (operand == null)
+      {
+        throw new ArgumentNullException(nameof(operand));
+      }
+
+      // A plain property reference reads the property's own value, without its translation.
+      ProcessObjectMetadata processMetadata = MetadataService.GetProcess(GetCurrentDocument<Insight.DataDefs.Process.Process>(operand));
+      MetadataType type = processMetadata.Dimensions.GetItemOrDefault(operand.PropertyId)?.Type;
+      var statement = ObjectExpression.ProcessProperty(processMetadata.ObjectId, operand.PropertyId, false, type);
+
+      State.PushOperand(statement, operand);
+    }
+
+    void IStatementVisitor.Visit(ExpressionFunctionOperand functionOperand)
+    {
+      if (functionOperand == null)
+      {
+        throw new ArgumentNullException(nameof(functionOperand));
+      }
+
+      // Expression functions are called by name like database functions, with the result type
+      // worked out from the converted arguments.
+      List<ObjectExpression> arguments = ProcessStatements(functionOperand.ArgumentsStatements).ToList();
+      MetadataType functionType = GetFunctionResultType(functionOperand.Name, arguments);
+
+      DatabaseFunctionExpression statement = ObjectExpression.DatabaseFunction(functionOperand.Name, arguments, functionType);
+      State.PushOperand(statement, functionOperand);
     }
 
     void IStatementVisitor.Visit(SpecialAggregationFunctionOperand functionOperand)
@@ -923,7 +954,7 @@ namespace IxbeDor.Insight.DataProcessing
 
       // The working-days variant expects four arguments and the others three, yet only the first
       // three are used below.
-      int expectedItems = operand.Type == DateDiffBusinessFunctionType.DateDiffWorkingDays ? 4 : 3;
+      int expectedItems = operand.Type == DateDiffBusinessFunctionType.Days ? 4 : 3;
       int? argumentsCount = ((FunctionOperand)operand).ArgumentsStatements?.Count;
       if (argumentsCount != expectedItems)
       {
@@ -946,13 +977,13 @@ namespace IxbeDor.Insight.DataProcessing
     {
       switch (type)
       {
-        case DateDiffBusinessFunctionType.DateDiffWorkingDays:
+        case DateDiffBusinessFunctionType.Days:
           return Frequency.Days;
 
-        case DateDiffBusinessFunctionType.DateDiffWorkingHours:
+        case DateDiffBusinessFunctionType.Hours:
           return Frequency.Hours;
 
-        case DateDiffBusinessFunctionType.DateDiffWorkingMinutes:
+        case DateDiffBusinessFunctionType.Minutes:
           return Frequency.Minutes;
 
         default:
@@ -978,9 +1009,9 @@ namespace IxbeDor.Insight.DataProcessing
       ObjectExpression date = processed[0];
       ObjectExpression calendarId = processed[1];
       
-      // Only the IsBusinessDateTimeOptional type sets the optional flag; every other type is
+      // Only the Time type sets the optional flag; every other type is
       // treated as not optional.
-      bool isOptional = operand.Type == IsBusinessDateFunctionType.IsBusinessDateTimeOptional;
+      bool isOptional = operand.Type == IsBusinessDateFunctionType.Time;
       IsBusinessDateFunctionExpression statement = ObjectExpression.IsBusinessDateFunction(date, calendarId, isOptional);
       State.PushOperand(statement, operand);
     }
@@ -1060,7 +1091,7 @@ namespace IxbeDor.Insight.DataProcessing
       ObjectExpression to = ProcessStatement(operand.To);
       ObjectExpression intervalType = ProcessStatement(operand.Duration.IntervalType);
       ObjectExpression intervalCount = ProcessStatement(operand.Duration.IntervalCount);
-      bool isInside = operand.Comparison == FilterTransitionBetweenComparison.Inside;
+      bool isInside = operand.Comparison == FilterTransitionBetweenComparison.AtMost;
       ProcessFilterTransitionBetweenStepsExpression statement = ObjectExpression.ProcessFilterTransitionBetweenSteps(processId, from, to, intervalType, intervalCount, isInside);
       State.PushOperand(statement, operand);
     }

@@ -1,4 +1,3 @@
-using IxbeDor.Insight.Common.Logging;
 
 namespace IxbeDor.Insight.DataProcessing
 {
@@ -16,6 +15,15 @@ namespace IxbeDor.Insight.DataProcessing
             : this(DrillDownKey.SwimlaneGroup(processId))
         {
             // No-code
+        }
+
+        /// <summary>
+        /// Initializes a new instance for the specified drill-down column key.
+        /// </summary>
+        /// <param name="key">The swimlane group drill-down key.</param>
+        internal SwimlaneGroupDrillDownColumn(DrillDownKey key)
+            : base(key)
+        {
         }
 
         /// <summary>

@@ -44,6 +44,7 @@ namespace IxbeDor.Insight.DBCore
         private const string EndCommentElement = "EndComment";
         private const string DateTimeFieldElement = "DateTimeFieldTemplate";
         private const string AliasTemplateElement = "AliasTemplate";
+        private const string DeleteTemplateElement = "DeleteTemplate";
         private const string DateTimeFormattingStringElement = "DateTimeFormattingString";
 
         private const string FunctionDefinitionElement = "FunctionDefinition";
@@ -183,7 +184,7 @@ namespace IxbeDor.Insight.DBCore
                     string category = reader.GetAttribute(CategoryAttribute);
                     if (!string.IsNullOrEmpty(category))
                     {
-                        functionDefinition.Category = category;
+                        functionDefinition.FunctionCategory = category;
                     }
 
                     string type = reader.GetAttribute(TypeAttribute);
@@ -311,6 +312,13 @@ namespace IxbeDor.Insight.DBCore
                 {
                     elementWasFound = true;
                     externalQueryTemplate.AliasTemplate = elementValue;
+                }
+
+                elementValue = ReadTemplateElement(reader, DeleteTemplateElement);
+                if (elementValue != null)
+                {
+                    elementWasFound = true;
+                    externalQueryTemplate.DeleteTemplate = elementValue;
                 }
 
                 elementValue = ReadTemplateElement(reader, FieldNameElement);

@@ -13,13 +13,18 @@ namespace IxbeDor.Insight.DataDefs
     /// <summary>
     /// DocumentStorage
     /// </summary>
-    public interface IDocumentStorage : IDisposable
+    public interface IDocumentStorage : IDisposable, IReadDocumentStorage
     {
         /// <summary>
         /// Gets the connection information.
         /// </summary>
         /// <value>The connection information.</value>
         ConnectionInformation ConnectionInformation { get; }
+
+        /// <summary>
+        /// The project whose documents the storage holds.
+        /// </summary>
+        ProjectDefinition Project { get; }
 
         /// <summary>
         /// Gets a value indicating whether this instance is a direct storage.
@@ -77,7 +82,7 @@ namespace IxbeDor.Insight.DataDefs
         /// </summary>
         /// <param name="documentReference">The document reference.</param>
         /// <returns></returns>
-        IIdentifiable LoadDocument([NotNull] DocumentReferenceBase documentReference);
+        IIdentifiable LoadDocument([NotNull] IDocumentReference documentReference);
 
         /// <summary>
         /// Loads the document.
@@ -99,7 +104,7 @@ namespace IxbeDor.Insight.DataDefs
         /// </summary>
         /// <param name="documentCategory">The container category.</param>
         /// <returns></returns>
-        IIdentifiable[] GetAllDocuments(string[] documentCategory);
+        IIdentifiable[] GetAllDocuments(params string[] documentCategory);
 
         /// <summary>
         /// Returns true if document is cointained in repository
@@ -201,7 +206,7 @@ namespace IxbeDor.Insight.DataDefs
         /// </summary>
         /// <param name="container">The container.</param>
         /// <param name="user"> </param>
-        void SaveDocument(Repository.DocumentContainer container, User user);
+        void SaveDocument(DocumentContainer container, User user);
 
         /// <summary>
         /// Documents the description.
@@ -228,7 +233,7 @@ namespace IxbeDor.Insight.DataDefs
         /// Delete variant that returns nothing, unlike Delete, which reports the affected
         /// descriptors to the caller.
         /// </summary>
-        void UnsafeDelete(Guid id, User user);
+        void UnsafeDelete(Guid id, string category, User user);
 
         /// <summary>
         /// Gets last modified document version time stamp.
@@ -322,7 +327,7 @@ namespace IxbeDor.Insight.DataDefs
         /// Returns raw repository containers instead of descriptors; params allows several
         /// categories, and the same call exists on ILowLevelRepository.
         /// </summary>
-        List<Repository.DocumentContainer> GetContainers(params string[] category);
+        List<DocumentContainer> GetContainers(params string[] category);
 
         /// <summary>
         /// Looks up descriptors by a name string, so callers should expect zero, one or several
@@ -381,7 +386,7 @@ namespace IxbeDor.Insight.DataDefs
         /// Fetches a single raw container by id and name; ILowLevelRepository has the same lookup
         /// with extra category filters.
         /// </summary>
-        Repository.DocumentContainer GetContainerById(Guid id, string name);
+        DocumentContainer GetContainerById(Guid id, string name);
 
         /// <summary>
         /// Gets the depended document.
@@ -393,7 +398,7 @@ namespace IxbeDor.Insight.DataDefs
         /// <summary>
         /// Fills the cache with every document up front; ClearCache empties it again.
         /// </summary>
-        void LoadAllDocumentIntoCache();
+        void LoadAllDocumentIntoCache(bool save = false);
 
         /// <summary>
         /// Sets the default null version number.

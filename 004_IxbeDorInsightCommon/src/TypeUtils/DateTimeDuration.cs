@@ -42,9 +42,49 @@ namespace IxbeDor.Insight.Common.TypeUtils
         [DataMember]
         public ETimeInterval IntervalType { get; set; }
 
+        /// <summary>
+        /// True when the duration counts no intervals (see IsNullOrEmpty).
+        /// </summary>
+        public bool IsEmpty => IntervalCount == 0 || IntervalType == ETimeInterval.Default;
+
+        public DateTimeDuration Clone()
+        {
+            return new DateTimeDuration(this);
+        }
+
         public static DateTimeDuration operator -(DateTimeDuration value)
         {
             return value == null ? null : new DateTimeDuration(-value.IntervalCount, value.IntervalType);
+        }
+
+        /// <summary>
+        /// The same interval type with count intervals fewer (3 days - 1 is 2 days).
+        /// </summary>
+        public static DateTimeDuration operator -(DateTimeDuration value, int count)
+        {
+            return value == null ? null : new DateTimeDuration(value.IntervalCount - count, value.IntervalType);
+        }
+
+        /// <summary>
+        /// The date moved forward by the duration along the calendar.
+        /// </summary>
+        public static DateTime operator +(DateTime date, DateTimeDuration duration)
+        {
+            if (duration == null)
+                throw new ArgumentNullException(nameof(duration));
+
+            return date.AddInterval(duration.IntervalType, duration.IntervalCount);
+        }
+
+        /// <summary>
+        /// The date moved back by the duration along the calendar.
+        /// </summary>
+        public static DateTime operator -(DateTime date, DateTimeDuration duration)
+        {
+            if (duration == null)
+                throw new ArgumentNullException(nameof(duration));
+
+            return date.AddInterval(duration.IntervalType, -duration.IntervalCount);
         }
 
         public static bool operator ==(DateTimeDuration left, DateTimeDuration right)
@@ -85,7 +125,7 @@ namespace IxbeDor.Insight.Common.TypeUtils
         /// </summary>
         public static bool IsNullOrEmpty(this DateTimeDuration value)
         {
-            return value == null || value.IntervalCount == 0 || value.IntervalType == ETimeInterval.Default;
+            return value == null || value.IsEmpty;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace IxbeDor.Insight.Common.TypeUtils
 {
@@ -34,6 +35,19 @@ namespace IxbeDor.Insight.Common.TypeUtils
         }
 
         /// <summary>
+        /// A new interval with the given start and the same end.
+        /// </summary>
+        public static DateTimeInterval ChangeFrom(this DateTimeInterval value, DateTime from)
+        {
+            if (value == (DateTimeInterval)null)
+            {
+                throw new ArgumentNullException(nameof(value));
+            }
+
+            return new DateTimeInterval(from, value.To);
+        }
+
+        /// <summary>
         /// The common part of both intervals (From is the later start, To the earlier end); it is
         /// invalid when they do not overlap, or when either is null.
         /// </summary>
@@ -60,6 +74,29 @@ namespace IxbeDor.Insight.Common.TypeUtils
             }
 
             return first.From < second.To && second.From < first.To;
+        }
+
+        /// <summary>
+        /// The smallest interval covering all given ones (earliest From, latest To); null and
+        /// invalid intervals are skipped; invalid when none is left.
+        /// </summary>
+        public static DateTimeInterval Envelop(this IEnumerable<DateTimeInterval> intervals)
+        {
+            DateTimeInterval result = null;
+            foreach (var interval in intervals)
+            {
+                if (interval.IsNullOrInvalid())
+                {
+                    continue;
+                }
+                if (result == (DateTimeInterval)null)
+                {
+                    result = interval.Clone();
+                    continue;
+                }
+                result = new DateTimeInterval(interval.From < result.From ? interval.From : result.From, interval.To > result.To ? interval.To : result.To);
+            }
+            return result ?? DateTimeInterval.Invalid();
         }
     }
 }

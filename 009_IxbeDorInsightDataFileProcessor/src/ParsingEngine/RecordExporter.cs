@@ -5,10 +5,8 @@ using System.Globalization;
 using System.Linq;
 
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Extensions;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.DocumentModels.DI;
 using IxbeDor.Insight.DataDefs.DocumentModels.FileProcessor;
 using IxbeDor.Insight.DataDefs.FileProcessor;
 using IxbeDor.Insight.DBCore;
@@ -289,7 +287,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                     switch (field.Type)
                     {
                         case ETypeKind.String:
-                        case ETypeKind.Char:
+                        case ETypeKind.TextChar:
 
                             if (field.Length > 0)
                                 _length[field.DBName] = field.Length;
@@ -303,7 +301,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
 
                 // On Sybase the auto-increment key column is also listed in the insert, but only
                 // when the key name was added to the column list for a new table.
-                if ((connection.DatabaseType == EDatabaseType.Sybase) && columnsOrder.Contains(recordExporter.PKName))
+                if ((connection.DatabaseType == EDatabaseType.SyBase) && columnsOrder.Contains(recordExporter.PKName))
                     _insert.AddColumn(GetAutoPrimaryKey(_insert.Table));
 
                 if (columnsOrder.Contains(recordExporter.JobIdName))
@@ -546,9 +544,9 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
             {
                 switch (type)
                 {
-                    case DataType.DateTime:
+                    case DataType.Date:
                         return DbType.DateTime;
-                    case DataType.Numeric:
+                    case DataType.Number:
                         return DbType.Decimal;
                 }
                 return DbType.String;
@@ -593,7 +591,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                 {
                     switch (field.DataType)
                     {
-                        case DataType.Numeric:
+                        case DataType.Number:
                             {
                                 // With no record there are no separator settings, so the current
                                 // culture is used.
@@ -604,9 +602,9 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
 
                                 // NumberNegativePattern 3 accepts "(1.5)", 0 accepts "- 1.5", and
                                 // 1 accepts "-1.5".
-                                if(record.NegativeNumbersFormat==NegativeNumbersFormat.BrackedMinus)
+                                if(record.NegativeNumbersFormat==NegativeNumbersFormat.Brackets)
                                     info.NumberNegativePattern = info.CurrencyNegativePattern = 3;
-                                else if (record.NegativeNumbersFormat == NegativeNumbersFormat.Minus)
+                                else if (record.NegativeNumbersFormat == NegativeNumbersFormat.TrailingMinus)
                                     info.NumberNegativePattern = info.CurrencyNegativePattern = 0;
                                 else
                                     info.NumberNegativePattern = info.CurrencyNegativePattern = 1;
@@ -620,7 +618,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                                 return double.Parse(value, NumberStyles.Any, info);
                             }
 
-                        case DataType.DateTime:
+                        case DataType.Date:
                             if(!useDateFormat)
                                 return DateTime.Parse(value, CultureInfo.InvariantCulture);
 

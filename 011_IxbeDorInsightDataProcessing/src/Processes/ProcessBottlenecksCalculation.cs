@@ -5,9 +5,7 @@ using System.Linq;
 
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.Components.Process;
-using IxbeDor.Insight.DataDefs.Components.ValueInterval;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.DataProviders.SqlDB;
 
 namespace IxbeDor.Insight.DataProcessing.Processes
 {
@@ -209,7 +207,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
       if (values == null)
         throw new ArgumentNullException("values");
 
-      Bottlenecks.ProcessBottleneck bottleneck;
+      ProcessBottleneck bottleneck;
       // A step with no rule gets no condition.
       if (!this.Parameters.Bottlenecks.TryGetValue(step, out bottleneck) || bottleneck == null)
         return null;

@@ -3,7 +3,6 @@ namespace IxbeDor.Insight.DataProcessing.TestProject
     using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
     using IxbeDor.Insight.DataDefs.DocumentModels;
     using DBCore.SqlLayer;
-    using static IxbeDor.Insight.DataDefs.TypeSpecification;
 
     public sealed class TestCasesTable: DbTableSchema
     {
@@ -12,7 +11,7 @@ namespace IxbeDor.Insight.DataProcessing.TestProject
         public static MetadataType LongNullableNameType { get; } = MetadataType.NullableString.WithLength(255);
 
         private static readonly string KindDefaultValue = TestCaseKind.Default.ToString();
-        private static readonly string RequestSourceDefaultValue = EDataRequestSource.Default.ToString();
+        private static readonly string RequestSourceDefaultValue = EDataRequestSource.Unknown.ToString();
 
         public const string TableName = "InsightTestCases";
         public TestCasesTable(): this("TestCases")

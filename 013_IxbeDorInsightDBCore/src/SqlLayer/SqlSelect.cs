@@ -10,7 +10,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 	/// <summary>
 	/// Represents an SELECT clause of SELECT SQL code.
 	/// </summary>
-	public sealed class SqlSelect: SqlBaseQuery
+	public sealed class SqlSelect: SqlBaseQuery, ISqlQuery
 	{
 		protected override void AcceptVisitor(SqlLayerVisitor visitor)
 		{
@@ -103,7 +103,8 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 		/// <param name="fromTable">The table name, from which values must be selected.</param>
 		public SqlSelect(string fromTable)
 		{
-			Source = GetTable(fromTable);
+			// No table name means a select without FROM (e.g. the rows of a UNION of constants).
+			Source = fromTable == null ? null : GetTable(fromTable);
 		}
 
 		/// <summary>
@@ -326,7 +327,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 				var orderBy = GetOrderBy(environment);
 				if (orderBy.Any())
 				{
-					builder.SqlSentence("ORDER BY ", orderBy);
+					builder.SqlSentence("ORDER BY ", orderBy, ", ");
 				}
 			}
 			if (environment.ConnectionInfo.DatabaseType == EDatabaseType.MySql5)

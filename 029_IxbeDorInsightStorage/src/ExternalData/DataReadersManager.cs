@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DocumentModels;
@@ -15,12 +16,10 @@ using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
 using IxbeDor.Insight.DataDefs.EventMapper;
 using IxbeDor.Insight.DataDefs.ExternalTestExecution;
-using IxbeDor.Insight.DataDefs.KPITypeData.Enumerations;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
 using IxbeDor.Insight.DataDefs.Query2;
-using IxbeDor.Insight.DataDefs.Utils;
 using IxbeDor.Insight.DataDefs.WSDataSourceProvider;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SQLLayer;
@@ -99,7 +98,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
             // a failed child query yields no rows instead of an exception.
             IRowReader reader = new EmptyRowReader(fieldCount);
             long ticksToExecute = 0;
-            ETestResult result = ETestResult.Successful;
+            ETestResult result = ETestResult.Passed;
             Exception testException = null;
             if (ExecuteQuery != null)
                 ExecuteQuery(new MessageExecutionArgs("BeforeExecuteQuery", null, 0L, true));
@@ -132,7 +131,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
             }
             catch (Exception ex)
             {
-                result = ETestResult.Fail;
+                result = ETestResult.Failed;
                 testException = ex;
                 // The error is logged and reported to listeners but is not rethrown, unlike the
                 // main reader.
@@ -168,7 +167,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
             additionalParameters.AddRange(mainReader.ExternalParameters);
             additionalParameters.AddRange(contraints);
 
-            StringBuilder sb = new StringBuilder(mainReader.QueryDescription.FindQuery(parts.Group).Query);
+            StringBuilder sb = new StringBuilder(mainReader.QueryDescription.FindQuery(parts.Group).QueryStr);
 
             List<ParameterContainer> paramTemp = QueryUtils.RearrangeParameters(mainReader.Mapper, sb, parts.Group,
                                                                                 additionalParameters);
@@ -223,7 +222,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
             List<ParameterContainer> paramTemp = new List<ParameterContainer>();
 
             long ticksToExecute = 0;
-            ETestResult result = ETestResult.Successful;
+            ETestResult result = ETestResult.Passed;
             try
             {
                 // The first query template and the first table group always describe the main
@@ -306,7 +305,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
                 parameters.AddRange(externalParameters);
 
                 StringBuilder sb = new StringBuilder(
-                    queryDescription.FindQuery(mapper.TableGroups[0]).Query);
+                    queryDescription.FindQuery(mapper.TableGroups[0]).QueryStr);
 
                 // The connection id is taken out of the parameter list before rearranging and is
                 // then written into the query text as a SQL constant, so the query never binds it
@@ -386,7 +385,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
             }
             catch (Exception ex)
             {
-                result = ETestResult.Fail;
+                result = ETestResult.Failed;
                 _logger.Error("Cannot execute main reader.", ex);
                 if (ExecuteQuery != null)
                     ExecuteQuery(new TestQueryExecutionArgs("CreateMainRecord", ex, fakeQuery,

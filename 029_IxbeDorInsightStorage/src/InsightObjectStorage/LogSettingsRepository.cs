@@ -67,11 +67,11 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage {
                             DateTime lastDate = DateTime.MinValue;
                             reader.GetNextColumnValue(ref lastDate);
 
-                            return new LogSettingsInfo(ELogLevel.SIMPLE, count, firstDate, lastDate);
+                            return new LogSettingsInfo(ELogLevel.LoginLogout, count, firstDate, lastDate);
                         }
             }
             // Reached only if the aggregate query returns no row.
-            return new LogSettingsInfo(ELogLevel.SIMPLE, 0, DateTime.Now, DateTime.Now);
+            return new LogSettingsInfo(ELogLevel.LoginLogout, 0, DateTime.Now, DateTime.Now);
         }
 
         /// <summary>
@@ -98,8 +98,8 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage {
             SQLColumn dateTime = query.AddColumn(m_colTime);
             // Sorting on the converted number rather than the text means that, for example, "10"
             // ranks above "9".
-            query.OrderItems.Add(new OrderByItem(number, EOrderByDirection.Desc));
-            query.OrderItems.Add(new OrderByItem(dateTime, EOrderByDirection.Desc));
+            query.OrderItems.Add(new OrderByItem(number, EOrderByDirection.Descending));
+            query.OrderItems.Add(new OrderByItem(dateTime, EOrderByDirection.Descending));
             
             // If there is no login entry, the result is 0 and this current time is returned.
             concurrentTime = DateTime.Now;

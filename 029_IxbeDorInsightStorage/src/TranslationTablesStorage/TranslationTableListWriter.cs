@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataBaseManager.SQLLayer.Interfaces;
-using IxbeDor.Insight.DataBaseManager.SQLLayer.Query;
+using IxbeDor.Insight.DBCore.SQLLayer;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataDefs.Process.Interfaces;
@@ -148,7 +147,7 @@ namespace IxbeDor.Insight.Storage.TranslationTablesStorage
                 return DbType.DateTime;
             // On Teradata, date columns of localizable event tables are written as strings, except
             // the "Item Id" column.
-            if ((_db.DatabaseType == EDatabaseType.Teradata) && (_elements.TableKind == ETranslationTableKind.Event) && (_elements.IsLocalizable) && (element.Id != "Item Id") && (element.Type != null && element.Type.Value == ETypeKind.Date))
+            if ((_db.DatabaseType == EDatabaseType.Teradata) && (_elements.TableKind == ETranslationTableKind.Dynamic) && (_elements.IsLocalizable) && (element.Id != "Item Id") && (element.Type != null && element.Type.Value == ETypeKind.DateTime))
             {
                 return DbType.AnsiString;
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common.JsonConverters;
-using IxbeDor.Insight.Common.Serialization;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 
@@ -24,6 +23,18 @@ namespace IxbeDor.Insight.DataDefs.Adapter
 
 		[DataMember]
 		public DimensionFilterValue DimensionFilterValue { get; set; }
+
+		/// <summary>
+		/// Identifies one report run (the same for the runs made for each filter value).
+		/// </summary>
+		[DataMember]
+		public string InstanceId { get; set; }
+
+		/// <summary>
+		/// The report is made once for each value of its filter.
+		/// </summary>
+		[DataMember]
+		public bool ReportForEachValue { get; set; }
 
 		/// <summary>
 		/// Builds one status row for this run; columns are positional, so any change of order or

@@ -3,7 +3,6 @@
 using System;
 using System.Runtime.Serialization;
 
-using IxbeDor.Insight.Common.Assert;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 
 #endregion
@@ -71,6 +70,14 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
         {
             get { return _isKeyField;  }
             set { _isKeyField = value; }
+        }
+
+        /// <summary>
+        /// The value as text in the invariant culture; an empty string when there is none.
+        /// </summary>
+        public string GetStringRepresentation()
+        {
+            return Convert.ToString(_value, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
 using System.Xml.Serialization;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using DateTimeFormat = IxbeDor.Insight.DataDefs.AuthenticationCore.DateTimeFormat;
 using IxbeDor.Insight.Common.TypeUtils;
 
 namespace IxbeDor.Insight.DataDefs.AlertMessages
@@ -77,6 +78,12 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
             set { _isTotal = value; }
         }
 
+        /// <summary>
+        /// The user properties the alert's data was read with (its filters).
+        /// </summary>
+        [DataMember]
+        public LoginDataMap UserProperties { get; set; } = new LoginDataMap();
+
         [DataMember]
         public DateTime IntervalStartTime
         {
@@ -133,17 +140,17 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
         {
             switch (condition)
             {
-                case EFilterType.EQUALS:
+                case EFilterType.Equal:
                     return "equals";
-                case EFilterType.NOT_EQUAL:
+                case EFilterType.NotEqual:
                     return "does not equal";
-                case EFilterType.LESS:
+                case EFilterType.Less:
                     return "is less";
-                case EFilterType.LESS_OR_EQUAL:
+                case EFilterType.LessOrEqual:
                     return "is less or equals";
-                case EFilterType.GREATER:
+                case EFilterType.Greater:
                     return "is greater";
-                case EFilterType.GREATHER_OR_EQUAL:
+                case EFilterType.GreaterOrEqual:
                     return "is greater or equals";
                 default:
                     throw new ArgumentOutOfRangeException("condition");
@@ -190,7 +197,7 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
     {
         public override EAlertType AlertType
         {
-            get { return EAlertType.ProcessStatus; }
+            get { return EAlertType.Process; }
         }
 
         [DataMember]
@@ -215,7 +222,7 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
     {
         public override EAlertType AlertType
         {
-            get { return EAlertType.SQLQuery; }
+            get { return EAlertType.Record; }
         }
 
         [DataMember]

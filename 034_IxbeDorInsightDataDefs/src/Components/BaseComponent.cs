@@ -99,7 +99,7 @@ namespace IxbeDor.Insight.DataDefs.Components
 
         [DisplayName("Refresh interval")]
         [DataMember]
-        [CustomEditor(EPropertyGridEditorType.DisplayTimeFrame)]
+        [CustomEditor(EPropertyGridEditorType.Int)]
         public int RefreshInterval
         {
             get { return _refreshInterval; }
@@ -281,5 +281,9 @@ namespace IxbeDor.Insight.DataDefs.Components
         // Hook for subclasses to bring their state up to date before storing; the base does
         // nothing.
         public virtual void UpdateBeforeSave() { }
+
+        // Hook for subclasses to restore what they put aside before storing; the base does
+        // nothing.
+        public virtual void UpdateAfterSave() { }
     }
 }

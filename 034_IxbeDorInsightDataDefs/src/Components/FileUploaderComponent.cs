@@ -1,5 +1,4 @@
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Helpers;
 using IxbeDor.Insight.Common.JsonConverters;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.Adapter;
@@ -28,7 +27,7 @@ namespace IxbeDor.Insight.DataDefs.Components
 
         [DataMember]
         [DisplayName("Filter group")]
-        [CustomEditor(EPropertyGridEditorType.DropDownEdit, EPropertyGridItemType.Expanded)]
+        [CustomEditor(EPropertyGridEditorType.Combo, EPropertyGridItemType.DriverGroups)]
         [Description("Allows you to set the outgoing action if \"Filter by defined driver values\" is selected for execute action")]
         public string Group { get; set; }
 

@@ -6,7 +6,6 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.Alerts;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.Metadata;
 
 namespace IxbeDor.Insight.DataDefs.Components
 {
@@ -21,7 +20,7 @@ namespace IxbeDor.Insight.DataDefs.Components
     {
         public FilterItem()
         {
-            OperatorType = EFilterType.None;
+            OperatorType = EFilterType.Unknown;
         }
 
         public FilterItem(Common.TypeUtils.EFilterType operatorType, object[] values)
@@ -37,7 +36,7 @@ namespace IxbeDor.Insight.DataDefs.Components
             : this(operatorType, value != null ? new[] { value } : null)
         { }
 
-        private Common.TypeUtils.EFilterType _operatorType = Common.TypeUtils.EFilterType.None;
+        private Common.TypeUtils.EFilterType _operatorType = Common.TypeUtils.EFilterType.Unknown;
         [DataMember]
         public Common.TypeUtils.EFilterType OperatorType
         {

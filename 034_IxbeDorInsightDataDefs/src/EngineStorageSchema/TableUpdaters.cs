@@ -4,14 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Web;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.DataLoad;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.DataBaseManager.DataControl;
-using IxbeDor.Insight.DataBaseManager.FieldUnification;
-using IxbeDor.Insight.DataBaseManager.SQLLayer;
-using IxbeDor.Insight.DataBaseManager.SQLLayer.Query;
-using IxbeDor.Insight.DataBaseManager.SQLLayer.QueryElements;
-using IxbeDor.Insight.DataBaseManager.Syncronization;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DBCore;
@@ -20,7 +13,6 @@ using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Interfaces;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DBCore.SQLLayer;
-using IxbeDor.Insight.DBCore.SQLLayer.Query;
 
 
 namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
@@ -43,7 +35,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
                     {
                         Id = "__Result",
                         DBName = "__Result",
-                        Type = ETypeKind.Decimal
+                        Type = ETypeKind.Float
                     } );
                 // The time column takes its id and database name from the metric's TimeDimensionId
                 // and is indexed.
@@ -83,7 +75,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
                 {
                     Id = "__Ordinal",
                     DBName = "__Ordinal",
-                    Type = ETypeKind.Integer
+                    Type = ETypeKind.Int
                 } );
             table.Insert( 2, new DimensionItem
                 {
@@ -132,13 +124,13 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
             table.Insert( 3, new DimensionItem
             {
                 Id = "__PreviousStep",
-                Type = ETypeKind.Integer,
+                Type = ETypeKind.Int,
                 DBName = "__PreviousStep"
             } );
             table.Insert( 4, new DimensionItem
             {
                 Id = "__Ordinal",
-                Type = ETypeKind.Integer,
+                Type = ETypeKind.Int,
                 DBName = "__Ordinal"
             } );
             table.Insert( 5, new DimensionItem
@@ -163,9 +155,9 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
         /// </summary>
         public static void UpdateTablesAndSave( IDocumentStorage storage, List<TableUpdater> updates, IIdentifiable doc, ConnectionInformation connection, User user )
         {
-            using( IDbConnection dataDbConnection = IxbeDor.Insight.DatabaseManager.ConnectionManager.GetDBConnection( connection ) )
+            using( IDbConnection dataDbConnection = IxbeDor.Insight.DataBaseManager.ConnectionManager.GetDBConnection( connection ) )
             {
-                IxbeDor.Insight.DatabaseManager.ConnectionManager.OpenConnection( dataDbConnection, connection );
+                IxbeDor.Insight.DataBaseManager.ConnectionManager.OpenConnection( dataDbConnection, connection );
                 // Everything below runs on this one transaction, including the table-name registry
                 // updates.
                 IDbTransaction dataDbTransaction = dataDbConnection.BeginTransaction();
@@ -195,9 +187,9 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
         /// </summary>
         public static void UpdateTables( IDocumentStorage storage, List<TableUpdater> updates, ConnectionInformation connection, User user )
         {
-            using( IDbConnection dataDbConnection = IxbeDor.Insight.DatabaseManager.ConnectionManager.GetDBConnection( connection ) )
+            using( IDbConnection dataDbConnection = IxbeDor.Insight.DataBaseManager.ConnectionManager.GetDBConnection( connection ) )
             {
-                IxbeDor.Insight.DatabaseManager.ConnectionManager.OpenConnection( dataDbConnection, connection );
+                IxbeDor.Insight.DataBaseManager.ConnectionManager.OpenConnection( dataDbConnection, connection );
                 IDbTransaction dataDbTransaction = dataDbConnection.BeginTransaction();
 
                 try
@@ -399,14 +391,14 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
                     CreateTable createTable = query as CreateTable;
                     if( createTable != null )
                     {
-                        IxbeDor.Insight.DatabaseManager.ConnectionManager.InsertTableName( new[] {createTable.TableName}, connection, transaction );
+                        IxbeDor.Insight.DataBaseManager.ConnectionManager.InsertTableName( new[] {createTable.TableName}, connection, transaction );
                     }
 
                     RenameTable rename = query as RenameTable;
                     if( rename != null )
                     {
-                        IxbeDor.Insight.DatabaseManager.ConnectionManager.DeleteTableName( new[] { rename.OldName }, connection, transaction );
-                        IxbeDor.Insight.DatabaseManager.ConnectionManager.InsertTableName( new[] { rename.NewName }, connection, transaction );
+                        IxbeDor.Insight.DataBaseManager.ConnectionManager.DeleteTableName( new[] { rename.OldName }, connection, transaction );
+                        IxbeDor.Insight.DataBaseManager.ConnectionManager.InsertTableName( new[] { rename.NewName }, connection, transaction );
                     }
                 }
             }
@@ -498,7 +490,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
                     case EDatabaseUpdateOperation.Drop:
                         return new AlterTable( updateItem.TableName, ESQLColumnOperation.Drop, updateItem.Name );
                     case EDatabaseUpdateOperation.Create:
-                        var query = new AlterTable( updateItem.TableName, ESQLColumnOperation.Create );
+                        var query = new AlterTable( updateItem.TableName, ESQLColumnOperation.Add );
                         var column = new SQLColumn( query.Table, updateItem.Name, updateItem.Type )
                         {
                             Length = updateItem.Length
@@ -513,7 +505,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
                     case EDatabaseUpdateOperation.Rename:
                         return new RenameColumn( updateItem.TableName, updateItem.OldName, updateItem.Name, updateItem.Type, updateItem.Length );
                     case EDatabaseUpdateOperation.Change:
-                        var alterQuery = new AlterTable( updateItem.TableName, ESQLColumnOperation.Change );
+                        var alterQuery = new AlterTable( updateItem.TableName, ESQLColumnOperation.Alter );
                         var alterColumn = new SQLColumn( alterQuery.Table, updateItem.Name, updateItem.Type )
                                           {
                                               Length = updateItem.Length

@@ -7,7 +7,6 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DAL;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
-using IxbeDor.Insight.DataDefs.VisualizerModels;
 using Newtonsoft.Json;
 
 namespace IxbeDor.Insight.DataDefs.Regression {
@@ -34,7 +33,7 @@ namespace IxbeDor.Insight.DataDefs.Regression {
 			}
 		}
 
-		private ETimeInterval _timeBreakdown = ETimeInterval.Monthly;
+		private ETimeInterval _timeBreakdown = ETimeInterval.Month1;
 		[DataMember]
 		public ETimeInterval TimeBreakdown {
 			get {
@@ -45,7 +44,7 @@ namespace IxbeDor.Insight.DataDefs.Regression {
 			}
 		}
 
-		private ETimeInterval _maxTimeLag = ETimeInterval.None;
+		private ETimeInterval _maxTimeLag = ETimeInterval.Default;
 		[DataMember]
 		public ETimeInterval MaxTimeLag
 		{

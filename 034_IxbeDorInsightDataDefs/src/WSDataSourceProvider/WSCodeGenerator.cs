@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Text;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore;
+using DBMetadata = IxbeDor.Insight.DBCore.DBMetadata;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
@@ -79,7 +80,7 @@ using System.Collections.Generic;
 
             StringBuilder builder = new StringBuilder(_codeTemplate);
             builder.Replace("<MethodName>",GetPostfixForElement(element,mapper.ExplicitMapper));
-            var type = ws.Type;
+            var type = ws.WSType;
 
             var parent = new WSCodeElement(type, GenerateVariableName(), ws, 0);
             if (!DBMetadata.WSUtils.IsPrimitive(type))
@@ -282,7 +283,7 @@ using System.Collections.Generic;
         /// level becomes the single ChildElements of the current level, so nested lists form one
         /// chain and not a tree.
         /// </summary>
-        private void InsertArray(IFieldList ret, Assembly assembly, HashSet<FieldKey> index, WSCodeElement code)
+        private void InsertArray(DBMetadata.IWSItem ret, Assembly assembly, HashSet<FieldKey> index, WSCodeElement code)
         {
             string name = GenerateVariableName();
             var originalType = ret.Type;
@@ -310,13 +311,13 @@ using System.Collections.Generic;
             _currentLevel.ChildElements = newWSCodeELement;
 
             _currentLevel = newWSCodeELement;
-            foreach (var field in ret.Fields)
+            foreach (DBMetadata.IWSItem field in ((IFieldList)ret).Fields)
             {
                 if (field.ParameterType == DBMetadata.EWSParameterType.Out)
                 {
                     if (field is IFieldList)
                     {
-                        InsertArray((IFieldList) field, assembly,index, newWSCodeELement);
+                        InsertArray(field, assembly,index, newWSCodeELement);
                     }
                     else
                     {
@@ -340,7 +341,7 @@ using System.Collections.Generic;
             var current = body;
             foreach (var pair in wsItem.TypePath)
             {
-                if (pair.Type != DBMetadata.EStructureType.Name && pair.Type != DBMetadata.EStructureType.Element)
+                if (pair.Type != DBMetadata.EStructureType.Method && pair.Type != DBMetadata.EStructureType.Class)
                 {
                     builder.Append("." + pair.Name);
                 }

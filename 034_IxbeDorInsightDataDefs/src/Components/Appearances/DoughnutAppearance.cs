@@ -14,7 +14,13 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
 		/// </summary>
 		public override EComponentType ComponentType
 		{
-			get { return EComponentType.DoughnutChart; }
+			get { return EComponentType.Doughnut; }
 		}
+
+		/// <summary>
+		/// Size of the hole in percent of the chart; 0 leaves it to the chart's default.
+		/// </summary>
+		[DataMember]
+		public int InnerSize { get; set; }
 	}
 }

@@ -1,10 +1,8 @@
-using IxbeDor.Insight.Common.Serialization;
 using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Attributes;
-using IxbeDor.Insight.Common.DataProcessing;
 
 namespace IxbeDor.Insight.DataDefs.DataService.RequestConfigurations
 {
@@ -33,7 +31,10 @@ namespace IxbeDor.Insight.DataDefs.DataService.RequestConfigurations
 		CacheReport,
 
 		[EnumMember]
-		Alert
+		Alert,
+
+		[EnumMember]
+		Tooltip
 	}
 
     public interface IDataProcessingRequest

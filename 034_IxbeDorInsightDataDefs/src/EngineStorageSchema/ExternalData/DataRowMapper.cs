@@ -7,7 +7,6 @@ using IxbeDor.Insight.DataDefs.CalculationParameters;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
-using IxbeDor.Insight.DataDefs.EngineStorageSchema.CodeGeneration;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData.ExternalFields;
 using IxbeDor.Insight.DataDefs.EventMapper;
 using IxbeDor.Insight.DataDefs.Interfaces;
@@ -17,7 +16,6 @@ using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
 using IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.DBMetadata;
-using IxbeDor.Insight.DBCore.SQLFunctionGenerators;
 using IxbeDor.Insight.DBCore.SQLLayer;
 
 namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
@@ -959,10 +957,10 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
     {
       if (parentTable == null)
       {
-        return EJoinType.INNER_JOIN;
+        return EJoinType.Inner;
       }
 
-      return table.JoiningType;
+      return (EJoinType)table.JoiningType;
     }
 
     /// <summary>

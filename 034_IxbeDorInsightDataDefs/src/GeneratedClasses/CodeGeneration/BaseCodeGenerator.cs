@@ -143,7 +143,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
              {
                  // Without a default the chain must still end in a value, so it ends in a cast
                  // constant holding the type's default value.
-                 expression.AppendFormat("{0}", GetConstant(new Constant(TypeUtils.TypeConversion.GetDefaultValue(resultType).ToString(),resultType, false), false));
+                 expression.AppendFormat("{0}", GetConstant(new Constant(Common.TypeUtils.TypeConversion.GetDefaultValue(resultType).ToString(),resultType, false), false));
              }
             return expression.ToString();
         }
@@ -335,7 +335,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
         {
             switch (dataType)
             {
-                case ETypeKind.Boolean:
+                case ETypeKind.Bool:
                     return "bool";
                 case ETypeKind.DateTime:
                     if (useMetricDateTime)
@@ -346,11 +346,11 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
                     {
                         return "DateTime";
                     }
-                case ETypeKind.Double:
+                case ETypeKind.Float:
                     return "double";
                 case ETypeKind.Guid:
                     return "Guid";
-                case ETypeKind.Integer:
+                case ETypeKind.Int:
                     // Integer maps to long so that it matches Convert.ToInt64 in ConvertFunction.
                     return "long";
                 case ETypeKind.String:
@@ -435,14 +435,14 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
         {
             switch (dataType)
             {
-                case ETypeKind.Boolean:
+                case ETypeKind.Bool:
                     return "Convert.ToBoolean";
-                case ETypeKind.Double:
+                case ETypeKind.Float:
                     return "Convert.ToDouble";
                 case ETypeKind.DateTime:
                     return "Convert.ToDateTime";
                
-                case ETypeKind.Integer:
+                case ETypeKind.Int:
                     return "Convert.ToInt64";
                 default:
                     return string.Empty;
@@ -487,8 +487,8 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
                         try
                         {
                             var param = new Parameters(addedProperty.TransformationExpression);
-                            var result = GetExpression(param, addedProperty.ValueType);
-                            DelegatesGenerator.AddDelegateFunction(mapper, result);
+                            var expression = GetExpression(param, addedProperty.ValueType);
+                            DelegatesGenerator.AddDelegateFunction(mapper, expression);
 
                         }
                         catch (Exception ex)

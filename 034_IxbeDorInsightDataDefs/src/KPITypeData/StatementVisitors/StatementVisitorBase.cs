@@ -213,5 +213,124 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors
                 statement.Accept(this);
             }
         }
+
+        /// <summary>
+        /// Do nothing
+        /// </summary>
+        public virtual void Visit(DirectExpressionOperand operand)
+        {
+        }
+
+        /// <summary>
+        /// Do nothing
+        /// </summary>
+        public virtual void Visit(ProcessPropertyOperand operand)
+        {
+        }
+
+        /// <summary>
+        /// Do nothing
+        /// </summary>
+        public virtual void Visit(RFunctionOperand operand)
+        {
+        }
+
+        /// <summary>
+        /// Visits the argument statements in order.
+        /// </summary>
+        public virtual void Visit(DateAddBusinessFunctionOperand operand)
+        {
+            foreach (BaseStatement statement in operand.ArgumentsStatements)
+            {
+                statement.Accept(this);
+            }
+        }
+
+        /// <summary>
+        /// Visits the argument statements in order.
+        /// </summary>
+        public virtual void Visit(IsBusinessDateFunctionOperand operand)
+        {
+            foreach (BaseStatement statement in operand.ArgumentsStatements)
+            {
+                statement.Accept(this);
+            }
+        }
+
+        /// <summary>
+        /// Do nothing
+        /// </summary>
+        public virtual void Visit(NullOperand operand)
+        {
+        }
+
+        /// <summary>
+        /// Visits the tested expression, then each listed value.
+        /// </summary>
+        public virtual void Visit(WhereInOperand operand)
+        {
+            operand.Expression.Accept(this);
+            foreach (MathExpression value in operand.Values)
+            {
+                value.Accept(this);
+            }
+        }
+
+        /// <summary>
+        /// Instance filter operands: do nothing.
+        /// </summary>
+        public virtual void Visit(InstanceFilterIsReopenedOperand operand)
+        {
+        }
+
+        public virtual void Visit(InstanceFilterMissingStepsOperand operand)
+        {
+        }
+
+        public virtual void Visit(InstanceFilterStepExistsOperand operand)
+        {
+        }
+
+        public virtual void Visit(InstanceFilterTransitionBetweenStepsOperand operand)
+        {
+        }
+
+        public virtual void Visit(InstanceFilterPatternOperand operand)
+        {
+        }
+
+        public virtual void Visit(InstanceFilterDefinitionOperand operand)
+        {
+        }
+
+        public virtual void Visit(InstanceFilterSwimlaneGroupsOperand operand)
+        {
+        }
+            /// <summary>
+        /// The exception a visitor throws for an element it can't handle.
+        /// </summary>
+        public static System.Exception NotSupported(BaseExpressionElement element)
+        {
+            return new System.NotSupportedException(string.Format("{0} is not supported here.", element == null ? "null" : element.GetType().Name));
+        }
+
+        /// <summary>
+        /// A copy of the conditional in which a default that is itself only a conditional is
+        /// merged into the cases (so "if a then x else (if b then y else z)" gives two cases and
+        /// default z).
+        /// </summary>
+        public static ConditionalOperand Flatten(ConditionalOperand operand)
+        {
+            var result = new ConditionalOperand { UseDefault = operand.UseDefault, DefaultStatement = operand.DefaultStatement };
+            result.Cases.AddRange(operand.Cases);
+            while (result.UseDefault && result.DefaultStatement is MathExpression expression &&
+                   expression.ExpressionElements.Count == 1 && expression.ExpressionElements[0] is ConditionalOperand nested)
+            {
+                result.Cases.AddRange(nested.Cases);
+                result.UseDefault = nested.UseDefault;
+                result.DefaultStatement = nested.DefaultStatement;
+            }
+            return result;
+        }
     }
 }

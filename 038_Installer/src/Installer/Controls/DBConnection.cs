@@ -74,6 +74,15 @@ namespace Installer.Controls
 
         // properties
 
+        /// <summary>
+        /// The Windows account (and its password) the installed services run under, for a
+        /// connection that uses Windows authentication: it is that account, not the person running
+        /// the wizard, that must be able to connect.
+        /// </summary>
+        public string WindowsAuthUser { get; set; }
+
+        public string WindowsAuthPass { get; set; }
+
         public bool ShowTimeout
         {
             get { return timeout.Visible && timeoutlabel.Visible; }
@@ -140,7 +149,8 @@ namespace Installer.Controls
         public string DBMS
         {
             get { return (string)dbms.SelectedItem; }
-            set { dbms.SelectedItem = value; }
+            // A name not in the list leaves the selection as it is (as .NET's ComboBox does; Mono's would clear it).
+            set { if (value == null || dbms.Items.Contains(value)) dbms.SelectedItem = value; }
         }
 
         public string Provider

@@ -1,0 +1,29 @@
+using System;
+using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.Serialization;
+using System.Xml.Serialization;
+using IxbeDor.Insight.Common;
+using IxbeDor.Insight.Common.RepositoryInterfaces;
+
+namespace IxbeDor.Insight.DataDefs.Components.Map
+{
+    [DataContract]
+    [Serializable]
+    public class MapParameter
+    {
+        /// <summary>
+        /// Request of the map's shape layer data.
+        /// </summary>
+        [DataMember]
+        public DataRequestConfiguration ShapeRequestConfiguration { get; set; }
+
+        /// <summary>
+        /// The answer carries the calculation log.
+        /// </summary>
+        [DataMember]
+        public bool ReturnCalculationLog { get; set; }
+
+    }
+}

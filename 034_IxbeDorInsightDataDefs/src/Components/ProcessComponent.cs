@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.Serialization;
+using System.Xml.Serialization;
+using IxbeDor.Insight.Common;
+using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.DataDefs.DocumentModels;
+
+namespace IxbeDor.Insight.DataDefs.Components
+{
+    [DataContract]
+    [Serializable]
+    public class ProcessComponent : Component
+    {
+        /// <summary>
+        /// The process the component shows.
+        /// </summary>
+        [DataMember]
+        [Browsable(false)]
+        public DocumentReference<DataDefs.Process.Process> Process { get; set; }
+
+    }
+}
