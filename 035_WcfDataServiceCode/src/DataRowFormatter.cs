@@ -11,15 +11,12 @@ using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
-using IxbeDor.Insight.DataDefs.DataService.RecordProcessing;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Components;
-using IxbeDor.Insight.DataDefs.Components.Helpers;
 using IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
-using IxbeDor.Insight.DataDefs.ProcessGrid;
 using IxbeDor.Insight.DataProcessing;
-using IxbeDor.Insight.Node;
+using Ixbedor.Insight.Node;
 using WcfDataService.Code.InsightService;
 
 namespace WcfDataService.Code

@@ -12,7 +12,6 @@ using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.SpatialTypes;
 using IxbeDor.Insight.DataProcessing;
-using IxbeDor.Insight.DataProcessing.Readers;
 using Microsoft.SqlServer.Types;
 using WcfDataService.Code.InsightService;
 

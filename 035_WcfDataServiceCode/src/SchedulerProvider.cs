@@ -18,7 +18,6 @@ using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.InsightDataBaseManager;
-using DataLoadInfo = IxbeDor.Insight.DataDefs.Adapter.DataLoadInfo;
 using log4net;
 using IxbeDor.Insight.DataBaseManager.SQLLayer;
 using IxbeDor.Insight.DataBaseManager.SQLLayer.QueryElements;

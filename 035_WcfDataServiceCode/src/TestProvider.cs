@@ -13,7 +13,6 @@ using IxbeDor.Insight.DBCore;
 using WcfDataService.Code.Testing;
 using log4net;
 using IxbeDor.Insight.DataProcessing;
-using IxbeDor.Insight.DataProcessing.Queries;
 using IxbeDor.Insight.InsightDataBaseManager;
 
 namespace WcfDataService.Code

@@ -9,7 +9,6 @@ using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
 using IxbeDor.Insight.DataProcessing;
-using IxbeDor.Insight.DataProcessing.Queries;
 using IxbeDor.Insight.DBCore;
 using log4net;
 

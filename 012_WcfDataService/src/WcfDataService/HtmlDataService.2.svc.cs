@@ -17,7 +17,6 @@ namespace WcfDataService
   using IxbeDor.Insight.DataDefs.Document;
   using IxbeDor.Insight.DataDefs.DocumentModels;
   using IxbeDor.Insight.DataDefs.EngineStorageSchema;
-  using IxbeDor.Insight.DataDefs.ExceptionTypes;
   using IxbeDor.Insight.DataDefs.HtmlDataService;
   using IxbeDor.Insight.DataDefs.Project;
   using IxbeDor.Insight.DataService.Code;

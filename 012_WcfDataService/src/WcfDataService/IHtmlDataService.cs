@@ -73,8 +73,6 @@ using WcfDataService.Code.InsightService;
 using WcfDataService.Code.Nodes;
 using WcfDataService.Code.ProcessImport;
 using WcfDataService.Code.Projects;
-using Process = IxbeDor.Insight.DataDefs.Process.Process;
-using ProfilerSession = IxbeDor.Insight.DataDefs.AuthenticationCore.ProfilerSession;
 
 namespace WcfDataService
 {

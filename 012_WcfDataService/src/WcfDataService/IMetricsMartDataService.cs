@@ -1,7 +1,6 @@
 using System;
 using System.ServiceModel;
 using System.ServiceModel.Web;
-using Ixbedor.Insight.MetricsMartData;
 
 namespace WcfDataService
 {

@@ -3,7 +3,6 @@ using System.ServiceModel;
 using System.ServiceModel.Activation;
 using System.ServiceModel.Web;
 using WcfDataService.Code;
-using WcfDataService.Code.Auth;
 using IxbeDor.Insight.Common.Attributes;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;

@@ -8,7 +8,6 @@ using System.ServiceModel.Activation;
 using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Description;
 using System.ServiceModel.Web;
-using Ixbedor.Insight.MetricsMartData;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataBaseManager;

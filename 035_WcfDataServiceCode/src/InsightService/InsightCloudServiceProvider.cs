@@ -7,7 +7,6 @@ using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.InsightDataBaseManager;
 using IxbeDor.Insight.Storage.Repository;
-using ICCC.BLL;
 using log4net;
 
 namespace WcfDataService.Code.InsightService

@@ -7,7 +7,6 @@ using IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
 using IxbeDor.Insight.DataDefs.KPITypeData.StatementVisitors;
 using IxbeDor.Insight.DataProcessing;
-using IxbeDor.Insight.DataProcessing.Queries;
 
 namespace WcfDataService.Code.Nodes
 {

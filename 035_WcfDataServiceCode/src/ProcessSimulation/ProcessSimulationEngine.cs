@@ -10,8 +10,6 @@ using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DataService.Process;
 using IxbeDor.Insight.DataProcessing;                                           
 using IxbeDor.Insight.DataProcessing.Processes;
-using IxbeDor.Insight.DataProcessing.Processes.Simulation;
-using IxbeDor.Insight.DataProcessing.Queries;
 using IxbeDor.Insight.StateEngine.ProcessScheduler;
 using WcfDataService.Code.InsightService;
 using DataDefs = IxbeDor.Insight.DataDefs;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataDefs.DataService;
-using IxbeDor.Insight.DataProcessing.Processes.Simulation;
 using IxbeDor.Insight.StateEngine.ProcessScheduler;
 
 namespace WcfDataService.Code.ProcessSimulation

@@ -5,7 +5,6 @@ using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
-using IxbeDor.Insight.DataDefs.DataService.SeriesFilters;
 using IxbeDor.Insight.Common.DataService;
 using LagsFinder;
 using IxbeDor.Insight.Common;

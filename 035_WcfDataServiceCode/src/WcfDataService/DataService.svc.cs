@@ -37,7 +37,6 @@ using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
 using IxbeDor.Insight.DataDefs.Publish;
 using IxbeDor.Insight.DataFileProcessor;
 using IxbeDor.Insight.DataFileProcessor.Common;
-using IxbeDor.Insight.DataFileProcessor.DataAccess;
 using IxbeDor.Insight.DataFileProcessor.ParsingEngine;
 using IxbeDor.Insight.DataFileProcessor.ParsingEntities;
 using IxbeDor.Insight.DataFileProcessor.FtpDownloader;
@@ -46,8 +45,6 @@ using IxbeDor.Insight.Storage;
 using IxbeDor.Insight.Storage.RepositoryMerge;
 using WcfDataService.Code;
 using WcfDataService.Code.DebugHelpers;
-using DbVersionException = IxbeDor.Insight.DatabaseManager.DbVersionException;
-using DbVersionExceptionFault = IxbeDor.Insight.DatabaseManager.DbVersionExceptionFault;
 
 namespace WcfDataService
 {

@@ -30,7 +30,7 @@ namespace WcfDataService
     using IxbeDor.Insight.DataDefs.HtmlDataService;
     using IxbeDor.Insight.DataDefs.ImportExport;
     using IxbeDor.Insight.DataDefs.LicenseManagement;
-    using IxbeDor.Insight.DataDefs.OLAP;
+    using IxbeDor.Insight.DataDefs.Olap;
     using IxbeDor.Insight.DataDefs.Olap;
     using IxbeDor.Insight.DataDefs.Project;
     using IxbeDor.Insight.DataDefs.QueryOptimizers;
@@ -39,29 +39,23 @@ namespace WcfDataService
     using IxbeDor.Insight.DataFileProcessor;
     using IxbeDor.Insight.DataFileProcessor.Common;
     using IxbeDor.Insight.DataProcessing;
-    using IxbeDor.Insight.DataProcessing.Editing;
-    using IxbeDor.Insight.DataProcessing.Queries;
     using IxbeDor.Insight.DBCore;
     using IxbeDor.Insight.DataFileProcessor.FtpDownloader;
     using IxbeDor.Insight.DataFileProcessor.FtpDownloader.Common;
     using IxbeDor.Insight.DataFileProcessor.ParsingEntities;
     using IxbeDor.Insight.DatabaseManager;
     using IxbeDor.Insight.InsightDataBaseManager;
-    using IxbeDor.Insight.StateEngine.Data;
     using IxbeDor.Insight.Storage.Repository;
     using Ixbedor.Insight.DocumentServiceClient;
     using IxbeDor.Insight.Common;
     using IxbeDor.Insight.Common.RepositoryInterfaces;
     using IxbeDor.Insight.Common.TypeUtils;
-    using Code;
     using WcfDataService.Code.DebugHelpers;
     using WcfDataService.Code.HtmlReport;
     using WcfDataService.Code.Nodes;
     using WcfDataService.Code.Projects;
     using Ixbedor.Insight.Node.Analyzer;
     using log4net;
-    using Process = IxbeDor.Insight.DataDefs.Process.Process;
-    using ProfilerSession = IxbeDor.Insight.DataDefs.AuthenticationCore.ProfilerSession;
 
     /// <summary>
     /// Implements HTML5 oriented data service

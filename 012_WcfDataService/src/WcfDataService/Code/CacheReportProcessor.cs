@@ -8,7 +8,6 @@ namespace WcfDataService.Code
     using IxbeDor.Insight.DataDefs.AuthenticationCore;
     using IxbeDor.Insight.DataDefs.Components;
     using IxbeDor.Insight.DataDefs.Components.Appearances;
-    using IxbeDor.Insight.DataDefs.Components.Helpers;
     using IxbeDor.Insight.DataDefs.Components.Process;
     using IxbeDor.Insight.DataDefs.DataService;
     using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;

@@ -9,7 +9,6 @@ using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataService;
-using IxbeDor.Insight.DataService.Action;
 using IxbeDor.Insight.Storage;
 using Newtonsoft.Json;
 

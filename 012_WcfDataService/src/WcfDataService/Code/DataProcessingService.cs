@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.Components.Base;
 using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
@@ -15,7 +14,6 @@ using IxbeDor.Insight.DataDefs.SpatialTypes;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataProcessing.Processes;
 using IxbeDor.Insight.DataProcessing.R;
-using ConnectionInformation = IxbeDor.Insight.DBCore.ConnectionInformation;
 
 namespace WcfDataService.Code
 {

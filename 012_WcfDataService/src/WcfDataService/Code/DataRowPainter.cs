@@ -7,13 +7,11 @@ using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataDefs.Components;
-using IxbeDor.Insight.DataDefs.Components.Helpers;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataProcessing;
-using IxbeDor.Insight.DataProcessing.ProcessMethods.Utilities;
 
 namespace WcfDataService.Code
 {

@@ -12,7 +12,6 @@ using IxbeDor.Insight.DataDefs.Reports;
 using IxbeDor.Insight.DataDefs.TranslationTables;
 using System.Collections.Generic;
 using System.Linq;
-using RecordDocument = IxbeDor.Insight.DataDefs.DocumentModels.RecordDocument;
 
 namespace WcfDataService.Code
 {

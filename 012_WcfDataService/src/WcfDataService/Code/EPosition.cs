@@ -1,7 +1,4 @@
 using IxbeDor.Insight.Common.Attributes;
-using IxbeDor.Insight.Common.Enums;
-using IxbeDor.Insight.DataProcessing.Contracts;
-using IxbeDor.Insight.DataDefs.ModelNS;
 
 
 namespace WcfDataService.Code

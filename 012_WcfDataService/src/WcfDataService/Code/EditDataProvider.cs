@@ -3,7 +3,6 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataProcessing;
-using IxbeDor.Insight.DataProcessing.DataReader.Helpers;
 using IxbeDor.Insight.InsightDataBaseManager;
 
 namespace WcfDataService.Code

@@ -2,7 +2,6 @@ using Ixbedor.Insight.DocumentServiceClient;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Project;
 using IxbeDor.Insight.DataDefs.Components;
-using IxbeDor.Insight.DataDefs.Components.Appearances.Views;
 using WcfDataService.Code.InsightService;
 using System.Collections.Generic;
 using IxbeDor.Insight.DataDefs.DataService;

@@ -9,17 +9,12 @@ using System.ServiceModel.Activation;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs;
-using IxbeDor.Insight.DataDefs.Structs;
 using IxbeDor.Insight.DataDefs.Project;
-using IxbeDor.Insight.DataDefs.DataModels;
-using IxbeDor.Insight.DataDefs.ComparingProject;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.DocumentModels.Measures;
 using IxbeDor.Insight.DataProcessing;
 
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DataService.Properties;
 
 using DataDefs = IxbeDor.Insight.DataDefs;
 using DataProcessing = IxbeDor.Insight.DataProcessing;

@@ -1,4 +1,3 @@
-using IxbeDor.Insight.DataProcessing.Diagnostics;
 using IxbeDor.Insight.Common;
 using System.Collections.Generic;
 

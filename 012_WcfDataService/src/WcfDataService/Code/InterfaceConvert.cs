@@ -7,7 +7,6 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.Components;
-using IxbeDor.Insight.DataDefs.Components.Helpers;
 using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
@@ -15,7 +14,6 @@ using IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.DBCore.Model;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using WcfDataService.Code.InsightService;
 

@@ -10,19 +10,9 @@ using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataDefs.Process;
-using IxbeDor.Insight.DataDefs.Security;
 using IxbeDor.Insight.DataProcessing;
-using IxbeDor.Insight.DataProcessing.Queries;
-using IxbeDor.Insight.DataProcessing.Xpo;
 using IxbeDor.Insight.DataProcessing.Processes;
-using ProcessConfiguration = IxbeDor.Insight.DataDefs.DataService.RequestConfigurations.ProcessConfiguration;
-using Principal = IxbeDor.Insight.DataProcessing.Security.Principal;
 using IxbeDor.Insight.Common.DataService;
-using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations.AggregatedStatistics;
-using IxbeDor.Insight.DataDefs.Components.Query;
-using IxbeDor.Insight.DataProcessing.ConditionEvaluation;
-using IxbeDor.Insight.DataDefs.Components.Process.Parameters;
-using IxbeDor.Insight.DataDefs.Components.Query.ComponentDefinition;
 using WcfDataService.Code.InsightService;
 
 namespace WcfDataService.Code

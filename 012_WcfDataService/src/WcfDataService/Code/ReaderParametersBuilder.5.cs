@@ -14,7 +14,6 @@ using IxbeDor.Insight.DataDefs.MetricGroup;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataProcessing.Processes;
 
-using ColumnAggregation = IxbeDor.Insight.DataProcessing.ColumnAggregation;
 
 namespace WcfDataService.Code
 {

@@ -5,10 +5,8 @@ namespace WcfDataService.Code
 	using System.Linq;
 
 	using IxbeDor.Insight.Common;
-	using IxbeDor.Insight.DataBaseManager.Search;
 	using IxbeDor.Insight.DataDefs.AuthenticationCore;
 	using IxbeDor.Insight.DataDefs.Components;
-	using IxbeDor.Insight.DataDefs.Components.Helpers;
 	using IxbeDor.Insight.DataDefs.DataService;
 	using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 	using IxbeDor.Insight.DataProcessing;

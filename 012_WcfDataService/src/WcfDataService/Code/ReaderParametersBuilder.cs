@@ -3,7 +3,6 @@ using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
-using IxbeDor.Insight.DataDefs.Filters;
 using IxbeDor.Insight.DataProcessing;
 using WcfDataService.Code.InsightService;
 using System;

@@ -13,7 +13,6 @@ namespace WcfDataService.Code
     using System.Windows.Media;
 
     using Ixbedor.Insight.Pdf;
-    using Ixbedor.Insight.Pdf.Contracts;
 
     using IxbeDor.Insight.Common;
     using IxbeDor.Insight.Common.TypeUtils;
@@ -25,7 +24,6 @@ namespace WcfDataService.Code
     using log4net;
     using log4net.Util;
 
-    using ColorConverter = IxbeDor.Insight.Common.TypeUtils.ColorConverter;
     using FontStyle = System.Drawing.FontStyle;
     using Size = System.Windows.Size;
 

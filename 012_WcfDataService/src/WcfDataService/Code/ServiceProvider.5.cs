@@ -13,7 +13,6 @@ using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.InsightDataBaseManager;
-using Ixbedor.Insight.MetricsMartData.DataService;
 
 namespace WcfDataService.Code
 {

@@ -10,7 +10,6 @@ using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using WcfDataService.Code.AccessControl.Authentication;
 using WcfDataService.Code.InsightService;
 
 namespace WcfDataService.Code

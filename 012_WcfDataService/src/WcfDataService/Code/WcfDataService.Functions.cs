@@ -14,49 +14,27 @@ namespace WcfDataService.Code
     using System.Xml.Serialization;
 
     using IxbeDor.Insight.Common;
-    using IxbeDor.Insight.Common.DataTypes;
-    using IxbeDor.Insight.Common.FileSystem;
     using IxbeDor.Insight.Common.RepositoryInterfaces;
     using IxbeDor.Insight.Common.TypeUtils;
-    using IxbeDor.Insight.Core.DataEngine.Conditions;
     using IxbeDor.Insight.DataBaseManager;
-    using IxbeDor.Insight.DataBaseManager.ParameterProviders;
     using IxbeDor.Insight.DataDefs;
     using IxbeDor.Insight.DataDefs.AlertMessages;
     using IxbeDor.Insight.DataDefs.Alerts;
     using IxbeDor.Insight.DataDefs.AuthenticationCore;
     using IxbeDor.Insight.DataDefs.Components;
-    using IxbeDor.Insight.DataDefs.Components.Scheduler;
     using IxbeDor.Insight.DataDefs.Components.Validation;
-    using IxbeDor.Insight.DataDefs.DataFileProcessor;
     using IxbeDor.Insight.DataDefs.DataService;
-    using IxbeDor.Insight.DataDefs.DataService.ComponentsData;
-    using IxbeDor.Insight.DataDefs.DataService.DashboardPages;
-    using IxbeDor.Insight.DataDefs.DataService.DocumentsData;
-    using IxbeDor.Insight.DataDefs.DataService.ImportExport;
-    using IxbeDor.Insight.DataDefs.DataService.Localization;
-    using IxbeDor.Insight.DataDefs.DataService.Models;
     using IxbeDor.Insight.DataDefs.DocumentModels;
     using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
-    using IxbeDor.Insight.DataDefs.DocumentModels.DashboardPagesDefinitions;
-    using IxbeDor.Insight.DataDefs.DocumentModels.DataFileProcessor;
-    using IxbeDor.Insight.DataDefs.DocumentModels.Importers;
     using IxbeDor.Insight.DataDefs.FileStorage;
-    using IxbeDor.Insight.DataDefs.MetaData;
     using IxbeDor.Insight.DataDefs.Project;
-    using IxbeDor.Insight.DataDefs.Units;
     using IxbeDor.Insight.DataFileProcessor;
-    using IxbeDor.Insight.DataFileProcessor.Parser;
     using IxbeDor.Insight.DataProcessing;
-    using IxbeDor.Insight.ImportExport.Toolkit.Importers;
-    using IxbeDor.Insight.ImportExport.Toolkit.Models;
-    using IxbeDor.Insight.StateEngine.CalendarManager;
     using IxbeDor.Insight.Storage.Repository;
 
     using WcfDataService.Code.AlertsDistribution.Code;
     using WcfDataService.Code.ReportGenerator;
 
-    using WorksheetType = IxbeDor.Insight.DataDefs.Components.WorksheetType;
 
     public partial class ServiceProvider
     {

@@ -14,13 +14,11 @@ using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.Alerts;
-using IxbeDor.Insight.DataDefs.Analytics;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
 using IxbeDor.Insight.DataDefs.LicenseManagement;
-using IxbeDor.Insight.DataDefs.MetaData;
 using IxbeDor.Insight.DataDefs.Notifications;
 using IxbeDor.Insight.DataDefs.Reports;
 using IxbeDor.Insight.DataDefs.Project;
@@ -35,12 +33,6 @@ using IxbeDor.Insight.Storage.ExternalData;
 using Catfood.Shapefile;
 using log4net;
 using WcfDataService.Code.Projects;
-using FilterableTypes = IxbeDor.Insight.DataDefs.DataService.FilterableTypes;
-using IDocumentStorage = IxbeDor.Insight.DataDefs.IDocumentStorage;
-using InsightObject = IxbeDor.Insight.DataDefs.AuthenticationCore.InsightObject;
-using ProjectDefinition = IxbeDor.Insight.DataDefs.AuthenticationCore.ProjectDefinition;
-using User = IxbeDor.Insight.DataDefs.AuthenticationCore.User;
-using DataDbSource = IxbeDor.Insight.DataDefs.DocumentModels.DataSource;
 
 namespace WcfDataService.Code
 {

@@ -16,8 +16,6 @@ using log4net;
 using Catfood.Shapefile;
 
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Caching;
-using IxbeDor.Insight.CommonDB;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataDefs;
@@ -28,7 +26,6 @@ using IxbeDor.Insight.DataDefs.CalculationParameters;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.FileStorage;
-using IxbeDor.Insight.DataDefs.Import;
 using IxbeDor.Insight.DataDefs.ImportExport;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataDefs.Project;
@@ -36,12 +33,8 @@ using IxbeDor.Insight.DataDefs.Reports;
 using IxbeDor.Insight.DataDefs.Tenants;
 using IxbeDor.Insight.DataFileProcessor;
 using IxbeDor.Insight.DataProcessing;
-using IxbeDor.Insight.DataProcessing.Exceptions;
 using IxbeDor.Insight.DataProcessing.Processes;
 using IxbeDor.Insight.DataService.Code;
-using IxbeDor.Insight.DataService.Code.AlertsDistribution;
-using IxbeDor.Insight.DataService.Code.BackendServices.PassthroughServiceWrappers;
-using IxbeDor.Insight.DataService.Code.HistoricalDataLoader;
 using IxbeDor.Insight.DataService.Code.InsightService;
 using IxbeDor.Insight.DataService.Code.ReportGenerator;
 using IxbeDor.Insight.InsightDataBaseManager;
@@ -49,7 +42,6 @@ using IxbeDor.Insight.Storage;
 
 using WcfDataService.Code.AlertsDistribution;
 using WcfDataService.Code.ReportGenerator;
-using WcfDataService.Code.CommonServicePassthrough;
 
 namespace WcfDataService.Code
 {

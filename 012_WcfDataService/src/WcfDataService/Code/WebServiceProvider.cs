@@ -12,28 +12,19 @@ namespace WcfDataService.Code
 
 	using IxbeDor.Insight.Common;
 	using IxbeDor.Insight.Common.RepositoryInterfaces;
-	using IxbeDor.Insight.CommonDataProvider;
 	using IxbeDor.Insight.DataBaseManager;
 	using IxbeDor.Insight.DataDefs;
-	using IxbeDor.Insight.DataDefs.DataDependencies;
-	using IxbeDor.Insight.DataDefs.DataEntities;
 	using IxbeDor.Insight.DataDefs.DataService;
 	using IxbeDor.Insight.DataDefs.ImportExport;
 	using IxbeDor.Insight.DataDefs.Project;
-	using IxbeDor.Insight.DataDefs.StoredProcs;
 	using IxbeDor.Insight.DataProcessing;
-	using IxbeDor.Insight.DataProcessing.Checks;
 	using IxbeDor.Insight.DataProcessing.TestProject;
 	using IxbeDor.Insight.DataService.Code;
 	using IxbeDor.Insight.DataService.Code.ImportExport;
-	using IxbeDor.Insight.DataService.Code.ImportExport.Backup;
 	using IxbeDor.Insight.DataService.Code.InsightService;
 	using IxbeDor.Insight.DataService.Code.TestProject;
-	using IxbeDor.Insight.DataService.Code.Users;
 	using IxbeDor.Insight.InsightDataBaseManager;
 	using IxbeDor.Insight.InsightDataBaseManager.SessionDatasource;
-	using IxbeDor.Insight.Storage.Common;
-	using IxbeDor.Insight.Storage.DocumentServer;
 	using WcfDataService.Code.Projects;
 
 	[AspNetCompatibilityRequirements(RequirementsMode = AspNetCompatibilityRequirementsMode.Allowed)]

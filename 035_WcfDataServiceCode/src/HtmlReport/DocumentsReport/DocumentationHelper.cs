@@ -13,7 +13,6 @@ using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
 using IxbeDor.Insight.DataDefs.EventMapper;
-using IxbeDor.Insight.DataDefs.KPITypeData.Expressions;
 using IxbeDor.Insight.DataDefs.KPITypeData.Helper;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
@@ -22,8 +21,6 @@ using IxbeDor.Insight.DataDefs.Project;
 using IxbeDor.Insight.DataDefs.Publish;
 using IxbeDor.Insight.InsightDataBaseManager;
 using WcfDataService.Code;
-using WcfDataService.Code.Global;
-using WcfDataService.Code.UrlHelpers;
 
 namespace WcfDataService.Code.HtmlReport.DocumentsReport {
     internal static partial class DocumentationHelper {

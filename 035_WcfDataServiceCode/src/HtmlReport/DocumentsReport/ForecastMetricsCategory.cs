@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.DocumentModels.CdmObjects;
 using IxbeDor.Insight.DataDefs.Project;
 using IxbeDor.Insight.InsightDataBaseManager;
 

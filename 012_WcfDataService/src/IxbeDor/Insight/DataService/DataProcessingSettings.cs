@@ -2,7 +2,6 @@ namespace IxbeDor.Insight.DataService
 {
     using System;
     using System.Diagnostics;
-    using DataDefs;
 
     /// <summary>
     /// This groups the data-processing settings. Each key is the shared prefix plus a suffix, and

@@ -1,15 +1,11 @@
 using System.ServiceModel;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.DBTools;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DashboardServer.Common;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.ControlsMetadata;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.InsightDataBaseManager;
-using IxbeDor.Insight.DataService.WebServices.UWPDataProvider;
-using ProjectDefinition = IxbeDor.Insight.DataDefs.AuthenticationCore.ProjectDefinition;
 
 namespace IxbeDor.Insight.DataService
 {

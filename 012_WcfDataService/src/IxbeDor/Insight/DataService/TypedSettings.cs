@@ -1,6 +1,5 @@
 namespace IxbeDor.Insight.DataService
 {
-    using DataDefs;
 
     /// <summary>
     /// Represents typed settings manager.

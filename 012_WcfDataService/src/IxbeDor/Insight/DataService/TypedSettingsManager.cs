@@ -2,7 +2,6 @@ namespace IxbeDor.Insight.DataService
 {
     using System;
     using System.Globalization;
-    using DataDefs;
 
     /// <summary>
     /// Представляет методы расширения для менеджера настроек.

@@ -1,7 +1,6 @@
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using log4net;
 using IxbeDor.Insight.DataDefs;
-using IxbeDor.Insight.DataDefs.ReportGeneration;
 using WcfDataService.Code.ReportGenerator;
 using System.Web;
 using IxbeDor.Insight.Common.Logs;

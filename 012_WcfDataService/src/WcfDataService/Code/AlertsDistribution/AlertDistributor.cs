@@ -10,7 +10,6 @@ using log4net;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Logs;
 using IxbeDor.Insight.DataDefs;
-using IxbeDor.Insight.DataDefs.ReportGeneration;
 using WcfDataService.Code.ReportGenerator;
 using IxbeDor.Insight.DataProcessing;
 

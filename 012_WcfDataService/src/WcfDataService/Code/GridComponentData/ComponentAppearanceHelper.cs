@@ -4,7 +4,6 @@ namespace WcfDataService.Code.GridComponentData
     using IxbeDor.Insight.DataDefs.Components;
     using IxbeDor.Insight.DataDefs.Components.Appearances;
     using IxbeDor.Insight.DataDefs.Components.Process;
-    using IxbeDor.Insight.DataDefs.Components.Helpers;
     using IxbeDor.Insight.DataDefs.Project;
 
     public static class ComponentAppearanceHelper

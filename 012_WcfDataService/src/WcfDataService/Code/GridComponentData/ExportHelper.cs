@@ -1,7 +1,4 @@
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.OlapObject;
-using IxbeDor.Insight.DataProcessing.Olap;
-using IxbeDor.Insight.DataProcessing.Select;
 using IxbeDor.Insight.InsightDataBaseManager;
 using System;
 

@@ -8,7 +8,6 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Exceptions;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.Tools;
-using IxbeDor.Insight.Common.Utils;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
@@ -23,9 +22,6 @@ using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.InsightDataBaseManager;
 using IxbeDor.Insight.Storage.Repository;
 using log4net;
-using Connection = IxbeDor.Insight.DataDefs.AuthenticationCore.Connection;
-using DateTimeFormat = IxbeDor.Insight.DataDefs.AuthenticationCore.DateTimeFormat;
-using Format = IxbeDor.Insight.DataDefs.AuthenticationCore.Format;
 
 namespace WcfDataService.Code.InsightService
 {

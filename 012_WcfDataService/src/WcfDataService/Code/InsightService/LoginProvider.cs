@@ -7,7 +7,6 @@ using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.StylesAndThemes;
-using IxbeDor.Insight.DataDefs.UserProperties;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.InsightDataBaseManager;

@@ -10,8 +10,6 @@ using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataProcessing;
-using IxbeDor.Insight.DataProcessing.DataServiceOperations;
-using DateTimeRange = IxbeDor.Insight.DataProcessing.DateTimeRange;
 using IxbeDor.Insight.DataProcessing.Processes;
 using Ixbedor.Insight.Node;
 using Ixbedor.Insight.Node.Client;

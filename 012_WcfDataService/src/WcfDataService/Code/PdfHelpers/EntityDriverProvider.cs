@@ -7,13 +7,11 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.Components;
-using IxbeDor.Insight.DataDefs.Components.Helpers;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.MetricGroup;
 using IxbeDor.Insight.DataDefs.Project;
-using IxbeDor.Insight.DataDefs.RepositoryInterfaces;
-using Ixbedor.Insight.DataProcessing;
+using IxbeDor.Insight.DataProcessing;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 

@@ -1,7 +1,6 @@
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.Components.Appearances;
-using IxbeDor.Insight.DataDefs.Components.Helpers;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using System.Collections.Generic;

@@ -25,8 +25,6 @@ using IxbeDor.Insight.DataDefs.Project;
 using IxbeDor.Insight.DataDefs.Tenants;
 using IxbeDor.Insight.DataService.Code.ImportExport;
 using IxbeDor.Insight.DataService.Code.InsightService;
-using IxbeDor.Insight.DataService.Code.Runtime;
-using IxbeDor.Insight.DataService.Code.Transformation.Publish;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.InsightDataBaseManager;
 using IxbeDor.Insight.Storage.Repository;

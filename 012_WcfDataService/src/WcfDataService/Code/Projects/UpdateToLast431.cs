@@ -1,10 +1,5 @@
 using System;
-using DBUpdaterTo431.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
-using DB = DBUpdaterTo431.Insight.DBCore;
-using DBUpdater = DBUpdaterTo431.Insight.DatabaseUpdater.Core.DBVersionUpdater;
-using DocumentStorage = DBUpdaterTo431.Insight.Storage.Repository.DirectDocumentStorage;
-using DocumentModels = DBUpdaterTo431.Insight.DataDefs.DocumentModels;
 
 namespace WcfDataService.Code.Projects
 {

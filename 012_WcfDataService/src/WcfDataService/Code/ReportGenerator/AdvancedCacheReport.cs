@@ -3,12 +3,10 @@ using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.Reports;
-using IxbeDor.Insight.DataDefs.Scorecards;
 using IxbeDor.Insight.Storage;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using WcfDataService.Code.ReportDistribution;
 
 namespace WcfDataService.Code.ReportGenerator
 {

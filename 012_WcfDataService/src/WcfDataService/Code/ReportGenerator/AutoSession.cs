@@ -7,8 +7,6 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.InsightDataBaseManager;
 
-using WcfDataService.Code.Common;
-using WcfDataService.Code.DataProvider;
 
 namespace WcfDataService.Code.ReportGenerator
 {

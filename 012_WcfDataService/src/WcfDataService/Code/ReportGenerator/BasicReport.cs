@@ -13,14 +13,10 @@ using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.Components.Appearances;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
-using IxbeDor.Insight.DataDefs.DataService.Tokens;
 using IxbeDor.Insight.DataDefs.Project;
 using IxbeDor.Insight.DataDefs.Reports;
-using IxbeDor.Insight.DataDefs.Security;
 using IxbeDor.Insight.InsightDataBaseManager;
 using IxbeDor.Insight.ApplicationResources;
-using WcfDataService.Code.DataProvider;
-using WcfDataService.Code.Common;
 using WcfDataService.Code.PdfHelpers;
 
 using Ixbedor.Insight.Pdf;

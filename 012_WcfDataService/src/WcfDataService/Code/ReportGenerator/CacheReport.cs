@@ -7,9 +7,7 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.Project;
 using IxbeDor.Insight.DataDefs.Reports;
-using IxbeDor.Insight.DataDefs.Security;
 
-using WcfDataService.Code.Common;
 
 namespace WcfDataService.Code.ReportGenerator
 {

@@ -3,7 +3,6 @@ using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.Project;
 using IxbeDor.Insight.DataDefs.Reports;
-using IxbeDor.Insight.DataDefs.Security;
 
 namespace WcfDataService.Code.ReportGenerator
 {

@@ -10,7 +10,6 @@ using IxbeDor.Insight.DataDefs.Project;
 using IxbeDor.Insight.DataDefs.Reports;
 
 using WcfDataService.Code.InsightService;
-using WcfDataService.Code.DataProvider;
 using WcfDataService.Code.GridComponentData;
 using WcfDataService.Code.PdfHelpers;
 

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Reports;
-using IxbeDor.Insight.DataDefs.Reports.PredefinedRecordFields;
 
-using WcfDataService.Code.Common;
 
 namespace WcfDataService.Code.ReportGenerator
 {

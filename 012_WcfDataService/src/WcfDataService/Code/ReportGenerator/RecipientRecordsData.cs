@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IxbeDor.Insight.DataDefs.Reports.PredefinedRecordFields;
 
 namespace WcfDataService.Code.ReportGenerator
 {

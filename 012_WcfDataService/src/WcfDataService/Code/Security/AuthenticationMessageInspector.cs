@@ -1,4 +1,3 @@
-using IxbeDor.Insight.DataDefs.WcfExtensions;
 using System;
 using System.ServiceModel;
 using System.ServiceModel.Channels;

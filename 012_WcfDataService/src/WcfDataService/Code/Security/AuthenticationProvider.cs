@@ -1,5 +1,4 @@
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.WcfExtensions;
 using IxbeDor.Insight.InsightDataBaseManager;
 using System;
 using System.Collections.Generic;

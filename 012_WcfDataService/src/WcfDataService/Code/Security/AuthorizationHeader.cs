@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.ServiceModel.Channels;
 using System.Text;
-using IxbeDor.Insight.DataDefs.WcfExtensions;
 
 namespace WcfDataService.Code.Security
 {

@@ -6,7 +6,6 @@ using log4net.Core;
 using log4net.Layout;
 using System;
 using System.Collections.Generic;
-using Actions = IxbeDor.Insight.DataDefs.DataService.Actions;
 
 namespace IxbeDor.Insight.DataService.Code
 {

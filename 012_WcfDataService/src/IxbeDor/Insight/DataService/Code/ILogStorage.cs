@@ -1,4 +1,3 @@
-using IxbeDor.Insight.CommLib.TypedData;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;

@@ -1,8 +1,6 @@
 using System;
 using System.Data.SqlClient;
-using IxbeDor.Insight.CommLib.TypedData;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.Extensions;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DataService;

@@ -5,10 +5,8 @@ using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.Tenants;
 using IxbeDor.Insight.InsightDataBaseManager;
 using WcfDataService.Code;
-using Actions = IxbeDor.Insight.DataDefs.DataService.Actions;
 using IxbeDor.Insight.Storage;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DataDefs.Loader;
 using System.ServiceModel;
 
 namespace IxbeDor.Insight.DataService.Code

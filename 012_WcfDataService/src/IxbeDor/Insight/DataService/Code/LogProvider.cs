@@ -11,7 +11,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
-using Actions = IxbeDor.Insight.DataDefs.DataService.Actions;
 
 namespace IxbeDor.Insight.DataService.Code
 {

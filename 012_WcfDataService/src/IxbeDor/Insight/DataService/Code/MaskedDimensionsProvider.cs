@@ -9,7 +9,6 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
 using IxbeDor.Insight.DataProcessing;
-using IxbeDor.Insight.DataProcessing.Engine;
 using WcfDataService;
 
 namespace IxbeDor.Insight.DataService.Code

@@ -6,7 +6,6 @@ using WcfDataService.Code;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DBCore;
-using Actions = IxbeDor.Insight.DataDefs.DataService.Actions;
 using IxbeDor.Insight.DataBaseManager;
 
 namespace IxbeDor.Insight.DataService.Code

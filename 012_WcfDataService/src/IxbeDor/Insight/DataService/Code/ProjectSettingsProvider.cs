@@ -3,7 +3,6 @@ using WcfDataService.Code;
 using System;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs;
-using Actions = IxbeDor.Insight.DataDefs.DataService.Actions;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.InsightDataBaseManager;

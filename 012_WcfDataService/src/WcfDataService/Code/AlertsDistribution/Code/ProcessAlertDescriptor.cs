@@ -10,13 +10,11 @@ using IxbeDor.Insight.DataDefs.Alerts;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.Components.Appearances;
-using IxbeDor.Insight.DataDefs.Components.Helpers;
 using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Process;
-using WcfDataService.Code.ApplicationSession;
 using WcfDataService.Code.ReportGenerator;
 
 namespace WcfDataService.Code.AlertsDistribution.Code

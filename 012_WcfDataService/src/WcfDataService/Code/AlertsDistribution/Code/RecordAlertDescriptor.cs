@@ -9,12 +9,9 @@ using IxbeDor.Insight.DataDefs.Alerts;
 using IxbeDor.Insight.DataDefs.AlertMessages;
 using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.Components.Appearances;
-using IxbeDor.Insight.DataDefs.Components.Helpers;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using EnumHelper = IxbeDor.Insight.DataDefs.AuthenticationCore.EnumHelper;
-using AutoSession = WcfDataService.Code.ReportGenerator.AutoSession;
 
 namespace WcfDataService.Code.AlertsDistribution.Code
 {

@@ -1,6 +1,5 @@
 using System;
 using IxbeDor.Insight.DataDefs.AlertMessages;
-using IxbeDor.Insight.Storage.Helpers;
 using WcfDataService.Code.ReportGenerator;
 using WcfDataService.Code.AlertsDistribution.Code;
 

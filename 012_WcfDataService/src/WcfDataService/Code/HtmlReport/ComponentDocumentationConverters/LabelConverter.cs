@@ -1,5 +1,4 @@
 using IxbeDor.Insight.DataDefs.Components;
-using IxbeDor.Insight.DataDefs.Components.Helpers;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Project;
 using IxbeDor.Insight.InsightDataBaseManager;

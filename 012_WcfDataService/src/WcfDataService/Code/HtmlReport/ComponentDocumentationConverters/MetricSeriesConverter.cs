@@ -1,8 +1,6 @@
 using IxbeDor.Insight.DataDefs.Components;
-using IxbeDor.Insight.DataDefs.Components.Helpers;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.MetricGroup;
-using IxbeDor.Insight.DataDefs.Model.ComputedData.DataProcessExecutionModel;
 using IxbeDor.Insight.DataDefs.Project;
 using IxbeDor.Insight.InsightDataBaseManager;
 using System.Linq;

@@ -4,13 +4,9 @@ using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Adapter;
-using IxbeDor.Insight.DataDefs.DataDefinitions;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataDefs.Project;
-using IxbeDor.Insight.DataDefs.ProjectUsage.View;
-using IxbeDor.Insight.DataDefs.SourceProfile;
-using IxbeDor.Insight.DataDefs.StorageSettings;
 using IxbeDor.Insight.InsightDataBaseManager;
 
 namespace WcfDataService.Code.HtmlReport.DocumentsReport

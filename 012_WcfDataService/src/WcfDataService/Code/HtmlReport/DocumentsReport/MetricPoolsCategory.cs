@@ -5,10 +5,8 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.DocumentModels.DataModelBuilder;
 using IxbeDor.Insight.DataDefs.Project;
 using IxbeDor.Insight.InsightDataBaseManager;
-using IxbeDor.Insight.Storage.Models;
 
 namespace WcfDataService.Code.HtmlReport.DocumentsReport
 {

@@ -1,6 +1,5 @@
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataProcessing.ImportExport;
 using System;
 
 namespace IxbeDor.Insight.DataService.Code.ImportExport

@@ -1,6 +1,5 @@
 using System.IO;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.CommLib.TypedData;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.ImportExport;

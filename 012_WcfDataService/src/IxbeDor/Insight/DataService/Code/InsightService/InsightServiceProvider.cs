@@ -26,7 +26,6 @@ using IxbeDor.Insight.DataDefs.Document;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.FileStorage;
 using IxbeDor.Insight.DataDefs.LicenseManagement;
-using IxbeDor.Insight.DataDefs.Notification;
 using IxbeDor.Insight.DataDefs.StylesAndThemes;
 using IxbeDor.Insight.DataDefs.Tenants;
 using IxbeDor.Insight.DataService.Code.Tenants;

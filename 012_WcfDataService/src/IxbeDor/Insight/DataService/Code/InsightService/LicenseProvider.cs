@@ -6,8 +6,6 @@ using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.FileStorage;
 using IxbeDor.Insight.DataDefs.LicenseManagement;
 using IxbeDor.Insight.DataDefs.Tenants;
-using IxbeDor.Insight.DataService.Code.AppProcessing;
-using IxbeDor.Insight.DataStorage;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.InsightDataBaseManager;
 using IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings;

@@ -4,9 +4,7 @@ using System.Linq;
 
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.ConfigUtils;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.Utils;
 using IxbeDor.Insight.DataBaseManager;
 
 using IxbeDor.Insight.InsightDataBaseManager.Authentication;

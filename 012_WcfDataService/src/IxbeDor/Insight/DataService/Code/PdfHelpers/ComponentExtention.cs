@@ -1,5 +1,4 @@
 using IxbeDor.Insight.DataDefs.Components;
-using IxbeDor.Insight.DataDefs.Components.Helpers;
 
 namespace IxbeDor.Insight.DataService.Code.PdfHelpers
 {

@@ -13,7 +13,6 @@ using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Project;
 using IxbeDor.Insight.DataDefs.Reports;
-using IxbeDor.Insight.DataService.Code.WcfDataService.Code;
 using IxbeDor.Insight.InsightDataBaseManager;
 
 namespace IxbeDor.Insight.DataService.Code.ReportGenerator

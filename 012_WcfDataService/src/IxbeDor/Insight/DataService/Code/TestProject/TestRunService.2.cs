@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Components;
-using IxbeDor.Insight.DataDefs.Components.Chart;
 using IxbeDor.Insight.DataDefs.Components.Map;
 using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataDefs.DataService;
@@ -19,13 +18,9 @@ using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataProcessing.TestProject;
-using IxbeDor.Insight.DataService.Code.Embedding;
-using IxbeDor.Insight.DataService.Code.Managers;
 
 using WcfDataService.Code;
 using WcfDataService.Code.PdfHelpers;
-using TaskArguments = IxbeDor.Insight.DataService.Code.TestProject.TestRunService.TaskArguments;
-using TaskMetadata  = IxbeDor.Insight.DataService.Code.TestProject.TestRunService.TaskMetadata;
 
 namespace IxbeDor.Insight.DataService.Code.TestProject
 {

@@ -1,6 +1,5 @@
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataDefs.Tenants.Selection;
 using IxbeDor.Insight.DataProcessing.TestProject;
 using System.ComponentModel;
 using System.Runtime.Serialization;

@@ -6,16 +6,13 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.Common.Repository;
-using IxbeDor.Insight.Common.Logging;
 using log4net;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.ImportExport;
 using WcfDataService.Code;
 using System.Collections.Generic;
 using IxbeDor.Insight.DataDefs.DataService;
-using IxbeDor.Insight.DataDefs.DataRepository.Readers;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.Common.RepositoryInterfaces.DataRepository;
 
 namespace IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments
 {

@@ -4,7 +4,6 @@ using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.ImportExport;
-using IxbeDor.Insight.DataService.Code.BaseService;
 using IxbeDor.Insight.DataService.Code.ImportExport;
 using IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments;
 using System;

@@ -6,10 +6,8 @@ using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.ImportExport;
-using IxbeDor.Insight.DataDefs.ControlsMetadata;
 using IxbeDor.Insight.DataDefs.Notifications;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.CustomObjects;
 using WcfDataService.Code;
 namespace IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments
 {

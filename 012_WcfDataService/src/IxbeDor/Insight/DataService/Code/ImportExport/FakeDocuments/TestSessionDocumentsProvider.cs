@@ -1,22 +1,16 @@
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Repository;
-using IxbeDor.Insight.Common.Serialization.Json;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.ImportExport;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.Query;
 using log4net;
 using System;
-using IxbeDor.Insight.DataDefs.Analysis.DataProcessing;
-using IxbeDor.Insight.Common.Json;
 using IxbeDor.Insight.DataBaseManager;
 using System.IO.Compression;
 using System.Data.SqlClient;
-using IxbeDor.Insight.DataService.Code.DataService;
 using WcfDataService.Code;
 using IxbeDor.Insight.DataDefs.DataService;
-using IxbeDor.Insight.Common.RepositoryInterfaces.DocumentFactories;
 
 namespace IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments
 {
