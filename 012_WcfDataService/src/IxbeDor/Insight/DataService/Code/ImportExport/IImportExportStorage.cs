@@ -4,7 +4,7 @@ using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.ImportExport;
 using System;
-using IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments;
+
 
 namespace IxbeDor.Insight.DataService.Code.ImportExport
 {
