@@ -52,7 +52,7 @@ namespace WcfDataService.Code.Reduction
             }
             // A field counts as categorical if it is flagged as such, has a translation table, or
             // is of any type other than Int32, Int64 or Double.
-            return item.CategoryField || (item.TranslationTable.Id() != Guid.Empty || (item.Type != ETypeKind.Int32 && item.Type != ETypeKind.Int64 && (item.Type != ETypeKind.Double)));
+            return item.CategoryField || (item.TranslationTable.Id() != Guid.Empty || (item.Type != ETypeKind.Int && item.Type != ETypeKind.Int && (item.Type != ETypeKind.Float)));
         }
         #endregion
 
@@ -99,11 +99,11 @@ namespace WcfDataService.Code.Reduction
                 var breakdown = string.Empty;
                 if (_breakdownIndex > -1)
                 {
-                    breakdown = row.Values[_breakdownIndex].Value.FormatValueByDefault() ?? string.Empty;
+                    breakdown = ValueFormatAssistant.FormatValueByDefault(row.Values[_breakdownIndex].Value) ?? string.Empty;
                 }
 
-                var x = row.Values[_xIndex].Value.FormatValueByDefault() ?? string.Empty;
-                var y = row.Values[_yIndex].Value.FormatValueByDefault() ?? string.Empty;
+                var x = ValueFormatAssistant.FormatValueByDefault(row.Values[_xIndex].Value) ?? string.Empty;
+                var y = ValueFormatAssistant.FormatValueByDefault(row.Values[_yIndex].Value) ?? string.Empty;
                 // Nominal points need only the formatted text, so no numeric parsing is done.
                 if (_isXNominal && _isYNominal)
                 {
