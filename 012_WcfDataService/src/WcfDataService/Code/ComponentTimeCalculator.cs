@@ -27,7 +27,7 @@ namespace WcfDataService.Code
                 throw new ArgumentNullException(nameof(getLastDate));
             }
 
-            if (settings.ChartDateType == EChartDateType.LastDate || settings.ChartDateType == EChartDateType.LastDatePeriod)
+            if (settings.ChartDateType == EChartDateType.MetricOnGoing || settings.ChartDateType == EChartDateType.LastToAvailableKpiDate)
             {
                 var date = getLastDate(ObjectId.Metric(settings.Metric));
                 if (date == null)
@@ -51,8 +51,8 @@ namespace WcfDataService.Code
 
             switch (settings.ChartDateType)
             {
-                case EChartDateType.Current:
-                case EChartDateType.LastDate:
+                case EChartDateType.OnGoing:
+                case EChartDateType.MetricOnGoing:
                     {
                         // The custom working-hours calendar is used only for minute to day
                         // durations; coarser durations fall back to plain aligned ticks.
@@ -79,8 +79,8 @@ namespace WcfDataService.Code
                         to = RoundBound(to, settings.RoundEndPointIntervalType, settings.RoundEndPointTimeIntervalType, calendar, from);
                     }
                     break;
-                case EChartDateType.LastPeriod:
-                case EChartDateType.LastDatePeriod:
+                case EChartDateType.LastToCurrentTime:
+                case EChartDateType.LastToAvailableKpiDate:
                     {
                         // Starting point is the start of the single whole period before the one
                         // holding clientTime.
@@ -105,7 +105,7 @@ namespace WcfDataService.Code
                         }
                     }
                     break;
-                case EChartDateType.AbsolutePeriod:
+                case EChartDateType.DateRange:
                     // A fixed range with From after To is rejected here; equal bounds are allowed.
                     if (settings.Interval.From > settings.Interval.To)
                     {
@@ -136,7 +136,7 @@ namespace WcfDataService.Code
                 throw new ArgumentNullException(nameof(duration));
             }
 
-            var calculation = new CustomCalendarCalculation(end: end, calendars: new[] { customCalendar });
+            var calculation = new CustomCalendarCalculation(start: null, end: end, calendars: new[] { customCalendar });
             var lastRange = calculation.GetLastWorkingRanges(customCalendar.Name, end).FirstOrDefault();
             // The last working range must have a closed right end, since that end becomes the
             // window's to.
@@ -218,16 +218,16 @@ namespace WcfDataService.Code
         {
             switch (roundType)
             {
-                case ERoundIntervalType.Never:
+                case ERoundIntervalType.None:
                     return date;
-                case ERoundIntervalType.RightIfPartialInterval:
+                case ERoundIntervalType.Right:
                     {
                         var roundedTo = TimeIntervalUtils.GetPeriodEnd(date, interval, 1, calendar.FirstDayOfWeek, calendar.YearStart);
                         // Comparison with a null bound is false in C#, so with no right bound the
                         // rounded value is always returned.
                         return roundedTo > rightBound ? rightBound.Value : roundedTo;
                     }
-                case ERoundIntervalType.LeftAlways:
+                case ERoundIntervalType.Left:
                     {
                         var roundedFrom = TimeIntervalUtils.GetPeriodStart(date, interval, 1, calendar.FirstDayOfWeek, calendar.YearStart);
                         return roundedFrom < leftBound ? leftBound.Value : roundedFrom;
@@ -245,13 +245,13 @@ namespace WcfDataService.Code
             CalendarOptions calendar, CustomCalendar customCalendar = null)
         {
             var time = clientTime.NearestStartTime(intervalType, calendar.FirstDayOfWeek, calendar.YearStart);
-            if (chartDataType == EChartDateType.LastDatePeriod)
+            if (chartDataType == EChartDateType.LastToAvailableKpiDate)
             {
                 if (CanApplyCustomCalendar(customCalendar, intervalType))
                 {
                     // For LastDatePeriod on a working calendar, the anchor moves to the end of the
                     // latest working range before it; First throws if there is none.
-                    time = new CustomCalendarCalculation(end: time, calendars: new[] { customCalendar })
+                    time = new CustomCalendarCalculation(start: null, end: time, calendars: new[] { customCalendar })
                         .GetLastWorkingRanges(customCalendar.Name, time)
                         .First()
                         .Right.Value;
@@ -260,15 +260,15 @@ namespace WcfDataService.Code
 
             switch (chartDataType)
             {
-                case EChartDateType.LastPeriod:
-                case EChartDateType.LastDatePeriod:
+                case EChartDateType.LastToCurrentTime:
+                case EChartDateType.LastToAvailableKpiDate:
                     var offset = TimeIntervalUtils.GetAlignedIntervalTicks(intervalType, time, 1 - intervalCount);
                     return time.AddTicks(-offset);
-                case EChartDateType.Current:
+                case EChartDateType.OnGoing:
                     var offsetCurrent = TimeIntervalUtils.GetAlignedIntervalTicks(intervalType, time, -intervalCount);
                     return time.AddTicks(-offsetCurrent);
-                case EChartDateType.LastDate:
-                case EChartDateType.AbsolutePeriod:
+                case EChartDateType.MetricOnGoing:
+                case EChartDateType.DateRange:
                     return clientTime;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(chartDataType), chartDataType, $"Unexpected value of {nameof(chartDataType)}.");
@@ -279,7 +279,7 @@ namespace WcfDataService.Code
         {
             // Relies on the enum order of ETimeInterval placing Minutes through Days next to each
             // other.
-            return calendar != null && intervalType >= ETimeInterval.Minutes && intervalType <= ETimeInterval.Days;
+            return calendar != null && intervalType >= ETimeInterval.Minute1 && intervalType <= ETimeInterval.Day1;
         }
     }
 }
