@@ -73,6 +73,8 @@ using WcfDataService.Code.InsightService;
 using WcfDataService.Code.Nodes;
 using WcfDataService.Code.ProcessImport;
 using WcfDataService.Code.Projects;
+using Process = IxbeDor.Insight.DataDefs.Process.Process;
+using ProfilerSession = IxbeDor.Insight.DataDefs.AuthenticationCore.ProfilerSession;
 
 namespace WcfDataService
 {

@@ -45,6 +45,8 @@ using IxbeDor.Insight.Storage;
 using IxbeDor.Insight.Storage.RepositoryMerge;
 using WcfDataService.Code;
 using WcfDataService.Code.DebugHelpers;
+using DbVersionException = IxbeDor.Insight.DatabaseManager.DbVersionException;
+using DbVersionExceptionFault = IxbeDor.Insight.DatabaseManager.DbVersionExceptionFault;
 
 namespace WcfDataService
 {

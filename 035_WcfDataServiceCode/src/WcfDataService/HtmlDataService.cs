@@ -8,6 +8,7 @@ namespace WcfDataService
     using System.ServiceModel.Web;
     using System.ServiceModel.Activation;
     using IxbeDor.Insight.Common.TypeUtils;
+    using Code;
     using IxbeDor.Insight.DataDefs;
     using IxbeDor.Insight.DataDefs.Adapter;
     using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
@@ -56,6 +57,8 @@ namespace WcfDataService
     using WcfDataService.Code.Projects;
     using Ixbedor.Insight.Node.Analyzer;
     using log4net;
+    using Process = IxbeDor.Insight.DataDefs.Process.Process;
+    using ProfilerSession = IxbeDor.Insight.DataDefs.AuthenticationCore.ProfilerSession;
 
     /// <summary>
     /// Implements HTML5 oriented data service

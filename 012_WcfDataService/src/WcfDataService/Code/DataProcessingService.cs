@@ -14,6 +14,7 @@ using IxbeDor.Insight.DataDefs.SpatialTypes;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataProcessing.Processes;
 using IxbeDor.Insight.DataProcessing.R;
+using ConnectionInformation = IxbeDor.Insight.DBCore.ConnectionInformation;
 
 namespace WcfDataService.Code
 {

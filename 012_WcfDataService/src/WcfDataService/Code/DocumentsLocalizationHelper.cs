@@ -12,6 +12,7 @@ using IxbeDor.Insight.DataDefs.Reports;
 using IxbeDor.Insight.DataDefs.TranslationTables;
 using System.Collections.Generic;
 using System.Linq;
+using RecordDocument = IxbeDor.Insight.DataDefs.DocumentModels.RecordDocument;
 
 namespace WcfDataService.Code
 {

@@ -10,6 +10,8 @@ using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataProcessing.Processes;
 
 using CommonTypeUtils = IxbeDor.Insight.Common.TypeUtils;
+using ComponentDefinition = IxbeDor.Insight.DataDefs.Components.BaseDataDefinition;
+using InsightProcessData = IxbeDor.Insight.DataDefs.Process.Process;
 
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;

@@ -10,6 +10,9 @@ using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataProcessing;
+using ColumnAggregation = IxbeDor.Insight.DataProcessing.ColumnAggregation;
+using ColumnScopeDrillDown = IxbeDor.Insight.DataProcessing.ColumnScopeDrillDown;
+using RecordSeries = IxbeDor.Insight.DataDefs.Components.RecordSeries;
 
 namespace WcfDataService.Code
 {

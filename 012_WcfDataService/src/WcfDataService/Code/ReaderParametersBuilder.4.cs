@@ -12,6 +12,7 @@ using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataProcessing.Processes;
+using ProcessConfiguration = IxbeDor.Insight.DataDefs.DataService.RequestConfigurations.ProcessConfiguration;
 using IxbeDor.Insight.Common.DataService;
 using WcfDataService.Code.InsightService;
 

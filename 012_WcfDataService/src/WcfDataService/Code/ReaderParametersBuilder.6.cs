@@ -10,6 +10,7 @@ namespace WcfDataService.Code
 	using IxbeDor.Insight.DataDefs.DataService;
 	using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 	using IxbeDor.Insight.DataProcessing;
+	using DrillDownFilter = IxbeDor.Insight.DataProcessing.DrillDownFilter;
 	using IxbeDor.Insight.DataService.Code.InsightService;
 
 	internal sealed partial class ReaderParametersBuilder

@@ -12,6 +12,7 @@ using IxbeDor.Insight.DataDefs.Components.Process;
 using WcfDataService.Code.GridComponentData;
 using WcfDataService.Code.InsightService;
 using WcfDataService.Code.PdfHelpers;
+using Component = IxbeDor.Insight.DataDefs.Components.Component;
 
 namespace WcfDataService.Code
 {

@@ -12,6 +12,7 @@ namespace WcfDataService.Code
     using System.Windows;
     using System.Windows.Media;
 
+    using ColorConverter = IxbeDor.Insight.Common.TypeUtils.ColorConverter;
     using Ixbedor.Insight.Pdf;
 
     using IxbeDor.Insight.Common;

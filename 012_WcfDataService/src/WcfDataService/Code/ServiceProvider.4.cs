@@ -34,6 +34,7 @@ using WcfDataService.Code.AlertsDistribution;
 using WcfDataService.Code.InsightService;
 using WcfDataService.Code.Nodes;
 using File = System.IO.File;
+using DBType = IxbeDor.Insight.DBCore.EDBType;
 using ESRIService = IxbeDor.Insight.Node.ESRI.ESRIService;
 
 namespace WcfDataService.Code

@@ -31,6 +31,7 @@ using IxbeDor.Insight.InsightDataBaseManager;
 using IxbeDor.Insight.InsightDataBaseManager.Authentication;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DatabaseManager;
+using ParametersDictionary = IxbeDor.Insight.DataDefs.AuthenticationCore.ParametersDictionary;
 using IxbeDor.Insight.DataService;
 using IxbeDor.Insight.DataService.Code;
 

@@ -29,6 +29,7 @@ namespace WcfDataService.Code
     using IxbeDor.Insight.DataService.Code.InsightService;
     using IxbeDor.Insight.DataService.Code.Mobile;
     using log4net;
+    using Project = IxbeDor.Insight.DataProcessing.Project;
     using System.ServiceModel.Activation;
     using System.ServiceModel;
     using System.Data.OleDb;

@@ -33,6 +33,11 @@ using IxbeDor.Insight.Storage.ExternalData;
 using Catfood.Shapefile;
 using log4net;
 using WcfDataService.Code.Projects;
+using IDocumentStorage = IxbeDor.Insight.DataDefs.IDocumentStorage;
+using InsightObject = IxbeDor.Insight.DataDefs.AuthenticationCore.InsightObject;
+using ProjectDefinition = IxbeDor.Insight.DataDefs.AuthenticationCore.ProjectDefinition;
+using User = IxbeDor.Insight.DataDefs.AuthenticationCore.User;
+using DataDbSource = IxbeDor.Insight.DataDefs.DocumentModels.DataSource;
 
 namespace WcfDataService.Code
 {

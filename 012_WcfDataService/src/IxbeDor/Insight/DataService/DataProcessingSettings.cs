@@ -2,6 +2,8 @@ namespace IxbeDor.Insight.DataService
 {
     using System;
     using System.Diagnostics;
+    using DataDefs;
+    using IxbeDor.Insight.Common;
 
     /// <summary>
     /// This groups the data-processing settings. Each key is the shared prefix plus a suffix, and

@@ -1,5 +1,7 @@
 namespace IxbeDor.Insight.DataService
 {
+    using DataDefs;
+    using IxbeDor.Insight.Common;
 
     /// <summary>
     /// Represents typed settings manager.

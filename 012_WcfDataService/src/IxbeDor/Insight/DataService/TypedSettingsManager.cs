@@ -2,6 +2,8 @@ namespace IxbeDor.Insight.DataService
 {
     using System;
     using System.Globalization;
+    using DataDefs;
+    using IxbeDor.Insight.Common;
 
     /// <summary>
     /// Представляет методы расширения для менеджера настроек.

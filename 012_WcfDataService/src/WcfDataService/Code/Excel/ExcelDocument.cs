@@ -15,6 +15,7 @@ using Color = DocumentFormat.OpenXml.Spreadsheet.Color;
 using Fill = DocumentFormat.OpenXml.Spreadsheet.Fill;
 using Font = DocumentFormat.OpenXml.Spreadsheet.Font;
 using Fonts = DocumentFormat.OpenXml.Spreadsheet.Fonts;
+using FromMarker = DocumentFormat.OpenXml.Drawing.Spreadsheet.FromMarker;
 using FontScheme = DocumentFormat.OpenXml.Spreadsheet.FontScheme;
 using ForegroundColor = DocumentFormat.OpenXml.Spreadsheet.ForegroundColor;
 using LeftBorder = DocumentFormat.OpenXml.Spreadsheet.LeftBorder;
@@ -27,6 +28,7 @@ using RightBorder = DocumentFormat.OpenXml.Spreadsheet.RightBorder;
 using ShapeProperties = DocumentFormat.OpenXml.Drawing.Spreadsheet.ShapeProperties;
 using TableStyles = DocumentFormat.OpenXml.Spreadsheet.TableStyles;
 using TopBorder = DocumentFormat.OpenXml.Spreadsheet.TopBorder;
+using ToMarker = DocumentFormat.OpenXml.Drawing.Spreadsheet.ToMarker;
 using Underline = DocumentFormat.OpenXml.Spreadsheet.Underline;
 using UseLocalDpi = DocumentFormat.OpenXml.Office2010.Drawing.UseLocalDpi;
 

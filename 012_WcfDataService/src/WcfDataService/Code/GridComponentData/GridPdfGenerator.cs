@@ -28,6 +28,8 @@ using Ixbedor.Insight.Pdf.Settings;
 using WcfDataService.Code.PdfHelpers;
 using Color = System.Windows.Media.Color;
 using FontStyle = System.Drawing.FontStyle;
+using ColorConverter = IxbeDor.Insight.Common.TypeUtils.ColorConverter;
+using VerticalAlignment = Ixbedor.Insight.Pdf.VerticalAlignment;
 
 namespace WcfDataService.Code.GridComponentData
 {

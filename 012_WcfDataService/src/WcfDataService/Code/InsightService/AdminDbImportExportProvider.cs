@@ -22,6 +22,9 @@ using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.InsightDataBaseManager;
 using IxbeDor.Insight.Storage.Repository;
 using log4net;
+using Connection = IxbeDor.Insight.DataDefs.AuthenticationCore.Connection;
+using DateTimeFormat = IxbeDor.Insight.DataDefs.AuthenticationCore.DateTimeFormat;
+using Format = IxbeDor.Insight.DataDefs.AuthenticationCore.Format;
 
 namespace WcfDataService.Code.InsightService
 {

@@ -12,6 +12,7 @@ using IxbeDor.Insight.InsightDataBaseManager;
 
 namespace WcfDataService.Code.InsightService
 {
+	using Code.InsightService;
 
 	/// <summary>
 	/// Class stores all user's documents which needed to create project.

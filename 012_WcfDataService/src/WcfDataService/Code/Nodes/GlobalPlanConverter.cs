@@ -10,6 +10,7 @@ using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataProcessing;
+using DateTimeRange = IxbeDor.Insight.DataProcessing.DateTimeRange;
 using IxbeDor.Insight.DataProcessing.Processes;
 using Ixbedor.Insight.Node;
 using Ixbedor.Insight.Node.Client;

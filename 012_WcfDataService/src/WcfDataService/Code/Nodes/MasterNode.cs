@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using LogWriter = IxbeDor.Insight.Common.LogWriter;
 
 namespace WcfDataService.Code.Nodes
 {

@@ -1,5 +1,7 @@
 using System;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
+using DBUpdater = DBUpdaterTo431.Insight.DatabaseUpdater.Core.DBVersionUpdater;
+using DocumentStorage = DBUpdaterTo431.Insight.Storage.Repository.DirectDocumentStorage;
 
 namespace WcfDataService.Code.Projects
 {

@@ -15,14 +15,14 @@ namespace IxbeDor.Insight.DataService.Code
         /// Every member throws NotSupportedException, so a LogProvider resolved to this storage
         /// cannot read, remove or flush logs.
         /// </summary>
-        public List<LogReaderResult> GetLogs(List<ELogFilesType> logfiles, TypeUtils.DateTimeInterval interval, string tenantId)
+        public List<LogReaderResult> GetLogs(List<ELogFilesType> logfiles, Common.TypeUtils.DateTimeInterval interval, string tenantId)
         {
             var repos = LogManager.GetRepository();
             var appenders = repos.GetAppenders();
             throw new NotSupportedException();
         }
 
-        public void RemoveLogs(List<ELogFilesType> logfiles, TypeUtils.DateTimeInterval interval)
+        public void RemoveLogs(List<ELogFilesType> logfiles, Common.TypeUtils.DateTimeInterval interval)
         {
             throw new NotSupportedException();
         }

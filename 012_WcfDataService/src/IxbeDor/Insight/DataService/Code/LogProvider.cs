@@ -21,7 +21,7 @@ namespace IxbeDor.Insight.DataService.Code
         /// </summary>
         readonly ILogStorage _storage = GlobalServiceProvider.GetService<ILogStorage>();
 
-        public void RemoveLogs(List<ELogFilesType> logfiles, TypeUtils.DateTimeInterval interval)
+        public void RemoveLogs(List<ELogFilesType> logfiles, Common.TypeUtils.DateTimeInterval interval)
         {
             _storage.RemoveLogs(logfiles, interval);
         }
@@ -35,7 +35,7 @@ namespace IxbeDor.Insight.DataService.Code
         /// Messages from every reader result are gathered into one list; the zip holds one entry
         /// per result, named after it with ".log" added.
         /// </summary>
-        public byte[] GetZippedLogs(List<ELogFilesType> logfiles, TypeUtils.DateTimeInterval interval, out List<string> messages, string tenantId)
+        public byte[] GetZippedLogs(List<ELogFilesType> logfiles, Common.TypeUtils.DateTimeInterval interval, out List<string> messages, string tenantId)
         {
             List<LogReaderResult> readerResults = _storage.GetLogs(logfiles, interval, tenantId);
             messages = new List<string>();

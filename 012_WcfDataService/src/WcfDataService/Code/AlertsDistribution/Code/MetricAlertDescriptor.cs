@@ -14,6 +14,7 @@ using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.MathExpressionCalculation;
 using WcfDataService.Code.ReportGenerator;
+using Metric = IxbeDor.Insight.DataDefs.DocumentModels.Metric;
 
 namespace WcfDataService.Code.AlertsDistribution.Code
 {

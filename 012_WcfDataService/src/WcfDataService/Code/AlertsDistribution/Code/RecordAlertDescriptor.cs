@@ -12,6 +12,7 @@ using IxbeDor.Insight.DataDefs.Components.Appearances;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataDefs.DocumentModels;
+using AutoSession = WcfDataService.Code.ReportGenerator.AutoSession;
 
 namespace WcfDataService.Code.AlertsDistribution.Code
 {

@@ -21,6 +21,8 @@ using IxbeDor.Insight.DataProcessing.TestProject;
 
 using WcfDataService.Code;
 using WcfDataService.Code.PdfHelpers;
+using TaskArguments = IxbeDor.Insight.DataService.Code.TestProject.TestRunService.TaskArguments;
+using TaskMetadata  = IxbeDor.Insight.DataService.Code.TestProject.TestRunService.TaskMetadata;
 
 namespace IxbeDor.Insight.DataService.Code.TestProject
 {
