@@ -60,6 +60,10 @@ namespace WcfDataService.Code
             {
             }
 
+            public void Clear(Func<ReaderParameters, bool> predicate)
+            {
+            }
+
             public T GetValue<T>(ReaderParameters key, Project project, Func<ReaderParameters, T> factory)
             {
                 if (key == null)
