@@ -90,14 +90,14 @@ namespace WcfDataService.Code
             // Maps each compass side one-to-one. Any other value is rejected rather than guessed.
             switch (transitionOrientation)
             {
-                case TransitionOrientation.eNorth:
-                    return ERectSide.eNorth;
-                case TransitionOrientation.eSouth:
-                    return ERectSide.eSouth;
-                case TransitionOrientation.eEast:
-                    return ERectSide.eEast;
-                case TransitionOrientation.eWest:
-                    return ERectSide.eWest;
+                case TransitionOrientation.Top:
+                    return ERectSide.Top;
+                case TransitionOrientation.Bottom:
+                    return ERectSide.Bottom;
+                case TransitionOrientation.Right:
+                    return ERectSide.Right;
+                case TransitionOrientation.Left:
+                    return ERectSide.Left;
                 default:
                     throw new ArgumentOutOfRangeException("transitionOrientation");
             }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Reports;
+using static IxbeDor.Insight.DataDefs.Reports.PredefinedRecordFields;
 
 
 namespace WcfDataService.Code.ReportGenerator
@@ -29,14 +30,14 @@ namespace WcfDataService.Code.ReportGenerator
 
         private GridExportContent GetExportContent()
         {
-            string tableValue = GetTableValue(GridExtractorRequestFields.GridExportContent.ToString());
+            string tableValue = GetTableValue(GridExtractorRequestFields.ExportContent.ToString());
             // Enum.Parse is case-sensitive here and accepts a name or a number.
             return (GridExportContent)System.Enum.Parse(typeof(GridExportContent), tableValue);
         }
 
         private EExportFormat GetExportFormat()
         {
-            string tableValue = GetTableValue(GridExtractorRequestFields.GridExportFormat.ToString());
+            string tableValue = GetTableValue(GridExtractorRequestFields.ExportFormat.ToString());
             return (EExportFormat)System.Enum.Parse(typeof(EExportFormat), tableValue);
         }
     }

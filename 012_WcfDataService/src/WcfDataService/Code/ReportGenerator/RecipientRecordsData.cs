@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using static IxbeDor.Insight.DataDefs.Reports.PredefinedRecordFields;
 
 namespace WcfDataService.Code.ReportGenerator
 {
@@ -21,7 +22,7 @@ namespace WcfDataService.Code.ReportGenerator
             _table = table;
 
             // Blank or whitespace-only addresses are dropped; duplicates are kept.
-            this.RecipientEmails = _table[RecipientFields.RecipientEmailAddress.ToString()].Where(el => !String.IsNullOrWhiteSpace(el)).ToList();
+            this.RecipientEmails = _table[RecipientFields.RecipientEmail.ToString()].Where(el => !String.IsNullOrWhiteSpace(el)).ToList();
         }
 
         internal String Id
@@ -29,7 +30,7 @@ namespace WcfDataService.Code.ReportGenerator
             get
             {
                 // Throws if the record id field is missing or has no values.
-                return _table[SharedFields.RecordId.ToString()][0];
+                return _table[SharedFields.ID.ToString()][0];
             }
         }
 
