@@ -9,6 +9,7 @@ using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.ImportExport;
 using log4net;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DataDefs.AuthenticationCore.Security;
 using IxbeDor.Insight.DataDefs.StylesAndThemes;
 
 namespace IxbeDor.Insight.DataService.Code.ImportExport
