@@ -10,19 +10,11 @@ using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.Components.Map;
 using IxbeDor.Insight.DataDefs.Components.Appearances;
 using IxbeDor.Insight.DataDefs.Components.Appearances.Map;
-using IxbeDor.Insight.DataDefs.Components.ComponentBinding;
-using IxbeDor.Insight.DataDefs.Components.ComponentBinding.Filter;
-using Filter = IxbeDor.Insight.DataDefs.Components.Filter;
+using Filter = IxbeDor.Insight.DataDefs.Components;
+using MapPinAppearance = IxbeDor.Insight.DataDefs.Components.Appearances.Map.MapPinAppearance;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.Interfaces;
-using IxbeDor.Insight.DataDefs.Components.ComponentBinding.Sorting;
 using log4net;
-using IxbeDor.Insight.DataDefs.Components.Chart.Appearance;
-using static IxbeDor.Insight.DatabaseUpdater.DBCore.Constants;
-using IxbeDor.Insight.Storage.Serializers;
 using IxbeDor.Insight.Storage;
-using IxbeDor.Insight.DataDefs.Conditions;
-using IxbeDor.Insight.DataDefs.Components.Bindings;
 
 namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 {
@@ -600,7 +592,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         /// Walks a slash-separated path of child names, taking the first match at each step;
         /// returns null as soon as any step is missing.
         /// </summary>
-        private XElement FindElement(XElement root, string path)
+        private static XElement FindElement(XElement root, string path)
         {
             foreach (var name in path.Split('/'))
             {
