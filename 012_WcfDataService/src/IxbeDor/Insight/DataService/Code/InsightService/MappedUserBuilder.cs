@@ -4,6 +4,7 @@ using System.Linq;
 
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DataDefs.AuthenticationCore.Security;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataBaseManager;
 
