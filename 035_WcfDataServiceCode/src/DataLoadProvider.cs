@@ -9,52 +9,22 @@ using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DataLoad;
 using IxbeDor.Insight.DataDefs.DataService;
-using IxbeDor.Insight.DataDefs.DataService.Metering;
-using IxbeDor.Insight.DataDefs.DataService.RecordProcessing;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
-using IxbeDor.Insight.DataDefs.DocumentModels.EventIndex;
-using IxbeDor.Insight.DataDefs.DocumentModels.FileTables;
-using IxbeDor.Insight.DataDefs.DocumentModels.Structure;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
-using IxbeDor.Insight.DataDefs.Engine;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
-using IxbeDor.Insight.DataDefs.Licensing;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataDefs.Process.Interfaces;
-using IxbeDor.Insight.DataDefs.Reporting;
-using IxbeDor.Insight.DataDefs.Reporting.Configs;
-using IxbeDor.Insight.DataDefs.Reporting.Filters;
-using IxbeDor.Insight.DataDefs.ValueNavigation.Condition;
 using IxbeDor.Insight.DataProcessing;
-using IxbeDor.Insight.DataProcessing.Engine;
-using IxbeDor.Insight.DataProcessing.Process.EventDependency;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.ImportExport.Toolkit.DocumentExporter;
-using IxbeDor.Insight.ImportExport.Toolkit.ProcessDefinition;
-using IxbeDor.Insight.StateEngine.DBMapping;
 using log4net;
 using IxbeDor.Insight.Common.DataService;
 using IxbeDor.Insight.DataDefs.Components;
-using IxbeDor.Insight.DataDefs.Components.Helpers;
-using IxbeDor.Insight.DataDefs.DocumentModels.Storyboard;
-using IxbeDor.Insight.DataDefs.DocumentModels.Storyboard.VisibilityContainer;
-using IxbeDor.Insight.DataDefs.DocumentModels.Storyboard.VisibilityContainer.Actions;
-using IxbeDor.Insight.DataDefs.DocumentModels.Storyboard.VisibilityContainer.Conditions;
-using IxbeDor.Insight.DataDefs.DocumentModels.Storyboard.VisibilityContainer.Tabs;
-using IxbeDor.Insight.DataDefs.ProcessGrid;
-using IxbeDor.Insight.DataDefs.ProcessGrid.Extensions;
-using IxbeDor.Insight.DataDefs.ProcessGrid.InformationTree;
-using IxbeDor.Insight.DataDefs.RecordList;
-using IxbeDor.Insight.DataDefs.Resourcing;
-using IxbeDor.Insight.DataDefs.ValueNavigation;
 using IxbeDor.Insight.InsightDataBaseManager;
-using IxbeDor.Insight.Node;
+using Ixbedor.Insight.Node;
 using IxbeDor.Insight.Storage;
 using IxbeDor.Insight.Storage.RecordsStorage;
-using IxbeDor.Insight.Storage.RecordsStorage.MappingIndex;
 using IxbeDor.Insight.Storage.TranslationTablesStorage;
-using Ixbedor.Insight.MetricsMartData;
 using Ixbedor.Insight.Node.Manager;
 using Newtonsoft.Json;
 
@@ -64,7 +34,7 @@ namespace WcfDataService.Code
     /// Static entry points for data-load sessions. Each session is a DirectAccessDataLoad kept in
     /// SessionProvider under its session id, and every later call looks it up by that id.
     /// </summary>
-    public static class DataLoadProvider
+    public partial class DataLoadProvider
     {
         private static readonly ILog _logger = LogManager.GetLogger(typeof(DataLoadProvider));
         

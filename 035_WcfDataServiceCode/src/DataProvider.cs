@@ -5,12 +5,10 @@ using System.Text;
 using IxbeDor.Insight.ApplicationResources;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.ClusterAnalysis;
-using IxbeDor.Insight.Common.ExceptionHandling;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.Components;
-using IxbeDor.Insight.DataDefs.Components.Helpers;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataDefs.DocumentModels;
@@ -255,7 +253,7 @@ namespace WcfDataService.Code
 			out ClusterResult clusterResult)
 		{
 			clusterResult = null;
-			if (dataRequestConfiguration.ComponentType == EComponentType.SCATTER)
+			if (dataRequestConfiguration.ComponentType == EComponentType.Scatter)
 			{
 				if (dataRequestConfiguration.ClusterConfiguration != null)
 				{

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
-using IxbeDor.Insight.DataDefs.Components.Base;
 using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
@@ -19,7 +18,7 @@ using ConnectionInformation = IxbeDor.Insight.DBCore.ConnectionInformation;
 
 namespace WcfDataService.Code
 {
-	internal sealed class DataProcessingService
+	internal sealed partial class DataProcessingService
 	{
 		public LogWriter Log { get; } = LogWriter.Create(DataProcessingModel.LoggerType, useLogFile: false);
 

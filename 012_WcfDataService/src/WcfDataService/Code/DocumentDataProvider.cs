@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IxbeDor.Insight.CalculationEngine.MetricComputing.ProcessCalculation;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.TypeUtils;
@@ -32,7 +31,7 @@ namespace WcfDataService.Code
   /// swimlane groups and process filter definitions are returned without a per-user check. Names
   /// are localized for the given user.
   /// </summary>
-  public static class DocumentDataProvider
+  public static partial class DocumentDataProvider
   {
     /// <summary>
     /// A metric that throws while being converted is logged and left out, so one broken document

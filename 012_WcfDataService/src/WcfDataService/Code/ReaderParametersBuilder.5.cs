@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Data;
 using System.Linq;
 
+using ColumnAggregation = IxbeDor.Insight.DataProcessing.ColumnAggregation;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;
@@ -14,7 +15,6 @@ using IxbeDor.Insight.DataDefs.MetricGroup;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataProcessing.Processes;
 
-using ColumnAggregation = IxbeDor.Insight.DataProcessing.ColumnAggregation;
 
 namespace WcfDataService.Code
 {

@@ -12,8 +12,8 @@ namespace WcfDataService.Code
     using System.Windows;
     using System.Windows.Media;
 
+    using ColorConverter = IxbeDor.Insight.Common.TypeUtils.ColorConverter;
     using Ixbedor.Insight.Pdf;
-    using Ixbedor.Insight.Pdf.Contracts;
 
     using IxbeDor.Insight.Common;
     using IxbeDor.Insight.Common.TypeUtils;
@@ -25,7 +25,6 @@ namespace WcfDataService.Code
     using log4net;
     using log4net.Util;
 
-    using ColorConverter = IxbeDor.Insight.Common.TypeUtils.ColorConverter;
     using FontStyle = System.Drawing.FontStyle;
     using Size = System.Windows.Size;
 

@@ -8,7 +8,6 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Exceptions;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.Tools;
-using IxbeDor.Insight.Common.Utils;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;

@@ -9,7 +9,6 @@ using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.Components.Appearances;
-using IxbeDor.Insight.DataDefs.Components.Helpers;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataDefs.DocumentModels;
@@ -24,7 +23,7 @@ namespace WcfDataService.Code.PdfHelpers
    /// <summary>
    /// Fills label templates for PDF export with property, filter and data values.
    /// </summary>
-   internal static class TextDataProvider
+   internal static partial class TextDataProvider
    {
       public static string ReplaceTextTemplates(this LabelComponent labelComponent, SessionDocuments sessionDocuments, ProjectStorageHolder project, string source, System.Collections.Generic.List<FilterGroup> affectedGroups,
          System.Collections.Generic.IEnumerable<GroupFilter> filters, System.Guid[] parentIds, System.Collections.Generic.IEnumerable<IDriverGroup> driverGroups, LoginDataMap userProperties)

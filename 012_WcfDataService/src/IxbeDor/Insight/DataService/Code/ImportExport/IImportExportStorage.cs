@@ -1,11 +1,10 @@
 using System.IO;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.CommLib.TypedData;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.ImportExport;
 using System;
-using IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments;
+
 
 namespace IxbeDor.Insight.DataService.Code.ImportExport
 {

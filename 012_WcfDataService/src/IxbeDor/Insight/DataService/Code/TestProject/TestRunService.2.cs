@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Components;
-using IxbeDor.Insight.DataDefs.Components.Chart;
 using IxbeDor.Insight.DataDefs.Components.Map;
 using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataDefs.DataService;
@@ -19,8 +18,6 @@ using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataProcessing.TestProject;
-using IxbeDor.Insight.DataService.Code.Embedding;
-using IxbeDor.Insight.DataService.Code.Managers;
 
 using WcfDataService.Code;
 using WcfDataService.Code.PdfHelpers;
