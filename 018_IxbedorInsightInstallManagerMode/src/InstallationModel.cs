@@ -86,7 +86,7 @@ namespace Ixbedor.Insight.InstallManager.Model
 
         public string InstallDirectory { get; set; }
 
-        public Guid ProductCode { get; set; }
+        public string ProductCode { get; set; }
 
         // default
         private static string _isReportHtmlOnly = "0";
@@ -103,6 +103,10 @@ namespace Ixbedor.Insight.InstallManager.Model
         public string AppVersion { get; set; }
 
         public InstallStatus.ApplicationStatusesEnum InstallStatus { get; set; }
+
+        public UpdateStatus.StatusEnum UpdateStatus { get; set; }
+
+        public string UpdateFilePath { get; set; } = string.Empty;
 
         public VirtualDirectories VirtualDirs { get; private set; }
 

@@ -13,7 +13,10 @@ namespace Ixbedor.Insight.InstallManager.Model
             NotLogged,
             Successful,
             LoginFail,
-            SqlFail
+            SqlFail,
+            Cancel,
+            CancelAll,
+            ChangeAuthDb
         }
 
         public ErrorStorage Error { get; set; }
@@ -25,5 +28,7 @@ namespace Ixbedor.Insight.InstallManager.Model
         public string Login { get; set; }
 
         public Guid SessionId { get; set; }
+
+        public string ServiceKey { get; set; }
     }
 }

@@ -19,6 +19,14 @@ namespace Ixbedor.Insight.InstallManager.Model
         private const string pEmptyMessage = "Password can't be empty";
         private const string pMatchMessage = "The confirm password must match";
 
+        /// <summary>
+        /// IIS major versions (the registry's InetStp MajorVersion): 7 (7.x, set up through
+        /// aspnet_regiis), 8 (8.x, set up through DISM) and 10.
+        /// </summary>
+        public const int IIS_VERSION_7_32 = 7;
+        public const int IIS_VERSION_7_64 = 8;
+        public const int IIS_VERSION_10 = 10;
+
         #region Constructors (1) 
 
         public WebDirContext()

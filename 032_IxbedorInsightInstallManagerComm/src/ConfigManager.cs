@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataBaseManager.Core;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DBCore;

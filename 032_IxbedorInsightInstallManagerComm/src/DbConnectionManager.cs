@@ -1,8 +1,9 @@
 using System;
 using System.Data;
-using IxbeDor.Insight.DatabaseManager;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DBCore;
 using Ixbedor.Insight.InstallManager.Model;
+using SQLSettings = Ixbedor.Insight.InstallManager.Model.SQLSettings;
 using IxbeDor.Insight.Storage.Repository;
 using log4net;
 
@@ -63,7 +64,7 @@ namespace Ixbedor.Insight.InstallManager.Common
 
             switch (serverType)
             {
-                case SQLTypeEnum.SQLServerTypes.MsSQL:
+                case SQLTypeEnum.SQLServerTypes.MSSQL:
                     strUserName = GetMsSQLUserName(connection);
                     break;
                 case SQLTypeEnum.SQLServerTypes.MySQL:
@@ -112,7 +113,7 @@ namespace Ixbedor.Insight.InstallManager.Common
 
             switch (serverType)
             {
-                case SQLTypeEnum.SQLServerTypes.MsSQL:
+                case SQLTypeEnum.SQLServerTypes.MSSQL:
                     strDatabaseName = GetMsSQLDatabaseName(connection);
                     break;
                 case SQLTypeEnum.SQLServerTypes.MySQL:
@@ -164,7 +165,7 @@ namespace Ixbedor.Insight.InstallManager.Common
             SQLTypeEnum.SQLProviderTypes dbServerProviderType = model.ProviderType;
             switch (dbServerType)
             {
-                case SQLTypeEnum.SQLServerTypes.MsSQL:
+                case SQLTypeEnum.SQLServerTypes.MSSQL:
                     var mssqlSettings = model.DBSetting as SQLSettings.InsightMsSQLSettings;
                     connectionInformation = GetMasterMsSQLConnectionInformation(mssqlSettings, preservePass);
                     break;
@@ -189,7 +190,7 @@ namespace Ixbedor.Insight.InstallManager.Common
             SQLTypeEnum.SQLProviderTypes dbServerProviderType = model.ProviderType;
             switch (dbServerType)
             {
-                case SQLTypeEnum.SQLServerTypes.MsSQL:
+                case SQLTypeEnum.SQLServerTypes.MSSQL:
                     var mssqlSettings = model.DBSetting as SQLSettings.InsightMsSQLSettings;
                     connectionInformation = GetMsSQLConnectionInformation(mssqlSettings, preservePass);
                     break;
@@ -224,7 +225,7 @@ namespace Ixbedor.Insight.InstallManager.Common
             string connectionString = settings.IsSQLAuthorisation ? string.Format("Data Source={0};User Id={1};Password={2};", server, user, password) : string.Format("Data Source={0};Integrated Security=SSPI;", server);
 
 
-            return new ConnectionInformation("MS SQL Server", SQLTypeEnum.SQLProviderTypes.MsSqlNative.ToString(), connectionString);
+            return new ConnectionInformation("MS SQL Server", SQLTypeEnum.SQLProviderTypes.sql.ToString(), connectionString);
         }
         private static ConnectionInformation GetMsSQLConnectionInformation(SQLSettings.InsightMsSQLSettings settings, bool preservePass)
         {
@@ -261,7 +262,7 @@ namespace Ixbedor.Insight.InstallManager.Common
             string password = settings.InitialPassword;
             string connectionString = string.Format("Server={0};Uid={1};Pwd={2};", server, user, password);
 
-            return new ConnectionInformation("MySql 5", SQLTypeEnum.SQLProviderTypes.MySqlNative.ToString(), connectionString);
+            return new ConnectionInformation("MySql 5", SQLTypeEnum.SQLProviderTypes.cn.ToString(), connectionString);
         }
         private static ConnectionInformation GetMySQLConnectionInformation(SQLSettings.InsightMySQLSettings settings, bool preservePass)
         {
@@ -281,11 +282,11 @@ namespace Ixbedor.Insight.InstallManager.Common
         {
             switch (providerType)
             {
-                case SQLTypeEnum.SQLProviderTypes.ODBC:
+                case SQLTypeEnum.SQLProviderTypes.Odbc:
                     return string.Format("{0}Server={1};Uid={2};Pwd={3};", "Driver={Microsoft ODBC for Oracle};", tns, user, password);
-                case SQLTypeEnum.SQLProviderTypes.OLE:
+                case SQLTypeEnum.SQLProviderTypes.Dsn:
                     return string.Format("DSN={0};UID={1};PWD={2};", tns, user, password);
-                case SQLTypeEnum.SQLProviderTypes.OraOleDB:
+                case SQLTypeEnum.SQLProviderTypes.OleDb:
                     return string.Format("Provider=OraOLEDB.Oracle;Data Source={0};User Id={1};Password={2};", tns, user, password);
                 default:
                     return string.Format("Data Source={0};User Id={1};Password={2};", tns, user, password);

@@ -1,4 +1,5 @@
 using Ixbedor.Insight.InstallManager.Model;
+using SQLSettings = Ixbedor.Insight.InstallManager.Model.SQLSettings;
 using log4net;
 using System.IO;
 using System.Xml;
@@ -132,7 +133,7 @@ namespace Ixbedor.Insight.InstallManager.Common
                     switch (serverType.InnerText)
                     {
                         case "MSSQL":
-                            Model.ConnectionType = SQLTypeEnum.SQLServerTypes.MsSQL;
+                            Model.ConnectionType = SQLTypeEnum.SQLServerTypes.MSSQL;
                             LoadMsSQLSettings(dbSettings);
                             break;
                         case "MySQL":
@@ -252,7 +253,7 @@ namespace Ixbedor.Insight.InstallManager.Common
                 settings.UseExistingDB = bool.Parse(db.Attributes["UseExistingDB"].Value);
             }
 
-            settings.ProviderType = SQLTypeEnum.SQLProviderTypes.Direct;
+            settings.ProviderType = SQLTypeEnum.SQLProviderTypes.Odp;
             Model.DBSetting = settings;
         }
 

@@ -111,7 +111,7 @@ namespace Ixbedor.Insight.InstallManager.Common
                     });
             }
 
-            using (var reader = SQLQueryExecutor.ExecuteReader(_connectionInfo, statement, _connection, _transaction, CancellationToken.None))
+            using (var reader = SQLQueryExecutor.ExecuteReader(_connectionInfo, statement, _connection, _transaction))
             {
                 if (reader.Read())
                 {
@@ -134,7 +134,7 @@ namespace Ixbedor.Insight.InstallManager.Common
                                                  });
 
             var docs = new Dictionary<Guid, string>();
-            using (var reader = SQLQueryExecutor.ExecuteReader(_connectionInfo, statement, _connection, _transaction, CancellationToken.None))
+            using (var reader = SQLQueryExecutor.ExecuteReader(_connectionInfo, statement, _connection, _transaction))
             {
                 while (reader.Read())
                 {
@@ -176,7 +176,7 @@ namespace Ixbedor.Insight.InstallManager.Common
                 var projectId = ReadAttributeGuid(reader, "ProjectId");
                 // The out variable stays null when no URL change service is registered, and the
                 // cloud connection is still built with it.
-                ServiceProvider.TryGetService<IAuthenticationServiceUrlChangeService>(out var service);
+                GlobalServiceProvider.TryGetService<IAuthenticationServiceUrlChangeService>(out var service);
                 var connectionInformation = new CloudConnectionInformation(userName, password, projectId, "Data DB", currentSettings.Application, service);
 
                 reader.Read();

@@ -188,7 +188,7 @@ namespace Ixbedor.Insight.InstallManager.Common
             _logger.Debug("SaveSQLSettings");
             switch (_model.ConnectionType)
             {
-                case SQLTypeEnum.SQLServerTypes.SQLServer:
+                case SQLTypeEnum.SQLServerTypes.MSSQL:
                     SaveMsSql(reg);
                     break;
 
@@ -332,16 +332,16 @@ namespace Ixbedor.Insight.InstallManager.Common
                 // root directory.
                 CheckKeyFile();
 
-                var instStatusValue = reg.GetValue("InstallStatus", InstallStatus.ApplicationStatusesEnum.New.ToString()).ToString();
-                var instStatus = InstallStatus.ApplicationStatusesEnum.New;
+                var instStatusValue = reg.GetValue("InstallStatus", InstallStatus.ApplicationStatusesEnum.NOT_PROCESSED.ToString()).ToString();
+                var instStatus = InstallStatus.ApplicationStatusesEnum.NOT_PROCESSED;
                 // The return value is ignored. If the stored text does not parse, instStatus keeps
                 // whatever TryParse assigns on failure, not the New set above.
                 Enum.TryParse(instStatusValue, out instStatus);
                 // A run that finished with an error is reloaded as New, so the next run starts
                 // over instead of resuming from the failed state.
                 _model.InstallStatus =
-                    (instStatus == InstallStatus.ApplicationStatusesEnum.FinishedWithError)
-                        ? InstallStatus.ApplicationStatusesEnum.New
+                    (instStatus == InstallStatus.ApplicationStatusesEnum.ERROR)
+                        ? InstallStatus.ApplicationStatusesEnum.NOT_PROCESSED
                         : instStatus;
 
                 // LoadSQLSettings must run before LoadDb. LoadDb writes AuthDBName into the
@@ -393,7 +393,7 @@ namespace Ixbedor.Insight.InstallManager.Common
             _logger.Debug("LoadSQLSettings");
             switch (_model.ConnectionType)
             {
-                case SQLTypeEnum.SQLServerTypes.SQLServer:
+                case SQLTypeEnum.SQLServerTypes.MSSQL:
                     LoadMSSQL(reg);
                     break;
 
@@ -555,7 +555,7 @@ namespace Ixbedor.Insight.InstallManager.Common
             // Stored values must be StatusEnum member names, the same ones SaveStatuses writes
             // with ToString. A missing value falls back to None. Any other text makes Enum.Parse
             // throw.
-            return (InstallStatus.StatusEnum)Enum.Parse(typeof(InstallStatus.StatusEnum), reg.GetValue(statusName, InstallStatus.StatusEnum.None).ToString());
+            return (InstallStatus.StatusEnum)Enum.Parse(typeof(InstallStatus.StatusEnum), reg.GetValue(statusName, InstallStatus.StatusEnum.NOT_PROCESSED).ToString());
         }
 
         /// <summary>
