@@ -406,8 +406,8 @@ namespace Ixbedor.Insight.InstallManager
                 {
                     // The provider type only applies to Oracle settings objects. Other settings
                     // types skip this step.
-                    if(_model.DBSetting as SQLSettings.InsightOracleSettings != null)
-                        (_model.DBSetting as SQLSettings.InsightOracleSettings).ProviderType = cntrlSQLSettings.ProviderType;
+                    if(_model.DBSetting as Model.SQLSettings.InsightOracleSettings != null)
+                        (_model.DBSetting as Model.SQLSettings.InsightOracleSettings).ProviderType = cntrlSQLSettings.ProviderType;
                 }
                 var connInfo = DbConnectionManager.GetConnectionInformation(true);
                 _model.DBSetting.AuthConnectionInfo = DbConnectionManager.GetInsightStorage(connInfo);
@@ -451,14 +451,14 @@ namespace Ixbedor.Insight.InstallManager
                     {
                         var conInfo = _model.DBSetting.AuthConnectionInfo.ConnectionInformation;
                         IxbeDor.Insight.DBCore.EDBType dbType;
-                        IxbeDor.Insight.DatabaseManager.DBVersion.GetCurrentVersion(conInfo, out dbType);
+                        IxbeDor.Insight.DataBaseManager.DBVersion.GetCurrentVersion(conInfo, out dbType);
                         // A fresh database, or one whose type matches the tenant mode (install
                         // script for single-tenant, multi-tenant for multi-tenant), goes on
                         // without a prompt. Any other type needs confirmation, because it will be
                         // recreated.
-                        if (dbType != IxbeDor.Insight.DBCore.EDBType.Fresh &&
-                            ((!_model.MultiTenant && dbType != IxbeDor.Insight.DBCore.EDBType.InstallScript) ||
-                             (_model.MultiTenant && dbType != IxbeDor.Insight.DBCore.EDBType.MultiTenant)))
+                        if (dbType != IxbeDor.Insight.DBCore.EDBType.EmptyDb &&
+                            ((!_model.MultiTenant && dbType != IxbeDor.Insight.DBCore.EDBType.InsightDb) ||
+                             (_model.MultiTenant && dbType != IxbeDor.Insight.DBCore.EDBType.MultiTenantDb)))
                         {
                             checkStatus = DialogHelper.ShowConfirm("Warning",
                                 $"This database is not empty and has type '{dbType}'. Database will be recreated and all data will be removed. Are you sure?");
@@ -494,13 +494,13 @@ namespace Ixbedor.Insight.InstallManager
 
             switch (_model.InstallStatus)
             {
-                case InstallStatus.ApplicationStatusesEnum.Cancel:
+                case InstallStatus.ApplicationStatusesEnum.CANCELLED:
                     txtTitle.Text = Resource.FinishTitleCancel;
                     txtText.Text = Resource.FinishTextCancel;
                     break;
                 // On error, the error list and the Manager button replace the link panel. The link
                 // handlers are removed, since that panel is hidden.
-                case InstallStatus.ApplicationStatusesEnum.Error:
+                case InstallStatus.ApplicationStatusesEnum.ERROR:
                     txtFinishTitle.Text = Resource.FinishTitleError;
                     txtFinishText.Text = Resource.FinishTextError;
                     ErrorList.Visibility = Visibility.Visible;
@@ -515,7 +515,7 @@ namespace Ixbedor.Insight.InstallManager
                 default:
                     // A successful run with warnings gets the same error layout as a failure, but
                     // keeps the completion texts.
-                    if (_model.InstallStatus == InstallStatus.ApplicationStatusesEnum.Success &&
+                    if (_model.InstallStatus == InstallStatus.ApplicationStatusesEnum.COMPLETE &&
                         _model.Errors.Where(er => er.IsWarning).ToList().Count > 0)
                     {
                         ErrorList.Visibility = Visibility.Visible;

@@ -10,6 +10,7 @@ using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DashboardServer.Common;
 using Ixbedor.Insight.InstallManager.Model;
 using Ixbedor.Insight.InstallManager.Resources;
+using Resource = Ixbedor.Insight.InstallManager.Resources.Resource;
 using Ixbedor.Insight.InstallManager.Common;
 using Ixbedor.Insight.InstallManager.Helpers;
 using Ixbedor.Insight.InstallManager.UpdateService;
@@ -81,7 +82,7 @@ namespace Ixbedor.Insight.InstallManager
 
                     Login();
                     break;
-                case LoginStatus.StatusEnum.Ok:
+                case LoginStatus.StatusEnum.Successful:
                     InsightPresenterObj.gridConnectionString.DataContext =
                         Model.DBSetting.AuthConnectionInfo;
                     Model.WebDirectoryContext.Views = ViewManager.FillViewList();
@@ -93,15 +94,15 @@ namespace Ixbedor.Insight.InstallManager
         {
             switch(Model.UpdateStatus)
             {
-                    case UpdateStatus.StatusEnum.ReadyForDownload:
+                    case UpdateStatus.StatusEnum.Available:
                     btnUpdateAvailable.Content = "New version is available";
                     btnUpdateAvailable.Visibility = Visibility.Visible;
                     break;
-                case UpdateStatus.StatusEnum.ReadyForUpdate:
+                case UpdateStatus.StatusEnum.ReadyToInstall:
                     btnUpdateAvailable.Content = "New version is ready to install";
                     btnUpdateAvailable.Visibility = Visibility.Visible;
                     break;
-                case UpdateStatus.StatusEnum.Downloading:
+                case UpdateStatus.StatusEnum.Loading:
                     btnUpdateAvailable.Content = "New version is loading now";
                     btnUpdateAvailable.Visibility = Visibility.Visible;
                     break;
@@ -121,7 +122,7 @@ namespace Ixbedor.Insight.InstallManager
 
         private void BgUpdateInsightWorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            Model.UpdateStatus = UpdateStatus.StatusEnum.ReadyForUpdate;
+            Model.UpdateStatus = UpdateStatus.StatusEnum.ReadyToInstall;
             InitializeUpdateStatus();
             UpdateInsightApp();
         }
@@ -182,13 +183,13 @@ namespace Ixbedor.Insight.InstallManager
             _logger.Debug("UpdateInsightExecute");
             switch(Model.UpdateStatus)
             {
-                case UpdateStatus.StatusEnum.ReadyForDownload:
-                    Model.UpdateStatus = UpdateStatus.StatusEnum.Downloading;
+                case UpdateStatus.StatusEnum.Available:
+                    Model.UpdateStatus = UpdateStatus.StatusEnum.Loading;
                     InitializeUpdateStatus();
                     DialogHelper.ShowInfo("Download new version", "Don't close Install Manager before the download of new version is complete.");
                     _bgUpdateInsightWorker.RunWorkerAsync();
                     break;
-                case UpdateStatus.StatusEnum.ReadyForUpdate:
+                case UpdateStatus.StatusEnum.ReadyToInstall:
                     UpdateInsightApp();
                     break;
             }
@@ -210,7 +211,7 @@ namespace Ixbedor.Insight.InstallManager
         {
             _logger.Debug("UpdateInsightApp");
 
-            if ((Model.UpdateStatus == UpdateStatus.StatusEnum.ReadyForUpdate) && (Model.UpdateFilePath != string.Empty) && DialogHelper.ShowConfirm("Install new version", "Do you want to install new version of Galtarix Insight?"))
+            if ((Model.UpdateStatus == UpdateStatus.StatusEnum.ReadyToInstall) && (Model.UpdateFilePath != string.Empty) && DialogHelper.ShowConfirm("Install new version", "Do you want to install new version of Galtarix Insight?"))
             {
                 if(File.Exists(Model.UpdateFilePath))
                 {

@@ -123,8 +123,8 @@ namespace Ixbedor.Insight.InstallManager
                 btnInstall.Content = Resource.BtnInstallPart;
                 btnManage.Content = Resource.BtnManagePart;
 
-                if(_model.InstallStatus == InstallStatus.ApplicationStatusesEnum.IncorrectInstall ||
-                   _model.InstallStatus == InstallStatus.ApplicationStatusesEnum.NotInstall)
+                if(_model.InstallStatus == InstallStatus.ApplicationStatusesEnum.UNINSTALLED ||
+                   _model.InstallStatus == InstallStatus.ApplicationStatusesEnum.NOT_PROCESSED)
                 {
                     btnManage.IsEnabled = false;
                     btnManage.Opacity = 0.5;
@@ -146,8 +146,8 @@ namespace Ixbedor.Insight.InstallManager
                 UpdateServiceSoapClient client = new UpdateServiceSoapClient("UpdateServiceSoap", url);
                 _model.UpdateStatus = client.CheckNewVersionAvailable(_model.AppVersion,
                     _model.Is64Bit)
-                    ? UpdateStatus.StatusEnum.ReadyForDownload
-                    : UpdateStatus.StatusEnum.Installed;
+                    ? UpdateStatus.StatusEnum.Available
+                    : UpdateStatus.StatusEnum.NotAvailable;
             }
             
         }
@@ -278,7 +278,7 @@ namespace Ixbedor.Insight.InstallManager
 
             RegistryManager.LoadModel();
 
-            if(_model.InstallStatus == InstallStatus.ApplicationStatusesEnum.IncorrectInstall)
+            if(_model.InstallStatus == InstallStatus.ApplicationStatusesEnum.UNINSTALLED)
             {
                 _model.MultiTenant = false;
                 _model.CustomKey = false;
@@ -299,16 +299,16 @@ namespace Ixbedor.Insight.InstallManager
 
                 switch(_model.InstallStatus)
                 {
-                    case InstallStatus.ApplicationStatusesEnum.NotInstall:
-                    case InstallStatus.ApplicationStatusesEnum.IncorrectInstall:
+                    case InstallStatus.ApplicationStatusesEnum.NOT_PROCESSED:
+                    case InstallStatus.ApplicationStatusesEnum.UNINSTALLED:
                         txtText.Text = Resource.NotInstalledText;
                         txtTitle.Text = Resource.ErrorTitle;
                         break;
-                    case InstallStatus.ApplicationStatusesEnum.CancelInstall:
+                    case InstallStatus.ApplicationStatusesEnum.CANCELLED:
                         txtText.Text = Resource.CancelText;
                         txtTitle.Text = Resource.ErrorTitle;
                         break;
-                    case InstallStatus.ApplicationStatusesEnum.PartlyInstalled:
+                    case InstallStatus.ApplicationStatusesEnum.ERROR:
                         txtText.Text = Resource.ErrorText;
                         txtTitle.Text = Resource.ErrorTitle;
                         break;

@@ -128,7 +128,7 @@ namespace Ixbedor.Insight.InstallManager
                     textBlock.Text = UninstallError;
                     // Keeps the status at Uninstall rather than Complete, so the saved state shows
                     // the uninstall as unfinished.
-                    _model.InstallStatus = InstallStatus.ApplicationStatusesEnum.Uninstall;
+                    _model.InstallStatus = InstallStatus.ApplicationStatusesEnum.UNINSTALLED;
 
                     ProcessContainer.Visibility = Visibility.Collapsed;
                     ErrorList.ItemsSource = _model.Errors;
@@ -136,7 +136,7 @@ namespace Ixbedor.Insight.InstallManager
                 }
                 else
                 {
-                    _model.InstallStatus = InstallStatus.ApplicationStatusesEnum.Complete;
+                    _model.InstallStatus = InstallStatus.ApplicationStatusesEnum.COMPLETE;
                     textBlock.Text = UninstallFinished;
                 }
             }
@@ -258,7 +258,7 @@ namespace Ixbedor.Insight.InstallManager
                     // Only directories this installer registered successfully are removed.
                     // GetProcessList uses the same rule, so the list and the reported steps line
                     // up.
-                    if (dict.RegisterComponentDataService.Equals(InstallStatus.StatusEnum.Success))
+                    if (dict.RegisterComponentDataService.Equals(InstallStatus.StatusEnum.COMPLETE))
                     {
                         WebRegistrator.UnRegisterVirtualDirectory(_model.VirtualDirs.ComponentDataServiceName, false);
                         worker.ReportProgress(0, new[] { _unregisterComponentDataserviceWebdir, string.Empty });
@@ -268,7 +268,7 @@ namespace Ixbedor.Insight.InstallManager
             catch (Exception ex)
             {
                 Logger.Error(String.Format("Error UnRegistration {0} web directory", _model.VirtualDirs.ComponentDataServiceName), ex);
-                dict.RegisterComponentDataService = InstallStatus.StatusEnum.Error;
+                dict.RegisterComponentDataService = InstallStatus.StatusEnum.ERROR;
                 worker.ReportProgress(0, new[] { _unregisterComponentDataserviceWebdir, Error });
                 _model.Errors.Add(new ErrorStorage(String.Format("Error unregistering the {0} Web directory", _model.VirtualDirs.ComponentDataServiceName), ex, false));
             }
@@ -282,7 +282,7 @@ namespace Ixbedor.Insight.InstallManager
                 Logger.Debug("UnRegister Insight Html");
                 if (_model.Features.InsightHtml && !worker.CancellationPending)
                 {
-                    if (dict.RegisterInsightHtml.Equals(InstallStatus.StatusEnum.Success))
+                    if (dict.RegisterInsightHtml.Equals(InstallStatus.StatusEnum.COMPLETE))
                     {
                         // All seven directories count as one step. If one throws, the rest are
                         // skipped, and the whole step is marked failed under the InsightHtml name.
@@ -300,7 +300,7 @@ namespace Ixbedor.Insight.InstallManager
             catch (Exception ex)
             {
                 Logger.Error(String.Format("Error UnRegistration {0} web directory", _model.VirtualDirs.InsightHtmlName), ex);
-                dict.RegisterInsightHtml = InstallStatus.StatusEnum.Error;
+                dict.RegisterInsightHtml = InstallStatus.StatusEnum.ERROR;
                 worker.ReportProgress(0, new[] { _unregisterInsightHtmlWebdir, Error });
                 _model.Errors.Add(new ErrorStorage(String.Format("Error unregistering the {0} Web directory", _model.VirtualDirs.InsightHtmlName), ex, false));
             }
@@ -314,7 +314,7 @@ namespace Ixbedor.Insight.InstallManager
                 Logger.Debug("UnRegister DataFileProcessorService Service");
                 if (_model.Features.DataFileProcessorService && !worker.CancellationPending)
                 {
-                    if (dict.RegisterDataFileProcessorService.Equals(InstallStatus.StatusEnum.Success))
+                    if (dict.RegisterDataFileProcessorService.Equals(InstallStatus.StatusEnum.COMPLETE))
                     {
                         WebRegistrator.UnRegisterVirtualDirectory(_model.VirtualDirs.DataFileProcessorServiceName, false);
                         worker.ReportProgress(0, new[] { _unregisterDataFileProcessorServiceWebdir, string.Empty });
@@ -324,7 +324,7 @@ namespace Ixbedor.Insight.InstallManager
             catch (Exception ex)
             {
                 Logger.Error(String.Format("Error UnRegistration {0} web directory", _model.VirtualDirs.DataFileProcessorServiceName), ex);
-                dict.RegisterDataFileProcessorService = InstallStatus.StatusEnum.Error;
+                dict.RegisterDataFileProcessorService = InstallStatus.StatusEnum.ERROR;
                 worker.ReportProgress(0, new[] { _unregisterDataFileProcessorServiceWebdir, Error });
                 _model.Errors.Add(new ErrorStorage(String.Format("Error unregistering the {0} Web directory", _model.VirtualDirs.DataFileProcessorServiceName), ex, false));
             }
@@ -338,27 +338,27 @@ namespace Ixbedor.Insight.InstallManager
                 Logger.Debug("Removing shortcuts");
                 // Each shortcut is removed only if its creation was recorded as successful. The
                 // first failure aborts the remaining removals.
-                if (_model.Features.InsightHtml && !worker.CancellationPending && dict.CreateShortcutHtmlAdmin.Equals(InstallStatus.StatusEnum.Success))
+                if (_model.Features.InsightHtml && !worker.CancellationPending && dict.CreateShortcutHtmlAdmin.Equals(InstallStatus.StatusEnum.COMPLETE))
                 {
                     ShortcutManager.RemoveShortcut("Admin Console");
                 }
 
-                if (_model.Features.InsightHtml && !worker.CancellationPending && dict.CreateShortcutHtmlDataLoad.Equals(InstallStatus.StatusEnum.Success))
+                if (_model.Features.InsightHtml && !worker.CancellationPending && dict.CreateShortcutHtmlDataLoad.Equals(InstallStatus.StatusEnum.COMPLETE))
                 {
                     ShortcutManager.RemoveShortcut("Data Loader");
                 }
 
-                if (_model.Features.InsightHtml && !worker.CancellationPending && dict.CreateShortcutHtmlStudio.Equals(InstallStatus.StatusEnum.Success))
+                if (_model.Features.InsightHtml && !worker.CancellationPending && dict.CreateShortcutHtmlStudio.Equals(InstallStatus.StatusEnum.COMPLETE))
                 {
                     ShortcutManager.RemoveShortcut("Studio");
                 }
 
-                if (_model.Features.InsightHtml && !worker.CancellationPending && dict.CreateShortcutHtmlViewer.Equals(InstallStatus.StatusEnum.Success))
+                if (_model.Features.InsightHtml && !worker.CancellationPending && dict.CreateShortcutHtmlViewer.Equals(InstallStatus.StatusEnum.COMPLETE))
                 {
                     ShortcutManager.RemoveShortcut("Viewer");
                 }
 
-                if (_model.Features.InsightHtml && !worker.CancellationPending && dict.CreateShortcutHtmlThemeManager.Equals(InstallStatus.StatusEnum.Success))
+                if (_model.Features.InsightHtml && !worker.CancellationPending && dict.CreateShortcutHtmlThemeManager.Equals(InstallStatus.StatusEnum.COMPLETE))
                 {
                     ShortcutManager.RemoveShortcut("Themes and Formats");
                 }
@@ -422,17 +422,17 @@ namespace Ixbedor.Insight.InstallManager
         {
             if (_processList.Count == 0)
             {
-                if (_model.Features.ComponentDataService && _model.Status.RegisterComponentDataService.Equals(InstallStatus.StatusEnum.Success))
+                if (_model.Features.ComponentDataService && _model.Status.RegisterComponentDataService.Equals(InstallStatus.StatusEnum.COMPLETE))
                 {
                     _processList.Add(_unregisterComponentDataserviceWebdir);
                 }
 
-                if (_model.Features.InsightHtml && _model.Status.RegisterInsightHtml.Equals(InstallStatus.StatusEnum.Success))
+                if (_model.Features.InsightHtml && _model.Status.RegisterInsightHtml.Equals(InstallStatus.StatusEnum.COMPLETE))
                 {
                     _processList.Add(_unregisterInsightHtmlWebdir);
                 }
 
-                if (_model.Features.DataFileProcessorService && _model.Status.RegisterDataFileProcessorService.Equals(InstallStatus.StatusEnum.Success))
+                if (_model.Features.DataFileProcessorService && _model.Status.RegisterDataFileProcessorService.Equals(InstallStatus.StatusEnum.COMPLETE))
                 {
                     _processList.Add(_unregisterDataFileProcessorServiceWebdir);
                 }

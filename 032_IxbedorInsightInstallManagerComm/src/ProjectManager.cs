@@ -12,7 +12,7 @@ namespace Ixbedor.Insight.InstallManager.Common
         public static void UpdateAllProjects()
         {
             var proxy = new DataServiceProxy();
-            var parameters = ParametersDictionary.CreateLoginParameters(EApplicationType.Application, Model.LoginStatus.Login, Model.LoginStatus.Password);
+            var parameters = ParametersDictionary.CreateLoginParameters(EApplicationType.InstallManager, Model.LoginStatus.Login, Model.LoginStatus.Password);
             User user;
             var loginToken = proxy.Login(parameters, out user);
             foreach (ProjectDefinition p in user.Projects)

@@ -58,7 +58,7 @@ namespace Ixbedor.Insight.InstallManager.Controls
         {
             switch (_model.ConnectionType)
             {
-                case SQLTypeEnum.SQLServerTypes.MySql:
+                case SQLTypeEnum.SQLServerTypes.MySQL:
                     gridMSSQL.Visibility = System.Windows.Visibility.Collapsed;
                     gridMySQL.Visibility = System.Windows.Visibility.Visible;
                     gridOracle.Visibility = System.Windows.Visibility.Collapsed;
@@ -68,7 +68,7 @@ namespace Ixbedor.Insight.InstallManager.Controls
                     gridMySQL.Visibility = System.Windows.Visibility.Collapsed;
                     gridOracle.Visibility = System.Windows.Visibility.Visible;
                     break;
-                case SQLTypeEnum.SQLServerTypes.MSSql:
+                case SQLTypeEnum.SQLServerTypes.MSSQL:
                 default:
                     gridMSSQL.Visibility = System.Windows.Visibility.Visible;
                     gridMySQL.Visibility = System.Windows.Visibility.Collapsed;

@@ -12,7 +12,6 @@ using Ixbedor.Insight.InstallManager.Helpers;
 using Ixbedor.Insight.InstallManager.Model;
 using Ixbedor.Insight.InstallManager.Model.SQLSettings;
 using Ixbedor.Insight.InstallManager.Resources;
-using Telerik.Windows.Controls;
 using log4net;
 
 namespace Ixbedor.Insight.InstallManager.Controls
@@ -78,27 +77,27 @@ namespace Ixbedor.Insight.InstallManager.Controls
             InstallProcessControl.Visibility = Visibility.Collapsed;
             switch (_model.InstallStatus)
             {
-                case InstallStatus.ApplicationStatusesEnum.Complete:
+                case InstallStatus.ApplicationStatusesEnum.COMPLETE:
                     txtUpdate.Text = "The Galtarix Insight Engine is installed.";
                     break;
-                case InstallStatus.ApplicationStatusesEnum.NotInstalled:
+                case InstallStatus.ApplicationStatusesEnum.NOT_PROCESSED:
                     txtUpdate.Text = "The Galtarix Insight Engine is not installed.";
                     DBHead.Visibility = Visibility.Collapsed;
                     SecurityHead.Visibility = Visibility.Collapsed;
                     WebHead.Visibility = Visibility.Collapsed;
                     VirtDirHead.Visibility = Visibility.Collapsed;
                     break;
-                case InstallStatus.ApplicationStatusesEnum.Uninstalled:
+                case InstallStatus.ApplicationStatusesEnum.UNINSTALLED:
                     txtUpdate.Text = "The Galtarix Insight Engine was uninstalled.";
                     DBHead.Visibility = Visibility.Collapsed;
                     SecurityHead.Visibility = Visibility.Collapsed;
                     WebHead.Visibility = Visibility.Collapsed;
                     VirtDirHead.Visibility = Visibility.Collapsed;
                     break;
-                case InstallStatus.ApplicationStatusesEnum.Cancel:
+                case InstallStatus.ApplicationStatusesEnum.CANCELLED:
                     txtUpdate.Text = "The Galtarix Insight Engine installation process was cancelled. All visible settings aren't affect to any components.";
                     break;
-                case InstallStatus.ApplicationStatusesEnum.Error:
+                case InstallStatus.ApplicationStatusesEnum.ERROR:
                     txtUpdate.Text = "Some error has occurred during installation process.";
                     break;
             }
@@ -127,7 +126,7 @@ namespace Ixbedor.Insight.InstallManager.Controls
             sqlSettings.OracleErrorBorder.Visibility = Visibility.Collapsed;
             switch (_model.ConnectionType)
             {
-                case SQLTypeEnum.SQLServerTypes.MySql:
+                case SQLTypeEnum.SQLServerTypes.MySQL:
                     gridMSSQL.Visibility = Visibility.Collapsed;
                     gridMySQL.Visibility = Visibility.Visible;
                     gridOracle.Visibility = Visibility.Collapsed;
@@ -385,13 +384,13 @@ namespace Ixbedor.Insight.InstallManager.Controls
             string retval = string.Empty;
             switch (status)
             {
-                case InstallStatus.StatusEnum.Complete:
+                case InstallStatus.StatusEnum.COMPLETE:
                     retval = Resource.StatusComplete;
                     break;
-                case InstallStatus.StatusEnum.Error:
+                case InstallStatus.StatusEnum.ERROR:
                     retval = Resource.StatusError;
                     break;
-                case InstallStatus.StatusEnum.NotProcessed:
+                case InstallStatus.StatusEnum.NOT_PROCESSED:
                     retval = Resource.StatusNotProcessed;
                     break;
             }
@@ -406,8 +405,8 @@ namespace Ixbedor.Insight.InstallManager.Controls
             // content and handlers unchanged.
             switch (status)
             {
-                case InstallStatus.StatusEnum.NotProcessed:
-                case InstallStatus.StatusEnum.Error:
+                case InstallStatus.StatusEnum.NOT_PROCESSED:
+                case InstallStatus.StatusEnum.ERROR:
                     // Error is treated like NotProcessed, so a failed registration offers Register
                     // again rather than Unregister.
                     btn.Template = (ControlTemplate)btn.FindResource("btnRegister");
@@ -419,7 +418,7 @@ namespace Ixbedor.Insight.InstallManager.Controls
                     btn.Click -= UnregisterVirtualDirectory;
                     btn.Click += RegisterVirtualDirectory;
                     break;
-                case InstallStatus.StatusEnum.Complete:
+                case InstallStatus.StatusEnum.COMPLETE:
                     btn.Template = (ControlTemplate)btn.FindResource("btnUnregister");
                     btn.Content = Resource.Unregister;
                     btn.Click -= RegisterVirtualDirectory;
@@ -448,12 +447,12 @@ namespace Ixbedor.Insight.InstallManager.Controls
                             _logger.Debug(string.Format("Register {0} Virtual Directory", _model.VirtualDirs.ComponentDataServiceName));
                             vdirectory = Path.Combine(_model.InstallDirectory, _model.VirtualDirs.ComponentDataServiceName);
                             WebRegistrator.RegisterVirtualDirectory(_model.VirtualDirs.ComponentDataServiceName, vdirectory);
-                            _model.Status.RegisterComponentDataService = InstallStatus.StatusEnum.Complete;
+                            _model.Status.RegisterComponentDataService = InstallStatus.StatusEnum.COMPLETE;
                         }
                         catch (Exception ex)
                         {
                             _logger.Error(string.Format("Error registering {0} Virtual Directory", _model.VirtualDirs.ComponentDataServiceName), ex);
-                            _model.Status.RegisterComponentDataService = InstallStatus.StatusEnum.Error;
+                            _model.Status.RegisterComponentDataService = InstallStatus.StatusEnum.ERROR;
                             DialogHelper.ShowAlert(string.Format("Error registering {0} Virtual Directory", _model.VirtualDirs.ComponentDataServiceName), ex.Message);
                         }
                         break;
@@ -487,12 +486,12 @@ namespace Ixbedor.Insight.InstallManager.Controls
                             // Complete is set only after every registration in the try block has
                             // succeeded. A partial failure can still leave some directories
                             // registered in IIS.
-                            _model.Status.RegisterInsightHtml = InstallStatus.StatusEnum.Complete;
+                            _model.Status.RegisterInsightHtml = InstallStatus.StatusEnum.COMPLETE;
                         }
                         catch (Exception ex)
                         {
                             _logger.Error(string.Format("Error registering {0} Virtual Directory", _model.VirtualDirs.InsightHtmlName), ex);
-                            _model.Status.RegisterInsightHtml = InstallStatus.StatusEnum.Error;
+                            _model.Status.RegisterInsightHtml = InstallStatus.StatusEnum.ERROR;
                             DialogHelper.ShowAlert(string.Format("Error registering {0} Virtual Directory", _model.VirtualDirs.InsightHtmlName), ex.Message);
                         }
                         // Shortcut creation runs even when directory registration has failed,
@@ -506,7 +505,7 @@ namespace Ixbedor.Insight.InstallManager.Controls
                             if (_model.IsReportHtmlOnly == "0")
                             {
                             ShortcutManager.CreateShortcut("Studio", _model.VirtualDirs.InsightStudioHtmlName, "Studio", Path.Combine(appRoot, "Editor.ico"));
-                            _model.Status.CreateShortcutHtmlStudio = InstallStatus.StatusEnum.Complete;
+                            _model.Status.CreateShortcutHtmlStudio = InstallStatus.StatusEnum.COMPLETE;
                             if (_model.MultiTenant)
                             {
                                 // The tenant console shortcut has no status field of its own, and
@@ -515,13 +514,13 @@ namespace Ixbedor.Insight.InstallManager.Controls
                             }
                             ShortcutManager.CreateShortcut("Admin Console", _model.VirtualDirs.InsightAdminHtmlName, "Admin Console", Path.Combine(appRoot, "Admin.ico"));
                             ShortcutManager.CreateShortcut("Setup Analytics Project", _model.VirtualDirs.InsightAdminHtmlName + "/Default.aspx?SetupSolutionMode=true", "Setup Analytics Project", Path.Combine(appRoot, "Installation-Wizard.ico"));
-                            _model.Status.CreateShortcutHtmlAdmin = InstallStatus.StatusEnum.Complete;
+                            _model.Status.CreateShortcutHtmlAdmin = InstallStatus.StatusEnum.COMPLETE;
                             ShortcutManager.CreateShortcut("Data Loader", _model.VirtualDirs.InsightDataLoadHtmlName, "Data Loader", Path.Combine(appRoot, "DataLoad.ico"));
-                            _model.Status.CreateShortcutHtmlDataLoad = InstallStatus.StatusEnum.Complete;
+                            _model.Status.CreateShortcutHtmlDataLoad = InstallStatus.StatusEnum.COMPLETE;
                             ShortcutManager.CreateShortcut("Viewer", _model.VirtualDirs.InsightViewHtmlName, "Viewer", Path.Combine(appRoot, "Viewer.ico"));
-                            _model.Status.CreateShortcutHtmlViewer = InstallStatus.StatusEnum.Complete;
+                            _model.Status.CreateShortcutHtmlViewer = InstallStatus.StatusEnum.COMPLETE;
                             ShortcutManager.CreateShortcut("Themes and Formats", _model.VirtualDirs.InsightThemeManagerHtmlName, "Themes and Formats", Path.Combine(appRoot, "Theme.ico"));
-                            _model.Status.CreateShortcutHtmlThemeManager = InstallStatus.StatusEnum.Complete;
+                            _model.Status.CreateShortcutHtmlThemeManager = InstallStatus.StatusEnum.COMPLETE;
                             }
                         }
                         catch (Exception ex)
@@ -529,11 +528,11 @@ namespace Ixbedor.Insight.InstallManager.Controls
                             _logger.Error("Error creating Insight Html shortcuts", ex);
                             // A failure at any point marks all five shortcut statuses as Error,
                             // including the ones created before the exception.
-                            _model.Status.CreateShortcutHtmlStudio = InstallStatus.StatusEnum.Error;
-                            _model.Status.CreateShortcutHtmlAdmin = InstallStatus.StatusEnum.Error;
-                            _model.Status.CreateShortcutHtmlDataLoad = InstallStatus.StatusEnum.Error;
-                            _model.Status.CreateShortcutHtmlViewer = InstallStatus.StatusEnum.Error;
-                            _model.Status.CreateShortcutHtmlThemeManager = InstallStatus.StatusEnum.Error;
+                            _model.Status.CreateShortcutHtmlStudio = InstallStatus.StatusEnum.ERROR;
+                            _model.Status.CreateShortcutHtmlAdmin = InstallStatus.StatusEnum.ERROR;
+                            _model.Status.CreateShortcutHtmlDataLoad = InstallStatus.StatusEnum.ERROR;
+                            _model.Status.CreateShortcutHtmlViewer = InstallStatus.StatusEnum.ERROR;
+                            _model.Status.CreateShortcutHtmlThemeManager = InstallStatus.StatusEnum.ERROR;
                             DialogHelper.ShowAlert("Error creating Insight Html shortcuts", ex.Message);
                         }
                         break;
@@ -543,12 +542,12 @@ namespace Ixbedor.Insight.InstallManager.Controls
                             _logger.Debug(string.Format("Register {0} Virtual Directory", _model.VirtualDirs.DataFileProcessorServiceName));
                             vdirectory = Path.Combine(_model.InstallDirectory, _model.VirtualDirs.DataFileProcessorServiceName);
                             WebRegistrator.RegisterVirtualDirectory(_model.VirtualDirs.DataFileProcessorServiceName, vdirectory);
-                            _model.Status.RegisterDataFileProcessorService = InstallStatus.StatusEnum.Complete;
+                            _model.Status.RegisterDataFileProcessorService = InstallStatus.StatusEnum.COMPLETE;
                         }
                         catch (Exception ex)
                         {
                             _logger.Error(string.Format("Error registering {0} Virtual Directory", _model.VirtualDirs.DataFileProcessorServiceName), ex);
-                            _model.Status.RegisterDataFileProcessorService = InstallStatus.StatusEnum.Error;
+                            _model.Status.RegisterDataFileProcessorService = InstallStatus.StatusEnum.ERROR;
                             DialogHelper.ShowAlert(string.Format("Error registering {0} Virtual Directory", _model.VirtualDirs.DataFileProcessorServiceName), ex.Message);
                         }
                         break;
@@ -574,12 +573,12 @@ namespace Ixbedor.Insight.InstallManager.Controls
                         {
                             _logger.Debug(string.Format("Unregister {0} Virtual Directory", _model.VirtualDirs.ComponentDataServiceName));
                             WebRegistrator.UnRegisterVirtualDirectory(_model.VirtualDirs.ComponentDataServiceName, true);
-                            _model.Status.RegisterComponentDataService = InstallStatus.StatusEnum.NotProcessed;
+                            _model.Status.RegisterComponentDataService = InstallStatus.StatusEnum.NOT_PROCESSED;
                         }
                         catch (Exception ex)
                         {
                             _logger.Error(string.Format("Error unregistering {0} Virtual Directory", _model.VirtualDirs.ComponentDataServiceName), ex);
-                            _model.Status.RegisterComponentDataService = InstallStatus.StatusEnum.Error;
+                            _model.Status.RegisterComponentDataService = InstallStatus.StatusEnum.ERROR;
                             DialogHelper.ShowAlert(string.Format("Error unregistering {0} Virtual Directory", _model.VirtualDirs.ComponentDataServiceName), ex.Message);
                         }
                         break;
@@ -590,12 +589,12 @@ namespace Ixbedor.Insight.InstallManager.Controls
                             // Only the root Insight Html directory is unregistered here. The true
                             // argument is passed the same way for every directory.
                             WebRegistrator.UnRegisterVirtualDirectory(_model.VirtualDirs.InsightHtmlName, true);
-                            _model.Status.RegisterInsightHtml = InstallStatus.StatusEnum.NotProcessed;
+                            _model.Status.RegisterInsightHtml = InstallStatus.StatusEnum.NOT_PROCESSED;
                         }
                         catch (Exception ex)
                         {
                             _logger.Error(string.Format("Error unregistering {0} Virtual Directory", _model.VirtualDirs.InsightHtmlName), ex);
-                            _model.Status.RegisterInsightHtml = InstallStatus.StatusEnum.Error;
+                            _model.Status.RegisterInsightHtml = InstallStatus.StatusEnum.ERROR;
                             DialogHelper.ShowAlert(string.Format("Error unregistering {0} Virtual Directory", _model.VirtualDirs.InsightHtmlName), ex.Message);
                         }
                         try
@@ -604,24 +603,24 @@ namespace Ixbedor.Insight.InstallManager.Controls
                             // Removal goes by the shortcut's display name, so these strings must
                             // match the names used in CreateShortcut.
                             ShortcutManager.RemoveShortcut("Studio");
-                            _model.Status.CreateShortcutHtmlStudio = InstallStatus.StatusEnum.NotProcessed;
+                            _model.Status.CreateShortcutHtmlStudio = InstallStatus.StatusEnum.NOT_PROCESSED;
                             ShortcutManager.RemoveShortcut("Admin Console");
-                            _model.Status.CreateShortcutHtmlAdmin = InstallStatus.StatusEnum.NotProcessed;
+                            _model.Status.CreateShortcutHtmlAdmin = InstallStatus.StatusEnum.NOT_PROCESSED;
                             ShortcutManager.RemoveShortcut("Data Loader");
-                            _model.Status.CreateShortcutHtmlDataLoad = InstallStatus.StatusEnum.NotProcessed;
+                            _model.Status.CreateShortcutHtmlDataLoad = InstallStatus.StatusEnum.NOT_PROCESSED;
                             ShortcutManager.RemoveShortcut("Viewer");
-                            _model.Status.CreateShortcutHtmlViewer = InstallStatus.StatusEnum.NotProcessed;
+                            _model.Status.CreateShortcutHtmlViewer = InstallStatus.StatusEnum.NOT_PROCESSED;
                             ShortcutManager.RemoveShortcut("Themes and Formats");
-                            _model.Status.CreateShortcutHtmlThemeManager = InstallStatus.StatusEnum.NotProcessed;
+                            _model.Status.CreateShortcutHtmlThemeManager = InstallStatus.StatusEnum.NOT_PROCESSED;
                         }
                         catch (Exception ex)
                         {
                             _logger.Error("Error removing Insight Html shortcuts", ex);
-                            _model.Status.CreateShortcutHtmlStudio = InstallStatus.StatusEnum.Error;
-                            _model.Status.CreateShortcutHtmlAdmin = InstallStatus.StatusEnum.Error;
-                            _model.Status.CreateShortcutHtmlDataLoad = InstallStatus.StatusEnum.Error;
-                            _model.Status.CreateShortcutHtmlViewer = InstallStatus.StatusEnum.Error;
-                            _model.Status.CreateShortcutHtmlThemeManager = InstallStatus.StatusEnum.Error;
+                            _model.Status.CreateShortcutHtmlStudio = InstallStatus.StatusEnum.ERROR;
+                            _model.Status.CreateShortcutHtmlAdmin = InstallStatus.StatusEnum.ERROR;
+                            _model.Status.CreateShortcutHtmlDataLoad = InstallStatus.StatusEnum.ERROR;
+                            _model.Status.CreateShortcutHtmlViewer = InstallStatus.StatusEnum.ERROR;
+                            _model.Status.CreateShortcutHtmlThemeManager = InstallStatus.StatusEnum.ERROR;
                             DialogHelper.ShowAlert("Error removing Insight Html shortcuts", ex.Message);
                         }
                         break;
@@ -630,12 +629,12 @@ namespace Ixbedor.Insight.InstallManager.Controls
                         {
                             _logger.Debug(string.Format("Unregister {0} Virtual Directory", _model.VirtualDirs.DataFileProcessorServiceName));
                             WebRegistrator.UnRegisterVirtualDirectory(_model.VirtualDirs.DataFileProcessorServiceName, true);
-                            _model.Status.RegisterDataFileProcessorService = InstallStatus.StatusEnum.NotProcessed;
+                            _model.Status.RegisterDataFileProcessorService = InstallStatus.StatusEnum.NOT_PROCESSED;
                         }
                         catch (Exception ex)
                         {
                             _logger.Error(string.Format("Error unregistering {0} Virtual Directory", _model.VirtualDirs.DataFileProcessorServiceName), ex);
-                            _model.Status.RegisterDataFileProcessorService = InstallStatus.StatusEnum.Error;
+                            _model.Status.RegisterDataFileProcessorService = InstallStatus.StatusEnum.ERROR;
                             DialogHelper.ShowAlert(string.Format("Error unregistering {0} Virtual Directory", _model.VirtualDirs.DataFileProcessorServiceName), ex.Message);
                         }
                         break;

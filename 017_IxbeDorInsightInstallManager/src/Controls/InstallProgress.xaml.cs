@@ -10,10 +10,11 @@ using Ixbedor.Insight.InstallManager.Common;
 using Ixbedor.Insight.InstallManager.Helpers;
 using Ixbedor.Insight.InstallManager.Model;
 using Ixbedor.Insight.InstallManager.Resources;
+using Resource = Ixbedor.Insight.InstallManager.Resources.Resource;
 using IxbeDor.Insight.ApplicationResources;
 using IxbeDor.Insight.Common.Tools;
 using IxbeDor.Insight.Common.TypeUtils;
-using IxbeDor.Insight.DatabaseManager;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.StylesAndThemes;
@@ -125,7 +126,7 @@ namespace Ixbedor.Insight.InstallManager.Controls
 
                 // The status is set to Cancelled even if the worker is not running. The worker
                 // stops only at its next CancellationPending check.
-                _model.InstallStatus = InstallStatus.ApplicationStatusesEnum.Cancelled;
+                _model.InstallStatus = InstallStatus.ApplicationStatusesEnum.CANCELLED;
             }
         }
 
@@ -153,25 +154,25 @@ namespace Ixbedor.Insight.InstallManager.Controls
 			{
 				Logger.Error(e.Error);
 				DialogHelper.ShowAlert(e.Error.Message, e.Error.StackTrace);
-				_model.InstallStatus = InstallStatus.ApplicationStatusesEnum.Failed;
+				_model.InstallStatus = InstallStatus.ApplicationStatusesEnum.ERROR;
 			}
 			else if (e.Cancelled)
 			{
 				Logger.Debug("Cancelled processing installation.");                
-				_model.InstallStatus = InstallStatus.ApplicationStatusesEnum.Cancelled;
+				_model.InstallStatus = InstallStatus.ApplicationStatusesEnum.CANCELLED;
 			}
 			else
 			{
 				if (_model.Errors.Count > 0)
 				{
-					_model.InstallStatus = InstallStatus.ApplicationStatusesEnum.Failed;
+					_model.InstallStatus = InstallStatus.ApplicationStatusesEnum.ERROR;
 				}
 				else
 				{
 					// BtnCancelClick may have set Cancelled while CancelAsync let the worker run
 					// to the end, so the completion does not overwrite it.
-					if (!_model.InstallStatus.Equals(InstallStatus.ApplicationStatusesEnum.Cancelled))
-						_model.InstallStatus = InstallStatus.ApplicationStatusesEnum.Completed;
+					if (!_model.InstallStatus.Equals(InstallStatus.ApplicationStatusesEnum.CANCELLED))
+						_model.InstallStatus = InstallStatus.ApplicationStatusesEnum.COMPLETE;
 				}
 			}
 
@@ -214,12 +215,12 @@ namespace Ixbedor.Insight.InstallManager.Controls
 
             switch (_model.InstallStatus)
             {
-                case InstallStatus.ApplicationStatusesEnum.Cancelled:
+                case InstallStatus.ApplicationStatusesEnum.CANCELLED:
                     txtStatus.Text = Resource.FinishTextCancel;
 					btnCopyErrors.Visibility = Visibility.Hidden;
                     btnErrors.Visibility = Visibility.Hidden;
                     break;
-                case InstallStatus.ApplicationStatusesEnum.Failed:
+                case InstallStatus.ApplicationStatusesEnum.ERROR:
                     txtStatus.Text = Resource.FinishTextError;
                     ErrorList.ItemsSource = _model.Errors;
                     btnErrors.Content = Resource.BtnShowError;
@@ -318,13 +319,13 @@ namespace Ixbedor.Insight.InstallManager.Controls
                         Logger.Info("Generate custom encryption key");
                         SecurityManager.GenerateKey();
                         isKeyWasModified = true;
-                        _model.Status.GenerateKey = InstallStatus.StatusEnum.Completed;
+                        _model.Status.GenerateKey = InstallStatus.StatusEnum.COMPLETE;
                         worker.ReportProgress(0, new[] { Resource.GenerateKey, string.Empty });
                     }
                     catch (Exception exception)
                     {
                         Logger.Error(exception);
-                        _model.Status.GenerateKey = InstallStatus.StatusEnum.Failed;
+                        _model.Status.GenerateKey = InstallStatus.StatusEnum.ERROR;
                         worker.ReportProgress(0, new[] { Resource.GenerateKey, Resource.Error });
                         _model.Errors.Add(new ErrorStorage("Error generating key.", exception));
                     }
@@ -355,14 +356,14 @@ namespace Ixbedor.Insight.InstallManager.Controls
 								_model.DBSetting.AuthConnectionInfo = new InsightDirectDocumentStorage(authConnectionInfo);
 							}
 
-                            _model.Status.CreateAuthDB = InstallStatus.StatusEnum.Completed;
+                            _model.Status.CreateAuthDB = InstallStatus.StatusEnum.COMPLETE;
                             worker.ReportProgress(0, new[] { Resource.CreateAuthDb, string.Empty });
                         }
                     }
                     catch (Exception exception)
                     {
                         Logger.Error(exception);
-                        _model.Status.CreateAuthDB = InstallStatus.StatusEnum.Failed;
+                        _model.Status.CreateAuthDB = InstallStatus.StatusEnum.ERROR;
                         worker.ReportProgress(0, new[] { Resource.CreateAuthDb, Resource.Error });
                         _model.Errors.Add(new ErrorStorage("Error creating Administration database.", exception));
                     }
@@ -381,14 +382,14 @@ namespace Ixbedor.Insight.InstallManager.Controls
 						else
 							DBVersionUpdater.SimpleUpdateMultiTenantBase(_authConInfo, callBack);
 
-                        _model.Status.UpdateAuthDB = InstallStatus.StatusEnum.Completed;
+                        _model.Status.UpdateAuthDB = InstallStatus.StatusEnum.COMPLETE;
                         worker.ReportProgress(0, new[] { Resource.UpdateAuthDb, string.Empty });
                     }
                 }
                 catch (Exception exception)
                 {
                     Logger.Error(exception);
-                    _model.Status.UpdateAuthDB = InstallStatus.StatusEnum.Failed;
+                    _model.Status.UpdateAuthDB = InstallStatus.StatusEnum.ERROR;
                     worker.ReportProgress(0, new[] { Resource.UpdateAuthDb, Resource.Error });
                     _model.Errors.Add(new ErrorStorage("Error updating Administration database.", exception));
                 }
@@ -469,13 +470,13 @@ namespace Ixbedor.Insight.InstallManager.Controls
                         }
 
                         worker.ReportProgress(0, new[] { Resource.UpdateConfigs, string.Empty });
-                        _model.Status.UpdateConfigs = InstallStatus.StatusEnum.Completed;
+                        _model.Status.UpdateConfigs = InstallStatus.StatusEnum.COMPLETE;
                     }
                 }
                 catch (Exception exception)
                 {
                     Logger.Error("Change config files", exception);
-                    _model.Status.UpdateConfigs = InstallStatus.StatusEnum.Failed;
+                    _model.Status.UpdateConfigs = InstallStatus.StatusEnum.ERROR;
                     worker.ReportProgress(0, new[] { Resource.UpdateConfigs, Resource.Error });
                     _model.Errors.Add(new ErrorStorage("Error changing config files.", exception));
                 }
@@ -510,14 +511,14 @@ namespace Ixbedor.Insight.InstallManager.Controls
                             name = _model.VirtualDirs.ComponentDataServiceName;
                             path = Path.Combine(_model.InstallDirectory, _model.VirtualDirs.ComponentDataServiceName);
                             WebRegistrator.RegisterVirtualDirectory(name, path);
-                            _model.Status.RegisterComponentDataService = InstallStatus.StatusEnum.Completed;
+                            _model.Status.RegisterComponentDataService = InstallStatus.StatusEnum.COMPLETE;
                             worker.ReportProgress(0, new[] { registerComponentDataserviceWebdir, String.Empty });
                         }
                     }
                     catch (Exception exception)
                     {
                         Logger.Error(string.Format("Registration {0} web directory", _model.VirtualDirs.ComponentDataServiceName), exception);
-                        _model.Status.RegisterComponentDataService = InstallStatus.StatusEnum.Failed;
+                        _model.Status.RegisterComponentDataService = InstallStatus.StatusEnum.ERROR;
                         worker.ReportProgress(0, new[] { registerComponentDataserviceWebdir, Resource.Error });
                         _model.Errors.Add(new ErrorStorage(string.Format("Error registering {0} Web directory", _model.VirtualDirs.ComponentDataServiceName), exception));
                     }
@@ -566,14 +567,14 @@ namespace Ixbedor.Insight.InstallManager.Controls
                                 WebRegistrator.RegisterVirtualDirectory(name, path);
                             }
 
-                            _model.Status.RegisterInsightHtml = InstallStatus.StatusEnum.Completed;
+                            _model.Status.RegisterInsightHtml = InstallStatus.StatusEnum.COMPLETE;
                             worker.ReportProgress(0, new[] { registerInsightHtmlWebdir, String.Empty });
                         }
                     }
                     catch (Exception exception)
                     {
                         Logger.Error(string.Format("Registration {0} web directory", _model.VirtualDirs.InsightHtmlName), exception);
-                        _model.Status.RegisterInsightHtml = InstallStatus.StatusEnum.Failed;
+                        _model.Status.RegisterInsightHtml = InstallStatus.StatusEnum.ERROR;
 						worker.ReportProgress(0, new[] { registerInsightHtmlWebdir, Resource.Error });
                         _model.Errors.Add(new ErrorStorage(string.Format("Error registering {0} Web directory", _model.VirtualDirs.InsightHtmlName), exception));
                     }
@@ -587,14 +588,14 @@ namespace Ixbedor.Insight.InstallManager.Controls
                             name = _model.VirtualDirs.DataFileProcessorServiceName;
                             path = Path.Combine(_model.InstallDirectory, _model.VirtualDirs.DataFileProcessorServiceName);
                             WebRegistrator.RegisterVirtualDirectory(name, path);
-                            _model.Status.RegisterDataFileProcessorService = InstallStatus.StatusEnum.Completed;
+                            _model.Status.RegisterDataFileProcessorService = InstallStatus.StatusEnum.COMPLETE;
                             worker.ReportProgress(0, new[] { registerDataFileProcessorServiceWebdir, String.Empty });
                         }
                     }
                     catch (Exception exception)
                     {
                         Logger.Error(string.Format("Registration {0} web directory", _model.VirtualDirs.DataFileProcessorServiceName), exception);
-                        _model.Status.RegisterDataFileProcessorService = InstallStatus.StatusEnum.Failed;
+                        _model.Status.RegisterDataFileProcessorService = InstallStatus.StatusEnum.ERROR;
                         worker.ReportProgress(0, new[] { registerDataFileProcessorServiceWebdir, Resource.Error });
                         _model.Errors.Add(new ErrorStorage(string.Format("Error registering {0} Web directory", _model.VirtualDirs.DataFileProcessorServiceName), exception));
                     }
@@ -630,7 +631,7 @@ namespace Ixbedor.Insight.InstallManager.Controls
 
                             Logger.Debug("Creating Galtarix Insight Html shortcuts");
                             ShortcutManager.CreateShortcut("Studio", _model.VirtualDirs.InsightStudioHtmlName, "Studio", Path.Combine(imagesDirectory, "Editor.ico"));
-                            _model.Status.CreateShortcutHtmlStudio = InstallStatus.StatusEnum.Completed;
+                            _model.Status.CreateShortcutHtmlStudio = InstallStatus.StatusEnum.COMPLETE;
 
                             if (_model.MultiTenant || isMultiTenantRegime)
                             {
@@ -640,16 +641,16 @@ namespace Ixbedor.Insight.InstallManager.Controls
                             ShortcutManager.CreateShortcut("Admin Console", _model.VirtualDirs.InsightAdminHtmlName, "Admin Console", Path.Combine(imagesDirectory, "Admin.ico"));
 
                             ShortcutManager.CreateShortcut("Setup Analytics Project", _model.VirtualDirs.InsightAdminHtmlName + "/Default.aspx?SetupSolutionMode=true", "Setup Analytics Project", Path.Combine(imagesDirectory, "Installation-Wizard.ico"));
-                            _model.Status.CreateShortcutHtmlAdmin = InstallStatus.StatusEnum.Completed;
+                            _model.Status.CreateShortcutHtmlAdmin = InstallStatus.StatusEnum.COMPLETE;
 
                             ShortcutManager.CreateShortcut("Data Loader", _model.VirtualDirs.InsightDataLoadHtmlName, "Data Loader", Path.Combine(imagesDirectory, "DataLoad.ico"));
-                            _model.Status.CreateShortcutHtmlDataLoad = InstallStatus.StatusEnum.Completed;
+                            _model.Status.CreateShortcutHtmlDataLoad = InstallStatus.StatusEnum.COMPLETE;
 
                             ShortcutManager.CreateShortcut("Viewer", _model.VirtualDirs.InsightViewHtmlName, "Viewer", Path.Combine(imagesDirectory, "Viewer.ico"));
-                            _model.Status.CreateShortcutHtmlViewer = InstallStatus.StatusEnum.Completed;
+                            _model.Status.CreateShortcutHtmlViewer = InstallStatus.StatusEnum.COMPLETE;
 
                             ShortcutManager.CreateShortcut("Themes and Formats", _model.VirtualDirs.InsightThemeManagerHtmlName, "Themes and Formats", Path.Combine(imagesDirectory, "Theme.ico"));
-                            _model.Status.CreateShortcutHtmlThemeManager = InstallStatus.StatusEnum.Completed;
+                            _model.Status.CreateShortcutHtmlThemeManager = InstallStatus.StatusEnum.COMPLETE;
                         }
                         worker.ReportProgress(0, new[] { Resource.CreateShortcuts, string.Empty });
                     }
@@ -658,11 +659,11 @@ namespace Ixbedor.Insight.InstallManager.Controls
                         Logger.Error("Error creating shortcuts", exception);
                         // One failure marks every shortcut as failed, including ones already
                         // created before the exception.
-                        _model.Status.CreateShortcutHtmlAdmin = InstallStatus.StatusEnum.Failed;
-                        _model.Status.CreateShortcutHtmlDataLoad = InstallStatus.StatusEnum.Failed;
-                        _model.Status.CreateShortcutHtmlStudio = InstallStatus.StatusEnum.Failed;
-                        _model.Status.CreateShortcutHtmlViewer = InstallStatus.StatusEnum.Failed;
-                        _model.Status.CreateShortcutHtmlThemeManager = InstallStatus.StatusEnum.Failed;
+                        _model.Status.CreateShortcutHtmlAdmin = InstallStatus.StatusEnum.ERROR;
+                        _model.Status.CreateShortcutHtmlDataLoad = InstallStatus.StatusEnum.ERROR;
+                        _model.Status.CreateShortcutHtmlStudio = InstallStatus.StatusEnum.ERROR;
+                        _model.Status.CreateShortcutHtmlViewer = InstallStatus.StatusEnum.ERROR;
+                        _model.Status.CreateShortcutHtmlThemeManager = InstallStatus.StatusEnum.ERROR;
                         worker.ReportProgress(0, new[] { Resource.CreateShortcuts, Resource.Error });
                         _model.Errors.Add(new ErrorStorage("Error creating shortcuts", exception));
                     }
@@ -675,13 +676,13 @@ namespace Ixbedor.Insight.InstallManager.Controls
                         {
                             WebRegistrator.WcfFix();
                         }
-                        _model.Status.RunWCFFix = InstallStatus.StatusEnum.Completed;
+                        _model.Status.RunWCFFix = InstallStatus.StatusEnum.COMPLETE;
                         worker.ReportProgress(0, new[] { Resource.SetupIis, string.Empty });
                     }
                     catch (Exception exception)
                     {
                         Logger.Error("Restarting IIS", exception);
-                        _model.Status.RunWCFFix = InstallStatus.StatusEnum.Failed;
+                        _model.Status.RunWCFFix = InstallStatus.StatusEnum.ERROR;
                         worker.ReportProgress(0, new[] { Resource.SetupIis, Resource.Error });
                         _model.Errors.Add(new ErrorStorage("Restarting IIS error", exception));
                     }
@@ -711,13 +712,13 @@ namespace Ixbedor.Insight.InstallManager.Controls
                         {
                             ProjectManager.UpdateAllProjects();
                         }
-                        _model.Status.UpdateAllProjects = InstallStatus.StatusEnum.Completed;
+                        _model.Status.UpdateAllProjects = InstallStatus.StatusEnum.COMPLETE;
                         worker.ReportProgress(0, new[] { Resource.UpdateAllProjects, string.Empty });
                     }
                     catch (Exception exception)
                     {
                         Logger.Error("Updating all projects", exception);
-                        _model.Status.UpdateAllProjects = InstallStatus.StatusEnum.Failed;
+                        _model.Status.UpdateAllProjects = InstallStatus.StatusEnum.ERROR;
                         worker.ReportProgress(0, new[] { Resource.UpdateAllProjects, Resource.Error });
                         _model.Errors.Add(new ErrorStorage("Updating all projects error", exception));
                     }
@@ -743,7 +744,7 @@ namespace Ixbedor.Insight.InstallManager.Controls
             {
                 // A skipped change still counts as Completed and reports success.
                 if (!bw.CancellationPending && _model.Status.RegisterComponentDataService ==
-                    InstallStatus.StatusEnum.Completed)
+                    InstallStatus.StatusEnum.COMPLETE)
                 {
                     Logger.Info("Change Administrator password...");
                     ConnectionInformation authConnectionInfo =
@@ -752,15 +753,15 @@ namespace Ixbedor.Insight.InstallManager.Controls
 					if (_model.MultiTenant == false)
 						ConfigManager.ChangeAdminPasswordInDB(authConnectionInfo, password);
 					else
-						ConnectionManager.ChangeTenantAdminPasswordInDB(authConnectionInfo, password);
+						ConnectionManager.ChangeTenantAdminPasswordInDB(authConnectionInfo, password, null);
 				}
-                _model.Status.SetAdminPassword = InstallStatus.StatusEnum.Completed;
+                _model.Status.SetAdminPassword = InstallStatus.StatusEnum.COMPLETE;
                 bw.ReportProgress(0, new[] { Resource.SetAdminPassword, string.Empty });
             }
             catch (Exception exception)
             {
                 Logger.Error("Changing Administrator password", exception);
-                _model.Status.SetAdminPassword = InstallStatus.StatusEnum.Failed;
+                _model.Status.SetAdminPassword = InstallStatus.StatusEnum.ERROR;
                 bw.ReportProgress(0, new[] { Resource.SetAdminPassword, Resource.Error });
                 _model.Errors.Add(new ErrorStorage("Changing Administrator password error", exception));
             }

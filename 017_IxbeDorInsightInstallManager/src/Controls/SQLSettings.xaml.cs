@@ -53,7 +53,7 @@ namespace Ixbedor.Insight.InstallManager.Controls
 
         public static readonly DependencyProperty ProviderTypeProperty =
             DependencyProperty.Register("ProviderType", typeof (SQLTypeEnum.SQLProviderTypes), typeof (SQLSettings),
-                new FrameworkPropertyMetadata(SQLTypeEnum.SQLProviderTypes.OLE_ODBC,
+                new FrameworkPropertyMetadata(SQLTypeEnum.SQLProviderTypes.Odp,
                     ChangeProviderType));
 
         public SQLTypeEnum.SQLProviderTypes ProviderType
@@ -324,7 +324,7 @@ namespace Ixbedor.Insight.InstallManager.Controls
                             mssqlDataContext.IsInit = false;
                         }
                         break;
-                    case PresetConnectionType.PresetConnections.Insight_2_0_SP16_HF2:
+                    case PresetConnectionType.PresetConnections.Kc102:
                       
                         if (mssqlDataContext != null)
                         {
@@ -336,7 +336,7 @@ namespace Ixbedor.Insight.InstallManager.Controls
                         }
                         break;
                     
-                    case PresetConnectionType.PresetConnections.Insight_2_1_12_0:
+                    case PresetConnectionType.PresetConnections.Kc101:
                     
                         if (mssqlDataContext != null)
                         {
@@ -346,7 +346,7 @@ namespace Ixbedor.Insight.InstallManager.Controls
                             mssqlDataContext.Password = "<sa-password-placeholder>";
                         }
                         break;
-                    case PresetConnectionType.PresetConnections.Insight_2_1_SP1_HF1:
+                    case PresetConnectionType.PresetConnections.Kc100:
 
                         if (mssqlDataContext != null)
                         {
@@ -356,7 +356,7 @@ namespace Ixbedor.Insight.InstallManager.Controls
                             mssqlDataContext.Password = "<sa-password-placeholder>";
                         }
                         break;
-                    case PresetConnectionType.PresetConnections.Insight_7_0_1:
+                    case PresetConnectionType.PresetConnections.Kc90:
 
                         if (mssqlDataContext != null)
                         {

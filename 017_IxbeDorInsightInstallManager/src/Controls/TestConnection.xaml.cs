@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DatabaseManager;
+using IxbeDor.Insight.DataBaseManager;
 using log4net;
 
 namespace Ixbedor.Insight.InstallManager.Controls
@@ -245,10 +245,10 @@ namespace Ixbedor.Insight.InstallManager.Controls
                 // For ODP.NET, the provider registration is located or rewritten before any
                 // connection is attempted. If it is not found, the test fails with a readable
                 // message.
-                if (connInfo.DatabaseType == EDatabaseType.Oracle && connInfo.ProviderName == SQLTypeEnum.SQLProviderTypes.ODPnet.ToString())
+                if (connInfo.DatabaseType == EDatabaseType.Oracle && connInfo.ProviderName == SQLTypeEnum.SQLProviderTypes.Odp.ToString())
                 {
                     FrameworkManager.OdpProviderRes odpRes = FrameworkManager.FindAndReplaceOdpProviderNode();
-                    if (odpRes == FrameworkManager.OdpProviderRes.NOTFOUND)
+                    if (odpRes == FrameworkManager.OdpProviderRes.NotFound)
                         throw new Exception("The Oracle Data Provider for .NET is not installed.");
                 }
 
@@ -256,7 +256,7 @@ namespace Ixbedor.Insight.InstallManager.Controls
                 {
                     telegaConnection.Open();
                     //Check if the database version is appropriate
-                    if (connInfo.DatabaseType == EDatabaseType.SQLServer)
+                    if (connInfo.DatabaseType == EDatabaseType.MS_SQL_Server)
                     {
                         var productVersion = telegaConnection.CreateCommand();
                         productVersion.CommandText = "SELECT SERVERPROPERTY('productversion')";

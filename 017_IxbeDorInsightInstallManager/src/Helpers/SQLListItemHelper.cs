@@ -35,10 +35,10 @@ namespace Ixbedor.Insight.InstallManager.Helpers
             List<SQLListItem> types = new List<SQLListItem>()
             {
                 new SQLListItem(PresetConnectionType.PresetConnections.Custom.ToString(), "Custom", ""),
-                new SQLListItem(PresetConnectionType.PresetConnections.Preset_KC_10_2.ToString(), "Preset KC 10.2", ""),
-                new SQLListItem(PresetConnectionType.PresetConnections.Preset_KC_10_1.ToString(), "Preset KC 10.1", ""),
-                new SQLListItem(PresetConnectionType.PresetConnections.Preset_KC_10_0.ToString(), "Preset KC 10.0", ""),
-                new SQLListItem(PresetConnectionType.PresetConnections.Preset_KC_9_0.ToString(), "Preset KC 9.0", ""),
+                new SQLListItem(PresetConnectionType.PresetConnections.Kc102.ToString(), "Preset KC 10.2", ""),
+                new SQLListItem(PresetConnectionType.PresetConnections.Kc101.ToString(), "Preset KC 10.1", ""),
+                new SQLListItem(PresetConnectionType.PresetConnections.Kc100.ToString(), "Preset KC 10.0", ""),
+                new SQLListItem(PresetConnectionType.PresetConnections.Kc90.ToString(), "Preset KC 9.0", ""),
             };
             return types;
         }
@@ -68,20 +68,20 @@ namespace Ixbedor.Insight.InstallManager.Helpers
             List<SQLListItem> formats = new List<SQLListItem>();
             switch (dbType)
             {
-                case SQLTypeEnum.SQLServerTypes.MSSql:
-                    formats.Add(new SQLListItem(SQLTypeEnum.SQLProviderTypes.OLEDB_SQLOLE_DB.ToString(), "Sql server Provider", ""));
-                    formats.Add(new SQLListItem(SQLTypeEnum.SQLProviderTypes.Microsoft_Jet_OLEDB.ToString(), "OLEDB Provider", ""));
+                case SQLTypeEnum.SQLServerTypes.MSSQL:
+                    formats.Add(new SQLListItem(SQLTypeEnum.SQLProviderTypes.sql.ToString(), "Sql server Provider", ""));
+                    formats.Add(new SQLListItem(SQLTypeEnum.SQLProviderTypes.OleDb.ToString(), "OLEDB Provider", ""));
                     break;
-                case SQLTypeEnum.SQLServerTypes.MySql:
-                    formats.Add(new SQLListItem(SQLTypeEnum.SQLProviderTypes.Connector_Net.ToString(), "Connector/Net", ""));
+                case SQLTypeEnum.SQLServerTypes.MySQL:
+                    formats.Add(new SQLListItem(SQLTypeEnum.SQLProviderTypes.cn.ToString(), "Connector/Net", ""));
                     break;
                 case SQLTypeEnum.SQLServerTypes.Oracle:
-                    formats.Add(new SQLListItem(SQLTypeEnum.SQLProviderTypes.ODP_Net.ToString(), "ODP.NET Provider", ""));
-                    formats.Add(new SQLListItem(SQLTypeEnum.SQLProviderTypes.Microsoft_Jet_OLEDB.ToString(), "OLEDB Provider", ""));
+                    formats.Add(new SQLListItem(SQLTypeEnum.SQLProviderTypes.Odp.ToString(), "ODP.NET Provider", ""));
+                    formats.Add(new SQLListItem(SQLTypeEnum.SQLProviderTypes.OleDb.ToString(), "OLEDB Provider", ""));
                     break;
             }
-            formats.Add(new SQLListItem(SQLTypeEnum.SQLProviderTypes.DSN.ToString(), "DSN Provider", ""));
-            formats.Add(new SQLListItem(SQLTypeEnum.SQLProviderTypes.ODBC.ToString(), "ODBC Provider", ""));
+            formats.Add(new SQLListItem(SQLTypeEnum.SQLProviderTypes.Dsn.ToString(), "DSN Provider", ""));
+            formats.Add(new SQLListItem(SQLTypeEnum.SQLProviderTypes.Odbc.ToString(), "ODBC Provider", ""));
             return formats;
         }
 
@@ -126,10 +126,10 @@ namespace Ixbedor.Insight.InstallManager.Helpers
             // before the failure.
             try
             {
-                SQLListItem sqlType = new SQLListItem(SQLTypeEnum.SQLServerTypes.MSSql.ToString(), "MS SQL",
+                SQLListItem sqlType = new SQLListItem(SQLTypeEnum.SQLServerTypes.MSSQL.ToString(), "MS SQL",
                     ImagePath + "mssql_logo.png");
                 _typeList.Add(sqlType);
-                sqlType = new SQLListItem(SQLTypeEnum.SQLServerTypes.MySql.ToString(), "My SQL", ImagePath + "mysql_logo.jpg");
+                sqlType = new SQLListItem(SQLTypeEnum.SQLServerTypes.MySQL.ToString(), "My SQL", ImagePath + "mysql_logo.jpg");
                 _typeList.Add(sqlType);
                 sqlType = new SQLListItem(SQLTypeEnum.SQLServerTypes.Oracle.ToString(), "Oracle", ImagePath + "oracle_logo.jpg");
                 _typeList.Add(sqlType);
@@ -148,7 +148,7 @@ namespace Ixbedor.Insight.InstallManager.Helpers
             _logger.Debug("PrepareData");
             try
             {
-                SQLListItem sqlType = new SQLListItem(SQLTypeEnum.SQLServerTypes.MSSql.ToString(), "MS SQL",
+                SQLListItem sqlType = new SQLListItem(SQLTypeEnum.SQLServerTypes.MSSQL.ToString(), "MS SQL",
                     ImagePath + "mssql_logo.png");
                 _typeDfpList.Add(sqlType);
             }
