@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
+using IxbeDor.Insight.Common;
 
 
 namespace IxbeDor.Insight.DBCore
@@ -12,9 +13,15 @@ namespace IxbeDor.Insight.DBCore
         // placeholder: supply the real 16-byte IV
         private static readonly byte[] _iv = new byte[16];
 
+        /// <summary>
+        /// Encrypts with the key file named by the setting Insight.KeyFile when there is one (the
+        /// installer writes it into every config), else with the built-in key.
+        /// </summary>
         public static string Crypt(string source)
         {
             if (string.IsNullOrEmpty(source)) return string.Empty;
+            var keyFile = ConfiguredKeyFile();
+            if (keyFile != null) return Crypt(source, keyFile);
 
             using (var aesAlg = new AesCryptoServiceProvider())
             {
@@ -31,7 +38,16 @@ namespace IxbeDor.Insight.DBCore
             }
         }
 
+        /// <summary>
+        /// Decrypts with the configured key file (see Crypt) and then with the built-in key.
+        /// </summary>
         public static string Decrypt(string source)
+        {
+            var keyFile = ConfiguredKeyFile();
+            return keyFile != null ? Decrypt(source, keyFile) : DecryptWithBuiltInKey(source);
+        }
+
+        private static string DecryptWithBuiltInKey(string source)
         {
             if (string.IsNullOrEmpty(source)) return string.Empty;
             if (source.Length % 4 != 0 || source.Contains(" ") || source.Contains(";") || source == "password") return source;
@@ -107,7 +123,7 @@ namespace IxbeDor.Insight.DBCore
                     // the text may have been encrypted with the built-in key
                 }
             }
-            return Decrypt(source);
+            return DecryptWithBuiltInKey(source);
         }
 
         /// <summary>
@@ -173,6 +189,18 @@ namespace IxbeDor.Insight.DBCore
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The existing key file the setting Insight.KeyFile names; null without settings, setting
+        /// or file.
+        /// </summary>
+        private static string ConfiguredKeyFile()
+        {
+            ISettingsManager settings;
+            if (!GlobalServiceProvider.TryGetService(out settings)) return null;
+            var keyFile = settings.GetSetting("Insight.KeyFile");
+            return !string.IsNullOrEmpty(keyFile) && File.Exists(keyFile) ? keyFile : null;
         }
 
         private static byte[] ReadKey(string keyFile)
