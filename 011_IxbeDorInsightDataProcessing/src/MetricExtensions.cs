@@ -9,6 +9,7 @@ using IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
 using IxbeDor.Insight.DataDefs.Olap;
+using ExternalKPI = IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData.ExternalKPI;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using System;
@@ -208,8 +209,8 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 switch (processTimingDefinition.Aggregation)
                 {
-                    case AggregationType.Max:
-                    case AggregationType.Min:
+                    case AggregationType.Maximum:
+                    case AggregationType.Minimum:
                         return true;
 
                     default:
@@ -397,7 +398,7 @@ namespace IxbeDor.Insight.DataProcessing
                     return ((DerivedMetric)metric).ResultType();
 
                 case MetricKind.Olap:
-                    return ETypeKind.Numeric;
+                    return ETypeKind.Float;
 
                 case MetricKind.AutoMetric:
                     return ((AutoMetric)metric).ResultType();
@@ -427,20 +428,20 @@ namespace IxbeDor.Insight.DataProcessing
             ProcessMetricDefinition definition = metric.Definition;
             if (definition is ProcessCountDefinition)
             {
-                return ETypeKind.Integer;
+                return ETypeKind.Int;
             }
             if (definition is ProcessRatioDefinition)
             {
-                return ETypeKind.Numeric;
+                return ETypeKind.Float;
             }
             if (definition is ProcessTimingDefinition timingDefinition)
             {
                 // Average timing produces a numeric result; Min and Max keep integer durations.
-                return timingDefinition.Aggregation != AggregationType.Average ? ETypeKind.Integer : ETypeKind.Numeric;
+                return timingDefinition.Aggregation != AggregationType.Average ? ETypeKind.Int : ETypeKind.Float;
             }
             if (definition is ProcessQueueDefinition)
             {
-                return ETypeKind.Integer;
+                return ETypeKind.Int;
             }
             throw new ArgumentException($"Unsupported type of process metric definition: {definition.GetType()}", nameof(metric));
         }
@@ -460,7 +461,7 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 throw new ArgumentNullException(nameof(metric));
             }
-            return ETypeKind.Numeric;
+            return ETypeKind.Float;
         }
 
         public static ETypeKind? WeightType(this Metric metric)
@@ -583,19 +584,19 @@ namespace IxbeDor.Insight.DataProcessing
                 return processTimingDefinition.Aggregation switch
                 {
                     AggregationType.Average => AggregationKind.Average,
-                    AggregationType.Max => AggregationKind.Max,
-                    AggregationType.Min => AggregationKind.Min,
+                    AggregationType.Maximum => AggregationKind.Max,
+                    AggregationType.Minimum => AggregationKind.Min,
                     _ => throw new InvalidOperationException(string.Format("Unsupported {0}::{1} = {2}", nameof(ProcessTimingDefinition), nameof(ProcessTimingDefinition.Aggregation), processTimingDefinition.Aggregation)),
                 };
             }
             if (metric.Definition is ProcessQueueDefinition processQueueDefinition)
             {
-                // Average queue counts are combined by summing; maximum counts by taking the
+                // Queue lengths are combined by summing; queue ages by taking the
                 // maximum.
                 return processQueueDefinition.Measure switch
                 {
-                    ProcessQueueMeasure.AverageCount => AggregationKind.Sum,
-                    ProcessQueueMeasure.MaximumCount => AggregationKind.Max,
+                    ProcessQueueMeasure.Length => AggregationKind.Sum,
+                    ProcessQueueMeasure.Age => AggregationKind.Max,
                     _ => throw new InvalidOperationException(string.Format("Unsupported {0}::{1} = {2}", nameof(ProcessQueueDefinition), nameof(ProcessQueueDefinition.Measure), processQueueDefinition.Measure)),
                 };
             }
@@ -624,9 +625,8 @@ namespace IxbeDor.Insight.DataProcessing
             }
             switch (record.SaveEventToRepository)
             {
-                // Records that are not stored, or store only their mapping, are virtual.
-                case EEventSavingMode.NotStore:
-                case EEventSavingMode.StoreMapping:
+                // Records that are not stored, only queried on demand, are virtual.
+                case EEventSavingMode.OnDemand:
                     return true;
 
                 default:
@@ -667,7 +667,7 @@ namespace IxbeDor.Insight.DataProcessing
             // The first custom part's query is returned; a missing description or no custom part
             // gives an empty string, never null.
             return document.DBMapping.QueryDescription?.PartDescriptions.OrEmpty()
-                .Where(item => item.IsCustom).Select(item => item.Query).FirstOrDefault() ?? string.Empty;
+                .Where(item => item.IsCustom).Select(item => item.QueryStr).FirstOrDefault() ?? string.Empty;
         }
 
         public static bool IsVirtual(this Metric value)
@@ -743,22 +743,22 @@ namespace IxbeDor.Insight.DataProcessing
             switch (item.TimeAggregation)
             {
                 case TimeAggregationKind.First:
-                    return EStatementType.First;
+                    return EStatementType.FirstFunctionForEvent;
 
                 case TimeAggregationKind.Last:
-                    return EStatementType.Last;
+                    return EStatementType.LASTFunctionForEvent;
 
                 case TimeAggregationKind.Average:
-                    return EStatementType.Average;
+                    return EStatementType.MEANFunctionForEvent;
 
                 case TimeAggregationKind.Max:
-                    return EStatementType.Max;
+                    return EStatementType.MaximumFunctionForEvent;
 
                 case TimeAggregationKind.Min:
-                    return EStatementType.Min;
+                    return EStatementType.MinimumFunctionForEvent;
 
                 case TimeAggregationKind.Sum:
-                    return EStatementType.Summ;
+                    return EStatementType.SUMFunctionForEvent;
 
                 default:
                     return null;
@@ -814,7 +814,7 @@ namespace IxbeDor.Insight.DataProcessing
             var item = (MetricDimensionItem)metric.Dimensions[metric.ValueDimensionId];
             switch (item.TimeAggregation)
             {
-                case TimeAggregationKind.None:
+                case TimeAggregationKind.Regular:
                     return null;
 
                 case TimeAggregationKind.First:
@@ -899,7 +899,7 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 throw new ArgumentNullException(nameof(document));
             }
-            return document.Aggregation == EStatementType.Percentile;
+            return document.Aggregation == EStatementType.NumberOfDiviationsFunctionForEvent;
         }
 
         internal static bool IsFirstLast(this AutoMetric document)
@@ -962,7 +962,7 @@ namespace IxbeDor.Insight.DataProcessing
             }
             // An item scale of Unknown falls back to the metric's calculation interval, which
             // throws for unstored metrics.
-            if (item.Scale != ETimeInterval.Unknown)
+            if (item.Scale != ETimeInterval.Default)
             {
                 return item.Scale;
             }
@@ -975,7 +975,7 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 throw new ArgumentNullException(nameof(document));
             }
-            return document.SaveEventToRepository == EEventSavingMode.NotStore;
+            return document.SaveEventToRepository == EEventSavingMode.OnDemand;
         }
 
         public static bool IsOnDemand(this Metric metric)
@@ -1397,7 +1397,7 @@ namespace IxbeDor.Insight.DataProcessing
             }
             // Falls back to the format registered for Unknown when the frequency has none; missing
             // both throws.
-            var format = document.ApplyedDateFormat.GetItemOrDefault(frequency) ?? document.ApplyedDateFormat.GetItemOrDefault(ETimeInterval.Unknown);
+            var format = document.ApplyedDateFormat.GetItemOrDefault(frequency) ?? document.ApplyedDateFormat.GetItemOrDefault(ETimeInterval.Default);
             if (format == null)
             {
                 throw new ArgumentException(string.Format("Time format \"{0}\" for OLAP document {1} is not found.", frequency, document.Name));

@@ -5,19 +5,15 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Linq.Expressions;
 using IxbeDor.Insight.Common;
-using IxbeDor.Insight.Common.DRCore.DynamicData;
-using IxbeDor.Insight.Common.DRCore.ValueProviders;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs;
-using IxbeDor.Insight.DataDefs.ColumnMetadata;
 using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataDefs.DocumentModels;
-using IxbeDor.Insight.DataDefs.ObjectModels;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataProcessing.Processes;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SqlLayer;
-using ProcessDefDimensionId = IxbeDor.Insight.Common.Pair<string, IxbeDor.Insight.Common.ObjectId>;
+using ProcessDefDimensionId = IxbeDor.Insight.Common.Pair<string, IxbeDor.Insight.DataProcessing.ObjectId>;
 
 namespace IxbeDor.Insight.DataProcessing
 {
@@ -47,8 +43,8 @@ namespace IxbeDor.Insight.DataProcessing
 			var databaseType = Parameters.ConnectionInformation.DatabaseType;
 			// Common filters and final filters are joined with AND into a single restriction on
 			// the translation table rows.
-			var valueRestrictions = Parameters.CommonFilters.SelectMaybeMany(Parameters.ToSqlOperands, databaseType, null, false)
-				.Concat(Parameters.FinalFilters.SelectMaybeMany(Parameters.ToSqlOperands, databaseType, null));
+			var valueRestrictions = Parameters.CommonFilters.Where(item => scope.Fields.ContainsKey(item.Key)).SelectMany(item => item.Value, (item, filter) => filter.ToSqlOperands(scope[item.Key], databaseType))
+				.Concat(Parameters.FinalFilters.Where(item => scope.Fields.ContainsKey(item.Key)).SelectMany(item => item.Value, (item, filter) => filter.ToSqlOperands(scope[item.Key], databaseType)));
 			query.Where.AndAdd(valueRestrictions.JoinMany(SqlExtensions.OpAnd));
 			if (column.ResultFilter != null)
 			{
@@ -57,13 +53,11 @@ namespace IxbeDor.Insight.DataProcessing
 				var resultRestrictions = column.ResultFilter.ToSqlOperands(customSource, databaseType);
 				query.Where.AndAdd(resultRestrictions);
 			}
-			// Each user filter dimension gets its own query parameter, tagged with the table and
-			// field so its value can be bound to the right column type.
+			// Each user filter dimension restricts the column of its field in the translation
+			// table.
 			var userFilterRestrictions = Parameters.UserFilters.GetSqlOperands(translationTable.Dimensions(), dimension =>
 				{
-					var parameter = query.Scope.AddParameter(dimension.Type);
-					parameter.ColumnInfo(translationTable.Id, dimension.FieldName);
-					return parameter;
+					return scope[dimension.Key].Expression;
 				}, databaseType);
 			query.Where.AndAdd(userFilterRestrictions);
 			var columns = new QueryColumns();

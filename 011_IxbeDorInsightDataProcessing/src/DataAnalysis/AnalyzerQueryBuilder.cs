@@ -1,11 +1,11 @@
 namespace IxbeDor.Insight.DataProcessing.DataAnalysis
 {
 	using System;
+	using JetBrains.Annotations;
 	using System.Collections.Generic;
 	using System.Data;
 	using IxbeDor.Insight.Common;
 	using IxbeDor.Insight.DataDefs.DocumentModels;
-	using IxbeDor.Insight.DataProcessing.SqlLayer;
 	using IxbeDor.Insight.DBCore.SqlLayer;
 
 	internal sealed class AnalyzerQueryBuilder

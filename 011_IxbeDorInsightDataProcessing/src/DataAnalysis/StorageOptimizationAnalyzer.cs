@@ -9,7 +9,6 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Interfaces;
 using IxbeDor.Insight.DataDefs.Process;
-using IxbeDor.Insight.DataProcessing.DataAnalysis.Builder;
 using IxbeDor.Insight.DBCore.SqlLayer;
 namespace IxbeDor.Insight.DataProcessing.DataAnalysis
 {
@@ -344,12 +343,12 @@ namespace IxbeDor.Insight.DataProcessing.DataAnalysis
 			{
 				case ETypeKind.Int:
 					return new IntDimensionAnalyzer(dimension, this);
-				case ETypeKind.Double:
+				case ETypeKind.Float:
 					return new DoubleDimensionAnalyzer(dimension, this);
 				case ETypeKind.String:
 				case ETypeKind.EnumString:
 					return new StringDimensionAnalyzer(dimension, this);
-				case ETypeKind.Boolean:
+				case ETypeKind.Bool:
 					return new BooleanDimensionAnalyzer(dimension, this);
 				case ETypeKind.DateTime:
 					return new DateTimeDimensionAnalyzer(dimension, this);

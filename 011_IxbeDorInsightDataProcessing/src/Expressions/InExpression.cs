@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
+using IxbeDor.Insight.DataProcessing.Metadata;
 using static IxbeDor.Insight.DataProcessing.Expressions.ObjectExpression;
 
 namespace IxbeDor.Insight.DataProcessing.Expressions
@@ -38,7 +39,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
         /// Always typed as Bool whatever the operand type, since IN yields a truth value.
         /// </summary>
         internal InExpression(ObjectExpression expression, bool isNot, IEnumerable<ObjectExpression> values)
-            : base(Metadata.MetadataType.Bool)
+            : base(MetadataType.Bool)
         {
             // The operand is required because Equals, GetHashCode and Clone read it without null
             // checks.

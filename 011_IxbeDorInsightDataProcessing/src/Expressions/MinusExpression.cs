@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using IxbeDor.Insight.Common;
 
 namespace IxbeDor.Insight.DataProcessing.Expressions
 {
