@@ -44,7 +44,7 @@ namespace Ixbedor.Insight.InstallManager.Common
             {
                 try
                 {
-                    return new InsightDirectDocumentStorage(connectionInformation, null);
+                    return new InsightDirectDocumentStorage(connectionInformation);
                 }
                 catch (Exception ex)
                 {

@@ -66,7 +66,7 @@ namespace Ixbedor.Insight.InstallManager.Common
                 }
                 else
                 {
-                    ChangeTenantKey(new MultiTenancyRepository(connInfo, null), newKey);
+                    ChangeTenantKey(new MultiTenancyRepository(connInfo, false, null), newKey);
                 }
                 // Config files are rewritten with the same connection info after the stores are
                 // re-saved under the new key.
@@ -95,7 +95,7 @@ namespace Ixbedor.Insight.InstallManager.Common
             var projects = new List<ProjectDefinition>();
             foreach (var tenant in tenants)
             {
-                var tRepo = new InsightDirectDocumentStorage(tenant.AdminConnection, tenant.TenantId);
+                var tRepo = new InsightDirectDocumentStorage(tenant.AdminConnection);
                 // Add throws on a duplicate tenant id, which aborts the rotation before the key
                 // file is touched.
                 repos.Add(tenant.TenantId, tRepo);
