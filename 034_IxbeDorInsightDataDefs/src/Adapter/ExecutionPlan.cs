@@ -24,6 +24,7 @@ namespace IxbeDor.Insight.DataDefs.Adapter
     [KnownType(typeof(PostAggregateStep))]
     [KnownType(typeof(RunFtpDownloaderTaskStep))]
     [KnownType(typeof(RunFileParserJobStep))]
+    [KnownType(typeof(RunExternalProgramStep))]
     [XmlInclude(typeof(CodeExecutionStep))]
     [XmlInclude(typeof(DataDeleteStep))]
     [XmlInclude(typeof(RemoveInvalidRowStep))]
@@ -33,6 +34,7 @@ namespace IxbeDor.Insight.DataDefs.Adapter
     [XmlInclude(typeof(PostAggregateStep))]
     [XmlInclude(typeof(RunFtpDownloaderTaskStep))]
     [XmlInclude(typeof(RunFileParserJobStep))]
+    [XmlInclude(typeof(RunExternalProgramStep))]
     [DocumentSerialization(DocumentSerializationEngine.Xml, Category = "ExecutionPlan", DocumentBuilder = typeof(ExecutionPlanBuilder))]
     public class ExecutionPlan : DocumentBase, IIdentifiable, IDocumentMarker
     {
