@@ -145,8 +145,8 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             {
                 try
                 {
-                    var checkResponse = _context.DocumentStorage.CheckDocumentBeforeSave(process, new StorageContext(_context.DocumentStorage) { });
-                    TableUpdaterUtil.UpdateTableAndProperty(_context.DocumentStorage, checkResponse.Updates, aConnectionInformation, process, new AdministratorUser());
+                    var checkResponse = _context.DocumentStorage.CheckDocumentBeforeSave(process, new CheckDocumentAdditionParameters { });
+                    TableUpdaterUtil.UpdateTablesAndSave(_context.DocumentStorage, checkResponse.Updates, process, aConnectionInformation, new AdministratorUser());
                 }
                 catch (Exception ex)
                 {
@@ -245,7 +245,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
                     // This check runs after the renames, so it sees the original names as missing
                     // and plans their creation.
-                    CheckResponse checkResponse = _context.DocumentStorage.CheckDocumentBeforeSave(holder, new StorageContext(_context.DocumentStorage) { Information = aConnectionInformation });
+                    CheckResponse checkResponse = _context.DocumentStorage.CheckDocumentBeforeSave(holder, new CheckDocumentAdditionParameters { Information = aConnectionInformation });
 
                     List<Tuple<UpdateItem, List<UpdateItem>>> createNonClusteredIndexes = new List<Tuple<UpdateItem, List<UpdateItem>>>();
                     Action<List<UpdateItem>, UpdateItem> prepareUpdateItem = (List<UpdateItem> parentCollection, UpdateItem item) =>
@@ -261,7 +261,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                     foreach (var indexPair in createNonClusteredIndexes)
                         indexPair.Item2.Remove(indexPair.Item1);
 
-                    TableUpdaterUtil.UpdateTableAndProperty(checkResponse.Updates, aConnectionInformation, aTransaction, _context.DocumentStorage, holder, new AdministratorUser());
+                    TableUpdaterUtil.UpdateTablesAndSave(_context.DocumentStorage, holder, checkResponse.Updates, aConnectionInformation, aTransaction, new AdministratorUser());
 
                     var databaseSchema = ConnectionManager.GetSchema(aConnectionInformation);
 
@@ -284,8 +284,8 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                       
                         SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, new SqlDropTable(newDbName), aTransaction);
                     }
-                    checkResponse = _context.DocumentStorage.CheckDocumentBeforeSave(holder, new StorageContext(_context.DocumentStorage) { Information = aConnectionInformation });
-                    TableUpdaterUtil.UpdateTableAndProperty(checkResponse.Updates, aConnectionInformation, aTransaction, _context.DocumentStorage, holder, new AdministratorUser());
+                    checkResponse = _context.DocumentStorage.CheckDocumentBeforeSave(holder, new CheckDocumentAdditionParameters { Information = aConnectionInformation });
+                    TableUpdaterUtil.UpdateTablesAndSave(_context.DocumentStorage, holder, checkResponse.Updates, aConnectionInformation, aTransaction, new AdministratorUser());
                 }
             };
             var containerTypes = new string[]
@@ -371,11 +371,11 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                 return;
             }
 
-            ChangeColumnType(aConnectionInformation, aTransaction, "ProcessingMetadata", nameof(MetricRecordFilters.IncludeRightBorder), DbType.Boolean);
+            ChangeColumnType(aConnectionInformation, aTransaction, "ProcessingMetadata", "IncludeRightBorder", DbType.Boolean);
             ChangeColumnsType(aConnectionInformation, aTransaction, "Tasks", new Dictionary<string, DbType>()
             {
-                {nameof(Task.IsAutomatic), DbType.Boolean },
-                {nameof(Task.DoNotExecuteParallel), DbType.Boolean },
+                {"IsAutomatic", DbType.Boolean },
+                {"DoNotExecuteParallel", DbType.Boolean },
             });
 
             var containerTypes = new string[]
@@ -409,8 +409,8 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                                 // the script's transaction. A failure is only logged, and the loop
                                 // goes on with the next document.
                                 ChangeColumnsType(aConnectionInformation, null, dbTable.DBName, tableBoolColumns);
-                                TableUpdaterUtil.UpdateTableAndProperty(
-                                    _context.DocumentStorage.CheckDocumentBeforeSave(doc, new StorageContext(_context.DocumentStorage) { Information = aConnectionInformation }).Updates, aConnectionInformation, aTransaction, _context.DocumentStorage, doc, new AdministratorUser());
+                                TableUpdaterUtil.UpdateTablesAndSave(_context.DocumentStorage, doc,
+                                    _context.DocumentStorage.CheckDocumentBeforeSave(doc, new CheckDocumentAdditionParameters { Information = aConnectionInformation }).Updates, aConnectionInformation, aTransaction, new AdministratorUser());
                             }
                             catch(Exception ex)
                             {
@@ -462,8 +462,8 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                     var x = XElementWrap.Load(processContainers[process.Id]);
                     dropIndex(process.StepDBName);
                     dropIndex(x.First("StepDBNameSim").GetValue(null));
-                    var checkResponse = _context.DocumentStorage.CheckDocumentBeforeSave(process, new StorageContext(_context.DocumentStorage) { });
-                    TableUpdaterUtil.UpdateTableAndProperty(_context.DocumentStorage, checkResponse.Updates, info, process, new AdministratorUser());
+                    var checkResponse = _context.DocumentStorage.CheckDocumentBeforeSave(process, new CheckDocumentAdditionParameters { });
+                    TableUpdaterUtil.UpdateTablesAndSave(_context.DocumentStorage, checkResponse.Updates, process, info, new AdministratorUser());
                 }
                 catch (Exception ex)
                 {
@@ -480,18 +480,18 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             if (aConnectionInformation.DatabaseType == EDatabaseType.Oracle)
             {
                 var sqlAlter = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.Drop);
-                sqlAlter.AddColumn(nameof(ProcessingMetadata.ErrorMessage));
+                sqlAlter.AddColumn("ErrorMessage");
                 SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlAlter, aTransaction);
 
                 var sqlTable2 = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.Add);
-                var c = sqlTable2.AddColumn(nameof(ProcessingMetadata.ErrorMessage), DbType.String, true);
+                var c = sqlTable2.AddColumn("ErrorMessage", DbType.String, true);
                 c.Length = 0;
                 SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlTable2, aTransaction);
             }
             else
             {
                 var sqlAlter = new SqlAlterTable("ProcessingMetadata", SqlColumnOperation.Alter);
-                var c = sqlAlter.AddColumn(nameof(ProcessingMetadata.ErrorMessage), DbType.String, true);
+                var c = sqlAlter.AddColumn("ErrorMessage", DbType.String, true);
                 c.Length = 0;
                 SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlAlter, aTransaction);
             }
@@ -528,14 +528,14 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             void CreateTaskStatesTable(string tableName)
             {
                 var sqlTable = new SqlCreateTable(tableName);
-                sqlTable.AddColumn(nameof(Task.BatchId), DbType.Guid);
-                sqlTable.AddColumn(nameof(Task.PlanId), DbType.Guid);
-                sqlTable.AddColumn(nameof(Task.PlanName), DbType.String).Length = 2000;
-                sqlTable.AddColumn(nameof(Task.StartTime), DbType.DateTime);
-                sqlTable.AddColumn(nameof(Task.Status), DbType.String).Length = 50;
-                sqlTable.AddColumn(nameof(Task.Duration), DbType.Int64);
-                sqlTable.AddColumn(nameof(Task.IsAutomatic), DbType.Boolean);
-                sqlTable.AddColumn(nameof(Task.Frequency), DbType.String).Length = 50;
+                sqlTable.AddColumn("BatchId", DbType.Guid);
+                sqlTable.AddColumn("PlanId", DbType.Guid);
+                sqlTable.AddColumn("PlanName", DbType.String).Length = 2000;
+                sqlTable.AddColumn("StartTime", DbType.DateTime);
+                sqlTable.AddColumn("Status", DbType.String).Length = 50;
+                sqlTable.AddColumn("Duration", DbType.Int64);
+                sqlTable.AddColumn("IsAutomatic", DbType.Boolean);
+                sqlTable.AddColumn("Frequency", DbType.String).Length = 50;
                 SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlTable, aTransaction);
             }
         }
@@ -788,7 +788,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             if (ConnectionManager.IsTableExist(aConnectionInformation, "ReportTasks"))
             {
                 var sqlAlter = new SqlAlterTable("ReportTasks", SqlColumnOperation.Add);
-                sqlAlter.Columns.Add(new SqlColumn(sqlAlter.Table, nameof(ReportTask.ReportForEachValue), DbType.Boolean, true));
+                sqlAlter.Columns.Add(new SqlColumn(sqlAlter.Table, "ReportForEachValue", DbType.Boolean, true));
                 SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlAlter, aTransaction);
             }
         }
@@ -969,7 +969,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                 var sqlDrop = new SqlDropIndex("IDX_FileParserTaskLogsLogId", "FileParserTaskLog");
                 SqlQueryExecutor.ExecuteNonQuery(info, sqlDrop, transaction);
             }
-            SqlQueryExecutor.ExecuteNonQuery(info, new SqlCreateIndex("IDX_FileParserTaskLogsLogId", "FileParserTaskLog", nameof(TaskLog.LogId))
+            SqlQueryExecutor.ExecuteNonQuery(info, new SqlCreateIndex("IDX_FileParserTaskLogsLogId", "FileParserTaskLog", "LogId")
             {
                 IsClustered = false
             }, transaction);
@@ -1127,13 +1127,13 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         public void AddColumnsToTaskTableForRecovery(ConnectionInformation information, IDbTransaction transaction)
         {
             var cols = ConnectionManager.GetSchema(information).GetTableFields(information, "Tasks", transaction).Columns.OfType<DBColumn>().Select(c => c.ColumnName).ToHashSet();
-            if (!cols.Contains(nameof(Task.IsTaskCanRecovered)))
+            if (!cols.Contains("IsTaskCanRecovered"))
             {
                 var sqlAlter = new SqlAlterTable("Tasks", SqlColumnOperation.Add);
-                sqlAlter.AddColumn(nameof(Task.IsTaskCanRecovered), DbType.Boolean, false, false);
-                sqlAlter.AddColumn(nameof(Task.IsTaskRecoverable), DbType.Boolean, false, false);
-                sqlAlter.AddColumn(nameof(Task.SchedulerId), DbType.String).Length = 250;
-                sqlAlter.AddColumn(nameof(Task.CurrentTime), DbType.DateTime);
+                sqlAlter.AddColumn("IsTaskCanRecovered", DbType.Boolean, false, false);
+                sqlAlter.AddColumn("IsTaskRecoverable", DbType.Boolean, false, false);
+                sqlAlter.AddColumn("SchedulerId", DbType.String).Length = 250;
+                sqlAlter.AddColumn("CurrentTime", DbType.DateTime);
                 SqlQueryExecutor.ExecuteNonQuery(information, sqlAlter, transaction);
             }
         }
@@ -1154,7 +1154,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             {
                 // Builds the index name through DbStringName for the current database type. The
                 // information argument here is treated as possibly null.
-                return IxbeDor.Insight.DBCore.DbStringName.MakeName(name, dbType: information?.DatabaseType);
+                return IxbeDor.Insight.DBCore.DbStringName.MakeName(name, databaseType: information?.DatabaseType);
             }
             void ExecuteAll(IEnumerable<ISqlQuery> queries)
             {
@@ -1320,7 +1320,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             #region Local functions
             string DbName(string name)
             {
-                return IxbeDor.Insight.DBCore.DbStringName.MakeName(name, dbType: information.DatabaseType);
+                return IxbeDor.Insight.DBCore.DbStringName.MakeName(name, databaseType: information.DatabaseType);
             }
             #endregion Local functions
 
@@ -1442,7 +1442,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             // lazily while the loop runs.
             var pools = _context.DocumentStorage.GetAllDocuments<MetricPool>()
                 .Where(mp => mp.StoreDataToDatabase)
-                .Where(mp => !mp.Template.Dimensions.Any(item => item.Purpose == DimensionPurpose.Filter && item.DBName == "__Weight"))
+                .Where(mp => !mp.Template.Dimensions.Any(item => item.Purpose == DimensionPurpose.Weight && item.DBName == "__Weight"))
                 .Where(mp => ConnectionManager.IsTableExist(connection, mp.DBName))
                 .Where(mp => ConnectionManager.ColumnExists(connection, mp.DBName, "__Weight", null))
                 ;
@@ -1478,9 +1478,9 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         public void CreateTempDataLoadTables(ConnectionInformation aConnectionInformation, IDbTransaction aTransaction)
         {
             var sqlTable = new SqlCreateTable("InsightDataLoadTables", true);
-            sqlTable.AddColumn(nameof(InsightDataLoadTable.TableName), DbType.String, 200, true, null);
-            sqlTable.AddColumn(nameof(InsightDataLoadTable.BatchId), DbType.Guid);
-            sqlTable.AddColumn(nameof(InsightDataLoadTable.CreationTime), DbType.DateTime);
+            sqlTable.AddColumn("TableName", DbType.String, 200, true, null);
+            sqlTable.AddColumn("BatchId", DbType.Guid);
+            sqlTable.AddColumn("CreationTime", DbType.DateTime);
             SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlTable, aTransaction);
         }
 
@@ -1612,7 +1612,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                 // The name comes from GetIndexName, based on "IX_" plus the table and column.
                 if (existingIndexes.IsIndexContainsColumn(tableName, column) == null)
                 {
-                    var indexName = existingIndexes.GetIndexName($"IX_{tableName}_{column}", tableName);
+                    var indexName = existingIndexes.GetIndexName($"IX_{tableName}_{column}", tableName, DbStringName.GetMaxLength(information.DatabaseType));
                     var sqlCreation = new SqlCreateIndex(indexName, tableName, column);
                     SqlQueryExecutor.ExecuteNonQuery(information, sqlCreation, transaction);
                 }

@@ -353,7 +353,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                                     if (!Enum.TryParse(valueTypeElem1 != null ? valueTypeElem1.Value : null, true, out ETypeKind valueType))
                                         valueType = ETypeKind.String;
 
-                                    element[fieldNameElem.Value] = TypeUtils.TypeConversion.CastObjectToAdapterType(valueString, valueType);
+                                    element[fieldNameElem.Value] = Common.TypeUtils.TypeConversion.CastObjectToAdapterType(valueString, valueType);
                                 }
                             }
                         }

@@ -393,10 +393,10 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             var reportFolder = solutionConfigDocument.SelectSingleNode("//SolutionConfiguration/ConfigurationSettings/ReportFolder")?.InnerText;
             var parserFolder = solutionConfigDocument.SelectSingleNode("//SolutionConfiguration/ConfigurationSettings/ParsingManager/FileParserRootFolder")
                                                      ?.InnerText;
-            // The current project is the definition whose Id equals the storage's ProjectDefId.
+            // The current project is the definition whose Id equals the storage's Project Id.
             // Without one, nothing is changed.
             var projects = _context.AdminStorage.GetAllDocuments<ProjectDefinition>();
-            var currentProject = projects.FirstOrDefault(p => p.Id == _context.AdminStorage.ProjectDefId);
+            var currentProject = projects.FirstOrDefault(p => p.Id == _context.AdminStorage.Project?.Id);
             if (currentProject == null)
                 return containers;
 

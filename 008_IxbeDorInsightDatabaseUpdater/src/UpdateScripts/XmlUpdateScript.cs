@@ -169,7 +169,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                             if (element.Name == "SubDefinition")
                             {
                                 var subdefinitionType = element.Elements("Type").FirstOrDefault();
-                                if (subdefinitionType != null && subdefinitionType.Value == ComponentType.NotInitialized.ToString())
+                                if (subdefinitionType != null && subdefinitionType.Value == "NotInitialized")
                                 {
                                     subdefinitionType.Remove();
                                     isChanged = true;
@@ -204,13 +204,13 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         public List<XMLContainer> RemoveEmpyComponentTypes(List<XMLContainer> containers)
         {
             //Update empyt(no fucntionality) cache components types to basic components
-            var emptyComponents = new HashSet<string>() { nameof(Filter.AlertMessagesGridComponent), nameof(Filter.AlertsGridComponent), nameof(Filter.GlobalFiltersComponent),
-                                                          nameof(Filter.LogViewerComponent), nameof(Filter.MarkerGridComponent), nameof(Filter.RegressionComponent),
-                                                          nameof(Filter.ReportSubscriptionComponent), nameof(Filter.UILineComponent) };
+            var emptyComponents = new HashSet<string>() { "AlertMessagesGridComponent", "AlertsGridComponent", "GlobalFiltersComponent",
+                                                          "LogViewerComponent", "MarkerGridComponent", "RegressionComponent",
+                                                          "ReportSubscriptionComponent", "UILineComponent" };
             //This components should chnagets types to BasicComponenet
-            var basicComponents = new HashSet<string>() { nameof(Filter.SuperGridComponent), nameof(Filter.RecordFormComponent) };
+            var basicComponents = new HashSet<string>() { "SuperGridComponent", "RecordFormComponent" };
             //This components should chnagets types to PorcessComponenet
-            var processComponents = new HashSet<string>() { nameof(Filter.SwimlaneComponent) };
+            var processComponents = new HashSet<string>() { "SwimlaneComponent" };
 
             foreach (var container in containers)
             {
