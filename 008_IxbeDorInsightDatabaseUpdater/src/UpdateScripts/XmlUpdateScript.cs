@@ -11,6 +11,7 @@ using IxbeDor.Insight.DataDefs.Components.Map;
 using IxbeDor.Insight.DataDefs.Components.Appearances;
 using IxbeDor.Insight.DataDefs.Components.Appearances.Map;
 using Filter = IxbeDor.Insight.DataDefs.Components;
+using MapPinAppearance = IxbeDor.Insight.DataDefs.Components.Appearances.Map.MapPinAppearance;
 using IxbeDor.Insight.DBCore;
 using log4net;
 using IxbeDor.Insight.Storage;
@@ -168,7 +169,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                             if (element.Name == "SubDefinition")
                             {
                                 var subdefinitionType = element.Elements("Type").FirstOrDefault();
-                                if (subdefinitionType != null && subdefinitionType.Value == ComponentType.NotInitialized.ToString())
+                                if (subdefinitionType != null && subdefinitionType.Value == "NotInitialized")
                                 {
                                     subdefinitionType.Remove();
                                     isChanged = true;
@@ -203,13 +204,13 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         public List<XMLContainer> RemoveEmpyComponentTypes(List<XMLContainer> containers)
         {
             //Update empyt(no fucntionality) cache components types to basic components
-            var emptyComponents = new HashSet<string>() { nameof(Filter.AlertMessagesGridComponent), nameof(Filter.AlertsGridComponent), nameof(Filter.GlobalFiltersComponent),
-                                                          nameof(Filter.LogViewerComponent), nameof(Filter.MarkerGridComponent), nameof(Filter.RegressionComponent),
-                                                          nameof(Filter.ReportSubscriptionComponent), nameof(Filter.UILineComponent) };
+            var emptyComponents = new HashSet<string>() { "AlertMessagesGridComponent", "AlertsGridComponent", "GlobalFiltersComponent",
+                                                          "LogViewerComponent", "MarkerGridComponent", "RegressionComponent",
+                                                          "ReportSubscriptionComponent", "UILineComponent" };
             //This components should chnagets types to BasicComponenet
-            var basicComponents = new HashSet<string>() { nameof(Filter.SuperGridComponent), nameof(Filter.RecordFormComponent) };
+            var basicComponents = new HashSet<string>() { "SuperGridComponent", "RecordFormComponent" };
             //This components should chnagets types to PorcessComponenet
-            var processComponents = new HashSet<string>() { nameof(Filter.SwimlaneComponent) };
+            var processComponents = new HashSet<string>() { "SwimlaneComponent" };
 
             foreach (var container in containers)
             {
@@ -591,7 +592,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         /// Walks a slash-separated path of child names, taking the first match at each step;
         /// returns null as soon as any step is missing.
         /// </summary>
-        private XElement FindElement(XElement root, string path)
+        private static XElement FindElement(XElement root, string path)
         {
             foreach (var name in path.Split('/'))
             {
