@@ -1021,7 +1021,7 @@ namespace IxbeDor.Insight.DataBaseManager
             return GetProvider(connectionInformation).GetDatabaseConnectionString(connectionInformation, dbName);
         }
 
-        public static List<SqlParam> FilterParameters(ConnectionInformation connectionInformation, List<SqlParam> list)
+        public static List<DBCore.SQLLayer.SQLParameter> FilterParameters(ConnectionInformation connectionInformation, List<DBCore.SQLLayer.SQLParameter> list)
         {
             if (connectionInformation == null)
             {

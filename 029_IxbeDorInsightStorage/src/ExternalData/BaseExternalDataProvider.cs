@@ -290,7 +290,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
         /// count of 0 returns none. This is used to fill caches.
         /// </summary>
         public static List<Object[]> GetRawResults(ConnectionInformation connectionInfo, string queryString,
-            List<SQLParameter> parameters, int count)
+            List<SQLParameter> parameters, int count = -1)
         {
            
                 try

@@ -153,7 +153,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
             foreach (ElementMapper groupKey in parts.Group.ParentGroupKeys)
             {
                 int index;
-                IDataReader parentReader = mainReader.GetDataReaderByFieldPosition(groupKey.IndexInQuery, out index);
+                IRowReader parentReader = mainReader.GetDataReaderByFieldPosition(groupKey.IndexInQuery, out index);
                 if (parentReader == null)
                     return new NullRowReader();
             }

@@ -460,7 +460,7 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders
         /// </summary>
         /// <param name="list">Input list of DB parameter.</param>
         /// <returns>Filterer list</returns>
-        public virtual List<SqlParam> FilterParameters(List<SqlParam> list)
+        public virtual List<DBCore.SQLLayer.SQLParameter> FilterParameters(List<DBCore.SQLLayer.SQLParameter> list)
         {
             return list;
         }

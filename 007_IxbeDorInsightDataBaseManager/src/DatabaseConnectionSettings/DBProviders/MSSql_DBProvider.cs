@@ -331,12 +331,12 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders
         /// </summary>
         /// <param name="list">Input list of DB parameter.</param>
         /// <returns>Filterer list</returns>
-        public override List<SqlParam> FilterParameters(List<SqlParam> list)
+        public override List<DBCore.SQLLayer.SQLParameter> FilterParameters(List<DBCore.SQLLayer.SQLParameter> list)
         {
             // Keeps the first parameter for each name and drops later ones with the same name,
             // preserving order.
             var viewed = new Dictionary<string, object>();
-            var result = new List<SqlParam>();
+            var result = new List<DBCore.SQLLayer.SQLParameter>();
             foreach (var param in list)
             {
                 if (!viewed.ContainsKey(param.Name))
