@@ -28,7 +28,7 @@ namespace Insight.Tests.DataDefs
         /// <summary>
         /// A document storage holding a few documents in memory (load, get all, singleton).
         /// </summary>
-        private class MemoryStorage : RealProxy
+        internal class MemoryStorage : RealProxy
         {
             private readonly List<IIdentifiable> _documents;
 

@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Insight.Tests.DataDefs;
+using IxbeDor.Insight.Common;
+using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.DataDefs;
+using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
+using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
+using IxbeDor.Insight.DataDefs.EngineStorageSchema;
+using IxbeDor.Insight.DataDefs.EventMapper;
+using IxbeDor.Insight.DataDefs.KPITypeData;
+using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
+using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
+using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.Storage;
+using IxbeDor.Insight.Storage.ExternalData;
+using Xunit;
+
+namespace Insight.Tests.Storage
+{
+    public class ExternalDataReaderTests : IDisposable
+    {
+        private readonly TestDatabase _database = new TestDatabase();
+
+        public void Dispose() => _database.Dispose();
+
+        [Fact]
+        public void TheDataLoadReadsTheTableRowsThroughTheRecordMapping()
+        {
+            TestDatabase.Execute("CREATE TABLE orders (amount DOUBLE, region VARCHAR(20)); INSERT INTO orders VALUES (10, 'North'), (5, 'South')", _database.ConnectionString);
+            var dataSource = new DataSource("ds", _database.Connection) { Id = Guid.NewGuid() };
+            var table = new DataSourceTable { Id = Guid.NewGuid(), Name = "orders" };
+            table.Fields.Add(new DataSourceField("amount", ETypeKind.Float));
+            table.Fields.Add(new DataSourceField("region", ETypeKind.String));
+            var record = new RecordDocument { Id = Guid.NewGuid(), Name = "Orders" };
+            record.Items.Add(new DimensionItem { Id = "Amount", Type = ETypeKind.Float, DBName = "AMOUNT" });
+            record.Items.Add(new DimensionItem { Id = "Region", Type = ETypeKind.String, DBName = "REGION" });
+            record.Items.Add(new DimensionItem { Id = "Double", Type = ETypeKind.Float, DBName = "DOUBLEAMOUNT" });
+            var source = new DBMappingSource<DataSourceTable> { SourceDocument = new DocumentReference<DataSourceTable>(table), DeploySource = dataSource, Alias = "o" };
+            source.Links.Add(new MappingSourceLink("amount", "Amount"));
+            source.Links.Add(new MappingSourceLink("region", "Region"));
+            // A derived field's constant is written into the select list, not bound.
+            var twice = new MathExpression();
+            twice.ExpressionElements.Add(new FieldOperand("amount", ETypeKind.Float) { TableAlias = "o" });
+            twice.ExpressionElements.Add(new Operator(EOperatorType.Multiplication));
+            twice.ExpressionElements.Add(new Constant("2", ETypeKind.Float));
+            source.DerivedFields.Add(new DerivedField(twice, ETypeKind.Float, "double") { InternalCalculation = true });
+            source.Links.Add(new MappingSourceLink("double", "Double"));
+            record.DBMapping.RootSources.Add(source);
+            var storage = (IDocumentStorage)new RowMapperGenerationTests.MemoryStorage(dataSource, table, record,
+                new SolutionConfiguration { Id = Guid.NewGuid(), DataSource = new DocumentReference<DataSource>(dataSource) }).GetTransparentProxy();
+
+            // As the data load's record executor does it.
+            var rowMapper = QueryGenerator.GenerateRecordQueries(record, storage, dataSource.Connection, false);
+            var mappers = new RowDataMappersBuilder(storage).GetOrGenerateMapper(new[] { record });
+            mappers.SetRowMapperDefinition(rowMapper);
+            var query = new ExternalQueryDefinition(rowMapper, mappers.GetMapperByIdealId(record.Id), false) { Mappers = mappers };
+            query.Parameters.Add(new ParameterContainer("<FromDate>", DateTime.MinValue, ETypeKind.DateTime));
+            query.Parameters.Add(new ParameterContainer("<ToDate>", DateTime.MaxValue, ETypeKind.DateTime));
+            var rows = new List<object[]>();
+            new BaseExternalDataProvider(new DataReadersManager()).Execute(query, args => rows.Add(args.RealEvent.Data), false, new ExecutionContainer());
+
+            Assert.Equal(new[] { "North 10 20", "South 5 10" }, rows.Select(r => $"{r[1]} {r[0]} {r[2]}").OrderBy(s => s));
+        }
+    }
+}
