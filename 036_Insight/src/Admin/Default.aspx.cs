@@ -77,7 +77,7 @@ namespace Admin
                         // the next refresh does refresh it.
                         if (loginOnRefresh && (Context.Session["IsLogin"] as string) != "true")
                         {
-                            sessionId = Insight.DashboardSystem.DashboardProvider.Instance.UpdateSession(Context, IxbeDor.Insight.DataDefs.AuthenticationCore.EApplicationType.InsightStudio, sessionId, out user);
+                            sessionId = Insight.DashboardSystem.DashboardProvider.Instance.UpdateSession(Context, IxbeDor.Insight.DataDefs.AuthenticationCore.EApplicationType.Studio, sessionId, out user);
                         }
                         else
                         {
@@ -91,7 +91,7 @@ namespace Admin
                     // any refreshed id.
                     sessionId =
                         Insight.DashboardSystem.DashboardProvider.Instance.Login(
-                            Context, IxbeDor.Insight.DataDefs.AuthenticationCore.EApplicationType.InsightStudio, out user);
+                            Context, IxbeDor.Insight.DataDefs.AuthenticationCore.EApplicationType.Studio, out user);
                     // An empty id from Login ends the page load without registering the client
                     // script.
                     if (sessionId == Guid.Empty)

@@ -16,7 +16,7 @@ namespace Admin
             // Outside an Azure role, settings come from the file configuration; inside one, they
             // come from the role's configuration.
             serviceProvider = !ServiceUrl.RoleEnvironmentIsAvailable ? new FileConfigurationSettingsManager() : (ISettingsManager)new AzureSettingsManager();
-            ServiceProvider.RegisterService(serviceProvider);
+            GlobalServiceProvider.RegisterService(serviceProvider);
         }
 
         protected void Session_Start(object sender, EventArgs e)

@@ -16,7 +16,7 @@ namespace DataLoad
             // The file-based settings manager is used off Azure, and the Azure role configuration
             // on it.
             serviceProvider = !ServiceUrl.RoleEnvironmentIsAvailable ? new FileConfigurationSettingsManager() : (ISettingsManager)new AzureSettingsManager();
-            ServiceProvider.RegisterService(serviceProvider);
+            GlobalServiceProvider.RegisterService(serviceProvider);
         }
 
         protected void Session_Start(object sender, EventArgs e)

@@ -14,6 +14,19 @@ namespace Insight
             return Microsoft.WindowsAzure.ServiceRuntime.RoleEnvironment.GetConfigurationSettingValue(name);
         }
 
+        public string GetSetting(string name, string lastValue)
+        {
+            return GetSetting(name);
+        }
+
+        /// <summary>
+        /// The role configuration can't list its keys.
+        /// </summary>
+        public System.Collections.Generic.IEnumerable<string> FindKeys(Func<string, bool> predicate)
+        {
+            throw new NotSupportedException();
+        }
+
         public bool IsAzure
         {
             get { return true; }

@@ -29,7 +29,7 @@ namespace InsightViewer
                 {
                     if (autoReloadOnSessonExpired && Context.Session["IsLogin"] as string != "true")
                     {
-                        sessionId = DashboardProvider.Instance.UpdateSession(Context, IxbeDor.Insight.DataDefs.AuthenticationCore.EApplicationType.InsightViewer, sessionId, out user);
+                        sessionId = DashboardProvider.Instance.UpdateSession(Context, IxbeDor.Insight.DataDefs.AuthenticationCore.EApplicationType.Viewer, sessionId, out user);
                     }
                     else 
                     {
@@ -37,7 +37,7 @@ namespace InsightViewer
                     }
                     Context.Cache[DashboardProvider.Instance.GetKey(Context)] = sessionId;
                 }
-                sessionId = DashboardProvider.Instance.Login(Context, IxbeDor.Insight.DataDefs.AuthenticationCore.EApplicationType.InsightViewer, out user);
+                sessionId = DashboardProvider.Instance.Login(Context, IxbeDor.Insight.DataDefs.AuthenticationCore.EApplicationType.Viewer, out user);
 
                 if (sessionId == Guid.Empty)
                 {

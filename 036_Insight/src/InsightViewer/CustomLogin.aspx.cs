@@ -30,7 +30,7 @@ namespace InsightViewer
                 try
                 {
                     IxbeDor.Insight.DataDefs.AuthenticationCore.User user;
-                    var userId = DashboardProvider.Instance.Login(Context, IxbeDor.Insight.DataDefs.AuthenticationCore.EApplicationType.InsightViewer, out user);
+                    var userId = DashboardProvider.Instance.Login(Context, IxbeDor.Insight.DataDefs.AuthenticationCore.EApplicationType.Viewer, out user);
                     DashboardLoginControl.RedirectFromLoginPage(userId.ToString(), Context);
                 }
                 catch (Exception ex)

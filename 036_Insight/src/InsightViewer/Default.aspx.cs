@@ -98,7 +98,7 @@ namespace InsightViewer
                 {
                     if (autoReloginOnRefresh && Context.Session["IsLogin"] as string != "true")
                     {
-                        sessionId = DashboardProvider.Instance.UpdateSession(Context, IxbeDor.Insight.DataDefs.AuthenticationCore.EApplicationType.InsightViewer, sessionId, out user);
+                        sessionId = DashboardProvider.Instance.UpdateSession(Context, IxbeDor.Insight.DataDefs.AuthenticationCore.EApplicationType.Viewer, sessionId, out user);
                     }
                     else 
 					{
@@ -106,7 +106,7 @@ namespace InsightViewer
                     }
                     Context.Cache[DashboardProvider.Instance.GetKey(Context)] = sessionId;
                 }
-                sessionId = string.IsNullOrEmpty(AutoTestId) ? DashboardProvider.Instance.Login(Context, IxbeDor.Insight.DataDefs.AuthenticationCore.EApplicationType.InsightViewer, out user) : Guid.NewGuid();
+                sessionId = string.IsNullOrEmpty(AutoTestId) ? DashboardProvider.Instance.Login(Context, IxbeDor.Insight.DataDefs.AuthenticationCore.EApplicationType.Viewer, out user) : Guid.NewGuid();
 
 				if (sessionId == Guid.Empty)
 				{

@@ -16,7 +16,7 @@ namespace InsightViewer
             ISettingsManager settingsManager = Insight.ServiceUrl.RoleEnvironmentIsAvailable
                                                    ? new AzureSettingsManager()
                                                    : (ISettingsManager) (new FileConfigurationSettingsManager());
-            ServiceProvider.RegisterService(settingsManager);
+            GlobalServiceProvider.RegisterService(settingsManager);
         }
 
         protected void Session_Start(object sender, EventArgs e)

@@ -92,7 +92,7 @@ namespace Studio
                     {
                         if (autoReloginOnRefresh && Context.Session["IsLogin"] as string != "true")
                         {
-                            sessionId = DashboardProvider.Instance.UpdateSession(Context, IxbeDor.Insight.DataDefs.AuthenticationCore.EApplicationType.InsightStudio, sessionId, out user);
+                            sessionId = DashboardProvider.Instance.UpdateSession(Context, IxbeDor.Insight.DataDefs.AuthenticationCore.EApplicationType.Studio, sessionId, out user);
                         }
                         else
                         {
@@ -100,7 +100,7 @@ namespace Studio
                         }
                         Context.Cache[DashboardProvider.Instance.GetKey(Context)] = sessionId;
                     }
-                    sessionId = AutoTest? Guid.NewGuid() : DashboardProvider.Instance.Login(Context, IxbeDor.Insight.DataDefs.AuthenticationCore.EApplicationType.InsightStudio, out user);
+                    sessionId = AutoTest? Guid.NewGuid() : DashboardProvider.Instance.Login(Context, IxbeDor.Insight.DataDefs.AuthenticationCore.EApplicationType.Studio, out user);
 
                     if (sessionId == Guid.Empty)
                     {

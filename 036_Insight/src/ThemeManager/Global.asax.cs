@@ -16,7 +16,7 @@ namespace ThemeManager
             XmlConfigurator.Configure();
             ISettingsManager serviceProvider = null;
             serviceProvider = !ServiceUrl.RoleEnvironmentIsAvailable ? new FileConfigurationSettingsManager() : (ISettingsManager)new AzureSettingsManager();
-            ServiceProvider.RegisterService(serviceProvider);
+            GlobalServiceProvider.RegisterService(serviceProvider);
         }
 
         protected void Session_Start(object sender, EventArgs e)

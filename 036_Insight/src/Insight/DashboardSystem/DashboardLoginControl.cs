@@ -140,7 +140,7 @@ namespace Insight.DashboardSystem
 			}
 			catch (FaultException<UserRightsException>)
 			{
-                var errorResouces = DashboardProvider.Instance.GetResources<ErrorControl>(ApplicationType, null);
+                var errorResouces = DashboardProvider.Instance.GetResources<Resources.ErrorControl>(ApplicationType, null);
                 var applicationTypes = DashboardProvider.Instance.GetResources(ApplicationType, "applicationType", null, EResourceFileType.Enums);
                 var message = errorResouces.UnableToLogIn.FormatInvariant(applicationTypes.GetValue(ApplicationType.ToString(), StringComparison.CurrentCultureIgnoreCase));
                 SetErrorMessage(message);
@@ -149,7 +149,7 @@ namespace Insight.DashboardSystem
 			{
 				if (licenseException.Detail.IsExpired)
 				{
-					if (ApplicationType == EApplicationType.Insight)
+					if (ApplicationType == EApplicationType.Admin)
 					{
 						// Redirect
                         FormsAuthentication.RedirectFromLoginPage(Guid.NewGuid().ToString(), false);
@@ -404,7 +404,7 @@ namespace Insight.DashboardSystem
 				try
 				{
 					var uri = new UriBuilder(user.NativeServer);
-					result = new UriBuilder(uri.Scheme, uri.Host, uri.Port, ApplicationType == EApplicationType.InsightStudio ? @"studio" : @"view").Uri.AbsoluteUri;
+					result = new UriBuilder(uri.Scheme, uri.Host, uri.Port, ApplicationType == EApplicationType.Studio ? @"studio" : @"view").Uri.AbsoluteUri;
 				}
 				catch (Exception e)
 				{

@@ -63,16 +63,16 @@ namespace Insight.DashboardSystem
             {
                 switch (authenticationType)
                 {
-                    case EAuthenticationType.InsightForms:
-                    case EAuthenticationType.Forms:
-                    case EAuthenticationType.AWSCognito:
+                    case EAuthenticationType.Insight:
+                    case EAuthenticationType.LoginPanel:
+                    case EAuthenticationType.LoginPanelFixed:
                             return webConfigV2.Authentication.Mode != AuthenticationMode.Forms;
                     case EAuthenticationType.Windows:
-                    case EAuthenticationType.IWA_IIS:
+                    case EAuthenticationType.WindowsFixed:
                         return webConfigV2.Authentication.Mode != AuthenticationMode.Windows;
                     case EAuthenticationType.None:
-                    case EAuthenticationType.SaleForceAuth:
-                    case EAuthenticationType.SSO:
+                    case EAuthenticationType.External:
+                    case EAuthenticationType.ExternalFixed:
                         return webConfigV2.Authentication.Mode != AuthenticationMode.None;
                 }
             }
@@ -96,9 +96,9 @@ namespace Insight.DashboardSystem
 
                     switch (authenticationType)
                     {
-                       case EAuthenticationType.InsightForms:
-                        case EAuthenticationType.Forms:
-                       case EAuthenticationType.AWSCognito:
+                       case EAuthenticationType.Insight:
+                        case EAuthenticationType.LoginPanel:
+                       case EAuthenticationType.LoginPanelFixed:
                             webConfigV2.Authorization.Rules.Add(deniedUsersRule);
                             webConfigV2.Authentication.Mode = AuthenticationMode.Forms;
                             webConfigV2.Authentication.Forms.LoginUrl = LoginPage;
@@ -113,7 +113,7 @@ namespace Insight.DashboardSystem
                             webConfigV2.SessionState.Cookieless = HttpCookieMode.AutoDetect;
                             break;
                         case EAuthenticationType.Windows:
-                        case EAuthenticationType.IWA_IIS:
+                        case EAuthenticationType.WindowsFixed:
                             webConfigV2.Authorization.Rules.Add(deniedUsersRule);
                             webConfigV2.Authentication.Mode = AuthenticationMode.Windows;
                             webConfigV2.Identity.Impersonate = false;
@@ -121,8 +121,8 @@ namespace Insight.DashboardSystem
                             webConfigV2.SessionState.Cookieless = HttpCookieMode.AutoDetect;
                             break;
                         case EAuthenticationType.None:
-                        case EAuthenticationType.SaleForceAuth:
-                        case EAuthenticationType.SSO:
+                        case EAuthenticationType.External:
+                        case EAuthenticationType.ExternalFixed:
                             webConfigV2.Authentication.Mode = AuthenticationMode.None;
 
                             var allowedUsersRule = new AuthorizationRule(AuthorizationRuleAction.Allow);
@@ -317,7 +317,7 @@ namespace Insight.DashboardSystem
                         ChangeWebConfig(authenticationType);
 
                         Thread.Sleep(5000);
-                        context.Response.Redirect(authenticationType == EAuthenticationType.Forms
+                        context.Response.Redirect(authenticationType == EAuthenticationType.LoginPanel
                             ? FormsAuthentication.LoginUrl
                             : FormsAuthentication.DefaultUrl);
                         return true;
@@ -334,7 +334,7 @@ namespace Insight.DashboardSystem
 
         private bool CheckAuthenticationSession(HttpContext context, EAuthenticationType authenticationType)
         {
-            if (authenticationType == EAuthenticationType.Forms || authenticationType == EAuthenticationType.InsightForms  || authenticationType == EAuthenticationType.AWSCognito)
+            if (authenticationType == EAuthenticationType.LoginPanel || authenticationType == EAuthenticationType.Insight  || authenticationType == EAuthenticationType.LoginPanelFixed)
             {
                 if (context.User.Identity.IsAuthenticated)
                 {

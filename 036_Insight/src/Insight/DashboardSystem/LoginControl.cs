@@ -131,7 +131,7 @@ namespace Insight.DashboardSystem
             }
             catch (FaultException<LicenseException> ex)
             {
-                if (ex.Detail.IsExpired && ApplicationType == EApplicationType.Flow)
+                if (ex.Detail.IsExpired && ApplicationType == EApplicationType.Admin)
                 {
                     sessionId = Guid.NewGuid();
                     FormsAuthentication.RedirectFromLoginPage(sessionId.ToString(), false);

@@ -4,10 +4,11 @@ using System.Web.Security;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using IxbeDor.Insight.DataDefs.Logs;
+using IxbeDor.Insight.Common.Logs;
 using log4net;
 using Newtonsoft.Json.Linq;
 using IxbeDor.Insight.Common;
+using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 
 namespace Insight.DashboardSystem

@@ -6,6 +6,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using IxbeDor.Insight.Common;
+using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 
@@ -30,7 +31,7 @@ namespace Insight.DashboardSystem
 
         protected override void OnInit(EventArgs e)
         {
-            if (ApplicationType == EApplicationType.Unknown)
+            if (ApplicationType == EApplicationType.Undefined)
                 throw new ApplicationException(string.Format("ApplicationType: {0}; PageType: {1}", ApplicationType, PageType));
             
             base.OnInit(e);

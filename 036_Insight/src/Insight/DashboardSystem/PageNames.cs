@@ -2,10 +2,12 @@ namespace Insight.DashboardSystem
 {
     public enum EPageType
     {
+        Unknown,
         Default,
         Login,
         Error,
-        Logout
+        Logout,
+        MTConsole
     }
 }
 
