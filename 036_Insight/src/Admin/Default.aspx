@@ -1,0 +1,8 @@
+<%@ Page Language="C#" Inherits="Admin.Default" ApplicationType="Admin" PageType="Default" %>
+<!DOCTYPE html>
+<html>
+<head runat="server"></head>
+<body>
+  <form id="MainForm" runat="server"></form>
+</body>
+</html>

@@ -1,0 +1,1 @@
+<%@ Application Inherits="Admin.Global" Language="C#" %>

@@ -1,0 +1,1 @@
+<%@ Application Inherits="DataLoad.Global" Language="C#" %>

@@ -1,0 +1,8 @@
+<%@ Page Language="C#" Inherits="Insight.DashboardSystem.PageBase" ApplicationType="DataLoadManager" PageType="Logout" %>
+<!DOCTYPE html>
+<html>
+<head runat="server"></head>
+<body>
+  <dashboard:LogoutControl ID="logoutControl" runat="server" />
+</body>
+</html>

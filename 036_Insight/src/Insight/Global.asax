@@ -1,0 +1,1 @@
+<%@ Application Inherits="Insight.Global" Language="C#" %>

@@ -1,0 +1,1 @@
+<%@ Application Inherits="InsightViewer.Global" Language="C#" %>

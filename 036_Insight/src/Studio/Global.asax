@@ -1,0 +1,1 @@
+<%@ Application Inherits="Studio.Global" Language="C#" %>

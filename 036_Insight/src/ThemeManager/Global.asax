@@ -1,0 +1,1 @@
+<%@ Application Inherits="ThemeManager.Global" Language="C#" %>
