@@ -11,7 +11,7 @@ namespace IxbeDor.Insight.Common.HttpUtils
 	/// <summary>
 	/// Static helpers for building URL paths and copying proxied response headers.
 	/// </summary>
-	public class UrlHelper
+	public static class UrlHelper
 	{
 		private const char UrlPathDelimiter = '/';
 
@@ -59,13 +59,13 @@ namespace IxbeDor.Insight.Common.HttpUtils
 			return Uri.TryCreate(url, UriKind.Absolute, out uri);
 		}
 
-		public static void AppendHeader(HttpResponse contextResponse, WebResponse webResponse, string name)
+		public static void AppendHeader(this HttpResponse contextResponse, WebResponse webResponse, string name)
 		{
 			var header = EscapeHeader(webResponse.Headers[name]);
 			contextResponse.AppendHeader(name, header);
 		}
 
-		public static string EscapeHeader(string val)
+		public static string EscapeHeader(this string val)
 		{
 			// Removes raw and percent-encoded CR and LF so a copied header value cannot start a
 			// new header line; a null value throws.

@@ -14,7 +14,7 @@ using Insight.DashboardSystem;
 using log4net;
 using Microsoft.IdentityModel.Claims;
 using Newtonsoft.Json;
-using Utilities;
+using Microsoft.Ajax.Utilities;
 using Configuration = IxbeDor.Insight.Common.BAMConfiguration;
 
 namespace InsightViewer

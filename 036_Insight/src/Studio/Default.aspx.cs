@@ -14,7 +14,7 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using Insight.DashboardSystem;
 using log4net;
 using Microsoft.IdentityModel.Claims;
-using Utilities;
+using Microsoft.Ajax.Utilities;
 using Configuration = IxbeDor.Insight.Common.BAMConfiguration;
 
 namespace Studio

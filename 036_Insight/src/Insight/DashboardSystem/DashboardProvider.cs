@@ -472,7 +472,40 @@ namespace Insight.DashboardSystem
 
         public EProjectStatus GetStatus()
         {
-            return _dataServiceProxy.GetStatus();
+            return _dataServiceProxy.GetStatus(Guid.Empty, null);
+        }
+
+        public EProjectStatus GetStatus(Guid sessionId, string tenantId)
+        {
+            return _dataServiceProxy.GetStatus(sessionId, tenantId);
+        }
+
+        public long LoadModelChangeTime(Guid sessionId)
+        {
+            return _dataServiceProxy.LoadModelChangeTime(sessionId);
+        }
+
+        public IEnumerable<FontFamily> GetFontFamily(Guid sessionId)
+        {
+            return _dataServiceProxy.GetObjects(sessionId, typeof(FontFamily), null).OfType<FontFamily>();
+        }
+
+        private const string SessionCookieName = "Insight_SessionInfo";
+
+        /// <summary>
+        /// The session the client holds: its session cookie (SessionInfo as JSON); Guid.Empty when
+        /// it has none or an unreadable one.
+        /// </summary>
+        public SessionInfo GetSessionInfo(HttpContext context)
+        {
+            var cookie = context.Request.Cookies[SessionCookieName];
+            return (cookie == null ? null : SessionInfo.ParseJson(cookie.Value)) ?? new SessionInfo(Guid.Empty);
+        }
+
+        public void AddSessionIdCookie(Guid sessionId)
+        {
+            var context = HttpContext.Current;
+            context.Response.Cookies.Add(new HttpCookie(SessionCookieName, new SessionInfo(sessionId).ToJson()) { HttpOnly = true, Secure = context.Request.IsSecureConnection });
         }
 
         public bool IsHighAvailabilityEnabled(Guid sessionId)

@@ -64,6 +64,38 @@ namespace Insight.DashboardSystem
                 }
             }
         }
+        /// <summary>The data service session of this request.</summary>
+        public Guid SessionId { get; set; }
+
+        /// <summary>The session id the client sent in its session cookie; Guid.Empty when none.</summary>
+        public Guid ClientSessionId
+        {
+            get { return DashboardProvider.Instance.GetSessionInfo(Context).SessionID; }
+        }
+
+        public string Locale { get; set; }
+
+        /// <summary>The "locale" request parameter.</summary>
+        public string RequestLocale
+        {
+            get { return Request["locale"]; }
+        }
+
+        public string ManualTest
+        {
+            get { return Request["ManualTest"]; }
+        }
+
+        /// <summary>Settings handed to the client: rendered as the page's startup script.</summary>
+        protected readonly ClientConstants constants = new ClientConstants();
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            if (!ClientScript.IsStartupScriptRegistered(GetType(), "StartUpScript"))
+                ClientScript.RegisterStartupScript(GetType(), "StartUpScript", constants.ToString());
+        }
+
         public string UserLocale
         {
             get { return DashboardProvider.Instance.GetUserLocale(ApplicationType); }
