@@ -63,16 +63,16 @@ namespace Insight.DashboardSystem
             {
                 switch (authenticationType)
                 {
-                    case EAuthenticationType.InsightForms:
-                    case EAuthenticationType.Forms:
-                    case EAuthenticationType.AWSCognito:
+                    case EAuthenticationType.Insight:
+                    case EAuthenticationType.LoginPanel:
+                    case EAuthenticationType.LoginPanelFixed:
                             return webConfigV2.Authentication.Mode != AuthenticationMode.Forms;
                     case EAuthenticationType.Windows:
-                    case EAuthenticationType.IWA_IIS:
+                    case EAuthenticationType.WindowsFixed:
                         return webConfigV2.Authentication.Mode != AuthenticationMode.Windows;
                     case EAuthenticationType.None:
-                    case EAuthenticationType.SaleForceAuth:
-                    case EAuthenticationType.SSO:
+                    case EAuthenticationType.External:
+                    case EAuthenticationType.ExternalFixed:
                         return webConfigV2.Authentication.Mode != AuthenticationMode.None;
                 }
             }
@@ -96,9 +96,9 @@ namespace Insight.DashboardSystem
 
                     switch (authenticationType)
                     {
-                       case EAuthenticationType.InsightForms:
-                        case EAuthenticationType.Forms:
-                       case EAuthenticationType.AWSCognito:
+                       case EAuthenticationType.Insight:
+                        case EAuthenticationType.LoginPanel:
+                       case EAuthenticationType.LoginPanelFixed:
                             webConfigV2.Authorization.Rules.Add(deniedUsersRule);
                             webConfigV2.Authentication.Mode = AuthenticationMode.Forms;
                             webConfigV2.Authentication.Forms.LoginUrl = LoginPage;
@@ -113,7 +113,7 @@ namespace Insight.DashboardSystem
                             webConfigV2.SessionState.Cookieless = HttpCookieMode.AutoDetect;
                             break;
                         case EAuthenticationType.Windows:
-                        case EAuthenticationType.IWA_IIS:
+                        case EAuthenticationType.WindowsFixed:
                             webConfigV2.Authorization.Rules.Add(deniedUsersRule);
                             webConfigV2.Authentication.Mode = AuthenticationMode.Windows;
                             webConfigV2.Identity.Impersonate = false;
@@ -121,8 +121,8 @@ namespace Insight.DashboardSystem
                             webConfigV2.SessionState.Cookieless = HttpCookieMode.AutoDetect;
                             break;
                         case EAuthenticationType.None:
-                        case EAuthenticationType.SaleForceAuth:
-                        case EAuthenticationType.SSO:
+                        case EAuthenticationType.External:
+                        case EAuthenticationType.ExternalFixed:
                             webConfigV2.Authentication.Mode = AuthenticationMode.None;
 
                             var allowedUsersRule = new AuthorizationRule(AuthorizationRuleAction.Allow);
@@ -317,7 +317,7 @@ namespace Insight.DashboardSystem
                         ChangeWebConfig(authenticationType);
 
                         Thread.Sleep(5000);
-                        context.Response.Redirect(authenticationType == EAuthenticationType.Forms
+                        context.Response.Redirect(authenticationType == EAuthenticationType.LoginPanel
                             ? FormsAuthentication.LoginUrl
                             : FormsAuthentication.DefaultUrl);
                         return true;
@@ -334,7 +334,7 @@ namespace Insight.DashboardSystem
 
         private bool CheckAuthenticationSession(HttpContext context, EAuthenticationType authenticationType)
         {
-            if (authenticationType == EAuthenticationType.Forms || authenticationType == EAuthenticationType.InsightForms  || authenticationType == EAuthenticationType.AWSCognito)
+            if (authenticationType == EAuthenticationType.LoginPanel || authenticationType == EAuthenticationType.Insight  || authenticationType == EAuthenticationType.LoginPanelFixed)
             {
                 if (context.User.Identity.IsAuthenticated)
                 {
@@ -472,7 +472,40 @@ namespace Insight.DashboardSystem
 
         public EProjectStatus GetStatus()
         {
-            return _dataServiceProxy.GetStatus();
+            return _dataServiceProxy.GetStatus(Guid.Empty, null);
+        }
+
+        public EProjectStatus GetStatus(Guid sessionId, string tenantId)
+        {
+            return _dataServiceProxy.GetStatus(sessionId, tenantId);
+        }
+
+        public long LoadModelChangeTime(Guid sessionId)
+        {
+            return _dataServiceProxy.LoadModelChangeTime(sessionId);
+        }
+
+        public IEnumerable<FontFamily> GetFontFamily(Guid sessionId)
+        {
+            return _dataServiceProxy.GetObjects(sessionId, typeof(FontFamily), null).OfType<FontFamily>();
+        }
+
+        private const string SessionCookieName = "Insight_SessionInfo";
+
+        /// <summary>
+        /// The session the client holds: its session cookie (SessionInfo as JSON); Guid.Empty when
+        /// it has none or an unreadable one.
+        /// </summary>
+        public SessionInfo GetSessionInfo(HttpContext context)
+        {
+            var cookie = context.Request.Cookies[SessionCookieName];
+            return (cookie == null ? null : SessionInfo.ParseJson(cookie.Value)) ?? new SessionInfo(Guid.Empty);
+        }
+
+        public void AddSessionIdCookie(Guid sessionId)
+        {
+            var context = HttpContext.Current;
+            context.Response.Cookies.Add(new HttpCookie(SessionCookieName, new SessionInfo(sessionId).ToJson()) { HttpOnly = true, Secure = context.Request.IsSecureConnection });
         }
 
         public bool IsHighAvailabilityEnabled(Guid sessionId)

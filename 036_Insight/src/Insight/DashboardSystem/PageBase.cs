@@ -6,6 +6,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using IxbeDor.Insight.Common;
+using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 
@@ -30,7 +31,7 @@ namespace Insight.DashboardSystem
 
         protected override void OnInit(EventArgs e)
         {
-            if (ApplicationType == EApplicationType.Unknown)
+            if (ApplicationType == EApplicationType.Undefined)
                 throw new ApplicationException(string.Format("ApplicationType: {0}; PageType: {1}", ApplicationType, PageType));
             
             base.OnInit(e);
@@ -63,6 +64,38 @@ namespace Insight.DashboardSystem
                 }
             }
         }
+        /// <summary>The data service session of this request.</summary>
+        public Guid SessionId { get; set; }
+
+        /// <summary>The session id the client sent in its session cookie; Guid.Empty when none.</summary>
+        public Guid ClientSessionId
+        {
+            get { return DashboardProvider.Instance.GetSessionInfo(Context).SessionID; }
+        }
+
+        public string Locale { get; set; }
+
+        /// <summary>The "locale" request parameter.</summary>
+        public string RequestLocale
+        {
+            get { return Request["locale"]; }
+        }
+
+        public string ManualTest
+        {
+            get { return Request["ManualTest"]; }
+        }
+
+        /// <summary>Settings handed to the client: rendered as the page's startup script.</summary>
+        protected readonly ClientConstants constants = new ClientConstants();
+
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            if (!ClientScript.IsStartupScriptRegistered(GetType(), "StartUpScript"))
+                ClientScript.RegisterStartupScript(GetType(), "StartUpScript", constants.ToString());
+        }
+
         public string UserLocale
         {
             get { return DashboardProvider.Instance.GetUserLocale(ApplicationType); }
