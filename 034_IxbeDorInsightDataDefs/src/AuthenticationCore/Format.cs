@@ -53,16 +53,16 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         }
 
         /// <summary>
-        /// The built-in formats; "Number" is the one used when a name is not found.
+        /// The built-in formats (fixed ids: the admin database stores them as FORMATS rows); "Number" is the one used when a name is not found.
         /// </summary>
         public static List<Format> GetDefaultFormats()
         {
             return new List<Format>
             {
-                new Format(Guid.Empty, EFormatType.Number.ToString(), "#,##0.##"),
-                new Format(Guid.Empty, "Integer", "#,##0"),
-                new Format(Guid.Empty, "Percent", "0.##%"),
-                new Format(Guid.Empty, "Duration", null, true)
+                new Format(new Guid("b52c8a0a-9889-44f1-af4e-4063be389fdd"), EFormatType.Number.ToString(), "#,##0.##"),
+                new Format(new Guid("5fe21420-70f9-403c-911d-a1e84f2e762c"), "Integer", "#,##0"),
+                new Format(new Guid("870dfd3f-eae7-4fa2-997e-60ef68ab2026"), "Percent", "0.##%"),
+                new Format(new Guid("3830fa51-92d5-482d-9b22-6a1b040e96bb"), "Duration", null, true)
             };
         }
     }
