@@ -16,7 +16,7 @@ namespace IxbeDor.Insight.Common.Repository
         private DocumentDescriptor _descriptor;
         private byte[] _data;
         private bool _isDataChanged;
-        private List<DocumentReference> _references;
+        private List<DocumentReference> _references = new List<DocumentReference>();
 
         public DocumentContainer()
             : this(new DocumentDescriptor())
