@@ -395,7 +395,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         public List<XMLContainer> UpdateProjectDocumentReference(List<XMLContainer> containers)
         {
             var projectConnection = new Dictionary<Guid, ConnectionInformation>();
-            using (var insightStorage = new InsightDirectDocumentStorage(_adminConnectionInfo))
+            using (var insightStorage = new InsightDirectDocumentStorage(_adminConnectionInfo, true))
             {
                 projectConnection = insightStorage.GetAllDocuments<ProjectDefinition>().ToDictionary(p => p.Id, p => p.MetaConnection);
             }
@@ -518,7 +518,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             var xsi = XNamespace.Get("http://www.w3.org/2001/XMLSchema-instance");
             var ns = XNamespace.Get("http://schemas.datacontract.org/2004/07/IxbeDor.Insight.DataDefs.AuthenticationCore");
             Role adminRole = null;
-            using (var insightStorage = new InsightDirectDocumentStorage(_adminConnectionInfo))
+            using (var insightStorage = new InsightDirectDocumentStorage(_adminConnectionInfo, true))
             {
                 // When several roles are admin roles, the one with the highest Priority is granted
                 // to former admin users.
@@ -1286,7 +1286,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         public List<XMLContainer> DashboardSettingsToDistributionSettings(List<XMLContainer> containers)
         {
             long? intervalValue = null;
-            using (var insightStorage = new InsightDirectDocumentStorage(_adminConnectionInfo))
+            using (var insightStorage = new InsightDirectDocumentStorage(_adminConnectionInfo, true))
             {
                 var settingsContainer = insightStorage.GetContainers("DashboardSettings").FirstOrDefault();
                 // Without a DashboardSettings document nothing is changed and the containers are
@@ -1394,7 +1394,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         public List<XMLContainer> TransformFontToFontFamily(List<XMLContainer> containers)
         {
             var dict = new Dictionary<string, Guid?>();
-            using (var insightStorage = new InsightDirectDocumentStorage(_adminConnectionInfo))
+            using (var insightStorage = new InsightDirectDocumentStorage(_adminConnectionInfo, true))
             {
                 // Reuses an existing FontFamily id by name so repeated runs do not create a second
                 // family with the same name; ToDictionary throws on duplicate family names.
