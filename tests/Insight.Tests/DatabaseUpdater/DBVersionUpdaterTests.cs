@@ -1,6 +1,10 @@
 using System;
+using System.IO;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DatabaseUpdater.Core;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.Storage.Repository;
 using Xunit;
 
 namespace Insight.Tests.DatabaseUpdater
@@ -25,6 +29,21 @@ namespace Insight.Tests.DatabaseUpdater
             Assert.False(DBVersionUpdater.SimpleUpdateInsightBase(_database.Connection));
             Assert.Equal(DBVersion.InsightDBVersion, DBVersion.GetCurrentVersion(_database.Connection));
             Assert.Equal(tables, _database.Scalar("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE()"));
+        }
+
+        [Fact]
+        public void ProjectDatabaseIsUpdatedToTheCurrentVersionAsTheServiceDoes()
+        {
+            // The admin database in its current form (its objects' tables), as the service finds it.
+            foreach (var file in new[] { "Admin.sql", "Repository.sql" })
+                TestDatabase.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "MySql", file)), _database.ConnectionString);
+            using (var project = new TestDatabase())
+            using (var admin = new InsightDirectDocumentStorage(_database.Connection))
+            {
+                ConnectionManager.CreateDBFromScript(project.Connection, project.Name, false, true);
+                Assert.True(DBVersionUpdater.SimpleUpdateRepositoryBase(Guid.NewGuid(), project.Connection, new UpdaterContext(new AdministratorUser(), admin)));
+                Assert.Equal(DBVersion.GetVersionByType(EDBType.RepositoryDb), DBVersion.GetCurrentVersion(project.Connection));
+            }
         }
     }
 }
