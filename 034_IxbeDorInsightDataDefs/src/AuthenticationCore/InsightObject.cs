@@ -45,6 +45,14 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         [Browsable(false)]
         public string OwnerId { get; set; }
 
+        /// <summary>
+        /// Name of the owner (the user who first saved the object).
+        /// </summary>
+        [DataMember]
+        [XmlAttribute]
+        [Browsable(false)]
+        public string OwnerName { get; set; }
+
         [DataMember, XmlIgnore, Browsable(false)]
         public string DocumentDescription { get; set; }
 
