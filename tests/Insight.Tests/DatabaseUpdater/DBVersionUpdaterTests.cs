@@ -32,7 +32,7 @@ namespace Insight.Tests.DatabaseUpdater
         }
 
         [Fact]
-        public void ProjectDatabaseIsUpdatedToTheCurrentVersionAsTheServiceDoes()
+        public void ProjectDatabasesAreUpdatedToTheCurrentVersionAsTheServiceDoes()
         {
             // The admin database in its current form (its objects' tables), as the service finds it.
             foreach (var file in new[] { "Admin.sql", "Repository.sql" })
@@ -43,6 +43,14 @@ namespace Insight.Tests.DatabaseUpdater
                 ConnectionManager.CreateDBFromScript(project.Connection, project.Name, false, true);
                 Assert.True(DBVersionUpdater.SimpleUpdateRepositoryBase(Guid.NewGuid(), project.Connection, new UpdaterContext(new AdministratorUser(), admin)));
                 Assert.Equal(DBVersion.GetVersionByType(EDBType.RepositoryDb), DBVersion.GetCurrentVersion(project.Connection));
+
+                using (var data = new TestDatabase())
+                using (var repository = new DirectDocumentStorage(project.Connection))
+                {
+                    ConnectionManager.CreateDBFromScript(data.Connection, data.Name, false, false);
+                    Assert.True(DBVersionUpdater.SimpleUpdateDeployBase(Guid.NewGuid(), data.Connection, new UpdaterContext(new AdministratorUser(), admin, repository)));
+                    Assert.Equal(DBVersion.DeployDBVersion, DBVersion.GetCurrentVersion(data.Connection));
+                }
             }
         }
     }
