@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+using IxbeDor.Insight.DataBaseManager;
+using IxbeDor.Insight.DatabaseUpdater.Core;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.Storage.Repository;
+using Xunit;
+
+namespace Insight.Tests.DatabaseUpdater
+{
+    public class DBVersionUpdaterTests : IDisposable
+    {
+        private readonly TestDatabase _database = new TestDatabase();
+
+        public void Dispose() => _database.Dispose();
+
+        [Fact]
+        public void AdminDatabaseIsUpdatedToTheCurrentVersionOnceAsTheInstallerDoes()
+        {
+            // As the install manager: the admin tables from the shipped script, then the update.
+            ConnectionManager.CreateInsightDBFromScript(_database.Connection, _database.Name, false);
+            Assert.Equal("0", DBVersion.GetCurrentVersion(_database.Connection));
+
+            Assert.True(DBVersionUpdater.SimpleUpdateInsightBase(_database.Connection));
+            Assert.Equal(DBVersion.InsightDBVersion, DBVersion.GetCurrentVersion(_database.Connection));
+
+            var tables = _database.Scalar("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE()");
+            Assert.False(DBVersionUpdater.SimpleUpdateInsightBase(_database.Connection));
+            Assert.Equal(DBVersion.InsightDBVersion, DBVersion.GetCurrentVersion(_database.Connection));
+            Assert.Equal(tables, _database.Scalar("SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE()"));
+        }
+
+        [Fact]
+        public void ProjectDatabasesAreUpdatedToTheCurrentVersionAsTheServiceDoes()
+        {
+            // The admin database in its current form (its objects' tables), as the service finds it.
+            foreach (var file in new[] { "Admin.sql", "Repository.sql" })
+                TestDatabase.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "MySql", file)), _database.ConnectionString);
+            using (var project = new TestDatabase())
+            using (var admin = new InsightDirectDocumentStorage(_database.Connection))
+            {
+                ConnectionManager.CreateDBFromScript(project.Connection, project.Name, false, true);
+                Assert.True(DBVersionUpdater.SimpleUpdateRepositoryBase(Guid.NewGuid(), project.Connection, new UpdaterContext(new AdministratorUser(), admin)));
+                Assert.Equal(DBVersion.GetVersionByType(EDBType.RepositoryDb), DBVersion.GetCurrentVersion(project.Connection));
+
+                using (var data = new TestDatabase())
+                using (var repository = new DirectDocumentStorage(project.Connection))
+                {
+                    ConnectionManager.CreateDBFromScript(data.Connection, data.Name, false, false);
+                    Assert.True(DBVersionUpdater.SimpleUpdateDeployBase(Guid.NewGuid(), data.Connection, new UpdaterContext(new AdministratorUser(), admin, repository)));
+                    Assert.Equal(DBVersion.DeployDBVersion, DBVersion.GetCurrentVersion(data.Connection));
+                }
+            }
+        }
+    }
+}
