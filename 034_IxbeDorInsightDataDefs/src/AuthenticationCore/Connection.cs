@@ -7,6 +7,7 @@ using IxbeDor.Insight.DBCore;
 namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 {
     [DataContract]
+    [DAL.DocumentSerialization(DAL.DocumentSerializationEngine.Wcf, Category = "Connection", DocumentBuilder = typeof(Builders.ConnectionBuilder))]
     public class Connection : InsightObject
     {
         /// <summary>

@@ -1,6 +1,8 @@
 using System;
 using IxbeDor.Insight.Common;
+using IxbeDor.Insight.Common.Tools;
 using IxbeDor.Insight.DataBaseManager;
+using IxbeDor.Insight.DatabaseUpdater.Core;
 using Ixbedor.Insight.InstallManager.Common;
 using Ixbedor.Insight.InstallManager.Helpers;
 using Ixbedor.Insight.InstallManager.Model;
@@ -29,7 +31,7 @@ namespace Insight.Tests.InstallManager
         public void Dispose() => TestDatabase.Execute("DROP DATABASE IF EXISTS `" + _name + "`");
 
         [Fact]
-        public void TheAdministrationDatabaseIsCreatedFromTheSettingsPage()
+        public void TheAdministrationDatabaseIsCreatedAndUpdatedFromTheSettingsPage()
         {
             var info = DbConnectionManager.GetConnectionInformation(false);
             Assert.Equal("Server=127.0.0.1;Uid=insight;Pwd=insight;Database=" + _name + ";", info.ConnectionString);
@@ -41,8 +43,10 @@ namespace Insight.Tests.InstallManager
 
             Assert.True(DbConnectionManager.CheckDbExist(info));
             Assert.Equal("InsightDb", PropertyManager.GetProperty("DBType", info));
-            // The 008 update (DBVersionUpdater.SimpleUpdateInsightBase) follows here once 008 builds it.
-            Assert.Equal("0", PropertyManager.GetProperty("DBVersion", info));
+            DBVersionUpdater.SimpleUpdateInsightBase(info, new EmptyProcessingCallBack());
+
+            Assert.Equal(DBVersion.InsightDBVersion, PropertyManager.GetProperty("DBVersion", info));
+            Assert.NotNull(DbConnectionManager.GetInsightStorage(info));
         }
     }
 }
