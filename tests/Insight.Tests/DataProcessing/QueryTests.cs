@@ -1,0 +1,109 @@
+using System;
+using System.ComponentModel.Design;
+using System.IO;
+using System.Linq;
+using IxbeDor.Insight.Common;
+using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.Common.TypeUtils;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
+using IxbeDor.Insight.DataDefs.KPITypeData;
+using IxbeDor.Insight.DataProcessing;
+using IxbeDor.Insight.Storage.Repository;
+using Xunit;
+using RecordRollUpMethod = IxbeDor.Insight.DataDefs.Components.RecordRollUpMethod;
+
+namespace Insight.Tests.DataProcessing
+{
+    public class QueryTests : IDisposable
+    {
+        private readonly TestDatabase _database = new TestDatabase();
+        private readonly Project _project;
+        private readonly ObjectId _sales;
+
+        public QueryTests()
+        {
+            // A project of one stored record (Sales) and its event table, its documents in the
+            // repository tables as the product keeps them.
+            TestDatabase.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "MySql", "Repository.sql")), _database.ConnectionString);
+            TestDatabase.Execute("CREATE TABLE Sales (Time DATETIME, Region VARCHAR(20), Amount DOUBLE);" +
+                "INSERT INTO Sales VALUES ('2026-01-05','North',10),('2026-01-20','North',5),('2026-02-03','South',7),('2026-02-10','East',1),('2026-03-01','South',3)", _database.ConnectionString);
+            var record = new RecordDocument { Id = Guid.NewGuid(), Name = "Sales", DBName = "Sales", TimeDimensionId = "Time", SaveEventToRepository = EEventSavingMode.Save };
+            record.Items.Add(new DimensionItem { Id = "Time", DBName = "Time", DisplayName = "Time", Type = ETypeKind.DateTime });
+            record.Items.Add(new DimensionItem { Id = "Region", DBName = "Region", DisplayName = "Region", Type = ETypeKind.String });
+            record.Items.Add(new DimensionItem { Id = "Amount", DBName = "Amount", DisplayName = "Amount", Type = ETypeKind.Float });
+            var storage = new DirectDocumentStorage(_database.Connection);
+            var user = new User { ID = Guid.NewGuid().ToString(), Name = "tester" };
+            var dataSource = new DataSource("Data", _database.Connection) { Id = Guid.NewGuid() };
+            storage.SaveDocument(new SolutionConfiguration { Id = Guid.NewGuid(), DataSource = new DocumentReference<DataSource>(dataSource) }, user);
+            storage.SaveDocument(record, user);
+            _project = new Project(new ProjectDefinition(Guid.NewGuid(), "Shop") { MetaConnection = _database.Connection, DataConnection = _database.Connection }, storage);
+            _sales = ObjectId.Record(record);
+        }
+
+        public void Dispose() => _database.Dispose();
+
+        /// <summary>
+        /// Sum of Amount by the given drill-down, as the data service asks for a record series
+        /// (record query) or an auto metric of a record field (metric query, no object id).
+        /// </summary>
+        private ReaderParameters SumOfAmount(bool recordQuery, ColumnDrillDown drillDown)
+        {
+            return new ReaderParameters(_project.SourceId, new CalendarOptions(1, DayOfWeek.Monday), recordQuery ? _sales : (ObjectId?)null)
+            {
+                Series = new[] { new ColumnAggregation(_sales, "Amount") { RollUpMethod = new RecordRollUpMethod(EStatementType.SUMFunctionForEvent) } }.ToList().AsReadOnly(),
+                TimeInterval = DateTimeInterval.Create(new DateTime(2026, 1, 1), new DateTime(2026, 4, 1)),
+                DrillDowns = new[] { drillDown }.ToDrillDownCollection().AsReadOnly(),
+            };
+        }
+
+        private ResultTable Read(ReaderParameters parameters)
+        {
+            ObjectResultReader reader = parameters.UseMetricReaders
+                ? new MetricResultReader(new ServiceContainer(), null) as ObjectResultReader
+                : new RecordResultReader(new ServiceContainer(), null);
+            return reader.GetValues(parameters, _project, out _);
+        }
+
+        private static string Rows(ResultTable result) =>
+            string.Join(";", result.Rows.Select(row => string.Join(",", row.DrillDowns.Select(d => d.ToString()).Concat(row.Values.Select(v => Convert.ToDouble(v.Value).ToString())))));
+
+        [Fact]
+        public void RecordQuerySumsTheEventsOfEachRegionWithTheirTotal()
+        {
+            var parameters = SumOfAmount(true, new ColumnScopeDrillDown("Region", _sales));
+            parameters.CalculateTotalsMode = CalculateTotalsMode.Totals;
+
+            var result = Read(parameters);
+
+            Assert.Equal("East,1;North,15;South,10", Rows(result));
+            Assert.Equal(26.0, Convert.ToDouble(result.TotalCells.Single().Value));
+        }
+
+        [Fact]
+        public void MetricQuerySumsARecordFieldByMonth()
+        {
+            var result = Read(SumOfAmount(false, new ColumnTimeDrillDown(ETimeInterval.Month1)));
+
+            Assert.Equal(new[] { 15.0, 8.0, 3.0 }, result.Rows.Select(row => Convert.ToDouble(row.Values[0].Value)));
+            Assert.Equal(new DateTime(2026, 2, 1), result.Rows[1].DrillDowns[0].Time);
+        }
+
+        [Fact]
+        public void TopAndBottomFiltersKeepTheEndsAndPutTheRestInOthers()
+        {
+            var top = SumOfAmount(false, new ColumnScopeDrillDown("Region", _sales));
+            top.DrillDownFilter = new IxbeDor.Insight.DataProcessing.DrillDownFilter(DrillDownFilterType.Top, 2, (ColumnScopeDrillDown)top.DrillDowns[0], top.Series[0]);
+            top.CalculateTotalsMode = CalculateTotalsMode.Both;
+            var bottom = SumOfAmount(false, new ColumnScopeDrillDown("Region", _sales));
+            bottom.DrillDownFilter = new IxbeDor.Insight.DataProcessing.DrillDownFilter(DrillDownFilterType.Bottom, 1, (ColumnScopeDrillDown)bottom.DrillDowns[0], bottom.Series[0]);
+
+            var topResult = Read(top);
+            Assert.Equal("North,15;South,10", Rows(topResult));
+            Assert.Equal(1.0, Convert.ToDouble(topResult.OtherCells.Single().Value));
+            Assert.Equal(26.0, Convert.ToDouble(topResult.TotalCells.Single().Value));
+            Assert.Equal("East,1", Rows(Read(bottom)));
+        }
+    }
+}
