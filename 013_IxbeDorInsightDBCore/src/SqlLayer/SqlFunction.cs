@@ -68,17 +68,8 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 				return text2;
 			}
 			StringBuilder stringBuilder = new StringBuilder(text2);
-			// For MySQL, the closing parenthesis of the function call is blanked and the partition
-			// and order clauses go inside the call, closed by the final ")"; other databases
-			// append an OVER (...) clause.
-			if (environment.ConnectionInfo.DatabaseType == EDatabaseType.MySql5)
-			{
-				stringBuilder.Replace(')', ' ', stringBuilder.Length - 1, 1);
-			}
-			else
-			{
-				stringBuilder.Append(" OVER (");
-			}
+			// Every database, MySQL (8) and MariaDB too, takes the window as an OVER (...) clause.
+			stringBuilder.Append(" OVER (");
 			if (partitionByExpected)
 			{
 				stringBuilder.Append("PARTITION BY ");

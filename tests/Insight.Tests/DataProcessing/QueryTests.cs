@@ -58,12 +58,14 @@ namespace Insight.Tests.DataProcessing
             };
         }
 
-        private ResultTable Read(ReaderParameters parameters)
+        private ResultTable Read(ReaderParameters parameters) => Read(parameters, out _);
+
+        private ResultTable Read(ReaderParameters parameters, out int totalRows)
         {
             ObjectResultReader reader = parameters.UseMetricReaders
                 ? new MetricResultReader(new ServiceContainer(), null) as ObjectResultReader
                 : new RecordResultReader(new ServiceContainer(), null);
-            return reader.GetValues(parameters, _project, out _);
+            return reader.GetValues(parameters, _project, out totalRows);
         }
 
         private static string Rows(ResultTable result) =>
@@ -104,6 +106,24 @@ namespace Insight.Tests.DataProcessing
             Assert.Equal(1.0, Convert.ToDouble(topResult.OtherCells.Single().Value));
             Assert.Equal(26.0, Convert.ToDouble(topResult.TotalCells.Single().Value));
             Assert.Equal("East,1", Rows(Read(bottom)));
+        }
+
+        [Fact]
+        public void PagesOfSortedRowsAreRead()
+        {
+            foreach (var recordQuery in new[] { true, false })
+            {
+                ReaderParameters Page(int start, int size)
+                {
+                    var parameters = SumOfAmount(recordQuery, new ColumnScopeDrillDown("Region", _sales));
+                    parameters.Sorting = ReadOnlyOrderedDictionary<ReaderColumn, SortOptions>.Create(new[] { new System.Collections.Generic.KeyValuePair<ReaderColumn, SortOptions>(parameters.Series[0], new SortOptions(false)) });
+                    parameters.Paging = new PagingOptions(start, size);
+                    return parameters;
+                }
+
+                Assert.Equal("North,15;South,10", Rows(Read(Page(0, 2))));
+                Assert.Equal("East,1", Rows(Read(Page(2, 2))));
+            }
         }
     }
 }
