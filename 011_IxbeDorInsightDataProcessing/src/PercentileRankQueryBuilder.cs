@@ -61,14 +61,10 @@ namespace IxbeDor.Insight.DataProcessing
                 throw new ArgumentNullException(nameof(copyTable));
             }
 
-            // MySQL gets its own query because it numbers rows through a session variable; every
-            // other database uses the rank-based form.
-            EDatabaseType databaseType = this.Parameters.ConnectionInformation.DatabaseType;
-            return databaseType switch
-            {
-                EDatabaseType.MySql5 => BuildForMySql(metricResult, copyTable),
-                _ => BuildGeneral(metricResult)
-            };
+            // Every database uses the rank-based form: MariaDB ignores the ORDER BY of the derived
+            // table BuildForMySql numbers through a session variable, so its ranks follow table
+            // order; MariaDB (and MySQL 8) have RANK() OVER.
+            return BuildGeneral(metricResult);
         }
 
         /// <summary>

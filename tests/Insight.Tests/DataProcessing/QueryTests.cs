@@ -125,5 +125,15 @@ namespace Insight.Tests.DataProcessing
                 Assert.Equal("East,1", Rows(Read(Page(2, 2))));
             }
         }
+
+        [Fact]
+        public void PercentileRankFollowsTheValues()
+        {
+            var parameters = SumOfAmount(false, new ColumnScopeDrillDown("Region", _sales));
+            parameters.Series[0].IsPercentileRank = true;
+
+            // ((rank - 1) + count / 2) / total * 100 for 1, 15, 10 of three regions
+            Assert.Equal(new[] { "East,17", "North,83", "South,50" }, Rows(Read(parameters)).Split(';').OrderBy(row => row));
+        }
     }
 }
