@@ -109,7 +109,7 @@ namespace Insight.Tests.DataProcessing
         }
 
         [Fact]
-        public void PagesOfSortedRowsAreRead()
+        public void PagesOfSortedRowsAreReadWithTheRowCountOnTheFirstPage()
         {
             foreach (var recordQuery in new[] { true, false })
             {
@@ -118,10 +118,13 @@ namespace Insight.Tests.DataProcessing
                     var parameters = SumOfAmount(recordQuery, new ColumnScopeDrillDown("Region", _sales));
                     parameters.Sorting = ReadOnlyOrderedDictionary<ReaderColumn, SortOptions>.Create(new[] { new System.Collections.Generic.KeyValuePair<ReaderColumn, SortOptions>(parameters.Series[0], new SortOptions(false)) });
                     parameters.Paging = new PagingOptions(start, size);
+                    // On MySQL only a row-count query counts the rows (QueryExtensions).
+                    parameters.CalculateRowCountMode = CalculateRowCountMode.CustomQuery;
                     return parameters;
                 }
 
-                Assert.Equal("North,15;South,10", Rows(Read(Page(0, 2))));
+                Assert.Equal("North,15;South,10", Rows(Read(Page(0, 2), out var total)));
+                Assert.Equal(3, total);
                 Assert.Equal("East,1", Rows(Read(Page(2, 2))));
             }
         }
