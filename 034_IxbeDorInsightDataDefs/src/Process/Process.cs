@@ -94,6 +94,20 @@ namespace IxbeDor.Insight.DataDefs.Process
         [XmlAttribute, DataMember]
         public double TimeoutInterval { get; set; }
 
+        /// <summary>
+        /// When set, finished instances are not looked up again to be re-opened by new steps.
+        /// </summary>
+        [XmlAttribute, DataMember]
+        public bool IsReopeningDisabled { get; set; }
+
+        /// <summary>
+        /// TimeoutInterval (milliseconds) as a TimeSpan.
+        /// </summary>
+        public TimeSpan GetTimeoutInterval()
+        {
+            return TimeSpan.FromMilliseconds(TimeoutInterval);
+        }
+
         [XmlAttribute, DataMember]
         public bool RoundToMidnight { get; set; }
 
