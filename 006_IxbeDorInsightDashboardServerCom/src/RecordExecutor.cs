@@ -36,7 +36,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
 
         public ExternalQueryDefinition QueryDefinition { get; set; }
         public BaseExternalDataProvider Provider { get; set; }
-        public IReadDocumentStorage Repository { get; set; }
+        public IDocumentStorage Repository { get; set; }
         public RowDataMappers RowMappers { get; set; }
 
         public IDataLoad DataLoadService { get; set; }
@@ -140,7 +140,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
         }
 
         private static ExternalQueryDefinition CreateExternalQueryDefinition(
-            IReadDocumentStorage repository,
+            IDocumentStorage repository,
             RecordDocument @record,
             IOnDemandTables onDemandTables)
         {
@@ -154,7 +154,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
         /// definition is then built without one.
         /// </summary>
         private static BaseEventMapperGeneratedClass GetMapperGeneratedClass(
-            IReadDocumentStorage repository,
+            IDocumentStorage repository,
             RecordDocument realEvent,
             IOnDemandTables onDemandTables,
             out DataRowMapper rowMapper)
@@ -259,7 +259,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
         };
 
 
-        public static RecordExecutor CreateExecutor(IReadDocumentStorage repository, IDataLoad dataLoad, ConnectionInformation dataConnectionInfo, IDbConnection dataConnection, 
+        public static RecordExecutor CreateExecutor(IDocumentStorage repository, IDataLoad dataLoad, ConnectionInformation dataConnectionInfo, IDbConnection dataConnection, 
             RecordDocument record, Guid batchId, Guid dataConnectionId,  IOnDemandTables onDemandTables)
         {
             var executor = new RecordExecutor();

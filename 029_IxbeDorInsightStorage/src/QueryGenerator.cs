@@ -165,10 +165,18 @@ namespace IxbeDor.Insight.Storage
         }
 
         /// <summary>
+        /// As below, with the mapper built against the given on-demand tables (the data load's).
+        /// </summary>
+        public static DataRowMapper GenerateRecordQueries(IDBMappingDocument record, IDocumentStorage storage, ConnectionInformation information, bool save, IOnDemandTables tables)
+        {
+            return GenerateRecordQueries(record, storage, information, save, true, tables);
+        }
+
+        /// <summary>
         /// Builds the row mapper for a document and merges freshly generated query parts into its
         /// stored query description. Errors are logged and return null instead of throwing.
         /// </summary>
-        public static DataRowMapper GenerateRecordQueries(IDBMappingDocument record, IDocumentStorage storage, ConnectionInformation information = null, bool save = true, bool withInsert = true)
+        public static DataRowMapper GenerateRecordQueries(IDBMappingDocument record, IDocumentStorage storage, ConnectionInformation information = null, bool save = true, bool withInsert = true, IOnDemandTables tables = null)
         { 
             try
             {
@@ -183,7 +191,7 @@ namespace IxbeDor.Insight.Storage
                 }
             }
 
-            var mapper = DataRowMapper.Create(record, storage, information);
+            var mapper = DataRowMapper.Create(record, storage, information, tables);
 
             var descr = record.DBMapping.QueryDescription;
             if (descr != null)

@@ -218,6 +218,14 @@ namespace IxbeDor.Insight.Storage.ExternalData
             return new RowDataMappers(Assembly.Load(CreateAssembly()), _mappersDefinitions);
         }
 
+        /// <summary>
+        /// The mappers of one record.
+        /// </summary>
+        public RowDataMappers GetOrGenerateMapper(RecordDocument record)
+        {
+            return GetOrGenerateMapper(new[] { record });
+        }
+
 
         /// <summary>
         /// A record whose mapper cannot be created, or whose code generation fails, is logged and
