@@ -38,5 +38,12 @@ namespace IxbeDor.Insight.DataDefs.DataService.RequestConfigurations
         [DataMember]
         public bool ShowOthers { get; set; }
 
+        /// <summary>
+        /// Takes the component's data definition as the definition the data is asked for.
+        /// </summary>
+        public void FillPropertiesFromComponent(Components.Component component)
+        {
+            ComponentDefinition = component.DataDefinition;
+        }
     }
 }

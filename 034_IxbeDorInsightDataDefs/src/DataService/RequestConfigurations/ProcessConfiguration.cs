@@ -26,5 +26,12 @@ namespace IxbeDor.Insight.DataDefs.DataService.RequestConfigurations
         [DataMember]
         public bool ReturnCalculationLog { get; set; }
 
+        /// <summary>
+        /// Takes the component's data definition as the definition the data is asked for.
+        /// </summary>
+        public void FillPropertiesFromComponent(ProcessComponent component)
+        {
+            ComponentDefinition = component.DataDefinition;
+        }
     }
 }
