@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using IxbeDor.Insight.Common;
+using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.DataLoad;
 using IxbeDor.Insight.DataDefs.DocumentModels;
@@ -30,6 +31,7 @@ namespace IxbeDor.Insight.Storage
 		private DataSource _dataDBInfo;
 		private LastEventTime _saveLastEventTimeAsFrom;
 		private HashSet<string> _createdRecordTable = new HashSet<string>();
+		private readonly Dictionary<Guid, TableDescription> _onDemandTables = new Dictionary<Guid, TableDescription>();
 
 		public ExecutionContainer()
 		{ }
@@ -227,6 +229,24 @@ namespace IxbeDor.Insight.Storage
 		}
 
 		public bool StartDateAllreadySet { get; set; }
+
+		/// <summary>
+		/// Registers the temporary table a document's data was loaded into during this run.
+		/// </summary>
+		public void AddOnDemandTable(IIdentifiable document, TableDescription table)
+		{
+			lock (_onDemandTables)
+				_onDemandTables[document.Id] = table;
+		}
+
+		/// <summary>
+		/// The temporary tables registered so far (a snapshot).
+		/// </summary>
+		public OnDemandTables GetOnDemandTables()
+		{
+			lock (_onDemandTables)
+				return new OnDemandTables(new Dictionary<Guid, TableDescription>(_onDemandTables));
+		}
 
 		public DataSource DataDBInfo
 		{

@@ -255,6 +255,14 @@ namespace IxbeDor.Insight.DataDefs.Query2
         }
 
         /// <summary>
+        /// As above, for parameters of the newer SQL layer.
+        /// </summary>
+        public static List<ParameterContainer> ConvertParamToContainer(List<DBCore.SqlLayer.SqlParam> list)
+        {
+            return list.Select(c => new ParameterContainer(c.Name, c.Value, TypeConversion.GetColumnTypeKind(c.Type).Value)).ToList();
+        }
+
+        /// <summary>
         /// convert ParameterContainers from sql strings
         /// </summary>
         public static List<SQLParameter> ConvertParamFromContainer(List<ParameterContainer> list)
