@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.Serialization;
+using System.Security.Principal;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
@@ -16,7 +17,7 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
     /// </summary>
     [DataContract]
     [Serializable]
-    public class User
+    public class User : IIdentity
     {
         /// <summary>
         /// Names of the login parameters kept in Parameters.
@@ -183,6 +184,19 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
                 }
                 return !string.IsNullOrEmpty(Name) ? Name : Login;
             }
+        }
+
+        /// <summary>
+        /// IIdentity: a User is made only for a signed-in user (Session hands it out as its identity).
+        /// </summary>
+        string IIdentity.AuthenticationType
+        {
+            get { return "Insight"; }
+        }
+
+        bool IIdentity.IsAuthenticated
+        {
+            get { return !string.IsNullOrEmpty(Login ?? ID); }
         }
 
         public TimeSpan GetClientTimeShift()
