@@ -31,9 +31,14 @@ namespace IxbeDor.Insight.InsightDataBaseManager
             return new List<T>();
         }
 
-        public abstract T GetById(User user, InsightServiceCache cache, Guid id);
+        public virtual T GetById(User user, InsightServiceCache cache, Guid id)
+        {
+            return GetAll(user, cache).FirstOrDefault(obj => obj.Id == id);
+        }
 
-        public abstract void Save(User user, InsightServiceCache cache, T obj);
+        public virtual void Save(User user, InsightServiceCache cache, T obj)
+        {
+        }
 
         public virtual void Delete(User user, InsightServiceCache cache, Guid id)
         {

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
 using IxbeDor.Insight.Common;
@@ -269,6 +270,36 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
 		public virtual Dictionary<Guid, string> GetFilter()
 		{
 			return new Dictionary<Guid, string>();
+		}
+
+		/// <summary>
+		/// Whether the user may see the message: an admin always; else he needs the right to its
+		/// project, one of the roles it is delivered to (no list: all), and for each filter of the
+		/// message (GetFilter) on which he holds values, the message's value among them.
+		/// </summary>
+		public static bool CheckAlert(BaseAlertMessage message, User user)
+		{
+			if (user.IsAdmin)
+			{
+				return true;
+			}
+			if (!user.CheckProjectRight(message.ProjectId))
+			{
+				return false;
+			}
+			if (message.DeliverToRoles != null && message.DeliverToRoles.Count > 0 && !message.DeliverToRoles.Intersect(user.MemberOf).Any())
+			{
+				return false;
+			}
+			foreach (var filter in message.GetFilter())
+			{
+				var values = user.UserProperties == null ? new List<string>() : user.UserProperties.GetValues(filter.Key);
+				if (values.Count > 0 && !values.Contains(filter.Value))
+				{
+					return false;
+				}
+			}
+			return true;
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.DataDefs.DAL;
+using IxbeDor.Insight.DataDefs.Reports;
 
 namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 {
@@ -41,5 +42,23 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 
         [DataMember]
         public bool UseDefaultProjectToAuthenticate { get; set; }
+
+        [DataMember]
+        public TimeSpan UpdateDataTimeout { get; set; }
+
+        [DataMember]
+        public bool PopupCriticalAlertMessages { get; set; }
+
+        [DataMember]
+        public TimeSpan CriticalAlertMessagesTimeout { get; set; }
+
+        [DataMember]
+        public bool AutomaticLinkCreation { get; set; }
+
+        [DataMember]
+        public EPageSize ReportPageSize { get; set; }
+
+        [DataMember]
+        public EPageOrientation ReportPageOrientation { get; set; }
     }
 }

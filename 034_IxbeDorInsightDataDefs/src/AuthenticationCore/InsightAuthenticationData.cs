@@ -15,7 +15,7 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
     /// </summary>
     [DataContract]
     [Serializable]
-    public class InsightAuthenticationData
+    public class InsightAuthenticationData : InsightObject
     {
         [DataMember]
         public DistributionOptions DistributionOptions { get; set; }

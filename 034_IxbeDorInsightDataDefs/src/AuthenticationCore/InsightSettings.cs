@@ -11,7 +11,7 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
     /// </summary>
     [DataContract]
     [Serializable]
-    public class InsightSettings
+    public class InsightSettings : InsightObject
     {
         [DataMember]
         public List<DashboardTheme> Themes { get; set; } = new List<DashboardTheme>();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
@@ -60,6 +61,23 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
                 }
             }
             return false;
+        }
+
+        /// <summary>
+        /// Whether these (a user's) values pass an object's user-property filter: for every filter
+        /// the object names with values, the user must hold at least one of them. An object with
+        /// no such filter passes only when emptyFilterPasses.
+        /// </summary>
+        public bool CheckFilters(LoginDataMap filters, bool emptyFilterPasses)
+        {
+            var conditions = filters == null || filters.Map == null
+                ? new List<KeyValuePair<Filter, List<string>>>()
+                : filters.Map.Where(item => item.Key != null && item.Value != null && item.Value.Count > 0).ToList();
+            if (conditions.Count == 0)
+            {
+                return emptyFilterPasses;
+            }
+            return conditions.All(item => GetValues(item.Key.Id).Intersect(item.Value).Any());
         }
     }
 }

@@ -43,15 +43,15 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings
                     SQLOperator.And, new SQLFunction("LENGTH", valueColumn), SQLOperator.Greater, new SQLConstant(0),
                     SQLOperator.And, new SQLColumn(table, "ApplicationType"), SQLOperator.Equal, new SQLConstant(EApplicationType.Studio.ToString()));
 
-            var valueColumnAlias = valueColumn.Alias(query);
-            var dateTimeColumnAlias = dateTimeColumn.Alias(query);
+            var valueColumnAlias = new SQLObjectWithAlias(query, valueColumn);
+            var dateTimeColumnAlias = new SQLObjectWithAlias(query, dateTimeColumn);
 
             // The outer query wraps the filtered one so that Value can be converted to an integer
             // and ordered numerically rather than as text.
             var newQuery = new Select(query);
             newQuery.TopRecordsCount = 1;
 
-            var intColumn = newQuery.AddColumn(valueColumnAlias.ToInt());
+            var intColumn = newQuery.AddColumn(new SQLFunction("TO_INT", valueColumnAlias));
             newQuery.Columns.Add(dateTimeColumnAlias);
 
             newQuery.OrderItems.Add(new OrderByItem(intColumn, EOrderByDirection.Descending));
@@ -63,7 +63,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings
             concurrentTime = DateTime.Now;
             var maxLoggedPeopleCount = 0;
 
-            using (var reader = cache.ConnectionInformation.ExecuteReader(newQuery))
+            using (var reader = SQLQueryExecutor.ExecuteReader(cache.ConnectionInformation, newQuery))
             {
                 while (reader.Read())
                 {
@@ -81,7 +81,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings
 
             var result = new List<NamedUserInfo>();
 
-            using (var reader = connectionInformation.ExecuteReader(query))
+            using (var reader = SQLQueryExecutor.ExecuteReader(connectionInformation, query))
             {
                 while (reader.Read())
                 {
@@ -122,7 +122,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings
             var dateTimeColumn = query.AddColumn("Datetime");
             query.OrderItems.Add(new OrderByItem(dateTimeColumn, EOrderByDirection.Descending));
 
-            using (var reader = cache.ConnectionInformation.ExecuteReader(query))
+            using (var reader = SQLQueryExecutor.ExecuteReader(cache.ConnectionInformation, query))
             {
                 while (reader.Read())
                 {
@@ -143,7 +143,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings
             var dateColumn = query.AddColumn("DATE");
             query.OrderItems.Add(new OrderByItem(dateColumn, EOrderByDirection.Descending));
 
-            using (var reader = metaConnection.ExecuteReader(query, transaction))
+            using (var reader = SQLQueryExecutor.ExecuteReader(metaConnection, query, transaction))
             {
                 while (reader.Read())
                 {
