@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 {
@@ -28,6 +29,14 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         public static string GenerateId(string projectId, string documentId)
         {
             return string.Format("{0}_{1}", projectId, documentId);
+        }
+
+        /// <summary>
+        /// Drops a role's right to a document (view) of a project; nothing happens when it has none.
+        /// </summary>
+        public static void RemoveObjectRight(this Dictionary<string, int> accessRights, string projectId, string documentId)
+        {
+            accessRights.Remove(GenerateId(projectId, documentId));
         }
     }
 }
