@@ -24,6 +24,28 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         public string Locale { get; set; }
 
         /// <summary>
+        /// The locale's name as a user picks it (e.g. "English (United States)").
+        /// </summary>
+        [DataMember]
+        public string UserName { get; set; }
+
+        /// <summary>
+        /// The locale with its name in English or in its own language; null when no such culture exists.
+        /// </summary>
+        public static UserCultureInfo CreateSafity(string locale, bool nativeName)
+        {
+            try
+            {
+                var culture = CultureInfo.GetCultureInfo(locale);
+                return new UserCultureInfo(locale) { UserName = nativeName ? culture.NativeName : culture.EnglishName };
+            }
+            catch (CultureNotFoundException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
         /// The culture of the locale; the invariant culture when the locale is empty or unknown.
         /// </summary>
         public CultureInfo GetCulture()
