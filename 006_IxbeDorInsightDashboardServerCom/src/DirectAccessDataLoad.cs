@@ -71,7 +71,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
 
 		public ConnectionInformation MetaConnectionInformation { get; set; }
 
-		public IReadDocumentStorage Storage { get; private set; }
+		public IDocumentStorage Storage { get; private set; }
 
 		public void SetDataConnection(IDbConnection value)
 		{
@@ -166,7 +166,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
 		/// The connection opened here stays with this object until EndSession, which also clears
 		/// the tenant id set here for logging.
 		/// </summary>
-		public void StartSession(Guid sessionId, ConnectionInformation connectionInformation, IDocumentLoader documentLoader, IReadDocumentStorage repository, Guid dataConnectionId, string tenantId)
+		public void StartSession(Guid sessionId, ConnectionInformation connectionInformation, IDocumentLoader documentLoader, IDocumentStorage repository, Guid dataConnectionId, string tenantId)
 		{
 			SessionId = sessionId;
 			MultiTenancyLogAppender.SetTenantId(tenantId);
@@ -717,7 +717,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
             return executor.Execute(request);
         }
 
-        public IEvent[] DataLoadForDimension(IReadDocumentStorage storage, TranslationTable translationTable, List<ParameterContainer> getParameters, ExecutionContainer executionContainer, List<DataLoadFilter> filters, Guid rowId)
+        public IEvent[] DataLoadForDimension(IDocumentStorage storage, TranslationTable translationTable, List<ParameterContainer> getParameters, ExecutionContainer executionContainer, List<DataLoadFilter> filters, Guid rowId)
 		{
 			IOnDemandTables tables = executionContainer.GetOnDemandTables();
 			QueryGenerator.GenerateRecordQueries(translationTable, storage, null, true, tables);

@@ -37,7 +37,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
         /// <summary>
         /// Opens the session that the other members work within; pair it with EndSession.
         /// </summary>
-        void StartSession(Guid sessionId, ConnectionInformation connectionInformation, IDocumentLoader documentLoader, IReadDocumentStorage repository, Guid dataConnectionId, String tenantId);
+        void StartSession(Guid sessionId, ConnectionInformation connectionInformation, IDocumentLoader documentLoader, IDocumentStorage repository, Guid dataConnectionId, String tenantId);
 
         void EndSession();
 
@@ -113,7 +113,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
 
         bool IsQueryReturnRow(string query, List<ColumnValue> parameters);
 
-        IEvent[] DataLoadForDimension(IReadDocumentStorage storage, TranslationTable translationTable,
+        IEvent[] DataLoadForDimension(IDocumentStorage storage, TranslationTable translationTable,
             List<ParameterContainer> getParameters, ExecutionContainer executionContainer, List<DataLoadFilter> filters, Guid rowId);
 
         int RemoveInvalidRows(string dbName);

@@ -36,7 +36,8 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
         /// <param name="process"> Process. </param>
         /// <param name="information">Data connection information</param>
         /// <param name="now">The moment when the data was loaded from source.</param>
-        public ProcessManager(IDbConnection connection, Process process, ConnectionInformation information, DateTimeOffset now)
+        /// <param name="onDemandTables">Tables this data load filled for records not saved to their own table.</param>
+        public ProcessManager(IDbConnection connection, Process process, ConnectionInformation information, DateTimeOffset now, IxbeDor.Insight.DataDefs.IOnDemandTables onDemandTables = null)
         {
             if (information == null)
                 throw new ArgumentNullException(nameof(information));
@@ -44,6 +45,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
                 throw new ArgumentNullException(nameof(process));
 
             DataLoadTime = now;
+            OnDemandTables = onDemandTables;
             DbConnection = connection;
             Process = process;
             Graph = ProcessGraph.Create(Process);
@@ -69,6 +71,7 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
         private ConnectionInformation DataConnection { get; }
         private IDbConnection DbConnection { get; }
         private DateTimeOffset DataLoadTime { get; }
+        private IxbeDor.Insight.DataDefs.IOnDemandTables OnDemandTables { get; }
         private Process Process { get; }
         private ProcessGraph Graph { get; }
 
@@ -878,7 +881,9 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
             if (parameters == null)
                 throw new ArgumentNullException(nameof(parameters));
 
-            var table = new SqlTable(parameters.Document.DbName){ IsLocalTemporaryTable = parameters.Document.IsVirtual };
+            var table = OnDemandTables != null && OnDemandTables.TryGetTable(parameters.Document.ObjectId.Id, out var onDemandTable)
+                ? onDemandTable.GetSqlTable()
+                : new SqlTable(parameters.Document.DbName){ IsLocalTemporaryTable = parameters.Document.IsVirtual };
             var resultIndexBuilder = new ExpressionIndexBuilder();
             var timeColumn = resultIndexBuilder.Add(new SqlColumn(table, parameters.Time.DbName, DbType.Object, true), parameters.Time.Type);
             // Steps with FieldId set are distinguished by the value of that field. They are

@@ -21,6 +21,7 @@ public class FastEventRecordsSaver : BaseEventRecordSaver, IRecordSaver, IDBItem
 	private readonly IDBTable _eventRecord;
 	private bool _customColumn;
 	private List<ColumnDescription>? _columnList;
+	private readonly bool _generateValueForIdColumn;
 
 	public FastEventRecordsSaver(ConnectionInformation information, DBItemsSaver saver, IDBTable masterRecord, IDbConnection? connection, EEventSavingMode saveEventToRepository, string? tName = null,List<ColumnDescription>? columnList = null) :
 		base(information, saver, connection)
@@ -57,6 +58,26 @@ public class FastEventRecordsSaver : BaseEventRecordSaver, IRecordSaver, IDBItem
 			_insertQuery.AddColumn("__IsValidValue", DbType.Boolean); 
 		}
 	}
+
+	/// <summary>
+	/// Rows go into tableName with exactly the given columns, no record document. Each row's
+	/// values fill the columns in order; a "__BatchId" column takes the batch id, and with
+	/// generateValueForIdColumn the first column (the id) takes a new Guid (when a row holds fewer
+	/// values than there are columns; a full row is taken as it is).
+	/// </summary>
+	public FastEventRecordsSaver(ConnectionInformation information, DBItemsSaver saver, IDbConnection? connection, List<IxbeDor.Insight.DBCore.SqlLayer.SqlColumn> columns, string tableName, bool generateValueForIdColumn) :
+		base(information, saver, connection)
+	{
+		_eventRecord = null!;
+		_columnList = columns.Select(column => new ColumnDescription(column.Name, column.Type)).ToList();
+		_generateValueForIdColumn = generateValueForIdColumn;
+		_insertQuery = new FastInsert(tableName);
+		foreach (ColumnDescription column in _columnList)
+		{
+			_insertQuery.AddColumn(column.Name, column.Type);
+		}
+		_customColumn = true;
+	}
 	#region IRecordSaver Members
 
 	/// <summary>
@@ -72,6 +93,19 @@ public class FastEventRecordsSaver : BaseEventRecordSaver, IRecordSaver, IDBItem
 			AddValues(result, data, _eventRecord.Fields.ToList().Count, ref currentItem);
 			result[currentItem++] = batchId;
 			result[currentItem] = false;
+		}
+		else if (data.Length < _columnList!.Count)
+		{
+			int dataIndex = 0;
+			for (int index = 0; index < _columnList!.Count; index++)
+			{
+				if (index == 0 && _generateValueForIdColumn)
+					result[index] = Guid.NewGuid();
+				else if (_columnList[index].Name == "__BatchId")
+					result[index] = batchId;
+				else
+					result[index] = data[dataIndex++];
+			}
 		}
 		else
 		{

@@ -127,6 +127,21 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
         }
 
         /// <summary>
+        /// Fills Updates with the creation of a table of the holder's structure under tableName
+        /// (whatever the holder's own table and storing settings are): the given columns and the
+        /// holder's indexes on them.
+        /// </summary>
+        public void CreateTableUpdater(IDimensionItemsHolder holder, string tableName, List<DimensionItem> columns,
+            ConnectionInformation connection, IndexCollection indices)
+        {
+            DocumentName = tableName;
+            var create = new UpdateItem(tableName, EDatabaseUpdateOperation.Create, EDatabaseItem.Table);
+            create.ChildItems.AddRange(columns.Select(item => CreateColumnItem(item, tableName, EDatabaseUpdateOperation.Create)));
+            _updates.Add(create);
+            AddIndexes(holder, columns, null, null, tableName, connection, indices);
+        }
+
+        /// <summary>
         /// The holder's items with the fixed columns of the table kind.
         /// </summary>
         protected List<DimensionItem> GetColumns(IDimensionItemsHolder holder)

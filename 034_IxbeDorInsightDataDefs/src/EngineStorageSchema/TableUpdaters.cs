@@ -552,6 +552,27 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
         }
 
         /// <summary>
+        /// The updater of the holder's kind, picked as GetSpecialFields picks it.
+        /// </summary>
+        private static TableUpdater CreateKindUpdater( IDimensionItemsHolder holder )
+        {
+            TableUpdater updater = new TableUpdater() ;
+            if( holder is TranslationTable )
+            {
+                updater = new TranslationTableUpdater();
+            }
+            else if( holder is ProcessMetric )
+            {
+                updater = new ProcessMetricTableUpdater();
+            }
+            else if( holder is Process.Process )
+            {
+                updater = new ProcessTableUpdater();
+            }
+            return updater;
+        }
+
+        /// <summary>
         /// Creates a table of the translation table's structure under tableName (its columns, the
         /// fixed dimension columns and its indexes) and registers the name. Returns what was
         /// created (the indexes among them, for callers that drop them by name afterwards).
@@ -580,6 +601,80 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
                 IxbeDor.Insight.DatabaseManager.SQLQueryExecutor.ExecuteNonQuery( data, query, connection, transaction );
             }
             IxbeDor.Insight.DataBaseManager.ConnectionManager.InsertTableName( new[] { tableName }, data, transaction );
+            return updater.Updates;
+        }
+
+        /// <summary>
+        /// Creates the data-load table of a holder under table's name: the holder's columns with
+        /// the fixed ones of its kind, "__BatchId" (the load batch), and with createIdColumn an
+        /// "__ID" column first. No indexes (CreateTableIndexes adds them after the load).
+        /// registerTableName puts the name in the table-name registry.
+        /// </summary>
+        public static void CreateTableWithoutIndexes( IDimensionItemsHolder holder, IReadDocumentStorage storage, ConnectionInformation data, TableDescription table,
+            IDbConnection connection, bool createIdColumn = false, bool registerTableName = false )
+        {
+            string tableName = table.GetDBTableName( data );
+            foreach( UpdateItem item in GetDataLoadTableUpdates( holder, data, tableName, null, createIdColumn ).Where( item => item.Item != EDatabaseItem.Index ) )
+            {
+                ISQLQuery query = GetModifyQuery( item, data );
+                if( query != null )
+                {
+                    _logger.Info( query.GetSQL( data ) );
+                    IxbeDor.Insight.DatabaseManager.SQLQueryExecutor.ExecuteNonQuery( data, query, connection, null );
+                }
+            }
+            if( registerTableName )
+            {
+                IxbeDor.Insight.DataBaseManager.ConnectionManager.InsertTableName( new[] { tableName }, data, null );
+            }
+        }
+
+        /// <summary>
+        /// Creates the holder's indexes on a table made by CreateTableWithoutIndexes; the names are
+        /// registered in allIndexNames. isClustered, when given, overrides the holder's clustered
+        /// setting for every index.
+        /// </summary>
+        public static void CreateTableIndexes( IDimensionItemsHolder holder, IReadDocumentStorage storage, ConnectionInformation data, TableDescription table,
+            IDbConnection connection, IndexCollection allIndexNames, bool? isClustered )
+        {
+            string tableName = table.GetDBTableName( data );
+            foreach( UpdateItem item in GetDataLoadTableUpdates( holder, data, tableName, allIndexNames, false )
+                .Where( item => item.Item == EDatabaseItem.Index && item.Operation == EDatabaseUpdateOperation.Create ) )
+            {
+                if( isClustered.HasValue )
+                {
+                    item.IsClustered = isClustered.Value;
+                }
+                ISQLQuery query = GetQuery( item, data );
+                _logger.Info( query.GetSQL( data ) );
+                IxbeDor.Insight.DatabaseManager.SQLQueryExecutor.ExecuteNonQuery( data, query, connection, null );
+            }
+        }
+
+        /// <summary>
+        /// The indexes the holder's own table carries by its definition.
+        /// </summary>
+        public static List<UpdateItem> GetIndexItems( IDimensionItemsHolder holder, IReadDocumentStorage storage, ConnectionInformation data )
+        {
+            var updater = CreateKindUpdater( holder );
+            updater.CreateTableUpdater( holder, holder.DBName, GetSpecialFields( holder ), data, null );
+            return updater.Updates.Where( item => item.Item == EDatabaseItem.Index ).ToList();
+        }
+
+        private static List<UpdateItem> GetDataLoadTableUpdates( IDimensionItemsHolder holder, ConnectionInformation data, string tableName,
+            IndexCollection indices, bool createIdColumn )
+        {
+            List<DimensionItem> columns = GetSpecialFields( holder );
+            if( !columns.Any( item => item.DBName == "__BatchId" ) )
+            {
+                columns.Add( new DimensionItem { Id = "__BatchId", DBName = "__BatchId", Type = ETypeKind.Guid } );
+            }
+            if( createIdColumn )
+            {
+                columns.Insert( 0, new DimensionItem { Id = "__ID", DBName = "__ID", Type = ETypeKind.Guid } );
+            }
+            var updater = CreateKindUpdater( holder );
+            updater.CreateTableUpdater( holder, tableName, columns, data, indices );
             return updater.Updates;
         }
 
