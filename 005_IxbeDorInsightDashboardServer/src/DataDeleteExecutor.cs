@@ -101,11 +101,11 @@ namespace IxbeDor.Insight.DashboardServer
 						var deleteMode = _step.DeleteMode;
 						switch (deleteMode)
 						{
-							case DataDeleteMode.All:
+							case DataDeleteMode.DeleteAll:
 								subContainer.StartOverwriteDate = subContainer.From = TypeUtils.DateTimeInterval.InfinityFrom;
 								subContainer.EndOverwriteDate = subContainer.To = TypeUtils.DateTimeInterval.InfinityTo;
 								break;
-							case DataDeleteMode.Range:
+							case DataDeleteMode.DeleteAfter:
 								subContainer.StartOverwriteDate = subContainer.From = TypeUtils.DateTimeInterval.InfinityFrom;
 								var deleteAfter = _step.DeleteAfter;
 								// Upper bound is now moved by the step's interval, so every row up
@@ -114,9 +114,9 @@ namespace IxbeDor.Insight.DashboardServer
 								// MoveTimeInterval's direction.
 								subContainer.EndOverwriteDate = subContainer.To = TypeUtils.TimeIntervalUtils.MoveTimeInterval(deleteAfter.IntervalType, deleteAfter.IntervalCount, DateTime.Now, false);
 								break;
-							// Falls through to default, so LoadRange and any unknown mode both use
+							// Falls through to default, so DeleteForPeriod and any unknown mode both use
 							// the job's own start and end dates.
-							case DataDeleteMode.LoadRange:
+							case DataDeleteMode.DeleteForPeriod:
 
 							default:
 								subContainer.StartOverwriteDate = subContainer.From = executionContainer.Settings.StartDate;

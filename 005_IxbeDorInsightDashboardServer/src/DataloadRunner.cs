@@ -90,7 +90,7 @@ namespace IxbeDor.Insight.DashboardServer
 
             var filePathSettings = FilePathSettings.Create(config.GetCurrentProject, config.TenantFolder, true, config.AloowFullPath);
 
-            _fileManager = new FileStorageManager(filePathSettings, EStorageContainerType.ApplicationServer);
+            _fileManager = new FileStorageManager(filePathSettings, EStorageContainerType.DataSourceFile);
         }
 
         public List<Task> Tasks
@@ -123,14 +123,14 @@ namespace IxbeDor.Insight.DashboardServer
                 parameters.Add(new SqlParam("<FromDate>", _job.StartDate, DbType.DateTime));
                 parameters.Add(new SqlParam("<ToDate>", _job.EndDate, DbType.DateTime));
 
-                _config.ReadersManager.ExecuteCaches(ECreateLifecycle.BeforeTask, guids, parameters);
+                _config.ReadersManager.ExecuteCaches(ECreateLifecycle.OnBatchStart, guids, parameters);
 
                 this.FilterTasks(this.Tasks);
                 List<SortedResultItem> resultSequence = SortRecords(this.Tasks);
 
                 RunExtractors(resultSequence);
 
-                this._config.ReadersManager.ClearCache(EExpireLifecycle.AfterTask, guids);
+                this._config.ReadersManager.ClearCache(EExpireLifecycle.OnBatchEnd, guids);
 
                 ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Message, String.Format(Resource.TaskFinish, (DateTime.Now - start))));
             }
@@ -472,7 +472,7 @@ namespace IxbeDor.Insight.DashboardServer
 
                     List<ParameterContainer> paramsContainers = executor.GetParameters(new DateTimeInterval(task.TimeInterval.First, task.TimeInterval.Second));
 
-                    _config.ReadersManager.ExecuteCaches(ECreateLifecycle.BeforeStep, new List<Guid>() { task.Document.Id },
+                    _config.ReadersManager.ExecuteCaches(ECreateLifecycle.OnFirstUse, new List<Guid>() { task.Document.Id },
                         QueryUtils.ConvertParamFromContainer(paramsContainers));
 
                     Action action = executor.DeleteLoadedData;
@@ -553,7 +553,7 @@ namespace IxbeDor.Insight.DashboardServer
                 }
                 finally
                 {
-                    _config.ReadersManager.ClearCache(EExpireLifecycle.AfterStep, new List<Guid>() { task.Document.Id });
+                    _config.ReadersManager.ClearCache(EExpireLifecycle.AfterUse, new List<Guid>() { task.Document.Id });
                     executor.OnFinally();
                 }
             }

@@ -126,9 +126,9 @@ namespace IxbeDor.Insight.DashboardServer
         }
         protected bool IsOndemand(IDBMappingDocument record)
         {
-            // Both OnDemand and MultiDemension count as on-demand saving.
+            // Both OnDemand and DontSave count as on-demand saving.
             return record.SaveEventToRepository == EEventSavingMode.OnDemand ||
-                   record.SaveEventToRepository == EEventSavingMode.MultiDemension;
+                   record.SaveEventToRepository == EEventSavingMode.DontSave;
         }
         protected bool IsConnectionIdLinked(IIdentifiable document)
         {
@@ -184,7 +184,7 @@ namespace IxbeDor.Insight.DashboardServer
         {
             // Cancels the whole run only when all connections of a multi-connection source failed
             // and the source's failure rule is Cancel.
-            if (_dataSource.IsMultipleConnection && _dataSource.FailureCondition == EConnectionFailure.Cancel && _allConnectionFailed)
+            if (_dataSource.IsMultipleConnection && _dataSource.FailureCondition == EConnectionFailure.All && _allConnectionFailed)
             {
                 throw new ServerException("Cancel execution.", _task.LastException);
             }
@@ -424,9 +424,9 @@ namespace IxbeDor.Insight.DashboardServer
                 if (_firstRun && _task.TimeInterval.First <= dateRange.From && dateRange.To <= _task.TimeInterval.Second)
                 {
                     var storableDocument = _task.Document as IStorableDocument;
-                    // For MetricServerAndMart storage the stored rows are kept and only the flags
+                    // For Save (append) storage the stored rows are kept and only the flags
                     // are set, unlike the other full-cover cases.
-                    if (storableDocument != null && storableDocument.StorageSettings.SaveToMetricsMart == EEventSavingMode.MetricServerAndMart)
+                    if (storableDocument != null && storableDocument.StorageSettings.SaveToMetricsMart == EEventSavingMode.Save)
                     {
                         ApplyOptimization();
                         return;

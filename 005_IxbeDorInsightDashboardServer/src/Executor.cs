@@ -85,7 +85,7 @@ namespace IxbeDor.Insight.DashboardServer
             // is built once per executor and shared by all tasks it runs, including those on
             // worker threads.
             FilePathSettings filePathSettings = FilePathSettings.Create( config.GetCurrentProject, config.TenantFolder, true, config.AloowFullPath );
-            _fileManager = new FileStorageManager( filePathSettings, EStorageContainerType.UserFolder );
+            _fileManager = new FileStorageManager( filePathSettings, EStorageContainerType.DataSourceFile );
         }
 
         public abstract void Execute(ExecutionContainer executionContainer);

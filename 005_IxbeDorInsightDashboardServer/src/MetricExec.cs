@@ -201,10 +201,10 @@ namespace IxbeDor.Insight.DashboardServer
             // The connection id is resolved only for multi-connection sources whose key is not
             // manual and when _connectionIdLinked is set. Otherwise an empty string is written
             // into the derived field.
-            if (_dataSource.IsMultipleConnection && _dataSource.KeyQueryType != EKeyQueryType.Manual &&
+            if (_dataSource.IsMultipleConnection && _dataSource.KeyQueryType != EKeyQueryType.None &&
                 _connectionIdLinked)
             {
-                if (_dataSource.KeyQueryType == EKeyQueryType.Auto)
+                if (_dataSource.KeyQueryType == EKeyQueryType.Query)
                 {
                     connectionId = SqlDirectQueryExecutor.ExecuteScalar(information.Connection,
                         information.KeyQuery).ToString();
@@ -353,9 +353,9 @@ namespace IxbeDor.Insight.DashboardServer
                 }
             }
 
-            // In ExecuteAvailable mode, each connection's metadata row is marked successful as
+            // In All mode (fail only when all connections fail), each connection's metadata row is marked successful as
             // soon as it finishes, because a later connection's failure must not roll it back.
-            if (_dataSource.IsMultipleConnection && _dataSource.FailureCondition == EConnectionFailure.ExecuteAvailable)
+            if (_dataSource.IsMultipleConnection && _dataSource.FailureCondition == EConnectionFailure.All)
             {
                 NewSQLAdapter.UpdateMetadataInfSuccess(_infoContainer, _watch.Elapsed, _rowId);
             }
@@ -370,10 +370,10 @@ namespace IxbeDor.Insight.DashboardServer
             _infoContainer.Error = e;
             _info.TotalExecutionTime = _watch.Elapsed;
             ((ItemInformation) _info).TotalCount = 0;
-            // In ExecuteAvailable mode, only the failing connection's row is marked as failed, and
+            // In All mode (fail only when all connections fail), only the failing connection's row is marked as failed, and
             // false is returned so the remaining connections are still processed. In other modes
             // every recorded row gets the error and true is returned.
-            if (_dataSource.IsMultipleConnection && _dataSource.FailureCondition == EConnectionFailure.ExecuteAvailable)
+            if (_dataSource.IsMultipleConnection && _dataSource.FailureCondition == EConnectionFailure.All)
             {
                 NewSQLAdapter.UpdateMetadataInfError(e, _rowId, _watch.Elapsed, _container, _infoContainer, Step);
                 return false;
@@ -398,7 +398,7 @@ namespace IxbeDor.Insight.DashboardServer
 
             var document = GetStorageDocument(_task);
             if (document.StorageSettings != null && document.StorageSettings.SaveToMetricsMart ==
-                EEventSavingMode.OnlyOnePeriodInMetricsMart)
+                EEventSavingMode.Overwrite)
             {
                 _infoContainer.OverwriteCount = DeleteOldItems(_task, _infoContainer);
             }
@@ -425,10 +425,10 @@ namespace IxbeDor.Insight.DashboardServer
             foreach (var metadata in _rowIds)
             {
                 // Success is written for the first row always, and for every row only in
-                // multi-connection ExecuteFailure mode. Operator precedence groups the condition
-                // as isFirstRecord || (multiple && ExecuteFailure).
+                // multi-connection Any mode. Operator precedence groups the condition
+                // as isFirstRecord || (multiple && Any).
                 if (isFirstRecord || _dataSource.IsMultipleConnection &&
-                    _dataSource.FailureCondition == EConnectionFailure.ExecuteFailure)
+                    _dataSource.FailureCondition == EConnectionFailure.Any)
                 {
                     NewSQLAdapter.UpdateMetadataInfSuccess(_infoContainer, _watch.Elapsed, metadata.Key);
                     isFirstRecord = false;
@@ -469,10 +469,10 @@ namespace IxbeDor.Insight.DashboardServer
         public override void OnFinally()
         {
             var span = _watch.Elapsed;
-            // Rows are marked successful here only when ExecuteAvailable mode is not in effect,
+            // Rows are marked successful here only when All mode is not in effect,
             // since in that mode EndLoad or OnError has already set their status. In every other
             // case only the execution time of the last row is written.
-            if (_isSuccess && _dataSource.FailureCondition != EConnectionFailure.ExecuteAvailable)
+            if (_isSuccess && _dataSource.FailureCondition != EConnectionFailure.All)
             {
                 foreach (var pair in _rowIds)
                 {

@@ -217,7 +217,7 @@ namespace IxbeDor.Insight.DashboardServer
                     // With FailIfAny on multiple connections, success is written only after the
                     // final insert, so an earlier row is not marked successful before a later
                     // connection can still cancel the run.
-                    if (source.FailureCondition == EConnectionFailure.FailIfAll || !source.IsMultipleConnection)
+                    if (source.FailureCondition == EConnectionFailure.All || !source.IsMultipleConnection)
                     {
                         NewSQLAdapter.UpdateMetadataInfSuccess(info, stopwatch.Elapsed, rowId);
                     }
@@ -237,7 +237,7 @@ namespace IxbeDor.Insight.DashboardServer
                     // Under FailIfAll the error is recorded and the loop continues.
                     if (source.IsMultipleConnection)
                     {
-                        if (source.FailureCondition == EConnectionFailure.FailIfAny)
+                        if (source.FailureCondition == EConnectionFailure.Any)
                         {
                             foreach (var pair in connectionResults)
                             {
@@ -260,7 +260,7 @@ namespace IxbeDor.Insight.DashboardServer
             }
 
             // FailIfAll aborts only when not a single connection succeeded.
-            if (source.IsMultipleConnection && source.FailureCondition == EConnectionFailure.FailIfAll && allFailed)
+            if (source.IsMultipleConnection && source.FailureCondition == EConnectionFailure.All && allFailed)
             {
                 throw new Exception();
             }
@@ -282,7 +282,7 @@ namespace IxbeDor.Insight.DashboardServer
                 // since under other modes they were already marked inside the loop.
                 foreach (var pair in connectionResults)
                 {
-                    if (isFirst || (source.IsMultipleConnection && source.FailureCondition == EConnectionFailure.FailIfAny))
+                    if (isFirst || (source.IsMultipleConnection && source.FailureCondition == EConnectionFailure.Any))
                     {
                         NewSQLAdapter.UpdateMetadataInfSuccess(info, stopwatch.Elapsed, pair.Key);
                         isFirst = false;
@@ -425,7 +425,7 @@ namespace IxbeDor.Insight.DashboardServer
             }
 
             var onDemandTables = _container.GetOnDemandTables();
-            var insert = DataProcessingQueryBuilder.BuildMetricPoolInsert(project, pool, new DateTimeInterval(periodStart, periodEnd), EDatabaseType.Generic, (ConfigurationSettings)null, (DateTimeOffset?)null, onDemandTables);
+            var insert = DataProcessingQueryBuilder.BuildMetricPoolInsert(project, pool, new DateTimeInterval(periodStart, periodEnd), EDatabaseType.Unknown_Database, (ConfigurationSettings)null, (DateTimeOffset?)null, onDemandTables);
 
             var allParameters = parameters.ToList();
             var usedParameters = new List<SqlParam>();

@@ -176,7 +176,7 @@ namespace IxbeDor.Insight.DashboardServer
                         var dataSource = recordDoc.DBMapping.GetBaseConnection();
                         GetContainerForEventExecution(recordDoc, container, dataSource, runner).Document = recordDoc;
                     }
-                    else if (tableDoc != null && tableDoc.TableKind == ETranslationTableKind.DateStampTable)
+                    else if (tableDoc != null && tableDoc.TableKind == ETranslationTableKind.Dynamic)
                     {
                         var container = GetContainer(settings, _containers);
                         DataloadRunner runner = new DataloadRunner(settings, _config, this);
@@ -467,7 +467,7 @@ namespace IxbeDor.Insight.DashboardServer
                 {
                     TranslationTable table;
                     if (_repository.TryLoadDocument(translationRef.Id, translationRef.Name, out table) &&
-                        table.TableKind == ETranslationTableKind.DateStampTable)
+                        table.TableKind == ETranslationTableKind.Dynamic)
                     {
                         DataSource dataSource = null;
                         if (Config.Connections.ContainsKey(translationRef.ConnectionId))
@@ -691,7 +691,7 @@ namespace IxbeDor.Insight.DashboardServer
                         if (executer.ExecutionPlan != null && _settings.SaveValues)
                             Utils.FillData(Config, executer.ExecutionPlan.Id, executer.ExecutionPlan.Name, executer.Settings.EndDate, executer.Settings.EndDate, "Default", executer.ExecutionPlan.Scheduling.SaveLastEventTimeAsFrom);
                         var message = "Task executed." + Environment.NewLine + Statistics;
-                        ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Message, message, EAdditionInfoType.LoggerLog)
+                        ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Message, message, EAdditionInfoType.TaskSummary)
                         {
                             AdditionInformation = ServerLoggerWrap.GetAdditionString(typeof(EngineStatistics), Statistics)
                         });
@@ -851,7 +851,7 @@ namespace IxbeDor.Insight.DashboardServer
             container.DatLoadTime = DateTime.Now;
             columns.Add(new ColumnValue(DbType.Guid, rowId, "RowId", false));
             columns.Add(new ColumnValue(DbType.Guid, batchId, "BatchId", false));
-            columns.Add(new ColumnValue(DbType.String, EDataLoadStatus.Processing.ToString(), "Status", false));
+            columns.Add(new ColumnValue(DbType.String, EDataLoadStatus.Started.ToString(), "Status", false));
             columns.Add(new ColumnValue(DbType.DateTime, container.DatLoadTime, "Date", false));
             columns.Add(new ColumnValue(DbType.String, container.ObjectType, "ObjectType", false));
             columns.Add(new ColumnValue(DbType.String, container.Name, "Name", true));
@@ -980,7 +980,7 @@ namespace IxbeDor.Insight.DashboardServer
         {
             UpdateMetadataInf(new List<ColumnValue>
                               {
-                                  new ColumnValue(DbType.String, EDataLoadStatus.Skipped.ToString(), "Status", false),
+                                  new ColumnValue(DbType.String, EDataLoadStatus.Canceled.ToString(), "Status", false),
                                   new ColumnValue(DbType.String, span.ToString(), "ExecutionTime", false)
                               }, new ColumnValue(DbType.Guid, rowId, "RowId", false));
         }

@@ -272,7 +272,7 @@ namespace IxbeDor.Insight.DashboardServer
 			container.EndOverwriteDate = overwriteEndDate;
 
 			var mode = task.KpiSetting.Template.StorageSettings.SaveToMetricsMart;
-			if (mode == EEventSavingMode.Settings || mode == EEventSavingMode.Overwrite)
+			if (mode == EEventSavingMode.Save || mode == EEventSavingMode.Overwrite)
 			{
 				// Only these saving modes purge the overwrite range before loading.
 				container.OverwriteCount += DeleteOldItems(task, container);

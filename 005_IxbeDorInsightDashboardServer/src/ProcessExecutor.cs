@@ -49,7 +49,7 @@ namespace IxbeDor.Insight.DashboardServer
                 {
                     ProcessLoadResult result;
 
-                    LogItem itemStart = new LogItem( EMessageLevel.MessagesAsCodes, $"Begin calculation of process \"{task.Process.Name}\".");
+                    LogItem itemStart = new LogItem( EMessageLevel.Info, $"Begin calculation of process \"{task.Process.Name}\".");
                     ServerLoggerWrap.AddToLog(itemStart);
 
                     id = NewSQLAdapter.AddMetaDataInfo(executionContainer, infoContainer, Step, null);
@@ -66,9 +66,9 @@ namespace IxbeDor.Insight.DashboardServer
 
                     Adapter.UpdateMetadataInfQuery(infoQuery, new List<SqlParam>(), id);
 
-                    LogItem itemEnd = new LogItem( EMessageLevel.MessagesAsCodes, infoQuery);
+                    LogItem itemEnd = new LogItem( EMessageLevel.Info, infoQuery);
                     ServerLoggerWrap.AddToLog(itemEnd);
-                    LogItem itemTime = new LogItem(EMessageLevel.MessagesAsCodes,
+                    LogItem itemTime = new LogItem(EMessageLevel.Info,
                         string.Format(Resource.TaskFinish, sw.Elapsed));
                     ServerLoggerWrap.AddToLog(itemTime);
                     NewSQLAdapter.UpdateMetadataInfSuccess(infoContainer, sw.Elapsed, id);

@@ -127,7 +127,7 @@ namespace IxbeDor.Insight.DashboardServer
             if (!this._container.StartDateAllreadySet && this._container.Settings.UseHistoryDate)
             {
                 Scheduling scheduling = this.ExecutionPlan == null ? null : this.ExecutionPlan.Scheduling;
-                if (!this.Config.HistoryValueExists(this._record.Id, information.Connection.ConnectionString) && this._container.Settings.EndDate != DateTime.MinValue && scheduling != null && scheduling.SheduleType == SchedulingType.ByTime)
+                if (!this.Config.HistoryValueExists(this._record.Id, information.Connection.ConnectionString) && this._container.Settings.EndDate != DateTime.MinValue && scheduling != null && scheduling.SheduleType == SchedulingType.InTime)
                     this._task.TimeInterval.First = this._container.Settings.StartDate;
                 else
                     this._task.TimeInterval.First = this.Config.GetHistoryValue(this._record.Id, this._container.Settings.EndDate, scheduling, information.Connection.ConnectionString);
@@ -175,8 +175,8 @@ namespace IxbeDor.Insight.DashboardServer
             // A ConnectionId is set only when several connections are linked by id and a
             // non-default key query exists. A DirectQuery key uses the key query text as the id.
             // Otherwise the key query is run on the connection and its scalar result is the id.
-            if (!this._dataSource.IsMultipleConnection || this._dataSource.KeyQueryType == EKeyQueryType.Default || !this._connectionIdLinked) return;
-            this._request.ConnectionId = this._dataSource.KeyQueryType == EKeyQueryType.DirectQuery ? information.KeyQuery : SqlDirectQueryExecutor.ExecuteScalar(information.Connection, information.KeyQuery);
+            if (!this._dataSource.IsMultipleConnection || this._dataSource.KeyQueryType == EKeyQueryType.None || !this._connectionIdLinked) return;
+            this._request.ConnectionId = this._dataSource.KeyQueryType == EKeyQueryType.Constant ? information.KeyQuery : SqlDirectQueryExecutor.ExecuteScalar(information.Connection, information.KeyQuery);
         }
 
         public override void LoadData(ConnectionContainer connection)
@@ -213,7 +213,7 @@ namespace IxbeDor.Insight.DashboardServer
             }
             // Record times are stored before save errors are checked, so they are kept even when
             // this method throws.
-            this._container.StoreRecordTimes(this._result, this._infoContainer);
+            this._container.StoreRecordInformation(this._result, this._infoContainer);
             if (this._saver.HasErrors)
             {
                 // A deadlock is rethrown unwrapped so it can still be recognized as one. Any other
@@ -277,9 +277,9 @@ namespace IxbeDor.Insight.DashboardServer
                 this._rowIds[this._rowId].Second = this._task.TimeInterval.Second;
                 this._rowIds[this._rowId].Connection = connection.Connection.ConnectionString;
             }
-            // In Replace failure mode, success is written per connection here. OnFinally then
+            // In All failure mode, success is written per connection here. OnFinally then
             // records only the execution time.
-            if (this._dataSource.IsMultipleConnection && this._dataSource.FailureCondition == EConnectionFailure.Replace)
+            if (this._dataSource.IsMultipleConnection && this._dataSource.FailureCondition == EConnectionFailure.All)
                 NewSQLAdapter.UpdateMetadataInfSuccess(this._infoContainer, this._watch.Elapsed, this._rowId);
             this._allConnectionFailed = false;
             this._firstRun = false;
@@ -290,10 +290,10 @@ namespace IxbeDor.Insight.DashboardServer
             ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Error, exception.Message, exception));
             this._infoContainer.Error = exception;
             this._task.LastException = exception;
-            // In Replace failure mode only the current metadata row is marked failed and false is
+            // In All failure mode only the current metadata row is marked failed and false is
             // returned. In every other mode every row of this run is marked failed and true is
             // returned.
-            if (this._dataSource.IsMultipleConnection && this._dataSource.FailureCondition == EConnectionFailure.Replace)
+            if (this._dataSource.IsMultipleConnection && this._dataSource.FailureCondition == EConnectionFailure.All)
             {
                 NewSQLAdapter.UpdateMetadataInfError(exception, this._rowId, this._watch.Elapsed, this._container, this._infoContainer, this.Step);
                 return false;
@@ -395,10 +395,10 @@ namespace IxbeDor.Insight.DashboardServer
             if (this._rebuildIndexes)
                 this._dataLoad.SwitchExistIndexesByTableNames((IEnumerable<string>)new string[1] { this._tableWithData.GetDBTableName(this._connection) }, true, true);
             TimeSpan elapsed = this._watch.Elapsed;
-            // Success per row is written only when not in Replace mode, since Replace mode already
+            // Success per row is written only when not in All mode, since All mode already
             // wrote it in EndLoad. Otherwise, including on failure, only the execution time of the
             // current row is updated.
-            if (this._isSuccess && this._dataSource.FailureCondition != EConnectionFailure.Replace)
+            if (this._isSuccess && this._dataSource.FailureCondition != EConnectionFailure.All)
             {
                 foreach (KeyValuePair<Guid, MultiConnectionContainer> rowId in this._rowIds)
                     NewSQLAdapter.UpdateMetadataInfSuccess(this._infoContainer, elapsed, rowId.Key);

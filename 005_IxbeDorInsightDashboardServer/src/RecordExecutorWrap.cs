@@ -60,7 +60,7 @@ namespace IxbeDor.Insight.DashboardServer
 					                  new SqlParam("<ToDate>", _job.EndDate, DbType.DateTime)
 				                  };
 
-				Config.ReadersManager.ExecuteCaches(ECreateLifecycle.Job, eventsToProcess, baseQueryParams); //optimization
+				Config.ReadersManager.ExecuteCaches(ECreateLifecycle.OnBatchStart, eventsToProcess, baseQueryParams); //optimization
 
 				//it is better if ExecutorWithRewrite was not abstract class so it could be created separately and not through inheritance but now this solution is also possible, however ugly
 				FilterTasks(Tasks);
@@ -68,7 +68,7 @@ namespace IxbeDor.Insight.DashboardServer
 
                 RunExtractors(sortedEvents);
 
-				Config.ReadersManager.ClearCache(EExpireLifecycle.Job, eventsToProcess);
+				Config.ReadersManager.ClearCache(EExpireLifecycle.OnBatchEnd, eventsToProcess);
 
 				ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Debug, string.Format(Resource.TaskFinish, DateTime.Now - startTime)));
 			}
@@ -153,7 +153,7 @@ namespace IxbeDor.Insight.DashboardServer
 				container.TempTableName = tableDescriptionTemp.GetDBTableName(connectionInformation);
 				
 				var realParams = GetParameters(new DateTimeInterval(task.TimeInterval.First, task.TimeInterval.Second));
-				Config.ReadersManager.ExecuteCaches(ECreateLifecycle.Event,
+				Config.ReadersManager.ExecuteCaches(ECreateLifecycle.OnFirstUse,
 													new List<Guid>
 													{
 														record.Id
@@ -218,7 +218,7 @@ namespace IxbeDor.Insight.DashboardServer
 							if (!Config.HistoryValueExists(record.Id, connection.Connection.ConnectionString) &&
 								_container.Settings.EndDate != DateTime.MinValue &&
 								scheduling != null &&
-								scheduling.SheduleType == SchedulingType.OnHold)
+								scheduling.SheduleType == SchedulingType.Off)
 							{
 								task.TimeInterval.First = _container.Settings.StartDate;
 							}
@@ -264,7 +264,7 @@ namespace IxbeDor.Insight.DashboardServer
 							// ReturnValue uses the key query text itself as the connection id.
 							// Other key query types run the query against the connection and take
 							// the scalar result.
-							request.ConnectionId = dataSource.KeyQueryType == EKeyQueryType.ReturnValue
+							request.ConnectionId = dataSource.KeyQueryType == EKeyQueryType.Constant
 														? connection.KeyQuery
 														: SqlDirectQueryExecutor.ExecuteScalar(connection.Connection, connection.KeyQuery);
 						}
@@ -283,7 +283,7 @@ namespace IxbeDor.Insight.DashboardServer
 							Config.RProvider.CalculateRFunctions(project, tableDescriptionTemp.GetSqlTable(), "__ID", functionMappings.RFunctionMappings);
 						}
 
-						_container.StoreRecordTimes(executeInfo, container);
+						_container.StoreRecordInformation(executeInfo, container);
 	 
 
 
@@ -358,7 +358,7 @@ namespace IxbeDor.Insight.DashboardServer
 
 						// Multi-connection loads with CancelExecution mark success only after all
 						// connections finish, in the loop further below.
-						if (dataSource.FailureCondition == EConnectionFailure.IgnoreFailure || !dataSource.IsMultipleConnection)
+						if (dataSource.FailureCondition == EConnectionFailure.All || !dataSource.IsMultipleConnection)
 						{
 							//we don't need to update metadata only for multiconnection with "Cancel execution if failure occurs" option selected;
 							//for other cases we need to update such statistic as time of execution of this step on remote server 
@@ -380,7 +380,7 @@ namespace IxbeDor.Insight.DashboardServer
 						// failure.
 						if (dataSource.IsMultipleConnection)
 						{
-							if (dataSource.FailureCondition == EConnectionFailure.CancelExecution)
+							if (dataSource.FailureCondition == EConnectionFailure.Any)
 							{
 								foreach (var multiConnectionContainer in multiConnectionContainers)
 								{
@@ -395,11 +395,11 @@ namespace IxbeDor.Insight.DashboardServer
 }
 }
                 }
-                Config.ReadersManager.ClearCache(EExpireLifecycle.Event, new List<Guid> { record.Id }); //optimization - clear cache
+                Config.ReadersManager.ClearCache(EExpireLifecycle.AfterUse, new List<Guid> { record.Id }); //optimization - clear cache
 
 				// When every connection failed under IgnoreFailure, this throw goes to the outer
 				// catch, so the final insert and history updates never run.
-				if (dataSource.IsMultipleConnection && dataSource.FailureCondition == EConnectionFailure.IgnoreFailure && flagAllConnectionsHasErrors)
+				if (dataSource.IsMultipleConnection && dataSource.FailureCondition == EConnectionFailure.All && flagAllConnectionsHasErrors)
 				{
 					throw new Exception();
 				}
@@ -433,7 +433,7 @@ namespace IxbeDor.Insight.DashboardServer
 					bool isFailedStatus = true;
 					foreach (KeyValuePair<Guid, MultiConnectionContainer> info in multiConnectionContainers)
 					{
-						if (isFailedStatus || dataSource.IsMultipleConnection && dataSource.FailureCondition == EConnectionFailure.CancelExecution)
+						if (isFailedStatus || dataSource.IsMultipleConnection && dataSource.FailureCondition == EConnectionFailure.Any)
 						{
 							NewSQLAdapter.UpdateMetadataInfSuccess(container, sw.Elapsed, info.Key);
 							isFailedStatus = false;
@@ -509,9 +509,9 @@ namespace IxbeDor.Insight.DashboardServer
 			var from = GetDeleteRange(container, out to, task);
 			container.StartOverwriteDate = from;
 			container.EndOverwriteDate = to;
-			// Old rows in the range are deleted only in SkipIterationIfEventExist mode. The range
+			// Old rows in the range are deleted only in Overwrite mode. The range
 			// is always stored on the container.
-			if (task.Record.SaveEventToRepository == EEventSavingMode.SkipIterationIfEventExist)
+			if (task.Record.SaveEventToRepository == EEventSavingMode.Overwrite)
 			{
 				container.OverwriteCount = DeleteOldItems(task, container);
 			}
@@ -519,7 +519,7 @@ namespace IxbeDor.Insight.DashboardServer
 
 		protected override void AfterExecute(Task task, InfoContainer container)
 		{
-			if (task.Record.SaveEventToRepository == EEventSavingMode.SkipIterationIfEventExist)
+			if (task.Record.SaveEventToRepository == EEventSavingMode.Overwrite)
 			{
 				var storableDocument = task.Record as IStorableDocument;
 				if (storableDocument != null)

@@ -63,7 +63,7 @@ namespace IxbeDor.Insight.DashboardServer
                 {
                     startDate = TimeIntervalUtils.MoveTimeInterval(Plan.Scheduling.IntervalType, Plan.Scheduling.IntervalValue, endDate, false);
                 }
-                if (Plan.Scheduling.SheduleType == SchedulingType.Daily)
+                if (Plan.Scheduling.SheduleType == SchedulingType.InTime)
                 {
                     startDate = endDate.AddDays(-1);
                 }

@@ -44,14 +44,14 @@ namespace IxbeDor.Insight.DashboardServer
         private readonly BatchResultsNotificationTool _batchResultsNotificationTool;
         private readonly SchedulerConfiguration _description;
 
-        private IReadDocumentStorage _storage;
+        private IDocumentStorage _storage;
         private readonly ProjectDefinition _project;
         public readonly DateTimeOffset DataloadTime;
         private SolutionConfiguration _configuration;
         private User _user;
         private string _tenantFolder;
 
-        public SQLConfig(IReadDocumentStorage storage, JobSettings settings,
+        public SQLConfig(IDocumentStorage storage, JobSettings settings,
             ProjectDefinition project, IEnumerable<KeyValuePair<Guid, ExternalProgram>> externalPrograms)
         {
 
@@ -231,7 +231,7 @@ namespace IxbeDor.Insight.DashboardServer
 
         public BatchResultsNotificationTool BatchResultsNotificationTool => _batchResultsNotificationTool;
 
-        public IReadDocumentStorage Repository
+        public IDocumentStorage Repository
         {
             get => _storage;
             set => _storage = value;
@@ -311,7 +311,7 @@ namespace IxbeDor.Insight.DashboardServer
                         if (scheduling.SheduleType == SchedulingType.Interval)
                             return TimeIntervalUtils.MoveTimeInterval(scheduling.IntervalType, scheduling.IntervalValue,
                                 currentTime);
-                        if (scheduling.SheduleType == SchedulingType.Daily)
+                        if (scheduling.SheduleType == SchedulingType.InTime)
                             return currentTime.AddDays(-1);
                     }
 

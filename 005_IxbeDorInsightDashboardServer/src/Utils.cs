@@ -33,7 +33,7 @@ namespace IxbeDor.Insight.DashboardServer
             {
                 // Throws if states.First isn't in config.Documents.
                 var documentName = config.Documents[states.First].Name;
-                if (saveLastEventTimeAsFrom == LastEventTime.LastEventOfPreviousRun)
+                if (saveLastEventTimeAsFrom == LastEventTime.LastRecordTime)
                 {
                     if (states.Second.HasValue)
                     {
@@ -56,7 +56,7 @@ namespace IxbeDor.Insight.DashboardServer
         {
             lock (_lockObject)
             {
-                if (saveLastEventTimeAsFrom == LastEventTime.LastEventOfPreviousRun)
+                if (saveLastEventTimeAsFrom == LastEventTime.LastRecordTime)
                 {
                     config.SaveHistoryData(id, name, date, connectionId);
                     return;

@@ -240,6 +240,24 @@ namespace IxbeDor.Insight.Storage
 		}
 
 		/// <summary>
+		/// Forgets a document's temporary table (its data is in its own table again).
+		/// </summary>
+		public void RemoveOnDemandTable(IIdentifiable document)
+		{
+			lock (_onDemandTables)
+				_onDemandTables.Remove(document.Id);
+		}
+
+		/// <summary>
+		/// The run's metadata containers (a snapshot of Times).
+		/// </summary>
+		public InfoContainer[] GetTimes()
+		{
+			lock (this)
+				return new List<InfoContainer>(_times.Values).ToArray();
+		}
+
+		/// <summary>
 		/// The temporary tables registered so far (a snapshot).
 		/// </summary>
 		public OnDemandTables GetOnDemandTables()

@@ -17,6 +17,11 @@ namespace IxbeDor.Insight.Storage
         ExecutionStep Step { get; set; }
 
         /// <summary>
+        /// Gets the tasks (documents) the executor runs.
+        /// </summary>
+        System.Collections.Generic.List<Task> Tasks { get; }
+
+        /// <summary>
         /// Performs entity execution.
         /// </summary>
         /// <param name="executionContainer">Execution Container</param>

@@ -34,7 +34,7 @@ namespace IxbeDor.Insight.Storage
 		private EExecuteObject _documentType;
 		private Dictionary<string, Pair<DateTime, DateTime>> _recordTimes = new Dictionary<string, Pair<DateTime, DateTime>>();
 
-		public InfoContainer(EExecuteObject documentType, Guid objectId)
+		public InfoContainer(EExecuteObject documentType, Guid objectId = default(Guid))
 		{
 			_documentType = documentType;
 			_objectId = objectId;
@@ -107,6 +107,13 @@ namespace IxbeDor.Insight.Storage
 			get { return _name; }
 			set { _name = value; }
 		}
+
+		/// <summary>
+		/// The temporary table the document's rows were loaded into before they were moved to
+		/// its own table (empty when none was used).
+		/// </summary>
+		[DataMember]
+		public string TempTableName { get; set; }
 
 		[DataMember]
 		public Guid ObjectId

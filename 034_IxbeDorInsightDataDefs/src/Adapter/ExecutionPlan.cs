@@ -25,6 +25,10 @@ namespace IxbeDor.Insight.DataDefs.Adapter
     [KnownType(typeof(RunFtpDownloaderTaskStep))]
     [KnownType(typeof(RunFileParserJobStep))]
     [KnownType(typeof(RunExternalProgramStep))]
+    [KnownType(typeof(ExecutionPlanStep))]
+    [KnownType(typeof(QueryExecutionStep))]
+    [KnownType(typeof(TranslationTableExecutionStep))]
+    [KnownType(typeof(ProcessExecutionStep))]
     [XmlInclude(typeof(CodeExecutionStep))]
     [XmlInclude(typeof(DataDeleteStep))]
     [XmlInclude(typeof(RemoveInvalidRowStep))]
@@ -35,6 +39,10 @@ namespace IxbeDor.Insight.DataDefs.Adapter
     [XmlInclude(typeof(RunFtpDownloaderTaskStep))]
     [XmlInclude(typeof(RunFileParserJobStep))]
     [XmlInclude(typeof(RunExternalProgramStep))]
+    [XmlInclude(typeof(ExecutionPlanStep))]
+    [XmlInclude(typeof(QueryExecutionStep))]
+    [XmlInclude(typeof(TranslationTableExecutionStep))]
+    [XmlInclude(typeof(ProcessExecutionStep))]
     [DocumentSerialization(DocumentSerializationEngine.Xml, Category = "ExecutionPlan", DocumentBuilder = typeof(ExecutionPlanBuilder))]
     public class ExecutionPlan : DocumentBase, IIdentifiable, IDocumentMarker
     {

@@ -314,6 +314,32 @@ namespace IxbeDor.Insight.DataDefs.Adapter
             set => _password = value;
         }
 
+        /// <summary>
+        /// The plan step a rerun resumes at; empty: the plan runs from its first step.
+        /// </summary>
+        [DataMember]
+        public string StepName { get; set; }
+
+        /// <summary>
+        /// Names of the documents of StepName that already ran; a rerun skips them.
+        /// </summary>
+        [DataMember]
+        public List<string> ExecutedDocuments { get; set; } = new List<string>();
+
+        /// <summary>
+        /// Metadata rows of the run being resumed, by document name ("__Step__" + name for a
+        /// step); the rerun of StepName updates these rows instead of adding new ones.
+        /// </summary>
+        [DataMember]
+        public Dictionary<string, Guid> LogIds { get; set; } = new Dictionary<string, Guid>();
+
+        /// <summary>
+        /// StartDate and EndDate were given for this run; otherwise the plan's scheduling and
+        /// history dates decide them.
+        /// </summary>
+        [DataMember]
+        public bool DateIntervalIsDefined { get; set; }
+
         [DataMember]
         public List<Guid> EventIds
         {

@@ -54,6 +54,21 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         }
 
         /// <summary>
+        /// The holder's time dimension (the item TimeDimensionId names), or null.
+        /// </summary>
+        public static DimensionItem Time(this IDimensionItemsHolder source)
+        {
+            if (source == null)
+                throw new ArgumentNullException("source");
+
+            var key = source.TimeDimensionId;
+
+            return (string.IsNullOrEmpty(key) || source.Items == null || !source.Items.Contains(key))
+                ? null
+                : source.Items[key];
+        }
+
+        /// <summary>
         /// Editing is allowed only for the two listed saving modes. Beyond that, the document needs
         /// at least one editable item and at least one key-field item. These may be different
         /// items.

@@ -26,5 +26,15 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         [DataMember]
         [XmlAttribute]
         bool IsDirectQuery { get; set; }
+
+        /// <summary>
+        /// How the document's rows are saved (not at all, appended, overwritten, on demand).
+        /// </summary>
+        EEventSavingMode SaveEventToRepository { get; }
+
+        /// <summary>
+        /// Whether the indexes of the document's table are rebuilt around a load.
+        /// </summary>
+        bool RebuildIndexes { get; }
     }
 }

@@ -76,6 +76,10 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
 			get { return false; }
 		}
 
+		EEventSavingMode IDBMappingDocument.SaveEventToRepository => EEventSavingMode.OnDemand;
+
+		bool IDBMappingDocument.RebuildIndexes => false;
+
 		bool IDBMappingDocument.IsDirectQuery
 		{
 			get { return false; }

@@ -127,6 +127,13 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
       get { return false; }
     }
 
+    /// <summary>
+    /// Stored rows follow the storage settings; without them the metric is calculated on demand.
+    /// </summary>
+    EEventSavingMode IDBMappingDocument.SaveEventToRepository => StorageSettings == null ? EEventSavingMode.OnDemand : StorageSettings.SaveToMetricsMart;
+
+    bool IDBMappingDocument.RebuildIndexes => false;
+
     [XmlIgnore]
     bool IDBMappingDocument.IsDirectQuery {
       get { return false; }

@@ -89,6 +89,11 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
       get { return false; }
     }
 
+    /// <summary>
+    /// Stored rows follow the storage settings; without them the metric is calculated on demand.
+    /// </summary>
+    EEventSavingMode IDBMappingDocument.SaveEventToRepository => StorageSettings == null ? EEventSavingMode.OnDemand : StorageSettings.SaveToMetricsMart;
+
     bool IDBMappingDocument.IsDirectQuery {
       get { return false; }
       // Setter ignores the value so the property always reads false.

@@ -112,6 +112,13 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
             get { return false; }
         }
 
+        /// <summary>
+        /// Rows are kept in the table's own table only when it stores its data.
+        /// </summary>
+        EEventSavingMode IDBMappingDocument.SaveEventToRepository => StoreDataToDatabase ? EEventSavingMode.Save : EEventSavingMode.DontSave;
+
+        bool IDBMappingDocument.RebuildIndexes => false;
+
         [XmlIgnore]
         public bool IsDirectQuery { get; set; }
 

@@ -334,6 +334,18 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.DBMappings
         }
 
         /// <summary>
+        /// Whether a link of any source (root or joined) reads the given source field (a table
+        /// field or a derived field of that name).
+        /// </summary>
+        public bool HasFindFromSourceMapping([NotNull] string sourceField)
+        {
+            if (sourceField == null) throw new ArgumentNullException("sourceField");
+
+            return RootSources.TreeAsEnumerable(sources => sources.JoinedSources).SelectMany(source => source.Links)
+                .Any(link => sourceField.Equals(link.SourceField));
+        }
+
+        /// <summary>
         /// Gets <see cref="DBMappingSourceBase"/> by Alias or Name specified
         /// </summary>
         /// <param name="sourceId">Source Alias or Name</param>
