@@ -160,7 +160,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.Core
 				prepareImport.Item1.Invoke(prepareImport.Item2, new object[] {GetContainersOfCategory(prepareImport.Item3)});
 			}
 
-			var exportData = _document.ToString().DeserializeDataContract<ProjectExportData>();
+			var exportData = TypeConversion.DeserializeDataContract<ProjectExportData>(_document.ToString());
 
 			return exportData;
 		}

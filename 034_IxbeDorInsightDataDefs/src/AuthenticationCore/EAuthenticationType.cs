@@ -54,6 +54,21 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         /// Nobody may open the object (a new view, until the administrator chooses how users
         /// authenticate for it).
         /// </summary>
-        Deny
+        Deny,
+
+        /// <summary>
+        /// The login parameters the calling project passes decide the user and roles.
+        /// </summary>
+        ProjectParameters,
+
+        /// <summary>
+        /// Single sign-on.
+        /// </summary>
+        SingleSignOn,
+
+        /// <summary>
+        /// Single sign-on together with the project's login parameters.
+        /// </summary>
+        SSOwithProjectParameters
     }
 }
