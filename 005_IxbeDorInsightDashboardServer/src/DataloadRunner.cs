@@ -80,7 +80,7 @@ namespace IxbeDor.Insight.DashboardServer
         private ExecutionContainer _container;
         private List<Task> _tasks = new List<Task>();
 
-        public DataloadRunner(JobSettings job, SQLConfig config, NewSQLAdapter adapter, ExecutionStep step)
+        public DataloadRunner(JobSettings job, SQLConfig config, NewSQLAdapter adapter, ExecutionStep step = null)
         {
             this._job = job;
 
@@ -265,7 +265,7 @@ namespace IxbeDor.Insight.DashboardServer
 
                 // Parallel only if every source is a plain table or is itself stored to the
                 // database.
-                return document.DBMapping.RootSources.TreeAsEnumerable(@base => @base.JoinedSources).All((b) => b.SourceDocument.Document is DataSourceTable || b.SourceDocument.Document.StoreDataToDatabase);
+                return document.DBMapping.RootSources.TreeAsEnumerable(@base => @base.JoinedSources).All((b) => b.SourceDocument.Document is DataSourceTable || ((IDimensionItemsHolder)b.SourceDocument.Document).StoreDataToDatabase);
             }
 
             return false;
@@ -470,12 +470,12 @@ namespace IxbeDor.Insight.DashboardServer
                 {
                     ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Message, "Begin process for document: " + task.Document.Name));
 
-                    List<ParameterContainer> paramsContainers = executor.GetParameters(new DateTimeInterval(task.TimeInterval.First, task.TimeInterval.Second));
+                    List<ParameterContainer> paramsContainers = executor.GetParameters(new IxbeDor.Insight.Common.TypeUtils.DateTimeInterval(task.TimeInterval.First, task.TimeInterval.Second));
 
                     _config.ReadersManager.ExecuteCaches(ECreateLifecycle.OnFirstUse, new List<Guid>() { task.Document.Id },
                         QueryUtils.ConvertParamFromContainer(paramsContainers));
 
-                    Action action = executor.DeleteLoadedData;
+                    Action<Exception> action = exception => executor.DeleteLoadedData();
 
                     if (!executor.Initialize())
                     {
@@ -522,7 +522,7 @@ namespace IxbeDor.Insight.DashboardServer
                                 }
                             }
                         }
-                    }, (IDbConnection)null, action);
+                    }, (IDbConnection)null, onError: action);
 
                     executor.AfterLoadAll();
 

@@ -195,7 +195,7 @@ namespace IxbeDor.Insight.DashboardServer
             var dbMappingSource = p.Item3;
             // Reuses a dimension that already loads this field unchanged, so the column is not
             // loaded twice.
-            var existingLink = dbMappingSource.Links.FirstOrDefault(link => link.SourceField == dbField.Id && !link.HasTransformation);
+            var existingLink = dbMappingSource.Links.FirstOrDefault(link => link.SourceField == dbField.Id && !link.HasTransformation());
             string newFieldName = existingLink != null ? DataLoadDocument.Items.FirstOrDefault(item => item.Id == existingLink.TargetItem)?.DBName : null;
             if (newFieldName is null)
             {
@@ -327,7 +327,7 @@ namespace IxbeDor.Insight.DashboardServer
         {
             // ConstantDocument references are passed to DeepCloneOrNull as a type to leave out of
             // the deep copy.
-            return expression.DeepCloneOrNull(typeof(ConstantDocument));
+            return CloneUtils.DeepCloneOrNull(expression, typeof(ConstantDocument));
         }
 
         public static bool HasExternalConnections(IDBMappingDocument document)

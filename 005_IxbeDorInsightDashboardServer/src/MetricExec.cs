@@ -309,7 +309,7 @@ namespace IxbeDor.Insight.DashboardServer
                 ConnectionManager.OpenConnection(connection2, from);
                 var parameters = QueryUtils.ConvertParamToContainer(sqlParameters2Execution);
                 BaseExternalDataProvider.PrintLog(sqlFastQuery, sqlParameters2Execution, from);
-                using (var dataReader = connection2.ExecuteReader(from, sqlFastQuery, parameters))
+                using (var dataReader = QueryUtils.ExecuteReader(connection2, from, sqlFastQuery, parameters))
                 {
                     while (dataReader.Read())
                     {

@@ -448,7 +448,7 @@ namespace IxbeDor.Insight.DashboardServer
             {
                 var fileParserStep = (RunFileParserJobStep)step;
                 var exec = new RunFileParserJobStepExecutor(fileParserStep, container.Settings, _config, this);
-                exec.Tasks.AddRange(fileParserStep.Batches.Select(reference => new global::IxbeDor.Insight.Storage.Task(reference.Id) { EventName = reference.Name, Reference = reference }));
+                exec.Tasks.AddRange(fileParserStep.Batches.Select(reference => new global::IxbeDor.Insight.Storage.Task(reference.Item1) { EventName = reference.Item2, Reference = new ExecutionStepDocumentReference { Id = reference.Item1, Name = reference.Item2 } }));
                 container.Executers.Add(exec);
                 return;
             }
@@ -456,7 +456,7 @@ namespace IxbeDor.Insight.DashboardServer
             {
                 var taskStep = (RunFtpDownloaderTaskStep)step;
                 var exec = new RunFtpDownloaderTaskStepExecutor(taskStep, plan, container.Settings, _config, this);
-                exec.Tasks.AddRange(taskStep.Tasks.Select(reference => new global::IxbeDor.Insight.Storage.Task(reference.Id) { EventName = reference.Name, Reference = reference }));
+                exec.Tasks.AddRange(taskStep.Tasks.Select(reference => new global::IxbeDor.Insight.Storage.Task(reference.Item1) { EventName = reference.Item2, Reference = new ExecutionStepDocumentReference { Id = reference.Item1, Name = reference.Item2 } }));
                 container.Executers.Add(exec);
                 return;
             }
@@ -586,7 +586,6 @@ namespace IxbeDor.Insight.DashboardServer
                 // A fresh DataSource is built so that the replacement is not the repository's
                 // connection document itself. Connections is copied by reference.
                 DataSource anotherConnection = new DataSource {   Id = dataBaseDocument.Id,
-                                                                  IsMultipleConnection = dataBaseDocument.IsMultipleConnection,
                                                                   KeyQueryReturnType = dataBaseDocument.KeyQueryReturnType,
                                                                   KeyQueryType = dataBaseDocument.KeyQueryType,
                                                                   TimeShift = dataBaseDocument.TimeShift,
@@ -734,7 +733,7 @@ namespace IxbeDor.Insight.DashboardServer
                     var times = executer.GetTimes();
                     ServerLoggerWrap.AddToLog(new LogItem(
                             EMessageLevel.Warning,
-                            message: ex.Message));
+                            shortDescription: ex.Message));
                     if (ex.NotificationType != ENotificationType.None && executer.ExecutionPlan != null && !string.IsNullOrEmpty(executer.ExecutionPlan.Name))
                     {
                         if (ex.NotificationType == ENotificationType.Success)
@@ -758,7 +757,7 @@ namespace IxbeDor.Insight.DashboardServer
                 {
                     ServerLoggerWrap.AddToLog(new LogItem(
                             EMessageLevel.Error,
-                            message: ex.Message,
+                            shortDescription: ex.Message,
                             exception: ex.InnerException ?? ex));
                     if (executer.ExecutionPlan != null && !string.IsNullOrEmpty(executer.ExecutionPlan.Name))
                     {
@@ -991,7 +990,7 @@ namespace IxbeDor.Insight.DashboardServer
         /// </summary>
         public void UpdateMetadataInfQuery(string sql, List<SqlParam> par, Guid rowId, bool isQuery)
         {
-            List<ParameterContainer> parameters = par.Select(parameter => new ParameterContainer(parameter.Name, parameter.Value, parameter.Type.GetColumnTypeKind().Value)).ToList();
+            List<ParameterContainer> parameters = par.Select(parameter => new ParameterContainer(parameter.Name, parameter.Value, TypeConversion.GetColumnTypeKind(parameter.Type).Value)).ToList();
             QueryInfo queryInfo = new QueryInfo(sql, parameters, isQuery);
             DataContractSerializer dcs = new DataContractSerializer(typeof(QueryInfo));
             var stringWriter = new System.IO.StringWriter();

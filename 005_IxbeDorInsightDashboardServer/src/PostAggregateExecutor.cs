@@ -82,7 +82,7 @@ namespace IxbeDor.Insight.DashboardServer
 					overrideMode = metricExecutionStep.RebuildIndexesMode == ERebuildIndexesMode.RebuildAll || metricExecutionStep.RebuildIndexesMode == ERebuildIndexesMode.UseRecordSettings && overrideMode;
 				// Existing indexes on the target table are switched off for the bulk work.
 				if (overrideMode)
-					loader.SwitchExistIndexesByTableNames(new[] {metricPool.Template.DBName}, overwrite: false, allSearchedTables: false);
+					loader.SwitchExistIndexesByTableNames(new[] {metricPool.Template.DBName}, isActiveState: false, rebuild: false);
 
 				try
 				{
@@ -109,7 +109,7 @@ namespace IxbeDor.Insight.DashboardServer
 				{
 					// In finally, so indexes are restored even when processing throws.
 					if (overrideMode)
-						loader.SwitchExistIndexesByTableNames(new[] { metricPool.Template.DBName }, overwrite: true, allSearchedTables: true);
+						loader.SwitchExistIndexesByTableNames(new[] { metricPool.Template.DBName }, isActiveState: true, rebuild: true);
 				}
 			}
 

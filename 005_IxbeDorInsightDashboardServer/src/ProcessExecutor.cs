@@ -23,7 +23,7 @@ namespace IxbeDor.Insight.DashboardServer
     {
         private static readonly ILog Logger = LogManager.GetLogger(typeof(ProcessExecutor));
 
-        public ProcessExecutor(JobSettings job, SQLConfig config, NewSQLAdapter adapter, ExecutionStep step)
+        public ProcessExecutor(JobSettings job, SQLConfig config, NewSQLAdapter adapter, ExecutionStep step = null)
             : base(job, config, adapter, step)
         {
 
@@ -64,7 +64,7 @@ namespace IxbeDor.Insight.DashboardServer
 
                     string infoQuery = $"Process {task.Process.Name} calculated: {result.SuccessfulSteps} steps processed ({result.FailedSteps} failed); {result.CreatedInstances} instances added, {result.UpdatedInstances} updated, {result.TimedoutInstances} marked as timed out at {sw.Elapsed}.";
 
-                    Adapter.UpdateMetadataInfQuery(infoQuery, new List<SqlParam>(), id);
+                    Adapter.UpdateMetadataInfQuery(infoQuery, new List<SqlParam>(), id, false);
 
                     LogItem itemEnd = new LogItem( EMessageLevel.Info, infoQuery);
                     ServerLoggerWrap.AddToLog(itemEnd);

@@ -53,7 +53,7 @@ namespace IxbeDor.Insight.DashboardServer
 			}
 			// The query and its values are stored in the run metadata before execution, so they
 			// are recorded even if execution fails.
-			Adapter.UpdateMetadataInfQuery(sql, rowParams, _rowId);
+			Adapter.UpdateMetadataInfQuery(sql, rowParams, _rowId, true);
 			// The affected-row count becomes the step result.
 			_count = _dataLoad.DirectExecuteNonQuery(sql, rowParams.ToColumnValueList());
 		}

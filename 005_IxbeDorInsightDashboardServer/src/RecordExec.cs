@@ -86,7 +86,7 @@ namespace IxbeDor.Insight.DashboardServer
             }
             // Column order must match what the saver writes. The record items come first, then
             // __BatchId for RecordDocument. __ID is prepended afterwards when R functions exist.
-            this._sqlColumns = this._record.Items.Select(item => new ColumnDescription(item.DBName, item.Type.ConvertToDbType())).ToList();
+            this._sqlColumns = this._record.Items.Select(item => new ColumnDescription(item.DBName, TypeConversion.ConvertToDbType(item.Type))).ToList();
             if (this._task.Document is RecordDocument)
                 this._sqlColumns.Add(new ColumnDescription("__BatchId", DbType.Guid));
             if (this._hasRFunction)
@@ -404,7 +404,7 @@ namespace IxbeDor.Insight.DashboardServer
                     NewSQLAdapter.UpdateMetadataInfSuccess(this._infoContainer, elapsed, rowId.Key);
             }
             else
-                NewSQLAdapter.UpdateMetadataInf((IEnumerable<ColumnValue>)new List<ColumnValue>()
+                NewSQLAdapter.UpdateMetadataInf(new List<ColumnValue>()
                 {
                     new ColumnValue(DbType.String, (object) elapsed.ToString(), "ExecutionTime")
                 }, new ColumnValue(DbType.Guid, (object) this._rowId, "RowId"));

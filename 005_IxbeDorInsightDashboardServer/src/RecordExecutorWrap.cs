@@ -188,7 +188,7 @@ namespace IxbeDor.Insight.DashboardServer
 				var multiConnectionContainers = new Dictionary<Guid, MultiConnectionContainer>();
 				bool flagAllConnectionsHasErrors = true;
 
-                List<ColumnDescription> columns = record.Items.Select(item => new ColumnDescription(item.DBName, item.Type.ConvertToDbType())).ToList();
+                List<ColumnDescription> columns = record.Items.Select(item => new ColumnDescription(item.DBName, TypeConversion.ConvertToDbType(item.Type))).ToList();
 				// __BatchId is always the last column. GetMaxDate and GetDateRange filter on
 				// Job.SessionId, which is presumably stored here as BatchId.
 				columns.Add(new ColumnDescription("__BatchId", DbType.Guid));

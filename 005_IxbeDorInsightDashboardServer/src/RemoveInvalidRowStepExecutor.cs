@@ -54,7 +54,7 @@ namespace IxbeDor.Insight.DashboardServer
                         continue; 
                     }
                     ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Info, "Begin delete orphaned Rows for document: " + item.Name));
-                    var dataLoad = ServiceProvider.GetService<IDataLoad>();
+                    var dataLoad = GlobalServiceProvider.GetService<IDataLoad>();
                     // The metadata record covers an unbounded interval because the delete is not
                     // limited to a date range.
                     inf.From = DateTimeInterval.InfinityFrom;

@@ -297,7 +297,7 @@ namespace IxbeDor.Insight.DashboardServer
         /// Returns the time from which the event reads data on this connection. Stored history
         /// always wins over the schedule-based fallback.
         /// </summary>
-        public DateTime GetHistoryValue(Guid eventId, DateTime currentTime, Scheduling scheduling, string connection)
+        public DateTime GetHistoryValue(Guid eventId, DateTime currentTime, Scheduling scheduling, string connection = "Default")
         {
             if (!_historyData.ContainsKey(eventId) || !_historyData[eventId].ContainsKey(connection))
             {

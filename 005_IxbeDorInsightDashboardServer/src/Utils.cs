@@ -66,7 +66,7 @@ namespace IxbeDor.Insight.DashboardServer
             }
         }
 
-        public static RowDataMappers CreateMapper(IDBMappingDocument[] documents, IReadDocumentStorage storage, JobSettings settings, ProjectDefinition projectDefinition)
+        public static RowDataMappers CreateMapper(IDBMappingDocument[] documents, IDocumentStorage storage, JobSettings settings, ProjectDefinition projectDefinition)
         {
             var mapperBuilder = new RowDataMappersBuilder(storage);
 

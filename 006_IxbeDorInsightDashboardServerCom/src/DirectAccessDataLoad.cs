@@ -314,7 +314,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
 			manager.SaveHistoryDate(item);
 		}
 
-		public void SwitchExistIndexesByTableNames(IEnumerable<string> tableName, bool isActiveState, bool rebuild)
+		public void SwitchExistIndexesByTableNames(IEnumerable<string> tableName, bool isActiveState, bool rebuild = false)
 		{
 			// Index switch messages, including failures, go to the server log at Info level.
 			Action<string, Exception> write = delegate (string message, Exception ex)

@@ -69,7 +69,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
         /// <summary>
         /// Applies one state to every named table; rebuild is passed along with the switch.
         /// </summary>
-        void SwitchExistIndexesByTableNames(IEnumerable<string> tableName, bool isActiveState, bool rebuild);
+        void SwitchExistIndexesByTableNames(IEnumerable<string> tableName, bool isActiveState, bool rebuild = false);
 
         DateTimeInterval GetDateRange(string tableName, Guid batchId, EColumnsScheme columnsScheme, string timeColumnName);
 

@@ -54,7 +54,7 @@ namespace IxbeDor.Insight.Storage
 			return true;
 		}
 
-		public void SaveAll(bool checkTimeoutAndCount)
+		public void SaveAll(bool checkTimeoutAndCount = false)
 		{
 			lock(this)
 			{

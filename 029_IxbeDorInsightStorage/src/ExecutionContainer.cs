@@ -30,7 +30,7 @@ namespace IxbeDor.Insight.Storage
 		private Guid _dataDBId;
 		private DataSource _dataDBInfo;
 		private LastEventTime _saveLastEventTimeAsFrom;
-		private HashSet<string> _createdRecordTable = new HashSet<string>();
+		private HashSet<TableDescription> _createdRecordTable = new HashSet<TableDescription>();
 		private readonly Dictionary<Guid, TableDescription> _onDemandTables = new Dictionary<Guid, TableDescription>();
 
 		public ExecutionContainer()
@@ -69,7 +69,7 @@ namespace IxbeDor.Insight.Storage
 			get { return _times; }
 		}
 
-		public HashSet<string> CreatedRecordTable
+		public HashSet<TableDescription> CreatedRecordTable
 		{
 			get { return _createdRecordTable; }
 			set { _createdRecordTable = value; }

@@ -81,10 +81,11 @@ namespace IxbeDor.Insight.DataDefs
         public bool KeepDate { get; set; }
 
         /// <summary>
-        /// The time of the last loaded event becomes the next run's from date.
+        /// What the next run's from date is taken from (the time of the last loaded event, or the
+        /// previous batch's time).
         /// </summary>
         [DataMember, XmlAttribute]
-        public bool SaveLastEventTimeAsFrom { get; set; }
+        public FileProcessor.LastEventTime SaveLastEventTimeAsFrom { get; set; }
 
         [DataMember, XmlAttribute]
         public bool CancelExecutionIfAnyStepFails { get; set; }

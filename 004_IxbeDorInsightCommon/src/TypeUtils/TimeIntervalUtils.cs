@@ -28,7 +28,7 @@ namespace IxbeDor.Insight.Common.TypeUtils
             return periodStartTime.Add(intervalLength);
         }
 
-        public static DateTime GetPeriodEndByPeriodStart(DateTime periodStartTime, ETimeInterval interval, int intervalsCount)
+        public static DateTime GetPeriodEndByPeriodStart(this DateTime periodStartTime, ETimeInterval interval, int intervalsCount)
         {
             switch (interval)
             {
@@ -54,7 +54,7 @@ namespace IxbeDor.Insight.Common.TypeUtils
             }
         }
 
-        public static DateTime GetPeriodStart(DateTime date, ETimeInterval interval, int intervalsCount, DayOfWeek firstDayOfWeek, DateTime? financialYearStart = null)
+        public static DateTime GetPeriodStart(this DateTime date, ETimeInterval interval, int intervalsCount, DayOfWeek firstDayOfWeek, DateTime? financialYearStart = null)
         {
             var start = NearestStartTime(date, interval, firstDayOfWeek, financialYearStart);
             // Counts back intervalsCount - 1 periods from the start of the period holding date, so
@@ -412,7 +412,7 @@ namespace IxbeDor.Insight.Common.TypeUtils
             return sb.ToString();
         }
 
-        public static DateTime RoundTo(DateTime eD, ETimeInterval intervalType)
+        public static DateTime RoundTo(this DateTime eD, ETimeInterval intervalType)
         {
             switch (intervalType)
             {

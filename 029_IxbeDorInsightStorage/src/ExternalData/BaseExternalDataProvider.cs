@@ -380,6 +380,14 @@ namespace IxbeDor.Insight.Storage.ExternalData
             }
         }
 
+        /// <summary>
+        /// The same, with the parameters in the SqlLayer form.
+        /// </summary>
+        public static void PrintLog(string query, List<IxbeDor.Insight.DBCore.SqlLayer.SqlParam> parameters, ConnectionInformation connectionInformation)
+        {
+            PrintLog(query, QueryUtils.ConvertParamToContainer(parameters), connectionInformation);
+        }
+
         public static void PrintLog(string query, List<ParameterContainer> parameters, ConnectionInformation connectionInformation)
         {
             StringBuilder strBuilder = new StringBuilder();

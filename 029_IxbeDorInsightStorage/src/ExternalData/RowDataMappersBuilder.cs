@@ -212,7 +212,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
         /// Compiles every accumulated source on each call, without the static cache, and loads a
         /// new assembly every time.
         /// </summary>
-        public RowDataMappers GetOrGenerateMapper(RecordDocument[] events)
+        public RowDataMappers GetOrGenerateMapper(IDBMappingDocument[] events)
         {
             GenerateRecordMapper(events);
             return new RowDataMappers(Assembly.Load(CreateAssembly()), _mappersDefinitions);
@@ -232,7 +232,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
         /// skipped, so the result can cover fewer records than requested. Records with no root
         /// sources are silently left out.
         /// </summary>
-        public void GenerateRecordMapper(RecordDocument[] events, Dictionary<Guid, DataRowMapper> mappers = null)
+        public void GenerateRecordMapper(IDBMappingDocument[] events, Dictionary<Guid, DataRowMapper> mappers = null)
         {
             foreach (var document in events)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData;
@@ -140,6 +141,14 @@ namespace IxbeDor.Insight.Storage.ExternalData.QueryOptimization
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The same, with the parameters in the SqlLayer form the data-load steps build.
+        /// </summary>
+        public void ExecuteCaches(ECreateLifecycle lifecycle, List<Guid> events, List<IxbeDor.Insight.DBCore.SqlLayer.SqlParam> parameters)
+        {
+            ExecuteCaches(lifecycle, events, parameters.Select(item => new SQLParameter(item.Name, item.Value, item.Type)).ToList());
         }
 
         /// <summary>
