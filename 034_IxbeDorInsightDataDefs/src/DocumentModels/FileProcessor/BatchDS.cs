@@ -5,6 +5,7 @@ using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.DataDefs.DAL;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.FileProcessor;
 
@@ -14,6 +15,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.FileProcessor
     /// A set of files loaded together (one job per run): which files, when it runs, and what is
     /// done when files are missing or fail to parse.
     /// </summary>
+    [DocumentSerialization(DocumentSerializationEngine.Xml, Category = "FileProviderBatch")]
     [DataContract]
     [Serializable]
     public class BatchDS : DocumentBase

@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using IxbeDor.Insight.DataDefs.DocumentModels.FileProcessor;
+using IxbeDor.Insight.DataDefs.FileProcessor;
+using IxbeDor.Insight.DataFileProcessor;
+using IxbeDor.Insight.DataFileProcessor.ParsingEngine;
+using Xunit;
+
+namespace Insight.Tests.DataFileProcessor
+{
+    public class ParsingTests : FileProcessorTest
+    {
+        private ParsingTemplateDS SalesTemplate()
+        {
+            var template = new ParsingTemplateDS { Id = Guid.NewGuid(), Name = "sales",
+                SampleFileToParse = Write("sales.csv", "Id,Name,Amount,Date\n1,Alpha,10.5,2024-01-02\n2,\"Beta, Inc\",20,2024-01-03\n3,Gamma,-3.25,2024-01-04\n") };
+            var record = template.AddRecord("Sales");
+            record.DelimiterComma = true; record.TextQualifier = "\""; record.FirstRowIsRecordHeader = true; record.MappingTable = "stg_sales";
+            record.AddField(new FieldDS("Id", DataType.Number) { MappingColumn = "Id" });
+            record.AddField(new FieldDS("Name", DataType.String) { MappingColumn = "Name" });
+            record.AddField(new FieldDS("Amount", DataType.Number) { MappingColumn = "Amount" });
+            record.AddField(new FieldDS("Date", DataType.Date) { MappingColumn = "SaleDate", DateFormat = "yyyy-MM-dd" });
+            return template;
+        }
+
+        [Fact]
+        public void ACsvAndAnXmlFileOfABatchAreParsedIntoStagingTables()
+        {
+            var csv = SalesTemplate();
+            var xml = new ParsingTemplateDS { Id = Guid.NewGuid(), Name = "orders" };
+            var order = xml.AddRecord("/order");
+            order.MappingTable = "stg_orders";
+            order.AddField(new FieldDS(".id", DataType.Number) { MappingColumn = "OrderId" });
+            order.AddField(new FieldDS("/customer", DataType.String) { MappingColumn = "Customer" });
+            order.AddField(new FieldDS("/amount", DataType.Number) { MappingColumn = "Amount" });
+            Write("orders.xml", "<orders><order id=\"7\"><customer>Alpha</customer><amount>10.5</amount></order><order id=\"8\"><customer>Beta</customer><amount>20</amount></order></orders>");
+            var batch = new BatchDS { Id = Guid.NewGuid(), Name = "daily", BatchFileList = new List<BatchFileDS> {
+                new BatchFileDS { FileMask = Path.Combine(Folder, "*.csv"), TemplateId = csv.Id },
+                new BatchFileDS { FileMask = Path.Combine(Folder, "*.xml"), TemplateId = xml.Id } } };
+            Save(csv, xml, batch);
+
+            var jobs = BatchManager.Parse(batch.Id, Manager, new FileAccessManager(Manager.GetFilePathSettings())).ToList();
+
+            Assert.Equal(2, jobs.Count);
+            Assert.Equal("Alpha|Beta, Inc|Gamma", Database.Scalar("SELECT GROUP_CONCAT(Name ORDER BY Id SEPARATOR '|') FROM stg_sales"));
+            Assert.Equal(27.25m, Convert.ToDecimal(Database.Scalar("SELECT SUM(Amount) FROM stg_sales")));
+            Assert.Equal(new DateTime(2024, 1, 3), Database.Scalar("SELECT SaleDate FROM stg_sales WHERE Id = 2"));
+            Assert.Equal("Alpha|Beta", Database.Scalar("SELECT GROUP_CONCAT(Customer ORDER BY OrderId SEPARATOR '|') FROM stg_orders"));
+            Assert.Equal(15m, Database.Scalar("SELECT SUM(OrderId) FROM stg_orders"));
+            Assert.All(Manager.GetJobList(null, null, null), job => Assert.Equal(ExecutionStatus.Parsed, job.Status));
+        }
+
+        [Fact]
+        public void ASampleFileIsPreviewedAgainstItsTemplate()
+        {
+            var template = SalesTemplate();
+
+            var preview = PreviewConverter.ConvertToDS(PreviewManager.CreateForSampleFile(template, Manager, new FileAccessManager(Manager.GetFilePathSettings())));
+
+            Assert.Equal(4, preview.RowCount);
+            Assert.Equal(new[] { "2", "Beta, Inc", "20", "2024-01-03" }, preview.RecordSamples[1].Values.Select(Convert.ToString));
+        }
+    }
+}
