@@ -49,11 +49,16 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
         }
 
         /// <summary>
-        /// Adds the fixed columns a table of this kind carries besides the holder's items; the
-        /// plain table has none.
+        /// Adds the fixed columns a table of this kind carries besides the holder's items; a record
+        /// table ends with __BatchId and __IsValidValue (what FastEventRecordsSaver writes).
         /// </summary>
         public virtual void AddSpecialFields(List<DimensionItem> table, IDimensionItemsHolder newSource)
         {
+            if (newSource is LightRecordDocument)
+            {
+                table.Add(new DimensionItem { Id = "__BatchId", DBName = "__BatchId", Type = ETypeKind.Guid });
+                table.Add(new DimensionItem { Id = "__IsValidValue", DBName = "__IsValidValue", Type = ETypeKind.Bool });
+            }
         }
 
         /// <summary>

@@ -83,11 +83,18 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
                     DBName = "__IsReopened",
                     Type = ETypeKind.Bool
                 } );
-            // __FullPath is the only text column here with an explicit length, 4000.
+            // The path columns are text columns with an explicit length, 4000.
             table.Insert( 3, new DimensionItem
                 {
                     Id = "__FullPath",
                     DBName = "__FullPath",
+                    Type = ETypeKind.Text,
+                    Length = 4000
+                } );
+            table.Insert( 4, new DimensionItem
+                {
+                    Id = "__CollapsedPath",
+                    DBName = "__CollapsedPath",
                     Type = ETypeKind.Text,
                     Length = 4000
                 } );
