@@ -254,16 +254,14 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
 
         public void Finish(JobDS job, ExecutionStatus status)
         {
-            // Cleared to -1 before the finish message, so the finish row carries -1 rather than
-            // the job id.
-            log4net.ThreadContext.Properties["JobId"] = -1;
+            // The finish message still carries the job id; cleared to -1 after it.
             Info("Job \"{0}\" finished with status \"{1}\"", job.Name, status);
+            log4net.ThreadContext.Properties["JobId"] = -1;
         }
 
         public void Start(JobFileDS jobFile)
         {
-            // Stores the job's JobId, not a file id, under the JobFileId key.
-            log4net.ThreadContext.Properties["JobFileId"] = jobFile.JobId;
+            log4net.ThreadContext.Properties["JobFileId"] = jobFile.JobFileId;
             Info("File \"{0}\" started", jobFile.FileName);
         }
 

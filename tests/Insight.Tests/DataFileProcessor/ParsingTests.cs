@@ -62,5 +62,24 @@ namespace Insight.Tests.DataFileProcessor
             Assert.Equal(4, preview.RowCount);
             Assert.Equal(new[] { "2", "Beta, Inc", "20", "2024-01-03" }, preview.RecordSamples[1].Values.Select(Convert.ToString));
         }
+
+        [Fact]
+        public void AJobsLogEndsWithItsFinishAndErrorsNameTheirFile()
+        {
+            // A job of two files, as the data service saves it before parsing it.
+            var template = SalesTemplate();
+            var batch = new BatchDS { Id = Guid.NewGuid(), Name = "manual", BatchFileList = new List<BatchFileDS> { new BatchFileDS { TemplateId = template.Id } } };
+            Save(template, batch);
+            var job = new JobDS(batch);
+            job.AddFile(new JobFileDS(batch.BatchFileList[0], template.SampleFileToParse));
+            job.AddFile(new JobFileDS(batch.BatchFileList[0], Write("short.csv", "Id,Name,Amount,Date\n4,Delta\n")));
+            Manager.SaveJob(job);
+
+            BatchManager.Parse(job.JobId, Manager, new FileAccessManager(Manager.GetFilePathSettings()));
+
+            Assert.Equal(ExecutionStatus.ParsedWithErrors, Manager.GetJobList(null, null, null).Single().Status);
+            Assert.Equal(Path.Combine(Folder, "short.csv"), Database.Scalar("SELECT f.FileName FROM FileParserErrorLog e JOIN FileParserJobFiles f USING (JobFileId)"));
+            Assert.StartsWith("Job \"manual\" finished", Manager.GetJobLog(job.JobId, out _).Last().Message);
+        }
     }
 }
