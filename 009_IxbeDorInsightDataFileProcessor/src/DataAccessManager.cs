@@ -583,12 +583,17 @@ namespace IxbeDor.Insight.DataFileProcessor
             query.AddColumn(TaskNameColumnName);
             query.AddColumn(ServerNameColumnName);
 
-            // Both Created bounds are always applied, including when createdFrom or createdTo is
-            // null.
-            query.Where.Items.Add(new SqlColumn(query.From, CreatedColumnName, DbType.Object, nullable: true), SqlOperator.GreaterOrEqual,
+            // The task, the event types and each Created bound filter only when given.
+            if (task != null)
+                query.Where.AndAdd(new SqlColumn(query.From, TaskIdColumnName, DbType.Object, nullable: true), SqlOperator.Equal, new SqlConstant(task.Id));
+            if (events != null && events.Count > 0)
+                query.Where.AndAdd(SqlOperator.GetIn(new SqlColumn(query.From, EventTypeColumnName, DbType.Object, nullable: true),
+                    (ISqlExpression) new SqlList(events.Select(type => new SqlConstant((int) type)))));
+            if (createdFrom.HasValue)
+                query.Where.AndAdd(new SqlColumn(query.From, CreatedColumnName, DbType.Object, nullable: true), SqlOperator.GreaterOrEqual,
             new SqlConstant(createdFrom));
-            query.Where.Items.Add(SqlOperator.And);
-            query.Where.Items.Add(new SqlColumn(query.From, CreatedColumnName, DbType.Object, nullable: true), SqlOperator.LessOrEqual,
+            if (createdTo.HasValue)
+                query.Where.AndAdd(new SqlColumn(query.From, CreatedColumnName, DbType.Object, nullable: true), SqlOperator.LessOrEqual,
                 new SqlConstant(createdTo));
 
             using (ReaderWrapper reader = SqlQueryExecutor.ExecuteReader(GetDataLoaderConnection(), query))
