@@ -87,9 +87,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                     }
                 }
 
-                // The old table is dropped only after every row has been copied, and inside the
-                // same transaction, so a failed copy leaves it in place.
-                SqlQueryExecutor.ExecuteNonQuery(information, new SqlDropTable("CUSTOMFONTS"), transaction);
+                // CUSTOMFONTS stays: the admin storage reads custom fonts from it (029 CustomFontRepository).
             }
         }
 

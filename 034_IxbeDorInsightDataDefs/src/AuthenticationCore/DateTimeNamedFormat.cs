@@ -1,11 +1,13 @@
 using System;
 using System.Runtime.Serialization;
+using IxbeDor.Insight.DataDefs.DAL;
 
 namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 {
     /// <summary>
     /// A .NET date pattern under a name users pick (e.g. "Full"), belonging to one DateTimeFormat.
     /// </summary>
+    [DocumentSerialization(DocumentSerializationEngine.Wcf, Category = "DateTimeNamedFormat")]
     [DataContract]
     [Serializable]
     public class DateTimeNamedFormat : InsightObject

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.Runtime.Serialization;
+using IxbeDor.Insight.DataDefs.DAL;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
@@ -14,6 +15,7 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
     /// A named number format: a .NET numeric format string, or, for an interval format, a value
     /// in seconds written as a duration.
     /// </summary>
+    [DocumentSerialization(DocumentSerializationEngine.Wcf, Category = "Format")]
     [DataContract]
     [Serializable]
     public class Format : InsightObject

@@ -28,34 +28,13 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation
         protected static readonly ILog _logger = LogManager.GetLogger(typeof(AdminDocumentMover));
 
         /// <summary>
-        /// Runs every table move inside the caller's transaction, so a failure in any step leaves
-        /// all the work to the caller's rollback. Each step returns early when one of its tables is
-        /// missing, which lets the whole move run again after a partial upgrade.
+        /// Copies the settings into documents inside the caller's transaction. Users, roles,
+        /// connections, projects, formats, filters, themes, driver groups and alert messages stay
+        /// in their tables: the admin storage (029 InsightDirectDocumentStorage) reads them there.
         /// </summary>
         public void Move(ConnectionInformation information, IDbTransaction transaction)
         {
-            MoveToolTipFormat(information, transaction);
-            MoveDasboardTheme(information, transaction);
-            MoveFormat(information, transaction);
-            MoveDatetimeFormat(information, transaction);
-            MoveAuthentication(information, transaction);
-            MoveRoles(information, transaction);
-            MoveUser(information, transaction);
-            MoveFilter(information, transaction);
-            // Connections must be moved before projects: MoveProject looks up each project's meta
-            // connection in the returned map and throws KeyNotFoundException for a project without
-            // a PROJECTDBCONNECTIONS row.
-            var moveConnection = MoveConnection(information, transaction);
-            MoveProject(information, transaction, moveConnection);
-            MoveDriverGroup(information, transaction);
-            // The three alert moves share ALERTMESSAGESUBSCRIBERS and BASEALERTMESSAGES, and only
-            // the metric move drops them, so it must stay last of the three; moving it earlier
-            // makes the record and process moves skip because their check finds those tables gone.
-            MoveRecordAlert(information, transaction);
-            MoveProcessdAlert(information, transaction);
-            MoveMetricAlert(information, transaction);
-            // Settings go last and have no DropTables call, so the SETTINGS table stays after the
-            // move.
+            // MoveOptions has no DropTables call, so the SETTINGS table stays after the move.
             MoveOptions(information, transaction);
 
         }
