@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DatabaseUpdater.Core;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
@@ -34,9 +33,9 @@ namespace Insight.Tests.DatabaseUpdater
         [Fact]
         public void ProjectDatabasesAreUpdatedToTheCurrentVersionAsTheServiceDoes()
         {
-            // The admin database in its current form (its objects' tables), as the service finds it.
-            foreach (var file in new[] { "Admin.sql", "Repository.sql" })
-                TestDatabase.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "MySql", file)), _database.ConnectionString);
+            // The admin database as the service makes it: the shipped script, then the updater.
+            ConnectionManager.CreateInsightDBFromScript(_database.Connection, _database.Name, false);
+            DBVersionUpdater.SimpleUpdateInsightBase(_database.Connection);
             using (var project = new TestDatabase())
             using (var admin = new InsightDirectDocumentStorage(_database.Connection))
             {
