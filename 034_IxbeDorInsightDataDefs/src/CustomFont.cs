@@ -3,12 +3,14 @@ using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
+using IxbeDor.Insight.DataDefs.DAL;
 
 namespace IxbeDor.Insight.DataDefs
 {
     /// <summary>
     /// A font stored with its binary data, which can be left out of XML output.
     /// </summary>
+    [DocumentSerialization(DocumentSerializationEngine.Wcf, Category = "CustomFont")]
     [DataContract]
     public class CustomFont : AuthenticationCore.InsightObject
     {

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.Common;
+using IxbeDor.Insight.DataDefs.DAL;
 
 namespace IxbeDor.Insight.DataDefs.AlertMessages
 {
@@ -12,6 +13,7 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
     /// Filter that decides whether one subscriber receives an alert; unset name, scope and interval
     /// bounds match anything, while severity and escalation are always compared.
     /// </summary>
+    [DocumentSerialization(DocumentSerializationEngine.Wcf, Category = "AlertOwnerServiceRecord")]
     [DataContract]
     public class AlertOwnerServiceRecord : InsightObject
     {

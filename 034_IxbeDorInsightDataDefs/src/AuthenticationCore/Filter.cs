@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
+using IxbeDor.Insight.DataDefs.DAL;
 
 namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 {
@@ -9,6 +10,7 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
     /// A user filter: the admin queries that return, per user, the values he may see, read
     /// from the source connection.
     /// </summary>
+    [DocumentSerialization(DocumentSerializationEngine.Wcf, Category = "Filter")]
     [DataContract]
     [Serializable]
     public class Filter : InsightObject

@@ -2,6 +2,7 @@ using IxbeDor.Insight.Common;
 using System;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
+using IxbeDor.Insight.DataDefs.DAL;
 
 namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 {
@@ -9,6 +10,7 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
     /// Holds one format string per component type; IsLabelFormat tells whether the set is for
     /// labels rather than tooltips.
     /// </summary>
+    [DocumentSerialization(DocumentSerializationEngine.Wcf, Category = "TooltipFormat")]
     [DataContract]
     public class TooltipFormat:InsightObject
     {

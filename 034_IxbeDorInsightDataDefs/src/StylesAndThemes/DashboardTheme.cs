@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DataDefs.DAL;
 namespace IxbeDor.Insight.DataDefs.StylesAndThemes
 {
     /// <summary>
@@ -9,6 +10,7 @@ namespace IxbeDor.Insight.DataDefs.StylesAndThemes
     /// DefaultStyles. Equality and hashing go by Name only, so two themes with the same name but
     /// different styles compare equal.
     /// </summary>
+    [DocumentSerialization(DocumentSerializationEngine.Wcf, Category = "DashboardTheme")]
     [DataContract]
     public class DashboardTheme : InsightObject
     {
