@@ -81,11 +81,11 @@ namespace IxbeDor.Insight.DataProcessing {
                     .SetResultType(MetadataType.NullableFloat)
                     .SetFunction(column => column.Transform(item => SqlExtensions.Spread(item), MetadataType.NullableFloat))
                     .Build(),
-                // The range is shown as text, "min - max".
+                // The range is shown as text, "min - max" (CONCAT: MySQL reads || as OR).
                 new RecordRollUpBuilder(ERollUpType.Range, KPITypeData.EStatementType.DisplayRangeMinMaxFunctionForEvent)
                     .AddTypes(ordered)
                     .SetResultType(MetadataType.String)
-                    .SetFunction(column => column.Transform(item => SqlExtensions.Math(item.Min(), SqlExtensions.OpConcat, new SqlConstant(" - "), SqlExtensions.OpConcat, item.Max()), MetadataType.NullableString))
+                    .SetFunction(column => column.Transform(item => SqlExtensions.Concat(item.Min(), new SqlConstant(" - "), item.Max()), MetadataType.NullableString))
                     .Build(),
                 new RecordRollUpBuilder(ERollUpType.DisplayText, KPITypeData.EStatementType.DisplayTextFunctionForEvent, KPITypeData.EStatementType.DisplayTextFunctionForEvent)
                     .AddTypes(all)

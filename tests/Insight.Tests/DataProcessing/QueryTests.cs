@@ -28,7 +28,7 @@ namespace Insight.Tests.DataProcessing
             // repository tables as the product keeps them.
             TestDatabase.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "MySql", "Repository.sql")), _database.ConnectionString);
             TestDatabase.Execute("CREATE TABLE Sales (Time DATETIME, Region VARCHAR(20), Amount DOUBLE);" +
-                "INSERT INTO Sales VALUES ('2026-01-05','North',10),('2026-01-20','North',5),('2026-02-03','South',7),('2026-02-10','East',1),('2026-03-01','South',3)", _database.ConnectionString);
+                "INSERT INTO Sales VALUES ('2026-01-05','North',10),('2026-01-20','North',5),('2026-02-03','South',7),('2026-02-10','East',1),('2026-03-01','South',3),('2026-03-05','North',NULL)", _database.ConnectionString);
             var record = new RecordDocument { Id = Guid.NewGuid(), Name = "Sales", DBName = "Sales", TimeDimensionId = "Time", SaveEventToRepository = EEventSavingMode.Save };
             record.Items.Add(new DimensionItem { Id = "Time", DBName = "Time", DisplayName = "Time", Type = ETypeKind.DateTime });
             record.Items.Add(new DimensionItem { Id = "Region", DBName = "Region", DisplayName = "Region", Type = ETypeKind.String });
@@ -137,6 +137,27 @@ namespace Insight.Tests.DataProcessing
 
             // ((rank - 1) + count / 2) / total * 100 for 1, 15, 10 of three regions
             Assert.Equal(new[] { "East,17", "North,83", "South,50" }, Rows(Read(parameters)).Split(';').OrderBy(row => row));
+        }
+    
+        // North: 10, 5 and a null; South: 7, 3; East: 1. First/last sort by Time, the weighted average weighs by Amount.
+        [Theory]
+        [InlineData(EStatementType.NumberFunctionForEvent, null, "East,1;North,2;South,2")]
+        [InlineData(EStatementType.CountDistinctFunctionForEvent, null, "East,1;North,2;South,2")]
+        [InlineData(EStatementType.MinimumFunctionForEvent, null, "East,1;North,5;South,3")]
+        [InlineData(EStatementType.MaximumFunctionForEvent, null, "East,1;North,10;South,7")]
+        [InlineData(EStatementType.MEANFunctionForEvent, null, "East,1;North,7.5;South,5")]
+        [InlineData(EStatementType.MEANWeightedByFunctionForEvent, "Amount", "East,1;North,8.333;South,5.8")]
+        [InlineData(EStatementType.DisplayRangeMinMaxFunctionForEvent, null, "East,1 - 1;North,5 - 10;South,3 - 7")]
+        [InlineData(EStatementType.SpreadFunctionForEvent, null, "East,0;North,5;South,4")]
+        [InlineData(EStatementType.FirstFunctionForEvent, "Time", "East,1;North,10;South,7")]
+        [InlineData(EStatementType.LASTFunctionForEvent, "Time", "East,1;North,;South,3")]
+        [InlineData(EStatementType.OneStandartDiviationFunctionForEvent, null, "East,;North,3.536;South,2.828")]
+        public void EachRollUpAggregatesTheRowsOfARegion(EStatementType kind, string field, string expected)
+        {
+            var parameters = SumOfAmount(true, new ColumnScopeDrillDown("Region", _sales));
+            parameters.Series[0].RollUpMethod = new RecordRollUpMethod(kind) { ReferencedField = field };
+
+            Assert.Equal(expected, string.Join(";", Read(parameters).Rows.Select(row => row.DrillDowns[0] + "," + (row.Values[0].Value is double d ? Math.Round(d, 3) : row.Values[0].Value))));
         }
     }
 }
