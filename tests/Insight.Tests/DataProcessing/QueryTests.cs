@@ -159,5 +159,21 @@ namespace Insight.Tests.DataProcessing
 
             Assert.Equal(expected, string.Join(";", Read(parameters).Rows.Select(row => row.DrillDowns[0] + "," + (row.Values[0].Value is double d ? Math.Round(d, 3) : row.Values[0].Value))));
         }
+
+        [Fact]
+        public void TheReadersCacheServesARepeatedQueryUntilItsRecordChanges()
+        {
+            using (var cache = new ReadersCache())
+            {
+                var reads = 0;
+                ResultTable Get() => cache.GetValue(ReadersCache.CreateParameters(SumOfAmount(false, new ColumnTimeDrillDown(ETimeInterval.Month1))), _project, () => { reads++; return Read(SumOfAmount(false, new ColumnTimeDrillDown(ETimeInterval.Month1))); });
+
+                var first = Get();
+                Assert.Same(first, Get());
+                cache.Clear(_project.Id, new[] { _sales });
+                Assert.NotSame(first, Get());
+                Assert.Equal(2, reads);
+            }
+        }
     }
 }
