@@ -118,7 +118,7 @@ namespace IxbeDor.Insight.DataProcessing.R
                     builder.Text($"{Parameters.DataFrameVariableName} <- sqlQuery({connectionVariable}, insight.select)").NewLine();
                     // sqlQuery returns error text instead of a data frame when it fails, so that
                     // text is raised as an R error here.
-                    using (builder.OpenLexicalScope($"if({GetCheckVariableType(Parameters.DataFrameVariableName, ETypeKind.Error)})"))
+                    using (builder.OpenLexicalScope($"if({GetCheckVariableType(Parameters.DataFrameVariableName, ETypeKind.String)})"))
                     {
                         builder.Text($"stop(paste({Parameters.DataFrameVariableName}, collapse = \"\\n\"))").NewLine();
                     }

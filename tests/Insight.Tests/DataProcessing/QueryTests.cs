@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.Design;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using IxbeDor.Insight.Common;
@@ -10,6 +11,8 @@ using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
 using IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataProcessing;
+using IxbeDor.Insight.DataProcessing.R;
+using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.Storage.Repository;
 using Xunit;
 using RecordRollUpMethod = IxbeDor.Insight.DataDefs.Components.RecordRollUpMethod;
@@ -174,6 +177,37 @@ namespace Insight.Tests.DataProcessing
                 Assert.NotSame(first, Get());
                 Assert.Equal(2, reads);
             }
+        }
+
+        private sealed class Settings : Dictionary<string, string>, ISettingsManager
+        {
+            public string GetSetting(string name) => this.GetValueOrDefault(name);
+            public string GetSetting(string name, string lastValue) => GetSetting(name);
+            public bool IsAzure => false;
+            public IEnumerable<string> FindKeys(Func<string, bool> predicate) => Keys.Where(predicate);
+        }
+
+        /// <summary>
+        /// An R function over the rows of a table, run by Rscript (RScript.exe in Insight.RServerPath),
+        /// which reads and writes the table through RODBC and a MariaDB ODBC DSN.
+        /// </summary>
+        [Fact]
+        public void AnRFunctionWritesItsResultForEachRow()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            File.Copy("/usr/bin/Rscript", Path.Combine(folder, "RScript.exe"));
+            File.WriteAllText(Path.Combine(folder, "odbc.ini"), "[insight_r]\nDriver=MariaDB Unicode\nServer=127.0.0.1\nPort=3306\nInitStmt=SET sql_mode=ANSI_QUOTES\n");
+            Environment.SetEnvironmentVariable("ODBCINI", Path.Combine(folder, "odbc.ini"));
+            _project.DeployConnection.SystemDataSourceName = "insight_r";
+            TestDatabase.Execute("CREATE TABLE RData (__ID INT, x DOUBLE, y DOUBLE); INSERT INTO RData VALUES (1, 1, NULL), (2, 2.5, NULL), (3, NULL, NULL)", _database.ConnectionString);
+            var function = new RFunction { Id = Guid.NewGuid(), Name = "Twice", Script = "OutputData <- InputData$x * 2" };
+            function.DataArguments.Add(new DimensionItem { Id = "x", Type = ETypeKind.Float });
+            ((DirectDocumentStorage)_project.Storage).SaveDocument(function, new User { ID = Guid.NewGuid().ToString(), Name = "tester" });
+
+            RProvider.Create(new Settings { ["Insight.RServerPath"] = folder, ["Insight.DataService.FileRootDirectory"] = folder })
+                .CalculateRFunctions(_project, new SqlTable("RData"), "__ID", new[] { new RFunctionMapping(ObjectId.RFunction(function), "y", MetadataType.NullableFloat, MetadataType.NullableFloat, new[] { "x" }, new object[0]) });
+
+            Assert.Equal("2,5", _database.Scalar("SELECT GROUP_CONCAT(y ORDER BY __ID) FROM RData"));
         }
     }
 }
