@@ -81,6 +81,9 @@ namespace IxbeDor.Insight.DataProcessing
             // On Redshift an aggregated level refers to series through their column alias instead
             // of repeating the expression.
             var asAlias = !query.Level.ToRecords && dataBaseType == EDatabaseType.Redshift;
+            // MySQL's HAVING reads a column only through the select's alias (not inside a grouped
+            // expression such as a translation's IFNULL(name, value)), so it names the bare alias.
+            var asMySqlAlias = !query.Level.ToRecords && dataBaseType == EDatabaseType.MySql5;
 
             var hasTimeCondition = !Parameters.TimeInterval.IsInfinity();
 
@@ -93,7 +96,7 @@ namespace IxbeDor.Insight.DataProcessing
                 .Select(a => new
                 {
                     a,
-                    item = (asAlias ? a.column.Result.Alias(query.Select) : a.column.Result).Expression
+                    item = (asAlias ? a.column.Result.Alias(query.Select) : asMySqlAlias ? a.column.Result.Alias() : a.column.Result).Expression
                 })
                 .Select(a => new ISqlOperand[] { a.item, SqlExtensions.OpIsNotNull })
                 .JoinMany<ISqlOperand>(SqlOperator.Or)

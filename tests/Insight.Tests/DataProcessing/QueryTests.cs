@@ -209,5 +209,32 @@ namespace Insight.Tests.DataProcessing
 
             Assert.Equal("2,5", _database.Scalar("SELECT GROUP_CONCAT(y ORDER BY __ID) FROM RData"));
         }
+
+        [Fact]
+        public void ATranslationTableNamesTheRegionsOfARecordQuery()
+        {
+            TestDatabase.Execute("CREATE TABLE RegionNames (ItemId VARCHAR(20), Name VARCHAR(20)); INSERT INTO RegionNames VALUES ('North','Nord'),('South','Sued'),('East','Ost')", _database.ConnectionString);
+            var table = new TranslationTable { Id = Guid.NewGuid(), Name = "RegionNames", DBName = "RegionNames" };
+            table.Items.Add(new DimensionItem { Id = "Item Id", DBName = "ItemId", DisplayName = "Id", Type = ETypeKind.String });
+            table.Items.Add(new DimensionItem { Id = "Name", DBName = "Name", DisplayName = "Name", Type = ETypeKind.String });
+            ((DirectDocumentStorage)_project.Storage).SaveDocument(table, new User { ID = Guid.NewGuid().ToString(), Name = "tester" });
+            _project.Records[_sales].Items["Region"].TranslationTable = new DocumentReference<TranslationTable>(table);
+            var parameters = SumOfAmount(true, new ColumnScopeDrillDown("Region", _sales) { Translation = TranslationOptions.TranslationTable(ObjectId.Create(table)) });
+
+            Assert.Equal("Ost (East),1;Nord (North),15;Sued (South),10", Rows(Read(parameters)));
+        }
+
+        [Fact]
+        public void ACustomCalendarDropsTheDaysItDoesNotWork()
+        {
+            var calendar = new CalendarObject { Id = Guid.NewGuid(), Name = "Weekdays", Exceptions = { new CalendarException { Date = new DateTime(2026, 1, 20), Closed = true } } };
+            foreach (var day in new[] { DayOfWeek.Monday, DayOfWeek.Tuesday, DayOfWeek.Wednesday, DayOfWeek.Thursday, DayOfWeek.Friday })
+                calendar.MainSchedule.DayOfWeekIntervals[day] = new TimeInterval();
+            var parameters = SumOfAmount(false, new ColumnTimeDrillDown(ETimeInterval.Day1));
+            parameters.CustomCalendar = calendar.ToCustomCalendar();
+
+            // Sunday 1 March and the closed 20 January are left out.
+            Assert.Equal(new[] { 10.0, 7, 1 }, Read(parameters).Rows.Select(row => Convert.ToDouble(row.Values[0].Value)));
+        }
     }
 }
