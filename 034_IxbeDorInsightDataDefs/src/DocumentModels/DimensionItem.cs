@@ -17,12 +17,24 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     /// </summary>
     [DataContract]
     [Serializable]
-    public class DimensionItem : IDBField, IDBName
+    [KnownType(typeof(MetricDimensionItem))]
+    [XmlInclude(typeof(MetricDimensionItem))]
+    public class DimensionItem : IDBField, IDBName, ICheckDocument
     {
         private string _id;
 
         public DimensionItem()
         {
+        }
+
+        /// <summary>
+        /// A metric checks each of its dimensions before it is saved (Metric.CheckDocument); a
+        /// dimension has no errors of its own: duplicate ids and column names are found by the
+        /// document that holds them.
+        /// </summary>
+        public List<DocumentErrorArgs> CheckDocument(IDocumentStorage repository)
+        {
+            return new List<DocumentErrorArgs>();
         }
 
         /// <summary>
