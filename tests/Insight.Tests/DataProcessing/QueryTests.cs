@@ -10,6 +10,10 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
 using IxbeDor.Insight.DataDefs.KPITypeData;
+using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
+using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
+using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
+using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataProcessing.R;
 using IxbeDor.Insight.DBCore.SqlLayer;
@@ -235,6 +239,37 @@ namespace Insight.Tests.DataProcessing
 
             // Sunday 1 March and the closed 20 January are left out.
             Assert.Equal(new[] { 10.0, 7, 1 }, Read(parameters).Rows.Select(row => Convert.ToDouble(row.Values[0].Value)));
+        }
+
+        /// <summary>
+        /// A stored metric (sum of Amount) and a derived metric whose formula doubles it, saved
+        /// as the studio saves them and read by month.
+        /// </summary>
+        [Fact]
+        public void ACalculatedMetricDoublesTheMetricItNames()
+        {
+            var user = new User { ID = Guid.NewGuid().ToString(), Name = "tester" };
+            var storage = (DirectDocumentStorage)_project.Storage;
+            var metric = new StandardMetric { Id = Guid.NewGuid(), Name = "SalesSum", ValueDimensionId = "Value", ResultFormat = new InsightObjectReference<Format>(Guid.NewGuid(), "N") };
+            var source = new DBMappingSource<RecordDocument> { SourceDocument = _project.Records[_sales].AsReference(), Configuration = _project.SolutionConfiguration };
+            source.Links.Add(new MappingSourceLink("Time", "Row Time"));
+            source.Links.Add(new MappingSourceLink("Amount", "Value") { Transformation = "SUM" });
+            metric.DBMapping.RootSources.Add(source);
+            metric.Dimensions.Add(new MetricDimensionItem { Id = "Row Time", DBName = "Time", DisplayName = "Time", Type = ETypeKind.DateTime, Purpose = DimensionPurpose.Time });
+            metric.Dimensions.Add(new MetricDimensionItem { Id = "Value", DBName = "Value", DisplayName = "Value", Type = ETypeKind.Float, Purpose = DimensionPurpose.Value });
+            storage.SaveDocument(metric, user);
+            var operand = new AnotherKPIOperand { Id = Guid.NewGuid(), Metric = new DocumentReference<Metric>(metric), KPIResultType = ETypeKind.Float };
+            var derived = new DerivedMetric { Id = Guid.NewGuid(), Name = "Doubled", ResultFormat = metric.ResultFormat, Statement = new MathExpression(new BaseExpressionElement[] { operand, Operator.Multiply, new Constant("2", ETypeKind.Float) }) };
+            derived.AllDimensionsInfo.Add(new DerivedMetricDimensionInfo { OperandId = operand.Id, Dimensions = { "Row Time", "Value" } });
+            storage.SaveDocument(derived, user);
+            var parameters = new ReaderParameters(_project.SourceId, new CalendarOptions(1, DayOfWeek.Monday), null)
+            {
+                Series = new[] { new ColumnAggregation(ObjectId.Create(derived)) }.ToList().AsReadOnly(),
+                TimeInterval = DateTimeInterval.Create(new DateTime(2026, 1, 1), new DateTime(2026, 4, 1)),
+                DrillDowns = new[] { new ColumnTimeDrillDown(ETimeInterval.Month1) }.ToDrillDownCollection().AsReadOnly(),
+            };
+
+            Assert.Equal(new[] { 30.0, 16, 6 }, Read(parameters).Rows.Select(row => Convert.ToDouble(row.Values[0].Value)));
         }
     }
 }

@@ -34,6 +34,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.DBMappings
         /// The table or document the source reads.
         /// </summary>
         [DataMember]
+        [XmlElement("Record", typeof(DocumentReference<RecordDocument>)), XmlElement("TranslationTable", typeof(DocumentReference<TranslationTable>)), XmlElement("DataSourceTable", typeof(DocumentReference<DataSourceTable>)), XmlElement("DerivedMetric", typeof(DocumentReference<DerivedMetric>)), XmlElement("MetricPool", typeof(DocumentReference<MetricPool>)), XmlElement("OnDemandMetric", typeof(DocumentReference<OnDemandMetric>)), XmlElement("PreProcessedMetric", typeof(DocumentReference<PreProcessedMetric>)), XmlElement("Process", typeof(DocumentReference<Process.Process>))]
         public virtual DocumentReferenceBase SourceDocument { get; set; }
 
         [DataMember, XmlAttribute]
