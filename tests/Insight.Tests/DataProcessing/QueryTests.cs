@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.Design;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using IxbeDor.Insight.Common;
@@ -9,7 +10,13 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
 using IxbeDor.Insight.DataDefs.KPITypeData;
+using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
+using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
+using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
+using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataProcessing;
+using IxbeDor.Insight.DataProcessing.R;
+using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.Storage.Repository;
 using Xunit;
 using RecordRollUpMethod = IxbeDor.Insight.DataDefs.Components.RecordRollUpMethod;
@@ -28,7 +35,7 @@ namespace Insight.Tests.DataProcessing
             // repository tables as the product keeps them.
             TestDatabase.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "MySql", "Repository.sql")), _database.ConnectionString);
             TestDatabase.Execute("CREATE TABLE Sales (Time DATETIME, Region VARCHAR(20), Amount DOUBLE);" +
-                "INSERT INTO Sales VALUES ('2026-01-05','North',10),('2026-01-20','North',5),('2026-02-03','South',7),('2026-02-10','East',1),('2026-03-01','South',3)", _database.ConnectionString);
+                "INSERT INTO Sales VALUES ('2026-01-05','North',10),('2026-01-20','North',5),('2026-02-03','South',7),('2026-02-10','East',1),('2026-03-01','South',3),('2026-03-05','North',NULL)", _database.ConnectionString);
             var record = new RecordDocument { Id = Guid.NewGuid(), Name = "Sales", DBName = "Sales", TimeDimensionId = "Time", SaveEventToRepository = EEventSavingMode.Save };
             record.Items.Add(new DimensionItem { Id = "Time", DBName = "Time", DisplayName = "Time", Type = ETypeKind.DateTime });
             record.Items.Add(new DimensionItem { Id = "Region", DBName = "Region", DisplayName = "Region", Type = ETypeKind.String });
@@ -137,6 +144,132 @@ namespace Insight.Tests.DataProcessing
 
             // ((rank - 1) + count / 2) / total * 100 for 1, 15, 10 of three regions
             Assert.Equal(new[] { "East,17", "North,83", "South,50" }, Rows(Read(parameters)).Split(';').OrderBy(row => row));
+        }
+    
+        // North: 10, 5 and a null; South: 7, 3; East: 1. First/last sort by Time, the weighted average weighs by Amount.
+        [Theory]
+        [InlineData(EStatementType.NumberFunctionForEvent, null, "East,1;North,2;South,2")]
+        [InlineData(EStatementType.CountDistinctFunctionForEvent, null, "East,1;North,2;South,2")]
+        [InlineData(EStatementType.MinimumFunctionForEvent, null, "East,1;North,5;South,3")]
+        [InlineData(EStatementType.MaximumFunctionForEvent, null, "East,1;North,10;South,7")]
+        [InlineData(EStatementType.MEANFunctionForEvent, null, "East,1;North,7.5;South,5")]
+        [InlineData(EStatementType.MEANWeightedByFunctionForEvent, "Amount", "East,1;North,8.333;South,5.8")]
+        [InlineData(EStatementType.DisplayRangeMinMaxFunctionForEvent, null, "East,1 - 1;North,5 - 10;South,3 - 7")]
+        [InlineData(EStatementType.SpreadFunctionForEvent, null, "East,0;North,5;South,4")]
+        [InlineData(EStatementType.FirstFunctionForEvent, "Time", "East,1;North,10;South,7")]
+        [InlineData(EStatementType.LASTFunctionForEvent, "Time", "East,1;North,;South,3")]
+        [InlineData(EStatementType.OneStandartDiviationFunctionForEvent, null, "East,;North,3.536;South,2.828")]
+        public void EachRollUpAggregatesTheRowsOfARegion(EStatementType kind, string field, string expected)
+        {
+            var parameters = SumOfAmount(true, new ColumnScopeDrillDown("Region", _sales));
+            parameters.Series[0].RollUpMethod = new RecordRollUpMethod(kind) { ReferencedField = field };
+
+            Assert.Equal(expected, string.Join(";", Read(parameters).Rows.Select(row => row.DrillDowns[0] + "," + (row.Values[0].Value is double d ? Math.Round(d, 3) : row.Values[0].Value))));
+        }
+
+        [Fact]
+        public void TheReadersCacheServesARepeatedQueryUntilItsRecordChanges()
+        {
+            using (var cache = new ReadersCache())
+            {
+                var reads = 0;
+                ResultTable Get() => cache.GetValue(ReadersCache.CreateParameters(SumOfAmount(false, new ColumnTimeDrillDown(ETimeInterval.Month1))), _project, () => { reads++; return Read(SumOfAmount(false, new ColumnTimeDrillDown(ETimeInterval.Month1))); });
+
+                var first = Get();
+                Assert.Same(first, Get());
+                cache.Clear(_project.Id, new[] { _sales });
+                Assert.NotSame(first, Get());
+                Assert.Equal(2, reads);
+            }
+        }
+
+        private sealed class Settings : Dictionary<string, string>, ISettingsManager
+        {
+            public string GetSetting(string name) => this.GetValueOrDefault(name);
+            public string GetSetting(string name, string lastValue) => GetSetting(name);
+            public bool IsAzure => false;
+            public IEnumerable<string> FindKeys(Func<string, bool> predicate) => Keys.Where(predicate);
+        }
+
+        /// <summary>
+        /// An R function over the rows of a table, run by Rscript (RScript.exe in Insight.RServerPath),
+        /// which reads and writes the table through RODBC and a MariaDB ODBC DSN.
+        /// </summary>
+        [Fact]
+        public void AnRFunctionWritesItsResultForEachRow()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            File.Copy("/usr/bin/Rscript", Path.Combine(folder, "RScript.exe"));
+            File.WriteAllText(Path.Combine(folder, "odbc.ini"), "[insight_r]\nDriver=MariaDB Unicode\nServer=127.0.0.1\nPort=3306\nInitStmt=SET sql_mode=ANSI_QUOTES\n");
+            Environment.SetEnvironmentVariable("ODBCINI", Path.Combine(folder, "odbc.ini"));
+            _project.DeployConnection.SystemDataSourceName = "insight_r";
+            TestDatabase.Execute("CREATE TABLE RData (__ID INT, x DOUBLE, y DOUBLE); INSERT INTO RData VALUES (1, 1, NULL), (2, 2.5, NULL), (3, NULL, NULL)", _database.ConnectionString);
+            var function = new RFunction { Id = Guid.NewGuid(), Name = "Twice", Script = "OutputData <- InputData$x * 2" };
+            function.DataArguments.Add(new DimensionItem { Id = "x", Type = ETypeKind.Float });
+            ((DirectDocumentStorage)_project.Storage).SaveDocument(function, new User { ID = Guid.NewGuid().ToString(), Name = "tester" });
+
+            RProvider.Create(new Settings { ["Insight.RServerPath"] = folder, ["Insight.DataService.FileRootDirectory"] = folder })
+                .CalculateRFunctions(_project, new SqlTable("RData"), "__ID", new[] { new RFunctionMapping(ObjectId.RFunction(function), "y", MetadataType.NullableFloat, MetadataType.NullableFloat, new[] { "x" }, new object[0]) });
+
+            Assert.Equal("2,5", _database.Scalar("SELECT GROUP_CONCAT(y ORDER BY __ID) FROM RData"));
+        }
+
+        [Fact]
+        public void ATranslationTableNamesTheRegionsOfARecordQuery()
+        {
+            TestDatabase.Execute("CREATE TABLE RegionNames (ItemId VARCHAR(20), Name VARCHAR(20)); INSERT INTO RegionNames VALUES ('North','Nord'),('South','Sued'),('East','Ost')", _database.ConnectionString);
+            var table = new TranslationTable { Id = Guid.NewGuid(), Name = "RegionNames", DBName = "RegionNames" };
+            table.Items.Add(new DimensionItem { Id = "Item Id", DBName = "ItemId", DisplayName = "Id", Type = ETypeKind.String });
+            table.Items.Add(new DimensionItem { Id = "Name", DBName = "Name", DisplayName = "Name", Type = ETypeKind.String });
+            ((DirectDocumentStorage)_project.Storage).SaveDocument(table, new User { ID = Guid.NewGuid().ToString(), Name = "tester" });
+            _project.Records[_sales].Items["Region"].TranslationTable = new DocumentReference<TranslationTable>(table);
+            var parameters = SumOfAmount(true, new ColumnScopeDrillDown("Region", _sales) { Translation = TranslationOptions.TranslationTable(ObjectId.Create(table)) });
+
+            Assert.Equal("Ost (East),1;Nord (North),15;Sued (South),10", Rows(Read(parameters)));
+        }
+
+        [Fact]
+        public void ACustomCalendarDropsTheDaysItDoesNotWork()
+        {
+            var calendar = new CalendarObject { Id = Guid.NewGuid(), Name = "Weekdays", Exceptions = { new CalendarException { Date = new DateTime(2026, 1, 20), Closed = true } } };
+            foreach (var day in new[] { DayOfWeek.Monday, DayOfWeek.Tuesday, DayOfWeek.Wednesday, DayOfWeek.Thursday, DayOfWeek.Friday })
+                calendar.MainSchedule.DayOfWeekIntervals[day] = new TimeInterval();
+            var parameters = SumOfAmount(false, new ColumnTimeDrillDown(ETimeInterval.Day1));
+            parameters.CustomCalendar = calendar.ToCustomCalendar();
+
+            // Sunday 1 March and the closed 20 January are left out.
+            Assert.Equal(new[] { 10.0, 7, 1 }, Read(parameters).Rows.Select(row => Convert.ToDouble(row.Values[0].Value)));
+        }
+
+        /// <summary>
+        /// A stored metric (sum of Amount) and a derived metric whose formula doubles it, saved
+        /// as the studio saves them and read by month.
+        /// </summary>
+        [Fact]
+        public void ACalculatedMetricDoublesTheMetricItNames()
+        {
+            var user = new User { ID = Guid.NewGuid().ToString(), Name = "tester" };
+            var storage = (DirectDocumentStorage)_project.Storage;
+            var metric = new StandardMetric { Id = Guid.NewGuid(), Name = "SalesSum", ValueDimensionId = "Value", ResultFormat = new InsightObjectReference<Format>(Guid.NewGuid(), "N") };
+            var source = new DBMappingSource<RecordDocument> { SourceDocument = _project.Records[_sales].AsReference(), Configuration = _project.SolutionConfiguration };
+            source.Links.Add(new MappingSourceLink("Time", "Row Time"));
+            source.Links.Add(new MappingSourceLink("Amount", "Value") { Transformation = "SUM" });
+            metric.DBMapping.RootSources.Add(source);
+            metric.Dimensions.Add(new MetricDimensionItem { Id = "Row Time", DBName = "Time", DisplayName = "Time", Type = ETypeKind.DateTime, Purpose = DimensionPurpose.Time });
+            metric.Dimensions.Add(new MetricDimensionItem { Id = "Value", DBName = "Value", DisplayName = "Value", Type = ETypeKind.Float, Purpose = DimensionPurpose.Value });
+            storage.SaveDocument(metric, user);
+            var operand = new AnotherKPIOperand { Id = Guid.NewGuid(), Metric = new DocumentReference<Metric>(metric), KPIResultType = ETypeKind.Float };
+            var derived = new DerivedMetric { Id = Guid.NewGuid(), Name = "Doubled", ResultFormat = metric.ResultFormat, Statement = new MathExpression(new BaseExpressionElement[] { operand, Operator.Multiply, new Constant("2", ETypeKind.Float) }) };
+            derived.AllDimensionsInfo.Add(new DerivedMetricDimensionInfo { OperandId = operand.Id, Dimensions = { "Row Time", "Value" } });
+            storage.SaveDocument(derived, user);
+            var parameters = new ReaderParameters(_project.SourceId, new CalendarOptions(1, DayOfWeek.Monday), null)
+            {
+                Series = new[] { new ColumnAggregation(ObjectId.Create(derived)) }.ToList().AsReadOnly(),
+                TimeInterval = DateTimeInterval.Create(new DateTime(2026, 1, 1), new DateTime(2026, 4, 1)),
+                DrillDowns = new[] { new ColumnTimeDrillDown(ETimeInterval.Month1) }.ToDrillDownCollection().AsReadOnly(),
+            };
+
+            Assert.Equal(new[] { 30.0, 16, 6 }, Read(parameters).Rows.Select(row => Convert.ToDouble(row.Values[0].Value)));
         }
     }
 }
