@@ -1,1 +1,1 @@
-<%@ WebHandler Language="C#" Class="Insight.App_Code.serviceHandler" %>
+<%@ WebHandler Language="C#" Class="Insight.serviceHandler" %>
