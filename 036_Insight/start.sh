@@ -2,10 +2,15 @@
 # Starts the six sites of 036 here, as they are served in production: each site folder (built by
 # dotnet build, copied to $RUN/<site>) in one fastcgi-mono-server4 behind nginx on
 # http://127.0.0.1:8036: /Insight (portal), /Admin, /DataLoad, /Viewer, /Studio, /ThemeManager.
-# Their Web.config points them at the data service (012) on http://127.0.0.1:8012/WcfDataService/.
-# Stop: nginx -p $RUN/ -c nginx.conf -s stop; kill $(cat $RUN/fastcgi.pid)
+# Their Web.config points them at the data service (012) on http://127.0.0.1:8012/WcfDataService/: when
+# nothing answers there yet, it is started first by 012_WcfDataService/start.sh (its files in $SERVICE_RUN,
+# default /tmp/wcfdataservice; $1 = the administrator's password of a new admin database).
+# Stop: nginx -p $RUN/ -c nginx.conf -s stop; kill $(cat $RUN/fastcgi.pid) (and the same in $SERVICE_RUN)
 set -eu
 cd "$(dirname "$0")/.."
+if [ -f 012_WcfDataService/start.sh ] && ! (exec 3<>/dev/tcp/127.0.0.1/8012) 2>/dev/null; then
+  RUN=${SERVICE_RUN:-/tmp/wcfdataservice} bash 012_WcfDataService/start.sh "$@"
+fi
 RUN=${RUN:-/tmp/insight-sites}
 SITES="Insight:Insight Admin:Admin DataLoad:DataLoad InsightViewer:Viewer Studio:Studio ThemeManager:ThemeManager"
 rm -rf "$RUN" && mkdir -p "$RUN"
