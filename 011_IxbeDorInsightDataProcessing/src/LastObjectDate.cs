@@ -63,7 +63,7 @@ namespace IxbeDor.Insight.DataProcessing
             return res;
         }
 
-        private static DateTime? AdjustToInterval(IStorableDocument document, DateTime? value)
+        public static DateTime? AdjustToInterval(IStorableDocument document, DateTime? value)
         {
             if (document == null)
             {
@@ -80,7 +80,7 @@ namespace IxbeDor.Insight.DataProcessing
             return default;
         }
 
-        private static void LogResult(LogWriter log, DateTime? value, DateTime? result)
+        public static void LogResult(LogWriter log, DateTime? value, DateTime? result)
         {
             // Logs the raw and adjusted values so the one-interval shift can be seen.
             log.Print($"Last Object Date extracted value is {value}, adjusted value is {result}.");

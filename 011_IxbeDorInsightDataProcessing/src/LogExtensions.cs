@@ -126,6 +126,12 @@ namespace IxbeDor.Insight.DataProcessing
 			return timerLogging;
 		}
 
+		public static StopwatchLogger StartStopwatch(this LogWriter log, string format, params object[] args)
+		{
+			// Times a block into the log under the formatted prolog; nothing when logging is off.
+			return log.IsEnabled() ? new StopwatchLogger(message => log.Print(message), string.Format(format, args)) : StopwatchLogger.Empty;
+		}
+
 		public static DisposableValue MemoryUsage(this LogWriter log, string title, params object[] args)
 		{
 			if (!log.IsEnabled())

@@ -78,6 +78,7 @@ namespace IxbeDor.Insight.DataProcessing
                 AbsentValuesFixedValue = other.AbsentValuesFixedValue;
                 IsCumulative = other.IsCumulative;
                 IsPercentileRank = other.IsPercentileRank;
+                GeoOptions = other.GeoOptions;
                 History = other.History;
                 Interval = other.Interval;
                 ResultFilter = other.ResultFilter;
@@ -237,6 +238,9 @@ namespace IxbeDor.Insight.DataProcessing
 
         [DataMember(EmitDefaultValue = false)]
         public ObjectReference? Translation { get; set; }
+
+        [DataMember(EmitDefaultValue = false)]
+        public GeoDrillDownOptions? GeoOptions { get; set; }
 
         [DataMember(EmitDefaultValue = false)]
         public Boolean IsMandatory { get; set; }

@@ -350,7 +350,7 @@ namespace Ixbedor.Insight.Node.Analyzer
 			return Parameters.AllSerieses
 								.Any(item => item.Translation.HasValue
 											 && item.RollUpMethod != null
-											 && item.RollUpMethod.RollUpType != EStatementType.SummarizeBy);
+											 && item.RollUpMethod.RollUpType != IxbeDor.Insight.DataDefs.KPITypeData.EStatementType.SUMFunctionForEvent);
 		}
 
 		private bool HasSingleDrillDownAndNoTotals()

@@ -57,7 +57,7 @@ namespace Ixbedor.Insight.Node.Analyzer
                 .Where(query => query.ObjectId.HasValue
                                 && !(query.ObjectId.Value.ObjectType == ObjectType.Metric && query.DrillDowns.Count > 2)
                                 && query.ObjectId.Value.ObjectType != ObjectType.RModel)
-                .Select(query => new { query, objectId = query.GetEffectiveObjectId(parameters.ProjectResolver) })
+                .Select(query => new { query, objectId = query.ObjectId })
                 .Where(d => d.objectId != null)
                 .GroupBy(d => new { d.query.SourceId, ObjectId = d.objectId.Value },
                     d => d.query)
@@ -68,11 +68,11 @@ namespace Ixbedor.Insight.Node.Analyzer
                 .Select(queries => new
                     {
                         queries,
-                        objectInfo = objectStoreInfos[Tuple.Create(
+                        objectInfo = objectStoreInfos.GetValueOrDefault(Tuple.Create(
                             queries.queries.queries.queries.queries.Key.SourceId,
-                            queries.queries.queries.objectId)]
+                            queries.queries.queries.objectId))
                     })
-                .Where(queries => queries.objectInfo.ServerId != null)
+                .Where(queries => queries.objectInfo != null)
                 .Select(queries => new
                     {
                         queries,
@@ -88,20 +88,20 @@ namespace Ixbedor.Insight.Node.Analyzer
                             {
                                 queries,
                                 weights = (from query in queries.queriesList
-                                           let drilldowns = query.DrillDowns.Select(drilldown => new
+                                           let drilldowns = query.DrillDowns.Where(drilldown => drilldown.Key.IsDimension).Select(drilldown => new
                                                {
-                                                   drilldown.DimensionId,
-                                                   Weight = queries.queries.queries.predefinedDimensions.Contains(drilldown.DimensionId) ? 0 : 3
+                                                   drilldown.Key.DimensionId,
+                                                   Weight = queries.queries.queries.predefinedDimensions.Contains(drilldown.Key.DimensionId) ? 0 : 3
                                                })
-                                           let filters = query.Filters.Select(filter => new
+                                           let filters = query.DimensionIdFilters.Select(filter => new
                                                {
-                                                   filter.DimensionId,
-                                                   Weight = queries.queries.queries.predefinedDimensions.Contains(filter.DimensionId) ? 0 : 2
+                                                   DimensionId = filter.Key,
+                                                   Weight = queries.queries.queries.predefinedDimensions.Contains(filter.Key) ? 0 : 2
                                                })
-                                           let fields = query.Fields.Select(field => new
+                                           let fields = query.Serieses.Where(field => field.Source.HasName).Select(field => new
                                                {
-                                                   field.DimensionId,
-                                                   Weight = queries.queries.queries.predefinedDimensions.Contains(field.DimensionId) ? 0 : 1
+                                                   DimensionId = field.Source.Name,
+                                                   Weight = queries.queries.queries.predefinedDimensions.Contains(field.Source.Name) ? 0 : 1
                                                })
                                            from item in drilldowns.Concat(filters).Concat(fields)
                                            group item.Weight by item.DimensionId into weights
@@ -113,7 +113,7 @@ namespace Ixbedor.Insight.Node.Analyzer
                 {
                     queries,
                     requiredDimensionIds = queries.queries.queriesList.SelectMany(query =>
-                        query.DrillDowns.Select(drilldown => drilldown.DimensionId)
+                        query.DrillDowns.Select(drilldown => drilldown.Key.DimensionIdOrNull())
                             .Where(dimensionId => queries.weights.Any(weight => weight.DimensionId == dimensionId && weight.Weight > 0)))
                         .Distinct().ToList()
                 })
@@ -128,7 +128,7 @@ namespace Ixbedor.Insight.Node.Analyzer
                     timeDimensionIds = (from query in queries.queries.queries.queries.queriesList
                                         let dimensionId = MatchParameters<string>(query, p => p.TimeDimensionId, null, null)
                                         where dimensionId != null && queries.timedDocument != null
-                                        let metadata = queries.queries.queries.queries.queries.dimensionsMetadata.FirstOrDefault(item => item.DimensionId == dimensionId)
+                                        let metadata = queries.queries.queries.queries.queries.dimensionsMetadata.FirstOrDefault(item => item.Key == dimensionId)
                                         where metadata != null
                                         select dimensionId).Distinct().ToList()
                 })
@@ -150,7 +150,7 @@ namespace Ixbedor.Insight.Node.Analyzer
                 .Select(queries => new
                 {
                     queries,
-                    objectPlan = new ObjectPlan(
+                    objectPlan = CreateObjectPlan(
                         queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.objectInfo,
                         queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.objectId,
                         queries.queries.queries.queries.queries.queries.queries.queries.queriesList,
@@ -176,7 +176,7 @@ namespace Ixbedor.Insight.Node.Analyzer
                 .Select(queries => new
                 {
                     queries,
-                    memory = (ulong)queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.objectInfo.Size
+                    memory = GetPlanMemory(queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.document, queries.queries.objectPlan, dimensionsStore, queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.queries.objectInfo, parameters.Log)
                 })
                 .Select(queries => Tuple.Create(queries.queries.queries.objectPlan, queries.memory)),
                 parameters.Nodes, parameters.Log)

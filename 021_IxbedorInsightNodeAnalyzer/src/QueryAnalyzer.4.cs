@@ -41,7 +41,7 @@ namespace Ixbedor.Insight.Node.Analyzer
                     from filter in d.item.Value
                     select Pair.Create(d.item.Key.DimensionId, filter),
                 (ProcessReaderParameters query) =>
-                    from item in query.DimensionValueFilters.Concat(query.InstanceFilter.Conditions)
+                    from item in query.DimensionValueFilters
                     select new { item, dimension = dimensions.GetItemOrDefault(item.Key) } into d
                     where d.dimension != null && d.dimension.Translation == null
                     from filter in d.item.Value

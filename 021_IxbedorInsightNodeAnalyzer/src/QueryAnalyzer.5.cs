@@ -34,7 +34,9 @@ namespace Ixbedor.Insight.Node.Analyzer
 			// One timestamp is taken up front so every time-based condition in this call is
 			// measured from the same instant.
 			var now = DateTime.Now;
-			var instanceFilter = parameters.InstanceFilter;
+			// 011 carries the instance filter as the ObjectExpression DataProcessingFacade builds from a
+			// ProcessInstanceFilter; its criteria can't be read back, so none narrows the container here.
+			var instanceFilter = new ProcessInstanceFilter();
 
 			if (instanceFilter.IsFinished.HasValue)
 			{
@@ -114,7 +116,7 @@ namespace Ixbedor.Insight.Node.Analyzer
 			.SelectMany(d => d.item.Value, (d, filter) => Pair.Create(d.item.Key.DimensionId, filter))
 			,
 			query =>
-			query.DimensionValueFilters.Concat(query.InstanceFilter.Conditions)
+			query.DimensionValueFilters
 			.Select(item => new
 			{
 				item = item,

@@ -221,19 +221,19 @@ namespace Ixbedor.Insight.Node.Analyzer
 
 			// Throws ArgumentException when two nodes share a key.
 			var nodesDictionary = nodes.ToDictionary(item => item.ServerKey);
-			// Nodes with no free memory are dropped; among equal free memory, the higher weight
-			// comes first. For example, 10 GB available with 4 GB allocated gives 6 GB free.
+			// Nodes with no free memory are dropped; among equal free memory, the node with more
+			// processors comes first.
 			var availableMemory = nodesDictionary.Values
-				.Select(item => new { Description = item, Memory = item.AvailableStorageSize - item.AllocatedStorageSpace })
+				.Select(item => new { Description = item, Memory = item.ServerParameters.AvailableMemory })
 				.Where(item => item.Memory > 0)
 				.OrderByDescending(item => item.Memory)
-				.ThenByDescending(item => item.Description.Weight)
-				.Select(item => new { ServerKey = item.Description.Key, AvailableMemory = item.Memory })
+				.ThenByDescending(item => item.Description.ServerParameters.ProcessorCount)
+				.Select(item => new { ServerKey = item.Description.ServerKey, AvailableMemory = item.Memory })
 				.ToLinkedList();
 
 			// Сохранение для лога
 			var nodeSizes = log.IsVerboseEnabled()
-				? nodesDictionary.Values.ToDictionary(item => item.Key, item => (item.AvailableStorageSize - item.AllocatedStorageSpace))
+				? nodesDictionary.Values.ToDictionary(item => item.ServerKey, item => item.ServerParameters.AvailableMemory)
 				: null;
 
 			var groups = new GroupingCollection<string, ObjectPlan>();
