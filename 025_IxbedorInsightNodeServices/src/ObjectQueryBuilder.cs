@@ -4,17 +4,17 @@ using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataProcessing;
-using IxbeDor.Insight.DBCore.SQLLayer;
+using IxbeDor.Insight.DBCore.SqlLayer;
 
 namespace Ixbedor.Insight.Node.Services
 {
     internal sealed class ObjectQueryBuilder
     {
-        public ISQLQuery Build(ObjectPlan plan, ModelMetadata model, DateTimeRange? interval = null)
+        public ISqlQuery Build(ObjectPlan plan, ModelMetadata model, DateTimeRange? interval = null)
         {
             if (plan == null)         throw new ArgumentNullException(nameof(plan));
             if (model == null)        throw new ArgumentNullException(nameof(model));
-            var table = new SQLTable(model.DbName);
+            var table = new SqlTable(model.DbName);
             var metrics = model.Metrics.ToDictionary(item => item.ObjectId.Name);
 
             // Grouping is needed only when the model has fields other than keys and attributes and
@@ -23,7 +23,7 @@ namespace Ixbedor.Insight.Node.Services
 
             // Under grouping, a metric column is wrapped in its aggregation and the weight column
             // in its grouped form; every other field is returned as the plain column.
-            Func<DimensionMetadata, ITypedExpression<ISQLExpression>> expr = field =>
+            Func<DimensionMetadata, ITypedExpression<ISqlExpression>> expr = field =>
             {
                 var k = table.CreateColumn(field);
                 if (applyGroupBy)
@@ -37,7 +37,7 @@ namespace Ixbedor.Insight.Node.Services
                                 ? table.CreateColumn(model.Weight.Metadata) : null;
                             return QueryExtensions.GroupResult(item.Aggregation, k, weighted).Result;
                         case DimensionPurpose.Weight:
-                            return k.GroupWeightedWeight();
+                            return QueryExtensions.GroupWeightedWeight(k);
                     }
                 return k;
             };
@@ -52,25 +52,25 @@ namespace Ixbedor.Insight.Node.Services
             var keys = applyGroupBy
                 ? model.Fields.Select(item => new {metadata = item.Metadata, item})
                     .Where(b => b.metadata.Kind == DimensionPurpose.Dimension && plan.Dimensions.Contains(b.metadata.Key) || b.metadata.Kind == DimensionPurpose.Time)
-                    .Select(b => new SQLColumn(table, b.metadata.DbName))
+                    .Select(b => (ISqlExpression)new SqlColumn(table, b.metadata.DbName))
                 : null;
-            var validated = model.Metadata.HasIsValidValue
-                ? new ISQLOperand[] {new SQLColumn(table, ObjectMetadata.IsValidValue.DbName), SqlExtensions.OpNotEqual, SqlExtensions.Zero}
+            var validated = !model.Metadata.IsVirtual
+                ? new ISqlOperand[] {new SqlColumn(table, "__IsValidValue"), SqlExtensions.OpNotEqual, SqlExtensions.Zero}
                 : null;
             // An explicit interval overrides the plan's date range; a model without a row time
             // gets no time filter.
-            var times = model.RowTime == null ? null : (interval ?? plan.DateRange).ToInterval().CreateFilter(new SQLColumn(table, model.RowTime.Metadata.DbName), false);
+            var times = model.RowTime == null ? null : (interval ?? plan.DateRange).ToInterval().CreateFilter(new SqlColumn(table, model.RowTime.Metadata.DbName), false);
             var filters = Enumerable.Repeat(validated, validated != null ? 1 : 0).Concat(Enumerable.Repeat(times, times != null ? 1 : 0))
                 .Concat(model.Dimensions.Select(item => new {item, dimension = plan.Dimensions.GetItemOrDefault(item.Metadata.Key)})
                     .Where(b => b.dimension != null && b.dimension.Values.Any())
                     .Select(b => new {
                         item = b,
-                        column = new SQLColumn(table, b.item.Metadata.DbName) })
-                    .Select(b => new {entry = b, list = SqlExtensions.List<object>(b.item.dimension.Values.AsEnumerable<object>())})
-                    .Select(b => SQLOperator.MakeIn(b.entry.column, b.list, b.entry.item.dimension.ExcludeValues).Items.ToArray()))
+                        column = new SqlColumn(table, b.item.Metadata.DbName) })
+                    .Select(b => new {entry = b, list = b.item.dimension.Values.Select(value => (ISqlExpression)new SqlParam(value))})
+                    .Select(b => SqlOperator.GetIn(b.entry.column, b.list, negative: b.entry.item.dimension.ExcludeValues)))
                 .JoinMany(SqlExtensions.OpAnd);
 
-            return new Select(table, expressions.Expressions(), keys, null,
+            return new SqlSelect(table, expressions.Expressions(), keys, null,
                 filters);
         }
     }

@@ -7,7 +7,7 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DBCore;
-using IxbeDor.Insight.DBCore.SQLLayer;
+using IxbeDor.Insight.DBCore.SqlLayer;
 
 
 namespace Ixbedor.Insight.Node.Services
@@ -30,7 +30,7 @@ namespace Ixbedor.Insight.Node.Services
         /// <returns>The sequence of rows.</returns>
         public static IEnumerable<TModel> ReadRows<TModel>(
             this IObjectAccessor<TModel> accessor, SourceId source,
-            ISQLQuery query, IEnumerable<SQLParameter>? parameters = null,
+            ISqlQuery query, IEnumerable<SqlParam>? parameters = null,
             LogWriter? log = null, CancellationToken cancellationToken = default(CancellationToken))
         {
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
@@ -49,7 +49,7 @@ namespace Ixbedor.Insight.Node.Services
         /// <param name="cancellationToken">The token that helps to cancell the execution.</param>
         static IEnumerable<TModel> ReadRowsIterator<TModel>(
             IObjectAccessor<TModel> accessor, SourceId source, 
-            ISQLQuery query, IEnumerable<SQLParameter>? parameters = null, 
+            ISqlQuery query, IEnumerable<SqlParam>? parameters = null, 
             LogWriter? log = null, CancellationToken cancellationToken = default(CancellationToken))
         {
             string? message;
@@ -77,8 +77,8 @@ namespace Ixbedor.Insight.Node.Services
                 // Cancellation is also checked while streaming, so a cancel during reading stops
                 // the sequence partway and closes the reader.
                 var records = SQLQueryExecutor.AsEnumerable(reader)
-                    .WithLogging(log, message: message,
-                        callback: (record, index) => $"::#{index:N0} rows read.")
+                    .WithLogging(log, 100000, prolog: message,
+                        format: (record, index) => $"::#{index:N0} rows read.")
                     .WithCancellation(cancellationToken);
                 
                 foreach (var record in records)

@@ -89,7 +89,7 @@ namespace Ixbedor.Insight.Node.Services
 					item,
 					value = item.Source.HasName
 						? Accessor.GetDimension(row, item.GetDimensionName())
-						: !item.RollUpMethod.IsNullOrEmpty() && item.RollUpMethod.RollUpType == KPITypeData.EStatementType.Value
+						: !item.RollUpMethod.IsNullOrEmpty() && item.RollUpMethod.RollUpType == IxbeDor.Insight.DataDefs.KPITypeData.EStatementType.NumberFunctionForEvent
 							? (object)1
 							: null,
 				})

@@ -142,7 +142,7 @@ namespace Ixbedor.Insight.Node.Services {
             if(container == null) { throw new ArgumentNullException(nameof(container)); }
             if(intervals == null) { throw new ArgumentNullException(nameof(intervals)); }
 
-            using(log.IsVerboseEnabled() ? log.StartStopwatch("FindRowsByTimeGroupedEx({0})", string.Join("; ", intervals)) : StopwatchLogger.Empty) {
+            using(log.IsVerboseEnabled() ? log.StartStopwatch("FindRowsByTimeGroupedEx({0})", (object)string.Join("; ", intervals)) : StopwatchLogger.Empty) {
                 var result = GroupedResult.CreateForAggregation(container.RowSets, calendar, log);
 
                 foreach(var interval in intervals) {
@@ -269,7 +269,7 @@ namespace Ixbedor.Insight.Node.Services {
 
             var intervals2 = intervals.AsCollection();
 
-            using(log.IsVerboseEnabled() ? log.StartStopwatch("FindRowsByTime({0})", string.Join("; ", intervals2)) : StopwatchLogger.Empty) {
+            using(log.IsVerboseEnabled() ? log.StartStopwatch("FindRowsByTime({0})", (object)string.Join("; ", intervals2)) : StopwatchLogger.Empty) {
                 var result = new List<IndexInfo<int>>();
                 if(!intervals2.Any()) {
                     return result;

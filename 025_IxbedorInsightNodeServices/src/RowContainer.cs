@@ -236,7 +236,7 @@ namespace Ixbedor.Insight.Node.Services
         public void Load(IEnumerable<TModel> rows, CancellationToken cancellationToken = default)
         {
             var sw = Log.IsVerboseEnabled()
-                ? Log.StartStopwatch("UpdateIndexesData for {0}", DefaultPlan.Key)
+                ? Log.StartStopwatch("UpdateIndexesData for {0}", (object)DefaultPlan.Key)
                 :  StopwatchLogger.Empty;
             using (sw)
             {
@@ -318,7 +318,7 @@ namespace Ixbedor.Insight.Node.Services
         private void RebuildIndexes(CancellationToken cancellationToken = default)
         {
             using (ContainerEditor != null && Log.IsVerboseEnabled()
-                ? Log.StartStopwatch("Update editor index for {0}", DefaultPlan.Key)
+                ? Log.StartStopwatch("Update editor index for {0}", (object)DefaultPlan.Key)
                 : StopwatchLogger.Empty)
             {
                 // When the model is not editable ContainerEditor is null and this step is skipped.
@@ -326,7 +326,7 @@ namespace Ixbedor.Insight.Node.Services
             }
 
             using (Log.IsVerboseEnabled()
-                ? Log.StartStopwatch("UpdateIndexesData for {0}", DefaultPlan.Key)
+                ? Log.StartStopwatch("UpdateIndexesData for {0}", (object)DefaultPlan.Key)
                 : StopwatchLogger.Empty)
             {
                 IndManager.UpdateIndexesData(cancellationToken);
