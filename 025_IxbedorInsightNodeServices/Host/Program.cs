@@ -25,10 +25,15 @@ namespace Ixbedor.Insight.Node.Services.Host
             using (var service = new NodeService())
             {
                 var host = new ServiceHost(service);
-                host.AddServiceEndpoint(typeof(INodeControl), new NetTcpBinding(settings.NodeControlConfiguration),
-                    string.Format(settings.NodeControlMask, Host, port));
-                host.AddServiceEndpoint(typeof(INodeData), new NetTcpBinding(settings.NodeDataConfiguration),
-                    string.Format(settings.NodeDataMask, Host, port));
+                // Both endpoints listen on one socket, so with one binding (Mono's net.tcp gives each
+                // listen address its own socket); messages reach their endpoint by the address they
+                // are sent to. NodeDataConfiguration names the same binding settings.
+                var listenUri = new Uri(string.Format("net.tcp://{0}:{1}/", Host, port));
+                var binding = new NetTcpBinding(settings.NodeControlConfiguration);
+                host.AddServiceEndpoint(typeof(INodeControl), binding,
+                    string.Format(settings.NodeControlMask, Host, port), listenUri);
+                host.AddServiceEndpoint(typeof(INodeData), binding,
+                    string.Format(settings.NodeDataMask, Host, port), listenUri);
                 host.Open();
 
                 foreach (var endpoint in host.Description.Endpoints)
