@@ -165,7 +165,7 @@ namespace Ixbedor.Insight.Node.Services
             if (func == null) throw new ArgumentNullException(nameof(func));
 
             var result = default(T);
-            RunTask(cancellationToken => result = func(cancellationToken), log);
+            RunTask(cancellationToken => { result = func(cancellationToken); }, log);
             return result;
         }
 

@@ -60,7 +60,7 @@ namespace Ixbedor.Insight.Node.Services
             // An explicit interval overrides the plan's date range; a model without a row time
             // gets no time filter.
             var times = model.RowTime == null ? null : (interval ?? plan.DateRange).ToInterval().CreateFilter(new SqlColumn(table, model.RowTime.Metadata.DbName), false);
-            var filters = Enumerable.Repeat(validated, validated != null ? 1 : 0).Concat(Enumerable.Repeat(times, times != null ? 1 : 0))
+            var filters = Enumerable.Repeat(validated, validated != null ? 1 : 0).Concat(Enumerable.Repeat(times, times?.Length > 0 ? 1 : 0))
                 .Concat(model.Dimensions.Select(item => new {item, dimension = plan.Dimensions.GetItemOrDefault(item.Metadata.Key)})
                     .Where(b => b.dimension != null && b.dimension.Values.Any())
                     .Select(b => new {
