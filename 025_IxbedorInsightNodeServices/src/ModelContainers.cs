@@ -170,7 +170,7 @@ namespace Ixbedor.Insight.Node.Services
 
 			using (var stream = new MemoryStream())
 			{
-				using (log.StartStopwatch("Building assembly for {0}", serverPlan.ServerKey))
+				using (log.StartStopwatch("Building assembly for {0}", (object)serverPlan.ServerKey))
 				{
 					Ixbedor.Insight.Node.ModelBuilder.Builder.Build(serverPlan, serverPlan.ServerKey, stream, projects, AssemblyVersion,
 						Properties.Settings.Default.UseBitOptimization);
@@ -360,7 +360,7 @@ namespace Ixbedor.Insight.Node.Services
 						{
 							using (Log.MemoryUsage("Container \"{0}\"", container.Plan.Key))
 							{
-								using (Log.StartStopwatch("< Load container \"{0}\"", container.Plan.Key))
+								using (Log.StartStopwatch("< Load container \"{0}\"", (object)container.Plan.Key))
 								{
 									container.Load(cancellationToken);
 								}
@@ -399,8 +399,8 @@ namespace Ixbedor.Insight.Node.Services
 			{
 				Parallel.ForEach(groups, parallelOptions, item =>
 				{
-					using (Locks[item.Container].LockWrite(Log, "Update container \"{0}\"", item.Container.Plan.Key))
-					using (Log.StartStopwatch("Update container \"{0}\"", item.Container.Plan.Key))
+					using (Locks[item.Container].LockWrite(Log, "Update container \"{0}\"", (object)item.Container.Plan.Key))
+					using (Log.StartStopwatch("Update container \"{0}\"", (object)item.Container.Plan.Key))
 					{
 						item.Container.Update(item.Update, cancellationToken);
 					}
@@ -433,8 +433,8 @@ namespace Ixbedor.Insight.Node.Services
 			{
 				Parallel.ForEach(containers, parallelOptions, container =>
 				{
-					using (Locks[container].LockWrite(Log, "Edit rows in container \"{0}\"", container.Plan.Key))
-					using (Log.StartStopwatch("Edit rows in container \"{0}\"", container.Plan.Key))
+					using (Locks[container].LockWrite(Log, "Edit rows in container \"{0}\"", (object)container.Plan.Key))
+					using (Log.StartStopwatch("Edit rows in container \"{0}\"", (object)container.Plan.Key))
 					{
 						container.EditRows(edit, cancellationToken);
 					}

@@ -260,7 +260,7 @@ namespace Ixbedor.Insight.Node.Services
                 throw new ArgumentNullException(nameof(rows));
             }
 
-            using (Log.StartStopwatch("UpdateValues for {0}", DefaultPlan.Key))
+            using (Log.StartStopwatch("UpdateValues for {0}", (object)DefaultPlan.Key))
             {
                 var isTimeModify = IndManager.DefaultIndex.UpdateRows(loadRange, rows, cancellationToken);
                 // Indexes are rebuilt only when UpdateRows reports that row times changed;
@@ -292,7 +292,7 @@ namespace Ixbedor.Insight.Node.Services
                 throw new ArgumentNullException(nameof(rows));
             }
 
-            using (Log.StartStopwatch("EditRows for {0}", DefaultPlan.Key))
+            using (Log.StartStopwatch("EditRows for {0}", (object)DefaultPlan.Key))
             {
                 // The check is made inside the stopwatch scope, so a call on a non-editable
                 // container still opens and disposes the timer before throwing; the message
