@@ -236,7 +236,7 @@ namespace Ixbedor.Insight.Node.Services
         public void Load(IEnumerable<TModel> rows, CancellationToken cancellationToken = default)
         {
             var sw = Log.IsVerboseEnabled()
-                ? Log.StartStopwatch("UpdateIndexesData for {0}", DefaultPlan.Key)
+                ? Log.StartStopwatch("UpdateIndexesData for {0}", (object)DefaultPlan.Key)
                 :  StopwatchLogger.Empty;
             using (sw)
             {
@@ -260,7 +260,7 @@ namespace Ixbedor.Insight.Node.Services
                 throw new ArgumentNullException(nameof(rows));
             }
 
-            using (Log.StartStopwatch("UpdateValues for {0}", DefaultPlan.Key))
+            using (Log.StartStopwatch("UpdateValues for {0}", (object)DefaultPlan.Key))
             {
                 var isTimeModify = IndManager.DefaultIndex.UpdateRows(loadRange, rows, cancellationToken);
                 // Indexes are rebuilt only when UpdateRows reports that row times changed;
@@ -292,7 +292,7 @@ namespace Ixbedor.Insight.Node.Services
                 throw new ArgumentNullException(nameof(rows));
             }
 
-            using (Log.StartStopwatch("EditRows for {0}", DefaultPlan.Key))
+            using (Log.StartStopwatch("EditRows for {0}", (object)DefaultPlan.Key))
             {
                 // The check is made inside the stopwatch scope, so a call on a non-editable
                 // container still opens and disposes the timer before throwing; the message
@@ -318,7 +318,7 @@ namespace Ixbedor.Insight.Node.Services
         private void RebuildIndexes(CancellationToken cancellationToken = default)
         {
             using (ContainerEditor != null && Log.IsVerboseEnabled()
-                ? Log.StartStopwatch("Update editor index for {0}", DefaultPlan.Key)
+                ? Log.StartStopwatch("Update editor index for {0}", (object)DefaultPlan.Key)
                 : StopwatchLogger.Empty)
             {
                 // When the model is not editable ContainerEditor is null and this step is skipped.
@@ -326,7 +326,7 @@ namespace Ixbedor.Insight.Node.Services
             }
 
             using (Log.IsVerboseEnabled()
-                ? Log.StartStopwatch("UpdateIndexesData for {0}", DefaultPlan.Key)
+                ? Log.StartStopwatch("UpdateIndexesData for {0}", (object)DefaultPlan.Key)
                 : StopwatchLogger.Empty)
             {
                 IndManager.UpdateIndexesData(cancellationToken);
