@@ -64,6 +64,19 @@ namespace Insight.Tests.DataFileProcessor
         }
 
         [Fact]
+        public void DeletingAJobWithItsDataClearsItsStagedRows()
+        {
+            var template = SalesTemplate();
+            var batch = new BatchDS { Id = Guid.NewGuid(), Name = "daily", BatchFileList = new List<BatchFileDS> { new BatchFileDS { FileMask = template.SampleFileToParse, TemplateId = template.Id } } };
+            Save(template, batch);
+            var job = BatchManager.Parse(batch.Id, Manager, new FileAccessManager(Manager.GetFilePathSettings())).Single();
+
+            Manager.DeleteJob(Database.Connection, job, true, Database.Connection);
+
+            Assert.Equal(0L, Database.Scalar("SELECT COUNT(*) FROM stg_sales"));
+        }
+
+        [Fact]
         public void AJobsLogEndsWithItsFinishAndErrorsNameTheirFile()
         {
             // A job of two files, as the data service saves it before parsing it.

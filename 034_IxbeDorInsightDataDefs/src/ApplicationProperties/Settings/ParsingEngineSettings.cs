@@ -14,8 +14,11 @@ namespace IxbeDor.Insight.DataDefs.ApplicationProperties.Settings
         [DataMember]
         public string ExportPrimaryKeyName { get; set; } = "ID";
 
+        /// <summary>
+        /// The name 009 DataAccessManager.DeleteJob clears staged rows by.
+        /// </summary>
         [DataMember]
-        public string ExportJobIdColumnName { get; set; } = "JOBID";
+        public string ExportJobIdColumnName { get; set; } = "__JobId";
 
         [DataMember]
         public string ExportRecordIdColumnName { get; set; } = "RECORDID";
