@@ -67,7 +67,7 @@ namespace Insight.Tests.DataFileProcessor
 
             Assert.Equal(new[] { "orders.xml", "sales.csv" }, Directory.GetFiles(task.LocalFolder).Select(Path.GetFileName).OrderBy(n => n));
             Assert.Equal("Id,Name\n1,Alpha\n", File.ReadAllText(Path.Combine(task.LocalFolder, "sales.csv")));
-            var completed = Manager.GetTaskLog(null, new[] { TaskLogEventType.Completed }, null, DateTime.Now).Where(log => log.SourceFile != null);
+            var completed = Manager.GetTaskLog(null, new[] { TaskLogEventType.Completed }, null, null).Where(log => log.SourceFile != null);
             Assert.Equal(new[] { $"ftp://127.0.0.1:{_port}/in/orders.xml", $"ftp://127.0.0.1:{_port}/in/sales.csv" }, completed.Select(log => log.SourceFile.ToString()).OrderBy(n => n));
         }
 
