@@ -300,12 +300,12 @@ namespace IxbeDor.Insight.DataFileProcessor
                 new DirectDataAccessService().GetTableFields(GetStagingConnection(), tableName);
             List<string> columnNames = new List<string>(fields.Count);
 
-            // The JobId field is excluded by its Id, while the copied columns are listed by
-            // DBName. JobId is then appended last to both the insert list and the select list, so
-            // the two stay aligned column by column. For example, with fields A, B and JobId, the
-            // statement inserts (A, B, JobId) from a select of (A, B, newJobId) where JobId =
-            // oldJobId.
-            columnNames.AddRange(fields.Where(field => !field.Id.Equals(JobIdColumnName)).Select(field => field.DBName));
+            // The staged job id field (__JobId) is excluded by its Id, while the copied columns are
+            // listed by DBName. It is then appended last to both the insert list and the select
+            // list, so the two stay aligned column by column. For example, with fields A, B and
+            // __JobId, the statement inserts (A, B, __JobId) from a select of (A, B, newJobId)
+            // where __JobId = oldJobId.
+            columnNames.AddRange(fields.Where(field => !field.Id.Equals(ExportJobIdColumnName)).Select(field => field.DBName));
             string[] columns = columnNames.ToArray();
 
             // If the table has no column other than JobId, nothing is copied.
@@ -313,9 +313,9 @@ namespace IxbeDor.Insight.DataFileProcessor
             {
                 SqlSelect select = new SqlSelect(tableName, columns);
                 SqlInsert insert = new SqlInsert(tableName, select, columns);
-                insert.AddColumn(JobIdColumnName);
+                insert.AddColumn(ExportJobIdColumnName);
                 select.AddColumn(new SqlConstant(newJobId));
-                select.Where.Items.Add(new SqlColumn(select.From, JobIdColumnName, DbType.Object, nullable: true), SqlOperator.Equal,
+                select.Where.Items.Add(new SqlColumn(select.From, ExportJobIdColumnName, DbType.Object, nullable: true), SqlOperator.Equal,
                     new SqlConstant(oldJobId));
                 SqlQueryExecutor.ExecuteNonQuery(GetStagingConnection(), insert);
             }

@@ -64,16 +64,25 @@ namespace Insight.Tests.DataFileProcessor
         }
 
         [Fact]
-        public void DeletingAJobWithItsDataClearsItsStagedRows()
+        public void AJobCopiesAParsedFilesStagedRowsAndDeletingItTakesThemAway()
         {
             var template = SalesTemplate();
             var batch = new BatchDS { Id = Guid.NewGuid(), Name = "daily", BatchFileList = new List<BatchFileDS> { new BatchFileDS { FileMask = template.SampleFileToParse, TemplateId = template.Id } } };
             Save(template, batch);
-            var job = BatchManager.Parse(batch.Id, Manager, new FileAccessManager(Manager.GetFilePathSettings())).Single();
+            var files = new FileAccessManager(Manager.GetFilePathSettings());
+            var parsed = BatchManager.Parse(batch.Id, Manager, files).Single();
+            var copy = new JobDS(batch);
+            var file = copy.AddFile(new JobFileDS(batch.BatchFileList[0], template.SampleFileToParse));
+            file.FileSource = FileSource.ParsedFile;
+            file.SourceFileId = (int)Manager.SelectJob(parsed).JobFileList.Single().JobFileId;
+            Manager.SaveJob(copy);
 
-            Manager.DeleteJob(Database.Connection, job, true, Database.Connection);
+            BatchManager.Parse(copy.JobId, Manager, files);
+            Assert.Equal(6L, Database.Scalar("SELECT COUNT(*) FROM stg_sales"));
+            Manager.DeleteJob(Database.Connection, copy.JobId, true, Database.Connection);
 
-            Assert.Equal(0L, Database.Scalar("SELECT COUNT(*) FROM stg_sales"));
+            Assert.Equal(3L, Database.Scalar($"SELECT COUNT(*) FROM stg_sales WHERE __JobId = {parsed}"));
+            Assert.Equal(0L, Database.Scalar("SELECT COUNT(*) FROM stg_sales WHERE __JobId <> " + parsed));
         }
 
         [Fact]
