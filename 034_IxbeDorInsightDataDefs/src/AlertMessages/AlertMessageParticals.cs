@@ -7,6 +7,7 @@ using System.Xml.Serialization;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using DateTimeFormat = IxbeDor.Insight.DataDefs.AuthenticationCore.DateTimeFormat;
 using IxbeDor.Insight.Common.TypeUtils;
+using IxbeDor.Insight.DataDefs.DAL;
 
 namespace IxbeDor.Insight.DataDefs.AlertMessages
 {
@@ -40,6 +41,7 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
         private BaseAlertMessage _alertMessage;
     }
 
+    [DocumentSerialization(DocumentSerializationEngine.Wcf, Category = "MetricAlertMessage")]
     [DataContract]
     public class MetricAlertMessage : BaseAlertMessage
     {
@@ -192,6 +194,7 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
         }
     }
 
+    [DocumentSerialization(DocumentSerializationEngine.Wcf, Category = "ProcessAlertMessage")]
     [DataContractAttribute]
     public class ProcessAlertMessage:AlertMessageWithFields
     {
@@ -217,6 +220,7 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
         private Guid _processId;
     }
 
+    [DocumentSerialization(DocumentSerializationEngine.Wcf, Category = "RecordAlertMessage")]
     [DataContractAttribute]
     public class RecordAlertMessage : AlertMessageWithFields
     {
