@@ -130,8 +130,9 @@ namespace IxbeDor.Insight.DataProcessing
         case AggregationKind.Max:
           return (ISqlExpression) expression.Expression.Max(false);
         case AggregationKind.Range:
-          // Range produces text of the form "min - max", which is why its declared type is String.
-          return (ISqlExpression) SqlExtensions.Math((ISqlOperand) expression.Expression.Min(false), SqlExtensions.OpConcat, (ISqlOperand) new SqlConstant(" - "), SqlExtensions.OpConcat, (ISqlOperand) expression.Expression.Max(false));
+          // Range produces text of the form "min - max", which is why its declared type is String
+          // (CONCAT: MySQL reads || as OR).
+          return SqlExtensions.Concat(expression.Expression.Min(false), new SqlConstant(" - "), expression.Expression.Max(false));
         case AggregationKind.Average:
           // On Oracle, non-float inputs are cast to float before averaging, so the result matches
           // the NullableFloat type declared for Average.

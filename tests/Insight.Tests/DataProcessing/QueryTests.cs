@@ -271,5 +271,17 @@ namespace Insight.Tests.DataProcessing
 
             Assert.Equal(new[] { 30.0, 16, 6 }, Read(parameters).Rows.Select(row => Convert.ToDouble(row.Values[0].Value)));
         }
+
+        [Fact]
+        public void SubAggregationsSummarizeTheRowsOfAMetricQuery()
+        {
+            var parameters = SumOfAmount(false, new ColumnScopeDrillDown("Region", _sales));
+            parameters.Series[0].SubAggregations = new[] { AggregationKind.Range, AggregationKind.Max }.ToHashSet().AsReadOnly();
+            parameters.CalculateTotalsMode = CalculateTotalsMode.Totals;
+
+            var total = Read(parameters).TotalCells.Single().SubAggregations;
+            Assert.Equal("1.00000 - 15.00000", total[AggregationKind.Range]);
+            Assert.Equal(15.0, Convert.ToDouble(total[AggregationKind.Max]));
+        }
     }
 }
