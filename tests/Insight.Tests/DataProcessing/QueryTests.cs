@@ -145,7 +145,7 @@ namespace Insight.Tests.DataProcessing
             // ((rank - 1) + count / 2) / total * 100 for 1, 15, 10 of three regions
             Assert.Equal(new[] { "East,17", "North,83", "South,50" }, Rows(Read(parameters)).Split(';').OrderBy(row => row));
         }
-    
+
         // North: 10, 5 and a null; South: 7, 3; East: 1. First/last sort by Time, the weighted average weighs by Amount.
         [Theory]
         [InlineData(EStatementType.NumberFunctionForEvent, null, "East,1;North,2;South,2")]
