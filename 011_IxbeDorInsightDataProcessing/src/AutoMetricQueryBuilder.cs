@@ -168,7 +168,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 			// The value field is bound to the alias of the first root source, so the mapping must
 			// have at least one root source.
-			var operand = new FieldOperand(metric.Value.Id) { TableAlias = metric.DBMapping.RootSources[0].AliasOrName };
+			var operand = new FieldOperand(metric.FindLink(metric.Value.Id).Source) { TableAlias = metric.DBMapping.RootSources[0].AliasOrName };
 			var expression = new MathExpression(operand);
 
 			var operandFunc = new SpecialAggregationFunctionOperand(MedianFuncName, Enumerable.Empty<string>()); 

@@ -899,7 +899,7 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 throw new ArgumentNullException(nameof(document));
             }
-            return document.Aggregation == EStatementType.NumberOfDiviationsFunctionForEvent;
+            return document.Aggregation == EStatementType.MedianFunctionForEvent;
         }
 
         internal static bool IsFirstLast(this AutoMetric document)

@@ -494,7 +494,9 @@ namespace IxbeDor.Insight.DataProcessing
             switch (connection.DatabaseType)
             {
                 case EDatabaseType.MySql5:
-                    return GetPercentileQueryForMySql(metric, key, parameters, queryParameters, dimensions);
+                    // Window functions (MariaDB, MySQL 8): the MySQL form numbers rows with a session
+                    // variable over an ordered derived table, whose ORDER BY MariaDB drops.
+                    return GetPercentileQueryGeneral(metric, key, parameters, queryParameters, dimensions);
                 case EDatabaseType.Oracle:
                     return GetPercentileQueryForOracle(metric, key, parameters, queryParameters, dimensions);
                 default:

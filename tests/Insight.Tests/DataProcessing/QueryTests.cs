@@ -283,5 +283,15 @@ namespace Insight.Tests.DataProcessing
             Assert.Equal("1.00000 - 15.00000", total[AggregationKind.Range]);
             Assert.Equal(15.0, Convert.ToDouble(total[AggregationKind.Max]));
         }
+
+        [Fact]
+        public void AMetricQueryTakesTheMedianOfEachRegion()
+        {
+            var parameters = SumOfAmount(false, new ColumnScopeDrillDown("Region", _sales));
+            parameters.Series[0].RollUpMethod = new RecordRollUpMethod(EStatementType.MedianFunctionForEvent);
+
+            // North's null row counts and sorts first: null, 5, 10.
+            Assert.Equal("East,1;North,5;South,5", Rows(Read(parameters)));
+        }
     }
 }
