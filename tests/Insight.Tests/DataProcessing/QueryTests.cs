@@ -9,6 +9,7 @@ using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
+using IxbeDor.Insight.DataDefs.EventMapper;
 using IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataDefs.KPITypeData.Interfaces;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
@@ -206,7 +207,7 @@ namespace Insight.Tests.DataProcessing
             TestDatabase.Execute("CREATE TABLE RData (__ID INT, x DOUBLE, y DOUBLE); INSERT INTO RData VALUES (1, 1, NULL), (2, 2.5, NULL), (3, NULL, NULL)", _database.ConnectionString);
             var function = new RFunction { Id = Guid.NewGuid(), Name = "Twice", Script = "OutputData <- InputData$x * 2" };
             function.DataArguments.Add(new DimensionItem { Id = "x", Type = ETypeKind.Float });
-            ((DirectDocumentStorage)_project.Storage).SaveDocument(function, new User { ID = Guid.NewGuid().ToString(), Name = "tester" });
+            Save(function);
 
             RProvider.Create(new Settings { ["Insight.RServerPath"] = folder, ["Insight.DataService.FileRootDirectory"] = folder })
                 .CalculateRFunctions(_project, new SqlTable("RData"), "__ID", new[] { new RFunctionMapping(ObjectId.RFunction(function), "y", MetadataType.NullableFloat, MetadataType.NullableFloat, new[] { "x" }, new object[0]) });
@@ -221,7 +222,7 @@ namespace Insight.Tests.DataProcessing
             var table = new TranslationTable { Id = Guid.NewGuid(), Name = "RegionNames", DBName = "RegionNames" };
             table.Items.Add(new DimensionItem { Id = "Item Id", DBName = "ItemId", DisplayName = "Id", Type = ETypeKind.String });
             table.Items.Add(new DimensionItem { Id = "Name", DBName = "Name", DisplayName = "Name", Type = ETypeKind.String });
-            ((DirectDocumentStorage)_project.Storage).SaveDocument(table, new User { ID = Guid.NewGuid().ToString(), Name = "tester" });
+            Save(table);
             _project.Records[_sales].Items["Region"].TranslationTable = new DocumentReference<TranslationTable>(table);
             var parameters = SumOfAmount(true, new ColumnScopeDrillDown("Region", _sales) { Translation = TranslationOptions.TranslationTable(ObjectId.Create(table)) });
 
@@ -241,35 +242,57 @@ namespace Insight.Tests.DataProcessing
             Assert.Equal(new[] { 10.0, 7, 1 }, Read(parameters).Rows.Select(row => Convert.ToDouble(row.Values[0].Value)));
         }
 
+        private void Save(IIdentifiable document) => ((DirectDocumentStorage)_project.Storage).SaveDocument(document, new User { ID = Guid.NewGuid().ToString(), Name = "tester" });
+
         /// <summary>
-        /// A stored metric (sum of Amount) and a derived metric whose formula doubles it, saved
-        /// as the studio saves them and read by month.
+        /// A metric over the Sales record as the studio saves it: its value is a record field or
+        /// derived field (with a transformation), read on demand (no storage settings).
         /// </summary>
+        private StandardMetric SaveMetric(string value, string transformation = null, DerivedField derived = null)
+        {
+            var metric = new StandardMetric { Id = Guid.NewGuid(), Name = "M" + value, ValueDimensionId = "Value", ResultFormat = new InsightObjectReference<Format>(Guid.NewGuid(), "N") };
+            var source = new DBMappingSource<RecordDocument> { SourceDocument = _project.Records[_sales].AsReference(), Configuration = _project.SolutionConfiguration };
+            if (derived != null)
+                source.DerivedFields.Add(derived);
+            source.Links.Add(new MappingSourceLink("Time", "Row Time"));
+            source.Links.Add(new MappingSourceLink("Region", "Region"));
+            source.Links.Add(new MappingSourceLink(value, "Value") { Transformation = transformation });
+            metric.DBMapping.RootSources.Add(source);
+            foreach (var (id, type, purpose) in new[] { ("Row Time", ETypeKind.DateTime, DimensionPurpose.Time), ("Region", ETypeKind.String, DimensionPurpose.Dimension), ("Value", ETypeKind.Float, DimensionPurpose.Value) })
+                metric.Dimensions.Add(new MetricDimensionItem { Id = id, DBName = id.Replace("Row ", ""), DisplayName = id, Type = type, Purpose = purpose });
+            Save(metric);
+            return metric;
+        }
+
+        private ReaderParameters OfMetric(Metric metric, ColumnDrillDown drillDown) => new ReaderParameters(_project.SourceId, new CalendarOptions(1, DayOfWeek.Monday), null)
+        {
+            Series = new[] { new ColumnAggregation(ObjectId.Create(metric)) }.ToList().AsReadOnly(),
+            TimeInterval = DateTimeInterval.Create(new DateTime(2026, 1, 1), new DateTime(2026, 4, 1)),
+            DrillDowns = new[] { drillDown }.ToDrillDownCollection().AsReadOnly(),
+        };
+
         [Fact]
         public void ACalculatedMetricDoublesTheMetricItNames()
         {
-            var user = new User { ID = Guid.NewGuid().ToString(), Name = "tester" };
-            var storage = (DirectDocumentStorage)_project.Storage;
-            var metric = new StandardMetric { Id = Guid.NewGuid(), Name = "SalesSum", ValueDimensionId = "Value", ResultFormat = new InsightObjectReference<Format>(Guid.NewGuid(), "N") };
-            var source = new DBMappingSource<RecordDocument> { SourceDocument = _project.Records[_sales].AsReference(), Configuration = _project.SolutionConfiguration };
-            source.Links.Add(new MappingSourceLink("Time", "Row Time"));
-            source.Links.Add(new MappingSourceLink("Amount", "Value") { Transformation = "SUM" });
-            metric.DBMapping.RootSources.Add(source);
-            metric.Dimensions.Add(new MetricDimensionItem { Id = "Row Time", DBName = "Time", DisplayName = "Time", Type = ETypeKind.DateTime, Purpose = DimensionPurpose.Time });
-            metric.Dimensions.Add(new MetricDimensionItem { Id = "Value", DBName = "Value", DisplayName = "Value", Type = ETypeKind.Float, Purpose = DimensionPurpose.Value });
-            storage.SaveDocument(metric, user);
+            var metric = SaveMetric("Amount", "SUM");
             var operand = new AnotherKPIOperand { Id = Guid.NewGuid(), Metric = new DocumentReference<Metric>(metric), KPIResultType = ETypeKind.Float };
             var derived = new DerivedMetric { Id = Guid.NewGuid(), Name = "Doubled", ResultFormat = metric.ResultFormat, Statement = new MathExpression(new BaseExpressionElement[] { operand, Operator.Multiply, new Constant("2", ETypeKind.Float) }) };
             derived.AllDimensionsInfo.Add(new DerivedMetricDimensionInfo { OperandId = operand.Id, Dimensions = { "Row Time", "Value" } });
-            storage.SaveDocument(derived, user);
-            var parameters = new ReaderParameters(_project.SourceId, new CalendarOptions(1, DayOfWeek.Monday), null)
-            {
-                Series = new[] { new ColumnAggregation(ObjectId.Create(derived)) }.ToList().AsReadOnly(),
-                TimeInterval = DateTimeInterval.Create(new DateTime(2026, 1, 1), new DateTime(2026, 4, 1)),
-                DrillDowns = new[] { new ColumnTimeDrillDown(ETimeInterval.Month1) }.ToDrillDownCollection().AsReadOnly(),
-            };
+            Save(derived);
 
-            Assert.Equal(new[] { 30.0, 16, 6 }, Read(parameters).Rows.Select(row => Convert.ToDouble(row.Values[0].Value)));
+            Assert.Equal(new[] { 30.0, 16, 6 }, Read(OfMetric(derived, new ColumnTimeDrillDown(ETimeInterval.Month1))).Rows.Select(row => Convert.ToDouble(row.Values[0].Value)));
+        }
+
+        [Fact]
+        public void AMetricOfThe90thPercentileTakesTheRankedRowOfEachRegion()
+        {
+            var percentile = new SpecialAggregationFunctionOperand("Percentile", new[] { "Percent", "Value" });
+            percentile.ArgumentsStatements[0] = new MathExpression(new Constant("90", ETypeKind.Float));
+            percentile.ArgumentsStatements[1] = new MathExpression(new FieldOperand("Amount") { TableAlias = "Sales" });
+            var metric = SaveMetric("P90", derived: new DerivedField(new MathExpression(percentile), ETypeKind.Float, "P90"));
+
+            // Row ROUND(90% of the count): North null, 5, 10 → 10; South 3, 7 → 7.
+            Assert.Equal("East,1;North,10;South,7", Rows(Read(OfMetric(metric, new ColumnScopeDrillDown("Region", ObjectId.Create(metric))))));
         }
 
         [Fact]

@@ -11,6 +11,8 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
     /// </summary>
     [Serializable]
     [DataContract]
+    [KnownType(typeof(SpecialAggregationFunctionOperand))]
+    [XmlInclude(typeof(SpecialAggregationFunctionOperand))]
     public abstract class SpecialFunctionOperandBase : FunctionOperand
     {
         protected SpecialFunctionOperandBase()
