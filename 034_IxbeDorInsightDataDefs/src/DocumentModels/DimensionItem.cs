@@ -17,7 +17,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     /// </summary>
     [DataContract]
     [Serializable]
-    public class DimensionItem : IDBField, IDBName
+    public class DimensionItem : IDBField, IDBName, ICheckDocument
     {
         private string _id;
 
@@ -183,6 +183,19 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         public override string ToString()
         {
             return DisplayName ?? Id;
+        }
+
+        /// <summary>
+        /// A field without a column name can't be stored.
+        /// </summary>
+        public List<DocumentErrorArgs> CheckDocument(IDocumentStorage repository)
+        {
+            var errors = new List<DocumentErrorArgs>();
+            if (string.IsNullOrEmpty(DBName))
+            {
+                errors.Add(new DocumentErrorArgs(DocumentError.Save, string.Format("Field {0} has no DBName", this), EProblemLevel.Error));
+            }
+            return errors;
         }
     }
 }

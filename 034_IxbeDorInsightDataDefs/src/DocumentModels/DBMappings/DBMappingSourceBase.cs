@@ -16,10 +16,14 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.DBMappings
     /// <summary>
     /// One source of a mapping tree: the table or document read, under which alias, the links of
     /// its fields to the document's items, its derived fields and filters, and the sources joined
-    /// to it.
+    /// to it. SourceDocument is stored as the reference kind of the document read.
     /// </summary>
     [DataContract]
     [Serializable]
+    [KnownType(typeof(DocumentReference<DataSourceTable>)), XmlInclude(typeof(DocumentReference<DataSourceTable>))]
+    [KnownType(typeof(DocumentReference<RecordDocument>)), XmlInclude(typeof(DocumentReference<RecordDocument>))]
+    [KnownType(typeof(DocumentReference<TranslationTable>)), XmlInclude(typeof(DocumentReference<TranslationTable>))]
+    [KnownType(typeof(DocumentReference<MetricPool>)), XmlInclude(typeof(DocumentReference<MetricPool>))]
     public abstract class DBMappingSourceBase
     {
         private MappingSourceCollection _joinedSources = new MappingSourceCollection();
