@@ -132,7 +132,7 @@ namespace IxbeDor.Insight.DashboardServer
 
                 this._config.ReadersManager.ClearCache(EExpireLifecycle.OnBatchEnd, guids);
 
-                ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Message, String.Format(Resource.TaskFinish, (DateTime.Now - start))));
+                ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Message, String.Format(Resource.TaskFinish, string.Empty, _step?.Name, _job.GetTaskInfo(), Environment.MachineName, (DateTime.Now - start))));
             }
             catch (Exception ex)
             {

@@ -338,7 +338,7 @@ namespace IxbeDor.Insight.DashboardServer
                     AddExecutionStep(plan, container, step, addExecutor);
                 }
             }
-            container.Executers.Add(new MessageExecutor(new LogItem(EMessageLevel.Message, string.Format(Resource.EndExecuteExecutionPlan, plan.Name)), container.Settings, _config, this));
+            container.Executers.Add(new MessageExecutor(new LogItem(EMessageLevel.Message, string.Format(Resource.EndExecuteExecutionPlan, plan.Name, container.Settings.EndDate)), container.Settings, _config, this));
         }
 
         /// <summary>

@@ -10,6 +10,7 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
+using IxbeDor.Insight.DataDefs.FileStorage;
 using IxbeDor.Insight.Storage.Repository;
 using log4net;
 
@@ -56,6 +57,10 @@ namespace IxbeDor.Insight.DashboardServer.WinApp
         public static int Run(TaskItem item)
         {
             var settings = item.Settings;
+            // Project files (data source files, temporary files) are on this machine's disk,
+            // unless the host registered another store.
+            if (!GlobalServiceProvider.TryGetService<IFileStorageProvider>(out _))
+                GlobalServiceProvider.RegisterService<IFileStorageProvider>(new LocalFileStorageProvider());
             SolutionConfiguration solution;
             DataSource dataSource;
             NewSQLAdapter adapter;

@@ -17,6 +17,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     /// </summary>
     [DataContract]
     [Serializable]
+    [KnownType(typeof(MetricDimensionItem)), XmlInclude(typeof(MetricDimensionItem))]
     public class DimensionItem : IDBField, IDBName, ICheckDocument
     {
         private string _id;

@@ -13,7 +13,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Configuration
     /// </summary>
     [DataContract]
     [Serializable]
-    [DocumentSerialization(DocumentSerializationEngine.Xml, Category = "SolutionConfigDocument")]
+    [DocumentSerialization(DocumentSerializationEngine.Xml, Category = "SolutionConfigDocument", DocumentBuilder = typeof(Builders.SolutionConfigurationBuilder))]
     public class SolutionConfiguration : DocumentBase
     {
         public SolutionConfiguration()
