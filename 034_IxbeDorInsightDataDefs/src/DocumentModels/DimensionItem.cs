@@ -197,17 +197,5 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
             return DisplayName ?? Id;
         }
 
-        /// <summary>
-        /// A field without a column name can't be stored.
-        /// </summary>
-        public List<DocumentErrorArgs> CheckDocument(IDocumentStorage repository)
-        {
-            var errors = new List<DocumentErrorArgs>();
-            if (string.IsNullOrEmpty(DBName))
-            {
-                errors.Add(new DocumentErrorArgs(DocumentError.Save, string.Format("Field {0} has no DBName", this), EProblemLevel.Error));
-            }
-            return errors;
-        }
     }
 }
