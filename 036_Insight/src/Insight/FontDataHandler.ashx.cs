@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
+using System.Web.SessionState;
 using IxbeDor.Insight.Common;
 using Insight.DashboardSystem;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
@@ -13,7 +14,7 @@ namespace Insight
 	/// Serves one font's bytes, chosen by the "fontFamily" and "fontId" request parameters, using
 	/// the load model change time as the ETag.
 	/// </summary>
-	public class FontDataHandler : IHttpHandler
+	public class FontDataHandler : IHttpHandler, IReadOnlySessionState
 	{
 		private static readonly ILog Logger = LogManager.GetLogger(typeof (FontDataHandler));
 		private static readonly object SyncRoot = new object();
