@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.ServiceModel;
+using System.Xml.Linq;
+using Insight.Tests.CaptureService;
+using Ixbedor.Insight.DocumentServiceClient;
+using IxbeDor.Insight.ApplicationResources;
+using IxbeDor.Insight.DataBaseManager;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DataDefs.DataService;
+using IxbeDor.Insight.DBCore;
+using Xunit;
+
+namespace Insight.Tests.DataService
+{
+    /// <summary>
+    /// The data service (012) served from its built site folder by nginx + fastcgi-mono-server4, its
+    /// admin database on MariaDB made as the installer makes it (the service updates it at its start).
+    /// </summary>
+    public sealed class DataServiceSite : IDisposable
+    {
+        public const string Password = "secret";
+        private readonly TestDatabase _admin = new TestDatabase();
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "dataservice-" + Guid.NewGuid().ToString("N"));
+
+        public DataServiceSite()
+        {
+            FileDataProvider.SetCurrentAssemblyPath(AppDomain.CurrentDomain.BaseDirectory, false);
+            ConnectionManager.CreateInsightDBFromScript(_admin.Connection, _admin.Name, false);
+            var configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Name;
+            var built = Path.Combine(ListenerTests.Root, "012_WcfDataService/bin", configuration, "site");
+            foreach (var file in Directory.GetFiles(built, "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(file.Replace(built, _folder + "/site")));
+                File.Copy(file, file.Replace(built, _folder + "/site"));
+            }
+            var config = XDocument.Load(Path.Combine(_folder, "site/Web.config"));
+            foreach (var setting in config.Root.Element("appSettings").Elements("add"))
+            {
+                var key = (string)setting.Attribute("key");
+                if (key == "Insight.Admin.MasterDBConnectionString") setting.SetAttributeValue("value", _admin.ConnectionString);
+                if (key == "Insight.Password") setting.SetAttributeValue("value", Password);
+                if (key.EndsWith("FileRootDirectory") || key.EndsWith("TempDataSourceFile")) setting.SetAttributeValue("value", _folder + "/files");
+            }
+            config.Save(Path.Combine(_folder, "site/Web.config"));
+            Site = new WebSite(_folder + "/site", "/WcfDataService");
+        }
+
+        public WebSite Site { get; }
+
+        public DataServiceProxy Client() => new DataServiceProxy("MyBinding", Site.Url + "DataService.svc", 600);
+
+        public void Dispose()
+        {
+            Site.Dispose();
+            _admin.Dispose();
+            Directory.Delete(_folder, true);
+        }
+    }
+
+    public class DataServiceTests : IClassFixture<DataServiceSite>
+    {
+        private readonly DataServiceSite _service;
+
+        public DataServiceTests(DataServiceSite service) => _service = service;
+
+        [Fact]
+        public void TheAdministratorLogsInAndOutAndAWrongPasswordIsRefused()
+        {
+            var client = _service.Client();
+            Assert.ThrowsAny<FaultException>(() => client.Login(EApplicationType.Admin, "Administrator", "wrong"));
+
+            var session = client.Login(EApplicationType.Admin, "Administrator", DataServiceSite.Password);
+            Assert.NotEqual(Guid.Empty, session);
+            Assert.NotEmpty(client.GetObjects(session, typeof(InsightUser), null));
+
+            client.Logout(ParametersDictionary.CreateLoginParameters(EApplicationType.Admin, "Administrator", null), new ComponentToken(session, Guid.Empty));
+            Assert.ThrowsAny<FaultException>(() => client.GetObjects(session, typeof(InsightUser), null).ToList());
+        }
+
+        [Fact]
+        public void TheWebLoginAnswersAnAuthorizationHeaderAndRefusesAWrongPassword()
+        {
+            using (var web = new WebClient())
+            {
+                web.Headers[HttpRequestHeader.ContentType] = "application/json";
+                var url = _service.Site.Url + "Authentication.svc/";
+                var wrong = Assert.Throws<WebException>(() => web.UploadString(url + "Login", "{\"parameters\":[{\"key\":\"LOGIN\",\"value\":\"Administrator\"},{\"key\":\"PASSWORD\",\"value\":\"wrong\"}]}"));
+                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)wrong.Response).StatusCode);
+
+                web.Headers[HttpRequestHeader.ContentType] = "application/json";
+                var answer = web.UploadString(url + "Login", "{\"parameters\":[{\"key\":\"LOGIN\",\"value\":\"Administrator\"},{\"key\":\"PASSWORD\",\"value\":\"" + DataServiceSite.Password + "\"}]}");
+                var authorization = System.Text.RegularExpressions.Regex.Match(answer, "InsightAuth auth=[0-9a-f-]{36}").Value;
+                Assert.NotEmpty(authorization);
+                Assert.Contains("\"UserName\":\"Administrator\"", answer);
+
+                web.Headers[HttpRequestHeader.ContentType] = "application/json";
+                web.UploadString(url + "Logout", "{\"parameters\":[],\"authorization\":\"" + authorization + "\"}");
+            }
+        }
+
+        [Fact]
+        public void ANamedUserTheAdministratorAddsCanLogIn()
+        {
+            var client = _service.Client();
+            var session = client.Login(EApplicationType.Admin, "Administrator", DataServiceSite.Password);
+            var id = Guid.NewGuid();
+            client.SaveGlobalObject(session, new InsightUser(id, "analyst", "Analyst", "analyst@127.0.0.1",
+                CryptoManager.GetHash("analyst-pw", id, 0), true, default(EPasswordChangeFrequency), DateTime.Now, false));
+
+            Assert.Contains(client.GetObjects(session, typeof(InsightUser), null), user => user.Id == id);
+            Assert.NotEqual(Guid.Empty, client.Login(EApplicationType.Viewer, "analyst", "analyst-pw"));
+        }
+    }
+}
