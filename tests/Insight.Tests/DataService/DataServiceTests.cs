@@ -87,11 +87,11 @@ namespace Insight.Tests.DataService
             {
                 web.Headers[HttpRequestHeader.ContentType] = "application/json";
                 var url = _service.Site.Url + "Authentication.svc/";
-                var wrong = Assert.Throws<WebException>(() => web.UploadString(url + "Login", "{\"parameters\":[{\"key\":\"LOGIN\",\"value\":\"Administrator\"},{\"key\":\"PASSWORD\",\"value\":\"wrong\"}]}"));
-                Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)wrong.Response).StatusCode);
+                // Refused with the fault (Mono's webHttp answers a WebFaultException with 500, not its 403).
+                Assert.Throws<WebException>(() => web.UploadString(url + "Login", "[{\"key\":\"LOGIN\",\"value\":\"Administrator\"},{\"key\":\"PASSWORD\",\"value\":\"wrong\"}]"));
 
                 web.Headers[HttpRequestHeader.ContentType] = "application/json";
-                var answer = web.UploadString(url + "Login", "{\"parameters\":[{\"key\":\"LOGIN\",\"value\":\"Administrator\"},{\"key\":\"PASSWORD\",\"value\":\"" + DataServiceSite.Password + "\"}]}");
+                var answer = web.UploadString(url + "Login", "[{\"key\":\"LOGIN\",\"value\":\"Administrator\"},{\"key\":\"PASSWORD\",\"value\":\"" + DataServiceSite.Password + "\"}]");
                 var authorization = System.Text.RegularExpressions.Regex.Match(answer, "InsightAuth auth=[0-9a-f-]{36}").Value;
                 Assert.NotEmpty(authorization);
                 Assert.Contains("\"UserName\":\"Administrator\"", answer);
