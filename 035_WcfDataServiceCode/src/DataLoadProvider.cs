@@ -25,7 +25,6 @@ using Ixbedor.Insight.Node;
 using IxbeDor.Insight.Storage;
 using IxbeDor.Insight.Storage.RecordsStorage;
 using IxbeDor.Insight.Storage.TranslationTablesStorage;
-using Ixbedor.Insight.Node.Manager;
 using Newtonsoft.Json;
 
 namespace WcfDataService.Code

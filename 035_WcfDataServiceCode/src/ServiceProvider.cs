@@ -42,7 +42,6 @@ using IxbeDor.Insight.DataFileProcessor;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.InsightDataBaseManager;
 using IxbeDor.Insight.InsightDataBaseManager.Authentication;
-using IxbeDor.Insight.InsightDataBaseManager.Locking;
 using Ixbedor.Insight.Node;
 using IxbeDor.Insight.Storage;
 using IxbeDor.Insight.Storage.ExternalData;
@@ -59,7 +58,6 @@ using WcfDataService.Code.PdfHelpers;
 using WcfDataService.Code.ProcessSimulation;
 using WcfDataService.Code.ReportGenerator;
 using log4net;
-using Ixbedor.Insight.Node.Analyzer.Lineage.Processors;
 
 namespace WcfDataService.Code
 {

@@ -79,7 +79,7 @@ namespace WcfDataService
             ComponentToken token = new ComponentToken(sessionId);
             // This first check uses an empty category list. The category check below runs only for
             // callers that are not AdminServer.
-            _serviceProvider.CheckStatus(token, tenantId, Array.Empty<string>(), EOpeartionType.Import, EApplicationType.AdminServer, EApplicationType.DbOperator);
+            _serviceProvider.CheckStatus(token, tenantId, Array.Empty<string>(), EOpeartionType.Write, EApplicationType.AdminServer, EApplicationType.DbOperator);
 
             EApplicationType applicationType = _serviceProvider.GetSession(sessionId).ApplicationType;
             // AdminServer callers skip the per-category check.
@@ -89,7 +89,7 @@ namespace WcfDataService
                 // non-admin caller is checked against every category the import touches. An import
                 // with no objects yields an empty category list.
                 IEnumerable<string> categories = importData.Objects.Select(d => d.GetType()).Distinct().Select(t => DocumentHandler.GetAccessInfo(t.Name).GetCategory());
-                _serviceProvider.CheckStatus(token, tenantId, categories, EOpeartionType.Import, applicationType);
+                _serviceProvider.CheckStatus(token, tenantId, categories, EOpeartionType.Write, applicationType);
             }
 
             return _serviceProvider.LoginService.AdminDbImportExportProvider.ImportData(sessionId, importData, overwrite, tenantId);

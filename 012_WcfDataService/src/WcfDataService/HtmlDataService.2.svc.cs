@@ -289,7 +289,7 @@ namespace WcfDataService
       foreach (Guid id in documentIds)
       {
         string category = documentProvider.GetContainerById(token, id).Category;
-        this._serviceProvider.CheckStatus(token, (string) null, category, EOpeartionType.ToSave, new EApplicationType[1]{ EApplicationType.OlapExcel});
+        this._serviceProvider.CheckStatus(token, (string) null, category, EOpeartionType.Write, new EApplicationType[1]{ EApplicationType.OlapExcel});
       }
       ChangeDimensionIdResult result = new ChangeDimensionIdResult();
       result.ModifiedDocumentId = new List<Guid>();
@@ -383,7 +383,7 @@ namespace WcfDataService
 
     public InsightObject GetGlobalObject(Guid sessionId, string objectType, Guid id, string tenantId = null)
     {
-      this._serviceProvider.CheckStatus(new ComponentToken(sessionId), tenantId, objectType, EOpeartionType.ToLoad, new EApplicationType[3]
+      this._serviceProvider.CheckStatus(new ComponentToken(sessionId), tenantId, objectType, EOpeartionType.Read, new EApplicationType[3]
       {
         EApplicationType.OlapExcel,
         EApplicationType.GUIClient,
@@ -395,7 +395,7 @@ namespace WcfDataService
 
     public List<InsightObject> GetAllGlobalObjects(Guid sessionId, List<string> objectTypes, string tenantId = null)
     {
-      this._serviceProvider.CheckStatus(new ComponentToken(sessionId), tenantId, (IEnumerable<string>) objectTypes, EOpeartionType.ToLoad, new EApplicationType[3]
+      this._serviceProvider.CheckStatus(new ComponentToken(sessionId), tenantId, (IEnumerable<string>) objectTypes, EOpeartionType.Read, new EApplicationType[3]
       {
         EApplicationType.OlapExcel,
         EApplicationType.GUIClient,
@@ -410,7 +410,7 @@ namespace WcfDataService
       // The category is derived from the object itself and decides both the permission check and
       // the save path.
       string category = DocumentHandler.GetCategory((IIdentifiable) obj);
-      this._serviceProvider.CheckStatus(new ComponentToken(sessionId), tenantId, category, EOpeartionType.ToSave, new EApplicationType[4]
+      this._serviceProvider.CheckStatus(new ComponentToken(sessionId), tenantId, category, EOpeartionType.Write, new EApplicationType[4]
       {
         EApplicationType.OlapExcel,
         EApplicationType.GUIClient,

@@ -39,7 +39,7 @@ namespace WcfDataService
         {
             var token = new ComponentToken(sessionId);
             _serviceProvider.CheckStatus(token, tenantId, objects.Select(DocumentHandler.GetCategory),
-                EOpeartionType.insert, EApplicationType.WebSite, EApplicationType.AdminDesktop, EApplicationType.DataProcessingClient, EApplicationType.ConfigAdminDesktop);
+                EOpeartionType.Write, EApplicationType.WebSite, EApplicationType.AdminDesktop, EApplicationType.DataProcessingClient, EApplicationType.ConfigAdminDesktop);
 
             var changedUsers = new List<Tuple<InsightUser, string, string, string>>();
             foreach (InsightUser user in objects.OfType<InsightUser>())
@@ -155,7 +155,7 @@ namespace WcfDataService
         public DocumentReference DeleteGlobalObjectById(Guid sessionId, string objectType, Guid id, string tenantId = null)
         {
             var token = new ComponentToken(sessionId);
-            _serviceProvider.CheckStatus(token, tenantId, objectType, EOpeartionType.insert,
+            _serviceProvider.CheckStatus(token, tenantId, objectType, EOpeartionType.Write,
                 EApplicationType.WebSite, EApplicationType.AdminDesktop, EApplicationType.ConfigAdminDesktop, EApplicationType.DataProcessingClient);
             
             // The tenant id is resolved after the status check, which still receives the value the
@@ -239,7 +239,7 @@ namespace WcfDataService
         {
             var token = new ComponentToken(sessionId);
             _serviceProvider.CheckStatus(token, tenantId, objects.Select(DocumentHandler.GetCategory), 
-                EOpeartionType.insert, EApplicationType.WebSite, EApplicationType.AdminDesktop, EApplicationType.ConfigAdminDesktop, EApplicationType.DataProcessingClient);
+                EOpeartionType.Write, EApplicationType.WebSite, EApplicationType.AdminDesktop, EApplicationType.ConfigAdminDesktop, EApplicationType.DataProcessingClient);
             foreach (var insightObject in objects)
             {
                 _serviceProvider.LoginService.DeleteObject(sessionId, insightObject, GetTenantId(sessionId, tenantId));

@@ -35,8 +35,6 @@ using IxbeDor.Insight.DataFileProcessor.ParsingEntities;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.InsightDataBaseManager;
-using IxbeDor.Insight.InsightDataBaseManager.Exceptions;
-using Ixbedor.Insight.DocumentServiceClient.v9_2;
 using IxbeDor.Insight.Storage;
 using IxbeDor.Insight.Storage.Repository;
 using Microsoft.AnalysisServices.AdomdClient;

@@ -387,7 +387,7 @@ namespace WcfDataService
             Guid[] documentIds)
         {
             _serviceProvider.CheckStatus(
-                token, null, documentCategory, EOpeartionType.UPDATE, EApplicationType.MVC_SERVICE);
+                token, null, documentCategory, EOpeartionType.Write, EApplicationType.MVC_SERVICE);
             _serviceProvider.DocumentProvider.UnsafeDelete(token, documentCategory, documentIds);
         }
 

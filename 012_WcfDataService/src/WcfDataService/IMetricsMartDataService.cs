@@ -1,6 +1,7 @@
 using System;
 using System.ServiceModel;
 using System.ServiceModel.Web;
+using WcfDataService.Code.MetricsMart;
 
 namespace WcfDataService
 {

@@ -8,7 +8,6 @@ using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Project;
 using IxbeDor.Insight.DataDefs.Reports;
-using IxbeDor.Insight.Node.Client.Wcf;
 using System;
 using System.Collections.Generic;
 using System.IO;

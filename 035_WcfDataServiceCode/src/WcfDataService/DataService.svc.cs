@@ -45,8 +45,8 @@ using IxbeDor.Insight.Storage;
 using IxbeDor.Insight.Storage.RepositoryMerge;
 using WcfDataService.Code;
 using WcfDataService.Code.DebugHelpers;
-using DbVersionException = IxbeDor.Insight.DatabaseManager.DbVersionException;
-using DbVersionExceptionFault = IxbeDor.Insight.DatabaseManager.DbVersionExceptionFault;
+using DbVersionException = IxbeDor.Insight.DataBaseManager.DbVersionException;
+using DbVersionExceptionFault = IxbeDor.Insight.DataBaseManager.DbVersionExceptionFault;
 
 namespace WcfDataService
 {

@@ -25,7 +25,6 @@ using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.InsightDataBaseManager;
 using IxbeDor.Insight.Storage;
 using Ixbedor.Insight.Node;
-using Ixbedor.Insight.Node.Reader;
 using Ixbedor.Insight.Pdf;
 using WcfDataService.Code.AlertsDistribution;
 using WcfDataService.Code.InsightService;

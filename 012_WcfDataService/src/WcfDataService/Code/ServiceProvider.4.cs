@@ -27,7 +27,6 @@ using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.DatabaseUpdater;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.InsightDataBaseManager;
-using IxbeDor.Insight.Node.ESRI;
 using IxbeDor.Insight.Storage;
 using Catfood.Shapefile;
 using WcfDataService.Code.AlertsDistribution;

@@ -297,7 +297,7 @@ namespace WcfDataService.Code
         }
 
         public EApplicationType CheckStatus(ComponentToken token, params EApplicationType[] types)
-            => CheckStatus(token, null as string, EOpeartionType.Void, types);
+            => CheckStatus(token, null as string, EOpeartionType.Read, types);
         public EApplicationType CheckStatus(ComponentToken token, string categories, EOpeartionType operation, params EApplicationType[] types)
             => CheckStatus(token, categories == null ? null as IEnumerable<string> : new[] { categories }, operation, types);
 
@@ -305,7 +305,7 @@ namespace WcfDataService.Code
         /// Admin sessions skip every check. An empty types list allows any application type;
         /// otherwise the session's type must be in it.
         /// </summary>
-        public EApplicationType CheckStatus(ComponentToken token, IEnumerable<string> categories = null, EOpeartionType operation = EOpeartionType.Void, params EApplicationType[] types)
+        public EApplicationType CheckStatus(ComponentToken token, IEnumerable<string> categories = null, EOpeartionType operation = EOpeartionType.Read, params EApplicationType[] types)
         {
             var session = GetSession(token.SessionId);
             EApplicationType type = session.ApplicationType;
@@ -339,7 +339,7 @@ namespace WcfDataService.Code
                     if (DocumentConstants.Rules.TryGetValue(category, out rules))
                     {
                         DocumentRule ruleforapp = rules.Find(rule => rule.ApplicationType == type);
-                        if (ruleforapp == null || (ruleforapp.OpeartionType != EOpeartionType.All && ruleforapp.OpeartionType != operation))
+                        if (ruleforapp == null || (ruleforapp.OpeartionType != EOpeartionType.Write && ruleforapp.OpeartionType != operation))
                         {
                             throw new Exception(String.Format("Can`t {0} the document with the category of '{1}' for the application {2}", operation, category, type));
                         }

@@ -13,7 +13,6 @@ using IxbeDor.Insight.CommLib;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DashboardServer.Common;
-using IxbeDor.Insight.DashboardServer.Common.ModifyProject;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AlertMessages;

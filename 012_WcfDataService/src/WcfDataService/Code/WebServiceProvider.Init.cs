@@ -226,12 +226,12 @@ namespace WcfDataService.Code
 
         public EApplicationType CheckStatus(ComponentToken token, params EApplicationType[] types)
         {
-            return CheckStatus(token, null, (string)null, EOpeartionType.Default, types);
+            return CheckStatus(token, null, (string)null, EOpeartionType.Read, types);
         }
 
         public EApplicationType CheckStatus(ComponentToken token, string tenantId, params EApplicationType[] types)
         {
-            return CheckStatus(token, tenantId, (string)null, EOpeartionType.Default, types);
+            return CheckStatus(token, tenantId, (string)null, EOpeartionType.Read, types);
         }
 
         public EApplicationType CheckStatus(ComponentToken token, string tenantId, string categories, EOpeartionType operation,
@@ -260,7 +260,7 @@ namespace WcfDataService.Code
             }
         }
 
-        public EApplicationType CheckStatus(ComponentToken token, string tenantId, IEnumerable<string> categories = null, EOpeartionType operation = EOpeartionType.Default, params EApplicationType[] types)
+        public EApplicationType CheckStatus(ComponentToken token, string tenantId, IEnumerable<string> categories = null, EOpeartionType operation = EOpeartionType.Read, params EApplicationType[] types)
         {
             CheckForInit();
             var session = GetSession(token.SessionId);
@@ -295,7 +295,7 @@ namespace WcfDataService.Code
                         var tenantId2 = LoginService.GetTenant(token.SessionId, tenantId)?.TenantId;
                         if (ReadStatus(tenantId2) == EProjectStatus.View)
                         {
-                            if (value == EApplicationType.Admin && operation == EOpeartionType.Edit)
+                            if (value == EApplicationType.Admin && operation == EOpeartionType.Write)
                             {
                                 throw new ProjectUnavailableException("Method is not allowed for Admin application in the 'View' mode");
                             }
@@ -340,7 +340,7 @@ namespace WcfDataService.Code
                         // A rule whose operation is Edit allows every operation. Any other rule
                         // allows only the exact operation it names. A category with no rule for
                         // this application type is refused outright.
-                        if (rule == null || (rule.OpeartionType != EOpeartionType.Edit && rule.OpeartionType != operation))
+                        if (rule == null || (rule.OpeartionType != EOpeartionType.Write && rule.OpeartionType != operation))
                         {
                             throw new Exception($"Can`t {operation} the document with the category of '{category}' for the application {value}");
                         }

@@ -24,7 +24,6 @@ namespace WcfDataService.Code
 	using IxbeDor.Insight.DataService.Code.InsightService;
 	using IxbeDor.Insight.DataService.Code.TestProject;
 	using IxbeDor.Insight.InsightDataBaseManager;
-	using IxbeDor.Insight.InsightDataBaseManager.SessionDatasource;
 	using WcfDataService.Code.Projects;
 
 	[AspNetCompatibilityRequirements(RequirementsMode = AspNetCompatibilityRequirementsMode.Allowed)]

@@ -32,7 +32,6 @@ using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DatabaseUpdater.Core;
 using IxbeDor.Insight.Storage.Repository;
 using WcfDataService.Code.InsightService;
-using IxbeDor.Insight.InsightDataBaseManager.Code.CommonDataService;
 using log4net;
 
 using SessionHelper = IxbeDor.Insight.InsightDataBaseManager.Authentication.SessionHelper;

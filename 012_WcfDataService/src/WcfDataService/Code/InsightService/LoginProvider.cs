@@ -12,7 +12,6 @@ using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.InsightDataBaseManager;
 using IxbeDor.Insight.InsightDataBaseManager.Code;
 using IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings;
-using IxbeDor.Insight.InsightDataBaseManager.Code.Toolkits;
 
 namespace WcfDataService.Code.InsightService
 {

@@ -6,7 +6,6 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.InsightDataBaseManager;
 using IxbeDor.Insight.DataDefs.Tenants;
-using IxbeDor.Insight.InsightDataBaseManager.Extensions;
 
 namespace IxbeDor.Insight.DataService.Code
 {

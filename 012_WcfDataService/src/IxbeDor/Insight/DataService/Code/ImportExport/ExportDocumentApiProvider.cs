@@ -9,7 +9,6 @@ using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.ImportExport;
 using IxbeDor.Insight.DataDefs.Interfaces;
 using IxbeDor.Insight.DataDefs.Project;
-using IxbeDor.Insight.InsightDataBaseManager.DataBaseAccess;
 using IxbeDor.Insight.ApplicationResources;
 
 namespace IxbeDor.Insight.DataService.Code.ImportExport

@@ -1003,7 +1003,7 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
                         EApplicationType applicationType = session.ApplicationType;
                         var rule = rules.Find(r => r.ApplicationType == applicationType);
                         string msg;
-                        if (rule != null && !rule.Validate(applicationType, EOpeartionType.Save, user, IsMultiTenantMode, tenant, out msg))
+                        if (rule != null && !rule.Validate(applicationType, EOpeartionType.Write, user, IsMultiTenantMode, tenant, out msg))
                         {
                             throw new Exception(msg);
                         }

@@ -22,7 +22,6 @@ using IxbeDor.Insight.ImportExport.Toolkit;
 using IxbeDor.Insight.InsightDataBaseManager;
 using IxbeDor.Insight.InsightDataBaseManager.Code;
 using IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings;
-using IxbeDor.Insight.InsightDataBaseManager.Exceptions;
 using log4net;
 using WcfDataService.Code;
 using WcfDataService.Code.Mobile;
