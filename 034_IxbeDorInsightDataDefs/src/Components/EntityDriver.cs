@@ -13,5 +13,28 @@ namespace IxbeDor.Insight.DataDefs.Components
     [Serializable]
     public class EntityDriver : Component
     {
+        private List<EntityFilterItem> _entities = new List<EntityFilterItem>();
+
+        /// <summary>
+        /// Whether the entities are metrics or record documents.
+        /// </summary>
+        [DataMember]
+        public EEntityDriverType EntityDriverType { get; set; }
+
+        /// <summary>
+        /// The entities the driver offers.
+        /// </summary>
+        [DataMember]
+        public List<EntityFilterItem> Entities
+        {
+            get { return _entities; }
+            set { _entities = value ?? new List<EntityFilterItem>(); }
+        }
+
+        /// <summary>
+        /// The entity selected when the view opens; null for none.
+        /// </summary>
+        [DataMember]
+        public EntityFilterItem DefaultEntity { get; set; }
     }
 }

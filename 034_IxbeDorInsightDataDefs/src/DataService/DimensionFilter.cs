@@ -15,6 +15,7 @@ namespace IxbeDor.Insight.DataDefs.DataService
         private List<DimensionFilterValues> _dimensionValues = new List<DimensionFilterValues>();
         private List<DimensionFilterValues> _parameterValues = new List<DimensionFilterValues>();
         private List<DimensionFilterValues> _dimensionConditions = new List<DimensionFilterValues>();
+        private EntityFilter _entityFilter = new EntityFilter();
 
         public DimensionFilter()
         {
@@ -30,6 +31,7 @@ namespace IxbeDor.Insight.DataDefs.DataService
                 _dimensionValues.AddRange(source.DimensionValues);
                 _parameterValues.AddRange(source.ParameterValues);
                 _dimensionConditions.AddRange(source.DimensionConditions);
+                _entityFilter = EntityFilter.Merge(source.EntityFilter, null);
             }
         }
 
@@ -58,6 +60,16 @@ namespace IxbeDor.Insight.DataDefs.DataService
         /// The first filter's values with the second's added; for a dimension both filter, the
         /// second's values are used.
         /// </summary>
+        /// <summary>
+        /// The metric/record an entity driver selected for this filter's driver group.
+        /// </summary>
+        [DataMember]
+        public EntityFilter EntityFilter
+        {
+            get { return _entityFilter; }
+            set { _entityFilter = value ?? new EntityFilter(); }
+        }
+
         public static DimensionFilter Merge(DimensionFilter first, DimensionFilter second)
         {
             var result = new DimensionFilter(first);
@@ -66,6 +78,7 @@ namespace IxbeDor.Insight.DataDefs.DataService
                 result.DimensionValues = MergeValues(result.DimensionValues, second.DimensionValues);
                 result.ParameterValues = MergeValues(result.ParameterValues, second.ParameterValues);
                 result.DimensionConditions = MergeValues(result.DimensionConditions, second.DimensionConditions);
+                result.EntityFilter = EntityFilter.Merge(result.EntityFilter, second.EntityFilter);
             }
             return result;
         }
