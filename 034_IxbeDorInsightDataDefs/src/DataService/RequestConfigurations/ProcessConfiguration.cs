@@ -11,8 +11,99 @@ namespace IxbeDor.Insight.DataDefs.DataService.RequestConfigurations
 {
     [DataContract]
     [Serializable]
-    public class ProcessConfiguration
+    public class ProcessConfiguration : IDataProcessingRequest
     {
+        public ProcessConfiguration()
+        {
+            SeriesIds = new List<Guid>();
+            DrillDownIds = new List<string>();
+            Filter = new DimensionFilter();
+            FilterOptions = new DataDefs.Process.ProcessFilterOptions();
+        }
+
+        /// <summary>
+        /// The process the data is asked for.
+        /// </summary>
+        [DataMember]
+        public DocumentReference<DataDefs.Process.Process> Process { get; set; }
+
+        /// <summary>
+        /// Ids of the process attribute series asked for (process grid, step grid).
+        /// </summary>
+        [DataMember]
+        public List<Guid> SeriesIds { get; set; }
+
+        [DataMember]
+        public List<string> DrillDownIds { get; set; }
+
+        /// <summary>
+        /// The drill-down a trellis chart is split by; null or empty for none.
+        /// </summary>
+        [DataMember]
+        public string TrellisDrillDownId { get; set; }
+
+        /// <summary>
+        /// The dimension filter of the request (driver selections, time).
+        /// </summary>
+        [DataMember]
+        public DimensionFilter Filter { get; set; }
+
+        /// <summary>
+        /// The instance filter (finished/ongoing, violations, steps, swimlane groups …).
+        /// </summary>
+        [DataMember]
+        public DataDefs.Process.ProcessFilterOptions FilterOptions { get; set; }
+
+        /// <summary>
+        /// Null: the process grid; true: step series; false: non-step series.
+        /// </summary>
+        [DataMember]
+        public bool? StepGrid { get; set; }
+
+        [DataMember]
+        public int? StartResultIndex { get; set; }
+
+        [DataMember]
+        public int PageSize { get; set; }
+
+        [DataMember]
+        public bool CalculateTotals { get; set; }
+
+        [DataMember]
+        public bool CollapsePaths { get; set; }
+
+        /// <summary>
+        /// The step an aging chart is asked for; null otherwise.
+        /// </summary>
+        [DataMember]
+        public int? AgingStepIndex { get; set; }
+
+        [DataMember]
+        public bool IsSimulation { get; set; }
+
+        [DataMember]
+        public SwimlaneTransitionColoring SwimlaneTransitionColoring { get; set; }
+
+        [DataMember]
+        public EDataRequestSource RequestSource { get; set; }
+
+        [DataMember]
+        public string RequestTitle { get; set; }
+
+        [DataMember]
+        public Guid? ViewId { get; set; }
+
+        [DataMember]
+        public Guid? ComponentId { get; set; }
+
+        [DataMember]
+        public EComponentType? ComponentType { get; set; }
+
+        public ProcessConfiguration DeepClone()
+        {
+            return CloneUtils.DeepClone(this);
+        }
+
         /// <summary>
         /// Definition of the component the data is asked for (its series, drill-downs, time
         /// settings).
