@@ -38,6 +38,7 @@ using IxbeDor.Insight.DataDefs.Project;
 using IxbeDor.Insight.DataDefs.Reports;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DatabaseManager;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataFileProcessor;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.InsightDataBaseManager;
@@ -61,8 +62,7 @@ using log4net;
 
 namespace WcfDataService.Code
 {
-    [System.ServiceModel.Activation.AspNetCompatibilityRequirements(RequirementsMode=System.ServiceModel.Activation.AspNetCompatibilityRequirementsMode.Allowed)]
-    sealed partial class ServiceProvider : IServiceProvider, IDisposable, IProgramType
+    partial class ServiceProvider : IServiceProvider, IDisposable, IProgramType
     {
 
 
@@ -207,7 +207,7 @@ namespace WcfDataService.Code
                 dataLoadParameter.DocumentNames = new[] { executableItem.ExecutionPlan.Name };
                 dataLoadParameter.From = timeFilter.From;
                 dataLoadParameter.To = timeFilter.To;
-                dataLoadParameter.Filters.Add(new Pair<string, string>(executableItem.Dimension, dimensionFilterValues.Values[0].Id));
+                dataLoadParameter.Filters.Add(new IxbeDor.Insight.DataDefs.DataLoad.DataLoadFilter(executableItem.Dimension, dimensionFilterValues.Values[0].Id));
                 SchedulerProvider.Instance.StartDataLoad(token, dataLoadParameter);
                 return;
             }

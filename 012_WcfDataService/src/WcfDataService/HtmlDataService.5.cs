@@ -13,6 +13,8 @@ using IxbeDor.Insight.DataDefs.Olap;
 using IxbeDor.Insight.DataDefs.Olap;
 using IxbeDor.Insight.DataDefs.Project;
 using IxbeDor.Insight.DataService;
+using ConnectionInformation = IxbeDor.Insight.DBCore.ConnectionInformation;
+using ProfilerSession = IxbeDor.Insight.DataProcessing.ProfilerSession;
 using IxbeDor.Insight.InsightDataBaseManager;
 using IxbeDor.Insight.Storage;
 using IxbeDor.Insight.Storage.Repository;
@@ -186,7 +188,7 @@ namespace WcfDataService
             return null;
         }
 
-        public IEnumerable<IxbeDor.Insight.DataDefs.AuthenticationCore.ProfilerSession> GetAllProfilerSessions(Guid sessionId)
+        public IEnumerable<IxbeDor.Insight.DataProcessing.ProfilerSession> GetAllProfilerSessions(Guid sessionId)
         {
             _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Designer);
 

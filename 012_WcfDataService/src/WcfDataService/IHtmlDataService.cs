@@ -74,7 +74,7 @@ using WcfDataService.Code.Nodes;
 using WcfDataService.Code.ProcessImport;
 using WcfDataService.Code.Projects;
 using Process = IxbeDor.Insight.DataDefs.Process.Process;
-using ProfilerSession = IxbeDor.Insight.DataDefs.AuthenticationCore.ProfilerSession;
+using ProfilerSession = IxbeDor.Insight.DataProcessing.ProfilerSession;
 
 namespace WcfDataService
 {
@@ -555,7 +555,7 @@ namespace WcfDataService
 
         [OperationContract]
         [WebInvoke(Method = "POST", BodyStyle = WebMessageBodyStyle.WrappedRequest, RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
-        IEnumerable<IxbeDor.Insight.DataDefs.AuthenticationCore.ProfilerSession> GetAllProfilerSessions(Guid sessionId);
+        IEnumerable<IxbeDor.Insight.DataProcessing.ProfilerSession> GetAllProfilerSessions(Guid sessionId);
 
         [OperationContract]
         [WebInvoke(Method = "POST", BodyStyle = WebMessageBodyStyle.WrappedRequest, RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]

@@ -74,5 +74,11 @@ namespace IxbeDor.Insight.DataDefs.Reports
         /// </summary>
         [DataMember]
         public LoginDataMap UserProperties { get; set; }
+
+        [DataMember]
+        public Report Report { get; set; } = new Report();
+
+        [DataMember]
+        public GridPrintSettings GridPrintSettings { get; set; } = new GridPrintSettings();
     }
 }

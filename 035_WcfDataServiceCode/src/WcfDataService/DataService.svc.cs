@@ -50,10 +50,6 @@ using DbVersionExceptionFault = IxbeDor.Insight.DataBaseManager.DbVersionExcepti
 
 namespace WcfDataService
 {
-    [AspNetCompatibilityRequirements(RequirementsMode =
-        AspNetCompatibilityRequirementsMode.Required)]
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall,
-        ConcurrencyMode = ConcurrencyMode.Multiple, IncludeExceptionDetailInFaults = true)]
     public partial class DataService : IComponentDataService, IDocumentService, ILoginProvider
     {
 

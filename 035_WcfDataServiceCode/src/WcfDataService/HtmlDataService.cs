@@ -58,13 +58,11 @@ namespace WcfDataService
     using Ixbedor.Insight.Node.Analyzer;
     using log4net;
     using Process = IxbeDor.Insight.DataDefs.Process.Process;
-    using ProfilerSession = IxbeDor.Insight.DataDefs.AuthenticationCore.ProfilerSession;
+    using ProfilerSession = IxbeDor.Insight.DataProcessing.ProfilerSession;
 
     /// <summary>
     /// Implements HTML5 oriented data service
     /// </summary>
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall, IncludeExceptionDetailInFaults = true)]
-    [AspNetCompatibilityRequirements(RequirementsMode = AspNetCompatibilityRequirementsMode.Required)]
     public partial class HtmlDataService : IHtmlDataService
     {
 

@@ -104,7 +104,7 @@ namespace WcfDataService.Code
         /// Splits the interval into consecutive periods of the given frequency. Each period starts
         /// where the previous one ended. If From is not before To, the list is empty.
         /// </summary>
-        private static List<DateTimeInterval> GetTimeIntervals(DateTimeInterval timeInterval, Common.TypeUtils.ETimeInterval frequencyType, bool useCalendarYear, SessionDocuments sessionDocuments)
+        private static List<DateTimeInterval> GetTimeIntervals(DateTimeInterval timeInterval, IxbeDor.Insight.Common.TypeUtils.ETimeInterval frequencyType, bool useCalendarYear, SessionDocuments sessionDocuments)
         {
             if (timeInterval == null)
             {
@@ -232,8 +232,8 @@ namespace WcfDataService.Code
         /// Returns a label formatter that captures the session format, the whole duration and the
         /// financial-year settings. Each label is formatted from the interval's From date.
         /// </summary>
-        public Func<DateTimeInterval, Common.TypeUtils.ETimeInterval, string> GetFormatTimeIntervalFunc(SessionDocuments sessionDocuments, DateTimeInterval duration,
-            Common.TypeUtils.ETimeInterval durationType, EDateTimeFormatType dateTimeFormat, bool useCalendarYear)
+        public Func<DateTimeInterval, IxbeDor.Insight.Common.TypeUtils.ETimeInterval, string> GetFormatTimeIntervalFunc(SessionDocuments sessionDocuments, DateTimeInterval duration,
+            IxbeDor.Insight.Common.TypeUtils.ETimeInterval durationType, EDateTimeFormatType dateTimeFormat, bool useCalendarYear)
         {
             if (sessionDocuments == null)
             {

@@ -24,6 +24,7 @@ namespace WcfDataService.Code
 	using IxbeDor.Insight.DataService.Code.InsightService;
 	using IxbeDor.Insight.DataService.Code.TestProject;
 	using IxbeDor.Insight.InsightDataBaseManager;
+	using WcfDataService.Code.ImportExport;
 	using WcfDataService.Code.Projects;
 
 	[AspNetCompatibilityRequirements(RequirementsMode = AspNetCompatibilityRequirementsMode.Allowed)]

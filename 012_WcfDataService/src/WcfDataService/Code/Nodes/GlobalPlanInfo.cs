@@ -1,3 +1,4 @@
+using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataProcessing;
 using System.Linq;
