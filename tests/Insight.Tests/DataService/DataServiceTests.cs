@@ -102,6 +102,24 @@ namespace Insight.Tests.DataService
         }
 
         [Fact]
+        public void MetricsMartChallengesAnAnonymousRequestAndRefusesAProjectTheUserLacks()
+        {
+            using (var web = new WebClient())
+            {
+                var url = _service.Site.Url + "MetricsMartDataService.svc/NoSuchProject/Records/Orders";
+                var anonymous = (HttpWebResponse)Assert.Throws<WebException>(() => web.DownloadString(url)).Response;
+                Assert.Equal(HttpStatusCode.Unauthorized, anonymous.StatusCode);
+                Assert.Equal("InsightAuth application=\"WebService\", realm=\"Insight\"", anonymous.Headers["WWW-Authenticate"]);
+
+                web.Headers[HttpRequestHeader.ContentType] = "application/json";
+                var answer = web.UploadString(_service.Site.Url + "Authentication.svc/Login", "[{\"key\":\"LOGIN\",\"value\":\"Administrator\"},{\"key\":\"PASSWORD\",\"value\":\"" + DataServiceSite.Password + "\"}]");
+                web.Headers[HttpRequestHeader.Authorization] = System.Text.RegularExpressions.Regex.Match(answer, "InsightAuth auth=[0-9a-f-]{36}").Value;
+                var refused = Assert.Throws<WebException>(() => web.DownloadString(url));
+                Assert.Contains("NoSuchProject", new StreamReader(refused.Response.GetResponseStream()).ReadToEnd());
+            }
+        }
+
+        [Fact]
         public void ANamedUserTheAdministratorAddsCanLogIn()
         {
             var client = _service.Client();
