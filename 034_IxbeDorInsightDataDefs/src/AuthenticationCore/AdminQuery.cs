@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.DBCore;
@@ -42,5 +44,20 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 
         [DataMember]
         public EAuthenticationType? AuthenticationType { get; set; }
+
+        /// <summary>
+        /// The query written for a database and authentication type: an exact match first, then one
+        /// that leaves the authentication type open, then one that leaves the database type open,
+        /// then one that leaves both open (null if none).
+        /// </summary>
+        internal static string Find(IEnumerable<AdminQuery> queries, EDatabaseType databaseType, EAuthenticationType authenticationType)
+        {
+            var list = (queries ?? Enumerable.Empty<AdminQuery>()).Where(item => item != null).ToList();
+            var query = list.FirstOrDefault(item => item.DatabaseType == databaseType && item.AuthenticationType == authenticationType)
+                ?? list.FirstOrDefault(item => item.DatabaseType == databaseType && item.AuthenticationType == null)
+                ?? list.FirstOrDefault(item => item.DatabaseType == null && item.AuthenticationType == authenticationType)
+                ?? list.FirstOrDefault(item => item.DatabaseType == null && item.AuthenticationType == null);
+            return query?.Query;
+        }
     }
 }

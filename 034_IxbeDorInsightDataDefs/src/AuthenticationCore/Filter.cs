@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
+using IxbeDor.Insight.DBCore;
 
 namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 {
@@ -32,5 +33,20 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 
         [DataMember]
         public List<AdminQuery> Queries { get; set; } = new List<AdminQuery>();
+
+        /// <summary>
+        /// Whether the values the filter's queries return on several connections are merged (else the
+        /// first connection that returns values gives them).
+        /// </summary>
+        [DataMember]
+        public bool MergeValues { get; set; }
+
+        /// <summary>
+        /// The filter's query for a database and authentication type (null if none fits).
+        /// </summary>
+        public string FindQuery(EDatabaseType databaseType, EAuthenticationType authenticationType)
+        {
+            return AdminQuery.Find(Queries, databaseType, authenticationType);
+        }
     }
 }

@@ -285,6 +285,41 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         }
 
         /// <summary>
+        /// The theme to show this user: the one asked for (themeId) when it is among the themes, else
+        /// the user's own dashboard theme, else the default theme, else the first one (null if none).
+        /// </summary>
+        public StylesAndThemes.DashboardTheme GetTheme(IDictionary<Guid, StylesAndThemes.DashboardTheme> themes, Guid? themeId = null)
+        {
+            if (themes == null || themes.Count == 0)
+            {
+                return null;
+            }
+            StylesAndThemes.DashboardTheme theme;
+            if (themeId.HasValue && themes.TryGetValue(themeId.Value, out theme))
+            {
+                return theme;
+            }
+            if (themes.TryGetValue(DashboardThemeId, out theme))
+            {
+                return theme;
+            }
+            return themes.Values.FirstOrDefault(item => item.IsDefault) ?? themes.Values.First();
+        }
+
+        /// <summary>
+        /// The date-time format to show this user: the default one among the formats, else the first
+        /// (null if none).
+        /// </summary>
+        public DateTimeFormat GetDefaultDateTimeFormat(IList<DateTimeFormat> formats)
+        {
+            if (formats == null)
+            {
+                return null;
+            }
+            return formats.FirstOrDefault(format => format.IsDefault) ?? formats.FirstOrDefault();
+        }
+
+        /// <summary>
         /// A copy without the projects' connection information, to hand to clients.
         /// </summary>
         public User RemoveConnections()
