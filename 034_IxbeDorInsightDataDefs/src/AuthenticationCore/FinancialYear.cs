@@ -1,68 +1,57 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.DataDefs.DAL;
+using IxbeDor.Insight.DBCore;
 
 namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 {
     /// <summary>
-    /// The administration's financial year settings (one document, category "FinancialYear", made
-    /// by 008's update from the old "FinancialYearStart" filter): the start month of each calendar,
-    /// the default one, and optionally a query on an admin connection that reads a user's start.
+    /// When the financial year starts: a start month per calendar (YearsStarts, the default one under
+    /// DefaultFinanicalYearStartId), or per user from the admin queries run on QuerySourceId.
     /// </summary>
     [DataContract]
     [Serializable]
-    [DocumentSerialization(DocumentSerializationEngine.Xml, Category = "FinancialYear")]
+    [DocumentSerialization(DocumentSerializationEngine.Xml, Category = "FinancialYear", IsSingleton = true)]
     public class FinancialYear : InsightObject
     {
         /// <summary>
-        /// The start month when nothing else is set: January (the calendar year).
+        /// The month the financial year starts in when nothing else is set (January).
         /// </summary>
         public const int DefaultFinancialYearStart = 1;
 
         /// <summary>
-        /// Key of the start read by the query (a user's FinancialYearStartFromQuery) among the
-        /// calendars' starts: the id of the document 008 creates.
+        /// The key under which a user's start month read by query stands beside the calendars' ones.
         /// </summary>
-        public static readonly Guid FinancialYearStartQueryId = new Guid("{9947ce92-637e-4504-9899-6a005dbf48ab}");
-
-        private List<FinancialYearStartItem> _yearsStarts = new List<FinancialYearStartItem>();
-        private List<AdminQuery> _queries = new List<AdminQuery>();
-
-        public FinancialYear()
-        {
-        }
-
-        /// <summary>
-        /// The start month of each calendar.
-        /// </summary>
-        [DataMember]
-        public List<FinancialYearStartItem> YearsStarts
-        {
-            get { return _yearsStarts; }
-            set { _yearsStarts = value ?? new List<FinancialYearStartItem>(); }
-        }
-
-        /// <summary>
-        /// The calendar whose start is the default one (Guid.Empty: none, DefaultFinancialYearStart).
-        /// </summary>
-        [DataMember]
-        public Guid DefaultFinanicalYearStartId { get; set; }
-
-        /// <summary>
-        /// A user's start month is read by Queries on the connection QuerySourceId.
-        /// </summary>
-        [DataMember]
-        public bool FinancialYearIsDefinedByQuery { get; set; }
+        public static readonly Guid FinancialYearStartQueryId = new Guid("{6C2B1D0E-3F4A-4E7B-9C1D-2A5F8E0B7C43}");
 
         [DataMember]
         public Guid QuerySourceId { get; set; }
 
         [DataMember]
-        public List<AdminQuery> Queries
+        public List<AdminQuery> Queries { get; set; } = new List<AdminQuery>();
+
+        [DataMember]
+        public List<FinancialYearStart> YearsStarts { get; set; } = new List<FinancialYearStart>();
+
+        [DataMember]
+        public Guid DefaultFinanicalYearStartId { get; set; }
+
+        /// <summary>
+        /// Whether the start month is read per user by the admin queries.
+        /// </summary>
+        public bool FinancialYearIsDefinedByQuery
         {
-            get { return _queries; }
-            set { _queries = value ?? new List<AdminQuery>(); }
+            get { return Queries != null && Queries.Any(query => !string.IsNullOrWhiteSpace(query?.Query)); }
+        }
+
+        /// <summary>
+        /// The query that reads a user's start month for a database and authentication type.
+        /// </summary>
+        public string GetFinancialYearQuery(EDatabaseType databaseType, EAuthenticationType authenticationType)
+        {
+            return AdminQuery.Find(Queries, databaseType, authenticationType);
         }
     }
 }
