@@ -60,5 +60,11 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 
         [DataMember]
         public EPageOrientation ReportPageOrientation { get; set; }
+
+        /// <summary>
+        /// What the audit log (INSIGHTLOG) records; set through LogSettingsInfo.
+        /// </summary>
+        [DataMember]
+        public ELogLevel LogLevel { get; set; }
     }
 }

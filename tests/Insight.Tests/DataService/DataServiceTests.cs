@@ -120,6 +120,17 @@ namespace Insight.Tests.DataService
         }
 
         [Fact]
+        public void TheLogLevelTheAdministratorSavesIsTheDashboardSettings()
+        {
+            var client = _service.Client();
+            var session = client.Login(EApplicationType.Admin, "Administrator", DataServiceSite.Password);
+            client.SaveGlobalObject(session, new LogSettingsInfo(ELogLevel.Navigation, 0, DateTime.Now, DateTime.Now));
+
+            var settings = Assert.IsType<DashboardSettings>(Assert.Single(client.GetObjects(session, typeof(DashboardSettings), null)));
+            Assert.Equal(ELogLevel.Navigation, settings.LogLevel);
+        }
+
+        [Fact]
         public void ANamedUserTheAdministratorAddsCanLogIn()
         {
             var client = _service.Client();
