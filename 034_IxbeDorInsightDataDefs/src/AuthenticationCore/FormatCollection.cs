@@ -5,7 +5,7 @@ using IxbeDor.Insight.Common;
 namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 {
     /// <summary>
-    /// Value formats keyed by their name (a session's formats: one per name).
+    /// Number formats keyed by their name (a session's formats, one per name).
     /// </summary>
     public class FormatCollection : KeyedItemCollection<string, Format>
     {
@@ -17,7 +17,7 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         {
             if (formats == null) throw new ArgumentNullException("formats");
 
-            this.AddRange(formats);
+            Add(formats);
         }
 
         protected override string GetKeyForItem(Format item)
