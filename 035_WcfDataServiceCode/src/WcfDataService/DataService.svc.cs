@@ -45,15 +45,11 @@ using IxbeDor.Insight.Storage;
 using IxbeDor.Insight.Storage.RepositoryMerge;
 using WcfDataService.Code;
 using WcfDataService.Code.DebugHelpers;
-using DbVersionException = IxbeDor.Insight.DatabaseManager.DbVersionException;
-using DbVersionExceptionFault = IxbeDor.Insight.DatabaseManager.DbVersionExceptionFault;
+using DbVersionException = IxbeDor.Insight.DataBaseManager.DbVersionException;
+using DbVersionExceptionFault = IxbeDor.Insight.DataBaseManager.DbVersionExceptionFault;
 
 namespace WcfDataService
 {
-    [AspNetCompatibilityRequirements(RequirementsMode =
-        AspNetCompatibilityRequirementsMode.Required)]
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall,
-        ConcurrencyMode = ConcurrencyMode.Multiple, IncludeExceptionDetailInFaults = true)]
     public partial class DataService : IComponentDataService, IDocumentService, ILoginProvider
     {
 
