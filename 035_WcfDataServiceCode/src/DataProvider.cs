@@ -657,7 +657,7 @@ namespace WcfDataService.Code
 							return tTAttr.Type;
 						}
 					}
-					return ETypeKind.Str;
+					return ETypeKind.String;
 				}
 				if (series is MetricSeries)
 				{
@@ -689,7 +689,7 @@ namespace WcfDataService.Code
 
 				if(item != null)
 				{
-					return item.TranslationTable != null ? ETypeKind.Str : item.Type;
+					return item.TranslationTable != null ? ETypeKind.String : item.Type;
 				}
 				
 				return null;

@@ -51,7 +51,7 @@ namespace WcfDataService.Code
 
             RecordDataDefinitionDocument recordMaster = Project.Records[idRecordSerieMaster.Record];
             // Null tells the caller there is nothing to read for a record that is never saved.
-            if (recordMaster.SaveEventToRepository == EEventSavingMode.DoNotSave)
+            if (recordMaster.SaveEventToRepository == EEventSavingMode.DontSave)
                 return null;
 
             ReaderParameters parameters = CreateReaderParameters(request, false);

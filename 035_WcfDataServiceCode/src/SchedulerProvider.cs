@@ -529,7 +529,7 @@ namespace WcfDataService.Code
                     // after the window moves to the next day's from, and a time before it moves to
                     // the same day's from. For example, with a window of 08:00–18:00 and a 2-hour
                     // step, 18:30 becomes 08:00 on the next day.
-                    if (interval == ETimeInterval.Minute || interval == ETimeInterval.Hour)
+                    if (interval == ETimeInterval.Minute1 || interval == ETimeInterval.Hour1)
                     {
                        
                         var time = new TimeSpan(nextDate.Hour, nextDate.Minute, 0);
@@ -752,7 +752,7 @@ namespace WcfDataService.Code
             DateTime nextDate = TimeIntervalUtils.GetPeriodEnd(time, interval, value); // here aligning 
             switch (interval)
             {
-                case ETimeInterval.Minute: 
+                case ETimeInterval.Minute1: 
                 {
                     if (new TimeSpan(time.Hour, time.Minute, 0) < new TimeSpan(from.Hour, from.Minute, 0))
                         nextDate = new DateTime(time.Year, time.Month, time.Day, from.Hour, from.Minute, 0);
@@ -781,7 +781,7 @@ namespace WcfDataService.Code
                     }
                     break;
                 }
-                case ETimeInterval.Hour:
+                case ETimeInterval.Hour1:
                 {
                     if (new TimeSpan(time.Hour, time.Minute, 0) < new TimeSpan(from.Hour, from.Minute, 0))
                         nextDate = new DateTime(time.Year, time.Month, time.Day, from.Hour, from.Minute, 0);
@@ -801,7 +801,7 @@ namespace WcfDataService.Code
                     }
                     break;
                 }
-                case ETimeInterval.Day:
+                case ETimeInterval.Day1:
                 {
                     // The whole days since the anchor date are rounded up to a multiple of the
                     // step. For example, 10 days with a 3-day step gives 10 % 3 = 1, so 2 days are
@@ -816,7 +816,7 @@ namespace WcfDataService.Code
                     nextDate = new DateTime(roundDate.Year, roundDate.Month, roundDate.Day, from.Hour, from.Minute, 0);
                     break;
                 }
-                case ETimeInterval.Week:
+                case ETimeInterval.Week1:
                 {
                     DateTime nullTimeDate = time.AddHours(-time.Hour).AddMinutes(-time.Minute);
                     TimeSpan range =
@@ -829,7 +829,7 @@ namespace WcfDataService.Code
                     nextDate = new DateTime(roundDate.Year, roundDate.Month, roundDate.Day, from.Hour, from.Minute, 0);
                     break;
                 }
-                case ETimeInterval.Month:
+                case ETimeInterval.Month1:
                 {
                     // The months since the anchor are rounded up to a multiple of the step. For
                     // example, an anchor in January and a time in April with a 2-month step gives
@@ -848,7 +848,7 @@ namespace WcfDataService.Code
                     nextDate = new DateTime(roundDate.Year, roundDate.Month, Math.Min(from.Day, days), from.Hour, from.Minute, 0);
                     break;
                 }
-                case ETimeInterval.Quarter:
+                case ETimeInterval.Quarter1:
                 {
                     var monthDiff = time.Year*12 + time.Month - (from.Year*12 + from.Month);
                     var x = monthDiff%(value*3);
@@ -862,7 +862,7 @@ namespace WcfDataService.Code
                     nextDate = new DateTime(roundDate.Year, roundDate.Month, Math.Min(from.Day, days), from.Hour, from.Minute, 0);
                     break;
                 }
-                case ETimeInterval.Year:
+                case ETimeInterval.Year1:
                 {
                     var yearDiff = time.Year - from.Year;
                     var x = yearDiff%(value);

@@ -182,7 +182,7 @@ namespace WcfDataService.Code.ProcessSimulation
 
                 ApplyTolerance = configuration.ApplyTolerance,
                 EventStepSeconds = eventStepSeconds,
-                MetricBreakdown = ETimeInterval.Hour,
+                MetricBreakdown = ETimeInterval.Hour1,
                 NotComplitedInterval = configuration.NotComplitedInterval,
                 StepAdjustments = configuration.StepsConfigurations ?? new Dictionary<int, ProcessSimulationStepConfiguration>(),
                 Simulate = simulate

@@ -108,9 +108,9 @@ namespace WcfDataService.Code.Regression
 			switch (lag)
 			{
 				case ELagPeriod.Day:
-					return ETimeInterval.Day;
+					return ETimeInterval.Day1;
 				case ELagPeriod.Month:
-					return ETimeInterval.Month;
+					return ETimeInterval.Month1;
 				// Unknown lag periods map to the enum default.
 				default:
 					return default(ETimeInterval);
@@ -120,22 +120,22 @@ namespace WcfDataService.Code.Regression
 		{
 			switch (maxTimeLag)
 			{
-				case ETimeInterval.Second:
+				case ETimeInterval.Second1:
 					return TimeSpan.FromSeconds(1);
-				case ETimeInterval.Minute:
+				case ETimeInterval.Minute1:
 					return TimeSpan.FromMinutes(1);
-				case ETimeInterval.Hour:
+				case ETimeInterval.Hour1:
 					return TimeSpan.FromHours(1);
-				case ETimeInterval.Day:
+				case ETimeInterval.Day1:
 					return TimeSpan.FromDays(1);
-				case ETimeInterval.Week:
+				case ETimeInterval.Week1:
 					return TimeSpan.FromDays(7);
-				case ETimeInterval.Month:
+				case ETimeInterval.Month1:
 					// Month, quarter and year are fixed approximations of 30, 90 and 365 days.
 					return TimeSpan.FromDays(30);
-				case ETimeInterval.Quarter:
+				case ETimeInterval.Quarter1:
 					return TimeSpan.FromDays(90);
-				case ETimeInterval.Year:
+				case ETimeInterval.Year1:
 					return TimeSpan.FromDays(365);
 				default:
 					return TimeSpan.Zero;

@@ -33,7 +33,7 @@ namespace WcfDataService.Code.ReportGenerator
 		/// <summary>
 		/// The stored interval is in seconds.
 		/// </summary>
-		internal override DateTimeDuration Interval { get { return new DateTimeDuration((int)_requestData.Interval, ETimeInterval.Second); } }
+		internal override DateTimeDuration Interval { get { return new DateTimeDuration((int)_requestData.Interval, ETimeInterval.Second1); } }
 		internal override EWeekendScheduleType WeekendScheduleType { get { return EWeekendScheduleType.AllDays; } }
 
 		protected override byte[] GetBinaryReport()

@@ -31,7 +31,7 @@ namespace WcfDataService.Code.ReportGenerator
 		/// </summary>
 		internal override bool IsEnabled { get { return true; } }
 		internal override DateTime StartTime { get { return _requestData.StartOn; } }
-		internal override DateTimeDuration Interval { get { return new DateTimeDuration((int)_requestData.Interval, ETimeInterval.Second); } }
+		internal override DateTimeDuration Interval { get { return new DateTimeDuration((int)_requestData.Interval, ETimeInterval.Second1); } }
 		internal override EWeekendScheduleType WeekendScheduleType { get { return EWeekendScheduleType.AllDays; } }
 		protected override string EmailSubject { get { return _requestData.EmailSubject; } }
 

@@ -433,7 +433,7 @@ namespace WcfDataService.Code
                         // A record series without a field path is treated as a date.
                         if (string.IsNullOrEmpty(record.FieldPath))
                         {
-                            return ETypeKind.Date;
+                            return ETypeKind.DateTime;
                         }
 
                         if (record.Record != null)

@@ -67,7 +67,7 @@ namespace WcfDataService.Code
       kpi.Id = metric.Id.ToString();
       kpi.Name = project.LocalizationTables.GetValue(metric.DisplayName, user);
 
-      kpi.KPIType = ETypeKind.Double;
+      kpi.KPIType = ETypeKind.Float;
       kpi.SaveIntoDb = metric.StoreDataToDatabase;
       kpi.DefaultFormatName = metric.ResultFormat.Name;
       kpi.Description = metric.DocumentDescription;
@@ -148,7 +148,7 @@ namespace WcfDataService.Code
     /// finest interval among its members, and its scopes are the union of theirs. Members the user
     /// cannot read are already absent from metricDefs and are silently skipped.
     /// </summary>
-    private static MgSettingDefinition CreateMgDefinition(MetricGroup.MetricGroupDocument mg,
+    private static MgSettingDefinition CreateMgDefinition(IxbeDor.Insight.DataDefs.MetricGroup.MetricGroupDocument mg,
       IEnumerable<KPISettingDefinition> metricDefs, IEnumerable<RecordDefinition> recordDefs, ProjectStorageHolder project, User user)
     {
       var mgDef = new MgSettingDefinition
@@ -177,7 +177,7 @@ namespace WcfDataService.Code
             var recordScopes =
               record.Fields.Where(
                   (RecordFieldDefinition f) => 
-                    f.Type != ETypeKind.DateTime && f.Type != ETypeKind.Date && f.Type != ETypeKind.Coordinate
+                    f.Type != ETypeKind.DateTime && f.Type != ETypeKind.DateTime && f.Type != ETypeKind.Coordinate
                                               && f.CategoryField)
                 .Select( (RecordFieldDefinition f) =>
                 {
@@ -212,7 +212,7 @@ namespace WcfDataService.Code
       
       // The search starts at Year, so that any member with a smaller interval type replaces it.
       // With no resolvable members the group defaults to Year.
-      var minTimeSeriesInterval = new DateTimeDuration(ETimeInterval.Year);
+      var minTimeSeriesInterval = new DateTimeDuration(ETimeInterval.Year1);
       foreach (var duration in metrics.Select(m => m.CalculationInterval))
       {
         if (minTimeSeriesInterval.IntervalType > duration.IntervalType)
@@ -246,7 +246,7 @@ namespace WcfDataService.Code
       {
         // Records configured as DoNotSave have no stored events to query, so they are never
         // offered to the client.
-        if (record.SaveEventToRepository != EEventSavingMode.DoNotSave && user.GetRight(project.Project.Id, record.Id, record.OwnerId).CheckRight(true))
+        if (record.SaveEventToRepository != EEventSavingMode.DontSave && user.GetRight(project.Project.Id, record.Id, record.OwnerId).CheckRight(true))
           defs.Add(GetRecordDefinition(record, project, user));
       }
       defs.Sort();
@@ -482,7 +482,7 @@ namespace WcfDataService.Code
         bool canSeeByRole = filterPeerGroup.VisibleForRoles.Intersect(user.MemberOf).Any();
         if (user.IsAdmin || filterPeerGroup.OwnerId == user.ID ||
           (filterPeerGroup.Visibility == EInsightObjectVisibility.CustomFilter && user.UserProperties.CheckFilters(filterPeerGroup.UserProperties, false)
-          || filterPeerGroup.Visibility == EInsightObjectVisibility.Custom & canSeeByRole))          
+          || filterPeerGroup.Visibility == EInsightObjectVisibility.Roles & canSeeByRole))          
         {
           var copy = filterPeerGroup.DeepClone();
           copy.Name = project.LocalizationTables.GetValue(filterPeerGroup.Name, user);

@@ -61,7 +61,7 @@ namespace WcfDataService.Code
             ProcessDocument(translationTable, keys);
             // Only value-kind tables marked localizable have their cell contents collected; other
             // tables contribute just their name.
-            if (translationTable.IsLocalizable && translationTable.TableKind == ETranslationTableKind.Value)
+            if (translationTable.IsLocalizable && translationTable.TableKind == ETranslationTableKind.Static)
             {
                 foreach (var item in translationTable.Items)
                 {

@@ -519,7 +519,7 @@ namespace WcfDataService.Code
             // current interval, expressed in seconds. For example, a 7-day interval gives a shift
             // of 604800 seconds. The cast truncates fractional seconds, and an interval longer
             // than about 68 years overflows int.
-            return new DateTimeDuration((int) interval.Duration.TotalSeconds, ETimeInterval.Second);
+            return new DateTimeDuration((int) interval.Duration.TotalSeconds, ETimeInterval.Second1);
         }
 
         public static FilterValue GetFilterValue(this FilterItem filter)

@@ -16,7 +16,7 @@ namespace WcfDataService.Code
             Name = string.Format("{0} {1}", project.Name, planName);
             // The interval is in milliseconds and is truncated to whole minutes, so 90000 ms
             // becomes 1 minute and anything under 60000 ms becomes 0.
-            Interval = new DateTimeDuration((int)TimeSpan.FromMilliseconds(interval).TotalMinutes, ETimeInterval.Minute);
+            Interval = new DateTimeDuration((int)TimeSpan.FromMilliseconds(interval).TotalMinutes, ETimeInterval.Minute1);
         }
 
         public Guid Id { get; set; }

@@ -223,22 +223,22 @@ namespace WcfDataService.Code.AlertsDistribution.Code
             string plural = null;
             switch(aTime.IntervalType)
             {
-                case ETimeInterval.Second:
+                case ETimeInterval.Second1:
                     plural = "seconds";
                     break;
-                case ETimeInterval.Minute:
+                case ETimeInterval.Minute1:
                     plural = "minutes";
                     break;
-                case ETimeInterval.Hour:
+                case ETimeInterval.Hour1:
                     plural = "hours";
                     break;
-                case ETimeInterval.Day:
+                case ETimeInterval.Day1:
                     plural = "days";
                     break;
-                case ETimeInterval.Month:
+                case ETimeInterval.Month1:
                     plural = "months";
                     break;
-                case ETimeInterval.Year:
+                case ETimeInterval.Year1:
                     plural = "years";
                     break;
             }

@@ -65,7 +65,7 @@ namespace WcfDataService.Code.ReportGenerator
         internal override DateTimeDuration Interval
         {
             // The request interval is read as whole days; any fraction is cut off by the int cast.
-            get { return new DateTimeDuration((int)_requestData.Interval, ETimeInterval.Day); }
+            get { return new DateTimeDuration((int)_requestData.Interval, ETimeInterval.Day1); }
         }
 
         internal override EWeekendScheduleType WeekendScheduleType

@@ -206,7 +206,7 @@ namespace IxbeDor.Insight.Storage.RepositoryMerge
 
             // Only event-kind lookup tables have their data merged and replaced; other kinds keep
             // only the item copy.
-            var tranTables = storage.GetAllDocuments<TranslationTable>().Where(t => newTranslationTables.Contains(t.Id) && t.TableKind == ETranslationTableKind.KEvents);
+            var tranTables = storage.GetAllDocuments<TranslationTable>().Where(t => newTranslationTables.Contains(t.Id) && t.TableKind == ETranslationTableKind.Dynamic);
             foreach (var translationTable in tranTables)
             {
                 var dimensionData = TranslationTablesReader.ReadDimensionEvents(_destination, translationTable, null);

@@ -265,22 +265,22 @@ namespace WcfDataService.Code.AlertsDistribution.Code
 		    string strIntervalType = null;
 		    switch (aTime.IntervalType)
 		    {
-			    case ETimeInterval.Second:
+			    case ETimeInterval.Second1:
 				    strIntervalType = "seconds";
 				    break;
-			    case ETimeInterval.Minute:
+			    case ETimeInterval.Minute1:
 				    strIntervalType = "minutes";
 				    break;
-			    case ETimeInterval.Hour:
+			    case ETimeInterval.Hour1:
 				    strIntervalType = "hours";
 				    break;
-			    case ETimeInterval.Day:
+			    case ETimeInterval.Day1:
 				    strIntervalType = "days";
 				    break;
-			    case ETimeInterval.Month:
+			    case ETimeInterval.Month1:
 				    strIntervalType = "months";
 				    break;
-			    case ETimeInterval.Year:
+			    case ETimeInterval.Year1:
 				    strIntervalType = "years";
 				    break;
 		    }

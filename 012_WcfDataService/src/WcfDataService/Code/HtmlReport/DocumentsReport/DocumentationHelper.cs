@@ -366,7 +366,7 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport
 			// When there are no storage settings, the report still shows the save mode, as
 			// NotSave.
 			document.AddChildDocument("strings.documentStorageOptionsDialog.storageDetails", false)
-				.AddFormatString("strings.documentStorageOptionsDialog.storageOptions", "{0}", storageSettings == null ? EEventSavingMode.NotSave : storageSettings.SaveToMetricsMart);
+				.AddFormatString("strings.documentStorageOptionsDialog.storageOptions", "{0}", storageSettings == null ? EEventSavingMode.DontSave : storageSettings.SaveToMetricsMart);
 			if (storageSettings != null)
 			{
 				AddGranulationInformation(storageSettings.Granulation, document, addCalculatedInterval);

@@ -38,7 +38,7 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport
                     DocumentationHelper.AddDimensions(document, session, project, table, "attributes");
                     // Only static tables list their elements. Usages come after the elements in
                     // every case.
-                    if (table.TableKind == ETranslationTableKind.StaticTable)
+                    if (table.TableKind == ETranslationTableKind.Static)
                     {
                         AddStaticElements(document, session, project, table);
                     }
