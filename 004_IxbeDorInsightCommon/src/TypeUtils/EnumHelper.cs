@@ -19,5 +19,26 @@ namespace IxbeDor.Insight.Common.TypeUtils
             var attribute = field == null ? null : field.GetCustomAttribute<DescriptionAttribute>();
             return attribute != null ? attribute.Description : value.ToString();
         }
+
+        /// <summary>
+        /// The text shown for a value: its [Description], else its member name.
+        /// </summary>
+        public static string GetEnumDisplayName(Enum value)
+        {
+            return GetEnumDescription(value);
+        }
+
+        /// <summary>
+        /// The name an enum type has in the web client's scripts: the type name starting with a
+        /// lower-case letter (ETimeInterval gives eTimeInterval).
+        /// </summary>
+        public static string EnumToJsName(string enumName)
+        {
+            if (string.IsNullOrEmpty(enumName))
+            {
+                return enumName;
+            }
+            return char.ToLowerInvariant(enumName[0]) + enumName.Substring(1);
+        }
     }
 }
