@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Linq;
+using IxbeDor.Insight.Common;
+using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.Common.TypeUtils;
+using IxbeDor.Insight.DataBaseManager;
+using IxbeDor.Insight.DataDefs;
+using IxbeDor.Insight.DataDefs.Adapter;
+using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
+using IxbeDor.Insight.DataDefs.EngineStorageSchema;
+using IxbeDor.Insight.DataDefs.Process;
+using IxbeDor.Insight.DataProcessing;
+using IxbeDor.Insight.DataProcessing.Processes;
+using IxbeDor.Insight.StateEngine.ProcessScheduler;
+using IxbeDor.Insight.Storage.ExternalData;
+using IxbeDor.Insight.Storage.Repository;
+using Xunit;
+using Process = IxbeDor.Insight.DataDefs.Process.Process;
+
+namespace Insight.Tests.DataProcessing
+{
+    public class ProcessChartTests : IDisposable
+    {
+        private readonly TestDatabase _database = new TestDatabase();
+
+        public void Dispose() => _database.Dispose();
+
+        private static DimensionItem Item(string id, ETypeKind type) => new DimensionItem { Id = id, DBName = id, DisplayName = id, Type = type };
+
+        [Fact]
+        public void TheProcessChartCountsTheInstancesOfEachStepTheEventsBuilt()
+        {
+            // The order record and two-step process of StateEngine/ProcessManagerTests, stored in a project.
+            GlobalServiceProvider.RegisterService<IDataAccessService>(new DirectDataAccessService());
+            ConnectionManager.CreateDBFromScript(_database.Connection, _database.Name, false, false);
+            TestDatabase.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "MySql", "Repository.sql")), _database.ConnectionString);
+            var record = new RecordDocument { Id = Guid.NewGuid(), Name = "OrderEvents", DBName = "order_events", TimeDimensionId = "Time", SaveEventToRepository = EEventSavingMode.Save };
+            foreach (var (id, type) in new[] { ("CaseId", ETypeKind.String), ("Event", ETypeKind.String), ("Time", ETypeKind.DateTime) })
+                record.Items.Add(Item(id, type));
+            var process = new Process { Id = Guid.NewGuid(), Name = "Orders", DBName = "orders", StepDBName = "orders_steps", DBNameSim = "orders_sim", StepDBNameSim = "orders_steps_sim" };
+            foreach (var (id, type) in new[] { ("LastModificationTime", ETypeKind.DateTime), ("CreationTime", ETypeKind.DateTime), ("Violator", ETypeKind.Bool),
+                ("IsFinished", ETypeKind.Bool), ("CurrentStep", ETypeKind.Int), ("CaseId", ETypeKind.String) })
+                process.Items.Add(Item(id, type));
+            foreach (var (number, value) in new[] { (1, "created"), (2, "shipped") })
+            {
+                var step = new ProcessStep { Number = number, Title = value, Record = new DocumentReference<RecordDocument>(record), FieldId = "Event", FieldValue = value, IsStartStep = number == 1, IsFinishStep = number == 2 };
+                step.VariableMapping.Add(new VariableMapping("CaseId", "CaseId", ELinkDirection.Both));
+                process.Steps.Add(step);
+            }
+            process.Transitions.Add(new ProcessStepTransition { SourceNumber = 1, SinkNumber = 2 });
+            var storage = new DirectDocumentStorage(_database.Connection);
+            var user = new User { ID = Guid.NewGuid().ToString(), Name = "tester" };
+            storage.SaveDocument(new SolutionConfiguration { Id = Guid.NewGuid(), DataSource = new DocumentReference<DataSource>(new DataSource("Data", _database.Connection) { Id = Guid.NewGuid() }) }, user);
+            foreach (IIdentifiable document in new IIdentifiable[] { record, process })
+            {
+                TableUpdaterUtil.UpdateTables(null, DocumentHandler.GetDocumentBuilder(document).CreateUpdates(document, null, _database.Connection, null, new CheckDocumentAdditionParameters()).Updates, _database.Connection, new AdministratorUser());
+                storage.SaveDocument(document, user);
+            }
+            var project = new Project(new ProjectDefinition(Guid.NewGuid(), "Shop") { MetaConnection = _database.Connection, DataConnection = _database.Connection }, storage);
+            TestDatabase.Execute("INSERT INTO order_events (CaseId, Event, Time, __IsValidValue) VALUES " +
+                "('A', 'created', '2024-01-01 08:00', 1), ('B', 'created', '2024-01-01 09:00', 1), ('A', 'shipped', '2024-01-01 10:00', 1)", _database.ConnectionString);
+            using (var connection = ConnectionManager.GetDBConnection(_database.Connection))
+            {
+                connection.Open();
+                new ProcessManager(connection, process, _database.Connection, DateTimeOffset.Now).CalculateProcess(new DateTimeInterval(new DateTime(2024, 1, 1), new DateTime(2024, 1, 2)), false);
+            }
+
+            var chart = ProcessChartCalculation.CalculateProcessChart(new ProcessReaderParameters(project.SourceId, ObjectId.Process(process), ProcessItemKind.Instances)
+                { TimeInterval = new DateTimeRange(new DateTime(2024, 1, 1), new DateTime(2024, 1, 2)) }, project);
+
+            // Each instance counts at its current step (B at 1, A at 2); A took 1 -> 2, both entered at 1.
+            var result = chart.TrellisData.Single().Value;
+            Assert.Equal("1:1;2:1", string.Join(";", result.StepsData.Select(s => s.Index + ":" + s.InstancesCount)));
+            Assert.Equal(":1:2;1:2:1", string.Join(";", result.Transitions.OrderBy(t => t.From).Select(t => t.From + ":" + t.To + ":" + t.Count)));
+        }
+    }
+}
