@@ -32,7 +32,7 @@ namespace Insight.Tests.DataProcessing
         private static DimensionItem Item(string id, ETypeKind type) => new DimensionItem { Id = id, DBName = id, DisplayName = id, Type = type };
 
         [Fact]
-        public void TheProcessChartCountsTheInstancesOfEachStepTheEventsBuilt()
+        public void TheProcessChartAndSwimlaneShowTheInstancesTheEventsBuilt()
         {
             // The order record and two-step process of StateEngine/ProcessManagerTests, stored in a project.
             GlobalServiceProvider.RegisterService<IDataAccessService>(new DirectDataAccessService());
@@ -69,13 +69,17 @@ namespace Insight.Tests.DataProcessing
                 new ProcessManager(connection, process, _database.Connection, DateTimeOffset.Now).CalculateProcess(new DateTimeInterval(new DateTime(2024, 1, 1), new DateTime(2024, 1, 2)), false);
             }
 
-            var chart = ProcessChartCalculation.CalculateProcessChart(new ProcessReaderParameters(project.SourceId, ObjectId.Process(process), ProcessItemKind.Instances)
-                { TimeInterval = new DateTimeRange(new DateTime(2024, 1, 1), new DateTime(2024, 1, 2)) }, project);
+            var parameters = new ProcessReaderParameters(project.SourceId, ObjectId.Process(process), ProcessItemKind.Instances) { TimeInterval = new DateTimeRange(new DateTime(2024, 1, 1), new DateTime(2024, 1, 2)) };
+            var chart = ProcessChartCalculation.CalculateProcessChart(parameters, project);
+            var lane = ProcessChartCalculation.CalculateSwimlane(parameters, project).TrellisData.Single().Value;
 
             // Each instance counts at its current step (B at 1, A at 2); A took 1 -> 2, both entered at 1.
             var result = chart.TrellisData.Single().Value;
             Assert.Equal("1:1;2:1", string.Join(";", result.StepsData.Select(s => s.Index + ":" + s.InstancesCount)));
             Assert.Equal(":1:2;1:2:1", string.Join(";", result.Transitions.OrderBy(t => t.From).Select(t => t.From + ":" + t.To + ":" + t.Count)));
+            // The swimlane: 2 instances on two paths, B's (entered 1) and A's (entered 1, then 2).
+            Assert.Equal(2, lane.InstancesCount);
+            Assert.Equal(new[] { "1:>1", "1:>1,1>2" }, lane.ProcessPaths.Select(p => p.InstancesCount + ":" + string.Join(",", p.Transitions.Select(t => t.PreviousStep + ">" + t.Step))).OrderBy(p => p));
         }
     }
 }
