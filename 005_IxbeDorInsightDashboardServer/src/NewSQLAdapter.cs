@@ -697,7 +697,7 @@ namespace IxbeDor.Insight.DashboardServer
                         var times = executer.GetTimes();
                         
                         if (executer.ExecutionPlan != null && !string.IsNullOrEmpty(executer.ExecutionPlan.Name))
-                            Config.BatchResultsNotificationTool.SendInfoMessage(executer.ExecutionPlan.Name, times, Config.GetCurrentProjectName, false);
+                            Config.BatchResultsNotificationTool?.SendInfoMessage(executer.ExecutionPlan.Name, times, Config.GetCurrentProjectName, false);
 
                         // Failing to record the last load time is logged but never fails a load
                         // that has otherwise completed.
@@ -738,11 +738,11 @@ namespace IxbeDor.Insight.DashboardServer
                     {
                         if (ex.NotificationType == ENotificationType.Success)
                         {
-                            Config.BatchResultsNotificationTool.SendInfoMessage(executer.ExecutionPlan.Name, times, Config.GetCurrentProjectName, true);
+                            Config.BatchResultsNotificationTool?.SendInfoMessage(executer.ExecutionPlan.Name, times, Config.GetCurrentProjectName, true);
                         }
                         else
                         {
-                            Config.BatchResultsNotificationTool.SendErrorMessage(executer.ExecutionPlan.Name, ex, Config.GetCurrentProjectName, true);
+                            Config.BatchResultsNotificationTool?.SendErrorMessage(executer.ExecutionPlan.Name, ex, Config.GetCurrentProjectName, true);
                         }
                     }
 
@@ -761,7 +761,7 @@ namespace IxbeDor.Insight.DashboardServer
                             exception: ex.InnerException ?? ex));
                     if (executer.ExecutionPlan != null && !string.IsNullOrEmpty(executer.ExecutionPlan.Name))
                     {
-                        Config.BatchResultsNotificationTool.SendErrorMessage(executer.ExecutionPlan.Name, ex, Config.GetCurrentProjectName);
+                        Config.BatchResultsNotificationTool?.SendErrorMessage(executer.ExecutionPlan.Name, ex, Config.GetCurrentProjectName);
                     }
                     throw;
                 }

@@ -23,13 +23,21 @@ CREATE TABLE `<DataBaseName>`.`ProcessingMetadata` (
   `ObjectType` VARCHAR(255) NULL,
   `Name` VARCHAR(1000) NULL,
   `Count` BIGINT NULL,
-  `ExecutionTime` BIGINT NULL,
+  `ExecutionTime` VARCHAR(50) NULL,
   `RowDeleted` BIGINT NULL,
-  `Error` VARCHAR(4000) NULL
+  `Error` VARCHAR(4000) NULL,
+  `From` DATETIME(3) NULL,
+  `To` DATETIME(3) NULL,
+  `ResultFrom` DATETIME(3) NULL,
+  `ResultTo` DATETIME(3) NULL,
+  `DeleteFrom` DATETIME(3) NULL,
+  `DeleteTo` DATETIME(3) NULL,
+  `IncludeRightBorder` TINYINT(1) NULL
 );
 CREATE TABLE `<DataBaseName>`.`HistoryDate` (
   `ObjectId` VARCHAR(40) NULL,
-  `Date` DATETIME NULL
+  `ObjectName` VARCHAR(1000) NULL,
+  `HistoryDate` DATETIME NULL
 );
 CREATE TABLE `<DataBaseName>`.`ReporUserSubscriptions` (
   `ReportId` VARCHAR(40) NULL,
