@@ -17,7 +17,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
    [Serializable]
    [DocumentSerialization(DocumentSerializationEngine.Xml, Category = "MetricPool", DocumentBuilder = typeof(Builders.MetricPoolBuilder), DocumentType = EDocumentType.Data, CanSaveData = true)]
    [System.Runtime.Serialization.DataContract(IsReference = true)]
-   public class MetricPool : RepositoryDocument, ICheckDocument, ITimedDimensionHolder, IDimensionItemsHolder, IDBName, IDBTable
+   public class MetricPool : RepositoryDocument, ICheckDocument, ITimedDimensionHolder, IDimensionItemsHolder, IDBName, IDBTable, IStorableDocument
    {
       /// <summary>
       /// Both fields start non-null and both setters reject null, so Template and GeneratedMetrics
@@ -65,6 +65,15 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
       {
          get { return _template.DBName; }
          set { _template.DBName = value; }
+      }
+
+      /// <summary>
+      /// The storage settings are those of the template, as DBName is.
+      /// </summary>
+      public DocumentStorageSettings StorageSettings
+      {
+         get { return _template.StorageSettings; }
+         set { _template.StorageSettings = value; }
       }
 
       #endregion
