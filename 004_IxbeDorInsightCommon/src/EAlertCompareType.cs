@@ -15,6 +15,16 @@ namespace IxbeDor.Insight.Common
 		AnotherKPI,
 
 		[EnumMember]
-		SameKPI
+		SameKPI,
+
+		// Names the service (012/035) reads
+		[EnumMember]
+		Fixed,
+		[EnumMember]
+		MetricSetting,
+		[EnumMember]
+		TimeShift,
+		[EnumMember]
+		Value
 	}
 }

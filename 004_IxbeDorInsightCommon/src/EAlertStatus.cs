@@ -19,5 +19,11 @@ namespace IxbeDor.Insight.Common
 
 		[EnumMember]
 		Resolved,
+
+		// Names the service (012/035) reads
+		[EnumMember]
+		Closed,
+		[EnumMember]
+		New
 	}
 }

@@ -22,6 +22,12 @@ namespace IxbeDor.Insight.Common
 
 		[EnumMember]
 		[Description("Process")]
-		Process
+		Process,
+
+		// Names the service (012/035) reads
+		[EnumMember]
+		ProcessMiningAlert,
+		[EnumMember]
+		RecordCount
 	}
 }

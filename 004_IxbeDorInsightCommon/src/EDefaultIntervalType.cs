@@ -22,6 +22,10 @@ namespace IxbeDor.Insight.Common
 
 		[EnumMember]
 		[Description("User Filter")]
-		UserFilter
+		UserFilter,
+
+		// Names the service (012/035) reads
+		[EnumMember]
+		UserProperty
 	}
 }

@@ -15,6 +15,16 @@ namespace IxbeDor.Insight.Common
 		Panel,
 
 		[EnumMember]
-		MenuStyle
+		MenuStyle,
+
+		// Names the service (012/035) reads
+		[EnumMember]
+		DropDown,
+		[EnumMember]
+		Menu,
+		[EnumMember]
+		Simple,
+		[EnumMember]
+		Text
 	}
 }

@@ -26,6 +26,16 @@ namespace IxbeDor.Insight.Common
 
 		[EnumMember]
 		[Description("Public")]
-		Public = 4
+		Public = 4,
+
+		// Names the service (012/035) reads
+		[EnumMember]
+		Admins,
+		[EnumMember]
+		CustomFilter,
+		[EnumMember]
+		Restricted,
+		[EnumMember]
+		Users
 	}
 }

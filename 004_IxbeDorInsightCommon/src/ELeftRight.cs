@@ -14,6 +14,10 @@ namespace IxbeDor.Insight.Common
         Left = 0,
 
         [EnumMember]
-        Right = 1
+        Right = 1,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        ByDefault
     }
 }

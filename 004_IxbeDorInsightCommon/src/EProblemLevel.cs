@@ -18,6 +18,10 @@ namespace IxbeDor.Insight.Common
         Warning,
 
         [EnumMember]
-        Error
+        Error,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Warn
     }
 }

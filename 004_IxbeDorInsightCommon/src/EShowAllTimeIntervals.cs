@@ -15,6 +15,10 @@ namespace IxbeDor.Insight.Common
         Internal,
 
         [EnumMember]
-        All
+        All,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        NonEmpty
     }
 }

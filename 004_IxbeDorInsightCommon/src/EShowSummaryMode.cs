@@ -24,5 +24,25 @@ namespace IxbeDor.Insight.Common
         [EnumMember]
         [Description("Both")]
         Both = 3,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        AggregateOthers,
+        [EnumMember]
+        Entire,
+        [EnumMember]
+        Hide,
+        [EnumMember]
+        RecordsAndSummary,
+        [EnumMember]
+        ShowTTopNReduceOthers,
+        [EnumMember]
+        ShowTopN,
+        [EnumMember]
+        Summary,
+        [EnumMember]
+        SummaryOnly,
+        [EnumMember]
+        TopNAggregateOthers
     }
 }

@@ -41,6 +41,20 @@ namespace IxbeDor.Insight.Common
         
         [EnumMember]
         [Description("Spread")]
-        Spread = 64
+        Spread = 64,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Key,
+        [EnumMember]
+        Metric,
+        [EnumMember]
+        Record,
+        [EnumMember]
+        SpecialKey,
+        [EnumMember]
+        Total,
+        [EnumMember]
+        Value
     }
 }

@@ -92,6 +92,24 @@ namespace IxbeDor.Insight.Common
 
         [EnumMember]
         [Description("Last index")]
-        LastIndex
+        LastIndex,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Coordinate,
+        [EnumMember]
+        Image,
+        [EnumMember]
+        Link,
+        [EnumMember]
+        Metric,
+        [EnumMember]
+        Num,
+        [EnumMember]
+        Number,
+        [EnumMember]
+        Numeric,
+        [EnumMember]
+        Undefined
     }
 }

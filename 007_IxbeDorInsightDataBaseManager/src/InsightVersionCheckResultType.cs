@@ -15,5 +15,15 @@ public enum InsightVersionCheckResultType
     [EnumMember]
     NotSupportedFixPack,
     [EnumMember]
-    UnconfirmedSupport
+    UnconfirmedSupport,
+
+    // Names the service (012/035) reads
+    [EnumMember]
+    FixPackRequired,
+    [EnumMember]
+    MajorUpgrade,
+    [EnumMember]
+    NotSupported,
+    [EnumMember]
+    Ok
 }

@@ -15,6 +15,20 @@ namespace IxbeDor.Insight.DBCore
         /// <summary>Project data published from the sources.</summary>
         DeployDb,
         /// <summary>Tenant list of a multi-tenant installation.</summary>
-        MultiTenantDb
+        MultiTenantDb,
+
+        // Names the service (012/035) reads
+        Data,
+        DataDB,
+        Deployment,
+        InsightBase,
+        IxbeDorData,
+        Manifest,
+        Meta,
+        MetaDb,
+        Metadata,
+        Project,
+        ProjectDB,
+        PublishDb
     }
 }

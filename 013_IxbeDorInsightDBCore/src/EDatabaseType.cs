@@ -80,6 +80,28 @@ namespace IxbeDor.Insight.DBCore
         [EnumMember]
         Firebird,
         [EnumMember]
-        OdbcDataSource
+        OdbcDataSource,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        FileExcel,
+        [EnumMember]
+        FileTextDelimited,
+        [EnumMember]
+        MicrosoftOledb,
+        [EnumMember]
+        MySql,
+        [EnumMember]
+        OLE,
+        [EnumMember]
+        SqlAzure,
+        [EnumMember]
+        SqlServer2016AzureDB,
+        [EnumMember]
+        SqlServer2016DB,
+        [EnumMember]
+        UniversalSql,
+        [EnumMember]
+        Unknown
     }
 }

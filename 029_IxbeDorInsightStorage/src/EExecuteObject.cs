@@ -82,6 +82,30 @@ namespace IxbeDor.Insight.Storage
         /// Task to Execute.
         /// </summary>
         [EnumMember]
-        Task
+        Task,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Alert,
+        [EnumMember]
+        Calendar,
+        [EnumMember]
+        DataMart,
+        [EnumMember]
+        DataTable,
+        [EnumMember]
+        Dimension,
+        [EnumMember]
+        Input,
+        [EnumMember]
+        List,
+        [EnumMember]
+        MetricPool,
+        [EnumMember]
+        Node,
+        [EnumMember]
+        Procedure,
+        [EnumMember]
+        Segment
     }
 }

@@ -30,6 +30,10 @@ namespace IxbeDor.Insight.DataDefs
     public enum EStorageType
     {
         Work = 0,
-        Copy = 1
+        Copy = 1,
+
+        // Names the service (012/035) reads
+        MSSQL,
+        Metadata
     }
 }

@@ -14,5 +14,15 @@ namespace IxbeDor.Insight.DataDefs
 
 		[EnumMember]
 		View = 1,
+
+		// Names the service (012/035) reads
+		[EnumMember]
+		Idle,
+		[EnumMember]
+		Normal,
+		[EnumMember]
+		Restore,
+		[EnumMember]
+		Running
 	}
 }

@@ -16,5 +16,9 @@ namespace IxbeDor.Insight.DataDefs
 
         [EnumMember]
         Importing = 2,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Queued
     }
 }

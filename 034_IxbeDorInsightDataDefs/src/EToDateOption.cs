@@ -7,6 +7,9 @@ namespace IxbeDor.Insight.DataDefs
     {
         CurrentTime,
         CurrentTimeRounded,
-        Future
+        Future,
+
+        // Names the service (012/035) reads
+        RoundToDate
     }
 }

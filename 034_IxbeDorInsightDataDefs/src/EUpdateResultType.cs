@@ -10,6 +10,10 @@ namespace IxbeDor.Insight.DataDefs
 	{
 		Actual,
 		NeedToUpdate,
-		Error
+		Error,
+
+		// Names the service (012/035) reads
+		DBNeedToBeUpdated,
+		Success
 	}
 }

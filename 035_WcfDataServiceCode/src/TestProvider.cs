@@ -76,7 +76,7 @@ namespace WcfDataService.Code
                     range.To = (DateTime)parameters.Find(p => p.Name == "<ToDate>").Value;
                 }
                 var query = KpiQueryBuilder.BuildMetricPoolSelect(storage, selectedMetricPool, range,
-                    EDatabaseType.MsSql, null, null);
+                    EDatabaseType.MS_SQL_Server, null, null);
                 query = query.Source as Select;
                 sql = query.GetSQL(MetricExtensions.GetOnDemandConnection(
                     (IDBMappingDocument)selectedMetricPool.Template, storage.ConnectionInformation, null));

@@ -33,6 +33,20 @@ namespace IxbeDor.Insight.Common.Exceptions
     [EnumMember]
     ConnectionFailed,
     [EnumMember]
-    TooManyRows
+    TooManyRows,
+
+    // Names the service (012/035) reads
+    [EnumMember]
+    ConnectionError,
+    [EnumMember]
+    ErrorInFileFormat,
+    [EnumMember]
+    IncorrectFormat,
+    [EnumMember]
+    LicenseException,
+    [EnumMember]
+    LicenseProvider_Failed_To_Get_Trial_License,
+    [EnumMember]
+    UserHasntRights
   }
 }

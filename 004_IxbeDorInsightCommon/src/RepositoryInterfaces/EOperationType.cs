@@ -8,6 +8,10 @@ namespace IxbeDor.Insight.Common.RepositoryInterfaces
         Create = 0,
         Delete = 1,
         Update = 2,
-        DeleteMany = 3
+        DeleteMany = 3,
+
+        // Names the service (012/035) reads
+        Change,
+        Remove
     }
 }

@@ -111,6 +111,22 @@ namespace IxbeDor.Insight.Common.TypeUtils
 
         [EnumMember]
         [Description("Not included in one of")]
-        NotIncludedInOneOf
+        NotIncludedInOneOf,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Contains,
+        [EnumMember]
+        DoesNotContain,
+        [EnumMember]
+        DoesNotHaveAny,
+        [EnumMember]
+        Empty,
+        [EnumMember]
+        HaveAny,
+        [EnumMember]
+        IsNullOrEmpty,
+        [EnumMember]
+        None
     }
 }

@@ -46,5 +46,9 @@ namespace IxbeDor.Insight.Common.TypeUtils
         [EnumMember]
         [Description("Year")]
         Year1 = 1 << 4,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Undefined
     }
 }

@@ -57,7 +57,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
         RightOuter,
 
         [EnumMember]
-        FullJoin
+        FullJoin,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        RightJoin
     }
 
     public enum EQueryHint

@@ -24,5 +24,8 @@ namespace IxbeDor.Insight.DataDefs.Adapter
         /// None
         /// </summary>
         None,
+
+        // Names the service (012/035) reads
+        Progress
     }
 }

@@ -31,6 +31,12 @@ namespace IxbeDor.Insight.DataDefs.Adapter
         /// <summary>
         /// The data load was canceled
         /// </summary>
-        [EnumMember] Canceled
+        [EnumMember] Canceled,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        NotStarted,
+        [EnumMember]
+        Running
     }
 }

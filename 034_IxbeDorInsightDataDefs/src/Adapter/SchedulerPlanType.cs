@@ -20,6 +20,14 @@ namespace IxbeDor.Insight.DataDefs.Adapter
 		[EnumMember]
 		Report,
 		[EnumMember]
-		Alert
+		Alert,
+
+		// Names the service (012/035) reads
+		[EnumMember]
+		AlertsDistributionPlan,
+		[EnumMember]
+		ScheduleSourcePlan,
+		[EnumMember]
+		Staging
 	}
 }

@@ -23,7 +23,11 @@ namespace IxbeDor.Insight.DataDefs.Adapter
         /// <summary>
         /// Restart is a separate action, so callers do not have to send Stop followed by Start.
         /// </summary>
-        [EnumMember] Restart
+        [EnumMember] Restart,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Reset
     }
 
     /// <summary>
@@ -46,6 +50,16 @@ namespace IxbeDor.Insight.DataDefs.Adapter
         /// <summary>
         /// Run at a specific time
         /// </summary>
-        [EnumMember] InTime
+        [EnumMember] InTime,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        EveryDay,
+        [EnumMember]
+        Manual,
+        [EnumMember]
+        Polling,
+        [EnumMember]
+        TimesADay
     }
 }

@@ -69,6 +69,13 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         /// <summary>
         /// Single sign-on together with the project's login parameters.
         /// </summary>
-        SSOwithProjectParameters
+        SSOwithProjectParameters,
+
+        // Names the service (012/035) reads
+        AD,
+        All,
+        InsightUsers,
+        LDAP,
+        Single
     }
 }

@@ -24,6 +24,16 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         /// Flag value 2, so it can be combined with LoginLogout; for example LoginLogout |
         /// Navigation equals 3.
         /// </summary>
-        [EnumMember] Navigation = 2
+        [EnumMember] Navigation = 2,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Advanced,
+        [EnumMember]
+        Basic,
+        [EnumMember]
+        Info,
+        [EnumMember]
+        Service
     }
 }

@@ -15,6 +15,10 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 		SessionProperty,
 
 		[EnumMember]
-		Query
+		Query,
+
+		// Names the service (012/035) reads
+		[EnumMember]
+		DatabaseQuery
 	}
 }

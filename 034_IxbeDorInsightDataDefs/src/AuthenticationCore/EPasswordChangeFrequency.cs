@@ -28,6 +28,10 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         /// <summary>
         /// Year
         /// </summary>
-        Year
+        Year,
+
+        // Names the service (012/035) reads
+        NoPolicy,
+        None
     }
 }

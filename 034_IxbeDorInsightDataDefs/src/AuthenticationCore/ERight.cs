@@ -26,6 +26,30 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         /// ReadOnly
         /// </summary>
         [EnumMember]
-        ReadOnly = 2
+        ReadOnly = 2,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Denied,
+        [EnumMember]
+        Deployment,
+        [EnumMember]
+        Develop,
+        [EnumMember]
+        Edit,
+        [EnumMember]
+        Layout,
+        [EnumMember]
+        NoAccess,
+        [EnumMember]
+        Read,
+        [EnumMember]
+        ReadWrite,
+        [EnumMember]
+        View,
+        [EnumMember]
+        ViewOnly,
+        [EnumMember]
+        Write
     }
 }

@@ -43,5 +43,9 @@ namespace IxbeDor.Insight.DataDefs.Components
         [EnumMember]
         [Description("Fixed value")]
         FixedValue = 4,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        SeriesIntermediateIntervals
     }
 }

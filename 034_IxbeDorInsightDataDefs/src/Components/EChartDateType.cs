@@ -37,5 +37,33 @@ namespace IxbeDor.Insight.DataDefs.Components
         [EnumMember]
         [Description("Metric on going")]
         MetricOnGoing,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        AfterTranslationTable,
+        [EnumMember]
+        CreateCumulativeData,
+        [EnumMember]
+        CurrentPeriod,
+        [EnumMember]
+        DataDateTime,
+        [EnumMember]
+        InfinityDate,
+        [EnumMember]
+        LAST_DATA_AVAILABLE_DATE,
+        [EnumMember]
+        Last,
+        [EnumMember]
+        LastDays,
+        [EnumMember]
+        LastDuration,
+        [EnumMember]
+        None,
+        [EnumMember]
+        PreviousPeriod,
+        [EnumMember]
+        Start,
+        [EnumMember]
+        TimeInterval
     }
 }

@@ -24,6 +24,10 @@ namespace IxbeDor.Insight.DataDefs.Components
         /// Show Both charts
         /// </summary>
         [EnumMember]
-        Both
+        Both,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Standard
     }
 }

@@ -45,6 +45,10 @@ namespace IxbeDor.Insight.DataDefs.Components
         Value,
         [EnumMember]
         Series,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        RightSide
     }
 
     /// <summary>
@@ -57,6 +61,10 @@ namespace IxbeDor.Insight.DataDefs.Components
         FixedValue,
         [EnumMember]
         Series,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Constant
     }
 
     /// <summary>
@@ -73,7 +81,11 @@ namespace IxbeDor.Insight.DataDefs.Components
         [EnumMember]
         Url,
         [EnumMember]
-        Record
+        Record,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Dashboard
     }
 
     /// <summary>

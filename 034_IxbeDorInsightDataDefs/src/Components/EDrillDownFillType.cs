@@ -28,6 +28,14 @@ namespace IxbeDor.Insight.DataDefs.Components
         /// </summary>
         [EnumMember]
         [Description("No filter")]
-        Exact
+        Exact,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        More,
+        [EnumMember]
+        None,
+        [EnumMember]
+        Only
     }
 }

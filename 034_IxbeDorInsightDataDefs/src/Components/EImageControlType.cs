@@ -28,6 +28,18 @@ namespace IxbeDor.Insight.DataDefs.Components
         /// </summary>
         [Description("Record field")]
         [EnumMember]
-        RecordField
+        RecordField,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Binary,
+        [EnumMember]
+        BinaryData,
+        [EnumMember]
+        Record,
+        [EnumMember]
+        RecordImage,
+        [EnumMember]
+        WebUrl
     }
 }

@@ -20,5 +20,17 @@ namespace IxbeDor.Insight.DataDefs.Components
         [EnumMember]
         [Description("Multi-level")]
         MultiLevel,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Default,
+        [EnumMember]
+        Default1,
+        [EnumMember]
+        Default2,
+        [EnumMember]
+        Enabled,
+        [EnumMember]
+        Unconditional
     }
 }

@@ -22,6 +22,12 @@ namespace IxbeDor.Insight.DataDefs.Components
 
         Top = 4,
 
-        Bottom = 8
+        Bottom = 8,
+
+        // Names the service (012/035) reads
+        HEIGTH,
+        WIDTH,
+        X,
+        Y
     }
 }

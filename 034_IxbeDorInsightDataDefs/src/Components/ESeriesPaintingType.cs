@@ -28,6 +28,14 @@ namespace IxbeDor.Insight.DataDefs.Components
         /// </summary>
         [EnumMember]
         [Description("Value")]
-        Value
+        Value,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        DimensionValue,
+        [EnumMember]
+        SeriesValue,
+        [EnumMember]
+        StaticValue
     }
 }

@@ -27,6 +27,20 @@ namespace IxbeDor.Insight.DataDefs.Components
         /// </summary>
         [EnumMember]
         [Description("No")]
-        No
+        No,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Always,
+        [EnumMember]
+        Default,
+        [EnumMember]
+        ForEachSeries,
+        [EnumMember]
+        ForFirstSeries,
+        [EnumMember]
+        Never,
+        [EnumMember]
+        None
     }
 }

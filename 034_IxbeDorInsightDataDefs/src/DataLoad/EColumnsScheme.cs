@@ -10,6 +10,10 @@ namespace IxbeDor.Insight.DataDefs.DataLoad
     public enum EColumnsScheme
     {
         Record,
-        Metric
+        Metric,
+
+        // Names the service (012/035) reads
+        MetricPool,
+        TimedDimension
     }
 }

@@ -21,6 +21,16 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         [EnumMember]
         Value,
         [EnumMember]
-        Weight
+        Weight,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Argument,
+        [EnumMember]
+        RecordTime,
+        [EnumMember]
+        UsageTime,
+        [EnumMember]
+        UsageWeight
     }
 }

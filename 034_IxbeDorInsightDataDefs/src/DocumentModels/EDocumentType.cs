@@ -8,6 +8,9 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         None,
         Data,
         View,
-        DataSource
+        DataSource,
+
+        // Names the service (012/035) reads
+        Source
     }
 }

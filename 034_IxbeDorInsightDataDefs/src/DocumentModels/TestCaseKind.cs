@@ -17,6 +17,12 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
 
 		[EnumMember]
 		[Description("Current, as specified in the component")]
-		Current
+		Current,
+
+		// Names the service (012/035) reads
+		[EnumMember]
+		Map,
+		[EnumMember]
+		New
 	}
 }

@@ -34,6 +34,20 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
 		ProcessGrid,
 
 		[EnumMember]
-		Map
+		Map,
+
+		// Names the service (012/035) reads
+		[EnumMember]
+		Component,
+		[EnumMember]
+		MapGetMapData,
+		[EnumMember]
+		ProcessSwimlane,
+		[EnumMember]
+		ProcessTrellisChart,
+		[EnumMember]
+		ProcessTrellisSwimlane,
+		[EnumMember]
+		RecordGetData
 	}
 }

@@ -11,6 +11,10 @@ namespace IxbeDor.Insight.DataDefs.ExternalTestExecution
         Empty,
         Successfully,
         Error,
-        NotAllError
+        NotAllError,
+
+        // Names the service (012/035) reads
+        errorMessage,
+        passed
     }
 }

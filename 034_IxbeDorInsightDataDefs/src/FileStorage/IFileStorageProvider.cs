@@ -24,7 +24,35 @@ namespace IxbeDor.Insight.DataDefs.FileStorage
 		ParserSample = 11,
 		FTPSecretKey = 12,
 		FileProcessorBatchFile = 13,
-		EndUserRecordFile = 14
+		EndUserRecordFile = 14,
+
+		// Names the service (012/035) reads
+		AbsoluteActual,
+		BaseViewReports,
+		DataSource,
+		Display,
+		GISDocument,
+		GeoDatabaseDocument,
+		GeoDatabaseProjectFile,
+		Import,
+		ManualJobFVSFiles,
+		ManualJobs,
+		MultiTenantSolutionImportUnpackDirectory,
+		ParsingTemplate,
+		ParsingTemplates,
+		ProcessDescription,
+		ProcessFile,
+		ProcessImport,
+		ProjectDashFile,
+		ProjectFiles,
+		ProjectSchemaFile,
+		ProjectZipPath,
+		Server,
+		ServerConfigurationFiles,
+		ServerFile,
+		SolutionRecord,
+		Staging,
+		TempFiles
 	}
 	
 	public interface IFileStorageProvider

@@ -10,6 +10,10 @@ namespace IxbeDor.Insight.DataDefs.ImportExport
 	{
 		[EnumMember] Solution,
 		[EnumMember] Project,
-		[EnumMember] Admin
+		[EnumMember] Admin,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        WaitingStart
 	}
 }

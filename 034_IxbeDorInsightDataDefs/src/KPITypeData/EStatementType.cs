@@ -186,6 +186,28 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData
         FirstFunctionForProcessStates,
         [EnumMember]
         [StatementGroup(EStatementGroups.CountDistinct | EStatementGroups.ProcessStates)]
-        CountDistinctFunctionForProcessStates
+        CountDistinctFunctionForProcessStates,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Count,
+        [EnumMember]
+        DistinctCount,
+        [EnumMember]
+        DistinctCountNoBlanks,
+        [EnumMember]
+        DocumentKey,
+        [EnumMember]
+        EarliestField,
+        [EnumMember]
+        Field,
+        [EnumMember]
+        LatestField,
+        [EnumMember]
+        Sum,
+        [EnumMember]
+        Text,
+        [EnumMember]
+        Undefined
     }
 }

@@ -22,6 +22,11 @@ namespace IxbeDor.Insight.DataDefs.Process
         /// This is a two way direction -  to or from.
         /// </summary>
         [Description("<->")]
-        Both = 0x3
+        Both = 0x3,
+
+        // Names the service (012/035) reads
+        Forward,
+        Input,
+        Output
     }
 }

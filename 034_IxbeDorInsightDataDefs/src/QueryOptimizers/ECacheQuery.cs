@@ -12,6 +12,9 @@ namespace IxbeDor.Insight.DataDefs.QueryOptimizers
         /// <summary>
         /// OneRowLoad loads a single row.
         /// </summary>
-        OneRowLoad
+        OneRowLoad,
+
+        // Names the service (012/035) reads
+        CacheFinalization
     }
 }

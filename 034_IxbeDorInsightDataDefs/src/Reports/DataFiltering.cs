@@ -18,5 +18,21 @@ namespace IxbeDor.Insight.DataDefs.Reports
     /// </summary>
     [EnumMember]
     FilterBy,
+
+    // Names the service (012/035) reads
+    [EnumMember]
+    DimensionValuesBased,
+    [EnumMember]
+    Filtered,
+    [EnumMember]
+    NoDataBasedFilter,
+    [EnumMember]
+    NoFilter,
+    [EnumMember]
+    On,
+    [EnumMember]
+    SpecificValues,
+    [EnumMember]
+    SpecificValuesFilter
   }
 }

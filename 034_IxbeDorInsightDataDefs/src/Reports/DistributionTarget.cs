@@ -18,5 +18,9 @@ namespace IxbeDor.Insight.DataDefs.Reports
     /// </summary>
     [EnumMember]
     File,
+
+    // Names the service (012/035) reads
+    [EnumMember]
+    EmailAndSaveToFile
   }
 }

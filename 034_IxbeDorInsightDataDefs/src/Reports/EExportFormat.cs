@@ -18,6 +18,12 @@ namespace IxbeDor.Insight.DataDefs.Reports
         [EnumMember]
         UnformattedCsv,
         [EnumMember]
-        UnformattedTsv
+        UnformattedTsv,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Excel,
+        [EnumMember]
+        XmlExcel
     }
 }

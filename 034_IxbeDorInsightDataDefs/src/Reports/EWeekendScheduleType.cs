@@ -29,5 +29,11 @@ namespace IxbeDor.Insight.DataDefs.Reports
         [Description("Generate on next weekday")]
         [EnumMember]
         GenerateOnNextWeekday,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        ExecuteOnWeekends,
+        [EnumMember]
+        StopWeekend
     }
 }

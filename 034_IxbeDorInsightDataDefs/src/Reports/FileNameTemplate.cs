@@ -62,6 +62,30 @@ namespace IxbeDor.Insight.DataDefs.Reports
     /// </summary>
     [Description("Previous year")]
     [EnumMember]
-    PreviousYear
+    PreviousYear,
+
+    // Names the service (012/035) reads
+    [EnumMember]
+    Date,
+    [EnumMember]
+    DimensionValue,
+    [EnumMember]
+    LastMonth,
+    [EnumMember]
+    LastQuarter,
+    [EnumMember]
+    LastYear,
+    [EnumMember]
+    Month,
+    [EnumMember]
+    PreviousDate,
+    [EnumMember]
+    Quarter,
+    [EnumMember]
+    ReportName,
+    [EnumMember]
+    Year,
+    [EnumMember]
+    YesterdayDate
   }
 }

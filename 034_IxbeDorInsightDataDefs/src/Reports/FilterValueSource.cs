@@ -18,5 +18,21 @@ namespace IxbeDor.Insight.DataDefs.Reports
     /// </summary>
     [EnumMember]
     ReportForEachValue,
+
+    // Names the service (012/035) reads
+    [EnumMember]
+    AccessControl,
+    [EnumMember]
+    BasedOnFilterProperties,
+    [EnumMember]
+    BasedOnRecordValue,
+    [EnumMember]
+    FromSetupTime,
+    [EnumMember]
+    FromUserList,
+    [EnumMember]
+    Manual,
+    [EnumMember]
+    StaticValues
   }
 }

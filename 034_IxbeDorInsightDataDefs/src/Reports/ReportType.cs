@@ -44,6 +44,42 @@ namespace IxbeDor.Insight.DataDefs.Reports
         /// </summary>
         [EnumMember]
         [Description("Advanced cache report")]
-        AdvancedCacheReport
+        AdvancedCacheReport,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Advanced,
+        [EnumMember]
+        AdvancedCacheSmsExport,
+        [EnumMember]
+        AdvancedGridExport,
+        [EnumMember]
+        Basic,
+        [EnumMember]
+        CacheSmsExport,
+        [EnumMember]
+        ChartExport,
+        [EnumMember]
+        Emailing,
+        [EnumMember]
+        Embedded,
+        [EnumMember]
+        GridExport,
+        [EnumMember]
+        OrderedReport,
+        [EnumMember]
+        PdfFile,
+        [EnumMember]
+        ProcessSummary,
+        [EnumMember]
+        ReportCreatedFromSnapshotSharedByServer,
+        [EnumMember]
+        Save,
+        [EnumMember]
+        Share,
+        [EnumMember]
+        SnapshotSharedByServer,
+        [EnumMember]
+        User
     }
 }

@@ -174,14 +174,14 @@ namespace WcfDataService.Code.Testing
                     }
                     else
                     {
-                        passedStep.State = TestStepState.error;
+                        passedStep.State = TestStepState.Error;
                     }
                 }
                 else
                 {
                     // A success after an error turns the stage into the mixed state rather than
                     // clearing the error.
-                    if (passedStep.State == TestStepState.error)
+                    if (passedStep.State == TestStepState.Error)
                     {
                         passedStep.State = TestStepState.errorMessage;
                     }

@@ -221,7 +221,7 @@ namespace WcfDataService.Code
                 return true;
             }
 
-            if (filterType == EFilterType.NotNull)
+            if (filterType == EFilterType.IsNotNull)
             {
                 return test != null;
             }

@@ -368,7 +368,7 @@ namespace WcfDataService.Code
         {
             switch (databaseType)
             {
-                case EDatabaseType.MsSqlServer:
+                case EDatabaseType.MS_SQL_Server:
                     return 128;
                 case EDatabaseType.MySql:
                     return 64;

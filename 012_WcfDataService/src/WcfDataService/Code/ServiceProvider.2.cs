@@ -245,11 +245,11 @@ namespace WcfDataService.Code
                     generator = new GridComponentData.ExcelGenerator(reportFiltersData, gridPrintSettings.FlatExport);
                     fileExtension = "xml";
                     break;
-                case EExportFormat.CSV:
+                case EExportFormat.UnformattedCsv:
                     generator = new CSVGenerator(reportFiltersData, gridPrintSettings.FlatExport);
                     fileExtension = "csv";
                     break;
-                case EExportFormat.TSV:
+                case EExportFormat.UnformattedTsv:
                     generator = new TsvGenerator(reportFiltersData, gridPrintSettings.FlatExport);
                     fileExtension = "tsv";
                     break;

@@ -251,7 +251,7 @@ namespace WcfDataService.Code
             {
                 // Failures are only logged, so the status change still happens when a scheduler
                 // cannot be reached.
-                SendCommand(adapters, new ActionCommand(SchedulerServiceAction.StopScheduler));
+                SendCommand(adapters, new ActionCommand(SchedulerServiceAction.Stop));
             }
             catch (Exception ex)
             {
@@ -272,7 +272,7 @@ namespace WcfDataService.Code
             {
                 try
                 {
-                    SendCommand(adapters, new ActionCommand(SchedulerServiceAction.StartScheduler));
+                    SendCommand(adapters, new ActionCommand(SchedulerServiceAction.Start));
                 }
                 catch (Exception ex)
                 {

@@ -450,13 +450,13 @@ namespace WcfDataService.Code
                 var alert = GetProjectHolder(token).Work.LoadDocument<BaseAlertDocument>(alertId);
                 switch (alert.AlertType)
                 {
-                    case EAlertType.RecordAlert:
+                    case EAlertType.Record:
                         var recordAlert = new RecordAlertDescriptor((RecordAlertDocument)alert, DateTime.Now, token.ProjectId, session);
                         return new AlertMessageData { Data = recordAlert.GetObjects(dateTimeInterval.To) };
-                    case EAlertType.MetricAlert:
+                    case EAlertType.Metric:
                         var metricAlert = new MetricAlertDescriptor((MetricAlertDocument)alert, DateTime.Now, token.ProjectId, session);
                         return new AlertMessageData { Data = metricAlert.GetMetricValues(dateTimeInterval).Cast<object>().ToList() };
-                    case EAlertType.ProcessAlert:
+                    case EAlertType.Process:
                         var processAlert = new ProcessAlertDescriptor((ProcessAlertDocument)alert, DateTime.Now, token.ProjectId, session);
                         return new AlertMessageData { Data = processAlert.GetObjects() };
                     default:

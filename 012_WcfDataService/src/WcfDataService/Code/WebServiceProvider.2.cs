@@ -254,11 +254,11 @@ namespace WcfDataService.Code
                     excelGenerator = new GridComponentData.ExcelGenerator(reportFiltersData, gridPrintSettings.FlatExport);
                     excelExt = "xml";
                     break;
-                case EExportFormat.CSV:
+                case EExportFormat.UnformattedCsv:
                     excelGenerator = new GridComponentData.CSVGenerator(reportFiltersData, gridPrintSettings.FlatExport);
                     excelExt = "csv";
                     break;
-                case EExportFormat.TSV:
+                case EExportFormat.UnformattedTsv:
                     excelGenerator = new GridComponentData.TsvGenerator(reportFiltersData, gridPrintSettings.FlatExport);
                     excelExt = "tsv";
                     break;

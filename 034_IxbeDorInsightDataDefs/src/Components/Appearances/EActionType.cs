@@ -29,5 +29,23 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [EnumMember]
         [Description("Update on change")]
         UpdateOnChange = 8,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        ChangeFilter,
+        [EnumMember]
+        CreateDrillDownSetAsDriver,
+        [EnumMember]
+        FilterDimension,
+        [EnumMember]
+        None,
+        [EnumMember]
+        SelectByDimension,
+        [EnumMember]
+        SetAsDriver,
+        [EnumMember]
+        SetFilter,
+        [EnumMember]
+        SpecialDimension
     }
 }

@@ -17,6 +17,14 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         DoubleClick,
         [Description("Mouse over")]
         [EnumMember]
-        MouseOver
+        MouseOver,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Click,
+        [EnumMember]
+        MouseClick,
+        [EnumMember]
+        OnValueChanged
     }
 }

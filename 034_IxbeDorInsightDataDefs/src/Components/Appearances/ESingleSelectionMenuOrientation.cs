@@ -11,6 +11,10 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [EnumMember]
         Horizontal,
         [EnumMember]
-        Vertical
+        Vertical,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        DropDown
     }
 }

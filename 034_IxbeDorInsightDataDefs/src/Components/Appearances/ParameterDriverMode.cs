@@ -13,6 +13,14 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [EnumMember]
         Slider,
         [EnumMember]
-        CheckOff
+        CheckOff,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Max,
+        [EnumMember]
+        Min,
+        [EnumMember]
+        MinAndMax
     }
 }

@@ -45,6 +45,24 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
 
 		[EnumMember]
 		[Description("90 Percentile")]
-		Percentile90
+		Percentile90,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        All,
+        [EnumMember]
+        BreakDown,
+        [EnumMember]
+        Maintenance,
+        [EnumMember]
+        Name,
+        [EnumMember]
+        NoLaborNoOfAgents,
+        [EnumMember]
+        Process,
+        [EnumMember]
+        Setup,
+        [EnumMember]
+        Wait
 	}
 }

@@ -30,5 +30,15 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
         [EnumMember]
         [Description("75 Percentile")]
         Percentile75,
+
+        // Names the service (012/035) reads
+        [EnumMember]
+        Mean,
+        [EnumMember]
+        Minimum,
+        [EnumMember]
+        SampleCount,
+        [EnumMember]
+        StandardDeviation
     }
 }

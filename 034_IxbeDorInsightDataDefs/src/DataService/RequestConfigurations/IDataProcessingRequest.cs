@@ -34,7 +34,29 @@ namespace IxbeDor.Insight.DataDefs.DataService.RequestConfigurations
 		Alert,
 
 		[EnumMember]
-		Tooltip
+		Tooltip,
+
+		// Names the service (012/035) reads
+		[EnumMember]
+		AlertsDistribution,
+		[EnumMember]
+		AutomaticExport,
+		[EnumMember]
+		EventDrillDownFiltration,
+		[EnumMember]
+		ManualExport,
+		[EnumMember]
+		PdfComponent,
+		[EnumMember]
+		RelatedComponentData,
+		[EnumMember]
+		RelatedComponentTrendData,
+		[EnumMember]
+		Report,
+		[EnumMember]
+		Schedule,
+		[EnumMember]
+		UpdatableChart
 	}
 
     public interface IDataProcessingRequest

@@ -9,7 +9,7 @@ namespace WcfDataService.Code.AlertsDistribution.Threads
 {
     /// <summary>
     /// Builds process alert messages from process instances that match an alert, reported as
-    /// EAlertType.ProcessAlert.
+    /// EAlertType.Process.
     /// </summary>
     internal class ProcessAlertsService : BaseAlertsService
     {
@@ -56,7 +56,7 @@ namespace WcfDataService.Code.AlertsDistribution.Threads
 
         protected override EAlertType GetAlertType()
         {
-            return EAlertType.ProcessAlert;
+            return EAlertType.Process;
         }
     }
 }

@@ -731,13 +731,13 @@ namespace WcfDataService.Code.GridComponentData
 		{
 			switch (gridCellStyle.TextStyle.AlignType)
 			{
-				case EAlignType.AlignLeft:
+				case EAlignType.Left:
 					return TextAlignment.Left;
-				case EAlignType.AlignCenter:
+				case EAlignType.Center:
 					return TextAlignment.Center;
-				case EAlignType.AlignRight:
+				case EAlignType.Right:
 					return TextAlignment.Right;
-				case EAlignType.AlignJustify:
+				case EAlignType.Justify:
 					return TextAlignment.Justify;
 				default:
 					return TextAlignment.Left;

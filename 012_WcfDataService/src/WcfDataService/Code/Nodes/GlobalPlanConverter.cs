@@ -205,7 +205,7 @@ namespace WcfDataService.Code.Nodes
                                               where dimensionItem != null
                                               let filterValues = dimension ?? new DimensionFilterValues()
                                               let values = filterValues.Values.Select(value => value.Id ?? String.Empty)
-                                              let excluding = dimension.FilterType == EFilterType.NotEqualTo
+                                              let excluding = dimension.FilterType == EFilterType.NotEqual
                                               let optimizedDimension = dimensionItem.Type != ETypeKind.DateTime ? projectHelper.GetOptimizedDimension(a.project.Id, dimensionItem.Id) : null
                                               let optimization = GetDimensionOptimizationPlan(a.project, dimensionItem, optimizedDimension, a.objectId.ObjectType)
                                               let timeDimensionId = a.timeFieldsFilter.Contains(dimension.DimensionId) ? dimension.DimensionId : String.Empty

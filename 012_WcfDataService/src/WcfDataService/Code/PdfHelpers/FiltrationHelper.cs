@@ -227,7 +227,7 @@ namespace WcfDataService.Code.PdfHelpers
             if (actionDefinition?.ActionType.HasFlag(EActionType.SetFilter) !=true) return null;
             // Only first or last interval defaults can be taken from a grid's data; any other
             // default type means no grid default is applied.
-            if (actionDefinition.DefaultIntervalType != EDefaultIntervalType.FirstInterval && actionDefinition.DefaultIntervalType != EDefaultIntervalType.LastInterval)
+            if (actionDefinition.DefaultIntervalType != EDefaultIntervalType.First && actionDefinition.DefaultIntervalType != EDefaultIntervalType.Last)
                  return null;
             
             return actionDefinition;
@@ -260,7 +260,7 @@ namespace WcfDataService.Code.PdfHelpers
             {
                 // The first or last row is chosen from the action's default interval type, which
                 // GetFilterActionDefinition limits to those two values.
-                var firstFilterValue = GetFilterValue(actionDefinition.DefaultIntervalType == EDefaultIntervalType.FirstInterval ? rows.First() : rows.Last(), gridComponent, actionDefinition);
+                var firstFilterValue = GetFilterValue(actionDefinition.DefaultIntervalType == EDefaultIntervalType.First ? rows.First() : rows.Last(), gridComponent, actionDefinition);
                 if (firstFilterValue != null)
                 {
                     var driverGroups = DocumentsHelper.MergedDriverGroups(project.Work, session.DriverGroups);
@@ -523,11 +523,11 @@ namespace WcfDataService.Code.PdfHelpers
                     CellData drillDownValue = null;
                     // The repeated scope cell check matters only for the last row, which can
                     // differ from the first row checked above.
-                    if (driverAppearance.DefaultIntervalType == EDefaultIntervalType.FirstInterval && data.DataRows[0].ScopeCells.Count > 0)
+                    if (driverAppearance.DefaultIntervalType == EDefaultIntervalType.First && data.DataRows[0].ScopeCells.Count > 0)
                     {
                         drillDownValue = data.DataRows[0].ScopeCells[0];
                     }
-                    else if(driverAppearance.DefaultIntervalType == EDefaultIntervalType.LastInterval && data.DataRows[data.DataRows.Count - 1].ScopeCells.Count > 0)
+                    else if(driverAppearance.DefaultIntervalType == EDefaultIntervalType.Last && data.DataRows[data.DataRows.Count - 1].ScopeCells.Count > 0)
                     {
                         drillDownValue = data.DataRows[data.DataRows.Count - 1].ScopeCells[0];
                     }

@@ -299,7 +299,7 @@ namespace WcfDataService.Code.PdfHelpers
                   var iconNode = htmlDoc.CreateElement("img");
                   iconNode.Attributes.Add("template", "true");
                   iconNode.Attributes.Add("href", cellPaintingItem.Icon);
-                  if (cellPaintingItem.IconAlign == ELeftRight.LEFT)
+                  if (cellPaintingItem.IconAlign == ELeftRight.Left)
                   {
                      parentNode.InsertBefore(iconNode, htmlNode);
                   }

@@ -153,7 +153,7 @@ namespace WcfDataService.Code.ReportGenerator
                 ReportDistributionLogger.Debug("Do not generate on weekend, skipping");
                 return false;
             }
-            if (absReport.WeekendScheduleType == EWeekendScheduleType.NextWeekday && TimeIntervalUtils.IsWeekend(now))
+            if (absReport.WeekendScheduleType == EWeekendScheduleType.GenerateOnNextWeekday && TimeIntervalUtils.IsWeekend(now))
             {
                 ReportDistributionLogger.Debug("It will be generated on next weekday, skipping.");
                 return false;

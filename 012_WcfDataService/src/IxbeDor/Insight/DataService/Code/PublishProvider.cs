@@ -144,7 +144,7 @@ namespace IxbeDor.Insight.DataService.Code
                 string[] schemas;
                 Dictionary<string, DataSourceTable> tables;
 
-                if (data.DatabaseType == EDatabaseType.MicrosoftSQLServer)
+                if (data.DatabaseType == EDatabaseType.MS_SQL_Server)
                 {
                     // On SQL Server the schema is the database name. On Oracle it is the
                     // upper-cased user name, since Oracle stores unquoted names in upper case.
@@ -160,7 +160,7 @@ namespace IxbeDor.Insight.DataService.Code
                     schemas = directDataAccessService.GetSchemas(data);
                 }
 
-                if (data.DatabaseType == EDatabaseType.MicrosoftSQLServer)
+                if (data.DatabaseType == EDatabaseType.MS_SQL_Server)
                 {
                     // SQL Server table names are keyed in lower case to match case-insensitively.
                     // Duplicate names across schemas would make ToDictionary throw.

@@ -225,11 +225,11 @@ namespace WcfDataService.Code.AlertsDistribution.Code
                     return aKPIValue != aValueToCompare;
                 case EFilterType.Less:
                     return aKPIValue < aValueToCompare;
-                case EFilterType.LessOrEqualTo:
+                case EFilterType.LessOrEqual:
                     return aKPIValue <= aValueToCompare;
                 case EFilterType.Greater:
                     return aKPIValue > aValueToCompare;
-                case EFilterType.GreaterOrEqualTo:
+                case EFilterType.GreaterOrEqual:
                     return aKPIValue >= aValueToCompare;
                 default:
                     throw new ArgumentException("aTriggerDocument.Operator");

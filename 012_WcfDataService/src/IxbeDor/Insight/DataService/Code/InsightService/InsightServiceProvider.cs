@@ -344,7 +344,7 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
                                         bool isInsightDB = false;
                                         if (isDatabaseExists)
                                         {
-                                            isInsightDB = DBVersion.GetCurrentDBType(connection) == EDBType.Insight;
+                                            isInsightDB = DBVersion.GetCurrentDBType(connection) == EDBType.InsightDb;
                                         }
 
                                         // The script runs when the database is missing or holds
@@ -2234,12 +2234,12 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
                 try
                 {
                     var version = DBVersion.GetCurrentVersion(tenant.AdminConnection, out var type);
-                    if (type != EDBType.Insight)
+                    if (type != EDBType.InsightDb)
                     {
                         _logger.Error(string.Format("Can't check db version for '{0}'. Database type does not match.", tenant.TenantId));
                         result = new UpdateResult(tenant.Id, EUpdateResultType.Error, "Database type does not match.");
                     }
-                    else if (!DBVersion.TestVersion(EDBType.Insight, version))
+                    else if (!DBVersion.TestVersion(EDBType.InsightDb, version))
                     {
                         result = new UpdateResult(tenant.Id, EUpdateResultType.DBNeedToBeUpdated);
                     }
@@ -2433,7 +2433,7 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
             {
                 _logger.Error("Can`t read status.", e);
             }
-            return EProjectStatus.Editing;
+            return EProjectStatus.Edit;
         }
 
         public EProjectStatus ReadStatus(string tenantId, ConnectionInformation information)
@@ -2452,7 +2452,7 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
             {
                 _logger.Error("Can`t read status.", e);
             }
-            return EProjectStatus.Editing;
+            return EProjectStatus.Edit;
         }
         public void UpdateSessionTime(Guid tokenSessionId)
         {

@@ -94,16 +94,16 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
                 bool changeNeeded;
                 switch (insightUser.PasswordChangeFrequency)
                 {
-                    case EPasswordChangeFrequency.Weekly:
+                    case EPasswordChangeFrequency.Week:
                         changeNeeded = insightUser.LastChangeTime.AddDays(7) <= DateTime.Now;
                         break;
-                    case EPasswordChangeFrequency.Monthly:
+                    case EPasswordChangeFrequency.Month:
                         changeNeeded = insightUser.LastChangeTime.AddMonths(1) <= DateTime.Now;
                         break;
-                    case EPasswordChangeFrequency.Quarterly:
+                    case EPasswordChangeFrequency.Quater:
                         changeNeeded = insightUser.LastChangeTime.AddMonths(3) <= DateTime.Now;
                         break;
-                    case EPasswordChangeFrequency.Annually:
+                    case EPasswordChangeFrequency.Year:
                         changeNeeded = insightUser.LastChangeTime.AddYears(1) <= DateTime.Now;
                         break;
                     default:

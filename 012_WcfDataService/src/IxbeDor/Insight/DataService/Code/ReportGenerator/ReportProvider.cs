@@ -142,7 +142,7 @@ namespace IxbeDor.Insight.DataService.Code.ReportGenerator
 			string timeTemplateValue = string.Empty;
 			switch (fileNameTemplate)
 			{
-				case FileNameTemplate.FilterValues:
+				case FileNameTemplate.FilterValue:
 					// At most ten filter names go into the file name, joined with underscores,
 					// e.g. "A_B_C".
 					timeTemplateValue = string.Join("_", filterNames.Take(MaxNamesInStringInfo));
@@ -169,7 +169,7 @@ namespace IxbeDor.Insight.DataService.Code.ReportGenerator
 					int quarterNumber = (DateTime.Now.Month - 1) / 3 + 1;
 					timeTemplateValue = quarterNumber.ToString();
 					break;
-				case FileNameTemplate.PreviousQuarter:
+				case FileNameTemplate.PreviousQuater:
 					int quarterNumberOfPreviousQuarter = (DateTime.Now.Month - 1) / 3;
 					// In the first quarter the division gives 0, which wraps to 4.
 					quarterNumberOfPreviousQuarter = quarterNumberOfPreviousQuarter == 0 ? 4 : quarterNumberOfPreviousQuarter;

@@ -354,7 +354,14 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
             None,
             SkippedComponentNotFound,
             SkippedUnsupportedComponent,
-            SkippedUnsupportedRequest
+            SkippedUnsupportedRequest,
+
+            // Names the service (012/035) reads
+            Canceled,
+            Completed,
+            Faulted,
+            SkippedInvalid,
+            Waiting
         }
     }
 }
