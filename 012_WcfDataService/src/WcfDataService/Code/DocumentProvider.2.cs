@@ -1,0 +1,201 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.ServiceModel;
+using Ixbedor.Insight.DocumentServiceClient;
+using IxbeDor.Insight.Common;
+using IxbeDor.Insight.Common.Repository;
+using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.DataDefs;
+using IxbeDor.Insight.DataDefs.DataService;
+using IxbeDor.Insight.DBCore;
+
+namespace WcfDataService.Code
+{
+    /// <summary>
+    /// Documents of the token's project: each call goes to the project's repository, under the
+    /// session's user where the repository asks for one; saves and deletes tell the service.
+    /// </summary>
+    public partial class DocumentProvider
+    {
+        private void OnDocumentChanged(ComponentToken token, EOperationType operation, IEnumerable<IIdentifiable> documents, IEnumerable<DocumentDescriptor> descriptors)
+        {
+            ((dynamic)_provider).OnDocumentChanged(token, new DocumentChangedArgs(operation, documents, descriptors));
+        }
+
+        /// <summary>
+        /// The publish (data) database of the project.
+        /// </summary>
+        public ConnectionInformation GetPublishDbConnection(ComponentToken token)
+        {
+            return GetDataConnection(token);
+        }
+
+        public void SaveDocument(ComponentToken token, IIdentifiable document, bool fireEvent = true)
+        {
+            GetRepository(token).SaveDocument(document, GetUser(token));
+            if (fireEvent)
+            {
+                OnDocumentChanged(token, EOperationType.Update, new[] { document }, null);
+            }
+        }
+
+        public void SaveDocument(ComponentToken token, DocumentContainer container)
+        {
+            GetRepository(token).SaveDocument(container, GetUser(token));
+        }
+
+        public void SaveDocuments(ComponentToken token, IEnumerable<IIdentifiable> documents)
+        {
+            var list = documents.ToList();
+            GetRepository(token).SaveDocuments(list, GetUser(token));
+            OnDocumentChanged(token, EOperationType.Update, list, null);
+        }
+
+        public void SaveAttributes(ComponentToken token, DocumentDescriptor container)
+        {
+            GetRepository(token).SaveAttributes(container);
+        }
+
+        /// <summary>
+        /// Deletes the document and what goes with it. With checkReferences a document other
+        /// documents still use is not deleted: a DocumentDeletingFault lists the references.
+        /// </summary>
+        public IEnumerable<DocumentDescriptor> DeleteDocument(ComponentToken token, Guid documentId, bool checkReferences = false)
+        {
+            var repository = GetRepository(token);
+            if (checkReferences)
+            {
+                DocumentDescriptor descriptor;
+                if (repository.TryGetDescriptor(documentId, out descriptor))
+                {
+                    var usages = repository.FindUsages(documentId, descriptor.Category);
+                    if (usages != null && usages.References.Count > 0)
+                    {
+                        throw new FaultException<DocumentDeletingFault>(
+                            new DocumentDeletingFault { References = usages.References.ToArray() },
+                            String.Format("Document {0} is used by other documents.", documentId));
+                    }
+                }
+            }
+            var deleted = repository.Delete(documentId, GetUser(token)).ToList();
+            OnDocumentChanged(token, EOperationType.Delete, null, deleted);
+            return deleted;
+        }
+
+        /// <summary>
+        /// Deletes the documents of the category without looking at references.
+        /// </summary>
+        public void UnsafeDelete(ComponentToken token, string documentCategory, Guid[] documentIds)
+        {
+            var repository = GetRepository(token);
+            var user = GetUser(token);
+            foreach (var id in documentIds)
+            {
+                repository.UnsafeDelete(id, documentCategory, user);
+            }
+            OnDocumentChanged(token, EOperationType.DeleteMany, null,
+                documentIds.Select(id => new DocumentDescriptor { Id = id, Category = documentCategory }).ToList());
+        }
+
+        public string GetDocumentDescription(ComponentToken token, Guid id)
+        {
+            return GetRepository(token).GetDocumentDescription(id);
+        }
+
+        public void SetDocumentDescription(ComponentToken token, Guid id, string description)
+        {
+            GetRepository(token).SetDocumentDescription(id, description);
+        }
+
+        public DateTime GetLastModifiedTime(ComponentToken token, Guid guid, string category)
+        {
+            return GetRepository(token).GetLastModifiedTime(guid, category);
+        }
+
+        public DocumentReference FindUsages(ComponentToken token, Guid id, string category)
+        {
+            return GetRepository(token).FindUsages(id, category);
+        }
+
+        public DocumentReference FindDocumentPartUsage(ComponentToken token, Guid documentId, string category, string documentPart)
+        {
+            return GetRepository(token).FindDocumentPartUsage(documentId, category, documentPart);
+        }
+
+        public DocumentDescriptor[] GetDocumentsReferencedTo(ComponentToken token, Guid guid)
+        {
+            return GetRepository(token).GetDocumentsReferencedTo(guid);
+        }
+
+        public IEnumerable<DocumentReference> GetDocumentReferences(ComponentToken token, DocumentDescriptor container, ELoadReferenceOptions dead)
+        {
+            return GetRepository(token).GetDocumentReferences(container, dead);
+        }
+
+        public Guid CheckCyclicRelations(ComponentToken token, Guid usedInDocumentId, Guid[] documentIds)
+        {
+            return GetRepository(token).CheckCyclicRelations(usedInDocumentId, documentIds);
+        }
+
+        public List<DocumentContainer> GetContainers(ComponentToken token, params string[] category)
+        {
+            return GetRepository(token).GetContainers(category);
+        }
+
+        public DocumentContainer GetContainerById(ComponentToken token, Guid id)
+        {
+            return GetRepository(token).GetContainerById(id, null);
+        }
+
+        public IEnumerable<DocumentDescriptor> GetDocumentsByString(ComponentToken token, string name)
+        {
+            return GetRepository(token).GetDocumentsByString(name);
+        }
+
+        public List<DocumentDescriptor> FindChildDocuments(ComponentToken token, Guid id, string name, string category)
+        {
+            return GetRepository(token).FindChildDocuments(id, name, category);
+        }
+
+        public List<DocumentAttribute> GetDocumentAttributes(ComponentToken token, string attributeName, string category)
+        {
+            return GetRepository(token).GetDocumentAttributes(attributeName, category);
+        }
+
+        public bool IsDocumentExists(ComponentToken token, Guid id, string name, params string[] category)
+        {
+            return GetRepository(token).IsDocumentExists(id, name, category);
+        }
+
+        public bool TryGetDescriptor(ComponentToken token, Guid id, out DocumentDescriptor descriptor)
+        {
+            return GetRepository(token).TryGetDescriptor(id, out descriptor);
+        }
+
+        public DocumentDescriptor[] LoadAllDescriptors(ComponentToken token, params string[] categories)
+        {
+            return GetRepository(token).LoadDescriptors(categories);
+        }
+
+        public IIdentifiable[] LoadDocumentsByCategory(ComponentToken token, params string[] categories)
+        {
+            return GetRepository(token).GetAllDocuments(categories);
+        }
+
+        public IIdentifiable LoadOrCreateDocument(ComponentToken token, string category)
+        {
+            return GetRepository(token).LoadOrCreateDocument(category);
+        }
+
+        public ChangeDimensionIdResult ChangeDimensionId(ComponentToken token, DocumentReferenceBase document, string currentId, string newId)
+        {
+            return GetRepository(token).ChangeDimensionId(document, currentId, newId, GetUser(token));
+        }
+
+        public CheckResponse CheckDocumentBeforeSave(ComponentToken token, IIdentifiable newDocument, CheckDocumentAdditionParameters cdap)
+        {
+            return GetRepository(token).CheckDocumentBeforeSave(newDocument, cdap);
+        }
+    }
+}
