@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.ServiceModel;
 using Ixbedor.Insight.DocumentServiceClient;
@@ -7,7 +8,9 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Repository;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs;
+using IxbeDor.Insight.DataDefs.Components.ServiceInterface;
 using IxbeDor.Insight.DataDefs.DataService;
+using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DBCore;
 
 namespace WcfDataService.Code
@@ -196,6 +199,52 @@ namespace WcfDataService.Code
         public CheckResponse CheckDocumentBeforeSave(ComponentToken token, IIdentifiable newDocument, CheckDocumentAdditionParameters cdap)
         {
             return GetRepository(token).CheckDocumentBeforeSave(newDocument, cdap);
+        }
+
+        /// <summary>
+        /// Documents of the category with the given name.
+        /// </summary>
+        public IIdentifiable[] LoadDocumentsByName(ComponentToken token, string category, string documentName)
+        {
+            return GetRepository(token).GetAllDocuments(category).Where(document => document.Name == documentName).ToArray();
+        }
+
+        /// <summary>
+        /// Changes the data database tables as the updates say and saves the document, in one
+        /// transaction of the data database; the answer carries the document's new change time.
+        /// </summary>
+        public SaveDocumentResponce UpdateTablesAndSave(ComponentToken token, List<TableUpdater> updates, IIdentifiable document, bool fireEvent = true)
+        {
+            var repository = GetRepository(token);
+            var user = GetUser(token);
+            var dataConnection = GetDataConnection(token);
+            using (IDbConnection connection = IxbeDor.Insight.DataBaseManager.ConnectionManager.GetDBConnection(dataConnection))
+            {
+                IxbeDor.Insight.DataBaseManager.ConnectionManager.OpenConnection(connection, dataConnection);
+                IDbTransaction transaction = connection.BeginTransaction();
+                try
+                {
+                    TableUpdaterUtil.UpdateTablesAndSave(repository, document, updates, dataConnection, transaction, user);
+                    transaction.Commit();
+                }
+                catch
+                {
+                    transaction.Rollback();
+                    throw;
+                }
+            }
+            if (fireEvent)
+            {
+                OnDocumentChanged(token, EOperationType.Update, new[] { document }, null);
+            }
+            DocumentDescriptor descriptor;
+            var changed = new List<BaseDefinition>();
+            if (document is BaseDefinition definition)
+            {
+                changed.Add(definition);
+            }
+            return new SaveDocumentResponce(
+                repository.TryGetDescriptor(document.Id, out descriptor) ? descriptor.LastChangedTime : DateTime.Now, changed);
         }
     }
 }
