@@ -246,5 +246,39 @@ namespace WcfDataService.Code
             return new SaveDocumentResponce(
                 repository.TryGetDescriptor(document.Id, out descriptor) ? descriptor.LastChangedTime : DateTime.Now, changed);
         }
+
+        /// <summary>
+        /// A property of the project's meta database (metaDb) or of its data database.
+        /// </summary>
+        public string GetProperty(ComponentToken token, string propertyName, bool metaDb)
+        {
+            var project = GetProject(token);
+            return GetProperty(token, propertyName, metaDb ? project.MetaConnection : project.DataConnection);
+        }
+
+        public string GetProperty(ComponentToken token, string propertyName, ConnectionInformation connectionInfo)
+        {
+            return IxbeDor.Insight.DataBaseManager.PropertyManager.GetProperty(propertyName, connectionInfo);
+        }
+
+        public void SetProperty(ComponentToken token, string propertyName, string value, ConnectionInformation connectionInfo)
+        {
+            IxbeDor.Insight.DataBaseManager.PropertyManager.SetProperty(propertyName, value, connectionInfo);
+        }
+
+        /// <summary>
+        /// Whether the project's meta database and (when it has one) its data database are of the
+        /// versions this service expects.
+        /// </summary>
+        public bool CheckDatabaseVersion(ComponentToken token)
+        {
+            var holder = GetHolder(token);
+            if (!IxbeDor.Insight.DataBaseManager.DBVersion.TestVersion(EDBType.RepositoryDb, holder.GetMetaVersion()))
+            {
+                return false;
+            }
+            var dataVersion = holder.GetDataVersion();
+            return dataVersion == null || IxbeDor.Insight.DataBaseManager.DBVersion.TestVersion(EDBType.DeployDb, dataVersion);
+        }
     }
 }
