@@ -10,7 +10,6 @@ using System.Threading;
 using System.Xml;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
-using IxbeDor.Insight.DataBaseManager.SQLLayer.Query;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
@@ -19,14 +18,10 @@ using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.InsightDataBaseManager;
 using log4net;
-using IxbeDor.Insight.DataBaseManager.SQLLayer;
-using IxbeDor.Insight.DataBaseManager.SQLLayer.QueryElements;
-using IxbeDor.Insight.DataBaseManager.SQLLayer.Expressions;
 using IxbeDor.Insight.CommLib;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SQLLayer;
 using System.Collections.Concurrent;
-using IxbeDor.Insight.DBCore.SQLLayer.Expressions;
 
 namespace WcfDataService.Code
 {
