@@ -196,6 +196,15 @@ namespace IxbeDor.Insight.DBCore
         /// </summary>
         public string GetString(int i, string defaultValue) => DataReader.IsDBNull(i) ? defaultValue : DataReader.GetString(i);
 
+        /// <summary>
+        /// The column's value, or null when the column is NULL.
+        /// </summary>
+        public int? GetNullableInt32(int i) => DataReader.IsDBNull(i) ? (int?)null : Convert.ToInt32(DataReader.GetValue(i));
+
+        public DateTime? GetNullableDateTime(int i) => DataReader.IsDBNull(i) ? (DateTime?)null : DataReader.GetDateTime(i);
+
+        public bool? GetNullableBoolean(int i) => DataReader.IsDBNull(i) ? (bool?)null : Convert.ToBoolean(DataReader.GetValue(i));
+
         public object GetValue(int i) => DataReader.GetValue(i);
 
         public int GetValues(object[] values) => DataReader.GetValues(values);
