@@ -31,7 +31,7 @@ namespace WcfDataService
         /// </summary>
         [OperationContract]
         [WebInvoke(
-            RequestFormat = WebMessageFormat.Json)]
+            RequestFormat = WebMessageFormat.Json, BodyStyle = WebMessageBodyStyle.WrappedRequest)]
         void Logout(ICollection<KeyValuePair<string, string>> parameters, string authorization);
     }
 }
