@@ -24,10 +24,10 @@ namespace WcfDataService.Code
     {
 
 
-        private static readonly TimeSpan TimerPeriod = Properties.Settings.Default.CacheTimerPeriod;
+        private static readonly TimeSpan TimerPeriod = DataProcessingSettings.ReadersCacheTimerPeriod(DataProcessingSettings.Instance);
 
 
-        private static IEnumerable<CacheKey> ExceptExpiredItems(IEnumerable<CacheKey> items) 
+        private IEnumerable<CacheKey> ExceptExpiredItems(IEnumerable<CacheKey> items) 
         {
             if (items == null) 
             {

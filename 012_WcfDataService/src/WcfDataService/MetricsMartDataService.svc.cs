@@ -21,6 +21,7 @@ using WcfDataService.Code.InsightService;
 using WcfDataService.Code.MetricsMart;
 using WcfDataService.Code.Nodes;
 using WcfDataService.Code.Security;
+using DataProcessingSettings = IxbeDor.Insight.DataService.DataProcessingSettings;
 
 namespace WcfDataService
 {
@@ -224,20 +225,20 @@ namespace WcfDataService
 			{
 				// A metric yields one series named after the metric, whatever columns were asked
 				// for.
-				columnsAgg = (new ColumnAggregation(objectId: ObjectId.Metric(document), series: objectName)).Single();
+				columnsAgg = Sequence.Single(new ColumnAggregation(objectId: ObjectId.Metric(document), name: objectName));
 			}
 			else if (isRecordsRequest)
 			{
 				// Records get one series per requested column, so column order drives result
 				// order.
-				columnsAgg = columnNames.Select(item => new ColumnAggregation(objectId: ObjectId.Record(document), series: item));
+				columnsAgg = columnNames.Select(item => new ColumnAggregation(objectId: ObjectId.Record(document), name: item));
 			}
 			else
 			{
 				var tta = new ColumnAggregation(objectName);
 				tta.Translation = TranslationOptions.TranslationTable(ObjectId.TranslationTable(document));
 
-				columnsAgg = tta.Single();
+				columnsAgg = Sequence.Single(tta);
 			}
 
 			// Get parameters
@@ -284,7 +285,7 @@ namespace WcfDataService
 				UserFilters = ReadOnlyUserFilterValues.Create(
 					session.User.UserProperties
 						.GetUserFilters()
-						.FilterUserFilters(holder.Single()))
+						.FilterUserFilters(Sequence.Single(holder)))
 			};
 
 			return Tuple.Create(project, parameters);

@@ -56,5 +56,11 @@ namespace Ixbedor.Insight.DocumentServiceClient.ServiceExt
                 _administratorDb = value;
             }
         }
+
+        /// <summary>
+        /// Whether the tenant may be used (Tenant.IsActive).
+        /// </summary>
+        [DataMember]
+        public bool IsActive { get; set; }
     }
 }

@@ -20,6 +20,7 @@ namespace IxbeDor.Insight.DataDefs.ArchetypeDataHandlers
 		{
 			private readonly DocumentSerializationEngine _engine;
 			private readonly string _category;
+			private readonly string _groupCategory;
 			private readonly bool _cacheInHandler;
 			private readonly Type _documentBuilder;
 			private readonly Type _typeForSerrialization;
@@ -47,6 +48,7 @@ namespace IxbeDor.Insight.DataDefs.ArchetypeDataHandlers
 					// default value.
 					DocumentSerializationAttribute attr = attrAr.Single();
 					_category = attr.Category;
+					_groupCategory = attr.GroupCategory;
 					_engine = attr.Engine;
 					_cacheInHandler = attr.CacheInHandler;
 					_documentBuilder = attr.DocumentBuilder;
@@ -94,6 +96,14 @@ namespace IxbeDor.Insight.DataDefs.ArchetypeDataHandlers
 			public string GetCategory()
 			{
 				return _category;
+			}
+
+			/// <summary>
+			/// Category whose rights the type shares (null: its own).
+			/// </summary>
+			public string GroupCategory
+			{
+				get { return _groupCategory; }
 			}
 
 			public Type TypeForSerrialization

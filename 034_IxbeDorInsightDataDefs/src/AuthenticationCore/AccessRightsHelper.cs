@@ -11,14 +11,14 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
     {
         /// <summary>
         /// Whether the right gives access; read-only access counts unless allowReadOnly is false
-        /// (then only full access does).
+        /// (then only full access does). No right (null) gives no access.
         /// </summary>
-        public static bool CheckRight(ERight right, bool allowReadOnly = true)
+        public static bool CheckRight(this ERight? right, bool allowReadOnly = true)
         {
             return right == ERight.All || (allowReadOnly && right == ERight.ReadOnly);
         }
 
-        public static bool IsReadOnly(ERight right)
+        public static bool IsReadOnly(this ERight? right)
         {
             return right == ERight.ReadOnly;
         }

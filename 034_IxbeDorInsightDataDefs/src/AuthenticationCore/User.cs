@@ -206,19 +206,19 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 
         /// <summary>
         /// The user's access under the given key (feature name, project, view or document id);
-        /// administrators have all.
+        /// administrators have all; null when the user has no right under the key.
         /// </summary>
-        public ERight GetRight(string key)
+        public ERight? GetRight(string key)
         {
             if (IsAdmin)
             {
                 return ERight.All;
             }
             int value;
-            return key != null && _accessRights.TryGetValue(key, out value) ? ToRight(value) : ERight.None;
+            return key != null && _accessRights.TryGetValue(key, out value) ? ToRight(value) : (ERight?)null;
         }
 
-        public ERight GetRight(Guid projectId)
+        public ERight? GetRight(Guid projectId)
         {
             return GetRight(projectId.ToString());
         }
@@ -227,7 +227,7 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         /// The user's access to a document: all for its owner, else the document's own right,
         /// else the project's.
         /// </summary>
-        public ERight GetRight(Guid projectId, Guid documentId, string ownerId)
+        public ERight? GetRight(Guid projectId, Guid documentId, string ownerId)
         {
             if (IsAdmin || (!string.IsNullOrEmpty(ownerId) && ownerId == ID))
             {
@@ -240,7 +240,7 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
             {
                 return ToRight(value);
             }
-            return projectId == Guid.Empty ? ERight.None : GetRight(projectId);
+            return projectId == Guid.Empty ? null : GetRight(projectId);
         }
 
         private static ERight ToRight(int value)
@@ -259,12 +259,12 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 
         public bool CheckProjectRight(Guid projectId)
         {
-            return GetRight(projectId) != ERight.None;
+            return (GetRight(projectId) ?? ERight.None) != ERight.None;
         }
 
         public bool CheckAccessRight(Guid projectId, Guid documentId, string ownerId)
         {
-            return GetRight(projectId, documentId, ownerId) != ERight.None;
+            return (GetRight(projectId, documentId, ownerId) ?? ERight.None) != ERight.None;
         }
 
         /// <summary>
@@ -276,7 +276,7 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
             {
                 throw new ArgumentNullException("document");
             }
-            return GetRight(Guid.Empty, document.Id, document.OwnerId) != ERight.None;
+            return (GetRight(Guid.Empty, document.Id, document.OwnerId) ?? ERight.None) != ERight.None;
         }
 
         public bool IsReadOnly(Guid projectId, Guid documentId, string ownerId)

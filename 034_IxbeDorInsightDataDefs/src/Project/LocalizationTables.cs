@@ -167,7 +167,7 @@ namespace IxbeDor.Insight.DataDefs.Project
         /// Puts the texts into the table of every custom locale (made when missing); a new text's
         /// translation starts as the text itself. clearOld removes the texts not listed.
         /// </summary>
-        public void UpdateTables(List<string> keys, bool clearOld)
+        public void UpdateTables(IEnumerable<string> keys, bool clearOld)
         {
             foreach (string locale in LocalizationSettings.GetCustomLocales())
             {

@@ -14,6 +14,7 @@ using IxbeDor.Insight.Common.Repository;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataBaseManager;
+using IxbeDor.Insight.DataService;
 using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.DatabaseUpdater.Core;
 using IxbeDor.Insight.DBCore;
@@ -57,7 +58,7 @@ namespace WcfDataService
         static DataService()
         {
             _logger = log4net.LogManager.GetLogger(typeof(DataService));
-            DBManager.UseOracle10Features = Properties.Settings.Default.UseOracle10Features;
+            DBManager.UseOracle10Features = DataProcessingSettings.UseOracle10Features(DataProcessingSettings.Instance);
         }
 
 

@@ -24,7 +24,6 @@ using IxbeDor.Insight.ApplicationResources;
 using IxbeDor.Insight.DataDefs;
 using Microsoft.AnalysisServices.AdomdClient;
 using WcfDataService.Code;
-using ProjectCfg = IxbeDor.Insight.DashboardServer.Common.Config.ProjectCfg;
 
 namespace WcfDataService.Code
 {

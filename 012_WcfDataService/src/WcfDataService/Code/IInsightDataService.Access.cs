@@ -48,11 +48,11 @@ namespace WcfDataService.Code
 				if (holder != null)
 				{
 					var generated = holder.GeneratedMetrics.Select(metric => metric.ObjectId());
-					return holder.ObjectId().Single().Concat(generated);
+					return Sequence.Single(holder.ObjectId()).Concat(generated);
 				}
 				else
 				{
-					return ObjectId.Create(value).Single();
+					return Sequence.Single(ObjectId.Create(value));
 				}
 			});
 			var getChangedObjectsFromChildren = new Func<IEnumerable<IIdentifiable>, IEnumerable<DataProcessing.ObjectId>>(items =>
@@ -75,7 +75,7 @@ namespace WcfDataService.Code
 							.Select(item => ObjectId.Create(item, item.Category))
 						: documentChangedArgs.Documents
 							.Select(item => new { item, objectType = ObjectId.TryGetObjectType(item) })
-							.Where(a => a.objectType == DataProcessing.ObjectType.SwimlaneDefinition || a.objectType == DataProcessing.ObjectType.ProcessFilter)
+							.Where(a => a.objectType == DataProcessing.ObjectType.SwimlaneGroup || a.objectType == DataProcessing.ObjectType.ProcessFilterDefinition)
 							.Select(a => ObjectId.Create(a.item, a.objectType.Value));
 					break;
 
@@ -122,7 +122,7 @@ namespace WcfDataService.Code
 					#region Local Functions
 					var getInfoFromObject = new Func<DocumentReferenceBase, Storage.InfoContainer>(reference =>
 					{
-						return new Storage.InfoContainer(Storage.EExecuteObject.StandardMetric, reference.Id)
+						return new Storage.InfoContainer(Storage.EExecuteObject.Metric, reference.Id)
 						{
 							Name = reference.Name,
 							DatLoadTime = container.DatLoadTime,
@@ -141,11 +141,11 @@ namespace WcfDataService.Code
 						if (doc is DataDefs.DocumentModels.MetricPool holder)
 						{
 							var generatedMetrics = holder.GeneratedMetrics.Select(metric => getInfoFromObject(metric));
-							return container.Single().Concat(generatedMetrics);
+							return Sequence.Single(container).Concat(generatedMetrics);
 						}
 					}
 
-					return container.Single();
+					return Sequence.Single(container);
 				});
 
 				// The lookup into ExecuteObjectTypes below depends on this filter.

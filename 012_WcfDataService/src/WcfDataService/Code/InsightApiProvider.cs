@@ -516,7 +516,7 @@ namespace WcfDataService.Code
                 if (!isAdminData)
                 {
                     var storageType = EStorageContainerType.Solution;
-                    _serviceProvider.CheckFileRight(token, storageType, session.ApplicationType);
+                    _serviceProvider.CheckFileRight(token, storageType, session.ApplicationType, false);
                     string tempFileName = Path.GetRandomFileName();
                     importDataPath = _serviceProvider.UploadFile(token, data, tempFileName, false, storageType);
                     FileStorageManager stgMgr = new FileStorageManager(_serviceProvider.GetFilePathSettings(new ComponentToken(sessionId)), storageType);
@@ -656,7 +656,7 @@ namespace WcfDataService.Code
             // The scheduler reply is cast directly, so any other response type throws
             // InvalidCastException; its ProcessId is the key used to find this load's progress
             // rows.
-            var resp = (CurrentTimeResponse) _serviceProvider.SchedulerProvider.SendCommand(token, taskItem);
+            var resp = (CurrentTimeResponse) SchedulerProvider.SendCommand(token, taskItem);
             _logger.InfoFormat($"Request id={req.SessionId} sending…");
 
             SqlSelect selectLog = new SqlSelect("ServerLog",new string[] { "ShortDescription", "Level", "ShortDescription"});

@@ -229,7 +229,7 @@ namespace WcfDataService.Code
             try
             {
                 var filePathSettings = GetFilePathSettings(token);
-                return new FileStorageManager(filePathSettings, container).Save(filename, uploadData, appendData);
+                return new FileStorageManager(filePathSettings, container).Save(filename, uploadData, appendData: appendData);
             }
             catch (Exception ex)
             {
@@ -244,7 +244,7 @@ namespace WcfDataService.Code
             {
                 var defaultPath = GetProjectHolder(token);
                 var projectConfiguration = defaultPath.Work.LoadOrCreateDocument<SolutionConfiguration>().Configuration;
-                return new FilePathSettings(projectConfiguration, defaultPath.Project.FileParserRootDirectory);
+                return new FilePathSettings(defaultPath.Project.ProjectRootDirectory, defaultPath.Project.FileParserRootDirectory);
             }
             return new FilePathSettings(null, "");
         }
@@ -280,13 +280,13 @@ namespace WcfDataService.Code
         internal void CheckSession(ComponentToken token)
         {
             // ReSharper disable once UnusedVariable
-            var session = LoginService.CheckSession(token.SessionId, false);
+            var session = LoginService.GetSession(token.SessionId, false);
         }
 
         internal void CheckSession(Guid sessionId)
         {
             // ReSharper disable once UnusedVariable
-            var session = LoginService.CheckSession(sessionId, false);
+            var session = LoginService.GetSession(sessionId, false);
         }
 
         internal void CreateLocalizationTables(ComponentToken token, bool clearOld)

@@ -20,5 +20,14 @@ namespace WcfDataService.Code.Security
 
             return property as HttpRequestMessageProperty;
         }
+
+        /// <summary>
+        /// The HTTP method of the request (GET, POST, OPTIONS ...), or null when it came over a non-HTTP binding.
+        /// </summary>
+        public static string Method(this Message message)
+        {
+            var property = message.HttpRequestProperty();
+            return property == null ? null : property.Method;
+        }
     }
 }
