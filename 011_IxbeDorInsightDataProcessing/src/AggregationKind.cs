@@ -20,6 +20,14 @@ namespace IxbeDor.Insight.DataProcessing
 		Spread,
 		Average,
 		StdDev,
-		Median
+		Median,
+
+		// Names the service (012/035) reads
+		Key,
+		SpecialKey,
+		Record,
+		Metric,
+		Value,
+		Total
 	}
 }

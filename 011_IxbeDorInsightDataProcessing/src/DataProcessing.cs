@@ -72,7 +72,13 @@ namespace IxbeDor.Insight.DataProcessing
 		[EnumMember]
 		Top,
 		[EnumMember]
-		Bottom
+		Bottom,
+
+		// Names the service (012/035) reads
+		[EnumMember]
+		Less,
+		[EnumMember]
+		More
 	}
 
 	/// <summary>

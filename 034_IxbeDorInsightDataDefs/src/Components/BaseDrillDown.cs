@@ -14,7 +14,9 @@ namespace IxbeDor.Insight.DataDefs.Components
     [KnownType(typeof(DimensionDrillDown))]
     [KnownType(typeof(TimeDrillDown))]
     [KnownType(typeof(SeriesDrillDown))]
+    [KnownType(typeof(GeoDrillDown))]
     [XmlInclude(typeof(DimensionDrillDown))]
+    [XmlInclude(typeof(GeoDrillDown))]
     [XmlInclude(typeof(TimeDrillDown))]
     [XmlInclude(typeof(SeriesDrillDown))]
     public abstract class BaseDrillDown

@@ -304,6 +304,28 @@ namespace IxbeDor.Insight.DataDefs.Components
 			get { return _filterItem; }
 			set { _filterItem = value; }
 		}
+
+		/// <summary>
+		/// Sub-aggregations (totals, keys ...) this series asks for besides the data definition's.
+		/// </summary>
+		[DataMember]
+		[DisplayName("Sub-aggregation mode")]
+		public ESubAggregationMode AggregationMode { get; set; }
+
+		/// <summary>
+		/// Shows each value as its percentile rank among the series' values.
+		/// </summary>
+		[DataMember]
+		[DisplayName("Percentile rank")]
+		public bool CalculatePercentileRank { get; set; }
+
+		/// <summary>
+		/// History is the previous period of the same length as the shown interval (instead of
+		/// HistoryDuration).
+		/// </summary>
+		[DataMember]
+		[DisplayName("Previous period")]
+		public bool PreviousPeriod { get; set; }
 		#endregion
 	}
 }

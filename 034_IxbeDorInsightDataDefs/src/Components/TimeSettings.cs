@@ -129,6 +129,14 @@ namespace IxbeDor.Insight.DataDefs.Components
         }
 
         /// <summary>
+        /// Financial year start chosen for this component (a FinancialYearStart id); null: the
+        /// user's default.
+        /// </summary>
+        [DataMember]
+        [DisplayName("Financial year start")]
+        public Guid? FinancialYearStartId { get; set; }
+
+        /// <summary>
         /// Stored apart from RoundTimeIntervalType; the two are set and serialized independently.
         /// </summary>
         [DisplayName("Rounding start point interval type")]
