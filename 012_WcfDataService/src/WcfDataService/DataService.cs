@@ -30,6 +30,7 @@ using log4net;
 using WcfDataService.Code;
 using WcfDataService.Code.DebugHelpers;
 using WcfDataService.Code.Projects;
+using ParsingEngine = IxbeDor.Insight.DataFileProcessor.ParsingEngine;
 
 namespace WcfDataService
 {
@@ -284,7 +285,7 @@ namespace WcfDataService
 
             var repository = _provider.DocumentProvider.GetRepository(token);
 
-            return TestServer.GetInstance().StartExecuteTest(testCommand, repository, null).TestId;
+            return TestServer.GetInstance().StartExecuteTest(testCommand, repository).TestId;
         }
 
         public GetTestResult GetResult(GetTestResult result)
@@ -341,7 +342,7 @@ namespace WcfDataService
 
             try
             {
-                _provider.CheckStatus();
+                _provider.CheckForInit();
 
                 method.Invoke();
             }
@@ -373,7 +374,7 @@ namespace WcfDataService
 
             try
             {
-                _provider.CheckStatus();
+                _provider.CheckForInit();
 
                 return method.Invoke();
             }
@@ -530,10 +531,10 @@ namespace WcfDataService
         #endregion
         #region Project Nami
 
-        public MaxDbNameLength GetMaxDbNameLength(ComponentToken token)
+        public int GetMaxDbNameLength(ComponentToken token)
         {
             _provider.CheckStatus(token);
-            return _provider.GetProjectHolder(token).Project.GetMaxDbNameLength();
+            return _provider.GetProjectHolder(token).Project.MaxDbNameLength;
         }
         #endregion
 

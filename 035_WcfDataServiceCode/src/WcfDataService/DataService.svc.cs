@@ -641,7 +641,7 @@ namespace WcfDataService
 
         #region Data load module
 
-        public void StartDataLoadSession(ComponentToken token, Guid sessionId)
+        public void StartDataLoadSession(ComponentToken token, Guid sessionId, string tenantId)
         {
             Do(() =>
             {
@@ -660,7 +660,7 @@ namespace WcfDataService
             }, sessionId, "EndDataLoadSession");
         }
 
-        public Tuple<int, int, int, int, int> CalculateProcess(Guid sessionId, DateTimeInterval interval,
+        public IxbeDor.Insight.StateEngine.ProcessScheduler.ProcessLoadResult CalculateProcess(Guid sessionId, DateTimeInterval interval,
             Guid processId, bool includeRightBorder)
         {
             return Do(() =>
@@ -700,12 +700,12 @@ namespace WcfDataService
             IxbeDor.Insight.DataDefs.DataLoad.EColumnsScheme columnsScheme,
             DateFilter overwriteDateFilter,
             bool includeEndDate, string fromColumnName,
-            Guid batchId)
+            Guid batchId, bool byOverwriteDimension)
         {
             return Do(() =>
             {
                 return DataLoadProvider.GetDirectAccessDataLoad(sessionId).DeleteOldItems(tableName, overwriteColumns,
-                    columnsScheme, overwriteDateFilter, includeEndDate, fromColumnName, batchId);
+                    columnsScheme, overwriteDateFilter, includeEndDate, fromColumnName, batchId, byOverwriteDimension);
             }, sessionId, "DeleteOldItems");
         }
 
@@ -737,15 +737,15 @@ namespace WcfDataService
             }, sessionId, "GetDateRange");
         }
 
-        public int DirectExecuteNonQuery(Guid sessionId, string sql, List<IxbeDor.Insight.DataBaseManager.SQLLayer.Expressions.SQLParameter> parameters)
+        public int DirectExecuteNonQuery(Guid sessionId, string sql, List<ColumnValue> parameters, bool useOneConnection)
         {
             return Do(() =>
             {
-                return DataLoadProvider.GetDirectAccessDataLoad(sessionId).DirectExecuteNonQuery(sql, parameters);
+                return DataLoadProvider.GetDirectAccessDataLoad(sessionId).DirectExecuteNonQuery(sql, parameters, useOneConnection);
             }, sessionId, "DirectExecuteNonQuery");
         }
 
-        public bool IsQueryReturnRow(Guid sessionId, string query, List<IxbeDor.Insight.DataBaseManager.SQLLayer.Expressions.SQLParameter> parameters)
+        public bool IsQueryReturnRow(Guid sessionId, string query, List<ColumnValue> parameters)
         {
             return Do(() =>
             {
@@ -795,20 +795,20 @@ namespace WcfDataService
             }, sessionId, "LoadDataForProcessMetric");
         }
 
-        public void InsertEvents(Guid sessionId, Guid masterRecordId, Guid eventBatchId, List<IxbeDor.Insight.DataDefs.Process.Event> events)
+        public void InsertEvents(Guid sessionId, Guid eventBatchId, List<object[]> events, string tableName, List<ColumnDescription> columns, bool useOneConnection, bool generateValueForIdColumn)
         {
             Do(() =>
             {
-                DataLoadProvider.GetDirectAccessDataLoad(sessionId).Insert(masterRecordId, eventBatchId, events);
+                DataLoadProvider.GetDirectAccessDataLoad(sessionId).Insert(eventBatchId, events, tableName, columns, generateValueForIdColumn);
             }, sessionId, "InsertEvents");
         }
 
-        public void InsertTransferredEvents(Guid sessionId, Guid masterRecordId, Guid eventBatchId, Guid idTransferredEvents)
+        public void InsertTransferredEvents(Guid sessionId, Guid eventBatchId, Guid idTransferredEvents, string tableName, List<ColumnDescription> columns, bool useOneConnection = false, bool generateValueForIdColumn = false)
         {
             Do(() =>
             {
-                InsertEvents(sessionId, masterRecordId, eventBatchId,
-                    TransferredObjectsProvider.GetInstance().GetStoredObject<List<IxbeDor.Insight.DataDefs.Process.Event>>(idTransferredEvents));
+                InsertEvents(sessionId, eventBatchId,
+                    TransferredObjectsProvider.GetInstance().GetStoredObject<List<object[]>>(idTransferredEvents), tableName, columns, useOneConnection, generateValueForIdColumn);
             }, sessionId, "InsertTransferredEvents");
         }
 
@@ -830,7 +830,7 @@ namespace WcfDataService
         }
 
         public IxbeDor.Insight.DataDefs.DataLoad.ExecuteResult LoadDataForRecord(ComponentToken token, Guid sessionId, Guid recordId, Guid batchId,
-            DateTimeInterval interval, List<Pair<string, string>> filters,
+            DateTimeInterval interval, List<IxbeDor.Insight.Common.Pair<string, string>> filters,
              int timeShift, Guid rowId, bool testingEnabled)
         {
             return Do(() =>
@@ -841,7 +841,7 @@ namespace WcfDataService
 
         public IxbeDor.Insight.DataDefs.Process.Interfaces.IEvent[] DataLoadForDimension(ComponentToken token, Guid sessionId,
             TranslationTable translationTable, List<IxbeDor.Insight.DataDefs.EngineStorageSchema.ParameterContainer> getParameters,
-            Guid batchId, List<Pair<string, string>> filters, Guid rowId)
+            Guid batchId, List<IxbeDor.Insight.Common.Pair<string, string>> filters, Guid rowId)
         {
             return Do(() =>
             {
