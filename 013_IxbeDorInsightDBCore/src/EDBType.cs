@@ -29,6 +29,8 @@ namespace IxbeDor.Insight.DBCore
         Metadata,
         Project,
         ProjectDB,
-        PublishDb
+        PublishDb,
+        Oracle,
+        SQLServer
     }
 }

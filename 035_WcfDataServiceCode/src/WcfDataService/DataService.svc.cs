@@ -332,7 +332,7 @@ namespace WcfDataService
             ConnectionInformation dataConnection = GetPublishDbConnection(token);
             IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
             FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
-            return DataAccessManager.GetTaskLog(null, events, createdFrom, createdTo);
+            return FileProcessorManager.DataAccessManager.GetTaskLog(null, events, createdFrom, createdTo);
         }
 
         public void DeleteTaskLogs(ComponentToken token, Int64 taskLogId)
@@ -340,7 +340,7 @@ namespace WcfDataService
             ConnectionInformation dataConnection = GetPublishDbConnection(token);
             IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
             FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
-            DataAccessManager.DeleteTaskLog((int)taskLogId);
+            FileProcessorManager.DataAccessManager.DeleteTaskLog((int)taskLogId);
         }
         #region Template
 
@@ -395,7 +395,7 @@ namespace WcfDataService
             ConnectionInformation dataConnection = GetPublishDbConnection(token);
             IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
             FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
-            return DataAccessManager.GetStagingConnection();
+            return FileProcessorManager.DataAccessManager.GetStagingConnection();
         }
 
         public DataSource GetStagingDataSource(ComponentToken token)
@@ -403,7 +403,7 @@ namespace WcfDataService
             ConnectionInformation dataConnection = GetPublishDbConnection(token);
             IDocumentStorage storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
             FileProcessorManager.InitDataFileProcessor(storage, dataConnection, token.ProjectId, GetCurrentUser(token));
-            return DataAccessManager.GetStagingDataSource();
+            return FileProcessorManager.DataAccessManager.GetStagingDataSource();
         }
 
         #endregion File Processor
@@ -553,7 +553,7 @@ namespace WcfDataService
                         var data = ServiceProvider.Instance.DocumentProvider.GetDataConnection(token);
                         TaskProgressProvider.Instance.StartWork(result, (TaskProgress tp) =>
                         {
-                            DBVersionUpdater.SimpleUpdateDeployBase(token.ProjectId, storage, data, holder.ClearVersions,
+                            DBVersionUpdater.SimpleUpdateDeployBase(token.ProjectId, data, new UpdaterContext(GetCurrentUser(token), null, storage), holder.ClearVersions,
                                     tp);
                         }
                         );
@@ -564,7 +564,7 @@ namespace WcfDataService
                         var storage = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
                         TaskProgressProvider.Instance.StartWork(result, (TaskProgress tp) =>
                         {
-                            DBVersionUpdater.SimpleUpdateRepositoryBase(token.ProjectId, storage.ConnectionInformation, () => ServiceProvider.Instance.DocumentProvider.ClearCache(token), tp);
+                            DBVersionUpdater.SimpleUpdateRepositoryBase(token.ProjectId, storage.ConnectionInformation, new UpdaterContext(GetCurrentUser(token)), () => ServiceProvider.Instance.DocumentProvider.ClearCache(token), tp);
                         }
                         );
                         break;
@@ -853,7 +853,7 @@ namespace WcfDataService
         #region Scheduler
         #endregion
         #region Editing
-        public void EditRecord(ComponentToken token, IxbeDor.Insight.DataProcessing.Editing.EditRecordData data)
+        public void EditRecord(ComponentToken token, IxbeDor.Insight.DataProcessing.EditRecordData data)
         {
             ServiceProvider.Instance.EditRecord(token, data);
         }
