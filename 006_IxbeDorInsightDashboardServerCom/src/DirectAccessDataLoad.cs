@@ -670,6 +670,24 @@ namespace IxbeDor.Insight.DashboardServer.Common
 			DataLoadTableProvider.DropDataLoadTable(tableName, DataConnectionInformation, connection);
 		}
 
+		public bool IsTableExist(string tableName)
+		{
+			return DataConnectionInformation.IsTableExist(tableName);
+		}
+
+		public void RenameTable(string tableName, string newTableName)
+		{
+			SqlQueryExecutor.ExecuteNonQuery(DataConnectionInformation, new SqlRenameTable(tableName, newTableName));
+		}
+
+		/// <summary>
+		/// Rebuilds the named indexes of the table.
+		/// </summary>
+		public void RebuildIndexes(string tableName, List<string> indexNames)
+		{
+			ConnectionManager.RebuildIndex(tableName, indexNames, DataConnectionInformation, GetDataConnection());
+		}
+
 		public bool IsDeployConnection(DataSource connectionInformation)
 		{
 			return DataConnectionInformation.Equals(connectionInformation.Connection);
