@@ -17,6 +17,10 @@ namespace IxbeDor.Insight.DataDefs.DataService
         {
         }
 
+        public ComponentToken(Guid sessionId) : this(sessionId, Guid.Empty)
+        {
+        }
+
         public ComponentToken(Guid sessionId, Guid projectId)
         {
             _sessionId = sessionId;
