@@ -38,6 +38,13 @@ namespace IxbeDor.Insight.DataDefs
         string GetVersion();
 
         /// <summary>
+        /// Whether the storage reads past its document cache.
+        /// </summary>
+        bool GetDoNotUseCache();
+
+        void SetDoNotUseCache(bool value);
+
+        /// <summary>
         /// Gets or creates the document.
         /// </summary>
         /// <typeparam name="T"></typeparam>

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Web;
+using System.Xml;
 using System.Net;
 using System.Reflection;
 using System.ServiceModel.Configuration;
@@ -33,6 +34,7 @@ using log4net;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.StateEngine;
 using log4net.Appender;
+using JsonConverters = IxbeDor.Insight.Common.JsonConverters;
 
 namespace WcfDataService.Code
 {
@@ -182,9 +184,12 @@ namespace WcfDataService.Code
                            
                             var reader = message.GetReaderAtBodyContents();
                             // The body arrives in raw format, which requires RawMapper, as base64
-                            // inside a Binary element. It is decoded before JSON parsing.
-                            reader.ReadStartElement("Binary");
-                            using (var ms = new MemoryStream(Convert.FromBase64String(reader.Value)))
+                            // inside a Binary element. It is decoded before JSON parsing. Mono (no
+                            // RawMapper there) reads application/json as Json format: its "root"
+                            // element is written back as JSON text.
+                            var isJson = reader.IsStartElement("root");
+                            if (!isJson) reader.ReadStartElement("Binary");
+                            using (var ms = isJson ? ToJsonText(reader) : new MemoryStream(Convert.FromBase64String(reader.Value)))
                             {
                                 IEnumerable<JProperty> parameterss;
                                 using (var sr = new StreamReader(ms))
@@ -197,6 +202,17 @@ namespace WcfDataService.Code
                             }
                         }
                     } 
+                }
+
+                private static MemoryStream ToJsonText(XmlDictionaryReader reader)
+                {
+                    var ms = new MemoryStream();
+                    using (var writer = JsonReaderWriterFactory.CreateJsonWriter(ms, Encoding.UTF8, false))
+                    {
+                        writer.WriteNode(reader, false);
+                    }
+                    ms.Position = 0;
+                    return ms;
                 }
 
                 /// <summary>
@@ -319,6 +335,20 @@ namespace WcfDataService.Code
                     if(WebOperationContext.Current == null)
                         throw new ApplicationException("WebOperationContext.Current is null");
 
+                    if (Type.GetType("Mono.Runtime") == null)
+                        return CreateStreamResponse(stream);
+
+                    // Mono 6.8 has no CreateStreamResponse: the reply goes as a Json-format message.
+                    var reply = Message.CreateMessage(messageVersion, null, JsonReaderWriterFactory.CreateJsonReader(stream.ToArray(), XmlDictionaryReaderQuotas.Max));
+                    reply.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Json));
+                    WebOperationContext.Current.OutgoingResponse.ContentType = "application/json";
+                    return reply;
+                }
+
+                // Kept apart so that Mono, which lacks this method, can still JIT-compile SerializeReply.
+                [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+                private static Message CreateStreamResponse(Stream stream)
+                {
                     return WebOperationContext.Current.CreateStreamResponse(stream, "application/json");
                 }
             }

@@ -39,8 +39,10 @@ namespace IxbeDor.Insight.Common.JsonConverters
 
         private static Newtonsoft.Json.JsonSerializerSettings Create(bool includeRootType)
         {
+            var referenceResolver = new CustomReferenceResolver();
             return new Newtonsoft.Json.JsonSerializerSettings
             {
+                ReferenceResolverProvider = () => referenceResolver,
                 TypeNameHandling = includeRootType ? TypeNameHandling.Objects : TypeNameHandling.Auto,
                 TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple,
                 ContractResolver = Resolver,

@@ -74,6 +74,32 @@ namespace IxbeDor.Insight.DataDefs.Components
 		/// "Black" and the "White" below apply only to objects built with the constructor; a member
 		/// missing from the stream is left null.
 		/// </summary>
+		/// <summary>
+		/// The second filter value (a range's upper bound), compared like Value.
+		/// </summary>
+		[DataMember]
+		[DisplayName("Second value")]
+		public object SecondValue { get; set; }
+
+		/// <summary>
+		/// The series whose value the painted series is compared with (SeriesValue painting).
+		/// </summary>
+		[DataMember]
+		[DisplayName("Second series"), Series]
+		public Guid SecondSeriesId { get; set; }
+
+		/// <summary>
+		/// The parameters whose filter values the painted series is compared with (DimensionValue
+		/// painting).
+		/// </summary>
+		[DataMember]
+		[DisplayName("Parameter")]
+		public Guid ParameterId { get; set; }
+
+		[DataMember]
+		[DisplayName("Second parameter")]
+		public Guid SecondParameterId { get; set; }
+
 		private string _color = "Black";
 		/// <summary>
 		/// This property is used to set foreground color

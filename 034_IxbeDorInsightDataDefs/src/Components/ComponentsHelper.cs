@@ -20,9 +20,9 @@ namespace IxbeDor.Insight.DataDefs.Components
         /// <summary>
         /// The series shows a metric group.
         /// </summary>
-        public static bool IsMetricGroupSeries(this MetricSeries series)
+        public static bool IsMetricGroupSeries(this BaseSeries series)
         {
-            return series?.Metric is DocumentReference<MetricGroupDocument>;
+            return (series as MetricSeries)?.Metric is DocumentReference<MetricGroupDocument>;
         }
 
         /// <summary>

@@ -202,7 +202,7 @@ namespace WcfDataService
             }
             catch (Exception ex)
             {
-                ServiceProvider.Log(string.Format("Couldn't analyze nodes."), ex);
+                ServiceProvider.Log(string.Format("Couldn't analyze nodes."), ex, ELogMessageType.Error);
                 throw;
             }
         }
@@ -238,14 +238,14 @@ namespace WcfDataService
         {
             var serviceProvider = GetServiceProvider(sessionId);
             serviceProvider.ClearProfilerSessions();
-            return GetCurrentProfilerSession(serviceProvider);
+            return GetCurrentProfilerSession(sessionId);
         }
 
         public ProfilerSession AnalyzeProfilerSession(Guid sessionId)
         {
             var serviceProvider = GetServiceProvider(sessionId);
             serviceProvider.AnalyzeProfilerSession(sessionId);
-            return GetCurrentProfilerSession(serviceProvider);
+            return GetCurrentProfilerSession(sessionId);
         }
 
         #endregion

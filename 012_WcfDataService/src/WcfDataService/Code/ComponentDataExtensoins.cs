@@ -39,13 +39,9 @@ namespace WcfDataService.Code
                 throw new ArgumentNullException("componentData");
             }
 
-            // This overload passes the common filters from the reader parameters to the formatter,
-            // which the process overload does not. Parameters must not be null, because its time
-            // interval is read here.
-            var formatter = new DataRowFormatter(project, sessionDocuments,
-                parameters.TimeInterval, timeDataProvider: timeDataProvider,
-                commonFilters: parameters.CommonFilters);
-            formatter.FormatData(componentData, configuration);
+            // Parameters must not be null, because its time interval is read here.
+            DataRowFormatter.FormatData(componentData, configuration, project, sessionDocuments,
+                parameters.TimeInterval, timeDataProvider);
         }
 
         /// <summary>
@@ -73,9 +69,8 @@ namespace WcfDataService.Code
 
             // Process parameters hold a time interval of another type, which ToInterval converts.
             // No common filters are passed in this overload.
-            var formatter = new DataRowFormatter(project, sessionDocuments,
-                parameters.TimeInterval.ToInterval(), timeDataProvider: timeDataProvider);
-            formatter.FormatData(componentData, configuration);
+            DataRowFormatter.FormatData(componentData, configuration, project, sessionDocuments,
+                parameters.TimeInterval.ToInterval(), timeDataProvider);
         }
 
         /// <summary>

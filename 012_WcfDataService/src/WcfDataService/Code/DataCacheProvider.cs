@@ -188,7 +188,7 @@ namespace WcfDataService.Code
                             continue;
                         }
 
-                        if (group.IsWS)
+                        if (group.NamedConnectionInfo.IsWS)
                         {
                             continue;
                         }

@@ -141,7 +141,7 @@ namespace WcfDataService.Code
                 return this._textArea.MeasureHeight() + this._textArea.Padding.Height;
             }
 
-            this._textArea.Draw(this._componentRect.X, this._componentRect.Y, this._verticalAlign);
+            this._textArea.Draw(this._componentRect.X, this._componentRect.Y, (Ixbedor.Insight.Pdf.VerticalAlignment)this._verticalAlign);
 
             return this._componentRect.Height;
         }

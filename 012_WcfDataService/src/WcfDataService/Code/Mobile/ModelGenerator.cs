@@ -342,7 +342,7 @@ namespace WcfDataService.Code.Mobile
 
         private IEnumerable<BaseStyle> GetAllStyles(DashboardTheme currentTheme)
         {
-            var allTypes = DashboardThemeDeafaults.GetStyles();
+            var allTypes = DashboardTheme.GetDefaultStyles();
             var styles = currentTheme.Styles;
             // Null styles are skipped. Duplicate style names in one theme make ToDictionary throw.
             var themeStyles = styles.Where(s => s != null).ToDictionary(s => s.Name);
@@ -361,7 +361,7 @@ namespace WcfDataService.Code.Mobile
 
             studioModel.Calendars = insightObjects.OfType<CalendarObject>().ToList();
             studioModel.ExternalPrograms = insightObjects.OfType<ExternalProgram>().ToList();
-            studioModel.OlapTimeFormatGroups = new List<OlapTimeFormatGroup>();
+            studioModel.OlapTimeFormatGroups = new List<OlapTimeFormats.OlapTimeFormatGroup>();
 
             try
             {

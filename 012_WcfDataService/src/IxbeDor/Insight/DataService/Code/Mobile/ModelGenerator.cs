@@ -343,7 +343,7 @@ namespace IxbeDor.Insight.DataService.Code.Mobile
             // empty id are not expected among the allowed keys; if one were present, Add would
             // throw.
             if (_session.User.AllowedThemes.Count == 0 || !themes.Any(t => t.IsDefault))
-                viewerModel.InsightMeta.StylesByTheme.Add(Guid.Empty, DashboardThemeDeafaults.GetStyles());
+                viewerModel.InsightMeta.StylesByTheme.Add(Guid.Empty, DashboardTheme.GetDefaultStyles().ToList());
 
             viewerModel.InsightMeta.CurrentThemeId = userTheme.Id;
             viewerModel.InsightMeta.DateTimeFormat = _session.User.GetDefaultDateTimeFormat(insightObjects.OfType<DateTimeFormat>().ToList());
@@ -490,13 +490,13 @@ namespace IxbeDor.Insight.DataService.Code.Mobile
             // SingleOrDefault throws if more than one financial year object is loaded.
             studioModel.FinanciaYear = insightObjects.OfType<FinancialYear>().SingleOrDefault();
             studioModel.ExternalPrograms = insightObjects.OfType<ExternalProgram>().ToList();
-            studioModel.OlapTimeFormatGroups = new List<OlapTimeFormatGroup>();
+            studioModel.OlapTimeFormatGroups = new List<OlapTimeFormats.OlapTimeFormatGroup>();
             #endregion studioModel
 
             try
             {
                 var groupCollection = new OlapTimeFormatReader().Read();
-                ReadOnlyCollection<OlapTimeFormatGroup> olapTimeFormatGroupCollection = groupCollection.Groups;
+                ReadOnlyCollection<OlapTimeFormats.OlapTimeFormatGroup> olapTimeFormatGroupCollection = groupCollection.Groups;
                 studioModel.OlapTimeFormatGroups.AddRange(olapTimeFormatGroupCollection);
             }
             catch (FileNotFoundException)
@@ -530,7 +530,7 @@ namespace IxbeDor.Insight.DataService.Code.Mobile
         /// </summary>
         private IEnumerable<BaseStyle> GetAllStyles(DashboardTheme currentTheme)
         {
-            var defaultStyles = DashboardThemeDeafaults.GetStyles();
+            var defaultStyles = DashboardTheme.GetDefaultStyles();
             var themeStyles = currentTheme.Styles;
             var originalStyles = themeStyles as IEnumerable<BaseStyle>;
             var themeStylesObj = originalStyles.Where(s => s != null)
