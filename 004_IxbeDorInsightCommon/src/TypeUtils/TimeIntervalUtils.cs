@@ -63,7 +63,7 @@ namespace IxbeDor.Insight.Common.TypeUtils
             return start.AddTicks(-GetAlignedIntervalTicks(interval, start, 1 - intervalsCount));
         }
 
-        public static DateTime GetPeriodEnd(DateTime date, ETimeInterval interval, int intervalsCount, DayOfWeek firstDayOfWeek, DateTime? financialYearStart = null)
+        public static DateTime GetPeriodEnd(this DateTime date, ETimeInterval interval, int intervalsCount, DayOfWeek firstDayOfWeek, DateTime? financialYearStart = null)
         {
             var start = NearestStartTime(date, interval, firstDayOfWeek, financialYearStart);
             // Moves forward intervalsCount periods from the current period start, giving an

@@ -83,6 +83,9 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         [DataMember]
         public List<ExternalProgram> ExternalPrograms { get; set; } = new List<ExternalProgram>();
 
+        [DataMember]
+        public FinancialYear FinancialYear { get; set; }
+
         /// <summary>
         /// Per database kind: provider short name → the name shown.
         /// </summary>

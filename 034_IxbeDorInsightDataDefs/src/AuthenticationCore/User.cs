@@ -139,6 +139,12 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         [DataMember]
         public Guid DashboardPhoneThemeId { get; set; }
 
+        /// <summary>
+        /// The themes the user may use (id, name), filled at login.
+        /// </summary>
+        [DataMember]
+        public SerializableDictionary<Guid, string> AllowedThemes { get; set; } = new SerializableDictionary<Guid, string>();
+
         [DataMember]
         public string CurrencySymbol { get; set; }
 

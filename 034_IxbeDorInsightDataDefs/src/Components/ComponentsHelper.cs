@@ -144,6 +144,22 @@ namespace IxbeDor.Insight.DataDefs.Components
         }
 
         /// <summary>
+        /// The columns of a process grid: the component's own series, or, when it has none, one
+        /// attribute series per item of its process (as the process alerts build their grid).
+        /// </summary>
+        public static IEnumerable<BaseSeries> GetProcessGridSeries(this ProcessComponent component, Project.ProjectStorageHolder project)
+        {
+            if (component.DataDefinition.Series.Count > 0)
+                return component.DataDefinition.Series;
+
+            DataDefs.Process.Process process;
+            if (component.Process == null || !project.Work.TryLoadDocument(component.Process, out process))
+                return new List<BaseSeries>();
+
+            return process.Items.Select(item => (BaseSeries)GetProcessAttributeSeries(item)).ToList();
+        }
+
+        /// <summary>
         /// Copies the values of the properties the target's type has in common with the source's
         /// (those declared on a type both derive from), e.g. the base appearance settings into a
         /// grid appearance.

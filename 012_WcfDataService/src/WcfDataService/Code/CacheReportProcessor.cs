@@ -66,7 +66,7 @@ namespace WcfDataService.Code
                 // Top-level views, and nested views whose holder forces groups onto all
                 // components, pass the inherited groups down to every child together with the
                 // child's own. Otherwise a child of a nested view gets only its own groups.
-                var groups = viewHolder is null || viewHolder.ForceGroupToAllComponents ? affectedGroups.MergeGroups(child.GetAffectedDriverGroups(driverGroups)) : child.GetAffectedDriverGroups(driverGroups);
+                var groups = viewHolder is null || viewHolder.ForceGroupToAllComponents ? FilterGroup.MergeGroups(affectedGroups, child.GetAffectedDriverGroups(driverGroups)) : child.GetAffectedDriverGroups(driverGroups);
                 ProcessComponent(project, child, groups, newParents.ToArray());
             }
         }
@@ -81,7 +81,7 @@ namespace WcfDataService.Code
             foreach (var child in viewComponent.Children)
             {
                 if (!(child is Component viewObject)) continue;
-                var groups = affectedGroups.MergeGroups(child.GetAffectedDriverGroups(driverGroups));
+                var groups = FilterGroup.MergeGroups(affectedGroups, child.GetAffectedDriverGroups(driverGroups));
                 EntityDriverProvider.PreProcessEntityDriverChanges(viewObject, project, filters, groups, parentIds.ToList(), driverGroups);
             }
         }
@@ -211,7 +211,7 @@ namespace WcfDataService.Code
             var configuration = model.GetFirstRequestConfiguration();
             var driverGroups = DocumentsHelper.MergedDriverGroups(project.Work, _sessionDocuments.DriverGroups);
 
-            FiltrationHelper.ApplyFilters(_report != null ? _report.Filters : new List<GroupFilter>(), component, configuration, component.GetAffectedDriverGroups(driverGroups).MergeGroups(affectedGroups), parentIds.ToList(), driverGroups);
+            FiltrationHelper.ApplyFilters(_report != null ? _report.Filters : new List<GroupFilter>(), component, configuration, FilterGroup.MergeGroups(component.GetAffectedDriverGroups(driverGroups), affectedGroups), parentIds.ToList(), driverGroups);
             CommonDataProvider.GetData(_sessionDocuments, project, configuration, model.Component, _userProperties);
         }
 
@@ -247,7 +247,7 @@ namespace WcfDataService.Code
             }
 
             configuration.ApplyTimeFilter = applyTimeFilter;
-            FiltrationHelper.ApplyFilters(_report != null ? _report.Filters : new List<GroupFilter>(), component, configuration, component.GetAffectedDriverGroups(driverGroups).MergeGroups(affectedGroups), new List<Guid>(parentIds), driverGroups);
+            FiltrationHelper.ApplyFilters(_report != null ? _report.Filters : new List<GroupFilter>(), component, configuration, FilterGroup.MergeGroups(component.GetAffectedDriverGroups(driverGroups), affectedGroups), new List<Guid>(parentIds), driverGroups);
             CommonDataProvider.GetData(_sessionDocuments, project, configuration, component, _userProperties);
         }
 
@@ -268,7 +268,7 @@ namespace WcfDataService.Code
             var configuration = new ProcessConfiguration {RequestSource = EDataRequestSource.Report};
             var driverGroups = DocumentsHelper.MergedDriverGroups(project.Work, _sessionDocuments.DriverGroups);
             var filters = _report is null? new List<GroupFilter>() : _report.Filters;
-            var grps = processComponent.GetAffectedDriverGroups(driverGroups).MergeGroups(affectedGroups);
+            var grps = FilterGroup.MergeGroups(processComponent.GetAffectedDriverGroups(driverGroups), affectedGroups);
             configuration.Filter = FiltrationHelper.ApplyDimensionFilters(filters, processComponent, grps, parentIds, driverGroups);
             
             return configuration;
@@ -293,7 +293,7 @@ namespace WcfDataService.Code
             var driverGroups = DocumentsHelper.MergedDriverGroups(project.Work, _sessionDocuments.DriverGroups);
             // The current project's id is the fallback for views that do not name their own
             // project.
-            var view = GetView(viewHolder, affectedGroups.MergeGroups(viewHolder.GetAffectedDriverGroups(driverGroups)), project.Project.ProjectId);
+            var view = GetView(viewHolder, FilterGroup.MergeGroups(affectedGroups, viewHolder.GetAffectedDriverGroups(driverGroups)), project.Project.ProjectId);
 
             if (view is not null)
             {

@@ -358,7 +358,7 @@ namespace WcfDataService.Code
       {
         Id = processEntity.Id,
         Name = project.LocalizationTables.GetValue(processEntity.DisplayName, user),
-        Type = processEntity.Id == Characteristics.CURRENT_STEP_PROPERTY_ID && processEntity.Type == ETypeKind.Undefined ? ETypeKind.String : processEntity.Type,
+        Type = processEntity.Id == IxbeDor.Insight.DataProcessing.Processes.ProcessMetadata.Step.Key && processEntity.Type == ETypeKind.Undefined ? ETypeKind.String : processEntity.Type,
         TTId = processEntity.TranslationTable.Id(),
         OrderBy = processEntity.TranslationTable.GetOrderBy(),
         UrlField = processEntity.URLField,

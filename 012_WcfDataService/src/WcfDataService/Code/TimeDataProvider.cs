@@ -183,7 +183,7 @@ namespace WcfDataService.Code
 
             var intervals = GetTimeIntervals(timeFilter, drillDown.Frequency, baseDataDefinition.TimeSettings.UseCalendarYear, sessionDocuments);
 
-            if (drillDown.SortParameter.Direction == SqlOrderByDirection.Descending)
+            if (drillDown.SortParameter.Direction == IxbeDor.Insight.DBCore.SQLLayer.EOrderByDirection.Descending)
             {
                 // The list is reversed before paging, so pages follow the requested sort order.
                 intervals.Reverse();

@@ -9,6 +9,7 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DashboardServer.Common;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DataDefs.AuthenticationCore.Security;
 using IxbeDor.Insight.DataDefs.DAL;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
@@ -115,10 +116,10 @@ namespace IxbeDor.Insight.DataService.Code.Mobile
             
             // For each configured connection setting, maps each provider's short name to its
             // display form; duplicate short names under one key make ToDictionary throw.
-            foreach (string key in ConnectionManager.Settings.Keys)
+            foreach (string key in DataBaseManager.ConnectionManager.Settings.Keys)
             {
                 autentificationData.DataBaseOptions.
-                    Add(key, ConnectionManager.GetAllProviders(key).ToDictionary(provider => provider.ShortName, provider => provider.VisualRepresentation));
+                    Add(key, DataBaseManager.ConnectionManager.GetAllProviders(key).ToDictionary(provider => provider.ShortName, provider => provider.VisualRepresentation));
             }
             autentificationData.AllTooltipFormats = cache.GetAllDocuments<TooltipFormat>().ToList();
             autentificationData.FontFamilies = GetFontFamilies(cache);
