@@ -9,6 +9,7 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DashboardServer.Common;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DataDefs.AuthenticationCore.Security;
 using IxbeDor.Insight.DataDefs.DAL;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
@@ -115,10 +116,10 @@ namespace IxbeDor.Insight.DataService.Code.Mobile
             
             // For each configured connection setting, maps each provider's short name to its
             // display form; duplicate short names under one key make ToDictionary throw.
-            foreach (string key in ConnectionManager.Settings.Keys)
+            foreach (string key in DataBaseManager.ConnectionManager.Settings.Keys)
             {
                 autentificationData.DataBaseOptions.
-                    Add(key, ConnectionManager.GetAllProviders(key).ToDictionary(provider => provider.ShortName, provider => provider.VisualRepresentation));
+                    Add(key, DataBaseManager.ConnectionManager.GetAllProviders(key).ToDictionary(provider => provider.ShortName, provider => provider.VisualRepresentation));
             }
             autentificationData.AllTooltipFormats = cache.GetAllDocuments<TooltipFormat>().ToList();
             autentificationData.FontFamilies = GetFontFamilies(cache);
@@ -343,7 +344,7 @@ namespace IxbeDor.Insight.DataService.Code.Mobile
             // empty id are not expected among the allowed keys; if one were present, Add would
             // throw.
             if (_session.User.AllowedThemes.Count == 0 || !themes.Any(t => t.IsDefault))
-                viewerModel.InsightMeta.StylesByTheme.Add(Guid.Empty, DashboardThemeDeafaults.GetStyles());
+                viewerModel.InsightMeta.StylesByTheme.Add(Guid.Empty, DashboardTheme.GetDefaultStyles().ToList());
 
             viewerModel.InsightMeta.CurrentThemeId = userTheme.Id;
             viewerModel.InsightMeta.DateTimeFormat = _session.User.GetDefaultDateTimeFormat(insightObjects.OfType<DateTimeFormat>().ToList());
@@ -490,13 +491,13 @@ namespace IxbeDor.Insight.DataService.Code.Mobile
             // SingleOrDefault throws if more than one financial year object is loaded.
             studioModel.FinanciaYear = insightObjects.OfType<FinancialYear>().SingleOrDefault();
             studioModel.ExternalPrograms = insightObjects.OfType<ExternalProgram>().ToList();
-            studioModel.OlapTimeFormatGroups = new List<OlapTimeFormatGroup>();
+            studioModel.OlapTimeFormatGroups = new List<OlapTimeFormats.OlapTimeFormatGroup>();
             #endregion studioModel
 
             try
             {
                 var groupCollection = new OlapTimeFormatReader().Read();
-                ReadOnlyCollection<OlapTimeFormatGroup> olapTimeFormatGroupCollection = groupCollection.Groups;
+                ReadOnlyCollection<OlapTimeFormats.OlapTimeFormatGroup> olapTimeFormatGroupCollection = groupCollection.Groups;
                 studioModel.OlapTimeFormatGroups.AddRange(olapTimeFormatGroupCollection);
             }
             catch (FileNotFoundException)
@@ -530,7 +531,7 @@ namespace IxbeDor.Insight.DataService.Code.Mobile
         /// </summary>
         private IEnumerable<BaseStyle> GetAllStyles(DashboardTheme currentTheme)
         {
-            var defaultStyles = DashboardThemeDeafaults.GetStyles();
+            var defaultStyles = DashboardTheme.GetDefaultStyles();
             var themeStyles = currentTheme.Styles;
             var originalStyles = themeStyles as IEnumerable<BaseStyle>;
             var themeStylesObj = originalStyles.Where(s => s != null)
