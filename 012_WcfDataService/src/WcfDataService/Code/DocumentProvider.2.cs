@@ -280,5 +280,63 @@ namespace WcfDataService.Code
             var dataVersion = holder.GetDataVersion();
             return dataVersion == null || IxbeDor.Insight.DataBaseManager.DBVersion.TestVersion(EDBType.DeployDb, dataVersion);
         }
+
+        /// <summary>
+        /// Gives the document the descriptor's name.
+        /// </summary>
+        public void RenameDocument(ComponentToken token, DocumentDescriptor descriptor)
+        {
+            var repository = GetRepository(token);
+            var document = repository.LoadDocument(descriptor.Id, null, descriptor.Category);
+            document.Name = descriptor.Name;
+            repository.SaveDocument(document, GetUser(token));
+            OnDocumentChanged(token, EOperationType.Update, new[] { document }, null);
+        }
+
+        /// <summary>
+        /// Loads and saves every document of the project again.
+        /// </summary>
+        public void ReSaveAll(ComponentToken token)
+        {
+            var repository = GetRepository(token);
+            var documents = repository.GetDocuments()
+                .Select(descriptor => repository.LoadDocument(descriptor.Id, descriptor.Name, descriptor.Category))
+                .Where(document => document != null)
+                .ToList();
+            repository.SaveDocuments(documents, GetUser(token));
+            OnDocumentChanged(token, EOperationType.Update, documents, null);
+        }
+
+        /// <summary>
+        /// Copies the document under a new id and name into the new parent, with copies of its
+        /// child documents under the copy.
+        /// </summary>
+        public DocumentWithChilds CopyDocument(ComponentToken token, Guid documentId, string documentName, string newName, Guid newParentId)
+        {
+            var repository = GetRepository(token);
+            var user = GetUser(token);
+            var original = repository.LoadDocument(documentId, documentName);
+            var copy = repository.CopyDocument(original);
+            copy.Id = Guid.NewGuid();
+            copy.Name = newName;
+            copy.ParentId = newParentId;
+            var saved = new List<IIdentifiable> { copy };
+            var category = repository.GetDescriptor(documentId).Category;
+            foreach (var child in repository.FindChildDocuments(documentId, documentName, category))
+            {
+                var childCopy = repository.CopyDocument(repository.LoadDocument(child.Id, child.Name, child.Category));
+                childCopy.Id = Guid.NewGuid();
+                childCopy.ParentId = copy.Id;
+                saved.Add(childCopy);
+            }
+            repository.SaveDocuments(saved, user);
+            OnDocumentChanged(token, EOperationType.Create, saved, null);
+            return new WcfDataService.DocumentWithChilds
+            {
+                MainDocument = repository.GetDescriptor(copy.Id),
+                ChildDocuments = saved.Skip(1).Select(document => repository.GetDescriptor(document.Id)).ToArray(),
+                ChangedDocuments = saved.OfType<BaseDefinition>().ToList()
+            };
+        }
     }
 }
