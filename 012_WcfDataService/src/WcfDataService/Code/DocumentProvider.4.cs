@@ -4,7 +4,9 @@ using System.Data;
 using System.Linq;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs;
+using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.Adapter;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
@@ -207,6 +209,41 @@ namespace WcfDataService.Code
                 }
             }
             return result;
+        }
+        /// <summary>
+        /// Before a document of a category whose names are unique is saved: the other documents of
+        /// the category (by the cache: category, name, descriptors) that bear its name get a free
+        /// name "name (n)" and are saved (once each: renamed holds the ids done); answers one
+        /// message for each rename.
+        /// </summary>
+        public static List<string> RenameSameName(IDocumentStorage storage, User user, HashSet<Guid> renamed, string category, IIdentifiable document,
+            Dictionary<string, Dictionary<string, List<DocumentDescriptor>>> cache)
+        {
+            var messages = new List<string>();
+            Dictionary<string, List<DocumentDescriptor>> names;
+            List<DocumentDescriptor> sameName;
+            if (document?.Name == null || !cache.TryGetValue(category, out names) || !names.TryGetValue(document.Name, out sameName))
+            {
+                return messages;
+            }
+            foreach (var descriptor in sameName.Where(d => d.Id != document.Id && !renamed.Contains(d.Id)).ToList())
+            {
+                var number = 1;
+                string newName;
+                do
+                {
+                    newName = String.Format("{0} ({1})", descriptor.Name, number++);
+                }
+                while (names.ContainsKey(newName));
+                var other = storage.LoadDocument(descriptor.Id, descriptor.Name, category);
+                other.Name = newName;
+                storage.SaveDocument(other, user);
+                renamed.Add(descriptor.Id);
+                sameName.Remove(descriptor);
+                names[newName] = new List<DocumentDescriptor> { storage.GetDescriptor(descriptor.Id) };
+                messages.Add(String.Format("{0} '{1}' ({2}) is renamed to '{3}'.", category, descriptor.Name, descriptor.Id, newName));
+            }
+            return messages;
         }
     }
 }
