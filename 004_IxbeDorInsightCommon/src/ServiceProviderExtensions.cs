@@ -17,5 +17,20 @@ namespace IxbeDor.Insight.Common
 
             return (T)provider.GetService(typeof(T));
         }
+
+        /// <summary>
+        /// The service of type T; throws when the provider has none.
+        /// </summary>
+        public static T GetRequiredService<T>(this IServiceProvider provider)
+        {
+            if (provider == null)
+                throw new ArgumentNullException(nameof(provider));
+
+            var service = provider.GetService(typeof(T));
+            if (service == null)
+                throw new InvalidOperationException(string.Format("No service of type '{0}' is registered.", typeof(T).FullName));
+
+            return (T)service;
+        }
     }
 }

@@ -42,6 +42,13 @@ namespace IxbeDor.Insight.InsightDataBaseManager
         public User User { get; set; }
         public DateTime LoginTime { get; set; }
         public EApplicationType ApplicationType { get; set; }
+        public string TenantId { get; set; }
+
+        /// <summary>
+        /// When the session was last written to the shared session store (load balancing).
+        /// </summary>
+        [XmlIgnore]
+        public DateTime LastSaveTime { get; set; }
 
         
         [XmlIgnore]

@@ -383,6 +383,11 @@ namespace IxbeDor.Insight.DataDefs
         SerializableDictionary<String, DateTime> GetLastModificationTimeForDocuments();
 
         /// <summary>
+        /// The newest modification time of the storage's documents (DateTime.MinValue when empty).
+        /// </summary>
+        DateTime LastChangedTime { get; }
+
+        /// <summary>
         /// Fetches a single raw container by id and name; ILowLevelRepository has the same lookup
         /// with extra category filters.
         /// </summary>

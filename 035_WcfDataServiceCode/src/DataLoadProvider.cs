@@ -56,7 +56,7 @@ namespace WcfDataService.Code
                 // The session is registered before the solution check, so when no data source is
                 // configured the session is already in SessionProvider at the time the exception
                 // is thrown.
-                var dataLoad = new DirectAccessDataLoad(dataConnection);
+                var dataLoad = new DirectAccessDataLoad(dataConnection, repository.Project, repository.Project?.TenantId, false);
                 SessionProvider.GetInstance().StartSession(sessionId, dataLoad);
 
                 var solution = repository.LoadOrCreateDocument<SolutionConfiguration>();
@@ -67,7 +67,7 @@ namespace WcfDataService.Code
                     throw new InvalidOperationException("You need to configure Publish");
                 }
                 var source = solution.DataSource.Document.Id;
-                dataLoad.StartSession(sessionId, dataConnection, new RepositoryDocumentLoader(repository), repository, source);
+                dataLoad.StartSession(sessionId, dataConnection, new RepositoryDocumentLoader(repository), repository, source, repository.Project?.TenantId);
                 _logger.Debug("Open dataload session: "+sessionId);
             }
             catch (Exception ex)
@@ -102,14 +102,15 @@ namespace WcfDataService.Code
         {
             var dataLoad = GetSession(sessionId);
             var process = dataLoad.Storage.LoadDocument<Process>(processId);
-            return dataLoad.CalculateProcess(interval, process, includeRightBorder);
+            var result = dataLoad.CalculateProcess(interval, process, includeRightBorder, null);
+            return Tuple.Create(result.SuccessfulSteps, result.FailedSteps, result.CreatedInstances, result.UpdatedInstances, result.TimedoutInstances);
         }
         
         public static void CreateRecordTables(Guid sessionId, Guid recordId)
         {
             var dataLoad = GetSession(sessionId);
             var record = dataLoad.Storage.LoadDocument<RecordDocument>(recordId);
-            dataLoad.CreateRecordTable(record);
+            dataLoad.CreateDataLoadTable(record);
         }
 
       
@@ -128,22 +129,33 @@ namespace WcfDataService.Code
                     ServiceProvider.Instance.DocumentProvider.GetProject(token));
             }
 
-            var executor = RecordExecutor.CreateExecutor(dataLoad.Storage, dataLoad, dataLoad.DataConnectionInformation, dataLoad.DataConnection, record, batchId, dataLoad.DataConnectionId);
+            var executor = RecordExecutor.CreateExecutor(dataLoad.Storage, dataLoad, dataLoad.DataConnectionInformation, dataLoad.GetDataConnection(), record, batchId, dataLoad.DataConnectionId, null);
             var itemsSaver = Utils.CreateDBItemsSaver(dataLoad.DocumentLoader.GetConfiguration());
 
             // Records are saved through the session's data connection with the configured items
             // saver. Whether each event also goes to the repository is controlled by the record's
             // SaveEventToRepository flag.
-            var recordSaver = new FastEventRecordsSaver(dataLoad.DataConnectionInformation, itemsSaver, record, dataLoad.DataConnection, record.SaveEventToRepository);
+            var recordSaver = new FastEventRecordsSaver(dataLoad.DataConnectionInformation, itemsSaver, record, dataLoad.GetDataConnection(), record.SaveEventToRepository);
 
-            return dataLoad.LoadDataForRecord(recordSaver, executor, record, batchId, interval, filters, timeShift, rowId, testingEnabled);
+            return dataLoad.LoadDataForRecord(executor, new ExecuteRequest
+            {
+                Saver = recordSaver,
+                Record = record,
+                RecordId = record.Id,
+                BatchId = batchId,
+                Interval = interval,
+                Filters = filters.Select(filter => new DataLoadFilter(filter.First, filter.Second)).ToList(),
+                TimeShift = timeShift,
+                RowId = rowId,
+                TestingEnabled = testingEnabled
+            });
         }
 
 
         /// <summary>
         /// Reads dimension events for a translation table. The session's connection is registered
         /// as an external connection on a container that carries the batch id. A null filters list
-        /// throws on ToArray.
+        /// throws.
         /// </summary>
         public static IEvent[] DataLoadForDimension(ComponentToken token, Guid sessionId, TranslationTable translationTable, List<ParameterContainer> getParameters, Guid batchId, List<Pair<string, string>> filters, Guid rowId)
         {
@@ -155,9 +167,9 @@ namespace WcfDataService.Code
             }
             var executionContainer = new ExecutionContainer();
             executionContainer.BatchId = batchId;
-            executionContainer.AddExternalConnection(dataLoad.DataConnectionInformation, dataLoad.DataConnection);
+            executionContainer.AddExternalConnection(dataLoad.DataConnectionInformation, dataLoad.GetDataConnection());
             return TranslationTablesReader.ReadMappingEvents(dataLoad.Storage, translationTable, getParameters,
-                executionContainer, filters.ToArray(), rowId, dataLoad);
+                executionContainer, filters.Select(filter => new DataLoadFilter(filter.First, filter.Second)).ToList(), rowId, dataLoad);
         }
 
         /// <summary>

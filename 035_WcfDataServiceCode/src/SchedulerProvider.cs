@@ -41,6 +41,38 @@ namespace WcfDataService.Code
         {
         }
 
+        /// <summary>
+        /// The provider of the service that owns this scheduler provider (WebServiceProvider or
+        /// ServiceProvider); without one, ServiceProvider.Instance is used.
+        /// </summary>
+        private readonly IProgramType _serviceProvider;
+
+        internal SchedulerProvider(IProgramType serviceProvider)
+        {
+            _serviceProvider = serviceProvider;
+        }
+
+        private DocumentProvider DocumentProvider
+        {
+            get
+            {
+                var webServiceProvider = _serviceProvider as WebServiceProvider;
+                return webServiceProvider != null ? webServiceProvider.DocumentProvider : DocumentProvider;
+            }
+        }
+
+        private IxbeDor.Insight.InsightDataBaseManager.Session GetSession(Guid sessionId)
+        {
+            var webServiceProvider = _serviceProvider as WebServiceProvider;
+            return webServiceProvider != null ? webServiceProvider.GetSession(sessionId) : GetSession(sessionId);
+        }
+
+        private User GetCurrentUser(ComponentToken token, bool removeConnections)
+        {
+            var webServiceProvider = _serviceProvider as WebServiceProvider;
+            return webServiceProvider != null ? webServiceProvider.GetCurrentUser(token, removeConnections) : GetCurrentUser(token, removeConnections);
+        }
+
         static private SchedulerProvider _instance;
         /// <summary>
         /// Lazily creates the single provider. The second null check inside the lock stops two
@@ -73,7 +105,7 @@ namespace WcfDataService.Code
             AdapterManagementProxy mp = new AdapterManagementProxy();
             try
             {
-                var repository = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+                var repository = DocumentProvider.GetRepository(token);
                 SolutionConfiguration solutionConfiguration = repository.LoadOrCreateDocument<SolutionConfiguration>();
                 SchedulerConfiguration schedulerConfiguration = solutionConfiguration.Scheduler;
                 // The scheduler host and port come from the project's solution configuration. A
@@ -107,7 +139,7 @@ namespace WcfDataService.Code
                 setting.EventNames.AddRange(parameter.DocumentNames);
                 setting.EventIds.AddRange(parameter.DocumentIds);
 
-                setting.ProjectName = ServiceProvider.GetProjectConnection(ServiceProvider.Instance.GetSession(token.SessionId).User, token.ProjectId).Name;
+                setting.ProjectName = DocumentProvider.GetProject(token).Name;
 
                 setting.Filters = parameter.Filters;
 
@@ -120,7 +152,7 @@ namespace WcfDataService.Code
                 // other reply type makes this cast throw, and the catch below logs and rethrows
                 // it.
                 CurrentTimeResponse res = (CurrentTimeResponse)result;
-                var dict = ServiceProvider.Instance.GetSession(token.SessionId).RunningDataLoads;
+                var dict = GetSession(token.SessionId).RunningDataLoads;
                 // The per-project list is created on first use, so a project can have several
                 // loads tracked at the same time.
                 if (!dict.ContainsKey(token.ProjectId))
@@ -152,7 +184,7 @@ namespace WcfDataService.Code
             // The stop command is sent before the table is updated. If sending throws, the rows
             // are not marked Canceled.
             SendCommand(token, stopCommand);
-            var runningDataLoads = ServiceProvider.Instance.GetSession(token.SessionId).RunningDataLoads;
+            var runningDataLoads = GetSession(token.SessionId).RunningDataLoads;
             ids.ForEach(id =>
             {
                 runningDataLoads.Remove(id);
@@ -176,7 +208,7 @@ namespace WcfDataService.Code
                 SQLOperator.GetINOperator(new SQLColumn(qUpdate.Table, "BatchId"),
                     new SQLList(ids.Select(id => id.ToString()).ToList())));
 
-            ConnectionInformation dataConnection = ServiceProvider.Instance.DocumentProvider.GetDataConnection(token);
+            ConnectionInformation dataConnection = DocumentProvider.GetDataConnection(token);
             SQLQueryExecutor.ExecuteNonQuery(dataConnection, qUpdate);
             Logger.Debug("End StopDataLoad ");
         }
@@ -206,10 +238,10 @@ namespace WcfDataService.Code
                 SQLOperator.GetINOperator(new SQLColumn(qUpdate.Table, "BatchId"),
                     new SQLList(ids.Select(id => id.ToString()).ToList())));
 
-            ConnectionInformation dataConnection = ServiceProvider.Instance.DocumentProvider.GetDataConnection(token);
+            ConnectionInformation dataConnection = DocumentProvider.GetDataConnection(token);
             SQLQueryExecutor.ExecuteNonQuery(dataConnection, qUpdate);
 
-            RegisterTaskCommand command = new RegisterTaskCommand(manualTasks, token.ProjectId, ServiceProvider.Instance.DocumentProvider.GetProject(token).Name);
+            RegisterTaskCommand command = new RegisterTaskCommand(manualTasks, token.ProjectId, DocumentProvider.GetProject(token).Name);
             SendCommand(token, command);
             Logger.Debug("End UnCancelDataLoad ");
         }
@@ -222,7 +254,7 @@ namespace WcfDataService.Code
         public DataLoadInfoContainer CheckDataLoad(ComponentToken token)
         {
             Logger.Debug("Begin CheckDataLoad ");
-            IxbeDor.Insight.InsightDataBaseManager.Session session = ServiceProvider.Instance.GetSession(token.SessionId);
+            IxbeDor.Insight.InsightDataBaseManager.Session session = GetSession(token.SessionId);
             var dict = session.RunningDataLoads;
             if (!dict.ContainsKey(token.ProjectId) || dict[token.ProjectId].Count == 0)
                 return new DataLoadInfoContainer();
@@ -251,7 +283,7 @@ namespace WcfDataService.Code
             List<DataLoadInfo> tasksInfo = new List<DataLoadInfo>();
             try
             {
-                ConnectionInformation dataConnection = ServiceProvider.Instance.DocumentProvider.GetDataConnection(token);
+                ConnectionInformation dataConnection = DocumentProvider.GetDataConnection(token);
                 // The reader below uses ordinals, so the column order here is fixed: 0 Status, 1
                 // BatchId, 2 Date, 3 ObjectType, 4 Name, 5 Count, 6 ExecutionTime, 7 ProcessId, 8
                 // RowDeleted, 9 Error, 10 ErrorMessage, 11 PlaneName, 12 RowId, 13 Query.
@@ -311,7 +343,7 @@ namespace WcfDataService.Code
             {
                 // This lookup runs inside the catch. If it throws too, that exception escapes in
                 // place of the logged one.
-                string projectName = ServiceProvider.Instance.DocumentProvider.GetProject(token).Name;
+                string projectName = DocumentProvider.GetProject(token).Name;
                 Logger.Error(string.Format("Can`t read data from table {0} for project {1}", "ProcessingMetadata", projectName), ex);
             }
             Logger.Debug("End GetDataLoadInfo ");
@@ -328,7 +360,7 @@ namespace WcfDataService.Code
             List<ExecutionInfo> executionInfo = new List<ExecutionInfo>();
             try
             {
-                ConnectionInformation dataConnection = ServiceProvider.Instance.DocumentProvider.GetDataConnection(token);
+                ConnectionInformation dataConnection = DocumentProvider.GetDataConnection(token);
              // Ordinals 14 to 20 map to From, To, ResultFrom, ResultTo, DeleteFrom, DeleteTo and
              // IncludeRightBorder.
              Select q = new Select("ProcessingMetadata", "Status", "BatchId", "Date", "ObjectType", "Name", "Count", "ExecutionTime", "ProcessId", "RowDeleted", "Error", "ErrorMessage", "PlaneName", "RowId", "Query",
@@ -392,7 +424,7 @@ namespace WcfDataService.Code
             }
             catch (Exception ex)
             {
-                string projectName = ServiceProvider.Instance.DocumentProvider.GetProject(token).Name;
+                string projectName = DocumentProvider.GetProject(token).Name;
                 Logger.Error(string.Format("Can`t read data from table {0} for project {1}", "ProcessingMetadata", projectName), ex);
             }
             Logger.Debug("End GetDataLoadDetails ");
@@ -409,8 +441,8 @@ namespace WcfDataService.Code
             Logger.Debug("Begin GetScheduledTasks ");
             Stopwatch s = Stopwatch.StartNew();
             List<TaskItem> scheduledTasks = new List<TaskItem>();
-            List<ExecutionPlan> plans = ServiceProvider.Instance.DocumentProvider.GetRepository(token).GetAllDocuments<ExecutionPlan>().ToList();
-            ConnectionInformation dataConnection = ServiceProvider.Instance.DocumentProvider.GetDataConnection(token);  
+            List<ExecutionPlan> plans = DocumentProvider.GetRepository(token).GetAllDocuments<ExecutionPlan>().ToList();
+            ConnectionInformation dataConnection = DocumentProvider.GetDataConnection(token);  
             
             Select q = new Select("Tasks");
             q.AddColumn("PlanId");
@@ -583,7 +615,7 @@ namespace WcfDataService.Code
         public List<TaskItem> ReadScheduledTasks(ComponentToken token, DateTime from, DateTime? to = null, string withStatus = null, List<Guid> withIds = null)
         {
             Logger.Debug("Begin ReadScheduledTasks ");
-            ConnectionInformation dataConnection = ServiceProvider.Instance.DocumentProvider.GetDataConnection(token);
+            ConnectionInformation dataConnection = DocumentProvider.GetDataConnection(token);
 
             Select q = new Select("Tasks", "BatchId", "PlanId", "PlanName", "StartTime", "Status", "Duration", "IsAutomatic", "Frequency");
             q.Where.AddOperands( new SQLColumn(q.From, "StartTime"), SQLOperator.GreaterOrEqual, new SQLParameter(DbType.DateTime, from));
@@ -596,7 +628,7 @@ namespace WcfDataService.Code
                     new SQLList(withIds.Select(id => id.ToString()).ToList())));
 
             var tasks = new List<TaskItem>();
-            ProjectDefinition project = ServiceProvider.Instance.DocumentProvider.GetProject(token);
+            ProjectDefinition project = DocumentProvider.GetProject(token);
             using (var reader = SQLQueryExecutor.ExecuteReader(dataConnection, q))
             {
                 while (reader.Read())
@@ -632,7 +664,7 @@ namespace WcfDataService.Code
         public List<TaskItem> ReadManualTasks(ComponentToken token, DateTime from, DateTime? to = null, string withStatus = null, List<Guid> withIds = null)
         {
             Logger.Debug("Begin ReadManualTasks ");
-            ConnectionInformation dataConnection = ServiceProvider.Instance.DocumentProvider.GetDataConnection(token);
+            ConnectionInformation dataConnection = DocumentProvider.GetDataConnection(token);
             Select q = new Select("ProcessingMetadata", "BatchId", "Name", "Date", "Status", "PlaneName");
             SQLTable tasks = ((SQLBaseQuery) q).GetTable("Tasks");
             q.AddJoin(EJoinType.RightJoin, tasks, new SQLMathExpression(new ISQLOperand[] {new SQLColumn(tasks, "BatchId"), SQLOperator.Equal, new SQLColumn(q.From, "BatchId")}));
@@ -652,7 +684,7 @@ namespace WcfDataService.Code
             var scheduledTasks = new List<TaskItem>();
             var planIdToInfo = new Dictionary<Guid, Dictionary<string, TaskItem>>();
 
-            ProjectDefinition project = ServiceProvider.Instance.DocumentProvider.GetProject(token);
+            ProjectDefinition project = DocumentProvider.GetProject(token);
 
             using (var reader = SQLQueryExecutor.ExecuteReader(dataConnection, q))
             {
@@ -744,7 +776,7 @@ namespace WcfDataService.Code
             var to = scheduling.SchedulingInterval.To;
             // Seconds are dropped so that all of the comparisons below work in whole minutes.
             time = new DateTime(time.Year, time.Month, time.Day, time.Hour, time.Minute, 0);
-            DateTime nextDate = TimeIntervalUtils.GetPeriodEnd(time, interval, value); // here aligning 
+            DateTime nextDate = TimeIntervalUtils.GetPeriodEnd(time, interval, value, System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek); // here aligning 
             switch (interval)
             {
                 case ETimeInterval.Minute1: 
@@ -908,7 +940,7 @@ namespace WcfDataService.Code
 
             if (modified.Count > 0)
             {
-                ConnectionInformation dataConnection = ServiceProvider.Instance.DocumentProvider.GetDataConnection(token);
+                ConnectionInformation dataConnection = DocumentProvider.GetDataConnection(token);
                 Delete qDelete = new Delete("Tasks");
                 // The delete covers every passed plan, not just the changed ones, and only affects
                 // tasks from now on. Past history is kept, and only the changed plans are written
@@ -922,17 +954,17 @@ namespace WcfDataService.Code
                 WriteTasks(scheduledTasks, dataConnection);
             }
 
-            var repository = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            var repository = DocumentProvider.GetRepository(token);
             DateTime lastModified = DateTime.MinValue;
             foreach (var plan in plans)
             {
-                repository.SaveDocument(plan, ServiceProvider.Instance.GetCurrentUser(token, false));
+                repository.SaveDocument(plan, GetCurrentUser(token, false));
                 // Only the modification time of the last plan in the list is reported.
                 lastModified = repository.GetLastModifiedTime(plan.Id, "ExecutionPlan");
             }   
             if (modified.Count > 0)
             {
-                ProjectDefinition project = ServiceProvider.Instance.DocumentProvider.GetProject(token);
+                ProjectDefinition project = DocumentProvider.GetProject(token);
                 RegisterPlanCommand command = new RegisterPlanCommand{ProjectId = project.ProjectId, ProjectName = project.Name};
                 command.PlanId.AddRange(plans.Select(plan => new Pair<Guid, string>(plan.Id, plan.Name)));
                 SendCommand(token, command);
@@ -948,7 +980,7 @@ namespace WcfDataService.Code
         /// </summary>
         private bool CheckPlanForModify(ComponentToken token, ExecutionPlan plan)
         {
-            var repository = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            var repository = DocumentProvider.GetRepository(token);
             ExecutionPlan previous;
             var success = repository.TryLoadDocument(plan.Id, plan.Name, out previous);
             if (!success)
@@ -970,10 +1002,10 @@ namespace WcfDataService.Code
         /// Opens a new connection to the project's scheduler for each command and always closes it.
         /// Errors are logged and rethrown.
         /// </summary>
-        public static TransportCommand SendCommand(ComponentToken token, TransportCommand command)
+        public TransportCommand SendCommand(ComponentToken token, TransportCommand command)
         {
             AdapterManagementProxy mp = new AdapterManagementProxy();
-            var repository = ServiceProvider.Instance.DocumentProvider.GetRepository(token);
+            var repository = DocumentProvider.GetRepository(token);
             try
             {
                 SolutionConfiguration solutionConfiguration = repository.LoadOrCreateDocument<SolutionConfiguration>();
@@ -1015,7 +1047,7 @@ namespace WcfDataService.Code
         public void DeleteExecutionPlan(ComponentToken token, IxbeDor.Insight.Common.RepositoryInterfaces.DocumentDescriptor descriptor)
         {
             Logger.Debug("Begin DeleteExecutionPlan ");
-            ConnectionInformation dataConnection = ServiceProvider.Instance.DocumentProvider.GetDataConnection(token);
+            ConnectionInformation dataConnection = DocumentProvider.GetDataConnection(token);
             Delete qDelete = new Delete("Tasks");
             qDelete.Where.AddOperands(new SQLColumn(qDelete.From, "PlanId"), SQLOperator.Equal, new SQLConstant(descriptor.Id));
             SQLQueryExecutor.ExecuteNonQuery(dataConnection, qDelete);
@@ -1033,7 +1065,7 @@ namespace WcfDataService.Code
                 var thread = new Thread(
                     () =>
                     {
-                        IxbeDor.Insight.InsightDataBaseManager.Session session = ServiceProvider.Instance.GetSession(sessionId);
+                        IxbeDor.Insight.InsightDataBaseManager.Session session = GetSession(sessionId);
                         // Each scheduler host and port pair is handled only once, even when
                         // several projects share it.
                         Dictionary<string, HashSet<int>> hostToPort = new Dictionary<string, HashSet<int>>();
@@ -1044,7 +1076,7 @@ namespace WcfDataService.Code
                             {
                                 ComponentToken componentToken = new ComponentToken(sessionId, project.Id);
 
-                                var repository = ServiceProvider.Instance.DocumentProvider.GetRepository(componentToken);
+                                var repository = DocumentProvider.GetRepository(componentToken);
 
                                 SolutionConfiguration solutionConfiguration = repository.LoadOrCreateDocument<SolutionConfiguration>();
                                 SchedulerConfiguration schedulerConfiguraion = solutionConfiguration.Scheduler;
@@ -1087,6 +1119,78 @@ namespace WcfDataService.Code
                 thread.Start();
             }
         }
-        
+
+        /// <summary>
+        /// Schedules documents of any schedulable kind: execution plans as above, and the others
+        /// (report schedules, alert distributions) are registered with the project's scheduler.
+        /// </summary>
+        public SchedulePlanResponce ScheduleExecutionPlan(ComponentToken token, List<IIdentifiable> plans, bool forceSchedule = false)
+        {
+            var response = ScheduleExecutionPlan(token, plans.OfType<ExecutionPlan>().ToList(), forceSchedule);
+            var others = plans.Where(plan => !(plan is ExecutionPlan)).ToList();
+            if (others.Count > 0)
+            {
+                ProjectDefinition project = DocumentProvider.GetProject(token);
+                RegisterPlanCommand command = new RegisterPlanCommand { ProjectId = project.ProjectId, ProjectName = project.Name };
+                command.PlanId.AddRange(others.Select(plan => new Pair<Guid, string>(plan.Id, plan.Name)));
+                SendCommand(token, command);
+            }
+            return response;
+        }
+
+        /// <summary>
+        /// Tells the project's scheduler to drop the project's plans of the given type.
+        /// </summary>
+        public void DeleteProjectPlans(Guid sessionId, ProjectDefinition project, SchedulerPlanType planType)
+        {
+            Logger.Debug("Begin DeleteProjectPlans ");
+            var command = new DeleteProjectPlansCommand
+            {
+                ProjectId = project.ProjectId,
+                ProjectName = project.Name,
+                PlanType = planType,
+                TenantId = project.TenantId
+            };
+            SendCommand(new ComponentToken(sessionId, project.ProjectId), command);
+            Logger.Debug("End DeleteProjectPlans ");
+        }
+
+        /// <summary>
+        /// Password changes as the login service reports them (user, new password, salt, login):
+        /// each scheduler of the session user's projects is told once, on a worker thread.
+        /// </summary>
+        public void ChangePassword(Guid sessionId, List<Tuple<InsightUser, string, string, string>> users)
+        {
+            if (users.Count > 0)
+            {
+                var thread = new Thread(
+                    () =>
+                    {
+                        IxbeDor.Insight.InsightDataBaseManager.Session session = GetSession(sessionId);
+                        Dictionary<string, HashSet<int>> hostToPort = new Dictionary<string, HashSet<int>>();
+                        foreach (var project in session.User.Projects)
+                        {
+                            try
+                            {
+                                ComponentToken componentToken = new ComponentToken(sessionId, project.Id);
+                                SchedulerConfiguration schedulerConfiguraion = DocumentProvider.GetRepository(componentToken).LoadOrCreateDocument<SolutionConfiguration>().Scheduler;
+                                HashSet<int> ports = hostToPort.GetOrAdd(schedulerConfiguraion.Host, () => new HashSet<int>());
+                                if (ports.Add(schedulerConfiguraion.Port))
+                                {
+                                    foreach (var user in users)
+                                    {
+                                        ChangePassword(componentToken, null, user.Item2, user.Item4);
+                                    }
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                Logger.Error(string.Format("Couldn't change scheduler password for project '{0}'.", project.Name), ex);
+                            }
+                        }
+                    });
+                thread.Start();
+            }
+        }
     }
 }

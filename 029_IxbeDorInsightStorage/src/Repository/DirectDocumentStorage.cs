@@ -121,6 +121,15 @@ namespace IxbeDor.Insight.Storage.Repository
 			}
 		}
 
+		/// <summary>
+		/// Under load balancing another server may change the documents while the project is
+		/// edited, so the cache is bypassed then; in View mode the documents stay as they are.
+		/// </summary>
+		public void SetIsViewMode(EProjectStatus status, bool loadBalancingEnabled = true)
+		{
+			SetDoNotUseCache(loadBalancingEnabled && status != EProjectStatus.View);
+		}
+
 		public bool DoNotUseCache
 		{
 			get { return _doNotUseCache; }
@@ -1866,6 +1875,15 @@ namespace IxbeDor.Insight.Storage.Repository
 			[NotNull] DocumentHandler.DocumentAccessInfo accessInfo)
 		{
 			this.ApplyBuilderForDocument(document, accessInfo, new DocumentBuilderContext());
+		}
+
+		public DateTime LastChangedTime
+		{
+			get
+			{
+				var times = GetLastModificationTimeForDocuments();
+				return times.Count == 0 ? DateTime.MinValue : times.Values.Max();
+			}
 		}
 
 		public SerializableDictionary<string, DateTime> GetLastModificationTimeForDocuments()

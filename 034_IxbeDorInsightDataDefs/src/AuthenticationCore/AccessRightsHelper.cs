@@ -13,7 +13,7 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         /// Whether the right gives access; read-only access counts unless allowReadOnly is false
         /// (then only full access does).
         /// </summary>
-        public static bool CheckRight(ERight right, bool allowReadOnly = true)
+        public static bool CheckRight(this ERight right, bool allowReadOnly = true)
         {
             return right == ERight.All || (allowReadOnly && right == ERight.ReadOnly);
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Runtime.Serialization;
 
@@ -61,6 +62,37 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
             catch (CultureNotFoundException)
             {
                 return CultureInfo.InvariantCulture;
+            }
+        }
+
+        private List<string> _inputFormats = new List<string>();
+
+        /// <summary>
+        /// Date/time patterns accepted when the user types a date (see Merge).
+        /// </summary>
+        [DataMember]
+        public List<string> InputFormats
+        {
+            get { return _inputFormats; }
+            set { _inputFormats = value ?? new List<string>(); }
+        }
+
+        /// <summary>
+        /// Adds the given input patterns (e.g. of the user's default date-time format) to the
+        /// accepted ones; patterns already there and empty ones are skipped.
+        /// </summary>
+        public void Merge(IEnumerable<string> inputFormats)
+        {
+            if (inputFormats == null)
+            {
+                return;
+            }
+            foreach (var format in inputFormats)
+            {
+                if (!string.IsNullOrEmpty(format) && !InputFormats.Contains(format))
+                {
+                    InputFormats.Add(format);
+                }
             }
         }
 

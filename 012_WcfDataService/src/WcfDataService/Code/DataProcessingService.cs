@@ -20,7 +20,7 @@ namespace WcfDataService.Code
 {
 	internal sealed partial class DataProcessingService
 	{
-		public LogWriter Log { get; } = LogWriter.Create(DataProcessingModel.LoggerType, useLogFile: false);
+		public LogWriter Log { get; } = LogWriter.Create(DataProcessingModel.LoggerType);
 
 		public DataProcessingService(IServiceProvider services)
 		{
@@ -158,7 +158,7 @@ namespace WcfDataService.Code
 					.Required("Project", project.SourceId)
 					.Required("Connection", project.DeployConnection)
 					.Value("ObjectId", objectId)
-					.MultiDictionary("User Filters", filters)
+					.MultiDictionary<UserFilterKey, ItemHashSet<string>, string>("User Filters", filters)
 					.ToString()))
 			{
 				return LastObjectDate.Get(project, objectId, filters, log);
@@ -228,8 +228,8 @@ namespace WcfDataService.Code
 			Project project,
 			LogWriter log = null)
 		{
-			var bottleneckCalculation = new ProcessBottlenecksCalculation(parameters, project, calculateLossSteps: true);
-			var metricCalculation = new MetricByProcessChartCalculation(parameters, project, calculateLossSteps: true);
+			var bottleneckCalculation = new ProcessBottlenecksCalculation(parameters, project, hasTotal: true);
+			var metricCalculation = new MetricByProcessChartCalculation(parameters, project, hasTotal: true);
 
 			// With neither bottlenecks nor a metric to overlay, only the chart itself is read and
 			// no extra queries are issued.
@@ -336,7 +336,7 @@ namespace WcfDataService.Code
 			}
 			catch (Exception e) when (!CriticalExceptions.IsCriticalException(e))
 			{
-				log.PrintComponentException(e, component, useLogFile: true);
+				log.PrintComponentException(e, component);
 			}
 
 			return @default;

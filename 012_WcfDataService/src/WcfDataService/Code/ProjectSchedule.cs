@@ -31,6 +31,8 @@ namespace WcfDataService.Code
             // Built fresh from Interval on every read and always polling, so changing Interval
             // changes the next result.
             get { return new Scheduling { SheduleType = SchedulingType.Polling, IntervalType = Interval.IntervalType, IntervalValue = Interval.IntervalCount }; }
+            // Only the interval is kept; the schedule stays polling.
+            set { Interval = new DateTimeDuration(value.IntervalValue, value.IntervalType); }
         }
     }
 }

@@ -54,7 +54,7 @@ namespace WcfDataService.Code
                 CheckStatus(token, tenantId);
                 var projects = GetProjectsForUser(token);
                 GetSession(token.SessionId);
-                Log(string.Format("GetProjectsTreeXML... Token: {0}.", token), loggerType: ELogMessageType.Debug);
+                Log(string.Format("GetProjectsTreeXML... Token: {0}.", token), null, ELogMessageType.Debug);
                 var resultXmlDocument = new XmlDocument();
                 var rootNode = resultXmlDocument.CreateElement("xml");
                 resultXmlDocument.AppendChild(rootNode);
@@ -230,7 +230,7 @@ namespace WcfDataService.Code
             try
             {
                 Log(string.Format("Getting data... SessionId: {0}, data id: {1}.", sessionId, dataId),
-                    loggerType: ELogMessageType.Debug);
+                    null, ELogMessageType.Debug);
                 GetSession(sessionId);
             var result = LoadBalancerProvider.LoadTempFile(sessionId, dataId);
             new Timer(a =>
@@ -253,7 +253,7 @@ namespace WcfDataService.Code
             {
                 var fileManager = new FileStorageManager(GetFilePathSettings(token), container);
                 bool allowFullPath = GetAllowFullPath(token, container);
-                return fileManager.Save(filename, uploadData, appendData: appendData, allowfullPath: allowFullPath);
+                return fileManager.Save(filename, uploadData, appendData: appendData, allowFullPath: allowFullPath);
             }
             catch (Exception e)
             {
@@ -311,18 +311,18 @@ namespace WcfDataService.Code
 
         internal void CheckSession(ComponentToken token)
         {
-            LoginService.CheckSession(token.SessionId);
+            LoginService.CheckSession(token.SessionId, false);
         }
         internal void CheckSession(Guid sessionId)
         {
-            LoginService.CheckSession(sessionId);
+            LoginService.CheckSession(sessionId, false);
         }
 
         internal void CreateLocalizationTables(ComponentToken token, bool clearOld)
         {
             try
             {
-                Log(string.Format("Creating localization tables... Token: {0}.", token), loggerType: ELogMessageType.Debug);
+                Log(string.Format("Creating localization tables... Token: {0}.", token), null, ELogMessageType.Debug);
 
                 var holder = GetProjectHolder(token);
                 
@@ -334,9 +334,9 @@ namespace WcfDataService.Code
                     keys.Add(defaultTranslationForEmptyDimensionName);
                 }
                 keys.AddRange(DocumentsLocalizationHelper.GetDocumentsKeys(holder));
-                holder.LocalizationTables.UpdateTables(keys, clearOld);
+                holder.LocalizationTables.UpdateTables(keys.ToList(), clearOld);
 
-                Log("Successfull created localization tables.", loggerType: ELogMessageType.Debug);
+                Log("Successfull created localization tables.", null, ELogMessageType.Debug);
             }
             catch (Exception e)
             {
@@ -350,7 +350,7 @@ namespace WcfDataService.Code
             try
             {
                 CheckSession(token);
-                Log(string.Format("Validating components... Token: {0}.", token), loggerType: ELogMessageType.Debug);
+                Log(string.Format("Validating components... Token: {0}.", token), null, ELogMessageType.Debug);
                 var holder = GetProjectHolder(token);
 
                 var errors = ValidateComponents(holder.Work)
@@ -426,7 +426,7 @@ namespace WcfDataService.Code
             {
                 var session = GetSession(token.SessionId);
                 Log(string.Format("Loading components... Token: {0}, component Id = {1}.", token, componentId),
-                    loggerType: ELogMessageType.Debug);
+                    null, ELogMessageType.Debug);
                 var holder = GetProjectHolder(token);
                 ViewComponent component;
                 holder.Work.TryLoadDocument(componentId, componentName, out component);
@@ -479,7 +479,7 @@ namespace WcfDataService.Code
             {
                 CheckSession(token);
                 Log(string.Format("Getting alert data... Component token: {0}; alert id: {1}.", token, alertId),
-                    loggerType: ELogMessageType.Debug);
+                    null, ELogMessageType.Debug);
                 var holder = GetProjectHolder(token);
                 var alert = holder.Work.LoadDocument<BaseAlertDocument>(alertId);
                 switch (alert.AlertType)

@@ -30,6 +30,7 @@ namespace WcfDataService.Code
     using IxbeDor.Insight.DataService.Code.Mobile;
     using log4net;
     using Project = IxbeDor.Insight.DataProcessing.Project;
+    using Task = System.Threading.Tasks.Task;
     using System.ServiceModel.Activation;
     using System.ServiceModel;
     using System.Data.OleDb;
@@ -55,10 +56,10 @@ namespace WcfDataService.Code
                     var generatedMetricIds = metricPool.GeneratedMetrics.Select(
                         metric => metric.ObjectId());
 
-                    return metricPool.ObjectId().Single().Concat(generatedMetricIds);
+                    return Sequence.Single(metricPool.ObjectId()).Concat(generatedMetricIds);
                 }
 
-                return ObjectId.Create(value).Single();
+                return Sequence.Single(ObjectId.Create(value));
             });
 
             var collectionSelector = new Func<IEnumerable<IIdentifiable>, IEnumerable<ObjectId>>(items =>
@@ -150,7 +151,7 @@ namespace WcfDataService.Code
                     // Expands one container into the containers to refresh: the container itself,
                     // plus one segment entry per generated metric when it resolves to a metric
                     // pool. The generated entries inherit the pool's load time.
-                    var items = container.Single();
+                    var items = Sequence.Single(container);
 
                     DocumentBase document;
                     // When the document loads, the container's id and name are overwritten with
@@ -388,7 +389,7 @@ namespace WcfDataService.Code
             // initialised, so disposing does not create it.
             if (AlertsDistribution.AlertDistributor.IsInit())
             {
-                AlertsDistribution.AlertDistributor.GetInstance().Dispose();
+                AlertsDistribution.AlertDistributor.GetInstance(null, Guid.Empty).Dispose();
             }
 
             TestProjectService.Dispose();
@@ -405,7 +406,7 @@ namespace WcfDataService.Code
         /// checked with their owner id. Everything else is checked without an owner and with the
         /// extra flag set to true.
         /// </summary>
-        public DocumentDescriptor[] LoadAllDescriptors(ComponentToken token, string[] documentCategories)
+        public DocumentDescriptor[] LoadAllDescriptors(ComponentToken token, params string[] documentCategories)
         {
             if (token == null) throw new ArgumentNullException(nameof(token));
             if (documentCategories == null) throw new ArgumentNullException(nameof(documentCategories));
@@ -443,13 +444,13 @@ namespace WcfDataService.Code
                             }
                             else
                             {
-                                if (AccessRightsHelper.CheckRight(session.User.GetRight(token.ProjectId, descriptor.Id), true))
+                                if (AccessRightsHelper.CheckRight(session.User.GetRight(token.ProjectId, descriptor.Id, null), true))
                                     result.Add(descriptor);
                             }
                             break;
                         default:
                             {
-                                if (AccessRightsHelper.CheckRight(session.User.GetRight(token.ProjectId, descriptor.Id), true))
+                                if (AccessRightsHelper.CheckRight(session.User.GetRight(token.ProjectId, descriptor.Id, null), true))
                                     result.Add(descriptor);
                             }
                             break;
@@ -530,7 +531,7 @@ namespace WcfDataService.Code
                 return _operationResultCache;
             }
 
-            var opearationResultCache = GetDatabaseCache<ProcessingResult>(token, isTemporary: true);
+            var opearationResultCache = GetDatabaseCache<ProcessingResult>(token, projectExists: true);
 
             return opearationResultCache;
         }

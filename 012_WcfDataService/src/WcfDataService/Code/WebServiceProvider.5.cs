@@ -262,7 +262,7 @@ namespace WcfDataService.Code
             var needScheduleRepositoryPlans = false;
             try
             {
-                ProgressPropertyHelper.BeginUpdateProgress(token, DocumentProvider, projectDefinition.MetaConnection, progress.GetId());
+                ProgressPropertyHelper.BeginUpdateProgress(token, DocumentProvider, projectDefinition.MetaConnection, progress.GetId(), EProjectUpdatingStatus.Updating);
 
                 User user = new AdministratorUser();
                 bool updated = false;
@@ -626,7 +626,7 @@ namespace WcfDataService.Code
             SolutionConfiguration globalConfig = (SolutionConfiguration)DocumentProvider.LoadOrCreateDocument(token, "SolutionConfigDocument");
 
             // These four settings are overwritten with whatever is passed, including null values.
-            globalConfig.DataSource = settings.DataDbSource;
+            globalConfig.DataSource = (DocumentReference<DataSource>)settings.DataDbSource;
             globalConfig.Scheduler = settings.SchedulerConfiguration;
             globalConfig.Engine = settings.StateEngineServiceSettings;
             globalConfig.Configuration = settings.ConfigurationSettings;

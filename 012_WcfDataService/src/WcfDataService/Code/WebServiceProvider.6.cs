@@ -189,7 +189,7 @@ namespace WcfDataService.Code
 							// handed to the scheduler.
 							var scheduledExecutionPlans = GetProjectHolder(new ComponentToken(sessionId, project.Id)).Work
                                 .GetAllDocuments<ExecutionPlan>()
-                                .Where(plan => plan.Scheduled && plan.Scheduling.SheduleType != SheduleType.None)
+                                .Where(plan => plan.Scheduled && plan.Scheduling.SheduleType != SchedulingType.Off)
                                 .ToList<ExecutionPlan>();
                             SchedulerProvider.ScheduleExecutionPlan(
                                 new ComponentToken(sessionId, project.ProjectId),
@@ -463,7 +463,7 @@ namespace WcfDataService.Code
             // Deployment rights on the current project. Having no right at all also fails.
             if (storageType != EStorageContainerType.ProjectSchemaFile && storageType != EStorageContainerType.ProjectDashFile && storageType != EStorageContainerType.GeoDatabaseProjectFile)
             {
-                var right1 = user.GetRight(token.ProjectId.ToString());
+                var right1 = (ERight?)user.GetRight(token.ProjectId.ToString());
                 if (!right1.HasValue || right1.Value != ERight.Deployment)
                 {
                     throw new Exception($"The user has no rights to {right} the file");

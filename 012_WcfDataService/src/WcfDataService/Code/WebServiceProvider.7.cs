@@ -38,7 +38,7 @@ namespace WcfDataService.Code
             [EExecuteObject.Process] = ObjectType.Process,
             [EExecuteObject.Record] = ObjectType.Record,
             [EExecuteObject.Metric] = ObjectType.Metric,
-            [EExecuteObject.Dimension] = ObjectType.Dimension
+            [EExecuteObject.Dimension] = ObjectType.TranslationTable
         }.AsReadOnly();
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace WcfDataService.Code
 
                     if (documents.TryGetValue(documentId, out document) == false)
                     {
-                        document = DocumentProvider.LoadDocument(token, documentId, "");
+                        document = (DocumentBase)DocumentProvider.LoadDocument(token, documentId, "");
                         documents.Add(documentId, document);
                     }
 

@@ -35,9 +35,11 @@ using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.InsightDataBaseManager;
 using IxbeDor.Insight.Storage.ExternalData;
 using IxbeDor.Insight.Storage.Repository;
+using WcfDataService.Code.ImportExport;
 using WcfDataService.Code.Projects;
 using log4net;
 using log4net.Config;
+using DataProcessingSettings = IxbeDor.Insight.DataService.DataProcessingSettings;
 
 namespace WcfDataService.Code
 {
@@ -71,7 +73,7 @@ namespace WcfDataService.Code
             {
                 if (LoginService.LoadBalancingEnabled)
                 {
-                    LoadBalancerProvider = new LoadBalancerProvider(this);
+                    LoadBalancerProvider = new IxbeDor.Insight.DataService.Code.LoadBalancerProvider(this);
                     GlobalServiceProvider.RegisterService((LoadBalancerProvider as ICloudUpdater));
                 }
                 else
@@ -81,7 +83,7 @@ namespace WcfDataService.Code
             }
             else
             {
-                LoadBalancerProvider = new LoadBalancerProvider(this);
+                LoadBalancerProvider = new IxbeDor.Insight.DataService.Code.LoadBalancerProvider(this);
             }
 
             CommonDataProvider = new CommonDataProvider(this);
@@ -96,7 +98,7 @@ namespace WcfDataService.Code
 
             _schedulerProvider = new SchedulerProvider(this);
             _projectProvider = new ProjectProvider(this);
-            _publishProvider = new PublishProvider(this);
+            _publishProvider = new IxbeDor.Insight.DataService.Code.PublishProvider(this);
             DataLoadProvider = new DataLoadProvider(this);
             MaskedDimensionsProvider = new MaskedDimensionsProvider();
             SnapshotClient = new SnapshotClient(this, false);
@@ -410,7 +412,7 @@ namespace WcfDataService.Code
 
         #region Service (system) properties
 
-        public PublishProvider PublishProvider
+        public IxbeDor.Insight.DataService.Code.PublishProvider PublishProvider
         {
             get { return _publishProvider; }
             protected set
@@ -517,16 +519,16 @@ namespace WcfDataService.Code
             switch (reason)
             {
                 case CacheItemRemovedReason.DependencyChanged:
-                    Log($"Cache key: {key} has been removed. (DependencyChanged)", logLevel: ELogMessageType.Info);
+                    Log($"Cache key: {key} has been removed. (DependencyChanged)", null, ELogMessageType.Info);
                     break;
                 case CacheItemRemovedReason.Expired:
-                    Log($"Cache key: {key} has expired!", logLevel: ELogMessageType.Info);
+                    Log($"Cache key: {key} has expired!", null, ELogMessageType.Info);
                     break;
                 case CacheItemRemovedReason.Removed:
-                    Log($"Cache key: {key} has been removed.", logLevel: ELogMessageType.Info);
+                    Log($"Cache key: {key} has been removed.", null, ELogMessageType.Info);
                     break;
                 case CacheItemRemovedReason.Underused:
-                    Log($"Cache key: {key} has been removed to free system memory!", logLevel: ELogMessageType.Info);
+                    Log($"Cache key: {key} has been removed to free system memory!", null, ELogMessageType.Info);
                     break;
             }
         }

@@ -34,7 +34,7 @@ namespace WcfDataService.Code
 		protected bool _isInit = false;
 		private SchedulerProvider _schedulerProvider;
 		private ProjectProvider _projectProvider;
-		private PublishProvider _publishProvider;
+		private IxbeDor.Insight.DataService.Code.PublishProvider _publishProvider;
 		private DataLoadProvider _dataLoadProvider;
 		private DocumentProvider _documentProvider;
 

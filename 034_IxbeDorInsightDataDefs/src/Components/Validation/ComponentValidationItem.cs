@@ -23,6 +23,12 @@ namespace IxbeDor.Insight.DataDefs.Components.Validation
         [DataMember]
         public string ComponentTitle { get; set; }
 
+        /// <summary>
+        /// The folders of the component's view, joined with '\\'.
+        /// </summary>
+        [DataMember]
+        public string ComponentPath { get; set; }
+
         [DataMember]
         public List<string> ValidationMessages
         {

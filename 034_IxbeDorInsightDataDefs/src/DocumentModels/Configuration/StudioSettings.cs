@@ -22,5 +22,8 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Configuration
 
         [DataMember]
         public DocumentReferenceBase DataDbSource { get; set; }
+
+        [DataMember]
+        public ProjectSettings ProjectSettings { get; set; }
     }
 }
