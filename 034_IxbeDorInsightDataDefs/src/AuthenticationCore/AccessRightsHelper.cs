@@ -18,6 +18,11 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
             return right == ERight.All || (allowReadOnly && right == ERight.ReadOnly);
         }
 
+        public static bool CheckRight(this ERight right, bool allowReadOnly = true)
+        {
+            return CheckRight((ERight?)right, allowReadOnly);
+        }
+
         public static bool IsReadOnly(this ERight? right)
         {
             return right == ERight.ReadOnly;
