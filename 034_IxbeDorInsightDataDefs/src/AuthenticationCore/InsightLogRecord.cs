@@ -25,6 +25,20 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
             public static string PrintView = "PrintView";
             public static string PrintReport = "PrintReport";
             public static string ExportToExcel = "ExportToExcel";
+            public static string Export = "Export";
+            public static string ExportView = "ExportView";
+            public static string ExportReport = "ExportReport";
+            public static string ViewDisplayed = "ViewDisplayed";
+            public static string UserChangePassword = "UserChangePassword";
+            public static string ChangePasswordFail = "ChangePasswordFail";
+            public static string UserIsRejected = "UserIsRejected";
+            public static string UserIsAdmitted = "UserIsAdmitted";
+            public static string ChangeEvent = "ChangeEvent";
+            public static string NoAccessEvent = "NoAccessEvent";
+            public static string ProcessStart = "ProcessStart";
+            public static string ProcessOk = "ProcessOk";
+            public static string ProcessIndex = "ProcessIndex";
+            public static string ProcessError = "ProcessError";
         }
         //-------------------------------------------------------
         public InsightLogRecord()
@@ -32,6 +46,73 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
             // Stamped once, in local time, when the record is created. The field is readonly, so
             // the time cannot be changed later.
             _datetime = DateTime.Now;
+        }
+        //-------------------------------------------------------
+        public InsightLogRecord(User user, string eventType, ParametersDictionary parameters, bool isSuccess)
+            : this(user, eventType, string.Empty, string.Empty, parameters, isSuccess)
+        {
+        }
+        //-------------------------------------------------------
+        public InsightLogRecord(User user, string eventType, string projectId, string value, bool isSuccess)
+            : this(user, eventType, projectId, value, null, isSuccess)
+        {
+        }
+        //-------------------------------------------------------
+        public InsightLogRecord(User user, string eventType, string projectId, string value, bool isSuccess, ParametersDictionary parameters)
+            : this(user, eventType, projectId, value, parameters, isSuccess)
+        {
+        }
+        //-------------------------------------------------------
+        /// <summary>
+        /// A null user (a failed login or logout) leaves the user fields to the parameters: the
+        /// login as UserName and the user id the caller passed.
+        /// </summary>
+        public InsightLogRecord(User user, string eventType, string projectId, string value, ParametersDictionary parameters, bool isSuccess)
+            : this()
+        {
+            Event = eventType;
+            ProjectId = projectId ?? string.Empty;
+            Value = value ?? string.Empty;
+            IsSuccess = isSuccess;
+            if (parameters != null)
+            {
+                ApplicationType = parameters.ApplicationType;
+                SourceIP = parameters.UserHostAddress;
+                UserName = parameters.Login ?? string.Empty;
+                UserId = parameters.UserId;
+            }
+            if (user != null)
+            {
+                User = user;
+                UserId = user.ID;
+                TenantId = user.TenantId;
+            }
+        }
+        //-------------------------------------------------------
+        /// <summary>
+        /// For a login refused before any User object exists.
+        /// </summary>
+        public InsightLogRecord(string login, string userId, string eventType, EApplicationType applicationType, string value, string projectId, string tenantId, bool isSuccess)
+            : this()
+        {
+            UserName = login ?? string.Empty;
+            UserId = userId;
+            Event = eventType;
+            ApplicationType = applicationType;
+            Value = value ?? string.Empty;
+            ProjectId = projectId ?? string.Empty;
+            TenantId = tenantId;
+            IsSuccess = isSuccess;
+        }
+        //-------------------------------------------------------
+        public static InsightLogRecord Create(User user, string eventType, EApplicationType applicationType)
+        {
+            return new InsightLogRecord(user, eventType, new ParametersDictionary(applicationType), true);
+        }
+        //-------------------------------------------------------
+        public static InsightLogRecord Create(User user, string eventType, string projectId, string value, ParametersDictionary parameters, bool isSuccess)
+        {
+            return new InsightLogRecord(user, eventType, projectId, value, parameters, isSuccess);
         }
         //-------------------------------------------------------
         public DateTime Datetime
@@ -84,5 +165,9 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
             }
         }
         public EApplicationType ApplicationType { get; set; }
+        public string UserId { get; set; }
+        public string TenantId { get; set; }
+        public string SourceIP { get; set; }
+        public bool IsSuccess { get; set; }
     }
 }

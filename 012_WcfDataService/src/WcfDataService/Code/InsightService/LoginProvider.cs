@@ -105,7 +105,7 @@ namespace WcfDataService.Code.InsightService
 					var concurrentUserCount = _serviceProvider.LicenseProvider.GetConcurrentUserCount(parameters.ApplicationType).ToString();
 					var insightLogRecord = new InsightLogRecord(parameters.Login,
 						userId,
-						InsightLogRecord.EventType.UserRejected,
+						InsightLogRecord.EventType.UserIsRejected,
 						parameters.ApplicationType,
 						concurrentUserCount,
 						"",
