@@ -65,6 +65,10 @@ namespace Ixbedor.Insight.DocumentServiceClient
         }
         public bool GetDoNotUseCache() => throw new NotImplementedException();
         /// <summary>
+        /// Kept on the client; the service decides its own caching.
+        /// </summary>
+        public bool LoadBalancingEnabled { get; set; }
+        /// <summary>
         /// The save argument is not sent to the service.
         /// </summary>
         public void LoadAllDocumentIntoCache(bool save = false)

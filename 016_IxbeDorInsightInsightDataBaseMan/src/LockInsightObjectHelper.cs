@@ -12,7 +12,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager
     /// Base for per-type handlers; the category comes from the document access info of T, read once
     /// at construction.
     /// </summary>
-    public abstract class LockInsightObjectHelper<T> : IInsightObjectHelper where T : InsightObject
+    public abstract class LockInsightObjectHelper<T> : IInsightObjectHelper, IDocumentFilter where T : InsightObject
     {
         private readonly string _category;
 
@@ -25,6 +25,20 @@ namespace IxbeDor.Insight.InsightDataBaseManager
         #region IInsightObjectHelper Members
 
         public abstract List<T> GetAll(User user, InsightServiceCache cache);
+
+        /// <summary>
+        /// Keeps the documents the user may see, by the rules GetAll applies to what it reads;
+        /// for documents the caller read from a storage itself.
+        /// </summary>
+        internal virtual IEnumerable<T> FilterDocuments(User user, IEnumerable<T> documents)
+        {
+            return documents;
+        }
+
+        IEnumerable<InsightObject> IDocumentFilter.FilterDocuments(User user, IEnumerable<IIdentifiable> documents)
+        {
+            return FilterDocuments(user, documents.OfType<T>());
+        }
 
         public virtual List<T> ReadAllDocuments(InsightServiceCache cache)
         {

@@ -32,6 +32,12 @@ namespace IxbeDor.Insight.DataDefs
         bool IsDirectStorage { get; }
 
         /// <summary>
+        /// Whether other service instances share the database (high availability): documents
+        /// are then not kept in the cache.
+        /// </summary>
+        bool LoadBalancingEnabled { get; set; }
+
+        /// <summary>
         /// Gets the version.
         /// </summary>
         /// <returns></returns>

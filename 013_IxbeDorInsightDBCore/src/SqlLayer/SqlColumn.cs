@@ -41,12 +41,13 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 
 		#region .ctors
 
-		public SqlColumn(SqlTable table, string name, DbType type = DbType.Object, bool nullable = true)
+		public SqlColumn(SqlTable table, string name, DbType type = DbType.Object, bool nullable = true, bool quote = false)
 		{
 			Table = table;
 			Name = name;
 			Type = type;
 			IsNullable = nullable;
+			Quote = quote;
 		}
 
 		public SqlColumn(SqlTable table, string name, bool nullable)
@@ -105,6 +106,13 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 		/// Column DefaultValue.
 		/// </summary>
 		public ISqlExpression DefaultValue { get; }
+
+		/// <summary>
+		/// Asks for the name to be delimited (a reserved word such as User). The query templates
+		/// delimit every column name ({DELIMITER}{FIELD_NAME}{DELIMITER}), so GetSql needs no
+		/// extra step for it.
+		/// </summary>
+		public bool Quote { get; set; }
 
 		public string UdtType
 		{
@@ -168,7 +176,8 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 				Length = Length,
 				UdtType = UdtType,
 				SpecialType = SpecialType,
-				Comment = Comment
+				Comment = Comment,
+				Quote = Quote
 			};
 		}
 

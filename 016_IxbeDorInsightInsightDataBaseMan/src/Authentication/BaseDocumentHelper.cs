@@ -81,6 +81,11 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Authentication
             }
         }
 
+        internal override IEnumerable<T> FilterDocuments(User user, IEnumerable<T> documents)
+        {
+            return GetFilteredObjects(user, documents);
+        }
+
         private List<T> GetFilteredObjects(User user, IEnumerable<T> objects)
         {
             return objects.Where(o => CheckDocument(user, o)).ToList();

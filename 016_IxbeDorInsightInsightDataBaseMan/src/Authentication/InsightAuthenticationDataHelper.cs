@@ -329,6 +329,22 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Authentication
             return result.Count >= failedLoginAttempts;
         }
 
+        public static void Log(IDocumentStorage storage, string login, string ip, bool correct, string status)
+        {
+            using (var cache = new InsightServiceCache(storage))
+            {
+                Log(cache, login, ip, correct, status);
+            }
+        }
+
+        public static bool Allow(IDocumentStorage storage, string email, string ip)
+        {
+            using (var cache = new InsightServiceCache(storage))
+            {
+                return Allow(cache, email, ip);
+            }
+        }
+
         /// <summary>
         /// Writes the attempt, then may start a block; entries without an IP are never recorded.
         /// </summary>

@@ -11,6 +11,12 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Authentication
     /// </summary>
     public class RoleHelper : BaseDocumentHelper<Role>
     {
+        internal override IEnumerable<Role> FilterDocuments(User user, IEnumerable<Role> documents)
+        {
+            var res = base.FilterDocuments(user, documents);
+            return user.IsAdmin ? res : res.Where(role => user.MemberOf.Contains(role.Id));
+        }
+
         public override List<Role> GetAll(User user, InsightServiceCache cache)
         {
             var res = base.GetAll(user, cache);

@@ -93,6 +93,7 @@ namespace IxbeDor.Insight.Storage.Repository
 			: this(information, project, excludeFromCache)
 		{
 			this._doNotUseCache = loadBalancingEnabled;
+			this._loadBalancingEnabled = loadBalancingEnabled;
 			if (transaction != null)
 			{
 				BeginTransaction(transaction);
@@ -136,6 +137,21 @@ namespace IxbeDor.Insight.Storage.Repository
 		public bool GetDoNotUseCache()
 		{
 			return _doNotUseCache;
+		}
+
+		private bool _loadBalancingEnabled;
+
+		/// <summary>
+		/// Set after construction, it bypasses the cache the same way the constructor's flag does.
+		/// </summary>
+		public bool LoadBalancingEnabled
+		{
+			get { return _loadBalancingEnabled; }
+			set
+			{
+				_loadBalancingEnabled = value;
+				DoNotUseCache = value;
+			}
 		}
 
 		public bool UseAudit

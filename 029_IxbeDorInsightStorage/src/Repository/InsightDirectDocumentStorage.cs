@@ -22,7 +22,7 @@ namespace IxbeDor.Insight.Storage.Repository
     /// Routes categories that have their own insight object repository to that repository, and
     /// sends every other category to the general document store in the base class.
     /// </summary>
-    public class InsightDirectDocumentStorage : DirectDocumentStorage
+    public class InsightDirectDocumentStorage : DirectDocumentStorage, IAdminStorage
     {
         /// <summary>
         /// Set by BeginTransaction. All repository calls pass it on, so loads and saves take part
@@ -46,6 +46,20 @@ namespace IxbeDor.Insight.Storage.Repository
         {
             UseAudit = false;
         }
+
+        /// <summary>
+        /// The admin storage of one tenant; the builders stamp that tenant on what it saves.
+        /// </summary>
+        public InsightDirectDocumentStorage(ConnectionInformation information, bool loadBalancingEnabled, string tenantId)
+            : this(information, loadBalancingEnabled)
+        {
+            TenantId = tenantId;
+        }
+
+        /// <summary>
+        /// Empty for the single tenant (single-tenant mode and storages opened without a tenant).
+        /// </summary>
+        public string TenantId { get; } = string.Empty;
 
         #endregion
 

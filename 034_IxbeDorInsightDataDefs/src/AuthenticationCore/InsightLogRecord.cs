@@ -39,6 +39,30 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
             public static string ProcessOk = "ProcessOk";
             public static string ProcessIndex = "ProcessIndex";
             public static string ProcessError = "ProcessError";
+
+            // Methods that take an event as EventType get these string names through the
+            // implicit conversions below, and hand them back as strings.
+            private readonly string _name;
+
+            private EventType(string name)
+            {
+                _name = name;
+            }
+
+            public static implicit operator EventType(string name)
+            {
+                return new EventType(name);
+            }
+
+            public static implicit operator string(EventType eventType)
+            {
+                return eventType._name;
+            }
+
+            public override string ToString()
+            {
+                return _name;
+            }
         }
         //-------------------------------------------------------
         public InsightLogRecord()

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using IxbeDor.Insight.Common.TypeUtils;
+using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.DataProcessing;
@@ -22,11 +23,26 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings
 		    return GetAll(user, cache).FirstOrDefault();
 		}
 
-        /// <summary>
-        /// Returns the highest login count recorded in the Value field of Designer login events,
-        /// together with the time of that record.
-        /// </summary>
         public static int GetConcurrentUserCount(InsightServiceCache cache, out DateTime concurrentTime)
+        {
+            return GetConcurrentUserCount(cache.ConnectionInformation, EApplicationType.Studio, out concurrentTime);
+        }
+
+        public static int GetConcurrentUserCount(IDocumentStorage storage, out DateTime concurrentTime)
+        {
+            return GetConcurrentUserCount(storage.ConnectionInformation, EApplicationType.Studio, out concurrentTime);
+        }
+
+        public static int GetConcurrentUserCount(IDocumentStorage storage, EApplicationType applicationType, out DateTime concurrentTime)
+        {
+            return GetConcurrentUserCount(storage.ConnectionInformation, applicationType, out concurrentTime);
+        }
+
+        /// <summary>
+        /// Returns the highest login count recorded in the Value field of the application's login
+        /// events (Designer for the forms without one), together with the time of that record.
+        /// </summary>
+        public static int GetConcurrentUserCount(ConnectionInformation connection, EApplicationType applicationType, out DateTime concurrentTime)
         {
             var table = new SQLTable("INSIGHTLOG");
 
@@ -41,7 +57,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings
                     SQLOperator.And, valueColumn,
                     SQLOperator.IsNotNull,
                     SQLOperator.And, new SQLFunction("LENGTH", valueColumn), SQLOperator.Greater, new SQLConstant(0),
-                    SQLOperator.And, new SQLColumn(table, "ApplicationType"), SQLOperator.Equal, new SQLConstant(EApplicationType.Studio.ToString()));
+                    SQLOperator.And, new SQLColumn(table, "ApplicationType"), SQLOperator.Equal, new SQLConstant(applicationType.ToString()));
 
             var valueColumnAlias = new SQLObjectWithAlias(query, valueColumn);
             var dateTimeColumnAlias = new SQLObjectWithAlias(query, dateTimeColumn);
@@ -63,7 +79,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings
             concurrentTime = DateTime.Now;
             var maxLoggedPeopleCount = 0;
 
-            using (var reader = SQLQueryExecutor.ExecuteReader(cache.ConnectionInformation, newQuery))
+            using (var reader = SQLQueryExecutor.ExecuteReader(connection, newQuery))
             {
                 while (reader.Read())
                 {
@@ -103,10 +119,26 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings
             return result;
         }
 
+        public static int GetNamedUsersCount(IDocumentStorage storage)
+        {
+            return GetNamedUsers(storage.ConnectionInformation).Count(user => !user.IsRejected);
+        }
+
         public static int GetNamedUsersCount(InsightServiceCache cache)
         {
             // Rejected named users are not counted.
             return GetNamedUsers(cache.ConnectionInformation).Count(user => !user.IsRejected);
+        }
+
+        /// <summary>
+        /// The latest OpenView time of each project (null: never opened).
+        /// </summary>
+        public static Dictionary<Guid, DateTime?> GetProjectsAccessedTime(IDocumentStorage storage, List<Guid> projectIds)
+        {
+            using (var cache = new InsightServiceCache(storage))
+            {
+                return projectIds.Distinct().ToDictionary(id => id, id => GetProjectAccessedTime(cache, id));
+            }
         }
 
         /// <summary>
@@ -136,7 +168,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings
         /// Returns the newest audit date read within the given transaction, or null when AUDITDATA
         /// is empty.
         /// </summary>
-        public static DateTime? GetLastChangedTime(ConnectionInformation metaConnection, IDbTransaction transaction)
+        public static DateTime? GetLastChangedTime(ConnectionInformation metaConnection, IDbTransaction transaction = null)
         {
             var query = new Select("AUDITDATA");
             query.TopRecordsCount = 1;

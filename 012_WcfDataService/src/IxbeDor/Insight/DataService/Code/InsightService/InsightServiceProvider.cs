@@ -39,6 +39,7 @@ using WcfDataService;
 using WcfDataService.Code;
 using WcfDataService.Code.InsightService;
 using Microsoft.WindowsAzure.ServiceRuntime;
+using Role = IxbeDor.Insight.DataDefs.AuthenticationCore.Role;
 
 namespace IxbeDor.Insight.DataService.Code.InsightService
 {
