@@ -122,7 +122,14 @@ namespace IxbeDor.Insight.DataProcessing
 		[EnumMember]
 		Yes,
 		[EnumMember]
-		No
+		No,
+		// Names the service (012/035) reads
+		[EnumMember] Always,
+		[EnumMember] ForEachSeries,
+		[EnumMember] ForFirstSeries,
+		[EnumMember] Never,
+		[EnumMember] None,
+		[EnumMember] TranslationTable
 	}
 	#endregion
 
@@ -211,7 +218,17 @@ namespace IxbeDor.Insight.DataProcessing
 		[EnumMember]
 		ProcessStep,
 		[EnumMember]
-		ProcessTransition
+		ProcessTransition,
+		// Names the service (012/035) reads
+		[EnumMember] Boolean,
+		[EnumMember] Category,
+		[EnumMember] Column,
+		[EnumMember] DieId,
+		[EnumMember] Fov,
+		[EnumMember] Function,
+		[EnumMember] Guid,
+		[EnumMember] String,
+		[EnumMember] WaferId
 	}
 	#endregion
 }

@@ -7,6 +7,13 @@ namespace IxbeDor.Insight.DataProcessing
 	{
 		None,
 		Single,
-		MultiLevel
+		MultiLevel,
+		// Names the service (012/035) reads
+		Default,
+		Default1,
+		Default2,
+		Disabled,
+		Enabled,
+		Unconditional
 	}
 }

@@ -23,7 +23,7 @@ namespace IxbeDor.Insight.Common.TypeUtils
         /// <summary>
         /// The text shown for a value: its [Description], else its member name.
         /// </summary>
-        public static string GetEnumDisplayName(Enum value)
+        public static string GetEnumDisplayName(this Enum value)
         {
             return GetEnumDescription(value);
         }

@@ -13,6 +13,10 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		[EnumMember]
 		Steps,
 		[EnumMember]
-		InstancesWithSteps
+		InstancesWithSteps,
+		// Names the service (012/035) reads
+		[EnumMember] Default,
+		[EnumMember] NonStepSeries,
+		[EnumMember] StepSeries
 	}
 }

@@ -14,6 +14,17 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		[EnumMember] StdDev,
 		[EnumMember] Median,
 		[EnumMember] Percentile75,
-		[EnumMember] Percentile90
+		[EnumMember] Percentile90,
+		// Names the service (012/035) reads
+		[EnumMember] Both,
+		[EnumMember] BreakDownTime,
+		[EnumMember] MaintenanceTime,
+		[EnumMember] Mean,
+		[EnumMember] NoLaborCapacity,
+		[EnumMember] ProcessingTime,
+		[EnumMember] SampleCount,
+		[EnumMember] SetupTime,
+		[EnumMember] StandardDeviation,
+		[EnumMember] WaitingTime
 	}
 }

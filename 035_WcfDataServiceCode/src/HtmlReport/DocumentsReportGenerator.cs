@@ -110,7 +110,7 @@ namespace WcfDataService.Code.HtmlReport
 					// below pulls it. The OrderBy buffers all of them before any one is written.
 					IEnumerable<ReportInsightDocument> documents = category.GetDocuments(_session, _project);
 					writer.WriteStartElement("category");
-					writer.WriteAttributeString("name", category.CategoryName);
+					writer.WriteAttributeString("name", category.Category);
 					// The sort ignores case through ToLower. A document with a null name throws
 					// here and aborts the whole report, because per-document error handling does
 					// not cover this sort.

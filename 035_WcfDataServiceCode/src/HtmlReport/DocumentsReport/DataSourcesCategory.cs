@@ -13,7 +13,7 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport
         private const string ProviderItemName = "Provider";
         private const string ConnectionStringItemName = "Data Source";
 
-        public string CategoryName
+        public string Category
         {
             get { return "Data Sources"; }
         }

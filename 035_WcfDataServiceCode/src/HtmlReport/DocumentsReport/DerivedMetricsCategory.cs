@@ -20,7 +20,7 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport
 		/// <summary>
 		/// Название категории.
 		/// </summary>
-		public string CategoryName
+		public string Category
 		{
 			get { return "Derived metric"; }
 		}
@@ -44,7 +44,7 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport
 				AddDerivedMetricDocumentation(metricDocument, session, project, metric);
 				if (metric.ResultFormat != null)
 					metricDocument.Add("Format", metric.ResultFormat.Name);
-				DocumentationHelper.AddDimensionItems(metricDocument, session, project, metric, "Dimensions");
+				DocumentationHelper.AddDimensionItems(metricDocument, session, project, metric, "Dimensions", false);
 				DocumentationHelper.AddUsages(metricDocument, session, project, metric);
 			}
 			catch (Exception ex)
@@ -74,10 +74,9 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport
 				derivedMetric.Statement.Accept(visitor);
 				foreach (AnotherKPIOperand operand in visitor.Operands)
 				{
-					// Each reference keeps an empty value so that the item is still written
-					// because of its id. The id lets the stylesheet link to the referenced
-					// metric's own document.
-					referencesNode.Add(new ReportDocumentItem(string.Format("{0} (Metric)", operand.Metric.Document.Name), string.Empty, operand.Metric.Document.Id.ToString(), null));
+					// Each reference carries the metric's id, which lets the stylesheet link to
+					// the referenced metric's own document.
+					referencesNode.AddChildReference(string.Format("{0} (Metric)", operand.Metric.Document.Name), operand.Metric.Document.Id);
 				}
 				if (referencesNode.Items.Count > 0)
 					document.Items.Add(referencesNode);

@@ -12,7 +12,7 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport {
     /// Report category that produces one documentation entry per forecast metric in the project.
     /// </summary>
     internal class ForecastMetricsCategory : IReportCategory {
-        public string CategoryName {
+        public string Category {
             get { return "Forecast metric"; }
         }
 
@@ -53,7 +53,7 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport {
                 ReportDocumentItem item = document.Add("Regressors", string.Empty);
                 foreach (Regressor regressor in metric.Regressors) {
                     string msg = string.Format("Regressor: {0}; Lag count: {1}; Lag type: {2}; Lag width: {3}", regressor.Type, regressor.LagIntervalCount, DocumentationHelper.FormatTimeInterval(regressor.LagIntervalType), regressor.LagWidth);
-                    item.AddChild(new ReportDocumentItem(msg, string.Empty, null, null));
+                    item.AddChild(new ReportDocumentItem(msg, string.Empty, null));
                 }
             }
         }
@@ -100,7 +100,7 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport {
                 ReportDocumentItem item = document.Add("Layers", string.Empty);
                 foreach (HiddenLayer layer in metric.HiddenLayers) {
                     string msg = string.Format("{0} (Neurons count: {1})", layer.LayerKind, layer.NeuronsCount);
-                    item.AddChild(new ReportDocumentItem(msg, string.Empty, null, null));
+                    item.AddChild(new ReportDocumentItem(msg, string.Empty, null));
                 }
             }
         }

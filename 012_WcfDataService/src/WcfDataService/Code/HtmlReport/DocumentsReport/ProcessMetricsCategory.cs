@@ -44,7 +44,7 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport
                 }
                 // The time dimension id is written as it is, not resolved to a dimension name.
                 processMetricDocument.Add("strings.processMetricEditor.dateTimeField", metric.TimeDimensionId);
-                DocumentationHelper.AddDimensionItems(processMetricDocument, session, project, metric, "dimensions");
+                DocumentationHelper.AddDimensionItems(processMetricDocument, session, project, metric, "dimensions", false);
                 DocumentationHelper.AddUsages(processMetricDocument, session, project, metric);
             }
             catch (Exception e)
