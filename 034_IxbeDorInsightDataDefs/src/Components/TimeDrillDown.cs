@@ -22,6 +22,6 @@ namespace IxbeDor.Insight.DataDefs.Components
         }
 
         [DataMember, XmlAttribute]
-        public ETimeInterval TimeInterval { get; set; }
+        public ETimeInterval Frequency { get; set; }
     }
 }

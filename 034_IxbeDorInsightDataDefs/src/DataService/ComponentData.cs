@@ -60,6 +60,13 @@ namespace IxbeDor.Insight.DataDefs.DataService
         [DataMember]
         public ClusterResult ClusterResult { get; set; }
 
+        /// <summary>
+        /// Regression of the last series on the others (one per input, then the intercept); set
+        /// when the request asks for it.
+        /// </summary>
+        [DataMember]
+        public List<IxbeDor.Insight.Common.DataService.RegressionCoefficient> RegressionCoefficients { get; set; }
+
         public CalculationStatistics CalculationStatistics => _calculationStatistics;
     }
 }

@@ -41,6 +41,12 @@ namespace IxbeDor.Insight.DataDefs.Process
         public string FieldValue { get; set; }
 
         /// <summary>
+        /// Text shown for FieldValue (e.g. the name behind an id); may be empty.
+        /// </summary>
+        [DataMember, XmlAttribute]
+        public string FieldDisplayValue { get; set; }
+
+        /// <summary>
         /// The process run as this step.
         /// </summary>
         [DataMember]

@@ -29,7 +29,7 @@ namespace WcfDataService.Code
 				throw new ArgumentNullException(nameof(request));
 			}
 
-			LogRequestParameters(Log, request, item => item.ToLogString());
+			LogRequestParameters(Log, request, item => ToJsonLogString(item));
 
 			BaseDataDefinition componentDefinition = request.ComponentDefinition;
 
@@ -95,7 +95,7 @@ namespace WcfDataService.Code
 				}
 			}
 
-			ISet<Guid> seriesIds = this.DataProvider.GetSeriesIds(request).ToHashSet();
+			ISet<Guid> seriesIds = DataProvider.GetSeriesIds(request).ToHashSet();
 
 			// A series becomes a column if it is in the request, or if it is a filtered record
 			// series with aggregation; its position in SeriesFilters is passed on, and a missing
@@ -212,11 +212,11 @@ namespace WcfDataService.Code
 			else
 			{
 				// only total series
-				parameters.Series = columns.Where(item => !IsAggregatedColumn(item)).ToList().AsReadOnly();
+				parameters.Series = columns.Where(item => !IsRegularColumn(item)).ToList().AsReadOnly();
 
 				Dictionary<ColumnScopeDrillDown, FilterValue> columnDrillDowns =
 					columns
-						.Where(column => IsAggregatedColumn(column))
+						.Where(column => IsRegularColumn(column))
 						.Select(column =>
 						{
 							// convert column to scope drilldown
@@ -276,7 +276,7 @@ namespace WcfDataService.Code
 			}
 
 			// Sorting is computed before user filters are removed from the parameters.
-			parameters.Sorting = this.GetSortOptions(request, parameters, this.Project);
+			parameters.Sorting = GetSortOptions(request, parameters, this.Project);
 
 			parameters.FilterUserFilters(this.Project);
 

@@ -30,7 +30,7 @@ namespace WcfDataService.Code
             // or built.
             if (configuration == null) { throw new ArgumentNullException(nameof(configuration)); }
 
-            LogRequestParameters(Log, configuration, c => c.GetLogString());
+            LogRequestParameters(Log, configuration, c => ToJsonLogString(c));
 
             BaseDataDefinition component = configuration.ComponentDefinition;
             ObjectId componentId = configuration.Process.ObjectId();

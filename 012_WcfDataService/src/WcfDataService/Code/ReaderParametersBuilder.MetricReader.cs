@@ -28,7 +28,7 @@ namespace WcfDataService.Code
                 throw new ArgumentNullException(nameof(request));
             }
 
-            LogRequestParameters(this.Log, request, item => item.ToLogString());
+            LogRequestParameters(this.Log, request, item => ToJsonLogString(item));
 
             // Passing true asks for metric-specific setup; a null result means nothing can be
             // read, so the method returns null before any series work.
@@ -40,7 +40,7 @@ namespace WcfDataService.Code
             }
 
             var definition = request.ComponentDefinition;
-            var applyGlobalFilter = this.ShouldApplyGlobalFilters(request, definition);
+            var applyGlobalFilter = ShouldApplyGlobalFilters(request, definition);
 
             // With drillDownToRecords every series in the definition is read unfiltered; otherwise
             // only the series named by request.SeriesFilters are read, each with its own filter.
@@ -117,7 +117,7 @@ namespace WcfDataService.Code
 
             // Drill-downs keep the request's order; ids that cannot be resolved are skipped.
             var drilldowns = translationValues
-                .Select(a => new { a, drilldown = this.GetDrillDown(this.Project, a.id, definition, columns, a.translation.Value) })
+                .Select(a => new { a, drilldown = GetDrillDown(this.Project, a.id, definition, columns, a.translation.Value) })
                 .Where(a => a.drilldown != null)
                 .Select(a => Pair.Create(a.a.id, a.drilldown))
                 .ToOrderedDictionary();
@@ -133,7 +133,7 @@ namespace WcfDataService.Code
                 parameters.ObjectId = ((ReaderColumn)parameters.Series[0]).Translation.ObjectId;
             }
 
-            parameters.Sorting = this.GetSortOptions(request, parameters, this.Project);
+            parameters.Sorting = GetSortOptions(request, parameters, this.Project);
 
             //// Set Filters
             if (applyGlobalFilter || !parameters.DrillDowns.Any())
@@ -141,7 +141,7 @@ namespace WcfDataService.Code
                 // Reuses a drill-down resolved above when possible, otherwise resolves it without
                 // a translation.
                 var getDrillDown = Lambda.Func<string, ColumnDrillDown>(id =>
-                    drilldowns.GetValueOrDefault(id) ?? this.GetDrillDown(this.Project, id, definition, columns));
+                    drilldowns.GetValueOrDefault(id) ?? GetDrillDown(this.Project, id, definition, columns));
 
                 Func<Guid, ColumnAggregation> getColumn =
                     seriesId =>
@@ -159,7 +159,7 @@ namespace WcfDataService.Code
 
                 var isAllSeriesNotMandatory = parameters.IsAllSeriesNotMandatory();
 
-                parameters.DrillDownFilter = this.GetDrillDownFilter(definition, getDrillDown, getSeriesAggregation, isAllSeriesNotMandatory, this.Log);
+                parameters.DrillDownFilter = GetDrillDownFilter(definition, getDrillDown, getSeriesAggregation, isAllSeriesNotMandatory, this.Log);
             }
 
             // The component's filter item is applied only to the first drill-down, and only when

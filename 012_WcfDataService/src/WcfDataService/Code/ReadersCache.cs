@@ -9,6 +9,7 @@ using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataService;
 using log4net;
+using DataProcessingSettings = IxbeDor.Insight.DataProcessing.DataProcessingSettings;
 
 namespace WcfDataService.Code
 {
@@ -541,7 +542,7 @@ namespace WcfDataService.Code
             // when its document set shares at least one id with the list. Entries {A,B} and {C}
             // with documents [B] lose only the first.
             var all = documents == null || !(documents.Any());
-            Func<CacheKey, bool> predicate = item => item.Parameters.ProjectId == projectId &&
+            Func<CacheKey, bool> predicate = item => item.Parameters.SourceId.ProjectId == projectId &&
                 (all || item.Documents.Overlaps(documents));
             // Produces for example "Project <id> changed (All document(s))" or "(3 document(s))",
             // counting the ids as passed, duplicates included.

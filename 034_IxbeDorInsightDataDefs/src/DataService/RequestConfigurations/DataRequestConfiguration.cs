@@ -107,6 +107,12 @@ namespace IxbeDor.Insight.DataDefs.DataService.RequestConfigurations
         public bool CalculateRegression { get; set; }
 
         /// <summary>
+        /// Longest lag the regression searches between the input series and the output.
+        /// </summary>
+        [DataMember]
+        public IxbeDor.Insight.Common.TypeUtils.ETimeInterval MaxLag { get; set; }
+
+        /// <summary>
         /// The period driver's items (a period driver component's request).
         /// </summary>
         [DataMember]

@@ -71,7 +71,7 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport
 			}
 			foreach (var queryDescriptionPart in queryDescription.PartDescriptions)
 			{
-				document.AddQueryValue("query", queryDescriptionPart.Query);
+				document.AddQueryValue("query", queryDescriptionPart.QueryStr);
 			}
 		}
 

@@ -198,7 +198,7 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport
        /// Lists referenced items by name without loading them. The heading item is created lazily,
        /// so an empty list adds nothing.
        /// </summary>
-       private void AddStepDocuments(ReportInsightDocument stepDocument, Session session, ProjectStorageHolder project,string name, IEnumerable<ExecutionStepDocumentReference> documents)
+       private void AddStepDocuments(ReportInsightDocument stepDocument, Session session, ProjectStorageHolder project,string name, IEnumerable<Tuple<Guid, string>> documents)
         {
             ReportDocumentItem root=null;
             foreach (var document in documents)
@@ -206,7 +206,7 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport
                 if (root == null)
                     root = stepDocument.Add(name, string.Empty);
 
-                root.AddChild(new ReportDocumentItem(document.Name, string.Empty, null));
+                root.AddChild(new ReportDocumentItem(document.Item2, string.Empty, null));
             }
         }
 
@@ -214,7 +214,7 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport
         /// Only references that still load from the project are listed; unresolved ones are
         /// dropped, and the heading appears only once something resolves.
         /// </summary>
-        private void AddStepDocumentReferences(ReportInsightDocument stepDocument, Session session, ProjectStorageHolder project,string name, IEnumerable<ExecutionStepDocumentReference> documents)
+        private void AddStepDocumentReferences(ReportInsightDocument stepDocument, Session session, ProjectStorageHolder project,string name, IEnumerable<ExecutionStepItem> documents)
         {
             ReportInsightDocument root=null;
             foreach (var document in documents)
