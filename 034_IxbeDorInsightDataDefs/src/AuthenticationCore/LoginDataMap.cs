@@ -21,6 +21,13 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         public SerializableDictionary<Filter, List<string>> Map { get; set; } = new SerializableDictionary<Filter, List<string>>();
 
         /// <summary>
+        /// The user's SAP logon ticket (MYSAPSSO2 cookie), passed on to SAP BW queries; null when
+        /// the user did not log in through SAP SSO.
+        /// </summary>
+        [DataMember]
+        public string SAPSSO2Ticket { get; set; }
+
+        /// <summary>
         /// The stored value list of the filter with this id (changes to it change the map); an
         /// empty list when the map has no such filter.
         /// </summary>

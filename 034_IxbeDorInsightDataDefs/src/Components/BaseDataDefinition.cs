@@ -111,6 +111,12 @@ namespace IxbeDor.Insight.DataDefs.Components
         [DataMember]
         public bool DisplayAllRecordsOnLatestLevel { get; set; }
 
+        /// <summary>
+        /// Whether the component's series may be read with one combined query.
+        /// </summary>
+        [DataMember]
+        public EQueryOptimizationMode QueryOptimizationMode { get; set; }
+
         [DataMember]
         public bool ShowUndefinedBreakdown { get; set; }
 

@@ -123,5 +123,11 @@ namespace IxbeDor.Insight.DataDefs.Components
 			get { return _groupCells; }
 			set { _groupCells = value; }
 		}
+
+		/// <summary>
+		/// Dimension values the series is limited to.
+		/// </summary>
+		[DataMember]
+		public DataService.DimensionFilter DimensionFilter { get; set; } = new DataService.DimensionFilter();
 	}
 }

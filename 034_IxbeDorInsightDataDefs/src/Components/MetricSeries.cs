@@ -35,12 +35,6 @@ namespace IxbeDor.Insight.DataDefs.Components
         public DocumentReferenceBase Metric { get; set; }
 
         /// <summary>
-        /// Dimension values the series' metric is limited to.
-        /// </summary>
-        [DataMember]
-        public DimensionFilter DimensionFilter { get; set; } = new DimensionFilter();
-
-        /// <summary>
         /// Names of the driver groups whose filters the series follows.
         /// </summary>
         [DataMember]

@@ -191,6 +191,19 @@ namespace IxbeDor.Insight.DataDefs.Components
         /// </summary>
         public Guid MetricId => Metric.Id();
 
+        /// <summary>
+        /// Custom calendar (admin calendar object) the component's time intervals follow; null for
+        /// the ordinary calendar.
+        /// </summary>
+        [DataMember]
+        public DocumentReference<IxbeDor.Insight.DataDefs.AuthenticationCore.CalendarObject> Calendar { get; set; }
+
+        /// <summary>
+        /// How records are matched to the time interval (by start, end or overlap).
+        /// </summary>
+        [DataMember]
+        public EIntervalMatching IntervalMatching { get; set; }
+
         [DataMember]
         [DisplayName("To current time")]
         public bool ToCurrentDate

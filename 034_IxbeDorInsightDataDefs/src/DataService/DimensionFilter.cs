@@ -16,6 +16,7 @@ namespace IxbeDor.Insight.DataDefs.DataService
         private List<DimensionFilterValues> _parameterValues = new List<DimensionFilterValues>();
         private List<DimensionFilterValues> _dimensionConditions = new List<DimensionFilterValues>();
         private EntityFilter _entityFilter = new EntityFilter();
+        private List<RequestConfigurations.ProcessConfiguration> _processFilters = new List<RequestConfigurations.ProcessConfiguration>();
 
         public DimensionFilter()
         {
@@ -32,6 +33,7 @@ namespace IxbeDor.Insight.DataDefs.DataService
                 _parameterValues.AddRange(source.ParameterValues);
                 _dimensionConditions.AddRange(source.DimensionConditions);
                 _entityFilter = EntityFilter.Merge(source.EntityFilter, null);
+                _processFilters.AddRange(source.ProcessFilters);
             }
         }
 
@@ -57,6 +59,16 @@ namespace IxbeDor.Insight.DataDefs.DataService
         }
 
         /// <summary>
+        /// Processes whose instances limit the request (only data of matching instances is read).
+        /// </summary>
+        [DataMember]
+        public List<RequestConfigurations.ProcessConfiguration> ProcessFilters
+        {
+            get { return _processFilters; }
+            set { _processFilters = value ?? new List<RequestConfigurations.ProcessConfiguration>(); }
+        }
+
+        /// <summary>
         /// The first filter's values with the second's added; for a dimension both filter, the
         /// second's values are used.
         /// </summary>
@@ -79,6 +91,7 @@ namespace IxbeDor.Insight.DataDefs.DataService
                 result.ParameterValues = MergeValues(result.ParameterValues, second.ParameterValues);
                 result.DimensionConditions = MergeValues(result.DimensionConditions, second.DimensionConditions);
                 result.EntityFilter = EntityFilter.Merge(result.EntityFilter, second.EntityFilter);
+                result.ProcessFilters.AddRange(second.ProcessFilters.Except(result.ProcessFilters));
             }
             return result;
         }

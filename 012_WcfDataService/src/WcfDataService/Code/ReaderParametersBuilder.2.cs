@@ -176,7 +176,7 @@ namespace WcfDataService.Code
 				// we have all other series on upper levels
 
 				// common "display all records"
-				bool displayAllRecords = componentDefinition.DisplayAllRecordsOnLatestLevel || request.DisplayAllRecordsOnLatestLevel;
+				bool displayAllRecords = componentDefinition.DisplayAllRecordsOnLatestLevel || request.DisplayRecords;
 
 				// find a lowest level with series
 				List<RecordSeries> recordSeriesList = componentDefinition.Series.OfType<RecordSeries>()
