@@ -13,19 +13,5 @@ namespace IxbeDor.Insight.DataDefs.Components
     [Serializable]
     public class ViewHolder : Component
     {
-        /// <summary>
-        /// What the holder shows: one of its views, a dashboard, or a web page.
-        /// </summary>
-        [DataMember]
-        public EViewHolderContent ViewHolderContent { get; set; }
-
-        [DataMember]
-        public string Url { get; set; }
-
-        /// <summary>
-        /// The views the holder can show (serialized as Views/ViewItem/View).
-        /// </summary>
-        [DataMember]
-        public List<ViewItem> Views { get; set; } = new List<ViewItem>();
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
@@ -118,12 +117,6 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
 
         [DataMember]
         public bool AutoDrillDown { get; set; }
-
-        /// <summary>
-        /// What the component does when the user clicks it (drill down, filter, open a view ...).
-        /// </summary>
-        [DataMember]
-        public List<ActionDefinition> Actions { get; set; } = new List<ActionDefinition>();
 
         private ComponentCoordinates _coordinates = new ComponentCoordinates();
 
