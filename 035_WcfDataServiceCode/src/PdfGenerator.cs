@@ -1624,7 +1624,7 @@ namespace WcfDataService.Code
                     if (field != null)
                     {
                         CellData cell = null;
-                        if (imageComponent.LoadFromServer)
+                        if (imageComponent.LoadingFromServer)
                         {
                             var data = LoadRecordData(field, recordDocument.Id, project);
                             if (data.DataRows.Count > 0 && data.DataRows[0].Cells.Count > 0)

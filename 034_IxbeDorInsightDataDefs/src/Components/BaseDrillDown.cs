@@ -14,7 +14,9 @@ namespace IxbeDor.Insight.DataDefs.Components
     [KnownType(typeof(DimensionDrillDown))]
     [KnownType(typeof(TimeDrillDown))]
     [KnownType(typeof(SeriesDrillDown))]
+    [KnownType(typeof(MetricNameDrillDown))]
     [XmlInclude(typeof(DimensionDrillDown))]
+    [XmlInclude(typeof(MetricNameDrillDown))]
     [XmlInclude(typeof(TimeDrillDown))]
     [XmlInclude(typeof(SeriesDrillDown))]
     public abstract class BaseDrillDown
@@ -40,6 +42,14 @@ namespace IxbeDor.Insight.DataDefs.Components
 
         [DataMember]
         public SortParameter SortParameter { get; set; }
+
+        /// <summary>
+        /// A grid shows the drill-down across its columns (chart dimension "Dimension1").
+        /// </summary>
+        public bool IsHorizontal()
+        {
+            return ChartDimensionId == "Dimension1";
+        }
 
         public override string ToString()
         {

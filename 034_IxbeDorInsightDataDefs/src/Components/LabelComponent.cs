@@ -34,5 +34,36 @@ namespace IxbeDor.Insight.DataDefs.Components
             set { _templateComponents = value ?? new List<Component>(); }
         }
 
+        private List<LabelFilter> _labelFilters = new List<LabelFilter>();
+
+        /// <summary>
+        /// Placeholders showing the filter values of a dimension; never null.
+        /// </summary>
+        [DataMember]
+        [Browsable(false)]
+        public List<LabelFilter> LabelFilters
+        {
+            get { return _labelFilters ?? (_labelFilters = new List<LabelFilter>()); }
+            set { _labelFilters = value; }
+        }
+
+        private List<LabelTimeFilter> _labelTimeFilters = new List<LabelTimeFilter>();
+
+        /// <summary>
+        /// Placeholders showing the start or end of the filtered time; never null.
+        /// </summary>
+        [DataMember]
+        [Browsable(false)]
+        public List<LabelTimeFilter> LabelTimeFilters
+        {
+            get { return _labelTimeFilters ?? (_labelTimeFilters = new List<LabelTimeFilter>()); }
+            set { _labelTimeFilters = value; }
+        }
+
+        /// <summary>
+        /// Name of the date time format the label's dates are shown in.
+        /// </summary>
+        [DataMember]
+        public string DateTimeFormat { get; set; }
     }
 }

@@ -56,6 +56,12 @@ namespace IxbeDor.Insight.DataDefs.Components
         [DataMember]
         public bool HideTotalInRow { get; set; }
 
+        /// <summary>
+        /// A grid shows a total column for the series.
+        /// </summary>
+        [DataMember]
+        public bool ShowTotalColumn { get; set; }
+
         public List<FilterGroup> GetAffectedDriverGroups(Guid parentId, IEnumerable<IDriverGroup> driverGroups)
         {
             return _affectedDriverGroups.Select(group => FilterGroupHelper.GetFilterGroup(group, parentId, driverGroups)).ToList();

@@ -13,5 +13,16 @@ namespace IxbeDor.Insight.DataDefs.Components
     [Serializable]
     public class ParameterDriver : Component
     {
+        /// <summary>
+        /// The calculation parameter the driver sets.
+        /// </summary>
+        [DataMember]
+        public DocumentReference<CalculationParameters.Parameter> Parameter { get; set; }
+
+        /// <summary>
+        /// The parameter's value chosen on the driver.
+        /// </summary>
+        [DataMember]
+        public double ParameterValue { get; set; }
     }
 }

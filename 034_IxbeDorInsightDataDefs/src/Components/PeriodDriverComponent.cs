@@ -13,5 +13,16 @@ namespace IxbeDor.Insight.DataDefs.Components
     [Serializable]
     public class PeriodDriverComponent : Component
     {
+        private List<PeriodItem> _periodItems = new List<PeriodItem>();
+
+        /// <summary>
+        /// The periods the driver offers; never null.
+        /// </summary>
+        [DataMember]
+        public List<PeriodItem> PeriodItems
+        {
+            get { return _periodItems ?? (_periodItems = new List<PeriodItem>()); }
+            set { _periodItems = value; }
+        }
     }
 }

@@ -13,5 +13,22 @@ namespace IxbeDor.Insight.DataDefs.Components
     [Serializable]
     public class SparkSettings
     {
+        /// <summary>
+        /// Drill-down (time dimension) the spark line runs along.
+        /// </summary>
+        [DataMember]
+        public string DrillDownId { get; set; }
+
+        private SparkTimeSettings _sparkTimeSettings = new SparkTimeSettings();
+
+        /// <summary>
+        /// Time span of the spark line; never null.
+        /// </summary>
+        [DataMember]
+        public SparkTimeSettings SparkTimeSettings
+        {
+            get { return _sparkTimeSettings ?? (_sparkTimeSettings = new SparkTimeSettings()); }
+            set { _sparkTimeSettings = value; }
+        }
     }
 }

@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DataDefs.Reports;
 
 namespace IxbeDor.Insight.DataDefs.Components.Appearances
 {
@@ -56,6 +59,14 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
     [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.PolarChartScatterAppearance))]
     [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ProcessControlAppearance))]
     [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ProcessControlAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.EntityDriverAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.EntityDriverAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.GlobalFiltersAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.GlobalFiltersAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.LabelAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.LabelAppearance))]
+    [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.MetricGridAppearance))]
+    [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.MetricGridAppearance))]
     [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ProcessGridAppearance))]
     [KnownType(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ProcessGridAppearance))]
     [XmlInclude(typeof(IxbeDor.Insight.DataDefs.Components.Appearances.ProcessTrellisAppearance))]
@@ -309,6 +320,50 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         {
             get { return _headerButtonsVisibility ?? (_headerButtonsVisibility = new HeaderButtonsVisibility()); }
             set { _headerButtonsVisibility = value; }
+        }
+
+        private bool _isVisible = true;
+
+        /// <summary>
+        /// The component is shown on its view (and printed); true by default.
+        /// </summary>
+        [DataMember]
+        public bool IsVisible
+        {
+            get { return _isVisible; }
+            set { _isVisible = value; }
+        }
+
+        private List<ActionDefinition> _actions = new List<ActionDefinition>();
+
+        /// <summary>
+        /// What the component does on its events (click, value change ...); never null.
+        /// </summary>
+        [DataMember]
+        public List<ActionDefinition> Actions
+        {
+            get { return _actions ?? (_actions = new List<ActionDefinition>()); }
+            set { _actions = value; }
+        }
+
+        private GridPrintSettings _gridPrintSettings = new GridPrintSettings();
+
+        /// <summary>
+        /// How the component's grid is printed or exported; never null.
+        /// </summary>
+        [DataMember]
+        public GridPrintSettings GridPrintSettings
+        {
+            get { return _gridPrintSettings ?? (_gridPrintSettings = new GridPrintSettings()); }
+            set { _gridPrintSettings = value; }
+        }
+
+        /// <summary>
+        /// The first action defined for the event, or null.
+        /// </summary>
+        public ActionDefinition GetActionDefinition(EEventType eventType)
+        {
+            return Actions.FirstOrDefault(action => action != null && action.EventType == eventType);
         }
     }
 }

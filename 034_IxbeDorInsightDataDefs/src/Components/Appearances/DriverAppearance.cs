@@ -23,5 +23,32 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         /// </summary>
         [DataMember]
         public string NoSelectionText { get; set; }
+
+        [DataMember]
+        public EDriverDisplayMode DisplayMode { get; set; }
+
+        private SimpleModeSettings _simpleModeSettings = new SimpleModeSettings();
+
+        /// <summary>
+        /// Menu settings of the simple mode; never null.
+        /// </summary>
+        [DataMember]
+        public SimpleModeSettings SimpleModeSettings
+        {
+            get { return _simpleModeSettings ?? (_simpleModeSettings = new SimpleModeSettings()); }
+            set { _simpleModeSettings = value; }
+        }
+
+        /// <summary>
+        /// Which interval (first, last ...) the driver selects by default.
+        /// </summary>
+        [DataMember]
+        public EDefaultIntervalType DefaultIntervalType { get; set; }
+
+        /// <summary>
+        /// Name of the user property whose value is the driver's default value.
+        /// </summary>
+        [DataMember]
+        public string DefaultValueUserFilter { get; set; }
     }
 }

@@ -12,5 +12,40 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
     [Serializable]
     public class GridAppearance : BaseComponentAppearance
     {
+        /// <summary>
+        /// Appearance of the dimension (row caption) column.
+        /// </summary>
+        [DataMember]
+        public SeriesAppearance DimensionSeriesAppearance { get; set; }
+
+        /// <summary>
+        /// Links are exported as their text rather than as hyperlinks.
+        /// </summary>
+        [DataMember]
+        public bool ExportUrlAsText { get; set; }
+
+        [DataMember]
+        public EGridlines GridLines { get; set; }
+
+        [DataMember]
+        public bool IsShowTotalColumns { get; set; }
+
+        private bool _showHeaders = true;
+
+        [DataMember]
+        public bool ShowHeaders
+        {
+            get { return _showHeaders; }
+            set { _showHeaders = value; }
+        }
+
+        [DataMember]
+        public string TotalCellsStyleName { get; set; }
+
+        /// <summary>
+        /// The total row is shown above the data rows.
+        /// </summary>
+        [DataMember]
+        public bool TotalOnTop { get; set; }
     }
 }

@@ -12,5 +12,19 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
     [Serializable]
     public class SimpleModeSettings
     {
+        private MenuStyle _menuItemsStyle = new MenuStyle();
+
+        /// <summary>
+        /// Styles of the menu items; never null.
+        /// </summary>
+        [DataMember]
+        public MenuStyle MenuItemsStyle
+        {
+            get { return _menuItemsStyle ?? (_menuItemsStyle = new MenuStyle()); }
+            set { _menuItemsStyle = value; }
+        }
+
+        [DataMember]
+        public ESingleSelectionMenuOrientation MenuOrientation { get; set; }
     }
 }
