@@ -58,6 +58,12 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
 			set { _value = value; }
 		}
 
+        /// <summary>
+        /// The value as shown to the user (formatted).
+        /// </summary>
+        [DataMember]
+        public string Representation { get; set; }
+
         [DataMember]
         public Guid FilterId
         {

@@ -209,6 +209,12 @@ namespace IxbeDor.Insight.DataDefs.Alerts
 			set { _sendRecordData = value; }
 		}
 
+		/// <summary>
+		/// User properties (access filters) the alert's data is read with.
+		/// </summary>
+		[DataMember]
+		public AuthenticationCore.LoginDataMap UserProperties { get; set; }
+
         /// <summary>
         /// Each subclass defines its own type and category.
         /// </summary>

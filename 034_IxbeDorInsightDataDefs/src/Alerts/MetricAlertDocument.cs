@@ -47,6 +47,12 @@ namespace IxbeDor.Insight.DataDefs.Alerts
         [DataMember]
         public string BrokenId { get; set; }
 
+        /// <summary>
+        /// The alert checks the last complete interval instead of the current one.
+        /// </summary>
+        [DataMember]
+        public bool UsePreviousInterval { get; set; }
+
         public override EAlertType AlertType
         {
             get { return EAlertType.Metric; }

@@ -23,6 +23,12 @@ namespace IxbeDor.Insight.DataDefs.Alerts
         [DataMember]
         public List<string> SameFields { get; set; } = new List<string>();
 
+        /// <summary>
+        /// Conditions on the record's fields a record must meet to raise the alert.
+        /// </summary>
+        [DataMember]
+        public List<FieldCondition> Conditions { get; set; } = new List<FieldCondition>();
+
         public override EAlertType AlertType
         {
             get { return EAlertType.Record; }

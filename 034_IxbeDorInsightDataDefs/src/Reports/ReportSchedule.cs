@@ -80,5 +80,11 @@ namespace IxbeDor.Insight.DataDefs.Reports
 
         [DataMember]
         public GridPrintSettings GridPrintSettings { get; set; } = new GridPrintSettings();
+
+        /// <summary>
+        /// Records an advanced report is split and addressed by.
+        /// </summary>
+        [DataMember]
+        public AdvancedDistribution AdvancedDistribution { get; set; } = new AdvancedDistribution();
     }
 }

@@ -32,7 +32,7 @@ namespace WcfDataService.Code.AlertsDistribution.Code
       _record = Project.Work.LoadDocument<RecordDocument>(aDocument.RecordId);
       // Only conditions with a set operator appear in the alert text; each renders as "path
       // operator v1,v2", joined by ", ".
-      _alertCondition = String.Join(", ", RecordAlertDocument.Conditions.Where(condition => condition.OperatorType != EFilterOperatorType.NotSet).
+      _alertCondition = String.Join(", ", RecordAlertDocument.Conditions.Where(condition => condition.OperatorType != EFilterType.Unknown).
                                                                          Select(condition => String.Format("{0} {1} {2}", condition.FieldPath, EnumHelper.GetEnumDescription(condition.OperatorType),
                                                                                                                            String.Join(",", condition.Values))));
       _component = new Component();
