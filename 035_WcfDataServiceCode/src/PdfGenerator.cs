@@ -53,7 +53,7 @@ namespace WcfDataService.Code
         private readonly Report _report;
         private readonly LoginDataMap _userProperties;
         private readonly Guid _bookmarkId;
-        private readonly SnapshotClient _snapshotClient = new SnapshotClient();
+        private readonly SnapshotClient _snapshotClient = new SnapshotClient(WebServiceProvider.Instance);
         private Rect _pageRect;
         private readonly static ILog Logger = LogManager.GetLogger(typeof(PdfGenerator));
 
@@ -311,7 +311,7 @@ namespace WcfDataService.Code
         public static Page CreatePage(dbAutoTrack.PDFWriter.Document document, Report report, ViewComponent viewComponent, 
             SessionDocuments sessionDocuments, out float headerHeight, out float footerHeight, bool firstPage = false)
         {
-            var size = GetPageSize(report.Settings.PageSize, report.Settings.PageOrientation);
+            var size = GetPageSize((PageSize)report.Settings.PageSize, (PageOrientation)report.Settings.PageOrientation);
 
             var page = new Page((float)size.X, (float) size.Y);
             var viewStyle = sessionDocuments.Theme.GetCurrentOrDefaultStyle<TextStyle>(viewComponent.Appearance.ComponentStyleName, "View style");
@@ -1472,8 +1472,8 @@ namespace WcfDataService.Code
             // rect grows by one thickness.
             page.Graphics.DrawRectangle((float)(componentRect.X - borderStyle.Thickness / 2), 
                 (float)(componentRect.Y - borderStyle.Thickness / 2),
-                (float)componentRect.Width + borderStyle.Thickness,
-                (float)componentRect.Height + borderStyle.Thickness, 
+                (float)(componentRect.Width + borderStyle.Thickness),
+                (float)(componentRect.Height + borderStyle.Thickness), 
                 (float)borderStyle.Thickness, LineStyle.Solid, 
                 rgbColor, null, GraphicsMode.Stroke);
         }

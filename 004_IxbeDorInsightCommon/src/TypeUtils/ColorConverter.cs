@@ -36,7 +36,7 @@ namespace IxbeDor.Insight.Common.TypeUtils
             return GetHtmlColor(color);
         }
 
-        public static string GetHtmlColor(Color color)
+        public static string GetHtmlColor(this Color color)
         {
             // Alpha becomes a 0-to-1 fraction in invariant culture; for example A = 255 gives "1"
             // and A = 0 gives "0".
@@ -44,7 +44,7 @@ namespace IxbeDor.Insight.Common.TypeUtils
         }
 
         #region Convert string (#FFffff, Red etc) to Media.Color
-        public static Color GetColor(string color)
+        public static Color GetColor(this string color)
         {
             var parsedRGBA = FromRGBA(color);
             

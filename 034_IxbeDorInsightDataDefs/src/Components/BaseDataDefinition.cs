@@ -169,9 +169,9 @@ namespace IxbeDor.Insight.DataDefs.Components
         public bool UseParallelGroupingOnNode { get; set; }
 
         [XmlIgnore]
-        public IEnumerable<BaseSeries> SeriesInUse
+        public List<BaseSeries> SeriesInUse
         {
-            get { return _series.Where(series => series.InUse); }
+            get { return _series.Where(series => series.InUse).ToList(); }
         }
 
         [XmlIgnore]
