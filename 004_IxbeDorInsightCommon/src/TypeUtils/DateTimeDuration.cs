@@ -76,6 +76,11 @@ namespace IxbeDor.Insight.Common.TypeUtils
             return date.AddInterval(duration.IntervalType, duration.IntervalCount);
         }
 
+        public static DateTime operator +(DateTimeDuration duration, DateTime date)
+        {
+            return date + duration;
+        }
+
         /// <summary>
         /// The date moved back by the duration along the calendar.
         /// </summary>

@@ -269,13 +269,13 @@ namespace WcfDataService.Code
 
                 if (seriesAsTrendtable != null)
                 {
-                    aggregation = InterfaceConvert.GetAggregation(seriesAsTrendtable, this.Project);
+                    aggregation = InterfaceConvert.GetAggregation(seriesAsTrendtable, this.Project, definition.Series.IndexOf(series));
                 }
                 else
                 {
                     // Series that are neither metric nor trend table get a Fake column, so the
                     // caller still receives one aggregation per series.
-                    aggregation = new ColumnAggregation(null) { Fake = true };
+                    aggregation = new ColumnAggregation() { Fake = true };
                 }
             }
 

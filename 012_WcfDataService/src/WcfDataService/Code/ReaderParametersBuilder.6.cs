@@ -283,7 +283,7 @@ namespace WcfDataService.Code
 			var sortParameters = drillDown.SortParameter;
 			// The sort aggregation is looked up only when the drill-down is sorted by a series; a
 			// series id missing from columns gives null.
-			var aggregation = sortParameters.IsSortedBySeries() ? columns.GetValueOrDefault(sortParameters.SeriesId.Value) : null;
+			var aggregation = sortParameters.IsSortedBySeries() ? columns.GetValueOrDefault(sortParameters.SeriesId) : null;
 
 			return drillDown.GetDrillDown(objectId: null, aggregation, translationOptions, project);
 		}

@@ -134,8 +134,8 @@ namespace WcfDataService.Code
                 .Where(sort => sort.IsSorted())
                 .Join(
                     parameters.DrillDowns.Cast<ReaderColumn>().Concat(parameters.Series),
-                    sort => sort.SeriesId,
-                    column => column.OriginalId.ParseGuid(),
+                    sort => (Guid?)sort.SeriesId,
+                    column => ValueParser.ParseGuid(column.OriginalId),
                     (sort, column) => Pair.Create(column, sort));
 
             // Drill-down sorts take priority: series sorts are used only when no selected
@@ -160,7 +160,7 @@ namespace WcfDataService.Code
             }
 
             // Any direction other than Ascending is treated as descending.
-            return new SortOptions(sort.Direction == SqlOrderByDirection.Ascending, sort.SortByTranslation);
+            return new SortOptions(sort.Direction == IxbeDor.Insight.DBCore.SQLLayer.EOrderByDirection.Ascending, sort.SortByTranslation);
         }
 
         /// <summary>
@@ -200,7 +200,7 @@ namespace WcfDataService.Code
             //! If we need to return a log to the client, we enable
             // output to the log-writer buffer
             //
-            return LogWriter.Create(sqlLogger, suppressOutput: enableSqlLogging)
+            return LogWriter.Create(sqlLogger, onlyExceptions: enableSqlLogging)
                 .WithBuffer(returnLogToClient);
         }
 
