@@ -52,7 +52,7 @@ namespace IxbeDor.Insight.DataDefs.Components
         /// and metric group series are left out; auto metrics offer the category fields of their
         /// record.
         /// </summary>
-        public static DimensionItemCollection GetMetricsDimension(Component component, IDocumentStorage storage)
+        public static DimensionItemCollection GetMetricsDimension(this Component component, IDocumentStorage storage)
         {
             DimensionItemCollection result = null;
             foreach (var series in component.DataDefinition.Series.OfType<MetricSeries>())

@@ -20,5 +20,23 @@ namespace IxbeDor.Insight.DataDefs.Components
         [Browsable(false)]
         public DocumentReference<DataDefs.Process.Process> Process { get; set; }
 
+        /// <summary>
+        /// The instance filter of the component's data.
+        /// </summary>
+        [DataMember]
+        public DataDefs.Process.ProcessFilterOptions FilterOptions { get; set; }
+
+        /// <summary>
+        /// Which instances are selected (sectors, steps ...).
+        /// </summary>
+        [DataMember]
+        public Process.ProcessSelectionOptions SelectionOptions { get; set; }
+
+        /// <summary>
+        /// Null: the process grid; true: step series; false: non-step series.
+        /// </summary>
+        [DataMember]
+        public bool? StepGrid { get; set; }
+
     }
 }

@@ -46,8 +46,12 @@ namespace IxbeDor.Insight.DataDefs.Reports
         [DataMember]
         public DistributionTarget DistributionTarget { get; set; }
 
+        /// <summary>
+        /// Name of the report file: a text with placeholders (the FileNameTemplate names in angle
+        /// brackets, e.g. "Sales <Year>").
+        /// </summary>
         [DataMember]
-        public FileNameTemplate FileNameTemplate { get; set; }
+        public string FileNameTemplate { get; set; }
 
         [DataMember]
         public List<string> RecipientEMails

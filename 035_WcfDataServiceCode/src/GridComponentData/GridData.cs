@@ -42,10 +42,12 @@ namespace WcfDataService.Code.GridComponentData
         private readonly TextStyle _totalStyle;
         private readonly TextStyle _totalDataStyle;
         private readonly int _minLevel;
+        private readonly ProjectStorageHolder _project;
 
-        public GridData(InsightService.SessionDocuments sessionDocuments, ProjectStorageHolder project, IEnumerable<GroupFilter> filters, LoginDataMap userProperties, ProcessComponent processComponent, List<FilterGroup> affectedDriverGroups, IEnumerable<System.Guid> parentIds, bool exportToExcel)
+        public GridData(InsightService.SessionDocuments sessionDocuments, ProjectStorageHolder project, IEnumerable<GroupFilter> filters, LoginDataMap userProperties, ProcessComponent processComponent, List<FilterGroup> affectedDriverGroups, IEnumerable<System.Guid> parentIds, bool exportToExcel = false)
         {
             _sessionDocuments = sessionDocuments;
+            _project = project;
             _userProperties = userProperties;
             _affectedDriverGroups = affectedDriverGroups;
             _series = ComponentsHelper.GetProcessGridSeries(processComponent, project).ToList();
@@ -126,9 +128,10 @@ namespace WcfDataService.Code.GridComponentData
 
 
         internal GridData(InsightService.SessionDocuments sessionDocuments, ProjectStorageHolder project, IEnumerable<GroupFilter> filters, LoginDataMap userProperties,
-            Component component, List<FilterGroup> affectedDriverGroups, IEnumerable<System.Guid> parentIds, bool flatExport, bool exportToExcel = false)
+            Component component, List<FilterGroup> affectedDriverGroups, IEnumerable<System.Guid> parentIds, bool flatExport = false, bool exportToExcel = false)
         {
             _sessionDocuments = sessionDocuments;
+            _project = project;
             _userProperties = userProperties;
             _affectedDriverGroups = affectedDriverGroups;
             Component = component;
@@ -452,8 +455,8 @@ namespace WcfDataService.Code.GridComponentData
         /// </summary>
         private int Compare(GridRow row1, GridRow row2, BaseDrillDown drillDown)
         {
-            string dimensionValue1 = row1.DimensionValues[row1.DimensionValues.Count - 1];
-            string dimensionValue2 = row2.DimensionValues[row2.DimensionValues.Count - 1];
+            string dimensionValue1 = row1.DimensionValues[row1.DimensionValues.Count - 1].Id;
+            string dimensionValue2 = row2.DimensionValues[row2.DimensionValues.Count - 1].Id;
             SortParameter sortParameter = drillDown.SortParameter;
             EOrderByDirection direction = SortParameterHelper.IsSorted(sortParameter) ? sortParameter.Direction : EOrderByDirection.None;
             // Sorting by series compares the raw numbers in that series column. When either value
@@ -577,7 +580,7 @@ namespace WcfDataService.Code.GridComponentData
             }
             for (int i = 0; i < drillDownRow.DimensionValues.Count - 1; i++)
             {
-                if (parentRow.DimensionValues[i] != drillDownRow.DimensionValues[i])
+                if (parentRow.DimensionValues[i].Id != drillDownRow.DimensionValues[i].Id)
                 {
                     return false;
                 }
@@ -593,7 +596,7 @@ namespace WcfDataService.Code.GridComponentData
             }
             for (int i = 0; i < row1.DimensionValues.Count - 1; i++)
             {
-                if (row1.DimensionValues[i] != row2.DimensionValues[i])
+                if (row1.DimensionValues[i].Id != row2.DimensionValues[i].Id)
                 {
                     return false;
                 }
@@ -740,6 +743,35 @@ namespace WcfDataService.Code.GridComponentData
             return _rowsDrillDowns.Select(el => el.Id);
         }
 
+        /// <summary>
+        /// Header names of the row dimensions (display names of the drill-downs).
+        /// </summary>
+        public IEnumerable<string> DimensionNames(ProjectStorageHolder project)
+        {
+            return _rowsDrillDowns.Select(drillDown => ComponentAppearanceHelper.GetDrillDownDisplayName(drillDown, Component, project)).ToList();
+        }
+
+        /// <summary>
+        /// The record field a record series shows (its translation table and format), or null.
+        /// </summary>
+        public IxbeDor.Insight.DataDefs.DocumentModels.DimensionItem GetDimensionItem(BaseSeries series)
+        {
+            var recordSeries = series as RecordSeries;
+            if (recordSeries == null || recordSeries.Record == null)
+            {
+                return null;
+            }
+            var record = DocumentsHelper.LoadDocumentOrNull<IxbeDor.Insight.DataDefs.DocumentModels.RecordDocument>(_project.Work, recordSeries.Record.Id);
+            return record?.Items.GetItemOrDefault(recordSeries.FieldPath);
+        }
+
+        /// <summary>
+        /// The filters the grid's data was read with (those common to all its series).
+        /// </summary>
+        public DimensionFilter CommonFilters => (_configuration ?? new DataRequestConfiguration()).CommonFilters;
+
+        public GridAppearance GridAppearance => _gridAppearance;
+
         private void FillEmptyCaptionCells()
         {
             int depth = GetCaptionDepth();
@@ -765,7 +797,7 @@ namespace WcfDataService.Code.GridComponentData
                         }
                         else if (IsHorizontal && row.DimensionValues.Count > 0)
                         {
-                            BaseSeries BaseSeries = Component.DataDefinition.SeriesInUse.FirstOrDefault(item => item.SeriesId.ToString() == row.DimensionValues[0]); 
+                            BaseSeries BaseSeries = Component.DataDefinition.SeriesInUse.FirstOrDefault(item => item.SeriesId.ToString() == row.DimensionValues[0].Id); 
                             if (BaseSeries != null)
                             {
                                 style = GetTextStyle(BaseSeries);
@@ -833,7 +865,7 @@ namespace WcfDataService.Code.GridComponentData
         {
             foreach (RowData rowData in componentData.DataRows)
             {
-                var rowDimensionValues = new List<string>();
+                var rowDimensionValues = new List<CellData>();
                 var columnDimensionValues = new List<string>();
 
                 CellData lastRowCellData = null;
@@ -844,11 +876,14 @@ namespace WcfDataService.Code.GridComponentData
 
                     bool isHorizontal = drillDown.IsHorizontal();
 
-                    var dimension = isHorizontal ? rowDimensionValues : columnDimensionValues;
-                    dimension.Add(cellData.Id);
                     if (isHorizontal)
                     {
+                        rowDimensionValues.Add(cellData);
                         lastRowCellData = cellData;
+                    }
+                    else
+                    {
+                        columnDimensionValues.Add(cellData.Id);
                     }
 
                 }
@@ -860,7 +895,7 @@ namespace WcfDataService.Code.GridComponentData
                 {
                     foreach (BaseSeries series in Component.DataDefinition.SeriesInUse)
                     {
-                        rowDimensionValues.Insert(0, series.SeriesId.ToString());
+                        rowDimensionValues.Insert(0, new CellData { Id = series.SeriesId.ToString(), Value = series.Appearance.Caption });
                         CellData cellData = (lastRowCellData == null) ? 
                             new CellData { Id = series.SeriesId.ToString(), Value = series.Appearance.Caption } : lastRowCellData;
                         FillRow(rowDimensionValues, columnDimensionValues, cellData, rowData, series, componentData.TotalRow.Cells);
@@ -877,14 +912,14 @@ namespace WcfDataService.Code.GridComponentData
             // TotalRow of the data.
             if (Component.DataDefinition.SummaryMode == EShowSummaryMode.Hide)
             {
-                var rowDimensionValues = new List<string>();
+                var rowDimensionValues = new List<CellData>();
                 if (IsHorizontal)
                 {
                     foreach (BaseSeries series in Component.DataDefinition.SeriesInUse)
                     {
                         if (series.InUse)
                         {
-                            rowDimensionValues.Insert(0, series.SeriesId.ToString());
+                            rowDimensionValues.Insert(0, new CellData { Id = series.SeriesId.ToString(), Value = series.Appearance.Caption });
                             FillRow(rowDimensionValues, new List<string>(), null, componentData.TotalRow, series,
                                 componentData.TotalRow.Cells, true);
                             rowDimensionValues.RemoveAt(0);
@@ -914,7 +949,7 @@ namespace WcfDataService.Code.GridComponentData
         /// records are never merged. For other grids, a row with no scope cell is skipped unless it
         /// is the total row.
         /// </summary>
-        private void FillRow(List<string> rowDimensionValues, List<string> columnDimensionValues, CellData lastRowCell, RowData row, BaseSeries series, List<CellData> totalCells, bool totalRow = false)
+        private void FillRow(List<CellData> rowDimensionValues, List<string> columnDimensionValues, CellData lastRowCell, RowData row, BaseSeries series, List<CellData> totalCells, bool totalRow = false)
         {
             var gridRow = (Component.ComponentAppearance.ComponentType == EComponentType.DataGrid) ? null :
                             _rows.FirstOrDefault(item => item.Equals(rowDimensionValues));

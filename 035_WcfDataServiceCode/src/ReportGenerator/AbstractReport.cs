@@ -1,4 +1,5 @@
 using IxbeDor.Insight.ApplicationResources;
+using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;
@@ -30,12 +31,12 @@ namespace WcfDataService.Code.ReportGenerator
         protected const int _maxNamesInStringInfo = 10;
 
         protected readonly AutoSession _autoSession;
-        protected readonly ServiceProvider _serviceProvider;
+        protected readonly WebServiceProvider _serviceProvider;
         protected readonly ProjectDefinition _projectDefinition;
         protected readonly ReportSchedule _reportSchedule;
         protected readonly ReportEMailNotificationManager
             _reportEmailNotificationManager;
-        protected readonly DistributionOptions _distributionOptions;
+        protected readonly IFilePathSettings _filePathSettings;
         protected byte[] _binaryReport;
 
         internal abstract string ID { get; }
@@ -51,9 +52,9 @@ namespace WcfDataService.Code.ReportGenerator
             ReportSchedule reportSchedule,
             ProjectDefinition projectDefinition,
             AutoSession autoSession,
-            ServiceProvider serviceProvider,
+            WebServiceProvider serviceProvider,
             ReportEMailNotificationManager reportEmailNotificationManager,
-            DistributionOptions distributionOptions)
+            IFilePathSettings filePathSettings)
         {
             // Project definition and distribution options are not checked here, though later steps
             // read from them.
@@ -65,7 +66,7 @@ namespace WcfDataService.Code.ReportGenerator
             _autoSession = autoSession;
             _serviceProvider = serviceProvider;
             _reportEmailNotificationManager = reportEmailNotificationManager;
-            _distributionOptions = distributionOptions;
+            _filePathSettings = filePathSettings;
         }
 
         /// <summary>
@@ -99,7 +100,7 @@ namespace WcfDataService.Code.ReportGenerator
 
             byte[] binaryReport = _serviceProvider.GetReport(
                 token, _reportSchedule.Report, _reportSchedule.UserProperties, null,
-                Guid.Empty, new List<string>());
+                Guid.Empty, new List<string>(), Guid.Empty);
             return binaryReport;
         }
 
@@ -115,13 +116,23 @@ namespace WcfDataService.Code.ReportGenerator
 
         protected abstract string EmailSubject { get; }
 
+        /// <summary>
+        /// Text of the report e-mail.
+        /// </summary>
+        protected virtual string EmailBody
+        {
+            get
+            {
+                return string.Format("Report: '{0}'{1}Date: {2}{1}See attach...",
+                    Name, Environment.NewLine,
+                    ValueFormatAssistant.FormatValueByDefault(DateTime.Now));
+            }
+        }
+
         protected void SendAttachments(string subject, List<Attachment> attachments,
             IList<string> emails)
         {
-            string reportName = Name;
-            string body = string.Format("Report: '{0}'{1}Date: {2}{1}See attach...",
-                reportName, Environment.NewLine,
-                    ValueFormatAssistant.FormatValueByDefault(DateTime.Now));
+            string body = EmailBody;
             _reportEmailNotificationManager.SendReport(
                 subject, body, emails, attachments);
         }

@@ -60,6 +60,12 @@ namespace IxbeDor.Insight.DataDefs.DataService.RequestConfigurations
         [DataMember]
         public bool? StepGrid { get; set; }
 
+        /// <summary>
+        /// Which instances are selected (sectors, steps ...).
+        /// </summary>
+        [DataMember]
+        public Components.Process.ProcessSelectionOptions SelectionOptions { get; set; }
+
         [DataMember]
         public int? StartResultIndex { get; set; }
 

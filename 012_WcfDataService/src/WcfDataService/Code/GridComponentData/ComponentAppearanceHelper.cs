@@ -1,5 +1,6 @@
 namespace WcfDataService.Code.GridComponentData
 {
+    using IxbeDor.Insight.Common.TypeUtils;
     using IxbeDor.Insight.DataDefs.AuthenticationCore;
     using IxbeDor.Insight.DataDefs.Components;
     using IxbeDor.Insight.DataDefs.Components.Appearances;

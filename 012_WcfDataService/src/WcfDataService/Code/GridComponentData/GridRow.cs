@@ -20,6 +20,11 @@ namespace WcfDataService.Code.GridComponentData
 
 		public GridCellStyle ScopeCellStyle { get; } = new GridCellStyle();
 
+		/// <summary>
+		/// The row's caption cell: its last row dimension value, or the total caption.
+		/// </summary>
+		public GridCell ScopeCell { get; set; }
+
 		public List<CellData> DimensionValues { get; } = new List<CellData>();
 
 		public List<CellData> AllCells { get; set; }

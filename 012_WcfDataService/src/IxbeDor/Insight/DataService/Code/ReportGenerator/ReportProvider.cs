@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.Components.Appearances;
@@ -14,6 +15,7 @@ using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Project;
 using IxbeDor.Insight.DataDefs.Reports;
 using IxbeDor.Insight.InsightDataBaseManager;
+using WcfDataService.Code;
 
 namespace IxbeDor.Insight.DataService.Code.ReportGenerator
 {
