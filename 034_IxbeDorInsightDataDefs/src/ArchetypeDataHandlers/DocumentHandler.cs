@@ -507,6 +507,14 @@ namespace IxbeDor.Insight.DataDefs.ArchetypeDataHandlers
 		}
 
 		/// <summary>
+		/// An XML serializer of the type, not kept in any cache.
+		/// </summary>
+		public static IDataSerializer CreateXmlSerializer([NotNull] Type documentType)
+		{
+			return new XmlDataSerializer(documentType);
+		}
+
+		/// <summary>
 		/// The container's category selects the document type. An unregistered category throws
 		/// KeyNotFoundException.
 		/// </summary>

@@ -3,7 +3,9 @@ namespace IxbeDor.Insight.DataDefs.ImportExport
     using System;
     using System.Collections.Generic;
     using System.Runtime.Serialization;
+    using System.Xml.Linq;
 
+    using IxbeDor.Insight.Common.Repository;
     using IxbeDor.Insight.Common.RepositoryInterfaces;
     using IxbeDor.Insight.DataDefs.TranslationTables;
 
@@ -23,6 +25,7 @@ namespace IxbeDor.Insight.DataDefs.ImportExport
         private DocumentDescriptor _descriptor;
         private byte[] _data;
         private List<Guid> _references;
+        private XElement _document;
 
         #endregion Fields
 
@@ -89,7 +92,7 @@ namespace IxbeDor.Insight.DataDefs.ImportExport
         /// Gets or sets Данные документа
         /// </summary>
         [JsonIgnore]
-        [DataMember]
+        [DataMember(EmitDefaultValue = false)]
         public byte[] Data
         {
             get
@@ -120,6 +123,38 @@ namespace IxbeDor.Insight.DataDefs.ImportExport
             }
         }
 
+        /// <summary>
+        /// The document's XML written as an element (separate-files export) in place of Data.
+        /// </summary>
+        [JsonIgnore]
+        [DataMember(Name = "Document", EmitDefaultValue = false)]
+        private XElement DocumentXml
+        {
+            get { return _document; }
+            set { _document = value; }
+        }
+
         #endregion Public Properties
+
+        #region Public Methods
+
+        /// <summary>
+        /// A container of the document to save: descriptor and data.
+        /// </summary>
+        public DocumentContainer GetDocumentContainer()
+        {
+            return new DocumentContainer(Descriptor, Data);
+        }
+
+        /// <summary>
+        /// Carries the document as XML text instead of Data; null leaves the descriptor only.
+        /// </summary>
+        public void SetXml(string xml)
+        {
+            _document = xml == null ? null : XDocument.Parse(xml.Trim('\uFEFF', '\0')).Root;
+            _data = null;
+        }
+
+        #endregion Public Methods
     }
 }
