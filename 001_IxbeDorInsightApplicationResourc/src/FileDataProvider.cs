@@ -91,5 +91,67 @@ namespace IxbeDor.Insight.ApplicationResources
 
             return _currentAssemblyPath;
         }
+
+        /// <summary>
+        /// Creates the directory and returns its path. With unique set, an existing directory is
+        /// left alone and a new one named "path (n)" is made instead.
+        /// </summary>
+        public static string CreateDirectory(string path, bool unique)
+        {
+            var result = path;
+            if (unique)
+            {
+                for (int i = 1; Directory.Exists(result) || File.Exists(result); i++)
+                {
+                    result = string.Format("{0} ({1})", path, i);
+                }
+            }
+            Directory.CreateDirectory(result);
+            return result;
+        }
+
+        /// <summary>
+        /// Creates an empty file at the path, or at "name (n).ext" beside it when the path is
+        /// taken, so two callers never get the same file; returns the file's path.
+        /// </summary>
+        public static string CreateUniqueFile(string path)
+        {
+            var directory = Path.GetDirectoryName(path) ?? string.Empty;
+            var extension = Path.GetExtension(path);
+            var name = CreateUniqueFileName(directory, Path.GetFileNameWithoutExtension(path), extension);
+            var result = Path.Combine(directory, name + extension);
+            using (new FileStream(result, FileMode.CreateNew, FileAccess.Write, FileShare.None))
+            {
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// A file name (without the extension) not yet taken in the directory: the name itself or
+        /// "name (n)".
+        /// </summary>
+        public static string CreateUniqueFileName(string directory, string fileName, string extension)
+        {
+            var result = fileName;
+            for (int i = 1; File.Exists(Path.Combine(directory, result + extension)); i++)
+            {
+                result = string.Format("{0} ({1})", fileName, i);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Characters not allowed in file names or paths become '_' (e.g. "A/B" gives "A_B").
+        /// </summary>
+        public static string ReplaceIllegalCharacters(string value)
+        {
+            var invalidChars = new string(Path.GetInvalidFileNameChars()) + new string(Path.GetInvalidPathChars());
+            var result = new System.Text.StringBuilder(value.Length);
+            foreach (var c in value)
+            {
+                result.Append(invalidChars.IndexOf(c) >= 0 ? '_' : c);
+            }
+            return result.ToString();
+        }
     }
 }

@@ -447,7 +447,7 @@ namespace IxbeDor.Insight.Common.TypeUtils
             return (dateTime.Ticks - javaScriptEpoch) / 10000;
         }
 
-        public static DateTime MoveTimeInterval(ETimeInterval interval, int intervalCount, DateTime startTime, bool forward = false)
+        public static DateTime MoveTimeInterval(this ETimeInterval interval, int intervalCount, DateTime startTime, bool forward = false)
         {
             // Moves backward unless forward is set.
             var multiplier = -1;

@@ -42,6 +42,27 @@ namespace IxbeDor.Insight.DataProcessing.TestProject
 
 		[Description( "Expected result changed" )]
 		[EnumMember]
-		ExpectedChanged
+		ExpectedChanged,
+
+		// Comparison of the original response with the expected one (012 TestRunService)
+		[Description( "Not compared" )]
+		[EnumMember]
+		NotCompared,
+
+		[Description( "No expected response" )]
+		[EnumMember]
+		NoExpectedResponse,
+
+		[Description( "Original length differs from expected" )]
+		[EnumMember]
+		OriginalLengthDiffersFromExpected,
+
+		[Description( "Original content differs from expected" )]
+		[EnumMember]
+		OriginalContentDiffersFromExpected,
+
+		[Description( "Original content matches expected" )]
+		[EnumMember]
+		OriginalContentMatchesExpected
 	}
 }

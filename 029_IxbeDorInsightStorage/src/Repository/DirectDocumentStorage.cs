@@ -1730,6 +1730,15 @@ namespace IxbeDor.Insight.Storage.Repository
 			}
 		}
 
+		/// <summary>
+		/// Loads one document by id and name for a storage job (e.g. indexing) without logging a
+		/// miss; the document is read as stored, its child documents are not loaded with it.
+		/// </summary>
+		public bool TryLoadDocumentInner(Guid id, string name, out IIdentifiable document, StorageContext context)
+		{
+			return TryLoadDocument(id, name, new string[0], out document, false);
+		}
+
 		private bool TryLoadDocument(DocumentReferenceBase documentReference, out IIdentifiable document, bool log = true)
 		{
 			if (documentReference == null)

@@ -46,9 +46,9 @@ namespace WcfDataService.Code.ImportExport
 {
   internal class ImportExportProvider
   {
-    private ServiceProvider ServiceProvider { get; set; }
+    private WebServiceProvider ServiceProvider { get; set; }
 
-    internal ImportExportProvider(ServiceProvider serviceProvider)
+    internal ImportExportProvider(WebServiceProvider serviceProvider)
     {
       ServiceProvider = serviceProvider;
     }
@@ -84,8 +84,7 @@ namespace WcfDataService.Code.ImportExport
         return _importCache1;
       else
       {
-        Session session = WcfDataService.Code.ServiceProvider.Instance.GetSession(sessionId);
-        var holder = ServiceProvider.GetProjectConnection(session.User, projectId);
+        var holder = ServiceProvider.GetProjectDefinition(new ComponentToken(sessionId, projectId), projectId);
         return new DbCache<ProjectImportResult>(holder.MetaConnection, new TimeSpan(1, 0, 0));
       }
     }
@@ -168,7 +167,7 @@ namespace WcfDataService.Code.ImportExport
 
       Dictionary<Guid, List<Guid>> references = new Dictionary<Guid, List<Guid>>();
 
-      SQLLayer.Select selectQuery = new SQLLayer.Select("TBLDOCUMENTREFERENCES",
+      Select selectQuery = new Select("TBLDOCUMENTREFERENCES",
         new[] { "USEDINDOCUMENTID", "DOCUMENTID" });
       using (var reader = SQLQueryExecutor.ExecuteReader(project.Work.ConnectionInformation, selectQuery))
       {
@@ -283,7 +282,7 @@ namespace WcfDataService.Code.ImportExport
         FileName = Path.GetFileNameWithoutExtension(filePath)
       };
 
-      return ServiceProvider.SaveTempFileData(info);
+      return ServiceProvider.SaveTempFileData(token.SessionId, info);
     }
 
     private HashSet<Guid> FillExportDocuments(List<DocumentDescriptor> descriptors, ProjectStorageHolder project, ProjectExportData maket,
@@ -364,7 +363,7 @@ namespace WcfDataService.Code.ImportExport
     {
       try
       {
-        DataSource dataSource = containerData.Deserialize<DataSource>();
+        DataSource dataSource = TypeConversion.Deserialize<DataSource>(containerData);
         dataSource.Connection.ConnectionString = Config.ExportConnectionString;
         foreach (var connection  in dataSource.Connections)
         {
@@ -421,7 +420,20 @@ namespace WcfDataService.Code.ImportExport
 
     private static DirectoryInfo GetImportExportDirectory(ProjectStorageHolder project)
     {
-      IImportExportStorage importExportStorage = IxbeDor.Insight.Common.ServiceProvider.GetService<IImportExportStorage>();
+      return GetImportExportDirectory(project.Project);
+    }
+
+    internal static DirectoryInfo GetImportExportDirectory(ProjectDefinition project)
+    {
+      return GetImportExportDirectory(project.Name, "Project_{0}_{1}");
+    }
+
+    /// <summary>
+    /// A new folder under the import/export path; format takes the name and a time stamp.
+    /// </summary>
+    internal static DirectoryInfo GetImportExportDirectory(string name, string format)
+    {
+      IImportExportStorage importExportStorage = GlobalServiceProvider.GetService<IImportExportStorage>();
       var currentTemp = importExportStorage.GetImportExportPath();
       DirectoryInfo currentExportLocation;
 
@@ -432,7 +444,7 @@ namespace WcfDataService.Code.ImportExport
         do
         {
           var tempDirectoryName =
-            string.Format("Project_{0}_{1}", ReplaceIllegalCharacters(project.Project.Name),
+            string.Format(format, ReplaceIllegalCharacters(name),
               DateTime.Now.ToString("MM.dd.yyyy HH-mm-ss-fff"));
           currentExportLocation = new DirectoryInfo(Path.Combine(currentTemp, tempDirectoryName));
         } while (currentExportLocation.Exists);
@@ -470,14 +482,14 @@ namespace WcfDataService.Code.ImportExport
 
     #region "Import"
 
-    public DirectoryInfo ExtractImport(ComponentToken token, string filePath)
+    public DirectoryInfo ExtractImport(ComponentToken token, string filePath, EStorageContainerType container = EStorageContainerType.Import)
     {
       ProjectStorageHolder project = ServiceProvider.GetProjectHolder(token);
       var directory = GetImportExportDirectory(project);
       try
       {
         FileStorageManager manager =
-          new FileStorageManager(ServiceProvider.GetFilePathSettings(token), EStorageContainerType.Import);
+          new FileStorageManager(ServiceProvider.GetFilePathSettings(token), container);
         byte[] data = manager.Read(filePath);
         using (MemoryStream ms = new MemoryStream(data))
           using (ZipArchive archive = new ZipArchive(ms, ZipArchiveMode.Read, false))
@@ -493,13 +505,13 @@ namespace WcfDataService.Code.ImportExport
       return directory;
     }
 
-    public ProjectImportData GetProjectImportData(ComponentToken token, string filePath)
+    public ProjectImportData GetProjectImportData(ComponentToken token, string filePath, EStorageContainerType container = EStorageContainerType.Import)
     {
       try
       {
         Logger.DebugFormat("Getting import project data... Component token: {0}", token);
 
-        DirectoryInfo importDirectory = ExtractImport(token, filePath);
+        DirectoryInfo importDirectory = ExtractImport(token, filePath, container);
 
         // The first top-level file is taken as the project file; the Data folder is a directory
         // and is not among them.
@@ -558,7 +570,7 @@ namespace WcfDataService.Code.ImportExport
     private ProjectExportData DeserializeProjectExportData(ComponentToken token, byte[] data, IDocumentStorage storage, ProjectImportResult result, bool needUpdateProgress)
     {
       ProjectExportUpdater projectExportUpdater = new ProjectExportUpdater(data, storage, GetInsightObjectNamesByCategories(token.SessionId),
-          new UpdaterContext(ServiceProvider.LoginService.Cache.Storage, ServiceProvider.GetCurrentUser(token)));
+          new UpdaterContext(ServiceProvider.GetCurrentUser(token), ServiceProvider.LoginService.GetStorage(ServiceProvider.GetCurrentUser(token).TenantId), storage));
       Action<string> updateProgressFunction = null;
       if (result != null)
         updateProgressFunction = s => UpdateProgress(token, result, s, 0, needUpdateProgress);
@@ -567,7 +579,7 @@ namespace WcfDataService.Code.ImportExport
 
     private Func<string, Dictionary<Guid, string>> GetInsightObjectNamesByCategories(Guid sessionId)
     {
-      return category => ServiceProvider.LoginService.GetAllObjects(sessionId, new[] { category }, true)
+      return category => ServiceProvider.LoginService.GetAllObjects(sessionId, new[] { category }, null, true)
         .ToDictionary(d => d.Id, d => d.Name);
     }
 
@@ -587,7 +599,7 @@ namespace WcfDataService.Code.ImportExport
       isd.Add(importResult.Id, importResult);
       // The import runs on a pool thread with progress updates on; callers poll GetImportResult
       // with the returned id.
-      ThreadPool.QueueUserWorkItem(a => ImportProjectData(token, importOptions, holder, importResult, null, true));
+      ThreadPool.QueueUserWorkItem(a => ImportProjectData(token, importOptions, holder, importResult, (byte[])null, true));
       return importResult.Id;
     }
 
@@ -669,7 +681,7 @@ namespace WcfDataService.Code.ImportExport
         Session session = ServiceProvider.GetSession(token.SessionId);
         ProjectStorageHolder project = ServiceProvider.GetProjectHolder(token);
 
-        DirectoryInfo dir = null;
+        DirectoryInfo dir = data != null && !string.IsNullOrEmpty(importOptions.ImportPath) ? new DirectoryInfo(importOptions.ImportPath) : null;
         if (data == null)
         {
           dir = new DirectoryInfo(importOptions.ImportPath);
@@ -1081,7 +1093,7 @@ namespace WcfDataService.Code.ImportExport
       newDatasource.TimeShift = oldDatasource.TimeShift;
       newDatasource.TriesCount = oldDatasource.TriesCount;
       newDatasource.UseSchema = oldDatasource.UseSchema;
-      newDatasource.IsMultipleConnection = oldDatasource.IsMultipleConnection;
+      // IsMultipleConnection follows Connections, copied above.
       newDatasource.KeyQueryReturnType = oldDatasource.KeyQueryReturnType;
       newDatasource.KeyQueryType = oldDatasource.KeyQueryType;
 
@@ -1501,11 +1513,11 @@ namespace WcfDataService.Code.ImportExport
 
         // The project is created first only when the user has no project with that name; the
         // solution is then loaded into it.
-        if (WcfDataService.Code.ServiceProvider.Instance.GetSession(sessionId).User.Projects.Where(p => p.Name == project.Name).ToArray().Length == 0)
+        if (ServiceProvider.GetSession(sessionId).User.Projects.Where(p => p.Name == project.Name).ToArray().Length == 0)
         {
-          var result = ServiceProvider.ProjectProvider.CreateOrUpdateProject(
-            sessionId, project, dataConnection, stagingConnection, overrideIfExists, ProjectProvider.ImportDataType.Project,
-            null, true, null, needUpdateProgress);
+          var result = ServiceProvider.ProjectProvider.CreateOrUpdateProject(new ImportProjectParameters(
+            sessionId, ProjectProvider.ImportDataType.Project, project, dataConnection, stagingConnection, null, true, overrideIfExists),
+            true, null, needUpdateProgress);
 
           if (result.IsFailed)
           {
@@ -1515,13 +1527,13 @@ namespace WcfDataService.Code.ImportExport
         }
 
         var importToken = new ComponentToken(sessionId, project.Id);
-        WcfDataService.Code.ServiceProvider.Instance.Update(importToken);
-        var holder = WcfDataService.Code.ServiceProvider.Instance.GetProjectHolder(importToken);
+        ServiceProvider.Update(importToken);
+        var holder = ServiceProvider.GetProjectHolder(importToken);
 
         UpdateProgress(token, importResult, "Import solution data", 0, needUpdateProgress, 1);
 
-        ServiceProvider.ProjectProvider.CreateOrUpdateProject(sessionId, holder.Project, ProjectProvider.GetPublishConnectionInformation(holder.Work), 
-          stagingConnection, overrideIfExists, ProjectProvider.ImportDataType.Solution, importSolutionZipPath,
+        ServiceProvider.ProjectProvider.CreateOrUpdateProject(new ImportProjectParameters(sessionId, ProjectProvider.ImportDataType.Solution, holder.Project, ProjectProvider.GetPublishConnectionInformation(holder.Work), 
+          stagingConnection, importSolutionZipPath, true, overrideIfExists),
           true, importResult, needUpdateProgress);
 
         UpdateProgress(token, importResult, "Complete", -1, needUpdateProgress, importResult.ProgressMaximum, true);
@@ -1622,5 +1634,195 @@ namespace WcfDataService.Code.ImportExport
     }
 
     #endregion import geo data
+
+    #region Import and export as the services call them
+
+    private readonly ImportSourceProvider _importSourceProvider = new ImportSourceProvider(Logger);
+
+    internal string ExportProject(ComponentToken token, ExportProjectOptions options)
+    {
+      return ExportProject(token, options.Documents, options.ExportData, options.ClearDataSource);
+    }
+
+    internal Guid ExportProjectData(ComponentToken token, ExportProjectOptions options)
+    {
+      return ExportProjectData(token, options.Documents, options.ExportData, options.ClearDataSource);
+    }
+
+    /// <summary>
+    /// An archive inside an opened source (a solution bundle's project export).
+    /// </summary>
+    internal IImportSource GetImportSource(string subPath, IImportSource importSource)
+    {
+      return _importSourceProvider.GetImportSource(subPath, importSource);
+    }
+
+    /// <summary>
+    /// A folder used in place, or an archive read from the file storage and unpacked.
+    /// </summary>
+    internal IImportSource GetImportSource(ProjectDefinition project, string path, FileStorageManager fileStorage)
+    {
+      return _importSourceProvider.GetImportSource(project, path, fileStorage);
+    }
+
+    /// <summary>
+    /// Imports from an opened source: its data, and the Data folder when it has one.
+    /// </summary>
+    public void ImportProjectData(ComponentToken token, ImportProjectOptions importOptions, IDocumentStorage holder,
+      ProjectImportResult importResult, IImportSource importSource, bool needUpdateProgress = false)
+    {
+      if (!string.IsNullOrEmpty(importSource.LocalPath))
+        importOptions.ImportPath = importSource.LocalPath;
+      ImportProjectData(token, importOptions, holder, importResult, importSource.GetData(), needUpdateProgress);
+    }
+
+    /// <summary>
+    /// Starts the import of the export at importOptions.ImportPath (an extracted folder, or an
+    /// archive in the given storage container); the result is polled with GetProjectImportResult.
+    /// </summary>
+    public Guid StartImportProjectData(ComponentToken token, ImportProjectOptions importOptions, IDocumentStorage holder,
+      EStorageContainerType container)
+    {
+      var project = ServiceProvider.GetProjectDefinition(token, token.ProjectId);
+      var fileStorage = new FileStorageManager(ServiceProvider.GetFilePathSettings(token), container);
+      var importResult = new ProjectImportResult();
+      GetImportCache(token.SessionId, token.ProjectId).Add(importResult.Id, importResult);
+      ThreadPool.QueueUserWorkItem(a =>
+      {
+        try
+        {
+          using (var importSource = GetImportSource(project, importOptions.ImportPath, fileStorage))
+            ImportProjectData(token, importOptions, holder, importResult, importSource, true);
+        }
+        catch (Exception exc)
+        {
+          Logger.Error("Couldn't get import project data.", exc);
+          UpdateProgress(token, importResult, "Couldn't get import project data.", -1, true, importResult.ProgressMaximum, true, true, exc.Message);
+        }
+      });
+      return importResult.Id;
+    }
+
+    /// <summary>
+    /// The result of an import this provider started or, failing that, of a project creation
+    /// (kept by the service; projectExists false: the project may not exist yet).
+    /// </summary>
+    public ProjectImportResult GetProjectImportResult(ComponentToken token, Guid resultId, bool projectExists)
+    {
+      ProjectImportResult source;
+      if (!GetImportCache(token.SessionId, token.ProjectId).TryGetValue(resultId, out source))
+        source = ServiceProvider.GetImportCache(token, projectExists).GetValue(resultId);
+      lock (source)
+        return (ProjectImportResult)CloneUtils.DeepClone(source);
+    }
+
+    /// <summary>
+    /// Drops the folder an import file was extracted to (GetProjectImportData) when the import
+    /// is not made.
+    /// </summary>
+    public void CancelProjectImport(ComponentToken token, string filePath)
+    {
+      if (string.IsNullOrEmpty(filePath))
+        return;
+      _importSourceProvider.ReleaseCachedImportSource(filePath);
+      var importExportPath = Path.GetFullPath(GlobalServiceProvider.GetService<IImportExportStorage>().GetImportExportPath());
+      var directory = new DirectoryInfo(filePath);
+      if (directory.Exists && directory.FullName.StartsWith(importExportPath, StringComparison.OrdinalIgnoreCase))
+      {
+        try
+        {
+          directory.Delete(true);
+        }
+        catch (Exception e)
+        {
+          Logger.WarnFormat("Couldn't delete import folder. {0}", e);
+        }
+      }
+    }
+
+    public Guid StartImportSolution(ImportProjectParameters parameters, bool overrideIfExists)
+    {
+      return StartImportSolution(parameters.SessionId, parameters.Project, parameters.DataConnection,
+        parameters.StagingConnection, parameters.ImportDataPath, overrideIfExists);
+    }
+
+    /// <summary>
+    /// Starts one project import per tenant project, all from the same file and options.
+    /// </summary>
+    public Guid StartMultiTenantProjectDataImport(Guid sessionId, MultiTenantProjectImportParameters parameters)
+    {
+      if (parameters == null)
+        throw new ArgumentNullException(nameof(parameters));
+
+      var states = parameters.Projects
+        .Select(item => new { item, token = new ComponentToken(sessionId, item.ProjectId) })
+        .Select(a => new ImportResultState(
+          StartImportProjectData(a.token, CloneUtils.DeepClone(parameters.Options), ServiceProvider.GetProjectHolder(a.token).Work,
+            EStorageContainerType.TempFiles),
+          a.item.TenantId, a.token))
+        .ToList();
+
+      var operationState = new MultiTenantImportResultState(new ComponentToken(sessionId), states, MultiTenantImportStateType.Project);
+      ServiceProvider.GetMultiTenantImportCache().Add(operationState.Id, operationState);
+      return operationState.Id;
+    }
+
+    /// <summary>
+    /// The per-tenant results of a multi-tenant import (project, solution or admin).
+    /// </summary>
+    public MultiTenantImportResult GetMultiTenantImportResult(ComponentToken token, Guid resultId)
+    {
+      var state = ServiceProvider.GetMultiTenantImportCache().GetValue(resultId);
+      if (state.Type == MultiTenantImportStateType.Project || state.Type == MultiTenantImportStateType.Solution)
+      {
+        return new MultiTenantProjectImportResult(state.TenantStates
+          .Select(tenantState => GetProjectImportResult(tenantState.Token, tenantState.ResultId, false)))
+        {
+          Id = state.Id
+        };
+      }
+      return ServiceProvider.LoginService.AdminDbImportExportProvider.GetMultiTenantAdminImportResult(token.SessionId, resultId);
+    }
+
+    /// <summary>
+    /// What an uploaded file holds: a solution bundle (an archive holding a project archive), a
+    /// project export, or admin data; anything unreadable is a corruption.
+    /// </summary>
+    public MultiTenantImportData GetMultiTenantImportData(Guid sessionId, string filePath)
+    {
+      var token = new ComponentToken(sessionId);
+      try
+      {
+        var fileStorage = new FileStorageManager(ServiceProvider.GetFilePathSettings(token), EStorageContainerType.TempFiles);
+        var data = fileStorage.Read(filePath);
+        bool isArchive = data.Length > 1 && data[0] == (byte)'P' && data[1] == (byte)'K';
+        if (!isArchive)
+          return new MultiTenantAdminImportData
+          {
+            AdminImportData = ServiceProvider.LoginService.AdminDbImportExportProvider.GetAdminImportData(sessionId, data)
+          };
+
+        using (var archive = new ZipArchive(new MemoryStream(data), ZipArchiveMode.Read))
+        {
+          if (archive.Entries.Any(entry => entry.FullName.EndsWith(".zip", StringComparison.OrdinalIgnoreCase)))
+            return new MultiTenantSolutionImportData();
+        }
+        return new MultiTenantProjectImportData
+        {
+          ProjectImportData = GetProjectImportData(token, filePath, EStorageContainerType.TempFiles)
+        };
+      }
+      catch (ExportFileVersionException)
+      {
+        throw;
+      }
+      catch (Exception e)
+      {
+        Logger.Error("Couldn't read multi-tenant import file.", e);
+        return new MultiTenantImportCorruption();
+      }
+    }
+
+    #endregion
   }
 }

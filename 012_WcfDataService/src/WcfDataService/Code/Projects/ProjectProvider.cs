@@ -73,7 +73,7 @@ namespace WcfDataService.Code.Projects
                 // The last argument is true only when the database cannot be opened yet, so an
                 // existing database of another type is scripted in place instead of being created
                 // again.
-                ConnectionManager.CreateDBFromScript(metaConnectionInfo, databaseName, !IsDataBaseExist(metaConnectionInfo));
+                ConnectionManager.CreateDBFromScript(metaConnectionInfo, databaseName, !IsDataBaseExist(metaConnectionInfo), true);
             }
 
             if (isDataDb)
@@ -148,7 +148,7 @@ namespace WcfDataService.Code.Projects
                 settings.DataSource = new DocumentReference<DataSource>(new DataSource("DataDB", dataInfo) {Id = Guid.NewGuid()});
             }
             
-            ((DataSource)settings.DataSource.Document).SetConnection(dataInfo);
+            ((DataSource)settings.DataSource.Document).Connection = dataInfo;
             storage.SaveDocument(settings.DataSource.Document, new AdministratorUser());
             storage.SaveDocument(settings, new AdministratorUser());
         }
@@ -249,7 +249,7 @@ namespace WcfDataService.Code.Projects
                 var dataSource = tempStorage.GetAllDocuments<DataSource>().Where(c => c.Id == settings.Configuration.ParsingManager.StagingConnectionGuid)
                                             .FirstOrDefault();
                 if (dataSource != null)
-                    dataSource.SetConnection(stagingСonnection);
+                    dataSource.Connection = stagingСonnection;
                 else
                     _logger.Warn("Staging data source not found.");
                 tempStorage.SaveDocument(dataSource, new AdministratorUser());
@@ -506,7 +506,7 @@ namespace WcfDataService.Code.Projects
                 .ToList();
             
             var operationState = new MultiTenantImportResultState(
-                new ComponentToken(sessionId), resultStates);
+                new ComponentToken(sessionId), resultStates, MultiTenantImportStateType.Solution);
             
             var cache = GetMultiTenantImportCache();
             cache.Add(operationState.Id, operationState);
@@ -698,7 +698,7 @@ namespace WcfDataService.Code.Projects
             var planList = result.Plans
                            ?? storage
                               .GetAllDocuments<ExecutionPlan>()
-                              .Where(plan => plan.Scheduled && plan.Scheduling.SheduleType != ESchedulingType.None)
+                              .Where(plan => plan.Scheduled && plan.Scheduling.SheduleType != SchedulingType.Off)
                               .ToList();
             // A scheduling failure does not fail the import. It is logged and added to the result
             // messages instead.
@@ -750,7 +750,7 @@ namespace WcfDataService.Code.Projects
         /// </summary>
         private void AddProjectIfNeed(Guid sessionId, ProjectDefinition project, String tenantId)
         {
-            var session = _serviceProvider.LoginService.GetSession(sessionId);
+            var session = _serviceProvider.GetSession(sessionId);
             _serviceProvider.LoginService.GetStorage(session.User, tenantId).SaveDocument(project, session.User);
 
             var projects = _serviceProvider.GetProjectsForUser(sessionId);

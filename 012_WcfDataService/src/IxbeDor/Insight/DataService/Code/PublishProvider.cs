@@ -95,7 +95,7 @@ namespace IxbeDor.Insight.DataService.Code
                 // plans were not scheduled.
                 try
                 {
-                    _serviceProvider.SchedulerProvider.ScheduleExecutionPlan(token, storage.GetAllDocuments<DataDefs.Adapter.ExecutionPlan>().Cast<IIdentifiable>().ToList());
+                    _serviceProvider.SchedulerProvider.ScheduleExecutionPlan(token, storage.GetAllDocuments<DataDefs.Adapter.ExecutionPlan>().ToList());
                 }
                 catch (Exception e)
                 {
@@ -110,7 +110,7 @@ namespace IxbeDor.Insight.DataService.Code
             var translationTables = storage.GetAllDocuments<TranslationTable>();
             if (translationTables.Length > 0)
             {
-                new BaseTranslationTablesDataProvider(storage, storage.GetDataConnection(), project.Project).DeployDimensions(translationTables, null);
+                new BaseTranslationTablesDataProvider(storage, storage.GetDataConnection(), project.Project).DeployDimensions(translationTables);
             }
         }
 
@@ -190,7 +190,7 @@ namespace IxbeDor.Insight.DataService.Code
                     // wrapped into an ApplicationException.
                     SqlQueryExecutor.Retry(data, transaction =>
                     {
-                        TableUpdaterUtil.UpdateTableAndProperty(checkResponse.Updates, data, transaction, storage, identifiable, user);
+                        TableUpdaterUtil.UpdateTables(checkResponse.Updates, data, transaction, storage, user);
                         transaction.Commit();
                     }, connection);
                 }
@@ -231,7 +231,7 @@ namespace IxbeDor.Insight.DataService.Code
             {
                 DatabaseUpdater.Core.DBVersionUpdater.SimpleUpdateDeployBase(project.Project.ProjectId, data,
                     new DatabaseUpdater.Core.UpdaterContext(user, _serviceProvider.LoginService.GetStorage(user.TenantId), storage),
-                    sqlScriptsVersionController: null, processingCallBack: null);
+                    processFinish: null, callBack: null);
             }
         }
 

@@ -46,7 +46,7 @@ namespace IxbeDor.Insight.DataService.Code.ImportExport
                 var document = existingDocument.Value.Document;
                 // The inner Document element is taken out and carried in Data as Base64; documents
                 // without one get 4 zero bytes instead.
-                var existingDescriptor = document.Root.ElementByName("Document");
+                var existingDescriptor = XmlUpdateScript.ElementByName(document.Root, "Document");
                 byte[] data;
                 if (existingDescriptor != null)
                 {
@@ -135,7 +135,7 @@ namespace IxbeDor.Insight.DataService.Code.ImportExport
 
                     // The table name is read from the contents of the file, so file names may
                     // differ from table names.
-                    string resourceTableName = document.Root.ElementByName("KeyValueOfstringArrayOfKeyValueOfstringstringty7Ep6D1").ElementByName("Key").Value;
+                    string resourceTableName = XmlUpdateScript.ElementByName(XmlUpdateScript.ElementByName(document.Root, "KeyValueOfstringArrayOfKeyValueOfstringstringty7Ep6D1"), "Key").Value;
                     resources[resourceTableName] = new ExportDocumentFile(resourceTableName, fileInfo, documentData, document);
                 }
             }
@@ -193,11 +193,11 @@ namespace IxbeDor.Insight.DataService.Code.ImportExport
 
         private static ExportDocumentFile GetExportDocumentFile(XDocument exportDocumet, FileInfo fileInfo, byte[] documentData)
         {
-            var descriptor = exportDocumet.Root.ElementByName("Descriptor");
-            var id = Guid.Parse(descriptor.ElementByName("Id").Value);
-            var parentId = Guid.Parse(descriptor.ElementByName("ParentId").Value);
-            var name = descriptor.ElementByName("Name").Value;
-            var category = descriptor.ElementByName("Category").Value;
+            var descriptor = XmlUpdateScript.ElementByName(exportDocumet.Root, "Descriptor");
+            var id = Guid.Parse(XmlUpdateScript.ElementByName(descriptor, "Id").Value);
+            var parentId = Guid.Parse(XmlUpdateScript.ElementByName(descriptor, "ParentId").Value);
+            var name = XmlUpdateScript.ElementByName(descriptor, "Name").Value;
+            var category = XmlUpdateScript.ElementByName(descriptor, "Category").Value;
 
             return new ExportDocumentFile(id, parentId, name, category, fileInfo, documentData, exportDocumet);
         }

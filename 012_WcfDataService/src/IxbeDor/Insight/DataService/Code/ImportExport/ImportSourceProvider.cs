@@ -9,6 +9,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Web;
 using System.Web.Caching;
+using WcfDataService.Code.ImportExport;
 
 namespace IxbeDor.Insight.DataService.Code.ImportExport
 {
@@ -143,7 +144,7 @@ namespace IxbeDor.Insight.DataService.Code.ImportExport
             catch (Exception exception)
             {
                 Logger?.Error("Could not unzip import file.", exception);
-                throw new InsightException("Import file has incorrect format.");
+                throw new InsightException("Import file has incorrect format.", InsightExceptionType.ErrorInFileFormat);
             }
         }
 

@@ -513,12 +513,12 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
                     return result.ResponseText == expectedResponseText ? TestRunComparison.Identical : TestRunComparison.Different;
                 }
 
-                return TestRunComparison.NoResponse;
+                return TestRunComparison.OriginalMissing;
             }
 
-            // Missing means data was produced but no expected response was stored;
-            // MissingAndNoData means neither exists.
-            return result.Response != null ? TestRunComparison.Missing : TestRunComparison.MissingAndNoData;
+            // ExpectedMissing means data was produced but no expected response was stored;
+            // BothMissing means neither exists.
+            return result.Response != null ? TestRunComparison.ExpectedMissing : TestRunComparison.BothMissing;
         }
 
         private static TestRun ProcessTestRun(
@@ -580,9 +580,9 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
                         case TestRunComparison.Skipped: break;
                         case TestRunComparison.Identical: args.State.AddIdentical(1); break;
                         case TestRunComparison.Different: args.State.AddDifferent(1); break;
-                        case TestRunComparison.Missing: args.State.AddMissing(1); break;
-                        case TestRunComparison.NoResponse: args.State.AddMissing(1); break;
-                        case TestRunComparison.MissingAndNoData: args.State.AddMissing(1); break;
+                        case TestRunComparison.ExpectedMissing: args.State.AddMissing(1); break;
+                        case TestRunComparison.OriginalMissing: args.State.AddMissing(1); break;
+                        case TestRunComparison.BothMissing: args.State.AddMissing(1); break;
                         case TestRunComparison.ErrorOccurred: args.State.AddErrorOccurred(1); break;
                     }
                 }

@@ -21,7 +21,8 @@ using IxbeDor.Insight.DataService.Code.InsightService;
 using System.ServiceModel;
 using Ixbedor.Insight.DocumentServiceClient;
 
-using static IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments;
+using IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments;
+using WcfDataService.Code.ImportExport;
 
 namespace IxbeDor.Insight.DataService.Code.TestProject
 {
