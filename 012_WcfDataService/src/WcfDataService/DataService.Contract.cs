@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataBaseManager;
@@ -95,10 +96,10 @@ namespace WcfDataService
 
         #region Documents
 
-        public IIdentifiable[] LoadDocumentsByName(ComponentToken token, string category, string documentName)
+        public DocumentBase[] LoadDocumentsByName(ComponentToken token, string category, string documentName)
         {
             _provider.CheckStatus(token);
-            return _provider.DocumentProvider.LoadDocumentsByName(token, category, documentName);
+            return _provider.DocumentProvider.LoadDocumentsByName(token, category, documentName).Cast<DocumentBase>().ToArray();
         }
 
         public void UnsafeDelete(ComponentToken token, string documentCategory, Guid[] documentIds)

@@ -929,7 +929,7 @@ namespace WcfDataService
         {
             importOptions.ImportPath =
                 ServiceProvider.Instance.ImportExportProvider.ExtractImport(token, importOptions.ImportPath).FullName;
-            ServiceProvider.Instance.ImportExportProvider.ImportProjectData(token, importOptions);
+            ServiceProvider.Instance.ImportExportProvider.ImportProjectData(token, importOptions, ServiceProvider.Instance.GetProjectHolder(token).Work);
         }
 
 
