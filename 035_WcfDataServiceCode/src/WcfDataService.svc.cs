@@ -124,6 +124,32 @@ namespace WcfDataService.Code
         }
 
         /// <summary>
+        /// Removes the project's items that read any of the given objects (by their document ids).
+        /// </summary>
+        public static void Clear(this IReadersCache cache, Guid projectId, IEnumerable<ObjectId> objects)
+        {
+            if (cache == null)
+            {
+                throw new ArgumentNullException("cache");
+            }
+
+            cache.Clear(projectId, objects.Select(item => item.Id).ToArray());
+        }
+
+        /// <summary>
+        /// Removes the items whose parameters are a T the predicate selects.
+        /// </summary>
+        public static void Clear<T>(this IReadersCache cache, Func<T, bool> predicate)
+        {
+            if (cache == null)
+            {
+                throw new ArgumentNullException("cache");
+            }
+
+            cache.Clear(parameters => parameters is T item && predicate(item));
+        }
+
+        /// <summary>
         /// Caching is allowed only if every underlying source is an internal, non-editable metric
         /// or record; any unknown id forbids it.
         /// </summary>
