@@ -656,7 +656,7 @@ namespace WcfDataService.Code
             // The scheduler reply is cast directly, so any other response type throws
             // InvalidCastException; its ProcessId is the key used to find this load's progress
             // rows.
-            var resp = (CurrentTimeResponse) _serviceProvider.SchedulerProvider.SendCommand(token, taskItem);
+            var resp = (CurrentTimeResponse) SchedulerProvider.SendCommand(token, taskItem);
             _logger.InfoFormat($"Request id={req.SessionId} sending…");
 
             SqlSelect selectLog = new SqlSelect("ServerLog",new string[] { "ShortDescription", "Level", "ShortDescription"});
