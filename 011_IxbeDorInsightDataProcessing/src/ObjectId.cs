@@ -719,6 +719,17 @@ namespace IxbeDor.Insight.DataProcessing
         }
 
         /// <summary>
+        /// The kind comes from the reference's DocumentCategory (see GetObjectType(string)).
+        /// </summary>
+        public static ObjectId Create(ProjectDocumentReference reference)
+        {
+            if (reference == null)
+                throw new ArgumentNullException(nameof(reference));
+
+            return new ObjectId(reference.DocumentId, reference.DocumentName, GetObjectType(reference.DocumentCategory));
+        }
+
+        /// <summary>
         /// Trusts the caller's objectType. Use the Record/Metric/... overloads when the document's
         /// type should be verified.
         /// </summary>

@@ -351,6 +351,14 @@ namespace Ixbedor.Insight.DocumentServiceClient
             return Do(() => _longOperationChanel.IsQueryReturnRow(sessionId,query,parameters), "IsQueryReturnRow");
         }
 
+        /// <summary>
+        /// Passes a user's changed login/password on to the file processor this service feeds.
+        /// </summary>
+        public void UpdateFileProcessor(ComponentToken token, string newLogin, string oldLogin, string userId, string newPassword)
+        {
+            Do(() => _componentDataService.UpdateFileProcessor(token, newLogin, oldLogin, userId, newPassword));
+        }
+
         public void LogoutInternal(Guid sessionId, string tenantId)
         {
             Do(() => _componentDataService.LogoutInternal(sessionId, tenantId));

@@ -621,5 +621,8 @@ namespace Ixbedor.Insight.DocumentServiceClient
 
 		[OperationContract]
 		void LogoutInternal(Guid sessionId, string tenantId);
+
+		[OperationContract]
+		void UpdateFileProcessor(ComponentToken token, string newLogin, string oldLogin, string userId, string newPassword);
 	}
 }

@@ -16,6 +16,25 @@ namespace Ixbedor.Insight.Node {
 	public static class NodeExtensions {
 
 		/// <summary>
+		/// Of several plan lists (one per task), keeps the plans of the servers found in every list;
+		/// empty when no one server serves them all.
+		/// </summary>
+		public static IReadOnlyCollection<PlanFinderResult> GetSameServersPlans ( this IEnumerable<IReadOnlyCollection<PlanFinderResult>> plans ) {
+			if ( plans == null )
+				throw new ArgumentNullException( "plans" );
+
+			var lists = plans.ToList();
+			if ( lists.Count == 0 )
+				return new PlanFinderResult[0];
+
+			var servers = new HashSet<string>( lists[0].Select( plan => plan.ServerKey ) );
+			foreach ( var list in lists.Skip( 1 ) )
+				servers.IntersectWith( list.Select( plan => plan.ServerKey ) );
+
+			return lists.SelectMany( list => list ).Where( plan => servers.Contains( plan.ServerKey ) ).ToList().AsReadOnly();
+		}
+
+		/// <summary>
 		/// The serializers are built once per type and shared by all calls.
 		/// </summary>
 		private static readonly DataContractSerializer GlobalPlanSerializer = new DataContractSerializer ( typeof ( GlobalPlan ) );

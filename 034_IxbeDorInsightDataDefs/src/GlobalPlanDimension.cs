@@ -31,5 +31,26 @@ namespace IxbeDor.Insight.DataDefs
 
         [DataMember]
         public bool IsNotNullable { get; set; }
+
+        /// <summary>
+        /// Whether the node keeps the dimension's values in a dictionary, and its entry count.
+        /// </summary>
+        [DataMember]
+        public bool IsDictionary { get; set; }
+
+        [DataMember]
+        public int DictionarySize { get; set; }
+
+        /// <summary>
+        /// Value type seen in the statistics; null when unknown.
+        /// </summary>
+        [DataMember]
+        public TypeCode? Type { get; set; }
+
+        /// <summary>
+        /// Average stored length of the field's values (0: unknown).
+        /// </summary>
+        [DataMember]
+        public int AverageFieldLength { get; set; }
     }
 }

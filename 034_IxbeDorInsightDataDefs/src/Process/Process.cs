@@ -29,6 +29,14 @@ namespace IxbeDor.Insight.DataDefs.Process
         private List<ProcessStepTransition> _transitions = new List<ProcessStepTransition>();
         private List<SubProcess> _subProcesses = new List<SubProcess>();
 
+        public Process()
+        {
+        }
+
+        public Process(Guid id, string name) : base(id, name)
+        {
+        }
+
         /// <summary>
         /// Table of the process instances.
         /// </summary>

@@ -97,6 +97,27 @@ namespace IxbeDor.Insight.DataDefs.Process
         public string TimeField { get; set; }
 
         /// <summary>
+        /// Whether the step stands for a sub-process on the diagram.
+        /// </summary>
+        [DataMember]
+        public bool IsSubprocess { get; set; }
+
+        /// <summary>
+        /// Index of the swimlane the step is drawn in.
+        /// </summary>
+        [DataMember]
+        public int SwimlaneIndex { get; set; }
+
+        /// <summary>
+        /// Names of the text and border styles the step is drawn with.
+        /// </summary>
+        [DataMember]
+        public string StepTextStyle { get; set; }
+
+        [DataMember]
+        public string StepBorderStyle { get; set; }
+
+        /// <summary>
         /// The title, or the marking record and value when the step has none.
         /// </summary>
         [XmlIgnore]

@@ -39,7 +39,7 @@ namespace WcfDataService.Code {
             return Calculate(Services, sessionDocuments, project, userProperties, request,
                              builder => GetSwimlaneReaderParameters(builder, request),
                              (builder, parameters) => CalculateSwimlaneCore(builder, parameters, request),
-                             result => result?.ToLogString() ?? string.Empty,
+                             result => result != null ? ProcessResultFormatter.ToLogString(result) : string.Empty,
                              (result, log) => log.ApplyTo(result?.CalculationStatistics)
                             );
         }
@@ -52,7 +52,7 @@ namespace WcfDataService.Code {
             return Calculate(Services, sessionDocuments, project, userProperties, request,
                              builder => GetProcessChartReaderParameters(builder, request),
                              (builder, parameters) => CalculateProcessChartCore(builder, parameters, request),
-                             result => result?.ToLogString() ?? string.Empty,
+                             result => result != null ? ProcessResultFormatter.ToLogString(result) : string.Empty,
                              (result, log) => log.ApplyTo(result?.CalculationStatistics)
                             );
         }
@@ -65,7 +65,7 @@ namespace WcfDataService.Code {
             return Calculate(Services, sessionDocuments, project, userProperties, request,
                              builder => GetProcessGridReaderParameters(builder, request),
                              (builder, parameters) => CalculateProcessGridCore(builder, parameters, request),
-                             result => result?.ToLogString(maxRowsCount: 100) ?? string.Empty,
+                             result => result != null ? ProcessResultFormatter.ToLogString(result, 100) : string.Empty,
                              (result, log) => log.ApplyTo(result?.CalculationStatistics)
                             );
         }

@@ -311,7 +311,7 @@ namespace WcfDataService.Code.Nodes
 
                 // Node search output is buffered only when info logging is on, so the failure
                 // message can include it.
-                var buffer = calculation.Log.IsInfoEnabled() ? LogWriter.Create(null, false).WithBuffer(true) : null;
+                var buffer = calculation.Log.IsInfoEnabled() ? LogWriter.Create((log4net.ILog)null, false).WithBuffer(true) : null;
 
                 MasterNode.FindNodeResult result = calculation.Master.FindNode(find ?? parameters, buffer);
                 IReadOnlyCollection<PlanFinderResult> allPlans = calculation.Master.PlanFinder.FindAllPlans(parameters);

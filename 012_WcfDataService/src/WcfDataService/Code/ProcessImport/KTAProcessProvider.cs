@@ -72,7 +72,7 @@ namespace WcfDataService.Code.ProcessImport
         private XDocument ReadXml(string filepath)
         {
             var folderProvider = GlobalServiceProvider.GetService<ITenantFolderProvider>();
-            var storage = new FileStorageManager(FilePathSettings.Create(_definition,folderProvider.GetFolderForTenant(_definition.TenantId),replaceLicenseNumber:true,useWildCardForDefinition:true),EStorageContainerType.ProcessImport);
+            var storage = new FileStorageManager(FilePathSettings.Create(_definition,folderProvider.GetFolderForTenant(_definition.TenantId)),EStorageContainerType.ProcessImport);
             return XDocument.Parse(Encoding.UTF8.GetString(storage.Read(filepath)));
           
         }
@@ -292,7 +292,7 @@ namespace WcfDataService.Code.ProcessImport
             {
                 Id = "CurrentStep",
                 DBName = "CurrentStep",
-                Type = IxbeDor.Insight.Common.ETypeKind.Integer,
+                Type = IxbeDor.Insight.Common.ETypeKind.Int,
                 DisplayName = "CurrentStep"
             });
             items.Add(new DimensionItem()

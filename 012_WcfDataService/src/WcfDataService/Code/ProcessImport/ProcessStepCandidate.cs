@@ -45,7 +45,7 @@ namespace WcfDataService.Code.ProcessImport
     {
       get
       {
-        return _step.SubProcessId ?? Guid.Empty;
+        return _step.SubProcessId;
       }
       set
       {

@@ -41,19 +41,19 @@ namespace IxbeDor.Insight.DataService.Code
 
 		private static readonly HashSet<string> ExcludeFromCache = new HashSet<string>
 		{
-			nameof(MetricAlert),
-			nameof(RecordAlert),
-			nameof(ProcessAlert),
-			nameof(FilterPeerGroup),
-			nameof(SwimlaneGroup),
-			nameof(ProcessFilterDefinition),
-			nameof(Marker),
-			nameof(Bookmark),
-			nameof(BookmarkSnapshot),
-			nameof(MetricAlertMessage),
-			nameof(RecordAlertMessage),
-			nameof(ProcessAlertMessage),
-			nameof(Parameter)
+			"MetricAlert",
+			"RecordAlert",
+			"ProcessAlert",
+			"FilterPeerGroup",
+			"SwimlaneGroup",
+			"ProcessFilterDefinition",
+			"Marker",
+			"Bookmark",
+			"BookmarkSnapshot",
+			"MetricAlertMessage",
+			"RecordAlertMessage",
+			"ProcessAlertMessage",
+			"Parameter"
 		};
 
 		private string Scheme { get; set; }
@@ -135,7 +135,7 @@ namespace IxbeDor.Insight.DataService.Code
 					try
 					{
 						Logger.Info($"Start {logMessage} on server {url}");
-						DataServiceClient client = new DataServiceClient(new StaticUrlProvider(url));
+						DataServiceClient client = new DataServiceClient(url);
 						a(client);
 						Logger.Info($"End {logMessage} on server {url}");
 					} catch (Exception ex) {
@@ -166,7 +166,7 @@ namespace IxbeDor.Insight.DataService.Code
 			// the default 30 s, that is 150 s, so a few missed ticks do not drop it.
 			sqlSelect.Where.Items.Add(
 				new SqlColumn(sqlSelect.From, "SERVER"), SqlOperator.NotEqual, new SqlConstant(_server), SqlOperator.And,
-				new SqlColumn(sqlSelect.From, "LASTUPDATE"), SqlOperator.GreaterOrEqual, QueryUtils.SQlTimeMinusSeconds(5 * GetUpdateServerInterval())
+				new SqlColumn(sqlSelect.From, "LASTUPDATE"), SqlOperator.GreaterOrEqual, QueryUtils.SQlTimeMinusSeconds((int)(5 * GetUpdateServerInterval()))
 			);
 			ConnectionInformation connectionInformation = _serviceProvider.LoginService.GetMainConnection();
 			List<string> servers = new List<string>();
@@ -326,7 +326,7 @@ namespace IxbeDor.Insight.DataService.Code
 			ConnectionInformation connectionInformation = _serviceProvider.LoginService.GetConnectionFromSession(sessionId);
 			
 				SqlDelete sqlDelete = new SqlDelete("TEMPFILES");
-				sqlDelete.Where = new SqlMathExpression(new SqlColumn(sqlDelete.Table, "ID"), SqlOperator.Equal, new SqlConstant(id));
+				sqlDelete.Where = new SqlMathExpression(new SqlColumn(sqlDelete.From, "ID"), SqlOperator.Equal, new SqlConstant(id));
 				SqlQueryExecutor.ExecuteNonQuery(connectionInformation, sqlDelete);
 		}
 
