@@ -140,7 +140,6 @@ public sealed class ObjectQueryParameters : IQueryParameters
         TimeDimensionId = other.TimeDimensionId;
         DisplayRecordsOnLatestLevel = other.DisplayRecordsOnLatestLevel;
         MetricIdForDrillDownToRecords = other.MetricIdForDrillDownToRecords;
-        Geo = other.Geo;
         // Adds the source entries into the empty dictionary made by this(), so the two instances
         // do not share one dictionary.
         Parameters.Add(other.Parameters);
@@ -320,11 +319,6 @@ public sealed class ObjectQueryParameters : IQueryParameters
     /// <inheritdoc />
     [DataMember(EmitDefaultValue = false)]
     public TopBottomFilter? DrillDownFilter { get; set; }
-
-    /// <summary>
-    /// Map options of the query (layer, shapes), taken from the reader parameters; not sent.
-    /// </summary>
-    public GeoParameters Geo { get; set; }
 
     /// <inheritdoc />
     [DataMember(EmitDefaultValue = false)]

@@ -65,6 +65,7 @@ namespace IxbeDor.Insight.DataProcessing
             DoNotCache = other.DoNotCache;
             Locale = other.Locale;
             IsTransposingDisabled = other.IsTransposingDisabled;
+            IsNodeProcessingDisabled = other.IsNodeProcessingDisabled;
             SingleQueryOptimizationMode = other.SingleQueryOptimizationMode;
             IsLoggingEnabled = other.IsLoggingEnabled;
             UseGlobalTemporaryTables = other.UseGlobalTemporaryTables;
@@ -175,6 +176,12 @@ namespace IxbeDor.Insight.DataProcessing
         /// The transposing is executed transparently by the reader but it can be disabled on request component level.
         /// </summary>
         public bool IsTransposingDisabled { get; set; }
+
+        /// <summary>
+        /// Set when the component asks not to use in-memory (node) processing: the query goes to
+        /// the database.
+        /// </summary>
+        public bool IsNodeProcessingDisabled { get; set; }
 
         /// <summary>
         /// There are configuration scenarios where executing of each metric query in distinct SQL Server command leads to 

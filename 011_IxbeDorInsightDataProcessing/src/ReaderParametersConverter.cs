@@ -64,7 +64,6 @@ namespace IxbeDor.Insight.DataProcessing
 				MetricIdForDrillDownToRecords = parameters.MetricIdForDrillDownToRecords,
 
 				DrillDownFilter = GetDrillDownFilter(parameters, project, drilldowns, serieses),
-				Geo = parameters.GeoParameters,
 
 				CalculateSubTotals = parameters.CalculateSubTotals,
 				CalculateTotalsMode = parameters.CalculateTotalsMode,

@@ -43,7 +43,7 @@ namespace WcfDataService.Code
 
 		public void UpdateMasterNode(GlobalPlan globalPlan, IEnumerable<NodeLink> nodeLinks, bool force)
 		{
-			UpdateMasterNode(() => MasterNode.Create(Services, globalPlan, nodeLinks, force));
+			UpdateMasterNode(() => MasterNode.Create((ServiceProvider)Services, globalPlan, nodeLinks, force));
 		}
 
 		public void UpdateMasterNode(bool force)
@@ -107,7 +107,7 @@ namespace WcfDataService.Code
 		/// Returns null whenever the node cannot answer (no node, node processing disabled, or the
 		/// query filter rejects the query), which tells GetValues to fall back to the database.
 		/// </summary>
-		private ResultTable GetNodeValues(ReaderParameters parameters, Project project, LogParameter log = null)
+		private ResultTable GetNodeValues(ReaderParameters parameters, Project project, LogWriter log = null)
 		{
 			if (parameters == null)
 				throw new ArgumentNullException("parameters");
@@ -139,7 +139,7 @@ namespace WcfDataService.Code
 			}
 
 			#region Extensive Logging
-			using (log.Begin("GetNodeValues", queryParameters.ToLogString(project)))
+			using (log.Begin("GetNodeValues", Lazy.Create(() => queryParameters.ToLogString(project))))
 			#endregion
 			{
 				var calculate = node.Calculate(project, queryParameters, log);
@@ -148,22 +148,22 @@ namespace WcfDataService.Code
 			}
 		}
 
-		private ResultTable GetDatabaseValues(ReaderParameters parameters, Project project, LogParameter log = null)
+		private ResultTable GetDatabaseValues(ReaderParameters parameters, Project project, LogWriter log = null)
 		{
 			if (parameters == null)
 				throw new ArgumentNullException("parameters");
 
 			#region Extensive Logging
-			using (log.Begin("GetDatabaseValues", parameters.ToLogString(project)))
+			using (log.Begin("GetDatabaseValues", Lazy.Create(() => parameters.ToLogString(project))))
 			#endregion
 			{
-				var reader = (ObjectResultReader)(!parameters.UseMetricReaders ? new RecordResultReader(log) : new MetricResultReader(Services, log));
+				var reader = (ObjectResultReader)(!parameters.UseMetricReaders ? new RecordResultReader(Services, log) : new MetricResultReader(Services, log));
 
 				int totalAmount;
 				var result = reader.GetValues(parameters, project, out totalAmount);
 				// A total of -1 or less from the reader means it is unknown, so it is stored as
 				// null rather than as a count.
-				result.TotalAmount = totalAmount <= -1 ? (int?)null : totalAmount;
+				result.TotalRowCount = totalAmount <= -1 ? (int?)null : totalAmount;
 
 				return result;
 			}
@@ -176,7 +176,7 @@ namespace WcfDataService.Code
 		/// Map layers come only from the metric reader, so record-based parameters are rejected. A
 		/// null reader result becomes an empty list, so callers never get null.
 		/// </summary>
-		public IList<GeometryLayer> GetMapValues(ReaderParameters parameters, Project project, LogParameter log = null)
+		public IList<GeometryLayer> GetMapValues(ReaderParameters parameters, Project project, LogWriter log = null)
 		{
 			if (parameters == null)
 				throw new ArgumentNullException("parameters");
@@ -189,13 +189,13 @@ namespace WcfDataService.Code
 			{
 				var reader = new MetricResultReader(Services, log);
 
-				var result = reader.GetMapValues(parameters, project);
+				var result = reader.GetGeoShapeValues(parameters, project);
 
-				return result ?? new List<GeometryLayer>();
+				return result != null ? new List<GeometryLayer> { result } : new List<GeometryLayer>();
 			}
 		}
 
-		public PinLayer GetPinValues(ReaderParameters parameters, Project project, LogParameter log = null)
+		public PinLayer GetPinValues(ReaderParameters parameters, Project project, LogWriter log = null)
 		{
 			if (parameters == null)
 				throw new ArgumentNullException("parameters");
@@ -204,7 +204,7 @@ namespace WcfDataService.Code
 			using (log.Begin("DataProcessingServices::GetPinValues", null))
 			#endregion
 			{
-				var reader = (ObjectResultReader)(!parameters.UseMetricReaders ? new RecordResultReader(log) : new MetricResultReader(Services, log));
+				var reader = (ObjectResultReader)(!parameters.UseMetricReaders ? new RecordResultReader(Services, log) : new MetricResultReader(Services, log));
 
 				var result = reader.GetPinValues(parameters, project);
 

@@ -251,7 +251,7 @@ namespace WcfDataService.Code.Nodes
 
 		private bool HasMovingAveragePeriod()
 		{
-			return Parameters.Serieses.Any(series => !series.MovingAverage.IsNullOrEmpty());
+			return Parameters.Serieses.Any(series => !series.MovingAveragePeriod.IsNullOrEmpty());
 		}
 
 		private bool HasResultFilter()

@@ -334,7 +334,7 @@ namespace WcfDataService.Code
                     keys.Add(defaultTranslationForEmptyDimensionName);
                 }
                 keys.AddRange(DocumentsLocalizationHelper.GetDocumentsKeys(holder));
-                holder.LocalizationTables.UpdateTables(keys.ToList(), clearOld);
+                holder.LocalizationTables.UpdateTables(keys, clearOld);
 
                 Log("Successfull created localization tables.", null, ELogMessageType.Debug);
             }
