@@ -50,6 +50,18 @@ namespace WcfDataService.Code
         internal SchedulerProvider(IProgramType serviceProvider)
         {
             _serviceProvider = serviceProvider;
+            _current = this;
+        }
+
+        /// <summary>
+        /// The provider the running service made (the last one constructed), else Instance; the
+        /// static members reach the service's documents through it.
+        /// </summary>
+        private static SchedulerProvider _current;
+
+        private static SchedulerProvider Current
+        {
+            get { return _current ?? Instance; }
         }
 
         private DocumentProvider DocumentProvider
@@ -1002,10 +1014,10 @@ namespace WcfDataService.Code
         /// Opens a new connection to the project's scheduler for each command and always closes it.
         /// Errors are logged and rethrown.
         /// </summary>
-        public TransportCommand SendCommand(ComponentToken token, TransportCommand command)
+        public static TransportCommand SendCommand(ComponentToken token, TransportCommand command)
         {
             AdapterManagementProxy mp = new AdapterManagementProxy();
-            var repository = DocumentProvider.GetRepository(token);
+            var repository = Current.DocumentProvider.GetRepository(token);
             try
             {
                 SolutionConfiguration solutionConfiguration = repository.LoadOrCreateDocument<SolutionConfiguration>();

@@ -463,7 +463,7 @@ namespace WcfDataService.Code
             // Deployment rights on the current project. Having no right at all also fails.
             if (storageType != EStorageContainerType.ProjectSchemaFile && storageType != EStorageContainerType.ProjectDashFile && storageType != EStorageContainerType.GeoDatabaseProjectFile)
             {
-                var right1 = (ERight?)user.GetRight(token.ProjectId.ToString());
+                var right1 = user.GetRight(token.ProjectId.ToString());
                 if (!right1.HasValue || right1.Value != ERight.Deployment)
                 {
                     throw new Exception($"The user has no rights to {right} the file");
