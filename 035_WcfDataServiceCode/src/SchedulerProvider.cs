@@ -1036,6 +1036,29 @@ namespace WcfDataService.Code
             }
         }
 
+        /// <summary>
+        /// Sends one command to the scheduler at the configuration's host and port, on a
+        /// connection opened for it and always closed.
+        /// </summary>
+        public static TransportCommand SendCommand(SchedulerConfiguration configuration, TransportCommand command)
+        {
+            AdapterManagementProxy mp = new AdapterManagementProxy();
+            try
+            {
+                mp.OpenConnection(configuration.Host, configuration.Port);
+                return mp.SendCommand(command);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex.Message, ex);
+                throw;
+            }
+            finally
+            {
+                mp.CloseConnection();
+            }
+        }
+
         public List<LogItem> GetSchedulerLog(ComponentToken token)
         {
             Logger.Debug("Begin GetSchedulerLog ");

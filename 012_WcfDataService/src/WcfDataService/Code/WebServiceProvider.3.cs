@@ -436,7 +436,7 @@ namespace WcfDataService.Code
                     {
                         LoginService.AddInsightLog(
                             token.SessionId, session.TenantId,
-                            new InsightLogRecord(session.User, InsightLogRecord.EventType.ViewOpen,
+                            new InsightLogRecord(session.User, InsightLogRecord.EventType.OpenView,
                                 token.ProjectId.ToString(),
                                 component?.Name ?? componentName,
                                 new ParametersDictionary(session.ApplicationType), false), false);
@@ -448,7 +448,7 @@ namespace WcfDataService.Code
                 {
                     LoginService.AddInsightLog(
                     token.SessionId, session.TenantId,
-                    new InsightLogRecord(session.User, InsightLogRecord.EventType.ViewOpen,
+                    new InsightLogRecord(session.User, InsightLogRecord.EventType.OpenView,
                         token.ProjectId.ToString(),
                         component.Name,
                         new ParametersDictionary(session.ApplicationType), true), false);

@@ -57,6 +57,7 @@ namespace WcfDataService.Code
             GlobalServiceProvider.RegisterService<IDataAccessService>(new DirectDataAccessService());
             GlobalServiceProvider.RegisterService<IShapefileHelper>(new IxbeDor.Insight.DataService.Code.ShapefileHelper());
             GlobalServiceProvider.RegisterService<IOracleRStorage>(new OracleRStorage(Logger));
+            GlobalServiceProvider.RegisterService<IImportExportStorage>(new ImportExportFileStorage());
             Log(string.Format(@"'{0}' is started.", "Insight Component Data Service"), null, ELogMessageType.Info);
             Log("======================== Initializing component data service...", null,
                 ELogMessageType.Debug);
