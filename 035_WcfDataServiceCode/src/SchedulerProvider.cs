@@ -50,6 +50,18 @@ namespace WcfDataService.Code
         internal SchedulerProvider(IProgramType serviceProvider)
         {
             _serviceProvider = serviceProvider;
+            _current = this;
+        }
+
+        /// <summary>
+        /// The provider the running service made (the last one constructed), else Instance; the
+        /// static members reach the service's documents through it.
+        /// </summary>
+        private static SchedulerProvider _current;
+
+        private static SchedulerProvider Current
+        {
+            get { return _current ?? Instance; }
         }
 
         private DocumentProvider DocumentProvider
@@ -1002,15 +1014,38 @@ namespace WcfDataService.Code
         /// Opens a new connection to the project's scheduler for each command and always closes it.
         /// Errors are logged and rethrown.
         /// </summary>
-        public TransportCommand SendCommand(ComponentToken token, TransportCommand command)
+        public static TransportCommand SendCommand(ComponentToken token, TransportCommand command)
         {
             AdapterManagementProxy mp = new AdapterManagementProxy();
-            var repository = DocumentProvider.GetRepository(token);
+            var repository = Current.DocumentProvider.GetRepository(token);
             try
             {
                 SolutionConfiguration solutionConfiguration = repository.LoadOrCreateDocument<SolutionConfiguration>();
                 SchedulerConfiguration schedulerConfiguration = solutionConfiguration.Scheduler;
                 mp.OpenConnection(schedulerConfiguration.Host, schedulerConfiguration.Port);
+                return mp.SendCommand(command);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex.Message, ex);
+                throw;
+            }
+            finally
+            {
+                mp.CloseConnection();
+            }
+        }
+
+        /// <summary>
+        /// Sends one command to the scheduler at the configuration's host and port, on a
+        /// connection opened for it and always closed.
+        /// </summary>
+        public static TransportCommand SendCommand(SchedulerConfiguration configuration, TransportCommand command)
+        {
+            AdapterManagementProxy mp = new AdapterManagementProxy();
+            try
+            {
+                mp.OpenConnection(configuration.Host, configuration.Port);
                 return mp.SendCommand(command);
             }
             catch (Exception ex)
