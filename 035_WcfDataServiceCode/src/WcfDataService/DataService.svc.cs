@@ -787,7 +787,7 @@ namespace WcfDataService
             }, sessionId, "LoadDataForForecastMetric");
         }
 
-        public int LoadDataForProcessMetric(Guid sessionId, Guid kpiSettings, IEnumerable<IxbeDor.Insight.DataBaseManager.SQLLayer.Expressions.SQLParameter> parameters)
+        public int LoadDataForProcessMetric(Guid sessionId, Guid kpiSettings, IEnumerable<IxbeDor.Insight.DBCore.SQLLayer.SQLParameter> parameters)
         {
             return Do(() =>
             {
