@@ -98,12 +98,11 @@ namespace WcfDataService.Code
         /// Looks up the open session and passes the calculation to it, along with the process
         /// document loaded from the session's storage.
         /// </summary>
-        public static Tuple<int, int, int, int, int> CalculateProcess(Guid sessionId, DateTimeInterval interval, Guid processId, bool includeRightBorder)
+        public static IxbeDor.Insight.StateEngine.ProcessScheduler.ProcessLoadResult CalculateProcess(Guid sessionId, DateTimeInterval interval, Guid processId, bool includeRightBorder)
         {
             var dataLoad = GetSession(sessionId);
             var process = dataLoad.Storage.LoadDocument<Process>(processId);
-            var result = dataLoad.CalculateProcess(interval, process, includeRightBorder, null);
-            return Tuple.Create(result.SuccessfulSteps, result.FailedSteps, result.CreatedInstances, result.UpdatedInstances, result.TimedoutInstances);
+            return dataLoad.CalculateProcess(interval, process, includeRightBorder, null);
         }
         
         public static void CreateRecordTables(Guid sessionId, Guid recordId)
@@ -119,17 +118,17 @@ namespace WcfDataService.Code
         /// record's sources are first redirected to the project's connection, so the executor and
         /// saver below see the redirected record.
         /// </summary>
-        public static ExecuteResult LoadDataForRecord(ComponentToken token, Guid sessionId, Guid recordId, Guid batchId, DateTimeInterval interval, List<Pair<string, string>> filters, int timeShift, Guid rowId, bool testingEnabled)
+        public static ExecuteResult LoadDataForRecord(ComponentToken token, Guid sessionId, ExecuteRequest request)
         {
             var dataLoad = GetSession(sessionId);
-            var record = dataLoad.Storage.LoadDocument<RecordDocument>(recordId);
+            var record = dataLoad.Storage.LoadDocument<RecordDocument>(request.RecordId);
             if (ServiceProvider.Instance.IsCloud)
             {
                 ChangeConnectionToDeployBase(record,
                     ServiceProvider.Instance.DocumentProvider.GetProject(token));
             }
 
-            var executor = RecordExecutor.CreateExecutor(dataLoad.Storage, dataLoad, dataLoad.DataConnectionInformation, dataLoad.GetDataConnection(), record, batchId, dataLoad.DataConnectionId, null);
+            var executor = RecordExecutor.CreateExecutor(dataLoad.Storage, dataLoad, dataLoad.DataConnectionInformation, dataLoad.GetDataConnection(), record, request.BatchId, dataLoad.DataConnectionId, null);
             var itemsSaver = Utils.CreateDBItemsSaver(dataLoad.DocumentLoader.GetConfiguration());
 
             // Records are saved through the session's data connection with the configured items
@@ -137,11 +136,16 @@ namespace WcfDataService.Code
             // SaveEventToRepository flag.
             var recordSaver = new FastEventRecordsSaver(dataLoad.DataConnectionInformation, itemsSaver, record, dataLoad.GetDataConnection(), record.SaveEventToRepository);
 
-            return dataLoad.LoadDataForRecord(executor, new ExecuteRequest
+            request.Saver = recordSaver;
+            request.Record = record;
+            return dataLoad.LoadDataForRecord(executor, request);
+        }
+
+        public static ExecuteResult LoadDataForRecord(ComponentToken token, Guid sessionId, Guid recordId, Guid batchId, DateTimeInterval interval, List<Pair<string, string>> filters, int timeShift, Guid rowId, bool testingEnabled)
+        {
+            return LoadDataForRecord(token, sessionId, new ExecuteRequest
             {
-                Saver = recordSaver,
-                Record = record,
-                RecordId = record.Id,
+                RecordId = recordId,
                 BatchId = batchId,
                 Interval = interval,
                 Filters = filters.Select(filter => new DataLoadFilter(filter.First, filter.Second)).ToList(),
@@ -159,6 +163,12 @@ namespace WcfDataService.Code
         /// </summary>
         public static IEvent[] DataLoadForDimension(ComponentToken token, Guid sessionId, TranslationTable translationTable, List<ParameterContainer> getParameters, Guid batchId, List<Pair<string, string>> filters, Guid rowId)
         {
+            return DataLoadForDimension(token, sessionId, translationTable, getParameters, batchId,
+                filters.Select(filter => new DataLoadFilter(filter.First, filter.Second)).ToList(), rowId);
+        }
+
+        public static IEvent[] DataLoadForDimension(ComponentToken token, Guid sessionId, TranslationTable translationTable, List<ParameterContainer> getParameters, Guid batchId, List<DataLoadFilter> filters, Guid rowId)
+        {
             var dataLoad = GetSession(sessionId);
             if (ServiceProvider.Instance.IsCloud)
             {
@@ -169,7 +179,7 @@ namespace WcfDataService.Code
             executionContainer.BatchId = batchId;
             executionContainer.AddExternalConnection(dataLoad.DataConnectionInformation, dataLoad.GetDataConnection());
             return TranslationTablesReader.ReadMappingEvents(dataLoad.Storage, translationTable, getParameters,
-                executionContainer, filters.Select(filter => new DataLoadFilter(filter.First, filter.Second)).ToList(), rowId, dataLoad);
+                executionContainer, filters, rowId, dataLoad);
         }
 
         /// <summary>
