@@ -1037,6 +1037,28 @@ namespace WcfDataService.Code
         }
 
         /// <summary>
+        /// Inserts one row into a table of the project's data database (the loaders' rows).
+        /// </summary>
+        public void InsertRow(ComponentToken token, string tableName, List<ColumnValue> values)
+        {
+            CreateDataLoad(token).InsertRow(tableName, values);
+        }
+
+        /// <summary>
+        /// Updates the row of a table of the project's data database whose key column has the key's value.
+        /// </summary>
+        public void UpdateRow(ComponentToken token, string tableName, List<ColumnValue> values, ColumnValue key)
+        {
+            CreateDataLoad(token).UpdateRow(tableName, values, key);
+        }
+
+        private IxbeDor.Insight.DashboardServer.Common.DirectAccessDataLoad CreateDataLoad(ComponentToken token)
+        {
+            ProjectDefinition project = DocumentProvider.GetProject(token);
+            return new IxbeDor.Insight.DashboardServer.Common.DirectAccessDataLoad(DocumentProvider.GetDataConnection(token), project, project.TenantId, false);
+        }
+
+        /// <summary>
         /// Sends one command to the scheduler at the configuration's host and port, on a
         /// connection opened for it and always closed.
         /// </summary>
