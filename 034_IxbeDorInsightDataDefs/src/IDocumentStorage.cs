@@ -45,6 +45,11 @@ namespace IxbeDor.Insight.DataDefs
         void SetDoNotUseCache(bool value);
 
         /// <summary>
+        /// References from the storage's documents to documents it lacks.
+        /// </summary>
+        List<DocumentModels.BrokenLink> GetBrokenReferences();
+
+        /// <summary>
         /// Gets or creates the document.
         /// </summary>
         /// <typeparam name="T"></typeparam>

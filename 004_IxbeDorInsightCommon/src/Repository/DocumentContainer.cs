@@ -85,6 +85,12 @@ namespace IxbeDor.Insight.Common.Repository
             set { _descriptor.Name = value; }
         }
 
+        public string Category
+        {
+            get { return _descriptor.Category; }
+            set { _descriptor.Category = value; }
+        }
+
         public void SetReferences(List<DocumentReference> list)
         {
             _references = list;

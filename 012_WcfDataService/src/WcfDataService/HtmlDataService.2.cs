@@ -23,6 +23,7 @@ using IxbeDor.Insight.DataDefs.LicenseManagement;
 using WcfDataService.Code;
 using WcfDataService.Code.ImportExport;
 using WcfDataService.Code.ProcessImport;
+using KTAProcessProvider = WcfDataService.Code.ProcessImport.KTAProcessProvider;
 using WcfDataService.Code.Projects;
 using System.Web;
 using IxbeDor.Insight.DataDefs.Document;

@@ -53,7 +53,7 @@ namespace WcfDataService
                     // User type is forced to Standard before hashing because the hash takes the
                     // user type as input; an empty or null password leaves the incoming value and
                     // type untouched.
-                    user.UserType = EUserType.Standard;
+                    user.UserType = (int)EUserType.Standard;
                     user.Password = CryptoManager.GetHash(oldPassword, user.Id, user.UserType);
                 }
 

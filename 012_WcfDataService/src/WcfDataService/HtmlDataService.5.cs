@@ -244,7 +244,7 @@ namespace WcfDataService
             var projectHolder = _serviceProvider.GetProjectHolder(token);
             GeoDatabaseDocument geoSource = projectHolder.Work.LoadOrCreateDocument<GeoDatabaseDocument>();
 
-            return new GeoDataProvider(geoSource, RepositoryDocumentHelper.GetDataConnection(projectHolder.Work, projectHolder.Project)).GetLayerDataDef(layer, filters);
+            return new GeoDataProvider(geoSource, RepositoryDocumentHelper.GetDataConnection(projectHolder.Work, projectHolder.Project), null).GetLayerDataDef(layer, filters);
         }
 
         public void WriteStatus(Guid sessionId, EProjectStatus status, string tenantId = null)
@@ -274,7 +274,7 @@ namespace WcfDataService
         {
             _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Designer);
             var result = new FileDownloadResult();
-            var tenantId = GetTenantId(sessionId);
+            var tenantId = GetTenantId(sessionId, null);
 
             var archive = WebServiceProvider.Instance.LogProvider.GetZippedLogs(logfiles, interval, out var messages, tenantId);
             result.Messages = messages;

@@ -414,7 +414,7 @@ namespace WcfDataService
 
 			return new ViewData
 			{
-				Component = view.Translate(projectHolder.LocalizationTables, session.User),
+				Component = ComponentLocalizationHelper.TranslateComponent(view, projectHolder.LocalizationTables, session.User),
 				FullComponentName = folderName
 			};
 		}
@@ -467,7 +467,7 @@ namespace WcfDataService
 					result.Add(new DynamicMenuResult
 					{
 						ProjectId = projectId.ToString(),
-						Items = ConvertMenuItems(viewFolderByParentId, folderByParentId, session, projectHolder).ToArray()
+						Items = ConvertMenuItems(viewFolderByParentId, folderByParentId, session, projectHolder, Guid.Empty).ToArray()
 					});
 				}
 			}

@@ -18,6 +18,8 @@ namespace IxbeDor.Insight.DataDefs.Adapter
         /// <returns>Connection string</returns>
         string GetConnectionString([NotNull] ConnectionInformation connection);
 
+        long GetDatabaseSize(ConnectionInformation information);
+
         /// <summary>
         /// Gets the schemas.
         /// </summary>

@@ -132,6 +132,15 @@ namespace IxbeDor.Insight.DataDefs.ArchetypeDataHandlers
 			}
 
 			/// <summary>
+			/// Admin objects (the InsightObject types) are kept in the admin database, not in a
+			/// project.
+			/// </summary>
+			public bool GetIsAdminDocument()
+			{
+				return _type != null && typeof(AuthenticationCore.InsightObject).IsAssignableFrom(_type);
+			}
+
+			/// <summary>
 			/// Two infos are equal when they describe the same Type. This keeps the
 			/// ChildInfos.Contains checks from adding the same type twice.
 			/// </summary>
@@ -358,6 +367,18 @@ namespace IxbeDor.Insight.DataDefs.ArchetypeDataHandlers
 		public static string GetCategory(IIdentifiable identifiable)
 		{
 			return GetAccessInfo(identifiable.GetType()).Category;
+		}
+
+		/// <summary>
+		/// The category for a category or a document type name; an unknown name is returned as is.
+		/// </summary>
+		public static string GetCategory(string categoryOrTypeName)
+		{
+			if (categoryOrTypeName == null || DocumentTypes.ContainsKey(categoryOrTypeName))
+				return categoryOrTypeName;
+
+			var info = DocumentTypes.Values.FirstOrDefault(item => item.Type != null && item.Type.Name == categoryOrTypeName);
+			return info != null ? info.Category : categoryOrTypeName;
 		}
 
 		/// <summary>

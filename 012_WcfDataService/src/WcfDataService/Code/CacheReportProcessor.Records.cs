@@ -13,7 +13,7 @@ namespace WcfDataService.Code
     /// </summary>
     internal partial class CacheReportProcessor
     {
-        private void LoadRecordData(DimensionItem field, Guid recordId, ProjectStorageHolder project)
+        private void LoadRecordData(IxbeDor.Insight.DataDefs.DocumentModels.DimensionItem field, Guid recordId, ProjectStorageHolder project)
         {
             // A throwaway record component around one series for the field reuses the record
             // request path; one row from the start of all records on the latest level is enough.

@@ -11,7 +11,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Map
 {
     [DataContract]
     [Serializable]
-    public class MapParameter
+    public class MapParameter : IDataProcessingRequest
     {
         /// <summary>
         /// Request of the map's shape layer data.
@@ -24,6 +24,21 @@ namespace IxbeDor.Insight.DataDefs.Components.Map
         /// </summary>
         [DataMember]
         public bool ReturnCalculationLog { get; set; }
+
+        [DataMember]
+        public EDataRequestSource RequestSource { get; set; }
+
+        [DataMember]
+        public string RequestTitle { get; set; }
+
+        /// <summary>
+        /// The view and component of the map are those of its shape layer request.
+        /// </summary>
+        public Guid? ViewId => ShapeRequestConfiguration?.ViewId;
+
+        public Guid? ComponentId => ShapeRequestConfiguration?.ComponentId;
+
+        public EComponentType? ComponentType => ShapeRequestConfiguration?.ComponentType;
 
     }
 }
