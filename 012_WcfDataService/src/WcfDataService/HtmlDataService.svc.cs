@@ -374,10 +374,9 @@ namespace WcfDataService
 
 			var session = _serviceProvider.GetSession(token.SessionId);
 
-			// logMovement is false, so this records only the ViewDisplayed event with the
-			// client-reported success flag.
+			// Records only the ViewDisplayed event with the client-reported success flag.
 			_serviceProvider.LoginService.AddInsightLog(token.SessionId, session.TenantId, 
-				new InsightLogRecord(session.User, InsightLogRecord.EventType.ViewDisplayed, token.ProjectId.ToString(), componentName, new ParametersDictionary(session.ApplicationType), isSuccess), logMovement:false);
+				new InsightLogRecord(session.User, InsightLogRecord.EventType.ViewDisplayed, token.ProjectId.ToString(), componentName, new ParametersDictionary(session.ApplicationType), isSuccess), false);
 		}
 
 		private ViewData LoadView(Session session, Guid projectId, string componentId,

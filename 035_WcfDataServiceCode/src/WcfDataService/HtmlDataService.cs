@@ -95,8 +95,11 @@ namespace WcfDataService
         [OperationLogger]
         public string GetAuthenticationType()
         {
-           AuthenticationType authenticationType = ServiceProvider.Instance.LoginService.GetAuthenticationType();
-           return authenticationType.Type.ToString();
+           // The html pages ask before login: the viewer's (portal's) type for the tenant of the
+           // host name the request was sent to.
+           var serverName = System.ServiceModel.OperationContext.Current?.IncomingMessageHeaders.To?.Host ?? string.Empty;
+           EAuthenticationType authenticationType = ServiceProvider.Instance.LoginService.GetAuthenticationType(serverName, EApplicationType.Viewer, null);
+           return authenticationType.ToString();
         }
 
 

@@ -103,7 +103,7 @@ namespace WcfDataService.Code
                     var projId = viewObject.ProjectId == Guid.Empty ? defaultProjectId : viewObject.ProjectId;
                     // The loaded view is deep-cloned, so setting ParentId below only changes this
                     // holder's copy.
-                    viewHolder.ViewComponent = WebServiceProvider.Instance.LoadView(new ComponentToken(_sessionDocuments.Session.Id,projId), viewObject.ViewId,viewObject.ViewName, forceReload: true, cloneViewProperty: true).DeepClone();
+                    viewHolder.ViewComponent = WebServiceProvider.Instance.LoadView(new ComponentToken(_sessionDocuments.Session.Id,projId), viewObject.ViewId,viewObject.ViewName).DeepClone();
 
                     if (viewHolder.ViewComponent is not null)
                     {
