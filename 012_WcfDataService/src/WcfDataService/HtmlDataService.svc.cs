@@ -374,10 +374,9 @@ namespace WcfDataService
 
 			var session = _serviceProvider.GetSession(token.SessionId);
 
-			// logMovement is false, so this records only the ViewDisplayed event with the
-			// client-reported success flag.
+			// Records only the ViewDisplayed event with the client-reported success flag.
 			_serviceProvider.LoginService.AddInsightLog(token.SessionId, session.TenantId, 
-				new InsightLogRecord(session.User, InsightLogRecord.EventType.ViewDisplayed, token.ProjectId.ToString(), componentName, new ParametersDictionary(session.ApplicationType), isSuccess), logMovement:false);
+				new InsightLogRecord(session.User, InsightLogRecord.EventType.ViewDisplayed, token.ProjectId.ToString(), componentName, new ParametersDictionary(session.ApplicationType), isSuccess), false);
 		}
 
 		private ViewData LoadView(Session session, Guid projectId, string componentId,
@@ -414,7 +413,7 @@ namespace WcfDataService
 
 			return new ViewData
 			{
-				Component = view.Translate(projectHolder.LocalizationTables, session.User),
+				Component = ComponentLocalizationHelper.TranslateComponent(view, projectHolder.LocalizationTables, session.User),
 				FullComponentName = folderName
 			};
 		}
@@ -467,7 +466,7 @@ namespace WcfDataService
 					result.Add(new DynamicMenuResult
 					{
 						ProjectId = projectId.ToString(),
-						Items = ConvertMenuItems(viewFolderByParentId, folderByParentId, session, projectHolder).ToArray()
+						Items = ConvertMenuItems(viewFolderByParentId, folderByParentId, session, projectHolder, Guid.Empty).ToArray()
 					});
 				}
 			}
