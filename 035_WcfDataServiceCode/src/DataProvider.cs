@@ -23,7 +23,7 @@ namespace WcfDataService.Code
 {
 	internal class DataProvider
 	{
-		internal DataProvider(ServiceProvider services)
+		internal DataProvider(WebServiceProvider services)
 		{
 			if (services == null) throw new ArgumentNullException("services");
 
@@ -31,7 +31,7 @@ namespace WcfDataService.Code
 			TimeDataProvider = new TimeDataProvider();
 		}
 
-		private ServiceProvider Services
+		private WebServiceProvider Services
 		{
 			get; set;
 		}

@@ -34,6 +34,8 @@ using IxbeDor.Insight.DatabaseManager;
 using ParametersDictionary = IxbeDor.Insight.DataDefs.AuthenticationCore.ParametersDictionary;
 using IxbeDor.Insight.DataService;
 using IxbeDor.Insight.DataService.Code;
+using DataProcessingSettings = IxbeDor.Insight.DataService.DataProcessingSettings;
+using Task = System.Threading.Tasks.Task;
 
 namespace WcfDataService.Code
 {
@@ -44,7 +46,7 @@ namespace WcfDataService.Code
         static System.Timers.Timer _timer;
         private SchedulerProvider _schedulerProvider;
         private Projects.ProjectProvider _projectProvider;
-        private PublishProvider _publishProvider;
+        private IxbeDor.Insight.DataService.Code.PublishProvider _publishProvider;
 
         public SnapshotClient SnapshotClient { get; private set; }
 
@@ -60,8 +62,8 @@ namespace WcfDataService.Code
             Environment.SetEnvironmentVariable("ORA_NCHAR_LITERAL_REPLACE", "TRUE");
             FileDataProvider.SetCurrentAssemblyPath(System.Web.Hosting.HostingEnvironment.ApplicationPhysicalPath, true);
             log4net.Config.XmlConfigurator.Configure();
-            IxbeDor.Insight.Common.ServiceProvider.RegisterService<IDataAccessService>(new DirectDataAccessService());
-            IxbeDor.Insight.Common.ServiceProvider.RegisterService<IShapefileHelper>(new ShapefileHelper());
+            IxbeDor.Insight.Common.GlobalServiceProvider.RegisterService<IDataAccessService>(new DirectDataAccessService());
+            IxbeDor.Insight.Common.GlobalServiceProvider.RegisterService<IShapefileHelper>(new ShapefileHelper());
             Log(String.Format("'{0}' is started.", "Insight Component Data Service"), null, ELogMessageType.Info);
             Log("Initializing component data service...", null, ELogMessageType.Debug);
 
@@ -69,7 +71,7 @@ namespace WcfDataService.Code
             LoginService = new InsightServiceProvider();
 
             ISchedulerConfigurationProvider configurationProvider;
-            IxbeDor.Insight.Common.ServiceProvider.TryGetService(out configurationProvider);
+            IxbeDor.Insight.Common.GlobalServiceProvider.TryGetService(out configurationProvider);
             // With this scheduler configuration provider, load balancing is on only when the
             // HighAvailabilityEnabled setting reads "true", case-insensitively. With any other
             // provider it is always on.
@@ -93,7 +95,7 @@ namespace WcfDataService.Code
 
             var additionalSQLFunctions = InsightObjectFactory.GetAll<SQLFunctionDocument>(null, LoginService.GetServiceCache());
             QueryTemplateLoader.Instance.SetAdditionSQlFunction(additionalSQLFunctions);
-            CommonDataProvider = new CommonDataProvider(this);
+            CommonDataProvider = new CommonDataProvider(WebServiceProvider.Instance);
             ImportExportProvider = new ImportExportProvider(this);
             LogProvider = new LogProvider();
             DocumentProvider = new DocumentProvider(this);
@@ -102,11 +104,11 @@ namespace WcfDataService.Code
             DataProcessingService = new DataProcessingService(this);
             ProfilerService = new ProfilerService();
             _schedulerProvider = new SchedulerProvider(this);
-            _projectProvider = new Projects.ProjectProvider(this);
-            _publishProvider = new PublishProvider(this);
-            DataLoadProvider = new DataLoadProvider(this);
-            SnapshotClient = new SnapshotClient(this, false);
-            IxbeDor.Insight.Common.ServiceProvider.RegisterService<IProgramType>(this);
+            _projectProvider = new Projects.ProjectProvider(WebServiceProvider.Instance);
+            _publishProvider = new IxbeDor.Insight.DataService.Code.PublishProvider(WebServiceProvider.Instance);
+            DataLoadProvider = new DataLoadProvider(WebServiceProvider.Instance);
+            SnapshotClient = new SnapshotClient(WebServiceProvider.Instance, false);
+            IxbeDor.Insight.Common.GlobalServiceProvider.RegisterService<IProgramType>(this);
 
             Task.Run(() => InitializeProfilerService());
 
@@ -159,13 +161,13 @@ namespace WcfDataService.Code
             // still get the new cache mode.
             var setCache = new Action<bool>((b) =>
             {
-                LoginService.Cache.Storage.SetDoNotUseCache(b);
+                (LoginService.Cache.Storage as IxbeDor.Insight.Storage.Repository.DirectDocumentStorage)?.SetDoNotUseCache(b);
                 LoginService.Cache.Storage.ClearCache();
                 DocumentProvider.GetHandlers().ForEach(holder =>
                 {
                     try
                     {
-                        holder.Work.SetDoNotUseCache(b);
+                        (holder.Work as IxbeDor.Insight.Storage.Repository.DirectDocumentStorage)?.SetDoNotUseCache(b);
                         holder.Work.ClearCache();
                     }
                     catch (Exception ex)
@@ -231,7 +233,7 @@ namespace WcfDataService.Code
                 try
                 {
                     IDocumentStorage storage = holder.Work;
-                    var sc = IxbeDor.Insight.Common.ServiceProvider.GetService<ISchedulerConfigurationProvider>().GetSchedulerConfiguration(token, storage);
+                    var sc = IxbeDor.Insight.Common.GlobalServiceProvider.GetService<ISchedulerConfigurationProvider>().GetSchedulerConfiguration(token, storage);
                     // Projects sharing one scheduler host and port are sent a command only once.
                     // The first project name seen for that scheduler is kept for log messages.
                     string key = sc.Host + ":" + sc.Port;
@@ -430,7 +432,7 @@ namespace WcfDataService.Code
         internal DocumentProvider DocumentProvider { get; set; }
         internal SchedulerProvider SchedulerProvider => _schedulerProvider;
         public Projects.ProjectProvider ProjectProvider => _projectProvider;
-        public PublishProvider PublishProvider => _publishProvider;
+        public IxbeDor.Insight.DataService.Code.PublishProvider PublishProvider => _publishProvider;
         internal DataLoadProvider DataLoadProvider { get; set; }
 
         /// <summary>
@@ -610,7 +612,7 @@ namespace WcfDataService.Code
                 // with the new password.
                 try
                 {
-                    SchedulerProvider.ChangePassword(token, new[] { Tuple.Create(result.Item3, password, result.Item4) }.ToList());
+                    SchedulerProvider.ChangePassword(token, new[] { Tuple.Create(result.Item3, password, result.Item4, user?.Login) }.ToList());
                 }
                 catch (Exception ex)
                 {
