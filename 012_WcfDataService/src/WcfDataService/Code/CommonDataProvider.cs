@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using IxbeDor.Insight.Common;
+using TypeUtils = IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.Components;
@@ -296,7 +297,7 @@ namespace WcfDataService.Code
                 // The buffer is used only when the request turned logging on; ApplyTo later moves
                 // what was written into the statistics of the empty result.
                 var writer = LogWriter.Create(DataProcessingModel.LoggerType, true).WithBuffer(isLoggingEnabled);
-                writer.PrintComponentException(ex, componentId: componentId, applyLog: true);
+                writer.PrintComponentException(ex, componentId, true);
                 // Critical exceptions are logged first and then rethrown; every other failure is
                 // swallowed and the caller gets an empty TData instead of a fault.
                 if (CriticalExceptions.IsCriticalException(ex))

@@ -245,5 +245,16 @@ namespace WcfDataService.Code
             }
             return messages;
         }
+        /// <summary>
+        /// TryLoadDocument for a document of the type T (false when it is of another type).
+        /// </summary>
+        public bool TryLoadDocument<T>(ComponentToken token, Guid documentId, string documentName, string[] categories, out T document)
+            where T : class, IIdentifiable
+        {
+            IIdentifiable loaded;
+            var found = TryLoadDocument(token, documentId, documentName, categories, out loaded);
+            document = loaded as T;
+            return found && document != null;
+        }
     }
 }

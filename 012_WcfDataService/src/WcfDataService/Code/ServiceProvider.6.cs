@@ -1,5 +1,6 @@
 using Ixbedor.Insight.Node;
 using IxbeDor.Insight.Common;
+using TypeUtils = IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
