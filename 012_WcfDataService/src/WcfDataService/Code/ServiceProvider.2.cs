@@ -37,6 +37,7 @@ using WcfDataService.Code.GridComponentData;
 using Newtonsoft.Json;
 using WcfDataService.Code.InsightService;
 using IxbeDor.Insight.DataDefs.ImportExport;
+using IxbeDor.Insight.DataDefs.Entities.GIT;
 using IxbeDor.Insight.ApplicationResources;
 using log4net;
 using System.Web.Hosting;

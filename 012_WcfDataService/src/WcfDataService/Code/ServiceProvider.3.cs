@@ -121,7 +121,7 @@ namespace WcfDataService.Code
             }
             catch (Exception e)
             {
-                this.Log("Couldn't get model", e, ELogMessageType.Error);
+                Log("Couldn't get model", e, ELogMessageType.Error);
                 throw;
             }
         }
@@ -154,7 +154,7 @@ namespace WcfDataService.Code
             }
             catch (Exception e)
             {
-                this.Log("Couldn't get model", e, ELogMessageType.Error);
+                Log("Couldn't get model", e, ELogMessageType.Error);
                 throw;
             }
         }
@@ -195,7 +195,7 @@ namespace WcfDataService.Code
             }
             catch (Exception e)
             {
-                this.Log("Couldn't save document.", e, ELogMessageType.Error);
+                Log("Couldn't save document.", e, ELogMessageType.Error);
                 throw;
             }
         }
@@ -204,14 +204,14 @@ namespace WcfDataService.Code
         {
             try
             {
-                this.Log($"Getting pdf report... Token: {token}.", null, ELogMessageType.Debug);
+                Log($"Getting pdf report... Token: {token}.", null, ELogMessageType.Debug);
                 // PDF rendering passes no extra parameters: the nulls, empty Guids and empty list
                 // stand for "not supplied".
                 return this.GetReport(token, report, null, null, Guid.Empty, new List<string>(), Guid.Empty);
             }
             catch (Exception e)
             {
-                this.Log("Couldn't get pdf report.", e, ELogMessageType.Error);
+                Log("Couldn't get pdf report.", e, ELogMessageType.Error);
                 throw;
             }
         }
@@ -222,12 +222,12 @@ namespace WcfDataService.Code
             {
                 var session = GetSession(token.SessionId);
                 Project project = GetProject(token.ProjectId, session);
-                this.Log("Editing data…", null, ELogMessageType.Debug);
+                Log("Editing data…", null, ELogMessageType.Debug);
                 this.EditDataProvider.EditRecord(session, project, data);
             }
             catch (Exception e)
             {
-                this.Log("Could not edit data.", e, ELogMessageType.Error);
+                Log("Could not edit data.", e, ELogMessageType.Error);
                 throw;
             }
         }
@@ -314,7 +314,7 @@ namespace WcfDataService.Code
                 Session session = GetSession(token.SessionId);
                 var holder = GetProjectHolder(token);
 
-                this.Log($"Getting descriptors... Token: {token}.", null, ELogMessageType.Debug);
+                Log($"Getting descriptors... Token: {token}.", null, ELogMessageType.Debug);
 
                 IEnumerable<DocumentDescriptor> documentDescriptors = DocumentProvider.LoadAllDescriptors(token,
                     documentCategories);
@@ -397,7 +397,7 @@ namespace WcfDataService.Code
             }
             catch (Exception e)
             {
-                this.Log("Couldn't get pdf report.", e, ELogMessageType.Error);
+                Log("Couldn't get pdf report.", e, ELogMessageType.Error);
                 throw;
             }
         }
