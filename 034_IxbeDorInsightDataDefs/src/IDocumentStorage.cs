@@ -38,6 +38,18 @@ namespace IxbeDor.Insight.DataDefs
         string GetVersion();
 
         /// <summary>
+        /// Whether the storage reads past its document cache.
+        /// </summary>
+        bool GetDoNotUseCache();
+
+        void SetDoNotUseCache(bool value);
+
+        /// <summary>
+        /// References from the storage's documents to documents it lacks.
+        /// </summary>
+        List<DocumentModels.BrokenLink> GetBrokenReferences();
+
+        /// <summary>
         /// Gets or creates the document.
         /// </summary>
         /// <typeparam name="T"></typeparam>

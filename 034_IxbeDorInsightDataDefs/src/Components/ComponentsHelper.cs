@@ -20,9 +20,9 @@ namespace IxbeDor.Insight.DataDefs.Components
         /// <summary>
         /// The series shows a metric group.
         /// </summary>
-        public static bool IsMetricGroupSeries(this MetricSeries series)
+        public static bool IsMetricGroupSeries(this BaseSeries series)
         {
-            return series?.Metric is DocumentReference<MetricGroupDocument>;
+            return (series as MetricSeries)?.Metric is DocumentReference<MetricGroupDocument>;
         }
 
         /// <summary>
@@ -141,6 +141,22 @@ namespace IxbeDor.Insight.DataDefs.Components
             if (attribute.ResultFormat != null && !string.IsNullOrEmpty(attribute.ResultFormat.Name))
                 series.Appearance.FormatName = attribute.ResultFormat.Name;
             return series;
+        }
+
+        /// <summary>
+        /// The columns of a process grid: the component's own series, or, when it has none, one
+        /// attribute series per item of its process (as the process alerts build their grid).
+        /// </summary>
+        public static IEnumerable<BaseSeries> GetProcessGridSeries(this ProcessComponent component, Project.ProjectStorageHolder project)
+        {
+            if (component.DataDefinition.Series.Count > 0)
+                return component.DataDefinition.Series;
+
+            DataDefs.Process.Process process;
+            if (component.Process == null || !project.Work.TryLoadDocument(component.Process, out process))
+                return new List<BaseSeries>();
+
+            return process.Items.Select(item => (BaseSeries)GetProcessAttributeSeries(item)).ToList();
         }
 
         /// <summary>
