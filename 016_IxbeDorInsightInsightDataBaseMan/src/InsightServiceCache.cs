@@ -16,6 +16,12 @@ namespace IxbeDor.Insight.InsightDataBaseManager
     {
         private const string LastChangeTime_Key = "LastChangeTime";
 
+        /// <summary>
+        /// Id of the built-in system user (the administrator the service itself acts as); licence
+        /// user counts leave it out.
+        /// </summary>
+        public const string SystemUserId = "{0707A12A-F458-4d9a-B006-2DF98FC0B246}";
+
         public InsightServiceCache(IDocumentStorage storage)
         {
             Storage = storage;

@@ -79,6 +79,18 @@ namespace IxbeDor.Insight.InsightDataBaseManager
         [XmlIgnore]
         public string ReadersLogger { get; set; }
 
+        private SessionData _sessionData;
+
+        /// <summary>
+        /// The session's record of running jobs on this server, made on first use; it lives with
+        /// the session (under load balancing the records are stored in the admin database).
+        /// </summary>
+        [XmlIgnore]
+        public SessionData SessionData
+        {
+            get { return _sessionData ?? (_sessionData = new SessionData { SessionId = Id }); }
+        }
+
         #region Implementation of IPrincipal
 
         /// <summary>

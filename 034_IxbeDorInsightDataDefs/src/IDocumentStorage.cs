@@ -236,6 +236,11 @@ namespace IxbeDor.Insight.DataDefs
         IEnumerable<DocumentDescriptor> Delete(Guid id, User user);
 
         /// <summary>
+        /// Delete with the document's category known to the caller (null: looked up as Delete).
+        /// </summary>
+        IEnumerable<DocumentDescriptor> Delete(Guid id, User user, string category);
+
+        /// <summary>
         /// Delete variant that returns nothing, unlike Delete, which reports the affected
         /// descriptors to the caller.
         /// </summary>

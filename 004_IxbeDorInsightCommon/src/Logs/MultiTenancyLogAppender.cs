@@ -37,7 +37,7 @@ namespace IxbeDor.Insight.Common.Logs
             UpdateAppenders(new[] { tenantId }, false);
         }
 
-        public static void Register(string[] tenantIds)
+        public static void Register(params string[] tenantIds)
         {
             UpdateAppenders(tenantIds);
         }

@@ -877,6 +877,11 @@ namespace IxbeDor.Insight.Storage.Repository
 			throw new DocumentConstraintException(string.Format("Unable to delete document {0}, because it is in use.", beforeDeleteDescriptor.Name), new DocumentDescriptor(id, documentCategory, false), references);
 		}
 
+		public IEnumerable<DocumentDescriptor> Delete(Guid id, User user, string category)
+		{
+			return category == null ? Delete(id, user) : Delete(id, category, user);
+		}
+
 		public void UnsafeDelete(Guid id, string category, User user)
 		{
 			Delete(id, category, user);
@@ -970,7 +975,7 @@ namespace IxbeDor.Insight.Storage.Repository
 			}
 		}
 
-		public IIdentifiable[] GetAllDocuments(string[] documentCategory)
+		public IIdentifiable[] GetAllDocuments(params string[] documentCategory)
 		{
 			return GetAllDocumentsByCategory(documentCategory);
 		}

@@ -361,6 +361,24 @@ namespace IxbeDor.Insight.DataDefs.ArchetypeDataHandlers
 		}
 
 		/// <summary>
+		/// The registered category for a category name (throws for an unknown one).
+		/// </summary>
+		public static string GetCategory(string category)
+		{
+			return GetAccessInfo(category).Category;
+		}
+
+		public static string GetCategory(Type docType)
+		{
+			return GetAccessInfo(docType).Category;
+		}
+
+		public static string GetCategory<T>() where T : IDocumentMarker
+		{
+			return GetAccessInfo<T>().Category;
+		}
+
+		/// <summary>
 		/// Looks up by category, not by type name. An unknown category gives false.
 		/// </summary>
 		public static bool TryGetAccessInfo([NotNull] string docType, out DocumentAccessInfo documentAccessInfo)

@@ -29,6 +29,12 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
             set { _referencedDocuments = value ?? new List<ExportDocumentIdentificator>(); }
         }
 
+        /// <summary>
+        /// The objects sorted by type, as the administration client lists them before an import.
+        /// </summary>
+        [DataMember]
+        public InsightAuthenticationData Data { get; set; }
+
         [DataMember]
         public Dictionary<Guid, string> IdsToName
         {

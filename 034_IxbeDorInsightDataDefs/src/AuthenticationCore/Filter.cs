@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.DataDefs.DAL;
@@ -49,6 +50,14 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         public string FindQuery(EDatabaseType databaseType, EAuthenticationType authenticationType)
         {
             return AdminQuery.Find(Queries, databaseType, authenticationType);
+        }
+
+        /// <summary>
+        /// Whether the filter has a query to run (its values then come from a connection).
+        /// </summary>
+        public bool HasQuery()
+        {
+            return Queries != null && Queries.Any(query => !String.IsNullOrEmpty(query.Query));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.DataDefs.AuthenticationCore.Security;
 using IxbeDor.Insight.DataDefs.DocumentModels;
@@ -118,5 +119,41 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 
         [DataMember]
         public int NodeServiceDefaultPort { get; set; }
+
+        /// <summary>
+        /// The objects of an admin export, sorted into the lists (and single settings) of their
+        /// types; what the administration client shows before an import.
+        /// </summary>
+        public static InsightAuthenticationData CreateAuthenticationData(IEnumerable<InsightObject> objects)
+        {
+            var list = objects.ToList();
+            return new InsightAuthenticationData
+            {
+                DistributionOptions = list.OfType<DistributionOptions>().FirstOrDefault(),
+                AuthenticationObject = list.OfType<AuthenticationObject>().FirstOrDefault(),
+                EMailSettings = list.OfType<EMailNotificationsSettings>().FirstOrDefault(),
+                SharedConnections = list.OfType<Connection>().ToList(),
+                Projects = list.OfType<ProjectDefinition>().ToList(),
+                InsightUsers = list.OfType<InsightUser>().ToList(),
+                UserMappings = list.OfType<UserMappingsObject>().FirstOrDefault(),
+                Roles = list.OfType<Role>().ToList(),
+                Filters = list.OfType<Filter>().ToList(),
+                Themes = list.OfType<DashboardTheme>().ToList(),
+                DriverGroups = list.OfType<IDriverGroup>().ToList(),
+                DateTimeFormats = list.OfType<DateTimeFormat>().ToList(),
+                Formats = list.OfType<Format>().ToList(),
+                Calendars = list.OfType<CalendarObject>().ToList(),
+                Nodes = list.OfType<NodeObject>().ToList(),
+                ObjectPlans = list.OfType<NodeObjectPlan>().ToList(),
+                NodeOptimizationPlan = list.OfType<NodeOptimizationPlan>().FirstOrDefault(),
+                MapAggregations = list.OfType<MapAggregation>().ToList(),
+                SQLFunctionDocuments = list.OfType<SQLFunctionDocument>().ToList(),
+                ExternalPrograms = list.OfType<ExternalProgram>().ToList(),
+                AllTooltipFormats = list.OfType<TooltipFormat>().ToList(),
+                CustomFonts = list.OfType<CustomFont>().ToList(),
+                FontFamilies = list.OfType<FontFamily>().ToList(),
+                ViewLayouts = list.OfType<ViewLayout>().ToList()
+            };
+        }
     }
 }

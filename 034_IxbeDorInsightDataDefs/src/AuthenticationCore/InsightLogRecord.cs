@@ -129,9 +129,16 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
             IsSuccess = isSuccess;
         }
         //-------------------------------------------------------
-        public static InsightLogRecord Create(User user, string eventType, EApplicationType applicationType)
+        /// <summary>
+        /// For an event about a stored user (e.g. a password change), named by its login.
+        /// </summary>
+        public static InsightLogRecord Create(InsightUser user, string eventType, EApplicationType applicationType)
         {
-            return new InsightLogRecord(user, eventType, new ParametersDictionary(applicationType), true);
+            return new InsightLogRecord(null, eventType, new ParametersDictionary(applicationType), true)
+            {
+                UserName = !String.IsNullOrEmpty(user.Name) ? user.Name : user.Login ?? string.Empty,
+                UserId = user.Id.ToString()
+            };
         }
         //-------------------------------------------------------
         public static InsightLogRecord Create(User user, string eventType, string projectId, string value, ParametersDictionary parameters, bool isSuccess)

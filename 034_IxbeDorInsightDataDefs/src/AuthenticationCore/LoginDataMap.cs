@@ -79,5 +79,22 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
             }
             return conditions.All(item => GetValues(item.Key.Id).Intersect(item.Value).Any());
         }
+
+        /// <summary>
+        /// Adds the filter (in the order filters are added) and, when not null, one value of it.
+        /// </summary>
+        public void Add(Filter filter, string value)
+        {
+            List<string> values;
+            if (!Map.TryGetValue(filter, out values) || values == null)
+            {
+                values = new List<string>();
+                Map[filter] = values;
+            }
+            if (value != null)
+            {
+                values.Add(value);
+            }
+        }
     }
 }

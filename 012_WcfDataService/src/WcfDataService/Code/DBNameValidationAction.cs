@@ -43,7 +43,7 @@ namespace WcfDataService.Code
         public IEnumerable<ProblemDescription> Validate(IDocumentStorage publishCache)
         {
             // One length limit read from the cache applies to table and column names alike.
-            MaxDbNameLength maxDbNameLength = DBNameGenerator.GetMaxDbNameLength(publishCache);
+            MaxDbNameLength maxDbNameLength = publishCache.GetMaxDbNameLength();
 
             // Order matters: the first document type to claim a table name keeps it, and later
             // ones are reported as duplicates.
@@ -170,7 +170,7 @@ namespace WcfDataService.Code
         {
             var identifiable = document as IIdentifiable;
             return identifiable != null
-                    ? new DocumentDescriptor(identifiable.Id, DocumentHandler.GetCategory(identifiable), identifiable.Name)
+                    ? new DocumentDescriptor(identifiable.Id, DocumentHandler.GetCategory(identifiable), identifiable.Name, false)
                     : null;
         }
 

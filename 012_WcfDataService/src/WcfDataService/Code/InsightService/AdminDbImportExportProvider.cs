@@ -12,6 +12,7 @@ using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DataDefs.AuthenticationCore.Security;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.ImportExport;
@@ -366,7 +367,7 @@ namespace WcfDataService.Code.InsightService
 					throw new InsightException( "Admin import file has incorrect format.", InsightExceptionType.IncorrectFormat );
 				}
 
-				AuthenticationData authenticationData = InsightAuthenticationData.CreateAuthenticationData( exportData.Objects );
+				InsightAuthenticationData authenticationData = InsightAuthenticationData.CreateAuthenticationData( exportData.Objects );
 				return new AdminImportData { Data = authenticationData, ReferencedDocuments = exportData.ReferencedDocuments };
 			}
 			catch ( Exception ex )

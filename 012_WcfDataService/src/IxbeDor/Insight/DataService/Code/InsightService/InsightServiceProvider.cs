@@ -1843,7 +1843,7 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
         {
             try
             {
-                XElement rootDocument = XmlHelper.XLoad(container.Data);
+                XDocument rootDocument = XmlHelper.XLoad(container.Data);
                 var connectionElement = rootDocument
                             .Element("DataSource")
                             .Element("Connections")
@@ -1876,7 +1876,7 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
 
             DocumentContainer container = repo.GetContainers(new[] { "SolutionConfigDocument" }).SingleOrDefault(c => true);
             if (container == null) return null;
-            XElement rootDocument = XmlHelper.XLoad(container.Data);
+            XDocument rootDocument = XmlHelper.XLoad(container.Data);
             var dataSourceElement =
                 rootDocument.Element("SolutionConfiguration").Element("dataSource");
             if(dataSourceElement == null) return null;

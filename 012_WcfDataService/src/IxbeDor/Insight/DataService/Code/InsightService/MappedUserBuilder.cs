@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using IxbeDor.Insight.Common;
+using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.AuthenticationCore.Security;
 using IxbeDor.Insight.DataDefs.DocumentModels;
