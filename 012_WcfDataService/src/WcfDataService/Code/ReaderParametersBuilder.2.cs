@@ -29,7 +29,7 @@ namespace WcfDataService.Code
 				throw new ArgumentNullException(nameof(request));
 			}
 
-			LogRequestParameters(Log, request, item => item.ToLogString());
+			LogRequestParameters(Log, request, item => ToJsonLogString(item));
 
 			BaseDataDefinition componentDefinition = request.ComponentDefinition;
 
@@ -95,7 +95,7 @@ namespace WcfDataService.Code
 				}
 			}
 
-			ISet<Guid> seriesIds = this.DataProvider.GetSeriesIds(request).ToHashSet();
+			ISet<Guid> seriesIds = DataProvider.GetSeriesIds(request).ToHashSet();
 
 			// A series becomes a column if it is in the request, or if it is a filtered record
 			// series with aggregation; its position in SeriesFilters is passed on, and a missing
@@ -176,7 +176,7 @@ namespace WcfDataService.Code
 				// we have all other series on upper levels
 
 				// common "display all records"
-				bool displayAllRecords = componentDefinition.DisplayAllRecordsOnLatestLevel || request.DisplayAllRecordsOnLatestLevel;
+				bool displayAllRecords = componentDefinition.DisplayAllRecordsOnLatestLevel || request.DisplayRecords;
 
 				// find a lowest level with series
 				List<RecordSeries> recordSeriesList = componentDefinition.Series.OfType<RecordSeries>()
@@ -212,11 +212,11 @@ namespace WcfDataService.Code
 			else
 			{
 				// only total series
-				parameters.Series = columns.Where(item => !IsAggregatedColumn(item)).ToList().AsReadOnly();
+				parameters.Series = columns.Where(item => !IsRegularColumn(item)).ToList().AsReadOnly();
 
 				Dictionary<ColumnScopeDrillDown, FilterValue> columnDrillDowns =
 					columns
-						.Where(column => IsAggregatedColumn(column))
+						.Where(column => IsRegularColumn(column))
 						.Select(column =>
 						{
 							// convert column to scope drilldown
@@ -276,7 +276,7 @@ namespace WcfDataService.Code
 			}
 
 			// Sorting is computed before user filters are removed from the parameters.
-			parameters.Sorting = this.GetSortOptions(request, parameters, this.Project);
+			parameters.Sorting = GetSortOptions(request, parameters, this.Project);
 
 			parameters.FilterUserFilters(this.Project);
 
