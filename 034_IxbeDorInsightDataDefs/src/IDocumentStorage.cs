@@ -32,6 +32,12 @@ namespace IxbeDor.Insight.DataDefs
         bool IsDirectStorage { get; }
 
         /// <summary>
+        /// Whether other service instances share the database (high availability): documents
+        /// are then not kept in the cache.
+        /// </summary>
+        bool LoadBalancingEnabled { get; set; }
+
+        /// <summary>
         /// Gets the version.
         /// </summary>
         /// <returns></returns>
@@ -240,6 +246,11 @@ namespace IxbeDor.Insight.DataDefs
         /// <param name="id"></param>
         /// <param name="user"></param>
         IEnumerable<DocumentDescriptor> Delete(Guid id, User user);
+
+        /// <summary>
+        /// Delete with the document's category known to the caller (null: looked up as Delete).
+        /// </summary>
+        IEnumerable<DocumentDescriptor> Delete(Guid id, User user, string category);
 
         /// <summary>
         /// Delete variant that returns nothing, unlike Delete, which reports the affected

@@ -111,6 +111,12 @@ namespace IxbeDor.Insight.DataDefs.Components
         [DataMember]
         public bool DisplayAllRecordsOnLatestLevel { get; set; }
 
+        /// <summary>
+        /// Whether the component's series may be read with one combined query.
+        /// </summary>
+        [DataMember]
+        public EQueryOptimizationMode QueryOptimizationMode { get; set; }
+
         [DataMember]
         public bool ShowUndefinedBreakdown { get; set; }
 
@@ -169,9 +175,9 @@ namespace IxbeDor.Insight.DataDefs.Components
         public bool UseParallelGroupingOnNode { get; set; }
 
         [XmlIgnore]
-        public IEnumerable<BaseSeries> SeriesInUse
+        public List<BaseSeries> SeriesInUse
         {
-            get { return _series.Where(series => series.InUse); }
+            get { return _series.Where(series => series.InUse).ToList(); }
         }
 
         [XmlIgnore]

@@ -35,12 +35,6 @@ namespace IxbeDor.Insight.DataDefs.Components
         public DocumentReferenceBase Metric { get; set; }
 
         /// <summary>
-        /// Dimension values the series' metric is limited to.
-        /// </summary>
-        [DataMember]
-        public DimensionFilter DimensionFilter { get; set; } = new DimensionFilter();
-
-        /// <summary>
         /// Names of the driver groups whose filters the series follows.
         /// </summary>
         [DataMember]
@@ -55,6 +49,12 @@ namespace IxbeDor.Insight.DataDefs.Components
         /// </summary>
         [DataMember]
         public bool HideTotalInRow { get; set; }
+
+        /// <summary>
+        /// A grid shows a total column for the series.
+        /// </summary>
+        [DataMember]
+        public bool ShowTotalColumn { get; set; }
 
         public List<FilterGroup> GetAffectedDriverGroups(Guid parentId, IEnumerable<IDriverGroup> driverGroups)
         {
