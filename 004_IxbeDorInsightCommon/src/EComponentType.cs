@@ -467,6 +467,8 @@ namespace IxbeDor.Insight.Common
 		[EnumMember]
 		TimeSeriesChart,
 		[EnumMember]
-		TreeViewFilter
+		TreeViewFilter,
+		[EnumMember]
+		MetricSubTotal
 	}
 }

@@ -25,7 +25,7 @@ namespace IxbeDor.Insight.Common
       return GetValue(fontFamily, FontFamilyPaths);
     }
 
-    public static string PathToFontFamily(string path)
+    public static string PathToFontFamily(this string path)
     {
       return GetValue(path, InvertedFontFamilyPaths);
     }

@@ -367,7 +367,7 @@ namespace IxbeDor.Insight.Common.TypeUtils
             return dateTime.DayOfWeek == DayOfWeek.Saturday || dateTime.DayOfWeek == DayOfWeek.Sunday;
         }
 
-        public static DateTime AddDateTimeDuration(DateTime originalTime, DateTimeDuration duration)
+        public static DateTime AddDateTimeDuration(this DateTime originalTime, DateTimeDuration duration)
         {
             return new DateTime(originalTime.Ticks + GetAlignedIntervalTicks(duration.IntervalType, originalTime, duration.IntervalCount));
         }

@@ -85,6 +85,16 @@ namespace IxbeDor.Insight.DataDefs.Components
         }
 
         /// <summary>
+        /// A driver whose values come from a translation table (it has translation-table series).
+        /// </summary>
+        public static bool IsTTDriver(this Component component)
+        {
+            return component != null && component.ComponentAppearance != null
+                && IsDriverComponent(component.ComponentAppearance.ComponentType)
+                && component.DataDefinition != null && component.DataDefinition.Series.Any(series => series is ITTSeries);
+        }
+
+        /// <summary>
         /// A record component by type, or a component whose series are all record series.
         /// </summary>
         public static bool IsRecordComponent(this Component component)

@@ -56,9 +56,13 @@ namespace IxbeDor.Insight.DataDefs.Components
         [DataMember]
         public bool ShowTotalColumn { get; set; }
 
-        public List<FilterGroup> GetAffectedDriverGroups(Guid parentId, IEnumerable<IDriverGroup> driverGroups)
+        /// <summary>
+        /// Values of the driver groups that filter the series, as seen from the parent (a local
+        /// group's value is distinct per parent).
+        /// </summary>
+        public List<string> GetAffectedDriverGroups(Guid parentId, IEnumerable<IDriverGroup> driverGroups)
         {
-            return _affectedDriverGroups.Select(group => FilterGroupHelper.GetFilterGroup(group, parentId, driverGroups)).ToList();
+            return _affectedDriverGroups.Select(group => FilterGroupHelper.GetFilterGroup(group, parentId, driverGroups).GroupValue).ToList();
         }
     }
 }

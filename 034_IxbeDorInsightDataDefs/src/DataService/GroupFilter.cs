@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
 
@@ -27,6 +28,18 @@ namespace IxbeDor.Insight.DataDefs.DataService
 
         [DataMember]
         public string GroupName { get; set; }
+
+        private List<RecordData> _recordsData = new List<RecordData>();
+
+        /// <summary>
+        /// Records selected in the group (their row cells), e.g. by a record grid; never null.
+        /// </summary>
+        [DataMember]
+        public List<RecordData> RecordsData
+        {
+            get { return _recordsData ?? (_recordsData = new List<RecordData>()); }
+            set { _recordsData = value; }
+        }
 
         public GroupFilter DeepClone()
         {

@@ -1,23 +1,22 @@
+using System;
+using System.Runtime.Serialization;
+
 namespace IxbeDor.Insight.DataDefs.DataService
 {
-  using System.Runtime.Serialization;
-
-  /// <summary>
-  /// Represents a cell in a record data.
-  /// </summary>
-  [DataContract]
-  public class RecordDataCell
-  {
     /// <summary>
-    /// Gets or sets the identifier of the cell.
+    /// One field's cell of a selected record row.
     /// </summary>
-    [DataMember]
-    public string Id { get; set; }
+    [DataContract]
+    [Serializable]
+    public class RecordDataCell
+    {
+        /// <summary>
+        /// Id (path) of the record field.
+        /// </summary>
+        [DataMember]
+        public string Id { get; set; }
 
-    /// <summary>
-    /// Gets or sets the value of the cell.
-    /// </summary>
-    [DataMember]
-    public CellData Value { get; set; }
-  }
+        [DataMember]
+        public CellData Value { get; set; }
+    }
 }

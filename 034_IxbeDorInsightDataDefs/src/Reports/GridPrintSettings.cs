@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace IxbeDor.Insight.DataDefs.Reports
@@ -11,13 +12,13 @@ namespace IxbeDor.Insight.DataDefs.Reports
     [Serializable]
     public class GridPrintSettings
     {
-        private string[] _affectedDriverGroups = new string[0];
+        private List<string> _affectedDriverGroups = new List<string>();
 
         [DataMember]
-        public string[] AffectedDriverGroups
+        public List<string> AffectedDriverGroups
         {
             get { return _affectedDriverGroups; }
-            set { _affectedDriverGroups = value ?? new string[0]; }
+            set { _affectedDriverGroups = value ?? new List<string>(); }
         }
 
         [DataMember]

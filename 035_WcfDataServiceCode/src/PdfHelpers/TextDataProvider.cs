@@ -15,6 +15,7 @@ using IxbeDor.Insight.DataDefs.StylesAndThemes;
 using HtmlAgilityPack;
 using dbAutoTrack.PDFWriter.Graphics;
 using WcfDataService.Code.InsightService;
+using Font = System.Drawing.Font;
 
 namespace WcfDataService.Code.PdfHelpers
 {

@@ -22,6 +22,12 @@ namespace IxbeDor.Insight.DataDefs.Components.Appearances
         [DataMember]
         public double GroupColumn { get; set; }
 
+        [DataMember]
+        public double IdColumn { get; set; }
+
+        [DataMember]
+        public double ValueColumn { get; set; }
+
         /// <summary>
         /// The component shows the user's own filters only.
         /// </summary>

@@ -8,6 +8,7 @@ namespace WcfDataService.Code.AlertsDistribution.Threads
 
     using IxbeDor.Insight.Common;
     using IxbeDor.Insight.Common.TypeUtils;
+    using IxbeDor.Insight.DataDefs;
     using IxbeDor.Insight.DataDefs.AlertMessages;
     using IxbeDor.Insight.DataDefs.Alerts;
     using IxbeDor.Insight.DataDefs.DataService;
@@ -51,7 +52,10 @@ namespace WcfDataService.Code.AlertsDistribution.Threads
 
         #region Public Methods and Operators
 
-        public void ProcessAlerts(DateTime now)
+        /// <summary>
+        /// Processes the due alerts of this type; with an alert id, only that alert.
+        /// </summary>
+        public void ProcessAlerts(DateTime now, Guid alertId = default(Guid))
         {
             try
             {
@@ -59,7 +63,7 @@ namespace WcfDataService.Code.AlertsDistribution.Threads
 
                 // ToDictionary throws on duplicate alert Ids; the whole call then ends in the
                 // outer catch and no alert of this type is processed.
-                var alerts = DocumentsHelper.Alerts(projectStorage.Work).Where(alert => alert.AlertType == GetAlertType()).ToDictionary(alert => alert.Id);
+                var alerts = DocumentsHelper.Alerts(projectStorage.Work).Where(alert => alert.AlertType == GetAlertType() && (alertId == Guid.Empty || alert.Id == alertId)).ToDictionary(alert => alert.Id);
 
                 foreach (var pair in alerts)
                 {
@@ -114,7 +118,7 @@ namespace WcfDataService.Code.AlertsDistribution.Threads
                 foreach (var pair in _alerts)
                 {
                     var guid = pair.Key;
-                    if (!alerts.ContainsKey(guid))
+                    if (alertId == Guid.Empty && !alerts.ContainsKey(guid))
                     {
                         idsToRemove.Add(guid);
 
@@ -130,7 +134,7 @@ namespace WcfDataService.Code.AlertsDistribution.Threads
                     _alerts.Remove(id);
                 }
 
-                foreach (var pair in _alerts)
+                foreach (var pair in _alerts.Where(pair => alertId == Guid.Empty || pair.Key == alertId))
                 {
                     // The local copy gives each queued task its own descriptor rather than a
                     // shared loop variable.
@@ -162,6 +166,24 @@ namespace WcfDataService.Code.AlertsDistribution.Threads
         /// Id is reset to Guid.Empty so the message is saved as a new object. Escalation fields are
         /// set only when an escalation duration is configured.
         /// </summary>
+        /// <summary>
+        /// Parameters of a web service call made for an alert message: the alert, its project,
+        /// severity, text and moment (subclasses add their data).
+        /// </summary>
+        protected virtual List<WSCallFieldParam> GetAlertMessageParams(BaseAlertMessage alertMessage, BaseAlertDescriptor aAlert)
+        {
+            return new List<WSCallFieldParam>
+            {
+                new WSCallFieldParam("AlertId", alertMessage.AlertId.ToString()),
+                new WSCallFieldParam("AlertName", aAlert.Document.Name),
+                new WSCallFieldParam("ProjectId", alertMessage.ProjectId.ToString()),
+                new WSCallFieldParam("Severity", alertMessage.Severity.ToString()),
+                new WSCallFieldParam("Message", alertMessage.Name),
+                new WSCallFieldParam("Description", alertMessage.Description),
+                new WSCallFieldParam("Moment", alertMessage.Moment.ToString("o"))
+            };
+        }
+
         protected void FillBaseFields(BaseAlertMessage newAlert, BaseAlertDescriptor aAlert)
         {
             newAlert.Id = Guid.Empty;

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using IxbeDor.Insight.Common;
+using TypeUtils = IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.Components.Appearances;

@@ -19,6 +19,8 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using WcfDataService.Code.Excel;
+using Font = DocumentFormat.OpenXml.Spreadsheet.Font;
+using Format = IxbeDor.Insight.DataDefs.AuthenticationCore.Format;
 
 namespace WcfDataService.Code.GridComponentData
 {
@@ -470,7 +472,7 @@ namespace WcfDataService.Code.GridComponentData
               if (gridCell.RawValue is double || gridCell.RawValue is int)
               {
                 string formatName = series?.Appearance.FormatName ?? string.Empty;
-                Format f = ValueFormatAssistant.GetFormat(_sessionDocuments.Formats, formatName, "Number");
+                Format f = ValueFormatAssistant.GetFormat(_sessionDocuments.Formats, formatName);
                 value = ValueFormatAssistant.FormatObjectValue(gridCell.RawValue, _sessionDocuments.Session.User, f);
                 cellFormat = CreateCellFormat(null, row.ScopeCellStyle, out _, out isIntervalFormat, row.Background, row.Foreground);
                 valueType = CellValues.String;

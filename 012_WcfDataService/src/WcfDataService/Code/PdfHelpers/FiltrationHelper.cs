@@ -149,7 +149,7 @@ namespace WcfDataService.Code.PdfHelpers
                 {
                     foreach (var localFilter in localFilters)
                     {
-                        var filterGroup = FilterGroupHelper.GetFilterGroup(localFilter.GroupName, parentId, driverGroups);
+                        var filterGroup = FilterGroupHelper.GetFilterGroup(localFilter.Name, parentId, driverGroups);
                         // The containment check keeps a group resolved for several parents from
                         // being added more than once.
                         if (!result.Contains(filterGroup))
@@ -599,7 +599,7 @@ namespace WcfDataService.Code.PdfHelpers
         {
             // One filter is added per affected driver group, so a component feeding several groups
             // writes the same values into each of them.
-            var affectedDriverGroups = FilterGroupHelper.GetFilterGroups(component, driverGroups);
+            var affectedDriverGroups = component.GetAffectedDriverGroups(driverGroups);
 
             foreach (var affectedDriverGroup in affectedDriverGroups)
             {

@@ -110,8 +110,8 @@ namespace WcfDataService.Code.PdfHelpers
                // The component is tied to the left or top edge of the previous element, so it sits
                // before that edge and keeps its old gap to it. Its far edge is placed the same gap
                // short of that edge.
-               if ((componentAnchor.Component1Id == prevComponentId && componentAnchor.Anchor1Type == (_horizontal ? AnchorType.LEFT : AnchorType.TOP)) ||
-                     (componentAnchor.Component2Id == prevComponentId && componentAnchor.Anchor2Type == (_horizontal ? AnchorType.LEFT : AnchorType.TOP)))
+               if ((componentAnchor.Component1Id == prevComponentId && componentAnchor.Anchor1Type == (_horizontal ? EResizeType.Left : EResizeType.Top)) ||
+                     (componentAnchor.Component2Id == prevComponentId && componentAnchor.Anchor2Type == (_horizontal ? EResizeType.Left : EResizeType.Top)))
                {
                   if (prevComponentId != Constants.ParentComponentAnchorId && prevComponent != null)
                   {

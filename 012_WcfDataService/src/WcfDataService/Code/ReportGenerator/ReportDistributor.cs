@@ -287,7 +287,7 @@ namespace WcfDataService.Code.ReportGenerator
                 DimensionItem item = record.Items[i];
                 RecordSeries item1 = ComponentsHelper.GetRecordSeries(item, record.Id);
                 recordSeries.Add(item1);
-                if (string.Compare(item.Id, PredefinedRecordFields.SharedFields.ToString(),StringComparison.OrdinalIgnoreCase) == 0)
+                if (string.Compare(item.Id, PredefinedRecordFields.SharedFields.ShareId.ToString(),StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     sharedFieldNumber = i;
                 }
@@ -295,7 +295,7 @@ namespace WcfDataService.Code.ReportGenerator
 
             if (sharedFieldNumber == -1)
             {
-                throw new Exception(string.Format("{0} field is not found in record '{1}'", PredefinedRecordFields.SharedFields, record.Name));
+                throw new Exception(string.Format("{0} field is not found in record '{1}'", PredefinedRecordFields.SharedFields.ShareId, record.Name));
             }
 
             Component recordGrid = new Component();
