@@ -391,6 +391,16 @@ namespace IxbeDor.Insight.DataDefs.ArchetypeDataHandlers
 			return info != null ? info.Category : categoryOrTypeName;
 		}
 
+		public static string GetCategory(Type docType)
+		{
+			return GetAccessInfo(docType).Category;
+		}
+
+		public static string GetCategory<T>() where T : IDocumentMarker
+		{
+			return GetAccessInfo<T>().Category;
+		}
+
 		/// <summary>
 		/// Looks up by category, not by type name. An unknown category gives false.
 		/// </summary>
