@@ -22,7 +22,7 @@ namespace IxbeDor.Insight.Storage.Repository
     /// Routes categories that have their own insight object repository to that repository, and
     /// sends every other category to the general document store in the base class.
     /// </summary>
-    public class InsightDirectDocumentStorage : DirectDocumentStorage, IAdminStorage
+    public class InsightDirectDocumentStorage : DirectDocumentStorage
     {
         /// <summary>
         /// Set by BeginTransaction. All repository calls pass it on, so loads and saves take part
@@ -48,7 +48,7 @@ namespace IxbeDor.Insight.Storage.Repository
         }
 
         /// <summary>
-        /// The admin storage of one tenant; the builders stamp that tenant on what it saves.
+        /// The admin storage of one tenant (multi-tenant mode).
         /// </summary>
         public InsightDirectDocumentStorage(ConnectionInformation information, bool loadBalancingEnabled, string tenantId)
             : this(information, loadBalancingEnabled)
@@ -58,6 +58,7 @@ namespace IxbeDor.Insight.Storage.Repository
 
         /// <summary>
         /// Empty for the single tenant (single-tenant mode and storages opened without a tenant).
+        /// The class is no IAdminStorage: the builders and the updater keep their tenant handling.
         /// </summary>
         public string TenantId { get; } = string.Empty;
 
