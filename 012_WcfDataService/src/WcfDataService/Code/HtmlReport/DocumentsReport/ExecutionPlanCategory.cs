@@ -273,10 +273,10 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport
                     break;
                 case SchedulingType.Interval:
                     schedulingDocument.AddFormatString(@"strings.dataLoadManager.every", "{0} {1}", scheduling.IntervalValue, scheduling.IntervalType);
-                    // Interval units ordered before Once repeat within a window, so only the
-                    // window's times of day are shown; from Once on, the full start date and time
+                    // Interval units shorter than a day repeat within a window, so only the
+                    // window's times of day are shown; from a day on, the full start date and time
                     // is shown instead.
-                    if ((int)scheduling.IntervalType < (int)IntervalType.Once)
+                    if ((int)scheduling.IntervalType < (int)IxbeDor.Insight.Common.TypeUtils.ETimeInterval.Day1)
                     {
                         schedulingDocument.Add("strings.dataLoadManager.from", scheduling.SchedulingInterval.From.TimeOfDay.ToString());
                         schedulingDocument.Add("strings.dataLoadManager.to", scheduling.SchedulingInterval.To.TimeOfDay.ToString());
