@@ -288,7 +288,7 @@ namespace WcfDataService.Code
 
             if (project != null)
             {
-                var documents = ReaderParametersBuilder.GetAllDocuments(project, key).Select(item => item.Id).ToList();
+                var documents = key.GetAllDocuments(project).Select(item => item.Id).ToList();
                 // Interlocked.Increment starts at 1, so index 0 only ever marks a key created
                 // without a project.
                 var newIndex = Interlocked.Increment(ref NewCacheItemIndex);
