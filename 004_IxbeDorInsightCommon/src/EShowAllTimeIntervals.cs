@@ -19,6 +19,8 @@ namespace IxbeDor.Insight.Common
 
         // Names the service (012/035) reads
         [EnumMember]
-        NonEmpty
+        NonEmpty,
+        [EnumMember]
+        UseForCurrentSelection
     }
 }

@@ -74,6 +74,27 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         }
 
         /// <summary>
+        /// The value in the given format (a found format rule); without one, or for a value that is
+        /// not a number, as FormatObjectValue above does.
+        /// </summary>
+        public static string FormatObjectValue(object value, User user, Format format)
+        {
+            try
+            {
+                if (value is Array) return String.Empty;
+                if (value is IFormattable && format != null)
+                {
+                    return format.FormatValue(Convert.ToDouble(value), user);
+                }
+                return value == null ? String.Empty : value.ToString();
+            }
+            catch
+            {
+                return value == null ? String.Empty : value.ToString();
+            }
+        }
+
+        /// <summary>
         /// 对数值进行格式化
         /// </summary>
         public static string FormatValue(IEnumerable<Format> formats,double value, string formatName,User user)

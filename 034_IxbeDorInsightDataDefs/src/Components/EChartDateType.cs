@@ -64,6 +64,8 @@ namespace IxbeDor.Insight.DataDefs.Components
         [EnumMember]
         Start,
         [EnumMember]
-        TimeInterval
+        TimeInterval,
+        [EnumMember]
+        Average
     }
 }

@@ -74,7 +74,7 @@ namespace WcfDataService.Code.GridComponentData
             _page = page;
             _pdfGenerator = pdfGenerator;
             _parentIds = parentIds;
-            _hasSparks = component.DataDefinition.SeriesInUse.Any(item => item.DataDefinition.CellType == ECellType.Sparkline || item.DataDefinition.CellType == ECellType.Bullet);
+            _hasSparks = component.DataDefinition.SeriesInUse.Any(item => item.DataDefinition.CellType == ECellType.Spark || item.DataDefinition.CellType == ECellType.Bullet);
             _driverGroups = DocumentsHelper.MergedDriverGroups(_project.Work, sessionDocuments.DriverGroups);
         }
 
@@ -244,7 +244,7 @@ namespace WcfDataService.Code.GridComponentData
                     var metricSeries = _component.DataDefinition.FindSeries(cell.SeriesId) as MetricSeries;
                     TableStyle tableStyle = GetStyle(gridRow, cell, rowIndex % 2 == 1);
 
-                    if (metricSeries != null && (metricSeries.DataDefinition.CellType == ECellType.Sparkline || metricSeries.DataDefinition.CellType == ECellType.Bullet))
+                    if (metricSeries != null && (metricSeries.DataDefinition.CellType == ECellType.Spark || metricSeries.DataDefinition.CellType == ECellType.Bullet))
                     {
                         // On the measuring pass rowHeight is null and the cell falls through to
                         // plain text, so the height measured is that of the text layout.
@@ -256,9 +256,9 @@ namespace WcfDataService.Code.GridComponentData
                             if (backgroundColor == Colors.Transparent)
                                 backgroundColor = ColorConverter.GetColor("#FFFFFFFF");
                             System.Drawing.Image image = null;
-                            if (metricSeries.DataDefinition.CellType == ECellType.Sparkline && cell.SparkInterval != null)
+                            if (metricSeries.DataDefinition.CellType == ECellType.Spark && cell.SparkInterval != null)
                             {
-                                image = GetSpark(cell, gridRow.DimensionValues, i, rowHeight.Value, metricSeries, backgroundColor);
+                                image = GetSpark(cell, gridRow.DimensionValues.Select(value => value.Id).ToList(), i, rowHeight.Value, metricSeries, backgroundColor);
                             }
                             else if (metricSeries.DataDefinition.CellType == ECellType.Bullet)
                             {
@@ -340,7 +340,7 @@ namespace WcfDataService.Code.GridComponentData
 
         private double GetBulletSeriesValue(BulletSeriesSettings bulletSeriesSettings, GridRow gridRow)
         {
-            if (bulletSeriesSettings.ValueType == EValueType.Value)
+            if (bulletSeriesSettings.ValueType == EValueType.FixedValue)
                 return bulletSeriesSettings.Value;
             if (bulletSeriesSettings.ValueType == EValueType.Series)
             {
@@ -373,7 +373,7 @@ namespace WcfDataService.Code.GridComponentData
                 // The series is cloned so that changing its absent-value fill does not alter the
                 // grid's own series definition.
                 metricSeries = CloneUtils.DeepClone<MetricSeries>(metricSeries);
-                metricSeries.DataDefinition.AbsentValuesFillType = EAbsentValuesFillType.Empty;
+                metricSeries.DataDefinition.AbsentValuesFillType = EAbsentValuesFillType.None;
 
                 component.DataDefinition.ShowAllTimeIntervals = EShowAllTimeIntervals.UseForCurrentSelection;
                 component.DataDefinition.Series.Add(metricSeries);
@@ -427,7 +427,7 @@ namespace WcfDataService.Code.GridComponentData
 
                 component.DataDefinition.TimeSettings.ChartDateType = EChartDateType.Average;
 
-                component.DataDefinition.TimeSettings.Interval = interval.MakeCopy();
+                component.DataDefinition.TimeSettings.Interval = interval.Clone();
 
                 component.Appearances = new BaseComponentAppearance[1];
                 component.ComponentAppearance = new SparkLineAppearance();
@@ -437,7 +437,7 @@ namespace WcfDataService.Code.GridComponentData
                 var gridCell = _gridData.GetCaptionCell(cellIndex);
                 double width = gridCell != null ? gridCell.Width : 100;
 
-                DataRequestConfiguration requestConfiguration = RequestConfigurationHelper.GetDataRequestConfiguration(component, ECombineChart.Last);
+                DataRequestConfiguration requestConfiguration = RequestConfigurationHelper.GetDataRequestConfiguration(component);
                 requestConfiguration.ApplyTimeFilter = cell.ApplyTimeInterval;
                 FiltrationHelper.ApplyFilters(_report != null ? _report.Filters : new List<GroupFilter>(), component, requestConfiguration, _affectedDriverGroups, new List<Guid>(_parentIds), _driverGroups);
                 ComponentData reportData = CommonDataProvider.GetData(_sessionDocuments, _project, requestConfiguration, component, _userProperties);
@@ -535,19 +535,19 @@ namespace WcfDataService.Code.GridComponentData
             ContentAlignment contentAlignment = ContentAlignment.MiddleLeft;
             switch (cell.TextStyle.AlignType)
             {
-                case EAlignType.None:
+                case EAlignType.Left:
                     alignment = TextAlignment.Left;
                     contentAlignment = ContentAlignment.MiddleLeft;
                     break;
-                case EAlignType.Middle:
+                case EAlignType.Center:
                     alignment = TextAlignment.Center;
                     contentAlignment = ContentAlignment.MiddleCenter;
                     break;
-                case EAlignType.End:
+                case EAlignType.Right:
                     alignment = TextAlignment.Right;
                     contentAlignment = ContentAlignment.MiddleRight;
                     break;
-                case EAlignType.String:
+                case EAlignType.Justify:
                     alignment = TextAlignment.Justify;
                     contentAlignment = ContentAlignment.MiddleLeft;
                     break;

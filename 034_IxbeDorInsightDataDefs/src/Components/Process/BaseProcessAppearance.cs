@@ -13,5 +13,16 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
     [Serializable]
     public abstract class BaseProcessAppearance : BaseComponentAppearance
     {
+        private GridAppearance _gridAppearance = new ProcessGridAppearance();
+
+        /// <summary>
+        /// Appearance of the process component's grid; never null.
+        /// </summary>
+        [DataMember]
+        public GridAppearance GridAppearance
+        {
+            get { return _gridAppearance ?? (_gridAppearance = new ProcessGridAppearance()); }
+            set { _gridAppearance = value; }
+        }
     }
 }

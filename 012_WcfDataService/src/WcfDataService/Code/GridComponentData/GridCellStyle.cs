@@ -29,6 +29,17 @@ namespace WcfDataService.Code.GridComponentData
             _borderWidth = borderWidth;
         }
 
+        public GridCellStyle(TextStyle textStyle, string background, string color, int borderWidth, bool? odd)
+            : this(textStyle, background, color, borderWidth)
+        {
+            Odd = odd;
+        }
+
+        /// <summary>
+        /// Odd or even row (null: neither); part of the style's equality.
+        /// </summary>
+        public bool? Odd { get; set; }
+
         public TextStyle TextStyle
         {
             get { return _textStyle; }
@@ -73,7 +84,8 @@ namespace WcfDataService.Code.GridComponentData
             return other._textStyle.EqualElements(_textStyle)
                    && Equals(other._background, _background)
                    && Equals(other._color, _color)
-                   && other._borderWidth == _borderWidth;
+                   && other._borderWidth == _borderWidth
+                   && other.Odd.Equals(Odd);
         }
 
         public override bool Equals(object obj)
@@ -103,6 +115,7 @@ namespace WcfDataService.Code.GridComponentData
                 hashCode = (hashCode * 397) ^ (_background != null ? _background.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (_color != null ? _color.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ _borderWidth;
+                hashCode = (hashCode * 397) ^ (Odd.HasValue ? Odd.Value.GetHashCode() : 0);
                 return hashCode;
             }
         }

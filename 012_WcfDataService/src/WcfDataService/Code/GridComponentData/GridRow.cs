@@ -25,6 +25,20 @@ namespace WcfDataService.Code.GridComponentData
 		/// </summary>
 		public GridCell ScopeCell { get; set; }
 
+		/// <summary>
+		/// The value indented four spaces per dimension level beyond the first.
+		/// </summary>
+		public string GetScopeCellValue(string value)
+		{
+			var sb = new System.Text.StringBuilder();
+			for (var i = 1; i < DimensionValues.Count; i++)
+			{
+				sb.Append(@"    ");
+			}
+			sb.Append(value);
+			return sb.ToString();
+		}
+
 		public List<CellData> DimensionValues { get; } = new List<CellData>();
 
 		public List<CellData> AllCells { get; set; }
