@@ -32,10 +32,23 @@ namespace IxbeDor.Insight.DataDefs
         bool IsDirectStorage { get; }
 
         /// <summary>
+        /// Whether other service instances share the database (high availability): documents
+        /// are then not kept in the cache.
+        /// </summary>
+        bool LoadBalancingEnabled { get; set; }
+
+        /// <summary>
         /// Gets the version.
         /// </summary>
         /// <returns></returns>
         string GetVersion();
+
+        /// <summary>
+        /// Whether the storage reads past its document cache.
+        /// </summary>
+        bool GetDoNotUseCache();
+
+        void SetDoNotUseCache(bool value);
 
         /// <summary>
         /// Gets or creates the document.
@@ -381,6 +394,11 @@ namespace IxbeDor.Insight.DataDefs
         /// compare timestamps without loading the documents.
         /// </summary>
         SerializableDictionary<String, DateTime> GetLastModificationTimeForDocuments();
+
+        /// <summary>
+        /// The newest modification time of the storage's documents (DateTime.MinValue when empty).
+        /// </summary>
+        DateTime LastChangedTime { get; }
 
         /// <summary>
         /// Fetches a single raw container by id and name; ILowLevelRepository has the same lookup

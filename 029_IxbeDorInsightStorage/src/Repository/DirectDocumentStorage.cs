@@ -93,6 +93,7 @@ namespace IxbeDor.Insight.Storage.Repository
 			: this(information, project, excludeFromCache)
 		{
 			this._doNotUseCache = loadBalancingEnabled;
+			this._loadBalancingEnabled = loadBalancingEnabled;
 			if (transaction != null)
 			{
 				BeginTransaction(transaction);
@@ -121,6 +122,15 @@ namespace IxbeDor.Insight.Storage.Repository
 			}
 		}
 
+		/// <summary>
+		/// Under load balancing another server may change the documents while the project is
+		/// edited, so the cache is bypassed then; in View mode the documents stay as they are.
+		/// </summary>
+		public void SetIsViewMode(EProjectStatus status, bool loadBalancingEnabled = true)
+		{
+			SetDoNotUseCache(loadBalancingEnabled && status != EProjectStatus.View);
+		}
+
 		public bool DoNotUseCache
 		{
 			get { return _doNotUseCache; }
@@ -136,6 +146,21 @@ namespace IxbeDor.Insight.Storage.Repository
 		public bool GetDoNotUseCache()
 		{
 			return _doNotUseCache;
+		}
+
+		private bool _loadBalancingEnabled;
+
+		/// <summary>
+		/// Set after construction, it bypasses the cache the same way the constructor's flag does.
+		/// </summary>
+		public bool LoadBalancingEnabled
+		{
+			get { return _loadBalancingEnabled; }
+			set
+			{
+				_loadBalancingEnabled = value;
+				DoNotUseCache = value;
+			}
 		}
 
 		public bool UseAudit
@@ -1730,6 +1755,15 @@ namespace IxbeDor.Insight.Storage.Repository
 			}
 		}
 
+		/// <summary>
+		/// Loads one document by id and name for a storage job (e.g. indexing) without logging a
+		/// miss; the document is read as stored, its child documents are not loaded with it.
+		/// </summary>
+		public bool TryLoadDocumentInner(Guid id, string name, out IIdentifiable document, StorageContext context)
+		{
+			return TryLoadDocument(id, name, new string[0], out document, false);
+		}
+
 		private bool TryLoadDocument(DocumentReferenceBase documentReference, out IIdentifiable document, bool log = true)
 		{
 			if (documentReference == null)
@@ -1866,6 +1900,15 @@ namespace IxbeDor.Insight.Storage.Repository
 			[NotNull] DocumentHandler.DocumentAccessInfo accessInfo)
 		{
 			this.ApplyBuilderForDocument(document, accessInfo, new DocumentBuilderContext());
+		}
+
+		public DateTime LastChangedTime
+		{
+			get
+			{
+				var times = GetLastModificationTimeForDocuments();
+				return times.Count == 0 ? DateTime.MinValue : times.Values.Max();
+			}
 		}
 
 		public SerializableDictionary<string, DateTime> GetLastModificationTimeForDocuments()
