@@ -15,7 +15,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager
     /// serialized.
     /// </summary>
     [Serializable]
-    public class Session : IPrincipal
+    public partial class Session : IPrincipal
     {
         private readonly Dictionary<Guid,List<Guid>> _runningDataLoads = new Dictionary<Guid, List<Guid>>();
         private readonly Dictionary<Guid, List<GroupFilter>> _reportGroupFilters = new Dictionary<Guid, List<GroupFilter>>();

@@ -85,7 +85,7 @@ namespace WcfDataService.Code
                 var metricContainers = storage.FindChildDocuments<Metric>(document.Id, document.Name);
                 if (metricContainers.Count > 0)
                 {
-                    document = documentProvider.LoadDocument(token, metricContainers[0].Id,
+                    document = (DocumentBase)documentProvider.LoadDocument(token, metricContainers[0].Id,
                        metricContainers[0].Name);
                 }
                 else

@@ -228,7 +228,7 @@ namespace IxbeDor.Insight.DataProcessing.TestProject
             }
         }
 
-        public static (IReadOnlyCollection<TestRunView>, int?) GetTestRuns(Project project, Guid testRunSessionId,
+        public static (IReadOnlyCollection<TestRunView> TestRuns, int? TotalCount) GetTestRuns(Project project, Guid testRunSessionId,
             bool includeTestRunDetails, bool includeTestCases,
             Func<TestRunsTable, TestCasesTable?, ISqlOperand[]?>? filter = null, TestProjectQueryParameters? parameters = null,
             LogWriter? log = null)

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IxbeDor.Insight.DataBaseManager.SQLLayer;
+using IxbeDor.Insight.DBCore.SQLLayer;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.ImportExport.Toolkit.SerializerEngine;

@@ -230,7 +230,7 @@ namespace WcfDataService.Code.Testing
         {
             var result = new List<ParameterContainer>();
 
-            var parameters = _storage.GetAllDocuments<CalculationParameters.Parameter>();
+            var parameters = _storage.GetAllDocuments<IxbeDor.Insight.DataDefs.CalculationParameters.Parameter>();
             foreach (var item in parameters)
             {
                 // Parameters without a default value are sent as 0.

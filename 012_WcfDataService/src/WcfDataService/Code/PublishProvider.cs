@@ -18,6 +18,7 @@ using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DataDefs.Project;
 using IxbeDor.Insight.DataBaseManager;
+using IxbeDor.Insight.DatabaseManager;
 using IxbeDor.Insight.DatabaseUpdater.Core;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SQLLayer;
@@ -107,7 +108,7 @@ namespace WcfDataService.Code
                 }
                 // ToDictionary throws if two schemas return a table with the same name; that error
                 // is caught below and reported as a table update failure.
-                var tables = service.GetTableRecords(data, schemas).ToDictionary(table => table.TableName);
+                var tables = service.GetTableRecords(data, schemas, string.Empty).ToDictionary(table => table.TableName);
                 DBNameGenerator generator = new DBNameGenerator(storage);
 
                 foreach (IIdentifiable document in documents)
@@ -129,7 +130,7 @@ namespace WcfDataService.Code
                     IDbTransaction transaction = connection.BeginTransaction();
                     try
                     {
-                        TableUpdaterUtil.UpdateTables(checkResponse.Updates, data, transaction, storage, new AdministratorUser(), document);
+                        TableUpdaterUtil.UpdateTables(checkResponse.Updates, data, transaction, storage, new AdministratorUser());
                         transaction.Commit();
                     }
                     catch (Exception)
@@ -156,7 +157,7 @@ namespace WcfDataService.Code
 
             bool isSchemasExists;
             // In cloud mode the existence check is skipped and the database is assumed to exist.
-            if (IxbeDor.Insight.Common.ServiceProvider.TryGetService(out serverType) && serverType.IsCloud)
+            if (GlobalServiceProvider.TryGetService(out serverType) && serverType.IsCloud)
             {
                 isSchemasExists = true;
             }
@@ -184,7 +185,7 @@ namespace WcfDataService.Code
             // and its stored version does not match.
             if (ConnectionManager.IsDatabaseExists(data, current) && !DBVersion.CompareVersions(data))
             {
-                DBVersionUpdater.SimpleUpdateDeployBase(project.Project.ProjectId, storage, data, null, null);
+                DBVersionUpdater.SimpleUpdateDeployBase(project.Project.ProjectId, data, new UpdaterContext(new AdministratorUser(), null, storage), null, null);
             }
         }
 
@@ -197,7 +198,7 @@ namespace WcfDataService.Code
             // fully loaded so validation sees all documents.
             if (storage.GetDoNotUseCache())
             {
-                storage = new DirectDocumentStorage(storage.ConnectionInformation, EStorageType.Work, holder.Project);
+                storage = new DirectDocumentStorage(storage.ConnectionInformation, holder.Project);
                 storage.LoadAllDocumentIntoCache();
             }
             // Only database name validation runs before publishing; problems are collected and
@@ -247,7 +248,7 @@ namespace WcfDataService.Code
 
             // Cloud mode reports the database as existing without querying it, matching the check
             // used when publishing.
-            if (IxbeDor.Insight.Common.ServiceProvider.TryGetService(out serverType) && serverType.IsCloud)
+            if (GlobalServiceProvider.TryGetService(out serverType) && serverType.IsCloud)
             {
                 return true;
             }

@@ -83,7 +83,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 
                 // The bounded collections are disposed when this block exits, so every task that
                 // touches them must have finished or been cancelled first.
-                WaitTaskCancellation(tasks.ToArray(), args.CancellationToken, waitTitle: $"Wait all tasks for {"TestRunSessionId"} = {args.TestRunSessionId:B}", log: args.Log);
+                WaitTaskCancellation(tasks.ToArray(), args.CancellationToken, taskTitle: $"Wait all tasks for {"TestRunSessionId"} = {args.TestRunSessionId:B}", log: args.Log);
             }
 
             // if session has been cancelled, skip all subsequent tasks

@@ -79,11 +79,11 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
                 select.Items.Add(testRunsTable.TestCaseId);
                 select.Items.Add(testRunsTable.ResponseText);
 
-                select.Where.Add(testRunsTable.TestRunSessionId.Expression, SqlExtensions.OpEqual, new SqlConstant(testRunSessionId));
+                select.Where.Add(new ISqlOperand[] { testRunsTable.TestRunSessionId.Expression, SqlExtensions.OpEqual, new SqlConstant(testRunSessionId) });
                 // Only rows that have both a serialized response and a response text count as
                 // expected responses.
-                select.Where.Add(testRunsTable.Response.Expression, SqlExtensions.OpIsNotNull);
-                select.Where.Add(testRunsTable.ResponseText.Expression, SqlExtensions.OpIsNotNull);
+                select.Where.Add(new ISqlOperand[] { testRunsTable.Response.Expression, SqlExtensions.OpIsNotNull });
+                select.Where.Add(new ISqlOperand[] { testRunsTable.ResponseText.Expression, SqlExtensions.OpIsNotNull });
 
                 query = select.ToSqlSelect();
             }

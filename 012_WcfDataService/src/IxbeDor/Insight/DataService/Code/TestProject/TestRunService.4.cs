@@ -122,7 +122,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
         {
             // Passing a null session identifier returns every session of the project, not just
             // one.
-            return TestProjectDataAccess.GetTestRunSessions(project, testRunSesssionId: null, parameters, Log);
+            return TestProjectDataAccess.GetTestRunSessions(project, sessionId: null, parameters, Log);
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
         {
             // The false argument excludes the predefined "Expected" runs. GetTestCaseDetails
             // passes true to read them.
-            return TestProjectDataAccess.GetTestRuns(project, testRunSessionId, false, includeTestCases, filterFactory: null, parameters, Log);
+            return TestProjectDataAccess.GetTestRuns(project, testRunSessionId, false, includeTestCases, filter: null, parameters, Log);
         }
 
         /// <summary>
@@ -179,7 +179,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
             {
                 // The identifiers are split into IN-list partitions according to the database
                 // type, so one statement never goes over that database's limit on list size.
-                var partitions = items.Partitions(project.SourceId.DeployDatabaseType).ToList();
+                var partitions = SqlList.Partitions(items, project.SourceId.DeployDatabaseType).ToList();
                 var testRuns = new TestRunsTable();
 
                 var deleteTestRuns = new SqlDelete(
@@ -475,7 +475,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
                     // removed on the next pass.
                     var now = DateTime.Now;
                     var canceled = Tasks.Values
-                        .Select(item => Pair.Create(item, item.Arguments))
+                        .Select(item => new Pair<TaskMetadata, TaskArguments>(item, item.Arguments))
                         .Where(item => now - item.Second.StartTime > TestRunSessionLifetime);
 
                     // The values are taken from each task's own Arguments, so RemoveTestRunSession

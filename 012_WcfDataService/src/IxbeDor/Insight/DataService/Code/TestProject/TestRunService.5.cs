@@ -223,7 +223,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
         /// Holds the counters and recorded runs of one session, shared across threads. The counters
         /// are atomic, and the run dictionary is guarded by TestRunViewsSyncRoot.
         /// </summary>
-        private sealed class TaskState
+        internal sealed class TaskState
         {
             #region Properties
 
@@ -496,7 +496,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 
             #endregion
         }
-        private sealed class TaskArguments
+        internal sealed class TaskArguments
         {
             public TaskArguments(Guid testRunSessionId, IServiceProvider services, Guid sessionId, Project project, TestRunParameters parameters, TaskState state, LogWriter serviceLog = null, LogWriter taskLog = null, CancellationToken cancellationToken = default)
             {
@@ -544,7 +544,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
             public override string ToString() => this.State.ToString();
             #endregion
         }
-        private sealed class TaskMetadata : IDisposable
+        internal sealed class TaskMetadata : IDisposable
         {
             public TaskMetadata(TaskArguments arguments, Task task, CancellationTokenSource cancellationTokenSource)
             {

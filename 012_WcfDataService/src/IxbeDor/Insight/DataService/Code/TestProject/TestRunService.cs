@@ -22,6 +22,7 @@ using System.ServiceModel;
 using Ixbedor.Insight.DocumentServiceClient;
 
 using IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments;
+using TestRun = IxbeDor.Insight.DataProcessing.TestProject.TestRun;
 using WcfDataService.Code.ImportExport;
 
 namespace IxbeDor.Insight.DataService.Code.TestProject
