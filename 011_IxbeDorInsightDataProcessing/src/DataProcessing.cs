@@ -128,7 +128,14 @@ namespace IxbeDor.Insight.DataProcessing
 		[EnumMember]
 		Yes,
 		[EnumMember]
-		No
+		No,
+		// Names the service (012/035) reads
+		[EnumMember] Always,
+		[EnumMember] ForEachSeries,
+		[EnumMember] ForFirstSeries,
+		[EnumMember] Never,
+		[EnumMember] None,
+		[EnumMember] TranslationTable
 	}
 	#endregion
 
@@ -217,7 +224,17 @@ namespace IxbeDor.Insight.DataProcessing
 		[EnumMember]
 		ProcessStep,
 		[EnumMember]
-		ProcessTransition
+		ProcessTransition,
+		// Names the service (012/035) reads
+		[EnumMember] Boolean,
+		[EnumMember] Category,
+		[EnumMember] Column,
+		[EnumMember] DieId,
+		[EnumMember] Fov,
+		[EnumMember] Function,
+		[EnumMember] Guid,
+		[EnumMember] String,
+		[EnumMember] WaferId
 	}
 	#endregion
 }

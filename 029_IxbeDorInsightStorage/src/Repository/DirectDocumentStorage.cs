@@ -93,6 +93,7 @@ namespace IxbeDor.Insight.Storage.Repository
 			: this(information, project, excludeFromCache)
 		{
 			this._doNotUseCache = loadBalancingEnabled;
+			this._loadBalancingEnabled = loadBalancingEnabled;
 			if (transaction != null)
 			{
 				BeginTransaction(transaction);
@@ -145,6 +146,21 @@ namespace IxbeDor.Insight.Storage.Repository
 		public bool GetDoNotUseCache()
 		{
 			return _doNotUseCache;
+		}
+
+		private bool _loadBalancingEnabled;
+
+		/// <summary>
+		/// Set after construction, it bypasses the cache the same way the constructor's flag does.
+		/// </summary>
+		public bool LoadBalancingEnabled
+		{
+			get { return _loadBalancingEnabled; }
+			set
+			{
+				_loadBalancingEnabled = value;
+				DoNotUseCache = value;
+			}
 		}
 
 		public bool UseAudit
@@ -861,6 +877,11 @@ namespace IxbeDor.Insight.Storage.Repository
 			throw new DocumentConstraintException(string.Format("Unable to delete document {0}, because it is in use.", beforeDeleteDescriptor.Name), new DocumentDescriptor(id, documentCategory, false), references);
 		}
 
+		public IEnumerable<DocumentDescriptor> Delete(Guid id, User user, string category)
+		{
+			return category == null ? Delete(id, user) : Delete(id, category, user);
+		}
+
 		public void UnsafeDelete(Guid id, string category, User user)
 		{
 			Delete(id, category, user);
@@ -954,7 +975,7 @@ namespace IxbeDor.Insight.Storage.Repository
 			}
 		}
 
-		public IIdentifiable[] GetAllDocuments(string[] documentCategory)
+		public IIdentifiable[] GetAllDocuments(params string[] documentCategory)
 		{
 			return GetAllDocumentsByCategory(documentCategory);
 		}
@@ -1737,6 +1758,15 @@ namespace IxbeDor.Insight.Storage.Repository
 				}
 				return false;
 			}
+		}
+
+		/// <summary>
+		/// Loads one document by id and name for a storage job (e.g. indexing) without logging a
+		/// miss; the document is read as stored, its child documents are not loaded with it.
+		/// </summary>
+		public bool TryLoadDocumentInner(Guid id, string name, out IIdentifiable document, StorageContext context)
+		{
+			return TryLoadDocument(id, name, new string[0], out document, false);
 		}
 
 		private bool TryLoadDocument(DocumentReferenceBase documentReference, out IIdentifiable document, bool log = true)

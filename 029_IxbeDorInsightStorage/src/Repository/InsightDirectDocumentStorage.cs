@@ -47,6 +47,21 @@ namespace IxbeDor.Insight.Storage.Repository
             UseAudit = false;
         }
 
+        /// <summary>
+        /// The admin storage of one tenant (multi-tenant mode).
+        /// </summary>
+        public InsightDirectDocumentStorage(ConnectionInformation information, bool loadBalancingEnabled, string tenantId)
+            : this(information, loadBalancingEnabled)
+        {
+            TenantId = tenantId;
+        }
+
+        /// <summary>
+        /// Empty for the single tenant (single-tenant mode and storages opened without a tenant).
+        /// The class is no IAdminStorage: the builders and the updater keep their tenant handling.
+        /// </summary>
+        public string TenantId { get; } = string.Empty;
+
         #endregion
 
         #region Overrides

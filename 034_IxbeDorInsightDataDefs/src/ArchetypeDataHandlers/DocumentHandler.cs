@@ -142,6 +142,15 @@ namespace IxbeDor.Insight.DataDefs.ArchetypeDataHandlers
 			}
 
 			/// <summary>
+			/// Admin objects (the InsightObject types) are kept in the admin database, not in a
+			/// project.
+			/// </summary>
+			public bool GetIsAdminDocument()
+			{
+				return _type != null && typeof(AuthenticationCore.InsightObject).IsAssignableFrom(_type);
+			}
+
+			/// <summary>
 			/// Two infos are equal when they describe the same Type. This keeps the
 			/// ChildInfos.Contains checks from adding the same type twice.
 			/// </summary>
@@ -371,6 +380,28 @@ namespace IxbeDor.Insight.DataDefs.ArchetypeDataHandlers
 		}
 
 		/// <summary>
+		/// The category for a category or a document type name; an unknown name is returned as is.
+		/// </summary>
+		public static string GetCategory(string categoryOrTypeName)
+		{
+			if (categoryOrTypeName == null || DocumentTypes.ContainsKey(categoryOrTypeName))
+				return categoryOrTypeName;
+
+			var info = DocumentTypes.Values.FirstOrDefault(item => item.Type != null && item.Type.Name == categoryOrTypeName);
+			return info != null ? info.Category : categoryOrTypeName;
+		}
+
+		public static string GetCategory(Type docType)
+		{
+			return GetAccessInfo(docType).Category;
+		}
+
+		public static string GetCategory<T>() where T : IDocumentMarker
+		{
+			return GetAccessInfo<T>().Category;
+		}
+
+		/// <summary>
 		/// Looks up by category, not by type name. An unknown category gives false.
 		/// </summary>
 		public static bool TryGetAccessInfo([NotNull] string docType, out DocumentAccessInfo documentAccessInfo)
@@ -514,6 +545,14 @@ namespace IxbeDor.Insight.DataDefs.ArchetypeDataHandlers
 					destinationContainer.Data = ms.ToArray();
 				}
 			}
+		}
+
+		/// <summary>
+		/// An XML serializer of the type, not kept in any cache.
+		/// </summary>
+		public static IDataSerializer CreateXmlSerializer([NotNull] Type documentType)
+		{
+			return new XmlDataSerializer(documentType);
 		}
 
 		/// <summary>

@@ -35,12 +35,6 @@ namespace IxbeDor.Insight.DataDefs.Components
         public DocumentReferenceBase Metric { get; set; }
 
         /// <summary>
-        /// Dimension values the series' metric is limited to.
-        /// </summary>
-        [DataMember]
-        public DimensionFilter DimensionFilter { get; set; } = new DimensionFilter();
-
-        /// <summary>
         /// Names of the driver groups whose filters the series follows.
         /// </summary>
         [DataMember]
@@ -56,9 +50,19 @@ namespace IxbeDor.Insight.DataDefs.Components
         [DataMember]
         public bool HideTotalInRow { get; set; }
 
-        public List<FilterGroup> GetAffectedDriverGroups(Guid parentId, IEnumerable<IDriverGroup> driverGroups)
+        /// <summary>
+        /// A grid shows a total column for the series.
+        /// </summary>
+        [DataMember]
+        public bool ShowTotalColumn { get; set; }
+
+        /// <summary>
+        /// Values of the driver groups that filter the series, as seen from the parent (a local
+        /// group's value is distinct per parent).
+        /// </summary>
+        public List<string> GetAffectedDriverGroups(Guid parentId, IEnumerable<IDriverGroup> driverGroups)
         {
-            return _affectedDriverGroups.Select(group => FilterGroupHelper.GetFilterGroup(group, parentId, driverGroups)).ToList();
+            return _affectedDriverGroups.Select(group => FilterGroupHelper.GetFilterGroup(group, parentId, driverGroups).GroupValue).ToList();
         }
     }
 }

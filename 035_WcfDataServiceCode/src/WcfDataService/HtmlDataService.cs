@@ -95,8 +95,11 @@ namespace WcfDataService
         [OperationLogger]
         public string GetAuthenticationType()
         {
-           AuthenticationType authenticationType = ServiceProvider.Instance.LoginService.GetAuthenticationType();
-           return authenticationType.Type.ToString();
+           // The html pages ask before login: the viewer's (portal's) type for the tenant of the
+           // host name the request was sent to.
+           var serverName = System.ServiceModel.OperationContext.Current?.IncomingMessageHeaders.To?.Host ?? string.Empty;
+           EAuthenticationType authenticationType = ServiceProvider.Instance.LoginService.GetAuthenticationType(serverName, EApplicationType.Viewer, null);
+           return authenticationType.ToString();
         }
 
 
@@ -202,7 +205,7 @@ namespace WcfDataService
             }
             catch (Exception ex)
             {
-                ServiceProvider.Log(string.Format("Couldn't analyze nodes."), ex);
+                ServiceProvider.Log(string.Format("Couldn't analyze nodes."), ex, ELogMessageType.Error);
                 throw;
             }
         }
@@ -238,14 +241,14 @@ namespace WcfDataService
         {
             var serviceProvider = GetServiceProvider(sessionId);
             serviceProvider.ClearProfilerSessions();
-            return GetCurrentProfilerSession(serviceProvider);
+            return GetCurrentProfilerSession(sessionId);
         }
 
         public ProfilerSession AnalyzeProfilerSession(Guid sessionId)
         {
             var serviceProvider = GetServiceProvider(sessionId);
             serviceProvider.AnalyzeProfilerSession(sessionId);
-            return GetCurrentProfilerSession(serviceProvider);
+            return GetCurrentProfilerSession(sessionId);
         }
 
         #endregion

@@ -20,6 +20,25 @@ namespace WcfDataService.Code.GridComponentData
 
 		public GridCellStyle ScopeCellStyle { get; } = new GridCellStyle();
 
+		/// <summary>
+		/// The row's caption cell: its last row dimension value, or the total caption.
+		/// </summary>
+		public GridCell ScopeCell { get; set; }
+
+		/// <summary>
+		/// The value indented four spaces per dimension level beyond the first.
+		/// </summary>
+		public string GetScopeCellValue(string value)
+		{
+			var sb = new System.Text.StringBuilder();
+			for (var i = 1; i < DimensionValues.Count; i++)
+			{
+				sb.Append(@"    ");
+			}
+			sb.Append(value);
+			return sb.ToString();
+		}
+
 		public List<CellData> DimensionValues { get; } = new List<CellData>();
 
 		public List<CellData> AllCells { get; set; }

@@ -198,7 +198,7 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport
        /// Lists referenced items by name without loading them. The heading item is created lazily,
        /// so an empty list adds nothing.
        /// </summary>
-       private void AddStepDocuments(ReportInsightDocument stepDocument, Session session, ProjectStorageHolder project,string name, IEnumerable<ExecutionStepDocumentReference> documents)
+       private void AddStepDocuments(ReportInsightDocument stepDocument, Session session, ProjectStorageHolder project,string name, IEnumerable<Tuple<Guid, string>> documents)
         {
             ReportDocumentItem root=null;
             foreach (var document in documents)
@@ -206,7 +206,7 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport
                 if (root == null)
                     root = stepDocument.Add(name, string.Empty);
 
-                root.AddChild(new ReportDocumentItem(document.Name, string.Empty, null));
+                root.AddChild(new ReportDocumentItem(document.Item2, string.Empty, null));
             }
         }
 
@@ -214,7 +214,7 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport
         /// Only references that still load from the project are listed; unresolved ones are
         /// dropped, and the heading appears only once something resolves.
         /// </summary>
-        private void AddStepDocumentReferences(ReportInsightDocument stepDocument, Session session, ProjectStorageHolder project,string name, IEnumerable<ExecutionStepDocumentReference> documents)
+        private void AddStepDocumentReferences(ReportInsightDocument stepDocument, Session session, ProjectStorageHolder project,string name, IEnumerable<ExecutionStepItem> documents)
         {
             ReportInsightDocument root=null;
             foreach (var document in documents)
@@ -273,10 +273,10 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport
                     break;
                 case SchedulingType.Interval:
                     schedulingDocument.AddFormatString(@"strings.dataLoadManager.every", "{0} {1}", scheduling.IntervalValue, scheduling.IntervalType);
-                    // Interval units ordered before Once repeat within a window, so only the
-                    // window's times of day are shown; from Once on, the full start date and time
+                    // Interval units shorter than a day repeat within a window, so only the
+                    // window's times of day are shown; from a day on, the full start date and time
                     // is shown instead.
-                    if ((int)scheduling.IntervalType < (int)IntervalType.Once)
+                    if ((int)scheduling.IntervalType < (int)IxbeDor.Insight.Common.TypeUtils.ETimeInterval.Day1)
                     {
                         schedulingDocument.Add("strings.dataLoadManager.from", scheduling.SchedulingInterval.From.TimeOfDay.ToString());
                         schedulingDocument.Add("strings.dataLoadManager.to", scheduling.SchedulingInterval.To.TimeOfDay.ToString());

@@ -21,7 +21,9 @@ using IxbeDor.Insight.DataService.Code.InsightService;
 using System.ServiceModel;
 using Ixbedor.Insight.DocumentServiceClient;
 
-using static IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments;
+using IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments;
+using TestRun = IxbeDor.Insight.DataProcessing.TestProject.TestRun;
+using WcfDataService.Code.ImportExport;
 
 namespace IxbeDor.Insight.DataService.Code.TestProject
 {
