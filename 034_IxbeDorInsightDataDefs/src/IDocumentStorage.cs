@@ -51,6 +51,11 @@ namespace IxbeDor.Insight.DataDefs
         void SetDoNotUseCache(bool value);
 
         /// <summary>
+        /// References from the storage's documents to documents it lacks.
+        /// </summary>
+        List<DocumentModels.BrokenLink> GetBrokenReferences();
+
+        /// <summary>
         /// Gets or creates the document.
         /// </summary>
         /// <typeparam name="T"></typeparam>
@@ -241,6 +246,11 @@ namespace IxbeDor.Insight.DataDefs
         /// <param name="id"></param>
         /// <param name="user"></param>
         IEnumerable<DocumentDescriptor> Delete(Guid id, User user);
+
+        /// <summary>
+        /// Delete with the document's category known to the caller (null: looked up as Delete).
+        /// </summary>
+        IEnumerable<DocumentDescriptor> Delete(Guid id, User user, string category);
 
         /// <summary>
         /// Delete variant that returns nothing, unlike Delete, which reports the affected
