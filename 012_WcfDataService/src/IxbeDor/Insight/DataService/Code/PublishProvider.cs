@@ -95,7 +95,7 @@ namespace IxbeDor.Insight.DataService.Code
                 // plans were not scheduled.
                 try
                 {
-                    _serviceProvider.SchedulerProvider.ScheduleExecutionPlan(token, storage.GetAllDocuments<DataDefs.Adapter.ExecutionPlan>().ToList());
+                    _serviceProvider.SchedulerProvider.ScheduleExecutionPlan(token, storage.GetAllDocuments<DataDefs.Adapter.ExecutionPlan>().Cast<IIdentifiable>().ToList());
                 }
                 catch (Exception e)
                 {

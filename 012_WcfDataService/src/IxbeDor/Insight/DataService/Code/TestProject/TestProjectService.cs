@@ -383,7 +383,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 			var oldCases = group.TestCases.AsEnumerable();
 			// Union keeps the existing order and appends only references whose Id is not already
 			// in the group.
-			var newCases = oldCases.Union(references, DocumentReferenceByIdEqualityComparer.Instance);
+			var newCases = oldCases.Union<DocumentReference<TestCase>>(references, DocumentReferenceByIdEqualityComparer.Instance);
 			var groupAfterMerge = newCases.ToList();
 
 			var exceptedCases = new HashSet<DocumentReference<TestCase>>(groupAfterMerge, DocumentReferenceByIdEqualityComparer.Instance);

@@ -187,7 +187,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
                     SqlOperator.GetIn(
                         testRuns.TestRunSessionId.Expression,
                         partitions,
-                        not: false
+                        negative: false
                     )
                 );
 
@@ -198,7 +198,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
                     SqlOperator.GetIn(
                         testRunSessions.TestRunSessionId.Expression,
                         partitions,
-                        not: false
+                        negative: false
                     )
                 );
 

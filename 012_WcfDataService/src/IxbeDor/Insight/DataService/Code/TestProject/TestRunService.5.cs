@@ -589,20 +589,24 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
         /// </summary>
         private sealed class TestRunResult
         {
-            public TestRunResult(TestCase testCase, ViewComponent view, BaseComponent component, object response, CalculationStatistics statistics, TestRunResultState state)
+            /// <summary>
+            /// A skipped result (state) carries no response or statistics; message says why.
+            /// </summary>
+            public TestRunResult(TestCase testCase, ViewComponent view, BaseComponent component, object response, CalculationStatistics statistics, TestRunResultState state, string message = null)
             {
                 this.TestCase = testCase ?? throw new ArgumentNullException(nameof(testCase));
                 this.View = view;
                 this.Component = component;
-                this.Response = response ?? throw new ArgumentNullException(nameof(response));
+                this.Response = response ?? (TestRunService.IsSkipped(state) ? null : throw new ArgumentNullException(nameof(response)));
                 // A text form is produced only for IDataProcessingResponse values. Any other
                 // response gets an empty string.
                 this.ResponseText = this.Response is IDataProcessingResponse value ? ResultFormatter.ToLogString(value) : string.Empty;
                 // A copy is stored, so later changes to the caller's statistics object do not
                 // alter this result.
-                this.Statistics = statistics?.Clone() ?? throw new ArgumentNullException(nameof(statistics));
+                this.Statistics = statistics?.Clone() ?? (TestRunService.IsSkipped(state) ? new CalculationStatistics() : throw new ArgumentNullException(nameof(statistics)));
                 this.State = state;
                 this.ExceptionMessage = string.Empty;
+                this.Message = message ?? string.Empty;
             }
             /// <summary>
             /// Builds a failed result. The response is null, the statistics are empty and State
@@ -621,6 +625,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
                 if (string.IsNullOrEmpty(exceptionMessage))
                     throw new ArgumentNullException(nameof(exceptionMessage));
                 this.ExceptionMessage = exceptionMessage;
+                this.Message = string.Empty;
             }
 
             #region Properties
@@ -634,6 +639,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
             public CalculationStatistics Statistics { get; }
             public TestRunResultState State { get; }
             public string ExceptionMessage { get; }
+            public string Message { get; }
             /// <summary>
             /// Passed means neither skipped nor failed. Failure rests solely on a non-empty
             /// ExceptionMessage, so a result made by the first constructor can never be failed.
