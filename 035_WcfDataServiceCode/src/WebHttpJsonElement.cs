@@ -129,6 +129,7 @@ namespace WcfDataService.Code
                             StatusCode = HttpStatusCode.InternalServerError,
                             StatusDescription = ""
                         };
+                    httpResponseProperty.Headers[HttpResponseHeader.ContentType] = "application/json";
                     fault.Properties.Add(HttpResponseMessageProperty.Name, httpResponseProperty);
                 }
             }
@@ -162,7 +163,8 @@ namespace WcfDataService.Code
                             (JsonConverters.CustomReferenceResolver) _deserializeSettings.ReferenceResolver;
                         referenceResolver.ClearReferenceDictionary();
 
-                        var queryString = HttpUtility.ParseQueryString(message.Properties.Via.Query);
+                        // Mono's Via has no query: the request property's query string is read then.
+                        var queryString = HttpUtility.ParseQueryString(string.IsNullOrEmpty(message.Properties.Via.Query) ? requestProp.QueryString ?? string.Empty : message.Properties.Via.Query);
                         if (queryString.Count > 0)
                         {
                             var parameterss = new Dictionary<string, string>();
@@ -299,6 +301,11 @@ namespace WcfDataService.Code
                                 {
                                     parameterValue = Enum.Parse(underlyingType, parameterValue.ToString());
                                 }
+                                else if (parameterValue != null && !parameter.ParameterType.IsInstanceOfType(parameterValue))
+                                {
+                                    // JSON numbers read as long or double: converted to the parameter's type.
+                                    parameterValue = jsonToken.Value.ToObject(parameter.ParameterType);
+                                }
                             }
                         }
                         else
@@ -324,7 +331,7 @@ namespace WcfDataService.Code
                     referenceResolver.ClearReferenceDictionary();
 
                     MemoryStream stream = new MemoryStream();
-                    StreamWriter writer = new StreamWriter(stream, Encoding.UTF8);
+                    StreamWriter writer = new StreamWriter(stream, new UTF8Encoding(false));
 
                     writer.Write(JsonConvert.SerializeObject(result, _serializeSettings));
                     writer.Flush();
@@ -341,7 +348,9 @@ namespace WcfDataService.Code
                     // Mono 6.8 has no CreateStreamResponse: the reply goes as a Json-format message.
                     var reply = Message.CreateMessage(messageVersion, null, JsonReaderWriterFactory.CreateJsonReader(stream.ToArray(), XmlDictionaryReaderQuotas.Max));
                     reply.Properties.Add(WebBodyFormatMessageProperty.Name, new WebBodyFormatMessageProperty(WebContentFormat.Json));
-                    WebOperationContext.Current.OutgoingResponse.ContentType = "application/json";
+                    var httpResponse = new HttpResponseMessageProperty();
+                    httpResponse.Headers[HttpResponseHeader.ContentType] = "application/json";
+                    reply.Properties.Add(HttpResponseMessageProperty.Name, httpResponse);
                     return reply;
                 }
 
