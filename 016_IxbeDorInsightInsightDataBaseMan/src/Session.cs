@@ -15,7 +15,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager
     /// serialized.
     /// </summary>
     [Serializable]
-    public class Session : IPrincipal
+    public partial class Session : IPrincipal
     {
         private readonly Dictionary<Guid,List<Guid>> _runningDataLoads = new Dictionary<Guid, List<Guid>>();
         private readonly Dictionary<Guid, List<GroupFilter>> _reportGroupFilters = new Dictionary<Guid, List<GroupFilter>>();
@@ -78,6 +78,18 @@ namespace IxbeDor.Insight.InsightDataBaseManager
         
         [XmlIgnore]
         public string ReadersLogger { get; set; }
+
+        private SessionData _sessionData;
+
+        /// <summary>
+        /// The session's record of running jobs on this server, made on first use; it lives with
+        /// the session (under load balancing the records are stored in the admin database).
+        /// </summary>
+        [XmlIgnore]
+        public SessionData SessionData
+        {
+            get { return _sessionData ?? (_sessionData = new SessionData { SessionId = Id }); }
+        }
 
         #region Implementation of IPrincipal
 
