@@ -52,13 +52,9 @@ namespace WcfDataService.Code
 			switch (request.ComponentType)
 			{
 				case EComponentType.METRIC_TIME_WINDOW:
-					return TimeDataProvider.GetTimeWindowData(sessionDocuments, project, request.ComponentDefinition.TimeSettings);
+					return TimeDataProvider.GetTimeWindowData(sessionDocuments, project, request.ComponentDefinition);
 				case EComponentType.METRIC_DRIVER_PERIODS:
-					return TimeDataProvider.GetPeriodDriverData(sessionDocuments, project, new PeriodDriverRequestConfigurations()
-					{
-						MainTimeSettings = request.ComponentDefinition.TimeSettings,
-						Items = request.PeriodItems
-					});
+					return TimeDataProvider.GetPeriodDriverData(sessionDocuments, project, request.PeriodItems, request.ComponentDefinition.TimeSettings.UseCalendarYear);
 				case EComponentType.METRIC_DRIVER_TIME:
 					return TimeDataProvider.GetTimeDriverData(sessionDocuments, project, request);
 			}
@@ -66,7 +62,7 @@ namespace WcfDataService.Code
 
 			SetFilterOptions(request);
 
-			if (ComponentDescriptor.IsRecordComponent(request.ComponentType))
+			if (ComponentDescriptor.IsRecordComponent(request.ComponentType.GetValueOrDefault()))
 			{
 				if (request.ParentMetricComponentDefinition != null)
 				{
@@ -113,12 +109,11 @@ namespace WcfDataService.Code
 
 				if (log != null)
 				{
-					ObjectResultReader.LogResults(result.Rows, result.TotalCells,
-						@"DataProvider::GetData Readers Finished",
-						log);
+					log.LogResults(result, null,
+						@"DataProvider::GetData Readers Finished");
 				}
 				// -1 marks the total as unknown when the reader gives none.
-				int totalResultsCount = result.TotalAmount ?? -1;
+				int totalResultsCount = result.TotalRowCount ?? -1;
 
 				ClusterResult clusterResult;
 
@@ -137,13 +132,13 @@ namespace WcfDataService.Code
 
 				componentData.ClusterResult = clusterResult;
 				var durations = from column in parameters.Results
-								select parameters.GetTimeCondition(column);
+								select parameters.GetTimeInterval(column);
 				componentData.Durations.AddRange(durations);
 				componentData.TotalAmount = totalResultsCount;
 				
 				if (request.CalculateRegression)
 				{
-					RegressionCalculator.CalculateRegression(sessionDocuments, componentData, request);
+					Regression.RegressionCalculator.CalculateRegression(sessionDocuments, componentData, request);
 				}
 
 				return componentData;
@@ -151,7 +146,7 @@ namespace WcfDataService.Code
 
 			var data = Services.ReadersCache.GetValue(parameters, project, getData);
 
-			FormatData(sessionDocuments, project, data, request, parameters.TimeCondition);
+			FormatData(sessionDocuments, project, data, request, parameters.TimeInterval);
 
 			LogComponentData(log, data);
 
@@ -189,7 +184,7 @@ namespace WcfDataService.Code
 		}
 
 		private ResultTable GetMetricResult(InsightService.SessionDocuments sessionDocuments, Project project,
-			DataRequestConfiguration request, ReaderParameters parameters, LogParameter log = null)
+			DataRequestConfiguration request, ReaderParameters parameters, LogWriter log = null)
 		{
 			if (request == null) throw new ArgumentNullException("request");
 			if (parameters == null) throw new ArgumentNullException("parameters");
@@ -230,14 +225,14 @@ namespace WcfDataService.Code
 					.ToDictionary();
 
 				var mgBuilder = new MetricGroupResultBuilder(parameters);
-				return mgBuilder.Build(parameters.Series, mainResult, data);
+				return mgBuilder.Build(parameters.Series, mainResult, data, project);
 			}
 
 			return null;
 		}
 
 		private ResultTable GetMetricResultCore(InsightService.SessionDocuments sessionDocuments, Project project,
-			DataRequestConfiguration request, ReaderParameters parameters, LogParameter log = null)
+			DataRequestConfiguration request, ReaderParameters parameters, LogWriter log = null)
 		{
 			var result = Services.DataProcessingService.GetValues(parameters, project, log);
 
@@ -596,7 +591,7 @@ namespace WcfDataService.Code
 					item => item.DimensionFilterValues.Any()),
 					item => new DimensionFilterValues(item.Id, item.DimensionFilterValues));
 
-			return new DimensionFilter(drilldownsValues, Enumerable.Empty<DimensionFilterValues>());
+			return new DimensionFilter { DimensionValues = drilldownsValues.ToList() };
 		}
 
 		private static ComponentData GetComponentData(ResultTable readerResult, DataRequestConfiguration request, Project project, ReaderParameters parameters)
@@ -614,15 +609,15 @@ namespace WcfDataService.Code
 
 			var componentData = new ComponentData
 			{
-				TimeInterval = parameters.TimeCondition,
-				DataRows = rowsBuilder.GetDataRows(readerResult),
+				TimeInterval = parameters.TimeInterval,
+				DataRows = rowsBuilder.GetRows(readerResult),
 				TotalRow =
-					rowsBuilder.GetDataRow(new ResultRow(null, readerResult.TotalCells, false), readerResult)
+					rowsBuilder.GetRow(new ResultRow(null, readerResult.TotalCells, false), readerResult)
 			};
 
 			var ids = request.SeriesFilters.Select(item => item.SeriesId).ToList();
 
-			DataRowPainter.PaintCells(componentData, ids, null, request.ComponentDefinition, project, request.ComponentType);
+			componentData.PaintCells(request, project);
 
 			return componentData;
 		}
@@ -748,7 +743,7 @@ namespace WcfDataService.Code
 			rows.Aggregate(builder, (b, r) => b.Append(r).AppendLine());
 		}
 
-		public static void LogComponentData(LogParameter parameter, ComponentData data)
+		public static void LogComponentData(LogWriter parameter, ComponentData data)
 		{
 			if (parameter.IsEnabled())
 			{

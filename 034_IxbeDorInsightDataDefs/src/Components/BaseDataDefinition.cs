@@ -90,6 +90,12 @@ namespace IxbeDor.Insight.DataDefs.Components
         [DataMember]
         public FilterItem FilterItem { get; set; }
 
+        /// <summary>
+        /// The filter selected on the component; a record component drilled from it gets it too.
+        /// </summary>
+        [DataMember]
+        public DataService.DimensionFilter SelectedFilter { get; set; }
+
         [DataMember]
         public ESubAggregationMode AggregationMode { get; set; }
 

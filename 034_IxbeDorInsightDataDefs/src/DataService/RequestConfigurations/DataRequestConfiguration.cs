@@ -1,11 +1,13 @@
 using System;
 using IxbeDor.Insight.DataDefs.Components;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.Common.ClusterAnalysis;
 
 namespace IxbeDor.Insight.DataDefs.DataService.RequestConfigurations
 {
@@ -123,6 +125,21 @@ namespace IxbeDor.Insight.DataDefs.DataService.RequestConfigurations
         /// </summary>
         [DataMember]
         public BaseDataDefinition ParentMetricComponentDefinition { get; set; }
+
+        /// <summary>
+        /// How a scatter component's points are clustered; null for no clustering.
+        /// </summary>
+        [DataMember]
+        public ClusterConfiguration ClusterConfiguration { get; set; }
+
+        /// <summary>
+        /// The (first used) metric series of the metric component a record component drills down
+        /// from; null without one.
+        /// </summary>
+        public MetricSeries FindParentMetricSeries()
+        {
+            return ParentMetricComponentDefinition?.Series.OfType<MetricSeries>().FirstOrDefault(series => series.InUse && series.Metric != null);
+        }
 
         [DataMember]
         public EDataRequestSource RequestSource { get; set; }
