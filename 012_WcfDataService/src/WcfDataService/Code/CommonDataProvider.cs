@@ -218,6 +218,33 @@ namespace WcfDataService.Code
                 data => data?.CalculationStatistics);
         }
 
+        internal ComponentData GetTimeDriverData(ComponentToken token, DataRequestConfiguration configuration)
+        {
+            return GetDataCore(token, configuration.ComponentId, "time driver data",
+                (sessionDocuments, project) => DataProvider.TimeDataProvider.GetTimeDriverData(sessionDocuments, project, configuration),
+                configuration.IsLoggingEnabled(),
+                data => data?.CalculationStatistics);
+        }
+
+        internal ComponentData GetPeriodDriverData(ComponentToken token, PeriodDriverRequestConfigurations configuration)
+        {
+            return GetDataCore(token, null, "period driver data",
+                (sessionDocuments, project) => DataProvider.TimeDataProvider.GetPeriodDriverData(sessionDocuments, project, configuration.Items,
+                    configuration.MainTimeSettings != null && configuration.MainTimeSettings.UseCalendarYear),
+                false,
+                data => data?.CalculationStatistics);
+        }
+
+        /// <summary>
+        /// The interval the time settings stand for now, for the token's user and project.
+        /// </summary>
+        internal TypeUtils.DateTimeInterval GetDateTimeInterval(ComponentToken token, TimeSettings settings)
+        {
+            var sessionDocuments = ServiceProvider.LoginService.GetSessionDocuments(token.SessionId);
+            var project = ServiceProvider.GetProject(token.ProjectId, token.SessionId);
+            return ComponentTimeCalculatorCached.Instance.GetInterval(sessionDocuments, project, settings, null, null);
+        }
+
         internal MapData GetMapData(ComponentToken token, MapParameter mapParameter)
         {
             // The shape request is kept only when its first series is a metric series with a
