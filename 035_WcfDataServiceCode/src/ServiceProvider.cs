@@ -59,6 +59,8 @@ using WcfDataService.Code.PdfHelpers;
 using WcfDataService.Code.ProcessSimulation;
 using WcfDataService.Code.ReportGenerator;
 using log4net;
+using Task = System.Threading.Tasks.Task;
+using ConfigurationSettings = IxbeDor.Insight.DataDefs.DocumentModels.ConfigurationSettings;
 
 namespace WcfDataService.Code
 {
@@ -303,7 +305,7 @@ namespace WcfDataService.Code
 
         private IEnumerable<DocumentDescriptor> GetFilteredStudioDocuments(Session session, Guid projectId, IEnumerable<DocumentDescriptor> allDescriptors)
         {
-            return allDescriptors.Where(item => AccessRightsHelper.CheckRight(session.User.GetRight(projectId, item.Id), true));
+            return allDescriptors.Where(item => AccessRightsHelper.CheckRight(session.User.GetRight(projectId, item.Id, item.OwnerId), true));
         }
 
         private IEnumerable<DocumentDescriptor> GetFilteredDashboardDocuments(Session session, Guid projectId, IEnumerable<DocumentDescriptor> allDescriptors)
@@ -532,13 +534,13 @@ namespace WcfDataService.Code
         {
             LoginService.SaveObject(token.SessionId, globalSettings);
             SolutionConfiguration config = (SolutionConfiguration)this.DocumentProvider.LoadOrCreateDocument(token, "SolutionConfigDocument");
-            config.DataSource = settings.DataDbSource;
+            config.DataSource = (DocumentReference<DataSource>)settings.DataDbSource;
             config.Scheduler = settings.SchedulerConfiguration;
             config.Engine = settings.StateEngineServiceSettings;
             this.DocumentProvider.SaveDocument(token, config);
             this.DocumentProvider.SaveDocument(token, settings.ConfigurationSettings);
             var storageHolder = GetProjectHolder(token);
-            storageHolder.LocalizationTables.Update(settings.ConfigurationSettings.SupportedLanguages, false);
+            storageHolder.LocalizationTables.Update(settings.ConfigurationSettings.LocalizationSettings, false);
         }
 
         public StudioSettings LoadStudioSettings(ComponentToken token)
@@ -564,7 +566,7 @@ namespace WcfDataService.Code
         public void CheckGlobalObjectChanges(Guid sessionId, InsightObject[] objects)
         {
             CheckForGlobalPlan(sessionId, objects);
-            CheckForDistribution(objects);
+            CheckForDistribution(sessionId, objects);
         }
 
     }

@@ -28,6 +28,7 @@ using Ixbedor.Insight.Node;
 using Ixbedor.Insight.Pdf;
 using WcfDataService.Code.AlertsDistribution;
 using WcfDataService.Code.InsightService;
+using IxbeDor.Insight.DataService.Code.InsightService;
 using WcfDataService.Code.Mobile;
 
 namespace WcfDataService.Code

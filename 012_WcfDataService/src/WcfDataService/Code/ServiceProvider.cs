@@ -11,6 +11,7 @@ using System.ServiceModel.Activation;
 using System.Collections.Concurrent;
 using WcfDataService.Code.ImportExport;
 using WcfDataService.Code.InsightService;
+using IxbeDor.Insight.DataService.Code.InsightService;
 using IxbeDor.Insight.ApplicationResources;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs;
@@ -36,6 +37,7 @@ using IxbeDor.Insight.DataService;
 using IxbeDor.Insight.DataService.Code;
 using DataProcessingSettings = IxbeDor.Insight.DataService.DataProcessingSettings;
 using Task = System.Threading.Tasks.Task;
+using SessionHelper = IxbeDor.Insight.InsightDataBaseManager.Authentication.SessionHelper;
 
 namespace WcfDataService.Code
 {
@@ -67,8 +69,9 @@ namespace WcfDataService.Code
             Log(String.Format("'{0}' is started.", "Insight Component Data Service"), null, ELogMessageType.Info);
             Log("Initializing component data service...", null, ELogMessageType.Debug);
 
-            // LoginService is created first because the later steps use its connection and cache.
-            LoginService = new InsightServiceProvider();
+            // LoginService is set first because the later steps use its connection and cache; it is the
+            // web service provider's, so both providers know the same sessions.
+            LoginService = WebServiceProvider.Instance.LoginService;
 
             ISchedulerConfigurationProvider configurationProvider;
             IxbeDor.Insight.Common.GlobalServiceProvider.TryGetService(out configurationProvider);
@@ -82,7 +85,7 @@ namespace WcfDataService.Code
                     new SQLColumn(select.From, "SETTINGNAME"),
                     SQLOperator.Equal, new SQLConstant("HighAvailabilityEnabled"));
 
-                var result = SQLQueryExecutor.ExecuteScalar(LoginService.ConnectionInformation, select);
+                var result = SQLQueryExecutor.ExecuteScalar(LoginService.TenantAdminConnection, select);
                 if (result != null && "true".Equals(result.ToString(), StringComparison.InvariantCultureIgnoreCase))
                 {
                     LoadBalancerProvider = new LoadBalancerProvider(this);
@@ -202,7 +205,7 @@ namespace WcfDataService.Code
             {
                 if (IxbeDor.Insight.Common.SettingsManager.Instance.IsAzure || LoadBalancingEnabled)
                 {
-                    ConnectionInformation connection = LoginService.ConnectionInformation;
+                    ConnectionInformation connection = LoginService.TenantAdminConnection;
                     string result = PropertyManager.GetProperty("Status", connection);
                     if (!String.IsNullOrEmpty(result))
                     {
@@ -260,7 +263,7 @@ namespace WcfDataService.Code
                 Logger.Error("Can`t send command to the scheduler", ex);
             }
 
-            ConnectionInformation connection = LoginService.ConnectionInformation;
+            ConnectionInformation connection = LoginService.TenantAdminConnection;
             Logger.ErrorFormat("Switch to {0} mode. Connection={1}", status, connection);
             // The property write and the in-memory change happen under one write lock, so readers
             // never see one updated without the other.

@@ -40,7 +40,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Authentication
             _connectionInformation = connectionInformation;
             _sessionTimeOut = sessionTimeOut;
             ISchedulerConfigurationProvider loadBalancerConfigProvider;
-            ServiceProvider.TryGetService(out loadBalancerConfigProvider);
+            GlobalServiceProvider.TryGetService(out loadBalancerConfigProvider);
             // With a SchedulerConfigurationProvider, the flag depends on the SETTINGS row
             // HighAvailabilityEnabled matching "true" in any case; any other provider, or none,
             // turns it on unconditionally.
