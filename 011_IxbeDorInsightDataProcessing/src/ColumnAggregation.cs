@@ -132,6 +132,31 @@ namespace IxbeDor.Insight.DataProcessing
 		public GeoSeriesOptions? GeoOptions { get; set; }
 
 		/// <summary>
+		/// The translation table of the column (its <see cref="ReaderColumn.Translation"/>); Guid.Empty
+		/// when it has none. Setting it keeps the translated field; Guid.Empty removes the translation.
+		/// </summary>
+		public Guid TranslationTableId
+		{
+			get => Translation != null && Translation.Source == TranslationSource.TranslationTable ? Translation.ObjectId.Id : Guid.Empty;
+			set => Translation = value == Guid.Empty ? null : TranslationOptions.TranslationTable(ObjectId.TranslationTable(value), TranslationTableFieldName);
+		}
+
+		/// <summary>
+		/// The translated field of the column's translation table; null or empty: the whole row.
+		/// </summary>
+		public string TranslationTableFieldName
+		{
+			get => Translation != null && Translation.Source == TranslationSource.TranslationTable ? Translation.FieldName : null;
+			set
+			{
+				// Only a column with a translation table has a field to set.
+				if (TranslationTableId == Guid.Empty)
+					throw new InvalidOperationException("TranslationTableId is not set.");
+				Translation = TranslationOptions.TranslationTable(Translation.ObjectId, value);
+			}
+		}
+
+		/// <summary>
 		/// No default is supplied, so this stays null until it is assigned or copied from another
 		/// column.
 		/// </summary>

@@ -108,6 +108,7 @@ namespace IxbeDor.Insight.DataProcessing
                 CustomValueFilters = other.CustomValueFilters;
                 UserFilters = other.UserFilters;
                 GeoParameters = other.GeoParameters;
+                MapSettings = other.MapSettings;
             }
         }
 
@@ -459,6 +460,11 @@ namespace IxbeDor.Insight.DataProcessing
         }
 
         public GeoParameters GeoParameters { get; set; }
+
+        /// <summary>
+        /// The map view a map or pin layer request reads (GeoProvider), or null.
+        /// </summary>
+        public MapSettings MapSettings { get; set; }
 
         /// <summary>
         /// CalculateTotalsMode is a set of flags, and this tests only the Totals flag.

@@ -347,6 +347,7 @@ namespace IxbeDor.Insight.DataProcessing
             builder.AddEquality(item => item.TimeInterval);
             builder.AddEquality(item => item.ParameterValues, ParameterValues);
             builder.AddEquality(item => item.GeoParameters);
+            builder.AddEquality(item => item.MapSettings);
 
             // One comparer instance is shared by both filter dictionaries below.
             var filterValues = CreateFilterValues<string, IList<FilterValue>>();

@@ -7,6 +7,7 @@ using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.Components;
+using IxbeDor.Insight.DataDefs.Components.Appearances.Map;
 using IxbeDor.Insight.DataDefs.Components.Map;
 using IxbeDor.Insight.DataDefs.DataService.RequestConfigurations;
 using IxbeDor.Insight.DataDefs.DocumentModels;
@@ -19,14 +20,14 @@ namespace WcfDataService.Code
 {
 	internal class GeoProvider
 	{
-		public GeoProvider(ServiceProvider services)
+		public GeoProvider(WebServiceProvider services)
 		{
 			if (services == null) throw new ArgumentNullException("cache");
 
 			Services = services;
 		}
 
-		public ServiceProvider Services { get; private set; }
+		public WebServiceProvider Services { get; private set; }
 
 		private static readonly ReadOnlySet<string> LatitudeNames =
 			Constants.LatitudeAttributes.ToHashSet(StringComparer.OrdinalIgnoreCase).AsReadOnly();
@@ -36,7 +37,7 @@ namespace WcfDataService.Code
 
 		#region public methods
 
-		public MapData GetMap(SessionDocuments sessionDocuments, Project project, MapParameter parameter)
+		public MapData GetMap(SessionDocuments sessionDocuments, Project project, MapParameter parameter, LoginDataMap customUserProperties = null)
 		{
 			if (sessionDocuments == null) throw new ArgumentNullException("session");
 			if (project == null) throw new ArgumentNullException("project");
@@ -45,7 +46,7 @@ namespace WcfDataService.Code
 			// Nothing to request: the requested rectangle is returned with no layers.
 			if (parameter.ShapeRequestConfiguration == null && !parameter.PinRequestConfigurations.Any()) return new MapData { MapRect = parameter.MapRect };
 			if (!parameter.LayerCollection.InformationLayers.Any() && !parameter.LayerCollection.PinLayers.Any()) return new MapData { MapRect = parameter.MapRect };
-			var builder = new ReaderParametersBuilder(sessionDocuments, project, isLoggingEnabled: IsEnableLogging(parameter));
+			var builder = new ReaderParametersBuilder(sessionDocuments, project, customUserProperties, IsEnableLogging(parameter));
 			builder.Log.Print("/* Begin GeoProvider::GetMap */");
 
 			var stopwatch = Stopwatch.StartNew();
@@ -86,7 +87,7 @@ namespace WcfDataService.Code
 			var useAdditionalRequest = zoomToData && parameter.LayerCollection.InformationLayers.Length > 1;
 			var layers = useAdditionalRequest ? new[] { dataLayerId.Value } : parameter.LayerCollection.InformationLayers;
 
-			var filterShapes = parameter.DrawShapes == EDrawShapes.None;
+			var filterShapes = parameter.DrawShapes == EDrawShapes.AllShapes;
 
 			var geoParameter = builder.GetMetricReaderParameter(parameter.ShapeRequestConfiguration);
 			geoParameter.MapSettings = new MapSettings(
@@ -153,7 +154,7 @@ namespace WcfDataService.Code
 			{
 				MapRect = mapData.Rectangle,
 				Layers = layersData,
-				LastAvailableDate = geoParameter.TimeCondition.To,
+				LastAvailableDate = geoParameter.TimeInterval.To,
 			};
 		}
 
@@ -253,7 +254,7 @@ namespace WcfDataService.Code
 			if (parameters == null) throw new ArgumentNullException("parameters");
 
 			var geoSeries = parameters.GetGeoPinSeries();
-			var mapSeriesOptions = geoSeries.MapOptions;
+			var mapSeriesOptions = geoSeries.GeoOptions.Value;
 			// When the pin location is not a zip, coordinates come from a translation table, so
 			// longitude and latitude columns are appended to the series.
 			if (!mapSeriesOptions.PinLoctionZip)
@@ -341,7 +342,7 @@ namespace WcfDataService.Code
 			}
 		}
 
-		private LayerResult GetShapes(ReaderParameters parameters, Project project, LogParameter log)
+		private LayerResult GetShapes(ReaderParameters parameters, Project project, LogWriter log)
 		{
 			// The factory runs only on a cache miss; a failed read is cached as empty layers with
 			// the requested filter and scale.
@@ -369,7 +370,7 @@ namespace WcfDataService.Code
 
 		#region Zoom to data
 
-		private LayerResult ApplyZoomToData(ReaderParameters parameters, IList<GeometryLayer> results, LogParameter log)
+		private LayerResult ApplyZoomToData(ReaderParameters parameters, IList<GeometryLayer> results, LogWriter log)
 		{
 			if (parameters == null) throw new ArgumentNullException("parameters");
 			if (results == null) throw new ArgumentNullException("results");
@@ -425,7 +426,7 @@ namespace WcfDataService.Code
 
 		#region Scale
 
-		private static void ScaleShapesGeometry(IList<GeometryLayer> results, int scale, LogParameter log)
+		private static void ScaleShapesGeometry(IList<GeometryLayer> results, int scale, LogWriter log)
 		{
 			if (results == null) throw new ArgumentNullException("results");
 			// Scaling is only done under zoom-to-data, where the request carries a single layer;
@@ -457,7 +458,7 @@ namespace WcfDataService.Code
 
 		#endregion Scale
 
-		private static void UpdateGeometryText(IList<GeometryLayer> results, LogParameter log)
+		private static void UpdateGeometryText(IList<GeometryLayer> results, LogWriter log)
 		{
 			if (results == null) throw new ArgumentNullException("results");
 			foreach (var layer in results)
@@ -483,7 +484,7 @@ namespace WcfDataService.Code
 
 		#region PinLayer
 
-		private static void RemoveEmptyShapes(GeometryLayer layer, IList<int> indexesToRemove, LogParameter log)
+		private static void RemoveEmptyShapes(GeometryLayer layer, IList<int> indexesToRemove, LogWriter log)
 		{
 			if (layer == null) throw new ArgumentNullException("layer");
 			// With no empty shapes the array is left as is.
@@ -514,7 +515,7 @@ namespace WcfDataService.Code
 			}
 		}
 
-		private IEnumerable<PinLayer> GetPins(ICollection<KeyValuePair<DataRequestConfiguration, ReaderParameters>> parameters, Project project, LogParameter log = null)
+		private IEnumerable<PinLayer> GetPins(ICollection<KeyValuePair<DataRequestConfiguration, ReaderParameters>> parameters, Project project, LogWriter log = null)
 		{
 			if (parameters == null) throw new ArgumentNullException("parameters");
 
@@ -546,7 +547,7 @@ namespace WcfDataService.Code
 			IList<KeyValuePair<DataRequestConfiguration, ReaderParameters>> requests,
 			Project project,
 			SessionDocuments sessionDocuments,
-			LogParameter log)
+			LogWriter log)
 		{
 			if (layers == null) throw new ArgumentNullException("layers");
 			if (requests == null) throw new ArgumentNullException("requests");
@@ -561,7 +562,7 @@ namespace WcfDataService.Code
 				var request = requests[j];
 				foreach (var pin in layer.GeometryPins)
 				{
-					DataRowFormatter.FormatData(pin.Row, request.Key, project, sessionDocuments, request.Value.TimeCondition, timeDataProvider);
+					DataRowFormatter.FormatData(pin.Row, request.Key, project, sessionDocuments, request.Value.TimeInterval, timeDataProvider);
 					DataRowPainter.PaintCells(pin.Row, request.Key, project, EComponentType.All);
 				}
 			}

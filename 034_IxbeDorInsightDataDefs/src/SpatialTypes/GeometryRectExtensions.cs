@@ -9,5 +9,13 @@ namespace IxbeDor.Insight.DataDefs.SpatialTypes
         {
             return rect == null || rect.IsEmpty;
         }
+
+        /// <summary>
+        /// The rectangle itself, or the other one when it is null or empty.
+        /// </summary>
+        public static GeometryRect Or(this GeometryRect rect, GeometryRect other)
+        {
+            return rect.IsNullOrEmpty() ? other : rect;
+        }
     }
 }

@@ -30,6 +30,9 @@ namespace IxbeDor.Insight.DataDefs.Components.Map
         [DataMember]
         public List<GeometryLayer> Layers { get; set; } = new List<GeometryLayer>();
 
+        [DataMember]
+        public List<PinLayer> PinLayers { get; set; } = new List<PinLayer>();
+
         public CalculationStatistics CalculationStatistics => _calculationStatistics;
     }
 }

@@ -11,7 +11,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Map
 {
     [DataContract]
     [Serializable]
-    public class MapParameter : IDataProcessingRequest
+    public partial class MapParameter : IDataProcessingRequest
     {
         /// <summary>
         /// Request of the map's shape layer data.
