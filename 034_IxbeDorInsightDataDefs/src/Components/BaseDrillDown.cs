@@ -15,8 +15,10 @@ namespace IxbeDor.Insight.DataDefs.Components
     [KnownType(typeof(TimeDrillDown))]
     [KnownType(typeof(SeriesDrillDown))]
     [KnownType(typeof(MetricNameDrillDown))]
+    [KnownType(typeof(GeoDrillDown))]
     [XmlInclude(typeof(DimensionDrillDown))]
     [XmlInclude(typeof(MetricNameDrillDown))]
+    [XmlInclude(typeof(GeoDrillDown))]
     [XmlInclude(typeof(TimeDrillDown))]
     [XmlInclude(typeof(SeriesDrillDown))]
     public abstract class BaseDrillDown
