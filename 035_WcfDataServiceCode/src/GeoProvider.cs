@@ -563,7 +563,7 @@ namespace WcfDataService.Code
 				foreach (var pin in layer.GeometryPins)
 				{
 					DataRowFormatter.FormatData(pin.Row, request.Key, project, sessionDocuments, request.Value.TimeInterval, timeDataProvider);
-					DataRowPainter.PaintCells(pin.Row, request.Key, project, EComponentType.All);
+					DataRowPainter.Create(request.Key, project, EComponentType.All).PaintCells(pin.Row);
 				}
 			}
 		}
