@@ -27,7 +27,7 @@ namespace WcfDataService.Code
          {
             var projectToken=new ComponentToken(session.Id, project.Id);
             var docProvider=WebServiceProvider.Instance.DocumentProvider;
-            DocumentBase doc=docProvider.LoadDocument(projectToken, data.Document.Id, data.Document.Name);
+            DocumentBase doc=(DocumentBase)docProvider.LoadDocument(projectToken, data.Document.Id, data.Document.Name);
             docProvider.SecureProvider.CheckDocumentAccess(projectToken, session.User, doc, ERight.Write, true);
          }
 

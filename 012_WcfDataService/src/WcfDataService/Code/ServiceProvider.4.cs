@@ -34,7 +34,7 @@ using WcfDataService.Code.InsightService;
 using WcfDataService.Code.Nodes;
 using File = System.IO.File;
 using DBType = IxbeDor.Insight.DBCore.EDBType;
-using ESRIService = IxbeDor.Insight.Node.ESRI.ESRIService;
+// using ESRIService = IxbeDor.Insight.Node.ESRI.ESRIService; -- no ESRI service in any part, and this file does not use it
 
 namespace WcfDataService.Code
 {
@@ -90,7 +90,7 @@ namespace WcfDataService.Code
                 // This runs after both scheduling loops. Every scheduler project is reconciled
                 // against the distribution lists, and the token carries Guid.Empty as the project
                 // id.
-                foreach (var project in GetAllProjectForScheduler(new ComponentToken(sessionId, Guid.Empty)))
+                foreach (var project in GetAllProjectForScheduler(new ComponentToken(sessionId, Guid.Empty), null, Guid.Empty))
                 {
                     var token = new ComponentToken(sessionId, project.ProjectId);
                     if (CheckProjectVersion(token))
@@ -123,10 +123,10 @@ namespace WcfDataService.Code
         {
             try
             {
-                var eDbType = DBType.MsSQL;                
+                var eDbType = DBType.RepositoryDb;                
                 var project = DocumentProvider.GetProject(token);
-                // The expected version is always the MsSQL one, whatever database the project
-                // uses. A missing project counts as a mismatch.
+                // The expected version is the repository (meta) database's one, whatever database
+                // the project uses. A missing project counts as a mismatch.
                 return project != null && DBVersion.GetVersionByType(eDbType) == DBVersion.GetCurrentVersion(project.MetaConnection);
             }
             catch (Exception ex)
@@ -139,8 +139,8 @@ namespace WcfDataService.Code
         public List<string> GetShapefileMetaFields(ComponentToken token, string fileName)
         {
             ProjectStorageHolder holder = DocumentProvider.GetHolder(token);
-            IxbeDor.Insight.DataDefs.DocumentModels.Configuration.SolutionConfiguration configuration = holder.Work.LoadOrCreateDocument<IxbeDor.Insight.DataDefs.DocumentModels.Configuration.SolutionConfiguration>().Configuration;
-            FilePathSettings settings = new FilePathSettings(configuration, holder.Project.FileParserRootDirectory);
+            var configuration = holder.Work.LoadOrCreateDocument<IxbeDor.Insight.DataDefs.DocumentModels.Configuration.SolutionConfiguration>().Configuration;
+            FilePathSettings settings = new FilePathSettings(holder.Project.ProjectRootDirectory, holder.Project.FileParserRootDirectory);
             Shapefile shapefile = ShapefileHelper.LoadShapefile(fileName, settings);
             // Field names come from the first record only. An empty shapefile yields an empty list
             // rather than null.

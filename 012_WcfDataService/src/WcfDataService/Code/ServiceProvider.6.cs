@@ -89,29 +89,29 @@ namespace WcfDataService.Code
                     .Select(a => new NodeObjectPlan
                     {
                         Id = Guid.NewGuid(), // Generating new identifier is required to enable the creation of multiple manifests from the same GlobalPlan model.
-                        Name = namer.GetName(a.a.a.a.objectPlan.Key, false),
+                        Name = namer.GetName(a.a.a.a.a.objectPlan.Key, false),
                         ParentId = manifest.Id,
                         Nodes = new List<Guid>
                         {
-                            a.a.a.a.a.nodeId
+                            a.a.a.a.a.a.nodeId
                         },
                         DocumentReference = new ProjectDocumentReference
                         {
-                            ProjectId = a.a.a.a.objectPlan.SourceId.ProjectId,
-                            ProjectName = a.a.a.a.objectPlan.SourceId.ProjectName,
-                            DocumentId = a.a.a.a.objectPlan.ObjectId.Id,
-                            DocumentName = a.a.a.a.objectPlan.ObjectId.Name,
+                            ProjectId = a.a.a.a.a.objectPlan.SourceId.ProjectId,
+                            ProjectName = a.a.a.a.a.objectPlan.SourceId.ProjectName,
+                            DocumentId = a.a.a.a.a.objectPlan.ObjectId.Id,
+                            DocumentName = a.a.a.a.a.objectPlan.ObjectId.Name,
                             DocumentCategory = a.accessInfo.Category
                         },
-                        From = a.a.a.a.objectPlan.DateRange.Left,
-                        To = a.a.a.a.objectPlan.DateRange.Right,
-                        Frequency = a.a.a.a.objectPlan.Frequency.ToTimeInterval(),
-                        IndexingDepth = (a.a.a.a.objectPlan.IndexingDepth > 0) ? a.a.a.a.objectPlan.IndexingDepth - 1 : (int?) null,
-                        DimensionItems = a.a.a.a.objectPlan.Dimensions.Select(dimension => new { dimension, values = dimension.Values.Select(value => new DimensionFilterValue(dimension.Key, ValueFormatAssistant.FormatValueByDefault(value))) }).Select(f => new DimensionFilterValues(f.dimension.Key, f.values)
+                        From = a.a.a.a.a.objectPlan.DateRange.Left,
+                        To = a.a.a.a.a.objectPlan.DateRange.Right,
+                        Frequency = a.a.a.a.a.objectPlan.Frequency.ToTimeInterval(),
+                        IndexingDepth = (a.a.a.a.a.objectPlan.IndexingDepth > 0) ? a.a.a.a.a.objectPlan.IndexingDepth - 1 : (int?) null,
+                        DimensionItems = a.a.a.a.a.objectPlan.Dimensions.Select(dimension => new { dimension, values = dimension.Values.Select(value => new DimensionFilterValue(dimension.Key, ValueFormatAssistant.FormatValueByDefault(value))) }).Select(f => new DimensionFilterValues(f.dimension.Key, f.values)
                             {
-                                FilterType = f.dimension.ExcludeValues ? TypeUtils.EFilterType.NOTIN : TypeUtils.EFilterType.IN
+                                FilterType = f.dimension.ExcludeValues ? TypeUtils.EFilterType.WhereNotIn : TypeUtils.EFilterType.WhereIn
                             }).ToArray(),
-                        TimeFields = a.a.a.a.objectPlan.TimeFields.ToArray()
+                        TimeFields = a.a.a.a.a.objectPlan.TimeFields.ToArray()
                     });
 
             // The manifest comes first so it is saved before any node plan whose ParentId points
@@ -241,7 +241,7 @@ namespace WcfDataService.Code
                     if (!string.IsNullOrEmpty(param?.Id))
                         documentModelParameter.DefaultValue = ValueParser.Parse(param.Id, documentModelParameter.ValueType);
 
-                    DocumentProvider.SaveDocument(token, documentModelParameter, true, null, true);
+                    DocumentProvider.SaveDocument(token, documentModelParameter, true);
                 }
             });
         }

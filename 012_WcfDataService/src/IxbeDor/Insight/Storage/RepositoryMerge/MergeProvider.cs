@@ -273,7 +273,7 @@ namespace IxbeDor.Insight.Storage.RepositoryMerge
                 select.Where = getWhereCondition(select.From);
 
             // Copy data
-            using (var reader = SQLQueryExecutor.ExecuteReader(_external, select, externalConnection))
+            using (var reader = SQLQueryExecutor.ExecuteReader(_external, select, externalConnection, null))
             {
                 while (reader.Read())
                 {
@@ -439,7 +439,7 @@ namespace IxbeDor.Insight.Storage.RepositoryMerge
                                 new SQLColumn(null, "DOCUMENTID", DbType.Guid),
                                 new SQLColumn(null, "ATTRIBUTENAME", DbType.String) { Length = 750 },
                                 new SQLColumn(null, "ATTRIBUTEVALUE", DbType.AnsiString),
-                                new SQLColumn(null, "DOCUMENTPART", DbType.String, defaultValue:""){ Length = 500 }
+                                new SQLColumn(null, "DOCUMENTPART", DbType.String, false, defaultValue:""){ Length = 500 }
                     };
         }
 
@@ -453,8 +453,8 @@ namespace IxbeDor.Insight.Storage.RepositoryMerge
                     new SQLColumn(null, "DOCUMENTID", System.Data.DbType.Guid),
                     new SQLColumn(null, "USEDINDOCUMENTID", System.Data.DbType.String) { Length = 255 },
                     new SQLColumn(null, "DOCUMENTPART", System.Data.DbType.AnsiString),
-                    new SQLColumn(null, "USINGTYPE", System.Data.DbType.String, defaultValue: "") { Length = 255 },
-                    new SQLColumn(null, "COMMENT", System.Data.DbType.String, defaultValue: "") { Length = 255 }
+                    new SQLColumn(null, "USINGTYPE", System.Data.DbType.String, false, defaultValue: "") { Length = 255 },
+                    new SQLColumn(null, "COMMENT", System.Data.DbType.String, false, defaultValue: "") { Length = 255 }
                     
                 };
         }
@@ -474,8 +474,9 @@ namespace IxbeDor.Insight.Storage.RepositoryMerge
 
         class TransactionDocumentStorage : DirectDocumentStorage
         {
-            public TransactionDocumentStorage(ConnectionInformation information, EStorageType type) :base(information, type)
+            public TransactionDocumentStorage(ConnectionInformation information, EStorageType type) :base(information)
             {
+                SetDataBaseType(type);
                 // Audit is off for the writes this storage makes during the merge.
                 UseAudit = false;
             }
