@@ -560,7 +560,7 @@ namespace WcfDataService.Code
 
         public bool IsCloud
         {
-            get { return LoginService.LicenseProvider.License.HasActionPermission(ActionCategory.Cloud); }
+            get { return LoginService.LicenseProvider.MainLicense.HasActionPermission(ActionCategory.Cloud); }
         }
 
         public void CheckGlobalObjectChanges(Guid sessionId, InsightObject[] objects)

@@ -273,7 +273,7 @@ namespace WcfDataService.Code
 
             byte[] data = generator.Generate();
             Session session = reportFiltersData.SessionDocuments.Session;
-            LoginService.AddInsightLog(session.Id,
+            LoginService.AddInsightLog(session.Id, session.TenantId,
                 new InsightLogRecord(session.User, InsightLogRecord.EventType.ExportToExcel,
                     reportFiltersData.Project.Project.ProjectId.ToString(), pdfDataFileName, true), false);
 
@@ -422,7 +422,7 @@ namespace WcfDataService.Code
                 string.Join(" ", viewComponents.Select(v => v.Name)) :
                 viewComponent.Name;
 
-            this.LoginService.AddInsightLog(token.SessionId,
+            this.LoginService.AddInsightLog(token.SessionId, sessionDocuments.Session.TenantId,
                 new InsightLogRecord(
                     sessionDocuments.Session.User, logMessage, token.ProjectId.ToString(), logName, true), false);
 
@@ -457,7 +457,7 @@ namespace WcfDataService.Code
                 var viewClone = CloneUtils.DeepClone<ViewComponent>(viewComponent);
                 viewClone.ParentId = token.ProjectId;
                 viewComponents.Add(viewClone);
-                this.LoginService.AddInsightLog(token.SessionId,
+                this.LoginService.AddInsightLog(token.SessionId, session.TenantId,
                     new InsightLogRecord(session.User,
                         InsightLogRecord.EventType.PrintView,
                             token.ProjectId.ToString(), viewClone.Name, true), false);
@@ -470,7 +470,7 @@ namespace WcfDataService.Code
                     PdfHelpers.FiltrationHelper.ApplyDefaultFilters(sessionDocuments, report, userProperties, viewData, viewData.ParentId);
                 }
 
-                this.LoginService.AddInsightLog(token.SessionId,
+                this.LoginService.AddInsightLog(token.SessionId, session.TenantId,
                     new InsightLogRecord(session.User,
                         InsightLogRecord.EventType.PrintReport, token.ProjectId.ToString(), string.Join(" ", viewComponents.Select(v => v.Name)), true), false);
             }
@@ -597,7 +597,7 @@ namespace WcfDataService.Code
                 Session session = LoginService.GetSession(token.SessionId, false);
                 // The license flag is refreshed on every call. It is set when the license is
                 // unverified or expired.
-                session.User.IsLicenseExpired = !LoginService.LicenseProvider.License.Verified || LoginService.LicenseProvider.License.Expired;
+                session.User.IsLicenseExpired = !LoginService.LicenseProvider.MainLicense.Verified || LoginService.LicenseProvider.MainLicense.Expired;
                 // Viewer sessions skip the status check.
                 if(session.ApplicationType != EApplicationType.Viewer)
                     this.CheckStatus(session.ApplicationType);

@@ -36,7 +36,7 @@ public partial class ServiceProvider : IServiceProvider, IDisposable, IProgramTy
             // are known. Other nodes are silently left out.
             Ixbedor.Insight.Node.NodeParameters[] nodeParameters = serviceNodes
                 .Where(item => !item.Disable && item.ProcessorCount.HasValue && item.AvailableMemory.HasValue)
-                .Select(item => new { item, server = new Ixbedor.Insight.Node.ServerParameters(item.ProcessorCount.Value, item.AvailableMemory.Value) })
+                .Select(item => new { item, server = new Ixbedor.Insight.Node.ServerParameters(item.ProcessorCount.Value, (ulong)item.AvailableMemory.Value) })
                 .Select(a => new Ixbedor.Insight.Node.NodeParameters(a.item.Name, a.server))
                 .ToArray();
 
@@ -77,7 +77,7 @@ public partial class ServiceProvider : IServiceProvider, IDisposable, IProgramTy
 
                     log.Print("Project \"{0}\" {1} does not resolved.", projectString, projectId);
                 }
-                catch (DbVersionException ex)
+                catch (IxbeDor.Insight.DataBaseManager.DbVersionException ex)
                 {
                     log.PrintException(ex, "Failed to get project {0} - version test failed.", projectString);
                 }
