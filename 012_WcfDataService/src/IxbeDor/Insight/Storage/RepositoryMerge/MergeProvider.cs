@@ -7,6 +7,7 @@ using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DataDefs.Interfaces;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataDefs.Process.Interfaces;
 using IxbeDor.Insight.DataDefs.TranslationTables;
@@ -192,6 +193,98 @@ namespace IxbeDor.Insight.Storage.RepositoryMerge
                         transaction.Rollback();
                     throw;
                 }
+            }
+        }
+
+        /// <summary>
+        /// A destination item (not one of the copied ids) whose category and name an incoming item
+        /// has gets a free name "name (n)", so names stay unique in their category after the copy.
+        /// </summary>
+        void RenameOldDocuments(IEnumerable<DocumentInfo> copiedDocs, IDbTransaction destinationTransaction)
+        {
+            var incoming = copiedDocs.ToList();
+            var incomingIds = incoming.Select(d => d.Id).ToHashSet();
+            var existing = GetDocuments(_destination, destinationTransaction).ToList();
+            var names = existing.Concat(incoming)
+                .GroupBy(d => d.Category)
+                .ToDictionary(g => g.Key, g => new HashSet<string>(g.Select(d => d.Name), StringComparer.OrdinalIgnoreCase));
+            foreach (var old in existing.Where(e => !incomingIds.Contains(e.Id)
+                && incoming.Any(d => d.Category == e.Category && string.Equals(d.Name, e.Name, StringComparison.OrdinalIgnoreCase))))
+            {
+                var number = 1;
+                string newName;
+                do
+                {
+                    newName = string.Format("{0} ({1})", old.Name, number++);
+                }
+                while (names[old.Category].Contains(newName));
+                names[old.Category].Add(newName);
+                var update = new Update("TBLDOCUMENT");
+                update.AddColumn("DOCUMENTNAME", new SQLParameter(DbType.String, newName));
+                update.Where.AddOperands(new SQLColumn(update.Table, "DOCUMENTID"), SQLOperator.Equal, new SQLParameter(DbType.Guid, old.Id));
+                SQLQueryExecutor.ExecuteNonQuery(_destination, update, destinationTransaction);
+            }
+        }
+
+        /// <summary>
+        /// A destination item (not one of the copied ids) bound to a database name an incoming
+        /// item has gets a free name "name_n": its table is renamed (when it exists) and the item
+        /// saved with the new name, in the destination transaction.
+        /// </summary>
+        void RenameOldDBNames(IEnumerable<DocumentInfo> copiedDocs, IDbTransaction destinationTransaction)
+        {
+            var incoming = copiedDocs.ToList();
+            var incomingIds = incoming.Select(d => d.Id).ToHashSet();
+            var source = new DirectDocumentStorage(_external);
+            var storage = new TransactionDocumentStorage(_destination, EStorageType.MSSQL);
+            try
+            {
+                var incomingNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                foreach (var doc in incoming)
+                {
+                    IIdentifiable document;
+                    if (source.TryLoadDocument(doc.Id, doc.Name, out document, doc.Category) && !string.IsNullOrEmpty((document as IDBName)?.DBName))
+                    {
+                        incomingNames.Add(((IDBName)document).DBName);
+                    }
+                }
+                if (incomingNames.Count == 0)
+                {
+                    return;
+                }
+                storage.BeginTransaction(destinationTransaction);
+                var existing = new List<IIdentifiable>();
+                foreach (var doc in GetDocuments(_destination, destinationTransaction).Where(d => !incomingIds.Contains(d.Id)))
+                {
+                    IIdentifiable document;
+                    if (storage.TryLoadDocument(doc.Id, doc.Name, out document, doc.Category) && document is IDBName)
+                    {
+                        existing.Add(document);
+                    }
+                }
+                var used = new HashSet<string>(incomingNames.Concat(existing.Select(d => ((IDBName)d).DBName).Where(n => n != null)), StringComparer.OrdinalIgnoreCase);
+                foreach (var document in existing.Where(d => ((IDBName)d).DBName != null && incomingNames.Contains(((IDBName)d).DBName)))
+                {
+                    var named = (IDBName)document;
+                    var number = 1;
+                    string newName;
+                    do
+                    {
+                        newName = string.Format("{0}_{1}", named.DBName, number++);
+                    }
+                    while (used.Contains(newName));
+                    used.Add(newName);
+                    if (ConnectionManager.IsTableExist(_destination, named.DBName, destinationTransaction))
+                    {
+                        SQLQueryExecutor.ExecuteNonQuery(_destination, new RenameTable(named.DBName, newName), destinationTransaction);
+                    }
+                    named.DBName = newName;
+                    storage.SaveDocument(document, null);
+                }
+            }
+            finally
+            {
+                source.Close();
             }
         }
 
