@@ -276,7 +276,7 @@ namespace WcfDataService.Code
             (ReadersCache as IDisposable)?.Dispose();
             this.DocumentProvider.Dispose();
             if (AlertDistributor.IsInit())
-                AlertDistributor.Instance.Dispose();
+                AlertDistributor.GetInstance(null, Guid.Empty).Dispose();
             this.DataProcessingService.Dispose();
             _timer?.Stop();
         }

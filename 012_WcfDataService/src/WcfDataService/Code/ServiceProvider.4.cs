@@ -50,7 +50,7 @@ namespace WcfDataService.Code
             {
                 // The alert distributor is refreshed before any project is rescheduled or cleaned
                 // up.
-                AlertDistributor.Instance.Refresh(distribution);
+                AlertDistributor.GetInstance(null, sessionId).Refresh(distribution);
             }
             if (distribution != null)
             {                

@@ -162,13 +162,13 @@ namespace WcfDataService.Code
         {
             // The distributor gets a token for the requested project while keeping the caller's
             // session.
-            var reportDistributor = new ReportDistributor(this, new ComponentToken(token.SessionId, projectId));
+            var reportDistributor = new ReportDistributor(WebServiceProvider.Instance, new ComponentToken(token.SessionId, projectId), null);
             reportDistributor.GenerateAndDistribute(reportId, projectId, instanceId, dimensionFilterValue);
         }
 
         public List<DimensionFilterValue> GetReportDimensionValues(ComponentToken token, Guid reportId, Guid projectId)
         {
-            var reportDistributor = new ReportDistributor(this, new ComponentToken(token.SessionId, projectId));
+            var reportDistributor = new ReportDistributor(WebServiceProvider.Instance, new ComponentToken(token.SessionId, projectId), null);
             return reportDistributor.GetDimensionValues(reportId, projectId);
         }
         #endregion
@@ -179,12 +179,12 @@ namespace WcfDataService.Code
         /// </summary>
         public void ProcessAlerts(ComponentToken token, Guid projectId)
         {
-            AlertDistributor.Instance.ProcessAlerts(projectId);
+            AlertDistributor.GetInstance(null, token.SessionId).ProcessAlerts(projectId);
         }
 
         public void ProcessAlert(ComponentToken token, Guid alertId, Guid projectId)
         {
-            AlertDistributor.Instance.ProcessAlert(alertId, projectId);
+            AlertDistributor.GetInstance(null, token.SessionId).ProcessAlert(alertId, projectId);
         }
         #endregion
 
