@@ -22,6 +22,7 @@ using IxbeDor.Insight.CommLib;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.SQLLayer;
 using System.Collections.Concurrent;
+using System.Data.SqlTypes;
 
 namespace WcfDataService.Code
 {
@@ -289,7 +290,7 @@ namespace WcfDataService.Code
         /// plan name. Read errors are logged and whatever was read so far is returned, so callers
         /// may get a partial or empty list instead of an exception.
         /// </summary>
-        public List<DataLoadInfo> GetDataLoadInfo(ComponentToken token, IEnumerable<Guid> runningDataLoads, TaskItem item = null)
+        public List<DataLoadInfo> GetDataLoadInfo(ComponentToken token, IEnumerable<Guid> runningDataLoads, TaskItem item = null, DataLoadInfoFilter filter = null)
         {
             Logger.Debug("Begin GetDataLoadInfo ");
             List<DataLoadInfo> tasksInfo = new List<DataLoadInfo>();
@@ -300,7 +301,11 @@ namespace WcfDataService.Code
                 // BatchId, 2 Date, 3 ObjectType, 4 Name, 5 Count, 6 ExecutionTime, 7 ProcessId, 8
                 // RowDeleted, 9 Error, 10 ErrorMessage, 11 PlaneName, 12 RowId, 13 Query.
                 Select q = new Select("ProcessingMetadata", "Status", "BatchId", "Date", "ObjectType", "Name", "Count", "ExecutionTime", "ProcessId", "RowDeleted", "Error", "ErrorMessage", "PlaneName", "RowId", "Query");
-                q.Where.AddOperands(SQLOperator.GetINOperator(new SQLColumn(q.From, "BatchId"), new SQLList(runningDataLoads.Select(guid => guid.ToString()).ToList())));
+                // With a filter and no batches, the filter alone selects the rows.
+                if (filter == null || runningDataLoads.Any())
+                    q.Where.AddOperands(SQLOperator.GetINOperator(new SQLColumn(q.From, "BatchId"), new SQLList(runningDataLoads.Select(guid => guid.ToString()).ToList())));
+                if (filter != null)
+                    AddFilter(q, filter);
                 if (item != null)
                     q.Where.AddOperands(SQLOperator.And, new SQLColumn(q.From, "PlaneName"), SQLOperator.Equal,
                         new SQLConstant(item.IsExecutionPlan ? item.PlanName : ""));
@@ -360,6 +365,28 @@ namespace WcfDataService.Code
             }
             Logger.Debug("End GetDataLoadInfo ");
             return tasksInfo;
+        }
+
+        /// <summary>
+        /// Narrows a ProcessingMetadata query to the filter's status, date range and batch (each when set).
+        /// </summary>
+        private static void AddFilter(Select q, DataLoadInfoFilter filter)
+        {
+            var conditions = new List<ISQLOperand[]>();
+            if (filter.Status != null)
+                conditions.Add(new ISQLOperand[] { new SQLColumn(q.From, "Status"), SQLOperator.Equal, new SQLParameter(DbType.String, filter.Status) });
+            if (filter.From != null)
+                conditions.Add(new ISQLOperand[] { new SQLColumn(q.From, "Date"), SQLOperator.GreaterOrEqual, new SQLParameter(DbType.DateTime, filter.From.Value) });
+            if (filter.To != null)
+                conditions.Add(new ISQLOperand[] { new SQLColumn(q.From, "Date"), SQLOperator.LessOrEqual, new SQLParameter(DbType.DateTime, filter.To.Value) });
+            if (filter.BatchId != Guid.Empty)
+                conditions.Add(new ISQLOperand[] { new SQLColumn(q.From, "BatchId"), SQLOperator.Equal, new SQLParameter(DbType.String, filter.BatchId.ToString()) });
+            foreach (var condition in conditions)
+            {
+                if (q.Where.Items.Count > 0)
+                    q.Where.AddOperands(SQLOperator.And);
+                q.Where.AddOperands(condition);
+            }
         }
 
         /// <summary>
@@ -1248,6 +1275,65 @@ namespace WcfDataService.Code
                     });
                 thread.Start();
             }
+        }
+
+        /// <summary>
+        /// The project's scheduled tasks as GetScheduledTasks(token, now) makes them, marked as the
+        /// tenant's (the scheduler keeps a tenant's processes apart by it).
+        /// </summary>
+        public List<TaskItem> GetScheduledTasks(ComponentToken token, DateTime now, string tenantId)
+        {
+            return WithTenant(GetScheduledTasks(token, now), tenantId);
+        }
+
+        /// <summary>
+        /// Scheduled tasks of the project whose execution plan the user may see; no from reads from
+        /// the earliest date; marked as the tenant's when one is given.
+        /// </summary>
+        public List<TaskItem> ReadScheduledTasks(ComponentToken token, User user, DateTime? from, DateTime? to, string withStatus = null, List<Guid> withIds = null, bool flag = false, string tenantId = null)
+        {
+            // flag: its meaning is not told by any caller (DataService passes true); handed on unused.
+            Dictionary<Guid, ExecutionPlan> plans = DocumentProvider.GetRepository(token).GetAllDocuments<ExecutionPlan>().ToDictionary(plan => plan.Id);
+            ExecutionPlan taskPlan;
+            List<TaskItem> tasks = ReadScheduledTasks(token, from ?? SqlDateTime.MinValue.Value, to, withStatus, withIds)
+                .Where(task => user.GetRight(token.ProjectId, task.PlanId, plans.TryGetValue(task.PlanId, out taskPlan) ? taskPlan.OwnerId : null).CheckRight())
+                .ToList();
+            return tenantId != null ? WithTenant(tasks, tenantId) : tasks;
+        }
+
+        /// <summary>
+        /// Manual runs as ReadManualTasks reads them; no from reads from the earliest date.
+        /// </summary>
+        public List<TaskItem> ReadManualTasks(ComponentToken token, DateTime? from, DateTime? to, string withStatus = null, List<Guid> withIds = null)
+        {
+            return ReadManualTasks(token, from ?? SqlDateTime.MinValue.Value, to, withStatus, withIds);
+        }
+
+        /// <summary>
+        /// The project's failed data loads, scheduled and manual, of any date, marked as the tenant's
+        /// (for the scheduler of a high-availability setup to take up).
+        /// </summary>
+        public List<TaskItem> FindFailedDataloadForHAMode(ComponentToken token, string tenantId)
+        {
+            string failed = EDataLoadStatus.Failed.ToString();
+            List<TaskItem> tasks = ReadScheduledTasks(token, SqlDateTime.MinValue.Value, null, failed);
+            tasks.AddRange(ReadManualTasks(token, SqlDateTime.MinValue.Value, null, failed));
+            return WithTenant(tasks, tenantId);
+        }
+
+        /// <summary>
+        /// Schedules the plans as ScheduleExecutionPlan(token, plans, forceSchedule) does.
+        /// </summary>
+        public SchedulePlanResponce ScheduleExecutionPlan(ComponentToken token, List<IIdentifiable> plans, bool forceSchedule, bool flag)
+        {
+            // flag: its meaning is not told by its one caller (ProjectProvider's import passes true); handed on unused.
+            return ScheduleExecutionPlan(token, plans, forceSchedule);
+        }
+
+        private static List<TaskItem> WithTenant(List<TaskItem> tasks, string tenantId)
+        {
+            tasks.ForEach(task => task.TenantId = tenantId);
+            return tasks;
         }
     }
 }

@@ -28,6 +28,21 @@ namespace WcfDataService.Code.Nodes
     }
     #endregion
 
+    /// <summary>
+    /// A resolver on an internal-service session of its own, logged out when the resolver is disposed.
+    /// </summary>
+    public static ServiceProjectResolver Create(ServiceProvider services)
+    {
+      if (services == null)
+        throw new ArgumentNullException("services");
+
+      var autoSession = new AutoSession(services, EApplicationType.InternalService);
+      if (autoSession.Session == null || autoSession.User == null || autoSession.User.Projects == null)
+        throw new InvalidOperationException("autoSession.Session == null || autoSession.User == null || autoSession.User.Projects == null");
+
+      return new ServiceProjectResolver(WebServiceProvider.Instance, autoSession.Session) { AutoSession = autoSession };
+    }
+
     #region Properties
     public WebServiceProvider Services { get; private set; }
     public Session Session { get; private set; }
