@@ -44,7 +44,7 @@ namespace WcfDataService.Code
                    .Select(item => new
                                    {
                                        dimensionFilter = item,
-                                       key = DrillDownHelper.TryGetDrilldownKey(project, item.Key, item.FilterType, item.Values, onlyCustom, processId)
+                                       key = DrillDownHelper.TryGetDrilldownKey(project, item.DimensionId, item.FilterType, item.Values, onlyCustom, processId)
                                    })
                    .Where(a => a.key != null)
                    .Select(a => new

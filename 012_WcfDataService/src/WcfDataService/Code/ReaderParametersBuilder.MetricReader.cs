@@ -85,7 +85,7 @@ namespace WcfDataService.Code
             var translations = parameters.Series
                 .Where(item => !item.IsTranslationTable())
                 .SelectMany(
-                    item => new ColumnAggregation[1] { item }.Concat(item.Children),
+                    item => new ColumnAggregation[1] { item }.Concat(((item as MetricGroupColumn)?.Metrics).OrEmpty()),
                     (item, child) => child)
                 .Select(item =>
                 {
