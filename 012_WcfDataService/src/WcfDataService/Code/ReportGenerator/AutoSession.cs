@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
 
+using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.DataService.Code.InsightService;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DBCore;
@@ -25,6 +27,19 @@ namespace WcfDataService.Code.ReportGenerator
         private readonly string _tenantId;
         private readonly string _login;
         private readonly string _password;
+        private readonly bool _asSystemUser;
+
+        /// <summary>
+        /// The service's own work: a session of the built-in system administrator (the user the
+        /// login service builds with InsightAdminBuilder), opened without a password.
+        /// </summary>
+        internal AutoSession(IProgramType serviceProvider, EApplicationType applicationType, string readersLogger = null)
+        {
+            _serviceProvider = serviceProvider as WebServiceProvider ?? WebServiceProvider.Instance;
+            _applicationType = applicationType;
+            _readersLogger = readersLogger;
+            _asSystemUser = true;
+        }
 
         internal AutoSession(WebServiceProvider serviceProvider, EApplicationType applicationType, string readersLogger, string tenantId, User user)
         {
@@ -116,6 +131,17 @@ namespace WcfDataService.Code.ReportGenerator
             // leads to a fresh login and a new id.
             if (_guid != Guid.Empty && _serviceProvider.LoginService.TryGetSession(_guid, out _session))
             {
+                return;
+            }
+
+            // As LoginProvider.Login does once the user is built: a new session in the cache.
+            if (_asSystemUser)
+            {
+                _user = new InsightAdminBuilder(_serviceProvider.LoginService, ParametersDictionary.CreateServiceParameters(_applicationType)).Build();
+                _guid = Guid.NewGuid();
+                _user.Parameters.Add("SessionId", _guid.ToString());
+                _session = new Session(_guid, _user) { TenantId = _user.TenantId, ApplicationType = _applicationType, ReadersLogger = _readersLogger };
+                _serviceProvider.LoginService.AddSessionToCache(_session);
                 return;
             }
 
