@@ -28,6 +28,7 @@ namespace IxbeDor.Insight.Scheduler
         private static readonly ILog _log = LogManager.GetLogger(typeof(Scheduler));
 
         private const string SchedulersTable = "Schedulers";
+        private const string ServerLogTable = "ServerLog";
 
         private readonly ISchedulerParameters _parameters;
         private readonly ConnectionInformation _masterConnection;
@@ -140,6 +141,24 @@ namespace IxbeDor.Insight.Scheduler
                     return _dataAccess.GetSchemas(command);
                 case ExecuteQueryCommand _:
                     return _dataAccess.ExecuteQuery(command);
+                case RegisterPlanCommand registerPlan:
+                    // The service has rewritten the plans' tasks: the ones registered before are stale.
+                    RemoveTasks(task => registerPlan.PlanId.Any(plan => plan.First == task.PlanId));
+                    return new EmptyResponce();
+                case DeletePlanCommand deletePlan:
+                    RemoveTasks(task => task.PlanId == deletePlan.PlanId);
+                    return new EmptyResponce();
+                case DeleteProjectPlansCommand deleteProject:
+                    RemoveTasks(task => task.ProjectId == deleteProject.ProjectId && (deleteProject.PlanType == SchedulerPlanType.All
+                        || (deleteProject.PlanType == SchedulerPlanType.ExecutionPlan && task.IsExecutionPlan)));
+                    return new EmptyResponce();
+                case ActionCommand action:
+                    // Stop holds the registered tasks (running ones go on); the other actions start the due ones now.
+                    _executionTimer?.Change(action.Action == SchedulerServiceAction.Stop ? Timeout.InfiniteTimeSpan : TimeSpan.Zero, GetExecutionInterval());
+                    return new EmptyResponce();
+                case GetLog getLog:
+                    getLog.Logs = ReadLog();
+                    return getLog;
                 default:
                     return new ExceptionResponse("Unknown scheduler command: " + command.GetType().Name);
             }
@@ -190,6 +209,44 @@ namespace IxbeDor.Insight.Scheduler
                 }
                 _log.Info($"{register.Items?.Count ?? 0} tasks registered for project '{register.Name}'");
             }
+        }
+
+        private void RemoveTasks(Predicate<TaskItem> match)
+        {
+            lock (_registeredTasks)
+            {
+                _log.Info($"{_registeredTasks.RemoveAll(match)} registered tasks removed");
+            }
+        }
+
+        /// <summary>
+        /// The ServerLog rows of the master database, where the tasks' ends are written (none without it).
+        /// </summary>
+        private List<LogItem> ReadLog()
+        {
+            var logs = new List<LogItem>();
+            if (_masterConnection == null)
+            {
+                return logs;
+            }
+            var query = new SqlSelect(ServerLogTable, "Pid", "Date", "Level", "ShortDescription", "Description", "InformationType", "Information");
+            using (var reader = SqlQueryExecutor.ExecuteReader(_masterConnection, query))
+            {
+                while (reader.Read())
+                {
+                    logs.Add(new LogItem
+                    {
+                        Pid = new Guid(reader.GetValue(0).ToString()),
+                        Time = reader.GetDateTime(1),
+                        Level = (EMessageLevel)Enum.Parse(typeof(EMessageLevel), reader.GetValue(2).ToString()),
+                        ShortDescription = reader.GetString(3, null),
+                        Description = reader.GetString(4, null),
+                        AdditionInformationType = (EAdditionInfoType)Enum.Parse(typeof(EAdditionInfoType), reader.GetString(5, EAdditionInfoType.None.ToString())),
+                        AdditionInformation = reader.GetString(6, null)
+                    });
+                }
+            }
+            return logs;
         }
 
         private void StartDueTasks()
