@@ -565,6 +565,48 @@ namespace IxbeDor.Insight.DashboardServer.Common
 			return interval;
 		}
 
+		/// <summary>
+		/// Old-generation form: isTemporary is not read, the batch id already picks the rows the load wrote.
+		/// </summary>
+		public DateTimeInterval GetDateRange(string tableName, Guid batchId, EColumnsScheme columnsScheme, string timeColumnName, bool isTemporary)
+		{
+			return GetDateRange(tableName, batchId, columnsScheme, timeColumnName);
+		}
+
+		/// <summary>
+		/// Old-generation data load: marks the rows of the batch valid (__IsValidValue). A data-load
+		/// (temporary) table has no __IsValidValue column, so nothing is updated there.
+		/// </summary>
+		public void UpdateItems(string tableName, bool isTempTable, Guid bathId, EColumnsScheme columnsScheme)
+		{
+			if (isTempTable)
+			{
+				return;
+			}
+
+			PredefinedColumnsScheme scheme = PredefinedColumnsScheme.GetScheme(columnsScheme);
+			SqlUpdate query = new SqlUpdate(tableName);
+			query.AddColumn("__IsValidValue", new SqlParam(DbType.Boolean, true));
+			query.Where.Items.Add(new ISqlOperand[] { new SqlColumn(query.Table, scheme.BatchIdColumnName), SqlOperator.Equal, new SqlParam(DbType.Guid, bathId) });
+			SqlQueryExecutor.ExecuteNonQuery(DataConnectionInformation, query, GetDataConnection());
+		}
+
+		/// <summary>
+		/// Old-generation data load: removes the rows of the batch; in a data table only those not
+		/// yet made valid by UpdateItems.
+		/// </summary>
+		public void DeleteItems(string tableName, bool isTempTable, Guid bathId, EColumnsScheme columnsScheme)
+		{
+			PredefinedColumnsScheme scheme = PredefinedColumnsScheme.GetScheme(columnsScheme);
+			SqlDelete delete = new SqlDelete(tableName);
+			delete.Where.Items.Add(new ISqlOperand[] { new SqlColumn(delete.From, scheme.BatchIdColumnName), SqlOperator.Equal, new SqlParam(DbType.Guid, bathId) });
+			if (!isTempTable)
+			{
+				delete.Where.Items.Add(new ISqlOperand[] { SqlOperator.And, new SqlColumn(delete.From, "__IsValidValue"), SqlOperator.Equal, new SqlParam(DbType.Boolean, false) });
+			}
+			SqlQueryExecutor.ExecuteNonQuery(DataConnectionInformation, delete, GetDataConnection());
+		}
+
 		private ISqlOperand[] GetBatchIdCondition(PredefinedColumnsScheme scheme, SqlTable table, Guid batchId)
 		{
 			// An empty batch id yields no operands. Callers can add the result unconditionally,

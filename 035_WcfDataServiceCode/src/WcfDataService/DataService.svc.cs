@@ -779,6 +779,7 @@ namespace WcfDataService
                 }, sessionId, "RenameTable");
         }
 
+#if OLD_METRIC_LOAD // out of reach: 006's data load has no forecast/process metric load and no caller shows what these loaded
         public IxbeDor.Insight.DataDefs.DataLoad.ForecastResult LoadDataForForecastMetric(Guid sessionId, IxbeDor.Insight.DataDefs.DataLoad.DataLoadParameters parameters, Guid forecastKpiSettingsId, bool isSeparateDimension)
         {
             return Do(() =>
@@ -794,6 +795,7 @@ namespace WcfDataService
                 return DataLoadProvider.GetDirectAccessDataLoad(sessionId).LoadDataForProcessMetric(kpiSettings, parameters);
             }, sessionId, "LoadDataForProcessMetric");
         }
+#endif
 
         public void InsertEvents(Guid sessionId, Guid eventBatchId, List<object[]> events, string tableName, List<ColumnDescription> columns, bool useOneConnection, bool generateValueForIdColumn)
         {
@@ -947,9 +949,8 @@ namespace WcfDataService
 
         public void Publish(ComponentToken token, bool reCreateDatabase)
         {
-            PublishProvider provider = PublishProvider.GetInstance();
-            provider.Publish(ServiceProvider.Instance.GetProjectHolder(token),
-                ServiceProvider.Instance.DocumentProvider.GetDataConnection(token), reCreateDatabase);
+            _provider.PublishProvider.Publish(token, _provider.GetProjectHolder(token),
+                _provider.DocumentProvider.GetDataConnection(token), reCreateDatabase);
         }
 
         public String GetVersion(ComponentToken token)

@@ -79,7 +79,7 @@ namespace WcfDataService.Code.InsightService
 			}
 		}
 
-		public byte[] ExportAdminData( Guid sessionId, List<DocumentDescriptor> documents, bool clearDataSources = false, string tenantId = null )
+		public byte[] ExportAdminData( Guid sessionId, List<DocumentDescriptor> documents = null, bool clearDataSources = false, string tenantId = null )
 		{
 			// Goes through the shared WebServiceProvider instance rather than this object.
 			AdminExportData data = WebServiceProvider.Instance.LoginService.AdminDbImportExportProvider.ExportAdminDataInternal( sessionId, documents, clearDataSources, tenantId );
