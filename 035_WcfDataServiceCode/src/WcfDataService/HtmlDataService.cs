@@ -199,9 +199,9 @@ namespace WcfDataService
             try
             {
                 var project = ServiceProvider.Instance.GetProject(token.ProjectId, token.SessionId);
-                var logparameter = ReaderParametersBuilder.CreateLogParameter(project, session, null, false);
+                var logparameter = ReaderParametersBuilder.CreateLogWriter(project, session, null, false);
                 var optimizations = NodeAnalyzer.SuggestDimensionOptimizations(project, dimensions, filterObjects, dateTimeRange, logparameter);
-                return optimizations.Select(item => new KeyValuePair<string, SuggestedOptimizationObject>(item.Key, new SuggestedOptimizationObject { DictionarySize = item.Value.DictionarySize, DimensionTypes = item.Value.DimensionTypes.ToArray(), DictionaryByteSize = item.Value.DictionaryByteSize, AverageCharCount = item.Value.AverageCharCount })).ToDictionary();
+                return optimizations.Select(item => new KeyValuePair<string, SuggestedOptimizationObject>(item.Key, new SuggestedOptimizationObject { DictionarySize = item.Value.DictionarySize, DimensionTypes = item.Value.DimensionTypes.ToArray(), DictionaryByteSize = item.Value.DistinctValuesSize, AverageCharCount = item.Value.AverageFieldLength })).ToDictionary();
             }
             catch (Exception ex)
             {
