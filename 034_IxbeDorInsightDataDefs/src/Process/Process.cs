@@ -119,6 +119,24 @@ namespace IxbeDor.Insight.DataDefs.Process
         [XmlAttribute, DataMember]
         public bool RoundToMidnight { get; set; }
 
+        /// <summary>
+        /// Days the simulation runs forward from its start.
+        /// </summary>
+        [XmlAttribute, DataMember]
+        public int ForwardSimulationPeriod { get; set; }
+
+        /// <summary>
+        /// Days of history the simulation's throughput and transition statistics are read from.
+        /// </summary>
+        [XmlAttribute, DataMember]
+        public int HistorySimulationPeriod { get; set; }
+
+        /// <summary>
+        /// Days of history the simulation's metrics are read from.
+        /// </summary>
+        [XmlAttribute, DataMember]
+        public int HistoryMetricPeriod { get; set; }
+
         [XmlAttribute, DataMember]
         [DefaultValue(true)]
         public bool UseClusteredIndex { get; set; } = true;

@@ -6,6 +6,7 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DatabaseManager;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DataService.Process;
 using IxbeDor.Insight.DataProcessing;                                           
@@ -34,7 +35,7 @@ namespace WcfDataService.Code.ProcessSimulation
                 {
                     TimeSettings = new DataDefs.Components.TimeSettings
                     {
-                        ChartDateType = DataDefs.Components.EChartDateType.IntervalDate,
+                        ChartDateType = DataDefs.Components.EChartDateType.DateRange,
                         Interval = DateTimeInterval.Infinity()
                     }
                 }
@@ -63,7 +64,7 @@ namespace WcfDataService.Code.ProcessSimulation
 
         private ProcessSimulationParameters SimulationParameters { get; set; }
 
-        private LogParameter Log { get; set; }
+        private LogWriter Log { get; set; }
 
         /// <summary>
         /// Order matters: parameters first, then the step data and seeded instances, then the event
@@ -93,12 +94,12 @@ namespace WcfDataService.Code.ProcessSimulation
                 RunSimulation(processSimulationData, allInstanecs);
                 simulationStopWatch.Stop();
 
-                using (var conn = ConnectionManager.GetDBConnection(Parameters.ConnectionInformation))
+                using (var conn = ConnectionManager.GetDBConnection(Parameters.SourceId.DeployInformation()))
                 {
-                    ConnectionManager.OpenConnection(conn, Parameters.ConnectionInformation);
+                    ConnectionManager.OpenConnection(conn, Parameters.SourceId.DeployInformation());
 
                     var savingStopwatch = Stopwatch.StartNew();
-                    var saver = new ProcessSimulationSaver(Process, Parameters.ConnectionInformation, Log);
+                    var saver = new ProcessSimulationSaver(Process, Parameters.SourceId.DeployInformation(), Log);
                     // When SaveIntoDb is false, the second argument asks for a save that is not
                     // kept; its temporary tables are dropped after the metrics are read.
                     var saveResult = saver.Save(allInstanecs, !configuration.SaveIntoDb, SimulationParameters.ApplyTolerance, conn);
