@@ -230,7 +230,7 @@ namespace WcfDataService.Code
         public IEnumerable<ItemInfo> GetDirectoryItems(ComponentToken token, string directory, bool includeFiles, string[] ext, EStorageContainerType container)
         {
             IFilePathSettings settings = ((dynamic)_provider).GetFilePathSettings(token);
-            var items = GlobalServiceProvider.GetService<IFileStorageProvider>().GetDirectoryItems(settings, container, directory, settings.AllowFullPath);
+            var items = new FileStorageManager(settings, container).GetDirectoryItem(directory, settings.AllowFullPath);
             return items.Where(item => item.ItemType == (int)ENIOSMasterDetailDataNodeTypes.Directory
                 || includeFiles && (ext == null || ext.Length == 0
                     || ext.Any(e => String.Equals(e.TrimStart('.', '*'), item.Ext, StringComparison.OrdinalIgnoreCase)))).ToList();
