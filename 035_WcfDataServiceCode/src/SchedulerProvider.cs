@@ -70,20 +70,20 @@ namespace WcfDataService.Code
             get
             {
                 var webServiceProvider = _serviceProvider as WebServiceProvider;
-                return webServiceProvider != null ? webServiceProvider.DocumentProvider : DocumentProvider;
+                return webServiceProvider != null ? webServiceProvider.DocumentProvider : (_serviceProvider as ServiceProvider ?? ServiceProvider.Instance).DocumentProvider;
             }
         }
 
         private IxbeDor.Insight.InsightDataBaseManager.Session GetSession(Guid sessionId)
         {
             var webServiceProvider = _serviceProvider as WebServiceProvider;
-            return webServiceProvider != null ? webServiceProvider.GetSession(sessionId) : GetSession(sessionId);
+            return webServiceProvider != null ? webServiceProvider.GetSession(sessionId) : (_serviceProvider as ServiceProvider ?? ServiceProvider.Instance).GetSession(sessionId);
         }
 
         private User GetCurrentUser(ComponentToken token, bool removeConnections)
         {
             var webServiceProvider = _serviceProvider as WebServiceProvider;
-            return webServiceProvider != null ? webServiceProvider.GetCurrentUser(token, removeConnections) : GetCurrentUser(token, removeConnections);
+            return webServiceProvider != null ? webServiceProvider.GetCurrentUser(token, removeConnections) : (_serviceProvider as ServiceProvider ?? ServiceProvider.Instance).GetCurrentUser(token, removeConnections);
         }
 
         static private SchedulerProvider _instance;
