@@ -653,6 +653,31 @@ namespace IxbeDor.Insight.Common
             return WithCancellationIterator(source, cancellationToken);
         }
 
+        /// <summary>
+        /// Like WithCancellation, but the token is looked at only before every checkInterval-th
+        /// item (the first included), for long sequences of cheap items.
+        /// </summary>
+        public static IEnumerable<T> WithCancellation<T>(this IEnumerable<T> source, CancellationToken cancellationToken, int checkInterval)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+            if (checkInterval <= 0)
+                throw new ArgumentOutOfRangeException(nameof(checkInterval));
+
+            return WithCancellationIterator(source, cancellationToken, checkInterval);
+        }
+
+        private static IEnumerable<T> WithCancellationIterator<T>(IEnumerable<T> source, CancellationToken cancellationToken, int checkInterval)
+        {
+            int index = 0;
+            foreach (var item in source)
+            {
+                if (index++ % checkInterval == 0)
+                    cancellationToken.ThrowIfCancellationRequested();
+                yield return item;
+            }
+        }
+
         private static IEnumerable<T> WithCancellationIterator<T>(IEnumerable<T> source, CancellationToken cancellationToken)
         {
             foreach (var item in source)

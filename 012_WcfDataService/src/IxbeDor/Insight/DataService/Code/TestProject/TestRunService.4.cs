@@ -469,14 +469,14 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
                     // are caught below to end the loop.
                     Task.Delay(TestRunSessionLifetimeCheck, cancellationToken).Wait(cancellationToken);
 
-                    // Age is measured from StartTime, not from the last activity, so even a
+                    // Age is measured from Started, not from the last activity, so even a
                     // running task is removed once it is older than TestRunSessionLifetime. For
                     // example, with a lifetime of 60 minutes, a task started 61 minutes ago is
                     // removed on the next pass.
                     var now = DateTime.Now;
                     var canceled = Tasks.Values
                         .Select(item => new Pair<TaskMetadata, TaskArguments>(item, item.Arguments))
-                        .Where(item => now - item.Second.StartTime > TestRunSessionLifetime);
+                        .Where(item => now - item.Second.Started > TestRunSessionLifetime);
 
                     // The values are taken from each task's own Arguments, so RemoveTestRunSession
                     // receives the exact (sessionId, projectId, testRunSessionId) triple it was
