@@ -1,7 +1,11 @@
 using System;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
-using DBUpdater = DBUpdaterTo431.Insight.DatabaseUpdater.Core.DBVersionUpdater;
-using DocumentStorage = DBUpdaterTo431.Insight.Storage.Repository.DirectDocumentStorage;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DatabaseUpdater.Core;
+using DB = IxbeDor.Insight.DBCore;
+using DocumentModels = IxbeDor.Insight.DataDefs.DocumentModels;
+using DBUpdater = IxbeDor.Insight.DatabaseUpdater.Core.DBVersionUpdater;
+using DocumentStorage = IxbeDor.Insight.Storage.Repository.DirectDocumentStorage;
 
 namespace WcfDataService.Code.Projects
 {
@@ -14,10 +18,10 @@ namespace WcfDataService.Code.Projects
         public static void Update(string metaDatabase, string metaProvider, string metaConnectionString, ref string dataDatabase, ref string dataProvider, ref string dataConnectionString)
         {
             var metaConn = new DB.ConnectionInformation(metaDatabase, metaProvider, metaConnectionString);
-            var directStorage = new DocumentStorage(metaConn, EStorageType.Metadata);
+            var directStorage = new DocumentStorage(metaConn);
             // The metadata store has to be upgraded before its documents are read to find the data
             // connection below.
-            DBUpdater.SimpleUpdateRepositoryBase(Guid.Empty, metaConn);
+            DBUpdater.SimpleUpdateRepositoryBase(Guid.Empty, metaConn, new UpdaterContext(new AdministratorUser()));
 
             // The ref parameters are filled only when the caller gave no connection string and the
             // configuration holds one, so the caller learns which data database was used.
@@ -37,7 +41,7 @@ namespace WcfDataService.Code.Projects
             if (dataConnectionString != null)
             {
                 var dataConn = new DB.ConnectionInformation(dataDatabase, dataProvider, dataConnectionString);
-                DBUpdater.SimpleUpdateDeployBase(Guid.Empty, directStorage, dataConn);
+                DBUpdater.SimpleUpdateDeployBase(Guid.Empty, dataConn, new UpdaterContext(new AdministratorUser(), null, directStorage));
             }
         }
 

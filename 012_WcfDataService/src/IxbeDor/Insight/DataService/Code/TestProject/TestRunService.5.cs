@@ -37,16 +37,16 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
             {
                 var insert = new Lazy<SqlInsert>(() =>
                 {
-                    var sqlInsert = new SqlInsert(targetTable);
+                    var sqlInsert = new SqlInsert(targetTable.Table);
 
-                    sqlInsert.Columns.Add(item.TestRun.TestRunSessionId.ToSqlParamColumn(targetTable.TestRunSessionId.SqlParamName).Tag(item.TestRun, targetTable.TestRunSessionId));
-                    sqlInsert.Columns.Add(item.TestRun.TestCaseId.ToSqlParamColumn(targetTable.TestCaseId.SqlParamName).Tag(item.TestRun, targetTable.TestCaseId));
-                    // Durations that were never measured are written as SQL NULL rather than as a
-                    // parameter. The same applies to the next two columns and to Comparison.
-                    sqlInsert.Columns.Add(item.TestRun.QueryDuration.HasValue ? item.TestRun.QueryDuration.Value.ToSqlParamColumn(targetTable.QueryDuration.SqlParamName).Tag(item.TestRun, targetTable.QueryDuration).ToSqlMath() : ((ISqlExpression)SqlNull.V).ToSqlMath());
-                    sqlInsert.Columns.Add(item.TestRun.DataProcessingDuration.HasValue ? item.TestRun.DataProcessingDuration.Value.ToSqlParamColumn(targetTable.DataProcessingDuration.SqlParamName).Tag(item.TestRun, targetTable.DataProcessingDuration).ToSqlMath() : ((ISqlExpression)SqlNull.V).ToSqlMath());
-                    sqlInsert.Columns.Add(item.TestRun.TotalDuration.HasValue ? item.TestRun.TotalDuration.Value.ToSqlParamColumn(targetTable.TotalDuration.SqlParamName).Tag(item.TestRun, targetTable.TotalDuration).ToSqlMath() : ((ISqlExpression)SqlNull.V).ToSqlMath());
-                    sqlInsert.Columns.Add((item.TestRun.Comparison.HasValue ? item.TestRun.Comparison.Value.ToDynamicValue().ToSqlParamString(targetTable.Comparison.SqlParamName) : (ISqlExpression)SqlNull.V).ToSqlMath());
+                    sqlInsert.AddColumnAndValue(targetTable.TestRunSessionId.Expression.Name, new SqlParam(targetTable.TestRunSessionId.Expression.Name, item.TestRun.TestRunSessionId));
+                    sqlInsert.AddColumnAndValue(targetTable.TestCaseId.Expression.Name, new SqlParam(targetTable.TestCaseId.Expression.Name, item.TestRun.TestCaseId));
+                    // Durations are always measured (TimeSpan) and go in as whole milliseconds; a missing
+                    // Comparison is written as SQL NULL rather than as a parameter.
+                    sqlInsert.AddColumnAndValue(targetTable.QueryDuration.Expression.Name, TimeSpanExpression(item.TestRun.QueryDuration));
+                    sqlInsert.AddColumnAndValue(targetTable.DataProcessingDuration.Expression.Name, TimeSpanExpression(item.TestRun.DataProcessingDuration));
+                    sqlInsert.AddColumnAndValue(targetTable.TotalDuration.Expression.Name, TimeSpanExpression(item.TestRun.TotalDuration));
+                    sqlInsert.AddColumnAndValue(targetTable.Comparison.Expression.Name, item.TestRun.Comparison.HasValue ? new SqlParam(targetTable.Comparison.Expression.Name, TestRunUtils.TestRunComparisonToXml(item.TestRun.Comparison.Value)) : (ISqlExpression)SqlConstant.Null);
 
                     return sqlInsert;
                 });
@@ -70,7 +70,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
             // limits this to rows whose current Comparison is one of
             // ComparisonValuesAvailableForExpectedResponse, so other comparison values are left
             // untouched.
-            sqlUpdate.Columns.Add((IdenticalValue.ToSqlParamString(targetTable.Comparison.SqlParamName)).Tag(targetTable.Comparison));
+            sqlUpdate.AddColumn(targetTable.Comparison.Expression, IdenticalValue);
 
             // Both conditions must hold: the TestRunId is in one of the given lists AND the
             // current comparison is among the eligible values.

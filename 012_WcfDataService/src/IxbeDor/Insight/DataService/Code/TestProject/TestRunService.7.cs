@@ -61,6 +61,8 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 
         sealed partial class TestRunStatementFactory
         {
+            public TestRunsTable targetTable;
+
             /// <summary>
             /// Returns the update, the four shared parameters, a deferred insert and the view, so
             /// the caller can run the update first and insert only on a miss.
@@ -239,10 +241,10 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
                     },
                     Where =
                     {
-                        SqlOperator.GetIn(sourceTable.TestRunId.Expression, testRunsLists, negation: false),
+                        SqlOperator.GetIn(sourceTable.TestRunId.Expression, testRunsLists, negative: false),
                         new SqlExists[] { existsExistingResponse },
                         //fix for MED-1512 Executing a Test Run generates error when test case result is comparison is not available for expected response
-                        SqlOperator.GetIn(sourceTable.Comparison.Expression, TestRunService.ComparisonValuesAvailableForExpectedResponse, EDatabaseType.UniversalSql, negation: false)
+                        SqlOperator.GetIn(sourceTable.Comparison.Expression, TestRunService.ComparisonValuesAvailableForExpectedResponse, EDatabaseType.UniversalSql, negative: false)
                     }
                 }.ToSqlSelect();
 
