@@ -481,7 +481,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
                     // The values are taken from each task's own Arguments, so RemoveTestRunSession
                     // receives the exact (sessionId, projectId, testRunSessionId) triple it was
                     // registered with.
-                    foreach (var (session, projectId, testRunSessionId, state) in canceled.Select(item => (item.First.Arguments.SessionId, item.First.Arguments.Project.SourceId, item.First.Arguments.TestRunSessionId, item.Second.State.Current)))
+                    foreach (var (session, projectId, testRunSessionId, state) in canceled.Select(item => (item.First.Arguments.SessionId, item.First.Arguments.Project.Id, item.First.Arguments.TestRunSessionId, item.Second.GetState())))
                     {
                         if (Log.IsDebugEnabled())
                         {
