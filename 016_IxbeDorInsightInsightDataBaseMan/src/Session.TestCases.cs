@@ -11,10 +11,21 @@ namespace IxbeDor.Insight.InsightDataBaseManager
     /// </summary>
     public partial class Session
     {
-        private readonly object _testCasesSync = new object();
-        private Dictionary<Guid, TestCaseSessionParameters> _testSessionParameters = new Dictionary<Guid, TestCaseSessionParameters>();
+        // Kept in memory only: not part of the serialized session.
+        [NonSerialized]
+        private Dictionary<Guid, TestCaseSessionParameters> _testSessionParameters;
+        [NonSerialized]
         private TestCaseSessionParameters _testSessionDefaultParameters;
-        private Dictionary<Guid, List<TestCase>> _testProjectCases = new Dictionary<Guid, List<TestCase>>();
+        [NonSerialized]
+        private Dictionary<Guid, List<TestCase>> _testProjectCases;
+
+        private readonly object _testCasesSync = new object();
+
+        private Dictionary<Guid, TestCaseSessionParameters> TestSessionParameters =>
+            _testSessionParameters ?? (_testSessionParameters = new Dictionary<Guid, TestCaseSessionParameters>());
+
+        private Dictionary<Guid, List<TestCase>> TestProjectCases =>
+            _testProjectCases ?? (_testProjectCases = new Dictionary<Guid, List<TestCase>>());
 
         /// <summary>
         /// Starts recording; the parameters hold for the project, or for every project when none
@@ -25,7 +36,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager
             lock (_testCasesSync)
             {
                 if (projectId.HasValue)
-                    _testSessionParameters[projectId.Value] = parameters;
+                    TestSessionParameters[projectId.Value] = parameters;
                 else
                     _testSessionDefaultParameters = parameters;
             }
@@ -39,10 +50,10 @@ namespace IxbeDor.Insight.InsightDataBaseManager
             lock (_testCasesSync)
             {
                 List<TestCase> cases;
-                if (!_testProjectCases.TryGetValue(projectId, out cases))
+                if (!TestProjectCases.TryGetValue(projectId, out cases))
                 {
                     cases = new List<TestCase>();
-                    _testProjectCases.Add(projectId, cases);
+                    TestProjectCases.Add(projectId, cases);
                 }
                 if (testCase != null)
                     cases.Add(testCase);
@@ -59,10 +70,10 @@ namespace IxbeDor.Insight.InsightDataBaseManager
             lock (_testCasesSync)
             {
                 var result = new Dictionary<Guid, (TestCaseSessionParameters parameters, IReadOnlyCollection<TestCase> testCases)>();
-                foreach (var pair in _testProjectCases)
+                foreach (var pair in TestProjectCases)
                 {
                     TestCaseSessionParameters parameters;
-                    if (!_testSessionParameters.TryGetValue(pair.Key, out parameters))
+                    if (!TestSessionParameters.TryGetValue(pair.Key, out parameters))
                         parameters = _testSessionDefaultParameters;
                     result.Add(pair.Key, (parameters, pair.Value));
                 }
