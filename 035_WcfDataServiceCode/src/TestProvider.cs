@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
-using IxbeDor.Insight.DataBaseManager.SQLLayer.Query;
+using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.DataService;
@@ -75,10 +75,10 @@ namespace WcfDataService.Code
                 {
                     range.To = (DateTime)parameters.Find(p => p.Name == "<ToDate>").Value;
                 }
-                var query = KpiQueryBuilder.BuildMetricPoolSelect(storage, selectedMetricPool, range,
+                // The builder answers the load insert's source select itself.
+                var query = DataProcessingQueryBuilder.BuildMetricPoolSelect(Project.CreateChecked(ServiceProvider.Instance.DocumentProvider.GetProject(token), storage), selectedMetricPool, range,
                     EDatabaseType.MS_SQL_Server, null, null);
-                query = query.Source as Select;
-                sql = query.GetSQL(MetricExtensions.GetOnDemandConnection(
+                sql = query.GetSql(MetricExtensions.GetOnDemandConnection(
                     (IDBMappingDocument)selectedMetricPool.Template, storage.ConnectionInformation, null));
                 var serviceProvider = ServiceProvider.Instance;
                 var documentProvider = serviceProvider.DocumentProvider;
