@@ -61,6 +61,8 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 
         sealed partial class TestRunStatementFactory
         {
+            public TestRunsTable targetTable;
+
             /// <summary>
             /// Returns the update, the four shared parameters, a deferred insert and the view, so
             /// the caller can run the update first and insert only on a miss.
