@@ -14,11 +14,11 @@ namespace IxbeDor.Insight.DataDefs.Components
     [KnownType(typeof(DimensionDrillDown))]
     [KnownType(typeof(TimeDrillDown))]
     [KnownType(typeof(SeriesDrillDown))]
-    [KnownType(typeof(MetricNameDrillDown))]
     [KnownType(typeof(GeoDrillDown))]
+    [KnownType(typeof(MetricNameDrillDown))]
     [XmlInclude(typeof(DimensionDrillDown))]
-    [XmlInclude(typeof(MetricNameDrillDown))]
     [XmlInclude(typeof(GeoDrillDown))]
+    [XmlInclude(typeof(MetricNameDrillDown))]
     [XmlInclude(typeof(TimeDrillDown))]
     [XmlInclude(typeof(SeriesDrillDown))]
     public abstract class BaseDrillDown
