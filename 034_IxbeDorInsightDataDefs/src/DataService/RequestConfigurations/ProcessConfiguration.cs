@@ -90,6 +90,18 @@ namespace IxbeDor.Insight.DataDefs.DataService.RequestConfigurations
         [DataMember]
         public SwimlaneTransitionColoring SwimlaneTransitionColoring { get; set; }
 
+        /// <summary>
+        /// Steps left out of the paths (the swimlane's StepsFilter); null: none.
+        /// </summary>
+        [DataMember]
+        public List<int> StepsFilter { get; set; }
+
+        /// <summary>
+        /// Step sequence the paths must contain (the swimlane's StepsPatternFilter); null: none.
+        /// </summary>
+        [DataMember]
+        public List<int> StepsPatternFilter { get; set; }
+
         [DataMember]
         public EDataRequestSource RequestSource { get; set; }
 
