@@ -99,7 +99,7 @@ namespace WcfDataService.Code
             var additionalSQLFunctions = InsightObjectFactory.GetAll<SQLFunctionDocument>(null, LoginService.GetServiceCache());
             QueryTemplateLoader.Instance.SetAdditionSQlFunction(additionalSQLFunctions);
             CommonDataProvider = new CommonDataProvider(WebServiceProvider.Instance);
-            ImportExportProvider = new ImportExportProvider(this);
+            ImportExportProvider = new ImportExportProvider(WebServiceProvider.Instance);
             LogProvider = new LogProvider();
             DocumentProvider = new DocumentProvider(this);
             ReadersCache = DataProcessingSettings.IsReadersCacheEnabled(DataProcessingSettings.Instance) ? (IReadersCache)new ReadersCache() : ReadersCacheExtensions.Empty();
