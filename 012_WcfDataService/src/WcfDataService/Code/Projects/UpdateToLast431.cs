@@ -1,11 +1,11 @@
 using System;
-using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
 using IxbeDor.Insight.DatabaseUpdater.Core;
 using DB = IxbeDor.Insight.DBCore;
-using DocumentModels = IxbeDor.Insight.DataDefs.DocumentModels;
 using DBUpdater = IxbeDor.Insight.DatabaseUpdater.Core.DBVersionUpdater;
 using DocumentStorage = IxbeDor.Insight.Storage.Repository.DirectDocumentStorage;
+using DocumentModels = IxbeDor.Insight.DataDefs.DocumentModels;
 
 namespace WcfDataService.Code.Projects
 {
