@@ -31,8 +31,6 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 
         sealed partial class TestRunStatementFactory
         {
-            public TestRunsTable targetTable = new TestRunsTable();
-
             static KeyValuePair<SqlColumn, ISqlExpression> ana(ITypedExpression<SqlColumn> column, ISqlExpression value)
             {
                 return new KeyValuePair<SqlColumn, ISqlExpression>(column.Expression, value);
