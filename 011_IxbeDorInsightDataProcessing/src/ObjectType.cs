@@ -49,5 +49,20 @@ namespace IxbeDor.Insight.DataProcessing
 		
 		[EnumMember]
 		DataSourceTable,
+		
+		[EnumMember]
+		Query,
+		
+		[EnumMember]
+		Alert,
+		
+		[EnumMember]
+		Conversion,
+		
+		[EnumMember]
+		DataListLoad,
+		
+		[EnumMember]
+		DataMart,
 	}
 }

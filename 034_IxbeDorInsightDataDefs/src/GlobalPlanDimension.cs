@@ -18,13 +18,13 @@ namespace IxbeDor.Insight.DataDefs
         public string DimensionId { get; set; }
 
         [DataMember]
-        public long DistinctValuesCount { get; set; }
+        public int DistinctValuesCount { get; set; }
 
         /// <summary>
         /// Bytes the dimension's value dictionary takes.
         /// </summary>
         [DataMember]
-        public long DictionaryByteSize { get; set; }
+        public int DictionaryByteSize { get; set; }
 
         [DataMember]
         public int AverageCharCount { get; set; }

@@ -284,7 +284,7 @@ namespace WcfDataService.Code
                 case EExecuteObject.Metric:
                     return ObjectType.Metric;
                 case EExecuteObject.DataTable:
-                    return ObjectType.DataTable;
+                    return ObjectType.DataSourceTable;
 
                 default:
                     return null;
@@ -508,7 +508,8 @@ namespace WcfDataService.Code
                 };
             }
 
-            return GlobalPlanConverter.CreatePlanAndNodeLinksFromPlanDocument(globalPlanInfo, this);
+            using (var projectResolver = ServiceProjectResolver.Create(this))
+                return GlobalPlanConverter.CreatePlanAndNodeLinksFromPlanDocument(globalPlanInfo, projectResolver);
         }
 
         private bool IsGlobalPlanContainProject(GlobalPlan globalPlan, Guid projectId)

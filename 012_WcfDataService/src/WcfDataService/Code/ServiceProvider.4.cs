@@ -161,7 +161,7 @@ namespace WcfDataService.Code
                 return null;
             }
 
-            return LoginService.GetServiceCache().ConnectionInformation;
+            return LoginService.GetMainConnection();
         }
 
 

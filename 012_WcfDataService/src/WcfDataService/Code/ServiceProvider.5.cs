@@ -92,7 +92,7 @@ public partial class ServiceProvider : IServiceProvider, IDisposable, IProgramTy
 
             // If query does not contain Name/Id information, then it does not relate to object
             // All null Object'ss could be skipped.
-            Func<IDocumentReference, ObjectId?> getObjectId = document =>
+            Func<ProjectDocumentReference, ObjectId?> getObjectId = document =>
             {
                 // ObjectId.Create signals a reference without object information by throwing
                 // InvalidOperationException, which becomes null here so the object is skipped.
@@ -129,13 +129,13 @@ public partial class ServiceProvider : IServiceProvider, IDisposable, IProgramTy
                 .Select(a => new Ixbedor.Insight.Node.Analyzer.DimensionStoreInfo(a.sourceId, 
                     a.item.DimensionId, a.item.IsNotNullable, a.item.Type,
                     a.item.IsDictionary ? a.item.DictionarySize : 0, a.item.DistinctValuesCount, 
-                    a.item.DistinctValuesSize, a.item.AverageFieldLength))
+                    a.item.DictionaryByteSize, a.item.AverageFieldLength))
                 .ToList();
 
             // Queries are kept only for projects that produced at least one object store. A
             // project that has only dimensions does not count.
             var actualProjects = objectStores.Select(item => item.SourceId).ToHashSet();
-            var actualQueries = queries.Where(query => actualProjects.ContainsIdOrName(item => item.ProjectId, item => item.ProjectName, query.SourceId.ProjectId, query.SourceId.ProjectName))
+            var actualQueries = queries.Where(query => DataProcessingExtensions.ContainsIdOrName(actualProjects, item => item.ProjectId, item => item.ProjectName, query.SourceId.ProjectId, query.SourceId.ProjectName))
                 .ToList();
             log.Print("Found {0} actual queries.", actualQueries.Count);
             // Even with objects present, the analysis is skipped if no query targets their

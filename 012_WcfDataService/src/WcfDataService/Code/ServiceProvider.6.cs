@@ -198,8 +198,8 @@ namespace WcfDataService.Code
         {
             var session = GetSession(sessionId);
 
-            var cache = LoginService.GetServiceCache();
-            var settings = InsightObjectFactory.GetAll<InsightObjectsSettings>(session.User, cache).First();
+            var cache = LoginService.GetServiceCache(sessionId);
+            var settings = InsightObjectFactory.FilterDocuments<InsightObjectsSettings>(session.User, cache).First();
             return names.Select(name => settings.GetValue(name, "")).ToList();
         }
 
@@ -210,15 +210,15 @@ namespace WcfDataService.Code
         public void SaveSettings(Guid sessionId, Dictionary<string, string> namesValues)
         {
             var session = GetSession(sessionId);
-            var cache = LoginService.GetServiceCache();
+            var cache = LoginService.GetServiceCache(sessionId);
 
-            var settings = InsightObjectFactory.GetAll<InsightObjectsSettings>(session.User, cache).First();
+            var settings = InsightObjectFactory.FilterDocuments<InsightObjectsSettings>(session.User, cache).First();
             foreach (var kv in namesValues)
             {
                 settings.SetValue(kv.Key, kv.Value);
             }
 
-            InsightObjectFactory.Save(session.User, cache, settings);
+            cache.SaveDocument(settings, session.User);
         }
 
         #endregion

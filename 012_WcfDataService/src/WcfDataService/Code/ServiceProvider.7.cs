@@ -25,8 +25,8 @@ namespace WcfDataService.Code
         {
             [EExecuteObject.Metric] = DataProcessing.ObjectType.Metric,
             [EExecuteObject.DataMart] = DataProcessing.ObjectType.DataMart,
-            [EExecuteObject.Dimension] = DataProcessing.ObjectType.Dimension,
-            [EExecuteObject.Calendar] = DataProcessing.ObjectType.Calendar
+            [EExecuteObject.Dimension] = DataProcessing.ObjectType.TranslationTable,
+            [EExecuteObject.Calendar] = DataProcessing.ObjectType.CustomCalendar
         }.AsReadOnly();
 
         private static readonly Node.ObjectUpdate[] EmptyUpdates = new Node.ObjectUpdate[0];

@@ -96,7 +96,7 @@ namespace WcfDataService.Code
                 LoadBalancerProvider = new LoadBalancerProvider(this);
             }
 
-            var additionalSQLFunctions = InsightObjectFactory.GetAll<SQLFunctionDocument>(null, LoginService.GetServiceCache());
+            var additionalSQLFunctions = LoginService.GetStorage((string)null).GetAllDocuments<SQLFunctionDocument>();
             QueryTemplateLoader.Instance.SetAdditionSQlFunction(additionalSQLFunctions);
             CommonDataProvider = new CommonDataProvider(WebServiceProvider.Instance);
             ImportExportProvider = new ImportExportProvider(WebServiceProvider.Instance);
@@ -164,8 +164,8 @@ namespace WcfDataService.Code
             // still get the new cache mode.
             var setCache = new Action<bool>((b) =>
             {
-                (LoginService.Cache.Storage as IxbeDor.Insight.Storage.Repository.DirectDocumentStorage)?.SetDoNotUseCache(b);
-                LoginService.Cache.Storage.ClearCache();
+                (LoginService.GetStorage((string)null) as IxbeDor.Insight.Storage.Repository.DirectDocumentStorage)?.SetDoNotUseCache(b);
+                LoginService.GetStorage((string)null).ClearCache();
                 DocumentProvider.GetHandlers().ForEach(holder =>
                 {
                     try
@@ -236,7 +236,7 @@ namespace WcfDataService.Code
                 try
                 {
                     IDocumentStorage storage = holder.Work;
-                    var sc = IxbeDor.Insight.Common.GlobalServiceProvider.GetService<ISchedulerConfigurationProvider>().GetSchedulerConfiguration(token, storage);
+                    var sc = IxbeDor.Insight.Common.GlobalServiceProvider.GetService<ISchedulerConfigurationProvider>().GetSchedulerSettings(token, storage).Configuration;
                     // Projects sharing one scheduler host and port are sent a command only once.
                     // The first project name seen for that scheduler is kept for log messages.
                     string key = sc.Host + ":" + sc.Port;
@@ -671,16 +671,16 @@ namespace WcfDataService.Code
 
         private string GetInsightLocale(ParametersDictionary parameters, Guid sessionId, User user)
         {
-            var insightServiceCache = LoginService.GetServiceCache();
+            var insightServiceCache = LoginService.GetServiceCache(sessionId);
             // First() throws when no InsightObjectsSettings exists.
-            var insightObjectSettings = InsightObjectFactory.GetAll<InsightObjectsSettings>(user, insightServiceCache).First();
+            var insightObjectSettings = InsightObjectFactory.FilterDocuments<InsightObjectsSettings>(user, insightServiceCache).First();
             var locale = insightObjectSettings.GetValue<string>("InsightLocale", null);
             // A missing locale is saved as "en-us", so later logins find a stored value.
             if (String.IsNullOrEmpty(locale))
             {
                 locale = "en-us";
                 insightObjectSettings.SetValue("InsightLocale", locale.ToLower());
-                InsightObjectFactory.Save(user, insightServiceCache, insightObjectSettings);
+                insightServiceCache.SaveDocument(insightObjectSettings, user);
             }
             return locale;
         }
