@@ -10,6 +10,7 @@ using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Components.ServiceInterface;
 using IxbeDor.Insight.DataDefs.DataService;
+using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DBCore;
 
@@ -146,9 +147,9 @@ namespace WcfDataService.Code
             return GetRepository(token).GetContainers(category);
         }
 
-        public DocumentContainer GetContainerById(ComponentToken token, Guid id)
+        public DocumentDescriptor GetContainerById(ComponentToken token, Guid id)
         {
-            return GetRepository(token).GetContainerById(id, null);
+            return GetRepository(token).GetContainerById(id, null).Descriptor;
         }
 
         public IEnumerable<DocumentDescriptor> GetDocumentsByString(ComponentToken token, string name)
@@ -181,14 +182,14 @@ namespace WcfDataService.Code
             return GetRepository(token).LoadDescriptors(categories);
         }
 
-        public IIdentifiable[] LoadDocumentsByCategory(ComponentToken token, params string[] categories)
+        public DocumentBase[] LoadDocumentsByCategory(ComponentToken token, params string[] categories)
         {
-            return GetRepository(token).GetAllDocuments(categories);
+            return GetRepository(token).GetAllDocuments(categories).Cast<DocumentBase>().ToArray();
         }
 
-        public IIdentifiable LoadOrCreateDocument(ComponentToken token, string category)
+        public DocumentBase LoadOrCreateDocument(ComponentToken token, string category)
         {
-            return GetRepository(token).LoadOrCreateDocument(category);
+            return (DocumentBase)GetRepository(token).LoadOrCreateDocument(category);
         }
 
         public ChangeDimensionIdResult ChangeDimensionId(ComponentToken token, DocumentReferenceBase document, string currentId, string newId)

@@ -8,6 +8,7 @@ using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DataService;
+using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.Project;
 using IxbeDor.Insight.Storage.Repository;
 
@@ -147,14 +148,16 @@ namespace WcfDataService.Code
             }
         }
 
-        public IIdentifiable LoadDocument(ComponentToken token, Guid documentId, string documentName, params string[] categories)
+        public DocumentBase LoadDocument(ComponentToken token, Guid documentId, string documentName, params string[] categories)
         {
-            return GetRepository(token).LoadDocument(documentId, documentName, categories);
+            return (DocumentBase)GetRepository(token).LoadDocument(documentId, documentName, categories);
         }
 
-        public bool TryLoadDocument(ComponentToken token, Guid documentId, string documentName, string[] categories, out IIdentifiable document)
+        public bool TryLoadDocument(ComponentToken token, Guid documentId, string documentName, string[] categories, out DocumentBase document)
         {
-            return GetRepository(token).TryLoadDocument(documentId, documentName, out document, categories);
+            var found = GetRepository(token).TryLoadDocument(documentId, documentName, out IIdentifiable loaded, categories);
+            document = (DocumentBase)loaded;
+            return found;
         }
 
         public bool TryLoadDocument(ComponentToken token, Guid documentId, string documentName, string category, out IIdentifiable document)
