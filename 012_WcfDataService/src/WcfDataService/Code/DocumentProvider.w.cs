@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs;
@@ -68,6 +69,24 @@ namespace WcfDataService.Code
         DocumentDescriptor IDocumentProvider.GetDescriptor(ComponentToken token, Guid documentId)
         {
             return GetRepository(token).GetDescriptor(documentId);
+        }
+
+        /// <summary>
+        /// The newer callers' form: the context's settings go to the storage's check as its
+        /// addition parameters (no connection: the storage takes the project's data source).
+        /// </summary>
+        public CheckResponse CheckDocumentBeforeSave(ComponentToken token, IIdentifiable newDocument, StorageContext context)
+        {
+            return CheckDocumentBeforeSave(token, newDocument, new CheckDocumentAdditionParameters
+            {
+                OldDoc = context.OldDoc,
+                Information = context.Information,
+                IndexCollection = context.IndexCollection,
+                Tables = context.Tables,
+                OldId = context.OldId,
+                NewId = context.NewId,
+                ChangeDimensionIdOldDocuments = context.ChangeDimensionIdOldDocuments?.ToDictionary(pair => pair.Key, pair => (IIdentifiable)pair.Value)
+            });
         }
     }
 }
