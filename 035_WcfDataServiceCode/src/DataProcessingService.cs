@@ -46,10 +46,12 @@ namespace WcfDataService.Code
 			UpdateMasterNode(() => MasterNode.Create((ServiceProvider)Services, globalPlan, nodeLinks, force));
 		}
 
+#if OLD_NODE_MAP // old node-map API (MasterNode.Create without links) is in no part; no callers
 		public void UpdateMasterNode(bool force)
 		{
 			UpdateMasterNode(() => MasterNode.Create(Services, force));
 		}
+#endif
 
 		/// <summary>
 		/// The old node is disposed before the new one is created, and the new one is awaited while
@@ -95,6 +97,7 @@ namespace WcfDataService.Code
 		/// Builds a plan from the project and links only its first server to the host and port in
 		/// the settings. First() throws if the plan has no servers.
 		/// </summary>
+#if OLD_NODE_MAP // old node-map API (NodeAnalyzer.CreatePlanFromProject, node host settings) is in no part; no callers
 		public void SetupDefaultHost(Project project)
 		{
 			var plan = NodeAnalyzer.CreatePlanFromProject(project);
@@ -102,6 +105,7 @@ namespace WcfDataService.Code
 			var nodeLink = new NodeLink(server.ServerKey, Properties.Settings.Default.DefaultNodeHost, Properties.Settings.Default.DefaultNodePort);
 			UpdateMasterNode(plan, new[] { nodeLink }, true);
 		}
+#endif
 
 		/// <summary>
 		/// Returns null whenever the node cannot answer (no node, node processing disabled, or the
@@ -206,9 +210,13 @@ namespace WcfDataService.Code
 			{
 				var reader = (ObjectResultReader)(!parameters.UseMetricReaders ? new RecordResultReader(Services, log) : new MetricResultReader(Services, log));
 
+#if OLD_PIN_QUERY // 011's pin query builders are out of 011's build; GeoProvider.GetPins turns this into an empty layer
 				var result = reader.GetPinValues(parameters, project);
 
 				return result;
+#else
+				throw new InvalidOperationException("Pin queries are not available.");
+#endif
 			}
 		}
 

@@ -70,6 +70,15 @@ namespace WcfDataService.Code
             _urlParameters = urlParameters;
         }
 
+        // The form the service providers call: session, user and bookmark come from the report filters.
+        internal PdfGenerator(ReportFiltersData filters, Report report, IEnumerable<ViewComponent> views,
+            List<string> urlParameters, System.IServiceProvider services)
+            : this(filters.SessionDocuments, report, filters.UserProperties, views, filters.BookmarkId, urlParameters)
+        {
+        }
+
+        internal bool IsReport { get; set; }
+
         public byte[] Generate()
         {
             var document = new dbAutoTrack.PDFWriter.Document

@@ -18,7 +18,7 @@ namespace WcfDataService.Code
             // A throwaway record component around one series for the field reuses the record
             // request path; one row from the start of all records on the latest level is enough.
             var recordComponent = new Component { DataDefinition = { Series = { ComponentsHelper.GetRecordSeries(field, recordId) } },
-                ComponentAppearance = new RecordAppearance()
+                ComponentAppearance = new RecordGridAppearance()
             };
             recordComponent.DataDefinition.DisplayAllRecordsOnLatestLevel = true;
             var requestConfiguration = RequestConfigurationHelper.GetRecordRequestConfiguration(recordComponent);

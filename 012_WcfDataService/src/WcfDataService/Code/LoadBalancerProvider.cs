@@ -53,7 +53,7 @@ namespace WcfDataService.Code
             GlobalConstants.ExcludeFromCache.Clear();
             GlobalConstants.ExcludeFromCache.AddRange(ExcludeFromCache);
 
-            _connectionInformation = serviceProvider.LoginService.GetServiceCache().ConnectionInformation;
+            _connectionInformation = serviceProvider.LoginService.GetMainConnection();
             _serviceProvider = serviceProvider;
             // Needs a current WCF operation context, so this constructor must run inside a service
             // call. The name is the endpoint host, with the port appended when it is not the

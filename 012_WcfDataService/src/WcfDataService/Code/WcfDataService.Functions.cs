@@ -419,7 +419,7 @@ namespace WcfDataService.Code
                 if (addToLog)
                 {
                     LoginService.AddInsightLog(
-                        token.SessionId,
+                        token.SessionId, session.TenantId,
                         new InsightLogRecord(
                             session.User,
                             InsightLogRecord.EventType.OpenView,
@@ -475,7 +475,7 @@ namespace WcfDataService.Code
             }
             finally
             {
-                LoginService.Logout(null, session.SessionId);
+                LoginService.Logout(null, session.SessionId, session.TenantId);
             }
         }
 

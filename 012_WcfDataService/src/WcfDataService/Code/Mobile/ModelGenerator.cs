@@ -100,7 +100,7 @@ namespace WcfDataService.Code.Mobile
                 typeof (UserSettings).Name,
                 typeof (ExternalProgram).Name
             };
-            var objects = _serviceProvider.LoginService.GetAllObjects(_session.Id, docTypes, true);
+            var objects = _serviceProvider.LoginService.GetAllObjects(_session.Id, docTypes, _session.TenantId, true);
 
             return objects;
         }
@@ -123,7 +123,7 @@ namespace WcfDataService.Code.Mobile
             {
                 // The licence is read from the static ServiceProvider instance, not from the
                 // injected provider.
-                baseModel.License = ServiceProvider.Instance.LoginService.LicenseProvider.License;
+                baseModel.License = ServiceProvider.Instance.LoginService.LicenseProvider.GetLicense(_session.TenantId);
             }
             return baseModel;
         }
