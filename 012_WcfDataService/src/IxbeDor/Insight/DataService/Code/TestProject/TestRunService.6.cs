@@ -21,7 +21,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 			TestRunsTable testRunsTable = new TestRunsTable();
 			// The updates are enumerated inside the retried transaction, so any work behind the
 			// sequence runs again on each attempt.
-			IEnumerable<(SqlUpdate update, IReadOnlyCollection<SqlParam> parameters, Lazy<SqlInsert> insert, TestRunView testRunView)> updates = UpdateExpectedResults(testRunsTable, testRunViews);
+			IEnumerable<(SqlUpdate update, IReadOnlyCollection<SqlParam> parameters, Lazy<SqlInsert> insert, TestRunView testRunView)> updates = GetTestRunsSql(testRunsTable, testRunViews);
 			SqlUpdate updateOthers = UpdateOtherResults(project, testRunsTable, testRunViews);
 
 			using (ConnectionContext context = QueryExecution.CreateConnectionContext(project, Log))
@@ -60,7 +60,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 			{
 				Columns =
 				{
-					SetValue(targetTable.Comparison, ExpectedChangedValue)
+					SetColumn(targetTable.Comparison, ExpectedChangedValue)
 				}
 			};
 
@@ -100,7 +100,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 			List<SqlList> testRunsLists = SqlList.Partitions(list, project.SourceId.DeployDatabaseType).ToList();
 			var (update, insert) = CreateUpdateWithInsert(project, targetTable, sourceTable, testRunsLists);
 
-			SqlUpdate updateSource = UpdateTestRunSource(targetTable, testRunsLists);
+			SqlUpdate updateSource = GetComparisonSql(targetTable, testRunsLists);
 			SqlUpdate updateOthers = CreateUpdate(project, targetTable, sourceTable, testRunsLists);
 
 			using (ConnectionContext context = QueryExecution.CreateConnectionContext(project, Log))
@@ -184,7 +184,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 			{
 				Columns =
 				{
-					SetValue(targetTable.Comparison, ExpectedChangedValue)
+					SetColumn(targetTable.Comparison, ExpectedChangedValue)
 				}
 			};
 
@@ -223,6 +223,23 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 					false));
 			update.Where = SqlExtensions.Math(list.ToArray());
 			return update;
+		}
+
+		/// <summary>
+		/// Baseline rows for the listed source runs, copied from them under the expected session id
+		/// (the columns CreateUpdateWithInsert copies, the same insert form as GetTestRunsSql).
+		/// </summary>
+		private SqlInsert CreateExpectedInsert(Project project, TestRunsTable targetTable, TestRunsTable sourceTable, IReadOnlyCollection<SqlList> testRunsLists)
+		{
+			var select = new SqlSelect(
+				sourceTable.Table,
+				new ISqlExpression[] { ExpectedTestRunSessionIdValue.Expression, sourceTable.TestCaseId.Expression, sourceTable.RequestText.Expression, sourceTable.Response.Expression, sourceTable.ResponseText.Expression, sourceTable.Log.Expression, sourceTable.QueryDuration.Expression, sourceTable.DataProcessingDuration.Expression, sourceTable.TotalDuration.Expression },
+				null,
+				null,
+				SqlOperator.GetIn(sourceTable.TestRunId.Expression, testRunsLists, false),
+				null,
+				null);
+			return new SqlInsert(targetTable.Table, select, targetTable.TestRunSessionId.Expression, targetTable.TestCaseId.Expression, targetTable.RequestText.Expression, targetTable.Response.Expression, targetTable.ResponseText.Expression, targetTable.Log.Expression, targetTable.QueryDuration.Expression, targetTable.DataProcessingDuration.Expression, targetTable.TotalDuration.Expression);
 		}
 
 		private ISqlQuery SelectExpectedValue(Project project, TestRunsTable table, ITypedExpression<ISqlExpression> expression, TestRunsTable sourceTable, IReadOnlyCollection<SqlList> testRunsLists)

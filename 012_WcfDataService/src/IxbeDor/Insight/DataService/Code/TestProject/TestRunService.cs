@@ -127,11 +127,11 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
                         throw new InvalidOperationException("Could not find current test runs.");
                     }
 
-                    CopyRequestToCurrentTestRuns(views);
+                    UpdateExpectedResults(project, views);
                 }
                 else
                 {
-                    CopyRequestToOriginalTestRuns();
+                    UpdateSource(project, list);
                 }
 
                 // Сбросим состояние сравнения для выбранных записей об обращении к веб-сервису 
