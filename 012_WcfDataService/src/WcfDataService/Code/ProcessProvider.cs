@@ -140,7 +140,7 @@ namespace WcfDataService.Code {
                 // The cache key is the parameter set and project; the calculation delegate only
                 // runs on a miss, and a missing cache service falls back to an empty cache that
                 // always calculates.
-                var result = (services.GetService<IReadersCache>() ?? ReadersCacheExtensions.Empty()).GetValue(parameters, project, () => calculate(builder, parameters), log);
+                var result = (services.GetService<IxbeDor.Insight.DataProcessing.IReadersCache>() ?? IxbeDor.Insight.DataProcessing.ReadersCacheExtensions.Empty()).GetValue(parameters, project, () => calculate(builder, parameters), log);
                 LogResult(log, result, logger);
                 return result;
             } else {
@@ -180,7 +180,7 @@ namespace WcfDataService.Code {
             // Swimlanes are not partitioned by date; step, creation and change times plus ordinal
             // and previous time are the columns the swimlane calculation needs on top of the
             // configured ones.
-            var result = builder.GetProcessReaderParameters(configuration, partitionByDate: false);
+            var result = builder.GetProcessReaderParameters(configuration, requireSerieses: false);
             result.Properties.Append($@"{ProcessMetadata.Step.Key}", $@"{ProcessMetadata.Created.Key}", $@"{ProcessMetadata.Changed.Key}");
             result.Attributes.Append($@"{ProcessMetadata.Ordinal.Key}", $@"{ProcessMetadata.PreviousTime.Key}");
             return result;
@@ -206,7 +206,7 @@ namespace WcfDataService.Code {
             }
             // The process chart needs step transitions, so it reads the previous step and previous
             // time attributes rather than ordinal and creation time.
-            var result = builder.GetProcessReaderParameters(configuration, partitionByDate: false);
+            var result = builder.GetProcessReaderParameters(configuration, requireSerieses: false);
             result.Properties.Append($@"{ProcessMetadata.Step.Key}", $@"{ProcessMetadata.Changed.Key}");
             result.Attributes.Append($@"{ProcessMetadata.PreviousStep.Key}", $@"{ProcessMetadata.PreviousTime.Key}");
             return result;
@@ -266,7 +266,7 @@ namespace WcfDataService.Code {
                 throw new ArgumentNullException(nameof(builder));
             }
             // The grid is the only result read with date partitioning.
-            var result = builder.GetProcessReaderParameters(configuration, partitionByDate: true);
+            var result = builder.GetProcessReaderParameters(configuration, requireSerieses: true);
             // Without explicit sort options the grid is sorted by change time in the default order
             // so rows come back in a stable order.
             if (!result.SortOptions.Any()) {
