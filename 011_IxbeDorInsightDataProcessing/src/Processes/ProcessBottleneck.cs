@@ -32,6 +32,12 @@ namespace IxbeDor.Insight.DataProcessing.Processes
             Conditions = new ItemCollection<FilterValue> { conditions };
         }
 
+        public ProcessBottleneck(ObjectId? objectId, IEnumerable<FilterValue> conditions, QuerySeries series)
+            : this(objectId, conditions)
+        {
+            Series = series;
+        }
+
         #endregion
 
         #region Static Constructors
@@ -70,6 +76,14 @@ namespace IxbeDor.Insight.DataProcessing.Processes
             private set;
         }
 
+        // Series of the bottleneck's metric, as the request built it; null when not given.
+        [DataMember(EmitDefaultValue = false)]
+        public QuerySeries Series
+        {
+            get;
+            private set;
+        }
+
         #endregion
 
         #region Public Methods
@@ -80,7 +94,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
         /// </summary>
         public ProcessBottleneck Clone()
         {
-            return new ProcessBottleneck(ObjectId, Conditions);
+            return new ProcessBottleneck(ObjectId, Conditions, Series);
         }
 
         public string ToLogString()

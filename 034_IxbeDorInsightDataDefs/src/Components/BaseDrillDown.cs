@@ -46,6 +46,20 @@ namespace IxbeDor.Insight.DataDefs.Components
         public SortParameter SortParameter { get; set; }
 
         /// <summary>
+        /// Id of the process attribute the drill-down reads; null when not set.
+        /// </summary>
+        [DataMember]
+        [Browsable(false)]
+        public Guid? EntityId { get; set; }
+
+        /// <summary>
+        /// Process attribute the drill-down reads (its EntityId is the attribute id); null when not set.
+        /// </summary>
+        [DataMember]
+        [Browsable(false)]
+        public ProcessAttributeSeries Attribute { get; set; }
+
+        /// <summary>
         /// A grid shows the drill-down across its columns (chart dimension "Dimension1").
         /// </summary>
         public bool IsHorizontal()

@@ -21,5 +21,12 @@ namespace IxbeDor.Insight.DataDefs.Components
         [DisplayName("Attribute")]
         public string AttributePath { get; set; }
 
+        /// <summary>
+        /// Id of the process attribute the series reads; null when not set.
+        /// </summary>
+        [DataMember]
+        [Browsable(false)]
+        public Guid? EntityId { get; set; }
+
     }
 }

@@ -37,7 +37,7 @@ namespace WcfDataService.Code
             // ToDictionary throws if two series share an EntityId, and every later lookup by
             // series id throws KeyNotFoundException when the id is not among the component's
             // series.
-            Dictionary<Guid, ProcessAttributeSeries> dictionarySeries = component.Series.Cast<ProcessAttributeSeries>().ToDictionary(s => s.EntityId);
+            Dictionary<Guid, ProcessAttributeSeries> dictionarySeries = component.Series.Cast<ProcessAttributeSeries>().ToDictionary(s => s.EntityId.Value);
 
             var calendar = GetCustomCalendar(component.TimeSettings.Calendar);
             var timeInterval = GetTimeFilter(configuration.Filter, component.TimeSettings, true, true, calendar).ToRange();
@@ -50,7 +50,7 @@ namespace WcfDataService.Code
             // yields a repeated drill-down.
             List<BaseDrillDown> drillDowns = configuration.DrillDownIds.Join(
                 configuration.ComponentDefinition.DrillDowns,
-                did => did.SelectedDrillDownId,
+                did => did,
                 dd => dd.Attribute.EntityId.ToString(),
                 (did, dd) => dd)
                 .ToList();
@@ -66,12 +66,12 @@ namespace WcfDataService.Code
             readerParameters.Properties.Add((configuration.StepGrid != null) ? configuration.SeriesIds.Select(sid => dictionarySeries[sid]).Select(s => s.EntityId.ToString()) : Enumerable.Empty<string>());
             // Drill-downs with a known time interval are keyed by that interval, the rest by their
             // id. The step name dimension is left out of the drill-downs.
-            readerParameters.DrillDowns.Add(drillDowns.Select(dd => new {dd, dk = TimeIntervals.ContainsKey(dd.EntityId) ? new DrillDownKey(TimeIntervals[dd.EntityId]) : new DrillDownKey(dd.EntityId.ToString())}).Where(dd => dd.dk.ReservedXmlName != XmlConvert.EncodeLocalName(ProcessMetadata.StepName.Key)).Select(dd => new QueryDrillDown(dd.dk, dd.dd.Source.ToQuerySource())));
+            readerParameters.DrillDowns.Add(drillDowns.Select(dd => new {dd, dk = TimeIntervals.ContainsKey(dd.Id) ? new DrillDownKey(TimeIntervals[dd.Id]) : new DrillDownKey(dd.EntityId.ToString())}).Where(dd => dd.dk.ReservedXmlName != XmlConvert.EncodeLocalName(ProcessMetadata.StepName.Key)).Select(dd => new QueryDrillDown(dd.dk, dd.dd.Source.ToQuerySource())));
             readerParameters.Serieses.Add(requireSerieses ? configuration.SeriesIds.Select(sid => dictionarySeries[sid]).Select(s => new {SeriesIdentifier = s.EntityId, formula = new ObjectReference(s.CustomCalendarExpression.FormulaId, s.CustomCalendarExpression.EntityId)}).Select(s => new QuerySeries(new ObjectQuerySource(s.SeriesIdentifier, s.formula))) : Enumerable.Empty<QuerySeries>());
 
             // trellis chart drilldown
 
-            readerParameters.TrellisChartDrillDownKey = String.IsNullOrEmpty(configuration.TrellisDrillDownId) ? null : new DrillDownKey(TimeIntervals.ContainsKey(configuration.TrellisDrillDownId) ? TimeIntervals[configuration.TrellisDrillDownId] : configuration.TrellisDrillDownId);
+            readerParameters.TrellisChartDrillDownKey = String.IsNullOrEmpty(configuration.TrellisDrillDownId) ? null : (TimeIntervals.ContainsKey(configuration.TrellisDrillDownId) ? new DrillDownKey(TimeIntervals[configuration.TrellisDrillDownId]) : new DrillDownKey(configuration.TrellisDrillDownId));
             readerParameters.TransitionTimeStatistics.Add(GetTransitionTimeStatistics(configuration.TransitionTimeStatistics, configuration.SwimlaneTransitionColoring));    
             readerParameters.SwimlaneTimeStatistics.Add(GetSwimlaneTimeStatistics(configuration.LaneTimeStatistics));
 
@@ -102,7 +102,7 @@ namespace WcfDataService.Code
 
             // Bottleneck options without a metric are skipped and a null list adds nothing. Each
             // bottleneck is keyed by its option Index, so the indexes are expected to be distinct.
-            readerParameters.Bottlenecks.Add(configuration.BottleneckOptions?.Where(p => p.Metric != null).Select(b => new {b, sid = new ObjectId(b.Metric)}).Select(s => new {s, selection = GetBottleneckSelection(s.sid, s.b)}).Select(b => new KeyValuePair<int, ProcessBottleneck>(b.s.b.Index, new ProcessBottleneck(b.selection, b.s.b.CompareTo, new XpoQuerySeries(b.s.sid))))
+            readerParameters.Bottlenecks.Add(configuration.BottleneckOptions?.Where(p => p.Metric != null).Select(b => new {b, sid = ObjectId.Create(b.Metric)}).Select(s => new {s, selection = GetBottleneckSelection(s.sid, s.b)}).Select(b => new KeyValuePair<int, ProcessBottleneck>(b.s.b.ProcessStep, new ProcessBottleneck(b.selection, GetBottleneckConditions(b.s.b), new QuerySeries(b.s.sid))))
                              ?? Enumerable.Empty<KeyValuePair<int, ProcessBottleneck>>());
 
             readerParameters.TransitionColorConditions.Add(GetColorConditions(configuration.SwimlaneTransitionColoring, parameterValues, Project));

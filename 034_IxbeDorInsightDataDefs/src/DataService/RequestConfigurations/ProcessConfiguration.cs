@@ -102,6 +102,30 @@ namespace IxbeDor.Insight.DataDefs.DataService.RequestConfigurations
         [DataMember]
         public List<int> StepsPatternFilter { get; set; }
 
+        /// <summary>
+        /// Step colouring of the process chart (the appearance's bottleneck options); null: none.
+        /// </summary>
+        [DataMember]
+        public List<Components.Process.BottleneckOption> BottleneckOptions { get; set; }
+
+        /// <summary>
+        /// Metric shown per step of the process chart; null: none.
+        /// </summary>
+        [DataMember]
+        public DocumentReference<DocumentModels.Metric> Metric { get; set; }
+
+        /// <summary>
+        /// Time statistics asked for the transitions; null: none.
+        /// </summary>
+        [DataMember]
+        public List<Components.Process.ETransitionTimeData> TransitionTimeStatistics { get; set; }
+
+        /// <summary>
+        /// Time statistics asked for the swimlanes (the lane captions); null: none.
+        /// </summary>
+        [DataMember]
+        public List<Components.Process.ELaneCaptionType> LaneTimeStatistics { get; set; }
+
         [DataMember]
         public EDataRequestSource RequestSource { get; set; }
 
