@@ -66,7 +66,7 @@ namespace WcfDataService.Code
             readerParameters.Properties.Add((configuration.StepGrid != null) ? configuration.SeriesIds.Select(sid => dictionarySeries[sid]).Select(s => s.EntityId.ToString()) : Enumerable.Empty<string>());
             // Drill-downs with a known time interval are keyed by that interval, the rest by their
             // id. The step name dimension is left out of the drill-downs.
-            readerParameters.DrillDowns.Add(drillDowns.Select(dd => new {dd, dk = TimeIntervals.ContainsKey(dd.Id) ? new DrillDownKey(TimeIntervals[dd.Id]) : new DrillDownKey(dd.EntityId.ToString())}).Where(dd => dd.dk.ReservedXmlName != XmlConvert.EncodeLocalName(ProcessMetadata.StepName.Key)).Select(dd => new QueryDrillDown(dd.dk, dd.dd.Source.ToQuerySource())));
+            readerParameters.DrillDowns.Add(drillDowns.Select(dd => new {dd, dk = TimeIntervals.ContainsKey(dd.Id) ? new DrillDownKey(TimeIntervals[dd.Id]) : new DrillDownKey(dd.EntityId.ToString())}).Where(dd => dd.dk.DimensionIdOrNull() != XmlConvert.EncodeLocalName(ProcessMetadata.StepName.Key)).Select(dd => new QueryDrillDown(dd.dk, dd.dd.Source.ToQuerySource())));
             readerParameters.Serieses.Add(requireSerieses ? configuration.SeriesIds.Select(sid => dictionarySeries[sid]).Select(s => new {SeriesIdentifier = s.EntityId, formula = new ObjectReference(s.CustomCalendarExpression.FormulaId, s.CustomCalendarExpression.EntityId)}).Select(s => new QuerySeries(new ObjectQuerySource(s.SeriesIdentifier, s.formula))) : Enumerable.Empty<QuerySeries>());
 
             // trellis chart drilldown
