@@ -66,8 +66,8 @@ namespace WcfDataService.Code
             readerParameters.Properties.Add((configuration.StepGrid != null) ? configuration.SeriesIds.Select(sid => dictionarySeries[sid]).Select(s => s.EntityId.ToString()) : Enumerable.Empty<string>());
             // Drill-downs with a known time interval are keyed by that interval, the rest by their
             // id. The step name dimension is left out of the drill-downs.
-            readerParameters.DrillDowns.Add(drillDowns.Select(dd => new {dd, dk = TimeIntervals.ContainsKey(dd.Id) ? new DrillDownKey(TimeIntervals[dd.Id]) : new DrillDownKey(dd.EntityId.ToString())}).Where(dd => dd.dk.DimensionIdOrNull() != XmlConvert.EncodeLocalName(ProcessMetadata.StepName.Key)).Select(dd => new QueryDrillDown(dd.dk, dd.dd.Source.ToQuerySource())));
-            readerParameters.Serieses.Add(requireSerieses ? configuration.SeriesIds.Select(sid => dictionarySeries[sid]).Select(s => new {SeriesIdentifier = s.EntityId, formula = new ObjectReference(s.CustomCalendarExpression.FormulaId, s.CustomCalendarExpression.EntityId)}).Select(s => new QuerySeries(new ObjectQuerySource(s.SeriesIdentifier, s.formula))) : Enumerable.Empty<QuerySeries>());
+            readerParameters.DrillDowns.Add(drillDowns.Select(dd => new {dd, dk = TimeIntervals.ContainsKey(dd.Id) ? new DrillDownKey(TimeIntervals[dd.Id]) : new DrillDownKey(dd.EntityId.ToString())}).Where(dd => dd.dk.DimensionIdOrNull() != XmlConvert.EncodeLocalName(ProcessMetadata.StepName.Key)).Select(dd => new QueryDrillDown(dd.dk)));
+            readerParameters.Serieses.Add(requireSerieses ? configuration.SeriesIds.Select(sid => dictionarySeries[sid]).Select(s => new {SeriesIdentifier = s.EntityId, formula = new ObjectReference(componentId, s.EntityId.ToString())}).Select(s => new QuerySeries(s.formula)) : Enumerable.Empty<QuerySeries>());
 
             // trellis chart drilldown
 
@@ -77,13 +77,11 @@ namespace WcfDataService.Code
 
             readerParameters.CalculateTrellisChartTotals = configuration.CalculateTotals;
             readerParameters.CollapsePaths = configuration.CollapsePaths;
-            // Step grids sort by series through the shared series dimension, and only sorting
-            // entries with a drill-down are used. Other requests join the requested sort options
-            // to the component's drill-downs, so options naming an unknown drill-down are dropped.
-            readerParameters.SortOptions.Add((configuration.StepGrid != null) ? component.Sorting.Where(s => s.HasDrillDown).Select(s => new {s, q = dictionarySeries[s.SeriesId.Value]}).Select(s => new {s, ds = new DataSortOption(s.q.EntityId.ToString(), s.s.Descending)}).Select(v => new KeyValuePair<DrillDownKey, SortOptions>(new DrillDownKey(Constants.SeriesDimensionId), new SortOptions {
-                DataSortOptions = {v.ds},
-                ResultSortOptions = {new MetricSortOption(v.s.s.Order, v.ds.ResultName, v.s.s.Descending ? SortDirection.Descending : SortDirection.Ascending)}
-            })) : configuration.SortOptions.Join(component.DrillDowns, s => s.DrillDownId, d => d.EntityId, (s, d) => new {Sort = s, DrillDown = d}).Select(sd => new KeyValuePair<DrillDownKey, SortOptions>(sd.DrillDown.Source.ToDrillDownKey(), sd.Sort.ToSortOptions())));
+            // Step grids sort by the series' properties, and only sorting entries by a series are
+            // used. Other requests sort by the selected drill-downs' own sort parameters, keyed as
+            // the drill-downs above.
+            readerParameters.SortOptions.Add((configuration.StepGrid != null) ? component.Sorting.Where(s => s.IsSortedBySeries()).Select(s => new {s, q = dictionarySeries[s.SeriesId]}).Select(v => new KeyValuePair<DrillDownKey, SortOptions>(new DrillDownKey(v.q.EntityId.ToString()), CreateSortOptions(v.s)))
+                : drillDowns.Where(d => d.SortParameter.IsSorted()).Select(d => new KeyValuePair<DrillDownKey, SortOptions>(TimeIntervals.ContainsKey(d.Id) ? new DrillDownKey(TimeIntervals[d.Id]) : new DrillDownKey(d.EntityId.ToString()), CreateSortOptions(d.SortParameter))));
             // A missing steps filter is added as an empty sequence, so nothing is excluded.
             readerParameters.ExcludeStepsFilter.Add(configuration.StepsFilter ?? Enumerable.Empty<int>());
 
