@@ -37,19 +37,20 @@ namespace WcfDataService.Code
             }
 
             // Filters with no type or null values are dropped, as are those with no drill-down
-            // key; unknown ids become DBNull so they can match missing values. Several filters
-            // that share one key are grouped into one list.
+            // key; unknown (empty) ids become DBNull so they can match missing values, the others
+            // are typed as the key's values (dimension ids stay strings). Several filters that
+            // share one key are grouped into one list.
             return filters
                    .Where(item => (item.FilterType != EFilterType.None) && (item.Values != null))
                    .Select(item => new
                                    {
                                        dimensionFilter = item,
-                                       key = DrillDownHelper.TryGetDrilldownKey(project, item.DimensionId, item.FilterType, item.Values, onlyCustom, processId)
+                                       key = DrillDownHelper.TryGetDrilldownKey(project, item.DimensionId, onlyCustom, processId)
                                    })
                    .Where(a => a.key != null)
                    .Select(a => new
                                 {
-                                    a, ids = a.dimensionFilter.GetIds().Select(item => Reader.IsUnknown(item) ? (object)DBNull.Value : Dimension.ConvertId(item))
+                                    a, ids = a.dimensionFilter.GetIds().Select(item => string.IsNullOrEmpty(item) ? (object)DBNull.Value : ValueParser.Parse(item, a.key.Value.GetMetadataType(id => MetadataType.String).Kind))
                                 })
                    .Select(a => new
                                 {
