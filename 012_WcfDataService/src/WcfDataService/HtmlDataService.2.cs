@@ -469,8 +469,8 @@ namespace WcfDataService
             var accessInfo = DocumentHandler.GetAccessInfo(document.GetType());
             var settings = _serviceProvider.GetFilePathSettings(token);
 
-            return TestProvider.Instance.StartTest(token, document.Id, accessInfo.Category, parameters, repository,
-                isAdvancedTest, (int)limitRecords, settings);
+            return TestProvider.Instance.StartTest(token, document, parameters, repository,
+                isAdvancedTest, (int)limitRecords);
         }
 
         public bool IsTestFinished(ComponentToken token, Guid testId)

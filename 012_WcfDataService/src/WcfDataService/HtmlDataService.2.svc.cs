@@ -188,7 +188,7 @@ namespace WcfDataService
     {
       this._serviceProvider.CheckStatus(token, new EApplicationType[1]{ EApplicationType.OlapExcel});
       IDocumentStorage repository = this._serviceProvider.DocumentProvider.GetRepository(token);
-      return this._serviceProvider.DocumentProvider.CheckDocumentBeforeSave(token, doc, new StorageContext(repository), true);
+      return this._serviceProvider.DocumentProvider.CheckDocumentBeforeSave(token, doc, new StorageContext(repository));
     }
 
     public SaveDocumentResponce UpdateTableAndSave(ComponentToken token, List<TableUpdater> updates, IIdentifiable doc)
@@ -293,16 +293,13 @@ namespace WcfDataService
       }
       ChangeDimensionIdResult result = new ChangeDimensionIdResult();
       result.ModifiedDocumentId = new List<Guid>();
-      // Starts as empty arrays so that Union has a base and the accumulated changes can be passed
-      // into each call.
+      // Starts as empty arrays so that Union has a base.
       result.ChangedDocuments = new DocumentReferenceBase[0];
       result.OldDocuments = new DocumentBase[0];
       foreach (Guid id in documentIds)
       {
         DocumentReferenceBase documentReference = CreateDocumentReference.FromDocument((IIdentifiable) documentProvider.LoadDocument(token, id, "", new string[0]));
-        // Changes made so far are handed in so each step can see documents that earlier steps
-        // already changed.
-        ChangeDimensionIdResult dimensionIdResult = documentProvider.ChangeDimensionId(token, documentReference, oldId, newId, result.ChangedDocuments);
+        ChangeDimensionIdResult dimensionIdResult = documentProvider.ChangeDimensionId(token, documentReference, oldId, newId);
         // The first failure is returned as it stands. Changes from earlier documents are not
         // rolled back here, and the accumulated result is dropped.
         if (!dimensionIdResult.Success)

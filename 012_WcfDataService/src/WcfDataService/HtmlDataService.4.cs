@@ -289,7 +289,7 @@ namespace WcfDataService
 
             DateFilter dateFilter = null;
 
-            return dataProvider.GetData(sessionDocuments, project, parameters, dateFilter).RegressionParameter;
+            return dataProvider.GetData(sessionDocuments, project, parameters).RegressionParameter;
         }
 
         /// <summary>Create a Data Cache Accelerator.</summary>

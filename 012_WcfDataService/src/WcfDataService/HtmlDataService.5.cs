@@ -89,7 +89,7 @@ namespace WcfDataService
                 true,
                 false,
                 tenantId,
-                storageContainerType: EStorageContainerType.Project
+                container: EStorageContainerType.Project
             );
         }
 
@@ -126,8 +126,7 @@ namespace WcfDataService
                     null,
                     false,
                     tenantId,
-                    storageContainerType: EStorageContainerType.Project,
-                    newImportLogic: true);
+                    containerType: EStorageContainerType.Project);
             }
             catch (ExportFileVersionException e)
             {

@@ -344,7 +344,7 @@ namespace WcfDataService
 
 			// The html flag selects both the generated format and how the text is written to the
 			// response.
-			HttpResponceHelprer.WriteText(Code.HtmlReport.DocumentsReportGenerator.GetDocumentation(_serviceProvider, new ComponentToken(sessionId, projectId), html), html);
+			HttpResponceHelprer.WriteText(Code.HtmlReport.DocumentsReportGenerator.GetDocumentation(ServiceProvider.Instance, new ComponentToken(sessionId, projectId), html), html);
 		}
 
 		public ViewData LoadCachedView(Guid sessionId, string userId, string ticks, string globalModelTicks, string locale, string version, string projectId, string componentId, string componentName,

@@ -67,6 +67,12 @@ namespace IxbeDor.Insight.DataDefs.DataService
         [DataMember]
         public List<IxbeDor.Insight.Common.DataService.RegressionCoefficient> RegressionCoefficients { get; set; }
 
+        /// <summary>
+        /// Fit statistics of that regression (R², F, error), set with RegressionCoefficients.
+        /// </summary>
+        [DataMember]
+        public IxbeDor.Insight.Common.DataService.RegressionParameters RegressionParameter { get; set; }
+
         public CalculationStatistics CalculationStatistics => _calculationStatistics;
     }
 }

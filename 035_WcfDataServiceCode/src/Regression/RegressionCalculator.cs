@@ -27,6 +27,7 @@ namespace WcfDataService.Code.Regression
 				CovertData(sessionDocuments, data, configuration, out incomings, out outgoings, out timepoints);
 				var result = Finder.Find(incomings, outgoings, timepoints, ConvertLag(configuration.MaxLag));
 				data.RegressionCoefficients =  ConvertCoefficients(result);
+				data.RegressionParameter = result.RegressionParameters;
 			}
 		}
 

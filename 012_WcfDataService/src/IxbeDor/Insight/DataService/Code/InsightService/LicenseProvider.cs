@@ -16,6 +16,7 @@ using System.ServiceModel;
 using System.Web;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using log4net;
+using WcfDataService.ActivationService;
 
 namespace IxbeDor.Insight.DataService.Code.InsightService
 {
@@ -280,6 +281,29 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
             licenseDirectoryStorageManager.Delete(license, tenant?.GetLicenseDirectory());
 
             UpdateLicense(tenant);
+        }
+
+        /// <summary>
+        /// Asks the activation service (appSettings LicenseServiceUrl) for a trial licence for this
+        /// machine and installs it as the main licence; an empty reply means the trial is over.
+        /// </summary>
+        internal InsightLicense DownloadTrialLicense()
+        {
+            try
+            {
+                var machineHash = MachineInfo.GetMachineHash();
+                var activationService = new ActivationServiceSoapClient("ActivationServiceSoap", System.Configuration.ConfigurationManager.AppSettings["LicenseServiceUrl"]);
+                var license = activationService.GetTrialLicense(machineHash, InnerSignatures.Sign(machineHash));
+                if (license == null)
+                    throw new InsightException("Failed to get trial license. License is empty. Trial period is expired.", InsightExceptionType.LicenseProvider_Failed_To_Get_Trial_License);
+
+                return SaveLicense(null, license);
+            }
+            catch (Exception ex)
+            {
+                _logger.Error("Couldn't get trial license.", ex);
+                throw;
+            }
         }
 
         /// <summary>
