@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.Common.TypeUtils;
 
 namespace IxbeDor.Insight.DataDefs.DataService
 {
@@ -30,5 +31,12 @@ namespace IxbeDor.Insight.DataDefs.DataService
         /// </summary>
         [DataMember]
         public Dictionary<int, ProcessSimulationStepConfiguration> StepsConfigurations { get; set; }
+
+        /// <summary>
+        /// How long an instance may stay open before the metrics count it as not completed; null
+        /// counts none.
+        /// </summary>
+        [DataMember]
+        public DateTimeDuration NotComplitedInterval { get; set; }
     }
 }

@@ -37,6 +37,12 @@ namespace WcfDataService.Code.ProcessSimulation
         public ETimeInterval MetricBreakdown { get; set; }
 
         /// <summary>
+        /// How long an instance may stay open before the metrics count it as not completed; null
+        /// counts none.
+        /// </summary>
+        public DateTimeDuration NotComplitedInterval { get; set; }
+
+        /// <summary>
         /// Manual adjustments by step number.
         /// </summary>
         public Dictionary<int, ProcessSimulationStepConfiguration> StepAdjustments { get; set; }
@@ -58,8 +64,8 @@ namespace WcfDataService.Code.ProcessSimulation
             sb.AppendFormat("SimulationInterval = {0}", SimulationInterval).AppendLine();
             sb.AppendFormat("CurrentInterval = {0}", CurrentInterval).AppendLine();
             sb.AppendFormat("HistoryMetricInterval = {0}", HistoryMetricInterval).AppendLine();
-            sb.AppendFormat("ApplyTolerance = {0}, EventStepSeconds = {1}, MetricBreakdown = {2}, Simulate = {3}",
-                ApplyTolerance, EventStepSeconds, MetricBreakdown, Simulate).AppendLine();
+            sb.AppendFormat("ApplyTolerance = {0}, EventStepSeconds = {1}, MetricBreakdown = {2}, NotComplitedInterval = {3}, Simulate = {4}",
+                ApplyTolerance, EventStepSeconds, MetricBreakdown, NotComplitedInterval, Simulate).AppendLine();
             if (StepAdjustments != null)
             {
                 foreach (var pair in StepAdjustments.OrderBy(item => item.Key))

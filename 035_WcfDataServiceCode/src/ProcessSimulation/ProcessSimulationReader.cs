@@ -1,9 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.TypeUtils;
+using IxbeDor.Insight.DatabaseManager;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs;
+using IxbeDor.Insight.DataDefs.DataService.Process;
+using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataProcessing.Processes;
 
@@ -35,6 +41,8 @@ namespace WcfDataService.Code.ProcessSimulation
             if (Instances == null)
             {
                 var instanceParameters = new ProcessReaderParameters(parameters, itemKind: ProcessItemKind.InstancesWithSteps);
+                // Properties are read only when asked for; these are the ones read here.
+                instanceParameters.Properties.Append(ProcessMetadata.Step.Key, ProcessMetadata.Created.Key, ProcessMetadata.Changed.Key, ProcessMetadata.IsFinished.Key);
                 Instances = new ProcessReader(Project, Log).GetInstancesWithSteps(instanceParameters).ToList();
             }
             return Instances;
@@ -157,6 +165,85 @@ namespace WcfDataService.Code.ProcessSimulation
                     });
                 })
                 .ToList();
+        }
+
+        /// <summary>
+        /// The process's instance counts by MetricBreakdown interval: over HistoryMetricInterval from the
+        /// process's instances and, when a save result is given, over SimulationInterval from the saved
+        /// simulated instances (read on the given connection, where temporary tables live).
+        /// </summary>
+        public List<ProcessSimulationMetricItem> ReadSimulationMetrics(ProcessReaderParameters parameters, ProcessSimulationParameters simulationParameters,
+            ProcessSimulationSaveResult saveResult = null, IDbConnection connection = null)
+        {
+            var history = GetInstances(parameters)
+                .Where(item => item.Created.HasValue)
+                .Select(item => Tuple.Create(item.Created.Value,
+                    item.IsFinished.HasValue && item.IsFinished.Value && item.Changed.HasValue ? item.Changed.Value : (DateTime?)null))
+                .ToList();
+
+            var result = GetMetricItems(history, simulationParameters.HistoryMetricInterval, false, parameters, simulationParameters);
+            if (saveResult != null)
+                result.AddRange(GetMetricItems(ReadSavedInstances(parameters, saveResult, connection), simulationParameters.SimulationInterval, true,
+                    parameters, simulationParameters));
+            return result;
+        }
+
+        /// <summary>
+        /// One item per breakdown interval of the given interval; instances are (created, finished or null).
+        /// </summary>
+        private static List<ProcessSimulationMetricItem> GetMetricItems(List<Tuple<DateTime, DateTime?>> instances, DateTimeInterval interval, bool isSimulated,
+            ProcessReaderParameters parameters, ProcessSimulationParameters simulationParameters)
+        {
+            var result = new List<ProcessSimulationMetricItem>();
+            var notCompletedInterval = simulationParameters.NotComplitedInterval;
+            for (var start = interval.From.IntervalStart(simulationParameters.MetricBreakdown, parameters.Calendar); start < interval.To; )
+            {
+                var end = start.AddInterval(simulationParameters.MetricBreakdown);
+                var inProgress = instances.Where(item => item.Item1 < end && (item.Item2 == null || item.Item2.Value >= end)).ToList();
+                result.Add(new ProcessSimulationMetricItem
+                {
+                    Time = start,
+                    IsSimulated = isSimulated,
+                    Started = instances.Count(item => item.Item1 >= start && item.Item1 < end),
+                    Finished = instances.Count(item => item.Item2 != null && item.Item2.Value >= start && item.Item2.Value < end),
+                    InProgress = inProgress.Count,
+                    NotCompleted = notCompletedInterval.IsNullOrEmpty() ? 0 : inProgress.Count(item => item.Item1 + notCompletedInterval <= end)
+                });
+                start = end;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// (created, finished or null) of every instance in the saved simulation's process table.
+        /// </summary>
+        private List<Tuple<DateTime, DateTime?>> ReadSavedInstances(ProcessReaderParameters parameters, ProcessSimulationSaveResult saveResult, IDbConnection connection)
+        {
+            if (connection == null)
+                throw new ArgumentNullException(nameof(connection));
+
+            var information = parameters.SourceId.DeployInformation();
+            var metadata = MetadataService.GetProcess(Project.Processes[parameters.ObjectId]);
+            // Local temporary tables on SQL Server carry the # prefix, as the saver created them.
+            var table = saveResult.IsTemporary && information.DatabaseType == EDatabaseType.MS_SQL_Server
+                ? SqlLayerConstants.MsSqlLocalTempTablePrefix + saveResult.ProcessTableName
+                : saveResult.ProcessTableName;
+            var sql = string.Format("SELECT {0}, {1}, {2} FROM {3}", ConnectionManager.QuoteParam(metadata.Created.DbName, information),
+                ConnectionManager.QuoteParam(metadata.Changed.DbName, information), ConnectionManager.QuoteParam(metadata.IsFinished.DbName, information),
+                ConnectionManager.QuoteParam(table, information));
+
+            var result = new List<Tuple<DateTime, DateTime?>>();
+            using (var reader = SQLQueryExecutor.DirectExecuteReader(information, sql, connection, null))
+            {
+                while (reader.Read())
+                {
+                    if (reader.IsDBNull(0))
+                        continue;
+                    var finished = !reader.IsDBNull(2) && Convert.ToBoolean(reader.GetValue(2)) && !reader.IsDBNull(1);
+                    result.Add(Tuple.Create(Convert.ToDateTime(reader.GetValue(0)), finished ? Convert.ToDateTime(reader.GetValue(1)) : (DateTime?)null));
+                }
+            }
+            return result;
         }
 
         /// <summary>
