@@ -401,6 +401,8 @@ namespace IxbeDor.Insight.DataProcessing
             builder.AddEquality(item => item.TimeInterval);
             builder.AddEquality(item => item.IntervalMatching);
             builder.AddEquality(item => item.CollapsePaths);
+            builder.AddEquality(item => item.ActualStepFilter);
+            Comparers.AddEqualityOrdered<ProcessReaderParameters, DateTimeDuration>(builder, item => item.Thresholds);
             builder.AddEquality(item => item.SortOptions, CreateSortOptions<DrillDownKey>());
             // Excluded steps are matched regardless of order. The steps pattern on the next line
             // is matched in order, because there the sequence matters.

@@ -13,7 +13,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
     /// <summary>
     /// Class for reading Process data.
     /// </summary>
-    public sealed class ProcessReader
+    public sealed partial class ProcessReader
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="ProcessReader"/> class.

@@ -12,7 +12,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 {
 	[Serializable]
 	[DataContract(Namespace = "urn:ixbedor:insight:data-processing")]
-	public sealed class ProcessReaderParameters :
+	public sealed partial class ProcessReaderParameters :
 		IQueryParameters
 	{
 		#region Members
@@ -43,7 +43,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 		/// Simple per process metadata or instance metadata.
 		/// </remarks>
 		[DataMember]
-		public ProcessItemKind ItemKind { get; private set; }
+		public ProcessItemKind ItemKind { get; internal set; }
 
 		[DataMember(EmitDefaultValue = false)]
 		public CalendarOptions Calendar { get; private set; }
@@ -239,6 +239,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 
 			this.UserFilters                    = new UserFilterValues();
 			this.ParameterValues = new ItemDictionary<Guid, object>();
+			this.Thresholds                     = new ItemCollection<IxbeDor.Insight.Common.TypeUtils.DateTimeDuration>();
 		}
 
 		/// <remarks>
@@ -280,6 +281,8 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			this.TimeInterval                   = other.TimeInterval;
 			this.IntervalMatching               = other.IntervalMatching;
 			this.CollapsePaths                  = other.CollapsePaths;
+			this.ActualStepFilter               = other.ActualStepFilter;
+			this.Thresholds                     = other.Thresholds.Clone(item => item?.Clone());
 
 			this.SortOptions                    = other.SortOptions.Clone();
 			this.ExcludeStepsFilter             = other.ExcludeStepsFilter.Clone();
@@ -445,6 +448,8 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 				.Value(nameof(this.IntervalMatching), this.IntervalMatching)
 				.Value(nameof(this.Paging), this.Paging)
 				.Value(nameof(this.CollapsePaths), this.CollapsePaths)
+				.Value(nameof(this.ActualStepFilter), this.ActualStepFilter)
+				.Collection(nameof(this.Thresholds), this.Thresholds)
 				.Dictionary(nameof(this.Bottlenecks), this.Bottlenecks, null, item => item.ToLogString())
 				.Collection(nameof(this.TransitionColorConditions), this.TransitionColorConditions)
 				.Value(nameof(this.MetricByProcessChart), this.MetricByProcessChart)
@@ -583,6 +588,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			// TransitionColorConditions would leave it null. This restores an empty collection.
 			// The other collections and the ProcessFilterValues initializer are not restored here.
 			if (this.TransitionColorConditions == null) this.TransitionColorConditions = new ItemCollection<TransitionColorCondition>();
+			if (this.Thresholds == null) this.Thresholds = new ItemCollection<IxbeDor.Insight.Common.TypeUtils.DateTimeDuration>();
 		}
 	}
 }

@@ -132,6 +132,12 @@ namespace IxbeDor.Insight.DataDefs.Components
         [DataMember]
         public string EmptyDimensionName { get; set; }
 
+        /// <summary>
+        /// The age ranges of a process aging chart.
+        /// </summary>
+        [DataMember]
+        public Process.ProcessAgingRanges ProcessAgingRanges { get; set; }
+
         [DataMember]
         public bool HideDataUntilSpecialDimensionSet { get; set; }
 
