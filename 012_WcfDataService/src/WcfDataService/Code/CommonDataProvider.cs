@@ -218,6 +218,15 @@ namespace WcfDataService.Code
                 data => data?.CalculationStatistics);
         }
 
+        internal ComponentData GetProcessAgingChartData(ComponentToken token, ProcessConfiguration configuration)
+        {
+            FillProcessConfigurationReferences(token, configuration);
+            return GetDataCore(token, configuration.ComponentId, "process aging chart data",
+                (sessionDocuments, project) => GetProcessAgingChartData(sessionDocuments, project, configuration),
+                configuration.IsLoggingEnabled(),
+                data => data?.CalculationStatistics);
+        }
+
         internal ComponentData GetTimeDriverData(ComponentToken token, DataRequestConfiguration configuration)
         {
             return GetDataCore(token, configuration.ComponentId, "time driver data",
@@ -477,6 +486,20 @@ namespace WcfDataService.Code
             var data = WebServiceProvider.Instance.CommonDataProvider.ProcessProvider.CalculateProcessGrid(sessionDocuments, project, configuration, userProperties);
             testCaseCall.SetResponse(data);
             return data;
+        }
+
+        /// <summary>
+        /// No test case is recorded: TestCaseSource has no aging chart and a test run replays none.
+        /// </summary>
+        private static ComponentData GetProcessAgingChartData(SessionDocuments sessionDocuments,
+            Project project, ProcessConfiguration configuration, LoginDataMap userProperties = null)
+        {
+            if (configuration == null)
+            {
+                throw new ArgumentNullException(nameof(configuration));
+            }
+
+            return WebServiceProvider.Instance.CommonDataProvider.ProcessProvider.GetAgingChartData(sessionDocuments, project, configuration, userProperties);
         }
 
         private static MapData GetMapData(SessionDocuments sessionDocuments,

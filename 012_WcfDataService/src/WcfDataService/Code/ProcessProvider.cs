@@ -71,6 +71,33 @@ namespace WcfDataService.Code {
         }
 
         /// <summary>
+        /// Gets aging chart data.
+        /// </summary>
+        /// <param name="sessionDocuments">
+        /// The session documents.
+        /// </param>
+        /// <param name="project">
+        /// The project.
+        /// </param>
+        /// <param name="configuration">
+        /// The configuration.
+        /// </param>
+        /// <param name="userProperties">
+        /// The user properties.
+        /// </param>
+        /// <returns>
+        /// <see cref="ComponentData"/>.
+        /// </returns>
+        public ComponentData GetAgingChartData(SessionDocuments sessionDocuments, Project project, ProcessConfiguration configuration, LoginDataMap userProperties = null) {
+            return Calculate(Services, sessionDocuments, project, userProperties, configuration,
+                             builder => GetAgingChartReaderParameters(builder, configuration),
+                             (builder, parameters) => GetAgingChartDataCore(builder, parameters, configuration),
+                             result => result != null ? ProcessResultFormatter.ToLogString(result, 100) : string.Empty,
+                             (result, log) => log.ApplyTo(result?.CalculationStatistics)
+                            );
+        }
+
+        /// <summary>
         /// Shared pipeline for all process components: build parameters, calculate through the
         /// cache, and fall back to a new T on empty or failing input; methodName labels the log
         /// scope with the public caller's name.
@@ -297,6 +324,144 @@ namespace WcfDataService.Code {
                 data.PaintCells(configuration, builder.Project);
             }
             return data;
+        }
+
+        /// <summary>
+        /// The aging chart's parameters: the step aged and the age thresholds come from the
+        /// request and the definition's aging ranges. Null (an empty result without reading) when
+        /// the aging settings are not valid.
+        /// </summary>
+        private static ProcessReaderParameters GetAgingChartReaderParameters(ReaderParametersBuilder builder, ProcessConfiguration configuration) {
+            if (builder == null) {
+                throw new ArgumentNullException(nameof(builder));
+            }
+            if (configuration == null) {
+                throw new ArgumentNullException(nameof(configuration));
+            }
+
+            ProcessReaderParameters parameters = builder.GetProcessReaderParameters(configuration, requireSerieses: false);
+            ProcessReader.ModifyParameters(parameters);
+            parameters.Attributes.Append(ProcessMetadata.PreviousTime.Key);
+            parameters.Properties.Append(ProcessMetadata.Changed.Key);
+            parameters.ActualStepFilter = configuration.AgingStepIndex;
+            parameters.Thresholds.Add(configuration.ComponentDefinition.ProcessAgingRanges?.Ranges.ConvertAll(item => item.Duration));
+
+            // Aging also requires valid aging settings. Otherwise an empty result is returned
+            // without reading.
+            if (!parameters.IsValidAgingChart()) {
+                return null;
+            }
+
+            // Default order is oldest change first when the request gives no sort.
+            if (!parameters.SortOptions.Any()) {
+                parameters.SortOptions.Add(new DrillDownKey(ProcessMetadata.Changed.Key), SortOptions.Ascending);
+            }
+            return parameters;
+        }
+
+        /// <summary>
+        /// Used to provide data for aging chart.
+        /// </summary>
+        /// <param name="builder">The builder.</param>
+        /// <param name="parameters">The aging chart's parameters.</param>
+        /// <param name="configuration">The request configuration.</param>
+        /// <returns>The aging chart data.</returns>
+        private ComponentData GetAgingChartDataCore(ReaderParametersBuilder builder, ProcessReaderParameters parameters, ProcessConfiguration configuration)
+        {
+            if (builder == null)
+            {
+                throw new ArgumentNullException("builder");
+            }
+
+            if (configuration == null)
+            {
+                throw new ArgumentNullException("configuration");
+            }
+
+            ProcessReader reader = new ProcessReader(builder.Project, builder.Log);
+            var items = reader.GetAgingItems(parameters);
+
+            // Exactly one time drill-down must be present. Single throws if there is none or more
+            // than one.
+            var timeDrillDown = parameters.DrillDowns.Single(item => item.Key.IsTimed);
+            var interval = parameters.TimeInterval.ToInterval();
+            // A bucket runs from its start date for one Frequency unit and is clipped to the
+            // requested interval at both ends. This keeps the first and last buckets from reaching
+            // outside it.
+            Func<DateTime, CommonTypeUtils.DateTimeInterval> makeInterval = date =>
+                {
+                    var from = Comparers.Max(date, interval.From);
+                    var f = CommonTypeUtils.TimeIntervalUtils.AddInterval(date, timeDrillDown.Key.Frequency, 1);
+                    var to = Comparers.Min(f, interval.To);
+                    return new CommonTypeUtils.DateTimeInterval(from, to);
+                };
+
+            var rows = from item in items
+                       group item by item.DateTime into @group
+                       let rowInterval = makeInterval(@group.Key)
+                       select new
+                       {
+                           @group,
+                           interval = rowInterval,
+                       };
+
+            var rows_ = from row in rows
+                        select
+                            new RowData
+                                {
+                                    ScopeCells =
+                                        {
+                                            new CellData
+                                                {
+                                                    RawResult = row.interval,
+                                                },
+                                        },
+                                    Cells = (from modifier in Enumerable.Range(0, parameters.Thresholds.Count + 1)
+                                            join item in row.@group on (int?)modifier equals item.Segment into thresholds
+                                            from item in thresholds.DefaultIfEmpty()
+                                            let pair = new { thresholds, item }
+                                            let result = new { pair, value = pair.item != null ? pair.item.Value : 0 }
+                                            select 
+                                                new CellData
+                                                    {
+                                                        RawResult = result.value,
+                                                        Interval = row.interval,
+                                                    }).ToList()
+                                };
+
+            var rows__ = LogResult(() => rows_.ToList(), builder.Log, "Calculate DataRows");
+            
+            var data = new ComponentData
+                {
+                    DataRows = rows__,
+                    TimeInterval = interval,
+                    LastAvailableDate = interval.To,
+                    TotalAmount = -1,
+                };
+
+            using (builder.Log.StartStopwatch("FormatData"))
+            {
+                data.FormatData(configuration, builder.SessionDocuments, builder.Project, parameters, new TimeDataProvider());
+            }
+
+            return data;
+        }
+
+        private static TResult LogResult<TResult>(Func<TResult> method, LogWriter log, string prolog, params object[] args)
+        {
+            if (method == null)
+            {
+                throw new ArgumentNullException("method");
+            }
+
+            TResult result;
+
+            using (log.StartStopwatch(prolog, args))
+            {
+                result = method();
+            }
+
+            return result;
         }
     }
 }
