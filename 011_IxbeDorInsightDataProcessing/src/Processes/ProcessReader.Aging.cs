@@ -81,10 +81,14 @@ namespace IxbeDor.Insight.DataProcessing.Processes
             var to = Comparers.Min(interval.Right ?? now, now);
 
             var result = new List<ProcessAgingItem>();
-            for (var start = from.IntervalStart(frequency, parameters.Calendar); start < to; start = start.AddInterval(frequency, 1))
+            for (DateTime start = from.IntervalStart(frequency, parameters.Calendar), next; start < to; start = next)
             {
+                next = start.AddInterval(frequency, 1);
+                if (next <= start)
+                    throw new ArgumentException($"The time drill-down's frequency {frequency} gives no buckets.", nameof(parameters));
+
                 // The state at the bucket's end; the interval and now cut it.
-                var end = Comparers.Min(start.AddInterval(frequency, 1), to);
+                var end = Comparers.Min(next, to);
                 var counts = new int[thresholds.Count + 1];
 
                 foreach (var instance in instances)
