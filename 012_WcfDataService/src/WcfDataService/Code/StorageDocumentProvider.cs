@@ -146,7 +146,9 @@ namespace WcfDataService.Code
             string oldName = originalDocument.Name;
             originalDocument.Name = document.Name;
             // Archetype
+#if DOCUMENT_RENAME_HOOK // no IDocumentBuilder has a rename hook
             DirectDocumentStorage.GetDocumentBuilder(DocumentHandler.GetAccessInfo(originalDocument.GetType())).ProcessAfterRename(originalDocument, oldName, _storage, currentUser);
+#endif
             // The descriptor passed in is what gets saved, with its new name. The loaded object is
             // used only by the rename handler.
             _storage.SaveDocument(document, currentUser);

@@ -1249,9 +1249,8 @@ namespace WcfDataService.Code.ImportExport
                 NameGenerator = di,
               };
 
-              var dr = ServiceProvider.DocumentProvider.CheckDocumentBeforeSave(token, savedDocument, checkParameters, false, project,
-                DBNameGenerator);
-              ServiceProvider.DocumentProvider.UpdateTablesAndSave(token, dr.Updates, savedDocument, false, project, false);
+              var dr = project.CheckDocumentBeforeSave(savedDocument, checkParameters);
+              IxbeDor.Insight.DataDefs.EngineStorageSchema.TableUpdaterUtil.UpdateTablesAndSave(project, dr.Updates, savedDocument, ci, session.User);
             }
             else
             {

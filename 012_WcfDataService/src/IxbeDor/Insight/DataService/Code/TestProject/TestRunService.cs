@@ -175,11 +175,11 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
                     : Sequence.EmptyReadOnlyList<Guid>();
 
             IReadOnlyCollection<TestRunView> testRuns = TestProjectDataAccess.GetTestRuns(
-                project, testRunSessionId, parameters.TestCasesEMailOptions, testCaseIdsFilter, isIncludeTotalCounters: true, log: log);
+                project, testRunSessionId, parameters.TestCasesEMailOptions, testCaseIdsFilter, includeTestCases: true, log: log);
 
-            // Показываем записи об обращениях, исключенные из схемы тест-кейса
+            // The expected session's runs of the same test cases: the e-mail compares with them.
             IReadOnlyCollection<TestRunView> testRunsExcluded = TestProjectDataAccess.GetTestRuns(
-                project, testRunSessionId, parameters.TestCasesEMailOptions, testCaseIdsFilter, isIncludeTotalCounters: true, isExcludedFromScheme: true, log: log);
+                project, testRunSessionId, parameters.TestCasesEMailOptions, testCaseIdsFilter, includeTestCases: true, isExpectedSession: true, log: log);
 
             // First throws if no settings object is stored.
             EMailNotificationsSettings settings = services.GetRequiredService<InsightServiceProvider>()
@@ -484,11 +484,13 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 
         #region Cached result deserialization
 
+#if XML_SERIALIZATION_TYPES // ReflectionUtils is in no part, and nothing reads ResponseTypes
         /// <summary>
         /// Built once per process and shared by every instance.
         /// </summary>
         private static IReadOnlyDictionary<TestCaseSource, Type> ResponseTypes { get; } =
             ReflectionUtils.DecodeXmlSerializationTypes();
+#endif
 
         /// <summary>
         /// Lazy inside the concurrent dictionary keeps racing threads from each building an
