@@ -1,6 +1,7 @@
 namespace IxbeDor.Insight.Storage
 {
     using System;
+    using System.Collections.Generic;
     using System.Data;
     using System.IO;
     using System.Text;
@@ -73,6 +74,50 @@ namespace IxbeDor.Insight.Storage
             {
                 _logger.Error("Cannot write log item.", ex);
             }
+        }
+
+        /// <summary>
+        /// The ServerLog entries the filter selects (all with a null filter), oldest first.
+        /// </summary>
+        public static List<LogItem> ReadLog(LogItemsFilter filter, ConnectionInformation information)
+        {
+            // Column order fixes the reader indexes below.
+            var select = new Select("ServerLog", "Pid", "Date", "Level", "ShortDescription", "Description", "InformationType", "Information");
+            var conditions = new List<ISQLOperand[]>();
+            if (filter != null && filter.Pid != null)
+                conditions.Add(new ISQLOperand[] { new SQLColumn(select.From, "Pid"), SQLOperator.Equal, new SQLParameter(DbType.Guid, filter.Pid.Value) });
+            if (filter != null && filter.From != null)
+                conditions.Add(new ISQLOperand[] { new SQLColumn(select.From, "Date"), SQLOperator.GreaterOrEqual, new SQLParameter(DbType.DateTime, filter.From.Value) });
+            if (filter != null && filter.To != null)
+                conditions.Add(new ISQLOperand[] { new SQLColumn(select.From, "Date"), SQLOperator.LessOrEqual, new SQLParameter(DbType.DateTime, filter.To.Value) });
+            foreach (var condition in conditions)
+            {
+                if (select.Where.Items.Count > 0)
+                    select.Where.AddOperands(SQLOperator.And);
+                select.Where.AddOperands(condition);
+            }
+            select.AddOrderByColumn("Id");
+
+            var items = new List<LogItem>();
+            using (ReaderWrapper reader = SQLQueryExecutor.ExecuteReader(information, select))
+            {
+                IDataReader dataReader = reader.DataReader;
+                while (dataReader.Read())
+                {
+                    // Level and InformationType are stored as text (the enum name) and parsed back.
+                    items.Add(new LogItem
+                    {
+                        Pid = dataReader.IsDBNull(0) ? Guid.Empty : new Guid(dataReader.GetValue(0).ToString()),
+                        Time = dataReader.GetDateTime(1),
+                        Level = (EMessageLevel)Enum.Parse(typeof(EMessageLevel), dataReader.GetValue(2).ToString()),
+                        ShortDescription = dataReader.IsDBNull(3) ? null : dataReader.GetString(3),
+                        Description = dataReader.IsDBNull(4) ? null : dataReader.GetString(4),
+                        AdditionInformationType = dataReader.IsDBNull(5) ? EAdditionInfoType.None : (EAdditionInfoType)Enum.Parse(typeof(EAdditionInfoType), dataReader.GetValue(5).ToString()),
+                        AdditionInformation = dataReader.IsDBNull(6) ? null : dataReader.GetString(6)
+                    });
+                }
+            }
+            return items;
         }
 
         /// <summary>
