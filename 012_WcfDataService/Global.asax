@@ -7,5 +7,11 @@
         log4net.Config.XmlConfigurator.Configure();
         IxbeDor.Insight.Common.GlobalServiceProvider.RegisterService<IxbeDor.Insight.Common.ISettingsManager>(
             new IxbeDor.Insight.Common.FileConfigurationSettingsManager());
+        // Files (data sources, file processor, exports) under Insight.DataService.FileRootDirectory.
+        IxbeDor.Insight.Common.GlobalServiceProvider.RegisterService<IxbeDor.Insight.DataDefs.FileStorage.IFileStorageProvider>(
+            new IxbeDor.Insight.DataDefs.FileStorage.LocalFileStorageProvider());
+        // The server logs (LogProvider) are log4net's files.
+        IxbeDor.Insight.Common.GlobalServiceProvider.RegisterService<IxbeDor.Insight.DataService.Code.ILogStorage>(
+            new IxbeDor.Insight.DataService.Code.FileLogStorage());
     }
 </script>

@@ -30,8 +30,8 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         /// </summary>
         Year,
 
-        // Names the service (012/035) reads
-        NoPolicy,
-        None
+        // Names the service (012/035) reads for Never (no restriction)
+        NoPolicy = Never,
+        None = Never
     }
 }

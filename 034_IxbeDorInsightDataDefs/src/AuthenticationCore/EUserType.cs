@@ -16,8 +16,8 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         Internal,
 
         /// <summary>
-        /// Administrator
+        /// Administrator: hashed as Internal (CryptoManager.GetHash type 1; the updater stores it beside a type-1 hash)
         /// </summary>
-        Admin
+        Admin = 1
     }
 }

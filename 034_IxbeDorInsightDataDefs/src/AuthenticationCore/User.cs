@@ -32,8 +32,8 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 
         private List<ProjectDefinition> _projects = new List<ProjectDefinition>();
         private List<Guid> _memberOf = new List<Guid>();
-        private Dictionary<string, int> _accessRights = new Dictionary<string, int>();
-        private Dictionary<string, string> _parameters = new Dictionary<string, string>();
+        private SerializableDictionary<string, int> _accessRights = new SerializableDictionary<string, int>();
+        private SerializableDictionary<string, string> _parameters = new SerializableDictionary<string, string>();
 
         /// <summary>
         /// The user's id (login id as the authentication source gives it).
@@ -41,11 +41,31 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         [DataMember]
         public string ID { get; set; }
 
+        /// <summary>
+        /// The DisplayName login parameter (the user builders fill Parameters, not this).
+        /// </summary>
         [DataMember]
-        public string Name { get; set; }
+        public string Name
+        {
+            get { return GetParameter(SerializableParameter.DisplayName); }
+            set { _parameters[SerializableParameter.DisplayName.ToString()] = value; }
+        }
 
+        /// <summary>
+        /// The Login login parameter.
+        /// </summary>
         [DataMember]
-        public string Login { get; set; }
+        public string Login
+        {
+            get { return GetParameter(SerializableParameter.Login); }
+            set { _parameters[SerializableParameter.Login.ToString()] = value; }
+        }
+
+        private string GetParameter(SerializableParameter parameter)
+        {
+            string value;
+            return _parameters.TryGetValue(parameter.ToString(), out value) ? value : null;
+        }
 
         [DataMember]
         public string Password { get; set; }
@@ -96,23 +116,23 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 
         /// <summary>
         /// Merged access of the user's roles (a Role.RoleAccessRight value) by project, view or
-        /// document id, or by feature name.
+        /// document id, or by feature name. Serializable: sessions are stored as XML (SessionHelper).
         /// </summary>
         [DataMember]
-        public Dictionary<string, int> AccessRights
+        public SerializableDictionary<string, int> AccessRights
         {
             get { return _accessRights; }
-            set { _accessRights = value ?? new Dictionary<string, int>(); }
+            set { _accessRights = value ?? new SerializableDictionary<string, int>(); }
         }
 
         /// <summary>
         /// Login parameters (SerializableParameter names and others the source gives).
         /// </summary>
         [DataMember]
-        public Dictionary<string, string> Parameters
+        public SerializableDictionary<string, string> Parameters
         {
             get { return _parameters; }
-            set { _parameters = value ?? new Dictionary<string, string>(); }
+            set { _parameters = value ?? new SerializableDictionary<string, string>(); }
         }
 
         /// <summary>
@@ -122,13 +142,13 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         public LoginDataMap UserProperties { get; set; }
 
         [DataMember]
-        public DefaultViewPath DefaultForPC { get; set; }
+        public DefaultViewPath DefaultForPC { get; set; } = new DefaultViewPath();
 
         [DataMember]
-        public DefaultViewPath DefaultForPhone { get; set; }
+        public DefaultViewPath DefaultForPhone { get; set; } = new DefaultViewPath();
 
         [DataMember]
-        public DefaultViewPath DefaultForPad { get; set; }
+        public DefaultViewPath DefaultForPad { get; set; } = new DefaultViewPath();
 
         [DataMember]
         public Guid DashboardThemeId { get; set; }

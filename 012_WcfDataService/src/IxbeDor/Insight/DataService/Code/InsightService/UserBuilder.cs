@@ -265,7 +265,7 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
 			}
 
 			bool isLicenseExpired;
-			if (ApplicationType == EApplicationType.Administration)
+			if (ApplicationType == EApplicationType.Admin)
 			{
 				isLicenseExpired = !ServiceProvider.IsLicenseVerified(user) || ServiceProvider.IsLicenseExpired(user);
 			}
