@@ -2,7 +2,8 @@
 # Starts the data service here, as it is served in production: its site folder WcfDataService (built
 # by dotnet build, copied to $RUN/site) in fastcgi-mono-server4 behind nginx on
 # http://127.0.0.1:8012/WcfDataService/ (DataService.svc, HtmlDataService.svc, MetricsMartDataService.svc,
-# InsightApi.svc, DataServiceExt.svc, Authentication.svc); admin database "wcfdataservice" on MariaDB
+# InsightApi.svc, DataServiceExt.svc, Authentication.svc) and the stand-in activation service (stubs/ActivationService,
+# refuses every request) at /ActivationService/ActivationService.svc; admin database "wcfdataservice" on MariaDB
 # 127.0.0.1, user insight. Administrator's password on a new database: $1 (default "password").
 # The installer's step (017 InstallProgress) is done here once: a missing admin database is created
 # from 007's script (ConnectionManager.CreateInsightDBFromScript); the service itself brings it to the
@@ -14,7 +15,9 @@ RUN=${RUN:-/tmp/wcfdataservice}
 DB=${DB:-wcfdataservice}
 bash .ci/start-db
 dotnet build 012_WcfDataService/WcfDataService.csproj | grep -E " error |Build succeeded"
+dotnet build stubs/ActivationService/ActivationService.csproj | grep -E " error |Build succeeded"
 rm -rf "$RUN" && mkdir -p "$RUN/files" && cp -r 012_WcfDataService/bin/Debug/site "$RUN/site"
+cp -r stubs/ActivationService/bin/Debug/site "$RUN/activation"
 sed -i -e "s|Database=wcfdataservice;|Database=$DB;|" -e "s|/tmp/wcfdataservice/files|$RUN/files|g" \
        -e "s|key=\"Insight.Password\" value=\"\"|key=\"Insight.Password\" value=\"${1:-password}\"|" "$RUN/site/Web.config"
 if [ -z "$(mysql --protocol=socket -uroot -N -e "SHOW DATABASES LIKE '$DB'")" ]; then
@@ -40,10 +43,17 @@ http {
       fastcgi_param PATH_INFO "";
       fastcgi_pass 127.0.0.1:9012;
     }
+    location /ActivationService/ {
+      alias $RUN/activation/;
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param SCRIPT_FILENAME \$request_filename;
+      fastcgi_param PATH_INFO "";
+      fastcgi_pass 127.0.0.1:9012;
+    }
   }
 }
 CONF
-MONO_IOMAP=all nohup fastcgi-mono-server4 --applications=/WcfDataService:"$RUN/site" --socket=tcp:127.0.0.1:9012 > "$RUN/fastcgi.log" 2>&1 &
+MONO_IOMAP=all nohup fastcgi-mono-server4 --applications=/WcfDataService:"$RUN/site",/ActivationService:"$RUN/activation" --socket=tcp:127.0.0.1:9012 > "$RUN/fastcgi.log" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"
 nginx -p "$RUN/" -c nginx.conf -e error.log
 echo "http://127.0.0.1:8012/WcfDataService/DataService.svc (and HtmlDataService.svc, Authentication.svc, …; log: $RUN/site/App_Data/Logs/dataservice.log)"
