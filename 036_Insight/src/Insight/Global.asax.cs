@@ -91,6 +91,10 @@ namespace Insight
     {
         void Application_Start(object sender, EventArgs e)
         {
+            // As the five sites' Global: log4net, and settings from the file configuration off Azure.
+            log4net.Config.XmlConfigurator.Configure();
+            IxbeDor.Insight.Common.GlobalServiceProvider.RegisterService(!ServiceUrl.RoleEnvironmentIsAvailable
+                ? new IxbeDor.Insight.Common.FileConfigurationSettingsManager() : (IxbeDor.Insight.Common.ISettingsManager)new AzureSettingsManager());
         }
 
         void Application_End(object sender, EventArgs e)
