@@ -6,9 +6,14 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Insight.Tests.CaptureService;
+using Insight.Tests.DataService;
+using IxbeDor.Insight.DataDefs;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.Storage.Repository;
 using Xunit;
 
 namespace Insight.Tests.Sites
@@ -16,9 +21,24 @@ namespace Insight.Tests.Sites
     /// <summary>
     /// The Insight portal (036) served from its built site folder (nginx + fastcgi-mono-server4).
     /// </summary>
-    public class PortalTests : IDisposable
+    public class PortalTests : IClassFixture<DataServiceSite>, IDisposable
     {
+        /// <summary>
+        /// Null once the data service answers on main: its classes in 012's build (issue 9) and the Admin login with no
+        /// licence let in with User.IsLicenseExpired (012 UserBuilder.CheckLicenses reads EApplicationType.Administration
+        /// for Admin). Passed against a scratch build with both.
+        /// </summary>
+        private const string Pending = "the data service's login is not in 012's build yet (issue 9)";
+
+        /// <summary>
+        /// The service gives its fonts (GetAllObjects) only under a verified licence, and none can be made here.
+        /// </summary>
+        private const string NoLicence = "fonts are given only under an installed licence";
+
         private readonly string _site = Path.Combine(Path.GetTempPath(), "portal-" + Guid.NewGuid().ToString("N"));
+        private readonly DataServiceSite _service;
+
+        public PortalTests(DataServiceSite service) => _service = service;
 
         public void Dispose()
         {
@@ -36,7 +56,7 @@ namespace Insight.Tests.Sites
         }
 
         /// <summary>The built portal, its HTML data service address set to htmlServiceUrl.</summary>
-        private WebSite Serve(string htmlServiceUrl)
+        private WebSite Serve(string htmlServiceUrl, string dataServiceUrl = null)
         {
             var configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Name;
             var built = Path.Combine(ListenerTests.Root, "036_Insight/src/Insight/bin", configuration, "site");
@@ -48,9 +68,39 @@ namespace Insight.Tests.Sites
             var config = XDocument.Load(Path.Combine(_site, "Web.config"));
             config.Root.Element("appSettings").Elements("add").Single(e => (string)e.Attribute("key") == "HtmlServiceUrl")
                 .SetAttributeValue("value", htmlServiceUrl);
+            config.Root.Element("appSettings").Elements("add").Single(e => (string)e.Attribute("key") == "DataServiceUrl")
+                .SetAttributeValue("value", dataServiceUrl ?? htmlServiceUrl);
             config.Save(Path.Combine(_site, "Web.config"));
             // the code's paths are Windows paths ("Common\Resources")
             return new WebSite(_site, "/Insight", new Dictionary<string, string> { { "MONO_IOMAP", "all" } });
+        }
+
+        /// <summary>The portal on the started data service.</summary>
+        private WebSite ServeOnTheDataService() => Serve(_service.Site.Url + "HtmlDataService.svc", _service.Site.Url + "DataService.svc");
+
+        /// <summary>A GET, or a form POST when body is given, with the browser's cookies; redirects followed.</summary>
+        private static string Send(string url, CookieContainer cookies, string body = null)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(url);
+            request.CookieContainer = cookies;
+            if (body != null)
+            {
+                request.Method = "POST";
+                request.ContentType = "application/x-www-form-urlencoded";
+                using (var writer = new StreamWriter(request.GetRequestStream()))
+                    writer.Write(body);
+            }
+            using (var response = request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream()))
+                return response.ResponseUri.AbsolutePath + "\n" + reader.ReadToEnd();
+        }
+
+        /// <summary>Logs in through the login control as a browser does: its form's hidden fields, user name and password.</summary>
+        private static string LogIn(WebSite site, CookieContainer cookies, string password)
+        {
+            var fields = Regex.Matches(Send(site.Url + "Login.aspx", cookies), "name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\"").Cast<Match>()
+                .Select(field => field.Groups[1].Value + "=" + Uri.EscapeDataString(field.Groups[2].Value));
+            return Send(site.Url + "Login.aspx", cookies, string.Join("&", fields) + "&_userName=Administrator&_password=" + Uri.EscapeDataString(password));
         }
 
         [Fact]
@@ -113,6 +163,80 @@ namespace Insight.Tests.Sites
                 Assert.Contains("text/javascript", client.ResponseHeaders[HttpResponseHeader.ContentType]);
                 Assert.Contains("com.ixbedor.strings = {\n  \"pageNames\": {}", script.Replace("\r", ""));
                 Assert.Contains("\"DataLoadManager\": \"Data Load Manager\"", script);
+            }
+        }
+
+        [Fact(Skip = Pending)]
+        public void TheLoginControlRefusesAnEmptyPasswordAndLetsTheAdministratorIn()
+        {
+            using (var site = ServeOnTheDataService())
+            {
+                var cookies = new CookieContainer();
+
+                var refused = LogIn(site, cookies, "");
+                Assert.StartsWith("/Insight/Login.aspx\n", refused);
+                Assert.Contains("<div class=\"message\">Incorrect username/password combination.</div>", refused);
+
+                Assert.StartsWith("/Insight/Admin/Default.aspx\n", LogIn(site, cookies, DataServiceSite.Password));
+            }
+        }
+
+        [Fact(Skip = Pending)]
+        public void TheAdminPageShowsTheExpiredLicenceWhenNoLicenceIsInstalled()
+        {
+            using (var site = ServeOnTheDataService())
+            {
+                var cookies = new CookieContainer();
+                LogIn(site, cookies, DataServiceSite.Password);
+
+                // No licence here (a licence-server stand-in refuses): the administrator is let in to install one.
+                Assert.Contains("com.ixbedor.isLicenseExpired = true;", Send(site.Url + "Admin/Default.aspx", cookies));
+            }
+        }
+
+        [Fact(Skip = Pending)]
+        public void TheFontDataHandlerTellsAClientThatItsFontsAreCurrent()
+        {
+            var client = _service.Client();
+            var changed = client.LoadModelChangeTime(client.Login(EApplicationType.Admin, "Administrator", DataServiceSite.Password));
+            using (var site = ServeOnTheDataService())
+            {
+                var cookies = new CookieContainer();
+                LogIn(site, cookies, DataServiceSite.Password);
+
+                // The ETag is the service's model change time: the fonts are not loaded again.
+                var request = (HttpWebRequest)WebRequest.Create(site.Url + "FontDataHandler.ashx?fontFamily=Portal%20Sans&fontId=" + Guid.NewGuid());
+                request.CookieContainer = cookies;
+                request.Headers[HttpRequestHeader.IfNoneMatch] = changed.ToString();
+                var response = (HttpWebResponse)Assert.Throws<WebException>(() => request.GetResponse()).Response;
+                Assert.Equal(HttpStatusCode.NotModified, response.StatusCode);
+            }
+        }
+
+        [Fact(Skip = NoLicence)]
+        public void TheFontDataHandlerReturnsAFontOfTheAdminStorage()
+        {
+            // Stored as the service stores fonts (a FontFamily document of the admin storage), before the service starts.
+            var font = new CustomFont(Guid.NewGuid(), "Portal Sans Regular") { Data = new byte[] { 0x4F, 0x54, 0x54, 0x4F, 1, 2, 3 } };
+            using (var service = new DataServiceSite())
+            {
+                new DirectDocumentStorage(service.Admin).SaveDocument(new FontFamily { Id = Guid.NewGuid(), Name = "Portal Sans", Fonts = new[] { font } },
+                    new User { ID = Guid.NewGuid().ToString(), Name = "installer" });
+                using (var site = Serve(service.Site.Url + "HtmlDataService.svc", service.Site.Url + "DataService.svc"))
+                {
+                    var cookies = new CookieContainer();
+                    LogIn(site, cookies, DataServiceSite.Password);
+
+                    var request = (HttpWebRequest)WebRequest.Create(site.Url + "FontDataHandler.ashx?fontFamily=Portal%20Sans&fontId=" + font.Id);
+                    request.CookieContainer = cookies;
+                    using (var response = request.GetResponse())
+                    using (var data = new MemoryStream())
+                    {
+                        response.GetResponseStream().CopyTo(data);
+                        Assert.Equal("font/opentype", response.ContentType);
+                        Assert.Equal(font.Data, data.ToArray());
+                    }
+                }
             }
         }
     }
