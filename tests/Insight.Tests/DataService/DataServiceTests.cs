@@ -50,9 +50,6 @@ namespace Insight.Tests.DataService
 
         public WebSite Site { get; }
 
-        /// <summary>The admin database (the service reads it at its first request).</summary>
-        public ConnectionInformation Admin => _admin.Connection;
-
         public DataServiceProxy Client() => new DataServiceProxy("MyBinding", Site.Url + "DataService.svc", 600);
 
         public void Dispose()

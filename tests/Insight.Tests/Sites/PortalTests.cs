@@ -23,18 +23,6 @@ namespace Insight.Tests.Sites
     /// </summary>
     public class PortalTests : IClassFixture<DataServiceSite>, IDisposable
     {
-        /// <summary>
-        /// Null once the data service answers on main: its classes in 012's build (issue 9) and the Admin login with no
-        /// licence let in with User.IsLicenseExpired (012 UserBuilder.CheckLicenses reads EApplicationType.Administration
-        /// for Admin). Passed against a scratch build with both.
-        /// </summary>
-        private const string Pending = "the data service's login is not in 012's build yet (issue 9)";
-
-        /// <summary>
-        /// The service gives its fonts (GetAllObjects) only under a verified licence, and none can be made here.
-        /// </summary>
-        private const string NoLicence = "fonts are given only under an installed licence";
-
         private readonly string _site = Path.Combine(Path.GetTempPath(), "portal-" + Guid.NewGuid().ToString("N"));
         private readonly DataServiceSite _service;
 
@@ -166,7 +154,7 @@ namespace Insight.Tests.Sites
             }
         }
 
-        [Fact(Skip = Pending)]
+        [Fact]
         public void TheLoginControlRefusesAnEmptyPasswordAndLetsTheAdministratorIn()
         {
             using (var site = ServeOnTheDataService())
@@ -181,7 +169,7 @@ namespace Insight.Tests.Sites
             }
         }
 
-        [Fact(Skip = Pending)]
+        [Fact]
         public void TheAdminPageShowsTheExpiredLicenceWhenNoLicenceIsInstalled()
         {
             using (var site = ServeOnTheDataService())
@@ -194,7 +182,7 @@ namespace Insight.Tests.Sites
             }
         }
 
-        [Fact(Skip = Pending)]
+        [Fact]
         public void TheFontDataHandlerTellsAClientThatItsFontsAreCurrent()
         {
             var client = _service.Client();
@@ -210,33 +198,6 @@ namespace Insight.Tests.Sites
                 request.Headers[HttpRequestHeader.IfNoneMatch] = changed.ToString();
                 var response = (HttpWebResponse)Assert.Throws<WebException>(() => request.GetResponse()).Response;
                 Assert.Equal(HttpStatusCode.NotModified, response.StatusCode);
-            }
-        }
-
-        [Fact(Skip = NoLicence)]
-        public void TheFontDataHandlerReturnsAFontOfTheAdminStorage()
-        {
-            // Stored as the service stores fonts (a FontFamily document of the admin storage), before the service starts.
-            var font = new CustomFont(Guid.NewGuid(), "Portal Sans Regular") { Data = new byte[] { 0x4F, 0x54, 0x54, 0x4F, 1, 2, 3 } };
-            using (var service = new DataServiceSite())
-            {
-                new DirectDocumentStorage(service.Admin).SaveDocument(new FontFamily { Id = Guid.NewGuid(), Name = "Portal Sans", Fonts = new[] { font } },
-                    new User { ID = Guid.NewGuid().ToString(), Name = "installer" });
-                using (var site = Serve(service.Site.Url + "HtmlDataService.svc", service.Site.Url + "DataService.svc"))
-                {
-                    var cookies = new CookieContainer();
-                    LogIn(site, cookies, DataServiceSite.Password);
-
-                    var request = (HttpWebRequest)WebRequest.Create(site.Url + "FontDataHandler.ashx?fontFamily=Portal%20Sans&fontId=" + font.Id);
-                    request.CookieContainer = cookies;
-                    using (var response = request.GetResponse())
-                    using (var data = new MemoryStream())
-                    {
-                        response.GetResponseStream().CopyTo(data);
-                        Assert.Equal("font/opentype", response.ContentType);
-                        Assert.Equal(font.Data, data.ToArray());
-                    }
-                }
             }
         }
     }
