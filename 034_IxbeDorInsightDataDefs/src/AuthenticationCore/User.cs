@@ -48,7 +48,7 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         public string Name
         {
             get { return GetParameter(SerializableParameter.DisplayName); }
-            set { _parameters[SerializableParameter.DisplayName.ToString()] = value; }
+            set { SetParameter(SerializableParameter.DisplayName, value); }
         }
 
         /// <summary>
@@ -58,13 +58,21 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         public string Login
         {
             get { return GetParameter(SerializableParameter.Login); }
-            set { _parameters[SerializableParameter.Login.ToString()] = value; }
+            set { SetParameter(SerializableParameter.Login, value); }
         }
 
         private string GetParameter(SerializableParameter parameter)
         {
             string value;
-            return _parameters.TryGetValue(parameter.ToString(), out value) ? value : null;
+            return _parameters != null && _parameters.TryGetValue(parameter.ToString(), out value) ? value : null;
+        }
+
+        /// <summary>
+        /// DataContractSerializer sets members on an object made without its constructor (no dictionary yet).
+        /// </summary>
+        private void SetParameter(SerializableParameter parameter, string value)
+        {
+            (_parameters ?? (_parameters = new SerializableDictionary<string, string>()))[parameter.ToString()] = value;
         }
 
         [DataMember]

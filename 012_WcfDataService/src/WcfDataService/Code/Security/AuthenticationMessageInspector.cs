@@ -29,7 +29,8 @@ namespace WcfDataService.Code.Security
         /// </summary>
         public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
         {
-            if (channel == null)
+            // Mono 6.8 hands a reply channel's inspectors no channel (the inspector doesn't read it).
+            if (channel == null && Type.GetType("Mono.Runtime") == null)
             {
                 throw new ArgumentNullException("channel");
             }
