@@ -62,15 +62,6 @@ namespace Insight.Tests.DataService
 
     public class DataServiceTests : IClassFixture<DataServiceSite>
     {
-        private const string Licence = "GetAllObjects/SaveGlobalDocument need a verified licence (the licence stand-in refuses), " +
-            "and InsightObject declares no known types for SaveGlobalDocument yet";
-
-        /// <summary>
-        /// Mono 6.8's ServiceSecurityContext.Current is always null (and PrimaryIdentity an empty identity), so
-        /// AuthenticationOperationInvoker never sees the session AuthenticationProvider put on the request.
-        /// </summary>
-        private const string MonoSecurityContext = "Mono 6.8 has no ServiceSecurityContext.Current (MetricsMart's authorization)";
-
         /// <summary>
         /// The web login's application pair: without a licence (the licence service refuses) only the
         /// administration application logs in (UserBuilder.CheckLicenses); the others get the licence fault.
@@ -126,43 +117,6 @@ namespace Insight.Tests.DataService
                 Assert.Equal(HttpStatusCode.Unauthorized, anonymous.StatusCode);
                 Assert.Equal("InsightAuth application=\"WebService\", realm=\"Insight\"", anonymous.Headers["WWW-Authenticate"]);
             }
-        }
-
-        [Fact(Skip = MonoSecurityContext)]
-        public void MetricsMartRefusesAProjectTheUserLacks()
-        {
-            using (var web = new WebClient())
-            {
-                web.Headers[HttpRequestHeader.ContentType] = "application/json";
-                var answer = web.UploadString(_service.Site.Url + "Authentication.svc/Login", "[{\"key\":\"LOGIN\",\"value\":\"Administrator\"},{\"key\":\"PASSWORD\",\"value\":\"" + DataServiceSite.Password + "\"}," + Admin + "]");
-                web.Headers[HttpRequestHeader.Authorization] = System.Text.RegularExpressions.Regex.Match(answer, "InsightAuth auth=[0-9a-f-]{36}").Value;
-                var refused = Assert.Throws<WebException>(() => web.DownloadString(_service.Site.Url + "MetricsMartDataService.svc/NoSuchProject/Records/Orders"));
-                Assert.Contains("NoSuchProject", new StreamReader(refused.Response.GetResponseStream()).ReadToEnd());
-            }
-        }
-
-        [Fact(Skip = Licence)]
-        public void TheLogLevelTheAdministratorSavesIsTheDashboardSettings()
-        {
-            var client = _service.Client();
-            var session = client.Login(EApplicationType.Admin, "Administrator", DataServiceSite.Password);
-            client.SaveGlobalObject(session, new LogSettingsInfo(ELogLevel.Navigation, 0, DateTime.Now, DateTime.Now));
-
-            var settings = Assert.IsType<DashboardSettings>(Assert.Single(client.GetObjects(session, typeof(DashboardSettings), null)));
-            Assert.Equal(ELogLevel.Navigation, settings.LogLevel);
-        }
-
-        [Fact(Skip = Licence)]
-        public void ANamedUserTheAdministratorAddsCanLogIn()
-        {
-            var client = _service.Client();
-            var session = client.Login(EApplicationType.Admin, "Administrator", DataServiceSite.Password);
-            var id = Guid.NewGuid();
-            client.SaveGlobalObject(session, new InsightUser(id, "analyst", "Analyst", "analyst@127.0.0.1",
-                CryptoManager.GetHash("analyst-pw", id, 0), true, default(EPasswordChangeFrequency), DateTime.Now, false));
-
-            Assert.Contains(client.GetObjects(session, typeof(InsightUser), null), user => user.Id == id);
-            Assert.NotEqual(Guid.Empty, client.Login(EApplicationType.Admin, "analyst", "analyst-pw"));
         }
     }
 }

@@ -51,15 +51,15 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 
         private Task ClearTasksTask { get; }
 
-        private static ITypedExpression<SqlConstant> ExpectedTestRunSessionIdValue { get; }
+        private static ITypedExpression<SqlConstant> ExpectedTestRunSessionIdValue { get; } = new SqlConstant(GlobalConstants.PredefinedExpectedTestRunSessionId).Typed(MetadataType.Guid);
 
-        private static ISqlExpression ExpectedChangedValue { get; }
+        private static ISqlExpression ExpectedChangedValue { get; } = TestRunUtils.TestRunComparisonToXml(TestRunComparison.ExpectedChanged).ToSqlConstant();
 
-        private static ISqlExpression IdenticalValue { get; }
+        private static ISqlExpression IdenticalValue { get; } = TestRunUtils.TestRunComparisonToXml(TestRunComparison.Identical).ToSqlConstant();
 
-        private static TimeSpan TestRunSessionLifetime { get; }
+        private static TimeSpan TestRunSessionLifetime { get; } = TimeSpan.FromMinutes(60);
 
-        private static TimeSpan TestRunSessionLifetimeCheck { get; }
+        private static TimeSpan TestRunSessionLifetimeCheck { get; } = TimeSpan.FromMinutes(1);
 
         /// <exception cref="ArgumentNullException">
         /// <paramref name="project"/> is <see langword="null"/>.
