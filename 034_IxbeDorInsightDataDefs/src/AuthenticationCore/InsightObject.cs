@@ -12,9 +12,18 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
     /// stored in the admin storage rather than in a project.
     /// </summary>
     [DataContract]
+    [KnownType(nameof(GetKnownTypes))]
     [Serializable]
     public abstract class InsightObject : IIdentifiable
     {
+        /// <summary>
+        /// The objects of this assembly sent where an InsightObject is declared (SaveGlobalDocument, GetAllObjects).
+        /// </summary>
+        private static IEnumerable<Type> GetKnownTypes()
+        {
+            return System.Linq.Enumerable.Where(typeof(InsightObject).Assembly.GetTypes(), t => t.IsSubclassOf(typeof(InsightObject)) && !t.IsAbstract && !t.ContainsGenericParameters);
+        }
+
         protected InsightObject()
         {
         }
