@@ -45,6 +45,10 @@ namespace Insight.Tests.DataService
             }
         }
 
+        /// <summary>A DataService (SOAP) operation as 014's client calls it, with that session: refused as expired.</summary>
+        private static void AssertSoapRefused(Action operation) =>
+            Assert.Contains("Session expired", Assert.ThrowsAny<FaultException>(operation).Message);
+
         private static ComponentToken NoSession => new ComponentToken(Guid.NewGuid(), Guid.NewGuid());
 
         [Fact]
@@ -68,8 +72,8 @@ namespace Insight.Tests.DataService
             var document = new RecordDocument { Id = Guid.NewGuid(), Name = "jobs" };
             // Sent as DocumentBase, so the JSON names its type ("$type") as the web client's does.
             AssertHtmlRefused("SaveDocument", new { token = NoSession, document = (DocumentBase)document });
-            Assert.ThrowsAny<FaultException>(() => client.LoadDocument(NoSession, document.Id, "Record"));
-            Assert.ThrowsAny<FaultException>(() => client.GetDescriptorsByCategoryies(NoSession, new[] { "Record" }));
+            AssertSoapRefused(() => client.LoadDocument(NoSession, document.Id, "Record"));
+            AssertSoapRefused(() => client.GetDescriptorsByCategoryies(NoSession, new[] { "Record" }));
             AssertHtmlRefused("DeleteDocument", new { token = NoSession, documentId = document.Id });
         }
 
@@ -77,7 +81,7 @@ namespace Insight.Tests.DataService
         public void ExportingToExcelAndPrintingAReportToPdfIsRefusedWithoutALicence()
         {
             AssertLicenceRefused(EApplicationType.Html);
-            Assert.ThrowsAny<FaultException>(() => _service.Client().ExportToExcel(NoSession, null, null, null));
+            AssertSoapRefused(() => _service.Client().ExportToExcel(NoSession, null, null, null));
             AssertHtmlRefused("ExportToExcel", new { token = NoSession });
             AssertHtmlRefused("PrintReport", new { token = NoSession, reportId = Guid.NewGuid() });
         }
@@ -89,8 +93,8 @@ namespace Insight.Tests.DataService
             // The scheduler service's own calls (014's contract; DataServiceProxy does not wrap these two).
             var client = ProxyFactory.CreateClientChannel<IComponentDataService>(_service.Site.Url + "DataService.svc");
             var token = NoSession;
-            Assert.ThrowsAny<FaultException>(() => client.GenerateAndDistributeReport(token, Guid.NewGuid(), token.ProjectId, null, null, null));
-            Assert.ThrowsAny<FaultException>(() => client.ProcessAlert(token, Guid.NewGuid(), token.ProjectId, null));
+            AssertSoapRefused(() => client.GenerateAndDistributeReport(token, Guid.NewGuid(), token.ProjectId, null, null, null));
+            AssertSoapRefused(() => client.ProcessAlert(token, Guid.NewGuid(), token.ProjectId, null));
         }
     }
 }
