@@ -185,12 +185,13 @@ namespace Insight.Tests.Sites
         [Fact]
         public void TheFontDataHandlerTellsAClientThatItsFontsAreCurrent()
         {
-            var client = _service.Client();
-            var changed = client.LoadModelChangeTime(client.Login(EApplicationType.Admin, "Administrator", DataServiceSite.Password));
             using (var site = ServeOnTheDataService())
             {
                 var cookies = new CookieContainer();
                 LogIn(site, cookies, DataServiceSite.Password);
+                // Read after the portal's login, which may load the service's model and so change its time.
+                var client = _service.Client();
+                var changed = client.LoadModelChangeTime(client.Login(EApplicationType.Admin, "Administrator", DataServiceSite.Password));
 
                 // The ETag is the service's model change time: the fonts are not loaded again.
                 var request = (HttpWebRequest)WebRequest.Create(site.Url + "FontDataHandler.ashx?fontFamily=Portal%20Sans&fontId=" + Guid.NewGuid());
