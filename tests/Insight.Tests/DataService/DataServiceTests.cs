@@ -40,7 +40,7 @@ namespace Insight.Tests.DataService
             foreach (var setting in config.Root.Element("appSettings").Elements("add"))
             {
                 var key = (string)setting.Attribute("key");
-                if (key == "Insight.Admin.MasterDBConnectionString") setting.SetAttributeValue("value", _admin.ConnectionString);
+                if (key == "Insight.Admin.MasterDBConnectionString") setting.SetAttributeValue("value", _admin.ConnectionString + "AutoEnlist=false;");
                 if (key == "Insight.Password") setting.SetAttributeValue("value", Password);
                 if (key.EndsWith("FileRootDirectory") || key.EndsWith("TempDataSourceFile")) setting.SetAttributeValue("value", _folder + "/files");
             }
