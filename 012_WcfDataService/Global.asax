@@ -13,5 +13,9 @@
         // The server logs (LogProvider) are log4net's files.
         IxbeDor.Insight.Common.GlobalServiceProvider.RegisterService<IxbeDor.Insight.DataService.Code.ILogStorage>(
             new IxbeDor.Insight.DataService.Code.FileLogStorage());
+        // Load balancing and high availability follow the SETTINGS row HighAvailabilityEnabled
+        // (SessionHelper, the service providers' Init); the scheduler's settings come from it too.
+        IxbeDor.Insight.Common.GlobalServiceProvider.RegisterService<IxbeDor.Insight.DataService.ISchedulerConfigurationProvider>(
+            new IxbeDor.Insight.DataService.SchedulerConfigurationProvider());
     }
 </script>

@@ -137,6 +137,8 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
                 _isMultiTenantMode = false;
 
                 var connectionInformation = ConnectionManager.CreateConnInfoFromAppSettings(settingsManager, "Insight.Admin.");
+                // The one admin database is the tenant admin database here (ServiceProvider reads its SETTINGS and status).
+                _tenantAdminConnection = connectionInformation;
                 LicenseProvider = new LicenseProvider(false, this);
 
                 _logger.Info("Checking the version of the database.");
