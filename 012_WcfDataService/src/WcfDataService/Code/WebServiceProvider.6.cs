@@ -480,7 +480,7 @@ namespace WcfDataService.Code
                 // Schema files are allowed only from the administration applications. Dashboard
                 // files are allowed only from the administration SDK.
                 case EStorageContainerType.ProjectSchemaFile:
-                    if (type != EApplicationType.Administration && type != EApplicationType.AdministrationSdk)
+                    if (type != EApplicationType.Admin && type != EApplicationType.AdministrationSdk)
                     {
                         throw new Exception($"The user has no rights to {right} the file from this type of application");
                     }

@@ -462,7 +462,7 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
 			var hasRight = true;
 			switch (type)
 			{
-				case EApplicationType.Administration:
+				case EApplicationType.Admin:
 					hasRight = rights.Administration;
 					break;
 				case EApplicationType.ThemeManager:
