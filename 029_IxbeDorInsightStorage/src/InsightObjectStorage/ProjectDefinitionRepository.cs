@@ -184,6 +184,8 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
             ProjectDefinition project = new ProjectDefinition(projId, name, lastChanged)
             {
                 FileParserRootDirectory = string.IsNullOrEmpty(fileParseRoot) ? "C:\\Temp" : fileParseRoot,
+                // This layout's one folder is the project's root folder (as the updater's XmlUpdateScript.10 moves it).
+                ProjectRootDirectory = string.IsNullOrEmpty(fileParseRoot) ? "C:\\Temp" : fileParseRoot,
                 DistributeAlerts = alerts,
                 DistributeReports = reports,
                 MaxDbNameLength = dbNameLength

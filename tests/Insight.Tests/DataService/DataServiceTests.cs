@@ -25,10 +25,16 @@ namespace Insight.Tests.DataService
         private readonly TestDatabase _admin = new TestDatabase();
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "dataservice-" + Guid.NewGuid().ToString("N"));
 
-        public DataServiceSite()
+        public DataServiceSite() : this(null)
+        {
+        }
+
+        /// <param name="prepare">what the admin database holds before the service starts</param>
+        internal DataServiceSite(Action<TestDatabase> prepare)
         {
             FileDataProvider.SetCurrentAssemblyPath(AppDomain.CurrentDomain.BaseDirectory, false);
             ConnectionManager.CreateInsightDBFromScript(_admin.Connection, _admin.Name, false);
+            prepare?.Invoke(_admin);
             var configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Name;
             var built = Path.Combine(ListenerTests.Root, "012_WcfDataService/bin", configuration, "site");
             foreach (var file in Directory.GetFiles(built, "*", SearchOption.AllDirectories))

@@ -46,4 +46,72 @@ namespace Insight.Tests.DataService
             }
         }
     }
+
+    /// <summary>
+    /// The data service started on an admin database that already holds a project (its repository and data databases
+    /// on MariaDB, made as the service makes a new project's): a project is saved by the service only under a licence.
+    /// </summary>
+    public sealed class StoredProjectSite : IDisposable
+    {
+        public StoredProjectSite()
+        {
+            ConnectionManager.CreateDBFromScript(Meta.Connection, Meta.Name, false, true);
+            ConnectionManager.CreateDBFromScript(Data.Connection, Data.Name, false, false);
+            // As the admin database's (Web.config): not enlisted in the ambient transaction Mono's WCF leaves.
+            Project = new ProjectDefinition(Guid.NewGuid(), "project " + Meta.Name)
+            {
+                MetaConnection = new ConnectionInformation("MySql 5", "cn", Meta.ConnectionString + "AutoEnlist=false;"),
+                DataConnection = new ConnectionInformation("MySql 5", "cn", Data.ConnectionString + "AutoEnlist=false;"),
+                FileParserRootDirectory = Meta.Name
+            };
+            Service = new DataServiceSite(admin =>
+            {
+                DBVersionUpdater.SimpleUpdateInsightBase(admin.Connection);
+                using (var storage = new IxbeDor.Insight.Storage.Repository.InsightDirectDocumentStorage(admin.Connection))
+                using (var repository = new IxbeDor.Insight.Storage.Repository.DirectDocumentStorage(Meta.Connection))
+                {
+                    storage.SaveDocument(Project, new AdministratorUser());
+                    // As the service makes a new project's databases (ProjectProvider.UpdateMetaDb/UpdateDataDb).
+                    DBVersionUpdater.SimpleUpdateRepositoryBase(Project.Id, Meta.Connection, new UpdaterContext(new AdministratorUser(), storage));
+                    DBVersionUpdater.SimpleUpdateDeployBase(Project.Id, Data.Connection, new UpdaterContext(new AdministratorUser(), storage, repository));
+                }
+            });
+        }
+
+        public TestDatabase Meta { get; } = new TestDatabase();
+
+        public TestDatabase Data { get; } = new TestDatabase();
+
+        public ProjectDefinition Project { get; }
+
+        public DataServiceSite Service { get; }
+
+        public void Dispose()
+        {
+            Service.Dispose();
+            Meta.Dispose();
+            Data.Dispose();
+        }
+    }
+
+    public class ProjectExportTests : IClassFixture<StoredProjectSite>
+    {
+        private readonly StoredProjectSite _site;
+
+        public ProjectExportTests(StoredProjectSite site) => _site = site;
+
+        [Fact]
+        public void TheAdministratorExportsAStoredProject()
+        {
+            var client = _site.Service.Client();
+            // The updater made the admin database in this process, where Insight.Password is not set: its default.
+            var token = new ComponentToken(client.Login(EApplicationType.Admin, "Administrator", "password"), _site.Project.Id);
+
+            var path = client.ExportProject(token, false);
+
+            // The export file: a zip of the project's document file.
+            using (var zip = new System.IO.Compression.ZipArchive(System.IO.File.OpenRead(path)))
+                Assert.Contains(zip.Entries, entry => entry.Name == "Project_" + _site.Project.Name + ".xml");
+        }
+    }
 }
