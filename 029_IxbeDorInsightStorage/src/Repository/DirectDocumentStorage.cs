@@ -60,7 +60,7 @@ namespace IxbeDor.Insight.Storage.Repository
 		private readonly ProjectDefinition _project;
 
         protected DBRepository Repository;
-		private readonly DocumentHandler _handler;
+		protected readonly DocumentHandler _handler;
 
 		private ReaderWriterLockSlim _dblock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
 		private ReaderWriterLockSlim _cacheLock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);

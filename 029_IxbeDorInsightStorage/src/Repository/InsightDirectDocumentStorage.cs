@@ -9,6 +9,7 @@ using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DataDefs.DAL;
 using IxbeDor.Insight.DataDefs.AuthenticationCore.Builders;
 using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
 using IxbeDor.Insight.DBCore;
@@ -83,6 +84,9 @@ namespace IxbeDor.Insight.Storage.Repository
                     {
                         IsNew = false
                     };
+                    // The object's XML, as a save gives it: the updater's XML scripts read it from the container.
+                    if (accessInfo.Engine != DocumentSerializationEngine.Empty)
+                        _handler.GetSerializer(insightObject.GetType()).Save(container, insightObject);
                     result.Add(new Pair<DocumentContainer, IIdentifiable>(container, insightObject));
 
                     // Builders that are not insight object builders get no AfterLoad call. Their

@@ -101,7 +101,7 @@ namespace Insight.Tests.DataService
         public ProjectExportTests(StoredProjectSite site) => _site = site;
 
         [Fact]
-        public void TheAdministratorExportsAStoredProject()
+        public void TheAdministratorExportsAStoredProjectWhoseImportStopsAtTheLicence()
         {
             var client = _site.Service.Client();
             // The updater made the admin database in this process, where Insight.Password is not set: its default.
@@ -112,6 +112,18 @@ namespace Insight.Tests.DataService
             // The export file: a zip of the project's document file.
             using (var zip = new System.IO.Compression.ZipArchive(System.IO.File.OpenRead(path)))
                 Assert.Contains(zip.Entries, entry => entry.Name == "Project_" + _site.Project.Name + ".xml");
+
+            // Importing it back: the export's documents are brought up to date (008's XML scripts read the stored
+            // project's XML), then the names of the admin objects are asked for, which needs a licence.
+            var id = client.StartImportProject(token, new ImportProjectOptions { ImportPath = path });
+            var result = client.GetImportResult(token, id, true);
+            for (var wait = 0; !result.IsFailed && !result.IsCompleted && wait < 60; wait++)
+            {
+                Thread.Sleep(1000);
+                result = client.GetImportResult(token, id, true);
+            }
+            Assert.True(result.IsFailed);
+            Assert.Contains("Your license is corrupted.", result.Messages);
         }
     }
 }
