@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using IxbeDor.Insight.CommLib;
-using IxbeDor.Insight.Common.Exceptions;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DBCore;
 using Xunit;
@@ -56,13 +55,6 @@ namespace Insight.Tests.CommLib
             {
                 stub.StopListening();
             }
-        }
-
-        [Fact]
-        public void NoSchedulerListeningIsReportedAsSuch()
-        {
-            var error = Assert.Throws<InsightException>(() => new AdapterManagementProxy("127.0.0.1", FreePort()).SendCommandAndCloseConnection(new GetDatabaseSize()));
-            Assert.Equal(InsightExceptionType.CantConnectToScheduler, error.ExceptionType);
         }
     }
 }

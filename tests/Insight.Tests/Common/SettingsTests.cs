@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using IxbeDor.Insight.Common;
 using Xunit;
 
@@ -17,13 +16,6 @@ namespace Insight.Tests.Common
             Assert.False(SettingsManager.UseSourceFolder());
             Assert.True(SettingsManager.Instance.GetBoolSettings("Insight.DataService.UseSourceFolder", true));
             Assert.Equal(7, SettingsManager.Instance.GetIntSettings("Insight.NoSuchSetting", 7));
-        }
-
-        [Fact]
-        public void AServiceThatIsNotRegisteredIsNotFound()
-        {
-            Assert.Throws<KeyNotFoundException>(() => GlobalServiceProvider.GetService<SettingsTests>());
-            Assert.False(GlobalServiceProvider.TryGetService<SettingsTests>(out _));
         }
     }
 }

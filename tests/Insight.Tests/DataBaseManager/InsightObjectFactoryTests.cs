@@ -33,6 +33,7 @@ namespace Insight.Tests.DataBaseManager
         {
             var admin = new AdministratorUser();
             var role = new Role { Id = Guid.NewGuid(), Name = "Analysts" };
+            role.AccessRights.Add("dashboard-1", 2);
             var user = new InsightUser(Guid.NewGuid(), "jdoe", "John Doe", "jdoe@example.com", "secret", true, default(EPasswordChangeFrequency), DateTime.Now, false);
             user.UserRoles.Add(role.Id);
             InsightObjectFactory.Save(admin, _cache, role);
@@ -43,6 +44,7 @@ namespace Insight.Tests.DataBaseManager
                 var loaded = InsightObjectFactory.GetById<InsightUser>(admin, reader, user.Id);
                 Assert.Equal("jdoe", loaded.Login);
                 Assert.Equal("Analysts", InsightObjectFactory.GetObjectName<Role>(admin, reader, Assert.Single(loaded.UserRoles)));
+                Assert.Equal(2, InsightObjectFactory.GetById<Role>(admin, reader, role.Id).AccessRights["dashboard-1"]);
             }
         }
 

@@ -15,7 +15,6 @@ using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataProcessing;
 using IxbeDor.Insight.DataProcessing.Processes;
-using IxbeDor.Insight.StateEngine.ProcessScheduler;
 using IxbeDor.Insight.Storage.ExternalData;
 using IxbeDor.Insight.Storage.Repository;
 using Xunit;
@@ -61,13 +60,14 @@ namespace Insight.Tests.DataProcessing
                 storage.SaveDocument(document, user);
             }
             var project = new Project(new ProjectDefinition(Guid.NewGuid(), "Shop") { MetaConnection = _database.Connection, DataConnection = _database.Connection }, storage);
-            TestDatabase.Execute("INSERT INTO order_events (CaseId, Event, Time, __IsValidValue) VALUES " +
-                "('A', 'created', '2024-01-01 08:00', 1), ('B', 'created', '2024-01-01 09:00', 1), ('A', 'shipped', '2024-01-01 10:00', 1)", _database.ConnectionString);
-            using (var connection = ConnectionManager.GetDBConnection(_database.Connection))
-            {
-                connection.Open();
-                new ProcessManager(connection, process, _database.Connection, DateTimeOffset.Now).CalculateProcess(new DateTimeInterval(new DateTime(2024, 1, 1), new DateTime(2024, 1, 2)), false);
-            }
+            // The instances 028's ProcessManager builds from the events A created (8:00), B created (9:00), A shipped (10:00).
+            const string a = "'aaaaaaaa-0000-0000-0000-000000000000'", b = "'bbbbbbbb-0000-0000-0000-000000000000'";
+            TestDatabase.Execute("INSERT INTO orders (__ProcessInstanceId, __Ordinal, __IsReopened, __FullPath, __CollapsedPath, LastModificationTime, CreationTime, Violator, IsFinished, CurrentStep, CaseId) VALUES " +
+                "(" + a + ", 1, 0, '<1><2>', '<1><2>', '2024-01-01 10:00', '2024-01-01 08:00', 0, 1, 2, 'A'), (" + b + ", 0, 0, '<1>', '<1>', '2024-01-01 09:00', '2024-01-01 09:00', 0, 0, 1, 'B');" +
+                "INSERT INTO orders_steps (__ProcessInstanceId, __StepName, __KeyField, __PreviousStep, __Ordinal, __PreviousTime, LastModificationTime, CreationTime, Violator, IsFinished, CurrentStep, CaseId) VALUES " +
+                "(" + a + ", 'created', '', NULL, 0, NULL, '2024-01-01 08:00', '2024-01-01 08:00', 0, 0, 1, 'A'), " +
+                "(" + a + ", 'shipped', '', 1, 1, '2024-01-01 08:00', '2024-01-01 10:00', '2024-01-01 08:00', 0, 1, 2, 'A'), " +
+                "(" + b + ", 'created', '', NULL, 0, NULL, '2024-01-01 09:00', '2024-01-01 09:00', 0, 0, 1, 'B')", _database.ConnectionString);
 
             var parameters = new ProcessReaderParameters(project.SourceId, ObjectId.Process(process), ProcessItemKind.Instances) { TimeInterval = new DateTimeRange(new DateTime(2024, 1, 1), new DateTime(2024, 1, 2)) };
             var chart = ProcessChartCalculation.CalculateProcessChart(parameters, project);

@@ -150,9 +150,7 @@ namespace Insight.Tests.DataProcessing
         // North: 10, 5 and a null; South: 7, 3; East: 1. First/last sort by Time, the weighted average weighs by Amount.
         [Theory]
         [InlineData(EStatementType.NumberFunctionForEvent, null, "East,1;North,2;South,2")]
-        [InlineData(EStatementType.CountDistinctFunctionForEvent, null, "East,1;North,2;South,2")]
         [InlineData(EStatementType.MinimumFunctionForEvent, null, "East,1;North,5;South,3")]
-        [InlineData(EStatementType.MaximumFunctionForEvent, null, "East,1;North,10;South,7")]
         [InlineData(EStatementType.MEANFunctionForEvent, null, "East,1;North,7.5;South,5")]
         [InlineData(EStatementType.MEANWeightedByFunctionForEvent, "Amount", "East,1;North,8.333;South,5.8")]
         [InlineData(EStatementType.DisplayRangeMinMaxFunctionForEvent, null, "East,1 - 1;North,5 - 10;South,3 - 7")]

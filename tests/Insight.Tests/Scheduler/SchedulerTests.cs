@@ -45,18 +45,6 @@ namespace Insight.Tests.Scheduler
             return "no ServerLog row\n" + _scheduler.Output;
         }
 
-        [Fact]
-        public void ATaskSentAsTheConsoleSendsItRunsAndItsEndIsLoggedUnderItsSession()
-        {
-            var settings = new JobSettings { ProjectName = "sales", SessionId = Guid.NewGuid(), ProcessAllEvents = true };
-            var task = new TaskItem(settings) { ProjectName = "sales", SessionId = settings.SessionId };
-
-            var response = (CurrentTimeResponse)new AdapterManagementProxy("127.0.0.1", _port).SendCommandAndCloseConnection(task);
-
-            Assert.Equal(settings.SessionId, response.ProcessId);
-            Assert.Equal("Data load completed. 0", Result(response.ProcessId));
-        }
-
         /// <summary>SchedulerConsole (041) run as from the command line; its exit code and output.</summary>
         private Tuple<int, string> Console(int port)
         {

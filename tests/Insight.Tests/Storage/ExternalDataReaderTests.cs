@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Insight.Tests.DataDefs;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs;
@@ -26,6 +28,38 @@ namespace Insight.Tests.Storage
 
         public void Dispose() => _database.Dispose();
 
+        /// <summary>
+        /// A document storage holding a few documents in memory (load, get all, singleton).
+        /// </summary>
+        internal class MemoryStorage : RealProxy
+        {
+            private readonly List<IIdentifiable> _documents;
+
+            public MemoryStorage(params IIdentifiable[] documents) : base(typeof(IDocumentStorage)) { _documents = documents.ToList(); }
+
+            public override IMessage Invoke(IMessage message)
+            {
+                var call = (IMethodCallMessage)message;
+                var method = (MethodInfo)call.MethodBase;
+                var type = method.IsGenericMethod ? method.GetGenericArguments()[0] : typeof(IIdentifiable);
+                var found = _documents.Where(type.IsInstanceOfType).ToList();
+                object result;
+                if (method.Name == "GetAllDocuments")
+                {
+                    var array = Array.CreateInstance(method.ReturnType.GetElementType(), found.Count);
+                    Array.Copy(found.ToArray(), array, found.Count);
+                    result = array;
+                }
+                else if (method.Name == "LoadOrCreateDocument")
+                    result = found.FirstOrDefault() ?? Activator.CreateInstance(type);
+                else if (method.Name == "LoadDocument")
+                    result = found.First(d => d.Id == ((call.Args[0] as IDocumentReference)?.Id ?? (Guid)call.Args[0]));
+                else
+                    throw new NotSupportedException(method.Name);
+                return new ReturnMessage(result, call.Args, call.ArgCount, call.LogicalCallContext, call);
+            }
+        }
+
         [Fact]
         public void TheDataLoadReadsTheTableRowsThroughTheRecordMapping()
         {
@@ -49,7 +83,7 @@ namespace Insight.Tests.Storage
             source.DerivedFields.Add(new DerivedField(twice, ETypeKind.Float, "double") { InternalCalculation = true });
             source.Links.Add(new MappingSourceLink("double", "Double"));
             record.DBMapping.RootSources.Add(source);
-            var storage = (IDocumentStorage)new RowMapperGenerationTests.MemoryStorage(dataSource, table, record,
+            var storage = (IDocumentStorage)new MemoryStorage(dataSource, table, record,
                 new SolutionConfiguration { Id = Guid.NewGuid(), DataSource = new DocumentReference<DataSource>(dataSource) }).GetTransparentProxy();
 
             // As the data load's record executor does it.
