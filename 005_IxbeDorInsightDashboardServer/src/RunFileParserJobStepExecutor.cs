@@ -76,7 +76,9 @@ namespace IxbeDor.Insight.DashboardServer
                 else
                 {
                     var sb = new StringBuilder();
-                    var dataServiceClient = GlobalServiceProvider.GetService<DataServiceClient>();
+                    // The data service's client is there only when the data service runs the engine;
+                    // the parse has marked the job already.
+                    GlobalServiceProvider.TryGetService(out DataServiceClient dataServiceClient);
                     foreach (var jobId in jobIds)
                     {
                         // Each job's error text is fetched with the argument 10. A job with errors
@@ -85,7 +87,7 @@ namespace IxbeDor.Insight.DashboardServer
                         if (!string.IsNullOrEmpty(error))
                         {
                             sb.AppendLine(error);
-                            dataServiceClient.SetJobStatus(jobId, ExecutionStatus.ParsedWithErrors);
+                            dataServiceClient?.SetJobStatus(jobId, ExecutionStatus.ParsedWithErrors);
                         }
                     }
 

@@ -27,6 +27,9 @@ namespace IxbeDor.Insight.DashboardServer.WinApp
 
         public static int Main(string[] args)
         {
+            log4net.Config.XmlConfigurator.Configure();
+            GlobalServiceProvider.RegisterService<ISettingsManager>(new FileConfigurationSettingsManager());
+
             var index = Array.FindIndex(args, arg => string.Equals(arg, "-task", StringComparison.OrdinalIgnoreCase));
             if (index < 0 || index + 1 >= args.Length)
             {
@@ -57,15 +60,15 @@ namespace IxbeDor.Insight.DashboardServer.WinApp
         public static int Run(TaskItem item)
         {
             var settings = item.Settings;
-            // Project files (data source files, temporary files) are on this machine's disk,
-            // unless the host registered another store.
-            if (!GlobalServiceProvider.TryGetService<IFileStorageProvider>(out _))
-                GlobalServiceProvider.RegisterService<IFileStorageProvider>(new LocalFileStorageProvider());
             SolutionConfiguration solution;
             DataSource dataSource;
             NewSQLAdapter adapter;
             try
             {
+                // Project files (data source files, temporary files) are on this machine's disk,
+                // unless the host registered another store.
+                if (!GlobalServiceProvider.TryGetService<IFileStorageProvider>(out _))
+                    GlobalServiceProvider.RegisterService<IFileStorageProvider>(new LocalFileStorageProvider());
                 var master = new InsightDirectDocumentStorage(settings.MasterConnectionString);
                 var project = (ProjectDefinition)master.LoadDocument(item.ProjectId, item.ProjectName,
                     DocumentHandler.GetAccessInfo(typeof(ProjectDefinition)).GetCategories());
@@ -78,6 +81,8 @@ namespace IxbeDor.Insight.DashboardServer.WinApp
                 GlobalServiceProvider.RegisterService<IDataLoad>(
                     new DirectAccessDataLoad(dataSource.Connection, project, project.TenantId, false));
                 var config = new SQLConfig(storage, settings, project, programs);
+                // The file parser's paths (DataAccessManager) take the tenant folder from the engine's config.
+                GlobalServiceProvider.RegisterService<ITenantFolderProvider>(config);
                 adapter = new NewSQLAdapter(settings, config, storage);
             }
             catch (Exception ex)
