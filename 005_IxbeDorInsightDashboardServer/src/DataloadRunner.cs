@@ -108,13 +108,13 @@ namespace IxbeDor.Insight.DashboardServer
         public void Execute(ExecutionContainer executionContainer)
         {
             _container = executionContainer;
+            var start = DateTime.Now;
 
             try
             {
                 ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Message,
                     string.Format(_job.Automatic ? Resource.AutomaticTaskStart : Resource.ManualTaskStart, _job)));
 
-                var start = DateTime.Now;
                 // The guids are taken before FilterTasks, so the task-level caches are filled and
                 // cleared for every task, including the ones that are filtered out.
                 List<Guid> guids = this.Tasks.Select(task => task.Event).ToList();
@@ -136,7 +136,7 @@ namespace IxbeDor.Insight.DashboardServer
             }
             catch (Exception ex)
             {
-                ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Error, Resource.TaskFailed, ex));
+                ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Error, String.Format(Resource.TaskFailed, string.Empty, _step?.Name, _job.GetTaskInfo(), Environment.MachineName, (DateTime.Now - start)), ex));
                 throw;
             }
         }
