@@ -195,8 +195,8 @@ namespace IxbeDor.Insight.Storage.Repository
         }
 
         /// <summary>
-        /// save, name and category are accepted but not used, so the lookup is by id only.
-        /// Guid.Empty never matches, so id-less documents are never found.
+        /// By id; a reference without id (Guid.Empty) finds the document by its name (any case)
+        /// among the given categories, as the repository's own lookup does. save is not used.
         /// </summary>
         public bool TryGet(System.Guid id, out CacheContainer container, bool save, string name = null, params string[] category)
         {
@@ -207,6 +207,12 @@ namespace IxbeDor.Insight.Storage.Repository
             {
                 CacheContainer cacheContainer = _byId[id];
                 container = cacheContainer;
+                return container != null;
+            }
+            if (id == System.Guid.Empty && !string.IsNullOrEmpty(name))
+            {
+                container = _byId.Values.FirstOrDefault(item => string.Equals(item.Container?.Name ?? item.Document?.Name, name, StringComparison.OrdinalIgnoreCase)
+                                                                && (category == null || category.Length == 0 || category.Contains(item.Category)));
                 return container != null;
             }
             return false;
