@@ -1596,9 +1596,8 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         [SQLUpdateScript("6.1.0.1014", "6.2.0.540")]
         public static void DropInformationColumn(ConnectionInformation information, IDbTransaction transaction)
         {
-            var sqlAlter = new SqlAlterTable("ServerLog", SqlColumnOperation.Drop);
-            sqlAlter.AddColumn("Information");
-            SqlQueryExecutor.ExecuteNonQuery(information, sqlAlter, transaction);
+            // ServerLog.Information stays: 029's ServerLogger writes and reads it (the engine's
+            // task statistics), as the scheduler's ServerLog has it.
         }
 
         [SQLUpdateScript("6.2.0.540", "6.2.0.960")]
