@@ -1,8 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
-using IxbeDor.Insight.DashboardServer.WinApp;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DatabaseUpdater.Core;
 using IxbeDor.Insight.DataDefs;
@@ -11,24 +12,33 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
+using IxbeDor.Insight.DataDefs.DocumentModels.FileProcessor;
+using IxbeDor.Insight.DataDefs.FileProcessor;
 using IxbeDor.Insight.Storage.Repository;
 using Xunit;
 
 namespace Insight.Tests.DashboardServer
 {
+    /// <summary>
+    /// The data-load program (005) run as the scheduler runs it: <c>mono IxbeDor.Insight.DashboardServer.exe
+    /// -task file</c>, the task in its wire form as SchedulerConsole (041) sends it (the project by name only)
+    /// and the scheduler completes it (the master database).
+    /// </summary>
     public class DataLoadPlanTests : IDisposable
     {
         private readonly TestDatabase _admin = new TestDatabase(), _meta = new TestDatabase(), _data = new TestDatabase();
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "dataload-" + Guid.NewGuid().ToString("N"));
 
         public void Dispose()
         {
             _data.Dispose();
             _meta.Dispose();
             _admin.Dispose();
+            Directory.Delete(_folder, true);
         }
 
         [Fact]
-        public void APlanWithARecordStepAndAMetricStepWritesItsProcessingRows()
+        public void TheProgramParsesACsvAndLoadsItsRecordAndMetricWithTheirValuesForATaskNamingTheProject()
         {
             // The admin, project and data databases as the service creates them.
             foreach (var file in new[] { "Admin.sql", "Repository.sql" })
@@ -38,58 +48,87 @@ namespace Insight.Tests.DashboardServer
             DBVersionUpdater.SimpleUpdateRepositoryBase(Guid.NewGuid(), _meta.Connection, new UpdaterContext(new AdministratorUser(), admin));
             ConnectionManager.CreateDBFromScript(_data.Connection, _data.Name, false, false);
             DBVersionUpdater.SimpleUpdateDeployBase(Guid.NewGuid(), _data.Connection, new UpdaterContext(new AdministratorUser(), admin, new DirectDocumentStorage(_meta.Connection)));
-            TestDatabase.Execute("CREATE TABLE orders (amount DOUBLE, region VARCHAR(20), time DATETIME); INSERT INTO orders VALUES (10, 'North', '2026-01-02'), (5, 'South', '2026-01-03');"
-                + "CREATE TABLE ORDERS (AMOUNT DOUBLE, REGION VARCHAR(20), TIME DATETIME, __BatchId CHAR(36), __IsValidValue TINYINT(1));"
+            TestDatabase.Execute("CREATE TABLE ORDERS (AMOUNT DOUBLE, REGION VARCHAR(20), TIME DATETIME, __BatchId CHAR(36), __IsValidValue TINYINT(1));"
                 + "CREATE TABLE SALES (REGION VARCHAR(20), TIME DATETIME, VALUE DOUBLE, __BatchId CHAR(36), __IsValidValue TINYINT(1))", _data.ConnectionString);
+            Directory.CreateDirectory(_folder);
+            File.WriteAllText(Path.Combine(_folder, "orders.csv"), "region,amount,time\nNorth,10,2026-01-02\nSouth,5.5,2026-01-03\n");
 
             var user = new User { ID = Guid.NewGuid().ToString(), Name = "tester" };
-            var project = new ProjectDefinition(Guid.NewGuid(), "Sales") { MetaConnection = _meta.Connection, DataConnection = _data.Connection };
+            var project = new ProjectDefinition(Guid.NewGuid(), "Sales") { MetaConnection = _meta.Connection, DataConnection = _data.Connection, FileParserRootDirectory = _folder };
             admin.SaveDocument(project, user);
             var storage = new DirectDocumentStorage(_meta.Connection, project);
             var dataSource = new DataSource("data", _data.Connection) { Id = Guid.NewGuid() };
+            var solution = new SolutionConfiguration { Id = Guid.NewGuid(), DataSource = new DocumentReference<DataSource>(dataSource) };
+            solution.Configuration.ParsingManager.StagingConnectionGuid = dataSource.Id;
+            // The file parser's template and batch: the CSV into the staging table orders of the data database.
+            var template = new ParsingTemplateDS { Id = Guid.NewGuid(), Name = "orders" };
+            var csvRecord = template.AddRecord("orders");
+            csvRecord.DelimiterComma = true; csvRecord.FirstRowIsRecordHeader = true; csvRecord.MappingTable = "orders";
+            csvRecord.AddField(new FieldDS("region", DataType.String) { MappingColumn = "region" });
+            csvRecord.AddField(new FieldDS("amount", DataType.Number) { MappingColumn = "amount" });
+            csvRecord.AddField(new FieldDS("time", DataType.Date) { MappingColumn = "time", DateFormat = "yyyy-MM-dd" });
+            var batch = new BatchDS { Id = Guid.NewGuid(), Name = "orders", BatchFileList = new List<BatchFileDS> { new BatchFileDS { FileMask = "orders.csv", TemplateId = template.Id } } };
             var table = new DataSourceTable { Id = Guid.NewGuid(), Name = "orders" };
             table.Fields.Add(new DataSourceField("amount", ETypeKind.Float));
             table.Fields.Add(new DataSourceField("region", ETypeKind.String));
             table.Fields.Add(new DataSourceField("time", ETypeKind.DateTime));
+            // A metric pool as stored: its value field names the metric the pool generated for it
+            // (listed in GeneratedMetrics), whose value link sums amount.
             var record = new RecordDocument { Id = Guid.NewGuid(), Name = "Orders", DBName = "ORDERS", SaveEventToRepository = EEventSavingMode.Save, TimeDimensionId = "Time" };
             var metric = new StandardMetric { Id = Guid.NewGuid(), Name = "Sales", DBName = "SALES", StorageSettings = new DocumentStorageSettings { SaveToMetricsMart = EEventSavingMode.Save }, ResultFormat = new InsightObjectReference<Format>(Guid.NewGuid(), "Number") };
-            foreach (var holder in new IDBMappingDocument[] { record, metric })
+            var generated = new StandardMetric { Id = Guid.NewGuid(), Name = "Value", DBName = "SALES", StorageSettings = metric.StorageSettings, ResultFormat = metric.ResultFormat };
+            foreach (var holder in new IDBMappingDocument[] { record, metric, generated })
             {
                 var source = new DBMappingDataSource { SourceDocument = new DocumentReference<DataSourceTable>(table), DataSource = new DocumentReference<DataSource>(dataSource), Alias = "o" };
                 foreach (var field in new[] { "amount", "region", "time" })
                 {
-                    var id = holder == metric && field == "amount" ? "Value" : char.ToUpper(field[0]) + field.Substring(1);
-                    var item = holder == metric ? new MetricDimensionItem { MetricId = metric.Id } : new DimensionItem();
+                    var id = holder != record && field == "amount" ? "Value" : char.ToUpper(field[0]) + field.Substring(1);
+                    var item = holder != record ? new MetricDimensionItem { MetricId = generated.Id } : new DimensionItem();
                     item.Id = id;
                     item.DisplayName = id;
                     item.DBName = id.ToUpper();
                     item.Type = table.Fields[field].Type.Value;
                     item.Purpose = id == "Time" ? DimensionPurpose.Time : id == "Value" ? DimensionPurpose.Value : DimensionPurpose.Dimension;
                     holder.Items.Add(item);
-                    source.Links.Add(new MappingSourceLink(field, id));
+                    source.Links.Add(new MappingSourceLink(field, id) { Transformation = id == "Value" ? "SUM" : null });
                 }
                 holder.DBMapping.RootSources.Add(source);
             }
-            var pool = new MetricPool { Id = Guid.NewGuid(), Name = "Sales", Template = metric };
+            var pool = new MetricPool { Id = Guid.NewGuid(), Name = "Sales", Template = metric, GeneratedMetrics = new[] { new DocumentReference<StandardMetric>(generated) } };
+            generated.ParentId = pool.Id;
             var plan = new ExecutionPlan { Id = Guid.NewGuid(), Name = "Nightly", Scheduling = new Scheduling() };
+            var parse = new RunFileParserJobStep { Name = "Parse orders" };
+            parse.Batches.Add(Tuple.Create(batch.Id, batch.Name));
             var records = new EventExecutionStep { Name = "Load orders" };
             records.Events.Add(new ExecutionStepItem(record.Id, record.Name));
             var metrics = new MetricExecutionStep { Name = "Sales" };
             metrics.Metrics.Add(new ExecutionStepItem(pool.Id, pool.Name));
+            plan.Steps.Add(parse);
             plan.Steps.Add(records);
             plan.Steps.Add(metrics);
-            foreach (var document in new IIdentifiable[] { dataSource, new SolutionConfiguration { Id = Guid.NewGuid(), DataSource = new DocumentReference<DataSource>(dataSource) }, table, record, pool, plan })
+            foreach (var document in new IIdentifiable[] { dataSource, solution, template, batch, table, record, generated, pool, plan })
                 storage.SaveDocument(document, user);
 
-            // The task as the scheduler hands it to the engine's entry.
-            var settings = new JobSettings(false, Guid.NewGuid()) { MasterConnectionString = _admin.Connection, StartDate = new DateTime(2026, 1, 1), EndDate = new DateTime(2026, 2, 1), DateIntervalIsDefined = true };
-            settings.EventIds.Add(plan.Id);
-            var run = Program.Run(new TaskItem(settings, plan.Name, DateTime.Now, project.Id) { ProjectName = project.Name });
-            Assert.Equal(0, run);
+            // The task as SchedulerConsole sends it (project name, all plans) and the scheduler
+            // hands it on (its master database), in the file the program is started with.
+            var settings = new JobSettings { ProjectName = "sales", SessionId = Guid.NewGuid(), ProcessAllEvents = true, MasterConnectionString = _admin.Connection,
+                StartDate = new DateTime(2026, 1, 1), EndDate = new DateTime(2026, 2, 1), DateIntervalIsDefined = true };
+            var taskFile = Path.Combine(_folder, "task.json");
+            File.WriteAllText(taskFile, CommunicationUtils.GetResponce(new TaskItem(settings) { ProjectName = settings.ProjectName, SessionId = settings.SessionId }));
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(MonoService.Bin, "IxbeDor.Insight.DashboardServer.exe") + "\" -task \"" + taskFile + "\"")
+                { UseShellExecute = false, RedirectStandardError = true, WorkingDirectory = MonoService.Bin };
+            using (var program = Process.Start(start))
+            {
+                var log = program.StandardError.ReadToEnd();
+                program.WaitForExit();
+                Assert.True(program.ExitCode == 0, "exit code " + program.ExitCode + "\n" + log);
+            }
 
-            Assert.Equal("Load orders Success|Orders Success 2|Sales Success|Sales Success 2", _data.Scalar(
+            Assert.Equal("Parse orders Success|Parse orders Success|Load orders Success|Orders Success 2|Sales Success|Sales Success 2", _data.Scalar(
                 "SELECT GROUP_CONCAT(CONCAT_WS(' ', Name, Status, Count) ORDER BY Date SEPARATOR '|') FROM ProcessingMetadata"));
-            Assert.Equal(2L, _data.Scalar("SELECT COUNT(*) FROM SALES"));
+            Assert.Equal("North 10|South 5.5", _data.Scalar("SELECT GROUP_CONCAT(CONCAT(REGION, ' ', VALUE) ORDER BY REGION SEPARATOR '|') FROM SALES"));
+            // The engine's log in the data database, with the task's statistics in Information.
+            Assert.Equal(1L, _data.Scalar("SELECT COUNT(*) FROM ServerLog WHERE Information LIKE '%EngineStatistics%'"));
         }
     }
 }
