@@ -164,6 +164,14 @@ namespace Insight.Tests.Sites
                 var refused = LogIn(site, cookies, "");
                 Assert.StartsWith("/Insight/Login.aspx\n", refused);
                 Assert.Contains("<div class=\"message\">Incorrect username/password combination.</div>", refused);
+                // The login form's logo, the image of the application type it logs in to.
+                var logo = Regex.Match(refused, "<div class=\"logo\"><img [^>]*src=\"([^\"]+)\"").Groups[1].Value;
+                Assert.Equal("/Insight/Images/Logo/Admin.png", logo);
+                using (var client = new WebClient())
+                {
+                    client.DownloadData(new Uri(new Uri(site.Url), logo));
+                    Assert.Equal("image/png", client.ResponseHeaders[HttpResponseHeader.ContentType]);
+                }
 
                 Assert.StartsWith("/Insight/Admin/Default.aspx\n", LogIn(site, cookies, DataServiceSite.Password));
             }
