@@ -3,6 +3,9 @@ using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Tools;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DatabaseUpdater.Core;
+using IxbeDor.Insight.DataDefs.Tenants;
+using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.Storage.Repository;
 using Ixbedor.Insight.InstallManager.Common;
 using Ixbedor.Insight.InstallManager.Helpers;
 using Ixbedor.Insight.InstallManager.Model;
@@ -12,8 +15,10 @@ using Xunit;
 namespace Insight.Tests.InstallManager
 {
     /// <summary>
-    /// The installer's database steps (InstallProgress.SqlWorkerDoWork) on MariaDB: the model holds
-    /// the MySQL settings page's values, the settings are the installer's own.
+    /// The installer's database step (InstallProgress.StartInstallation and SqlWorkerDoWork) for a new
+    /// multi-tenant install on MariaDB: the model holds the MySQL settings page's values, the settings are
+    /// the installer's own. (A single-tenant install runs the admin database's script and update chain,
+    /// as DatabaseUpdater/DBVersionUpdaterTests does.)
     /// </summary>
     [Collection("InstallationModel")]
     public class AdminDatabaseTests : IDisposable
@@ -26,27 +31,34 @@ namespace Insight.Tests.InstallManager
             GlobalServiceProvider.RegisterService<ISettingsManager>(new InstallManagerSettings());
             _model.ConnectionType = SQLTypeEnum.SQLServerTypes.MySQL;
             _model.DBSetting = new InsightMySQLSettings { ServerName = "127.0.0.1", User = "insight", Password = "insight", AuthDBName = _name };
+            _model.MultiTenant = true;
         }
 
-        public void Dispose() => TestDatabase.Execute("DROP DATABASE IF EXISTS `" + _name + "`");
+        public void Dispose()
+        {
+            _model.MultiTenant = false;
+            TestDatabase.Execute("DROP DATABASE IF EXISTS `" + _name + "`");
+        }
 
         [Fact]
-        public void TheAdministrationDatabaseIsCreatedAndUpdatedFromTheSettingsPage()
+        public void ANewMultiTenantInstallCreatesTheTenantsDatabaseAndUpdatesIt()
         {
-            var info = DbConnectionManager.GetConnectionInformation(false);
-            Assert.Equal("Server=127.0.0.1;Uid=insight;Pwd=insight;Database=" + _name + ";", info.ConnectionString);
-            // InstallPage: a database that isn't there yet gives no storage.
-            Assert.False(DbConnectionManager.CheckDbExist(info));
-            Assert.Null(DbConnectionManager.GetInsightStorage(info));
+            // StartInstallation: the connection the update and config steps use.
+            var authConInfo = DbConnectionManager.GetConnectionInformation(false);
+            Assert.Equal("Server=127.0.0.1;Uid=insight;Pwd=insight;Database=" + _name + ";", authConInfo.ConnectionString);
 
-            ConnectionManager.CreateInsightDBFromScript(info, _model.DBSetting.AuthDBName, true);
+            // SqlWorkerDoWork: create the database from the script, then update it.
+            ConnectionManager.CreateMultiTenantDBFromScript(DbConnectionManager.GetConnectionInformation(false), _model.DBSetting.AuthDBName, true);
+            DBVersionUpdater.SimpleUpdateMultiTenantBase(authConInfo, new EmptyProcessingCallBack());
 
-            Assert.True(DbConnectionManager.CheckDbExist(info));
-            Assert.Equal("InsightDb", PropertyManager.GetProperty("DBType", info));
-            DBVersionUpdater.SimpleUpdateInsightBase(info, new EmptyProcessingCallBack());
-
-            Assert.Equal(DBVersion.InsightDBVersion, PropertyManager.GetProperty("DBVersion", info));
-            Assert.NotNull(DbConnectionManager.GetInsightStorage(info));
+            // The type and version the install page accepts for multi-tenant mode, and the update's default
+            // database server: this server, without a database.
+            Assert.Equal(DBVersion.MultiTenantDBVersion, DBVersion.GetCurrentVersion(authConInfo, out var type));
+            Assert.Equal(EDBType.MultiTenantDb, type);
+            var server = Assert.Single(new MultiTenancyRepository(authConInfo, false, null).GetAllDocuments<DatabaseServer>());
+            Assert.Equal("MySql 5", server.Connection.DatabaseTypeName);
+            Assert.DoesNotContain(_name, server.Connection.ConnectionString);
+            Assert.Contains("127.0.0.1", server.Connection.ConnectionString);
         }
     }
 }

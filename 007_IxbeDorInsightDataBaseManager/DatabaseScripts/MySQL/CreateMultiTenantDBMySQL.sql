@@ -1,0 +1,54 @@
+-- Multi-tenant administration database (the tenants' list) for MySQL/MariaDB, as the update chain
+-- expects it before its first step: DBVersion "5.0.0". DBVersionUpdater.SimpleUpdateMultiTenantBase then
+-- runs every step up to DBVersion.MultiTenantDBVersion (the steps add Schedulers, SessionsForTenant,
+-- INSIGHTLOG, TEMPFILES, SERVERS). Tenants and database servers are documents (MultiTenancyRepository).
+-- Run statement by statement as CreateInsightDBMySQL.sql; <DataBaseName> is the database name.
+CREATE DATABASE IF NOT EXISTS `<DataBaseName>` CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
+CREATE TABLE `<DataBaseName>`.`DatabaseInformation` (
+  `Name` VARCHAR(255) NOT NULL PRIMARY KEY,
+  `Value` TEXT NULL
+);
+INSERT INTO `<DataBaseName>`.`DatabaseInformation` (`Name`, `Value`) VALUES ('DBVersion', '5.0.0');
+INSERT INTO `<DataBaseName>`.`DatabaseInformation` (`Name`, `Value`) VALUES ('DBType', 'MultiTenantDb');
+CREATE TABLE `<DataBaseName>`.`TBLDOCUMENT` (
+  `DOCUMENTID` VARCHAR(40) NOT NULL PRIMARY KEY,
+  `DOCUMENTNAME` VARCHAR(255) NULL,
+  `DOCUMENTCATEGORY` VARCHAR(255) NULL,
+  `DOCUMENTDATA` LONGBLOB NULL,
+  `LASTCHANGEDTIME` DATETIME(3) NULL,
+  `LASTAUTHORID` VARCHAR(40) NULL,
+  `DOCUMENTDESCRIPTION` TEXT NULL,
+  `PARENTID` VARCHAR(40) NULL,
+  `OWNERID` VARCHAR(40) NULL
+);
+CREATE INDEX `IX_TBLDOCUMENT_CATEGORY` ON `<DataBaseName>`.`TBLDOCUMENT` (`DOCUMENTCATEGORY`);
+CREATE TABLE `<DataBaseName>`.`TBLDOCUMENTATTRIBUTES` (
+  `DOCUMENTID` VARCHAR(40) NOT NULL,
+  `ATTRIBUTENAME` VARCHAR(255) NULL,
+  `ATTRIBUTEVALUE` TEXT NULL,
+  `DOCUMENTPART` TEXT NULL
+);
+CREATE TABLE `<DataBaseName>`.`TBLDOCUMENTREFERENCES` (
+  `DOCUMENTID` VARCHAR(40) NOT NULL,
+  `USEDINDOCUMENTID` VARCHAR(40) NULL,
+  `DOCUMENTPART` TEXT NULL,
+  `USINGTYPE` VARCHAR(255) NULL,
+  `COMMENT` TEXT NULL
+);
+CREATE TABLE `<DataBaseName>`.`SESSIONS` (
+  `ID` VARCHAR(40) NOT NULL,
+  `USERID` VARCHAR(255) NULL,
+  `LOGINTIME` DATETIME(3) NULL,
+  `DATA` LONGBLOB NULL,
+  `LASTUPDATETIME` DATETIME(3) NULL
+);
+CREATE TABLE `<DataBaseName>`.`AUDITDATA` (
+  `DATE` DATETIME(3) NULL,
+  `USERID` VARCHAR(40) NULL,
+  `DOCUMENTCATEGORY` VARCHAR(500) NULL,
+  `OPERATIONTYPE` VARCHAR(500) NULL,
+  `TRANSACTIONID` VARCHAR(500) NULL,
+  `ADDITIONALINFO` VARCHAR(500) NULL,
+  `USERNAME` VARCHAR(500) NULL,
+  `DOCUMENTNAME` VARCHAR(500) NULL
+);
