@@ -95,13 +95,15 @@ namespace Ixbedor.Insight.InstallManager.Common
             var projects = new List<ProjectDefinition>();
             foreach (var tenant in tenants)
             {
-                var tRepo = new InsightDirectDocumentStorage(tenant.AdminConnection);
+                var tRepo = new InsightDirectDocumentStorage(tenant.AdminConnection, false, tenant.TenantId);
                 // Add throws on a duplicate tenant id, which aborts the rotation before the key
                 // file is touched.
                 repos.Add(tenant.TenantId, tRepo);
                 var tProjects = tRepo.GetAllDocuments<ProjectDefinition>();
                 foreach (var p in tProjects)
                 {
+                    // The stored project has no tenant of its own: it is the tenant whose store holds it.
+                    p.TenantId = tenant.TenantId;
                     var pRepo = new DirectDocumentStorage(p.MetaConnection, p, null);
                     // The result is discarded; the call loads the data sources under the old key
                     // before the key changes.
@@ -139,6 +141,7 @@ namespace Ixbedor.Insight.InstallManager.Common
             }
             foreach (var t in tenants)
             {
+                EncryptConnection(t.AdminConnection, newKey);
                 tenantStorage.SaveDocument(t, user);
             }
         }

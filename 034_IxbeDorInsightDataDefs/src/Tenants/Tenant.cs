@@ -55,6 +55,7 @@ namespace IxbeDor.Insight.DataDefs.Tenants
         }
 
         [DataMember]
+        [XmlAttribute]
         [DisplayName("Tenant Id")]
         public override String Name { get; set; }
 
