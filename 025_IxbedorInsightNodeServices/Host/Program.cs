@@ -2,6 +2,7 @@ using System;
 using System.ServiceModel;
 using System.Threading;
 
+using IxbeDor.Insight.Common;
 using Ixbedor.Insight.Node.Services.Properties;
 
 namespace Ixbedor.Insight.Node.Services.Host
@@ -18,6 +19,7 @@ namespace Ixbedor.Insight.Node.Services.Host
         private static int Main(string[] args)
         {
             log4net.Config.XmlConfigurator.Configure();
+            GlobalServiceProvider.RegisterService<ISettingsManager>(new FileConfigurationSettingsManager());
 
             var settings = Settings.Default;
             var port = NodeConfiguration.ServicePort;
