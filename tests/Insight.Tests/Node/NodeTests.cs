@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.ServiceModel;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Xml.Linq;
+using Insight.Tests.CommLib;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.TypeUtils;
@@ -17,7 +20,6 @@ using IxbeDor.Insight.Storage.Repository;
 using Ixbedor.Insight.Node;
 using Ixbedor.Insight.Node.Analyzer;
 using Ixbedor.Insight.Node.Client;
-using Ixbedor.Insight.Node.Services;
 using Xunit;
 using RecordRollUpMethod = IxbeDor.Insight.DataDefs.Components.RecordRollUpMethod;
 
@@ -51,8 +53,8 @@ namespace Insight.Tests.Node
         public void Dispose()
         {
             _database.Dispose();
-            // Under Mono, opening a ServiceHost and calling it leave an ambient transaction on the
-            // calling thread; MySql connections later opened on it would enlist in it.
+            // Under Mono, a call through a WCF client leaves an ambient transaction on the calling
+            // thread; MySql connections later opened on it would enlist in it.
             System.Transactions.Transaction.Current = null;
         }
 
@@ -81,20 +83,80 @@ namespace Insight.Tests.Node
             return NodeAnalyzer.CreatePlan(parameters);
         }
 
-        /// <summary>NodeService opened as the node service's start opens it, on a free port of 127.0.0.1.</summary>
-        private static ServiceHost StartNode(NodeService service, out int port)
+        /// <summary>
+        /// The node service's program (025/Host) started as README starts it, from a copy of its exe and config in a temp
+        /// folder with CustomServicePort a free port; its assemblies are found in the test output (MONO_PATH), its saved
+        /// plan (user settings) in that folder (XDG_DATA_HOME). Disposing sends Ctrl+C (SIGINT), on which it closes its
+        /// host and exits.
+        /// </summary>
+        private sealed class NodeProgram : IDisposable
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var host = new ServiceHost(service);
-            var binding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue };
-            var listenUri = new Uri($"net.tcp://127.0.0.1:{port}/");
-            host.AddServiceEndpoint(typeof(INodeControl), binding, $"net.tcp://127.0.0.1:{port}/NodeControl", listenUri);
-            host.AddServiceEndpoint(typeof(INodeData), binding, $"net.tcp://127.0.0.1:{port}/NodeData", listenUri);
-            host.Open();
-            return host;
+            private const string Program = "Ixbedor.Insight.Node.Services.Host.exe";
+            private readonly string _folder = Path.Combine(Path.GetTempPath(), "node-" + Guid.NewGuid().ToString("N"));
+            private readonly Process _process;
+            private readonly StringBuilder _output = new StringBuilder();
+            private readonly int _port;
+
+            public NodeProgram(int port)
+            {
+                _port = port;
+                Directory.CreateDirectory(_folder);
+                File.Copy(Path.Combine(MonoService.Bin, Program), Path.Combine(_folder, Program));
+                var config = XDocument.Load(Path.Combine(MonoService.Bin, Program + ".config"));
+                config.Descendants("setting").Single(e => (string)e.Attribute("name") == "CustomServicePort").Element("value").Value = port.ToString();
+                config.Save(Path.Combine(_folder, Program + ".config"));
+
+                var start = new ProcessStartInfo("mono", Program) { UseShellExecute = false, WorkingDirectory = _folder, RedirectStandardOutput = true, RedirectStandardError = true };
+                start.EnvironmentVariables["MONO_PATH"] = MonoService.Bin;
+                start.EnvironmentVariables["XDG_DATA_HOME"] = _folder;
+                _process = Process.Start(start);
+                _process.OutputDataReceived += (sender, e) => { lock (_output) _output.AppendLine(e.Data); };
+                _process.ErrorDataReceived += (sender, e) => { lock (_output) _output.AppendLine(e.Data); };
+                _process.BeginOutputReadLine();
+                _process.BeginErrorReadLine();
+            }
+
+            /// <summary>What the program wrote (its endpoints, then its log4net console log).</summary>
+            public string Output
+            {
+                get { lock (_output) return _output.ToString(); }
+            }
+
+            /// <summary>Waits until the program has written a line matching the pattern.</summary>
+            public void WaitFor(string pattern)
+            {
+                for (var deadline = DateTime.Now.AddSeconds(60); !Regex.IsMatch(Output, pattern, RegexOptions.Multiline); Thread.Sleep(50))
+                {
+                    if (_process.HasExited || DateTime.Now > deadline)
+                        throw new InvalidOperationException("The node did not write " + pattern + ":\n" + Output);
+                }
+            }
+
+            /// <summary>
+            /// Waits until the program has closed its side of the connections of the calls made so far (none of its
+            /// sockets on the port is left established or in CLOSE_WAIT, /proc/net/tcp). Mono's net.tcp listener loses a
+            /// connection that it takes from its queue while one of its channels is closing (AcceptTcpClient reads that
+            /// channel's disposed socket: ObjectDisposedException); the lost client waits for the preamble's answer until
+            /// the node collects the socket, and is then reset.
+            /// </summary>
+            public void WaitForClosedConnections()
+            {
+                var local = ":" + _port.ToString("X4");
+                for (var deadline = DateTime.Now.AddSeconds(60); File.ReadAllLines("/proc/net/tcp").Skip(1).Select(line => line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                    .Any(socket => socket[1].EndsWith(local) && (socket[3] == "01" || socket[3] == "08")); Thread.Sleep(10))
+                {
+                    if (DateTime.Now > deadline)
+                        throw new InvalidOperationException("The node keeps a connection on port " + _port + " open:\n" + Output);
+                }
+            }
+
+            public void Dispose()
+            {
+                Process.Start("kill", "-INT " + _process.Id).WaitForExit();
+                if (!_process.WaitForExit(30000))
+                    _process.Kill();
+                Directory.Delete(_folder, true);
+            }
         }
 
         [Fact]
@@ -109,37 +171,26 @@ namespace Insight.Tests.Node
         }
 
         [Fact]
-        public void StartedNodeAnswersServerParametersAndTakesAPlanThroughTheClients()
+        public void StartedNodeTakesAPlanThroughTheClientsAndCalculateOnItSumsTheRowsOfEachRegion()
         {
-            using (var service = new NodeService())
+            var port = AdapterManagementTests.FreePort();
+            using (var node = new NodeProgram(port))
             {
-                var host = StartNode(service, out var port);
-                var control = new NodeControlClient(new NodeLink("node", "127.0.0.1", port));
+                // Written once ServiceHost.Open has returned.
+                node.WaitFor("^Node service listening: .*INodeData");
+                var link = new NodeLink("node", "127.0.0.1", port);
+                var control = new NodeControlClient(link);
                 Assert.Equal(Environment.ProcessorCount, control.GetServerParameters().ProcessorCount);
+                node.WaitForClosedConnections();
                 control.SetPlan(CreatePlan(new NodeParameters("node", new ServerParameters(4, 1UL << 30))).Servers.Single());
-                host.Close();
-            }
-        }
 
-        [Fact]
-        public void CalculateOnThePlanSumsTheRowsOfEachRegion()
-        {
-            using (var service = new NodeService())
-            {
-                var host = StartNode(service, out var port);
-                var node = new NodeLink("node", "127.0.0.1", port);
-                new NodeControlClient(node).SetPlan(CreatePlan(new NodeParameters("node", new ServerParameters(4, 1UL << 30))).Servers.Single());
-
-                // The plan's containers load in the background; until then the node answers "locked".
-                ResultTable result = null;
-                for (var attempt = 0; result == null; attempt++)
-                {
-                    try { result = new NodeDataClient(node).Calculate(SumOfAmountByRegion()); }
-                    catch (FaultException<NodeExceptionDetail>) when (attempt < 100) { System.Threading.Thread.Sleep(100); }
-                }
+                // The plan's containers load in the node's background task, the only one it has run so far (it started
+                // without a saved plan); until that task completes, a query is answered "locked".
+                node.WaitFor(@"NodeService - Task #\d+ completed\.");
+                node.WaitForClosedConnections();
+                var result = new NodeDataClient(link).Calculate(SumOfAmountByRegion());
 
                 Assert.Equal("East,1;North,15;South,10", string.Join(";", result.Rows.Select(row => row.DrillDowns[0] + "," + Convert.ToDouble(row.Values[0].Value))));
-                host.Close();
             }
         }
     }
