@@ -68,10 +68,12 @@ namespace Ixbedor.Insight.DocumentServiceClient
 
         /// <summary>
         /// Raises the serializer's object graph limit on every operation, so large graphs are not
-        /// cut off by the default limit.
+        /// cut off by the default limit. The contract's known types are serialized on Mono too
+        /// (stubs/ServiceModel.Web.Mono).
         /// </summary>
         private static void SetSerializerBehavior<T>(ChannelFactory<T> channelFactory)
         {
+            channelFactory.Endpoint.Behaviors.Add(new WcfDataService.KnownTypesBehavior());
             foreach (var operation in channelFactory.Endpoint.Contract.Operations)
             {
                 var behavior = operation.Behaviors.Find<DataContractSerializerOperationBehavior>() as DataContractSerializerOperationBehavior;
