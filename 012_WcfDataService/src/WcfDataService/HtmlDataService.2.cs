@@ -50,7 +50,7 @@ namespace WcfDataService
         public Guid ExportAdminData(Guid sessionId, List<DocumentDescriptor> documents, bool saveSelections,
                                 bool clearDataSources, string tenantId = null)
         {
-            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.AdminServer, EApplicationType.DbOperator);
+            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin, EApplicationType.DbOperator);
 
             byte[] zipBlock;
 
@@ -70,7 +70,7 @@ namespace WcfDataService
 
         public AdminImportData GetAdminImportData(Guid sessionId, byte[] data, string tenantId = null)
         {
-            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.AdminServer, EApplicationType.DbOperator);
+            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin, EApplicationType.DbOperator);
 
             return _serviceProvider.LoginService.AdminDbImportExportProvider.GetAdminImportData(sessionId, data, tenantId);
         }
@@ -79,12 +79,12 @@ namespace WcfDataService
         {
             ComponentToken token = new ComponentToken(sessionId);
             // This first check uses an empty category list. The category check below runs only for
-            // callers that are not AdminServer.
-            _serviceProvider.CheckStatus(token, tenantId, Array.Empty<string>(), EOpeartionType.Write, EApplicationType.AdminServer, EApplicationType.DbOperator);
+            // callers that are not Admin.
+            _serviceProvider.CheckStatus(token, tenantId, Array.Empty<string>(), EOpeartionType.Write, EApplicationType.Admin, EApplicationType.DbOperator);
 
             EApplicationType applicationType = _serviceProvider.GetSession(sessionId).ApplicationType;
-            // AdminServer callers skip the per-category check.
-            if (applicationType != EApplicationType.AdminServer)
+            // Admin callers skip the per-category check.
+            if (applicationType != EApplicationType.Admin)
             {
                 // Each distinct document type in the import is mapped to its access category, so a
                 // non-admin caller is checked against every category the import touches. An import
@@ -113,7 +113,7 @@ namespace WcfDataService
 
 		public Guid StartImportSolution(Guid sessionId, ProjectDefinition project, string importSolutionZipPath, bool overrideIfExists)
 		{
-			_serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.AdminServer);
+			_serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin);
 
 			if (importSolutionZipPath == null)
 				throw new ArgumentNullException("importSolutionZipPath");
@@ -137,7 +137,7 @@ namespace WcfDataService
         public ProjectImportResult ImportSolution(Guid sessionId, ProjectDefinition project, string importSolutionZipPath,
                                                bool overrideIfExists)
         {
-            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.AdminServer);
+            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin);
 
             if (importSolutionZipPath == null)
                 throw new ArgumentNullException("importSolutionZipPath");
@@ -165,7 +165,7 @@ namespace WcfDataService
         throw new ArgumentNullException("parameters");
 
       ComponentToken token = new ComponentToken(sessionId);
-      _serviceProvider.CheckStatus(token, EApplicationType.InsightDesigner, EApplicationType.AdminServer);
+      _serviceProvider.CheckStatus(token, EApplicationType.InsightDesigner, EApplicationType.Admin);
 
       var parametersLocal = parameters;
 
@@ -187,7 +187,7 @@ namespace WcfDataService
     public MultiTenantImportResult GetMultiTenantImportResult(Guid sessionId, Guid resultId)
     {
       var componentToken = new ComponentToken(sessionId);
-      _serviceProvider.CheckStatus(componentToken, EApplicationType.InsightDesigner, EApplicationType.AdminServer);
+      _serviceProvider.CheckStatus(componentToken, EApplicationType.InsightDesigner, EApplicationType.Admin);
       return _serviceProvider.ImportExportProvider.GetMultiTenantImportResult(componentToken, resultId);
     }
 
@@ -196,7 +196,7 @@ namespace WcfDataService
       try
       {
         var componentToken = new ComponentToken(sessionId);
-        _serviceProvider.CheckStatus(componentToken, EApplicationType.InsightDesigner, EApplicationType.AdminServer);
+        _serviceProvider.CheckStatus(componentToken, EApplicationType.InsightDesigner, EApplicationType.Admin);
         return _serviceProvider.ImportExportProvider.GetMultiTenantImportData(sessionId, filePath);
       }
       catch (ExportFileVersionException e)
@@ -209,7 +209,7 @@ namespace WcfDataService
 
         public List<InsightLicense> GetLicenses(ComponentToken token,  bool onlyMerged = false, string tenantId = null)
         {
-            _serviceProvider.CheckStatus(token, EApplicationType.AdminServer);
+            _serviceProvider.CheckStatus(token, EApplicationType.Admin);
 
             try
             {
@@ -242,7 +242,7 @@ namespace WcfDataService
      
         public InsightLicense SaveLicense(ComponentToken token, byte[] license, string tenantId = null)
         {
-            _serviceProvider.CheckStatus(token, EApplicationType.AdminServer);
+            _serviceProvider.CheckStatus(token, EApplicationType.Admin);
             var result = _serviceProvider.LoginService.SaveLicense(_serviceProvider.GetCurrentUser(token, false), license, tenantId);
             // The cloud updater is optional. When it is registered, it is notified only after the
             // save has succeeded.
@@ -255,7 +255,7 @@ namespace WcfDataService
 
         public void DeleteLicense(ComponentToken token, string license, string tenantId = null)
         {
-            _serviceProvider.CheckStatus(token, EApplicationType.AdminServer);
+            _serviceProvider.CheckStatus(token, EApplicationType.Admin);
             _serviceProvider.LoginService.DeleteLicense(_serviceProvider.GetCurrentUser(token, false), license, tenantId);
             // The updater is notified only after the delete has completed without an exception.
             if (GlobalServiceProvider.TryGetService<ICloudUpdater>(out var updater))
@@ -269,7 +269,7 @@ namespace WcfDataService
             try
             {
                 _serviceProvider.CheckStatus(token, EApplicationType.KTAServer, EApplicationType.ConfigurationManager,
-                    EApplicationType.AdminServer, EApplicationType.DatabaseUpdater);
+                    EApplicationType.Admin, EApplicationType.DatabaseUpdater);
                 // A version mismatch comes back as a returned fault value, not a thrown exception.
                 // Session check failures inside the try are still thrown.
                 return _serviceProvider.CheckDbVersion(token);
@@ -285,20 +285,20 @@ namespace WcfDataService
             // The status check uses a session-only token, so no project is needed for it, but the
             // result is still looked up with the full token.
             ComponentToken projectsToken = new ComponentToken(token.SessionId);
-            _serviceProvider.CheckStatus(projectsToken, EApplicationType.KTAServer, EApplicationType.AdminServer);
+            _serviceProvider.CheckStatus(projectsToken, EApplicationType.KTAServer, EApplicationType.Admin);
             return _serviceProvider.GetOperationResult(token, resultId);
         }
 
         public Guid StartUpdate(ComponentToken token)
         {
-            _serviceProvider.CheckStatus(token, EApplicationType.KTAServer, EApplicationType.AdminServer);
+            _serviceProvider.CheckStatus(token, EApplicationType.KTAServer, EApplicationType.Admin);
 
             return _serviceProvider.StartUpdate(token);
         }
 
         public void Update(ComponentToken token)
         {
-            _serviceProvider.CheckStatus(token, EApplicationType.KTAServer, EApplicationType.AdminServer);
+            _serviceProvider.CheckStatus(token, EApplicationType.KTAServer, EApplicationType.Admin);
 
             _serviceProvider.Update(token, null, true);
         }
@@ -365,7 +365,7 @@ namespace WcfDataService
 
         public string TestConnection(ComponentToken token, ConnectionInformation connection)
         {
-            _serviceProvider.CheckStatus(token, EApplicationType.KTAServer, EApplicationType.AdminServer);
+            _serviceProvider.CheckStatus(token, EApplicationType.KTAServer, EApplicationType.Admin);
             IDataAccessService accessService = GetDataAccessService(token, connection);
 
             // The command is shown only when the Debug setting is true. It defaults to false when
@@ -384,13 +384,13 @@ namespace WcfDataService
 
         public string[] GetSchemas(ComponentToken token, ConnectionInformation connection)
         {
-            _serviceProvider.CheckStatus(token, EApplicationType.KTAServer, EApplicationType.AdminServer);
+            _serviceProvider.CheckStatus(token, EApplicationType.KTAServer, EApplicationType.Admin);
             return GetDataAccessService(token, connection).GetSchemas(connection);
         }
 
         public DataSourceTable GetTableFields(ComponentToken token, ConnectionInformation connection, string table, Guid id)
         {
-            _serviceProvider.CheckStatus(token, EApplicationType.KTAServer, EApplicationType.AdminServer);
+            _serviceProvider.CheckStatus(token, EApplicationType.KTAServer, EApplicationType.Admin);
 
             return GetDataAccessService(token, connection).GetTable(connection, table);
         }
@@ -414,7 +414,7 @@ namespace WcfDataService
                 throw new ArgumentNullException("variable");
             }
 
-            _serviceProvider.CheckStatus(token, EApplicationType.KTAServer, EApplicationType.AdminServer);
+            _serviceProvider.CheckStatus(token, EApplicationType.KTAServer, EApplicationType.Admin);
             // This call restores the connection string directly. It does not go through
             // GetDataAccessService, so tenant passwords, file connections and SSO tickets are not
             // applied on this path.
@@ -448,14 +448,14 @@ namespace WcfDataService
 
         public List<DataSourceTable> GetTableRecords(ComponentToken token, ConnectionInformation connectionInfo, string[] schemas, string tableMask, bool useView = true)
         {
-            _serviceProvider.CheckStatus(token, EApplicationType.KTAServer, EApplicationType.AdminServer);
+            _serviceProvider.CheckStatus(token, EApplicationType.KTAServer, EApplicationType.Admin);
 
             return GetDataAccessService(token, connectionInfo).GetTableRecords(connectionInfo, schemas, tableMask, useView);
         }
 
         public GetTableNameResponce GetTableNames(ComponentToken token, ConnectionInformation connectionInfo, string[] schemas, string tableMask, bool useView = true)
         {
-            _serviceProvider.CheckStatus(token, EApplicationType.KTAServer, EApplicationType.AdminServer);
+            _serviceProvider.CheckStatus(token, EApplicationType.KTAServer, EApplicationType.Admin);
 
             return GetDataAccessService(token, connectionInfo).GetTableNames(connectionInfo, schemas, tableMask, useView);
         }

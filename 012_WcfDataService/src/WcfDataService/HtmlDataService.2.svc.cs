@@ -61,7 +61,7 @@ namespace WcfDataService
       {
         EApplicationType.OlapExcel,
         EApplicationType.Builder,
-        EApplicationType.GUIClient
+        EApplicationType.Admin
       });
       this._serviceProvider.CheckSession(token);
       SerializableDictionary<string, DateTime> modificationTimeForDocuments = this._serviceProvider.GetProjectHolder(token).Work.GetLastModificationTimeForDocuments();
@@ -82,9 +82,9 @@ namespace WcfDataService
 
     public void CheckSession(ComponentToken token)
     {
-      // GUIClient sessions skip the status check with an empty type list. All other types go
+      // Admin sessions skip the status check with an empty type list. All other types go
       // through CheckStatus before the session check.
-      if (this._serviceProvider.GetSession(token.SessionId).ApplicationType != EApplicationType.GUIClient)
+      if (this._serviceProvider.GetSession(token.SessionId).ApplicationType != EApplicationType.Admin)
         this._serviceProvider.CheckStatus(token, new EApplicationType[0]);
       this._serviceProvider.CheckSession(token);
     }
@@ -92,7 +92,7 @@ namespace WcfDataService
     public AdminDashboardData GetAdminDashboardData(Guid sessionId, string tenantId = null)
     {
       ComponentToken token = new ComponentToken(sessionId);
-      this._serviceProvider.CheckStatus(token, new EApplicationType[1]{ EApplicationType.GUIClient});
+      this._serviceProvider.CheckStatus(token, new EApplicationType[1]{ EApplicationType.Admin});
       return this._serviceProvider.LoginService.GetAdminDashboardData(token, this._serviceProvider.GetSession(token.SessionId), new Func<ComponentToken, ConnectionInformation, long>(this.GetDatabaseSizeInternal), this.GetTenantId(sessionId, tenantId));
     }
 
@@ -157,7 +157,7 @@ namespace WcfDataService
       // Guid.Empty as project id makes this a check that is not tied to a project.
       this._serviceProvider.CheckStatus(new ComponentToken(session.Id, Guid.Empty), new EApplicationType[3]
       {
-        EApplicationType.GUIClient,
+        EApplicationType.Admin,
         EApplicationType.Builder,
         EApplicationType.OlapExcel
       });
@@ -173,7 +173,7 @@ namespace WcfDataService
     {
       this._serviceProvider.CheckStatus(new ComponentToken(sessionId), new EApplicationType[4]
       {
-        EApplicationType.GUIClient,
+        EApplicationType.Admin,
         EApplicationType.OlapExcel,
         EApplicationType.Builder,
         EApplicationType.Scheduler
@@ -319,7 +319,7 @@ namespace WcfDataService
       this._serviceProvider.CheckStatus(token, new EApplicationType[3]
       {
         EApplicationType.OlapExcel,
-        EApplicationType.GUIClient,
+        EApplicationType.Admin,
         EApplicationType.Loader
       });
       return this._serviceProvider.SchedulerProvider.ScheduleExecutionPlan(token, new List<IIdentifiable>((IEnumerable<IIdentifiable>) plans));
@@ -383,7 +383,7 @@ namespace WcfDataService
       this._serviceProvider.CheckStatus(new ComponentToken(sessionId), tenantId, objectType, EOpeartionType.Read, new EApplicationType[3]
       {
         EApplicationType.OlapExcel,
-        EApplicationType.GUIClient,
+        EApplicationType.Admin,
         EApplicationType.Builder
       });
       // The status check sees the raw tenantId, but the lookup uses the one GetTenantId resolves.
@@ -395,7 +395,7 @@ namespace WcfDataService
       this._serviceProvider.CheckStatus(new ComponentToken(sessionId), tenantId, (IEnumerable<string>) objectTypes, EOpeartionType.Read, new EApplicationType[3]
       {
         EApplicationType.OlapExcel,
-        EApplicationType.GUIClient,
+        EApplicationType.Admin,
         EApplicationType.Builder
       });
       // Unlike the single-object load, the raw tenantId is passed here without GetTenantId.
@@ -410,7 +410,7 @@ namespace WcfDataService
       this._serviceProvider.CheckStatus(new ComponentToken(sessionId), tenantId, category, EOpeartionType.Write, new EApplicationType[4]
       {
         EApplicationType.OlapExcel,
-        EApplicationType.GUIClient,
+        EApplicationType.Admin,
         EApplicationType.Builder,
         EApplicationType.Scheduler
       });

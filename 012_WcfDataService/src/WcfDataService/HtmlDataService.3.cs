@@ -39,7 +39,7 @@ namespace WcfDataService
         {
             var token = new ComponentToken(sessionId);
             _serviceProvider.CheckStatus(token, tenantId, objects.Select(DocumentHandler.GetCategory),
-                EOpeartionType.Write, EApplicationType.WebSite, EApplicationType.AdminDesktop, EApplicationType.DataProcessingClient, EApplicationType.ConfigAdminDesktop);
+                EOpeartionType.Write, EApplicationType.WebSite, EApplicationType.Admin, EApplicationType.DataProcessingClient, EApplicationType.ConfigAdminDesktop);
 
             var changedUsers = new List<Tuple<InsightUser, string, string, string>>();
             foreach (InsightUser user in objects.OfType<InsightUser>())
@@ -117,19 +117,19 @@ namespace WcfDataService
 
         public List<NamedUserInfo> GetAllNamedUsers(Guid sessionId, string tenantId = null)
         {
-            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.AdminDesktop);
+            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin);
             return _serviceProvider.LoginService.GetAllNamedUsers(sessionId, tenantId);
         }
 
         public void AddUsersToRejected(Guid sessionId, List<string> ids)
         {
-            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.AdminDesktop);
+            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin);
             _serviceProvider.LoginService.AddUsersToRejected(sessionId, ids);
         }
 
         public void AddUsersToAdmitted(Guid sessionId, List<string> ids)
         {
-            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.AdminDesktop);
+            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin);
             _serviceProvider.LoginService.AddUsersToAdmitted(sessionId, ids);
         }
 
@@ -156,7 +156,7 @@ namespace WcfDataService
         {
             var token = new ComponentToken(sessionId);
             _serviceProvider.CheckStatus(token, tenantId, objectType, EOpeartionType.Write,
-                EApplicationType.WebSite, EApplicationType.AdminDesktop, EApplicationType.ConfigAdminDesktop, EApplicationType.DataProcessingClient);
+                EApplicationType.WebSite, EApplicationType.Admin, EApplicationType.ConfigAdminDesktop, EApplicationType.DataProcessingClient);
             
             // The tenant id is resolved after the status check, which still receives the value the
             // caller passed.
@@ -239,7 +239,7 @@ namespace WcfDataService
         {
             var token = new ComponentToken(sessionId);
             _serviceProvider.CheckStatus(token, tenantId, objects.Select(DocumentHandler.GetCategory), 
-                EOpeartionType.Write, EApplicationType.WebSite, EApplicationType.AdminDesktop, EApplicationType.ConfigAdminDesktop, EApplicationType.DataProcessingClient);
+                EOpeartionType.Write, EApplicationType.WebSite, EApplicationType.Admin, EApplicationType.ConfigAdminDesktop, EApplicationType.DataProcessingClient);
             foreach (var insightObject in objects)
             {
                 _serviceProvider.LoginService.DeleteObject(sessionId, insightObject, GetTenantId(sessionId, tenantId));
@@ -248,13 +248,13 @@ namespace WcfDataService
 
         public void RemoveInsightLog(Guid sessionId, DateTime olderThan, string tenantId = null)
         {
-            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.AdminDesktop);
+            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin);
             _serviceProvider.LoginService.RemoveInsightLog(sessionId, olderThan, tenantId);
         }
         
         public void SendTestEMail(ComponentToken token, EMailNotificationsSettings emailSettings, string eMailAddress, string tenantId = null)
         {
-            _serviceProvider.CheckStatus(token, EApplicationType.AdminDesktop);
+            _serviceProvider.CheckStatus(token, EApplicationType.Admin);
             this._serviceProvider.SendTestEMail(token, emailSettings, eMailAddress, tenantId);
         }
 
@@ -268,7 +268,7 @@ namespace WcfDataService
 
         public IEnumerable<ItemInfo> GetDirectoryItems(ComponentToken token, string directory, bool includeFiles, string[] ext, EStorageContainerType container)
         {
-            var appType = _serviceProvider.CheckStatus(token, EApplicationType.WebSite, EApplicationType.AdminDesktop, EApplicationType.ConfigAdminDesktop);
+            var appType = _serviceProvider.CheckStatus(token, EApplicationType.WebSite, EApplicationType.Admin, EApplicationType.ConfigAdminDesktop);
 
             // The last argument distinguishes the right being checked here and in deletion from
             // the one used for upload.
@@ -279,7 +279,7 @@ namespace WcfDataService
 
         public string UploadFile(ComponentToken token, byte[] uploadData, string fileName, bool appendData, EStorageContainerType container, bool expectEncriptedConnection=false)
         {
-            var appType = _serviceProvider.CheckStatus(token, EApplicationType.WebSite, EApplicationType.AdminDesktop, EApplicationType.ConfigAdminDesktop, EApplicationType.DataProcessingClient);
+            var appType = _serviceProvider.CheckStatus(token, EApplicationType.WebSite, EApplicationType.Admin, EApplicationType.ConfigAdminDesktop, EApplicationType.DataProcessingClient);
 
             _serviceProvider.CheckFileRight(token, container, appType, false); 
             
@@ -301,13 +301,13 @@ namespace WcfDataService
 
         public bool IsFileExist(ComponentToken token, string fileName, EStorageContainerType container)
         {
-            _serviceProvider.CheckStatus(token, EApplicationType.WebSite, EApplicationType.AdminDesktop, EApplicationType.ConfigAdminDesktop, EApplicationType.DataProcessingClient);
+            _serviceProvider.CheckStatus(token, EApplicationType.WebSite, EApplicationType.Admin, EApplicationType.ConfigAdminDesktop, EApplicationType.DataProcessingClient);
             return _serviceProvider.IsFileExist(token, fileName, container);
         }
 
         public void DeleteUploadedFile(ComponentToken token, string fileName, EStorageContainerType container)
         {
-            var appType = _serviceProvider.CheckStatus(token, EApplicationType.WebSite, EApplicationType.AdminDesktop, EApplicationType.ConfigAdminDesktop);
+            var appType = _serviceProvider.CheckStatus(token, EApplicationType.WebSite, EApplicationType.Admin, EApplicationType.ConfigAdminDesktop);
 
             _serviceProvider.CheckFileRight(token, container, appType, true);
             _serviceProvider.DeleteUploadedFile(token, fileName, container);
@@ -332,7 +332,7 @@ namespace WcfDataService
 
         public List<GlobalPlanProjectDimension> GetGlobalPlanProjectDimensions(ComponentToken token, Guid manifestId, Guid[] filterdObjects)
         {
-            _serviceProvider.CheckStatus(token, EApplicationType.AdminDesktop);
+            _serviceProvider.CheckStatus(token, EApplicationType.Admin);
             try
             {
                 return GlobalPlanServiceHelper.GlobalPlanProjectDimensions(_serviceProvider, token, manifestId, filterdObjects);
@@ -346,7 +346,7 @@ namespace WcfDataService
 
         public List<ProjectDocumentReference> GetGlobalPlanProjectDocuments(ComponentToken token, Guid manifestId, Guid[] filterdObjects)
         {
-            _serviceProvider.CheckStatus(token, EApplicationType.AdminDesktop);
+            _serviceProvider.CheckStatus(token, EApplicationType.Admin);
             try
             {
                 return GlobalPlanServiceHelper.GlobalPlanProjectDocuments(_serviceProvider, token, manifestId, filterdObjects);
@@ -360,7 +360,7 @@ namespace WcfDataService
 
         public OptimizationAnalysisInfo StartManifestAnalisys(ComponentToken token, string[] dimensions, DateTimeRange dateTimeRange, Guid[] filterObjects, bool ignoreAnalyzed)
         {
-            _serviceProvider.CheckStatus(token, EApplicationType.AdminDesktop);
+            _serviceProvider.CheckStatus(token, EApplicationType.Admin);
             
             try
             {
@@ -404,14 +404,14 @@ namespace WcfDataService
 
         public OptimizationAnalysisInfo StopManifestAnalysis(ComponentToken token)
         {
-            _serviceProvider.CheckStatus(token, EApplicationType.AdminDesktop);
+            _serviceProvider.CheckStatus(token, EApplicationType.Admin);
 
             return AnalyzerProvider.Instance.StopAnalysis();
         }
 
         public OptimizationAnalysisInfo GetManifestAnalysisStatus(ComponentToken token)
         {
-            _serviceProvider.CheckStatus(token, EApplicationType.AdminDesktop);
+            _serviceProvider.CheckStatus(token, EApplicationType.Admin);
 
             return AnalyzerProvider.Instance.GetAnalysisStatus();
         }

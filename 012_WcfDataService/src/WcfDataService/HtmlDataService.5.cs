@@ -56,7 +56,7 @@ namespace WcfDataService
         public Guid StartCreateProject(Guid sessionId, ProjectDefinition project, ConnectionInformation dataConnectionInfo, ConnectionInformation stagingConnectionInfo, string importProjectZipPath, bool overrideIfExists, string tenantId = null)
         {
             var token = new ComponentToken(sessionId);
-            _serviceProvider.CheckStatus(token, EApplicationType.Designer);
+            _serviceProvider.CheckStatus(token, EApplicationType.Admin);
 
             if (project.MetaConnection == null)
                 throw new ArgumentException("Metadata connection is not defined", "project.MetaConnection");
@@ -100,7 +100,7 @@ namespace WcfDataService
         public ProjectImportResult CreateProject(Guid sessionId, ProjectDefinition project, ConnectionInformation dataConnectionInfo, ConnectionInformation stagingConnectionInfo, string importProjectZipPath, bool overrideIfExists, string tenantId = null)
         {
             var token = new ComponentToken(sessionId);
-            _serviceProvider.CheckStatus(token, EApplicationType.Designer);
+            _serviceProvider.CheckStatus(token, EApplicationType.Admin);
 
             if (project.MetaConnection == null)
                 throw new ArgumentException("Metadata connection is not defined", "project.MetaConnection");
@@ -177,54 +177,54 @@ namespace WcfDataService
         }
 
         /// <summary>
-        /// Each profiler method below still runs the Designer status check, so an invalid session
+        /// Each profiler method below still runs the Admin status check, so an invalid session
         /// fails, and then returns null.
         /// </summary>
         public ProfilerSession GetCurrentProfilerSession(Guid sessionId)
         {
-            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Designer);
+            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin);
 
             return null;
         }
 
         public IEnumerable<IxbeDor.Insight.DataProcessing.ProfilerSession> GetAllProfilerSessions(Guid sessionId)
         {
-            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Designer);
+            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin);
 
             return GetAllProfilerSessions(WebServiceProvider.Instance);
         }
 
         public ProfilerSession StartCurrentProfilerSession(Guid sessionId)
         {
-            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Designer);
+            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin);
 
             return null;
         }
 
         public ProfilerSession StopCurrentProfilerSession(Guid sessionId)
         {
-            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Designer);
+            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin);
 
             return null;
         }
 
         public ProfilerSession DeleteEndedProfilerSessions(Guid sessionId, IReadOnlyList<Guid> profilerSessionsIds)
         {
-            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Designer);
+            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin);
 
             return null;
         }
 
         public ProfilerSession DeleteAllEndedProfilerSessions(Guid sessionId)
         {
-            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Designer);
+            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin);
 
             return null;
         }
 
         public ProfilerSession UpdateProfilerSession(Guid sessionId, Guid profilerSessionId, string name, string description)
         {
-            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Designer);
+            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin);
 
             return null;
         }
@@ -248,7 +248,7 @@ namespace WcfDataService
 
         public void WriteStatus(Guid sessionId, EProjectStatus status, string tenantId = null)
         {
-            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Designer);
+            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin);
 
             _serviceProvider.WriteProjectStatus(sessionId, GetTenantId(sessionId, tenantId), status);
         }
@@ -257,7 +257,7 @@ namespace WcfDataService
         /// </summary>
         public EProjectStatus ReadStatus(Guid sessionId, string tenantId = null)
         {
-            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Designer);
+            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin);
 
             if (!_serviceProvider.LoginService.LoadBalancingEnabled)
                 return EProjectStatus.Idle;
@@ -271,7 +271,7 @@ namespace WcfDataService
         /// </summary>
         public FileDownloadResult ExportLogArchive(Guid sessionId, List<ELogFilesType> logfiles, DateTimeInterval interval)
         {
-            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Designer);
+            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin);
             var result = new FileDownloadResult();
             var tenantId = GetTenantId(sessionId, null);
 
@@ -284,7 +284,7 @@ namespace WcfDataService
         public void RemoveLogs(Guid sessionId, List<ELogFilesType> logfiles, DateTimeInterval interval)
         {
             var token = new ComponentToken(sessionId);
-            _serviceProvider.CheckStatus(token, EApplicationType.Designer);
+            _serviceProvider.CheckStatus(token, EApplicationType.Admin);
 
             // Log buffers are flushed before removal, so buffered entries reach the files and fall
             // under the same interval removal. When no ICloudUpdater is registered, this step is
@@ -304,14 +304,14 @@ namespace WcfDataService
 
         public List<string> GetSettings(Guid sessionId, List<string> names, string tenantId = null)
         {
-            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Designer);
+            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin);
 
             return _serviceProvider.GetSettings(sessionId, names, tenantId);
         }
 
         public void SaveSettings(Guid sessionId, Dictionary<string, string> namesValues, string tenantId = null)
         {
-            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Designer);
+            _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Admin);
 
             _serviceProvider.SaveSettings(sessionId, tenantId, namesValues);
         }
@@ -345,7 +345,7 @@ namespace WcfDataService
         /// </summary>
         public IIdentifiable[] LoadDocumentsByName(ComponentToken token, string category, string documentName)
         {
-            _serviceProvider.CheckStatus(token, EApplicationType.Designer);
+            _serviceProvider.CheckStatus(token, EApplicationType.Admin);
 
             IIdentifiable[] objs = null;
             category = IxbeDor.Insight.DataDefs.ArchetypeDataHandlers.DocumentHandler.GetCategory(category);
