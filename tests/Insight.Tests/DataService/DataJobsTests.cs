@@ -1,100 +1,95 @@
 using System;
-using System.IO;
 using System.Net;
-using System.ServiceModel;
+using Ixbedor.Insight.InstallManager.Common;
 using Ixbedor.Insight.DocumentServiceClient;
-using IxbeDor.Insight.Common;
-using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DataService;
+using IxbeDor.Insight.DataDefs.DocumentModels;
 using Newtonsoft.Json;
 using Xunit;
 
 namespace Insight.Tests.DataService
 {
     /// <summary>
-    /// The data service's jobs as its clients run them over HTTP. Every application that runs these jobs
-    /// logs in only under a licence, and the licence service here (stubs/) refuses every licence, so each
-    /// job is refused at its login ("Your license is corrupted.") and its operation without such a session.
-    /// The Admin application, which logs in without a licence, is not among the types these operations allow.
+    /// The data service's jobs as the Admin application runs them over HTTP, logged in as the sites log in (014's
+    /// DataServiceProxy), on an admin database that holds a project: the Admin site's calls go to HtmlDataService in JSON
+    /// (036's serviceHandler passes their body of named arguments on), documents go through the proxy (SOAP).
     /// </summary>
-    public class DataJobsTests : IClassFixture<DataServiceSite>
+    public class DataJobsTests : IClassFixture<StoredProjectSite>
     {
-        private readonly DataServiceSite _service;
+        private readonly StoredProjectSite _site;
 
-        public DataJobsTests(DataServiceSite service) => _service = service;
+        public DataJobsTests(StoredProjectSite site) => _site = site;
 
-        /// <summary>The application's login is refused by the licence check, not by the password.</summary>
-        private void AssertLicenceRefused(EApplicationType application)
+        /// <summary>The Admin application's session; the updater made the admin database in the test, so its default password.</summary>
+        private Guid Login(DataServiceProxy client) => client.Login(EApplicationType.Admin, "Administrator", "password");
+
+        /// <summary>An HtmlDataService operation as the Admin site calls it: its answer, or the WebException of a refusal.</summary>
+        private string Html(string operation, object arguments)
         {
-            var refused = Assert.Throws<FaultException<LicenseException>>(() => _service.Client().Login(application, "Administrator", DataServiceSite.Password));
-            Assert.Equal(LicenseException.CorruptedLicenseMessage, refused.Message);
-        }
-
-        /// <summary>An HtmlDataService operation as the web clients call it (036's serviceHandler passes their JSON
-        /// body of named arguments on), with the session no licensed login gave: refused as an unknown session.</summary>
-        private void AssertHtmlRefused(string operation, object arguments)
-        {
-            var settings = IxbeDor.Insight.Common.JsonConverters.SerializerSettings.JsonSerializerSettings();
             using (var web = new WebClient())
             {
                 web.Headers[HttpRequestHeader.ContentType] = "application/json";
-                var body = JsonConvert.SerializeObject(arguments, settings);
-                var refused = Assert.Throws<WebException>(() => web.UploadString(_service.Site.Url + "HtmlDataService.svc/" + operation, body));
-                Assert.Contains("UnknownSessionException", new StreamReader(refused.Response.GetResponseStream()).ReadToEnd());
+                return web.UploadString(_site.Service.Site.Url + "HtmlDataService.svc/" + operation,
+                    JsonConvert.SerializeObject(arguments, IxbeDor.Insight.Common.JsonConverters.SerializerSettings.JsonSerializerSettings()));
             }
         }
 
-        /// <summary>A DataService (SOAP) operation as 014's client calls it, with that session: refused as expired.</summary>
-        private static void AssertSoapRefused(Action operation) =>
-            Assert.Contains("Session expired", Assert.ThrowsAny<FaultException>(operation).Message);
+        [Fact]
+        public void TheAdminsLicenceFileIsRefusedByItsSignatureCheck()
+        {
+            var token = new ComponentToken(Login(_site.Service.Client()), Guid.Empty);
 
-        private static ComponentToken NoSession => new ComponentToken(Guid.NewGuid(), Guid.NewGuid());
+            // A made-up licence file: the licence manager (InstallLicense) verifies its signature, refuses it and saves nothing.
+            Assert.Throws<WebException>(() => Html("SaveLicense", new { token, license = new byte[] { 1, 2, 3, 4 } }));
+            Assert.Matches("Your license is corrupted\\.\\s+at IxbeDor\\.Insight\\.DataDefs\\.LicenseManagement\\.InsightLicenseManager\\.InstallLicense", _site.Service.Log);
+            Assert.Equal("[]", Html("GetLicenses", new { token }));
+        }
 
         [Fact]
-        public void BrowsingADataSourceIsRefusedWithoutALicence()
+        public void TheAdminBrowsesTheTablesOfADataSource()
         {
-            AssertLicenceRefused(EApplicationType.AdminServer);
+            var token = new ComponentToken(Login(_site.Service.Client()), Guid.Empty);
             using (var data = new TestDatabase())
             {
-                AssertHtmlRefused("TestConnection", new { token = NoSession, connection = data.Connection });
-                AssertHtmlRefused("GetTableNames", new { token = NoSession, connectionInfo = data.Connection, schemas = new string[0], tableMask = "%" });
-                AssertHtmlRefused("GetTableFields", new { token = NoSession, connection = data.Connection, table = "Users", id = Guid.Empty });
-                AssertHtmlRefused("GetTableRecords", new { token = NoSession, connectionInfo = data.Connection, schemas = new string[0], tableMask = "%" });
+                TestDatabase.Execute("CREATE TABLE Orders (Id INT PRIMARY KEY, Customer VARCHAR(40))", data.ConnectionString);
+
+                // TestConnection answers no error text for a data source it reaches.
+                Assert.Equal("null", Html("TestConnection", new { token, connection = data.Connection }));
+                Assert.Contains(data.Name + ".Orders", Html("GetTableNames", new { token, connectionInfo = data.Connection, schemas = new[] { data.Name }, tableMask = "%" }));
+                var fields = Html("GetTableFields", new { token, connection = data.Connection, table = "Orders", id = Guid.Empty });
+                Assert.Contains("\"Id\":\"Id\"", fields);
+                Assert.Contains("\"Id\":\"Customer\"", fields);
             }
         }
 
         [Fact]
-        public void SavingLoadingListingAndDeletingADocumentIsRefusedWithoutALicence()
+        public void TheAdminSavesAndListsADocumentThroughTheProxy()
         {
-            AssertLicenceRefused(EApplicationType.Studio);
-            var client = _service.Client();
-            var document = new RecordDocument { Id = Guid.NewGuid(), Name = "jobs" };
-            // Sent as DocumentBase, so the JSON names its type ("$type") as the web client's does.
-            AssertHtmlRefused("SaveDocument", new { token = NoSession, document = (DocumentBase)document });
-            AssertSoapRefused(() => client.LoadDocument(NoSession, document.Id, "Record"));
-            AssertSoapRefused(() => client.GetDescriptorsByCategoryies(NoSession, new[] { "Record" }));
-            AssertHtmlRefused("DeleteDocument", new { token = NoSession, documentId = document.Id });
+            var client = _site.Service.Client();
+            var token = new ComponentToken(Login(client), _site.Project.Id);
+            // A derived metric as the service's forecast builder makes one (ForecastDocumentBuilder): a name and a result format.
+            var document = new DerivedMetric { Id = Guid.NewGuid(), Name = "orders", ResultFormat = new InsightObjectReference<Format>(Guid.Empty, "Number") };
+
+            client.SaveDocument(token, document);
+
+            Assert.Contains(client.GetDescriptorsByCategoryies(token, new[] { "MetricDerived" }), descriptor => descriptor.Id == document.Id && descriptor.Name == "orders");
+            Assert.Equal("orders", client.LoadDocument(token, document.Id, "MetricDerived").Name);
         }
 
         [Fact]
-        public void ExportingToExcelAndPrintingAReportToPdfIsRefusedWithoutALicence()
+        public void TheInstallManagerReadsTheTenantModeFromInsightApi()
         {
-            AssertLicenceRefused(EApplicationType.Html);
-            AssertSoapRefused(() => _service.Client().ExportToExcel(NoSession, null, null, null));
-            AssertHtmlRefused("ExportToExcel", new { token = NoSession });
-            AssertHtmlRefused("PrintReport", new { token = NoSession, reportId = Guid.NewGuid() });
+            // 017's install step asks so (InstallProgress, through 032's InsightApiClient).
+            Assert.False(new InsightApiClient(_site.Service.Site.Url + "InsightApi.svc").IsMultiTenantMode());
         }
 
         [Fact]
-        public void SchedulingAReportEMailAndProcessingAnAlertIsRefusedWithoutALicence()
+        public void DataServiceExtDescribesTheProjectsOfTheAdmin()
         {
-            AssertLicenceRefused(EApplicationType.Scheduler);
-            // The scheduler service's own calls (014's contract; DataServiceProxy does not wrap these two).
-            var client = ProxyFactory.CreateClientChannel<IComponentDataService>(_service.Site.Url + "DataService.svc");
-            var token = NoSession;
-            AssertSoapRefused(() => client.GenerateAndDistributeReport(token, Guid.NewGuid(), token.ProjectId, null, null, null));
-            AssertSoapRefused(() => client.ProcessAlert(token, Guid.NewGuid(), token.ProjectId, null));
+            // Its contract (014's IDataServiceExt) through 014's channel factory.
+            var client = ProxyFactory.CreateClientChannel<WcfDataService.IDataServiceExt>(_site.Service.Site.Url + "DataServiceExt.svc");
+            Assert.Contains(client.GetProjectsDescriptions(Login(_site.Service.Client())), project => project.ProjectId == _site.Project.Id && project.ProjectName == _site.Project.Name);
         }
     }
 }

@@ -58,6 +58,9 @@ namespace Insight.Tests.DataService
 
         public DataServiceProxy Client() => new DataServiceProxy("MyBinding", Site.Url + "DataService.svc", 600);
 
+        /// <summary>What the service logged (its log4net file).</summary>
+        public string Log => File.ReadAllText(Path.Combine(_folder, "site/App_Data/Logs/dataservice.log"));
+
         public void Dispose()
         {
             Site.Dispose();
@@ -94,7 +97,7 @@ namespace Insight.Tests.DataService
         }
 
         [Fact]
-        public void TheWebLoginAnswersAnAuthorizationHeaderAndRefusesAWrongPassword()
+        public void TheWebLoginAnswersAnAuthorizationHeaderRefusesAWrongPasswordAndItsLogoutEndsTheSession()
         {
             using (var web = new WebClient())
             {
@@ -109,8 +112,15 @@ namespace Insight.Tests.DataService
                 Assert.NotEmpty(authorization);
                 Assert.Contains("\"UserName\":\"Administrator\"", answer);
 
+                // The session answers HtmlDataService until its logout ends it (then: an unknown session).
+                var session = "{\"sessionId\":\"" + authorization.Substring("InsightAuth auth=".Length) + "\"}";
+                web.Headers[HttpRequestHeader.ContentType] = "application/json";
+                Assert.Equal("[]", web.UploadString(_service.Site.Url + "HtmlDataService.svc/GetAllNamedUsers", session));
                 web.Headers[HttpRequestHeader.ContentType] = "application/json";
                 web.UploadString(url + "Logout", "{\"parameters\":[],\"authorization\":\"" + authorization + "\"}");
+                web.Headers[HttpRequestHeader.ContentType] = "application/json";
+                var refused = Assert.Throws<WebException>(() => web.UploadString(_service.Site.Url + "HtmlDataService.svc/GetAllNamedUsers", session));
+                Assert.Contains("UnknownSessionException", new StreamReader(refused.Response.GetResponseStream()).ReadToEnd());
             }
         }
 

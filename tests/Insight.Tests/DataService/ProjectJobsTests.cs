@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net;
 using System.ServiceModel;
 using System.Threading;
 using Ixbedor.Insight.DocumentServiceClient;
@@ -9,6 +10,7 @@ using IxbeDor.Insight.DataDefs.ImportExport;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DatabaseUpdater.Core;
 using IxbeDor.Insight.DBCore;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Insight.Tests.DataService
@@ -24,7 +26,7 @@ namespace Insight.Tests.DataService
         public ProjectJobsTests(DataServiceSite service) => _service = service;
 
         [Fact]
-        public void CreatingAndPublishingAProjectIsRefusedWithoutALicence()
+        public void CreatingAProjectStopsAtTheLicenceCheck()
         {
             var client = _service.Client();
             var session = client.Login(EApplicationType.Admin, "Administrator", DataServiceSite.Password);
@@ -38,11 +40,16 @@ namespace Insight.Tests.DataService
                 var refusal = Assert.ThrowsAny<FaultException>(() => client.SaveGlobalObject(session, project));
                 Assert.Contains("licen", refusal.Message, StringComparison.OrdinalIgnoreCase);
 
-                // Creating from the designer (HtmlDataService.CreateProject), publishing (HtmlDataService.Publish, the
-                // file processor's) and reading dashboard data (036's DashboardProvider logs in as Viewer) need their
-                // sessions, whose login needs a licence.
-                foreach (var application in new[] { EApplicationType.Designer, EApplicationType.FileProcessor, EApplicationType.Viewer })
-                    Assert.Contains("licen", Assert.ThrowsAny<FaultException>(() => client.Login(application, "Administrator", DataServiceSite.Password)).Message, StringComparison.OrdinalIgnoreCase);
+                // The Admin site creates it through HtmlDataService.CreateProject: ProjectProvider asks for the names of the
+                // admin objects first (GetAllObjects), under the licence.
+                using (var web = new WebClient())
+                {
+                    web.Headers[HttpRequestHeader.ContentType] = "application/json";
+                    var body = JsonConvert.SerializeObject(new { sessionId = session, project, dataConnectionInfo = data.Connection, stagingConnectionInfo = data.Connection, overrideIfExists = false },
+                        IxbeDor.Insight.Common.JsonConverters.SerializerSettings.JsonSerializerSettings());
+                    Assert.Throws<WebException>(() => web.UploadString(_service.Site.Url + "HtmlDataService.svc/CreateProject", body));
+                }
+                Assert.Matches("Your license is corrupted\\.(\\s+at [^\\n]*)*?\\s+at WcfDataService\\.Code\\.Projects\\.ProjectProvider\\.CreateOrUpdateProject", _service.Log);
             }
         }
     }
