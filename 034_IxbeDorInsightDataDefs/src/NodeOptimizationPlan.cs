@@ -18,6 +18,22 @@ namespace IxbeDor.Insight.DataDefs
         private List<GlobalPlanDimension> _dimensions = new List<GlobalPlanDimension>();
         private List<ObjectPlanOptimization> _objectPlans = new List<ObjectPlanOptimization>();
 
+        public NodeOptimizationPlan()
+        {
+        }
+
+        /// <summary>
+        /// The storage creates the one plan with this on first use (LoadOrCreateDocument).
+        /// </summary>
+        public NodeOptimizationPlan(bool isNew)
+        {
+            if (isNew)
+            {
+                Id = Guid.NewGuid();
+                Name = "NodeOptimizationPlan";
+            }
+        }
+
         [DataMember]
         public List<GlobalPlanDimension> Dimensions
         {

@@ -2,6 +2,7 @@ using System;
 using System.Xml.Serialization;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.DataDefs.DAL;
 
 namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 {
@@ -9,6 +10,7 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 	/// Class describes parameters of mail server through which messages are sent.
 	/// </summary>
 	[DataContract]
+	[DocumentSerialization(DocumentSerializationEngine.Xml, Category = "EMailNotificationsSettings")]
 	public class EMailNotificationsSettings : InsightObject
 	{
 		#region Private Data

@@ -6,6 +6,7 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Insight.Tests.DataService
@@ -75,6 +76,17 @@ namespace Insight.Tests.DataService
 
             Assert.Contains(client.GetDescriptorsByCategoryies(token, new[] { "MetricDerived" }), descriptor => descriptor.Id == document.Id && descriptor.Name == "orders");
             Assert.Equal("orders", client.LoadDocument(token, document.Id, "MetricDerived").Name);
+        }
+
+        [Fact]
+        public void TheAdminSiteReadsItsModel()
+        {
+            // As the Admin site asks for it after its login: the admin objects (the stored project among them) and no verified licence.
+            var model = JObject.Parse(Html("GetModel", new { sessionId = Login(_site.Service.Client()), applicationType = EApplicationType.Admin, tenantId = (string)null }));
+            Assert.Contains(model["Data"]["Projects"], project => (string)project["Name"] == _site.Project.Name);
+            Assert.Equal("EMailNotificationsSettings", (string)model["Data"]["EMailSettings"]["Name"]);
+            Assert.Equal("NodeOptimizationPlan", (string)model["Data"]["NodeOptimizationPlan"]["Name"]);
+            Assert.False((bool)model["License"]["Verified"]);
         }
 
         [Fact]
