@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.ServiceModel;
 using Ixbedor.Insight.InstallManager.Common;
 using Ixbedor.Insight.DocumentServiceClient;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
@@ -65,7 +66,7 @@ namespace Insight.Tests.DataService
         }
 
         [Fact]
-        public void TheAdminSavesAndListsADocumentThroughTheProxy()
+        public void TheAdminSavesListsAndDeletesADocumentThroughTheProxy()
         {
             var client = _site.Service.Client();
             var token = new ComponentToken(Login(client), _site.Project.Id);
@@ -76,6 +77,11 @@ namespace Insight.Tests.DataService
 
             Assert.Contains(client.GetDescriptorsByCategoryies(token, new[] { "MetricDerived" }), descriptor => descriptor.Id == document.Id && descriptor.Name == "orders");
             Assert.Equal("orders", client.LoadDocument(token, document.Id, "MetricDerived").Name);
+
+            // A delete as 014's RemoteDocumentStorage sends it (035's DeleteDocumentNew): list and load no longer find the document.
+            ProxyFactory.CreateClientChannel<IComponentDataService>(_site.Service.Site.Url + "DataService.svc").DeleteDocumentNew(token, document.Id);
+            Assert.DoesNotContain(client.GetDescriptorsByCategoryies(token, new[] { "MetricDerived" }), descriptor => descriptor.Id == document.Id);
+            Assert.Contains("does not exists", Assert.Throws<FaultException<ExceptionDetail>>(() => client.LoadDocument(token, document.Id, "MetricDerived")).Message);
         }
 
         [Fact]

@@ -101,7 +101,8 @@ namespace WcfDataService.Code
             CommonDataProvider = new CommonDataProvider(WebServiceProvider.Instance);
             ImportExportProvider = new ImportExportProvider(WebServiceProvider.Instance);
             LogProvider = new LogProvider();
-            DocumentProvider = new DocumentProvider(this);
+            // The web service provider's, so both providers read and write the same project storages (and caches).
+            DocumentProvider = WebServiceProvider.Instance.DocumentProvider;
             ReadersCache = DataProcessingSettings.IsReadersCacheEnabled(DataProcessingSettings.Instance) ? (IReadersCache)new ReadersCache() : ReadersCacheExtensions.Empty();
             EditDataProvider = new EditDataProvider();
             DataProcessingService = new DataProcessingService(this);
