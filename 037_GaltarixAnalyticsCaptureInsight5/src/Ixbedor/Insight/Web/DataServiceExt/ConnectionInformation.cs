@@ -1,7 +1,7 @@
 namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.Web.DataServiceExt {
     
     /// <remarks>Proxy of the data service's ConnectionInformation (the generated reference lacks it): the type
-    /// the other proxies name; members as the utility uses them.</remarks>
+    /// the other proxies name; members as the utility uses them, read in any order among the service's others.</remarks>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.6.1590.0")]
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
@@ -16,7 +16,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.
         private string providerNameField;
         
         /// <remarks/>
-        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true, Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
         public string ConnectionString {
             get {
                 return this.connectionStringField;
@@ -28,7 +28,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.
         }
         
         /// <remarks/>
-        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true, Order=1)]
+        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
         public string DatabaseTypeName {
             get {
                 return this.databaseTypeNameField;
@@ -40,7 +40,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.
         }
         
         /// <remarks/>
-        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true, Order=2)]
+        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
         public string ProviderName {
             get {
                 return this.providerNameField;

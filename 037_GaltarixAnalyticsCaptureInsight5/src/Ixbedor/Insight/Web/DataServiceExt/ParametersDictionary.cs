@@ -15,7 +15,8 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.
         private bool applicationTypeFieldSpecified;
         
         /// <remarks/>
-        [System.Xml.Serialization.XmlArrayAttribute(IsNullable=true, Order=0)]
+        [System.Xml.Serialization.XmlArrayAttribute(IsNullable=true, Order=1)]
+        [System.Xml.Serialization.XmlArrayItemAttribute("KeyValueOfstringArrayOfstringty7Ep6D1", Namespace="http://schemas.microsoft.com/2003/10/Serialization/Arrays", IsNullable=false)]
         public ArrayOfKeyValueOfstringArrayOfstringty7Ep6D1KeyValueOfstringArrayOfstringty7Ep6D1[] Dictionary {
             get {
                 return this.dictionaryField;
@@ -27,7 +28,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.
         }
 
         /// <remarks/>
-        [System.Xml.Serialization.XmlElementAttribute(Order=1)]
+        [System.Xml.Serialization.XmlElementAttribute(Order=0)]
         public EApplicationType ApplicationType {
             get {
                 return this.applicationTypeField;

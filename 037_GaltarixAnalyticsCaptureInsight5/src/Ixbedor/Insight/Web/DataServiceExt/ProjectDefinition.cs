@@ -1,11 +1,11 @@
 namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.Web.DataServiceExt {
     
-    /// <remarks>Proxy of the data service's ProjectDefinition (the generated reference lacks it): a project the user may open (GetUserProjects).</remarks>
+    /// <remarks>Proxy of the data service's ProjectDefinition (the generated reference lacks it): a project the user may open (GetUserProjects); members as the utility uses them, read in any order among the service's others.</remarks>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.6.1590.0")]
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://schemas.datacontract.org/2004/07/IxbeDor.Insight.DataDefs.Project")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://schemas.datacontract.org/2004/07/IxbeDor.Insight.DataDefs.AuthenticationCore")]
     public partial class ProjectDefinition : object, System.ComponentModel.INotifyPropertyChanged {
         
         private string idField;
@@ -17,7 +17,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.
         private ConnectionInformation metaConnectionField;
         
         /// <remarks/>
-        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true, Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
         public string Id {
             get {
                 return this.idField;
@@ -29,7 +29,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.
         }
 
         /// <remarks/>
-        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true, Order=1)]
+        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
         public string Name {
             get {
                 return this.nameField;
@@ -41,7 +41,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.
         }
         
         /// <remarks/>
-        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true, Order=2)]
+        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
         public ConnectionInformation DataConnection {
             get {
                 return this.dataConnectionField;
@@ -53,7 +53,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.
         }
         
         /// <remarks/>
-        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true, Order=3)]
+        [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
         public ConnectionInformation MetaConnection {
             get {
                 return this.metaConnectionField;
