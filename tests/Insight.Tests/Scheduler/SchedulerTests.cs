@@ -1,10 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Insight.Tests.CommLib;
-using IxbeDor.Insight.CommLib;
-using IxbeDor.Insight.DataDefs.Adapter;
 using Xunit;
 
 namespace Insight.Tests.Scheduler
@@ -31,18 +28,6 @@ namespace Insight.Tests.Scheduler
         {
             _scheduler.Dispose();
             _master.Dispose();
-        }
-
-        /// <summary>The task's result row (ShortDescription, Level), as SchedulerConsole polls it.</summary>
-        private string Result(Guid session)
-        {
-            for (var deadline = DateTime.Now.AddSeconds(30); DateTime.Now < deadline; Thread.Sleep(200))
-            {
-                var row = _master.Scalar("SELECT CONCAT(ShortDescription, ' ', Level) FROM ServerLog WHERE InformationType = '2' AND Pid = '" + session + "'");
-                if (row != null)
-                    return (string)row;
-            }
-            return "no ServerLog row\n" + _scheduler.Output;
         }
 
         /// <summary>SchedulerConsole (041) run as from the command line; its exit code and output.</summary>
