@@ -177,7 +177,7 @@ namespace IxbeDor.Insight.DashboardServer
 			}
 
 			ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Message,
-				string.Format(Resource.TaskFinish, DateTime.Now - start)));
+				string.Format(Resource.TaskFinish, string.Empty, Step?.Name, _job.GetTaskInfo(), Environment.MachineName, DateTime.Now - start)));
 		}
 
 		#endregion

@@ -54,7 +54,7 @@ namespace IxbeDor.Insight.DashboardServer
             FilterTasks(Tasks);
             List<SortedResultItem> sortedItems = SortRecords(Tasks);
             RunExtractors(sortedItems);
-            ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Info, string.Format(Resource.TaskFinish, DateTime.Now - startTime)));
+            ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Info, string.Format(Resource.TaskFinish, string.Empty, Step?.Name, _job.GetTaskInfo(), Environment.MachineName, DateTime.Now - startTime)));
         }
 
         /// <summary>

@@ -113,7 +113,7 @@ namespace IxbeDor.Insight.DashboardServer
 				}
 			}
 
-			ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Information, string.Format(Resource.TaskFinish, DateTime.Now - start)));
+			ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Information, string.Format(Resource.TaskFinish, string.Empty, Step?.Name, _job.GetTaskInfo(), Environment.MachineName, DateTime.Now - start)));
 		}
 
 		/// <summary>

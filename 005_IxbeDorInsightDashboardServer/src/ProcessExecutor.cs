@@ -69,7 +69,7 @@ namespace IxbeDor.Insight.DashboardServer
                     LogItem itemEnd = new LogItem( EMessageLevel.Info, infoQuery);
                     ServerLoggerWrap.AddToLog(itemEnd);
                     LogItem itemTime = new LogItem(EMessageLevel.Info,
-                        string.Format(Resource.TaskFinish, sw.Elapsed));
+                        string.Format(Resource.TaskFinish, string.Empty, Step?.Name, _job.GetTaskInfo(), Environment.MachineName, sw.Elapsed));
                     ServerLoggerWrap.AddToLog(itemTime);
                     NewSQLAdapter.UpdateMetadataInfSuccess(infoContainer, sw.Elapsed, id);
                 }

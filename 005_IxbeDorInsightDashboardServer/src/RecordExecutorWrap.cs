@@ -47,11 +47,11 @@ namespace IxbeDor.Insight.DashboardServer
 		public override void Execute(ExecutionContainer executionContainer)
 		{
 			_container = executionContainer;
+			DateTime startTime = DateTime.Now;
 			try
 			{
 				ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Debug, string.Format(_job.Automatic ? Resource.AutomaticTaskStart : Resource.ManualTaskStart, _job)));
 
-				DateTime startTime = DateTime.Now;
 				var eventsToProcess = Tasks.Select(task => Config.Repository.LoadDocument<RecordDocument>(task.Event, task.EventName)).Select(realEvent => realEvent.Id).ToList();
 
 				var baseQueryParams = new List<SqlParam>
@@ -70,11 +70,11 @@ namespace IxbeDor.Insight.DashboardServer
 
 				Config.ReadersManager.ClearCache(EExpireLifecycle.OnBatchEnd, eventsToProcess);
 
-				ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Debug, string.Format(Resource.TaskFinish, DateTime.Now - startTime)));
+				ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Debug, string.Format(Resource.TaskFinish, string.Empty, Step?.Name, _job.GetTaskInfo(), Environment.MachineName, DateTime.Now - startTime)));
 			}
 			catch (Exception e)
 			{
-				ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Error, Resource.TaskFailed, e));
+				ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Error, string.Format(Resource.TaskFailed, string.Empty, Step?.Name, _job.GetTaskInfo(), Environment.MachineName, DateTime.Now - startTime), e));
 
 				throw;
 			}

@@ -79,7 +79,7 @@ namespace IxbeDor.Insight.DashboardServer.WinApp
                 dataSource = (DataSource)solution.DataSource.Document;
 
                 GlobalServiceProvider.RegisterService<IDataLoad>(
-                    new DirectAccessDataLoad(dataSource.Connection, project, project.TenantId, false));
+                    new DirectAccessDataLoad(dataSource.Connection, project, project.TenantId, false) { ServerLogPId = item.SessionId });
                 var config = new SQLConfig(storage, settings, project, programs);
                 // The file parser's paths (DataAccessManager) take the tenant folder from the engine's config.
                 GlobalServiceProvider.RegisterService<ITenantFolderProvider>(config);

@@ -441,6 +441,7 @@ namespace IxbeDor.Insight.DataDefs.Adapter
                 SaveValues = _saveValues,
                 ProcessAllEvents = _processAllEvents,
                 UseHistoryDate = UseHistoryDate,
+                DateIntervalIsDefined = DateIntervalIsDefined,
                 Connection = Connection,
                 _filters = Filters,
                 EventNames = EventNames,

@@ -28,8 +28,9 @@ namespace IxbeDor.Insight.DataDefs.DataBaseMappingCodeGeneration
         public static byte[] CreateAssembly(IEnumerable<string> sources)
         {
             var sourceList = (sources ?? Enumerable.Empty<string>()).Where(source => !string.IsNullOrEmpty(source)).ToArray();
+            // No source (no record to map) gives an assembly without types: an empty set of mappers.
             if (sourceList.Length == 0)
-                throw new ArgumentException("No source to compile.", nameof(sources));
+                sourceList = new[] { "// no generated classes" };
 
             var outputPath = Path.Combine(Path.GetTempPath(), "InsightGenerated_" + Guid.NewGuid().ToString("N") + ".dll");
             var parameters = new CompilerParameters

@@ -37,10 +37,19 @@ namespace Insight.Tests.DashboardServer
             Directory.Delete(_folder, true);
         }
 
-        [Fact]
-        public void TheProgramParsesACsvAndLoadsItsRecordAndMetricWithTheirValuesForATaskNamingTheProject()
+        private readonly User _user = new User { ID = Guid.NewGuid().ToString(), Name = "tester" };
+        private readonly Guid _sessionId = Guid.NewGuid();
+        private DirectDocumentStorage _storage;
+        private BatchDS _batch;
+        private RecordDocument _record;
+        private MetricPool _pool;
+
+        /// <summary>
+        /// The admin, project and data databases as the service creates them, and the project "Sales" in them:
+        /// a file-parser batch (orders.csv into the staging table orders), the record Orders and the metric pool Sales over it.
+        /// </summary>
+        private void CreateProject()
         {
-            // The admin, project and data databases as the service creates them.
             foreach (var file in new[] { "Admin.sql", "Repository.sql" })
                 TestDatabase.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "MySql", file)), _admin.ConnectionString);
             var admin = new InsightDirectDocumentStorage(_admin.Connection);
@@ -53,10 +62,9 @@ namespace Insight.Tests.DashboardServer
             Directory.CreateDirectory(_folder);
             File.WriteAllText(Path.Combine(_folder, "orders.csv"), "region,amount,time\nNorth,10,2026-01-02\nSouth,5.5,2026-01-03\n");
 
-            var user = new User { ID = Guid.NewGuid().ToString(), Name = "tester" };
             var project = new ProjectDefinition(Guid.NewGuid(), "Sales") { MetaConnection = _meta.Connection, DataConnection = _data.Connection, FileParserRootDirectory = _folder };
-            admin.SaveDocument(project, user);
-            var storage = new DirectDocumentStorage(_meta.Connection, project);
+            admin.SaveDocument(project, _user);
+            _storage = new DirectDocumentStorage(_meta.Connection, project);
             var dataSource = new DataSource("data", _data.Connection) { Id = Guid.NewGuid() };
             var solution = new SolutionConfiguration { Id = Guid.NewGuid(), DataSource = new DocumentReference<DataSource>(dataSource) };
             solution.Configuration.ParsingManager.StagingConnectionGuid = dataSource.Id;
@@ -67,23 +75,23 @@ namespace Insight.Tests.DashboardServer
             csvRecord.AddField(new FieldDS("region", DataType.String) { MappingColumn = "region" });
             csvRecord.AddField(new FieldDS("amount", DataType.Number) { MappingColumn = "amount" });
             csvRecord.AddField(new FieldDS("time", DataType.Date) { MappingColumn = "time", DateFormat = "yyyy-MM-dd" });
-            var batch = new BatchDS { Id = Guid.NewGuid(), Name = "orders", BatchFileList = new List<BatchFileDS> { new BatchFileDS { FileMask = "orders.csv", TemplateId = template.Id } } };
+            _batch = new BatchDS { Id = Guid.NewGuid(), Name = "orders", BatchFileList = new List<BatchFileDS> { new BatchFileDS { FileMask = "orders.csv", TemplateId = template.Id } } };
             var table = new DataSourceTable { Id = Guid.NewGuid(), Name = "orders" };
             table.Fields.Add(new DataSourceField("amount", ETypeKind.Float));
             table.Fields.Add(new DataSourceField("region", ETypeKind.String));
             table.Fields.Add(new DataSourceField("time", ETypeKind.DateTime));
             // A metric pool as stored: its value field names the metric the pool generated for it
             // (listed in GeneratedMetrics), whose value link sums amount.
-            var record = new RecordDocument { Id = Guid.NewGuid(), Name = "Orders", DBName = "ORDERS", SaveEventToRepository = EEventSavingMode.Save, TimeDimensionId = "Time" };
+            _record = new RecordDocument { Id = Guid.NewGuid(), Name = "Orders", DBName = "ORDERS", SaveEventToRepository = EEventSavingMode.Save, TimeDimensionId = "Time" };
             var metric = new StandardMetric { Id = Guid.NewGuid(), Name = "Sales", DBName = "SALES", StorageSettings = new DocumentStorageSettings { SaveToMetricsMart = EEventSavingMode.Save }, ResultFormat = new InsightObjectReference<Format>(Guid.NewGuid(), "Number") };
             var generated = new StandardMetric { Id = Guid.NewGuid(), Name = "Value", DBName = "SALES", StorageSettings = metric.StorageSettings, ResultFormat = metric.ResultFormat };
-            foreach (var holder in new IDBMappingDocument[] { record, metric, generated })
+            foreach (var holder in new IDBMappingDocument[] { _record, metric, generated })
             {
                 var source = new DBMappingDataSource { SourceDocument = new DocumentReference<DataSourceTable>(table), DataSource = new DocumentReference<DataSource>(dataSource), Alias = "o" };
                 foreach (var field in new[] { "amount", "region", "time" })
                 {
-                    var id = holder != record && field == "amount" ? "Value" : char.ToUpper(field[0]) + field.Substring(1);
-                    var item = holder != record ? new MetricDimensionItem { MetricId = generated.Id } : new DimensionItem();
+                    var id = holder != _record && field == "amount" ? "Value" : char.ToUpper(field[0]) + field.Substring(1);
+                    var item = holder != _record ? new MetricDimensionItem { MetricId = generated.Id } : new DimensionItem();
                     item.Id = id;
                     item.DisplayName = id;
                     item.DBName = id.ToUpper();
@@ -94,24 +102,38 @@ namespace Insight.Tests.DashboardServer
                 }
                 holder.DBMapping.RootSources.Add(source);
             }
-            var pool = new MetricPool { Id = Guid.NewGuid(), Name = "Sales", Template = metric, GeneratedMetrics = new[] { new DocumentReference<StandardMetric>(generated) } };
-            generated.ParentId = pool.Id;
-            var plan = new ExecutionPlan { Id = Guid.NewGuid(), Name = "Nightly", Scheduling = new Scheduling() };
-            var parse = new RunFileParserJobStep { Name = "Parse orders" };
-            parse.Batches.Add(Tuple.Create(batch.Id, batch.Name));
-            var records = new EventExecutionStep { Name = "Load orders" };
-            records.Events.Add(new ExecutionStepItem(record.Id, record.Name));
-            var metrics = new MetricExecutionStep { Name = "Sales" };
-            metrics.Metrics.Add(new ExecutionStepItem(pool.Id, pool.Name));
-            plan.Steps.Add(parse);
-            plan.Steps.Add(records);
-            plan.Steps.Add(metrics);
-            foreach (var document in new IIdentifiable[] { dataSource, solution, template, batch, table, record, generated, pool, plan })
-                storage.SaveDocument(document, user);
+            _pool = new MetricPool { Id = Guid.NewGuid(), Name = "Sales", Template = metric, GeneratedMetrics = new[] { new DocumentReference<StandardMetric>(generated) } };
+            generated.ParentId = _pool.Id;
+            foreach (var document in new IIdentifiable[] { dataSource, solution, template, _batch, table, _record, generated, _pool })
+                _storage.SaveDocument(document, _user);
+        }
 
-            // The task as SchedulerConsole sends it (project name, all plans) and the scheduler
-            // hands it on (its master database), in the file the program is started with.
-            var settings = new JobSettings { ProjectName = "sales", SessionId = Guid.NewGuid(), ProcessAllEvents = true, MasterConnectionString = _admin.Connection,
+        private RunFileParserJobStep Parse()
+        {
+            var parse = new RunFileParserJobStep { Name = "Parse orders" };
+            parse.Batches.Add(Tuple.Create(_batch.Id, _batch.Name));
+            return parse;
+        }
+
+        private MetricExecutionStep Metrics()
+        {
+            var metrics = new MetricExecutionStep { Name = "Sales" };
+            metrics.Metrics.Add(new ExecutionStepItem(_pool.Id, _pool.Name));
+            return metrics;
+        }
+
+        /// <summary>
+        /// Stores the plan Nightly of these steps and runs the program on the task as SchedulerConsole sends it (project name,
+        /// all plans or the plan by name, January 2026) and the scheduler hands it on (its master database), in the file the
+        /// program is started with.
+        /// </summary>
+        private void Run(bool namingThePlan, params ExecutionStep[] steps)
+        {
+            var plan = new ExecutionPlan { Id = Guid.NewGuid(), Name = "Nightly", Scheduling = new Scheduling() };
+            plan.Steps.AddRange(steps);
+            _storage.SaveDocument(plan, _user);
+            var settings = new JobSettings { ProjectName = "sales", SessionId = _sessionId, ProcessAllEvents = !namingThePlan,
+                EventNames = namingThePlan ? new List<string> { "Nightly" } : new List<string>(), MasterConnectionString = _admin.Connection,
                 StartDate = new DateTime(2026, 1, 1), EndDate = new DateTime(2026, 2, 1), DateIntervalIsDefined = true };
             var taskFile = Path.Combine(_folder, "task.json");
             File.WriteAllText(taskFile, CommunicationUtils.GetResponce(new TaskItem(settings) { ProjectName = settings.ProjectName, SessionId = settings.SessionId }));
@@ -123,12 +145,54 @@ namespace Insight.Tests.DashboardServer
                 program.WaitForExit();
                 Assert.True(program.ExitCode == 0, "exit code " + program.ExitCode + "\n" + log);
             }
+        }
 
-            Assert.Equal("Parse orders Success|Parse orders Success|Load orders Success|Orders Success 2|Sales Success|Sales Success 2", _data.Scalar(
-                "SELECT GROUP_CONCAT(CONCAT_WS(' ', Name, Status, Count) ORDER BY Date SEPARATOR '|') FROM ProcessingMetadata"));
-            Assert.Equal("North 10|South 5.5", _data.Scalar("SELECT GROUP_CONCAT(CONCAT(REGION, ' ', VALUE) ORDER BY REGION SEPARATOR '|') FROM SALES"));
-            // The engine's log in the data database, with the task's statistics in Information.
-            Assert.Equal(1L, _data.Scalar("SELECT COUNT(*) FROM ServerLog WHERE Information LIKE '%EngineStatistics%'"));
+        private string Metadata(string columns)
+        {
+            return (string)_data.Scalar("SELECT GROUP_CONCAT(CONCAT_WS(' ', " + columns + ") ORDER BY Date SEPARATOR '|') FROM ProcessingMetadata");
+        }
+
+        private string Sales()
+        {
+            return (string)_data.Scalar("SELECT GROUP_CONCAT(CONCAT(REGION, ' ', VALUE) ORDER BY REGION SEPARATOR '|') FROM SALES");
+        }
+
+        [Fact]
+        public void TheProgramParsesACsvAndLoadsItsRecordAndMetricWithTheirValuesForATaskNamingTheProject()
+        {
+            CreateProject();
+            var records = new EventExecutionStep { Name = "Load orders" };
+            records.Events.Add(new ExecutionStepItem(_record.Id, _record.Name));
+            Run(false, Parse(), records, Metrics());
+
+            Assert.Equal("Parse orders Success|Parse orders Success|Load orders Success|Orders Success 2|Sales Success|Sales Success 2", Metadata("Name, Status, Count"));
+            Assert.Equal("North 10|South 5.5", Sales());
+            // The engine's log in the data database under the task's id, with the task's statistics in Information.
+            Assert.Equal(1L, _data.Scalar("SELECT COUNT(*) FROM ServerLog WHERE Information LIKE '%EngineStatistics%' AND Pid = '" + _sessionId + "'"));
+        }
+
+        [Fact]
+        public void APlanLoadingNoRecordLoadsItsMetricForTheTasksInterval()
+        {
+            CreateProject();
+            Run(true, Parse(), Metrics());
+
+            Assert.Equal("North 10|South 5.5", Sales());
+            Assert.Equal("Sales 2026-01-01 00:00:00.000 2026-02-01 00:00:00.000", _data.Scalar(
+                "SELECT CONCAT_WS(' ', Name, `From`, `To`) FROM ProcessingMetadata WHERE Name = 'Sales' AND Count = 2"));
+        }
+
+        [Fact]
+        public void ADeleteStepDeletesTheTasksPeriodAndIsDone()
+        {
+            CreateProject();
+            TestDatabase.Execute("INSERT INTO SALES (REGION, TIME, VALUE) VALUES ('North', '2026-01-02', 10), ('South', '2025-12-30', 5.5)", _data.ConnectionString);
+            var delete = new DataDeleteStep("Delete sales") { DeleteMode = DataDeleteMode.DeleteForPeriod };
+            delete.Documents.Add(new DocumentReferenceCategory { Id = _pool.Id, Name = _pool.Name, DocumentCategory = "MetricPool" });
+            Run(true, delete);
+
+            Assert.Equal("Delete sales Success|Sales Success", Metadata("Name, Status"));
+            Assert.Equal("South 5.5", Sales());
         }
     }
 }

@@ -86,14 +86,14 @@ namespace Insight.Tests.Node
         /// <summary>
         /// The node service's program (025/Host) started as README starts it, from a copy of its exe and config in a temp
         /// folder with CustomServicePort a free port; its assemblies are found in the test output (MONO_PATH), its saved
-        /// plan (user settings) in that folder (XDG_DATA_HOME). Disposing sends Ctrl+C (SIGINT), on which it closes its
+        /// plan (user settings) in that folder (XDG_DATA_HOME). Stopping sends Ctrl+C (SIGINT), on which it closes its
         /// host and exits.
         /// </summary>
         private sealed class NodeProgram : IDisposable
         {
             private const string Program = "Ixbedor.Insight.Node.Services.Host.exe";
             private readonly string _folder = Path.Combine(Path.GetTempPath(), "node-" + Guid.NewGuid().ToString("N"));
-            private readonly Process _process;
+            private Process _process;
             private readonly StringBuilder _output = new StringBuilder();
             private readonly int _port;
 
@@ -105,7 +105,11 @@ namespace Insight.Tests.Node
                 var config = XDocument.Load(Path.Combine(MonoService.Bin, Program + ".config"));
                 config.Descendants("setting").Single(e => (string)e.Attribute("name") == "CustomServicePort").Element("value").Value = port.ToString();
                 config.Save(Path.Combine(_folder, Program + ".config"));
+                Start();
+            }
 
+            private void Start()
+            {
                 var start = new ProcessStartInfo("mono", Program) { UseShellExecute = false, WorkingDirectory = _folder, RedirectStandardOutput = true, RedirectStandardError = true };
                 start.EnvironmentVariables["MONO_PATH"] = MonoService.Bin;
                 start.EnvironmentVariables["XDG_DATA_HOME"] = _folder;
@@ -150,11 +154,24 @@ namespace Insight.Tests.Node
                 }
             }
 
-            public void Dispose()
+            private void Stop()
             {
                 Process.Start("kill", "-INT " + _process.Id).WaitForExit();
                 if (!_process.WaitForExit(30000))
                     _process.Kill();
+            }
+
+            /// <summary>Stops the program and starts it again in the same folder.</summary>
+            public void Restart()
+            {
+                Stop();
+                lock (_output) _output.Clear();
+                Start();
+            }
+
+            public void Dispose()
+            {
+                Stop();
                 Directory.Delete(_folder, true);
             }
         }
@@ -171,7 +188,7 @@ namespace Insight.Tests.Node
         }
 
         [Fact]
-        public void StartedNodeTakesAPlanThroughTheClientsAndCalculateOnItSumsTheRowsOfEachRegion()
+        public void StartedNodeTakesAPlanThroughTheClientsAndCalculateOnItSumsTheRowsOfEachRegionAlsoAfterARestart()
         {
             var port = AdapterManagementTests.FreePort();
             using (var node = new NodeProgram(port))
@@ -188,9 +205,14 @@ namespace Insight.Tests.Node
                 // without a saved plan); until that task completes, a query is answered "locked".
                 node.WaitFor(@"NodeService - Task #\d+ completed\.");
                 node.WaitForClosedConnections();
-                var result = new NodeDataClient(link).Calculate(SumOfAmountByRegion());
+                Func<string> sums = () => string.Join(";", new NodeDataClient(link).Calculate(SumOfAmountByRegion()).Rows.Select(row => row.DrillDowns[0] + "," + Convert.ToDouble(row.Values[0].Value)));
+                Assert.Equal("East,1;North,15;South,10", sums());
 
-                Assert.Equal("East,1;North,15;South,10", string.Join(";", result.Rows.Select(row => row.DrillDowns[0] + "," + Convert.ToDouble(row.Values[0].Value))));
+                // Started again, the node loads the plan it saved in its settings.
+                node.Restart();
+                node.WaitFor("^Node service listening: .*INodeData");
+                node.WaitFor(@"NodeService - Task #\d+ completed\.");
+                Assert.Equal("East,1;North,15;South,10", sums());
             }
         }
     }
