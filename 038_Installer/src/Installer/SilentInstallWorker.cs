@@ -214,6 +214,7 @@ namespace Installer
 				if (!exist)
 				{
 					Logger.WrongParameter(InstallLogger.ERROR + string.Format("Website \"{0}\" does not exist in IIS.", website));
+					return 3;
 				}
 			}
 

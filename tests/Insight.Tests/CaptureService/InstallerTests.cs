@@ -40,14 +40,25 @@ namespace Insight.Tests.CaptureService
             Assert.False(File.Exists(Path.Combine(Target, "web.config.old")));
         }
 
+        private int FreshInstall(string webSite) =>
+            Install("InstallDirectory", Target, "HTTPS", "false", "WebSites", webSite, "Login", "capture", "Password", "secret",
+                "MasterDBConnectionString", "Data Source=127.0.0.1;Initial Catalog=padstage;User Id=pad;Password=pad;Connect Timeout=2;", "MasterDBName", "MS SQL Server", "MasterDBProviderName", "sql");
+
         [Fact]
         public void AFreshInstallStopsAtTheConnectionTestOfTheStageDatabaseWithCode4()
         {
             // The installer tests MS SQL Server or Oracle databases only; neither runs here.
-            Assert.Equal(4, Install("InstallDirectory", Target, "HTTPS", "false", "WebSites", "Default Web Site", "Login", "capture", "Password", "secret",
-                "MasterDBConnectionString", "Data Source=127.0.0.1;Initial Catalog=padstage;User Id=pad;Password=pad;Connect Timeout=2;", "MasterDBName", "MS SQL Server", "MasterDBProviderName", "sql"));
+            Assert.Equal(4, FreshInstall("Default Web Site"));
             Assert.Contains("Connection to \"Master\" has failed", Log);
             Assert.False(Directory.Exists(Target));
+        }
+
+        [Fact]
+        public void AWebSiteThatIisLacksStopsTheInstallWithCode3BeforeTheDatabaseTest()
+        {
+            Assert.Equal(3, FreshInstall("No Such Site"));
+            Assert.Contains("Website \"No Such Site\" does not exist in IIS.", Log);
+            Assert.DoesNotContain("Connection to \"Master\"", Log);
         }
 
         [Fact]
