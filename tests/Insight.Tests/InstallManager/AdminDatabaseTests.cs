@@ -1,8 +1,15 @@
 using System;
+using System.IO;
+using System.Linq;
+using IxbeDor.Insight.ApplicationResources;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Tools;
+using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataBaseManager;
+using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DatabaseUpdater.Core;
+using IxbeDor.Insight.DataDefs.AuthenticationCore;
+using IxbeDor.Insight.DataDefs.StylesAndThemes;
 using IxbeDor.Insight.DataDefs.Tenants;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.Storage.Repository;
@@ -16,9 +23,8 @@ namespace Insight.Tests.InstallManager
 {
     /// <summary>
     /// The installer's database step (InstallProgress.StartInstallation and SqlWorkerDoWork) for a new
-    /// multi-tenant install on MariaDB: the model holds the MySQL settings page's values, the settings are
-    /// the installer's own. (A single-tenant install runs the admin database's script and update chain,
-    /// as DatabaseUpdater/DBVersionUpdaterTests does.)
+    /// install on MariaDB: the model holds the MySQL settings page's values, the settings are the
+    /// installer's own.
     /// </summary>
     [Collection("InstallationModel")]
     public class AdminDatabaseTests : IDisposable
@@ -59,6 +65,41 @@ namespace Insight.Tests.InstallManager
             Assert.Equal("MySql 5", server.Connection.DatabaseTypeName);
             Assert.DoesNotContain(_name, server.Connection.ConnectionString);
             Assert.Contains("127.0.0.1", server.Connection.ConnectionString);
+        }
+
+        [Fact]
+        public void ANewSingleTenantInstallStoresTheDefaultThemeOnce()
+        {
+            _model.MultiTenant = false;
+            var authConInfo = DbConnectionManager.GetConnectionInformation(false);
+
+            // SqlWorkerDoWork: create the database and the storage the themes step uses, update it, then
+            // load the default themes; a second install over the same database stores none.
+            ConnectionManager.CreateInsightDBFromScript(DbConnectionManager.GetConnectionInformation(false), _model.DBSetting.AuthDBName, true);
+            _model.DBSetting.AuthConnectionInfo = new InsightDirectDocumentStorage(DbConnectionManager.GetConnectionInformation(false));
+            DBVersionUpdater.SimpleUpdateInsightBase(authConInfo, new EmptyProcessingCallBack());
+            LoadDefaultThemes(_model.DBSetting.AuthConnectionInfo, new AdministratorUser());
+            LoadDefaultThemes(new InsightDirectDocumentStorage(authConInfo), new AdministratorUser());
+
+            var theme = Assert.Single(new InsightDirectDocumentStorage(authConInfo).GetAllDocuments<DashboardTheme>());
+            Assert.True(theme.IsDefault);
+        }
+
+        /// <summary>
+        /// The body of InstallProgress.LoadDefaultThemes: the page's class derives from WPF's UserControl,
+        /// which Mono lacks, so its static method cannot be called here.
+        /// </summary>
+        private static void LoadDefaultThemes(IDocumentStorage storage, User user)
+        {
+            if (storage.GetAllDocuments<DashboardTheme>().Length > 0)
+                return;
+            string exportPath = Path.Combine(FileDataProvider.GetCurrentAssemblyPath(), "StylesAndThemes", "DefaultTheme.xml");
+            var data = TypeConversion.DeserializeDataContract<AdminExportData>(File.ReadAllBytes(exportPath));
+
+            foreach (var dashboardTheme in data.Objects.OfType<DashboardTheme>())
+            {
+                storage.SaveDocument(dashboardTheme, user);
+            }
         }
     }
 }
