@@ -12,6 +12,7 @@ using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.StylesAndThemes;
 using IxbeDor.Insight.DataDefs.Tenants;
 using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.InsightDataBaseManager.CommonInsightSettings;
 using IxbeDor.Insight.Storage.Repository;
 using Ixbedor.Insight.InstallManager.Common;
 using Ixbedor.Insight.InstallManager.Helpers;
@@ -74,32 +75,17 @@ namespace Insight.Tests.InstallManager
             var authConInfo = DbConnectionManager.GetConnectionInformation(false);
 
             // SqlWorkerDoWork: create the database and the storage the themes step uses, update it, then
-            // load the default themes; a second install over the same database stores none.
+            // load the default themes; a second install over the same database stores none. InstallProgress
+            // is a WPF page that Mono can't load: the themes are loaded as 016's DashboardThemeHelper does it,
+            // from the same file beside the program.
             ConnectionManager.CreateInsightDBFromScript(DbConnectionManager.GetConnectionInformation(false), _model.DBSetting.AuthDBName, true);
             _model.DBSetting.AuthConnectionInfo = new InsightDirectDocumentStorage(DbConnectionManager.GetConnectionInformation(false));
             DBVersionUpdater.SimpleUpdateInsightBase(authConInfo, new EmptyProcessingCallBack());
-            LoadDefaultThemes(_model.DBSetting.AuthConnectionInfo, new AdministratorUser());
-            LoadDefaultThemes(new InsightDirectDocumentStorage(authConInfo), new AdministratorUser());
+            DashboardThemeHelper.LoadDefaultThemes(_model.DBSetting.AuthConnectionInfo, new AdministratorUser());
+            DashboardThemeHelper.LoadDefaultThemes(new InsightDirectDocumentStorage(authConInfo), new AdministratorUser());
 
             var theme = Assert.Single(new InsightDirectDocumentStorage(authConInfo).GetAllDocuments<DashboardTheme>());
             Assert.True(theme.IsDefault);
-        }
-
-        /// <summary>
-        /// The body of InstallProgress.LoadDefaultThemes: the page's class derives from WPF's UserControl,
-        /// which Mono lacks, so its static method cannot be called here.
-        /// </summary>
-        private static void LoadDefaultThemes(IDocumentStorage storage, User user)
-        {
-            if (storage.GetAllDocuments<DashboardTheme>().Length > 0)
-                return;
-            string exportPath = Path.Combine(FileDataProvider.GetCurrentAssemblyPath(), "StylesAndThemes", "DefaultTheme.xml");
-            var data = TypeConversion.DeserializeDataContract<AdminExportData>(File.ReadAllBytes(exportPath));
-
-            foreach (var dashboardTheme in data.Objects.OfType<DashboardTheme>())
-            {
-                storage.SaveDocument(dashboardTheme, user);
-            }
         }
     }
 }
