@@ -156,7 +156,8 @@ namespace Installer.Controls
         public string Provider
         {
             get { return (string)provider.SelectedItem; }
-            set { provider.SelectedItem = value; }
+            // As DBMS: a name not in the list (the designer's "SQL Authentication") leaves the selection as it is.
+            set { if (value == null || provider.Items.Contains(value)) provider.SelectedItem = value; }
         }
 
         public string ProviderCode
