@@ -19,7 +19,7 @@ using Xunit;
 namespace Insight.Tests.Sites
 {
     /// <summary>
-    /// The Insight portal (036) served from its built site folder (nginx + fastcgi-mono-server4).
+    /// The Insight portal (036) and its sites served from their built site folders (nginx + fastcgi-mono-server4).
     /// </summary>
     public class PortalTests : IClassFixture<DataServiceSite>, IDisposable
     {
@@ -43,16 +43,14 @@ namespace Insight.Tests.Sites
             return port;
         }
 
-        /// <summary>The built portal, its HTML data service address set to htmlServiceUrl.</summary>
-        private WebSite Serve(string htmlServiceUrl, string dataServiceUrl = null)
+        /// <summary>The built site of project (the portal by default), its HTML data service address set to htmlServiceUrl.</summary>
+        private WebSite Serve(string htmlServiceUrl, string dataServiceUrl = null, string project = "Insight")
         {
             var configuration = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Name;
-            var built = Path.Combine(ListenerTests.Root, "036_Insight/src/Insight/bin", configuration, "site");
-            foreach (var file in Directory.GetFiles(built, "*", SearchOption.AllDirectories))
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(file.Replace(built, _site)));
-                File.Copy(file, file.Replace(built, _site));
-            }
+            Copy(Path.Combine(ListenerTests.Root, "036_Insight/src", project, "bin", configuration, "site"), _site);
+            // Another site is the root application with the portal's files in its Insight folder, as start.sh serves it.
+            if (project != "Insight")
+                Copy(Path.Combine(ListenerTests.Root, "036_Insight/src/Insight/bin", configuration, "site"), _site + "/Insight");
             var config = XDocument.Load(Path.Combine(_site, "Web.config"));
             config.Root.Element("appSettings").Elements("add").Single(e => (string)e.Attribute("key") == "HtmlServiceUrl")
                 .SetAttributeValue("value", htmlServiceUrl);
@@ -60,11 +58,21 @@ namespace Insight.Tests.Sites
                 .SetAttributeValue("value", dataServiceUrl ?? htmlServiceUrl);
             config.Save(Path.Combine(_site, "Web.config"));
             // the code's paths are Windows paths ("Common\Resources")
-            return new WebSite(_site, "/Insight", new Dictionary<string, string> { { "MONO_IOMAP", "all" } });
+            return new WebSite(_site, project == "Insight" ? "/Insight" : "/", new Dictionary<string, string> { { "MONO_IOMAP", "all" } });
         }
 
-        /// <summary>The portal on the started data service.</summary>
-        private WebSite ServeOnTheDataService() => Serve(_service.Site.Url + "HtmlDataService.svc", _service.Site.Url + "DataService.svc");
+        private static void Copy(string built, string folder)
+        {
+            foreach (var file in Directory.GetFiles(built, "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(file.Replace(built, folder)));
+                File.Copy(file, file.Replace(built, folder));
+            }
+        }
+
+        /// <summary>The portal (or the site of project) on the started data service.</summary>
+        private WebSite ServeOnTheDataService(string project = "Insight") =>
+            Serve(_service.Site.Url + "HtmlDataService.svc", _service.Site.Url + "DataService.svc", project);
 
         /// <summary>A GET, or a form POST when body is given, with the browser's cookies; redirects followed.</summary>
         private static string Send(string url, CookieContainer cookies, string body = null)
@@ -187,6 +195,19 @@ namespace Insight.Tests.Sites
 
                 // No licence here (a licence-server stand-in refuses): the administrator is let in to install one.
                 Assert.Contains("com.ixbedor.isLicenseExpired = true;", Send(site.Url + "Admin/Default.aspx", cookies));
+            }
+        }
+
+        [Theory]
+        [InlineData("InsightViewer")]
+        [InlineData("Studio")]
+        public void TheViewerAndStudioPagesTellThatTheirApplicationIsNotLicensed(string project)
+        {
+            using (var site = ServeOnTheDataService(project))
+            {
+                // An anonymous visit logs in to the service, whose licence check refuses the application: the error page says so.
+                var page = Send(site.Url + "Default.aspx", new CookieContainer());
+                Assert.Contains("<div class=\"error-message\">Current application is not available with your license.", page);
             }
         }
 
