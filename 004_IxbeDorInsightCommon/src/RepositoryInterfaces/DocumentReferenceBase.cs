@@ -22,10 +22,10 @@ namespace IxbeDor.Insight.Common.RepositoryInterfaces
             Name = name;
         }
 
-        [DataMember]
+        [DataMember, XmlAttribute]
         public Guid Id { get; set; }
 
-        [DataMember]
+        [DataMember, XmlAttribute]
         public string Name { get; set; }
 
         public virtual string Category => DocumentType?.Name;

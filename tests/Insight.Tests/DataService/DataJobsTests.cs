@@ -6,6 +6,7 @@ using Ixbedor.Insight.DocumentServiceClient;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DBCore;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -108,6 +109,16 @@ namespace Insight.Tests.DataService
             // Its contract (014's IDataServiceExt) through 014's channel factory.
             var client = ProxyFactory.CreateClientChannel<WcfDataService.IDataServiceExt>(_site.Service.Site.Url + "DataServiceExt.svc");
             Assert.Contains(client.GetProjectsDescriptions(Login(_site.Service.Client())), project => project.ProjectId == _site.Project.Id && project.ProjectName == _site.Project.Name);
+        }
+
+        [Fact]
+        public void DataServiceExtAnswersTheConnectionsOfAStoredProject()
+        {
+            // As 037's fix installation asks for them: the meta database's and the data source's of its publish configuration.
+            var client = ProxyFactory.CreateClientChannel<WcfDataService.IDataServiceExt>(_site.Service.Site.Url + "DataServiceExt.svc");
+            var definition = client.GetProjectDefinition(Login(_site.Service.Client()), _site.Project.Id);
+            Assert.Equal(_site.Project.MetaConnection.ConnectionString, CryptoManager.Decrypt(definition.MetaConnection.ConnectionString));
+            Assert.Equal(_site.Project.DataConnection.ConnectionString, CryptoManager.Decrypt(definition.DataConnection.ConnectionString));
         }
     }
 }

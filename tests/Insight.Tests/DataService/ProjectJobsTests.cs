@@ -4,10 +4,13 @@ using System.Net;
 using System.ServiceModel;
 using System.Threading;
 using Ixbedor.Insight.DocumentServiceClient;
+using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.ImportExport;
 using IxbeDor.Insight.DataDefs.DataService;
+using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
 using IxbeDor.Insight.DatabaseUpdater.Core;
 using IxbeDor.Insight.DBCore;
 using Newtonsoft.Json;
@@ -81,6 +84,11 @@ namespace Insight.Tests.DataService
                     // As the service makes a new project's databases (ProjectProvider.UpdateMetaDb/UpdateDataDb).
                     DBVersionUpdater.SimpleUpdateRepositoryBase(Project.Id, Meta.Connection, new UpdaterContext(new AdministratorUser(), storage));
                     DBVersionUpdater.SimpleUpdateDeployBase(Project.Id, Data.Connection, new UpdaterContext(new AdministratorUser(), storage, repository));
+                    // Its publish configuration as the service's project creation saves it (ProjectProvider.SetPublishConfiguration).
+                    var configuration = repository.LoadOrCreateDocument<SolutionConfiguration>();
+                    configuration.DataSource = new DocumentReference<DataSource>(new DataSource("DataDB", Project.DataConnection) { Id = Guid.NewGuid() });
+                    repository.SaveDocument(configuration.DataSource.Document, new AdministratorUser());
+                    repository.SaveDocument(configuration, new AdministratorUser());
                 }
             });
         }

@@ -33,7 +33,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Configuration
             }
         }
 
-        [DataMember]
+        [DataMember, XmlElement("dataSource")]
         public DocumentReference<DataSource> DataSource { get; set; }
 
         [DataMember]
