@@ -1,6 +1,7 @@
 using System;
 using Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.Web.DataServiceExt;
 using Insight.Tests.DataService;
+using IxbeDor.Insight.DBCore;
 using Xunit;
 
 namespace Insight.Tests.CaptureService
@@ -16,7 +17,7 @@ namespace Insight.Tests.CaptureService
         public InsightInfoTests(StoredProjectSite site) => _site = site;
 
         [Fact]
-        public void TheUtilityFindsInsightAndListsTheProjectsOfTheAdmin()
+        public void TheUtilityFindsInsightListsTheProjectsOfTheAdminAndReadsAProjectsConnections()
         {
             // InsightInfo is the program's own (internal) class.
             var type = typeof(ProjectDefinition).Assembly.GetType("Galtarix.Analytics.Capture.Insight54.InstallUtility54.InsightInfo");
@@ -30,6 +31,11 @@ namespace Insight.Tests.CaptureService
             var stored = Assert.Single(projects, project => project.Id == _site.Project.Id.ToString() && project.Name == _site.Project.Name);
             // The wizard fills its database settings from the project's connections (the service sends the meta database's).
             Assert.Equal(_site.Project.MetaConnection.ConnectionString, stored.MetaConnection.ConnectionString);
+
+            // The fix installation reads the project's two connections so (ProcessorFix.GetProjectConnInfo), encrypted.
+            var definition = (ProjectDef)type.GetMethod("GetProjectDef").Invoke(info, new object[] { "Administrator", "password", _site.Project.Name });
+            Assert.Equal(_site.Project.MetaConnection.ConnectionString, CryptoManager.Decrypt(definition.MetaConnection.ConnectionString));
+            Assert.Equal(_site.Project.DataConnection.ConnectionString, CryptoManager.Decrypt(definition.DataConnection.ConnectionString));
         }
     }
 }

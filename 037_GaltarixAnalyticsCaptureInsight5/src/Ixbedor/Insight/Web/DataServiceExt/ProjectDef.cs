@@ -5,16 +5,16 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://schemas.datacontract.org/2004/07/IxbeDor.Insight.DataDefs.Project")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://schemas.datacontract.org/2004/07/Ixbedor.Insight.DocumentServiceClient.ServiceExt")]
     public partial class ProjectDef : object, System.ComponentModel.INotifyPropertyChanged {
         
         private string idField;
 
         private string nameField;
 
-        private ConnectionInformation dataConnectionField;
+        private ConnInfo dataConnectionField;
 
-        private ConnectionInformation metaConnectionField;
+        private ConnInfo metaConnectionField;
         
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute(IsNullable=true, Order=0)]
@@ -42,7 +42,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute(IsNullable=true, Order=2)]
-        public ConnectionInformation DataConnection {
+        public ConnInfo DataConnection {
             get {
                 return this.dataConnectionField;
             }
@@ -54,7 +54,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54.Ixbedor.Insight.
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute(IsNullable=true, Order=3)]
-        public ConnectionInformation MetaConnection {
+        public ConnInfo MetaConnection {
             get {
                 return this.metaConnectionField;
             }
