@@ -173,6 +173,9 @@ namespace IxbeDor.Insight.DashboardServer
                         // rewrite connections inside its DBMapping. Working on the clone keeps the
                         // repository's copy unchanged.
                         var recordDoc = _repository.LoadDocument<RecordDocument>(doc.Id, doc.Name).DeepClone<RecordDocument>();
+                        // The clone's links come back without their documents; they are wired to the loaded ones.
+                        foreach (var info in Storage.Repository.DirectDocumentStorage.GetDocumentBuilder(recordDoc).GetReference(recordDoc, Config.Repository).Where(r => r != null && !r.IsEasy))
+                            info.Reference.Document = Config.Repository.LoadDocument(info.Reference.Id, info.Reference.Name);
                         var dataSource = recordDoc.DBMapping.GetBaseConnection();
                         GetContainerForEventExecution(recordDoc, container, dataSource, runner).Document = recordDoc;
                     }

@@ -131,6 +131,7 @@ namespace WcfDataService.Code
                 setting.SessionId = Guid.NewGuid();
                 setting.StartDate = parameter.From;
                 setting.EndDate = parameter.To;
+                setting.DateIntervalIsDefined = parameter.BeginingOfTime || !parameter.UseHistoryDate;
                 setting.SaveValues = parameter.SaveToDate;
                 // BeginingOfTime takes priority over UseHistoryDate. Both open the start of the
                 // range to InfinityFrom, but only the second also sets the UseHistoryDate flag.

@@ -19,6 +19,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
         {
             // It is neccessary to configure because Logger is referenced in some 3d-party libraries
             log4net.Config.XmlConfigurator.Configure();
+            IxbeDor.Insight.Common.GlobalServiceProvider.RegisterService<IxbeDor.Insight.Common.ISettingsManager>(new IxbeDor.Insight.Common.FileConfigurationSettingsManager());
             // Silent mode needs exactly two arguments in the form -silent -config:"path", with
             // either - or / as the prefix.
             if (args.Length == 2 && Regex.IsMatch(args[0], @"[-/]silent\b", RegexOptions.IgnoreCase)

@@ -160,6 +160,7 @@ namespace IxbeDor.Insight.SchedulerConsole
                                                  EndDate = this._toDate,
                                                  SaveValues = this._saveValueAsLast,
                                                  UseHistoryDate = this._useHistoryDate,
+                                                 DateIntervalIsDefined = !this._useHistoryDate,
                                                  SessionId = Guid.NewGuid()
                                              };
 

@@ -642,6 +642,7 @@ namespace WcfDataService.Code
                 EndDate      = to,
                 SaveValues   = saveHistoryDate,
                 UseHistoryDate = useHistoryDate, 
+                DateIntervalIsDefined = !useHistoryDate,
                 SessionId    = Guid.NewGuid()
             };
             req.ProjectName = projectName;
