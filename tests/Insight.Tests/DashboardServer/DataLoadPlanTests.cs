@@ -183,6 +183,25 @@ namespace Insight.Tests.DashboardServer
         }
 
         [Fact]
+        public void SchedulerConsoleNamingTheRecordAndThePoolWithAnIntervalLoadsTheRecordAndThePoolForTheInterval()
+        {
+            CreateProject();
+            // The staging table as the file parser leaves it.
+            TestDatabase.Execute("CREATE TABLE orders (region VARCHAR(20), amount DOUBLE, time DATETIME); INSERT INTO orders VALUES ('North', 10, '2026-01-02'), ('South', 5.5, '2026-01-03')", _data.ConnectionString);
+            var port = CommLib.AdapterManagementTests.FreePort();
+            var program = Path.Combine(MonoService.Bin, "IxbeDor.Insight.DashboardServer.exe");
+            using (var scheduler = Scheduler.SchedulerTests.Start(port, program, _admin.ConnectionString))
+            {
+                var run = Scheduler.SchedulerTests.Console(port, program, _admin.ConnectionString, "\"2026-01-01 00:00:00\" \"2026-02-01 00:00:00\" True Orders Sales");
+                Assert.True(run.Item1 == 0, run.Item2 + scheduler.Output);
+            }
+
+            Assert.Equal("Orders 2", _data.Scalar("SELECT CONCAT_WS(' ', Name, Count) FROM ProcessingMetadata WHERE Name = 'Orders'"));
+            Assert.Equal("Sales 2026-01-01 00:00:00.000 2026-02-01 00:00:00.000", _data.Scalar(
+                "SELECT CONCAT_WS(' ', Name, `From`, `To`) FROM ProcessingMetadata WHERE Name = 'Sales' AND Count = 2"));
+        }
+
+        [Fact]
         public void ADeleteStepDeletesTheTasksPeriodAndIsDone()
         {
             CreateProject();
