@@ -178,7 +178,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
 
                     foreach (VirtualDirectory vd in app.VirtualDirectories)
                     {
-                        string webConfig = Path.Combine(vd.PhysicalPath, "web.config");
+                        string webConfig = Path.Combine(vd.PhysicalPath, "Web.config");
                         if (!File.Exists(webConfig)) continue;
                        
                         string strValue = UpdateConfig.GetConfigValue(webConfig, "DataFileProcessorServiceUrl");

@@ -42,7 +42,10 @@ namespace Insight.Tests.CaptureService
         }
 
         /// <summary>Runs a program of the test output with these appSettings in its config; returns its exit code.</summary>
-        public int Run(string program, string arguments, params string[] appSettings)
+        public int Run(string program, string arguments, params string[] appSettings) => Run(program, arguments, null, appSettings);
+
+        /// <summary>The same, with section in place of its config's own section of that name.</summary>
+        public int Run(string program, string arguments, XElement section, params string[] appSettings)
         {
             var exe = Path.Combine(Folder, "app", program);
             File.Copy(Path.Combine(Bin, program), exe, true);
@@ -51,6 +54,8 @@ namespace Insight.Tests.CaptureService
                 config.Root.Element("appSettings").Elements("add").Where(e => (string)e.Attribute("key") == appSettings[i]).Remove();
             for (var i = 0; i < appSettings.Length; i += 2)
                 config.Root.Element("appSettings").Add(new XElement("add", new XAttribute("key", appSettings[i]), new XAttribute("value", appSettings[i + 1])));
+            if (section != null)
+                config.Root.Element(section.Name).ReplaceWith(section);
             config.Save(exe + ".config");
             return Run(exe, arguments);
         }
