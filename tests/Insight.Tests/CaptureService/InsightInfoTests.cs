@@ -72,6 +72,8 @@ namespace Insight.Tests.CaptureService
                     new XElement("silent_insightlogin", "Administrator"), new XElement("silent_insightpassword", "password")).Save(config);
 
                 var code = machine.Run("Galtarix.Analytics.Capture.Insight54.InstallUtility54.exe", "-silent -config:\"" + config + "\"", fix, "PatchMode", "1");
+                // The working folder the failed import leaves (the fix removes it only after a successful run).
+                Directory.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Galtarix", "Galtarix.Analytics.Capture.Insight54.InstallUtility54"), true);
 
                 var log = File.ReadAllText(Path.Combine(machine.Folder, "app/InstallUtility.log"));
                 Assert.DoesNotContain("This fix does not apply to the installed version.", log);
