@@ -4542,10 +4542,9 @@ namespace IxbeDor.Insight.ApplicationResources
                     // taken from CurrentCulture may be read-only, and assigning a pattern to a
                     // read-only instance throws InvalidOperationException.
                     _extendedCulture = new CultureInfo(CurrentCulture.Name);
-                    // "hh" is the 12-hour hour and the pattern has no AM/PM designator. For
-                    // example, 14:05:09 is shown as "02:05:09", so morning and afternoon times
-                    // look the same. The pattern adds seconds to short-time output.
-                    _extendedCulture.DateTimeFormat.ShortTimePattern = "hh:mm:ss";
+                    // "HH" is the 24-hour hour. For example, 14:05:09 is shown as "14:05:09".
+                    // The pattern adds seconds to short-time output.
+                    _extendedCulture.DateTimeFormat.ShortTimePattern = "HH:mm:ss";
                 }
 
                 return _extendedCulture;
