@@ -121,33 +121,35 @@ namespace Ixbedor.Insight.AzureCommon
             }
 
             var i = 0;
-            var accessCondition = new AccessCondition { IfMatchETag = "*" };
+            var accessCondition = new AccessCondition { IfNoneMatchETag = "*" };
             if (string.IsNullOrWhiteSpace(filename))
             {
                 var result = string.Empty;
-                // The loop has no break, so it always makes ten attempts; result keeps the name
-                // from the last attempt that got past name generation.
+                // The loop makes up to ten attempts and stops at the first successful upload;
+                // result keeps the name of that upload.
                 while (i < 10)
                 {
                     i++;
                     try
                     {
                         var fileNames = GetDirectoryItems(filePathSettings, containerType, null).Where(f => f.ItemType == (int)ENIOSMasterDetailDataNodeTypes.File).Select(f => f.Name).ToList();
-                        result = GetResultPath(subFolder, GenerateUniqueFilename(containerType, fileNames));
-                        cloudBlobContainer.GetBlockBlobReference(result).UploadFromByteArray(new byte[0], 0, 0, accessCondition);
+                        var candidate = GetResultPath(subFolder, GenerateUniqueFilename(containerType, fileNames));
+                        cloudBlobContainer.GetBlockBlobReference(candidate).UploadFromByteArray(new byte[0], 0, 0, accessCondition);
+                        result = candidate;
+                        break;
                     }
                     catch (StorageException ex)
                     {
-                        // A 412 (precondition failed) response is swallowed and the next attempt
-                        // runs; any other storage error propagates.
-                        if (ex.RequestInformation.HttpStatusCode != 412)
+                        // A 409 (the name is taken) or 412 (precondition failed) response is swallowed
+                        // and the next attempt runs; any other storage error propagates.
+                        if (ex.RequestInformation.HttpStatusCode != 409 && ex.RequestInformation.HttpStatusCode != 412)
                         {
                             throw;
                         }
                     }
                 }
 
-                // Empty only when no attempt produced a name.
+                // Empty only when no attempt succeeded.
                 if (string.IsNullOrEmpty(result))
                 {
                     throw new Exception("Cannot create new file with uniuque name ");
@@ -173,7 +175,7 @@ namespace Ixbedor.Insight.AzureCommon
             // When appending, new block ids continue from the committed block count so they do not
             // collide; with 3 committed blocks the new ids start at 3. Without appending, the list
             // starts empty and the commit replaces the blob content.
-            if (appendData)
+            if (appendData && blockBlob.Exists())
             {
                 commitedBlockList.AddRange(blockBlob.DownloadBlockList().Select(b => b.Name));
                 firstBlock = commitedBlockList.Count();
@@ -228,7 +230,9 @@ namespace Ixbedor.Insight.AzureCommon
             var itemInfos = new List<ItemInfo>();
             // Hierarchical listing returns subfolders as directory items; only one further level
             // is expanded below.
-            var items = cloudBlobContainer.ListBlobs(subdirectory);
+            var directoryPrefix = string.IsNullOrEmpty(subdirectory) || subdirectory.EndsWith("/") ? subdirectory : subdirectory + "/";
+            var items = cloudBlobContainer.ListBlobs(subdirectory).Where(item => string.IsNullOrEmpty(directoryPrefix)
+                || ((item as CloudBlobDirectory)?.Prefix ?? (item as CloudBlockBlob)?.Name ?? string.Empty).StartsWith(directoryPrefix, StringComparison.Ordinal));
             foreach (var item in items)
             {
                 if (item is CloudBlobDirectory blob)
