@@ -189,9 +189,9 @@ namespace Ixbedor.Insight.AzureCommon
 					//dispatch results to concurrent dictionary
 					var result = partitionedResult.GetOrAdd(i, key => new List<LogEntry>());
 
-					// Reading continues while there is a continuation token, or while the shared
-					// cutoff is later than this partition's last buffered time.
-					while (resultSegment == null || resultSegment.ContinuationToken != null || (lastBufferDate > lastBuferDate))
+					// Reading continues while there is a continuation token; a partition with no
+					// further rows stops even if the shared cutoff is later than its last buffered time.
+					while (resultSegment == null || resultSegment.ContinuationToken != null)
 					{
 						resultSegment = query.ExecuteSegmented(resultSegment?.ContinuationToken, null, null);
 
@@ -235,7 +235,7 @@ namespace Ixbedor.Insight.AzureCommon
 			{
 				// The end of each day's span is clamped so the last day stops at the requested
 				// end.
-				var nextDay = new DateTime(Math.Min(GetNextDayStart(i).Ticks, to.Ticks));
+				var nextDay = new DateTime(Math.Min(GetNextDayStart(i).Ticks, toR.Ticks));
 
 				var tableName = GetDatetTableName(loggerName, i);
 				var table = tableClient.GetTableReference(tableName);
