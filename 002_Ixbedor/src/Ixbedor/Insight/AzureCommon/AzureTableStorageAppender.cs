@@ -101,7 +101,7 @@ namespace Ixbedor.Insight.AzureCommon
                         var batch = new TableBatchOperation();
                         // A table batch holds at most 100 operations; BufferSize 99 keeps a single
                         // day's group within that.
-                        batch.Add(b.inserts);
+                        foreach (var insert in b.inserts) batch.Add(insert);
 
                         return new { inserts, batch };
                     })
