@@ -23,6 +23,7 @@ namespace IxbeDor.Insight.CommLib
         private readonly int _port;
         private Exception _exception;
         private StringBuilder _messageFromServer = new StringBuilder();
+        private readonly Decoder _decoder = Encoding.UTF8.GetDecoder();
 
         public AdapterManagementProxy()
         {
@@ -135,6 +136,7 @@ namespace IxbeDor.Insight.CommLib
         public TransportCommand SendCommand(TransportCommand command)
         {
             _messageFromServer = new StringBuilder();
+            _decoder.Reset();
             _countBytesFromServer = 0;
             _exception = null;
 
@@ -189,7 +191,9 @@ namespace IxbeDor.Insight.CommLib
                     _lengthBytesFromServer = CommunicationUtils.GetCommandLength(recievingBuffer);
 
                 _countBytesFromServer += e.BytesTransferred;
-                _messageFromServer.Append(Encoding.UTF8.GetString(recievingBuffer, 0, e.BytesTransferred));
+                char[] chars = new char[_decoder.GetCharCount(recievingBuffer, 0, e.BytesTransferred)];
+                _decoder.GetChars(recievingBuffer, 0, e.BytesTransferred, chars, 0);
+                _messageFromServer.Append(chars);
 
                 if (s.Available > 0)
                 {
@@ -200,6 +204,12 @@ namespace IxbeDor.Insight.CommLib
 
                 if(_countBytesFromServer < _lengthBytesFromServer)
                 {
+                    if (e.BytesTransferred == 0)
+                    {
+                        _exception = new TransportException("Connection closed before the full response was received");
+                        _clientDone.Set();
+                        return;
+                    }
                     Thread.Sleep(1);
                     if (!_sock.ReceiveAsync(e))
                         EndReceive(sender, e);
