@@ -169,7 +169,7 @@ namespace IxbeDor.Insight.Common
                     // retryCount is the total number of tries, not extra tries after the first.
                     // For example, with 3 there are tries 1, 2 and 3 with two waits between them,
                     // and the third failure is rethrown.
-                    if (tryIndex == retryCount)
+                    if (tryIndex >= retryCount)
                     {
                         // A bare throw keeps the original stack trace of the failure on the last
                         // try.
@@ -269,7 +269,7 @@ namespace IxbeDor.Insight.Common
                     // This overload takes no onError callback, so HandleException is the only hook
                     // run on each failure.
                     execution.HandleException(ex, tryIndex);
-                    if (tryIndex == retryCount)
+                    if (tryIndex >= retryCount)
                     {
                         throw;
                     }
