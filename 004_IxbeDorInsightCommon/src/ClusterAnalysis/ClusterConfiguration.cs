@@ -5,8 +5,7 @@ namespace IxbeDor.Insight.Common.ClusterAnalysis
 {
     /// <summary>
     /// Clustering settings; the fields give the defaults. ShowClusters, RegroupNominal and
-    /// ChoseBestDim carry no DataMember, so they are lost on serialization and come back as false,
-    /// not true.
+    /// ChoseBestDim carry a DataMember, so they are kept on serialization.
     /// </summary>
     [DataContract]
     public class ClusterConfiguration
@@ -51,18 +50,21 @@ namespace IxbeDor.Insight.Common.ClusterAnalysis
             set { _density = value; }
         }
 
+        [DataMember()]
         public bool ShowClusters
         {
             get { return _showClusters; }
             set { _showClusters = value; }
         }
         
+        [DataMember()]
         public bool RegroupNominal
         {
             get { return _regroupNominal; }
             set { _regroupNominal = value; }
         }
 
+        [DataMember()]
         public bool ChoseBestDim
         {
             get { return _choseBestDim; }
