@@ -88,7 +88,7 @@ namespace IxbeDor.Insight.Common.ClusterAnalysis.Ranges
                 // Ranges that only touch at one end count as not intersecting unless the shared
                 // point is a common Min. Equal degenerate ranges, such as [0;0] and [0;0], count
                 // as intersecting.
-                return _min != Math.Min(_max,range._max) || (_min != range._max && ! (_min == range._min));
+                return _min != Math.Min(_max,range._max) || (_min != range._max || _min == range._min);
             }
             if(_min <= range._min && range._min <= _max)
             {
