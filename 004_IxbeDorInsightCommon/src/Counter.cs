@@ -11,15 +11,19 @@ namespace IxbeDor.Insight.Common
         /// </summary>
         private static volatile uint _counter = 4294967295;
 
+        private static readonly object _counterLock = new object();
+
         /// <summary>
         /// 获取下一个数
         /// </summary>
         /// <returns></returns>
         public static uint GetNext()
         {
-            // volatile does not make ++ atomic; two threads can read the same value and receive
-            // the same number.
-            return ++_counter;
+            // volatile does not make ++ atomic; the lock keeps each read-increment-write whole.
+            lock (_counterLock)
+            {
+                return ++_counter;
+            }
         }
     }
 }
