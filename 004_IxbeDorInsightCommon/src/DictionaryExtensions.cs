@@ -205,9 +205,9 @@ namespace IxbeDor.Insight.Common
                 // original dictionary is wrapped without copying.
                 if (result == null)
                 {
-                    // The copy uses the default comparer, not the source's, so key matching can
-                    // differ from source.
-                    result = source.ToDictionary();
+                    // The copy keeps the source's comparer when source is a Dictionary; otherwise
+                    // the default comparer is used.
+                    result = source.ToDictionary((source as Dictionary<TKey, TValue>)?.Comparer);
                 }
                 // The indexer lets later items overwrite both source values and earlier items with
                 // the same key.
