@@ -27,7 +27,7 @@ namespace IxbeDor.Insight.Common
         DataSourcesGuid,
         [EnumMember]
         NumberFormats,
-        [DataMember]
+        [EnumMember]
         NumberFormatReference,
         [EnumMember]
         DateFormats,
