@@ -219,7 +219,7 @@ namespace IxbeDor.Insight.Common
             String numericFormat = "G" + precision;
 
             // Generate the result.
-            return scale.ToString(numericFormat) + " " + suffix;
+            return scale.ToString(numericFormat, formatProvider) + " " + suffix;
         }
 
         public static FileSizeFormatProvider Base1000 { get; }
