@@ -38,9 +38,9 @@ namespace IxbeDor.Insight.Common.HttpUtils
 
 		public static RelativeUrl Parse(string url)
 		{
-			// Splits at the last "?", so "/a?b?c" gives Path "/a?b" and Query "c"; a null url
+			// Splits at the first "?", so "/a?b?c" gives Path "/a" and Query "b?c"; a null url
 			// throws.
-			var queryMarkIdx = url.LastIndexOf(QuerySep, StringComparison.OrdinalIgnoreCase);
+			var queryMarkIdx = url.IndexOf(QuerySep, StringComparison.OrdinalIgnoreCase);
 			if (queryMarkIdx < 0) return new RelativeUrl(url, null);
 
 			return new RelativeUrl(url.Substring(0, queryMarkIdx), url.Substring(queryMarkIdx + 1));
