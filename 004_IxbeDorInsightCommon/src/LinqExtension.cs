@@ -201,14 +201,17 @@ namespace IxbeDor.Insight.Common
         }
 
         /// <summary>
-        /// Keeps the first item for each key. The set is shared across enumerations, so a second
-        /// pass over the result yields nothing.
+        /// Keeps the first item for each key. A new set is made for each enumeration, so every
+        /// pass over the result yields the same items.
         /// </summary>
         public static IEnumerable<TSource> DistinctBy<TSource, TKey>(this IEnumerable<TSource> source, Func<TSource, TKey> keySelector)
         {
             // Uses the default comparer for TKey, and a null key is allowed once.
             var uniq = new HashSet<TKey>();
-            return source.Where(p => uniq.Add(keySelector(p)));
+            foreach (var item in source.Where(p => uniq.Add(keySelector(p))))
+            {
+                yield return item;
+            }
         }
     }
 }
