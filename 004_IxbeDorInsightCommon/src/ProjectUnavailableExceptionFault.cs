@@ -19,19 +19,21 @@ namespace IxbeDor.Insight.Common
         }
 
         /// <summary>
-        /// Get-only members still serialize because DataContractSerializer reads and writes the
-        /// backing field behind a DataMember property.
+        /// Members carry private setters because DataContractSerializer needs a set method on
+        /// every DataMember property.
         /// </summary>
         [DataMember]
         public string Message
         {
             get { return _message; }
+            private set { _message = value; }
         }
 
         [DataMember]
         public InsightExceptionType ExceptionType
         {
             get { return _exceptionType; }
+            private set { _exceptionType = value; }
         }
     }
 }
