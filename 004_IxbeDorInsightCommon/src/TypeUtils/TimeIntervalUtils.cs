@@ -311,13 +311,13 @@ namespace IxbeDor.Insight.Common.TypeUtils
                                             var lastMonth = from.Day < to.Day && !roundToLeft ? 1 : 0;
                                             var resultMonths = thisYearsMonths + yearsMonths + lastMonth;
 
-                                            if (resultMonths == 1 && roundToLeft)
+                                            if (resultMonths >= 1 && roundToLeft)
                                             {
                                                 // remove incomplete month
                                                 var minDays = Math.Min(DateTime.DaysInMonth(@from.Year, @from.Month), DateTime.DaysInMonth(to.Year, to.Month));
-                                                // A single month is dropped only when to has not yet
+                                                // The last month is dropped only when to has not yet
                                                 // reached the day of month of from.
-                                                return to.Day < minDays && to.Day < @from.Day ? 0 : 1;
+                                                return to.Day < minDays && to.Day < @from.Day ? resultMonths - 1 : resultMonths;
                                             }
 
                                             return resultMonths;
@@ -425,7 +425,7 @@ namespace IxbeDor.Insight.Common.TypeUtils
                 case ETimeInterval.Week1:
                     // Counts back from the weekday number with Monday as day one, so Monday is the
                     // week start here whatever the culture.
-                    return new DateTime(eD.Year, eD.Month, eD.Day, 0, 0, 0).AddDays(-(int)eD.DayOfWeek + 1);
+                    return new DateTime(eD.Year, eD.Month, eD.Day, 0, 0, 0).AddDays(-(((int)eD.DayOfWeek + 6) % 7));
                 case ETimeInterval.Month1:
                     return new DateTime(eD.Year, eD.Month, 1, 0, 0, 0);
                 case ETimeInterval.Quarter1:
