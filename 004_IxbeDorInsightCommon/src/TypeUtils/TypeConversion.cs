@@ -125,6 +125,8 @@ namespace IxbeDor.Insight.Common.TypeUtils
                     return OleDbType.Date;
                 case ETypeKind.Guid:
                     return OleDbType.Guid;
+                case ETypeKind.Text:
+                    return OleDbType.LongVarWChar;
                 default:
                     return OleDbType.VarBinary;
             }
@@ -146,6 +148,8 @@ namespace IxbeDor.Insight.Common.TypeUtils
                     return OdbcType.DateTime;
                 case ETypeKind.Guid:
                     return OdbcType.UniqueIdentifier;
+                case ETypeKind.Text:
+                    return OdbcType.NText;
                 default:
                     return OdbcType.VarBinary;
             }
@@ -939,6 +943,9 @@ namespace IxbeDor.Insight.Common.TypeUtils
         public static string EscapeXML(String input)
         {
             var sb = new StringBuilder(input);
+            sb.Replace("&", "&amp;");
+            sb.Replace("\"", "&quot;");
+            sb.Replace("'", "&apos;");
             sb.Replace("<", "&lt;");
             sb.Replace(">", "&gt;");
             return sb.ToString();
