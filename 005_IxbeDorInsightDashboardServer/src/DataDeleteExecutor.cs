@@ -95,6 +95,7 @@ namespace IxbeDor.Insight.DashboardServer
 					}
 
 					Guid id = Guid.Empty;
+					var indexesDisabled = false;
 					var sw = Stopwatch.StartNew();
 					try
 					{
@@ -131,10 +132,11 @@ namespace IxbeDor.Insight.DashboardServer
 						// same record failed. If the failure happens earlier, id stays Guid.Empty.
 						id = NewSQLAdapter.AddMetaDataInfo(_container, subContainer, Step);
 						// Indexes are switched off before the delete and back on after it. If the
-						// delete throws, the re-enable call is skipped and the indexes stay off.
+						// delete throws, the catch switches them back on.
 						if (rebuildIndexes)
 						{
 							service.SwitchExistIndexesByTableNames(new string[] { dbTableName }, false);
+							indexesDisabled = true;
 						}
 
 						subContainer.TimeFieldName = item1.Name;
@@ -151,6 +153,7 @@ namespace IxbeDor.Insight.DashboardServer
 						if (rebuildIndexes)
 						{
 							service.SwitchExistIndexesByTableNames(new[] { dbTableName }, true, true);
+							indexesDisabled = false;
 						}
 
 						ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Message,
@@ -166,6 +169,17 @@ namespace IxbeDor.Insight.DashboardServer
 						ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Error, e.Message, e));
 
 						Logger.Error("Can`t delete data for " + doc, e);
+						if (indexesDisabled)
+						{
+							try
+							{
+								service.SwitchExistIndexesByTableNames(new[] { dbTableName }, true, true);
+							}
+							catch (Exception indexException)
+							{
+								Logger.Error("Can`t enable indexes for " + doc, indexException);
+							}
+						}
 						// Without this flag a failure is logged and the loop moves on to the next
 						// document.
 						if (executionContainer.CancelExecutionIfAnyStepFails)
