@@ -61,7 +61,7 @@ namespace IxbeDor.Insight.DashboardServer
             catch (FaultException<ExceptionWrapFault<IxbeDorDBException>> fex)
             {
                 _logger.Error($"Couldn't Clear Old items from ({tableName}).", fex);
-                return 0;
+                throw;
             }
         }
 
@@ -191,8 +191,8 @@ namespace IxbeDor.Insight.DashboardServer
                     || !GetMapping(document).GetBaseConnection().IsMultipleConnection)
                 {
                     return document.DBMapping.RootSources.TreeAsEnumerable(_ => _.JoinedSources)
-                        .All(b => b.SourceDocument.Document is DataSourceTable ||
-                                  ((IDimensionItemsHolder)b.SourceDocument.Document).StoreDataToDatabase);
+                        .All(b => b.SourceDocument != null && (b.SourceDocument.Document is DataSourceTable ||
+                                  ((IDimensionItemsHolder)b.SourceDocument.Document).StoreDataToDatabase));
                 }
             }
             return false;
