@@ -475,10 +475,9 @@ namespace IxbeDor.Insight.DashboardServer
                         DataSource dataSource = null;
                         if (Config.Connections.ContainsKey(translationRef.ConnectionId))
                             dataSource = Config.Connections[translationRef.ConnectionId];
-                        // This checks translationRef.Id, not ConnectionId as the record branch
-                        // does. The base-connection fallback therefore applies only to a table
-                        // reference with an empty id.
-                        if (translationRef.Id.Equals(Guid.Empty))
+                        // An empty connection id means the table's own base connection, as in
+                        // the record branch.
+                        if (translationRef.ConnectionId.Equals(Guid.Empty))
                             dataSource = table.DBMapping.GetBaseConnection();
                         GetContainerForEventExecution(table, container, dataSource, runner);
                     }
@@ -872,8 +871,10 @@ namespace IxbeDor.Insight.DashboardServer
                 name = "__Step__" + name;
             }
 
-            if (step != null && step.Name == executionContainer.Settings.StepName && executionContainer.Settings.LogIds.TryGetValue(name, out rowId))
+            Guid loggedRowId;
+            if (step != null && step.Name == executionContainer.Settings.StepName && executionContainer.Settings.LogIds.TryGetValue(name, out loggedRowId))
             {
+                rowId = loggedRowId;
                 // Column 0 is RowId, set first in the list above, so its value must change to the
                 // reused id.
                 columns[0].Value = rowId;
