@@ -196,10 +196,13 @@ namespace IxbeDor.Insight.DashboardServer
 				{
 					additionalSamplingEnd = GetGranulationPeriodEnd(granulation.Sampling1);
 					// The finer band starts where the coarser one ended, or at the retention
-					// cutoff if there is no coarser band, so the bands do not overlap.
-					if ((baseSamplingEnd ?? deleteBefore ?? DateTimeInterval.InfinityFrom) < (additionalSamplingEnd ?? DateTimeInterval.InfinityFrom))
+					// cutoff if there is no coarser band or the cutoff is later, so the bands do not overlap.
+					DateTime finerStart = baseSamplingEnd ?? deleteBefore ?? DateTimeInterval.InfinityFrom;
+					if (deleteBefore != null && deleteBefore.Value > finerStart)
+						finerStart = deleteBefore.Value;
+					if (finerStart < (additionalSamplingEnd ?? DateTimeInterval.InfinityFrom))
 					{
-						count += Granulate(metricPool, additionalSamplingEnd.Value, ci, granulation.Sampling1.SwitchTo, baseSamplingEnd ?? deleteBefore ?? DateTimeInterval.InfinityFrom, loader, tempTable);
+						count += Granulate(metricPool, additionalSamplingEnd.Value, ci, granulation.Sampling1.SwitchTo, finerStart, loader, tempTable);
 					}
 				}
 
