@@ -230,8 +230,8 @@ namespace IxbeDor.Insight.DashboardServer
 
 						var timeIntervalLoad = new DateTimeInterval
 						                       {
-							                       From = new DateTime(Math.Max((timeInterval.First.AddHours(-task.TimeShift)).Ticks, SqlDateTime.MinValue.TimeTicks)),
-							                       To = new DateTime(Math.Max((timeInterval.Second.AddHours(-task.TimeShift)).Ticks, SqlDateTime.MinValue.TimeTicks))
+							                       From = new DateTime(Math.Max((timeInterval.First.AddHours(-task.TimeShift)).Ticks, SqlDateTime.MinValue.Value.Ticks)),
+							                       To = new DateTime(Math.Max((timeInterval.Second.AddHours(-task.TimeShift)).Ticks, SqlDateTime.MinValue.Value.Ticks))
 						                       };
 						container.SetExecuteTimeRange(timeIntervalLoad.From, timeIntervalLoad.To);
 						rowId = NewSQLAdapter.AddMetaDataInfo(_container, container, Step);
@@ -344,9 +344,9 @@ namespace IxbeDor.Insight.DashboardServer
 								}
 								else if (timeDimension != null)
 								{
-									// Without reported times, the max date is read from the final
-									// table for this session, not from the temp table.
-									maxDate = customData.GetMaxDate(tableDescription.GetDBTableName(connectionInformation), timeDimension.DBName, Job.SessionId);
+									// Without reported times, the max date is read from the table
+									// this load writes to, for this session.
+									maxDate = customData.GetMaxDate(tableDescriptionTemp.GetDBTableName(connectionInformation), timeDimension.DBName, Job.SessionId);
 								}
 							   
 								multiConnectionContainers[rowId].DocumentId = task.Event;
@@ -466,6 +466,8 @@ namespace IxbeDor.Insight.DashboardServer
 					DataLoad.WriteStatus(_container.Settings, EDataLoadStatus.Failed, sw.Elapsed, ex);
 					throw new ServerException("Cancel execution.", ex);
 				}
+				ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Error, ex.Message, ex));
+				container.Error = container.Error ?? ex;
 			}
 			finally
 			{
