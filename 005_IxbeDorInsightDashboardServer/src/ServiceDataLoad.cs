@@ -235,7 +235,7 @@ namespace IxbeDor.Insight.DashboardServer
 
         public int DirectExecuteNonQuery(string sql, List<SQLParameter> parameters, bool useOneConnection)
         {
-            return DataLoadClient.DirectExecuteNonQuery(_sessionId, sql, parameters, false);
+            return DataLoadClient.DirectExecuteNonQuery(_sessionId, sql, parameters, useOneConnection);
         }
 
         public int DirectExecuteNonQueryWithReRunQuery(string sql, List<SQLParameter> par)
