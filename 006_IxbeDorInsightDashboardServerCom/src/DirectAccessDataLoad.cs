@@ -80,8 +80,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
 
 		/// <summary>
 		/// Returns null whenever one-connection mode is off, even if a connection was stored.
-		/// Callers then open a temporary connection of their own, and Dispose does not end the
-		/// session.
+		/// Callers then open a temporary connection of their own.
 		/// </summary>
 		public IDbConnection GetDataConnection()
 		{
@@ -123,7 +122,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
 			{
 				// EndSession clears the stored connection, so a later finalizer call finds nothing
 				// to close.
-				if (GetDataConnection() != null)
+				if (_dataConnection != null)
 				{
 					EndSession();
 				}
@@ -181,9 +180,9 @@ namespace IxbeDor.Insight.DashboardServer.Common
 
 		public void EndSession()
 		{
-			if (GetDataConnection() != null)
+			if (_dataConnection != null)
 			{
-				GetDataConnection().Dispose();
+				_dataConnection.Dispose();
 			}
 
 			SetDataConnection(null);
@@ -429,7 +428,10 @@ namespace IxbeDor.Insight.DashboardServer.Common
 						}
 
 						// After the last group, this drops the Or that trails it.
-						delete.Where.Items.RemoveAt(delete.Where.Items.Count - 1);
+						if (added)
+						{
+							delete.Where.Items.RemoveAt(delete.Where.Items.Count - 1);
+						}
 					}
 
 					if (added)
@@ -439,6 +441,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
 					else
 					{
 						delete.Where.Items.RemoveAt(delete.Where.Items.Count - 1);
+						return 0;
 					}
 
 					// The delete runs only after the reader above is disposed, since both use the
