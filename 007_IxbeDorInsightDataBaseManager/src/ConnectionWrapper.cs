@@ -8,7 +8,7 @@ namespace IxbeDor.Insight.DataBaseManager
 {
     /// <summary>
     /// Wraps a connection so opens and closes are logged with the password masked, and keeps every
-    /// wrapper in a static list for LogOpenedConnections.
+    /// undisposed wrapper in a static list for LogOpenedConnections.
     /// </summary>
     public class ConnectionWrapper : IDbConnection
     {
@@ -19,11 +19,12 @@ namespace IxbeDor.Insight.DataBaseManager
         public static int AliveConnections;
 
         /// <summary>
-        /// Every wrapper is added in the constructor and never removed, so the list keeps disposed
-        /// wrappers alive and grows with each instance. List&lt;T&gt; is not thread-safe, so
-        /// creating wrappers on several threads at once is not guarded.
+        /// Every wrapper is added in the constructor and removed when disposed. List&lt;T&gt; is
+        /// not thread-safe, so access is guarded by _connectionsLock.
         /// </summary>
         public static List<IDbConnection> _connections = new List<IDbConnection>();
+
+        private static readonly object _connectionsLock = new object();
 
         private static readonly ILog _logger = LogManager.GetLogger(typeof (ConnectionWrapper));
         private readonly IDbConnection _connection;
@@ -32,7 +33,8 @@ namespace IxbeDor.Insight.DataBaseManager
         public ConnectionWrapper(IDbConnection connection)
         {
             _connection = connection;
-            _connections.Add(this);
+            lock (_connectionsLock)
+                _connections.Add(this);
         }
 
         public IDbConnection Connection
@@ -46,6 +48,8 @@ namespace IxbeDor.Insight.DataBaseManager
             // is 0 if Open never ran.
             _logger.ErrorFormat("!!! close connection String={0} id={1}", SafeConnectionString, _id);
             _connection.Dispose();
+            lock (_connectionsLock)
+                _connections.Remove(this);
         }
 
         public IDbTransaction BeginTransaction()
@@ -142,11 +146,14 @@ namespace IxbeDor.Insight.DataBaseManager
         {
             _logger.Error("!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!");
             // Only wrappers still open are written; the rest stay in the list.
-            foreach (var connectionWrapper in _connections)
+            lock (_connectionsLock)
             {
-                if (connectionWrapper.State != ConnectionState.Open)
-                    continue;
-                _logger.Error(connectionWrapper);
+                foreach (var connectionWrapper in _connections)
+                {
+                    if (connectionWrapper.State != ConnectionState.Open)
+                        continue;
+                    _logger.Error(connectionWrapper);
+                }
             }
         }
     }
