@@ -105,9 +105,10 @@ namespace IxbeDor.Insight.DataBaseManager
             if (version > expectedVersion)
             {
                 // Suggests a client version whose build number is 65000 lower, e.g. 6.2.65972
-                // gives 6.2.972. A build below 65000 gives a negative number, and Version then
-                // throws.
-                var fixedVersion = new Version(version.Major, version.Minor, (version.Build - 65000));
+                // gives 6.2.972. A build below 65000 suggests the database version itself.
+                var fixedVersion = version.Build >= 65000
+                    ? new Version(version.Major, version.Minor, (version.Build - 65000))
+                    : version;
                 // exception with version
                 throw new NewerDbException($"Incorrect Database version '{version}'. Please use Insight version '{fixedVersion}' or higher.");
             }
