@@ -398,8 +398,8 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders
                     catch (Exception ex)
                     {
                         // The message lists each column index, runtime type and converted value of
-                        // the failing row. A null converted value would make value.GetType() throw
-                        // here instead.
+                        // the failing row. A null converted value is listed with an empty type and
+                        // value.
                         var sb = new StringBuilder();
                         sb.AppendFormat("Error inserting row {0}.", rowNumber);
                         sb.AppendLine("Values:");
@@ -408,7 +408,7 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders
                             var value = DBManager.ConvertValue(query.Rows[rowNumber][i], connectionInfo);
 
                             sb.AppendLine();
-                            sb.AppendFormat("{0}. {1} : {2}", i, value.GetType(), value);
+                            sb.AppendFormat("{0}. {1} : {2}", i, value?.GetType(), value);
                         }
 
                         sb.AppendLine();
