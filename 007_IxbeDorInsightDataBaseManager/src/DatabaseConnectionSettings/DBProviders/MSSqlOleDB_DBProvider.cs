@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DBCore.Controls;
@@ -20,9 +21,12 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders
             // The base parse runs first; only the auth flag is added here, and Add throws if the
             // base result already holds that key.
             Dictionary<string, string> info = base.ParseConnectionstring(parameters);
-            // Only the key's presence counts, so any Integrated Security value, even false, sets
-            // the flag.
-            if (parameters.ContainsKey("integrated security"))
+            // An Integrated Security value of false or no leaves the flag unset; any other value
+            // sets it.
+            string integratedSecurity;
+            if (parameters.TryGetValue("integrated security", out integratedSecurity)
+                && !string.Equals((integratedSecurity ?? "").Trim(), "false", StringComparison.OrdinalIgnoreCase)
+                && !string.Equals((integratedSecurity ?? "").Trim(), "no", StringComparison.OrdinalIgnoreCase))
             {
                 info.Add("UseWindowsAuthentification", true.ToString());
             }
