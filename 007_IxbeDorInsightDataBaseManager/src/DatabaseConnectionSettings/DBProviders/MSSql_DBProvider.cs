@@ -232,13 +232,13 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders
                     {
                         // A CHARACTER_MAXIMUM_LENGTH of 0, substituted for null above, and any
                         // non-positive length are treated as unlimited and skipped.
-                        if (charColumn.CharMaxLength == 0)
+                        if (charColumn.CharMaxLength <= 0)
                         {
                             //MAX VALUE column
                             continue;
                         }
 
-                        if (dataRow.IsNull(charColumn.ColumnName))
+                        if (!dataTable.Columns.Contains(charColumn.ColumnName) || dataRow.IsNull(charColumn.ColumnName))
                         {
                             continue;
                         }
@@ -357,16 +357,16 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders
         {
             var result = base.ParseConnectionstring(parameters);
 
-            // "trusted_connection" passes its raw value through, for example "yes".
-            // ConstructConnectionString later calls bool.Parse on that value, which accepts only
+            // Values such as "yes" or "sspi" are normalised to "True" or "False", because
+            // ConstructConnectionString later calls bool.Parse on the stored value, which accepts only
             // "true" or "false".
             if (parameters.ContainsKey("trusted_connection"))
             {
-                result.Add("UseWindowsAuthentification", parameters["trusted_connection"]);
+                result.Add("UseWindowsAuthentification", IsTrueValue(parameters["trusted_connection"]).ToString());
             }
             else if (parameters.ContainsKey("integrated security"))
             {
-                result.Add("UseWindowsAuthentification", true.ToString());
+                result.Add("UseWindowsAuthentification", IsTrueValue(parameters["integrated security"]).ToString());
             }
             else
             {
@@ -374,6 +374,14 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders
             }
 
             return result;
+        }
+
+        private static bool IsTrueValue(string value)
+        {
+            var v = (value ?? string.Empty).Trim();
+            return v.Equals("true", StringComparison.OrdinalIgnoreCase) ||
+                   v.Equals("yes", StringComparison.OrdinalIgnoreCase) ||
+                   v.Equals("sspi", StringComparison.OrdinalIgnoreCase);
         }
 
         public override string ConstructConnectionString(Dictionary<string, string> parameters, List<string> arguments,
@@ -476,9 +484,9 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders
                         }
                     }
                 }
-                else if (ex is InvalidOperationException)
+                else if (ex is InvalidOperationException && ex.InnerException is SqlException)
                 {
-                    foreach (SqlError error in sqlException.Errors)
+                    foreach (SqlError error in ((SqlException)ex.InnerException).Errors)
                     {
                         var code = error.Number;
                         if (code == 6)
