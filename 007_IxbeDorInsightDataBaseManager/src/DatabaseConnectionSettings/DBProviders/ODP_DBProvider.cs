@@ -20,7 +20,7 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders
     public class ODP_DBProvider : OracleDBProvider
     {
         private static readonly ILog _logger = LogManager.GetLogger(typeof(ODP_DBProvider));
-        static DbProviderFactory _factory;
+        static volatile DbProviderFactory _factory;
         static Dictionary<string, object> _oracleODPdotNETTypes;
 
         static Type _exceptionType;
@@ -46,9 +46,10 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders
                     {
                         if (_factory == null)
                         {
+                            DbProviderFactory factory;
                             try
                             {
-                                _factory = DbProviderFactories.GetFactory("Oracle.DataAccess.Client");
+                                factory = DbProviderFactories.GetFactory("Oracle.DataAccess.Client");
                             }
                             catch (Exception e)
                             {
@@ -58,7 +59,7 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders
                                 throw new ApplicationException("Can't load ODP.NET Provider", e);
                             }
 
-                            var asm = _factory.GetType().Assembly;
+                            var asm = factory.GetType().Assembly;
                             var oracleDbTypeType = asm.GetType("Oracle.DataAccess.Client.OracleDbType");
                             var oleDataReaderType = asm.GetType("Oracle.DataAccess.Client.OracleDataReader");
                             var oleParameterType = asm.GetType("Oracle.DataAccess.Client.OracleParameter");
@@ -87,6 +88,8 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders
                                 var key = t.ToString();
                                 _oracleODPdotNETTypes.Add(key, t);
                             }
+
+                            _factory = factory;
                         }
                     }
                 }
