@@ -99,10 +99,11 @@ namespace IxbeDor.Insight.DatabaseManager
             {
                 // The suggested minimum client version keeps Major and Minor and takes 65000 off
                 // Build. For example, a stored "6.0.65100.0" suggests "6.0.100". A stored Build
-                // below 65000 gives a negative component, and the Version constructor throws
-                // ArgumentOutOfRangeException.
+                // below 65000 suggests the stored version itself.
                 throw new NewerDBException(string.Format("Incorrect Database version '{0}'. Please use Insight version '{1}' or higher ",
-                    tCurrentVersion, new Version(tCurrentVersion.Major, tCurrentVersion.Minor, tCurrentVersion.Build - 65000)));
+                    tCurrentVersion, tCurrentVersion.Build >= 65000
+                        ? new Version(tCurrentVersion.Major, tCurrentVersion.Minor, tCurrentVersion.Build - 65000)
+                        : tCurrentVersion));
             }
 
             // Version equality needs matching component counts as well. "6.0.0.2370" and "6.0.0"
