@@ -231,7 +231,7 @@ namespace IxbeDor.Insight.DatabaseManager
 			if (context == null)
 				throw new ArgumentNullException("context");
 			ReaderWrapper readerWrapper = null;
-			var closeConnection = context.Connection == null;
+			var closeConnection = context.Connection == null && context.Transaction == null;
 			try
 			{
 				var provider = ConnectionManager.GetProvider(context.ConnectionInfo);
@@ -332,7 +332,7 @@ namespace IxbeDor.Insight.DatabaseManager
 					IDbTransaction trans = null;
 					if (context.Transaction == null && context.Connection != null)
 					{
-						context.Transaction = trans = context.Connection.BeginTransaction();
+						trans = context.Connection.BeginTransaction();
 					}
 					try
 					{
@@ -341,8 +341,13 @@ namespace IxbeDor.Insight.DatabaseManager
 						// QueryString, so the caller's context keeps its own query. The result of
 						// the last statement is returned.
 						var newContext = context.Clone();
+						if (trans != null)
+						{
+							newContext.Transaction = trans;
+						}
 						foreach (string query in queries)
 						{
+							newContext.Connection = context.Connection;
 							newContext.QueryString = query;
 							result = ExecuteEx(newContext, commandExecuteMethod, read, disposeCommand);
 						}
@@ -630,16 +635,19 @@ namespace IxbeDor.Insight.DatabaseManager
 
 		public static async Task<DbDataReader> ExecuteReaderAsync(SQLExecutionContext context)
 		{
-			return await ExecuteAsync(context, command => command.ExecuteReaderAsync(context.CancellationToken));
+			var closeConnection = context.Connection == null;
+			return await ExecuteAsync(context, command => command.ExecuteReaderAsync(closeConnection ? CommandBehavior.CloseConnection : CommandBehavior.Default, context.CancellationToken));
 		}
 
 		public delegate Task<T> CommandExecuteDBMethod<T>(DbCommand command);
 
 		private static async Task<T> ExecuteAsync<T>(SQLExecutionContext context, CommandExecuteDBMethod<T> commandExecuteMethod)
 		{
+			var createdConnection = false;
 			if (context.Connection == null)
 			{
 				context.Connection = ConnectionManager.GetDBConnection(context);
+				createdConnection = true;
 			}
 			if (context.Connection.State == ConnectionState.Closed)
 				ConnectionManager.OpenConnectionAsync(context.Connection, context, context);
@@ -657,6 +665,7 @@ namespace IxbeDor.Insight.DatabaseManager
 			{
 				command = (DbCommand)commandObj;
 			}
+			T returned = default(T);
 			try
 			{
 				command.Transaction = (DbTransaction)context.Transaction;
@@ -683,7 +692,6 @@ namespace IxbeDor.Insight.DatabaseManager
 				{
 					ConnectionManager.AddParameter(context.Parameters, command, context.Information);
 				}
-				T returned;
 				using (var registration = new CancellationTokenRegistration())
 				{
 					returned = await commandExecuteMethod(command);
@@ -699,6 +707,18 @@ namespace IxbeDor.Insight.DatabaseManager
 				_logger.Error(GetQueryLogString(context.Information, context.QueryString, context.Parameters,
 					command != null ? command.CommandTimeout : ConnectionManager.TimeOut), ex);
 				throw;
+			}
+			finally
+			{
+				var reader = (object)returned as DbDataReader;
+				if (reader == null || ConnectionManager.GetProvider(context.ConnectionInfo).CanDisposeCommandBeforeReader)
+				{
+					commandObj.Dispose();
+				}
+				if (createdConnection && reader == null)
+				{
+					context.Connection.Close();
+				}
 			}
 		}
 
