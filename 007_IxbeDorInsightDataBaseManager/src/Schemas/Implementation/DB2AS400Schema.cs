@@ -30,12 +30,12 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
 
         private const string _tableListMaskQuery = @"SELECT TABLE_SCHEMA, TABLE_NAME FROM SYSIBM.TABLES WHERE TABLE_NAME LIKE '{0}'";
 
-        private const string _viewListMaskQuery = @"SELECT TABLE_SCHEMA, TABLE_NAME FROM SYSIBM.VIEWS WHERE NAME LIKE '{0}'";
+        private const string _viewListMaskQuery = @"SELECT TABLE_SCHEMA, TABLE_NAME FROM SYSIBM.VIEWS WHERE TABLE_NAME LIKE '{0}'";
 
         /// <summary>
         /// DISTINCT gives one row per schema even though many tables share it.
         /// </summary>
-        private const string SchemaListQuery = "SELECT DISTINCT TABLE_SCHEMA FROM SYSIBM.TABLES ORDER BY TABLE_NAME";
+        private const string SchemaListQuery = "SELECT DISTINCT TABLE_SCHEMA FROM SYSIBM.TABLES ORDER BY TABLE_SCHEMA";
 
         /// <summary>
         /// Gets the query for table schemas.
