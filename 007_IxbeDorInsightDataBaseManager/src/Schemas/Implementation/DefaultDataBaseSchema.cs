@@ -250,7 +250,9 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
                 tableMask = EscapeName(tableMask);
                 string tabName = QueryTemplateLoader.Instance.QueryTemplate(connectionInfo.DatabaseTypeName).GetFormattedTableName(new ExternalQueryTemplateValue(connectionInfo, tableMask, null, null, false));
                 string queryAfterRemove = String.Format(TableColumnsQuery, tabName);
-                SqlDirectQueryExecutor.ExecuteReader(connectionInfo, queryAfterRemove, transatcion);
+                using (SqlDirectQueryExecutor.ExecuteReader(connectionInfo, queryAfterRemove, transatcion))
+                {
+                }
                 tableNames.Add(tableMask);
             }
             catch (Exception ex)
