@@ -239,7 +239,7 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
             }
             else
             {
-                column = new DBColumn(columnName, (DbType)Enum.Parse(typeof(DbType), columnType, true), columnName, columnLength);
+                column = new DBColumn(columnName, (DbType)Enum.Parse(typeof(DbType), columnType, true), columnType, columnLength);
             }
 
             entityTable.Columns.Add(column);
