@@ -373,7 +373,7 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
                                      c,
                                      Property = new OlapLevelProperty()
                                                     {
-                                                        UniqueName = string.Format("{0}.[{1}]]", c.c.c.LevelUniqueName,
+                                                        UniqueName = string.Format("{0}.[{1}]", c.c.c.LevelUniqueName,
                                                                                    c.c.UniqueName),
                                                         Name = c.c.UniqueName,
                                                         Caption = c.Caption
