@@ -46,6 +46,9 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Mdx
                 throw new ArgumentNullException("row");
             }
             object item = row.Get(name);
+            if (item == null) {
+                return default(TValue);
+            }
             string text = item as string;
             if (text == null) {
                 // A non-string cell must already be exactly TValue; a boxed int read through
