@@ -91,7 +91,7 @@ namespace IxbeDor.Insight.DataBaseManager
                 throw new ArgumentNullException(nameof(context));
             }
 
-            bool closeConnection = context.Connection == null;
+            bool closeConnection = context.Connection == null && context.Transaction == null;
             try
             {
                 var provider = ConnectionManager.GetProvider(context.ConnectionInformation);
@@ -149,7 +149,7 @@ namespace IxbeDor.Insight.DataBaseManager
                 throw new ArgumentNullException(nameof(context));
             }
 
-            bool closeConnection = context.Connection == null;
+            bool closeConnection = context.Connection == null && context.Transaction == null;
             try
             {
                 var provider = ConnectionManager.GetProvider(context.ConnectionInformation);
@@ -512,7 +512,7 @@ namespace IxbeDor.Insight.DataBaseManager
                 throw new ArgumentNullException(nameof(context));
             }
 
-            bool closeConnection = context.Connection == null;
+            bool closeConnection = context.Connection == null && context.Transaction == null;
             try
             {
                 var dataReader = await ExecuteAsync(context, command => command.ExecuteReaderAsync(context.CancellationToken), true).ConfigureAwait(false);
@@ -572,7 +572,7 @@ namespace IxbeDor.Insight.DataBaseManager
                 }
                 catch (OperationCanceledException ex) when (!LogExecutionExceptionFilter(context, ex))
                 {
-                    return default;
+                    throw;
                 }
                 catch (Exception ex) when (LogExecutionExceptionFilter(context, ex) || IsDbExceptionFilter(context.ConnectionInformation, ex))
                 {
