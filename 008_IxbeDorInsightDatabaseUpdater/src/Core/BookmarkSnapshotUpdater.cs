@@ -23,12 +23,12 @@ namespace IxbeDor.Insight.DatabaseUpdater.Core
 
         /// <summary>
         /// Collects methods whose source version is at or above fromVersion and which cover the
-        /// "View" category. Order follows GetMethods, which reflection does not guarantee to be
-        /// sorted by version.
+        /// "View" category, sorted by ascending source version.
         /// </summary>
         private static List<DBVersionDescriptor> GetMethods(object xmlUpdateScript, Version fromVersion)
         {
             List<DBVersionDescriptor> methodList = new List<DBVersionDescriptor>();
+            List<Version> sourceVersions = new List<Version>();
             var members = xmlUpdateScript.GetType().GetMethods();
             foreach (MemberInfo member in members)
             {
@@ -45,11 +45,13 @@ namespace IxbeDor.Insight.DatabaseUpdater.Core
                         {
                             info.Categories = updateAttribute.DocumentCategories;
                             methodList.Add(info);
+                            sourceVersions.Add(version);
                         }
                     }
                 }
             }
-            return methodList;
+            return methodList.Select((m, i) => new { Method = m, Version = sourceVersions[i] })
+                .OrderBy(x => x.Version).Select(x => x.Method).ToList();
         }
 
         /// <summary>
@@ -83,9 +85,8 @@ namespace IxbeDor.Insight.DatabaseUpdater.Core
 
                     Save(adminInfo, transaction, containers);
 
-                    // The stored version is this fixed value, not lastVersion, regardless of which
-                    // steps ran.
-                    PropertyManager.SetProperty(BookmarkSnapshotVersionPropertyName, "6.2.0.972", adminInfo, transaction);
+                    // The stored version is the destination of the last step that ran.
+                    PropertyManager.SetProperty(BookmarkSnapshotVersionPropertyName, lastVersion, adminInfo, transaction);
                     transaction.Commit();
                 }, connection);
             }
