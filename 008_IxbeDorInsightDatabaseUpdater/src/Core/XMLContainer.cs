@@ -166,13 +166,12 @@ namespace IxbeDor.Insight.DatabaseUpdater.Core
 				if (!string.IsNullOrEmpty(_xml))
 				{
 					// Contents and attributes are copied into the existing element so it stays in
-					// its place in the document; the reference then moves to the parsed root.
+					// its place in the document.
 					var parsedElement = XDocument.Parse(_xml).Root;
 					parsedElement.Remove();
 					_objectElement.RemoveAll();
-					_objectElement.Add(parsedElement.Elements());
+					_objectElement.Add(parsedElement.Nodes());
 					_objectElement.ReplaceAttributes(parsedElement.Attributes());
-					_objectElement = parsedElement;
 				}
 				else
 					_objectElement.Remove();
