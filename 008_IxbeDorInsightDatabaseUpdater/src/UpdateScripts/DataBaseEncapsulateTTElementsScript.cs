@@ -77,9 +77,12 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             }
             catch (Exception ex)
             {
-                // Errors are logged and whatever rows were read so far are returned. The drop is
-                // skipped if the error happens before it.
+                // Errors are logged. An error on the default rows is passed on, so no partial rows
+                // go into the document; a locale's error keeps the rows read so far, as the default
+                // table is dropped by then. The drop is skipped if the error happens before it.
                 _logger.Error("Could not read translation table elements.", ex);
+                if (string.IsNullOrEmpty(locale))
+                    throw;
             }
             return ttElements;
         }
