@@ -101,7 +101,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             {
                 var localizationMap = LocalizationValues.GetOrAdd(locale, () => new Dictionary<string, string>());
 
-                var localeElements = this.GetElements(locale, dbName, items).ToDictionary(element => element.ItemId, element => element);
+                var localeElements = this.GetElements(locale, dbName, items).Where(element => element.ItemId != null).ToDictionary(element => element.ItemId, element => element);
 
                 // Each default row is paired by ItemId with its translated row, and Second is null
                 // when the locale has none. Duplicate ItemIds in the locale rows make ToDictionary
