@@ -25,6 +25,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 			// holds colours that are not tied to any project.
 			var projectNameToConnections = GetProjectNameToConnections(aConnectionInformation, aTransaction);
 			var titleColorList = GetTitleColors(aConnectionInformation);
+			var allColorsMoved = true;
             
 			foreach (var project in projectNameToConnections)
 			{
@@ -60,19 +61,22 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 					}
 					catch(Exception e)
 					{
+						allColorsMoved = false;
 						_logger.Error($"Can't move title colors to the project {project.Key}", e);
 					}
 				}
 				else
 				{
+					allColorsMoved = false;
 					_logger.Error($"Can't move title colors to the project {project.Key} - data base is not exist");
 				}
 			}
 
 			
-			// The central TITLECOLORS table is dropped even when some projects failed or were
-			// skipped above, so colours for those projects are not kept anywhere after this step.
-			SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, new SqlDropTable("TITLECOLORS"), aTransaction);
+			// The central TITLECOLORS table is dropped only when every project received its colours,
+			// so colours for projects that failed or were skipped are kept.
+			if (allColorsMoved)
+				SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, new SqlDropTable("TITLECOLORS"), aTransaction);
 		}
         
 		[SQLUpdateScript("5.0.100609", "5.0.100610")]
@@ -80,6 +84,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 		{
 			var projectNameToConnections = GetProjectNameToConnections(aConnectionInformation, aTransaction);
 			var projectGroupsMap = GetDriverGroups(aConnectionInformation);
+			var allGroupsMoved = true;
             
 			foreach (var projectGroups in projectGroupsMap)
 			{
@@ -111,18 +116,21 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 					}
 					catch (Exception e)
 					{
+						allGroupsMoved = false;
 						_logger.Error($"Can't move driver groups to the project {projectGroups.Key}", e);
 					}
 				}
 				else
 				{
+					allGroupsMoved = false;
 					_logger.Error($"Can't move driver groups to the project {projectGroups.Key} - data base is not exist");
 				}
 			}
             
-			// The PROJECTNAME column is dropped after the loop no matter how many projects failed,
-			// so the project link for groups that were not moved is lost.
-			SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, new SqlAlterTable("DRIVERGROUPS", SqlColumnOperation.Drop, "PROJECTNAME"), aTransaction);
+			// The PROJECTNAME column is dropped only when every project's groups were moved,
+			// so the project link for groups that were not moved is kept.
+			if (allGroupsMoved)
+				SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, new SqlAlterTable("DRIVERGROUPS", SqlColumnOperation.Drop, "PROJECTNAME"), aTransaction);
 		}
 
 		/// <summary>
