@@ -255,8 +255,6 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
       var selectQuery = new SqlSelect("PROJECTDBCONNECTIONS", "CONNECTIONID");
       selectQuery.Where = new SqlMathExpression(new SqlColumn(selectQuery.From, "CONNECTIONID"), SqlOperator.Equal, new SqlColumn(selectQuery.From, "PROJECTID"));
 
-      SqlQueryExecutor.ExecuteReader(aConnectionInformation, selectQuery);
-
       // All ids are collected first, so the reader is closed before any update runs.
       var ids = new List<string>();
 
