@@ -195,6 +195,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                         if (nsAttribute == null)
                         {
                             nsAttribute = new XAttribute(XNamespace.Xmlns + "lsNS", "LoginServiceNS");
+                            rootElement.Add(nsAttribute);
                         }
 
                         rootElement.SetAttributeValue(Xsi + "type", nsAttribute.Name.LocalName + ":" + nameof(AuthenticationObject));
