@@ -436,6 +436,10 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                 foreach (var container in wraper.GetContainers("ExecutionPlan"))
                 {
                     XmlUpdateScript.RemoveMetrics(new XMLContainer(container), deletedContainerIds);
+                    if (container.IsDataChanged)
+                    {
+                        wraper.SaveDocument(container);
+                    }
                 }
             }
         }
