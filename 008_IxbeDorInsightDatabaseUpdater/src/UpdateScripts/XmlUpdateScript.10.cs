@@ -132,8 +132,8 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                 string timeField = document.GetAttrValue("TimeDimensionId", "");
                 XElementWrap timeItem = null;
                 bool createNewTimeDimIfNecessary = false;
-                // The loop stops at the first item with OverwriteField true. The time item is
-                // found only if it appears at or before that item.
+                // The loop stops at an item with OverwriteField true once the time item has been
+                // found, wherever the time item appears.
                 foreach (XElementWrap item in document.First("Items").All())
                 {
                     if (item.GetAttrValue("Id", "").Equals(timeField))
@@ -141,7 +141,8 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                     if (item.GetBool("OverwriteField", false))
                     {
                         createNewTimeDimIfNecessary = true;
-                        break;
+                        if (timeItem != null)
+                            break;
                     }
                 }
 
@@ -447,7 +448,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                 }
 
                 // Elements are created by the solution configuration document with its namespace
-                // and then appended into the project definition document.
+                // and then imported and appended into the project definition document.
                 var projectSetting = solutionConfigDocument.CreateElement("ConfigurationSetting", solutionConfigDocument.NamespaceURI);
                 var element1 = solutionConfigDocument.CreateElement("Folder", solutionConfigDocument.NamespaceURI);
                 element1.InnerText = folder;
@@ -458,7 +459,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                 projectSetting.AppendChild(element1);
                 projectSetting.AppendChild(element2);
                 projectSetting.AppendChild(element3);
-                projectDefinitionDocument.DocumentElement["Settings"].AppendChild(projectSetting);
+                projectDefinitionDocument.DocumentElement["Settings"].AppendChild(projectDefinitionDocument.ImportNode(projectSetting, true));
                 return true;
             }
         }
