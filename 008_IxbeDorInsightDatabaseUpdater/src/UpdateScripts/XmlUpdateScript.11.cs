@@ -272,7 +272,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                                 needCopy = false;
                                 // Uri paths use forward slashes, so they are turned back into
                                 // Windows separators before being stored as the Host.
-                                newSource = dataSourceUri.MakeRelativeUri(uri).ToString().Replace('/', '\\');
+                                newSource = Uri.UnescapeDataString(dataSourceUri.MakeRelativeUri(uri).ToString()).Replace('/', '\\');
                             }
                             else
                             {
@@ -283,7 +283,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
                                 if (uploadedFilesUri.IsBaseOf(uri))
                                 {
-                                    newSource = uploadedFilesUri.MakeRelativeUri(uri).ToString().Replace('/', '\\');
+                                    newSource = Uri.UnescapeDataString(uploadedFilesUri.MakeRelativeUri(uri).ToString()).Replace('/', '\\');
                                 }
                                 else
                                 {
@@ -361,7 +361,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                     if (dataSourceUri.IsBaseOf(uri))
                     {
                         needCopy = false;
-                        newFile = dataSourceUri.MakeRelativeUri(uri).ToString().Replace('/', '\\');
+                        newFile = Uri.UnescapeDataString(dataSourceUri.MakeRelativeUri(uri).ToString()).Replace('/', '\\');
                     }
                     else
                     {
