@@ -340,12 +340,12 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
                                             if (titleText != null)
                                             {
-                                                // The title text is inserted as is, without
-                                                // escaping; the value is stored as element text, so
+                                                // The title text is HTML-encoded before it is
+                                                // inserted; the value is stored as element text, so
                                                 // LINQ to XML escapes the markup when the document
                                                 // is saved.
                                                 titleHtml.Value =
-                                                    $"<div><span>{titleText.Value}</span></div>";
+                                                    $"<div><span>{System.Net.WebUtility.HtmlEncode(titleText.Value)}</span></div>";
                                             }
                                         }
                                     }
