@@ -134,9 +134,9 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
                     if (xdoc.Root != null)
                     {
-                        // xdoc.Element returns the root only when the root itself is named
-                        // Scheduler. Any other root leaves the value untouched.
-                        var schedulerElement = xdoc.Element("Scheduler");
+                        // Scheduler is looked up as a direct child of the root. A root without
+                        // it leaves the value untouched.
+                        var schedulerElement = xdoc.Root.Element("Scheduler");
                         var saveLastEventTimeAsFromElement = schedulerElement?.Element("SaveLastEventTimeAsFrom");
                         if (saveLastEventTimeAsFromElement != null)
                         {
