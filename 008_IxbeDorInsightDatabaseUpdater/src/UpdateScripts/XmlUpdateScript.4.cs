@@ -619,6 +619,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 			catch (Exception e)
 			{
 				_logger.Error("Error occured at add swimlane indexes", e);
+				throw;
 			}
 			return containers;
 		}
