@@ -185,9 +185,9 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         [SkipIfNoData]
         public static List<XMLContainer> UpdateOpenedStyleMenuStyle(List<XMLContainer> containers)
         {
-            // The HashSet drops the repeated "EntityDriverAppearance". Because that name is in
-            // this set, the separate EntityDriverAppearance branch further down can never be
-            // reached.
+            // The HashSet drops the repeated "EntityDriverAppearance". An EntityDriverAppearance
+            // is also checked separately further down for a MenuItemsStyle placed directly under
+            // the appearance.
             var appearanceTypesForUpdate = new HashSet<string>(
                 new[] { "AggregationDriverAppearance", "DriverAppearance", "EntityDriverAppearance", "PeriodDriverAppearance", "TimeDriverAppearance", "LanguageSelectionAppearance", "EntityDriverAppearance" }
             );
@@ -258,7 +258,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                                         // re-serialised.
                                         changed = true;
                                     }
-                                    else if (typeAttribute.Value == "EntityDriverAppearance")
+                                    if (typeAttribute.Value == "EntityDriverAppearance")
                                     {
                                         var menuItemsStyle = baseComponentAppearance.Element("MenuItemsStyle");
                                         if (menuItemsStyle != null)
