@@ -315,7 +315,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                                     pinSerializer.Serialize(writer, new MapPinComponent()
                                     {
                                         Id = ReadGuid(node, "SeriesId"),
-                                        Name = FindElement(node, "Appearance/Caption").Value,
+                                        Name = FindElement(node, "Appearance/Caption")?.Value,
                                         Appearances = new BaseComponentAppearance[]
                                         {
                                             new MapPinAppearance()
