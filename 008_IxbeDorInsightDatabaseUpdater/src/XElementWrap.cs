@@ -135,9 +135,9 @@ namespace IxbeDor.Insight.DatabaseUpdater
         {
             if (IsEmpty)
                 return _empty;
-            // The parent wrap takes this wrap as its owner, not the document root. Edits made
-            // through it set this wrap's flag rather than the root's.
-            return new XElementWrap(this, Element.Parent);
+            // The parent wrap shares this wrap's owner, so edits made through it set the same
+            // owner's flag.
+            return new XElementWrap(_owner, Element.Parent);
         }
 
         /// <summary>
@@ -183,12 +183,11 @@ namespace IxbeDor.Insight.DatabaseUpdater
         public XMLContainer GetContainer()
         {
             var owner = _owner;
-            // The loop stops at the first ancestor that has a container. The null check is on this
-            // wrap's own owner, so a chain with no container anywhere ends in a null dereference
-            // rather than returning null.
-            while (owner._container == null && _owner != null)
+            // The loop stops at the first ancestor that has a container. A chain with no container
+            // anywhere, or a root that owns itself, returns null.
+            while (owner != null && owner._container == null && owner._owner != owner)
                 owner = owner._owner;
-            return owner._container;
+            return owner == null ? null : owner._container;
         }
 
         /// <summary>
@@ -812,7 +811,9 @@ namespace IxbeDor.Insight.DatabaseUpdater
                 return;
             // The container is marked first, so the next Save blanks its stored XML instead of
             // writing the emptied document.
-            GetContainer().SetNeedRemove();
+            var container = GetContainer();
+            if (container != null)
+                container.SetNeedRemove();
             Remove();
         }
 
@@ -898,7 +899,7 @@ namespace IxbeDor.Insight.DatabaseUpdater
         {
             if (elements == null)
                 return new XElementWrap[] { };
-            return elements.Select(e => e.UpdateAttr(attrName, attrValue));
+            return elements.Select(e => e.UpdateAttr(attrName, attrValue)).ToArray();
         }
 
         /// <summary>
@@ -974,9 +975,10 @@ namespace IxbeDor.Insight.DatabaseUpdater
         /// <returns></returns>
         public static IEnumerable<XElementWrap> HasValue(this IEnumerable<XElementWrap> elements, string value)
         {
-            // Each element's HasValue result is discarded, so the original elements are returned
-            // unfiltered.
-            return elements.InternalForEach(e => e.HasValue(value));
+            // Only the elements whose value matches are returned.
+            if (elements == null)
+                return new XElementWrap[] { };
+            return elements.Where(e => !e.HasValue(value).IsEmpty).ToArray();
         }
 
         #region new elements extension
