@@ -22,8 +22,8 @@ namespace IxbeDor.Insight.DataFileProcessor.Common
       AddItemToSortList(prop, direction);
 
       // Reads every sort property once per item up front so the comparison does no reflection;
-      // this cast assumes the backing list is a List<T>.
-      var itemList = (List<T>)Items;
+      // a backing list that is not a List<T> is sorted through a copy.
+      var itemList = Items as List<T> ?? new List<T>(Items);
       var itemPropertyList = 
         from item in Items
         from sort in _sortList
@@ -72,6 +72,14 @@ namespace IxbeDor.Insight.DataFileProcessor.Common
         }
         return value;
       });
+      if (!ReferenceEquals(itemList, Items))
+      {
+        for (var i = 0; i < itemList.Count; i++)
+        {
+          Items[i] = itemList[i];
+        }
+      }
+      OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
     }
 
     /// <summary>
