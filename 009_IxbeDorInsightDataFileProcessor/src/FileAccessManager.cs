@@ -95,7 +95,7 @@ namespace IxbeDor.Insight.DataFileProcessor
 
             // Path.GetFullPath fails on characters such as wildcards, so such a path is checked by
             // its containing directory instead.
-            if (path.IndexOfAny(invalidFileNameChars) >= 0)
+            if (Path.GetFileName(path).IndexOfAny(invalidFileNameChars) >= 0)
                 path = Path.GetDirectoryName(path);
 
             string fullPath = Path.GetFullPath(path).TrimEnd(Path.DirectorySeparatorChar);
