@@ -178,7 +178,8 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                         }
                         else
                         {
-                            ParseFromParsedFile(jobFile);
+                            if (ParseFromParsedFile(jobFile))
+                                jobStatus = jobFile.Status = ExecutionStatus.ParsedWithErrors;
                         }
 
                         _parsingLogger.Finish(jobFile);
@@ -210,6 +211,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                 {
                     foreach (var jobFile in currentJob.JobFileList)
                     {
+                        bool archived = false;
                         try
                         {
                             if (!File.Exists(jobFile.FileName))
@@ -232,6 +234,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                                 }
 
                             }
+                            archived = true;
                             _parsingLogger.Info("File has been copied to archive \"{0}\"", archiveName);
                         }
                         catch (Exception ex)
@@ -239,8 +242,10 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                             _parsingLogger.Error(ex, "Postprocessing error, file \"{0}\" is not zipped", jobFile.FileName);
                         }
 
-                        // Deletion is attempted even when zipping failed. A missing file never
+                        // Deletion is attempted only when zipping succeeded. A missing file never
                         // reaches this point because of the continue above.
+                        if (!archived)
+                            continue;
                         try
                         {
                             File.Delete(jobFile.FileName);
