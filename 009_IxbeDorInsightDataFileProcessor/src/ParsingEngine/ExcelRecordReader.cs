@@ -138,7 +138,8 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                 _logref = path + SheetNameSeparator + sheet + '?' + DateTime.Now;
 
                 var lastCell = GetLastCell();
-                var columnsCount = lastCell.Column;
+                var lastColumnCell = GetLastColumnCell();
+                var columnsCount = lastColumnCell == null ? 0 : lastColumnCell.Column;
                 // currentColumn only advances past non-empty columns. After a delete, the next
                 // column shifts into the same index. With columns A(empty), B(data), C(data): A is
                 // deleted, then B and C are checked as columns 1 and 2.
@@ -154,7 +155,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                 }
                 // RowCount is the 1-based row of the last non-empty cell, taken before any empty
                 // columns were removed.
-                RowCount = lastCell.Row;
+                RowCount = lastCell == null ? 0 : lastCell.Row;
                 LogManager.GetLogger(typeof(ExcelRecordReader)).DebugFormat("ExcelReader created ({0})", _logref);
             }
             catch (Exception ex)
