@@ -399,14 +399,14 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                     values[_indexJobId] = (_jobFile == null) ? -1L : _jobFile.JobId;
 
                 // Records without their own id get a running number for each table, starting at 1.
-                // That number is also what child tables take as their parent id.
+                // The id written is also what child tables take as their parent id.
                 if (_indexRecordId >= 0)
-                    values[_indexRecordId] = (parsedRecord.RecordId >= 0) ? parsedRecord.RecordId : ++_lastId;
+                    values[_indexRecordId] = _lastRecordId = (parsedRecord.RecordId >= 0) ? parsedRecord.RecordId : ++_lastId;
 
-                // A linked parent's last generated id is used, or null if the parent has generated
-                // none yet. So a child row always points to the most recently added parent row.
+                // The parsed record's own parent id is used when present; otherwise a linked
+                // parent's last written id, or null if the parent has written none yet.
                 if (_indexParentId >= 0)
-                    values[_indexParentId] = (Parent != null) ? (Parent._lastId == 0) ? DBNull.Value as object : Parent._lastId : (parsedRecord.ParentId >= 0) ? (object)parsedRecord.ParentId : DBNull.Value;
+                    values[_indexParentId] = (parsedRecord.ParentId >= 0) ? (object)parsedRecord.ParentId : ((Parent != null) && (Parent._lastRecordId != null)) ? Parent._lastRecordId : DBNull.Value;
 
                 for (var i = 0; i < Record.Fields.Count; i++)
                 {
@@ -513,6 +513,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                 _indexParentId = -1;
 
             private int _lastId;
+            private object _lastRecordId;
 
             private readonly JobFileDS _jobFile;
             private readonly ConnectionInformation _connection;
