@@ -108,7 +108,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                 List<RecordDS> records = new List<RecordDS>();
                 Dictionary<string, string> nameValues = new Dictionary<string, string>();
                 Dictionary<string, List<string>> childrenKeys = new Dictionary<string, List<string>>();
-                while (reader.Read())
+                for (bool more = !reader.EOF; more; more = reader.Read())
                 {
                     switch (reader.NodeType)
                     {
@@ -193,6 +193,8 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                                 // continues after it.
                                 reader.MoveToElement();
                             }
+                            if (reader.IsEmptyElement)
+                                goto case XmlNodeType.EndElement;
                             break;
                         // Only elements that saw a child, attribute or, with last-level parsing,
                         // text are emitted as records; plain leaf elements only supply values to
