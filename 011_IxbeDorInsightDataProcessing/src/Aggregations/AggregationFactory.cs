@@ -1089,9 +1089,9 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 					return AggregationKey.Range(metadata.Value);
 
 				case AggregationKind.Min:
-					// Min is built without metadata.Time, unlike Max, so the key it produces
-					// carries no time field.
-					return AggregationKey.Min(metadata.Value, metadata.ByTimeAggregation);
+					// Min is built with metadata.Time, like Max, so the key it produces
+					// carries the time field.
+					return AggregationKey.Min(metadata.Value, metadata.ByTimeAggregation, metadata.Time);
 
 				case AggregationKind.Max:
 					return AggregationKey.Max(metadata.Value, metadata.ByTimeAggregation, metadata.Time);
