@@ -42,6 +42,11 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             /// </summary>
             private int ResultsCount { get; set; }
 
+            /// <summary>
+            /// Gets or sets aggregated weight.
+            /// </summary>
+            private double Weights { get; set; }
+
             #endregion
 
             #region Aggregator Members
@@ -54,6 +59,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
                 // Store result.
                 Results += result;
+                Weights += Owner.WeightSelector(value!);
                 // Every record is counted, for example 1, 2 and 6 give 9 / 3 = 3.
                 ResultsCount++;
             }
@@ -68,7 +74,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 double result = Results / ResultsCount;
 
                 // Get weight.
-                double weight = Owner.WeightSelector(default!);
+                double weight = Weights;
 
                 // Return result.
                 return AggregationResult.Weighted(result, unchecked(weight));
@@ -79,6 +85,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             {
                 Results = 0;
                 ResultsCount = 0;
+                Weights = 0;
             }
 
             IAggregationResult IAggregator<TModel>.GetResult() => GetResult();
