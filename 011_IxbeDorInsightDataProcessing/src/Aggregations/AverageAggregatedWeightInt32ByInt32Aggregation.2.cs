@@ -44,6 +44,11 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             /// </summary>
             private int ResultsCount { get; set; }
 
+            /// <summary>
+            /// Gets or sets agregation weights total.
+            /// </summary>
+            private int Weights { get; set; }
+
             #endregion
 
             #region Aggregator Members
@@ -56,6 +61,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
                 // Store result.
                 Results += result;
+                Weights += Owner.WeightSelector(value!);
                 // Every record is counted, so the average here is a plain mean, for example 2, 4
                 // and 9 give 15 / 3 = 5.
                 ResultsCount++;
@@ -71,7 +77,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 double result = ((double)Results) / ResultsCount;
 
                 // Get weight.
-                int weight = Owner.WeightSelector(default!);
+                int weight = Weights;
 
                 // Return result.
                 return AggregationResult.Weighted(result, unchecked(weight));
@@ -80,10 +86,11 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             /// <inheritdoc />
             public void Reset()
             {
-                // Reset clears both the sum and the count together, so that an aggregator that is
+                // Reset clears the sums and the count together, so that an aggregator that is
                 // reused starts from an empty state.
                 Results = 0;
                 ResultsCount = 0;
+                Weights = 0;
             }
 
             IAggregationResult IAggregator<TModel>.GetResult() => GetResult();
