@@ -42,6 +42,11 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             /// </summary>
             private int ResultsCount { get; set; }
 
+            /// <summary>
+            /// Gets or sets aggregated weight.
+            /// </summary>
+            private double Weights { get; set; }
+
             #endregion
 
             #region Aggregator Members
@@ -56,6 +61,8 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 Results += result;
                 // Every record is counted, because this result selector always returns a value.
                 ResultsCount++;
+                // Aggregate weight.
+                Weights += Owner.WeightSelector(value!) ?? 0;
             }
 
             /// <inheritdoc />
@@ -68,7 +75,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 double result = Results / ResultsCount;
 
                 // Get weight.
-                double weight = Owner.WeightSelector(default!)!.Value;
+                double weight = Weights;
 
                 // Return result.
                 return AggregationResult.Weighted(result, unchecked(weight));
@@ -79,6 +86,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             {
                 Results = 0;
                 ResultsCount = 0;
+                Weights = 0;
             }
 
             IAggregationResult IAggregator<TModel>.GetResult() => GetResult();
