@@ -42,6 +42,11 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             /// </summary>
             private int ResultsCount { get; set; }
 
+            /// <summary>
+            /// Gets or sets aggregated weight.
+            /// </summary>
+            private int Weights { get; set; }
+
             #endregion
 
             #region Aggregator Members
@@ -51,6 +56,11 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             {
                 // Get result.
                 int result = Owner.ResultSelector(value!);
+
+                // Collect weight.
+                int? itemWeight = Owner.WeightSelector(value!);
+                if (itemWeight.HasValue)
+                    Weights += itemWeight.Value;
 
                 // Store result.
                 Results += result;
@@ -69,7 +79,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 double result = ((double)Results) / ResultsCount;
 
                 // Get weight.
-                int weight = Owner.WeightSelector(default!)!.Value;
+                int weight = Weights;
 
                 // Return result.
                 return AggregationResult.Weighted(result, unchecked(weight));
@@ -80,6 +90,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             {
                 Results = 0;
                 ResultsCount = 0;
+                Weights = 0;
             }
 
             IAggregationResult IAggregator<TModel>.GetResult() => GetResult();
