@@ -11,7 +11,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     {
         /// <summary>
         /// Both selectors must be non-null. ResultSelector runs once per added item, and
-        /// WeightSelector runs only when a result is built.
+        /// WeightSelector runs once per counted item.
         /// </summary>
         public AverageAggregatedWeightNullableDoubleByDoubleAggregation(Func<TModel, Double?> resultSelector, Func<TModel, Double> weightSelector)
         {
@@ -48,6 +48,8 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 this.Owner = owner;
             }
             private AverageAggregatedWeightNullableDoubleByDoubleAggregation<TModel> Owner { get; set; }
+            private Double Weights { get; set; }
+            private Double WeightsCompensation = 0;
             private Double Results { get; set; }
             private Double ResultsCompensation = 0;
             private Int32 ResultsCount { get; set; }
@@ -61,19 +63,20 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 if (resultValue != null)
                 {
                     this.Results = Aggregation.AddValueWithCompensation(this.Results, resultValue.Value, ref this.ResultsCompensation);
+                    this.Weights = Aggregation.AddValueWithCompensation(this.Weights, this.Owner.WeightSelector(value), ref this.WeightsCompensation);
                     this.ResultsCount++;
                 }
             }
             /// <summary>
-            /// When at least one value was counted, this returns the mean tagged with the selected
-            /// double weight. Otherwise it returns Empty.
+            /// When at least one value was counted, this returns the mean tagged with the total of the
+            /// selected double weights. Otherwise it returns Empty.
             /// </summary>
             public WeightedResult<Double, Double> GetResult()
             {
                 if (this.ResultsCount != 0)
                 {
                     var result = this.Results / this.ResultsCount;
-                    var weight = this.Owner.WeightSelector(default(TModel));
+                    var weight = this.Weights;
                     return AggregationResult.Weighted(result, weight);
                 }
                 return WeightedResult<Double, Double>.Empty;
@@ -86,6 +89,8 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             {
                 this.Results = 0;
                 this.ResultsCompensation = 0;
+                this.Weights = 0;
+                this.WeightsCompensation = 0;
                 this.ResultsCount = 0;
             }
             IAggregationResult IAggregator<TModel>.GetResult()
@@ -228,6 +233,8 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 this.Owner = owner;
             }
             private AverageAggregatedWeightNullableDoubleByNullableDoubleAggregation<TModel> Owner { get; set; }
+            private Double Weights { get; set; }
+            private Double WeightsCompensation = 0;
             private Double Results { get; set; }
             private Double ResultsCompensation = 0;
             private Int32 ResultsCount { get; set; }
@@ -241,20 +248,20 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 {
 
                     this.Results = Aggregation.AddValueWithCompensation(this.Results, resultValue.Value, ref this.ResultsCompensation);
+                    this.Weights = Aggregation.AddValueWithCompensation(this.Weights, this.Owner.WeightSelector(value).GetValueOrDefault(), ref this.WeightsCompensation);
                     this.ResultsCount++;
                 }
             }
             /// <summary>
-            /// The weight comes from unwrapping the selector's nullable result, and a null there
-            /// throws InvalidOperationException. A group with no counted values returns Empty
-            /// without calling the selector.
+            /// The weight is the total of the selected weights, a null weight counting as 0. A group
+            /// with no counted values returns Empty.
             /// </summary>
             public WeightedResult<Double, Double> GetResult()
             {
                 if (this.ResultsCount != 0)
                 {
                     var result = this.Results / this.ResultsCount;
-                    var weight = this.Owner.WeightSelector(default(TModel)).Value;
+                    var weight = this.Weights;
                     return AggregationResult.Weighted(result, weight);
                 }
                 return WeightedResult<Double, Double>.Empty;
@@ -267,6 +274,8 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             {
                 this.Results = 0;
                 this.ResultsCompensation = 0;
+                this.Weights = 0;
+                this.WeightsCompensation = 0;
                 this.ResultsCount = 0;
             }
             IAggregationResult IAggregator<TModel>.GetResult()
