@@ -11,7 +11,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
     {
         /// <summary>
         /// Both selectors are required. The result selector runs once per added item; the weight
-        /// selector runs only when a result is built.
+        /// selector runs once per counted item.
         /// </summary>
         public AverageAggregatedWeightNullableDoubleByInt32Aggregation(Func<TModel, Double?> resultSelector, Func<TModel, Int32> weightSelector)
         {
@@ -63,6 +63,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             /// </summary>
             private Double ResultsCompensation = 0;
             private Int32 ResultsCount { get; set; }
+            private Int32 Weights { get; set; }
             public void Add(TModel value)
             {
                 var resultValue = this.Owner.ResultSelector(value);
@@ -72,6 +73,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 {
 
                     this.Results = Aggregation.AddValueWithCompensation(this.Results, resultValue.Value, ref this.ResultsCompensation);
+                    this.Weights += this.Owner.WeightSelector(value);
                     this.ResultsCount++;
                 }
             }
@@ -82,7 +84,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 if (this.ResultsCount != 0)
                 {
                     var result = this.Results / this.ResultsCount;
-                    var weight = this.Owner.WeightSelector(default(TModel));
+                    var weight = this.Weights;
                     return AggregationResult.Weighted(result, weight);
                 }
                 return WeightedResult<Double, Int32>.Empty;
@@ -94,6 +96,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 this.Results = 0;
                 this.ResultsCompensation = 0;
                 this.ResultsCount = 0;
+                this.Weights = 0;
             }
             IAggregationResult IAggregator<TModel>.GetResult()
             {
