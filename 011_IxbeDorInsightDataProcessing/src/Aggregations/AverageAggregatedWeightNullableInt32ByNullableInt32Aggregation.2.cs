@@ -42,6 +42,11 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             /// </summary>
             private int ResultsCount { get; set; }
 
+            /// <summary>
+            /// Gets or sets aggregated weight of added records.
+            /// </summary>
+            private long Weights { get; set; }
+
             #endregion
 
             #region Aggregator Members
@@ -59,6 +64,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                     // example 3, empty and 5 give 4.
                     Results += result.GetValueOrDefault();
                     ResultsCount++;
+                    Weights += Owner.WeightSelector(value!).GetValueOrDefault();
                 }
             }
 
@@ -72,7 +78,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 double result = ((double)Results) / ResultsCount;
 
                 // Get weight.
-                int weight = Owner.WeightSelector(default!)!.Value;
+                int weight = unchecked((int)Weights);
 
                 // Return result.
                 return AggregationResult.Weighted(result, unchecked(weight));
@@ -83,6 +89,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             {
                 Results = 0;
                 ResultsCount = 0;
+                Weights = 0;
             }
 
             IAggregationResult IAggregator<TModel>.GetResult() => GetResult();
