@@ -94,7 +94,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 int weights = this.Owner.WeightSelector.Invoke(value);
 
                 // Add the result and the weighted result.
-                this.Results += results * weights;
+                this.Results += (long) results * weights;
                 this.Weights += weights;
             }
 
