@@ -26,8 +26,8 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         {
             // Initialize instance.
             this.HasValue = true;
-            // HasValue is set even for Empty, which is built through this constructor with default
-            // value and weight.
+            // Empty is built through this constructor with default value and weight, and then
+            // clears HasValue.
             this.Value = value;
             this.Weight = weight;
         }
@@ -54,7 +54,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
         /// <summary>
         /// Gets a single instance of an empty <see cref="WeightedResult{TValue, TWeight}"/>.
         /// </summary>
-        public static WeightedResult<TValue, TWeight> Empty { get; } = new WeightedResult<TValue, TWeight>(default(TValue), default(TWeight));
+        public static WeightedResult<TValue, TWeight> Empty { get; } = new WeightedResult<TValue, TWeight>(default(TValue), default(TWeight)) { HasValue = false };
         
         #endregion
 
