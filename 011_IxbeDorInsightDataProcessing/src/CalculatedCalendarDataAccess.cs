@@ -37,8 +37,8 @@ namespace IxbeDor.Insight.DataProcessing
 	internal static class CalculatedCalendarDataAccess
 	{
 		/// <summary>
-		/// Returns null when no row exists or its LastModifiedTime is null. The log argument is
-		/// used with no null check.
+		/// Returns null when no row exists or its LastModifiedTime is null. The log argument may
+		/// be null.
 		/// </summary>
 		public static CalculatedCalendar LoadCalculatedCalendar(ConnectionInformation connectionInformation, ObjectId calendarId, LogWriter log = null)
 		{
@@ -47,7 +47,7 @@ namespace IxbeDor.Insight.DataProcessing
 				throw new ArgumentNullException(nameof(connectionInformation));
 			}
 
-			log.Print($"Load calculated custom calendar {calendarId} from {connectionInformation}.");
+			log?.Print($"Load calculated custom calendar {calendarId} from {connectionInformation}.");
 
             var calendarTable = new CalcualtedCalendarTable();
             var query = new SqlSelect(calendarTable.Table, TypedExpression.Expressions<SqlColumn>(
@@ -104,7 +104,7 @@ namespace IxbeDor.Insight.DataProcessing
 			}
 
             var calendarId = calculatedCalendar.CalendarId;
-			log.Print($"Save calculated custom calendar {calendarId} to {connectionInformation}.");
+			log?.Print($"Save calculated custom calendar {calendarId} to {connectionInformation}.");
 
 			var calendarTable = new CalcualtedCalendarTable();
 			var calendarDelete = new SqlDelete(calendarTable.Table, new ISqlOperand[] { calendarTable.Id.Expression, SqlExtensions.OpEqual, new SqlConstant(calendarId.Id) });
@@ -187,7 +187,7 @@ namespace IxbeDor.Insight.DataProcessing
                 throw new ArgumentNullException(nameof(connectionInformation));
             }
 
-            log.Print($"Delete calculated custom calendar {calendarId} from {connectionInformation}.");
+            log?.Print($"Delete calculated custom calendar {calendarId} from {connectionInformation}.");
 
             var calendarTable = new CalcualtedCalendarTable();
             var calendarDelete = new SqlDelete(calendarTable.Table, new ISqlOperand[] { calendarTable.Id.Expression, SqlExtensions.OpEqual, new SqlConstant(calendarId.Id) });
