@@ -186,7 +186,7 @@ namespace IxbeDor.Insight.DataProcessing
 				Fake = column.Fake && group.Fake,
 				AbsentValuesFillType = column.AbsentValuesFillType != default ? column.AbsentValuesFillType : group.AbsentValuesFillType,
 				FixedValue = column.FixedValue ?? group.FixedValue,
-				HistoryIntervalShift = column.HistoryIntervalShift ?? group.HistoryIntervalShift,
+				HistoryIntervalShift = column.HasHistory ? column.HistoryIntervalShift : group.HistoryIntervalShift,
 				HistoryDelta = column.HasHistory ? column.HistoryDelta : group.HistoryDelta,
 				HistoryDeltaFromOriginal = column.HasHistory ? column.HistoryDeltaFromOriginal : group.HistoryDeltaFromOriginal,
 				HistoryPercent = column.HasHistory ? column.HistoryPercent : group.HistoryPercent,
