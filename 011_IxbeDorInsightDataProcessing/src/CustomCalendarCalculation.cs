@@ -187,7 +187,7 @@ namespace IxbeDor.Insight.DataProcessing
             var seekIndex = -1;
             // Binary search over rows by [StartTime, NextStart); each row covers its working day
             // plus the following gap up to the next working start.
-            while (leftCalendarRowIndex != rightCalendarRowIndex)
+            while (leftCalendarRowIndex != rightCalendarRowIndex || seekIndex == -1)
             {
                 var middleCalendarRowIndex = leftCalendarRowIndex + (rightCalendarRowIndex - leftCalendarRowIndex) / 2;
                 // When the midpoint repeats, probe the other bound instead so the search still
