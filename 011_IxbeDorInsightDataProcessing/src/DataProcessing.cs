@@ -104,11 +104,14 @@ namespace IxbeDor.Insight.DataProcessing
 	public enum EditRowAction
 	{
 		/// <summary>
-		/// Members have no EnumMember attribute, which the data contract serializer needs to send
+		/// Members carry the EnumMember attribute, which the data contract serializer needs to send
 		/// them.
 		/// </summary>
+		[EnumMember]
 		Add,
+		[EnumMember]
 		Update,
+		[EnumMember]
 		Delete
 	}
 	#endregion
