@@ -110,7 +110,20 @@ namespace IxbeDor.Insight.DataProcessing
         protected DataProcessingException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
+            clientMessage = info.GetString(nameof(ClientMessage));
+            ShowMessageForClient = info.GetBoolean(nameof(ShowMessageForClient));
+        }
 
+        /// <summary>
+        /// Stores the client message and show flag together with the base exception data
+        /// </summary>
+        /// <param name="info">SerializationInfo</param>
+        /// <param name="context">StreamingContext</param>
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue(nameof(ClientMessage), clientMessage);
+            info.AddValue(nameof(ShowMessageForClient), ShowMessageForClient);
         }
 
         /// <summary>
