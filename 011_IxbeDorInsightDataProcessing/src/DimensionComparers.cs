@@ -91,8 +91,8 @@ namespace IxbeDor.Insight.DataProcessing
         {MetadataType.NullableGuid, Comparer<Guid?>.Default},
         {MetadataType.Text, StringComparer},
         {MetadataType.NullableText, StringComparer},
-        {MetadataType.Binary, Comparer<byte[]>.Default},
-        {MetadataType.NullableBinary, Comparer<byte[]>.Default},
+        {MetadataType.Binary, new ByteArrayComparer()},
+        {MetadataType.NullableBinary, new ByteArrayComparer()},
     }.AsReadOnly();
 
     #endregion
@@ -333,6 +333,28 @@ namespace IxbeDor.Insight.DataProcessing
       public override int GetHashCode()
       {
         return ThisHashCode;
+      }
+    }
+    /// <summary>
+    /// Orders byte arrays: null first, then byte by byte, then the shorter array first.
+    /// </summary>
+    private sealed class ByteArrayComparer : System.Collections.Generic.Comparer<byte[]>
+    {
+      public override int Compare(byte[] x, byte[] y)
+      {
+        if (x == null)
+          return (y == null ? 0 : -1);
+        if (y == null)
+          return 1;
+
+        int length = Math.Min(x.Length, y.Length);
+        for (int i = 0; i < length; i++)
+        {
+          int result = x[i].CompareTo(y[i]);
+          if (result != 0)
+            return result;
+        }
+        return x.Length.CompareTo(y.Length);
       }
     }
     #endregion
