@@ -4,8 +4,7 @@ using System.Runtime.Serialization;
 
 namespace IxbeDor.Insight.DataProcessing {
   /// <summary>
-  /// Serializable form of a row edit. Action has no DataMember, so it is not serialized and a
-  /// deserialized row reads Update.
+  /// Serializable form of a row edit. Action is serialized along with the keys and values.
   /// </summary>
   [DataContract(Namespace = "urn:ixbedor:insight:data-processing")]
   [DebuggerDisplay("Action = {" + nameof(Action) + "}, #Keys = {" + nameof(Keys) + "?.Count ?? 0}, #Values = {" + nameof(Values) + "?.Count ?? 0}")]
@@ -26,6 +25,7 @@ namespace IxbeDor.Insight.DataProcessing {
     /// <summary>
     /// Defaults to Update when the caller does not set an action.
     /// </summary>
+    [DataMember(Name = nameof(Action))]
     public EditRowAction Action { get; set; } = EditRowAction.Update;
   }
 }
