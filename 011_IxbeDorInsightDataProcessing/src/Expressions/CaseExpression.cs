@@ -85,13 +85,14 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 		/// </summary>
 		public CaseExpression Clone()
 		{
-			// No type is passed here. The copy's type is worked out again from the cloned default
-			// section, or else inferred from the section expressions. Sections are cloned one by
+			// The type of this instance is passed on, so the copy keeps it rather than inferring
+			// it again. Sections are cloned one by
 			// one so the copy shares no section objects with this instance.
 			return new CaseExpression(
 				Expression?.Clone(),
 				CaseSections.Select(item => item.Clone()).ToList(),
-				DefaultSection?.Clone()
+				DefaultSection?.Clone(),
+				Type
 			);
 		}
 		#endregion
