@@ -83,7 +83,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
         {
             // A deep copy: the operand and every value are cloned, so the copy shares no nodes
             // with the original.
-            return new InExpression(Expression.Clone(), IsNot, Values.Select(item => item.Clone()));
+            return new InExpression(Expression.Clone(), IsNot, Values?.Select(item => item.Clone()));
         }
 
         /// <inheritdoc />
