@@ -29,7 +29,7 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
         private ObjectExpressionCalculator( Parameters parameters = null )
         : base( parameters )
         {
-            var cultureInfo = (CultureInfo) this.State.FormatProvider?.GetFormat( typeof( CultureInfo ) );
+            var cultureInfo = this.State.FormatProvider as CultureInfo ?? (CultureInfo) this.State.FormatProvider?.GetFormat( typeof( CultureInfo ) );
             this.StringComparer = cultureInfo != null ? StringComparer.Create( cultureInfo, false ) : StringComparer.Ordinal;
         }
 
