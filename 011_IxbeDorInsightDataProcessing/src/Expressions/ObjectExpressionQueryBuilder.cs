@@ -191,7 +191,17 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 
 			AddWithTestPriority(sqlExpression, items[0], sqlInstruction.Type);
 			sqlExpression.Add(sqlInstruction);
-			AddWithTestPriority(sqlExpression, items[1], sqlInstruction.Type);
+			if ((expression.Kind == ObjectExpressionKind.Subtract || expression.Kind == ObjectExpressionKind.Divide)
+				&& items[1].OfType<SqlOperator>().Any(item => OperatorPriority.Compare(item.Type, sqlInstruction.Type) <= 0))
+			{
+				sqlExpression.Add(SqlOperator.LeftBracket);
+				sqlExpression.Add(items[1]);
+				sqlExpression.Add(SqlOperator.RightBracket);
+			}
+			else
+			{
+				AddWithTestPriority(sqlExpression, items[1], sqlInstruction.Type);
+			}
 
 			Add(sqlExpression.ToArray());
 		}
@@ -779,7 +789,16 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 			var sqlInstruction = SqlOperands[expression.Kind];
 			List<ISqlOperand> sqlExpression = new List<ISqlOperand>(items[0].Length + 1) { sqlInstruction };
 
-			sqlExpression.Add(items[0]);
+			if (items[0].OfType<SqlOperator>().Any(item => OperatorPriority.Compare(item.Type, sqlInstruction.Type) <= 0))
+			{
+				sqlExpression.Add(SqlOperator.LeftBracket);
+				sqlExpression.Add(items[0]);
+				sqlExpression.Add(SqlOperator.RightBracket);
+			}
+			else
+			{
+				sqlExpression.Add(items[0]);
+			}
 			Add(sqlExpression.ToArray());
 		}
 
