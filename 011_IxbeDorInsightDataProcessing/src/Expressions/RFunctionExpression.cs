@@ -58,11 +58,11 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 
 
     /// <summary>
-    /// Arguments already holds both groups in order, so passing it as the data list with no value
-    /// list keeps the same combined sequence.
+    /// Passing the data and value views separately keeps the same combined sequence and the same
+    /// split between the two groups.
     /// </summary>
     public RFunctionExpression Clone()
-        => new RFunctionExpression(ObjectId, ModelId, Arguments, null, Type);
+        => new RFunctionExpression(ObjectId, ModelId, DataArguments, ValueArguments, Type);
 
 
     /// <summary>
