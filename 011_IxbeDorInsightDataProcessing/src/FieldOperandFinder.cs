@@ -43,6 +43,7 @@ namespace IxbeDor.Insight.DataProcessing
       // Keys pair field id with table alias, so the same field under two aliases counts twice, and
       // a repeat of the same pair is skipped.
       HashSet<Tuple<string, string>> hash = new HashSet<Tuple<string, string>>();
+      HashSet<Tuple<string, string>> visitedDerived = new HashSet<Tuple<string, string>>();
       StatementVisitor finder = new StatementVisitor();
       finder.EventOperandAction = fieldOperand =>
       {
@@ -54,9 +55,12 @@ namespace IxbeDor.Insight.DataProcessing
           var isAssigned = document.DBMapping.FindField(fieldOperand.TableAlias, fieldOperand.FieldId).Item1 as DerivedField;
           if (isAssigned != null && !isAssigned.TransformationExpression.IsNullOrEmpty())
           {
-            // Derived fields are not added to the set, so a derived field that refers back to
-            // itself, directly or through others, would be visited again without end.
-            finder.Visit(isAssigned.TransformationExpression);
+            // Derived fields are kept in their own set, so a derived field that refers back to
+            // itself, directly or through others, is expanded only once.
+            if (visitedDerived.Add(key))
+            {
+              finder.Visit(isAssigned.TransformationExpression);
+            }
           }
           else
           {
