@@ -60,7 +60,7 @@ public class ItemHashSet<T> : HashSet<T>, IReadOnlyCollection<T>
     /// </summary>
     protected virtual ItemHashSet<T> CloneCore(Func<T, T>? cloneItem = null)
     {
-        ItemHashSet<T> instance = new();
+        ItemHashSet<T> instance = new(Comparer);
 
         instance.CopyFrom(this, cloneItem);
 
