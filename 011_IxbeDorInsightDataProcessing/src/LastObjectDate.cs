@@ -27,14 +27,14 @@ namespace IxbeDor.Insight.DataProcessing
                 throw new ArgumentNullException(nameof(project));
             }
 
-            log.Print($"Read last metric data for {objectId} from database");
+            log?.Print($"Read last metric data for {objectId} from database");
 
             var metric = DocumentAccessor.Get(project.CreateAccessor<IDimensionItemsHolder>(), objectId);
             // Empty user filters on any of the metric's dimensions end the lookup with null before
             // the document type is checked or any query runs.
             if (filters.HasEmptyUserFilters(metric.Dimensions()))
             {
-                log.Print("Found empty user filters. Last date do not calculated.");
+                log?.Print("Found empty user filters. Last date do not calculated.");
                 return default;
             }
 
@@ -83,7 +83,7 @@ namespace IxbeDor.Insight.DataProcessing
         public static void LogResult(LogWriter log, DateTime? value, DateTime? result)
         {
             // Logs the raw and adjusted values so the one-interval shift can be seen.
-            log.Print($"Last Object Date extracted value is {value}, adjusted value is {result}.");
+            log?.Print($"Last Object Date extracted value is {value}, adjusted value is {result}.");
         }
 
         private static SqlSelect BuildQuery(IDimensionItemsHolder document, UserFilterValues filters, EDatabaseType databaseType, LogWriter log = null)
@@ -110,7 +110,7 @@ namespace IxbeDor.Insight.DataProcessing
                     .Where(a => a.filter != null)
                     .Select(a => (a.dimension, key: filters.FindUserFilterKey(a.filter.Id, a.filter.Name)))
                     .Where(a => a.key != null)
-                    .Select(a => (a.dimension, values: filters.FindUserFilter(a.key.Value)))
+                    .Select(a => (a.dimension, values: filters.FindUserFilter(a.key.Value))).Where(a => a.values != null)
                     .Select(a => (a.dimension, a.values, column: new SqlColumn(table, a.dimension.DBName, DbType.Object, true)))
                     .Select(a => (a.dimension, a.column, expr: FilterValue.In(a.values.Cast<object>().ToArray())))
                     .Select(a => a.expr.ToSqlOperands(a.column, a.dimension.Type, databaseType));
