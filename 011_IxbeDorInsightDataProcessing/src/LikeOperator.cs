@@ -63,7 +63,7 @@ namespace IxbeDor.Insight.DataProcessing
             // The regex cache is keyed on the normalized dialect, so all unsupported dialects
             // share the SQL Server entries.
             Regex expression = Expressions.GetOrAdd(expressionKey, BuildExpression);
-            bool result = expression.IsMatch(resultKey.Test);
+            bool result = resultKey.Test != null && expression.IsMatch(resultKey.Test);
             return result;
         }
 
