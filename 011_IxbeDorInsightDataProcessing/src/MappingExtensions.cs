@@ -143,9 +143,8 @@ namespace IxbeDor.Insight.DataProcessing
 		{
 			if (document == null) throw new ArgumentNullException(nameof(document));
 
-			// Only the first root source is searched; links reachable only from other root sources
-			// are not seen here.
-			return document.DBMapping.RootSources[0].HasAggregation(dimensionId);
+			// Every root source is searched, so links reachable from any root source are seen here.
+			return document.DBMapping.RootSources.Any(source => source.HasAggregation(dimensionId));
 		}
 
 		internal static bool HasAggregation(this OnDemandQuerySource querySource, string dimensionId, IDBMappingDocument document = null)
@@ -171,7 +170,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 			// With a document, the derived field is found through the link path from the
 			// document's root; without one, the path is resolved from this source alone.
-			DerivedField field = document != null ? link.DerivedField(document) : link.DerivedField(rootSource);
+			DerivedField field = document != null ? link.DerivedField(document) : link.DerivedField(rootSource.FindMappingSource(link.Path));
 			return !field.IsNullOrEmpty() && field.TransformationExpression.HasAggregation(document);
 		}
 
