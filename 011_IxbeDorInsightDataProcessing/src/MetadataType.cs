@@ -243,9 +243,8 @@ public sealed class MetadataType : IEquatable<MetadataType>
             var rightLength = right.Length ?? MetadataType.StringLengths.GetValueOrDefault(right.Kind, null);
             var resultLength = MetadataType.ResultLength(left.Length, rightLength);
 
-            // left keeps its own nullability here, not isNullable, so String with Int? stays not
-            // nullable.
-            return left.WithLength(resultLength);
+            // Nullability is the OR of both sides, so String with Int? gives a nullable String.
+            return left.WithLength(resultLength).WithIsNullable(isNullable);
         }
 
         if (right.Kind == ETypeKind.String)
@@ -253,8 +252,8 @@ public sealed class MetadataType : IEquatable<MetadataType>
             var leftLength = left.Length ?? MetadataType.StringLengths.GetValueOrDefault(left.Kind, null);
             var resultLength = MetadataType.ResultLength(right.Length, leftLength);
 
-            // Same as the String branch above, and right's nullability is likewise kept as is.
-            return right.WithLength(resultLength);
+            // Same as the String branch above, and nullability is likewise the OR of both sides.
+            return right.WithLength(resultLength).WithIsNullable(isNullable);
         }
 
         switch (left.Kind)
