@@ -17,7 +17,9 @@ namespace IxbeDor.Insight.DataProcessing
 			// Because of issues with round-off caused by alignment of time intervals we need to use result as key instead of actual date-time value
 			// in order to compare multi-select drill downs between metric groups and the dimensional metrics.  Also fixes scaling issues for time-of-day
 			// and day-of-week date ranges.
-			return string.Join(string.Empty, drillDowns.Select((item) => item.Result()));
+			List<string> results = drillDowns.Select((item) => Convert.ToString(item.Result()) ?? string.Empty).ToList();
+
+			return results.All(string.IsNullOrEmpty) ? string.Empty : string.Concat(results.Select((item) => item.Length + ":" + item));
 		};
 
 		public MetricGroupResultBuilder(ReaderParameters parameters)
