@@ -77,8 +77,8 @@ namespace IxbeDor.Insight.DataProcessing
 
 			// Each selected expression gets its columns from the first group that contains it,
 			// tried in the order results, weights, drill-downs, translations, sub-aggregations. An
-			// expression shared by a result and a weight therefore yields only result columns, and
-			// the weight dictionary stays without that key.
+			// expression shared by a result and a weight is selected twice: its first place yields
+			// the result columns and its second the weight columns.
 			foreach( var column in query.Select.Columns )
 			{
 				// ReSharper disable once InlineOutVariableDeclaration
@@ -90,7 +90,7 @@ namespace IxbeDor.Insight.DataProcessing
 				// ReSharper disable once InlineOutVariableDeclaration
 				IList<( ColumnAggregation Column, AggregationKind Subtype, MetadataType Type)> collection4;
 
-				if( results.TryGetValue( column, out collection ) )
+				if( results.TryGetValue( column, out collection ) && !Results.ContainsKey( collection[0].Column ) )
 					AddColumns( Table, collection, Results, columns, namer, ( _ ) => ResultColumnBaseName );
 				else if( weights.TryGetValue( column, out collection ) )
 					AddColumns( Table, collection, Weights, columns, namer, ( _ ) => WeightColumnBaseName );
