@@ -162,8 +162,8 @@ namespace IxbeDor.Insight.DataProcessing
                     .SelectMany(item => item);
             }
 
-            // A reference without an owning select yields null instead of an empty sequence.
-            return reference.Owner is SqlSelect ownerQuery && reference.Expression is ISqlExpression referenceExpression2 ? GetSelectForApplyTop(ownerQuery, referenceExpression2) : null;
+            // A reference without an owning select yields an empty sequence.
+            return reference.Owner is SqlSelect ownerQuery && reference.Expression is ISqlExpression referenceExpression2 ? GetSelectForApplyTop(ownerQuery, referenceExpression2) : Enumerable.Empty<(SqlSelect select, ISqlExpression column)>();
         }
 
         private MetricMultiQuery ApplyPaging(MetricMultiQuery source, EDatabaseType? databaseType = null, Func<ColumnDrillDown, bool> hasField = null)
