@@ -196,6 +196,9 @@ namespace IxbeDor.Insight.DataProcessing
 
                 var (query, connection) = BuildMultiQuery(filters);
 
+                if (query == null)
+                    return null;
+
                 return new ExternalQuery(query.Select, connection, (IEnumerable<ExpressionIndex>)null, null, null, null, null, query.Queries, false);
             }
 
