@@ -64,9 +64,9 @@ namespace IxbeDor.Insight.DataProcessing
             // The hash is computed on first use and cached. This is sound only because every field
             // the comparer reads is fixed at construction. CalendarOptions has a setter, but the
             // comparer does not read it, so changing it never alters equality or the cached hash.
-            // The Lazy is not thread-safe, so concurrent first calls may each compute the value.
-            // They compute the same number, so the result is unaffected.
-            HashCode = new Lazy<Int32>(() => EqualityComparer.GetHashCode(this), isThreadSafe: false);
+            // The Lazy is thread-safe, so concurrent first calls share a single computed value.
+            // It is always the same number, so the result is unaffected.
+            HashCode = new Lazy<Int32>(() => EqualityComparer.GetHashCode(this), isThreadSafe: true);
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace IxbeDor.Insight.DataProcessing
             // this instance's state, including History. Moving it earlier would compute the
             // interval from unset fields.
             CalculatedInterval = this.CalculateInterval();
-            HashCode = new Lazy<Int32>(() => EqualityComparer.GetHashCode(this), isThreadSafe: false);
+            HashCode = new Lazy<Int32>(() => EqualityComparer.GetHashCode(this), isThreadSafe: true);
         }
 
         #region Properties
