@@ -91,7 +91,7 @@ namespace IxbeDor.Insight.DataProcessing
 			// Names already present are skipped, so a duplicate never reaches Indexes.Add and
 			// cannot throw.
 			foreach(var name in names ?? Enumerable.Empty<string>())
-				if(Values.Add(name))
+				if(Values.Add(name) && !Indexes.ContainsKey(name))
 					Indexes.Add(name, StartIndex);
 		}
 	}
