@@ -210,7 +210,7 @@ namespace IxbeDor.Insight.DataProcessing
 								// If the shifted date falls exactly on a summary boundary, the
 								// summary period would be empty. Stepping back one summary unit
 								// makes the filter cover the whole previous period.
-								if (start == endDate)
+								if (start == dateTime)
 									start = start.AddInterval(stInterval, -1);
 
 								return new DateTimeRange(start, dateTime);
