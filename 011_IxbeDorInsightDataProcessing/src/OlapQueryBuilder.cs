@@ -162,10 +162,17 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 var folder = CreateOlapScopeDimension(fields.GetFieldByFullName(dimension.DBName), dimension);
                 var filterType = drilldownFilters.Include ? EFilterType.Equal : EFilterType.NotEqual;
-                // The Include flag picks equality or inequality; the result is added even when
-                // CreateFilterOrNull returns null.
+                // The Include flag picks equality or inequality; a null result counts as a filter
+                // that was not converted.
                 var mdx = OlapFilter.CreateFilterOrNull(folder, filterType, drilldownFilters.Values, null);
-                mdxFilters.Add(mdx);
+                if (mdx != null)
+                {
+                    mdxFilters.Add(mdx);
+                }
+                else
+                {
+                    hasNulls = true;
+                }
             }
 
             var anyExternalFilter = this.Parameters.FinalFilters.Any();
