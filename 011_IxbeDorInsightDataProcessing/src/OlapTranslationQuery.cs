@@ -84,7 +84,7 @@ namespace IxbeDor.Insight.DataProcessing
       switch (type)
       {
       case OlapDimensionDisplayType.Key:
-        translation = item => item.Value;
+        translation = item => item.Value.Transform((SqlColumn v) => keyExpression.Expression);
         break;
 
       case OlapDimensionDisplayType.TextKey:
