@@ -29,9 +29,8 @@ namespace IxbeDor.Insight.DataProcessing
 
             public static OnDemandColumnSourceKey Create(DBMappingSourceBase source, ISet<string> dimensions, bool isJoined, Guid projectId)
             {
-                // The key uses Alias rather than AliasOrName, so sources without an alias share
-                // the key slot by their null alias.
-                return new OnDemandColumnSourceKey(source.Alias, dimensions, isJoined, projectId);
+                // The key uses AliasOrName, so sources without an alias are told apart by their name.
+                return new OnDemandColumnSourceKey(source.AliasOrName, dimensions, isJoined, projectId);
             }
             public bool Equals(OnDemandColumnSourceKey other)
             {
