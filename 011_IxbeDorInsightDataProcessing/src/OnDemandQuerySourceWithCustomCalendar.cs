@@ -64,7 +64,7 @@ namespace IxbeDor.Insight.DataProcessing {
         }
 
         protected override ITypedExpression<ISqlExpression> GetFieldCore(string fieldId, string? sourceAliasOrName) {
-            // Cache hits only come from the no-wrapper path, where each field is added once as a
+            // Cache hits only come from the wrapper path, where each field is added once as a
             // column and aliased.
             if (this.Fields.TryGetValue((fieldId, sourceAliasOrName), out var result)) {
                 return result;
@@ -77,9 +77,9 @@ namespace IxbeDor.Insight.DataProcessing {
             }
 
             var field = this.MainSource.GetField(fieldId, sourceAliasOrName);
-            // With a wrapper select the raw field is returned uncached and no column is added to
+            // Without a wrapper select the raw field is returned uncached and no column is added to
             // the inner select.
-            if (this.WrapperSelect != null) {
+            if (this.WrapperSelect == null) {
                 return field;
             }
 
