@@ -96,7 +96,7 @@ public sealed class OnDemandRequestedFieldsFinder
       var (parent, fieldsAlias, document) = dependences[i];
       // The fields the parent needs from this alias become the dimensions requested from the
       // dependent document.
-      var fields = parent.Fields[fieldsAlias];
+      var fields = parent.GetDimensions(fieldsAlias);
       var dimensions = WithExpectedRecordFields(
         fields,
         document as RecordDocument);
