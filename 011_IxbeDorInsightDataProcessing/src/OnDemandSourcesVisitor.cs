@@ -121,10 +121,11 @@ namespace IxbeDor.Insight.DataProcessing
 
             var key = GetKey(value);
 
-            // A key is in the cache only after visit returns. A cycle back to an item still being
-            // visited therefore recurses again instead of hitting the cache.
+            // A key is seeded with DefaultResult before visit runs. A cycle back to an item still
+            // being visited therefore hits the cache instead of recursing again.
             if (!Visited.TryGetValue(key, out var result))
             {
+                Visited[key]    = DefaultResult;
                 result          = visit(value);
                 Visited[key]    = result;
             }
@@ -238,8 +239,8 @@ namespace IxbeDor.Insight.DataProcessing
             var kpis = kpiVisitor.Operands.Select(item => item.Metric.Document);
 
             // Operands go through VisitMetricCore directly and are cached under their own keys by
-            // VisitAll. A derived metric that refers to itself, directly or indirectly, recurses
-            // without end, because the cache is written only after a visit completes.
+            // VisitAll. A derived metric that refers to itself, directly or indirectly, gets
+            // DefaultResult for the inner reference, because the cache is seeded before a visit.
             return VisitAll(kpis, item => VisitMetricCore(item));
         }
 
