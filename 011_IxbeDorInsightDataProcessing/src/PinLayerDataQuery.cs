@@ -47,11 +47,10 @@ namespace IxbeDor.Insight.DataProcessing
 				throw new InvalidOperationException(string.Format("Unsupported type of the ReaderColumn: {0} ({1}).", column.GetType(), column.ToString()));
 			};
 
-			// A country index is kept only when coordinates are present. With no longitude,
-			// Country stays null even if a country column was given.
-			var hasGeo = LongitudeColumn != null;
+			// A country index is kept whenever a country column was given; otherwise Country
+			// stays null.
 			KeyOrZip = createIndex(KeyOrZipColumn);
-			Country = (hasGeo && CountryColumn != null) ? createIndex(CountryColumn) : null;
+			Country = CountryColumn != null ? createIndex(CountryColumn) : null;
 			// Coordinate indexes always come from Results, so both columns must be among the
 			// results passed in.
 			Longitude = LongitudeColumn != null ? ((ReadOnlyDictionary<ColumnAggregation, ExpressionIndex>)Results)[LongitudeColumn] : null;
