@@ -192,7 +192,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                 AllowNullsInDimensionValues = Project.ConfigurationSettings.AllowNullsInDimensionValues,
                 UseFullJoinForResults = true,
                 ProcessFilters = Sequence.Single(processFilter).AsReadOnly(),
-                CommonFilters = Pair.ChangeValueType<string, ItemCollection<FilterValue>, IList<FilterValue>>(Parameters.DimensionIdFilters, (IList<FilterValue>)null)
+                CommonFilters = Pair.ChangeValueType<string, ItemCollection<FilterValue>, IList<FilterValue>>(Parameters.DimensionIdFilters, item => (IList<FilterValue>)item)
                     .ToDictionary((IEqualityComparer<string>)null)
                     .AsReadOnly(),
                 UserFilters = Parameters.UserFilters.AsReadOnly(),
