@@ -58,8 +58,9 @@ public static partial class ProcessChartCalculation {
                 let transitionTimes =
                     from item in instancesGroup
                     let stepsList = item as IList<TStepModel> ?? item.ToList()
-                    let currentTime = selectors.GetChanged(stepsList[index])
-                    let previousTime = selectors.GetPreviousTime(stepsList[index])
+                    let runStart = GetRuns(stepsList.Select(stepModel => selectors.GetCurrentStep(stepModel))).Take(index).Sum(run => run.length)
+                    let currentTime = selectors.GetChanged(stepsList[runStart])
+                    let previousTime = selectors.GetPreviousTime(stepsList[runStart])
                     where previousTime.HasValue
                     select currentTime - previousTime.GetValueOrDefault()
                 let transitionStats = TimeStatictics.Calculate(transitionTimes)
