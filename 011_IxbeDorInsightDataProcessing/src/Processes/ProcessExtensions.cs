@@ -296,7 +296,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 
 		public static int GetPathStepLength(int step)
 		{
-			return 2 + step / 10 + 1;
+			return ToPathStepItem(step).Length;
 		}
 
 		/// <summary>
