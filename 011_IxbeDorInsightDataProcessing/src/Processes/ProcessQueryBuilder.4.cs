@@ -192,6 +192,10 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                                                                        ICollection<SqlJoin> joins)
         {
             var translations = GetTranslationCore(context, tableId, value, joins);
+
+            if (translations == null)
+                return null;
+
             MetadataType type = MetadataType.ResultOf(translations.Types());
 
             // Coalesce takes the first non-null candidate in list order, so the order built in
@@ -248,7 +252,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                                                        }, where: where);
 
                 ExpressionIndex filteredValue = query.Value.Alias(filteredSource, 0);
-                translationValue = query.Translation.Alias(filteredSource, 0);
+                translationValue = query.Translation.Alias(filteredSource, 1);
 
                 // A left join keeps instances that have no translation row; the coalesce then
                 // falls back to the raw value.
