@@ -262,7 +262,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
             if (query == null)
             {
                 // Log may be null when the reader was built without one.
-                Log.Print("/* <There are no results for a specified parameters> */");
+                Log?.Print("/* <There are no results for a specified parameters> */");
                 return QueryPaginator.Empty<T>();
             }
 
