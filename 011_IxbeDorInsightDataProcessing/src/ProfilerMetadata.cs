@@ -110,9 +110,9 @@ namespace IxbeDor.Insight.DataProcessing
                 if (reader.Read())
                 {
                     var sessionId = reader.GetGuid(0);
-                    var name = reader.GetString(1);
-                    var description = reader.GetString(2);
-                    var user = reader.GetString(3);
+                    var name = reader.IsDBNull(1) ? null : reader.GetString(1);
+                    var description = reader.IsDBNull(2) ? null : reader.GetString(2);
+                    var user = reader.IsDBNull(3) ? null : reader.GetString(3);
                     var started = reader.GetDateTime(4);
                     // The current query never selects column 5, so Ended must not be read then; an
                     // open session has a null end by definition.
@@ -245,9 +245,9 @@ namespace IxbeDor.Insight.DataProcessing
 
             if (failedQueries > 0)
             {
-                // Runs only after the reader is fully consumed; log is dereferenced without a
-                // check, so callers passing null must expect no failures.
-                log.Print($"{nameof(ProfilerMetadata)}::GetQuery(…) failed for {failedQueries} queries because {nameof(SerializationException)} occurred.");
+                // Runs only after the reader is fully consumed; nothing is written when no log is
+                // given.
+                log?.Print($"{nameof(ProfilerMetadata)}::GetQuery(…) failed for {failedQueries} queries because {nameof(SerializationException)} occurred.");
             }
         }
 
