@@ -1015,6 +1015,7 @@ namespace IxbeDor.Insight.DataProcessing
 			catch(InvalidOperationException ex)
 			{
 				connection.Log.PrintException(ex);
+				throw;
 			}
 		}
 
@@ -1067,6 +1068,7 @@ namespace IxbeDor.Insight.DataProcessing
 			catch(InvalidOperationException ex)
 			{
 				connection.Log.PrintException(ex);
+				throw;
 			}
 		}
 
@@ -1162,6 +1164,7 @@ namespace IxbeDor.Insight.DataProcessing
 			catch(InvalidOperationException ex)
 			{
 				connection.Log.PrintException(ex);
+				throw;
 			}
 		}
 
