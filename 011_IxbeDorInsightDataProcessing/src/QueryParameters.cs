@@ -246,9 +246,10 @@ namespace IxbeDor.Insight.DataProcessing
             foreach (var parameter in Parameters)
             {
                 var name = QueryUtils.GetParameterName(parameter.Representation);
-                // Every parameter value is rendered as a Double SQL constant, whatever the
-                // parameter's own value type is.
-                var value = new SqlConstant(DbType.Double, Values[parameter.Representation]).GetSql(env);
+                // Every parameter value is rendered as a SQL constant of the parameter's own value
+                // type.
+                var valueType = LoadParameter(parameter.Parameter.Id).ValueType.ToDbType();
+                var value = new SqlConstant(valueType, Values[parameter.Representation]).GetSql(env);
                 // StringBuilder.Replace changes every occurrence of the placeholder. A name that
                 // is a prefix of another name would also alter the longer placeholder.
                 query.Replace(name, value);
