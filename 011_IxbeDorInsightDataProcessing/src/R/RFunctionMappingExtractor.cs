@@ -72,7 +72,7 @@ namespace IxbeDor.Insight.DataProcessing.R
                 var sourceContext = new SourceContext(project, source);
 
                 // for each rfunction mapping
-                var rfunctions = sourceContext.GetRFunctions();
+                var rfunctions = sourceContext.GetRFunctions().ToList();
                 foreach (var rfunctionMappingPair in rfunctions)
                 {
                     var (link, rfunctionCall, rfunction, derivedField) = rfunctionMappingPair;
@@ -112,7 +112,7 @@ namespace IxbeDor.Insight.DataProcessing.R
                         {
                             dimension = CreateDimension(argumentField);
                             argumentLink = new MappingSourceLink(argumentField.Id, dimension.Id);
-                            source.Links.Add(argumentLink);
+                            argumentSource.Links.Add(argumentLink);
                         }
                         else
                         {
@@ -176,9 +176,10 @@ namespace IxbeDor.Insight.DataProcessing.R
                     // first check whether such derived field already exists in the document
                     var expressionKey = expression.AsObjectExpression(project, documentId);
                     // The dictionary is shared across all sources and calls, so the same
-                    // expression used in several calls maps to a single derived field instead of
-                    // creating duplicates.
-                    if (!derivedFields.TryGetValue(expressionKey, out DerivedField derivedField))
+                    // expression used in several calls of one source maps to a single derived field
+                    // instead of creating duplicates.
+                    if (!derivedFields.TryGetValue(expressionKey, out DerivedField derivedField)
+                        || !sourceContext.Source.DerivedFields.Contains(derivedField))
                     {
                         // Derived fields do not accept a null type, so an expression with no known
                         // type takes the type of the R function's argument definition.
