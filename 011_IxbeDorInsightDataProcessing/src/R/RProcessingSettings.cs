@@ -74,7 +74,8 @@ namespace IxbeDor.Insight.DataProcessing.R
 
         public static string GetRServerPath(this TypedSettings<Tag> settings)
         {
-            return settings.GetString(RServerPathKey, RServerPathDefaultValue);
+            string path = settings.GetString(RServerPathKey, RServerPathDefaultValue);
+            return String.IsNullOrEmpty(path) ? GetRServerPathFromRegistry() : path;
         }
 
         public static int RServerRowsAtTime(this TypedSettings<Tag> settings)
