@@ -149,20 +149,21 @@ namespace IxbeDor.Insight.DataProcessing.R
                             throw new DataProcessingException($"Could not start process \"{ExecutorPath}\" for unknown reason.", clientMessage: "Could not start R script executor.", innerException: null);
                         }
 
-                        // Stdout is read to the end before stderr. A script that writes a lot to
-                        // stderr can fill that pipe first.
+                        // Stderr is read in the background while stdout is read to the end, so
+                        // neither pipe can fill and block the script.
+                        var stderrTask = rscriptProcess.StandardError.ReadToEndAsync();
                         string output = rscriptProcess.StandardOutput.ReadToEnd();
                         if (log.IsVerboseEnabled() && !String.IsNullOrEmpty(output))
                         {
                             log.Print($"/* RServer output:{Environment.NewLine}{output.TrimEnd()}{Environment.NewLine}*/");
                         }
 
-                        string stderr = rscriptProcess.StandardError.ReadToEnd();
+                        string stderr = stderrTask.Result;
                         // Any stderr text, warnings included, fails the run. The error message
-                        // carries the full script with data not hidden.
+                        // carries the full script with the password and paths hidden.
                         if (!String.IsNullOrEmpty(stderr))
                         {
-                            string fullScript = builder.Build(builderParameters, addComments: true, logToOutput: false, hideSensitiveData: null).Join();
+                            string fullScript = builder.Build(builderParameters, addComments: true, logToOutput: false, hideSensitiveData: true).Join();
                             RScriptException rScriptException = new RScriptException(RScriptException.FormatMessage(stderr, fullScript));
                             throw rScriptException;
                         }
