@@ -284,8 +284,8 @@ namespace IxbeDor.Insight.DataProcessing.R
             if (string.IsNullOrEmpty(value))
                 return value;
 
-            // Only double quotes are escaped. For example, say "hi" becomes "say \"hi\"".
-            return "\"" + value.Replace("\"", "\\\"") + "\"";
+            // Backslashes and double quotes are escaped. For example, say "hi" becomes "say \"hi\"".
+            return "\"" + value.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
         }
 
         /// <summary>
