@@ -33,13 +33,13 @@ namespace IxbeDor.Insight.DataProcessing
             ParameterValues = Comparers.DictionaryReadOnly<Guid, object>(null, null);
             CustomFilters = CreateFilterValues<DrillDownKey, ItemCollection<FilterValue>>();
 
+            RecordRollUpMethod = CreateRecordRollUpMethod();
             QuerySeries = CreateQuerySeries();
             QuerySwimlaneGroup = CreateQuerySwimlaneGroup();
             QueryProcessFilterDefinitions = CreateQueryProcessFilterDefinitions();
             ProcessReaderParameters = CreateProcessReaderParameters();
             // Needs ProcessReaderParameters to be assigned on the line above.
             ProcessFilters = Comparers.Set<ProcessReaderParameters>(ProcessReaderParameters);
-            RecordRollUpMethod = CreateRecordRollUpMethod();
             ReaderColumn = CreateReaderColumn();
             ColumnAggregation = CreateColumnAggregation();
             MetricGroupColumn = CreateMetricGroupColumn();
@@ -239,6 +239,13 @@ namespace IxbeDor.Insight.DataProcessing
                                                           return Comparers.CollectionReadOnly(lazyEqualityComparer.Value);
                                                       });
 
+            // ProcessReaderParameters is assigned after this factory runs, so the process filters
+            // comparer is created on first use.
+            var processFilters = Insight.Common.Lazy.Create(() =>
+                                                            {
+                                                                return Comparers.Set(ProcessReaderParameters);
+                                                            });
+
             builder.AddEquality(item => item.Source);
             builder.AddEquality(item => item.Name);
             // Children are compared in collection order by the same comparer, one level at a time.
@@ -247,7 +254,7 @@ namespace IxbeDor.Insight.DataProcessing
             builder.AddEquality(item => item.History);
             builder.AddEquality(item => item.Interval);
             builder.AddEquality(item => item.Filters, CustomFilters);
-            builder.AddEquality(item => item.ProcessFilters, ProcessFilters);
+            builder.AddEquality(item => item.ProcessFilters, processFilters);
             builder.AddEquality(item => item.ResultFilter);
             builder.AddEquality(item => item.RollUpMethod, RecordRollUpMethod);
             builder.AddEquality(item => item.AbsentValuesFillType);
