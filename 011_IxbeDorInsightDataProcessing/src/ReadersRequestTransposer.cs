@@ -163,7 +163,7 @@ namespace IxbeDor.Insight.DataProcessing
 											   // A date that appears a third time means the
 											   // intervals overlap or repeat, so the chain is
 											   // rejected.
-											   return count < 2;
+											   return count < 3;
 										   };
 
 			if (series.Any(item => !addTime(item.TimeInterval.From) || !addTime(item.TimeInterval.To)))
@@ -452,9 +452,9 @@ namespace IxbeDor.Insight.DataProcessing
 				}
 			}
 
-			// When either side is empty, the original custom id filters are kept as they are.
+			// When the level adds no custom id filters, the original ones are kept as they are.
 			// Otherwise the two sets are merged; Add throws if both contain the same key.
-			if (!parameters.CustomIdFilters.Any() || !customIdFilters.Any())
+			if (!customIdFilters.Any())
 			{
 				transposed.CustomIdFilters = parameters.CustomIdFilters;
 			}
@@ -719,7 +719,8 @@ namespace IxbeDor.Insight.DataProcessing
 				if (parameters == null) throw new ArgumentNullException("parameters");
 	
 				// Only single-value Equal or WhereIn filters can become one level value each.
-				return parameters.Results.Select(item => item.Filters.Values.SelectMany(f => f))
+				return parameters.Results.Any(item => item.Filters.Values.Any(f => f.Count != 1)) ||
+					   parameters.Results.Select(item => item.Filters.Values.SelectMany(f => f))
 										 .SelectMany(filters => filters)
 										 .Any(item => item.Values.Count != 1 || (item.FilterType != EFilterType.WhereIn && item.FilterType != EFilterType.Equal));
 			}
