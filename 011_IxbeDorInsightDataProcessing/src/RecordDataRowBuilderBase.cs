@@ -108,15 +108,16 @@ namespace IxbeDor.Insight.DataProcessing
             if (drillDowns.Count > 0)
             {
                 // Only drill-downs of the deepest level become cells. Their order follows the
-                // level list, and each one reads result.DrillDowns at the same position.
+                // level list, and each one reads result.DrillDowns at its position in the full list.
                 int level = drillDowns.Last().Level;
                 var levelDrillDowns = drillDowns.Where(item => item.Level == level).ToList();
+                int offset = drillDowns.Count - levelDrillDowns.Count;
                 for (int i = 0; i < levelDrillDowns.Count; i++)
                 {
                     // Copying the index is needed because a lambda that captured i directly would
                     // see its final value.
                     int curIdx = i;
-                    cells[count++] = (result, table, curRow) => this.AddDrillDownCell(levelDrillDowns[curIdx], result.DrillDowns[curIdx], curRow);
+                    cells[count++] = (result, table, curRow) => this.AddDrillDownCell(levelDrillDowns[curIdx], result.DrillDowns[offset + curIdx], curRow);
                 }
             }
 
@@ -126,6 +127,7 @@ namespace IxbeDor.Insight.DataProcessing
                 cells[count++] = (result, table, curRow) => this.AddResultCell(result.Values[curIdx], result, table, curIdx, curRow);
             }
 
+            Array.Resize(ref cells, count);
             return cells;
         }
         private Action<ResultRow, ResultTable, TRow>[] GetIndexCellsMappers(IList<ColumnScopeDrillDown> drilldowns, IList<ColumnAggregation> serieses, int count)
