@@ -278,7 +278,7 @@ namespace IxbeDor.Insight.DataProcessing
             if (intervalFilter == null) {
                 throw new ArgumentNullException("intervalFilter");
             }
-            ResultProcessing.TimeDrillDownValues timeDrillDownValues = ResultProcessing.GetTimeDrillDownValues(resultSet, parameters, intervalFilter, false);
+            ResultProcessing.TimeDrillDownValues timeDrillDownValues = ResultProcessing.GetTimeDrillDownValues(resultSet, parameters, intervalFilter, true);
             if (timeDrillDownValues == null) {
                 return;
             }
@@ -412,7 +412,7 @@ namespace IxbeDor.Insight.DataProcessing
             if (firstSort < 0) {
                 return result.ToList<ResultRow>();
             }
-            SortOptions sortOptions = parameters.OrderBy[parameters.DrillDowns[firstSort]];
+            SortOptions sortOptions = parameters.OrderBy[parameters.DrillDowns[keys.ElementAt<DrillDownKey>(firstSort)]];
             IOrderedEnumerable<ResultRow> resultRows = (sortOptions.IsDescending ? result.OrderByDescending<ResultRow, ResultDrillDown>((ResultRow item) => item.DrillDowns[firstSort], ResultDrillDown.ByTranslationComparer) : result.OrderBy<ResultRow, ResultDrillDown>((ResultRow item) => item.DrillDowns[firstSort], ResultDrillDown.ByTranslationComparer));
             // Keys before the first sorted key do not take part in the ordering.
             return ((IEnumerable<ResultRow>)((IEnumerable<DrillDownKey>)keys).Skip<DrillDownKey>(firstSort + 1).Aggregate<DrillDownKey, IOrderedEnumerable<ResultRow>>(resultRows, (IOrderedEnumerable<ResultRow> current, DrillDownKey drillDown) => ResultProcessing.ApplySort(current, drillDown, keys, parameters))).ToList<ResultRow>();
