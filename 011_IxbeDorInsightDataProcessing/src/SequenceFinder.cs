@@ -85,24 +85,36 @@ namespace IxbeDor.Insight.DataProcessing
         throw new ArgumentNullException(nameof(pattern));
       }
 
-      // The capacity is only a hint. AddRange below copies the whole of input into the list before
-      // any match is checked.
+      // The capacity is only a hint. The list holds only the pattern and the separator; input is
+      // read one item at a time and is never buffered.
       var collection = new List<T>(pattern.Count * 3 + 1);
       collection.AddRange(pattern);
       // The separator stops a border from spanning the pattern and the input, so no prefix value
       // can exceed pattern.Count. This holds only while the separator occurs in neither sequence.
       collection.Add(separator);
-      collection.AddRange(input);
 
       var prefix = collection.Prefix(comparer);
-      // An empty pattern matches at i = 0, because prefix[0] is 0, so Find returns 0.
-      for(int i = pattern.Count; i < prefix.Count; ++i) {
-        if(prefix[i] == pattern.Count) {
-          // A match ends at i and starts at i - Count + 1, and input begins at Count + 1, which
-          // gives i - 2 * Count. For example, pattern "ab" with input "xab" builds a b # x a b;
-          // prefix[5] = 2, so the result is 5 - 4 = 1.
-          return i - 2 * pattern.Count;
+      // An empty pattern matches at index 0, so Find returns 0.
+      if(pattern.Count == 0) {
+        return 0;
+      }
+      if(comparer == null) {
+        comparer = EqualityComparer<T>.Default;
+      }
+      int length = 0, index = 0;
+      foreach(var item in input) {
+        while(length > 0 && !comparer.Equals(collection[length], item)) {
+          length = prefix[length - 1];
         }
+        if(comparer.Equals(collection[length], item)) {
+          ++length;
+        }
+        if(length == pattern.Count) {
+          // A match ends at index and starts at index - Count + 1. For example, pattern "ab"
+          // with input "xab" ends at index 2, so the result is 2 - 2 + 1 = 1.
+          return index - pattern.Count + 1;
+        }
+        ++index;
       }
       return null;
     }
