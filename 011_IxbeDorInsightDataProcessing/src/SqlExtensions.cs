@@ -542,7 +542,7 @@ namespace IxbeDor.Insight.DataProcessing
             if (newValue == null)
                 throw new ArgumentNullException(nameof(newValue));
 
-            return new SqlFunction("REPLACE", oldValue, source, newValue);
+            return new SqlFunction("REPLACE", source, oldValue, newValue);
         }
 
         public static SqlFunction Abs(ISqlExpression expression)
@@ -959,7 +959,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             // Only the listed settings are carried over to the new select; any other property
             // keeps its default value.
-            return new SqlSelect(source.Source, source.Columns, source.GroupBy, source.JoinedTables, source.Where.Items, source.Having.Items, source.OrderItems)
+            return new SqlSelect(source.Source, source.Columns, source.GroupBy, source.JoinedTables, (source.Where ?? Math()).Items, source.Having.Items, source.OrderItems)
             {
                 UseAlias = source.UseAlias,
                 Distinct = source.Distinct,
