@@ -56,7 +56,7 @@ namespace IxbeDor.Insight.DataProcessing
             var externalConnection = metric.GetOnDemandConnection(Parameters);
 
             // metric has some custom SQL query, execute it
-            var sqlQuery = BuildOptimizedQuery(externalConnection, effFilters);
+            var sqlQuery = BuildOptimizedQuery(externalConnection, filters);
             if (sqlQuery is not null)
             {
                 // A custom query must return its columns in a fixed order: value at 0, weight at 1
