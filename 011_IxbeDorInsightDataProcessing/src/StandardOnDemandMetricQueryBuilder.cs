@@ -693,7 +693,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 					if (!(item is SqlDirectExpression expr))
 					{
-						context = context || Visit(item, false);
+						context = Visit(item, false) || context;
 						continue;
 					}
 
