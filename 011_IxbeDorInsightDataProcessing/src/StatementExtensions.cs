@@ -678,14 +678,18 @@ namespace IxbeDor.Insight.DataProcessing
 			}
 
 			/// <summary>
-			/// A function counts as aggregating only when the query templates for the document's
-			/// base connection define it with the GroupBy function type. Unknown names count as
-			/// non-aggregating.
+			/// With a document, a function counts as aggregating only when the query templates for
+			/// the document's base connection define it with the GroupBy function type. Without a
+			/// document, its name is matched against the known SQL aggregate names. Unknown names
+			/// count as non-aggregating.
 			/// </summary>
 			private Boolean IsAggregate(SQLFunctionOperand operand)
 			{
 				if (operand == null)
 					throw new ArgumentNullException(nameof(operand));
+
+				if (this.MappingDocument == null)
+					return GetAggregationKind(operand.Name) != null;
 
 				ConnectionInformation connectionInformation = this.MappingDocument.DBMapping.GetBaseConnection().Connection;
 
