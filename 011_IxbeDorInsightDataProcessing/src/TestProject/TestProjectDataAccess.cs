@@ -42,7 +42,7 @@ namespace IxbeDor.Insight.DataProcessing.TestProject
         public static (IReadOnlyCollection<TestRunSession>, int?) GetTestRunSessions(Project project,
             Guid? sessionId = null, TestProjectQueryParameters? parameters = null, LogWriter? log = null)
         {
-            return GetTestRunSessionsCore(project, sessionId: null, parameters, log);
+            return GetTestRunSessionsCore(project, sessionId, parameters, log);
         }
 
         private static (IReadOnlyCollection<TestRunSession>, int?) GetTestRunSessionsCore(Project project,
