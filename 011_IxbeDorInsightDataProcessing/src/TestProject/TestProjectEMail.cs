@@ -63,12 +63,12 @@ namespace IxbeDor.Insight.DataProcessing.TestProject
         public ItemOrderedDictionary<string, SortOptions> Sorting { get; private set; } = new ItemOrderedDictionary<string, SortOptions>();
 
         /// <summary>
-        /// Paging is dereferenced here, so a null Paging throws; CalculateTotalCount plays no part
+        /// A null Paging counts as empty; CalculateTotalCount plays no part
         /// in emptiness.
         /// </summary>
         public bool IsEmpty =>
             !Filters.Any()
-            && Paging.IsEmpty
+            && (Paging == null || Paging.IsEmpty)
             && !Sorting.Any();
 
         public string ToLogString()
