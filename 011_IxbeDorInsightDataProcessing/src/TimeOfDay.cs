@@ -123,7 +123,8 @@ namespace IxbeDor.Insight.DataProcessing
                 // sign, so " 9 : 05 " parses as 09:05. A null provider means the current culture's
                 // number format.
                 string[] parts = value.Split(Separator);
-                if (parts.Length == 2 && int.TryParse(parts[0], NumberStyles.Integer, provider, out int hour) && int.TryParse(parts[1], NumberStyles.Integer, provider, out int minute))
+                if (parts.Length == 2 && int.TryParse(parts[0], NumberStyles.Integer, provider, out int hour) && int.TryParse(parts[1], NumberStyles.Integer, provider, out int minute)
+                    && hour >= 0 && hour <= 23 && minute >= 0 && minute <= 59)
                 {
                     result = new TimeOfDay(hour, minute);
                     return true;
