@@ -262,7 +262,7 @@ namespace IxbeDor.Insight.DataProcessing
         /// <param name="nullable">The nullable.</param>
         /// <returns>New or original instance.</returns>
         public static ITypedExpression<T> WithNullable<T>(this ITypedExpression<T> expression, bool nullable)
-            where T : ISqlExpression => expression is null ? throw new ArgumentNullException(nameof(expression)) : !expression.Type.IsNullable ? expression.Expression.Typed(expression.Type.WithIsNullable(nullable)) : expression;
+            where T : ISqlExpression => expression is null ? throw new ArgumentNullException(nameof(expression)) : expression.Type.IsNullable != nullable ? expression.Expression.Typed(expression.Type.WithIsNullable(nullable)) : expression;
 
         /// <summary>
         /// Creates the new sequence of <paramref name="expressions"/> with <see cref="IsNullable"/> set to provided value and unchanged <see cref="ITypedExpression{T}.Expression"/> or returns the same instance if all values are not changed.
