@@ -202,7 +202,7 @@ namespace IxbeDor.Insight.DataProcessing
                 .Where(item => item.Filter != null)
                 .Select(item => new { item, key = filters.FindUserFilterKey(item.Filter) })
                 .Where(a => a.key != null)
-                .Select(a => new { a, value = filters.FindUserFilter(a.key.Value) })
+                .Select(a => new { a, value = filters.FindUserFilter(a.key.Value) }).Where(a => a.value != null)
                 .Select(a => new { a, values = a.value.Select(value => ValueConverter.ConvertValue(value, a.a.item.Type.Kind, format)) })
                 .Select(a => Pair.Create(a.a.a.item, FilterValue.In(a.values)));
         }
