@@ -84,9 +84,16 @@ namespace IxbeDor.Insight.DataProcessing {
                     if (IsIntegralNumber(value) || IsFractional(value))
                     {
                         // Convert.ToInt32 rounds fractional values to the nearest even integer, so
-                        // 2.5 becomes 2 and 3.5 becomes 4. Values outside the int range throw
-                        // OverflowException instead of returning false.
-                        result = Convert.ToInt32(value, format);
+                        // 2.5 becomes 2 and 3.5 becomes 4. Values outside the int range, and NaN,
+                        // return false.
+                        try
+                        {
+                            result = Convert.ToInt32(value, format);
+                        }
+                        catch (OverflowException)
+                        {
+                            break;
+                        }
                         return true;
                     }
                     else if (value is string)
@@ -98,7 +105,14 @@ namespace IxbeDor.Insight.DataProcessing {
 
                         if (number != null)
                         {
-                            result = Convert.ToInt32(number, format);
+                            try
+                            {
+                                result = Convert.ToInt32(number, format);
+                            }
+                            catch (OverflowException)
+                            {
+                                break;
+                            }
                             return true;
                         }
                     }
