@@ -137,8 +137,17 @@ namespace IxbeDor.Insight.DataProcessing
             }
             else
             {
+                // Two exclusions exclude the union of their values, and two inclusions keep only
+                // the values included by both.
                 var resultSet = new ItemHashSet<T>(values);
-                resultSet.UnionWith(other.values);
+                if (IsNegative)
+                {
+                    resultSet.UnionWith(other.values);
+                }
+                else
+                {
+                    resultSet.IntersectWith(other.values);
+                }
 
                 return new ValuesSet<T>(IsNegative, resultSet);
             }
