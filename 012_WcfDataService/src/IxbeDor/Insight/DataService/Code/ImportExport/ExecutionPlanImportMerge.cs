@@ -39,7 +39,10 @@ namespace IxbeDor.Insight.DataService.Code.ImportExport
             }
 
             // preserve the original schedule document
-            executionPlan.Scheduling = origExecutionPlan.Scheduling;
+            if (origExecutionPlan != null)
+            {
+                executionPlan.Scheduling = origExecutionPlan.Scheduling;
+            }
 
             return executionPlan;
         }
