@@ -417,7 +417,7 @@ namespace IxbeDor.Insight.DataService.Code.ImportExport
                 return Path.Combine(_rootDirectory, directory);
             }
 
-            return FoldersDirectoryName;
+            return Path.Combine(_rootDirectory, FoldersDirectoryName);
         }
 
         private string SaveFolderData(string baseFolderDirectory, ExportDocument folderDocument)
