@@ -127,9 +127,8 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
         /// <param name="columnLength">Length of the column.</param>
         protected override void AddEntityColumn(IDbTransaction connection, DBTable entityTable, string columnName, string columnType, int columnLength)
         {
-            // The column name is also passed as the type representation, and the type is mapped
-            // from the catalog type name.
-            DBColumn column = new DBColumn(columnName, GetDbType(columnType), columnName, columnLength);
+            // The catalog type name is the type representation, and the type is mapped from it.
+            DBColumn column = new DBColumn(columnName, GetDbType(columnType), columnType, columnLength);
             entityTable.Columns.Add(column);
         }
 
