@@ -273,8 +273,8 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                 // item text from the path string.
                 expression = new SqlFunction("REPLACE", new ISqlExpression[]
                 {
-                    new SqlConstant(stepItem),
                     expression,
+                    new SqlConstant(stepItem),
                     new SqlConstant(string.Empty)
                 });
             }
