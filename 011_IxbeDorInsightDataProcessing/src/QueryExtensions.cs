@@ -1732,7 +1732,7 @@ namespace IxbeDor.Insight.DataProcessing
 				key.UserFilters
 					.Where(entry => key.Dimensions.Contains(entry.Key) && (string.IsNullOrEmpty(dimension) || dimension == entry.Key))
 					.Select(entry => new { entry, items = parameters.UserFilters.FindUserFilter(entry.Value) })
-					.Where(a => a.items.Any())
+					.Where(a => a.items != null && a.items.Any())
 					.Select(a => new { a, filter = FilterValue.In(a.items.ToArray()) })
 					.Select(a => Pair.Create(a.a.entry.Key, a.filter))
 					.ToDictionary();
