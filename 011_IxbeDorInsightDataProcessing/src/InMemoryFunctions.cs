@@ -370,10 +370,9 @@ namespace IxbeDor.Insight.DataProcessing {
         }
 
         /// <summary>
-        /// The search text is the first parameter and the source is the second, so the argument
-        /// order differs from String.Replace.
+        /// The source is the first parameter and the search text the second, as in SQL's REPLACE.
         /// </summary>
-        private static string Replace(string searchString, string sourceString, string replaceString) {
+        private static string Replace(string sourceString, string searchString, string replaceString) {
             if (HasNullArgument(searchString, sourceString, replaceString)) {
                 return string.Empty;
             }
