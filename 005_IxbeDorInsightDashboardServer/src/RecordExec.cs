@@ -146,8 +146,8 @@ namespace IxbeDor.Insight.DashboardServer
                 this._dataLoad.SwitchExistIndexesByTableNames((IEnumerable<string>)new string[1] {this._tableWithData.GetDBTableName(this._connection)}, false, false);
             DateTimeInterval interval = new DateTimeInterval()
             {
-                From = new DateTime(Math.Max(timeInterval.First.AddHours((double)-this._task.TimeShift).Ticks, SqlDateTime.MinValue.TimeTicks)),
-                To = new DateTime(Math.Max(timeInterval.Second.AddHours((double)-this._task.TimeShift).Ticks, SqlDateTime.MinValue.TimeTicks))
+                From = new DateTime(Math.Max(timeInterval.First.AddHours((double)-this._task.TimeShift).Ticks, SqlDateTime.MinValue.Value.Ticks)),
+                To = new DateTime(Math.Max(timeInterval.Second.AddHours((double)-this._task.TimeShift).Ticks, SqlDateTime.MinValue.Value.Ticks))
             };
             this._infoContainer.SetExecuteTimeRange(interval.From, interval.To);
             this._rowId = NewSQLAdapter.AddMetaDataInfo(this._container, this._infoContainer, this.Step, null);
