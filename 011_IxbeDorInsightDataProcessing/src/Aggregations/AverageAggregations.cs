@@ -89,6 +89,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             private double Results { get; set; }
 
             private int ResultsCount { get; set; }
+            private double Weights { get; set; }
 
             /// <summary>
             /// Null values are skipped entirely: they add nothing to the sum and do not raise the
@@ -107,6 +108,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                     Results += v.GetValueOrDefault();
 
                     ResultsCount++;
+                    Weights += Owner.WeightSelector(value);
                 }
             }
 
@@ -117,7 +119,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 if (ResultsCount != 0)
                 {
                     double i = Results / ResultsCount;
-                    double w = Owner.WeightSelector(default(TModel));
+                    double w = Weights;
 
                     return AggregationResult.Weighted(i, w);
                 }
@@ -133,6 +135,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             {
                 Results = 0;
                 ResultsCount = 0;
+                Weights = 0;
             }
 
             IAggregationResult IAggregator<TModel>.GetResult()
@@ -335,6 +338,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             private double Results { get; set; }
 
             private int ResultsCount { get; set; }
+            private double Weights { get; set; }
 
             public void Add(TModel value)
             {
@@ -347,6 +351,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                     Results += v.GetValueOrDefault();
 
                     ResultsCount++;
+                    Weights += Owner.WeightSelector(value).GetValueOrDefault();
                 }
             }
 
@@ -356,7 +361,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 if (ResultsCount != 0)
                 {
                     double i = Results / ResultsCount;
-                    double w = Owner.WeightSelector(default(TModel)).Value;
+                    double w = Weights;
 
                     return AggregationResult.Weighted(i, w);
                 }
@@ -368,6 +373,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             {
                 Results = 0;
                 ResultsCount = 0;
+                Weights = 0;
             }
 
             IAggregationResult IAggregator<TModel>.GetResult()
@@ -554,6 +560,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             private double Results { get; set; }
 
             private int ResultsCount { get; set; }
+            private int Weights { get; set; }
 
             public void Add(TModel value)
             {
@@ -565,6 +572,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 Results = Aggregation.AddValueWithCompensation(Results, v, ref ResultsCompensation);
 
                 ResultsCount++;
+                Weights += Owner.WeightSelector(value);
             }
 
             public WeightedResult<double, int> GetResult()
@@ -572,7 +580,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 if (ResultsCount != 0)
                 {
                     double i = Results / ResultsCount;
-                    int w = Owner.WeightSelector(default(TModel));
+                    int w = Weights;
 
                     return AggregationResult.Weighted(i, w);
                 }
@@ -589,6 +597,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 ResultsCompensation = 0;
 
                 ResultsCount = 0;
+                Weights = 0;
             }
 
             IAggregationResult IAggregator<TModel>.GetResult()
@@ -768,6 +777,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             private double Results { get; set; }
 
             private int ResultsCount { get; set; }
+            private int Weights { get; set; }
 
             public void Add(TModel value)
             {
@@ -777,6 +787,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 Results = Aggregation.AddValueWithCompensation(Results, v, ref ResultsCompensation);
 
                 ResultsCount++;
+                Weights += Owner.WeightSelector(value).GetValueOrDefault();
             }
 
             public WeightedResult<double, int> GetResult()
@@ -784,7 +795,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 if (ResultsCount != 0)
                 {
                     double i = Results / ResultsCount;
-                    int w = Owner.WeightSelector(default(TModel)).Value;
+                    int w = Weights;
 
                     return AggregationResult.Weighted(i, w);
                 }
@@ -798,6 +809,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 ResultsCompensation = 0;
 
                 ResultsCount = 0;
+                Weights = 0;
             }
 
             IAggregationResult IAggregator<TModel>.GetResult()
@@ -973,6 +985,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             private double Results { get; set; }
 
             private int ResultsCount { get; set; }
+            private double Weights { get; set; }
 
             public void Add(TModel value)
             {
@@ -983,6 +996,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 Results = Aggregation.AddValueWithCompensation(Results, v, ref ResultsCompensation);
 
                 ResultsCount++;
+                Weights += Owner.WeightSelector(value);
             }
 
             public WeightedResult<double, double> GetResult()
@@ -990,7 +1004,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 if (ResultsCount != 0)
                 {
                     double i = Results / ResultsCount;
-                    double w = Owner.WeightSelector(default(TModel));
+                    double w = Weights;
 
                     return AggregationResult.Weighted(i, w);
                 }
@@ -1004,6 +1018,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 ResultsCompensation = 0;
 
                 ResultsCount = 0;
+                Weights = 0;
             }
 
             IAggregationResult IAggregator<TModel>.GetResult()
@@ -1187,6 +1202,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             private double Results { get; set; }
 
             private int ResultsCount { get; set; }
+            private double Weights { get; set; }
 
             public void Add(TModel value)
             {
@@ -1196,6 +1212,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 Results = Aggregation.AddValueWithCompensation(Results, v, ref ResultsCompensation);
 
                 ResultsCount++;
+                Weights += Owner.WeightSelector(value).GetValueOrDefault();
             }
 
             public WeightedResult<double, double> GetResult()
@@ -1203,7 +1220,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 if (ResultsCount != 0)
                 {
                     double i = Results / ResultsCount;
-                    double w = Owner.WeightSelector(default(TModel)).Value;
+                    double w = Weights;
 
                     return AggregationResult.Weighted(i, w);
                 }
@@ -1217,6 +1234,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 ResultsCompensation = 0;
 
                 ResultsCount = 0;
+                Weights = 0;
             }
 
             IAggregationResult IAggregator<TModel>.GetResult()
