@@ -48,6 +48,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             private Double Results { get; set; }
             private Double ResultsCompensation = 0;
             private Int32 ResultsCount { get; set; }
+            private Int32 Weights { get; set; }
             /// <summary>
             /// Null values are skipped, so they affect neither the sum nor the count.
             /// </summary>
@@ -58,20 +59,19 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 {
                     this.Results = Aggregation.AddValueWithCompensation(this.Results, resultValue.Value, ref this.ResultsCompensation);
                     this.ResultsCount++;
+                    this.Weights += this.Owner.WeightSelector(value).GetValueOrDefault();
                 }
             }
             /// <summary>
-            /// Returns the plain mean of the non-null values, tagged with the weight from the
-            /// selector. Empty is returned when nothing was counted.
+            /// Returns the plain mean of the non-null values, tagged with the total of the
+            /// selected weights. Empty is returned when nothing was counted.
             /// </summary>
             public WeightedResult<Double, Int32> GetResult()
             {
                 if (this.ResultsCount != 0)
                 {
                     var result = this.Results / this.ResultsCount;
-                    // The selector's result is unwrapped with .Value. A null returned here throws
-                    // InvalidOperationException.
-                    var weight = this.Owner.WeightSelector(default(TModel)).Value;
+                    var weight = this.Weights;
                     return AggregationResult.Weighted(result, weight);
                 }
                 return WeightedResult<Double, Int32>.Empty;
@@ -85,6 +85,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 this.Results = 0;
                 this.ResultsCompensation = 0;
                 this.ResultsCount = 0;
+                this.Weights = 0;
             }
             IAggregationResult IAggregator<TModel>.GetResult()
             {
