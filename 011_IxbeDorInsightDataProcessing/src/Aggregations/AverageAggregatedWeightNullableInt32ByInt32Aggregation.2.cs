@@ -42,6 +42,11 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             /// </summary>
             private int ResultsCount { get; set; }
 
+            /// <summary>
+            /// Gets or sets aggregated weight.
+            /// </summary>
+            private int Weights { get; set; }
+
             #endregion
 
             #region Aggregator Members
@@ -59,6 +64,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                     // and 8 give 12 / 2 = 6, not 4.
                     Results += result.GetValueOrDefault();
                     ResultsCount++;
+                    Weights += Owner.WeightSelector(value!);
                 }
             }
 
@@ -72,7 +78,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 double result = ((double)Results) / ResultsCount;
 
                 // Get weight.
-                int weight = Owner.WeightSelector(default!);
+                int weight = Weights;
 
                 // Return result.
                 return AggregationResult.Weighted(result, unchecked(weight));
@@ -83,6 +89,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             {
                 Results = 0;
                 ResultsCount = 0;
+                Weights = 0;
             }
 
             IAggregationResult IAggregator<TModel>.GetResult() => GetResult();
