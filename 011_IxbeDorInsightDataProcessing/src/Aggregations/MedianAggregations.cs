@@ -102,6 +102,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             {
                 Int32 item = Owner.Selector(value);
                 Values.Add(item);
+                Result = null;
             }
 
             public ValueResult<Double> GetResult()
@@ -253,6 +254,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 {
                     Values.Add(item.Value);
                 }
+                Result = null;
             }
 
             public ValueResult<Double> GetResult()
@@ -389,6 +391,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             {
                 Double item = Owner.Selector(value);
                 Values.Add(item);
+                Result = null;
             }
 
             public ValueResult<Double> GetResult()
@@ -531,6 +534,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 {
                     Values.Add(item.Value);
                 }
+                Result = null;
             }
 
             public ValueResult<Double> GetResult()
