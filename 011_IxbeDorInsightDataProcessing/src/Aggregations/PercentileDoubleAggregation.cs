@@ -66,8 +66,8 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
             private IList<double> Values { get; } = new List<double>();
             /// <summary>
-            /// Holds the computed result. Null means it has not been computed since construction or
-            /// the last Reset.
+            /// Holds the computed result. Null means it has not been computed since construction,
+            /// the last Add or the last Reset.
             /// </summary>
             private ValueResult<double> Result { get; set; }
 
@@ -77,6 +77,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 // NaN is added like any other value. Under Comparer<double>.Default, NaN orders
                 // below every number.
                 Values.Add(selectedValue);
+                Result = null;
             }
 
             public ValueResult<double> GetResult()
