@@ -66,8 +66,8 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
             private IList<int> Values { get; } = new List<int>();
             /// <summary>
-            /// Holds the computed result. Null means it has not been computed since construction or
-            /// the last Reset.
+            /// Holds the computed result. Null means it has not been computed since construction,
+            /// the last Add or the last Reset.
             /// </summary>
             private ValueResult<int> Result { get; set; }
 
@@ -75,6 +75,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
             {
                 int selectedValue = Owner.Selector(value);
                 Values.Add(selectedValue);
+                Result = null;
             }
 
             public ValueResult<int> GetResult()
