@@ -66,8 +66,8 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
             private IList<bool> Values { get; } = new List<bool>();
             /// <summary>
-            /// Holds the computed result. Null means it has not been computed since construction or
-            /// the last Reset.
+            /// Holds the computed result. Null means it has not been computed since construction,
+            /// the last Add or the last Reset.
             /// </summary>
             private ValueResult<bool> Result { get; set; }
 
@@ -77,6 +77,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 // Null is dropped, so only true and false values count toward the rank.
                 if (selectedValue != null)
                     Values.Add(selectedValue.Value);
+                Result = null;
             }
 
             public ValueResult<bool> GetResult()
