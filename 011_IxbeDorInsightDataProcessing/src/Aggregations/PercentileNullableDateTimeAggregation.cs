@@ -66,8 +66,8 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
             private IList<DateTime> Values { get; } = new List<DateTime>();
             /// <summary>
-            /// Holds the computed result. Null means it has not been computed since construction or
-            /// the last Reset.
+            /// Holds the computed result. Null means it has not been computed since construction,
+            /// the last Add or the last Reset.
             /// </summary>
             private ValueResult<DateTime> Result { get; set; }
 
@@ -77,6 +77,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 // Null is dropped. DateTime.MinValue is not null and is kept like any other date.
                 if (selectedValue != null)
                     Values.Add(selectedValue.Value);
+                Result = null;
             }
 
             public ValueResult<DateTime> GetResult()
