@@ -66,8 +66,8 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
             private IList<Guid> Values { get; } = new List<Guid>();
             /// <summary>
-            /// Holds the computed result. Null means it has not been computed since construction or
-            /// the last Reset.
+            /// Holds the computed result. Null means it has not been computed since construction,
+            /// the last Add or the last Reset.
             /// </summary>
             private ValueResult<Guid> Result { get; set; }
 
@@ -77,6 +77,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 // Only null is dropped. Guid.Empty is kept and ranked.
                 if (selectedValue != null)
                     Values.Add(selectedValue.Value);
+                Result = null;
             }
 
             public ValueResult<Guid> GetResult()
