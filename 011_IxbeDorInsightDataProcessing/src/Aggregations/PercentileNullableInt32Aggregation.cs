@@ -66,8 +66,8 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
             private IList<int> Values { get; } = new List<int>();
             /// <summary>
-            /// Holds the computed result. Null means it has not been computed since construction or
-            /// the last Reset.
+            /// Holds the computed result. Null means it has not been computed since construction,
+            /// the last Add or the last Reset.
             /// </summary>
             private ValueResult<int> Result { get; set; }
 
@@ -78,6 +78,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 // is taken among them.
                 if (selectedValue != null)
                     Values.Add(selectedValue.Value);
+                Result = null;
             }
 
             public ValueResult<int> GetResult()
