@@ -66,8 +66,8 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
             private IList<string> Values { get; } = new List<string>();
             /// <summary>
-            /// Holds the computed result. Null means it has not been computed since construction or
-            /// the last Reset.
+            /// Holds the computed result. Null means it has not been computed since construction,
+            /// the last Add or the last Reset.
             /// </summary>
             private ValueResult<string> Result { get; set; }
 
@@ -77,6 +77,7 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
                 // Both null and empty text are skipped. Whitespace-only text is kept and ranked.
                 if (!string.IsNullOrEmpty(selectedValue))
                     Values.Add(selectedValue);
+                Result = null;
             }
 
             public ValueResult<string> GetResult()
