@@ -86,6 +86,18 @@ namespace Insight.Tests.DataBaseManager
         }
 
         [Fact]
+        public void ADatabaseNewerThanTheProductIsReportedAsNewer()
+        {
+            var info = _database.Connection;
+            ConnectionManager.CreateInsightTableNameTable(info, null);
+            SqlDirectQueryExecutor.ExecuteNonQuery(info, "CREATE TABLE DatabaseInformation (Name VARCHAR(255) NOT NULL, Value TEXT)");
+            PropertyManager.SetProperty("DBType", EDBType.DeployDb.ToString(), info);
+            PropertyManager.SetProperty("DBVersion", "6.2.0.961", info);
+
+            Assert.Throws<NewerDbException>(() => DBVersion.CompareVersions(info));
+        }
+
+        [Fact]
         public void AWrongPasswordFailsWithTheProductsErrorAfterItsTries()
         {
             var bad = new ConnectionInformation("MySql 5", "cn", TestDatabase.Server.Replace("Pwd=insight", "Pwd=wrong") + "Database=" + _database.Name + ";")
