@@ -98,6 +98,25 @@ namespace Insight.Tests.DataBaseManager
         }
 
         [Fact]
+        public void AReaderOnTheCallersTransactionLeavesThatTransactionToTheCaller()
+        {
+            var info = _database.Connection;
+            SqlDirectQueryExecutor.ExecuteNonQuery(info, "CREATE TABLE items (id INT NOT NULL)");
+            using (var connection = ConnectionManager.GetDBConnection(info))
+            {
+                ConnectionManager.OpenConnection(connection, info);
+                using (var transaction = connection.BeginTransaction())
+                {
+                    SqlDirectQueryExecutor.ExecuteNonQuery(info, "INSERT INTO items VALUES (1)", transaction);
+                    using (var reader = info.ExecuteReader(new SqlSelect("items", "id"), transaction))
+                        Assert.True(reader.Read());
+                    transaction.Commit();
+                }
+            }
+            Assert.Equal(1L, Convert.ToInt64(_database.Scalar("SELECT COUNT(*) FROM items")));
+        }
+
+        [Fact]
         public void AWrongPasswordFailsWithTheProductsErrorAfterItsTries()
         {
             var bad = new ConnectionInformation("MySql 5", "cn", TestDatabase.Server.Replace("Pwd=insight", "Pwd=wrong") + "Database=" + _database.Name + ";")
