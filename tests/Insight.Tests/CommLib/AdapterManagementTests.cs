@@ -56,5 +56,38 @@ namespace Insight.Tests.CommLib
                 stub.StopListening();
             }
         }
+
+        [Fact]
+        public void AnAnswerArrivingInPartsKeepsACharacterSplitBetweenThem()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var answer = CommunicationUtils.CreateString(new ExceptionResponse("Gr\u00f6\u00dfe \u00fcberschritten"));
+            var split = Array.IndexOf(answer, (byte)0xC3) + 1;
+            var server = System.Threading.Tasks.Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var stream = client.GetStream();
+                    stream.Read(new byte[4096], 0, 4096);
+                    stream.Write(answer, 0, split);
+                    stream.Flush();
+                    System.Threading.Thread.Sleep(300);
+                    stream.Write(answer, split, answer.Length - split);
+                    while (stream.Read(new byte[4096], 0, 4096) > 0) { }
+                }
+            });
+            try
+            {
+                var error = Assert.ThrowsAny<Exception>(() => new AdapterManagementProxy("127.0.0.1", port).SendCommandAndCloseConnection(new ChangePasswordCommand("a", "b", "u")));
+                Assert.Equal("Gr\u00f6\u00dfe \u00fcberschritten", error.Message);
+                Assert.True(server.Wait(5000));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }
