@@ -26,5 +26,14 @@ namespace Insight.Tests.Common
             Assert.Equal(interval.From, (shifted - new DateTimeDuration(1, ETimeInterval.Month1)).From.AddDays(2));
             Assert.Same(interval, interval + (DateTimeDuration)null);
         }
+
+        [Fact]
+        public void RoundingLeftGoesBackToTheLastWholeWeekAndMonth()
+        {
+            // Sunday 19 May 2024 is in the week that starts on Monday 13 May.
+            Assert.Equal(new DateTime(2024, 5, 13), new DateTime(2024, 5, 19, 8, 0, 0).RoundTo(ETimeInterval.Week1));
+            // 15 January to 10 March holds one whole month; the month from 15 February is not over.
+            Assert.Equal(1, TimeIntervalUtils.GetIntervalCount(new DateTime(2024, 1, 15), new DateTime(2024, 3, 10), ETimeInterval.Month1, true));
+        }
     }
 }
