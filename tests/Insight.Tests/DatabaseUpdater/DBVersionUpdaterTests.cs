@@ -1,6 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
+using IxbeDor.Insight.Common.Repository;
+using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DatabaseUpdater.Core;
+using IxbeDor.Insight.DatabaseUpdater.UpdateScripts;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.Storage.Repository;
@@ -51,6 +58,26 @@ namespace Insight.Tests.DatabaseUpdater
                     Assert.Equal(DBVersion.DeployDBVersion, DBVersion.GetCurrentVersion(data.Connection));
                 }
             }
+        }
+
+        private static XMLContainer Container(string category, string xml)
+        {
+            return new XMLContainer(new DocumentContainer(new DocumentDescriptor(Guid.NewGuid(), category, category, false), Encoding.UTF8.GetBytes(xml)));
+        }
+
+        private static XElement Root(XMLContainer container) => XDocument.Parse(XMLContainer.GetXmlDocument(container.Container)).Root;
+
+        [Fact]
+        public void BookmarkSnapshotViewKeepsTheEditsOfEveryStep()
+        {
+            // A bookmark snapshot's view is the RootView element of its document; each update step sets it again.
+            var data = Encoding.UTF8.GetBytes("<BookmarkSnapshot><RootView><Title>old</Title></RootView></BookmarkSnapshot>");
+            var snapshot = new XMLContainer(new DocumentContainer(new DocumentDescriptor(Guid.NewGuid(), "BookmarkSnapshot", "Snapshot", false), data), "RootView");
+
+            snapshot.SetXML("<RootView><Title>first</Title></RootView>");
+            snapshot.SetXML("<RootView><Title>second</Title></RootView>");
+
+            Assert.Equal("second", Root(snapshot).Element("RootView").Element("Title").Value);
         }
     }
 }
