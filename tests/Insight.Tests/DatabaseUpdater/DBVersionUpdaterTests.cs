@@ -79,5 +79,15 @@ namespace Insight.Tests.DatabaseUpdater
 
             Assert.Equal("second", Root(snapshot).Element("RootView").Element("Title").Value);
         }
+
+        [Fact]
+        public void SaveLastEventTimeAsFromBecomesTheEnumValue()
+        {
+            var config = Container("SolutionConfigDocument", "<SolutionConfiguration><Scheduler><SaveLastEventTimeAsFrom>true</SaveLastEventTimeAsFrom></Scheduler></SolutionConfiguration>");
+
+            new XmlUpdateScript().ChangeSaveLastEventTimeAsFromToEnum(new List<XMLContainer> { config });
+
+            Assert.Equal("LastRecordTime", Root(config).Element("Scheduler").Element("SaveLastEventTimeAsFrom").Value);
+        }
     }
 }
