@@ -89,5 +89,15 @@ namespace Insight.Tests.DatabaseUpdater
 
             Assert.Equal("LastRecordTime", Root(config).Element("Scheduler").Element("SaveLastEventTimeAsFrom").Value);
         }
+
+        [Fact]
+        public void TimeFieldAfterAnOverwritingItemIsFlagged()
+        {
+            var record = Container("Record", "<Record TimeDimensionId=\"time\"><Items><Item Id=\"amount\" OverwriteField=\"true\" /><Item Id=\"time\" /></Items></Record>");
+
+            XmlUpdateScript.SetOverwriteFieldOptionForTimeField(new List<XMLContainer> { record });
+
+            Assert.Equal("true", (string)Root(record).Element("Items").Elements().Single(i => (string)i.Attribute("Id") == "time").Attribute("OverwriteField"));
+        }
     }
 }
