@@ -99,5 +99,15 @@ namespace Insight.Tests.DatabaseUpdater
 
             Assert.Equal("true", (string)Root(record).Element("Items").Elements().Single(i => (string)i.Attribute("Id") == "time").Attribute("OverwriteField"));
         }
+
+        [Fact]
+        public void SearchPanelKeepsAnActionOtherThanSaveUserSettings()
+        {
+            var view = Container("View", "<View><Children><BaseComponent type=\"SearchPanel\"><SetExecuteAction>Refresh</SetExecuteAction></BaseComponent></Children></View>");
+
+            new XmlUpdateScript().UpdateEExecuteAction_SaveUserSettingsToSaveParameters(new List<XMLContainer> { view });
+
+            Assert.Equal("Refresh", Root(view).Element("Children").Element("BaseComponent").Element("SetExecuteAction").Value);
+        }
     }
 }
