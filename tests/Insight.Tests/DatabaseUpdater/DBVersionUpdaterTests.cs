@@ -109,5 +109,17 @@ namespace Insight.Tests.DatabaseUpdater
 
             Assert.Equal("Refresh", Root(view).Element("Children").Element("BaseComponent").Element("SetExecuteAction").Value);
         }
+
+        [Fact]
+        public void ConvertedAuthenticationDeclaresThePrefixOfItsType()
+        {
+            var authentication = Container("AuthenticationType", "<AuthenticationType><Name>Login</Name><Type>Insight</Type></AuthenticationType>");
+
+            new InsightXmlUpdateScript().AddMultiAuthentications(new List<XMLContainer> { authentication });
+
+            var root = Root(authentication);
+            var type = (string)root.Attribute(InsightXmlUpdateScript.Xsi + "type");
+            Assert.Equal("LoginServiceNS", root.GetNamespaceOfPrefix(type.Split(':')[0])?.NamespaceName);
+        }
     }
 }
