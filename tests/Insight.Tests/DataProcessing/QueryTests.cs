@@ -314,5 +314,13 @@ namespace Insight.Tests.DataProcessing
             // North's null row counts and sorts first: null, 5, 10.
             Assert.Equal("East,1;North,5;South,5", Rows(Read(parameters)));
         }
+
+        [Fact]
+        public void ReplaceChangesTheSearchedTextInsideTheSource()
+        {
+            var replace = new SqlConstant("North-East").Replace(new SqlConstant("-"), new SqlConstant(" and "));
+
+            Assert.Equal("North and East", _database.Scalar("SELECT " + replace.GetSql(new SqlQueryEnvironment(_database.Connection))));
+        }
     }
 }
