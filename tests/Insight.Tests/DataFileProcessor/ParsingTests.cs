@@ -53,6 +53,24 @@ namespace Insight.Tests.DataFileProcessor
         }
 
         [Fact]
+        public void SelfClosingXmlElementsWithAttributesAreParsedAsRecords()
+        {
+            var xml = new ParsingTemplateDS { Id = Guid.NewGuid(), Name = "orders", ParseLastLevelXmlElementsAsRecords = true };
+            var order = xml.AddRecord("/order");
+            order.MappingTable = "stg_flat_orders";
+            order.AddField(new FieldDS(".id", DataType.Number) { MappingColumn = "OrderId" });
+            order.AddField(new FieldDS(".customer", DataType.String) { MappingColumn = "Customer" });
+            var file = Write("flat.xml", "<orders><order id=\"7\" customer=\"Alpha\"/><order id=\"8\" customer=\"Beta\"/></orders>");
+            var batch = new BatchDS { Id = Guid.NewGuid(), Name = "flat", BatchFileList = new List<BatchFileDS> { new BatchFileDS { FileMask = file, TemplateId = xml.Id } } };
+            Save(xml, batch);
+
+            BatchManager.Parse(batch.Id, Manager, new FileAccessManager(Manager.GetFilePathSettings()));
+
+            Assert.Equal("Alpha|Beta", Database.Scalar("SELECT GROUP_CONCAT(Customer ORDER BY OrderId SEPARATOR '|') FROM stg_flat_orders"));
+            Assert.Equal(15m, Database.Scalar("SELECT SUM(OrderId) FROM stg_flat_orders"));
+        }
+
+        [Fact]
         public void ASampleFileIsPreviewedAgainstItsTemplate()
         {
             var template = SalesTemplate();
