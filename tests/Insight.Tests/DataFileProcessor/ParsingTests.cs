@@ -71,6 +71,19 @@ namespace Insight.Tests.DataFileProcessor
         }
 
         [Fact]
+        public void AFileWhoseArchiveCannotBeWrittenIsKept()
+        {
+            var template = SalesTemplate();
+            var batch = new BatchDS { Id = Guid.NewGuid(), Name = "daily", HasPostprocessing = true, PostprocessingDirectory = Path.Combine(Folder, "no-such-archive"),
+                BatchFileList = new List<BatchFileDS> { new BatchFileDS { FileMask = template.SampleFileToParse, TemplateId = template.Id } } };
+            Save(template, batch);
+
+            BatchManager.Parse(batch.Id, Manager, new FileAccessManager(Manager.GetFilePathSettings()));
+
+            Assert.True(File.Exists(template.SampleFileToParse));
+        }
+
+        [Fact]
         public void ASampleFileIsPreviewedAgainstItsTemplate()
         {
             var template = SalesTemplate();
