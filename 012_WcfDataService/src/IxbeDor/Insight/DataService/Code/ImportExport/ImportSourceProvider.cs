@@ -83,6 +83,7 @@ namespace IxbeDor.Insight.DataService.Code.ImportExport
 
 
             var result = HttpRuntime.Cache.Get(path) as ImportSource;
+            var isShared = result != null && !result.IsBroken;
             // A cached entry whose folder was deleted or which was disposed is rebuilt rather than
             // returned.
             if (result == null || result.IsBroken)
@@ -115,11 +116,16 @@ namespace IxbeDor.Insight.DataService.Code.ImportExport
 
             }
 
-            // Without caching, any cached entry for this path is dropped, and the lock keeps the
-            // removal callback from disposing the source the caller is about to use. The caller
-            // then owns disposal.
+            // Without caching, a live cached entry stays owned by the cache and the caller gets a
+            // non-temp view of its folder. Otherwise any cached entry for this path is dropped, and
+            // the lock keeps the removal callback from disposing the source the caller is about to
+            // use. The caller then owns disposal.
             if (!saveToCache)
             {
+                if (isShared)
+                {
+                    return new ImportSource(result.SourcePath, result.LocalPath, false, Logger);
+                }
                 result.LockFromExpiration();
                 HttpRuntime.Cache.Remove(result.SourcePath);
             }
