@@ -151,10 +151,10 @@ namespace IxbeDor.Insight.DataService.Code.ImportExport
                 if (mergeImport != OverrideMergeImport.Override)
                 {
                     IIdentifiable originalDoc;
-                    repository.TryLoadDocument(importedDoc.Id, out originalDoc);
+                    var originalExists = repository.TryLoadDocument(importedDoc.Id, out originalDoc);
 
                     var mergeAction = mergeImport.GetMergeType(importedDoc);
-                    if (mergeAction == EImportMergeType.Preserve)
+                    if (mergeAction == EImportMergeType.Preserve && originalExists)
                     {
                         removeDocs.Add(importedDoc.Id);
                     }
