@@ -433,8 +433,11 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
 			_logger.Info($"Delete {removed} sessions from table. Id={id}");
 
 			// Drop session files here 
-			var storage = (session != null) ? _provider.GetStorage(session.User) : _provider.GetStorageFromSession(sessionId);
-			RemoveSessionData(storage, sessionId); // It's always a single user session (currently)
+			if (removed > 0 || ignoreLastUpdateTime)
+			{
+				var storage = (session != null) ? _provider.GetStorage(session.User) : _provider.GetStorageFromSession(sessionId);
+				RemoveSessionData(storage, sessionId); // It's always a single user session (currently)
+			}
 		}
 
 		/// <summary>
