@@ -196,9 +196,16 @@ namespace IxbeDor.Insight.DataService.Code
 			// Timer threads carry no tenant, so the log tenant is cleared before the shared work
 			// runs.
 			MultiTenancyLogAppender.SetTenantId(null);
-			UpdateServer();
-			CheckDataLoad();
-			CheckViewMode();
+			try
+			{
+				UpdateServer();
+				CheckDataLoad();
+				CheckViewMode();
+			}
+			catch (Exception ex)
+			{
+				Logger.Error("Error occurred during load balancer timer update", ex);
+			}
 		}
 
 		private void CheckViewMode()
@@ -248,6 +255,7 @@ namespace IxbeDor.Insight.DataService.Code
 		{
 			SqlSelect sqlSelect = new SqlSelect("DATALOAD", "PROJECTID", "DATALOADTIME");
 			sqlSelect.Distinct = true;
+			var noTimeFilter = sqlSelect.Where;
 			List<Guid> projectIds = new List<Guid>();
 			using (_dictLock.LockRead())
 			{
@@ -255,6 +263,7 @@ namespace IxbeDor.Insight.DataService.Code
 				{
 					// MinValue means no load has been seen for this tenant yet, so that query has
 					// no time filter and every loaded project is returned.
+					sqlSelect.Where = noTimeFilter;
 					if(kvp._maxDataLoadTime!=DateTime.MinValue)
 						sqlSelect.Where = new SqlMathExpression(new SqlColumn(sqlSelect.From, "DATALOADTIME"), SqlOperator.Greater,
 							new SqlConstant(kvp._maxDataLoadTime));
