@@ -47,6 +47,7 @@ namespace IxbeDor.Insight.DataService.Code
                 .Select(group => new MaskedDimension
                 {
                     DimensionReference = new ObjectReference(ObjectId.Record(Guid.Empty), group.Key),
+                    MaskFunction = group.First().MaskFunction,
                     IsEnabled = enabled.Contains(group.Key)
                 }).ToList();
         }
