@@ -118,9 +118,11 @@ namespace IxbeDor.Insight.DataService.Code
         {
             // This overload never recreates tables. It updates them against the documents that
             // already exist.
-            var connection = ConnectionManager.GetDBConnection(data);
-            ConnectionManager.OpenConnection(connection, data);
-            UpdateDBTables(connection, data, false, storage, () => documents, user);
+            using (var connection = ConnectionManager.GetDBConnection(data))
+            {
+                ConnectionManager.OpenConnection(connection, data);
+                UpdateDBTables(connection, data, false, storage, () => documents, user);
+            }
         }
 
         private static void UpdateDBTables(IDbConnection connection, ConnectionInformation data, bool reCreateDatabase, IDocumentStorage storage, User user)
@@ -260,7 +262,17 @@ namespace IxbeDor.Insight.DataService.Code
             _deleteDataOperations.Add(dataLoadInfo.ProcessPid, dataLoadInfo.ProcessPid);
             // The work runs on a pool thread, so exceptions are not seen by the caller. Results
             // can only be observed through the metadata records written under ProcessPid.
-            ThreadPool.QueueUserWorkItem(x=> DeleteDataForDocument(token, dataLoadParameter, dataLoadInfo.ProcessPid));
+            ThreadPool.QueueUserWorkItem(x =>
+            {
+                try
+                {
+                    DeleteDataForDocument(token, dataLoadParameter, dataLoadInfo.ProcessPid);
+                }
+                catch (Exception e)
+                {
+                    _logger.Error("Delete data for documents failed", e);
+                }
+            });
            return dataLoadInfo;
         }
 
