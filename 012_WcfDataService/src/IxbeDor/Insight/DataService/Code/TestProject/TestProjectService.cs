@@ -946,7 +946,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 					if (viewAttribute != null && Guid.TryParse(viewAttribute.Value, out var viewId))
 					{
 						var componentAttribute = testCase.FindAttribute("ComponentId", string.Empty);
-						if (componentAttribute != null && Guid.TryParse(componentAttribute.Value, out var componentId))
+						if (componentAttribute != null && Guid.TryParse(componentAttribute.Value, out var componentId) && getComponent((viewId, componentId)) is not null)
 						{
 							// A case with a known view and component is placed under its component
 							// node, and ComponentType is dropped because the component node
