@@ -476,7 +476,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
                 // A null CanSaveTestRunSession means the parameters allow saving, so the real
                 // answer comes from whether the session has already been saved. A false value set
                 // by the caller is kept.
-                if (value.CanSaveTestRunSession != null)
+                if (value.CanSaveTestRunSession == null)
                     value.CanSaveTestRunSession = !isSaved;
             }
 
