@@ -255,9 +255,9 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 					false),
 				null,
 				null);
-			// For SQL Azure the subquery is wrapped in an outer select that reads its columns by
-			// reference; other database types use the plain select.
-			if (project.SourceId.DeployDatabaseType != EDatabaseType.SqlAzure)
+			// For SQL Azure the plain select is used; other database types wrap the subquery in an
+			// outer select that reads its columns by reference.
+			if (project.SourceId.DeployDatabaseType == EDatabaseType.SqlAzure)
 			{
 				return select;
 			}
