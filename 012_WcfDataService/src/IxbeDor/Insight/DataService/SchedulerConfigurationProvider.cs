@@ -27,9 +27,14 @@ namespace IxbeDor.Insight.DataService
                     insightServiceProvider.GetConnectionFromSession(token.SessionId);
             var properties = PropertyManager.GetProperties(connection);
 
-            var host = properties["HAMainSchedulerHost"];
-            // Throws when the port property is missing or not an integer.
-            var port = int.Parse(properties["HAMainSchedulerPort"]);
+            string host = null;
+            var port = default(int);
+            if (IsHighAvailabilityEnabled(token))
+            {
+                host = properties["HAMainSchedulerHost"];
+                // Throws when the port property is missing or not an integer.
+                port = int.Parse(properties["HAMainSchedulerPort"]);
+            }
             return new SchedulerSettings(solutionConfiguration.Scheduler, host, port);
         }
 
