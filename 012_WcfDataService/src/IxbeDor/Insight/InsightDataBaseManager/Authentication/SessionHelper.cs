@@ -261,9 +261,9 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Authentication
             if (HttpRuntime.Cache != null)
             {
                 HttpRuntime.Cache.Remove(sessionId.ToString());
-                // The Remove above already fires the callback with Removed, which issues this same
-                // database delete, so the row is targeted twice.
-                RemoveSessionFromDB(sessionId.ToString());
+                // The Remove above fires the callback with Removed, which only deletes a stale row,
+                // so the row is deleted here whatever its LASTUPDATETIME.
+                RemoveSessionRowFromDB(sessionId.ToString());
             }
         }
 
@@ -319,6 +319,18 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Authentication
                 deleteFromDB.Where.Items.Add(new SQLConstant(DateTime.Now.Add(-_sessionTimeOut)));
             }
             SQLQueryExecutor.ExecuteNonQuery(_connectionInformation, deleteFromDB);
+        }
+        private static void RemoveSessionRowFromDB(string key)
+        {
+            if (!_loadBalancerEnabled) { return; }
+            Delete deleteRow = new Delete("SESSIONS");
+            deleteRow.Where = new SQLMathExpression(new ISQLOperand[]
+              {
+                new SQLColumn(deleteRow.From, "ID"),
+                SQLOperator.Equal,
+                new SQLConstant(key),
+              });
+            SQLQueryExecutor.ExecuteNonQuery(_connectionInformation, deleteRow);
         }
         #endregion
     }
