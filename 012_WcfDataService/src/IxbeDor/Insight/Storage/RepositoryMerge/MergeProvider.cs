@@ -135,9 +135,9 @@ namespace IxbeDor.Insight.Storage.RepositoryMerge
             if (docId == Guid.Empty || !allSourceDocuments.TryGetValue(docId, out var docInfo))
                 return;
 
-            // An item whose parent is protected is skipped, and its references and parent chain
-            // are not followed.
-            if (_notOverwriteDocuments!= null && _notOverwriteDocuments.Contains(docInfo.ParentId)) 
+            // An item that is protected or whose parent is protected is skipped, and its references
+            // and parent chain are not followed.
+            if (_notOverwriteDocuments!= null && (_notOverwriteDocuments.Contains(docInfo.Id) || _notOverwriteDocuments.Contains(docInfo.ParentId))) 
                 return;
 
             copiedDocuments.Add(docInfo.Id);
@@ -443,9 +443,10 @@ namespace IxbeDor.Insight.Storage.RepositoryMerge
 
         bool IsCopyDocument(DocumentInfo doc, HashSet<Guid> allSourceDocuemnts)
         {
-            // An item is copied only if its category is listed and, when there is a selection, it
-            // is in the computed set.
-            return GetCopiedCategories().Contains(doc.Category) && (allSourceDocuemnts == null || allSourceDocuemnts.Contains(doc.Id));
+            // An item is copied only if its category is listed, neither it nor its parent is
+            // protected and, when there is a selection, it is in the computed set.
+            return GetCopiedCategories().Contains(doc.Category) && (allSourceDocuemnts == null || allSourceDocuemnts.Contains(doc.Id))
+                && (_notOverwriteDocuments == null || (!_notOverwriteDocuments.Contains(doc.Id) && !_notOverwriteDocuments.Contains(doc.ParentId)));
         }
 
         /// <summary>
@@ -477,6 +478,8 @@ namespace IxbeDor.Insight.Storage.RepositoryMerge
             {
                 while (reader.Read())
                 {
+                    if (reader.IsDBNull(0) || reader.IsDBNull(1))
+                        continue;
                     var documentId = new Guid(reader.GetValue(0).ToString());
                     var usedDocId = new Guid(reader.GetValue(1).ToString());
                     List<Guid> docIds;
