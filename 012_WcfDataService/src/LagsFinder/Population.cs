@@ -142,13 +142,13 @@ namespace LagsFinder
 
         private void RemoveTheWorst (int selectionSize, IEnumerable<Gene> keys)
         {
-            var genes = keys.OrderBy (gene => this [gene]);
+            var genes = keys.OrderBy (gene => this [gene]).ToList ();
 
-            // Count() and ElementAt re-run the ordered query after each Remove, so the loop can
-            // skip some genes past the cut-off.
-            for (var i = selectionSize; i < genes.Count (); i++)
+            // The ordered list is taken once before removing, so every gene past the cut-off is
+            // removed.
+            for (var i = selectionSize; i < genes.Count; i++)
             {
-                Remove (genes.ElementAt (i));
+                Remove (genes [i]);
             }
         }
 
