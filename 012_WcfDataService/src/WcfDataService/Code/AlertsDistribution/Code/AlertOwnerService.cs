@@ -40,10 +40,12 @@ namespace WcfDataService.Code.AlertsDistribution.Code
 		public List<string> GetEmailsForAlert(BaseAlertMessage alertMessage)
 		{
 			DateTime now = DateTime.Now;
-			return _records
-				.Where(record => record.Check(alertMessage, now))
-				.SelectMany(record => record.EMails)
-				.ToList();
+			lock (_lockRecords) {
+				return _records
+					.Where(record => record.Check(alertMessage, now))
+					.SelectMany(record => record.EMails)
+					.ToList();
+			}
 		}
 
 		public void Refresh(IEnumerable<AlertOwnerServiceRecord> records)
