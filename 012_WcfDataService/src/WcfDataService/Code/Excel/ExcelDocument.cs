@@ -458,9 +458,9 @@ namespace WcfDataService.Code.Excel
 
             GenerateImagePartContent(imagePart, image);
 
-            // A Drawing element is appended on every call, even when the drawings part already
-            // existed.
-            if (wsPart.DrawingsPart != null && wsPart.DrawingsPart.WorksheetDrawing != null)
+            // A Drawing element is appended only when the drawings part was created by this call.
+            if (wsPart.DrawingsPart != null && wsPart.DrawingsPart.WorksheetDrawing != null
+                && wsPart.GetIdOfPart(wsPart.DrawingsPart) == drawingRelationshipId)
             {
                 Drawing drawing = new Drawing
                 {
@@ -606,11 +606,11 @@ namespace WcfDataService.Code.Excel
         {
             uint numberFormatId = string.IsNullOrWhiteSpace(numberFormat) ? 0 : AddNumberFormat(numberFormat);
             // The cache key is hash-based: a partial-format hash XORed with the number-format
-            // hash, so two different inputs with colliding hashes would share a format id. The
-            // border id is not part of the key.
+            // hash and the border id, so two different inputs with colliding hashes would share
+            // a format id.
             int partialCellFormatKey = partialFormatData.GetHashCode();
             // A null number format hashes like an empty one, so both map to the same cached entry.
-            int key = partialCellFormatKey ^ (numberFormat ?? string.Empty).GetHashCode();
+            int key = partialCellFormatKey ^ (numberFormat ?? string.Empty).GetHashCode() ^ borderId.GetHashCode();
             uint formatId;
             CellFormat cellFormat;
             if (!_cellFormatIds.TryGetValue(key, out formatId))
