@@ -133,7 +133,11 @@ namespace WcfDataService.Code.Excel
 				if (!row.Elements<C.Cell>().Any(c => c.CellReference.Value == cellName))
 				{
 					var newCell = new C.Cell { CellReference = new StringValue(cellName) };
-					row.Append(newCell);
+					var nextCell = row.Elements<C.Cell>().FirstOrDefault(c => GetColumnIndex(GetColumnName(c.CellReference.Value)) > GetColumnIndex(colName));
+					if (nextCell != null)
+						row.InsertBefore(newCell, nextCell);
+					else
+						row.Append(newCell);
 					worksheet.Save();
 				}
 			}
