@@ -341,7 +341,7 @@ namespace WcfDataService.Code.GridComponentData
                 var attrs = Regex.Match("<a " + match.Groups[1].Value + ">",
                     attrInfo,
                     RegexOptions.CultureInvariant | RegexOptions.Singleline | RegexOptions.IgnoreCase);
-                if (attrs.Success)
+                while (attrs.Success)
                 {
                     var hrefFound = false;
                     // The attribute match yields name/value group pairs, so the group right after
@@ -358,6 +358,8 @@ namespace WcfDataService.Code.GridComponentData
                             hrefFound = true;
                         }
                     }
+
+                    attrs = attrs.NextMatch();
                 }
             }
 
