@@ -194,8 +194,10 @@ xmlns:html=""http://www.w3.org/TR/REC-html40"">
             var row = GetRow(deepIdx);
             // Counts the cells already in this header row by how much shorter the text gets once
             // every "<Cell" is removed. For example, 3 cells shorten it by 15 characters, 15 / 5
-            // gives 3, and the next cell gets index 4.
-            int colIndex = (row.Length - row.ToString().Replace("<Cell", "").Length) / "<Cell".Length;
+            // gives 3; the extra columns of merged cells are then added, and the next cell gets
+            // the index after them.
+            int colIndex = (row.Length - row.ToString().Replace("<Cell", "").Length) / "<Cell".Length
+                + MergedColumns(row.ToString());
 
             foreach (GridCell cell in captionCells)
             {
@@ -242,6 +244,21 @@ xmlns:html=""http://www.w3.org/TR/REC-html40"">
                 colIndex,
                 type,
                 HttpUtility.HtmlEncode(value));
+        }
+
+        private static int MergedColumns(string rowText)
+        {
+            const string mergeAttr = "ss:MergeAcross=\"";
+            int total = 0;
+            int pos = rowText.IndexOf(mergeAttr, StringComparison.Ordinal);
+            while (pos >= 0)
+            {
+                pos += mergeAttr.Length;
+                int end = rowText.IndexOf('"', pos);
+                total += int.Parse(rowText.Substring(pos, end - pos));
+                pos = rowText.IndexOf(mergeAttr, end, StringComparison.Ordinal);
+            }
+            return total;
         }
 
         private static string GetRow(string rowContent)
