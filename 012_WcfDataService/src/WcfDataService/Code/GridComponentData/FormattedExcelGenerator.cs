@@ -85,6 +85,7 @@ namespace WcfDataService.Code.GridComponentData
         CreateTitles(gridData, gridComponentData);
 
         _rowIndex = _startTableRow;
+        _startDeep = -1;
         CreateHeaders(gridData);
 
         if (_useXmlWriter)
