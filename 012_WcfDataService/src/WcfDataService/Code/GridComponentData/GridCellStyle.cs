@@ -78,10 +78,10 @@ namespace WcfDataService.Code.GridComponentData
                 return true;
             }
 
-            // Calls EqualElements on the other style's text style, so a null TextStyle on the
-            // other side is not guarded here; background and colour use static Equals, which
-            // accepts nulls.
-            return other._textStyle.EqualElements(_textStyle)
+            // Calls EqualElements on the other style's text style when it is set; a null TextStyle
+            // on the other side matches only a null TextStyle here; background and colour use
+            // static Equals, which accepts nulls.
+            return (other._textStyle == null ? _textStyle == null : other._textStyle.EqualElements(_textStyle))
                    && Equals(other._background, _background)
                    && Equals(other._color, _color)
                    && other._borderWidth == _borderWidth
