@@ -11,7 +11,7 @@ namespace WcfDataService.Code.GridComponentData
         {
             // The link is resolved to its address or text unless htmlEncode is set, which keeps
             // the markup as written. Non-link values are kept unchanged.
-            if ((_value = BaseExcelGenerator.TryGetUrlValue(value, urlAsText)) == null || htmlEncode)
+            if (value == null || (_value = BaseExcelGenerator.TryGetUrlValue(value, urlAsText)) == null || htmlEncode)
             {
                 _value = value;
             }
@@ -27,7 +27,7 @@ namespace WcfDataService.Code.GridComponentData
             if (string.IsNullOrWhiteSpace(_value) || _value.Contains(Delimiter)
                 || _value.IndexOfAny(new[] { '"', '\r', '\n' }) >= 0)
             {
-                return $"\"{_value.Replace("\"", "\"\"")}\"";
+                return $"\"{_value?.Replace("\"", "\"\"")}\"";
             }
 
             return _value;
