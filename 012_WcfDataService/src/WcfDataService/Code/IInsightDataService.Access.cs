@@ -149,7 +149,7 @@ namespace WcfDataService.Code
 				});
 
 				// The lookup into ExecuteObjectTypes below depends on this filter.
-				var changed = infos
+				var changed = (infos ?? new Storage.InfoContainer[0])
 					.Where(item => ExecuteObjectTypes.ContainsKey(item.DocumentType))
 					.SelectMany(item => addChildren(item), (item, info) => info)
 					.ToArray();
