@@ -1582,10 +1582,14 @@ namespace WcfDataService.Code.ImportExport
             }
             catch (Exception exc)
             {
+              Logger.Error("Couldn't import geo data.", exc);
               result.Messages.Add("Couldn't import geo data.");
               result.Messages.Add(exc.Message);
+              result.IsFailed = true;
+              trans.Rollback();
+              return result;
             }
-            // Commit runs even after a failure, which is only recorded as messages on the result.
+            // Commit runs only when the import above succeeded.
             trans.Commit();
           }
         }
