@@ -262,7 +262,7 @@ namespace WcfDataService.Code.InsightService
 					var data2 = new AdminImportData { Objects = notOverwrittenObjects, ReferencedDocuments = exportData.ReferencedDocuments };
 					var errors2 = ImportDataInternal( storage, user, data2, sId, false );
 					return errors1.Union( errors2 ).ToArray();
-				});
+				}, tenant );
 			}
 			catch ( Exception ex )
 			{
@@ -411,19 +411,29 @@ namespace WcfDataService.Code.InsightService
 			{
 				foreach( AdminImportResult result in tenantResults )
 				{
-					var tenantConnection = _serviceProvider.GetConnectionFromSession( sessionId, result.TenantId );
-					string curDbVersion = DBVersion.GetCurrentVersion( tenantConnection );
-					// An outdated tenant database is upgraded before importing into it.
-					if( !DBVersion.TestVersion( EDBType.InsightBase, curDbVersion ) )
+					try
 					{
-						DBVersionUpdater.SimpleUpdateInsightBase( tenantConnection, null );
-					}
+						var tenantConnection = _serviceProvider.GetConnectionFromSession( sessionId, result.TenantId );
+						string curDbVersion = DBVersion.GetCurrentVersion( tenantConnection );
+						// An outdated tenant database is upgraded before importing into it.
+						if( !DBVersion.TestVersion( EDBType.InsightBase, curDbVersion ) )
+						{
+							DBVersionUpdater.SimpleUpdateInsightBase( tenantConnection, null );
+						}
 
-					// An exception here ends the background loop. Later tenants are then never
-					// marked complete, and nothing is rethrown to the caller.
-					result.Errors = ImportData( sessionId, parameters.Data, true, result.TenantId );
-					result.IsComplited = true;
-					adminCache.Update( result.Id, result );
+						// An exception for one tenant is logged and recorded as that tenant's
+						// error; the remaining tenants are still processed.
+						result.Errors = ImportData( sessionId, parameters.Data, true, result.TenantId );
+						result.IsComplited = true;
+						adminCache.Update( result.Id, result );
+					}
+					catch( Exception ex )
+					{
+						_logger.Error( "Could not import data for tenant " + result.TenantId + ".", ex );
+						result.Errors = new[] { ex.Message };
+						result.IsComplited = true;
+						adminCache.Update( result.Id, result );
+					}
 				}
 			} );
 
@@ -513,7 +523,7 @@ namespace WcfDataService.Code.InsightService
 			List<InsightObject> objToImport = new List<InsightObject>();
 			if( overwrite )
 			{
-				objToImport = data.Objects;
+				objToImport = data.Objects.ToList();
 
 				// On overwrite, an existing user keeps its stored Password and UserType. Only the
 				// other fields come from the imported document. ToList materialises the matches
