@@ -669,7 +669,7 @@ namespace WcfDataService.Code
                     WholeRow = item.WholeRow,
                     Icon = item.Icon,
                     IconOnly = item.IconOnly,
-                    AlignIconToLeft = item.IconAlign == ELeftRight.ByDefault
+                    AlignIconToLeft = item.IconAlign == ELeftRight.Left
                 };
             }
 
