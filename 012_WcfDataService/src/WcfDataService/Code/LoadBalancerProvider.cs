@@ -122,8 +122,15 @@ namespace WcfDataService.Code
 
         private void TimerCallback(object state)
         {
-            UpdateServer();
-            CheckDataLoad();
+            try
+            {
+                UpdateServer();
+                CheckDataLoad();
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Load balancer timer tick failed", ex);
+            }
         }
 
         private void UpdateServer()
