@@ -54,8 +54,8 @@ namespace WcfDataService.Code
             double x = (longitude + 180) / 360;
             double sinLatitude = Math.Sin(latitude * Math.PI / 180);
             double y = 0.5 - Math.Log((1 + sinLatitude) / (1 - sinLatitude)) / (4 * Math.PI);
-            // y is clamped to at least 1.
-            return new GeometryPoint(x, Math.Max(1, y));
+            // y is clamped to 0..1.
+            return new GeometryPoint(x, Math.Min(1, Math.Max(0, y)));
         }
     }
 }
