@@ -65,20 +65,20 @@ namespace WcfDataService.Code.Nodes
             }
             catch(FaultException<NodeExceptionDetail> ex)
             {
-                // The log parameter is optional, yet it is used here without a null check.
-                log.PrintException(ex, "NodeClientValue::Create Node \"{0}\"", link.Key);
+                // The log parameter is optional, so it is checked for null before use.
+                log?.PrintException(ex, "NodeClientValue::Create Node \"{0}\"", link.Key);
             }
             catch(FaultException<ExceptionDetail> ex)
             {
-                log.PrintException(ex, "NodeClientValue::Create Node \"{0}\"", link.Key);
+                log?.PrintException(ex, "NodeClientValue::Create Node \"{0}\"", link.Key);
             }
             catch(CommunicationException ex)
             {
-                log.PrintException(ex, "NodeClientValue::Create Node \"{0}\"", link.Key);
+                log?.PrintException(ex, "NodeClientValue::Create Node \"{0}\"", link.Key);
             }
             catch(TimeoutException ex)
             {
-                log.PrintException(ex, "NodeClientValue::Create Node \"{0}\"", link.Key);
+                log?.PrintException(ex, "NodeClientValue::Create Node \"{0}\"", link.Key);
             }
             return null;
         }
