@@ -77,9 +77,9 @@ namespace WcfDataService.Code.PdfHelpers
                     foreach (GroupFilter groupFilter in allDimensionFilters)
                     {
                         // A series gets the combined driver filter only when that filter names a
-                        // real metric, either non-empty or not the no-filter series id. Later
-                        // group filters for the same series overwrite this entry.
-                        if (entityFilter.MetricId != Guid.Empty && entityFilter.MetricId != Constants.NoFilterSeriesId)
+                        // real metric, either non-empty or not the no-filter series id. It is set
+                        // only when the series has no entry yet, so a merged filter is kept.
+                        if (entityFilter.MetricId != Guid.Empty && entityFilter.MetricId != Constants.NoFilterSeriesId && !entityFilters.ContainsKey(metricSeries.SeriesId))
                         {
                             entityFilters[metricSeries.SeriesId] = entityFilter;
                         }
