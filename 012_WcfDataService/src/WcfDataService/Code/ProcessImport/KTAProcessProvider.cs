@@ -361,6 +361,7 @@ namespace WcfDataService.Code.ProcessImport
                         // instead of adding another copy.
                         if (subprocessLink.StrechedFirstStep == 0 && subprocessLink.StrechedFinishStep == 0)
                         {
+                            var subprocessIndent = nodeNumberIndent;
                             var strechedProcess =
                                 StretchProcess(subprocessLink, candidates, ref nodeNumberIndent);
                             var subprocessfirstStep = strechedProcess.StepCandidates.First(s => s.IsStartStep);
@@ -368,7 +369,7 @@ namespace WcfDataService.Code.ProcessImport
                             subprocessLink.StrechedFinishStep = strechedProcess.StepCandidates.Where(s => s.IsFinishStep).Select(s => s.Number).First();
                             // This stores the indent applied to this subprocess, which the else
                             // branch below needs in order to map its original numbers.
-                            subprocessLink.StepNumberIndent = nodeNumberIndent - stepIndent;
+                            subprocessLink.StepNumberIndent = subprocessIndent;
                             // The size is measured before the shift, so maxY is the subprocess's
                             // own height.
                             var maxX = 0.0;
@@ -423,7 +424,13 @@ namespace WcfDataService.Code.ProcessImport
                             {
                                 // Transitions that ended at the subprocess finish step are sent on
                                 // to where the link step used to lead.
-                                finishStepsTransition.ForEach(s => process.TransitionsCandidates.Where(tr => tr.SinkNumber == subprocessLink.StrechedFinishStep).ForEach(tr => tr.SinkNumber = s.SinkNumber));
+                                var toFinish = process.TransitionsCandidates.Where(tr => tr.SinkNumber == subprocessLink.StrechedFinishStep).ToList();
+                                toFinish.ForEach(tr => process.TransitionsCandidates.Remove(tr));
+                                finishStepsTransition.ForEach(s => toFinish.ForEach(tr => process.TransitionsCandidates.Add(new ProcessStepTransition()
+                                {
+                                    SourceNumber = tr.SourceNumber,
+                                    SinkNumber = s.SinkNumber
+                                })));
 
                             }
                             else
