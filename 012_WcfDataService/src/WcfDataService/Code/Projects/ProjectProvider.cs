@@ -251,7 +251,10 @@ namespace WcfDataService.Code.Projects
                 if (dataSource != null)
                     dataSource.Connection = stagingСonnection;
                 else
+                {
                     _logger.Warn("Staging data source not found.");
+                    dataSource = new DataSource("Staging DB", stagingСonnection) {Id = settings.Configuration.ParsingManager.StagingConnectionGuid};
+                }
                 tempStorage.SaveDocument(dataSource, new AdministratorUser());
             }
         }
