@@ -68,7 +68,7 @@ namespace WcfDataService.Code
                 UpdateDBTables(connection, data, project, reCreateDatabase, storage);
                 // Dimensions are deployed after the runtime tables are updated, while the data
                 // connection is still open.
-                DeployDimensions(project, meta, storage);
+                DeployDimensions(project, data, storage);
             }
 
             // Queries are regenerated after the connection is disposed, from the same storage that
@@ -77,13 +77,13 @@ namespace WcfDataService.Code
             project.ClearVersions();
         }
 
-        private static void DeployDimensions(ProjectStorageHolder project, ConnectionInformation meta, IDocumentStorage storage)
+        private static void DeployDimensions(ProjectStorageHolder project, ConnectionInformation data, IDocumentStorage storage)
         {
             TranslationTable[] tableTranslations = storage.GetAllDocuments<TranslationTable>();
             // With no translation tables, no provider is created and nothing is deployed.
             if (tableTranslations.Length > 0)
             {
-                BaseTranslationTablesDataProvider provider = new BaseTranslationTablesDataProvider(storage, RepositoryDocumentHelper.GetDataConnection(storage), project.Project);
+                BaseTranslationTablesDataProvider provider = new BaseTranslationTablesDataProvider(storage, data, project.Project);
                 provider.DeployDimensions(tableTranslations);
             }
         }
