@@ -106,7 +106,7 @@ namespace WcfDataService.Code
 
 			// The "DataSeries" pseudo drill-down is skipped; the first real drill-down has to be
 			// "Metric Name".
-			var first = request.DrillDownIds.OneOrDefault(item => item != "DataSeries");
+			var first = request.DrillDownIds.FirstOrDefault(item => item != "DataSeries");
 			return first == "Metric Name";
 		}
 
@@ -244,8 +244,8 @@ namespace WcfDataService.Code
 			// Every path that does not build a filter ends here and returns null.
 			if (!string.IsNullOrEmpty(error))
 			{
-				// The log is only written to when an error was found, and it is used without a
-				// null check even though it defaults to null.
+				// The log is only written to when an error was found; Print ignores a null log,
+				// which is the default.
 				log.Print($"/* Could not apply DrillDownFilter because {error}. */");
 			}
 
