@@ -51,7 +51,7 @@ namespace WcfDataService.Code.Reduction
                     chunks = ReduceAll(chunks, reducer);
                 }
 
-                if (counter == 0)
+                if (counter < 0)
                 {
                     throw new Exception();
                 }
