@@ -139,7 +139,7 @@ namespace WcfDataService.Code.Reduction
 
             // Scales both axes to 0..1 so the fixed radius means the same on any data range. For
             // example, X from 10 to 30 maps 15 to 0.25.
-            if (scatterType == EScatterType.Mixed || scatterType == EScatterType.Numeric)
+            if ((scatterType == EScatterType.Mixed || scatterType == EScatterType.Numeric) && points.Count > 0)
             {
                 var minX = points.Min(point => ((PointNumeric)point).X);
                 var minY = points.Min(point => ((PointNumeric)point).Y);
