@@ -359,9 +359,32 @@ namespace WcfDataService.Code.ReportGenerator
                     {
                         parentIds.Add(viewHolder.Id);
                         GetParentIds(session, parentIds, viewHolder.ViewComponent, ourComponent);
+                        if (ContainsComponent(viewHolder.ViewComponent, ourComponent))
+                        {
+                            return;
+                        }
                     }
                 }
             }
+        }
+
+        private static bool ContainsComponent(ViewComponent view, Component ourComponent)
+        {
+            foreach (BaseComponent component in view.Children)
+            {
+                Component childComponent = component as Component;
+                if (null != childComponent && IsGridComponent(childComponent) && childComponent.Id == ourComponent.Id)
+                {
+                    return true;
+                }
+
+                ViewHolder viewHolder = component as ViewHolder;
+                if (null != viewHolder && viewHolder.ViewComponent != null && ContainsComponent(viewHolder.ViewComponent, ourComponent))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
     }
 }
