@@ -3,6 +3,7 @@ namespace WcfDataService.Code
     using System;
     using System.Collections.Generic;
     using System.Drawing;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Net;
@@ -452,7 +453,10 @@ namespace WcfDataService.Code
 
             if (currentStyle.TryGetValue("font-size", out var value))
             {
-                size = Convert.ToInt32(value);
+                if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsedSize))
+                {
+                    size = Convert.ToInt32(parsedSize);
+                }
             }
 
             if (currentStyle.TryGetValue("font-family", out var fontFamily))
@@ -614,7 +618,8 @@ namespace WcfDataService.Code
                     throw new ArgumentException("Unsupported image source", "url");
                 }
 
-                using (var stream = new WebClient().OpenRead(uri))
+                using (var client = new WebClient())
+                using (var stream = client.OpenRead(uri))
                 {
                     return StreamToImage(stream);
                 }
