@@ -5,6 +5,7 @@ using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Web;
+using System.Threading;
 
 namespace WcfDataService.Code.Security
 {
@@ -55,11 +56,15 @@ namespace WcfDataService.Code.Security
         public IAsyncResult InvokeBegin(
             object instance, object[] inputs, AsyncCallback callback, object state)
         {
-            // Returning null here makes InvokeEnd receive a null result, which it answers with
-            // null outputs.
+            // Returning a completed result here makes InvokeEnd answer it with null outputs.
             if (!IsAuthorizedRequest)
             {
-                return null;
+                IAsyncResult completed = new CompletedAsyncResult(state);
+                if (callback != null)
+                {
+                    callback(completed);
+                }
+                return completed;
             }
             CheckProjectAccess(inputs);
             return BaseOperationInvoker.InvokeBegin(instance, inputs, callback, state);
@@ -67,8 +72,8 @@ namespace WcfDataService.Code.Security
 
         public object InvokeEnd(object instance, out object[] outputs, IAsyncResult result)
         {
-            // Matches the null IAsyncResult from InvokeBegin for unauthenticated requests.
-            if (result == null)
+            // Matches the completed IAsyncResult from InvokeBegin for unauthenticated requests.
+            if (result is CompletedAsyncResult)
             {
                 outputs = null;
                 return null;
@@ -82,6 +87,22 @@ namespace WcfDataService.Code.Security
         }
 
         #endregion
+
+        private sealed class CompletedAsyncResult : IAsyncResult
+        {
+            private readonly object _state;
+            private readonly ManualResetEvent _waitHandle = new ManualResetEvent(true);
+
+            public CompletedAsyncResult(object state)
+            {
+                _state = state;
+            }
+
+            public object AsyncState { get { return _state; } }
+            public WaitHandle AsyncWaitHandle { get { return _waitHandle; } }
+            public bool CompletedSynchronously { get { return true; } }
+            public bool IsCompleted { get { return true; } }
+        }
 
         private bool IsAuthorizedRequest
         {
