@@ -95,8 +95,8 @@ namespace WcfDataService.Code.Security
                     break;
                 case Fields.Auth:
                     // Guid.Parse throws FormatException on an invalid value, and that propagates
-                    // out of Extract and Authenticate. Values keep any surrounding quotes because
-                    // they are never stripped.
+                    // out of Extract and Authenticate. Surrounding quotes are stripped from values
+                    // before they reach this method.
                     SessionId = Guid.Parse(value);
                     break;
                 case Fields.Application:
@@ -137,7 +137,7 @@ namespace WcfDataService.Code.Security
                         String.Format("Incorrect field format: {0}", item), "item");
                 }
                 // All of provided fields are case insensitive.
-                header.SetField(pair[0].ToLower(), pair[1]);
+                header.SetField(pair[0].ToLower(), pair[1].Trim('"'));
             };
             Array.ForEach(fields, delegate(string item)
             {
