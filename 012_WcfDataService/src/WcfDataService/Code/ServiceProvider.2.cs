@@ -429,8 +429,7 @@ namespace WcfDataService.Code
             PdfGenerator generator = new PdfGenerator(
                 new ReportFiltersData(project, sessionDocuments, userProperties, bookmarkId, reportId),
                 report, viewComponents, urlParameters, this) { IsReport = isReport };
-            // If PDF generation throws, the error is logged and an empty array is returned. The
-            // caller still saves it as a downloadable file.
+            // If PDF generation throws, the error is logged and passed on to the caller.
             var file = new byte[0];
             try
             {
@@ -439,6 +438,7 @@ namespace WcfDataService.Code
             catch (Exception ex)
             {
                 Logger.Error(ex);
+                throw;
             }
 
             return file;
