@@ -53,13 +53,12 @@ namespace WcfDataService.Code
                 case EStorageContainerType.Import:
                 case EStorageContainerType.SolutionRecord:
                     break;
-                // Every type except Import and SolutionRecord also needs the project right to be
-                // exactly View. A missing right or any other value throws, so nothing can pass
-                // here on a right other than View.
+                // Every type except Import and SolutionRecord also needs a project right of at
+                // least View. A missing or insufficient right throws.
                 default:
                     {
                         var right = user.GetRight(token.ProjectId.ToString());
-                        if (!(right.HasValue && right.Value == ERight.View))
+                        if (!AccessRightsHelper.CheckRight(right))
                             throw new Exception(message);
                         break;
                     }
