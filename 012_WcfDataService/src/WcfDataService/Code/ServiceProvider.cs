@@ -197,8 +197,8 @@ namespace WcfDataService.Code
 
         /// <summary>
         /// The database is read only when running on Azure or with load balancing; otherwise the
-        /// status is always Normal. An empty value, an unparseable name or any read error also
-        /// gives Normal.
+        /// status is always Normal. An empty value also gives Normal; an unparseable name or any
+        /// read error keeps the last known status.
         /// </summary>
         public EProjectStatus ReadStatus()
         {
@@ -219,7 +219,7 @@ namespace WcfDataService.Code
             {
                 Logger.Error("Can`t read status.", ex);
             }
-            return EProjectStatus.Normal;
+            return _projectStatus;
         }
 
         /// <summary>
