@@ -87,8 +87,9 @@ namespace WcfDataService.Code
         public TaskProgress GetTaskProgress(TaskProgressDescriptor descriptor)
         {
             TaskProgress curTask = null;
-            // Read outside lockTasks; unknown or purged ids return null.
-            tasks.TryGetValue(descriptor.TaskId, out curTask);
+            // Read under lockTasks; unknown or purged ids return null.
+            lock (lockTasks)
+                tasks.TryGetValue(descriptor.TaskId, out curTask);
             if (curTask != null)
             {
                 // Returns at once if the state differs from what the client last saw; otherwise
