@@ -360,7 +360,7 @@ namespace WcfDataService.Code
                 report = report.DeepClone();
                 var data = this.GetReport(token, report, userProperties, viewComponent, bookmarkId, urlParameters, Guid.Empty);
                 // Always stored as "Report.pdf" with content type application/pdf, whatever the
-                // report is called. If generation failed, the stored data is an empty byte array.
+                // report is called. If generation fails, nothing is stored.
                 return this.SaveTempFileData(token.SessionId, data, "application/pdf", "Report", "pdf", "Report");
             }
             catch (Exception exception)
@@ -444,13 +444,13 @@ namespace WcfDataService.Code
             byte[] bytes = new byte[0];
             try
             {
-                // Generation errors are only logged, so callers receive zero bytes instead of an
-                // exception.
+                // Generation errors are logged and then passed on to the caller.
                 bytes = pdfGenerator.Generate();
             }
             catch (Exception r)
             {
                 Logger.Error(r);
+                throw;
             }
             return bytes;
         }
