@@ -100,7 +100,7 @@ namespace WcfDataService.Code
             try
             {
                 progress.Reset();
-                ProgressPropertyHelper.BeginUpdateProgress(token, DocumentProvider, project.MetaConnection, progress.GetId(), EProjectUpdatingStatus.Queued);
+                ProgressPropertyHelper.BeginUpdateProgress(token, DocumentProvider, project.MetaConnection, progress.GetId(), EProjectUpdatingStatus.Updating);
 
                 User user = GetCurrentUser(token, false);
                 bool updated = false;
