@@ -478,8 +478,13 @@ namespace WcfDataService
             _provider.CheckStatus(token);
 
             var filename = Path.GetFileName(importOptions.ImportPath);
-            var data = File.ReadAllBytes(importOptions.ImportPath);
             var fileStorageManager = new FileStorageManager(_provider.GetFilePathSettings(token), EStorageContainerType.ProjectZipPath);
+            // A full path is read where full paths are allowed or inside the import/export folder
+            // (where ExportProject writes); otherwise the file is taken from the project zip storage.
+            var importExportPath = Path.GetFullPath(GlobalServiceProvider.GetService<IxbeDor.Insight.DataService.Code.ImportExport.IImportExportStorage>().GetImportExportPath());
+            var sourcePath = IsAllowFullPath(token) || Path.GetFullPath(importOptions.ImportPath).StartsWith(importExportPath + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)
+                ? importOptions.ImportPath : fileStorageManager.GetPathForConnectionString(filename);
+            var data = File.ReadAllBytes(sourcePath);
             importOptions.ImportPath = fileStorageManager.Save(filename, data);
 
             return _provider.ImportExportProvider.StartImportProjectData(token, importOptions, _provider.GetProjectHolder(token).Work,
