@@ -68,9 +68,9 @@ namespace WcfDataService
       ProjectChangeTimes projectChangeTimes = new ProjectChangeTimes();
       // Project change time is the newest document time excluding the "View" entry, as a tick
       // count; an empty map falls back to the current time. Example: entries Report at 100 ticks
-      // and View at 200 give 100. If "View" is the only entry, the filtered sequence is empty and
-      // Max throws.
-      long lastProjectChangeTime = modificationTimeForDocuments.Count > 0 ? ((IEnumerable<KeyValuePair<string, DateTime>>) modificationTimeForDocuments).Where<KeyValuePair<string, DateTime>>((Func<KeyValuePair<string, DateTime>, bool>) (pair => pair.Key != "View")).Max<KeyValuePair<string, DateTime>>((Func<KeyValuePair<string, DateTime>, long>) (pair => pair.Value.Ticks)) : DateTime.Now.Ticks;
+      // and View at 200 give 100. If "View" is the only entry, it also falls back to the current
+      // time.
+      long lastProjectChangeTime = ((IEnumerable<KeyValuePair<string, DateTime>>) modificationTimeForDocuments).Any<KeyValuePair<string, DateTime>>((Func<KeyValuePair<string, DateTime>, bool>) (pair => pair.Key != "View")) ? ((IEnumerable<KeyValuePair<string, DateTime>>) modificationTimeForDocuments).Where<KeyValuePair<string, DateTime>>((Func<KeyValuePair<string, DateTime>, bool>) (pair => pair.Key != "View")).Max<KeyValuePair<string, DateTime>>((Func<KeyValuePair<string, DateTime>, long>) (pair => pair.Value.Ticks)) : DateTime.Now.Ticks;
       // Component change time includes every entry, "View" too, so it is never older than the
       // project change time. With the example above it is 200.
       long lastComponentChangeTime = modificationTimeForDocuments.Count > 0 ? ((IEnumerable<KeyValuePair<string, DateTime>>) modificationTimeForDocuments).Max<KeyValuePair<string, DateTime>>((Func<KeyValuePair<string, DateTime>, long>) (pair => pair.Value.Ticks)) : DateTime.Now.Ticks;
