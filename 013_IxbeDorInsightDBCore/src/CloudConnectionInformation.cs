@@ -81,8 +81,8 @@ namespace IxbeDor.Insight.DBCore
         /// <param name="urlChangeService">Объект сервиса проверяющего актуальность URL адресов.</param>
         public CloudConnectionInformation(string userName, string password, Guid projectID, string alias, string application, IAuthenticationServiceUrlChangeService urlChangeService)
         {
-            // The projectID and urlChangeService arguments are not stored here, so ProjectID stays
-            // Guid.Empty and the base connection fields stay unset.
+            // The urlChangeService argument is not stored here, so the base connection fields stay unset.
+            _projectId = projectID;
             _userName = userName;
             _password = password;            
             _alias = alias;
@@ -153,18 +153,14 @@ namespace IxbeDor.Insight.DBCore
         /// <returns>Клонированный объект</returns>
         public override ConnectionInformation Clone()
         {
-            // The clone copies fields through the parameterless constructor, so the readonly
-            // _application is not carried over and the copy's Application is null.
-            return new CloudConnectionInformation
+            // The clone passes the readonly _application through a constructor and copies the
+            // remaining fields.
+            return new CloudConnectionInformation(_userName, _password, ProjectID, _alias, _application, null)
             {
-                _alias = _alias,
-                _projectId = ProjectID,
                 _projectName = _projectName,
                 ConnectionString = ConnectionString,
                 DatabaseTypeName = DatabaseTypeName,
-                ProviderName = ProviderName,
-                _userName = _userName,
-                _password = _password
+                ProviderName = ProviderName
             };
         }
 
