@@ -65,19 +65,24 @@ namespace IxbeDor.Insight.DBCore.DBMetadata
         }
 
         /// <summary>
-        /// Columns is shared by reference, so adding a column to the clone also changes the
-        /// original. The type path list is copied.
+        /// The columns list and the type path list are copied, so adding a column to the clone
+        /// does not change the original.
         /// </summary>
         public IWSItem Clone()
         {
             return new WSDBItemsList(Name, ID)
             {
-                Columns = Columns,
+                Columns = CopyColumns(Columns),
                 ParameterType = ParameterType,
                 Type = Type,
                 TypeString = TypeString,
                 TypePath = new List<StructureType>(_typePath)
             };
+        }
+
+        private static List<T> CopyColumns<T>(List<T> source)
+        {
+            return source == null ? null : new List<T>(source);
         }
 
         public void AddtoTypePath(string name, EStructureType type)
