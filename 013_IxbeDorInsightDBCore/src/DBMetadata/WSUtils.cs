@@ -58,8 +58,8 @@ namespace IxbeDor.Insight.DBCore.DBMetadata
             return type;
         }
         /// <summary>
-        /// Compiles generated client code in memory. It throws with every compiler message on any
-        /// error, warnings included, because Errors holds both.
+        /// Compiles generated client code in memory. It throws with every compiler message,
+        /// warnings included, when any error occurs; warnings alone do not throw.
         /// </summary>
         public static byte[] CompileSource(params string[] sourceFile)
         {
@@ -75,7 +75,7 @@ namespace IxbeDor.Insight.DBCore.DBMetadata
 
             CompilerResults cr = codeProvider.CompileAssemblyFromSource(cp, sourceFile);
             var sb = new StringBuilder();
-            if (cr.Errors.Count > 0)
+            if (cr.Errors.HasErrors)
             {
                 foreach (CompilerError ce in cr.Errors)
                 {
