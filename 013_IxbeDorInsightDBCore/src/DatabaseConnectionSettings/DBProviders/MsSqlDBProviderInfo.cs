@@ -63,14 +63,14 @@ namespace IxbeDor.Insight.DBCore.DatabaseConnectionSettings.DBProviders
             var res= base.ParseConnectionstring(parameters);
             if (parameters.ContainsKey("trusted_connection"))
             {
-                // The trusted_connection value is copied as written, so it must parse as a bool
+                // The trusted_connection value is stored as a bool string so it parses
                 // when the string is built again.
-                res.Add("UseWindowsAuthentification", parameters["trusted_connection"]);
+                res.Add("UseWindowsAuthentification", ToBoolString(parameters["trusted_connection"]));
             }
             else if (parameters.ContainsKey("integrated security"))
             {
-                // Presence of integrated security alone counts as true, whatever its value.
-                res.Add("UseWindowsAuthentification", true.ToString());
+                // The integrated security value decides whether Windows authentication is used.
+                res.Add("UseWindowsAuthentification", ToBoolString(parameters["integrated security"]));
             }
             else
             {
@@ -79,6 +79,13 @@ namespace IxbeDor.Insight.DBCore.DatabaseConnectionSettings.DBProviders
 
             return res;
         }
+
+        private static string ToBoolString(string value)
+        {
+            var v = (value ?? string.Empty).Trim().ToLowerInvariant();
+            return (v == "true" || v == "yes" || v == "sspi").ToString();
+        }
+
         public override string ConstructConnectionString(Dictionary<string, string> parameters, List<string> arguments,
                                                          bool hidePassword)
         {
