@@ -108,9 +108,9 @@ drop table [{tableName}]
 
 		public override string GetRenameIndexQuery(string name, string newName, string tableName, ConnectionInformation information)
 		{
-			// The existence check here looks for a user table with the index's name, so it is
-			// false for an index name.
-			return $@"if exists ({GetIfExistQuery(name)}) EXEC sp_rename [{name}], [{newName}] , N'INDEX'";
+			// The existence check looks up the index by name on its table; tableName is the table's SQL
+			// as rendered, already delimited.
+			return $"if exists (select * from sys.indexes where name = N'{name.Replace("'", "''")}' and object_id = object_id(N'{tableName.Replace("'", "''")}')) EXEC sp_rename N'{tableName.Replace("'", "''")}.[{name.Replace("'", "''")}]', N'{newName.Replace("'", "''")}', N'INDEX'";
 		}
 
 		public override string GetDropTableQuery(string name, ConnectionInformation info)
@@ -151,11 +151,11 @@ drop table [{tableName}]
 				case DbType.Decimal:
 					return "float";
 				case DbType.Double:
-					return "real";
+					return "float";
 				case DbType.Guid:
 					return "uniqueidentifier";
 				case DbType.Int16:
-					return @"tinyint";
+					return @"smallint";
 				case DbType.Int32:
 					return @"int";
 				case DbType.Int64:
@@ -177,9 +177,9 @@ drop table [{tableName}]
 					}
 					return $@"nvarchar ({length})";
 				case DbType.Time:
-					return "timestamp";
+					return "time";
 				case DbType.UInt16:
-					return @"tinyint";
+					return @"int";
 				case DbType.UInt32:
 					return "Int";
 				case DbType.UInt64:
