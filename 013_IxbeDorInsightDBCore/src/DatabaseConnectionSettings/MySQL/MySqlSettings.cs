@@ -143,8 +143,8 @@ namespace IxbeDor.Insight.DBCore.DatabaseConnectionSettings.MySQL
 				case DbType.Int32:
 					return "INTEGER";
 				case DbType.Int64:
-					// Int64 maps to INTEGER, the same as Int32.
-					return "INTEGER";
+					// Int64 maps to BIGINT.
+					return "BIGINT";
 				case DbType.Object:
 					if (string.IsNullOrEmpty(udtType))
 					{
