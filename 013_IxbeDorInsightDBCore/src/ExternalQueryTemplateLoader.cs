@@ -270,6 +270,8 @@ namespace IxbeDor.Insight.DBCore
             while (reader.Name != DBTemplateElement && 
                 !(reader.NodeType == XmlNodeType.EndElement))
             {
+                elementWasFound = false;
+
                 // The reads are tried in sequence, so each one only matches if the previous read
                 // has left the reader on its element.
                 string elementValue = ReadTemplateElement(reader, DelimeterElement);
