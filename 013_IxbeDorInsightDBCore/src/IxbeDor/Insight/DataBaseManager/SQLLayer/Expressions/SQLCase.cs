@@ -91,13 +91,23 @@ namespace IxbeDor.Insight.DataBaseManager.SQLLayer.Expressions
 
         public List<SQLParameter> GetParameters()
         {
-            // Only parameters of the column expression are collected. Parameters inside the
-            // branches and the ELSE are not.
+            // Parameters of the column expression, the branches and the ELSE are collected in
+            // the order they appear in the SQL.
+            List<SQLParameter> parameters = new List<SQLParameter>();
             if (_columnExpression != null)
             {
-                return _columnExpression.GetParameters();
+                parameters.AddRange(_columnExpression.GetParameters());
             }
-            return new List<SQLParameter>();
+            foreach (KeyValuePair<ISQLExpression, ISQLExpression> keyValuePair in _caseExpressions)
+            {
+                parameters.AddRange(keyValuePair.Key.GetParameters());
+                parameters.AddRange(keyValuePair.Value.GetParameters());
+            }
+            if (_elseExpression != null)
+            {
+                parameters.AddRange(_elseExpression.GetParameters());
+            }
+            return parameters;
         }
 
         #endregion
