@@ -193,7 +193,7 @@ namespace IxbeDor.Insight.DataBaseManager.SQLLayer.Expressions
 				case ESQLOperatorType.LessOrEqual:
 					return "<=";
 				case ESQLOperatorType.NotEqual:
-					return "<>";
+					return "!=";
 				case ESQLOperatorType.Positive:
 					return "+";
 				case ESQLOperatorType.Negative:
