@@ -165,6 +165,12 @@ namespace IxbeDor.Insight.DBCore.SQLLayer.Expressions
                     }
                     return value;
                 case DbType.Binary:
+                    var bytes = Value as byte[];
+                    if (bytes != null)
+                    {
+                        return "0x" + BitConverter.ToString(bytes).Replace("-",
+                                                                            "");
+                    }
                     break;
                 case DbType.Boolean:
                     // Booleans are written as 1 and 0 rather than as a true or false keyword.
