@@ -80,13 +80,16 @@ namespace IxbeDor.Insight.DBCore.SQLLayer.Expressions
                 }
                 if (OrderBy.Count > 0)
                 {
-                    if (hasPartitions)
-                        builder.Append(" ");
-                    builder.Append("ORDER BY ");
                     // Order items typed as Object are always kept. Other types are kept only when
                     // the connected engine can order by them.
                     var list = OrderBy.FindAll(item => (item.DbType == System.Data.DbType.Object) || DBManager.CanOrderBy(environment.ConnectionInfo, item.DbType));
-                    SQLHelper.PrintList(builder, list, environment, ", ", string.Empty);
+                    if (list.Count > 0)
+                    {
+                        if (hasPartitions)
+                            builder.Append(" ");
+                        builder.Append("ORDER BY ");
+                        SQLHelper.PrintList(builder, list, environment, ", ", string.Empty);
+                    }
                 }
                 builder.Append(")");
                 return builder.ToString();
