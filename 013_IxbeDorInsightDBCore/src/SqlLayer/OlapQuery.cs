@@ -220,7 +220,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 			}
 
 			// NotIncludedInAnyOf is grouped together with IsIncludedInAllOf, and GroupWhereIn
-			// later maps both to IsIncludedInAllOf.
+			// keeps the filter type of the lowest-numbered filter.
 			var allOf = GroupFilters(item => item.FilterType == EFilterType.NotIncludedInAnyOf || item.FilterType == EFilterType.IsIncludedInAllOf);
 			var oneOf = GroupFilters(item => item.FilterType == EFilterType.NotIncludedInOneOf || item.FilterType == EFilterType.IsIncludedInOneOf);
 
@@ -285,9 +285,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 			// Each combination becomes one filter value joined with "&", for example "FR" and "1"
 			// give "FR&1". That filter takes the dimension of the lowest-numbered filter.
 			var scope = list.First().Dimension;
-			var type = list.First().FilterType == EFilterType.NotIncludedInAnyOf || list.First().FilterType == EFilterType.IsIncludedInAllOf
-				? EFilterType.IsIncludedInAllOf
-				: EFilterType.IsIncludedInOneOf;
+			var type = list.First().FilterType;
 
 			var items = combinations
 				.Select(item => new { item, value = string.Join("&", item) })
