@@ -92,7 +92,7 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
             var parts = value.Split(new[] {'\"'}, StringSplitOptions.RemoveEmptyEntries);
 
-            var startPosition = 0;
+            var startPosition = 1;
             foreach (var part in parts)
             {
                 var caption = part.TrimEnd();
