@@ -201,9 +201,33 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 #pragma warning disable 1591
         public List<SQLParameter> GetParameters()
         {
-            // Only the input's parameters are collected; parameters inside the WHEN, THEN and ELSE
-            // expressions are not included. With no input the list is empty.
-            return this._columnExpression == null ? new List<SQLParameter>() : this._columnExpression.GetParameters();
+            // Parameters are collected in the order the expressions appear in the SQL: input, each
+            // WHEN and THEN pair, then ELSE.
+            var parameters = new List<SQLParameter>();
+            if (this._columnExpression != null)
+            {
+                parameters.AddRange(this._columnExpression.GetParameters());
+            }
+
+            foreach (var when in this._caseExpressions)
+            {
+                if (when.Key != null)
+                {
+                    parameters.AddRange(when.Key.GetParameters());
+                }
+
+                if (when.Value != null)
+                {
+                    parameters.AddRange(when.Value.GetParameters());
+                }
+            }
+
+            if (this._elseExpression != null)
+            {
+                parameters.AddRange(this._elseExpression.GetParameters());
+            }
+
+            return parameters;
         }
 #pragma warning restore 1591
 
