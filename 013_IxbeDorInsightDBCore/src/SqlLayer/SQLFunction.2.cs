@@ -110,8 +110,9 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
       public Object Clone()
       {
          // The lists are copied, but the argument, partition and order items themselves are shared
-         // with the original. DistinctBeforeFirstParameter is not copied and resets to false.
+         // with the original. DistinctBeforeFirstParameter is copied.
          SQLFunction sqlFunction = new SQLFunction(_name, Arguments.ToArray());
+         sqlFunction._distinctBeforeFirstParameter = _distinctBeforeFirstParameter;
 
          sqlFunction.PartitionBy.AddRange(PartitionBy);
          sqlFunction.OrderBy.AddRange(OrderBy);
