@@ -236,8 +236,8 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
                 case ESQLOperatorType.Less: return "<";
                 case ESQLOperatorType.GreaterOrEqual: return ">=";
                 case ESQLOperatorType.LessOrEqual: return "<=";
-                // NotEqual stays "<>" here too, unlike the "==" used for Equal.
-                case ESQLOperatorType.NotEqual: return "<>";
+                // NotEqual maps to "!=", matching the "==" used for Equal.
+                case ESQLOperatorType.NotEqual: return "!=";
                 case ESQLOperatorType.Positive: return "+";
                 case ESQLOperatorType.Negative: return "-";
                 case ESQLOperatorType.BitwiseNOT: return "~";
