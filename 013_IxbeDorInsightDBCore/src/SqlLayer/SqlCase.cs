@@ -97,9 +97,22 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 
 		public List<SqlParam> GetParameters()
 		{
-			// Only Input's parameters are gathered; parameters inside the WHEN, THEN and ELSE
-			// expressions are not added here.
-			return Input?.GetParameters() ?? new List<SqlParam>();
+			// Parameters of Input and of the WHEN, THEN and ELSE expressions are gathered.
+			List<SqlParam> parameters = new List<SqlParam>();
+			if (Input != null)
+			{
+				parameters.AddRange(Input.GetParameters());
+			}
+			foreach (global::System.Collections.Generic.KeyValuePair<ISqlExpression, ISqlExpression> item in Cases)
+			{
+				parameters.AddRange(item.Key.GetParameters());
+				parameters.AddRange(item.Value.GetParameters());
+			}
+			if (Else != null)
+			{
+				parameters.AddRange(Else.GetParameters());
+			}
+			return parameters;
 		}
 
 		[DebuggerNonUserCode]
