@@ -164,10 +164,12 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 				return string.Format(CultureInfo.InvariantCulture, "{0:0.0###########################}", Value);
 			case DbType.Time:
 				return $"'{Value.ToString().Replace("'", "''")}'";
+			case DbType.Date:
 			case DbType.DateTime:
 			case DbType.DateTime2:
+			case DbType.DateTimeOffset:
 			{
-				global::System.DateTime dateTime = Convert.ToDateTime(Value, CultureInfo.InvariantCulture);
+				global::System.DateTime dateTime = Value is DateTimeOffset dateTimeOffset ? dateTimeOffset.DateTime : Convert.ToDateTime(Value, CultureInfo.InvariantCulture);
 				// Values are clamped to the SqlDateTime range, so DateTime.MinValue is written as
 				// 1753-01-01.
 				if (dateTime < SqlDateTime.MinValue.Value)
