@@ -357,8 +357,8 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 			{
 				if (environment.ConnectionInfo.DatabaseType == EDatabaseType.Oracle)
 				{
-					// Oracle returns early with a ROWNUM wrapper; StartFromRecord is not applied
-					// and the query type is not restored.
+					// Oracle returns early with a ROWNUM wrapper; StartFromRecord is not applied.
+					environment.QueryType = oldQueryType;
 					return string.Format("SELECT * FROM ({0}{1}{0}){0}WHERE ROWNUM <= {2}",
 						Environment.NewLine, builder, TopRecordsCount);
 				}
