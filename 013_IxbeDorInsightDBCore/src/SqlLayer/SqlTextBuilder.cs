@@ -247,6 +247,8 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
             bool first = true;
             foreach (ISqlCode item in items)
             {
+                int lengthBeforeSeparator = Builder.Length;
+                bool indentBeforeSeparator = AddIndentBeforeAppend;
                 if (!first)
                 {
                     Text(separator);
@@ -275,6 +277,12 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
                 if (needParenthesis)
                 {
                     Text(Symbol.CloseParenthesis);
+                }
+
+                if (!first && skipped)
+                {
+                    Builder.Length = lengthBeforeSeparator;
+                    AddIndentBeforeAppend = indentBeforeSeparator;
                 }
 
                 // Items stay "first" until one produces text, so skipped leading items do not add
