@@ -183,6 +183,10 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
                 var filter = string.Join("*", filters);
                 sb.AppendLine(filter);
             }
+            else
+            {
+                sb.AppendLine();
+            }
 
             // The cell data is limited to the VALUE property, and the statement has no terminating
             // semicolon, unlike OlapSelect.
