@@ -260,12 +260,18 @@ namespace Ixbedor.Insight.DocumentServiceClient
 
         /// <summary>
         /// Serialises value, sends it over the streamed channel, and returns the id the server
-        /// assigns for later calls. Only the transfer is retried, not the serialisation.
+        /// assigns for later calls. A retry serialises value again, so it sends a fresh stream.
         /// </summary>
         protected Guid TransferObject<T>(T value)
         {
             var stream = StreamedObjectUtils.Serialize(value);
-            return Do(() => _streamedChanel.TransferObject(stream));
+            bool firstAttempt = true;
+            return Do(() =>
+            {
+                var current = firstAttempt ? stream : StreamedObjectUtils.Serialize(value);
+                firstAttempt = false;
+                return _streamedChanel.TransferObject(current);
+            });
         }
 
         /// <summary>
