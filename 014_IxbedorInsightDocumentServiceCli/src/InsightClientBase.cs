@@ -139,6 +139,10 @@ namespace Ixbedor.Insight.DocumentServiceClient
                 {
                     throw;
                 }
+                catch (FaultException)
+                {
+                    throw;
+                }
                 catch (CommunicationException ex)
                 {
                     Logger.Warn(ex);
@@ -233,6 +237,10 @@ namespace Ixbedor.Insight.DocumentServiceClient
                     Logger.Warn("Exception occured, try to relogin", ex);
                     if (!ProcessException(ex.Detail))
                         throw;
+                }
+                catch (FaultException)
+                {
+                    throw;
                 }
                 catch (CommunicationException ex)
                 {
