@@ -52,12 +52,15 @@ namespace Ixbedor.Insight.DocumentServiceClient
         }
 
         /// <summary>
-        /// This matches only the exact expiry message for the cached session id. It dereferences
-        /// the cached parameters, so a fault that arrives before any Login or cached SetSessionId
-        /// will throw here.
+        /// This matches only the exact expiry message for the cached session id. A fault that
+        /// arrives before any Login or cached SetSessionId is left unhandled here.
         /// </summary>
         protected override bool ProcessException(System.ServiceModel.ExceptionDetail detail)
         {
+            if (_cashedLoginParameters == null)
+            {
+                return false;
+            }
             string sessionNotFound = string.Format("Session expired. Id = {0}.", _cashedLoginParameters.SessionId);
             if (detail.Message == sessionNotFound)
             {
