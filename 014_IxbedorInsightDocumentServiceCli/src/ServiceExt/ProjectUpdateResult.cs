@@ -24,7 +24,7 @@ namespace Ixbedor.Insight.DocumentServiceClient.ServiceExt
         /// The list is exposed only as a copy, so callers must use AddProjectUpdateResult to add
         /// entries.
         /// </summary>
-        private readonly List<ProjectUpdateResult> _updateResults = new List<ProjectUpdateResult>();
+        private List<ProjectUpdateResult> _updateResults = new List<ProjectUpdateResult>();
 
         [DataMember]
         public string TenantId { get; set; }
@@ -33,13 +33,14 @@ namespace Ixbedor.Insight.DocumentServiceClient.ServiceExt
         public string Message { get; set; }
 
         /// <summary>
-        /// This is a get-only member. Under data contract serialization the getter serves for
-        /// output, but deserialization has no setter to use.
+        /// Under data contract serialization the getter serves for output, and the private setter
+        /// restores the entries on deserialization.
         /// </summary>
         [DataMember]
         public ProjectUpdateResult[] ProjectUpdateResults
         {
             get { return _updateResults.ToArray(); }
+            private set { _updateResults = value != null ? new List<ProjectUpdateResult>(value) : new List<ProjectUpdateResult>(); }
         }
 
         public void AddProjectUpdateResult(ProjectUpdateResult projectUpdateResult)
