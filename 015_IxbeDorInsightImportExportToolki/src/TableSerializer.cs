@@ -192,8 +192,8 @@ namespace IxbeDor.Insight.ImportExport.Toolkit.SerializerEngine
                 {
                     // DateTime values are written as invariant-culture text, not ticks, because
                     // they are caught before GetColumnElementValue; ConvertValue parses that text
-                    // back for DateTime columns.
-                    var datatime = ((DateTime)value).ToString(CultureInfo.InvariantCulture.DateTimeFormat);
+                    // back for DateTime columns. Fractional seconds follow the seconds only when present.
+                    var datatime = ((DateTime)value).ToString("MM/dd/yyyy HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture);
                     writer.WriteElementString(FieldValueElement, datatime);
                     continue;
                 }
@@ -249,11 +249,13 @@ namespace IxbeDor.Insight.ImportExport.Toolkit.SerializerEngine
                 case DbType.Time:
                     // This path writes ticks rather than text, so a string such as "01/02/2020" is
                     // stored as its tick count; in practice it is only reached for non-DateTime
-                    // values.
+                    // values. A time span is written as its invariant text, which a time column reads.
                     if (value is string)
                         return DateTime.Parse((string)value, CultureInfo.InvariantCulture.DateTimeFormat).Ticks.ToString();
                     if (value is long)
                         return ((long)value).ToString(CultureInfo.InvariantCulture);
+                    if (value is TimeSpan)
+                        return ((TimeSpan)value).ToString("c", CultureInfo.InvariantCulture);
                     return ((DateTime)value).Ticks.ToString(CultureInfo.InvariantCulture);
                 default:
                     return value.ToString();
