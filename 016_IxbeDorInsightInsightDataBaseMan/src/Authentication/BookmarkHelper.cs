@@ -24,7 +24,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Authentication
 
         protected override void ProcessBeforeSaveDocument(BookmarkDocument document, BookmarkDocument originalDocument, User user)
         {
-            if (originalDocument != null && originalDocument.Id == document.Id)
+            if (originalDocument == null || originalDocument.Id == document.Id)
             {
                 base.ProcessBeforeSaveDocument(document, originalDocument, user);
             }
