@@ -28,11 +28,12 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Authentication
                     {
                         string quotedValue = String.Format("'{0}'", EscapeQueryParameter(parameter.Value.FirstOrDefault()));
                         // The quoted form is tried first in the alternation so an already quoted
-                        // placeholder is replaced whole rather than quoted twice.
-                        string pattern = Regex.Escape(String.Format("'{0}'", paramName)) + "|" + Regex.Escape(paramName);
+                        // placeholder is replaced whole rather than quoted twice. Any other string
+                        // literal, including values substituted earlier, is matched next and kept as is.
+                        string pattern = "(?<q>" + Regex.Escape(String.Format("'{0}'", paramName)) + ")|'(?:[^']|'')*'|(?<q>" + Regex.Escape(paramName) + ")";
                         // A match evaluator is used so "$" in the value is not read as a
                         // substitution pattern.
-                        query = Regex.Replace(query, pattern, m => quotedValue);
+                        query = Regex.Replace(query, pattern, m => m.Groups["q"].Success ? quotedValue : m.Value);
                     }
                 }
             }
@@ -42,19 +43,11 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Authentication
         public static string InsertMemberListToQuery(string query, IEnumerable<string> parameter)
         {
             var memberOfListParam = QueryUtils.GetParameterName("memberOfList");
-            // Quoted form is checked first for the same reason: each value is quoted separately
-            // and joined with commas, e.g. a, b becomes 'a', 'b'.
-            if (query.Contains(String.Format("'{0}'", memberOfListParam)))
-            {
-                return query.Replace(String.Format("'{0}'", memberOfListParam),
-                    String.Join(", ", parameter.Select(s => String.Format("'{0}'", EscapeQueryParameter(s)))));
-            }
-            if (query.Contains(memberOfListParam))
-            {
-                return query.Replace(memberOfListParam,
-                    String.Join(", ", parameter.Select(s => String.Format("'{0}'", EscapeQueryParameter(s)))));
-            }
-            return query;
+            // Quoted form is matched first for the same reason, and other string literals are kept
+            // as is: each value is quoted separately and joined with commas, e.g. a, b becomes 'a', 'b'.
+            var list = String.Join(", ", parameter.Select(s => String.Format("'{0}'", EscapeQueryParameter(s))));
+            string pattern = "(?<q>" + Regex.Escape(String.Format("'{0}'", memberOfListParam)) + ")|'(?:[^']|'')*'|(?<q>" + Regex.Escape(memberOfListParam) + ")";
+            return Regex.Replace(query, pattern, m => m.Groups["q"].Success ? list : m.Value);
         }
 
         public static string EscapeQueryParameter(string value)
