@@ -63,7 +63,7 @@ namespace Ixbedor.Insight.InstallManager.Controls
                 // _webDirContext.AvailableSites instead.
                 WebRegistrator.GetWebSiteList();
                 WebSiteName.ItemsSource = _webDirContext.AvailableSites;
-                WebSiteName.SelectedItem = _webDirContext.DefaultSiteName;
+                WebSiteName.SelectedItem = _webDirContext.AvailableSites?.FirstOrDefault(s => s.WebSiteName == _webDirContext.DefaultSiteName);
                 // Entries are WebSiteDefinition objects, so the combo box needs this path to show
                 // the site name instead of the type name.
                 WebSiteName.DisplayMemberPath = "WebSiteName";
