@@ -219,7 +219,7 @@ namespace Ixbedor.Insight.InstallManager.Controls
 
                 var txtDetailErorInfo = new TextBlock
                 {
-                    Text = string.Format(result.Value.Message, new object[] { }),
+                    Text = result.Value.Message,
                     Style = FindResource("ChildBlock") as Style,
                     TextWrapping = TextWrapping.Wrap,
                     Visibility = Visibility.Visible,
