@@ -449,7 +449,9 @@ namespace Ixbedor.Insight.InstallManager
                     var checkStatus = true;
                     if (_model.DBSetting.UseExistingDB)
                     {
-                        var conInfo = _model.DBSetting.AuthConnectionInfo.ConnectionInformation;
+                        var conInfo = _model.DBSetting.AuthConnectionInfo != null
+                            ? _model.DBSetting.AuthConnectionInfo.ConnectionInformation
+                            : DbConnectionManager.GetConnectionInformation(true);
                         IxbeDor.Insight.DBCore.EDBType dbType;
                         IxbeDor.Insight.DataBaseManager.DBVersion.GetCurrentVersion(conInfo, out dbType);
                         // A fresh database, or one whose type matches the tenant mode (install
