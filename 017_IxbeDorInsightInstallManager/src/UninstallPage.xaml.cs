@@ -251,8 +251,8 @@ namespace Ixbedor.Insight.InstallManager
             {
                 Logger.Debug("UnRegister ComponentDataService");
                 // Each step re-checks CancellationPending, so a cancel takes effect only between
-                // steps, never in the middle of one. A cancelled run does not set e.Cancel, so it
-                // completes as a normal run.
+                // steps, never in the middle of one. A cancelled run sets e.Cancel at the end, so
+                // it completes as cancelled.
                 if (_model.Features.ComponentDataService && !worker.CancellationPending)
                 {
                     // Only directories this installer registered successfully are removed.
@@ -378,6 +378,11 @@ namespace Ixbedor.Insight.InstallManager
             }
 
             #endregion
+
+            if (worker.CancellationPending)
+            {
+                e.Cancel = true;
+            }
         }
 
         #endregion
