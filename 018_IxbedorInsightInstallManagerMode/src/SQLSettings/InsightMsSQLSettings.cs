@@ -133,6 +133,7 @@ namespace Ixbedor.Insight.InstallManager.Model.SQLSettings
 
         public InsightMsSQLSettings()
         {
+            base.PropertyChanged += (sender, e) => PropertyChanged?.Invoke(this, e);
             this.UseExistingDB = true;
             this.ConnectionType = SQLTypeEnum.SQLServerTypes.MSSQL;
         }
