@@ -62,6 +62,7 @@ namespace Ixbedor.Insight.Node
 			foreach (var item in plan.Items)
 			{
 				RowSetsPart<string, string> currentPart = null;
+				sources.Clear();
 				foreach (var joinItem in item)
 				{
 					sources.Add(joinItem.Alias);
