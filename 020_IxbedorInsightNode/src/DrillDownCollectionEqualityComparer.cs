@@ -50,6 +50,10 @@ namespace Ixbedor.Insight.Node
 		public int GetHashCode(ItemCollection<ResultDrillDown> collection) {
 			var hashCode = 0;
 			foreach (var mapping in Mapping) {
+				// Only keys at the same position on both sides are hashed, so either side gives the same hash.
+				if (mapping.Key != mapping.Value) {
+					continue;
+				}
 				// Don't need HashKey as constains equal drilldowns
 				var value = collection[mapping.Key].Value;
 				if (value != null) {
