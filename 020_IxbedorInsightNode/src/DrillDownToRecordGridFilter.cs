@@ -107,6 +107,11 @@ namespace Ixbedor.Insight.Node
          Func<FieldOperand, Expression> getAccessor = fieldOperand =>
             {
                Func<ResultRow, object> accessor = CreateAccessor(fieldOperand.FieldId, parameters);
+               if (accessor == null)
+               {
+                  // The field is not present in the result rows, so it reads as the type's default value.
+                  return Expression.Default(fieldOperand.ValueType.GetRuntimeType(false));
+               }
                // Embeds the accessor delegate as a call on its closure target so the filter
                // expression can read row values by field id.
                var call = Expression.Call(Expression.Constant(accessor.Target), accessor.Method, rowParameter);
