@@ -51,9 +51,9 @@ namespace Ixbedor.Insight.Node
         /// </summary>
         public JoinConditionPlan<TRight, TLeft> GetReversed()
         {
-            // The hash lambdas read the properties only when invoked, so reversing a plan without
-            // hashing works, but calling its hash functions throws.
-            return new JoinConditionPlan<TRight, TLeft>((l, r) => leftFitsRightFunc(r, l), l => GetHashCodeRight(l), r => GetHashCodeLeft(r));
+            // The hash functions are passed as stored, so a plan without hashing reverses to a
+            // plan without hashing.
+            return new JoinConditionPlan<TRight, TLeft>((l, r) => leftFitsRightFunc(r, l), getHashCodeRight, getHashCodeLeft);
         }
 
         public bool ProvidesHashing { get; }
