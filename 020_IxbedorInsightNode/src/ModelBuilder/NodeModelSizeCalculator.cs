@@ -197,11 +197,13 @@ namespace Ixbedor.Insight.Node.ModelBuilder
 				case TypeCode.Byte:
 				case TypeCode.Int16:
 				case TypeCode.UInt16:
+				case TypeCode.Char:
 					// Nullable<T> adds a bool flag padded to the platform word: 4 bytes in a
 					// 32-bit process, 8 in a 64-bit one.
 					return Environment.Is64BitProcess ? 8 : 4;
 				case TypeCode.Int32:
 				case TypeCode.UInt32:
+				case TypeCode.Single:
 					// Int32 plus a flag, padded to 8 on both platforms.
 					return 8;
 				case TypeCode.Int64:
