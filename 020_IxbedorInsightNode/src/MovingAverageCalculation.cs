@@ -222,9 +222,8 @@ namespace Ixbedor.Insight.Node
                         showAll = true;
                     }
 
-                    // Only rows whose first series has a value and that fall inside the current
-                    // window are queued.
-                    if (row.Values[0].Value != null && rowTime >= minimumAllowedTime)
+                    // Only rows that fall inside the current window are queued.
+                    if (rowTime >= minimumAllowedTime)
                     {
                         AddValues(row, rowTime);
                     }
