@@ -330,10 +330,15 @@ namespace Ixbedor.Insight.Node
 				var operandIndex = mapping[metricOperand.Id];
 
 				var runtimeType = type.GetRuntimeType();
-				// Reads cell[operandIndex].Value, unboxes it to the metric's raw value type and
+				var rawType = metricObject.Value.Type.GetRuntimeType();
+				if (rawType.IsValueType && Nullable.GetUnderlyingType(rawType) == null)
+				{
+					rawType = typeof(Nullable<>).MakeGenericType(rawType);
+				}
+				// Reads cell[operandIndex].Value, unboxes it to the metric's nullable raw value type and
 				// converts it to the nullable aggregated type, so an aggregation that changes the
 				// type (for example a count) reaches the formula in its post-aggregation type.
-				return Expression.Convert(Expression.Unbox(Expression.Property(Expression.MakeIndex(metricsValues, indexProp, new[] { Expression.Constant(operandIndex, typeof(int)) }), nameof(ResultCell.Value)), metricObject.Value.Type.GetRuntimeType()), runtimeType);
+				return Expression.Convert(Expression.Unbox(Expression.Property(Expression.MakeIndex(metricsValues, indexProp, new[] { Expression.Constant(operandIndex, typeof(int)) }), nameof(ResultCell.Value)), rawType), runtimeType);
 			};
 
 			try
