@@ -50,7 +50,9 @@ namespace Ixbedor.Insight.Node {
 			if ( update == null ) {
 				throw new ArgumentNullException ( "update" );
 			}
-			return ( plan.SourceId == update.SourceId ) && ( plan.ObjectId == update.ObjectId ) && DateTimeExtensions.Intersects ( plan.DateRange, default ( DateTimeRange ), false );
+			return ( plan.SourceId == update.SourceId ) && ( plan.ObjectId == update.ObjectId )
+				&& ( update.LoadRange.HasValue && DateTimeExtensions.Intersects ( plan.DateRange, update.LoadRange.Value, update.IncludeRightDate )
+					|| update.DeleteRange.HasValue && DateTimeExtensions.Intersects ( plan.DateRange, update.DeleteRange.Value, update.IncludeRightDate ) );
 		}
 
 		public static IGrouping<ObjectPlan, ObjectUpdate> Updates ( this IEnumerable<ObjectPlan> plans, IEnumerable<ObjectUpdate> updates ) {
