@@ -142,7 +142,7 @@ namespace Ixbedor.Insight.Node
                 {
                     IEnumerable<ResultSeriesMapping> mappings = ResultSeriesMapping.Create(parameters.Serieses.Count);
 
-                    return new NodeMultiMetricTask(calculation, parameters, null, new[] { transposedRequest }, mappings, translations, false);
+                    return new NodeMultiMetricTask(calculation, parameters, null, new[] { transposedRequest }, mappings, translations, skipPostProcessing);
                 }
 
                 Tuple<IReadOnlyList<INodeTask>, IReadOnlyList<ResultSeriesMapping>> children = GetChildren(calculation, parameters);
