@@ -120,10 +120,11 @@ namespace Ixbedor.Insight.Node
                            let metric = GetMetric(series)
                            let weightKey = NodeOnDemandRowExtractor.ColumnKey.WeightFrom(metric.WeightDimensionId)
                            where metric.IsWeighted() && accessor.WeightsIndexes.ContainsKey(weightKey)
-                           let weightIdx = accessor.WeightsIndexes[weightKey]
-                           let weight = DbMapping.Metadata.Fields[metric.WeightDimensionId]
+                           group metric by weightKey into sameWeight
+                           let weightIdx = accessor.WeightsIndexes[sameWeight.Key]
+                           let weight = DbMapping.Metadata.Fields[sameWeight.First().WeightDimensionId]
                            let description = new NodeOnDemandSource.ValueDescription(AggregationKind.Min, weight, null, null, false)
-                           select Pair.Create(weightKey, description))
+                           select Pair.Create(sameWeight.Key, description))
                 .ToDictionary();
 
             return NodeOnDemandSource.RowAggregator.Create(accessor, sourceFields, weights, null);
