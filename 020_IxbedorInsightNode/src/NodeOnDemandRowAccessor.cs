@@ -62,8 +62,9 @@ namespace Ixbedor.Insight.Node
             else
                 WeightsIndexes = ReadOnlyOrderedDictionary<ColumnKey, int>.Empty;
 
-            // All three conversion lists share this set, so each column index gets only one target
-            // type. The drill-down list is built at once with ToList, so drill-down types win. The
+            // The drill-down list shares this set with each of the other two lists, so each column
+            // index gets only one target type per map. The drill-down list is built at once with
+            // ToList, so drill-down types win. The
             // series and dimension lists are lazy and only run when the two maps below are built,
             // in that order.
             var added = new HashSet<int>();
@@ -73,6 +74,7 @@ namespace Ixbedor.Insight.Node
                 .Select(a => new { pc = a, fieldType = dbMapping.SourceFieldType(a.item.Key.DimensionId) })
                 .Where(a => added.Add(a.pc.item.Value) && a.fieldType != null && a.fieldType != a.pc.dimension.Type)
                 .Select(a => Pair.Create(a.pc.item.Value, a.pc.dimension.Type)).ToList();
+            var addedDimensions = new HashSet<int>(added);
 
             // Series columns are converted to the type the series has after aggregation. Series
             // with no dimension id are skipped.
@@ -96,7 +98,7 @@ namespace Ixbedor.Insight.Node
                 .Select(a => new { qa = a, fieldType = dbMapping.SourceFieldType(a.px.dimensionKey.DimensionId) })
                 .Where(a => a.fieldType != null && a.fieldType != a.qa.dimension.Type)
                 .Select(a => new { qd = a, index = indexes[a.qa.px.dimensionKey] })
-                .Where(a => added.Add(a.index))
+                .Where(a => addedDimensions.Add(a.index))
                 .Select(a => Pair.Create(a.index, a.qd.qa.dimension.Type));
 
             // Aggregated data. Mapping of column indexes to the type of data in the result.
