@@ -66,7 +66,7 @@ namespace Ixbedor.Insight.Node
             // Each output position takes the extracted index of its dimension by name, followed by
             // the appended raw-field getters. indexByName throws if a dimension column key was not
             // requested.
-            ColumnRemapping = availableColumns.Select(item => indexByName[item.DimensionId]).Concat(Enumerable.Range(availableColumns.Count, FieldGetters.Count - requestedDimensions.Count)).ToReadOnlyList();
+            ColumnRemapping = availableColumns.Select(item => indexByName[item.DimensionId]).Concat(Enumerable.Range(requestedDimensions.Count, FieldGetters.Count - requestedDimensions.Count)).ToReadOnlyList();
             ColumnIndexes = ProcessKeys.Concat(availableColumns).Indexed().ToDictionary().AsReadOnly();
             // This needs DerivedFieldsMapping already assigned, since ExtractedGetter builds
             // aggregate calculators from it. The getters here read rows after remapping, not raw
