@@ -96,9 +96,9 @@ namespace Ixbedor.Insight.Node
 					if (Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals) && parameter.DrillDowns.Count == 1 && !Parameters.DrillDowns.Contains(parameter.DrillDowns.First())) {
 						continue;
 					}
-					// This mutates the shared request parameters, so running the task again adds
-					// the filter again.
-					parameter.Serieses[0].Filters.Add(filterKey, filterValue);
+					// This mutates the shared request parameters, so running the task again replaces
+					// the filter.
+					parameter.Serieses[0].Filters[filterKey] = new ItemCollection<FilterValue> { filterValue };
 				}
 			}
 			var results = await CalculateChildren(Children, cancellationToken).ConfigureAwait(false);
