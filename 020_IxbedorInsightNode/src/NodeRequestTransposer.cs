@@ -109,8 +109,8 @@ namespace Ixbedor.Insight.Node
             if (parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals))
             {
                 // The totals query keeps none of the request's own drill-downs, only the
-                // transposed fields of the first level. Join later finds it by its single
-                // drill-down, the key stored in totalDrillDown.
+                // transposed fields of the first level. Join later finds it by those drill-downs,
+                // the first of which is the key stored in totalDrillDown.
                 var totalParameter = TransposedParameters(metricPoolId, parameters, new QueryDrillDown[] { }, levels[0]);
                 transporedParameters.Add(totalParameter);
 
@@ -166,6 +166,8 @@ namespace Ixbedor.Insight.Node
             };
 
             FillParameter(parameters, transposedParameters, mapping, transposedLevel);
+            // FillParameter clears paging, so this query gets it back here.
+            transposedParameters.Paging = parameters.Paging;
 
             return transposedParameters;
         }
@@ -633,9 +635,9 @@ namespace Ixbedor.Insight.Node
                 if (Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals))
                 {
                     var key = TotalDrillDown.Value;
-                    // First throws if no sub-result has exactly the total drill-down, so the
+                    // First throws if no sub-result has exactly the transposed drill-downs, so the
                     // totals query must have been run whenever Base totals are requested.
-                    var rows = subResults.Where(item => item.Key.DrillDowns.Count == 1 && item.Key.DrillDowns.First().Key == key)
+                    var rows = subResults.Where(item => item.Key.DrillDowns.Keys().SequenceEqual(AdditionalDrillDowns) && item.Key.DrillDowns.First().Key == key)
                         .Select(item => item.Value.GetRows().ToList())
                         .First();
 
@@ -1027,7 +1029,7 @@ namespace Ixbedor.Insight.Node
                 if (condition == null)
                     throw new ArgumentNullException(nameof(condition));
 
-                log.Print("Can't make optimize transpose request. Cause: {0}", condition);
+                log?.Print("Can't make optimize transpose request. Cause: {0}", condition);
             }
             #endregion
 
