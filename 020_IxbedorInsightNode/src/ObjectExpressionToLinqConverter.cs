@@ -461,9 +461,10 @@ namespace Ixbedor.Insight.Node
 
         /// <summary>
         /// This picks the single type both operands of a binary operation are converted to.
-        /// Identical types are returned as they are. If exactly one side is Nullable&lt;T&gt;, that
-        /// side's full type wins, and its underlying type is not compared; for example, int? with
-        /// double gives int?. A literal null takes the nullable form of the other side's type.
+        /// Identical types are returned as they are. If exactly one side is Nullable&lt;T&gt;, two different
+        /// numeric underlying types (bool, int, double) are ranked as below and the nullable form of
+        /// the winner is returned, for example int? with double gives double?; otherwise that side's
+        /// full type wins. A literal null takes the nullable form of the other side's type.
         /// Otherwise the higher PriorityOfType entry wins; for example, int with double gives
         /// double. If either type is missing from that table, it throws.
         /// </summary>
@@ -485,7 +486,16 @@ namespace Ixbedor.Insight.Node
             // This is an exclusive-or: it holds only when exactly one of the two types is
             // Nullable<T>.
             if (nullableFirstType == null ^ nullableSecondType == null)
+            {
+                int firstRank, secondRank;
+                if (!IsNull(first) && !IsNull(second)
+                    && PriorityOfType.TryGetValue(firstType, out firstRank)
+                    && PriorityOfType.TryGetValue(secondType, out secondRank)
+                    && firstRank != secondRank
+                    && Math.Max(firstRank, secondRank) <= PriorityOfType[typeof(double)])
+                    return GetNullableType(firstRank > secondRank ? firstType : secondType);
                 return nullableFirstType == null ? second.Type : first.Type;
+            }
             if (IsNull(first) || IsNull(second))
                 return IsNull(first) ? GetNullableType(secondType) : GetNullableType(firstType);
 
@@ -514,9 +524,11 @@ namespace Ixbedor.Insight.Node
             switch (kind)
             {
                 case ObjectExpressionKind.IsNotNull:
-                    return Expression.NotEqual(value, NullExpression);
+                    value = AsNullableOperand(value);
+                    return Expression.NotEqual(value, Expression.Constant(null, value.Type));
                 case ObjectExpressionKind.IsNull:
-                    return Expression.Equal(value, NullExpression);
+                    value = AsNullableOperand(value);
+                    return Expression.Equal(value, Expression.Constant(null, value.Type));
                 // Expression.Not is logical on bool and a bitwise complement on int, so both kinds
                 // share one node.
                 case ObjectExpressionKind.Not:
@@ -530,6 +542,13 @@ namespace Ixbedor.Insight.Node
                 default:
                     throw ObjectExpression.UnexpectedKind(kind);
             }
+        }
+
+        private static Expression AsNullableOperand(Expression value)
+        {
+            return value.Type.IsValueType && Nullable.GetUnderlyingType(value.Type) == null
+                       ? Expression.Convert(value, typeof (Nullable<>).MakeGenericType(value.Type))
+                       : value;
         }
 
         protected static Expression Binary(ObjectExpressionKind kind, Expression left, Expression right, bool? isIgnoreCase = null)
