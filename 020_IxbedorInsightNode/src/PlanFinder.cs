@@ -219,9 +219,9 @@ namespace Ixbedor.Insight.Node {
                 throw new ArgumentNullException("plans");
 
             // Empty means no plan exists or every plan failed; Details holds the reason. The log
-            // is dereferenced with no null check even though it defaults to null.
+            // is written only when one is given.
             if (!plans.Any()) {
-                log.Print(plans.Details);
+                log?.Print(plans.Details);
                 return null;
             }
 
