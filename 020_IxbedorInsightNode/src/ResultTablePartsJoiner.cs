@@ -304,7 +304,7 @@ namespace Ixbedor.Insight.Node
                     // Show-all drilldowns take every key of their translation table, so members
                     // missing from the data are still crossed in. Other drilldowns take only the
                     // distinct values already present in these rows.
-                    ICollection<object> translationIds = ShowAllValues(drillDown, project) ?
+                    ICollection<object> translationIds = ShowAllValues(drillDown, project) && translations.ContainsKey(drillDown.Translation.Value.ObjectId) ?
                             translations[drillDown.Translation.Value.ObjectId].Keys :
                             partialRows.Select(row => row.DrillDowns[idx].Value).Distinct(comparer).ToList();
 
@@ -412,7 +412,7 @@ namespace Ixbedor.Insight.Node
                 throw new ArgumentException("rows count isn't equal for all parts");
             }
 
-            var len = parts.Sum(item => item.Indexes.Count);
+            var len = parts.Max(item => item.Indexes.Any() ? item.Indexes.Max() + 1 : 0);
             var rowsCount = parts[0].ResultTable.Rows.Count;
             var result = new ResultTable();
             var zero = Enumerable.Repeat<ResultCell>(ResultCell.Empty, len).ToList();
@@ -585,9 +585,9 @@ namespace Ixbedor.Insight.Node
                     // last table have total
                     var previousTable = new ResultTable(part, totalCells, intervals: columnIntervals);
                     part = new ItemCollection<ResultRow>();
-                    // create interval [0,curr)
+                    // create interval [0,lastCount)
 
-                    var previousDrillDowns = drillDowns.Take(curr);
+                    var previousDrillDowns = drillDowns.Take(lastCount.Value);
 
                     yield return new ResultPart(previousDrillDowns, indexes, previousTable);
                 }
@@ -745,7 +745,11 @@ namespace Ixbedor.Insight.Node
                 // This matches the drilldown whose translation table is the one that produced this
                 // result.
                 var drillDownIndex = Parameters.DrillDowns.IndexOf(item => item.Translation.ObjectIdOrDefault() == translation.Item1.ObjectId.Value);
-                var mapTranslation = translationsByTable[translation.Item1.ObjectId.Value];
+                IDictionary<object, ItemCollection<TranslationCell>> mapTranslation;
+                if (!translationsByTable.TryGetValue(translation.Item1.ObjectId.Value, out mapTranslation))
+                {
+                    continue;
+                }
 
                 var rows = result.GetRows();
                 foreach (var row in rows)
