@@ -405,9 +405,11 @@ namespace Ixbedor.Insight.Node
                     return coalesce.Any(idx => dimensionComparer.Equals(leftRow.GetField(idx), rightValue));
                 }, row =>
                 {
-                    // Hashes the first non-null left value, which is the same value Coalesce would
-                    // read for this dimension.
-                    object value = coalesce.Select(row.GetField).FirstOrDefault(item => !dimensionComparer.Equals(item, null));
+                    // Right rows hash their own column. Left rows hash the first non-null left
+                    // value, which is the same value Coalesce would read for this dimension.
+                    object value = row.HasSource(pair.Key)
+                        ? row.GetField(rightIdx)
+                        : coalesce.Select(row.GetField).FirstOrDefault(item => !dimensionComparer.Equals(item, null));
                     return dimensionComparer.GetHashCode(value);
                 });
 
