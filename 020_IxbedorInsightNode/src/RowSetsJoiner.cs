@@ -87,6 +87,8 @@ namespace Ixbedor.Insight.Node
             else
             {
                 var temp = new List<ItemCollection<object>>();
+                if (!reverseJoin)
+                    conditionPlan = conditionPlan.GetReversed();
                 foreach (var leftItem in left)
                 {
                     var rowsForThisLeft = right.Where(rightItem => conditionPlan.LeftFitsRight(leftItem, rightItem))
