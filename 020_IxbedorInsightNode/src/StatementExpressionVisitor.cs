@@ -659,8 +659,11 @@ namespace Ixbedor.Insight.Node
             string value = this.State.Localize(constantDocument);
             var type = constantDocument.Type.GetRuntimeType(false);
             // Stored constants are kept as localized strings, and the target type comes from the
-            // constant document. A non-string target goes through Expression.Convert from string.
-            var expression = Convert(Expression.Constant(value), type);
+            // constant document. A non-string target is parsed from the string with the invariant culture,
+            // as the in-memory object expressions parse stored constants.
+            var expression = type == typeof(string)
+                ? Convert(Expression.Constant(value), type)
+                : Convert(Expression.Constant(ValueConverter.ConvertValue(value, constantDocument.Type)), type);
             this.Stack.Add(expression);
         }
 
@@ -1271,7 +1274,7 @@ namespace Ixbedor.Insight.Node
                 case TypeCode.Object:
                     // Guid and byte[] have TypeCode.Object and are told apart here by exact type.
                     // Any other object type falls through to the exception.
-                    if (typeof(Guid) == type)
+                    if (typeof(Guid) == (Nullable.GetUnderlyingType(type) ?? type))
                     {
                         return MetadataType.NullableGuid;
                     }
@@ -1470,9 +1473,22 @@ namespace Ixbedor.Insight.Node
                     Expression right;
                     this.Relational(out right);
 
-                    // Equality does not unify operand types, unlike the relational and arithmetic
-                    // levels. Mismatched sides, such as int and double, make Expression.Equal
-                    // throw.
+                    // When either side is a value type, both sides are converted to the
+                    // higher-priority type, as at the relational and arithmetic levels.
+                    if (left.Type.IsValueType || right.Type.IsValueType)
+                    {
+                        Type type = StatementExpressionVisitor.GetPriorityType(left, right);
+                        // A nullable side keeps the common type nullable, so an empty value compares unequal
+                        // instead of throwing.
+                        if (Nullable.GetUnderlyingType(left.Type) != null || Nullable.GetUnderlyingType(right.Type) != null)
+                        {
+                            type = StatementExpressionVisitor.GetNullableType(type);
+                        }
+
+                        left = StatementExpressionVisitor.Convert(left, type);
+                        right = StatementExpressionVisitor.Convert(right, type);
+                    }
+
                     switch (oper)
                     {
                         case EOperatorType.Equal:
