@@ -122,7 +122,7 @@ namespace Ixbedor.Insight.Node
          int i = 0;
          ResultRow templateRow = rows[0];
 
-         while (currentTime <= lastTime)
+         while (currentTime <= lastTime && i < rows.Length)
          {
             ResultRow row = rows[i];
             DateTime rowTime = GetRowTime(row);
@@ -230,6 +230,15 @@ namespace Ixbedor.Insight.Node
 
             // Moves to the next result bucket, which the next row is compared against.
             currentTime = currentTime.IntervalEnd(ResultInterval, Parameters.Calendar);
+         }
+
+         // When every row lies before the interval start, their carried total fills the interval
+         // up to lastTime as after a last row, until the current summary period ends.
+         for (; i == rows.Length && summaryTypeCounters.Any(item => item != 0) && currentTime <= lastTime
+                && currentTime.IntervalStart(StInterval, Parameters.Calendar) == startIntervalForSummaryType;
+              currentTime = currentTime.IntervalEnd(ResultInterval, Parameters.Calendar))
+         {
+            AddRow(result, templateRow, currentTime, summaryTypeCounters);
          }
 
          return result;
