@@ -37,6 +37,7 @@ namespace Ixbedor.Insight.Node.Analyzer
         public static long GetCount(List<IQueryParameters> queries, ObjectType objectType,
             IRepositoryEntryPoint repositoryEntryPoint, DimensionMetadataCollection dimensions)
         {
+            long totalCount = 0;
             // The anonymous-type key compares by value, so queries with the same source id and
             // document type fall into one group.
             var groupedByDocumentType = queries.GroupBy(query => new
@@ -52,7 +53,7 @@ namespace Ixbedor.Insight.Node.Analyzer
                 var dimensionsLinkedToProcesses = documentTypeQueryGroup.SelectMany(query => GetDimensionsLinkedToProcesses(query, dimensions));
                 // Every dimension value here is replaced by 0, so only the dimension ids reach the
                 // server request.
-                var enhancedQueries = from query in queries
+                var enhancedQueries = from query in documentTypeQueryGroup
                     let queryDimensionValues = GetDimensionValueFilters(query, dimensions).Select(item => new {item.Key, Value = 0})
                     select new
                     {
@@ -63,11 +64,11 @@ namespace Ixbedor.Insight.Node.Analyzer
                     DbmReadHelper.RequestCountWithMultipleDimensionFiltersEstimationFromServer(objectStoreInfo,
                         dimensionsLinkedToProcesses, enhancedQueries.Select(item => item.queryDimensionValues),
                         objectAccessor.separateCountFilter);
-                return count.Sum();
+                totalCount += count.Sum();
             }
 
-            // Reached only when there are no queries, so there are no groups to count.
-            return 0;
+            // Sum over all groups; 0 when there are no queries.
+            return totalCount;
         }
 
         /// <summary>
@@ -81,6 +82,7 @@ namespace Ixbedor.Insight.Node.Analyzer
         public static long GetCountOptimized(List<IQueryParameters> queries, ObjectType objectType,
             IRepositoryEntryPoint repositoryEntryPoint, DimensionMetadataCollection dimensions)
         {
+            long totalCount = 0;
             // The anonymous-type key compares by value, so queries with the same source id and
             // document type fall into one group.
             var groupedByDocumentType = queries.GroupBy(query => new
@@ -118,11 +120,11 @@ namespace Ixbedor.Insight.Node.Analyzer
                 var count =
                     DbmReadHelper.RequestCountWithMultipleDimensionFiltersEstimationFromServer(objectStoreInfo,
                         dimensionsLinkedToProcesses, enhancedQueries, objectAccessor.separateCountFilter);
-                return count.Sum();
+                totalCount += count.Sum();
             }
 
-            // Reached only when there are no queries, so there are no groups to count.
-            return 0;
+            // Sum over all groups; 0 when there are no queries.
+            return totalCount;
         }
 
         #endregion
