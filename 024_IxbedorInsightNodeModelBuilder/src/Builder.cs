@@ -340,7 +340,7 @@ namespace Ixbedor.Insight.Node.ModelBuilder
                         { context.DataDefsDimensionPurposeType, dimension.Kind },
                         { context.CommonTypeKindType, dimension.Type.Kind },
                         { context.Host.PlatformType.SystemBoolean, isNullable },
-                        { context.Host.PlatformType.SystemBoolean, dimension.Type.Length.Value },
+                        { context.Host.PlatformType.SystemInt32, dimension.Type.Length.Value },
 
                         { context.Host.PlatformType.SystemString, translationId },
                         { context.Host.PlatformType.SystemString, translationName },
