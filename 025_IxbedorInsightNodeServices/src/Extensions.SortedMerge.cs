@@ -22,33 +22,47 @@ namespace Ixbedor.Insight.Node.Services
         static IEnumerable<T> MergeSortedIterator<T>
             (IEnumerable<IEnumerable<T>> source) where T : IComparable<T>
         {
-            // Empty sequences drop out here. Each current head becomes a dictionary key, so two
-            // heads that are equal at the same time throw ArgumentException, here or when re-added
-            // below.
+            // Empty sequences drop out here. Each current head becomes a dictionary key, and heads
+            // that are equal at the same time share one key, queued in arrival order.
             var enumerators = source.Select(x => x.GetEnumerator())
-                .Where(e => e.MoveNext())
-                .ToDictionary(e => e.Current);
+                .Where(e => e.MoveNext());
            
-            var sorted = new SortedDictionary<T, IEnumerator<T>>(enumerators);
+            var sorted = new SortedDictionary<T, Queue<IEnumerator<T>>>();
+            foreach (var e in enumerators)
+                AddHead(sorted, e);
 
             while (sorted.Count > 0)
             {
                 var firstKey = sorted.Keys.First();
-                var enumerator = sorted[firstKey];
+                var queue = sorted[firstKey];
+                var enumerator = queue.Dequeue();
                 // The minimum head is removed before its enumerator advances. Its next item is
                 // re-added under the new key.
-                sorted.Remove(firstKey);
+                if (queue.Count == 0)
+                    sorted.Remove(firstKey);
 
                 yield return enumerator.Current;
                 if (enumerator.MoveNext())
                 {
-                    sorted.Add(enumerator.Current, enumerator);
+                    AddHead(sorted, enumerator);
                 }
                 else
                 {
                     enumerator.Dispose();
                 }
             }
+        }
+
+        private static void AddHead<T>
+            (SortedDictionary<T, Queue<IEnumerator<T>>> sorted, IEnumerator<T> e) where T : IComparable<T>
+        {
+            Queue<IEnumerator<T>> queue;
+            if (!sorted.TryGetValue(e.Current, out queue))
+            {
+                queue = new Queue<IEnumerator<T>>();
+                sorted.Add(e.Current, queue);
+            }
+            queue.Enqueue(e);
         }
     }
 }
