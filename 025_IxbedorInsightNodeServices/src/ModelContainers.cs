@@ -384,7 +384,7 @@ namespace Ixbedor.Insight.Node.Services
 
 		/// <summary>
 		/// Updates are fanned out to every dependent plan, filtered, then merged per container.
-		/// Each container gets one combined update, and the containers are updated in parallel.
+		/// Each container gets one combined update per object, and the containers are updated in parallel.
 		/// </summary>
 		public void Update(ObjectUpdate[] updates, CancellationToken cancellationToken = default(CancellationToken))
 		{
@@ -392,7 +392,14 @@ namespace Ixbedor.Insight.Node.Services
 				.SelectMany(update => GetPlans(update.SourceId, update.ObjectId), (update, plan) => new { update, plan })
 				.Where(b => NodeExtensions.ShouldUpdate(b.plan, b.update))
 				.GroupBy(b => Containers[b.plan.Key], b => b.update)
-				.Select(group => new { Container = group.Key, Update = group.Aggregate(Merge) });
+				.Select(group => new
+				{
+					Container = group.Key,
+					Updates = group
+						.GroupBy(update => Tuple.Create(update.SourceId, update.ObjectId))
+						.Select(same => same.Aggregate(Merge))
+						.ToList()
+				});
 
 			var parallelOptions = new ParallelOptions { CancellationToken = cancellationToken };
 			try
@@ -402,7 +409,10 @@ namespace Ixbedor.Insight.Node.Services
 					using (Locks[item.Container].LockWrite(Log, "Update container \"{0}\"", (object)item.Container.Plan.Key))
 					using (Log.StartStopwatch("Update container \"{0}\"", (object)item.Container.Plan.Key))
 					{
-						item.Container.Update(item.Update, cancellationToken);
+						foreach (var update in item.Updates)
+						{
+							item.Container.Update(update, cancellationToken);
+						}
 					}
 				});
 
