@@ -131,6 +131,7 @@ namespace Ixbedor.Insight.Node.Services
                 using (ContainersLock.LockWrite(Log, "SetServerPlan/ContainersLock"))
                 {
                     Containers?.Dispose();
+                    Containers = null;
                     // Create may replace assemblyBytes through the ref parameter, and the bytes it
                     // leaves there are the ones persisted below.
                     Containers = ModelContainers.Create(serverPlan, ref assemblyBytes, Log);
