@@ -46,8 +46,8 @@ namespace Ixbedor.Insight.Node.Services.Processes
 
 			if (ByTranslation)
 			{
-				object xTranslation = Translations.GetValueOrDefault(xValue); // may be null if Optimization does not have translation
-				object yTranslation = Translations.GetValueOrDefault(yValue); // may be null if Optimization does not have translation
+				object xTranslation = xValue == null ? null : Translations.GetValueOrDefault(xValue); // may be null if Optimization does not have translation
+				object yTranslation = yValue == null ? null : Translations.GetValueOrDefault(yValue); // may be null if Optimization does not have translation
 				result = TranslationComparer.Compare(xTranslation, yTranslation);
 			}
 
