@@ -304,7 +304,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
                 // A filter defined on another process cannot be inlined against this accessor. It
                 // is evaluated through that process's precomputed filter values, which must
                 // already be in the reader parameters under the process and filter key.
-                if (definition.ProcessId != State.ReaderParameters.ObjectId)
+                if (State.ReaderParameters != null && definition.ProcessId != State.ReaderParameters.ObjectId)
                 {
                     var key = ProcessFilterKey.Create(definition.ProcessId, definition.ObjectId);
 
