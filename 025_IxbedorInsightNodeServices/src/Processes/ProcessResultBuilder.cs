@@ -321,7 +321,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
 					   let steps = DataAccessor.GetInstanceSteps(instance)
 					   let filteredSteps = steps.WithStepsFilters(Context).ToList()
 					   where filteredSteps.Any()
-					   from step in steps.Distinct(transitionComparer)
+					   from step in filteredSteps.Distinct(transitionComparer)
 					   let drillDowns = DrillDownManager.GetDrillDowns(key => key.Kind == DrillDownKind.ProcessTransition ? GetProcessProcessTransition(step) : DrillDownManager.GetValueOrDefault(instanceDrillDowns, key))
 					   select new InstanceWithSteps<TInstanceModel, TStepModel>(instance, filteredSteps, drillDowns);
 			}
