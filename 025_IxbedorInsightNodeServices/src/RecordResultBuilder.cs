@@ -367,7 +367,7 @@ namespace Ixbedor.Insight.Node.Services
 			{
 				var seriesFilters = parameters.Serieses
 					.Where(series => series.Translation is not null && series.ResultFilter is not null && dimensions.Contains(series.Source.Name))
-					.Select(series => Pair.Create(series.Name, series.ResultFilter));
+					.Select(series => Pair.Create(series.Source.Name, series.ResultFilter));
 				filters = filters.Concat(seriesFilters);
 			}
 
@@ -800,13 +800,13 @@ namespace Ixbedor.Insight.Node.Services
 					.Select(b => new { b, dimension = metadata.Dimensions[b.item.Key.DimensionId] })
 					.Select(b => new { b, newFilter = buildFilter(b.b.itemFilters) })
 					.Select(b => Tuple.Create(b.b.dimension, b.b.b.item.Translation.Value, b.newFilter)).ToList();
-			// Series are keyed by source name in the filters but the dimension is looked up by
-			// series name, so the two must match an existing dimension.
+			// Series filters are keyed by the series' source dimension name, the dimension they
+			// filter.
 			var dimensionsInSeries = parameters.Serieses
 					.Where(item => item.Translation is not null && filters.ContainsKey(item.Source.Name))
 					.Select(item => new { item, itemFilters = filters[item.Source.Name] })
 					.Where(b => b.itemFilters != null)
-					.Select(b => new { b, dimension = metadata.Dimensions[b.item.Name] })
+					.Select(b => new { b, dimension = metadata.Dimensions[b.item.Source.Name] })
 					.Select(b => new { b, newFilter = buildFilter(b.b.itemFilters) })
 					.Select(b => Tuple.Create(b.b.dimension, b.b.b.item.Translation.Value, b.newFilter)).ToList();
 			if (dimensionsInDrillDowns.Count == 0 && dimensionsInSeries.Count == 0)
