@@ -373,9 +373,23 @@ namespace Ixbedor.Insight.Node.Services
                     EFilterType.LessOrEqual
                 };
 
-                var satisfyRule = AdjustFiltersSatisfy(fastFilters.Where(i => compareFilterTypes.Contains(i.FilterType)).ToList(),
+                var compareFilters = fastFilters.Where(i => compareFilterTypes.Contains(i.FilterType)).ToList();
+                var satisfyRule = !compareFilters.Any() ? null : AdjustFiltersSatisfy(compareFilters,
                     (filter, value) => filter.IsSatisfy(value), mappings, 
                     transformation);             
+
+                // The rules above test the stored keys as they are, so only untransformed keys (not
+                // ASCII- or dictionary-encoded) show that a filter matching none of them matches no
+                // row.
+                bool isPlainKey = transformation == null;
+                bool isStringDimension = isPlainKey && typeof(TValue) == typeof(string);
+                if ((isStringDimension && containsRule == null && fastFilters.Any(i => i.FilterType == EFilterType.Includes)) ||
+                    (isStringDimension && startsWithRule == null && fastFilters.Any(i => i.FilterType == EFilterType.Starts)) ||
+                    (isStringDimension && endsWithRule == null && fastFilters.Any(i => i.FilterType == EFilterType.Ends)) ||
+                    (isPlainKey && satisfyRule == null && compareFilters.Any()))
+                {
+                    return new List<IndexInfo<int>>(); // nothing found
+                }
 
                 if (containsRule != null)
                 {
