@@ -24,8 +24,22 @@ namespace Ixbedor.Insight.Node.Services
             { typeof(bool?), Comparer<bool?>.Default},
             {typeof(Guid), Comparer<Guid>.Default},
             {typeof(Guid?), Comparer<Guid?>.Default },
-            {typeof(byte[]), Comparer<byte[]>.Default}
+            {typeof(byte[]), Comparer<byte[]>.Create(CompareByteArrays)}
         }.AsReadOnly();
+
+        private static int CompareByteArrays(byte[] x, byte[] y)
+        {
+            if (ReferenceEquals(x, y)) return 0;
+            if (x == null) return -1;
+            if (y == null) return 1;
+            int length = Math.Min(x.Length, y.Length);
+            for (int i = 0; i < length; i++)
+            {
+                int result = x[i].CompareTo(y[i]);
+                if (result != 0) return result;
+            }
+            return x.Length.CompareTo(y.Length);
+        }
         #endregion
 
         #region Constants
