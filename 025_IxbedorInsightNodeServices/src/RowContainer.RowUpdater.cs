@@ -72,10 +72,21 @@ namespace Ixbedor.Insight.Node.Services
 
                 public long GetBytes(int i, long fieldOffset, byte[] buffer, int bufferoffset, int length)
                 {
-                    // Returns the requested length without clamping; Array.Copy throws if the
-                    // value is shorter than the offset plus the length.
-                    Array.Copy((byte[])this.GetValue(i), fieldOffset, buffer, bufferoffset, length);
-                    return length;
+                    // Returns the field length for a null buffer, otherwise the number of bytes
+                    // copied, clamped to what remains after the offset.
+                    var data = (byte[])this.GetValue(i);
+                    if (buffer == null)
+                    {
+                        return data.Length;
+                    }
+
+                    var count = (int)Math.Max(0L, Math.Min((long)length, data.Length - fieldOffset));
+                    if (count > 0)
+                    {
+                        Array.Copy(data, fieldOffset, buffer, bufferoffset, count);
+                    }
+
+                    return count;
                 }
 
                 public char GetChar(int i)
@@ -85,8 +96,19 @@ namespace Ixbedor.Insight.Node.Services
 
                 public long GetChars(int i, long fieldoffset, char[] buffer, int bufferoffset, int length)
                 {
-                    Array.Copy((char[])this.GetValue(i), fieldoffset, buffer, bufferoffset, length);
-                    return length;
+                    var data = (char[])this.GetValue(i);
+                    if (buffer == null)
+                    {
+                        return data.Length;
+                    }
+
+                    var count = (int)Math.Max(0L, Math.Min((long)length, data.Length - fieldoffset));
+                    if (count > 0)
+                    {
+                        Array.Copy(data, fieldoffset, buffer, bufferoffset, count);
+                    }
+
+                    return count;
                 }
 
                 public Guid GetGuid(int i)
