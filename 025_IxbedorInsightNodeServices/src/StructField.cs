@@ -89,8 +89,8 @@ namespace Ixbedor.Insight.Node.Services
         /// <returns>True, if both value and range are equal.</returns>
         public static bool operator ==(IndexInfo<T> left, IndexInfo<T> right)
         {
-            // Compares values with EqualityComparer<T>.Default rather than ValueComparer.
-            if(!EqualityComparer<T>.Default.Equals(left.Value, right.Value))
+            // Compares values with ValueComparer, as Equals does.
+            if(!ValueComparer.Equals(left.Value, right.Value))
             {
                 return false;
             }
