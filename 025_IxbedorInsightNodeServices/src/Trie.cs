@@ -152,9 +152,9 @@ namespace Ixbedor.Insight.Node.Services {
 		}
 		public Boolean Contains(KeyValuePair<String, T> item) {
 			var node = this.GetNode(item.Key);
-			// Needs T to be comparable through Comparer<T>.Default, while Remove(pair) uses
-			// Object.Equals, so the two can disagree.
-			return node != null && node.HasValue && Comparer<T>.Default.Compare(node.Value, item.Value) == 0;
+			// Compares values with Object.Equals, the same equality that Remove(pair) uses, so the
+			// two agree.
+			return node != null && node.HasValue && Object.Equals(node.Value, item.Value);
 		}
 		/// <summary>
 		/// No bounds check is made; a short array throws IndexOutOfRangeException partway through
