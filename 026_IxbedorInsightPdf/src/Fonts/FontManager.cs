@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Text;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using IxbeDor.Insight.Common;
@@ -211,7 +212,7 @@ namespace Ixbedor.Insight.Pdf.Fonts
 
             var options = new StringBuilder();
             options.Append(" font=").Append(fontId);
-            options.Append(" fontsize ={").Append(fontSize).Append("} ");
+            options.Append(" fontsize ={").Append(fontSize.ToString(CultureInfo.InvariantCulture)).Append("} ");
 
             if (isFakeStyle)
             {
