@@ -123,9 +123,13 @@ namespace Ixbedor.Insight.Pdf
             PdfLib.create_pvf("/pvf/image", image, "");
 
             var imageHandler = PdfLib.load_image("auto", "/pvf/image", "");
-            // load_image returns -1 on failure; the virtual file is not deleted on this path.
+            // load_image returns -1 on failure; the virtual file is deleted before throwing.
             if (imageHandler == -1)
-                throw new Exception("Error: " + PdfLib.errmsg);
+            {
+                var error = PdfLib.errmsg;
+                PdfLib.delete_pvf("/pvf/image");
+                throw new Exception("Error: " + error);
+            }
 
             var options = $"boxsize={{{width} {height}}} position={{{PositionOtp(pictureAlignment)}}} " +
                           $"fitmethod={{{SizeModeOpr(sizeMode)}}}";
