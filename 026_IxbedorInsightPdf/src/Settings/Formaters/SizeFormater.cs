@@ -17,7 +17,7 @@ namespace Ixbedor.Insight.Pdf.Settings.Formaters
 
         private static string Format(Size size)
         {
-            return $"{size.Width} {size.Height}";
+            return System.FormattableString.Invariant($"{size.Width} {size.Height}");
         }
     }
 }
