@@ -5,6 +5,7 @@ using System.Windows;
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics.Contracts;
+using System.Globalization;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.Drawing;
@@ -30,7 +31,7 @@ namespace Ixbedor.Insight.Pdf.Settings
         {
             if (this.Value != null)
             {
-                return this.Value.ToString();
+                return this.Value.Value.ToString(CultureInfo.InvariantCulture);
             }
 
             if (this.Percent != null)
@@ -113,7 +114,7 @@ namespace Ixbedor.Insight.Pdf.Settings
             public string Format(System.Windows.Size size)
             {
                 // A size of 595 by 842 gives the text "595 842".
-                return string.Format("{0} {1}", size.Width, size.Height);
+                return string.Format(CultureInfo.InvariantCulture, "{0} {1}", size.Width, size.Height);
             }
         }
     }
