@@ -49,16 +49,22 @@ namespace Ixbedor.Insight.Pdf.Settings
 
         public static int LoadImage(this PDFlib pdf, byte[] image, string imageType = "auto", string opt = "")
         {
-            // Every load reuses the single virtual name /pvf/image. It is deleted only after a
-            // successful load, so a failure leaves the name in place.
+            // Every load reuses the single virtual name /pvf/image. It is deleted once the load
+            // has finished, whether or not it succeeded.
             pdf.create_pvf("/pvf/image", image, "");
-            int imageId = pdf.load_image(imageType, "/pvf/image", opt);
+            try
+            {
+                int imageId = pdf.load_image(imageType, "/pvf/image", opt);
 
-            if (imageId == -1)
-                throw new PDFlibException("Error: " + pdf.errmsg);
+                if (imageId == -1)
+                    throw new PDFlibException("Error: " + pdf.errmsg);
 
-            pdf.delete_pvf("/pvf/image");
-            return imageId;
+                return imageId;
+            }
+            finally
+            {
+                pdf.delete_pvf("/pvf/image");
+            }
         }
 
         public static IEnumerable<MatchBox> GetMatchBoxes(this PDFlib pdf, string name)
