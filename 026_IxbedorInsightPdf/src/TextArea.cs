@@ -209,7 +209,7 @@ namespace Ixbedor.Insight.Pdf
             };
 
             uint onepage = 1000;
-            var fitRect = new Rect() {Width = Width, Height = onepage};
+            var fitRect = new Rect() {Width = (OneLine ? int.MaxValue : Width) - Padding.Widht, Height = onepage};
 
             string result;
 
@@ -440,6 +440,7 @@ namespace Ixbedor.Insight.Pdf
         public void AddImage(Image image, TextAlignment alignment, Size size)
         {
             var imgHnd = _graphics.PdfLib.LoadImage(image);
+            if (imgHnd < 0) return;
             var fakeImgName = $"{ImagePrefix}{imgHnd}";
 
             var font = new PdfFont("Arial");
