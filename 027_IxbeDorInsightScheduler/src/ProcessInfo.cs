@@ -18,13 +18,17 @@ namespace IxbeDor.Insight.Scheduler
         public string TenantId { get; set; }
         public TaskItem TaskItem { get; set; }
 
-        public Guid TaskId { get; }
+        public Guid TaskId { get; set; }
 
-        public int ExitCode { get; }
+        public int ExitCode { get; set; }
 
-        public DateTime StartTime { get; }
+        public DateTime StartTime { get; set; }
 
         public bool IsFailed { get; set; }
+
+        public ProcessInfo()
+        {
+        }
 
         public ProcessInfo(Process process, string projectName, TaskItem aTaskItem)
         {
