@@ -257,8 +257,8 @@ namespace IxbeDor.Insight.Scheduler
                 }
 
                 // Find returns null when the reporting loader has already been dropped from the
-                // list, so this call relies on the loader still being known.
-                _loaders.Find(l => l.Id == command.Id).
+                // list; there is then nothing left to untrack.
+                _loaders.Find(l => l.Id == command.Id)?.
                     ExecutedTasks.RemoveAll(item => item.SessionId == command.TaskId);
             }              
             return new EmptyResponce();
@@ -289,9 +289,9 @@ namespace IxbeDor.Insight.Scheduler
             IEnumerable<RemoteLoader> loaders;
             lock (_lockSlim)
             {
-                // Where is deferred, so the filter runs later during the foreach, outside the
-                // lock; the lock here does not protect the enumeration of _loaders.
-                loaders = _loaders.Where(loader => loader.Link != null);
+                // The filtered list is copied under the lock, so the foreach below walks a
+                // snapshot rather than _loaders itself.
+                loaders = _loaders.Where(loader => loader.Link != null).ToList();
             }
 
             foreach (var loader in loaders)
@@ -328,7 +328,14 @@ namespace IxbeDor.Insight.Scheduler
             {
                 foreach (var loader in _loaders.Where(loader => loader.Link != null))
                 {
-                    loader.Link.SendCommandAndCloseConnection(cpc);
+                    try
+                    {
+                        loader.Link.SendCommandAndCloseConnection(cpc);
+                    }
+                    catch(Exception ex)
+                    {
+                        _log.Warn($"Can`t execute command on the loader. Host={loader.Host} port={loader.Port}", ex);
+                    }
                 }
             }
         }
