@@ -62,6 +62,10 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
             // Removes the items but leaves the index definitions, unlike Clear, which also drops
             // them.
             base.ClearItems();
+            foreach (var index in Indexes.Values)
+            {
+                index.Clear();
+            }
         }
 
         public ProcessInstanceBuilder Find(IDictionary<string, object> keys)
