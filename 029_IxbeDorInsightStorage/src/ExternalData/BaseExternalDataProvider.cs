@@ -118,8 +118,8 @@ namespace IxbeDor.Insight.Storage.ExternalData
 
         /// <summary>
         /// Handlers added to the reader, the readers manager and the builder are removed on both
-        /// normal exits; if an exception is thrown, they stay attached and the error is logged and
-        /// rethrown.
+        /// normal exits; if an exception is thrown, only the readers manager handler is removed and
+        /// the error is logged and rethrown.
         /// </summary>
         public virtual void Execute(ExternalQueryDefinition query, EventCreatedDelegate eventDelegate, bool testingEnabled, TestExecutionDelegate executionDelegate, ExecutionContainer container, bool createNewConnection = false)
         {
@@ -247,6 +247,8 @@ namespace IxbeDor.Insight.Storage.ExternalData
                 }
                 catch (Exception e)
                 {
+                    if (executionDelegate != null)
+                        ReadersManager.ExecuteQuery -= executionDelegate;
                     _logger.ErrorFormat("Can't execute query for record '{0}'. Error : {1}", query.RowMapper.DocumentName, e);
                     throw;
                 }
