@@ -434,7 +434,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
             // Unlike GetTableFields, conversion follows DatabaseType rather than the schema's
             // class. A missing table gives a null from FirstOrDefault, and any conversion failure
             // is logged and returns null.
-            return ConvertToRecord(connection.DatabaseType, tableInfo);
+            return tableInfo == null ? null : ConvertToRecord(connection.DatabaseType, tableInfo);
         }
     }
 }
