@@ -304,7 +304,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
 									break;
 								}
 							}
-							continue;
+							break;
 						}
 						this._readers[i] = rowReader;
 						for (int j = i - 1; j >= 0; j--)
