@@ -172,7 +172,8 @@ namespace IxbeDor.Insight.Storage.ExternalData
         {
             try
             {
-                var codeGenerator = new BaseCodeGenerator(DataRowMapper.Create(definition, _repository, definition.DBMapping.GetBaseConnection().Connection), _repository, definition.DBMapping);
+                var baseConnection = definition.DBMapping.GetBaseConnection();
+                var codeGenerator = new BaseCodeGenerator(DataRowMapper.Create(definition, _repository, baseConnection != null ? baseConnection.Connection : null), _repository, definition.DBMapping);
                 // The definition is recorded before code generation, so if generation throws, it
                 // stays in the list without a matching source.
                 _mappersDefinitions.Add(mapperDefinition.ExplicitMapper);
