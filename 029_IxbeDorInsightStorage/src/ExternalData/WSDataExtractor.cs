@@ -78,9 +78,12 @@ namespace IxbeDor.Insight.Storage.ExternalData
                 EndpointAddress endpointAddress = new EndpointAddress(uri, identity);
 
                 WSHttpBinding binding = new WSHttpBinding();
-                // No client credential is sent at message level, and any reply size up to
-                // int.MaxValue is accepted.
-                binding.Security.Message.ClientCredentialType = MessageCredentialType.None;
+                // A user name credential is sent at message level only when a login is configured,
+                // and any reply size up to int.MaxValue is accepted.
+                binding.Security.Message.ClientCredentialType =
+                    info.WSAutorization != null && !string.IsNullOrEmpty(info.WSAutorization.Login)
+                        ? MessageCredentialType.UserName
+                        : MessageCredentialType.None;
                 binding.MaxReceivedMessageSize = int.MaxValue;
                 obj = Activator.CreateInstance(assembly.GetType(info.TypeName), binding, endpointAddress);
             }
@@ -224,8 +227,8 @@ namespace IxbeDor.Insight.Storage.ExternalData
                     var knownEx = e;
                     var message = e.Message;
                     // Reflection wraps the service error in TargetInvocationException, so the
-                    // inner error is the one reported. For a SOAP fault, the detail XML is used as
-                    // the message.
+                    // inner error is the one reported. For a SOAP fault with a detail element, the
+                    // detail XML is used as the message.
                     if (e.InnerException != null)
                     {
                         knownEx = e.InnerException;
@@ -233,7 +236,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
                         var exException = e.InnerException as SoapException;
                         if (exException != null)
                         {
-                            message = exException.Detail.InnerXml;
+                            message = exException.Detail?.InnerXml ?? message;
                         }
                     }
 
@@ -260,6 +263,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
                     var result = (List<object[]>)compiledType.GetMethod(WSCodeGenerator.GetMethodName(record, dataRowMapper)).Invoke(extractor, new[] { returned });
 
                     ex = null;
+                    CloseClient(obj);
                     return result;
                 }
                 catch (Exception e)
@@ -273,6 +277,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
                 }
             }
 
+            CloseClient(obj);
             if (ex != null)
             {
                 throw ex;
@@ -331,6 +336,31 @@ namespace IxbeDor.Insight.Storage.ExternalData
                 return requressedPair?.Second;
             }
             return null;
+        }
+
+        private static void CloseClient(object client)
+        {
+            var communicationObject = client as ICommunicationObject;
+            if (communicationObject == null)
+            {
+                return;
+            }
+
+            try
+            {
+                if (communicationObject.State == CommunicationState.Faulted)
+                {
+                    communicationObject.Abort();
+                }
+                else
+                {
+                    communicationObject.Close();
+                }
+            }
+            catch (Exception)
+            {
+                communicationObject.Abort();
+            }
         }
     }
 }
