@@ -78,9 +78,11 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
         internal static void UpdateInternal(ConnectionInformation connectionInfo, Connection document, IDbTransaction transaction)
         {
             var hasOwnTransaction = false;
+            IDbConnection ownConnection = null;
             if (transaction == null)
             {
                 var connection = ConnectionManager.GetDBConnection(connectionInfo);
+                ownConnection = connection;
 
                 ConnectionManager.OpenConnection(connection, connectionInfo);
                 transaction = connection.BeginTransaction();
@@ -103,6 +105,14 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
                     transaction.Rollback();
                 }
                 throw;
+            }
+            finally
+            {
+                if (hasOwnTransaction)
+                {
+                    transaction.Dispose();
+                    ownConnection.Dispose();
+                }
             }
         }
 
