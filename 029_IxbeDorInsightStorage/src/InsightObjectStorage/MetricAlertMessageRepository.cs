@@ -67,10 +67,10 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
             insert.Values.Add(new SQLConstant(metricAlertMessage.IntervalStartTime));
             insert.Values.Add(new SQLConstant(metricAlertMessage.IntervalEndTime));
             insert.Values.Add(new SQLConstant(metricAlertMessage.MetricName));
-            // The metric value is saved as text with ToString, which uses the current culture.
-            // Create parses it with the invariant culture, so a culture that uses a comma decimal
-            // separator would break that round trip.
-            insert.Values.Add(new SQLConstant(metricAlertMessage.Dimension.Value.ToString()));
+            // The metric value is saved as text with the invariant culture.
+            // Create parses it with the invariant culture, so the round trip does not depend on
+            // the current culture.
+            insert.Values.Add(new SQLConstant(Convert.ToString(metricAlertMessage.Dimension.Value, CultureInfo.InvariantCulture)));
             insert.Values.Add(new SQLConstant(metricAlertMessage.MarginValue));
             insert.Values.Add(new SQLConstant((int)(metricAlertMessage.Operator)));
             insert.Values.Add(new SQLConstant(metricAlertMessage.BaseValue));
