@@ -58,7 +58,6 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
             // The field list is always serialized, so unlike the metric repository no NULL is
             // written here.
             insert.Values.Add(new SQLParameter(DbType.Binary, TypeConversion.Serialize(processAlertMessage.Fields, true)));
-            insert.AddColumnAndValue(ALERT_ID_COLUMN, new SQLConstant(alertMessage.AlertId));
             SQLQueryExecutor.ExecuteNonQuery(connectionInfo, insert, transaction);
         }
 
