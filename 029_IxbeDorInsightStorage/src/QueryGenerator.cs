@@ -69,13 +69,22 @@ namespace IxbeDor.Insight.Storage
                 }
                 else
                 {
-                    // A task still waiting to start is not cancelled here and may run alongside
-                    // the new one. Only a Running task is stopped and awaited before the token is
-                    // replaced.
-                    if (_task.Status == TaskStatus.Running)
+                    // A task that is running or still waiting to start is stopped and awaited
+                    // before the token is replaced.
+                    if (!_task.IsCompleted)
                     {
                         _tokenSource.Cancel();    
-                        _task.Wait();
+                        try
+                        {
+                            _task.Wait();
+                        }
+                        catch (AggregateException ex)
+                        {
+                            if (!(ex.InnerException is TaskCanceledException))
+                            {
+                                throw;
+                            }
+                        }
                         // A cancelled source stays cancelled, so a fresh one is needed or the next
                         // task would return immediately.
                         _tokenSource = new CancellationTokenSource();
