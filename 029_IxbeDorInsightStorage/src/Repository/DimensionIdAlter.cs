@@ -135,11 +135,22 @@ namespace IxbeDor.Insight.Storage.Repository
             var node = new ChangesNode(document, true);
             BuildChildNodes(node);
             BuildParentNodes(node);
-            if (node.ParentNodes.Count > 0)
+            return FindRootNodes(node);
+        }
+
+        private static List<ChangesNode> FindRootNodes(ChangesNode start)
+        {
+            var visited = new HashSet<ChangesNode>();
+            var stack = new Stack<ChangesNode>();
+            stack.Push(start);
+            while (stack.Count > 0)
             {
-                return node.ParentNodes.TreeAsEnumerable(n => n.ParentNodes).Where(n => n.ParentNodes.Count == 0).ToList();
+                var current = stack.Pop();
+                if (!visited.Add(current)) continue;
+                foreach (var parent in current.ParentNodes) stack.Push(parent);
+                foreach (var child in current.ChildNodes) stack.Push(child);
             }
-            return new List<ChangesNode>() {node};
+            return visited.Where(n => n.ParentNodes.Count == 0).ToList();
         }
 
         private void BuildChildNodes(ChangesNode parentNode)
