@@ -1058,6 +1058,7 @@ namespace IxbeDor.Insight.Storage.Repository
 					if (beginTransaction)
 					{
 						Repository.Rollback();
+						DropCache();
 					}
 					throw;
 				}
@@ -2213,7 +2214,7 @@ namespace IxbeDor.Insight.Storage.Repository
 			{
 				using (_dblock.LockRead())
 				{
-					var reference = Repository.FindUsages(identifiable.Id, identifiable.Name);
+					var reference = Repository.FindUsages(identifiable.Id, DocumentHandler.GetAccessInfo(identifiable.GetType()).Category);
 					return reference.References.Select(item => LoadDocument(item.UsedIn, item.UsedInDocumentName, item.UsedInDocumentCategory)).ToList();
 				}
 			}
