@@ -60,22 +60,25 @@ namespace IxbeDor.Insight.Storage
         internal void CheckDeadTest(object sender, ElapsedEventArgs e)
         {
             var timeoutList = new List<Guid>();
-            // Keys are collected first and removed after the loop, because removing during
-            // enumeration would throw.
-            foreach (var data in _runningTests)
+            lock (_runningTests)
             {
-                if ((DateTime.Now - data.Value.LastRequestFromClient) > _timeOut)
+                // Keys are collected first and removed after the loop, because removing during
+                // enumeration would throw.
+                foreach (var data in _runningTests)
                 {
-                    timeoutList.Add(data.Key);
-                    data.Value.ExecutedThread.Abort();
-                }
-            }
-
-            timeoutList.ForEach(
-                guid =>
+                    if ((DateTime.Now - data.Value.LastRequestFromClient) > _timeOut)
                     {
-                        _runningTests.Remove(guid);
-                    });
+                        timeoutList.Add(data.Key);
+                        data.Value.ExecutedThread.Abort();
+                    }
+                }
+
+                timeoutList.ForEach(
+                    guid =>
+                        {
+                            _runningTests.Remove(guid);
+                        });
+            }
         }
 
         /// <summary>
@@ -85,20 +88,23 @@ namespace IxbeDor.Insight.Storage
         /// </summary>
         public GetTestResult GetResult(GetTestResult command)
         {
-            if (_runningTests.ContainsKey(command.TestId))
+            lock (_runningTests)
             {
-                command.Result = _runningTests[command.TestId].GetTestResult(command.MaxStepInPackage);
-                if (!command.IsFinish)
+                if (_runningTests.ContainsKey(command.TestId))
                 {
-                    if ((command.Result == null) || (command.Result.Count == 0))
+                    command.Result = _runningTests[command.TestId].GetTestResult(command.MaxStepInPackage);
+                    if (!command.IsFinish)
                     {
-                        command.IsFinish = _runningTests[command.TestId].IsFinish;
+                        if ((command.Result == null) || (command.Result.Count == 0))
+                        {
+                            command.IsFinish = _runningTests[command.TestId].IsFinish;
+                        }
                     }
-                }
 
-                if (command.IsFinish)
-                {
-                    _runningTests.Remove(command.TestId);
+                    if (command.IsFinish)
+                    {
+                        _runningTests.Remove(command.TestId);
+                    }
                 }
             }
 
@@ -148,7 +154,10 @@ namespace IxbeDor.Insight.Storage
             {
                 testCommand.TestId = exec.ExecutionId;
                 // Registration happens before the thread starts, so a client can poll right away.
-                _runningTests.Add(exec.ExecutionId, exec);
+                lock (_runningTests)
+                {
+                    _runningTests.Add(exec.ExecutionId, exec);
+                }
                 exec.Debug = testCommand.Debug;
                 exec.ExecutedThread = new Thread(exec.DoTest);
                 exec.ExecutedThread.Start();
@@ -194,15 +203,18 @@ namespace IxbeDor.Insight.Storage
         /// </summary>
         public void CancelTest(StopExecuteTestCommand command)
         {
-            if (_runningTests.ContainsKey(command.Id))
+            lock (_runningTests)
             {
-                _runningTests[command.Id].Cancel();
-                _runningTests[command.Id].AddUserCancelStep();
-                _runningTests[command.Id].ExecutedThread.Abort();
-            }
-            else
-            {
-                throw new Exception("Test was not found.");
+                if (_runningTests.ContainsKey(command.Id))
+                {
+                    _runningTests[command.Id].Cancel();
+                    _runningTests[command.Id].AddUserCancelStep();
+                    _runningTests[command.Id].ExecutedThread.Abort();
+                }
+                else
+                {
+                    throw new Exception("Test was not found.");
+                }
             }
         }
     }
