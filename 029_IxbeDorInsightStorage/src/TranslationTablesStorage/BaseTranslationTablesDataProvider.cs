@@ -98,6 +98,9 @@ namespace IxbeDor.Insight.Storage.TranslationTablesStorage
             GlobalServiceProvider.TryGetService(out service);
 
             List<UpdateItem> updatedItems = new List<UpdateItem>();
+            IDbConnection callerConnection = connection;
+            IDbTransaction callerTransaction = dbTransaction;
+            bool swapped = false;
             try
             {
                 if (collection == null)
@@ -179,6 +182,8 @@ namespace IxbeDor.Insight.Storage.TranslationTablesStorage
                         {
                             dbTransaction.Commit();
                         }
+
+                        swapped = true;
                     }
                     catch (Exception)
                     {
@@ -203,17 +208,17 @@ namespace IxbeDor.Insight.Storage.TranslationTablesStorage
                 // Always runs. After a successful rename, the temp name no longer exists, so this
                 // drop relies on the executor tolerating a missing table.
                 DropTable drt = new DropTable(tableTempName);
-                SQLQueryExecutor.ExecuteNonQuery(data, drt, connection, dbTransaction);
+                SQLQueryExecutor.ExecuteNonQuery(data, drt, callerConnection, callerTransaction);
                 // On PostgreSQL, the indexes created for the temp table are dropped by name
-                // afterwards.
-                if (data.DatabaseType == EDatabaseType.PostgreSQL)
+                // afterwards, unless the swap succeeded and they now belong to the live table.
+                if (!swapped && data.DatabaseType == EDatabaseType.PostgreSQL)
                 {
                     foreach (UpdateItem item in updatedItems)
                     {
                         if (item.Item == EDatabaseItem.Index && item.Operation == EDatabaseUpdateOperation.Create)
                         {
                             DropIndex drtIndex = new DropIndex(item.Name, item.TableName);
-                            SQLQueryExecutor.ExecuteNonQuery(data, drtIndex, connection, dbTransaction);
+                            SQLQueryExecutor.ExecuteNonQuery(data, drtIndex, callerConnection, callerTransaction);
                         }
                     }
                 }
