@@ -81,7 +81,12 @@ namespace Ixbedor.Insight.InstallManager.Common
         {
             var connectionString = connection.ConnectionString;
 
-            var userName = connectionString.Substring(connectionString.IndexOf("Id=", StringComparison.Ordinal) + 3);
+            var index = connectionString.IndexOf("Id=", StringComparison.Ordinal);
+            if (index == -1)
+            {
+                return string.Empty;
+            }
+            var userName = connectionString.Substring(index + 3);
             userName = userName.Substring(0, userName.IndexOf(";", StringComparison.Ordinal));
 
             return userName;
@@ -101,7 +106,14 @@ namespace Ixbedor.Insight.InstallManager.Common
         {
             var connectionString = connection.ConnectionString;
 
-            var userName = connectionString.Substring(connectionString.IndexOf("User Id=", StringComparison.Ordinal) + 8);
+            var keyLength = 8;
+            var index = connectionString.IndexOf("User Id=", StringComparison.Ordinal);
+            if (index == -1)
+            {
+                keyLength = 4;
+                index = connectionString.IndexOf("Uid=", StringComparison.OrdinalIgnoreCase);
+            }
+            var userName = connectionString.Substring(index + keyLength);
             userName = userName.Substring(0, userName.IndexOf(";", StringComparison.Ordinal));
 
             return userName;
@@ -150,7 +162,19 @@ namespace Ixbedor.Insight.InstallManager.Common
         {
             var connectionString = connection.ConnectionString;
 
-            var dataBaseName = connectionString.Substring(connectionString.IndexOf("Data Source=", StringComparison.Ordinal) + 12);
+            var keyLength = 12;
+            var index = connectionString.IndexOf("Data Source=", StringComparison.Ordinal);
+            if (index == -1)
+            {
+                keyLength = 7;
+                index = connectionString.IndexOf("Server=", StringComparison.Ordinal);
+            }
+            if (index == -1)
+            {
+                keyLength = 4;
+                index = connectionString.IndexOf("DSN=", StringComparison.Ordinal);
+            }
+            var dataBaseName = connectionString.Substring(index + keyLength);
             dataBaseName = dataBaseName.Substring(0, dataBaseName.IndexOf(";", StringComparison.Ordinal));
 
             return dataBaseName;
