@@ -82,7 +82,7 @@ namespace IxbeDor.Insight.DataService.Code
             {
                 ConnectionManager.OpenConnection(connection, databaseConnection);
                 UpdateDBTables(connection, databaseConnection, reCreateDatabase, storage, user);
-                DeployDimensions(project, storage);
+                DeployDimensions(project, databaseConnection, storage);
             }
 
             if (AccessRightsHelper.CheckRight(user.GetRight("TestCase")))
@@ -105,12 +105,12 @@ namespace IxbeDor.Insight.DataService.Code
             project.ClearVersions();
         }
 
-        private static void DeployDimensions(ProjectStorageHolder project, IDocumentStorage storage)
+        private static void DeployDimensions(ProjectStorageHolder project, ConnectionInformation databaseConnection, IDocumentStorage storage)
         {
             var translationTables = storage.GetAllDocuments<TranslationTable>();
             if (translationTables.Length > 0)
             {
-                new BaseTranslationTablesDataProvider(storage, storage.GetDataConnection(), project.Project).DeployDimensions(translationTables);
+                new BaseTranslationTablesDataProvider(storage, databaseConnection, project.Project).DeployDimensions(translationTables);
             }
         }
 
