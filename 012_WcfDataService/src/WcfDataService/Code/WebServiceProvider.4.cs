@@ -182,9 +182,8 @@ namespace WcfDataService.Code
 
                 // Only document types present in ExecuteObjectTypes are processed. The lookup
                 // further down indexes that map by type, which relies on generated entries having
-                // a type that is also in the map. A null infos array throws here and is then
-                // logged by the catch.
-                InfoContainer[] itemsToProcess = infos
+                // a type that is also in the map. A null infos array counts as empty.
+                InfoContainer[] itemsToProcess = (infos ?? new InfoContainer[0])
                         .Where(item => ExecuteObjectTypes.ContainsKey(item.DocumentType))
                         .SelectMany(item => children(item), (item, info) => info)
                         .ToArray();
