@@ -460,11 +460,11 @@ namespace WcfDataService.Code
             }
 
             // Every type except schema, dashboard and geo database project files requires
-            // Deployment rights on the current project. Having no right at all also fails.
+            // the full (not read-only) right on the current project. Having no right at all also fails.
             if (storageType != EStorageContainerType.ProjectSchemaFile && storageType != EStorageContainerType.ProjectDashFile && storageType != EStorageContainerType.GeoDatabaseProjectFile)
             {
                 var right1 = user.GetRight(token.ProjectId.ToString());
-                if (!right1.HasValue || right1.Value != ERight.Deployment)
+                if (!right1.CheckRight(false))
                 {
                     throw new Exception($"The user has no rights to {right} the file");
                 }
