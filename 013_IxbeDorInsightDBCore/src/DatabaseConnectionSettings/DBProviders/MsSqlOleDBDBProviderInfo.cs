@@ -20,15 +20,11 @@ namespace IxbeDor.Insight.DBCore.DatabaseConnectionSettings.DBProviders
         public override Dictionary<string, string> ParseConnectionstring(Dictionary<string, string> parameters)
         {
             var res= base.ParseConnectionstring(parameters);
-            // Presence of integrated security alone counts as true.
-            if (parameters.ContainsKey("integrated security"))
-            {
-                res.Add("UseWindowsAuthentification", true.ToString());
-            }
-            else
-            {
-                res.Add("UseWindowsAuthentification", false.ToString());
-            }
+            // The integrated security value decides whether Windows authentication is used.
+            string value;
+            parameters.TryGetValue("integrated security", out value);
+            value = (value ?? string.Empty).Trim().ToLowerInvariant();
+            res.Add("UseWindowsAuthentification", (value == "true" || value == "yes" || value == "sspi").ToString());
 
             return res;
         }
