@@ -70,17 +70,15 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
                SQLHelper.PrintList(sb, PartitionBy, environment, ", ", String.Empty);
             }
 
-            if (OrderBy.Count > 0)
+            // Items whose DbType the connection cannot sort by are dropped, but items typed as
+            // Object are always kept. If every item is dropped, no ORDER BY is written.
+            var filteredOrderBys = OrderBy.FindAll((item) => (item.DbType == DbType.Object) || DBManager.CanOrderBy(environment.ConnectionInfo, item.DbType));
+            if (filteredOrderBys.Count > 0)
             {
                if (isPartitionClausePresent)
                   sb.Append(" ");
 
                sb.Append("ORDER BY ");
-
-               // Items whose DbType the connection cannot sort by are dropped, but items typed as
-               // Object are always kept. If every item is dropped, an empty "ORDER BY " is still
-               // written.
-               var filteredOrderBys = OrderBy.FindAll((item) => (item.DbType == DbType.Object) || DBManager.CanOrderBy(environment.ConnectionInfo, item.DbType));
 
                SQLHelper.PrintList(sb, filteredOrderBys, environment, ", ", String.Empty);
             }
