@@ -75,16 +75,16 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 				stringBuilder.Append("PARTITION BY ");
 				SqlHelper.PrintList(stringBuilder, PartitionBy, environment, ", ", string.Empty);
 			}
-			if (OrderBy.Count > 0)
+			// Order items whose type the database cannot sort on are dropped, and
+			// DbType.Object is always kept; if all are dropped, no ORDER BY is written.
+			List<SqlOrderBy> expressions = OrderBy.FindAll((SqlOrderBy item) => item.DbType == global::System.Data.DbType.Object || DBManager.CanOrderBy(environment.ConnectionInfo, item.DbType));
+			if (expressions.Count > 0)
 			{
 				if (partitionByExpected)
 				{
 					stringBuilder.Append(" ");
 				}
 				stringBuilder.Append("ORDER BY ");
-				// Order items whose type the database cannot sort on are dropped, and
-				// DbType.Object is always kept; if all are dropped, an empty ORDER BY is left.
-				List<SqlOrderBy> expressions = OrderBy.FindAll((SqlOrderBy item) => item.DbType == global::System.Data.DbType.Object || DBManager.CanOrderBy(environment.ConnectionInfo, item.DbType));
 				SqlHelper.PrintList(stringBuilder, expressions, environment, ", ", string.Empty);
 			}
 			stringBuilder.Append(")");
