@@ -200,6 +200,9 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 				}
 				return text2;
 			}
+			case DbType.Binary when Value is byte[] bytes:
+				// Byte arrays are written as a hexadecimal literal, e.g. 0x0A1B.
+				return "0x" + BitConverter.ToString(bytes).Replace("-", "");
 			default:
 				return Value.ToString();
 			}
