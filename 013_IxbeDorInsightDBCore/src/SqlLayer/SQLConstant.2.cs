@@ -141,10 +141,12 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
                     return String.Format(CultureInfo.InvariantCulture, "{0:0.0###########################}", Value);
                 case DbType.Time:
                     return string.Format("'{0}'", Value.ToString().Replace("'", "''"));
+                case DbType.Date:
                 case DbType.DateTime:
                 case DbType.DateTime2:
+                case DbType.DateTimeOffset:
                     {
-                        var dateTimeValue = Convert.ToDateTime(Value, CultureInfo.InvariantCulture);
+                        var dateTimeValue = Value is DateTimeOffset dateTimeOffset ? dateTimeOffset.DateTime : Convert.ToDateTime(Value, CultureInfo.InvariantCulture);
 
                         // Dates outside the SqlDateTime range (1753-01-01 to 9999-12-31) are
                         // clamped rather than rejected, so a year-1700 value becomes 1753-01-01
