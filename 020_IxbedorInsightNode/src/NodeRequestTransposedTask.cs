@@ -91,9 +91,9 @@ namespace Ixbedor.Insight.Node
 				var filterKey = PagingFilter.Parameters.DrillDowns.First().Key;
 				totalRowsCount = filterCalc.TotalRowCount;
 				foreach (var parameter in TransposedRequest.TransposedParameters) {
-					// With vertical totals, single-key sub-queries on a key outside the requested
-					// drill downs stay unfiltered so totals cover all values.
-					if (Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals) && parameter.DrillDowns.Count == 1 && !Parameters.DrillDowns.Contains(parameter.DrillDowns.First())) {
+					// With vertical totals, the totals sub-query, whose first key is outside the
+					// requested drill downs, stays unfiltered so totals cover all values.
+					if (Parameters.CalculateTotalsMode.HasFlag(CalculateTotalsMode.Totals) && parameter.DrillDowns.Count > 0 && !Parameters.DrillDowns.Contains(parameter.DrillDowns.First())) {
 						continue;
 					}
 					// This mutates the shared request parameters, so running the task again replaces
