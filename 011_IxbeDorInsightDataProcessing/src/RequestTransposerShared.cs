@@ -482,14 +482,14 @@ namespace IxbeDor.Insight.DataProcessing
                 }
 
                 IList<ResultCell> totals = null;
-                // Totals come from the sub-result keyed by the single total drilldown. First
-                // throws if that sub-result is missing, and the first rotated row is taken as the
-                // totals row.
+                // Totals come from the sub-result keyed by the transposed drilldowns, the first of
+                // which is the total drilldown. First throws if that sub-result is missing, and the
+                // first rotated row is taken as the totals row.
                 if ((parameters.CalculateTotalsMode & CalculateTotalsMode.Totals) == CalculateTotalsMode.Totals)
                 {
                     // A key count of zero rotates all rows of that sub-result into a single row,
                     // whose cells become the totals.
-                    totals = RotateResult(subResults.First(item => item.Key.Count == 1 && item.Key.Single() == this.TotalDrillDown).Value, results, 0).First().Values;
+                    totals = RotateResult(subResults.First(item => item.Key.SequenceEqual(this.AdditionalDrillDowns) && item.Key.First() == this.TotalDrillDown).Value, results, 0).First().Values;
                 }
 
                 var processingParameters = new ResultProcessingParameters(parameters, this.Project, Log);
