@@ -1103,6 +1103,7 @@ namespace IxbeDor.Insight.Storage.Repository
 				if (beginTransaction)
 				{
 					Repository.Rollback();
+					DropCache();
 				}
 				throw;
 			}
