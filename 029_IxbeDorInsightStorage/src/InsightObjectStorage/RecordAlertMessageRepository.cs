@@ -60,9 +60,6 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
                     keyFieldString = keyField.GetStringRepresentation();
             }
             statement.Values.Add(new SQLConstant(keyFieldString));
-            // The alert id column is appended after the positional values, so it is not part of
-            // RECORD_ALERT_MESSAGES_TABLE_COLUMNS and is not read back by Create.
-            statement.AddColumnAndValue(ALERT_ID_COLUMN, new SQLConstant(alertMessage.AlertId));
             SQLQueryExecutor.ExecuteNonQuery(connectionInfo, statement, transaction);
         }
 
