@@ -103,6 +103,7 @@ namespace Ixbedor.Insight.InstallManager.Model.SQLSettings
 
         public InsightOracleSettings()
         {
+            base.PropertyChanged += (sender, e) => PropertyChanged?.Invoke(this, e);
             this.UseExistingDB = true;
             this.ConnectionType = SQLTypeEnum.SQLServerTypes.Oracle;
         }
