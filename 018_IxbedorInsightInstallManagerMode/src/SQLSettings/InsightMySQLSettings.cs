@@ -89,6 +89,7 @@ namespace Ixbedor.Insight.InstallManager.Model.SQLSettings
 
         public InsightMySQLSettings()
         {
+            base.PropertyChanged += (sender, e) => PropertyChanged?.Invoke(this, e);
             this.UseExistingDB = true;
             this.ConnectionType = SQLTypeEnum.SQLServerTypes.MySQL;
         }
