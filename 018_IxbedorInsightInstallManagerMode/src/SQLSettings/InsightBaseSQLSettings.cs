@@ -78,9 +78,9 @@ namespace Ixbedor.Insight.InstallManager.Model.SQLSettings
         }
 
         /// <summary>
-        /// Raises only this class's event, so subscribers to a derived class's event never see
-        /// Name, ConnectionType, UseExistingDB or AuthConnectionInfo changes; overrides of
-        /// AuthDBName and AdditionalString re-raise on the derived event.
+        /// Raises only this class's event; each derived class forwards it to its own event, so
+        /// subscribers to that event see Name, ConnectionType, UseExistingDB or AuthConnectionInfo
+        /// changes too.
         /// </summary>
         private void OnPropertyChanged(string propertyName)
         {
