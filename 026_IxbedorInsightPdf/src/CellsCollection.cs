@@ -90,7 +90,7 @@ namespace Ixbedor.Insight.Pdf
 
             PDFlib p = _graphics.PdfLib;
             tflow = p.add_textflow(tflow, text,
-                                   $" font={fontId} fontsize={cs.FontSize} leading=100%  fillcolor={{{cs.TextColor.GetSettings()}}} strokecolor={{{cs.TextColor.GetSettings()}}} alignment={PdfGraphics.TextAlignmentOpt(cs.TextAlign)} hyphenchar=none adjustmethod=split");
+                                   FormattableString.Invariant($" font={fontId} fontsize={cs.FontSize} leading=100%  fillcolor={{{cs.TextColor.GetSettings()}}} strokecolor={{{cs.TextColor.GetSettings()}}} alignment={PdfGraphics.TextAlignmentOpt(cs.TextAlign)} hyphenchar=none adjustmethod=split"));
 
             if (textBelowImage && image != null)
             {
@@ -107,9 +107,9 @@ namespace Ixbedor.Insight.Pdf
                 fitOption = "";
             }
 
-            string opt = fitOption + $" colwidth={colwidth} colspan={colspan} rowspan={rowSpan} margin={padding} matchbox={{{mbs.GetSettings()}" +
+            string opt = fitOption + FormattableString.Invariant($" colwidth={colwidth} colspan={colspan} rowspan={rowSpan} margin={padding} matchbox={{{mbs.GetSettings()}") +
                          $" fillcolor ={{ {cs.BackColor.GetSettings().DefaultIfEmpty("none")}}}}}";
-            opt += $" rowheight={ _minRowHieght}";
+            opt += FormattableString.Invariant($" rowheight={ _minRowHieght}");
             // PDFlib columns and rows are 1-based. The returned handle is stored because the first
             // cell creates the table from -1.
             table.TableHandler = p.add_table_cell(table.TableHandler, _lastAddCellIndex + 1, _row.Index + 1, "", opt);
@@ -178,8 +178,8 @@ namespace Ixbedor.Insight.Pdf
             _minRowHieght = Math.Max(_minRowHieght, rowHight);
 
             string imageopt = $" image={ih}";
-            imageopt += $" colwidth={colwith}";
-            imageopt += $" rowHeight={_minRowHieght}";
+            imageopt += FormattableString.Invariant($" colwidth={colwith}");
+            imageopt += FormattableString.Invariant($" rowHeight={_minRowHieght}");
             imageopt += $" margin={padding}";
 
             imageopt += " matchbox={ ";
