@@ -131,7 +131,7 @@ namespace Ixbedor.Insight.Pdf
                 throw new Exception("Error: " + error);
             }
 
-            var options = $"boxsize={{{width} {height}}} position={{{PositionOtp(pictureAlignment)}}} " +
+            var options = FormattableString.Invariant($"boxsize={{{width} {height}}} position={{{PositionOtp(pictureAlignment)}}} ") +
                           $"fitmethod={{{SizeModeOpr(sizeMode)}}}";
             // y is the top edge, so the reference point is moved to the bottom by adding height.
             PdfLib.fit_image(imageHandler, x, y + height, options);
