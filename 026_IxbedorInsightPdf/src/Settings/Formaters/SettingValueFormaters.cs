@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
@@ -63,8 +64,8 @@ namespace Ixbedor.Insight.Pdf.Settings.Formaters
         }
 
         /// <summary>
-        /// Uses the current culture's ToString, so doubles and enums appear exactly as .NET prints
-        /// them.
+        /// Uses the invariant culture's ToString, so doubles keep a decimal point and enums appear
+        /// exactly as .NET prints them.
         /// </summary>
         private class DefaultFormaterSetting : ISettingValueFormater
         {
@@ -73,7 +74,7 @@ namespace Ixbedor.Insight.Pdf.Settings.Formaters
                 if (obj == null)
                     return null;
 
-                return obj.ToString();
+                return Convert.ToString(obj, CultureInfo.InvariantCulture);
             }
         }
     }
