@@ -4,6 +4,7 @@ using IxbeDor.Insight.Common.Exceptions;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.CalculationParameters;
 using IxbeDor.Insight.Storage.Repository;
+using IxbeDor.Insight.Storage.RepositoryMerge;
 using Xunit;
 
 namespace Insight.Tests.Storage
@@ -38,6 +39,24 @@ namespace Insight.Tests.Storage
 
             storage.Delete(parameter.Id, user);
             Assert.False(new DirectDocumentStorage(_database.Connection).IsDocumentExists(parameter.Id, "Parameter"));
+        }
+
+        [Fact]
+        public void AMergeWithoutASelectionLeavesAProtectedDocumentAsItIs()
+        {
+            var user = new User { ID = Guid.NewGuid().ToString(), Name = "tester" };
+            var id = Guid.NewGuid();
+            new DirectDocumentStorage(_database.Connection).SaveDocument(new Parameter(id, "Region") { Type = "text", ValueType = IxbeDor.Insight.Common.ETypeKind.String, DefaultValue = "North" }, user);
+            using (var source = new TestDatabase())
+            {
+                TestDatabase.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "MySql", "Repository.sql")), source.ConnectionString);
+                new DirectDocumentStorage(source.Connection).SaveDocument(new Parameter(id, "Region") { Type = "text", ValueType = IxbeDor.Insight.Common.ETypeKind.String, DefaultValue = "South" }, user);
+
+                // No selection copies every item of the copied categories, but never a protected one.
+                new MergeProvider(_database.Connection, source.Connection, null, new[] { id }).Execute();
+            }
+
+            Assert.Equal("North", new DirectDocumentStorage(_database.Connection).LoadDocument<Parameter>(id).DefaultValue);
         }
 
         [Fact]
