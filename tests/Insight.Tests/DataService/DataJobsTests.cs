@@ -120,5 +120,14 @@ namespace Insight.Tests.DataService
             Assert.Equal(_site.Project.MetaConnection.ConnectionString, CryptoManager.Decrypt(definition.MetaConnection.ConnectionString));
             Assert.Equal(_site.Project.DataConnection.ConnectionString, CryptoManager.Decrypt(definition.DataConnection.ConnectionString));
         }
+
+        [Fact]
+        public void AMapZoomsToATallNarrowAreaByItsHeight()
+        {
+            // As the geo provider zooms a map of 512 x 512 pixels to its data (MapZoomHelper): an area one degree wide,
+            // from 40 degrees south to 40 degrees north, spans a quarter of the map's height, so its height decides.
+            Assert.Equal(3, WcfDataService.Code.MapZoomHelper.GetZoom(
+                new IxbeDor.Insight.DataDefs.SpatialTypes.GeometryPoint(512, 512), new IxbeDor.Insight.DataDefs.SpatialTypes.GeometryRect(0, -40, 1, 40)));
+        }
     }
 }
