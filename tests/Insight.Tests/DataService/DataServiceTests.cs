@@ -125,6 +125,24 @@ namespace Insight.Tests.DataService
         }
 
         [Fact]
+        public void MetricsMartTakesTheAuthorizationHeaderWithItsValueInQuotes()
+        {
+            using (var web = new WebClient())
+            {
+                web.Headers[HttpRequestHeader.ContentType] = "application/json";
+                var answer = web.UploadString(_service.Site.Url + "Authentication.svc/Login", "[{\"key\":\"LOGIN\",\"value\":\"Administrator\"},{\"key\":\"PASSWORD\",\"value\":\"" + DataServiceSite.Password + "\"}," + Admin + "]");
+                var session = System.Text.RegularExpressions.Regex.Match(answer, "InsightAuth auth=([0-9a-f-]{36})").Groups[1].Value;
+                var url = _service.Site.Url + "MetricsMartDataService.svc/NoSuchProject/Records/Orders";
+
+                // The documented form (as the challenge writes its fields): auth="<session>", answered as the bare value is.
+                web.Headers[HttpRequestHeader.Authorization] = "InsightAuth auth=" + session;
+                var bare = web.DownloadString(url);
+                web.Headers[HttpRequestHeader.Authorization] = "InsightAuth auth=\"" + session + "\"";
+                Assert.Equal(bare, web.DownloadString(url));
+            }
+        }
+
+        [Fact]
         public void MetricsMartChallengesAnAnonymousRequest()
         {
             using (var web = new WebClient())
