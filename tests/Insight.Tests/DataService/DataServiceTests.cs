@@ -10,6 +10,7 @@ using IxbeDor.Insight.ApplicationResources;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DataService;
+using IxbeDor.Insight.DataDefs.FileStorage;
 using IxbeDor.Insight.DBCore;
 using Xunit;
 
@@ -139,6 +140,22 @@ namespace Insight.Tests.DataService
                 var bare = web.DownloadString(url);
                 web.Headers[HttpRequestHeader.Authorization] = "InsightAuth auth=\"" + session + "\"";
                 Assert.Equal(bare, web.DownloadString(url));
+            }
+        }
+
+        [Fact]
+        public void TheAdministratorListsTheServerFilesThroughHtmlDataService()
+        {
+            using (var web = new WebClient())
+            {
+                web.Headers[HttpRequestHeader.ContentType] = "application/json";
+                var answer = web.UploadString(_service.Site.Url + "Authentication.svc/Login", "[{\"key\":\"LOGIN\",\"value\":\"Administrator\"},{\"key\":\"PASSWORD\",\"value\":\"" + DataServiceSite.Password + "\"}," + Admin + "]");
+                var session = System.Text.RegularExpressions.Regex.Match(answer, "InsightAuth auth=([0-9a-f-]{36})").Groups[1].Value;
+
+                // The administrator holds the full right (CheckFileRight's project gate); the folder is still empty.
+                web.Headers[HttpRequestHeader.ContentType] = "application/json";
+                Assert.Equal("[]", web.UploadString(_service.Site.Url + "HtmlDataService.svc/GetDirectoryItems", "{\"token\":{\"SessionId\":\"" + session
+                    + "\",\"ProjectId\":\"" + Guid.Empty + "\"},\"directory\":\"\",\"includeFiles\":true,\"ext\":null,\"container\":" + (int)EStorageContainerType.ServerFile + "}"));
             }
         }
 
