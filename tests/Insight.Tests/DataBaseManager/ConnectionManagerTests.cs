@@ -58,6 +58,21 @@ namespace Insight.Tests.DataBaseManager
         }
 
         [Fact]
+        public void AnInt64ColumnHoldsAValuePastTheInt32Range()
+        {
+            var info = _database.Connection;
+            var create = new SqlCreateTable("files", true);
+            create.AddColumn("Size", DbType.Int64, false);
+            foreach (var sql in create.GetMultiSql(new SqlQueryEnvironment(info)))
+                SqlDirectQueryExecutor.ExecuteNonQuery(info, sql);
+
+            var insert = new SqlInsert("files", "Size");
+            insert.AddValue(5000000000L);
+            Assert.Equal(1, info.ExecuteNonQuery(insert));
+            Assert.Equal(5000000000L, Convert.ToInt64(_database.Scalar("SELECT Size FROM files")));
+        }
+
+        [Fact]
         public void TheMySqlSchemaReadsATablesFields()
         {
             var info = _database.Connection;
