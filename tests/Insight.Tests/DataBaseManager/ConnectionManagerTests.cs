@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.Linq;
@@ -70,6 +71,23 @@ namespace Insight.Tests.DataBaseManager
             insert.AddValue(5000000000L);
             Assert.Equal(1, info.ExecuteNonQuery(insert));
             Assert.Equal(5000000000L, Convert.ToInt64(_database.Scalar("SELECT Size FROM files")));
+        }
+
+        [Fact]
+        public void ACaseWithParametersInItsBranchRunsOnMariaDb()
+        {
+            var info = _database.Connection;
+            SqlDirectQueryExecutor.ExecuteNonQuery(info, "CREATE TABLE items (id INT NOT NULL)");
+            SqlDirectQueryExecutor.ExecuteNonQuery(info, "INSERT INTO items VALUES (1), (2)");
+
+            var select = new SqlSelect("items");
+            select.AddColumn(new SqlCase(new SqlColumn(select.From, "id", DbType.Int32), new SqlConstant("other"),
+                new KeyValuePair<ISqlExpression, ISqlExpression>(new SqlParam("one", 1, DbType.Int32), new SqlParam("label", "first", DbType.String))));
+            var labels = new List<string>();
+            using (var reader = info.ExecuteReader(select))
+                while (reader.Read())
+                    labels.Add(Convert.ToString(reader.GetValue(0)));
+            Assert.Equal(new[] { "first", "other" }, labels.OrderBy(label => label).ToArray());
         }
 
         [Fact]
