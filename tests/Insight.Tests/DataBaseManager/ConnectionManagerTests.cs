@@ -91,6 +91,20 @@ namespace Insight.Tests.DataBaseManager
         }
 
         [Fact]
+        public void ADateColumnTakesItsDefaultDate()
+        {
+            var info = _database.Connection;
+            var create = new SqlCreateTable("events", true);
+            create.AddColumn("Id", DbType.Int32, false);
+            create.AddColumn("Day", DbType.Date, false, new DateTime(2024, 3, 15));
+            foreach (var sql in create.GetMultiSql(new SqlQueryEnvironment(info)))
+                SqlDirectQueryExecutor.ExecuteNonQuery(info, sql);
+
+            SqlDirectQueryExecutor.ExecuteNonQuery(info, "INSERT INTO events (Id) VALUES (1)");
+            Assert.Equal(new DateTime(2024, 3, 15), Convert.ToDateTime(_database.Scalar("SELECT Day FROM events")));
+        }
+
+        [Fact]
         public void TheMySqlSchemaReadsATablesFields()
         {
             var info = _database.Connection;
