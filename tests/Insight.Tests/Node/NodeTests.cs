@@ -188,6 +188,19 @@ namespace Insight.Tests.Node
         }
 
         [Fact]
+        public void ShouldUpdateTakesAPlanOnlyWhenItsRangeMeetsTheLoadedOrDeletedRange()
+        {
+            var plan = new ObjectPlan("sales", _project.SourceId, _sales) { DateRange = new DateTimeRange(new DateTime(2026, 1, 1), new DateTime(2026, 4, 1)) };
+            var march = new DateTimeRange(new DateTime(2026, 3, 1), new DateTime(2026, 4, 1));
+            var june = new DateTimeRange(new DateTime(2026, 6, 1), new DateTime(2026, 7, 1));
+
+            Assert.True(plan.ShouldUpdate(new ObjectUpdate(_project.SourceId, _sales, march)));
+            Assert.False(plan.ShouldUpdate(new ObjectUpdate(_project.SourceId, _sales, june)));
+            // A load of March that also overwrites June still reaches the plan's quarter.
+            Assert.True(plan.ShouldUpdate(new ObjectUpdate(_project.SourceId, _sales, march, june)));
+        }
+
+        [Fact]
         public void StartedNodeTakesAPlanThroughTheClientsAndCalculateOnItSumsTheRowsOfEachRegionAlsoAfterARestart()
         {
             var port = AdapterManagementTests.FreePort();
