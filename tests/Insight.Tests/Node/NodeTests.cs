@@ -200,6 +200,21 @@ namespace Insight.Tests.Node
             Assert.True(plan.ShouldUpdate(new ObjectUpdate(_project.SourceId, _sales, march, june)));
         }
 
+        private sealed class Counted
+        {
+            public int? Count { get; set; }
+        }
+
+        [Fact]
+        public void AFilterComparingANullableIntColumnWithADoubleKeepsTheFraction()
+        {
+            var count = IxbeDor.Insight.DataProcessing.Expressions.ObjectExpression.DatabaseColumn(_project.SourceId, "Sales", "Count", MetadataType.NullableInt);
+            var filter = IxbeDor.Insight.DataProcessing.Expressions.ObjectExpression.LessThan(count, IxbeDor.Insight.DataProcessing.Expressions.ObjectExpression.Constant(1.5));
+            var lambda = LinqExpressionBuilder.BuildDerived(filter, typeof(Counted), (model, column) => System.Linq.Expressions.Expression.Property(model, nameof(Counted.Count)));
+
+            Assert.Equal(true, lambda.Compile().DynamicInvoke(new Counted { Count = 1 }));
+        }
+
         [Fact]
         public void StartedNodeTakesAPlanThroughTheClientsAndCalculateOnItSumsTheRowsOfEachRegionAlsoAfterARestart()
         {
