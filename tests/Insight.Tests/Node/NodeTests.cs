@@ -216,6 +216,20 @@ namespace Insight.Tests.Node
         }
 
         [Fact]
+        public void InsertTranslationSeriesKeepsTheRowsWhenTheTranslationTableReturnsNoRows()
+        {
+            var parameters = new ObjectQueryParameters { ObjectId = _sales };
+            parameters.DrillDowns.Add(new QueryDrillDown(new DrillDownKey("Region")));
+            var result = new ResultTable(new[] { new ResultRow(new[] { new ResultDrillDown("North") }, new[] { new ResultCell(15.0, null), ResultCell.Empty }) });
+            var regions = new ObjectQueryParameters { ObjectId = ObjectId.Record(Guid.NewGuid(), "Regions") };
+
+            new ResultTablePartsJoiner(parameters).InsertTranslationSeries(result, new List<Tuple<ObjectQueryParameters, ResultTable, int>> { Tuple.Create(regions, new ResultTable(), 1) },
+                new[] { new ResultSeriesMapping(0, 0), new ResultSeriesMapping(1, 0) });
+
+            Assert.Equal(15.0, result.Rows.Single().Values[0].Value);
+        }
+
+        [Fact]
         public void StartedNodeTakesAPlanThroughTheClientsAndCalculateOnItSumsTheRowsOfEachRegionAlsoAfterARestart()
         {
             var port = AdapterManagementTests.FreePort();
