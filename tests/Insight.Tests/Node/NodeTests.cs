@@ -257,5 +257,26 @@ namespace Insight.Tests.Node
                 Assert.Equal("East,1;North,15;South,10", sums());
             }
         }
+
+        [Fact]
+        public void CalculateOnANodeKeepsOnlyTheRegionOfAnEqualFilter()
+        {
+            // The project keeps strings as ASCII on nodes, so the node stores Region encoded.
+            _project.ConfigurationSettings.StoreStringsAsAsciiOnNodes = true;
+            var port = AdapterManagementTests.FreePort();
+            using (var node = new NodeProgram(port))
+            {
+                node.WaitFor("^Node service listening: .*INodeData");
+                var link = new NodeLink("node", "127.0.0.1", port);
+                new NodeControlClient(link).SetPlan(CreatePlan(new NodeParameters("node", new ServerParameters(4, 1UL << 30))).Servers.Single());
+                node.WaitFor(@"NodeService - Task #\d+ completed\.");
+                node.WaitForClosedConnections();
+
+                var query = SumOfAmountByRegion();
+                query.DimensionIdFilters.Add("Region", FilterValue.Equal("North"));
+                var rows = new NodeDataClient(link).Calculate(query).Rows;
+                Assert.Equal("North,15", string.Join(";", rows.Select(row => row.DrillDowns[0] + "," + Convert.ToDouble(row.Values[0].Value))));
+            }
+        }
     }
 }
