@@ -278,5 +278,23 @@ namespace Insight.Tests.Node
                 Assert.Equal("North,15", string.Join(";", rows.Select(row => row.DrillDowns[0] + "," + Convert.ToDouble(row.Values[0].Value))));
             }
         }
+
+        [Fact]
+        public void CalculateOnANodeFindsNoRowForATextFilterThatMatchesNoRegion()
+        {
+            var port = AdapterManagementTests.FreePort();
+            using (var node = new NodeProgram(port))
+            {
+                node.WaitFor("^Node service listening: .*INodeData");
+                var link = new NodeLink("node", "127.0.0.1", port);
+                new NodeControlClient(link).SetPlan(CreatePlan(new NodeParameters("node", new ServerParameters(4, 1UL << 30))).Servers.Single());
+                node.WaitFor(@"NodeService - Task #\d+ completed\.");
+                node.WaitForClosedConnections();
+
+                var query = SumOfAmountByRegion();
+                query.DimensionIdFilters.Add("Region", FilterValue.Includes("West"));
+                Assert.Empty(new NodeDataClient(link).Calculate(query).Rows);
+            }
+        }
     }
 }
