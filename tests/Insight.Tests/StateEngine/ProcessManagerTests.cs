@@ -77,5 +77,23 @@ namespace Insight.Tests.StateEngine
             Assert.Equal("A:1|B:0", _database.Scalar("SELECT GROUP_CONCAT(CaseId, ':', IsFinished ORDER BY CaseId SEPARATOR '|') FROM orders"));
             Assert.Equal(3L, _database.Scalar("SELECT COUNT(*) FROM orders_steps"));
         }
+
+        [Fact]
+        public void AManagerCalculatingTheSameDayAgainKeepsOneStepPerEvent()
+        {
+            TestDatabase.Execute("INSERT INTO order_events (CaseId, Event, Time, __IsValidValue) VALUES ('A', 'created', '2024-01-01 08:00', 1)", _database.ConnectionString);
+            var day = new DateTimeInterval(new DateTime(2024, 1, 1), new DateTime(2024, 1, 2));
+
+            using (var connection = ConnectionManager.GetDBConnection(_database.Connection))
+            {
+                connection.Open();
+                var manager = new ProcessManager(connection, _process, _database.Connection, DateTimeOffset.Now);
+                manager.CalculateProcess(day, false);
+                manager.CalculateProcess(day, false);
+            }
+
+            Assert.Equal(1L, _database.Scalar("SELECT COUNT(*) FROM orders"));
+            Assert.Equal(1L, _database.Scalar("SELECT COUNT(*) FROM orders_steps"));
+        }
     }
 }
