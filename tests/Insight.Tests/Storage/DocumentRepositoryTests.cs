@@ -60,6 +60,22 @@ namespace Insight.Tests.Storage
         }
 
         [Fact]
+        public void ABatchThatFailsLeavesTheStoredDocumentsAsTheyWere()
+        {
+            var storage = new DirectDocumentStorage(_database.Connection);
+            var user = new User { ID = Guid.NewGuid().ToString(), Name = "tester" };
+            var parameter = new Parameter(Guid.NewGuid(), "Region") { Type = "text", ValueType = IxbeDor.Insight.Common.ETypeKind.String, DefaultValue = "North" };
+            storage.SaveDocument(parameter, user);
+
+            // The second document's name is longer than the repository's name column, so its save fails.
+            var changed = new Parameter(parameter.Id, "Region") { Type = "text", ValueType = IxbeDor.Insight.Common.ETypeKind.String, DefaultValue = "South" };
+            var tooLong = new Parameter(Guid.NewGuid(), new string('x', 300)) { Type = "text", ValueType = IxbeDor.Insight.Common.ETypeKind.String, DefaultValue = "East" };
+            Assert.ThrowsAny<Exception>(() => storage.SaveDocuments(new[] { changed, tooLong }, user));
+
+            Assert.Equal("North", storage.LoadDocument<Parameter>(parameter.Id).DefaultValue);
+        }
+
+        [Fact]
         public void LoadingADocumentThatIsNotThereFails()
         {
             var storage = new DirectDocumentStorage(_database.Connection);
