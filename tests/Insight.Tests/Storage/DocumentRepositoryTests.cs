@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using IxbeDor.Insight.Common.Exceptions;
+using IxbeDor.Insight.DataDefs.AlertMessages;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.CalculationParameters;
 using IxbeDor.Insight.Storage.Repository;
@@ -73,6 +74,23 @@ namespace Insight.Tests.Storage
             Assert.ThrowsAny<Exception>(() => storage.SaveDocuments(new[] { changed, tooLong }, user));
 
             Assert.Equal("North", storage.LoadDocument<Parameter>(parameter.Id).DefaultValue);
+        }
+
+        [Fact]
+        public void AProcessAlertMessageIsSavedAndLoadedFromTheAdminDatabase()
+        {
+            using (var admin = new TestDatabase())
+            {
+                foreach (var file in new[] { "Admin.sql", "Repository.sql" })
+                    TestDatabase.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "MySql", file)), admin.ConnectionString);
+                var message = new ProcessAlertMessage { Id = Guid.NewGuid(), Name = "late order", AlertId = Guid.NewGuid(), ProcessId = Guid.NewGuid(), ProcessInstanceId = Guid.NewGuid() };
+
+                new InsightDirectDocumentStorage(admin.Connection).SaveDocument(message, new AdministratorUser());
+
+                var loaded = new InsightDirectDocumentStorage(admin.Connection).LoadDocument<ProcessAlertMessage>(message.Id);
+                Assert.Equal(message.ProcessId, loaded.ProcessId);
+                Assert.Equal(message.ProcessInstanceId, loaded.ProcessInstanceId);
+            }
         }
 
         [Fact]
