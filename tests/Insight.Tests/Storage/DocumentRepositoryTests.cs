@@ -94,6 +94,21 @@ namespace Insight.Tests.Storage
         }
 
         [Fact]
+        public void ARecordAlertMessageIsSavedToTheAdminDatabase()
+        {
+            using (var admin = new TestDatabase())
+            {
+                foreach (var file in new[] { "Admin.sql", "Repository.sql" })
+                    TestDatabase.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "MySql", file)), admin.ConnectionString);
+                var message = new RecordAlertMessage { Id = Guid.NewGuid(), Name = "big order", AlertId = Guid.NewGuid(), RecordTime = new DateTime(2024, 1, 1, 8, 0, 0) };
+
+                new InsightDirectDocumentStorage(admin.Connection).SaveDocument(message, new AdministratorUser());
+
+                Assert.Equal(new DateTime(2024, 1, 1, 8, 0, 0), admin.Scalar("SELECT RECORDTIME FROM RECORDALERTMESSAGES WHERE ALERTMESSAGEID = '" + message.Id + "'"));
+            }
+        }
+
+        [Fact]
         public void LoadingADocumentThatIsNotThereFails()
         {
             var storage = new DirectDocumentStorage(_database.Connection);
