@@ -33,5 +33,24 @@ namespace Insight.Tests.ImportExport
             }
             Directory.Delete(directory, true);
         }
+
+        [Fact]
+        public void AnExportedDateTimeKeepsItsFractionalSeconds()
+        {
+            var directory = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            using (var source = new TestDatabase())
+            {
+                TestDatabase.Execute("CREATE TABLE events (id INT NOT NULL, happened DATETIME(6))", source.ConnectionString);
+                TestDatabase.Execute("INSERT INTO events VALUES (1, '2024-01-02 03:04:05.123456'), (2, '2024-01-02 03:04:05')", source.ConnectionString);
+
+                new ImportExportDatabaseProvider().ExportDatabase(source.Connection, directory, new HashSet<string> { "events" }, new DataImportExportConverter(new HashSet<Guid>()));
+
+                // The whole-second value keeps the invariant text it always had.
+                var text = File.ReadAllText(Path.Combine(directory, "events.xml"));
+                Assert.Contains(">01/02/2024 03:04:05.123456<", text);
+                Assert.Contains(">01/02/2024 03:04:05<", text);
+            }
+            Directory.Delete(directory, true);
+        }
     }
 }
