@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using Ixbedor.Insight.InstallManager.Model.SQLSettings;
 using Xunit;
@@ -17,6 +18,19 @@ namespace Insight.Tests.InstallManager
             var untouched = new InsightMySQLSettings { AuthDBName = "insight.admin" };
             Assert.Null(((IDataErrorInfo)untouched)["ServerName"]);
             Assert.Contains("is invalid", ((IDataErrorInfo)untouched)["AuthDBName"]);
+        }
+
+        [Fact]
+        public void ASettingsPageHearsThatUseExistingDBChanged()
+        {
+            // WPF listens through INotifyPropertyChanged, which the settings class implements itself.
+            var settings = new InsightMsSQLSettings();
+            var heard = new List<string>();
+            ((INotifyPropertyChanged)settings).PropertyChanged += (sender, e) => heard.Add(e.PropertyName);
+
+            settings.UseExistingDB = false;
+
+            Assert.Contains("UseExistingDB", heard);
         }
     }
 }
