@@ -50,6 +50,28 @@ namespace Insight.Tests.Pdf
             Assert.Contains("800", pages[1]);
         }
 
+        [Fact]
+        public void APaddedTextBoxOfMeasuredHeightShowsAllItsLines()
+        {
+            byte[] pdf;
+            using (var document = new Document(new DocumentOptions { CustomFonts = new FontFamily[0], InsightFonts = new FontDescription[0] }))
+            {
+                var page = document.Pages.AddPage(595, 842);
+                var words = new System.Text.StringBuilder();
+                for (int i = 1; i <= 40; i++)
+                    words.Append("word").Append(i).Append(' ');
+                words.Append("LastWord");
+                // Height 0: the box takes the height its text needs.
+                var area = page.Graphics.CreateTextArea(300);
+                area.Padding = new Padding(40);
+                area.AddContent(words.ToString(), new PdfTextStyle(new PdfFont("Arial"), 12, new PdfColor(0, 0, 0)));
+                area.Draw(40, 40);
+                pdf = document.Generate();
+            }
+
+            Assert.Contains("LastWord", PdfToText(pdf));
+        }
+
         private static string PdfToText(byte[] pdf)
         {
             var file = Path.GetTempFileName();
