@@ -72,6 +72,27 @@ namespace Insight.Tests.Pdf
             Assert.Contains("LastWord", PdfToText(pdf));
         }
 
+        [Fact]
+        public void AnImageThatCannotBeReadDoesNotStopTheNextImage()
+        {
+            byte[] png;
+            using (var bitmap = new System.Drawing.Bitmap(4, 4))
+            using (var stream = new MemoryStream())
+            {
+                bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                png = stream.ToArray();
+            }
+
+            using (var document = new Document(new DocumentOptions { CustomFonts = new FontFamily[0], InsightFonts = new FontDescription[0] }))
+            {
+                var page = document.Pages.AddPage(595, 842);
+                Assert.ThrowsAny<System.Exception>(() => page.Graphics.DrawImage(new byte[] { 1, 2, 3 }, 40, 40, 100, 100, PictureAlignment.TopLeft, SizeMode.Stretch));
+
+                page.Graphics.DrawImage(png, 40, 200, 100, 100, PictureAlignment.TopLeft, SizeMode.Stretch);
+                Assert.NotEmpty(document.Generate());
+            }
+        }
+
         private static string PdfToText(byte[] pdf)
         {
             var file = Path.GetTempFileName();
