@@ -53,6 +53,8 @@ namespace Insight.Tests
 
         public void Dispose()
         {
+            // Idle pooled connections of this process would stay open on the server until the pool's idle timeout.
+            MySqlConnection.ClearAllPools();
             Execute("DROP DATABASE IF EXISTS `" + Name + "`");
         }
     }
