@@ -25,7 +25,7 @@ namespace Ixbedor.Insight.InstallManager.Common
                         strPath = Path.Combine(winDir, strPath);
 
                         DirectoryInfo dir = new DirectoryInfo(strPath);
-                        strPath = (dir.GetDirectories().Where(f => f.Name.Contains("2.0"))).FirstOrDefault().Name;
+                        strPath = (dir.GetDirectories().Where(f => f.Name.Contains("2.0"))).Select(f => f.Name).FirstOrDefault() ?? String.Empty;
                     }
                     break;
                 case FrameworkVersion.Forth:
@@ -84,6 +84,10 @@ namespace Ixbedor.Insight.InstallManager.Common
         public static OdpProviderRes FindAndReplaceOdpProviderNode()
         {
             string machineConfig4 = FindMachineConfig(FrameworkVersion.Forth);
+            if (string.IsNullOrEmpty(machineConfig4))
+            {
+                return OdpProviderRes.NotFound;
+            }
             XmlDocument docConfig4 = new XmlDocument();
             docConfig4.Load(machineConfig4);
 
@@ -91,7 +95,10 @@ namespace Ixbedor.Insight.InstallManager.Common
 
             string machineConfig2 = FindMachineConfig(FrameworkVersion.Second);
             XmlDocument docConfig2 = new XmlDocument();
-            docConfig2.Load(machineConfig2);
+            if (!string.IsNullOrEmpty(machineConfig2))
+            {
+                docConfig2.Load(machineConfig2);
+            }
 
             XmlNode odpNode2 = docConfig2.SelectSingleNode("configuration/system.data/DbProviderFactories/add[@name='Oracle Data Provider for .NET']");
 
