@@ -22,7 +22,7 @@ namespace Ixbedor.Insight.InstallManager.Common
                     var username = ntAccount.ToString();
                     var dSecurity = Directory.GetAccessControl(directory);
                     dSecurity.AddAccessRule(new FileSystemAccessRule(username,
-                    FileSystemRights.FullControl,
+                    FileSystemRights.ReadAndExecute,
                     InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                     PropagationFlags.None, AccessControlType.Allow));
                     Directory.SetAccessControl(directory, dSecurity);
