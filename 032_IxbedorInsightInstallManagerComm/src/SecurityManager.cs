@@ -79,6 +79,7 @@ namespace Ixbedor.Insight.InstallManager.Common
             catch (Exception ex)
             {
                 Logger.Error("ChangeKey", ex);
+                throw;
             }
         }
 
