@@ -13,7 +13,7 @@ namespace Ixbedor.Insight.InstallManager.Common
         private static readonly ILog _logger = LogManager.GetLogger(typeof(ConfigManager));
 
         /// <summary>
-        /// Stop is requested only from Running or StartPending; the wait has no timeout and blocks
+        /// Stop is requested from Running, StartPending, Paused or PausePending; the wait has no timeout and blocks
         /// until Stopped. Errors are logged and swallowed.
         /// </summary>
         public static void StopService(string serviceName)
@@ -24,7 +24,11 @@ namespace Ixbedor.Insight.InstallManager.Common
                 var svc = new ServiceController(serviceName);
                 if (svc.Status.Equals(ServiceControllerStatus.Running)
                     ||
-                    svc.Status.Equals(ServiceControllerStatus.StartPending))
+                    svc.Status.Equals(ServiceControllerStatus.StartPending)
+                    ||
+                    svc.Status.Equals(ServiceControllerStatus.Paused)
+                    ||
+                    svc.Status.Equals(ServiceControllerStatus.PausePending))
                 {
                     svc.Stop();
                 }
@@ -48,7 +52,11 @@ namespace Ixbedor.Insight.InstallManager.Common
                 var svc = new ServiceController(serviceName);
                 if (svc.Status.Equals(ServiceControllerStatus.Running)
                     ||
-                    svc.Status.Equals(ServiceControllerStatus.StartPending))
+                    svc.Status.Equals(ServiceControllerStatus.StartPending)
+                    ||
+                    svc.Status.Equals(ServiceControllerStatus.Paused)
+                    ||
+                    svc.Status.Equals(ServiceControllerStatus.PausePending))
                 {
                     svc.Stop();
                 }
