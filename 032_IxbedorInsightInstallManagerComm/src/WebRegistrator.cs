@@ -352,7 +352,8 @@ namespace Ixbedor.Insight.InstallManager.Common
    
         /// <summary>
         /// Creates or reuses the application pool, then the site and the application, then adds the
-        /// .amap MIME mapping and enables ASP.NET ISAPI. Everything is committed at the end.
+        /// .amap MIME mapping and enables ASP.NET ISAPI. The pool, site and application are
+        /// committed first, then the MIME and ISAPI changes are committed at the end.
         /// </summary>
         private static void RegistrationIn7Iis(string webDirectoryName, string applicationPath)
         {
@@ -386,8 +387,9 @@ namespace Ixbedor.Insight.InstallManager.Common
                 {
                     Logger.Debug("The IIS doesn't allow to adding new application pool, using default " + WebDirContext.DefaultAppPool);
                     WebDirContext.ApplicationPoolName = WebDirContext.DefaultAppPool;
-                    // The lookup still uses the local applicationPoolName, not the default name
-                    // that was just assigned. Applications are then bound to that local name.
+                    // The lookup uses the default name that was just assigned. Applications are
+                    // then bound to that default pool.
+                    applicationPoolName = WebDirContext.DefaultAppPool;
                     appPool = serverManager.ApplicationPools[applicationPoolName];
 
                     if (appPool == null)
@@ -407,6 +409,7 @@ namespace Ixbedor.Insight.InstallManager.Common
             }
 
             CreateWebSiteIn7Iis(serverManager, applicationPoolName, webDirectoryName, applicationPath);
+            serverManager = new ServerManager();
 
             // The web configuration of the site named by WebSiteName is read after
             // CreateWebSiteIn7Iis runs, because that call may have switched the name to the
@@ -479,7 +482,7 @@ namespace Ixbedor.Insight.InstallManager.Common
             Logger.Debug($"Creating new {webDirectoryName} virtual directory.");
             app = site.Applications.Add($"/{webDirectoryName}", applicationPath);
             app.ApplicationPoolName = appPoolName;
-            // Commits here, and RegistrationIn7Iis commits again using the same ServerManager.
+            // Commits here, and RegistrationIn7Iis commits again using a new ServerManager.
             serverManager.CommitChanges();
         }
 
