@@ -304,7 +304,7 @@ namespace PADService
                     //
                     // read non-final items:
                     //
-                    _select.TopRecordsCount = (max <= 0) ? -1 : max * 3;  // est. batch size
+                    _select.TopRecordsCount = -1;  // no row cap; the loop stops after max objects
 
                     // With no owned hash keys nothing is read.
                     if (!SetHashKeyListAndType<T>(_select, hashKeyMap, StageDB.MachineName))
@@ -324,6 +324,7 @@ namespace PADService
                     //
                     // read final item of a given batch:
                     //
+                    _select.TopRecordsCount = -1;
                     _select.Where = new SQLMathExpression(new SQLColumn(_select.From, "Id"), SQLOperator.Equal, new SQLConstant(id));
                 }
 
