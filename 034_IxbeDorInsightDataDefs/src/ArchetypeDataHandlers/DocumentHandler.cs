@@ -247,11 +247,30 @@ namespace IxbeDor.Insight.DataDefs.ArchetypeDataHandlers
 						t.GetCustomAttributes(typeof (DocumentSerializationAttribute), true);
 				var accessInfo = new DocumentAccessInfo(t, attrAr);
 				// An entry may already exist because it was created earlier as a base or nested
-				// type of another document. That older entry stays in the map, while the new
-				// accessInfo is still linked to the base type below.
+				// type of another document. That older entry is replaced in the map by the new
+				// accessInfo, which takes over its children and parent link.
 				if (!DocumentsInfoMap.ContainsKey(t))
 				{
 					DocumentsInfoMap.Add(t, accessInfo);
+				}
+				else
+				{
+					var existingInfo = DocumentsInfoMap[t];
+					foreach (var child in existingInfo.ChildInfos)
+					{
+						accessInfo.ChildInfos.Add(child);
+						child.Parent = accessInfo;
+					}
+					accessInfo.Parent = existingInfo.Parent;
+					if (existingInfo.Parent != null)
+					{
+						int index = existingInfo.Parent.ChildInfos.IndexOf(existingInfo);
+						if (index >= 0)
+						{
+							existingInfo.Parent.ChildInfos[index] = accessInfo;
+						}
+					}
+					DocumentsInfoMap[t] = accessInfo;
 				}
 				if (t.BaseType != null)
 				{
@@ -581,9 +600,12 @@ namespace IxbeDor.Insight.DataDefs.ArchetypeDataHandlers
 
 		public IDataSerializer GetSerializer(Type documentType)
 		{
-			if (_documentSerializers.ContainsKey(documentType))
+			lock (_documentSerializers)
 			{
-				return _documentSerializers[documentType];
+				if (_documentSerializers.ContainsKey(documentType))
+				{
+					return _documentSerializers[documentType];
+				}
 			}
 			// The key is checked again under the lock because another thread may have added the
 			// serializer after the first check.
