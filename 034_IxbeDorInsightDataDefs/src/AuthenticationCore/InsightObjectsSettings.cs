@@ -27,7 +27,7 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
 
         public static readonly Guid InsightObjectsSettingsId = new Guid("{3F1C28D5-8770-48F8-97CF-743000542E56}");
 
-        private Dictionary<string, string> _settingsByName;
+        private Dictionary<string, string> _settingsByName = new Dictionary<string, string>();
         private Dictionary<string, ItemState> _itemsState = new Dictionary<string, ItemState>();
 
         private object _syncLock = new object();
@@ -56,8 +56,8 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         {
             lock (_syncLock)
             {
-                // GetValueOrDefault is not shown; when the settings come from the parameterless
-                // constructor the dictionary is never assigned and this read dereferences null.
+                // GetValueOrDefault is not shown; the dictionary starts empty when the settings
+                // come from the parameterless constructor.
                 return _settingsByName.GetValueOrDefault(name, defaultValue);
             }
         }
@@ -166,20 +166,22 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         /// <returns>Dictionary with settings.</returns>
         public Dictionary<string, string> GetAllSettings()
         {
-            // Returns a copy so callers cannot change the store, but the read does not take the
-            // lock and can race with SetValue.
-            return new Dictionary<string, string>(_settingsByName);
+            // Returns a copy so callers cannot change the store; the read takes the lock.
+            lock (_syncLock)
+            {
+                return new Dictionary<string, string>(_settingsByName);
+            }
         }
 
         #region Changes support
 
         /// <summary>
-        /// Reads the change map without the lock; a concurrent SetValue or ResetState can make the
-        /// enumeration throw.
+        /// Reads the change map under the lock.
         /// </summary>
         private HashSet<string> GetItemsNameByState(ItemState state)
         {
-            return _itemsState.Where(kv => kv.Value == state).Select(kv => kv.Key).ToHashSet();
+            lock (_syncLock)
+                return _itemsState.Where(kv => kv.Value == state).Select(kv => kv.Key).ToHashSet();
         }
 
         /// <summary>
