@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Runtime.Serialization;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.DocumentModels.Builders;
@@ -30,9 +31,9 @@ namespace IxbeDor.Insight.DataDefs.Components
 
 		public override IEnumerable<DocumentReferenceInfo> GetReferences()
 		{
-		    // When a child exists its references replace the base ones rather than being added to
+		    // When a child exists its references are added to the base ones rather than replacing
 		    // them.
-		    return ChildComponent != null ? ChildComponent.GetReferences() : base.GetReferences();
+		    return ChildComponent != null ? base.GetReferences().Concat(ChildComponent.GetReferences()) : base.GetReferences();
 		}
 
 		public override void UpdateBeforeSave()
