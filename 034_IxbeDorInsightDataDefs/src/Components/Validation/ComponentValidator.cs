@@ -438,7 +438,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Validation
                 string oldTemplate = TextTemplateHelper.GetTemplate(templateLabel.GetLabelTemplateItems());
                 if (text.Contains(oldTemplate))
                 {
-                    text = text.Replace(oldTemplate, string.Empty);
+                    text = text.Remove(text.IndexOf(oldTemplate, StringComparison.Ordinal), oldTemplate.Length);
                 }
                 else
                 {
