@@ -251,9 +251,8 @@ namespace IxbeDor.Insight.DataDefs
 				if(dimensionItemHolder.DBName != suggestTableName)
 				{
 					var messageItem = AddMessage(response, "Incorrect DBName for document. Change on " + suggestTableName);
-					// The old value is read from the message item before it is overwritten on the
-					// next line.
-					updateItem.ChildItems.Add(DocumentModels.Builders.BuilderUtils.CreateUpdateItem(nameof(IDBName.DBName), suggestTableName, messageItem.DBName));
+					// The old value is read from the document before it is overwritten below.
+					updateItem.ChildItems.Add(DocumentModels.Builders.BuilderUtils.CreateUpdateItem(nameof(IDBName.DBName), suggestTableName, dimensionItemHolder.DBName));
 					messageItem.DBName = suggestTableName;
 					dimensionItemHolder.DBName = suggestTableName;
 				}
@@ -265,7 +264,7 @@ namespace IxbeDor.Insight.DataDefs
 					if(process.StepDBName != suggestTableName)
 					{
 						var messageItem = AddMessage(response, "Incorrect DBName for document. Change on " + suggestTableName);
-						updateItem.ChildItems.Add(DocumentModels.Builders.BuilderUtils.CreateUpdateItem(nameof(process.StepDBName), suggestTableName, messageItem.DBName));
+						updateItem.ChildItems.Add(DocumentModels.Builders.BuilderUtils.CreateUpdateItem(nameof(process.StepDBName), suggestTableName, process.StepDBName));
 						messageItem.DBName = suggestTableName;
 						process.StepDBName = suggestTableName;
 						// Reserved at once so the "_Sim" names generated next cannot take the same
@@ -278,7 +277,7 @@ namespace IxbeDor.Insight.DataDefs
 					if(process.StepDBNameSim != suggestTableName)
 					{
 						var messageItem = AddMessage(response, "Incorrect DBName for document. Change on " + suggestTableName);
-						updateItem.ChildItems.Add(DocumentModels.Builders.BuilderUtils.CreateUpdateItem(nameof(process.StepDBNameSim), suggestTableName, messageItem.DBName));
+						updateItem.ChildItems.Add(DocumentModels.Builders.BuilderUtils.CreateUpdateItem(nameof(process.StepDBNameSim), suggestTableName, process.StepDBNameSim));
 						messageItem.DBName = suggestTableName;
 						process.StepDBNameSim = suggestTableName;
 						AddVirtualName(suggestTableName);
@@ -287,7 +286,7 @@ namespace IxbeDor.Insight.DataDefs
 					if(process.DBNameSim != suggestTableName)
 					{
 						var messageItem = AddMessage(response, "Incorrect DBName for document. Change on " + suggestTableName);
-						updateItem.ChildItems.Add(DocumentModels.Builders.BuilderUtils.CreateUpdateItem(nameof(process.DBNameSim), suggestTableName, messageItem.DBName));
+						updateItem.ChildItems.Add(DocumentModels.Builders.BuilderUtils.CreateUpdateItem(nameof(process.DBNameSim), suggestTableName, process.DBNameSim));
 						messageItem.DBName = suggestTableName;
 						process.DBNameSim = suggestTableName;
 						AddVirtualName(suggestTableName);
