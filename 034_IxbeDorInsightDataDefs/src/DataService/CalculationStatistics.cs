@@ -57,6 +57,7 @@ namespace IxbeDor.Insight.DataDefs.DataService
 
             QueryExecutionTime += other.QueryExecutionTime;
             QueryReadingTime += other.QueryReadingTime;
+            DataProcessingTime += other.DataProcessingTime;
             TotalCalculationTime += other.TotalCalculationTime;
             Log = AppendText(Log, other.Log);
             Request = AppendText(Request, other.Request);
