@@ -60,7 +60,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
                         if (tasks.Value.ContainsKey(pair.Item1))
                         {
                             DocumentDescriptor metric = tasks.Value[pair.Item1];
-                            DocumentReference<Metric> metricReference = new DocumentReference<Metric>(metric);
+                            DocumentReference<TaskDS> metricReference = new DocumentReference<TaskDS>(metric);
                             yield return new DocumentReferenceInfo(metricReference) { DocumentPart = string.Format("Step {0}", step.Name), IsEasy = true };
                         }
                     }
@@ -73,7 +73,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
                         if (batches.Value.ContainsKey(pair.Item1))
                         {
                             DocumentDescriptor metric = batches.Value[pair.Item1];
-                            DocumentReference<Metric> metricReference = new DocumentReference<Metric>(metric);
+                            DocumentReference<BatchDS> metricReference = new DocumentReference<BatchDS>(metric);
                             yield return new DocumentReferenceInfo(metricReference) { DocumentPart = string.Format("Step {0}", step.Name), IsEasy = true };
                         }
                     }
