@@ -257,6 +257,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     /// name.
     /// </summary>
     [DataContract]
+    [Serializable]
     public class DataSourceWSField : DataSourceField, DBCore.DBMetadata.IWSItem
     {
         [NonSerialized]
