@@ -31,7 +31,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
 
         public override IIdentifiable Document
         {
-            get => _holder.DeploySource;
+            get => _holder.Configuration;
             set => _holder.Configuration = (SolutionConfiguration)value;
         }
     }
