@@ -37,7 +37,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.FileProcessor
         /// Initialised inline so AddFile can append without a null check.
         /// </summary>
         [DataMember]
-        [XmlAttribute]
+        [XmlArray]
         public List<JobFileDS> JobFileList = new List<JobFileDS>();
 
 
