@@ -329,6 +329,13 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.FileProcessor
                             break;
                         }
                     }
+                    if (_delimiters != null)
+                        foreach (char cc in _delimiters)
+                            if (cc != '\t' && cc != ' ' && cc != ';' && cc != ',' && OtherDelimiters.IndexOf(cc) < 0)
+                            {
+                                _delimiters = null;
+                                break;
+                            }
                 }
                 else
                 {
