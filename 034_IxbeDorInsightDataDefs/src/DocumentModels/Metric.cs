@@ -214,10 +214,9 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         {
             get
             {
-                // The time dimension is left out only when this metric implements
-                // ITimedDimensionHolder. The predefined fields are always appended after the
-                // browsable dimensions.
-                var timeDimension = (this as ITimedDimensionHolder)?.TimeDimensionId;
+                // The time dimension of this metric is left out. The predefined fields are always
+                // appended after the browsable dimensions.
+                var timeDimension = (this as ITimedDimensionHolder)?.TimeDimensionId ?? TimeDimensionId;
                 var fields =
                     BrowsableDimensions.Where(d => d.Id != timeDimension)
                         .Concat(PredefinedFields);
@@ -250,10 +249,10 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     {
         private DocumentReference<StandardMetric> _basedOnMetric;
         /// <summary>
-        /// This is a separate backing field that starts as null, and the override accepts null. The
-        /// base class storage is not used by this type.
+        /// This is a separate backing field that starts as an empty collection, and the override
+        /// accepts null. The base class storage is not used by this type.
         /// </summary>
-        private DimensionItemCollection _dimensions;
+        private DimensionItemCollection _dimensions = new DimensionItemCollection();
 
         public ForecastErrorMetric()
         { }
