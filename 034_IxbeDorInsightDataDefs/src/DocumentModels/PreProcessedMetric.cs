@@ -26,7 +26,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
   [DataContract(IsReference = true)]
   [KnownType(typeof (DocumentReference<RecordDocument>))]
   [KnownType(typeof (DocumentReference<Process.Process>))]
-  [KnownType(typeof (DocumentReference<PreProcessedMetric>))]
+  [KnownType(typeof (DocumentReference<StandardMetric>))]
   [DocumentSerialization(DocumentSerializationEngine.Xml, Category = "MetricPreProcessed", DocumentBuilder = typeof (PreProcessedMetricBuilder))]
   [Serializable]
   public class PreProcessedMetric : StatementMetric, ITimedDimensionHolder, IDimensionItemsHolder, IDBName, IIdentifiable, IDocumentMarker
