@@ -121,7 +121,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         {
             if ((object)this == obj) { return true; }
 
-            var definition = obj as SQLFunctionDefinition;
+            var definition = obj as SQLFunctionDocument;
             if ((object)definition == null)
             {
                 return false;
