@@ -311,7 +311,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
         // For a union, the first root is built before the select order exists. Later roots then
         // select columns in the order of the first group's named items, so the union columns line
         // up.
-        exception = BuildTableGroups(queryParts, null, record, dataSource.Id, ref parametersCount, firstPart);
+        exception = BuildTableGroups(queryParts, null, record, dataSource.Id, ref parametersCount, firstPart) ?? exception;
         if (_mapping.IsUnionRecord())
         {
           _unionSelectOrder = TableGroups[0].SelectListFields.FindAll(item => item.IdealItem is IDBName).ToList().Select(field => field.IdealItem).Cast<DimensionItem>().ToList();
@@ -471,7 +471,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
       // RootTable is this table.
       queryParts.Group.Tables.Add(table);
       _helper.AppendExternalConstraints(queryParts);
-      if (parentTable != null)
+      if (parentTable != null && !ofTheSameConnection)
       {
         FillExternalConstraintsParameters(QueryTemplates, queryParts, queryParts.Group.RootTable);
       }
