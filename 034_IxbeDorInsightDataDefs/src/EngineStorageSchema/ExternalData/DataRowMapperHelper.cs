@@ -550,13 +550,10 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                     }
                     else if (expression is MathExpression)
                     {
-                        foreach (var mathItem in ((MathExpression)expression).ExpressionElements)
+                        BaseStatement mathExpressionArgument = (BaseStatement)expression;
+                        if (IsAggregativeStatement(externalQueryTemplateLoader, mathExpressionArgument))
                         {
-                            BaseStatement mathExpressionArgument = (BaseStatement)mathItem;
-                            if (IsAggregativeStatement(externalQueryTemplateLoader, mathExpressionArgument))
-                            {
-                                return true;
-                            }
+                            return true;
                         }
                     }
                     else if (expression is NewVariableOperand)
@@ -778,7 +775,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                     }
                 }
             }
-            else if (queries.Count > 1 && _mapping.IsUnionRecord())
+            else if (queries.Count > 0 && _mapping.IsUnionRecord())
             {
                 if (partDescription != null)
                 {
