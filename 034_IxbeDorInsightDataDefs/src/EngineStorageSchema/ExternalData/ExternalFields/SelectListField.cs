@@ -316,10 +316,9 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData.ExternalFiel
             unchecked
             {
                 int result = this._field != null ? this._field.GetHashCode() : 0;
-                // Combines the field and expression hashes. For example, a field hash of 5 with no
-                // expression gives 5 * 397 ^ 0 = 1985. The same field with an expression hash of 3
-                // gives 1985 ^ 3 = 1986.
-                result = (result * 397) ^ (this._derrivedField != null ? this._derrivedField.GetHashCode() : 0);
+                // Only the field hash is used, as Equals compares only the field. For example, a
+                // field hash of 5 gives 5 * 397 = 1985, with or without an expression.
+                result = result * 397;
                 return result;
             }
         }
