@@ -185,6 +185,8 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData.ExternalKPI
                 ItemsSet.Remove(Items[index]);
                 if (ItemsSet.Add(item))
                     base.SetItem(index, item);
+                else
+                    ItemsSet.Add(Items[index]);
             }
 
             /// <summary>
