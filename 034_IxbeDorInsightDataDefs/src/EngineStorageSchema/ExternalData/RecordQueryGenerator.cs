@@ -36,9 +36,8 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                 var dataRowMapper = DataRowMapper.Create(_record, _storage);
                 var dbMappingQueryDescription = _record.DBMapping.QueryDescription;
                 string name = _document.Name;
-                // Checks IDBName but casts to IDBTable, so a document implementing only IDBName
-                // makes the cast throw and falls into the catch.
-                if (_document is IDBName)
+                // Uses the table's DBName when the document is a table; otherwise the document name.
+                if (_document is IDBTable)
                 {
                     name = ((IDBTable)_document).DBName;
                 }
@@ -64,7 +63,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
         {
             var dataRowMapper = DataRowMapper.Create(_record, _storage);
             var dbMappingQueryDescription = _record.DBMapping.QueryDescription;
-            var query = dataRowMapper.Helper.CreateQueries(dataRowMapper, dbMappingQueryDescription.PartDescriptions, ((IDBTable)_document).DBName, _record.StoreDataToDatabase, true);
+            var query = dataRowMapper.Helper.CreateQueries(dataRowMapper, dbMappingQueryDescription.PartDescriptions, _document is IDBTable ? ((IDBTable)_document).DBName : _document.Name, _record.StoreDataToDatabase, true);
             foreach (QueryDescription.PartDescription queryDescriptionPartDescription in query.PartDescriptions)
             {
                 if (queryDescriptionPartDescription.GroupId == partDescription.GroupId)
