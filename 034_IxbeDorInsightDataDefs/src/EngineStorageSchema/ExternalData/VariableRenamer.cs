@@ -17,10 +17,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
             {
                 newVariableOperand.Name = GenerateName(newVariableOperand.Name);
             }
-            else
-            {
-                _variableNames.Add(newVariableOperand.Name);
-            }
+            _variableNames.Add(newVariableOperand.Name);
         }
 
         /// <summary>
