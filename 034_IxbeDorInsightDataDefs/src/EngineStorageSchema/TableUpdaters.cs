@@ -368,8 +368,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
         private static void Execute( ConnectionInformation connection, IDbTransaction transaction, ISQLQuery sqlQuery )
         {
             _logger.Info(sqlQuery.GetSQL(connection));
-            // A failing statement is logged and not rethrown. Later statements still run, and the
-            // caller still commits.
+            // A failing statement is logged and rethrown, so the caller can roll back.
             try
             {
                 IxbeDor.Insight.DatabaseManager.SQLQueryExecutor.ExecuteNonQuery( connection, sqlQuery, transaction );
@@ -377,6 +376,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
             catch( Exception ex )
             {
                 _logger.Error( "Can`t update table", ex );
+                throw;
             }
         }
 
