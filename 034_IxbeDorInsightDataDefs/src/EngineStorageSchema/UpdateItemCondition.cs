@@ -16,9 +16,9 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
         }
 
         [DataMember]
-        public string FieldName { get; }
+        public string FieldName { get; private set; }
 
         [DataMember]
-        public object Value { get; }
+        public object Value { get; private set; }
     }
 }
