@@ -190,12 +190,12 @@ namespace IxbeDor.Insight.DataDefs.ExternalTestExecution
             if (data == null)
                 return;
 
-            var dm = items.ToList();
+            var dm = items != null ? items.ToList() : null;
             for (int i = 0; i < data.Length; i++)
             {
                 var item = data[i];
                 string dimInfo = "";
-                if (dm.Count > i)
+                if (dm != null && dm.Count > i)
                 {
                     dimInfo = string.Format("       ({0})", dm[i].DisplayName);
                 }
