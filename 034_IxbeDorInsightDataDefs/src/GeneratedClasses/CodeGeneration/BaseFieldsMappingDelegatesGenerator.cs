@@ -184,6 +184,11 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
           }
         }
 
+        if (find == null)
+        {
+          continue;
+        }
+
         if (find != null && find.RealElement != null
           && enumerable.Find(field => field.Name.Equals(find.RealElement.DBName)) != null)
         {
