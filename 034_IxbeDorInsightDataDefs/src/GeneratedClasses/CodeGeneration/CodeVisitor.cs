@@ -363,11 +363,12 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
 
         /// <summary>
         /// The context pushed here is never popped, so it stays on the stack as the root; valueType
-        /// is not applied to it.
+        /// is applied to it.
         /// </summary>
         internal string GetResult(BaseStatement parameters, ETypeKind valueType)
         {
             VisitorContext ctx = Push();
+            ctx._valueType = valueType;
             Visit(parameters);
             return ctx._result.ToString();
         }
