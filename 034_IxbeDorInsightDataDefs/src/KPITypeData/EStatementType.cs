@@ -158,11 +158,13 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData
         [StatementGroup(EStatementGroups.Number | EStatementGroups.Processes)]
         NumberFunctionForProcesses,
         /// <summary>
-        /// Unlike their neighbours, this member and the next carry no EnumMember attribute, so the
-        /// data contract does not list them.
+        /// Like their neighbours, this member and the next carry the EnumMember attribute, so the
+        /// data contract lists them.
         /// </summary>
+        [EnumMember]
         [StatementGroup(EStatementGroups.First | EStatementGroups.Processes)]
         FirstFunctionForProcesses,
+        [EnumMember]
         [StatementGroup(EStatementGroups.CountDistinct | EStatementGroups.Processes)]
         CountDistinctFunctionForProcesses,
 
