@@ -49,14 +49,14 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
         }
 
         /// <summary>
-        /// Only PropertyId is copied, so the clone always has ApplyTT set to true whatever the
-        /// source holds.
+        /// PropertyId and ApplyTT are copied, so the clone matches the source.
         /// </summary>
         public override object Clone()
         {
             return new ProcessPropertyOperand
             {
-                PropertyId = PropertyId
+                PropertyId = PropertyId,
+                ApplyTT = ApplyTT
             };
         }
 
