@@ -66,8 +66,8 @@ public sealed class MetricPoolDocumentChecker
             AddError($"Metric Pool can have only one Time field. Now there is Time fields: {ids}");
         }
 
-        // Compares the full count with the count of MetricDimensionItem, because Values() casts
-        // the value dimensions and would fail on any other item type.
+        // Compares the full count with the count of MetricDimensionItem, because Values() keeps
+        // only MetricDimensionItem among the value dimensions and skips any other item type.
         if (documentBody.Dimensions.Count != documentBody.Dimensions.OfType<MetricDimensionItem>().Count())
         {
             AddError("Metric Pool can have only MetricDimensionItem in items list");
@@ -276,7 +276,7 @@ public sealed class MetricPoolDocumentChecker
 
     private IList<MetricDimensionItem> Values(MetricPool metricPool) =>
         metricPool.Template.Dimensions.Where(d => d.Purpose == DimensionPurpose.Value)
-            .Cast<MetricDimensionItem>()
+            .OfType<MetricDimensionItem>()
             .ToList();
 
     private struct CircularCheckState
