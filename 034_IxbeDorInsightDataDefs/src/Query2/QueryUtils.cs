@@ -89,12 +89,13 @@ namespace IxbeDor.Insight.DataDefs.Query2
                             newParameters.Add(parameters[count]);
 
                         query.Remove(i, queryParameterSymbol.Length);
-                        query.Insert(i, GetParameterName(information.Connection, parameters[count].Name, parameters[count].Value));
-                        // The index moves by the length of the symbol, not the inserted text.
-                        // Scanning goes on inside the new name or literal, and the named-parameter
-                        // match below still runs at this position.
-                        i += queryParameterSymbol.Length;
+                        string parameterName = GetParameterName(information.Connection, parameters[count].Name, parameters[count].Value);
+                        query.Insert(i, parameterName);
+                        // The index moves to the end of the inserted text, so scanning goes on
+                        // after the new name or literal.
+                        i += parameterName.Length - 1;
                         count++;
+                        continue;
                     }
                 }
                 // Replace calculated field CustomQueryParameter in case they are used in our calculated fields.
@@ -151,7 +152,7 @@ namespace IxbeDor.Insight.DataDefs.Query2
             string queryParameterSymbol = new ExternalQueryTemplateLoader(information.DatabaseTypeName).ExternalQueryTemplate.ParameterSymbol;
             List<SQLParameter> newParameters = new List<SQLParameter>();
             // Only the first quote character pushed can close a literal. Another quote character
-            // is queued and sets inQuote again.
+            // inside the literal is not queued.
             Queue<char> inQuoteChars = new Queue<char>();
             bool inQuote = false;
             int count = 0;
@@ -168,7 +169,8 @@ namespace IxbeDor.Insight.DataDefs.Query2
                     }
                     else
                     {
-                        inQuoteChars.Enqueue(currentChar);
+                        if (inQuoteChars.Count == 0)
+                            inQuoteChars.Enqueue(currentChar);
                         inQuote = true;
                     }
                 }
@@ -189,14 +191,16 @@ namespace IxbeDor.Insight.DataDefs.Query2
                     count++;
                 }
 
-                // Unlike the overload above, the index is not moved past the inserted text here,
-                // so the loop goes on scanning from inside the replacement.
+                // The index is moved to the end of the inserted text, so the replacement is not
+                // scanned again.
                 foreach (var parameter in parameters)
                 {
                     if (query.Length >= (i + parameter.Name.Length) && query.ToString(i, parameter.Name.Length) == parameter.Name)
                     {
                         query.Remove(i, parameter.Name.Length);
-                        query.Insert(i, GetParameterName(information, parameter.Name, parameter.Value));
+                        string paramName = GetParameterName(information, parameter.Name, parameter.Value);
+                        query.Insert(i, paramName);
+                        i += paramName.Length - 1;
                         if (!DBManager.IsInsertParametersIntoquery(information, parameter.Value))
                         {
                             //Teradata and EXASOL will fail in case of duplicate parameter. Anyhow we add it into a dictionary in case required.
@@ -213,6 +217,7 @@ namespace IxbeDor.Insight.DataDefs.Query2
                                 break;
                             }
                         }
+                        break;
                     }
                 }
             }
