@@ -97,8 +97,8 @@ namespace IxbeDor.Insight.DataDefs.QueryOptimizers
         /// </summary>
         public bool AddValueField(params SelectListField[] valueField)
         {
-            // Stops after the first field that is actually added, so at most one field is added
-            // per call. Later arguments are ignored.
+            // Adds every field that is not already present and returns true if any field was added.
+            var added = false;
             foreach (var field in valueField)
             {
                 if (field.Field == null)
@@ -107,10 +107,10 @@ namespace IxbeDor.Insight.DataDefs.QueryOptimizers
                 if (findField == null)
                 {
                     _valueFields.Add(field);
-                    return true;
+                    added = true;
                 }
             }
-            return false;
+            return added;
         }
 
         /// <summary>
@@ -174,6 +174,11 @@ namespace IxbeDor.Insight.DataDefs.QueryOptimizers
                         if (iitem is ElementList)
                         {
                             associations.Add((ElementList)iitem);
+                            foreach (var child in ((ElementList)iitem).Elements)
+                            {
+                                if (child is ElementList)
+                                    associations.Add((ElementList)child);
+                            }
                             GetAllAssociations((IElementList)iitem, associations);
                         }
                     }
