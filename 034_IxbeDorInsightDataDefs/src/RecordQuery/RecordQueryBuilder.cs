@@ -167,6 +167,11 @@ namespace IxbeDor.Insight.DataDefs.RecordQuery
                         var sql_code = sql_visitor.GetSqlExpression(table.DerivedFields[mapping_element.Item1.Id].TransformationExpression);
                         ISqlCode column = (ISqlCode)sel.Select.AddColumn((ISqlExpression)sql_code);
                         column.AliasPrefix = dimension_item.Id;
+
+                        result.Add(dimension_item);
+
+                        collection.RemoveAt(index);
+                        index--;
                     }
                     else if (mapped_elements.
                              Find(tuple => tableTree.Contains(tuple.Item3.AliasOrName)) == null)
@@ -285,7 +290,7 @@ namespace IxbeDor.Insight.DataDefs.RecordQuery
                 var found = doc.Fields.ToList().Find(dbField => dbField.Id.Equals(field));
                 if (found != null)
                 {
-                    var column = sel.Select.AddColumn(found.Id);
+                    var column = sel.Select.AddColumn(new SqlColumn(_dictionary[tableElement.AliasOrName].Second, found.DBName, DbType.Object, true));
                     column.AliasPrefix = found.Id;
                 }
             }
