@@ -113,6 +113,8 @@ public class SqlQueryConditionBuilder : StatementVisitor, ISqlVisitor
             var b = EndBlock();
             funExpr.Arguments.Add((ISqlExpression)b.First());
         }
+
+        Add(EndBlock().First());
     }
 
     protected override void OnOperator(Operator element)
