@@ -31,12 +31,12 @@ namespace IxbeDor.Insight.DataDefs.Tenants
         /// <summary>
         /// JsonAdminPassword reads back the encrypted value but writes to a separate field. An
         /// unchanged round-tripped value equals CryptedAdministratorPassword and is left alone. A
-        /// different incoming value is treated as plain text and encrypted.
+        /// different non-null incoming value is treated as plain text and encrypted.
         /// </summary>
         [OnDeserialized]
         internal void OnDeserialized(StreamingContext context)
         {
-            if (jsonAdminPasspord != CryptedAdministratorPassword)
+            if (jsonAdminPasspord != null && jsonAdminPasspord != CryptedAdministratorPassword)
                 CryptedAdministratorPassword = CryptoManager.Crypt(jsonAdminPasspord);
         }
 
