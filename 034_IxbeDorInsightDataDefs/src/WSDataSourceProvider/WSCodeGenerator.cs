@@ -224,6 +224,10 @@ using System.Collections.Generic;
                     {
                         result.WriteLine("objects.Add(" + GetFieldRepresentation(pair.First, pair.Second) + ");");
                     }
+                    else
+                    {
+                        result.WriteLine("objects.Add(DBNull.Value);");
+                    }
                 }
                 result.WriteLine("returnGetOrders.Add(objects.ToArray());");
                 --result.Indent;
