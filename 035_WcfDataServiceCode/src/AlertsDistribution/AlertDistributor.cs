@@ -104,7 +104,15 @@ namespace WcfDataService.Code.AlertsDistribution
 
         private void Ininitalize()
         {
-            _autoSession = new AutoSession(_serviceProvider, EApplicationType.AdministratorTool, typeof(AlertDistributionLog).FullName);
+            try
+            {
+                _autoSession = new AutoSession(_serviceProvider, EApplicationType.AdministratorTool, typeof(AlertDistributionLog).FullName);
+            }
+            catch (Exception ex)
+            {
+                AlertDistributionLog.Logger.Error("Couldn't strart distribution thread.", ex);
+                return;
+            }
 
             this.InitCommonSettings();
         }
@@ -179,6 +187,12 @@ namespace WcfDataService.Code.AlertsDistribution
         {
             AlertDistributionLog.Logger.Debug("Distribution thread started.");
 
+            if (!Monitor.TryEnter(_alertServices))
+            {
+                AlertDistributionLog.Logger.Debug("Previous distribution pass is still running.");
+                return;
+            }
+
             try
             {
                 DistributeAlerts();
@@ -186,6 +200,10 @@ namespace WcfDataService.Code.AlertsDistribution
             catch (Exception ex)
             {
                 AlertDistributionLog.Logger.Error("Alert distribution failed.", ex);
+            }
+            finally
+            {
+                Monitor.Exit(_alertServices);
             }
         }
 
