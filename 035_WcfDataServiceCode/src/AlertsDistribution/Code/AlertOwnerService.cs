@@ -31,10 +31,13 @@ namespace WcfDataService.Code.AlertsDistribution.Code
         public List<string> GetEmailsForAlert(BaseAlertMessage alertMessage)
         {
             var now = System.DateTime.Now;
-            // Reads _records without taking _lockRecords, unlike Refresh. An address is repeated
+            // Reads _records under _lockRecords, like Refresh. An address is repeated
             // once for each matching record that lists it.
-            var result = _records.Where(record => record.Check(alertMessage, now)).SelectMany(record => record.EMails).ToList();
-            return result;
+            lock (_lockRecords)
+            {
+                var result = _records.Where(record => record.Check(alertMessage, now)).SelectMany(record => record.EMails).ToList();
+                return result;
+            }
         }
 
         /// <summary>
