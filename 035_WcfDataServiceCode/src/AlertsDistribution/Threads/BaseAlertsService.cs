@@ -288,10 +288,16 @@ namespace WcfDataService.Code.AlertsDistribution.Threads
                 alertDescriptor.StartTime = aAlert.StartFrom;
                 // Moves StartTime to the first point at or after now, on the StartFrom +
                 // k*CheckInterval grid. For example, StartFrom 08:00, interval 1h and now 10:30
-                // give 11:00. A zero interval never ends this loop.
+                // give 11:00. An interval that does not advance StartTime leaves it at StartFrom.
                 while (alertDescriptor.StartTime < now)
                 {
-                    alertDescriptor.StartTime = TimeIntervalUtils.AddDateTimeDuration(alertDescriptor.StartTime, aAlert.CheckInterval);
+                    DateTime nextStartTime = TimeIntervalUtils.AddDateTimeDuration(alertDescriptor.StartTime, aAlert.CheckInterval);
+                    if (nextStartTime <= alertDescriptor.StartTime)
+                    {
+                        break;
+                    }
+
+                    alertDescriptor.StartTime = nextStartTime;
                 }
 
                 AlertDistributionLog.Logger.InfoFormat(
