@@ -56,7 +56,7 @@ namespace WcfDataService.Code
             // Entity driver changes are prepared for all Component children, visible or not,
             // before any child's data is requested. This way the data requests below see those
             // changes.
-            ProcessEntityFilters(viewComponent, project, affectedGroups, _report.Filters, parentIds);
+            ProcessEntityFilters(viewComponent, project, affectedGroups, _report == null ? new List<GroupFilter>() : _report.Filters, parentIds);
 
             // Each level adds its own id to the parent chain. The chain is a new list, so the
             // caller's sequence is left unchanged.
