@@ -125,9 +125,21 @@ namespace WcfDataService.Code
                 var fieldsGuid = new HashSet<string>();
                 foreach (IDBField field in document.Fields)
                 {
-                    // CheckDbName reads Length, so a null column name throws here, unlike the
-                    // table name, which is checked for null first.
-                    if (!CheckDbName(field.DBName))
+                    // CheckDbName reads Length, so a null column name is reported as missing
+                    // before the length check.
+                    if (field.DBName == null)
+                    {
+                        var problemMessage = string.Format("Column name is missing.\nPlease check '{0}' {1} document.",
+                                                           GetDocumentName(document), documentType);
+                        log.Error(problemMessage);
+                        string message = string.Format("Column name is missing.");
+                        yield return new ProblemDescription(message, problemMessage, EProblemLevel.Error)
+                                         {
+                                             Solution = "Enter DBName.",
+                                             Descriptor = descriptor
+                                         };
+                    }
+                    else if (!CheckDbName(field.DBName))
                     {
                         var problemMessage = string.Format("Too long column name '{0}'.\nPlease check '{1}' {2} document.",
                                                            field.DBName, GetDocumentName(document), documentType);
