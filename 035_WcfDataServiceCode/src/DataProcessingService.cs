@@ -56,7 +56,7 @@ namespace WcfDataService.Code
 		/// <summary>
 		/// The old node is disposed before the new one is created, and the new one is awaited while
 		/// the write lock is held. Readers block for the whole creation, and if creation fails,
-		/// MasterNode still points at the disposed node.
+		/// MasterNode is left null.
 		/// </summary>
 		private void UpdateMasterNode(Func<Task<MasterNode>> create)
 		{
@@ -69,6 +69,7 @@ namespace WcfDataService.Code
 				var old = MasterNode;
 				if (old != null)
 					old.Dispose();
+				MasterNode = null;
 
 				var creation = create();
 
