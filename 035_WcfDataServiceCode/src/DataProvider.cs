@@ -271,7 +271,7 @@ namespace WcfDataService.Code
 				}
 				if (dataRequestConfiguration.ComponentDefinition.MaxDataPoints < result.Rows.Count)
 				{
-					var series = dataRequestConfiguration.ComponentDefinition.Series.FirstOrDefault() as RecordSeries;
+					var series = dataRequestConfiguration.ComponentDefinition.Series.OfType<RecordSeries>().FirstOrDefault();
 					var record = series != null && series.Record != null
 						? project.Records.Find(series.Record.Id, series.Record.Name)
 						: null;
