@@ -57,7 +57,7 @@ namespace WcfDataService.Code
 					if (cellPaintingItem.SeriesPaintingType == ESeriesPaintingType.Series)
 					{
 						// Painting items should be defined only on single measure attributes.
-						if (seriesIds.FindAll(s => s == cellPaintingItem.SeriesId).Count == 1)
+						if (seriesIds.FindAll(s => s == cellPaintingItem.SeriesId).Count == 1 && seriesIds.IndexOf(cellPaintingItem.SeriesId) < row.Cells.Count)
 						{
 							var compareToCellData = row.Cells[seriesIds.IndexOf(cellPaintingItem.SeriesId)];
 							if (GetExpressionResult(cellData.RawResult, compareToCellData.RawResult, cellPaintingItem.FilterType, forceType.Value))
@@ -104,7 +104,9 @@ namespace WcfDataService.Code
 
 				var enumerable2 = value2 as IEnumerable<object>;
 				if (enumerable2 != null)
-					return enumerable2.All(v => GetExpressionResult(value1, v, operatorType, type));
+					return operatorType == TypeUtils.EFilterType.Equals || operatorType == TypeUtils.EFilterType.InRows
+						? enumerable2.Any(v => GetExpressionResult(value1, v, operatorType, type))
+						: enumerable2.All(v => GetExpressionResult(value1, v, operatorType, type));
 
 				// Get objects according to their types.
 				TypeConversion.TryCastObjectToType(value1, type, out value1);
