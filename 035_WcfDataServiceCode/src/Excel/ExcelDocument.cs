@@ -862,9 +862,9 @@ namespace WcfDataService.Code.Excel
       // A blank or whitespace-only number format maps to id 0, the built-in General format.
       uint numberFormatId = string.IsNullOrWhiteSpace(numberFormat) ? 0 : AddNumberFormat(numberFormat);
       int partialCollHash = partialFormatData.GetHashCode();
-      // The cache key mixes the style data with the number format text, so the same style used
-      // with two number formats gets two separate cell formats.
-      int collHash = partialCollHash ^ (numberFormat ?? string.Empty).GetHashCode();
+      // The cache key mixes the style data with the number format text and the border id, so the
+      // same style used with two number formats or borders gets two separate cell formats.
+      int collHash = unchecked((partialCollHash ^ (numberFormat ?? string.Empty).GetHashCode()) * 397) ^ (int)borderId;
 
       if (!_cellFormatIds.TryGetValue(collHash, out uint formatId))
       {
