@@ -58,12 +58,18 @@ namespace WcfDataService.Code.Excel
 			string alignment = string.Empty;
 			if (this.Alignment != null)
 			{
-				// Horizontal and Vertical are read with .Value, so an Alignment that has either
-				// one unset fails here; WrapText is optional.
-				alignment += this.Alignment.Horizontal.Value.ToString()
-							 + this.Alignment.Vertical.Value.ToString();
+				// Horizontal, Vertical and WrapText are each optional.
+				if (this.Alignment.Horizontal != null && this.Alignment.Horizontal.HasValue)
+				{
+					alignment += this.Alignment.Horizontal.Value.ToString();
+				}
 
-				if (this.Alignment.WrapText.HasValue)
+				if (this.Alignment.Vertical != null && this.Alignment.Vertical.HasValue)
+				{
+					alignment += this.Alignment.Vertical.Value.ToString();
+				}
+
+				if (this.Alignment.WrapText != null && this.Alignment.WrapText.HasValue)
 				{
 					alignment += this.Alignment.WrapText.Value.ToString();
 				}
