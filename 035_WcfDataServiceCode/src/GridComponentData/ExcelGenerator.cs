@@ -172,10 +172,10 @@ xmlns:html=""http://www.w3.org/TR/REC-html40"">
             if (captionCells.Count == 0) return;
 
             var row = GetRow(deepIdx);
-            // Counts the "<Cell" markers already in this header row to find the last column used,
-            // so siblings from another parent continue after it. For example, a row holding two
-            // cells gives 2, and the next cell gets ss:Index 3.
-            int colIdx = (row.Length - row.ToString().Replace("<Cell", "").Length) / "<Cell".Length;
+            // Reads the index and merge width of the last cell already in this header row to find
+            // the last column used, so siblings from another parent continue after it. For example,
+            // a last cell at ss:Index 2 merged across 1 gives 3, and the next cell gets ss:Index 4.
+            int colIdx = LastUsedColumn(row.ToString());
             foreach (GridCell cell in captionCells)
             {
                 // MergeAcross counts extra columns beyond the first, so the width from MaxChildren
@@ -213,6 +213,25 @@ xmlns:html=""http://www.w3.org/TR/REC-html40"">
                 string.Format(@"<Cell ss:Index=""{0}""><Data ss:Type=""{1}"">{2}</Data></Cell>", colIndex, type, value) :
                 string.Format(@"<Cell ss:Index=""{0}"" ss:MergeAcross=""{3}""><Data ss:Type=""{1}"">{2}</Data></Cell>",
                     colIndex, type, value, mergedCount);
+        }
+
+        private static int LastUsedColumn(string row)
+        {
+            const string indexMarker = "<Cell ss:Index=\"";
+            const string mergeMarker = "ss:MergeAcross=\"";
+            int start = row.LastIndexOf(indexMarker, StringComparison.Ordinal);
+            if (start < 0) return 0;
+            start += indexMarker.Length;
+            int end = row.IndexOf('"', start);
+            int col = int.Parse(row.Substring(start, end - start));
+            int tagEnd = row.IndexOf('>', end);
+            int merge = row.IndexOf(mergeMarker, end, tagEnd - end, StringComparison.Ordinal);
+            if (merge >= 0)
+            {
+                merge += mergeMarker.Length;
+                col += int.Parse(row.Substring(merge, row.IndexOf('"', merge) - merge));
+            }
+            return col;
         }
 
         private static string GetRow(string rowContent)
