@@ -31,7 +31,7 @@ namespace WcfDataService.Code.GridComponentData
         private int _startTableRow = 7;
         /// <summary>
         /// Depth of the first header row seen, set once on the first non-empty CreateHeaders call;
-        /// -1 means not yet set. It is not reset between sheets.
+        /// -1 means not yet set. It is reset for each sheet.
         /// </summary>
         private int _startDeep = -1;
         /// <summary>
@@ -75,6 +75,7 @@ namespace WcfDataService.Code.GridComponentData
                 // Reset per sheet so that the previous sheet's filter rows do not shift this
                 // sheet's table.
                 _startTableRow = 0;
+                _startDeep = -1;
                 CreateTitles(gridData, _componentsData[i]);
 
                 // Headers and data rows continue from the row that CreateTitles leaves behind.
@@ -352,7 +353,7 @@ namespace WcfDataService.Code.GridComponentData
                                 valueOoXmlType = null;
                                 if (cell.RawValue is DateTime dt)
                                 {
-                                    cellValue = dt.ToOADate().ToString();
+                                    cellValue = dt.ToOADate().ToString(System.Globalization.CultureInfo.InvariantCulture);
                                 }
                             }
 
@@ -580,9 +581,9 @@ namespace WcfDataService.Code.GridComponentData
 
         public override string ToString()
         {
-            // Blank values and values that contain the delimiter are quoted, with embedded quotes
-            // doubled. For example, with a comma delimiter, a"b,c becomes "a""b,c".
-            if (string.IsNullOrWhiteSpace(Value) || Value.Contains(Delimiter))
+            // Blank values and values that contain the delimiter or a line break are quoted, with
+            // embedded quotes doubled. For example, with a comma delimiter, a"b,c becomes "a""b,c".
+            if (string.IsNullOrWhiteSpace(Value) || Value.Contains(Delimiter) || Value.Contains('\r') || Value.Contains('\n'))
             {
 
                 return string.Format("\"{0}\"", (Value ?? string.Empty).Replace("\"", "\"\""));
