@@ -69,8 +69,8 @@ namespace WcfDataService.Code.GridComponentData
         {
             if (ReferenceEquals(null, other)) return false;
             if (ReferenceEquals(this, other)) return true;
-            // Throws if other's TextStyle is null, because EqualElements is called on it.
-            return other._textStyle.EqualElements(_textStyle) && Equals(other._background, _background)
+            // A null TextStyle is equal only to another null TextStyle.
+            return (other._textStyle == null || _textStyle == null ? ReferenceEquals(other._textStyle, _textStyle) : other._textStyle.EqualElements(_textStyle)) && Equals(other._background, _background)
                    && Equals(other._color, _color) && other._borderWidth == _borderWidth && other._odd.Equals(_odd);
         }
 
@@ -84,9 +84,8 @@ namespace WcfDataService.Code.GridComponentData
         }
 
         /// <summary>
-        /// Uses the reference hash of TextStyle, while Equals compares TextStyles element by
-        /// element. Two equal styles with different TextStyle instances can therefore have
-        /// different hashes.
+        /// TextStyle hashes the same elements that EqualElements compares, so equal styles get the
+        /// same hash.
         /// </summary>
         public override int GetHashCode()
         {
