@@ -306,7 +306,7 @@ namespace WcfDataService.Code.GridComponentData
                 CreateGridData(componentData);
 
                 // Only the dimension header column exists, so there is nothing more to fill.
-                if (AllCaptionCells.Count == 1)
+                if (AllCaptionCells.Count == 1 && _captionCells.Count == 0)
                 {
                     return;
                 }
@@ -466,10 +466,9 @@ namespace WcfDataService.Code.GridComponentData
                 if (drillDown is TimeDrillDown || drillDown is DimensionDrillDown)
                 {
                     BaseSeries series = Component.DataDefinition.SeriesInUse.FirstOrDefault(item => item.SeriesId == sortParameter.SeriesId);
-                    int cellIndex = GetCellIndex(series);
-
                     if (series != null)
                     {
+                        int cellIndex = GetCellIndex(series);
                         var value1 = row1.Cells[cellIndex].RawValue;
                         var value2 = row2.Cells[cellIndex].RawValue;
                         double d1;
@@ -1104,7 +1103,7 @@ namespace WcfDataService.Code.GridComponentData
                 {
                     try
                     {
-                        double percent = System.Convert.ToDouble(cell.RawResult) / System.Convert.ToDouble(totalCells[0].RawResult);
+                        double percent = System.Convert.ToDouble(cell.RawResult) / System.Convert.ToDouble(totalCells[Component.DataDefinition.SeriesInUse.IndexOf(series)].RawResult);
                         value = ValueFormatAssistant.FormatValue(_sessionDocuments.Formats, percent, series.Appearance.FormatName, _sessionDocuments.Session.User);
                         rawResult = percent;
                     }
@@ -1563,20 +1562,24 @@ namespace WcfDataService.Code.GridComponentData
 
         public GridCell GetCaptionCell(int cellIndex)
         {
-            return GetCaptionCell(_captionCells, 0, cellIndex);
+            int index = 0;
+            return GetCaptionCell(_captionCells, ref index, cellIndex);
         }
 
-        private GridCell GetCaptionCell(IEnumerable<GridCell> cells, int index, int cellIndex)
+        private GridCell GetCaptionCell(IEnumerable<GridCell> cells, ref int index, int cellIndex)
         {
             foreach (GridCell cell in cells)
             {
-                if (index == cellIndex)
+                if (cell.Children.Count == 0 && index++ == cellIndex)
                 {
                     return cell;
                 }
 
-                index++;
-                GetCaptionCell(cell.Children, index, cellIndex);
+                GridCell result = GetCaptionCell(cell.Children, ref index, cellIndex);
+                if (result != null)
+                {
+                    return result;
+                }
             }
 
             return null;
