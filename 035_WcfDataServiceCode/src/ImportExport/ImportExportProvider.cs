@@ -568,7 +568,7 @@ namespace WcfDataService.Code.ImportExport
             // The imported configuration's data source received the existing connection during
             // saving. The target's previous data source is deleted only if it is a different
             // document.
-            if (dataConInfo.Key != Guid.Empty && dataConInfo.Key != dataConInfo.Value.Id)
+            if (dataConInfo.Key != Guid.Empty && dataConInfo.Key != dataConInfo.Value.Id && savedDocumentIds.Contains(dataConInfo.Key))
             {
                 ServiceProvider.DocumentProvider.DeleteDocument(token, dataConInfo.Value.Id, false);
             }
