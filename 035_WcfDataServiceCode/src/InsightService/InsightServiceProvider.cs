@@ -289,9 +289,9 @@ namespace WcfDataService.Code.InsightService
 					}
 
 					InsightUserHelper.ChangePassword(serviceCache, insightUser, LoginProvider.GetPasswordHash(password));
-					// After the change, Login receives the stored password value instead of the
-					// plain text the caller entered.
-					parameters.Password = insightUser.Password;
+					// After the change, Login receives the new plain text password the caller
+					// entered.
+					parameters.Password = password;
 					return LoginProvider.Login(parameters, out user);
 				}
 
@@ -455,9 +455,12 @@ namespace WcfDataService.Code.InsightService
 
 				InsightServiceCache cache;
 
-				if(_cacheObjects.TryGetValue(insightServiceCacheId, out cache))
+				lock (_cacheObjectsLock)
 				{
-					return cache;
+					if(_cacheObjects.TryGetValue(insightServiceCacheId, out cache))
+					{
+						return cache;
+					}
 				}
 
 				// An unknown cache id raises ArgumentException rather than creating a cache.
