@@ -306,7 +306,8 @@ namespace WcfDataService.Code.InsightService
                         continue;
                     }
 
-                    ConnectionInformation auConnection = connections.Find(candidate => candidate.Id == sourceId).ConnectionInformation;
+                    Connection auSource = connections.Find(candidate => candidate.Id == sourceId);
+                    ConnectionInformation auConnection = auSource != null ? auSource.ConnectionInformation : null;
                     if (auConnection == null && !string.IsNullOrEmpty(filter.Query))
                     {
                         continue;
@@ -610,8 +611,7 @@ namespace WcfDataService.Code.InsightService
         {
             try
             {
-                return StringComparer.OrdinalIgnoreCase.Compare(password, correctPassword) == 0 ||
-                       StringComparer.OrdinalIgnoreCase.Compare(GetPasswordHash(password), correctPassword) == 0 ||
+                return StringComparer.OrdinalIgnoreCase.Compare(GetPasswordHash(password), correctPassword) == 0 ||
                        StringComparer.OrdinalIgnoreCase.Compare(MD5Hash.GetHash(password), correctPassword) == 0;
             }
             catch (Exception e)
