@@ -93,7 +93,10 @@ namespace IxbeDor.Insight.Storage.RepositoryMerge
                 this._notOverwriteDocuments = notOverwriteDocuments.ToHashSet();
                 // Documents marked as not to be overwritten are removed from the selection, so an
                 // id in both lists is treated as protected.
-                this._sourceDocuments.RemoveWhere(id => this._notOverwriteDocuments.Contains(id));
+                if (this._sourceDocuments != null)
+                {
+                    this._sourceDocuments.RemoveWhere(id => this._notOverwriteDocuments.Contains(id));
+                }
             }
         }
 
@@ -216,12 +219,12 @@ namespace IxbeDor.Insight.Storage.RepositoryMerge
         {
             DocumentInfo doc;
             // Guid.Empty stands for "no parent" in GetDocuments, so it ends the recursion here.
-            if (docId != Guid.Empty && allSourceDocuments.TryGetValue(docId, out doc))
+            if (docId != Guid.Empty && !copiedDocuments.Contains(docId) && allSourceDocuments.TryGetValue(docId, out doc))
             {
-                // A document whose parent is protected is skipped, and so are its references and
-                // ancestors reached through it. Protection is checked against the parent id only,
-                // not against the document id.
-                if (_notOverwriteDocuments == null || !_notOverwriteDocuments.Contains(doc.ParentId))
+                // A protected document, or one whose parent is protected, is skipped, and so are its
+                // references and ancestors reached through it. Protection is checked against both
+                // the parent id and the document id.
+                if (_notOverwriteDocuments == null || (!_notOverwriteDocuments.Contains(doc.ParentId) && !_notOverwriteDocuments.Contains(doc.Id)))
                 {
                     copiedDocuments.Add(doc.Id);
 
