@@ -80,9 +80,9 @@ namespace LagsFinder
 		internal int GetMaxLag(int days, int months)
 		{
 			List<DateTime> times = new List<DateTime>(_times);
-			// Uses days when days*30 exceeds months, otherwise months. Returns -1 if the moment
+			// Uses whichever of the day and month shifts reaches later. Returns -1 if the moment
 			// lies past the last time.
-			var moment = days * 30 > months ? _times[0].AddDays(days) : _times[0].AddMonths(months);
+			var moment = _times[0].AddDays(days) > _times[0].AddMonths(months) ? _times[0].AddDays(days) : _times[0].AddMonths(months);
 			return times.FindIndex(point => point >= moment);
 		}
 	}
