@@ -17,11 +17,11 @@ namespace WcfDataService.Code
                 return null;
             }
 
-            // A rectangle of zero size would give a zero extent below, so both corners are shifted
-            // by the same 2 degrees instead of being widened.
+            // A rectangle of zero size would give a zero extent below, so it is widened
+            // by 2 degrees on each side.
             bool zoomAsPoint = mapRect.Y1 == mapRect.Y2 && mapRect.X1 == mapRect.X2;
             var vertMin = LatLongToPixelXY(zoomAsPoint ? mapRect.Y1 - 2 : mapRect.Y1, zoomAsPoint ? mapRect.X1 - 2 : mapRect.X1);
-            var vertMax = LatLongToPixelXY(zoomAsPoint ? mapRect.Y2 - 2 : mapRect.Y2, zoomAsPoint ? mapRect.X2 - 2 : mapRect.X2);
+            var vertMax = LatLongToPixelXY(zoomAsPoint ? mapRect.Y2 + 2 : mapRect.Y2, zoomAsPoint ? mapRect.X2 + 2 : mapRect.X2);
 
             double x = Math.Abs(vertMax.X - vertMin.X);
             double y = Math.Abs(vertMax.Y - vertMin.Y);
@@ -50,8 +50,8 @@ namespace WcfDataService.Code
 
             var mapSin = Math.Sin(latitude * Math.PI / 180);
             var y = (0.5 - Math.Log((1 + mapSin) / (1 - mapSin)) / (4 * Math.PI));
-            // Math.Max(1, y) raises every y below 1 up to 1.
-            return new GeometryPoint(x, Math.Max(1,y));
+            // y is clamped to the range from 0 to 1.
+            return new GeometryPoint(x, Math.Max(0, Math.Min(1, y)));
         }
     }
 }
