@@ -26,14 +26,17 @@ namespace WcfDataService.Code.MetricsMart
 
         /// <summary>
         /// Caches the first matching converter per type, including null when none matches. The
-        /// plain Dictionary is not locked, even though one instance is shared across requests.
+        /// plain Dictionary is locked, because one instance is shared across requests.
         /// </summary>
         private QueryStringConverter FindConverter(Type type)
         {
             QueryStringConverter converter;
-            return TypedConverters.TryGetValue(type, out converter)
-                ? converter
-                : (TypedConverters[type] = Converters.FirstOrDefault(item => item.CanConvert(type)));
+            lock (TypedConverters)
+            {
+                return TypedConverters.TryGetValue(type, out converter)
+                    ? converter
+                    : (TypedConverters[type] = Converters.FirstOrDefault(item => item.CanConvert(type)));
+            }
         }
 
         public override bool CanConvert(Type type)
