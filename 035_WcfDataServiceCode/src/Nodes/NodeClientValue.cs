@@ -66,9 +66,10 @@ namespace WcfDataService.Code.Nodes
 				return null;
 			}
 
+			NodeControlClient control = null;
 			try
 			{
-				var control = new NodeControlClient(link);
+				control = new NodeControlClient(link);
 				// The plan is set before the data client exists, so a node that rejects its plan
 				// never gets a data channel.
 				await control.SetPlanAsync(serverPlan, force);
@@ -92,6 +93,11 @@ namespace WcfDataService.Code.Nodes
 			catch (TimeoutException e)
 			{
 				log.PrintException(e, "NodeClientValue::Create Node \"{0}\"", link.Key);
+			}
+
+			if (control != null)
+			{
+				control.Abort();
 			}
 
 			return null;
