@@ -256,10 +256,10 @@ namespace WcfDataService.Code
             }
             else
             {
-                // With a big grid the height reaches the bottom of the main content area
-                // (_pageRect.Height + _pageRect.Y), not the rect of the component that holds this
+                // With a big grid the rect reaches down to the bottom of the main content area
+                // (_pageRect.Bottom), not the rect of the component that holds this
                 // view. This lets the special layout continue past the holder's own bounds.
-                pageRect = new Rect(pageRect.X, pageRect.Y, pageRect.Width, _pageRect.Height + _pageRect.Y);
+                pageRect = new Rect(pageRect.X, pageRect.Y, pageRect.Width, Math.Max(0, _pageRect.Bottom - pageRect.Y));
                 double componentY;
                 var filterGroups = viewHolder == null || viewHolder.ForceGroupToAllComponents ? affectedGroups 
                     : new List<FilterGroup>();
