@@ -21,10 +21,10 @@ namespace WcfDataService.Code.PdfHelpers
             ProjectStorageHolder project,
             List<GroupFilter> allDimensionFilters, List<FilterGroup> affectedDriverGroups, List<Guid> parentIds, IEnumerable<IDriverGroup> groups)
         {
-            // A component that already has an initial state gets a fresh deep clone of itself, and
-            // its data definition is taken from that clone, so later edits here do not touch the
-            // original definition.
-            if (component.InitialComponent != null)
+            // A component that has no initial state yet gets a deep clone of itself saved as that
+            // state, and its data definition is taken from that clone, so later edits here do not
+            // touch the original definition.
+            if (component.InitialComponent == null)
             {
                 component.InitialComponent = CloneUtils.DeepClone<BaseComponent>(component);
                 if (component.InitialComponent is Component)
