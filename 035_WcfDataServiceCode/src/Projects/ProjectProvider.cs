@@ -184,7 +184,7 @@ namespace WcfDataService.Code.Projects
         /// <summary>
         /// Creates a "Staging DB" data source on first use and records its id. Later calls only
         /// overwrite the connection of the recorded source. If that id no longer matches any data
-        /// source, existingStaging is null.
+        /// source, a new one is created under that id.
         /// </summary>
         private static void SetStagingConnectionString( IDocumentStorage storage, ConnectionInformation stagingСonnection )
         {
@@ -204,6 +204,13 @@ namespace WcfDataService.Code.Projects
             else
             {
                 var existingStaging = baseStorage.GetAllDocuments<DataSource>().Where(c => c.Id == solutionConfiguration.ParsingManager.StagingConnectionGuid).FirstOrDefault();
+                if (existingStaging == null)
+                {
+                    existingStaging = new DataSource("Staging DB", stagingСonnection)
+                    {
+                        Id = solutionConfiguration.ParsingManager.StagingConnectionGuid
+                    };
+                }
                 existingStaging.Connection = stagingСonnection;
                 baseStorage.SaveDocument(existingStaging, new AdministratorUser());
             }
