@@ -90,7 +90,7 @@ namespace WcfDataService.Code
                 {
                     a,
                     i = seriesIds.Contains(a.ttSerie?.Id ?? Guid.Empty)
-                            ? idx
+                            ? idx++
                             : -1
                 })
                 .Select(a => new
