@@ -168,9 +168,8 @@ namespace WcfDataService.Code
 
             var capacity = filter.DimensionValues.Count + (applyTimeConditions ? 0 : filter.DimensionConditions.Count);
             var ranges = new List<DateTimeInterval>(capacity);
-            // Unlike the conditions, dimension values are not checked for the Disabled filter type
-            // here.
-            var values = filter.DimensionValues.Where(item => item.Values != null && IsTimeDimension(item.DimensionId))
+            // Like the conditions, dimension values with the Disabled filter type are skipped here.
+            var values = filter.DimensionValues.Where(item => item.FilterType != EFilterType.Disabled && item.Values != null && IsTimeDimension(item.DimensionId))
                                .Select(item => item.GetTimeAggregation());
             ranges.AddRange(values);
 
