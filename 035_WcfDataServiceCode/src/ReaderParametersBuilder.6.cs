@@ -75,7 +75,7 @@ namespace WcfDataService.Code
 				// invalid merged period marks the column Fake.
 				if (condition != null && condition != parameters.TimeCondition)
 				{
-					column.Fake = condition.IsInvalid;
+					column.Fake = column.Fake || condition.IsInvalid;
 					column.TimeCondition = condition;
 				}
 
