@@ -45,8 +45,8 @@ namespace WcfDataService.Code.Reduction
 					chunks = ReduceAll(chunks, reducer);
 				}
 
-				// Reaching zero means the limit was used up without the total fitting.
-				if (0 == counter)
+				// Going below zero means the limit was used up without the total fitting.
+				if (counter < 0)
 				{
 					throw new Exception();
 				}
