@@ -140,8 +140,12 @@ namespace WcfDataService.Code.Reduction
 			{
 				case EScatterType.Mixed:
 				case EScatterType.Numeric:
-					// Min and Max throw on an empty list, so this needs at least one parsed
-					// numeric or mixed point.
+					// Min and Max throw on an empty list, so a list with no parsed numeric or
+					// mixed point is left as it is.
+					if (result.Count == 0)
+					{
+						break;
+					}
 					double minX = result.Min(point => ((PointNumeric)point).X);
 					double minY = result.Min(point => ((PointNumeric)point).Y);
 					double maxX = result.Max(point => ((PointNumeric)point).X);
