@@ -53,7 +53,7 @@ namespace RegressionCalculator
 				_isZeroModelAdequate = true;
 			else
 			{
-				var distribution = new FisherSnedecor(_errorFreedomDegree, n - 1).CumulativeDistribution(_f);
+				var distribution = new FisherSnedecor(_modelFreedomDegree, _errorFreedomDegree).CumulativeDistribution(_f);
 				// The model is adequate when the F test rejects the zero model at the 0.05
 				// significance level.
 				_isZeroModelAdequate = distribution < 1 - _significanceLevel;
