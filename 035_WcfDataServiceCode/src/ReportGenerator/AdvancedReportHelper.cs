@@ -87,7 +87,7 @@ namespace WcfDataService.Code.ReportGenerator
                         // old one's settings before it takes its place.
                         ComponentsHelper.CopyBaseProperties(oldComponentAppearance, componentAppearance);
                         component.ComponentAppearance = componentAppearance;
-                        if (componentAppearance.ComponentType == EComponentType.Bar3D)
+                        if (oldComponentAppearance.ComponentType == EComponentType.Bar3D)
                         {
                             var drillDown = component.DataDefinition.DrillDowns.FirstOrDefault(item => item.InUse && item.ChartDimensionId == "Dimension1");
                             // For a Bar3D the caption comes from the first active drill-down on
