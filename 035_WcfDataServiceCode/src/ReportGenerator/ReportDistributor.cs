@@ -486,7 +486,12 @@ namespace WcfDataService.Code.ReportGenerator {
             {
                 // Rows are grouped by the ShareId cell; each group collects every non-empty value
                 // per field across its rows.
-                string shareFieldValue = rowData.Cells[shareFieldIndex].RawResult.ToString();
+                object shareRawResult = rowData.Cells[shareFieldIndex].RawResult;
+                if (shareRawResult == null)
+                {
+                    continue;
+                }
+                string shareFieldValue = shareRawResult.ToString();
                 Dictionary<string, List<string>> table;
                 if ( !result.TryGetValue(shareFieldValue, out table))
                 {
