@@ -698,7 +698,7 @@ namespace WcfDataService.Code
 
         /// <summary>
         /// Reads runs from ProcessingMetadata that have no matching row in Tasks. Because of the
-        /// right join, those are the runs not created by a schedule. Rows are merged into one item
+        /// left join, those are the runs not created by a schedule. Rows are merged into one item
         /// per batch and plan name.
         /// </summary>
         public List<TaskItem> ReadManualTasks(ComponentToken token, DateTime from, DateTime? to = null, string withStatus = null, List<Guid> withIds = null)
@@ -707,7 +707,7 @@ namespace WcfDataService.Code
             ConnectionInformation dataConnection = DocumentProvider.GetDataConnection(token);
             Select q = new Select("ProcessingMetadata", "BatchId", "Name", "Date", "Status", "PlaneName");
             SQLTable tasks = ((SQLBaseQuery) q).GetTable("Tasks");
-            q.AddJoin(EJoinType.RightJoin, tasks, new SQLMathExpression(new ISQLOperand[] {new SQLColumn(tasks, "BatchId"), SQLOperator.Equal, new SQLColumn(q.From, "BatchId")}));
+            q.AddJoin(EJoinType.Left, tasks, new SQLMathExpression(new ISQLOperand[] {new SQLColumn(tasks, "BatchId"), SQLOperator.Equal, new SQLColumn(q.From, "BatchId")}));
             q.Where.AddOperands( new SQLColumn(q.From, "Date"), SQLOperator.GreaterOrEqual, new SQLParameter(DbType.DateTime, from));
             // The IS NULL test on the Tasks side is what restricts the result to unscheduled
             // batches.
@@ -936,9 +936,9 @@ namespace WcfDataService.Code
                     DateTime roundDate = time;
                     if (x != 0)
                         roundDate = time.AddYears(value - x);
-                    // Takes the anchor's month and day. An anchor on 29 February will throw in a
-                    // year that is not a leap year.
-                    nextDate = new DateTime(roundDate.Year, from.Month, from.Day, from.Hour, from.Minute, 0);
+                    // Takes the anchor's month and day. An anchor on 29 February falls on 28
+                    // February in a year that is not a leap year.
+                    nextDate = new DateTime(roundDate.Year, from.Month, Math.Min(from.Day, DateTime.DaysInMonth(roundDate.Year, from.Month)), from.Hour, from.Minute, 0);
                     break;
                 }
             }
@@ -982,11 +982,10 @@ namespace WcfDataService.Code
             {
                 ConnectionInformation dataConnection = DocumentProvider.GetDataConnection(token);
                 Delete qDelete = new Delete("Tasks");
-                // The delete covers every passed plan, not just the changed ones, and only affects
-                // tasks from now on. Past history is kept, and only the changed plans are written
-                // again.
+                // The delete covers only the changed plans, and only affects tasks from now on.
+                // Past history is kept, and the changed plans are written again.
                 qDelete.Where.AddOperands(SQLOperator.GetINOperator(new SQLColumn(qDelete.From, "PlanId"),
-                    new SQLList(plans.Select(plan => plan.Id.ToString()).ToList())),
+                    new SQLList(modified.Select(plan => plan.Id.ToString()).ToList())),
                     SQLOperator.And,
                     new SQLColumn(qDelete.From, "StartTime"), SQLOperator.GreaterOrEqual, new SQLParameter(now));
                 SQLQueryExecutor.ExecuteNonQuery(dataConnection, qDelete);
