@@ -50,8 +50,13 @@ namespace WcfDataService.Code.Security
         {
             if (!IsAuthorizedRequest)
             {
-                // A null async result makes InvokeEnd return null as well, since it checks for it.
-                return null;
+                // A completed marker result makes InvokeEnd return null as well, since it checks for it.
+                IAsyncResult unauthorizedResult = new UnauthorizedAsyncResult(state);
+                if (callback != null)
+                {
+                    callback(unauthorizedResult);
+                }
+                return unauthorizedResult;
             }
             CheckProjectAccess(inputs);
             return BaseOperationInvoker.InvokeBegin(instance, inputs, callback, state);
@@ -59,7 +64,7 @@ namespace WcfDataService.Code.Security
 
         public Object InvokeEnd(Object instance, out Object[] outputs, IAsyncResult result)
         {
-            if (result == null)
+            if (result == null || result is UnauthorizedAsyncResult)
             {
                 outputs = null;
                 return null;
@@ -97,6 +102,33 @@ namespace WcfDataService.Code.Security
                 {
                     throw new WebFaultException<string>("project " + projectName + " isn' found or user doesn't have access to it", System.Net.HttpStatusCode.Unauthorized);
                 }
+            }
+        }
+
+        private sealed class UnauthorizedAsyncResult : IAsyncResult
+        {
+            private System.Threading.ManualResetEvent _waitHandle;
+
+            public UnauthorizedAsyncResult(Object state)
+            {
+                AsyncState = state;
+            }
+
+            public Object AsyncState { get; private set; }
+
+            public System.Threading.WaitHandle AsyncWaitHandle
+            {
+                get { return _waitHandle ?? (_waitHandle = new System.Threading.ManualResetEvent(true)); }
+            }
+
+            public Boolean CompletedSynchronously
+            {
+                get { return true; }
+            }
+
+            public Boolean IsCompleted
+            {
+                get { return true; }
             }
         }
         #endregion
