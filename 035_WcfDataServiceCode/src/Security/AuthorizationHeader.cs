@@ -90,8 +90,8 @@ namespace WcfDataService.Code.Security
                     break;
                 case Fields.Auth:
                     // Guid.Parse throws on a malformed value; the quotes written by
-                    // ToResponseString are not stripped first.
-                    SessionId = Guid.Parse(value);
+                    // ToResponseString are stripped first.
+                    SessionId = Guid.Parse(value.Trim().Trim('"'));
                     break;
                 case Fields.Application:
                     Application = value;
