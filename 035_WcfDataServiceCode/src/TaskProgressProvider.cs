@@ -107,7 +107,10 @@ namespace WcfDataService.Code
         public TaskProgress GetTaskProgress(TaskProgressDescriptor descriptor)
         {
             TaskProgress progress = null;
-            tasks.TryGetValue(descriptor.TaskId, out progress);
+            lock (lockTasks)
+            {
+                tasks.TryGetValue(descriptor.TaskId, out progress);
+            }
             if (progress != null)
             {
                 if (progress.IsStateChanged(descriptor))
