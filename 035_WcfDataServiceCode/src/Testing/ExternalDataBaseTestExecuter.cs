@@ -34,6 +34,7 @@ namespace WcfDataService.Code.Testing
         private readonly Guid _id;
         private Guid _testId;
         private readonly Timer _timer;
+        private readonly object _pollLock = new object();
         private readonly IDBMappingDocument _document;
         private readonly IDocumentStorage _storage;
         private readonly ComponentToken _token;
@@ -146,7 +147,24 @@ namespace WcfDataService.Code.Testing
 
         private void TimerTick(object state, ElapsedEventArgs elapsedEventArgs)
         {
-            CheckResult();
+            if (!System.Threading.Monitor.TryEnter(_pollLock))
+            {
+                return;
+            }
+            try
+            {
+                CheckResult();
+            }
+            catch (Exception ex)
+            {
+                _timer.Stop();
+                _logger.Error("Check result failed", ex);
+                OnStepPassed(new SystemExecutionArgs("Test failed", ex));
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(_pollLock);
+            }
         }
 
         /// <summary>
