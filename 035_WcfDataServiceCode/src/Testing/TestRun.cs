@@ -22,6 +22,7 @@ namespace WcfDataService.Code.Testing
         private bool _isAdvancedTest;
         private ExternalDataBaseTestExecuter _executer;
         private readonly object _syncObjectProcessSteps = new object();
+        private readonly object _syncObjectProcessing = new object();
         private readonly System.Timers.Timer uiTimer;
         private readonly TestSimpleResults _testSimpleResults = new TestSimpleResults();
         private readonly TestDetailedResults _testDetailedResults = new TestDetailedResults();
@@ -167,7 +168,15 @@ namespace WcfDataService.Code.Testing
 
         private void UiTimerTick(object sender, EventArgs e)
         {
-            ProcessResivedSteps();
+            if (!Monitor.TryEnter(_syncObjectProcessing)) return;
+            try
+            {
+                ProcessResivedSteps();
+            }
+            finally
+            {
+                Monitor.Exit(_syncObjectProcessing);
+            }
         }
 
         private void Executer_StepPassed(TestStepPassed step)
