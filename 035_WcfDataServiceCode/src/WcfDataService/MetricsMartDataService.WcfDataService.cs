@@ -251,6 +251,11 @@ namespace WcfDataService
                     for (var initIndex = 0; initIndex < parameters.DrillDowns.Count; initIndex++)
                     {
                         values[colIndex++] = row.DrillDowns[initIndex].Value;
+                        // A translated drill-down also fills its "Name" cell, with its translation.
+                        if (hasTranslationTable(parameters.DrillDowns[initIndex]))
+                        {
+                            values[colIndex++] = row.DrillDowns[initIndex].Result();
+                        }
                     }
 
                     for (var initIndex = 0; initIndex < parameters.Results.Count; initIndex++)
