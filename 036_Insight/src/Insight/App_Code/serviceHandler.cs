@@ -29,23 +29,40 @@ namespace Insight.App_Code
             request.Method = context.Request.HttpMethod;
             request.ContentType = context.Request.ContentType;
 
+            byte[] body = null;
             if (request.Method == "POST")
             {
                 using (Stream dataStream = request.GetRequestStream())
                 {
                     // TotalBytes bounds both the read and the write, so the whole body is copied
                     // in one pass.
-                    dataStream.Write(context.Request.BinaryRead(context.Request.TotalBytes), 0, context.Request.TotalBytes);
+                    body = context.Request.BinaryRead(context.Request.TotalBytes);
+                    dataStream.Write(body, 0, context.Request.TotalBytes);
                 }
             }
             
             // Only a false result, meaning no response at all, triggers the one retry, after a
-            // one-second pause; the second result is not checked.
+            // one-second pause; a second failure is reported as 500.
             if (!TryGetResponce(context, request))
             {
                 Logger.Error("Sleep for a second before one more attempt");
                 Thread.Sleep(1000);
-                TryGetResponce(context, request);
+                request = (HttpWebRequest)WebRequest.Create(uri);
+                request.Timeout = Timeout.Infinite;
+                request.ReadWriteTimeout = Timeout.Infinite;
+                request.Method = context.Request.HttpMethod;
+                request.ContentType = context.Request.ContentType;
+                if (body != null)
+                {
+                    using (Stream dataStream = request.GetRequestStream())
+                    {
+                        dataStream.Write(body, 0, body.Length);
+                    }
+                }
+                if (!TryGetResponce(context, request))
+                {
+                    context.Response.StatusCode = 500;
+                }
             }
         }
 
@@ -85,6 +102,7 @@ namespace Insight.App_Code
             catch (Exception e)
             {
                 Logger.Error(request.RequestUri, e);
+                context.Response.StatusCode = 500;
             }
             return true;
         }
