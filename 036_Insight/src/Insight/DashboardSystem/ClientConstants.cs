@@ -2,6 +2,7 @@ using IxbeDor.Insight.Common.JsonConverters;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using System.Web;
 
@@ -79,7 +80,7 @@ namespace Insight.DashboardSystem
         /// <param name="value">constant value.</param>
         public void Add(string name, float value)
         {
-            constants.Append(string.Format(format, name, value));
+            constants.Append(string.Format(format, name, value.ToString(CultureInfo.InvariantCulture)));
         }
 
         /// <summary>
@@ -90,7 +91,7 @@ namespace Insight.DashboardSystem
         /// <param name="value">constant value.</param>
         public void Add<T>(string name, T[] value)
         {
-            constants.Append(string.Format(format, name, "{ " + string.Join(", ", value) + " }"));
+            constants.Append(string.Format(format, name, JsonConvert.SerializeObject(value, SerializerSettings.JsonSerializerSettings(null))));
         }
 
         /// <summary>
@@ -101,7 +102,7 @@ namespace Insight.DashboardSystem
         /// <param name="value">constant value.</param>            
         public void Add<T>(string name, IEnumerable<T> value)
         {
-            constants.Append(string.Format(format, name, "{ " + string.Join(", ", value) + " }"));
+            constants.Append(string.Format(format, name, JsonConvert.SerializeObject(value, SerializerSettings.JsonSerializerSettings(null))));
         }
 
         /// <summary>
