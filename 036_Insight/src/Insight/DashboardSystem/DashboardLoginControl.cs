@@ -31,6 +31,7 @@ namespace Insight.DashboardSystem
 		private bool _changePassword;
 		private bool _passwordExpired;
         private bool _passwordChanged;
+		private string _submittedPassword;
 
 		private void InitControls()
 		{
@@ -89,7 +90,15 @@ namespace Insight.DashboardSystem
                 if (Context.Request.RequestType == "GET")
                     throw new HttpException(405, "GET request in not allowed.");
 
-                FillParameters();
+                try
+                {
+                    FillParameters();
+                }
+                catch (SystemException ex)
+                {
+                    SetErrorMessage(ex.Message);
+                    return;
+                }
 
 				DashboardProvider.Instance.Logout(Context, ApplicationType);
 				FormsAuthentication.SignOut();
@@ -103,7 +112,8 @@ namespace Insight.DashboardSystem
 				else
 				{
 					DashboardProvider.Instance.ChangePassword(Context, ApplicationType);
-				    Context.Response.Redirect(Context.Request.RawUrl.Replace("passwordexpired=1", "") + "passwordchanged=1");
+				    var url = Context.Request.RawUrl.Replace("passwordexpired=1", "");
+				    Context.Response.Redirect(url + (url.EndsWith("?") || url.EndsWith("&") ? "" : url.Contains("?") ? "&" : "?") + "passwordchanged=1");
 				}
 			}
 		}
@@ -177,6 +187,7 @@ namespace Insight.DashboardSystem
 			EnsureChildControls();
 			Context.Session["UserName"] = _userName.Value;
 			Context.Session["Password"] = _password.Value;
+			_submittedPassword = _password.Value;
 			_password.Value = "";
 			Context.Session["IsLogin"] = "true";
 			Context.Session["NewPassword"] = null;
@@ -389,7 +400,7 @@ namespace Insight.DashboardSystem
             FormsAuthentication.SetAuthCookie(_userName.Value, false); // needed to identity between the various calls
 
 			requestTransferProvider.AddData("UserName", _userName.Value);
-		    requestTransferProvider.AddData("Password", _password.Value);
+		    requestTransferProvider.AddData("Password", _submittedPassword);
 
 			_logger.Debug($"Sending transfer request for user {_userName.Value}");
 
