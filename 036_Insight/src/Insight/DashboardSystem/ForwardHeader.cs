@@ -21,7 +21,7 @@ namespace Insight.DashboardSystem
             var ip = header.Split(
                 new[] { ',' },
                 StringSplitOptions.RemoveEmptyEntries)
-                .Select(address => new UriBuilder(address).Host)
+                .Select(address => GetHost(address))
                 .FirstOrDefault();
 
             IPAddress parsedIp;
@@ -29,6 +29,22 @@ namespace Insight.DashboardSystem
                 return null;
 
             return parsedIp.ToString();
+        }
+
+        private static string GetHost(string address)
+        {
+            var trimmed = address.Trim();
+            IPAddress parsed;
+            if (IPAddress.TryParse(trimmed, out parsed))
+                return trimmed;
+            try
+            {
+                return new UriBuilder(trimmed).Host;
+            }
+            catch (UriFormatException)
+            {
+                return null;
+            }
         }
 
         public static string GetClientIp(this HttpRequest request)
