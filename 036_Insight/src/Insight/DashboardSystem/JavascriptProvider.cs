@@ -22,6 +22,19 @@ namespace Insight.DashboardSystem
 
         private class JavascriptFormatter : ICustomFormatter
         {
+            private static string EscapeJavascriptString(string value)
+            {
+                return value
+                    .Replace("\\", "\\\\")
+                    .Replace("'", "\\'")
+                    .Replace("\"", "\\\"")
+                    .Replace("\r", "\\r")
+                    .Replace("\n", "\\n")
+                    .Replace("\u2028", "\\u2028")
+                    .Replace("\u2029", "\\u2029")
+                    .Replace("<", "\\x3C");
+            }
+
             /// <inheritdoc/>
             public string Format(string format, object arg, IFormatProvider formatProvider)
             {
@@ -43,7 +56,7 @@ namespace Insight.DashboardSystem
                     }
                     else
                     {
-                        return $"'{arg}'";
+                        return $"'{EscapeJavascriptString(arg.ToString())}'";
                     }
                 }
 
