@@ -68,7 +68,15 @@ namespace Insight.DashboardSystem
                 {
                     throw new HttpException(405, "GET request in not allowed.");
                 }
-                FillParameters();
+                try
+                {
+                    FillParameters();
+                }
+                catch (SystemException ex)
+                {
+                    _message.Text = ex.Message;
+                    return;
+                }
 
                 DashboardProvider.Instance.Logout(Context, ApplicationType);
                 FormsAuthentication.SignOut();
@@ -83,6 +91,7 @@ namespace Insight.DashboardSystem
                     catch (Exception ex)
                     {
                         _message.Text = ex.Message;
+                        return;
                     }
                 }
 
@@ -266,7 +275,7 @@ namespace Insight.DashboardSystem
             FormsAuthentication.SetAuthCookie(_userName.Value, false);
 
             transfer.AddData("UserName", _userName.Value);
-            transfer.AddData("Password", _password.Value);
+            transfer.AddData("Password", Context.Session["Password"] as string);
             _logger.Debug(string.Format("Sending login data for {0}", _userName.Value));
             transfer.MakeRequest(Page, url);
         }
