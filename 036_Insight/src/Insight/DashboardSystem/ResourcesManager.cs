@@ -195,7 +195,7 @@ com.ixbedor.strings.propertyGridTypes = {2};
             {
                 using (var sr = new StreamReader(file))
                 using (var reader = new JsonTextReader(sr))
-                    return (JObject)serializer.Deserialize(reader);
+                    return (JObject)serializer.Deserialize(reader) ?? new JObject();
             }
             catch (Exception e)
             {
