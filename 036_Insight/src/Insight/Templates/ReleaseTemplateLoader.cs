@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using IxbeDor.Insight.Common;
@@ -39,10 +40,19 @@ namespace Insight.Templates
 
         private void LoadTemplates(string rootName, HtmlDocument document)
         {
+            LoadTemplates(rootName, document, new HashSet<string>());
+        }
+
+        private void LoadTemplates(string rootName, HtmlDocument document, HashSet<string> visited)
+        {
+            if (!visited.Add(rootName))
+            {
+                return;
+            }
             var dependTemplate = GetDependTemplates(rootName);
             foreach (var name in dependTemplate)
             {
-                LoadTemplates(name, document);
+                LoadTemplates(name, document, visited);
             }
             LoadTemplate(rootName, document);
         }
