@@ -37,18 +37,34 @@ namespace Insight
 			proxyRequest.Headers["Insight_SessionId"] = sessionId.ToString();
 
 			// The POST body is written to the request stream here, before the first attempt. The
-			// retry sends the same request object.
+			// retry sends a new request object with the same body.
+			byte[] body = null;
 			if (proxyRequest.Method == "POST")
+			{
+				body = request.BinaryRead(request.TotalBytes);
 				using (var reqstr = proxyRequest.GetRequestStream())
-					reqstr.Write(request.BinaryRead(request.TotalBytes), 0, request.TotalBytes);
+					reqstr.Write(body, 0, body.Length);
+			}
 
-			// Only a failure with no response (false) leads to one retry after one second. The
-			// second result is not checked.
+			// Only a failure with no response (false) leads to one retry after one second. A
+			// second failure is reported to the client as status 500.
 			if (!TryGetResponce(context, proxyRequest))
 			{
 				Logger.Error("Sleep for a second before one more attempt");
 				Thread.Sleep(1000);
-				TryGetResponce(context, proxyRequest);
+				var retryRequest = (HttpWebRequest) WebRequest.Create(proxyRequest.RequestUri);
+				retryRequest.Timeout = Timeout.Infinite;
+				retryRequest.ReadWriteTimeout = Timeout.Infinite;
+				retryRequest.Method = proxyRequest.Method;
+				retryRequest.ContentType = proxyRequest.ContentType;
+				retryRequest.UserAgent = proxyRequest.UserAgent;
+				retryRequest.Headers["X_ForwardClientIp"] = proxyRequest.Headers["X_ForwardClientIp"];
+				retryRequest.Headers["Insight_SessionId"] = proxyRequest.Headers["Insight_SessionId"];
+				if (body != null)
+					using (var reqstr = retryRequest.GetRequestStream())
+						reqstr.Write(body, 0, body.Length);
+				if (!TryGetResponce(context, retryRequest))
+					context.Response.StatusCode = 500;
 			}
 		}
 
