@@ -65,7 +65,9 @@ namespace InsightViewer
 				DashboardProvider.Instance.Logout(Context, ApplicationType);
 				FormsAuthentication.SignOut();
 				var url = Request.Url.AbsoluteUri;
-				url = url.Replace((Request.QueryString.Count > 1) ? "&reloadOnSessionExpired=1" : "?reloadOnSessionExpired=1", "");
+				url = (Request.QueryString.Count > 1) ?
+					url.Replace("&reloadOnSessionExpired=1", "").Replace("reloadOnSessionExpired=1&", "") :
+					url.Replace("?reloadOnSessionExpired=1", "");
 				Response.Redirect(url, true);
 			}
 			else if (Request.QueryString["relogin"] != null)
@@ -160,7 +162,7 @@ namespace InsightViewer
 		private void LoadSSO()
 		{
 			var connStr = new NameValueCollection(ConfigurationManager.AppSettings);
-			if (Request.QueryString[Constants.InsightUserId] == connStr["CloudCustomerId"])
+			if (connStr["CloudCustomerId"] != null && Request.QueryString[Constants.InsightUserId] == connStr["CloudCustomerId"])
 			{
 				var claimsIdentity = Thread.CurrentPrincipal.Identity as IClaimsIdentity;
 				var requestUserIdClaim = claimsIdentity.Claims.FirstOrDefault(clm => clm.ClaimType == "RequestUserId");
