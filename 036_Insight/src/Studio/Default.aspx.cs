@@ -64,7 +64,7 @@ namespace Studio
                 DashboardProvider.Instance.Logout(Context, ApplicationType);
                 FormsAuthentication.SignOut();
                 var url = Request.Url.AbsoluteUri;
-                url = url.Replace((Request.QueryString.Count > 1) ? "&reloadOnSessionExpired=1" : "?reloadOnSessionExpired=1", "");
+                url = url.Replace("&reloadOnSessionExpired=1", "").Replace("?reloadOnSessionExpired=1&", "?").Replace("?reloadOnSessionExpired=1", "");
                 Response.Redirect(url, true);
             }
             else if (Request.QueryString["relogin"] != null)
