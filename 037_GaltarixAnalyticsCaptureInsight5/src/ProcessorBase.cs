@@ -678,6 +678,8 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
 			bool isError = false;
 			if (isRedirectOutput)
 			{
+				// read StandardOutput in the background so neither pipe fills while the other is read
+				var stdoutTask = proc.StandardOutput.ReadToEndAsync();
 				// read StandardError
 				using (StreamReader reader = proc.StandardError)
 				{
@@ -693,7 +695,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
 				// read StandardOutput
 				using (StreamReader reader = proc.StandardOutput)
 				{
-					string strStandardOutput = reader.ReadToEnd();
+					string strStandardOutput = stdoutTask.Result;
 					if (!string.IsNullOrEmpty(strStandardOutput))
 					{
 						Logger.LogMessage(strStandardOutput);
