@@ -263,7 +263,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
             this.txtAdminPassConfirm.PasswordChar = '*';
             this.txtAdminPassConfirm.Size = new System.Drawing.Size(157, 20);
             this.txtAdminPassConfirm.TabIndex = 12;
-            this.txtAdminPassConfirm.Text = "password";
+            this.txtAdminPassConfirm.Text = "";
             // 
             // label13
             // 
@@ -281,7 +281,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
             this.txtAdminPass.PasswordChar = '*';
             this.txtAdminPass.Size = new System.Drawing.Size(157, 20);
             this.txtAdminPass.TabIndex = 11;
-            this.txtAdminPass.Text = "password";
+            this.txtAdminPass.Text = "";
             // 
             // cmbWebsiteName
             // 
