@@ -75,6 +75,7 @@ public class DB : IDisposable {
 					// Cleared so that a half-set factory never counts as success for the loop or
 					// the SqlClient fallback.
 					_provider = null;
+					_oracle = false;
 					errors.AppendFormat("\n{0}: {1}\n", _providerNames[i], x.Message);
 				}
 			}
@@ -161,7 +162,7 @@ public class DB : IDisposable {
 							int end = connectionString.IndexOf(quote, start);
 							length = (end < 0 ? connectionString.Length : end) - start;
 							value = connectionString.Substring(start, length);
-							position = end + 1;
+							position = end < 0 ? connectionString.Length : end + 1;
 						}
 					}
 				}
