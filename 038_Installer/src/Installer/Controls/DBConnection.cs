@@ -34,6 +34,7 @@ namespace Installer.Controls
         private Label timeoutlabel;
         private NumericUpDown timeout;
         private bool _showCopyPaste = true;
+        private bool _showTimeZone;
         public event EventHandler DBMSChanged;
 
         public DBConnection()
@@ -91,10 +92,10 @@ namespace Installer.Controls
 
         public bool ShowTimeZone
         {
-            get { return timezonelabel.Visible && timezone.Visible; }
+            get { return _showTimeZone; }
             set
             {
-                timezonelabel.Visible = timezone.Visible = value;
+                timezonelabel.Visible = timezone.Visible = _showTimeZone = value;
                 // The system time zones are loaded only when first shown or set.
                 InitTimeZone();
             }
