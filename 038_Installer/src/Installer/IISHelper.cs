@@ -151,12 +151,13 @@ namespace Installer
                 }
                 catch 
                 {
+                    throw;
                 }
             }
         }
         private static void RegistrationIn6IIS(string webSite, string appPool, string webDirectoryName, string applicationPath, bool delete)
         {
-            // Sites are matched by ServerComment; when no site has that name, the site with id "1"
+            // Sites are matched by id or ServerComment; when no site has that name, the site with id "1"
             // is used instead.
             string site = WebSiteId(webSite);
             if (site.Equals(string.Empty))
@@ -205,7 +206,7 @@ namespace Installer
             {
                 foreach (DirectoryEntry child in obj.Children)
                 {
-                    if (child.SchemaClassName == "IIsWebServer" && webSiteName == child.Properties["ServerComment"].Value.ToString())
+                    if (child.SchemaClassName == "IIsWebServer" && (webSiteName == child.Name || webSiteName == child.Properties["ServerComment"].Value.ToString()))
                     {
                         return child.Name;
                     }
