@@ -373,13 +373,13 @@ namespace Installer
 						// connection string. The stats entry for an index may be null.
 						while (true)
 						{
-							var syskcdb = ReadDBConfiguration(oldDoc, PADService.Setting.GetKCDBPrefix(i), oldInsightKeyFile);
+							var syskcdb = ReadKCDBConfiguration(oldDoc, PADService.Setting.GetKCDBPrefix(i), oldInsightKeyFile);
 							if (syskcdb == null)
 							{
 								break;
 							}
 
-							var statskcdb = ReadDBConfiguration(oldDoc, PADService.Setting.GetRKCDBPrefix(i), oldInsightKeyFile);
+							var statskcdb = ReadKCDBConfiguration(oldDoc, PADService.Setting.GetRKCDBPrefix(i), oldInsightKeyFile);
 
 							KCDB.Add(new KCDBItem(syskcdb, statskcdb));
 							i++;
