@@ -43,6 +43,7 @@ namespace Installer
 			// Index 1 is "https" in the protocol list, and Transport security mode selects it.
 			protocol.SelectedIndex = (securityModeNode != null &&
 									   securityModeNode.Attributes != null &&
+										securityModeNode.Attributes["mode"] != null &&
 										securityModeNode.Attributes["mode"].Value == "Transport")
 								   ? 1
 								   : 0;
@@ -397,6 +398,7 @@ namespace Installer
 		{
 			if (_currentKC != null)
 				SaveKCInfo();
+			_currentKC = null;
 			useSystemDB.Checked = true;
 
 			// Starts at count+1 and skips names already taken; with "KC 1" and "KC 3" it tries "KC
