@@ -211,7 +211,7 @@ namespace PADService
             if (b1.LastAccessTime < first.LastAccessTime) first = b1;
           }
         }
-        if (first != null) this._cache.Remove(first.Last.Session.BatchGuid);
+        if (first != null) this._cache.Remove((first.Last == null ? first.Final : first.Last).Session.BatchGuid);
       }
     }
     private void Cache(Batch b)
