@@ -251,6 +251,7 @@ namespace PADService
 
         // get the document from the found guid (newGuid)
         var res = Parent.Prev.GetDocument(newGuid);
+        if (res == null) return null;
         // check if splitness indicator was already computed. if so - return it
         if (res._hasBeenSplit.HasValue)
           return res._hasBeenSplit.Value ? res : null;
