@@ -225,7 +225,7 @@ public static class h {
 			return " 0NnFf-\0".IndexOf ((char)r [c]) < 0;}
 		if (r [c] is string) {
 			// Only the first character decides, so "No" is false and "Yes" is true.
-			return " 0NnFf-\0".IndexOf (((string) r [c]) [0]) < 0;}
+			return ((string) r [c]).Length > 0 && " 0NnFf-\0".IndexOf (((string) r [c]) [0]) < 0;}
 		// Other types, such as double, read as false.
 		return false;}
 	public static DateTime? d (DataRow r, int c) {
