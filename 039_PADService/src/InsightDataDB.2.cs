@@ -618,6 +618,7 @@ namespace PADService
                 {
                     _deleteKeyValues.Clear();
                 }
+                _deleteFlag = false;
             }
             /// <summary>
             /// Deletes run before inserts in the same transaction, so rows buffered after
