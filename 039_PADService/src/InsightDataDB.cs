@@ -601,6 +601,7 @@ namespace PADService
 
       public void ClearBuffers()
       {
+        _deleteFlag = false;
         if (Insert.Rows != null && Insert.Rows.Count > 0) {
           Insert.ClearAllValues();
         }
