@@ -182,13 +182,12 @@ public class InsightDataDBBatchClass {
 		if (_select == null) {
 			_select = new Sql.Query.Select (Table);
 			_select.Distinct = true;
-			_select.AddColumn ("BatchClassName");
-			// The cutoff is taken from the clock when the select is first built, and later Load
-			// calls reuse that same time.
-			_select.Where = new Sql.Expressions.SQLMathExpression (
-				new Sql.QueryElements.SQLColumn (_select.From, "ReceivedTime"), Sql.Expressions.SQLOperator.Greater,
-				new Sql.Expressions.SQLParameter (DbType.DateTime,
-				System.DateTime.Now.AddSeconds (-Processor.UnfinishedBatchTimeLimit)));}
+			_select.AddColumn ("BatchClassName");}
+		// The cutoff is taken from the clock on every Load.
+		_select.Where = new Sql.Expressions.SQLMathExpression (
+			new Sql.QueryElements.SQLColumn (_select.From, "ReceivedTime"), Sql.Expressions.SQLOperator.Greater,
+			new Sql.Expressions.SQLParameter (DbType.DateTime,
+			System.DateTime.Now.AddSeconds (-Processor.UnfinishedBatchTimeLimit)));
 		DataTable t = sql.Table (_select, "InsightData");
 		_list = new HashSet<string> ();
 		foreach (DataRow r in t.Rows) {
