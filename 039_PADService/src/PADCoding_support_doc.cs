@@ -315,6 +315,8 @@ namespace PADService
 				return null;
 
 			var d = Parent.Prev.GetDocument(splitDocGuid);
+			if (d == null)
+				return null;
 			// Only a positive result is cached on the source, so every piece of the same source
 			// finds it at once. A negative result is worked out again on each call.
 			if (d._hasBeenSplit.HasValue)
