@@ -224,7 +224,7 @@ namespace PADService
                 if (prev == null || prev.Page == Page || prev == this)
                     return _indexPrevious = PageIndex;
                 if (prev.PageIndex == PageIndex)
-                    return _indexPrevious = prev._indexPrevious;
+                    return _indexPrevious = prev.PageIndexPrevious;
                 return _indexPrevious = prev.PageIndex;
             }
         }
