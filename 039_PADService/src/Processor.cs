@@ -590,7 +590,7 @@ namespace PADService
                 batch.Last = session;
 
                 // To prevent escaping previous session with new data
-                if (session.ReceivedTime.Subtract(prev.ReceivedTime).TotalSeconds < 1.1)
+                if (prev != null && session.ReceivedTime.Subtract(prev.ReceivedTime).TotalSeconds < 1.1)
                 {
                     s.SessionReceivedTime = prev.ReceivedTime.AddSeconds(1.1);
                     CustomPrepare(s, false);
