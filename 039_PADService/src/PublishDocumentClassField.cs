@@ -267,7 +267,7 @@ namespace PADService
                         {
                             // The class is flushed before the publish switch, so finished fields
                             // go to the event they were read with.
-                            if (dClass != docClass)
+                            if (dClass != docClass || pg != publishGuid)
                             {
                                 if (docClass != null)
                                     pEvt.Classes[docClass] = fields;
