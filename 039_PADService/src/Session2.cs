@@ -705,7 +705,7 @@ namespace PADService
       for (; prefix < minLength && a[prefix] == b[prefix]; ++prefix)
       {
       }
-      if (prefix >= minLength - 1)
+      if (prefix >= minLength)
         return Math.Max(a.Length, b.Length) - prefix;
       var endA = a.Length - 1;
       var endB = b.Length - 1;
