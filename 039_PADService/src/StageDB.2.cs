@@ -321,8 +321,8 @@ namespace PADService
 
             var valid = SetHashKeyListAndType<T>(_selectStats, hashKeyMap, machine);
 
-            var t = sql.Table(_selectStats, "Master");
-            if (t.Rows.Count <= 0)
+            var t = valid ? sql.Table(_selectStats, "Master") : null;
+            if (t == null || t.Rows.Count <= 0)
             {
                 count = 0;
                 oldest = default(DateTime);
@@ -386,6 +386,7 @@ namespace PADService
                 }
                 else
                 {
+                    _select.TopRecordsCount = -1;
                     _select.Where = new SQLMathExpression(new SQLColumn(_select.From, "Id"), SQLOperator.Equal, new SQLConstant(id));
                 }
 
