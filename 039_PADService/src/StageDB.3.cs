@@ -163,6 +163,8 @@ namespace PADService
             // for the next call.
             _downCandidates.Clear();
 
+            try
+            {
             do
             {
                 var liveInstances = new List<StageDBInstance.Info>();
@@ -213,8 +215,11 @@ namespace PADService
                 }
             }
             while (!ReloadSelfAndWaitForOthers(true));
-
-            StageDBLock.Release();
+            }
+            finally
+            {
+                StageDBLock.Release();
+            }
             return true;
         }
 
