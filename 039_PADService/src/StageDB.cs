@@ -153,6 +153,8 @@ namespace PADService
                 return false;
             }
             _downCandidates.Clear();
+            try
+            {
             do
             {
                 // regenerate turf from those with status=online;
@@ -203,7 +205,11 @@ namespace PADService
                 }
             }
             while (!ReloadSelfAndWaitForOthers(true));
-            StageDBLock.Release();
+            }
+            finally
+            {
+                StageDBLock.Release();
+            }
             return true;
         }
 
