@@ -171,6 +171,8 @@ namespace PADService
 			{
 				// set
 				DateTime now = DateTime.UtcNow;
+				if (name == null && whereStatus < 0)
+					name = StageDB.MachineName;
 				Update s = new Update(_table);
 				// LastRun is set only for the current machine's record.
 				if (name == StageDB.MachineName)
