@@ -211,7 +211,11 @@ namespace PADService
 			}
 
 			// add this machine to the query if we own it
-			SetHashKeyListAndType<T>(_selectStats, hashKeyMap, machine);
+			if (!SetHashKeyListAndType<T>(_selectStats, hashKeyMap, machine)) {
+				count = 0;
+				oldest = default(DateTime);
+				return;
+			}
 
 			// read
 			DataTable t = sql.Table(_selectStats, _dbName);
@@ -273,8 +277,10 @@ namespace PADService
 				if (until != null)
 					_select.Where.AddOperands(SQLOperator.And, new SQLColumn(_select.From, "Time"), SQLOperator.LessOrEqual, new SQLParameter(DbType.DateTime, until.Value));
 			}
-			else
+			else {
+				_select.TopRecordsCount = -1;
 				_select.Where = new SQLMathExpression(new SQLColumn(_select.From, "Id"), SQLOperator.Equal, new SQLConstant(id));
+			}
 
 			// SQLite cannot do dirty reads, so the dirty read transaction is only used on MSSQL
 			ConnectionInformation di = sql.GetConnectionInformation(_dbName);
