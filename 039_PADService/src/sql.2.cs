@@ -102,11 +102,11 @@ namespace PADService
 		private static string[] GetMultiPrefixes(string connectionPrefix)
 		{
 			string[] prefixes = null;
-			if (_multiConnections.TryGetValue(connectionPrefix, out prefixes))
-				return prefixes;
-
 			lock (_multiFlag)
 			{
+				if (_multiConnections.TryGetValue(connectionPrefix, out prefixes))
+					return prefixes;
+
 				var result = new List<string>();
 				result.Add(connectionPrefix);
 
@@ -367,6 +367,14 @@ namespace PADService
 		/// result is also how GetMultiPrefixes finds the end of the numbered list.
 		/// </summary>
 		public static ConnectionInformation GetConnectionInformation(string prefix)
+		{
+			lock (_connectionInformations)
+			{
+				return GetConnectionInformationLocked(prefix);
+			}
+		}
+
+		private static ConnectionInformation GetConnectionInformationLocked(string prefix)
 		{
 			ConnectionInformation result;
 			if (_connectionInformations.TryGetValue(prefix, out result))
