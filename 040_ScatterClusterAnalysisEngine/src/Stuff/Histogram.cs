@@ -91,9 +91,9 @@ namespace ScatterClusterAnalysis.Engine.Stuff
         }
         else
         {
-          // Assumes at least one maximum exists when a valley lies past all of them; an empty list
-          // would throw here.
-          hv.LeftPeak = _bins[maxs[maxs.Count - 1]];
+          // A valley past all maximums takes the last one as its left neighbour; with no maximums
+          // both sides are reported as int.MaxValue.
+          hv.LeftPeak = maxs.Count == 0 ? int.MaxValue : _bins[maxs[maxs.Count - 1]];
           hv.RightPeak = int.MaxValue;
         }
 
