@@ -307,9 +307,9 @@ namespace IxbeDor.Insight.SchedulerConsole
         public static bool IsArgumentsValid(String[] args)
         {
             // Arguments are checked in order and a message is printed for each failure found.
-            if (args.Length < 5)
+            if (args.Length < 8)
             {
-                Console.WriteLine("Number of arguments must be 5 or more.");
+                Console.WriteLine("Number of arguments must be 8 or more.");
                 return false;
             }
 
@@ -355,12 +355,18 @@ namespace IxbeDor.Insight.SchedulerConsole
 
             log4net.Config.XmlConfigurator.Configure();
 
-            // The help and invalid-argument paths both return 0, so an exit code of 0 does not
-            // always mean a load ran.
-            if (Program.IsHelpNeeded(args) || !Program.IsArgumentsValid(args))
+            // The help path returns 0, so an exit code of 0 does not always mean a load ran.
+            // Invalid arguments return the error code.
+            if (Program.IsHelpNeeded(args))
             {
                 PrintHelp();
                 return 0;
+            }
+
+            if (!Program.IsArgumentsValid(args))
+            {
+                PrintHelp();
+                return (int)Program.ExitCode.Error;
             }
 
             Program program = new Program(args);
