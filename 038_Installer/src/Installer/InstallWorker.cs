@@ -317,8 +317,9 @@ namespace Installer
 			var securityNode = doc1.SelectSingleNode(@"configuration/system.serviceModel/bindings/basicHttpBinding/binding/security");
 			if (securityNode != null && securityNode.Attributes != null)
 			{
-				// "Transport" for https and "None" otherwise. The security node must carry a mode
-				// attribute.
+				// "Transport" for https and "None" otherwise. A missing mode attribute is added.
+				if (securityNode.Attributes["mode"] == null)
+					securityNode.Attributes.Append(doc1.CreateAttribute("mode"));
 				securityNode.Attributes["mode"].Value = (Protocol == "https" ? "Transport" : "None");
 			}
 
