@@ -269,9 +269,7 @@ namespace PADService
 			}
 
 			if (id == null) {
-				// The limit counts rows, not objects. With a max of 10 at most 30 chunks are
-				// fetched, so the last object can be cut short.
-				_select.TopRecordsCount = max > 0 ? max * 3 : -1; // avoid pulling back too many rows that might not be part of this batch
+				_select.TopRecordsCount = -1; // no row cap; the loop stops after max objects
 				if (!SetHashKeyListAndType<T>(_select, hashKeyMap, StageDB.MachineName))
 					yield break;
 				if (until != null)
