@@ -347,8 +347,8 @@ public class InsightDataDBBatchClass
 				_hob = new Select("HistoryOfBatch");
 				_hob.Distinct = true;
 				_hob.AddColumn("BatchClassName");
-				_hob.Where = new SQLMathExpression(new SQLColumn(_hob.From, "ReceivedTime"), SQLOperator.Greater, new SQLParameter(DbType.DateTime, DateTime.Now.AddSeconds(-Processor.UnfinishedBatchTimeLimit)));
 			}
+			_hob.Where = new SQLMathExpression(new SQLColumn(_hob.From, "ReceivedTime"), SQLOperator.Greater, new SQLParameter(DbType.DateTime, DateTime.Now.AddSeconds(-Processor.UnfinishedBatchTimeLimit)));
 			r = sql.Table(_hob, "InsightData");
 			empty = true;
 		}
