@@ -157,11 +157,10 @@ namespace PADService
 		{
 			string[]
 				prefixes;
-			if(_multiConnections.TryGetValue(connectionPrefix,out prefixes))
-				return prefixes;
-			// The lock only serializes building the list; the lookup above runs outside it.
 			lock(_multiFlag)
 			{
+				if(_multiConnections.TryGetValue(connectionPrefix,out prefixes))
+					return prefixes;
 				List<string>
 					list=new List<string>();
 				list.Add(connectionPrefix);
@@ -710,6 +709,15 @@ namespace PADService
 		/// </summary>
 		public static ConnectionInformation
 			GetConnectionInformation(
+				string prefix)
+		{
+			lock(_connectionInformations)
+			{
+				return GetConnectionInformationLocked(prefix);
+			}
+		}
+		private static ConnectionInformation
+			GetConnectionInformationLocked(
 				string prefix)
 		{
 			ConnectionInformation
