@@ -64,7 +64,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.FileProcessor
         private JobDS _job;
 
         [DataMember]
-        [XmlAttribute]
+        [XmlIgnore]
         public JobDS Job
         {
             get => _job;
