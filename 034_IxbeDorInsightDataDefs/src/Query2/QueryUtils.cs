@@ -186,9 +186,11 @@ namespace IxbeDor.Insight.DataDefs.Query2
                         newParameters.Add(parameters[count]);
 
                     query.Remove(i, queryParameterSymbol.Length);
-                    query.Insert(i, GetParameterName(information, parameters[count].Name, parameters[count].Value));
-                    i += queryParameterSymbol.Length;
+                    string parameterName = GetParameterName(information, parameters[count].Name, parameters[count].Value);
+                    query.Insert(i, parameterName);
+                    i += parameterName.Length - 1;
                     count++;
+                    continue;
                 }
 
                 // The index is moved to the end of the inserted text, so the replacement is not
