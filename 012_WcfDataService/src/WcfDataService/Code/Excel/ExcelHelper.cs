@@ -230,10 +230,9 @@ namespace WcfDataService.Code.Excel
 			string alignment = string.Empty;
 			if (Alignment != null)
 			{
-				// Horizontal and Vertical must both be set whenever Alignment is non-null, since
-				// .Value is read without a check.
-				alignment += Alignment.Horizontal.Value.ToString() + Alignment.Vertical.Value.ToString();
-				if (Alignment.WrapText.HasValue)
+				// Horizontal, Vertical and WrapText are each optional.
+				alignment += Alignment.Horizontal?.Value.ToString() + Alignment.Vertical?.Value.ToString();
+				if (Alignment.WrapText?.HasValue == true)
 					alignment += Alignment.WrapText.Value.ToString();
 			}
 			// The hash is the hash of the concatenated style text, so two formats with equal text
