@@ -150,7 +150,7 @@ namespace WcfDataService.Code
                     // The compared series must have a column at the same position within its own
                     // index list, so paired columns of two series line up by occurrence: the
                     // second column of A is compared with the second column of the other series.
-                    if (firstSeriesDescSeries == null || firstSeriesDescSeries.Indexes.Count <= indexShift)
+                    if (firstSeriesDescSeries == null || firstSeriesDescSeries.Indexes.Count <= indexShift || firstSeriesDescSeries.Indexes[indexShift] >= row.Cells.Count)
                     {
                         return false;
                     }
@@ -160,7 +160,7 @@ namespace WcfDataService.Code
                     var secondSeriesDesc = this.Context.SeriesDescriptions.GetValueOrDefault(paintingItem.SecondSeriesId);
                     // A missing second series is not an error; it becomes a null second value,
                     // which makes the comparison use the one-value form of FilterValue.
-                    var secondSeriesCell = secondSeriesDesc != null && secondSeriesDesc.Indexes.Count > indexShift
+                    var secondSeriesCell = secondSeriesDesc != null && secondSeriesDesc.Indexes.Count > indexShift && secondSeriesDesc.Indexes[indexShift] < row.Cells.Count
                                                ? row.Cells[secondSeriesDesc.Indexes[indexShift]]
                                                : null;
 
@@ -239,11 +239,13 @@ namespace WcfDataService.Code
 
             // Here are processed case, when one of filter value is collections.
             var firstValueCollection = firstValue as IEnumerable<object>;
-            // A collection as first value matches only when every element matches. An empty
-            // collection therefore matches, because All is true on an empty sequence.
+            // A collection as first value matches Equal and WhereIn when any element matches, and
+            // the other types only when every element matches (an empty collection then matches).
             if (firstValueCollection != null)
             {
-                return firstValueCollection.All(item => GetExpressionResult(filterType, type, test, item, secondValue));
+                return filterType == EFilterType.Equal || filterType == EFilterType.WhereIn
+                    ? firstValueCollection.Any(item => GetExpressionResult(filterType, type, test, item, secondValue))
+                    : firstValueCollection.All(item => GetExpressionResult(filterType, type, test, item, secondValue));
             }
 
             // Cast results are ignored; when a cast fails, the out value takes whatever the
