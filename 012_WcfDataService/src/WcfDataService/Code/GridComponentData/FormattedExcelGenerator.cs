@@ -461,7 +461,7 @@ namespace WcfDataService.Code.GridComponentData
               if (gridCell.RawValue is DateTime)
               {
                 double d = ((DateTime)gridCell.RawValue).ToOADate();
-                value = d.ToString();
+                value = d.ToString(CultureInfo.InvariantCulture);
                 valueType = CellValues.Number;
               }
             }
