@@ -132,7 +132,7 @@ namespace IxbeDor.Insight.Storage.RepositoryMerge
         /// </summary>
         void AddCopiedDocument(Guid docId, HashSet<Guid> copiedDocuments, Dictionary<Guid, DocumentInfo> allSourceDocuments, Dictionary<Guid, List<Guid>> allSourceReference)
         {
-            if (docId == Guid.Empty || !allSourceDocuments.TryGetValue(docId, out var docInfo))
+            if (docId == Guid.Empty || copiedDocuments.Contains(docId) || !allSourceDocuments.TryGetValue(docId, out var docInfo))
                 return;
 
             // An item that is protected or whose parent is protected is skipped, and its references
