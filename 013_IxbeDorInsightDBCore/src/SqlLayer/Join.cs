@@ -133,6 +133,7 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 					return "LEFT JOIN";
 
 				case EJoinType.Right:
+				case EJoinType.RightJoin:
 					return "RIGHT JOIN";
 
 				case EJoinType.LeftOuter:
