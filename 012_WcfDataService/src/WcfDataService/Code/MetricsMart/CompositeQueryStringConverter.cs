@@ -38,14 +38,17 @@ namespace WcfDataService.Code.MetricsMart
         private QueryStringConverter FindConverter(System.Type type)
         {
             QueryStringConverter tyConverter;
-            if (!TypedConverters.TryGetValue(type, out tyConverter))
+            lock (TypedConverters)
             {
-                // Stores the result even when it is null, so a later call for the same type skips
-                // the scan.
-                return TypedConverters[type] = Converters.FirstOrDefault(item => item.CanConvert(type));
-            }
+                if (!TypedConverters.TryGetValue(type, out tyConverter))
+                {
+                    // Stores the result even when it is null, so a later call for the same type skips
+                    // the scan.
+                    return TypedConverters[type] = Converters.FirstOrDefault(item => item.CanConvert(type));
+                }
 
-            return tyConverter;
+                return tyConverter;
+            }
         }
 
         /// <summary>
