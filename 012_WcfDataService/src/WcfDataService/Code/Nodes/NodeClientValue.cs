@@ -55,9 +55,10 @@ namespace WcfDataService.Code.Nodes
             // must treat null as "node unavailable".
             if(cancellationToken.IsCancellationRequested) return null;
 
+            NodeControlClient control = null;
 			try
             {
-                var control = new NodeControlClient(link);
+                control = new NodeControlClient(link);
                 await control.SetPlanAsync(serverPlan, force).ConfigureAwait(false);
 
 				var data = new NodeDataClient(link);
@@ -80,6 +81,7 @@ namespace WcfDataService.Code.Nodes
             {
                 log?.PrintException(ex, "NodeClientValue::Create Node \"{0}\"", link.Key);
             }
+            control?.Abort();
             return null;
         }
 
