@@ -28,10 +28,10 @@ namespace WcfDataService.Code.PdfHelpers
         public static bool PreProcessEntityDriverChanges(this Component component, ProjectStorageHolder project, List<GroupFilter> allDimensionFilters, List<FilterGroup> affectedDriverGroups, 
             List<Guid> parentIds, IEnumerable<IDriverGroup> groups)
         {
-            if (component.InitialComponent != null)
+            if (component.InitialComponent == null)
             {
-                // Only when an InitialComponent already exists is it replaced by a deep clone of
-                // the component's current state, so the changes below are applied after that
+                // Only when no InitialComponent exists yet is it set to a deep clone of the
+                // component's current state, so the changes below are applied after that
                 // snapshot is taken.
                 component.InitialComponent = CloneUtils.DeepClone<BaseComponent>(component);
                 if(component.InitialComponent is Component)
