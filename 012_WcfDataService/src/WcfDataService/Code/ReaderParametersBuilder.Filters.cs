@@ -200,7 +200,7 @@ namespace WcfDataService.Code
             }
 
             var ranges = filter.DimensionValues
-                .Where(item => item.Values != null && IsTimeDimension(item.DimensionId))
+                .Where(item => item.FilterType != EFilterType.None && item.Values != null && IsTimeDimension(item.DimensionId))
                 .Select(item => item.GetTimeAggregation())
                 .ToList();
 
