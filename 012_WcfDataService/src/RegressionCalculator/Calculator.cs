@@ -210,7 +210,7 @@ namespace RegressionCalculator
 
             if (!float.IsNaN (f) && f > 0)
             {
-                var fAdequacy = new FisherSnedecor (n, regressorsCount - 1);
+                var fAdequacy = new FisherSnedecor (m, n);
                 isAdequate = !(fAdequacy.CumulativeDistribution (f) < 1 - _significanceLevel);
             }
 
