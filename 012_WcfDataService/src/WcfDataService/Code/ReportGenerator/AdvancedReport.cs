@@ -241,9 +241,10 @@ namespace WcfDataService.Code.ReportGenerator
                     (GridAppearance)new RecordGridAppearance() : new MetricGridAppearance();
                 ComponentsHelper.CopyBaseProperties(gridComponent.ComponentAppearance, gridAppearance);
 
+                var oldComponentType = gridComponent.ComponentAppearance.ComponentType;
                 gridComponent.ComponentAppearance = gridAppearance;
 
-                if (gridAppearance.ComponentType == EComponentType.TimeSeriesChart)
+                if (oldComponentType == EComponentType.TimeSeriesChart)
                 {
                     // Only an active drill-down on the legend dimension names the series; with
                     // none, the caption stays as it was.
