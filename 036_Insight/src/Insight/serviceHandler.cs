@@ -107,8 +107,9 @@ namespace Insight
 			}
 			catch (Exception exc)
 			{
-				// Any other failure is logged and reported as success, so no retry happens.
+				// Any other failure is logged and reported as 500; no retry happens.
 				Logger.Error(request.RequestUri, exc);
+				context.Response.StatusCode = 500;
 			}
 			return true;
 		}
@@ -139,7 +140,9 @@ namespace Insight
 
 				var memStr = new MemoryStream();
 				response.CopyTo(memStr);
-				context.Response.BinaryWrite(memStr.ToArray());
+				// An empty body is not written: Mono's response stream refuses an empty buffer.
+				if (memStr.Length > 0)
+					context.Response.BinaryWrite(memStr.ToArray());
 				// Headers are cleared after the body is buffered, then all backend headers are
 				// copied over.
 				context.Response.ClearHeaders();
