@@ -147,7 +147,7 @@ namespace Studio
 		private void LoadSSO()
 		{
 			var connStr = new NameValueCollection(ConfigurationManager.AppSettings);
-			if (Request.QueryString[Constants.InsightUserId] == connStr["CloudCustomerId"])
+			if (connStr["CloudCustomerId"] != null && Request.QueryString[Constants.InsightUserId] == connStr["CloudCustomerId"])
 			{
 				var claimsIdentity = Thread.CurrentPrincipal.Identity as IClaimsIdentity;
 				var requestUserIdClaim = claimsIdentity.Claims.FirstOrDefault(clm => clm.ClaimType == "RequestUserId");
