@@ -54,6 +54,15 @@ namespace Insight.Tests.CaptureService
         }
 
         [Fact]
+        public void AFreshInstallWithAWindowsLoginStopsAtTheConnectionTestOfTheStageDatabaseWithCode4()
+        {
+            // Integrated security: no password, and no ';' after the last value.
+            Assert.Equal(4, Install("InstallDirectory", Target, "HTTPS", "false", "WebSites", "Default Web Site", "Login", "capture", "Password", "secret",
+                "MasterDBConnectionString", "Data Source=127.0.0.1;Initial Catalog=padstage;Integrated Security=true;Connect Timeout=2", "MasterDBName", "MS SQL Server", "MasterDBProviderName", "sql"));
+            Assert.Contains("Connection to \"Master\" has failed", Log);
+        }
+
+        [Fact]
         public void AWebSiteThatIisLacksStopsTheInstallWithCode3BeforeTheDatabaseTest()
         {
             Assert.Equal(3, FreshInstall("No Such Site"));
