@@ -59,5 +59,18 @@ namespace Insight.Tests.Scheduler
             Assert.True(run.Item1 == 0 && run.Item2.Contains("Data load completed."), run.Item2 + _scheduler.Output);
             Assert.Equal(4, Console(AdapterManagementTests.FreePort(), "/bin/true", _master.ConnectionString).Item1);
         }
+
+        [Fact]
+        public void TheConsoleExitsWith2WhenThePortIsNotANumber()
+        {
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(MonoService.Bin, "IxbeDor.Insight.SchedulerConsole.exe") + "\" 127.0.0.1 port sales /bin/true " +
+                "\"connectionString='" + _master.ConnectionString + "' dbName='MySql 5' providerName='cn'\" \"\" \"\" True") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var console = Process.Start(start))
+            {
+                var output = console.StandardOutput.ReadToEnd();
+                console.WaitForExit();
+                Assert.True(console.ExitCode == 2 && output.Contains("Incorrect adapter port value."), output);
+            }
+        }
     }
 }
