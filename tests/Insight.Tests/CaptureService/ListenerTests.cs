@@ -84,6 +84,42 @@ namespace Insight.Tests.CaptureService
             }
         }
 
+        [Fact]
+        public void ASessionStoredInMoreRowsThanThreePerSessionOfAReadIsStillProcessed()
+        {
+            // The smallest read, 10 sessions, once capped the rows at 30; this session takes more.
+            using (var site = Start("SessionQueueProcessingChunk", "10"))
+            {
+                var session = Session(Guid.NewGuid().ToString());
+                session.Pages = Enumerable.Range(0, 3000).Select(i => new Page { DocumentGuid = "doc-1", PageId = Guid.NewGuid().ToString(), ImageFile = Guid.NewGuid() + "/" + Guid.NewGuid() + ".tif" }).ToArray();
+                new ChannelFactory<IPADService>(new BasicHttpBinding(), site.Url + "eventListener.svc").CreateChannel().SendSession("Capture", "secret", session);
+                Assert.True(Convert.ToInt64(_stage.Scalar("SELECT COUNT(*) FROM tblQueue WHERE Type = 'Session'")) > 30);
+
+                for (var i = 0; i < 120 && Convert.ToInt64(_data.Scalar("SELECT COUNT(*) FROM HistoryOfBatch")) == 0; i++)
+                    Thread.Sleep(500);
+                Assert.Equal(1L, Convert.ToInt64(_data.Scalar("SELECT COUNT(*) FROM HistoryOfBatch")));
+            }
+        }
+
+        /// <summary>The site on this class's databases, as the first test sets it up, with one more setting.</summary>
+        private WebSite Start(string key = null, string value = null)
+        {
+            var part = Path.Combine(Root, "039_PADService");
+            TestDatabase.Execute(File.ReadAllText(Path.Combine(part, "Schema/MySql/InsightData.sql")), _data.ConnectionString);
+            TestDatabase.Execute(File.ReadAllText(Path.Combine(part, "Schema/MySql/Capture.sql")), _capture.ConnectionString);
+            Copy(Path.Combine(part, "bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Name, "site"), _site);
+            var config = XDocument.Load(Path.Combine(_site, "web.config"));
+            Set(config, "Login", CryptoManager.CryptHash("capture"));
+            Set(config, "Password", CryptoManager.CryptHash("secret"));
+            Set(config, "MasterDBConnectionString", _stage.ConnectionString + "AutoEnlist=false;");
+            Set(config, "InsightDataDBConnectionString", _data.ConnectionString + "AutoEnlist=false;");
+            Set(config, "KCDBConnectionString", _capture.ConnectionString + "AutoEnlist=false;");
+            if (key != null)
+                Set(config, key, value);
+            config.Save(Path.Combine(_site, "web.config"));
+            return new WebSite(_site, "/GaltarixAnalyticsForCapture");
+        }
+
         private static Session121 Session(string guid)
         {
             var now = DateTime.UtcNow;
