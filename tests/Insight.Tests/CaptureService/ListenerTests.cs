@@ -101,6 +101,34 @@ namespace Insight.Tests.CaptureService
             }
         }
 
+        [Fact]
+        public void ANextSessionIsWrittenWhenThePreviousOneHadAPageOfAnUnlistedDocument()
+        {
+            using (var site = Start())
+            {
+                var listener = new ChannelFactory<IPADService>(new BasicHttpBinding(), site.Url + "eventListener.svc").CreateChannel();
+                var guid = Guid.NewGuid().ToString();
+                var first = Session(guid);
+                first.Pages = new[] { first.Pages[0], new Page { DocumentGuid = "doc-0", PageId = "p2", ImageFile = "p2.tif" } };
+                listener.SendSession("Capture", "secret", first);
+                for (var i = 0; i < 120 && Convert.ToInt64(_data.Scalar("SELECT COUNT(*) FROM HistoryOfBatch")) == 0; i++)
+                    Thread.Sleep(500);
+                Assert.Equal(1L, Convert.ToInt64(_data.Scalar("SELECT COUNT(*) FROM HistoryOfBatch")));
+
+                // Page p2 now starts document doc-2, which the previous session did not have.
+                var next = Session(guid);
+                next.SessionNumber = 2;
+                next.StartTime = next.EndTime.Value.AddSeconds(1);
+                next.EndTime = next.EndTime.Value.AddSeconds(30);
+                next.Documents = new[] { next.Documents[0], new Document { DocumentGuid = "doc-2", DocNumber = "2", FormType = "Invoice", OrderNumber = 2, PageCount = 1, Fields = new Field[0] } };
+                next.Pages = new[] { next.Pages[0], new Page { DocumentGuid = "doc-2", PageId = "p2", ImageFile = "p2.tif" } };
+                listener.SendSession("Capture", "secret", next);
+                for (var i = 0; i < 120 && Convert.ToInt64(_data.Scalar("SELECT COUNT(*) FROM HistoryOfBatch")) == 1; i++)
+                    Thread.Sleep(500);
+                Assert.Equal(2L, Convert.ToInt64(_data.Scalar("SELECT COUNT(*) FROM HistoryOfBatch")));
+            }
+        }
+
         /// <summary>The site on this class's databases, as the first test sets it up, with one more setting.</summary>
         private WebSite Start(string key = null, string value = null)
         {
