@@ -9,6 +9,7 @@ using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.Components.Appearances;
 using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataDefs.TranslationTables;
 using Xunit;
 
@@ -57,6 +58,16 @@ namespace Insight.Tests.DataDefs
             Assert.Equal(new[] { "Item Id", "Name" }, backTable.StaticElements.Single().Keys);
             // The data-contract form (services, and the copies made for localized tables).
             Assert.Equal("North", table.DeepClone().StaticElements.Single().Name);
+        }
+
+        [Fact]
+        public void ARollUpOverProcessesComesBackFromItsDataContractForm()
+        {
+            // A series' roll-up taking the first value or the distinct count over processes (services, DeepClone).
+            foreach (var type in new[] { EStatementType.FirstFunctionForProcesses, EStatementType.CountDistinctFunctionForProcesses })
+            {
+                Assert.Equal(type, new RecordRollUpMethod(type).DeepClone().RollUpType);
+            }
         }
     }
 }
