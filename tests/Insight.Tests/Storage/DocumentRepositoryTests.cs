@@ -61,6 +61,24 @@ namespace Insight.Tests.Storage
         }
 
         [Fact]
+        public void AMergeOfASelectedDocumentCopiesIt()
+        {
+            var user = new User { ID = Guid.NewGuid().ToString(), Name = "tester" };
+            var id = Guid.NewGuid();
+            new DirectDocumentStorage(_database.Connection).SaveDocument(new Parameter(id, "Region") { Type = "text", ValueType = IxbeDor.Insight.Common.ETypeKind.String, DefaultValue = "North" }, user);
+            using (var source = new TestDatabase())
+            {
+                TestDatabase.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "MySql", "Repository.sql")), source.ConnectionString);
+                new DirectDocumentStorage(source.Connection).SaveDocument(new Parameter(id, "Region") { Type = "text", ValueType = IxbeDor.Insight.Common.ETypeKind.String, DefaultValue = "South" }, user);
+
+                // A selection reads the source's references (a right join on TBLDOCUMENT) to find what the selected item uses.
+                new MergeProvider(_database.Connection, source.Connection, new[] { id }, null).Execute();
+            }
+
+            Assert.Equal("South", new DirectDocumentStorage(_database.Connection).LoadDocument<Parameter>(id).DefaultValue);
+        }
+
+        [Fact]
         public void ABatchThatFailsLeavesTheStoredDocumentsAsTheyWere()
         {
             var storage = new DirectDocumentStorage(_database.Connection);
