@@ -100,7 +100,7 @@ namespace Insight.Tests.Sites
         }
 
         [Fact]
-        public void TheServiceHandlerRetriesOnceAndAnswersEmptyWhenTheDataServiceIsDown()
+        public void TheServiceHandlerRetriesOnceAndAnswersAnErrorWhenTheDataServiceIsDown()
         {
             using (var site = Serve("http://127.0.0.1:" + FreePort() + "/WcfDataService/HtmlDataService.svc"))
             using (var client = new WebClient())
@@ -108,11 +108,11 @@ namespace Insight.Tests.Sites
                 try { client.DownloadString(site.Url + "Global.asax"); } catch (WebException) { } // starts the application
 
                 var watch = Stopwatch.StartNew();
-                var body = client.DownloadString(site.Url + "serviceHandler.ashx/GetStatus?x=1");
+                var error = Assert.Throws<WebException>(() => client.DownloadString(site.Url + "serviceHandler.ashx/GetStatus?x=1"));
 
-                // No response at all: logged, one retry a second later, then nothing is written.
+                // No response at all: logged, one retry a second later, then the client is told of the failure.
                 Assert.True(watch.ElapsedMilliseconds >= 1000, site.Log);
-                Assert.Equal("", body);
+                Assert.Equal(HttpStatusCode.InternalServerError, ((HttpWebResponse)error.Response).StatusCode);
             }
         }
 
