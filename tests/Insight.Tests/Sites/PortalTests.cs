@@ -211,6 +211,19 @@ namespace Insight.Tests.Sites
             }
         }
 
+        [Theory]
+        [InlineData("InsightViewer")]
+        [InlineData("Studio")]
+        public void TheViewerAndStudioPagesDropTheReloadFlagWhenItIsTheFirstOfSeveralParameters(string project)
+        {
+            using (var site = ServeOnTheDataService(project))
+            {
+                // The page logs out and redirects once to itself without the flag, then logs in as on a plain visit.
+                var page = Send(site.Url + "Default.aspx?reloadOnSessionExpired=1&Debug=false", new CookieContainer());
+                Assert.Contains("<div class=\"error-message\">Current application is not available with your license.", page);
+            }
+        }
+
         [Fact]
         public void TheFontDataHandlerTellsAClientThatItsFontsAreCurrent()
         {
