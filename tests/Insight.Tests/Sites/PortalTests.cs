@@ -92,11 +92,11 @@ namespace Insight.Tests.Sites
         }
 
         /// <summary>Logs in through the login control as a browser does: its form's hidden fields, user name and password.</summary>
-        private static string LogIn(WebSite site, CookieContainer cookies, string password)
+        private static string LogIn(WebSite site, CookieContainer cookies, string password, string page = "Login.aspx", string more = "")
         {
-            var fields = Regex.Matches(Send(site.Url + "Login.aspx", cookies), "name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\"").Cast<Match>()
+            var fields = Regex.Matches(Send(site.Url + page, cookies), "name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\"").Cast<Match>()
                 .Select(field => field.Groups[1].Value + "=" + Uri.EscapeDataString(field.Groups[2].Value));
-            return Send(site.Url + "Login.aspx", cookies, string.Join("&", fields) + "&_userName=Administrator&_password=" + Uri.EscapeDataString(password));
+            return Send(site.Url + page, cookies, string.Join("&", fields) + "&_userName=Administrator&_password=" + Uri.EscapeDataString(password) + more);
         }
 
         [Fact]
@@ -182,6 +182,19 @@ namespace Insight.Tests.Sites
                 }
 
                 Assert.StartsWith("/Insight/Admin/Default.aspx\n", LogIn(site, cookies, DataServiceSite.Password));
+            }
+        }
+
+        [Fact]
+        public void TheLoginControlTellsThatTheNewPasswordAndItsConfirmationDiffer()
+        {
+            using (var site = ServeOnTheDataService())
+            {
+                var page = LogIn(site, new CookieContainer(), DataServiceSite.Password, "Login.aspx?changepassword=1", "&_newPassword=new1&_confirmPassword=new2");
+
+                // The form is shown again with its message; the password is not changed.
+                Assert.StartsWith("/Insight/Login.aspx\n", page);
+                Assert.Contains("The passwords you typed do not match", page);
             }
         }
 
