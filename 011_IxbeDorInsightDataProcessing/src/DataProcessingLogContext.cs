@@ -74,8 +74,7 @@ namespace IxbeDor.Insight.DataProcessing
         protected static string FormatNamedId(ObjectType objectType, Guid id, string name)
         {
             var actualName = !string.IsNullOrEmpty(name) ? name : "<Unknown Name>";
-            var obj = new ObjectId(id, actualName, objectType);
-            return obj.ToString();
+            return new ObjectId(id, actualName, objectType).ToString();
         }
 
         public string GeoLayerText(Guid layerId)

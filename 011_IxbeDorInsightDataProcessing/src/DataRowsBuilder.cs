@@ -149,9 +149,8 @@ namespace IxbeDor.Insight.DataProcessing
 			{
 				return false;
 			}
-			int? num = last;
 			int count = item.DrillDowns.Count;
-			return !(num.GetValueOrDefault() == count & num != null) && item.DrillDowns.Count != this.Parameters.DrillDowns.Count;
+			return !(last.GetValueOrDefault() == count & last != null) && item.DrillDowns.Count != this.Parameters.DrillDowns.Count;
 		}
 
 		/// <summary>

@@ -259,8 +259,7 @@ namespace IxbeDor.Insight.DataProcessing
 
     internal static DbMappingAttribute? ReadMappingAttribute (Type containerType)
     {
-      var mapping = containerType.GetCustomAttribute<DbMappingAttribute>();
-      return mapping;
+      return containerType.GetCustomAttribute<DbMappingAttribute>();
     }
 
     public static ITypedExpression<ISqlExpression>? FindMapping (

@@ -375,8 +375,7 @@ namespace IxbeDor.Insight.DataProcessing {
 
 		public T this[Guid id, string name = null] {
 			get {
-				var document = Storage.LoadDocument<T>(id, name);
-				return document;
+				return Storage.LoadDocument<T>(id, name);
 			}
 		}
 

@@ -736,8 +736,7 @@ namespace IxbeDor.Insight.DataProcessing
 			// united because each excludes its own values. For example, {1,2,3} and {2,3,4}
 			// intersect to {2,3}, while NOT IN {1} and NOT IN {5} unite to NOT IN {1,5}.
 			var reducedValues = isOneOf ? values.Aggregate((left, right) => left.Intersect(right)) : values.Aggregate((left, right) => left.Union(right));
-			var result = new FilterValue(filterType, reducedValues);
-			return result;
+			return new FilterValue(filterType, reducedValues);
 		}
 
 		private static IEnumerable<IGrouping<EFilterType, FilterValue>> ReduceStage3Iterator(IEnumerable<IGrouping<EFilterType, FilterValue>> items)

@@ -32,8 +32,7 @@ namespace IxbeDor.Insight.DataProcessing
             LikeResultKey resultKey = new LikeResultKey(test, pattern, databaseType);
             // Every distinct (test, pattern, dialect) triple adds one cache entry, so many
             // distinct test values grow this cache without bound.
-            bool result = LikeResults.GetOrAdd(resultKey, CalculateIsLike);
-            return result;
+            return LikeResults.GetOrAdd(resultKey, CalculateIsLike);
         }
 
         private static bool CalculateIsLike(LikeResultKey resultKey)
@@ -63,8 +62,7 @@ namespace IxbeDor.Insight.DataProcessing
             // The regex cache is keyed on the normalized dialect, so all unsupported dialects
             // share the SQL Server entries.
             Regex expression = Expressions.GetOrAdd(expressionKey, BuildExpression);
-            bool result = resultKey.Test != null && expression.IsMatch(resultKey.Test);
-            return result;
+            return resultKey.Test != null && expression.IsMatch(resultKey.Test);
         }
 
         private static Regex BuildExpression(ExpressionKey key)
@@ -250,8 +248,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             public bool Equals(ExpressionKey other)
             {
-                bool isEqual = !Equals(other, null) && DatabaseType == other.DatabaseType && Pattern == other.Pattern;
-                return isEqual;
+                return !Equals(other, null) && DatabaseType == other.DatabaseType && Pattern == other.Pattern;
             }
 
             #endregion
@@ -260,16 +257,14 @@ namespace IxbeDor.Insight.DataProcessing
 
             public override bool Equals(object obj)
             {
-                bool isEqual = Equals(obj as ExpressionKey);
-                return isEqual;
+                return Equals(obj as ExpressionKey);
             }
 
             public override int GetHashCode()
             {
                 // The pattern hash is rotated so that a dialect value and a pattern hash with the
                 // same bits do not cancel out in the XOR.
-                int hashCode = DatabaseType.GetHashCode() ^ Comparers.RotateRight(Pattern.GetHashCode(), 1);
-                return hashCode;
+                return DatabaseType.GetHashCode() ^ Comparers.RotateRight(Pattern.GetHashCode(), 1);
             }
 
             #endregion
@@ -324,16 +319,14 @@ namespace IxbeDor.Insight.DataProcessing
 
             public override bool Equals(object obj)
             {
-                bool isEqual = Equals(obj as LikeResultKey);
-                return isEqual;
+                return Equals(obj as LikeResultKey);
             }
 
             public override int GetHashCode()
             {
                 // Null test is hashed as empty, but Equals still tells null and "" apart, so they
                 // occupy separate entries.
-                int hashCode = DatabaseType.GetHashCode() ^ Comparers.RotateRight(Pattern.GetHashCode(), 1) ^ Comparers.RotateRight((Test ?? string.Empty).GetHashCode(), 2);
-                return hashCode;
+                return DatabaseType.GetHashCode() ^ Comparers.RotateRight(Pattern.GetHashCode(), 1) ^ Comparers.RotateRight((Test ?? string.Empty).GetHashCode(), 2);
             }
 
             #endregion

@@ -424,8 +424,7 @@ namespace IxbeDor.Insight.DataProcessing
 			{
 				// The factory runs only when the condition holds, so costly values are built only
 				// if they will be logged.
-				T value2 = value();
-				return builder.Value(name, value2, formatter);
+				return builder.Value(name, value(), formatter);
 			}
 			return builder;
 		}

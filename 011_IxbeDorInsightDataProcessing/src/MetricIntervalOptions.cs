@@ -87,14 +87,12 @@ namespace IxbeDor.Insight.DataProcessing
                 return this;
             }
 
-            MetricIntervalOptions options = Create(interval, CustomIntervals, MovingAverage, SummaryType);
-            return options;
+            return Create(interval, CustomIntervals, MovingAverage, SummaryType);
         }
 
         public MetricIntervalOptions WithCustomIntervals(params DateTimeRange[] intervals)
         {
-            MetricIntervalOptions options = WithCustomIntervals((IEnumerable<DateTimeRange>)intervals);
-            return options;
+            return WithCustomIntervals((IEnumerable<DateTimeRange>)intervals);
         }
 
         public MetricIntervalOptions WithCustomIntervals(IEnumerable<DateTimeRange> intervals)
@@ -107,8 +105,7 @@ namespace IxbeDor.Insight.DataProcessing
                 return this;
             }
 
-            MetricIntervalOptions options = Create(UserDefinedInterval, customIntervals, MovingAverage, SummaryType);
-            return options;
+            return Create(UserDefinedInterval, customIntervals, MovingAverage, SummaryType);
         }
 
         public MetricIntervalOptions WithMovingAverage(DateTimePeriod? movingAverage)
@@ -118,8 +115,7 @@ namespace IxbeDor.Insight.DataProcessing
                 return this;
             }
 
-            MetricIntervalOptions options = Create(UserDefinedInterval, CustomIntervals, movingAverage, SummaryType);
-            return options;
+            return Create(UserDefinedInterval, CustomIntervals, movingAverage, SummaryType);
         }
 
         public MetricIntervalOptions WithSummaryType(ESummaryType? summaryType)
@@ -129,8 +125,7 @@ namespace IxbeDor.Insight.DataProcessing
                 return this;
             }
 
-            MetricIntervalOptions options = Create(UserDefinedInterval, CustomIntervals, MovingAverage, summaryType);
-            return options;
+            return Create(UserDefinedInterval, CustomIntervals, MovingAverage, summaryType);
         }
 
         #endregion
@@ -155,8 +150,7 @@ namespace IxbeDor.Insight.DataProcessing
 
         public override bool Equals(object obj)
         {
-            bool equals = Equals(obj as MetricIntervalOptions);
-            return equals;
+            return Equals(obj as MetricIntervalOptions);
         }
 
         public override int GetHashCode()
@@ -179,14 +173,12 @@ namespace IxbeDor.Insight.DataProcessing
         {
             // Uses object.Equals, so two nulls are equal and the == operator does not recurse into
             // itself.
-            bool equals = Equals(left, right);
-            return equals;
+            return Equals(left, right);
         }
 
         public static bool operator !=(MetricIntervalOptions left, MetricIntervalOptions right)
         {
-            bool equals = !(left == right);
-            return equals;
+            return !(left == right);
         }
 
         #endregion

@@ -366,8 +366,7 @@ namespace IxbeDor.Insight.DataProcessing
             // IndexOf matches by the expression's own equality, so an equal expression elsewhere
             // in the list gives that position instead.
             var ordinal = query.Query.Columns.IndexOf(expression.Expression);
-            var index = new ExpressionIndex(expression, ordinal);
-            return index;
+            return new ExpressionIndex(expression, ordinal);
         }
 
         #endregion

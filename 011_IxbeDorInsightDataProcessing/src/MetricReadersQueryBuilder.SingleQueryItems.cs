@@ -44,8 +44,7 @@ namespace IxbeDor.Insight.DataProcessing
                     // A requested metric id with no matching operand throws KeyNotFoundException
                     // here.
                     var childKey = operandKeys[key.Metric.Id];
-                    var result = results[childKey];
-                    return result;
+                    return results[childKey];
                 })
                 .ToReadOnlyList();
 

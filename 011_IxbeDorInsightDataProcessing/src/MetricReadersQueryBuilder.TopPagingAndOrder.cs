@@ -60,8 +60,7 @@ namespace IxbeDor.Insight.DataProcessing
 
                 foreach ((SqlSelect select, ISqlExpression column) in subselects)
                 {
-                    var filterElementResults = sourceResults[resultIndex];
-                    MetricResult filterResult = filterElementResults;
+                    MetricResult filterResult = sourceResults[resultIndex];
 
                     ISqlExpression topCondition = QueryExtensions.BuildTopFilter(drillDownFilter, filterResult, column, useNullableEquiJoin, not);
 

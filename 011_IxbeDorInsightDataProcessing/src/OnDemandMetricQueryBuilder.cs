@@ -132,8 +132,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             // The result is a new dictionary, so the filters returned by the key are left as they
             // are.
-            var result = userFilters.Where(item=>!exclude.Contains(item.Key)).ToDictionary();
-            return result;
+            return userFilters.Where(item=>!exclude.Contains(item.Key)).ToDictionary();
         }
     }
 }

@@ -145,8 +145,7 @@ namespace IxbeDor.Insight.DataProcessing
             var condition = sessionId.HasValue
                           ? new ISQLOperand[] { table.Id, SQLOperator.Equal, new SQLConstant(sessionId), SQLOperator.And, table.Ended, SQLOperator.IsNull } 
                           : new ISQLOperand[] { table.Ended, SQLOperator.IsNull };
-            var cmd = new Update(table.Table, values, condition);
-            return cmd;
+            return new Update(table.Table, values, condition);
         }
 
         public static Guid AddQuery(ConnectionInformation connectionInformation, Guid sessionId, IQueryParameters parameters, TimeSpan executionTime)

@@ -1143,8 +1143,7 @@ namespace IxbeDor.Insight.DataProcessing
 			// Used when no select is built yet. This counts the result column, an optional weight
 			// column and one column per drill-down. With a weight and 2 drill-downs the count is
 			// 4.
-			var expected = 1 + (result.Weight == null ? 0 : 1) + result.DrillDowns.Count;
-			return expected;
+			return 1 + (result.Weight == null ? 0 : 1) + result.DrillDowns.Count;
 		}
 
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "MetricResult is record.")]
@@ -2232,8 +2231,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 			if (where != null)
 				source.Where.AndAdd(where);
-			var exists = new SqlExists(source, negative);
-			return exists;
+			return new SqlExists(source, negative);
 		}
 		#endregion
 

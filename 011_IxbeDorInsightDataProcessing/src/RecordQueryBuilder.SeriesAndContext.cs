@@ -388,8 +388,7 @@ namespace IxbeDor.Insight.DataProcessing
 
             // Paging in one query is allowed only when no two series share a DimensionId; any
             // repeated dimension makes this false.
-            var duplicateDimension = level.GroupBy(item => item.DimensionId).All(item => item.Count() == 1);
-            return duplicateDimension;
+            return level.GroupBy(item => item.DimensionId).All(item => item.Count() == 1);
         }
 
         /// <summary>

@@ -303,8 +303,7 @@ namespace IxbeDor.Insight.DataProcessing
                 // drillDowns, which must match the order of the trailing drilldowns in sub-result
                 // rows for the lookup in RowBuilder to hit.
                 var columnScopes = drillDowns.Select(item => new { item, value = getFilterValue(item) }).Where(a => a.value != null).Select(a => Pair.Create(a.item, a.value)).ToOrderedDictionary();
-                var column = new ColumnKey(columnScopes.AsReadOnly(), index);
-                return column;
+                return new ColumnKey(columnScopes.AsReadOnly(), index);
             }
 
             /// <summary>
@@ -352,8 +351,7 @@ namespace IxbeDor.Insight.DataProcessing
                         };
 
                 var columnScopes = drillDowns.Select(item => new { item, value = getFilterValue(item) }).Where(a => a.value != null).Select(a => Pair.Create(a.item, a.value)).ToOrderedDictionary();
-                var column = new ColumnKey(columnScopes.AsReadOnly(), index);
-                return column;
+                return new ColumnKey(columnScopes.AsReadOnly(), index);
             }
         }
 

@@ -103,8 +103,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
             builder.Value("ObjectId", ObjectId);
             builder.Collection("Conditions", Conditions);
 
-            string result = builder.ToString();
-            return result;
+            return builder.ToString();
         }
 
         public override string ToString()
@@ -115,8 +114,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
             builder.Value<ObjectId?>("ObjectId", ObjectId, item => item.Value.Name);
             builder.Collection("Conditions", Conditions);
 
-            string result = builder.ToString();
-            return result;
+            return builder.ToString();
         }
 
         #endregion

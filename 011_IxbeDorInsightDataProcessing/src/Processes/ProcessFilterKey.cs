@@ -287,8 +287,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			if (!HasItems(items))
 				return EmptyReadOnlyFilters;
 
-			var result = new ReadOnlyDictionary<DrillDownKey, IReadOnlyList<FilterValue>, ItemCollection<FilterValue>>(items);
-			return result;
+			return new ReadOnlyDictionary<DrillDownKey, IReadOnlyList<FilterValue>, ItemCollection<FilterValue>>(items);
 		}
 
 		/// <summary>
@@ -315,8 +314,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			if (!HasItems(items))
 				return EmptyReadOnlyProcessFilters;
 
-			var result = items.AsReadOnly();
-			return result;
+			return items.AsReadOnly();
 		}
 
 		/// <summary>

@@ -521,8 +521,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 			// The copy starts with an empty ProcessFilterValues, because the check above made sure
 			// this instance has none. The collection initializer then adds the given values to
 			// that copy, and this instance is left unchanged.
-			var result = new ProcessReaderParameters(this) {ProcessFilterValues = {processFilterValues}};
-			return result;
+			return new ProcessReaderParameters(this) {ProcessFilterValues = {processFilterValues}};
 		}
 
 		#region IQueryParameters
