@@ -118,10 +118,10 @@ namespace IxbeDor.Insight.DataProcessing
 			// Groups still open at the end flush innermost first.
 			while (stack.Count > 0)
 			{
-				List<RowData> items2 = stack.Pop();
-				foreach (RowData item2 in items2)
+				List<RowData> pendingRows = stack.Pop();
+				foreach (RowData pendingRow in pendingRows)
 				{
-					yield return item2;
+					yield return pendingRow;
 				}
 			}
 		}

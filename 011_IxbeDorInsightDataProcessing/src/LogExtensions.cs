@@ -140,12 +140,12 @@ namespace IxbeDor.Insight.DataProcessing
 			}
 			// Forcing a full collection before and after keeps garbage that is only waiting for
 			// collection out of the difference; the result can be negative when memory was freed.
-			long mem1 = GC.GetTotalMemory(true);
+			long memoryBefore = GC.GetTotalMemory(true);
 			return Disposable.Create(delegate
 			{
-				long num = GC.GetTotalMemory(true) - mem1;
+				long memoryDelta = GC.GetTotalMemory(true) - memoryBefore;
 				string t = string.Format(title, args);
-				string arg = FileSizeFormatProvider.Base1000.Format(num, null);
+				string arg = FileSizeFormatProvider.Base1000.Format(memoryDelta, null);
 				log.Print("Memory usage for {0}: {1}", t, arg);
 			});
 		}
@@ -295,14 +295,14 @@ namespace IxbeDor.Insight.DataProcessing
 			}
 			// Negative totals are clamped to zero; each level adds two spaces on top of Offset,
 			// e.g. Offset 4 with two levels gives 8 spaces.
-			int num = Math.Max(builder.IndentCount + additional, 0);
+			int levels = Math.Max(builder.IndentCount + additional, 0);
 			// A single-line builder never indents, and neither does a multi-line builder with no
 			// level and no offset.
-			if (!builder.MultiLine || (num <= 0 && builder.Offset <= 0))
+			if (!builder.MultiLine || (levels <= 0 && builder.Offset <= 0))
 			{
 				return string.Empty;
 			}
-			return new string(' ', builder.Offset + 2 * num);
+			return new string(' ', builder.Offset + 2 * levels);
 		}
 
 		public static LogBuilder<TContext> WithContext<TContext>(this LogBuilder builder, TContext context)
@@ -490,19 +490,19 @@ namespace IxbeDor.Insight.DataProcessing
 			{
 				return builder;
 			}
-			int num = FindCount(values, out IEnumerable<T> result);
-			if (num == 0)
+			int count = FindCount(values, out IEnumerable<T> result);
+			if (count == 0)
 			{
 				return builder;
 			}
-			string text = (num > 1) ? "items" : "item";
-			string text2 = $"{name} ({num} {text}): ";
-			string text3 = builder.FormatCollection(result, formatter, complex);
+			string itemWord = (count > 1) ? "items" : "item";
+			string header = $"{name} ({count} {itemWord}): ";
+			string items = builder.FormatCollection(result, formatter, complex);
 			if (complex)
 			{
-				return builder.Append(text2 + text3);
+				return builder.Append(header + items);
 			}
-			return builder.Append(text2 + text3);
+			return builder.Append(header + items);
 		}
 
 		public static LogBuilder Dictionary<TKey, TValue>(this LogBuilder builder, string name, IEnumerable<KeyValuePair<TKey, TValue>> values, Func<KeyValuePair<TKey, TValue>, string> formatter)
@@ -511,22 +511,22 @@ namespace IxbeDor.Insight.DataProcessing
 			{
 				return builder;
 			}
-			int num = FindCount(values, out IEnumerable<KeyValuePair<TKey, TValue>> enumerable);
-			if (num == 0)
+			int count = FindCount(values, out IEnumerable<KeyValuePair<TKey, TValue>> enumerable);
+			if (count == 0)
 			{
 				return builder;
 			}
 			bool multiLine = builder.MultiLine;
 			// A single pair fits on one line; more pairs are written indented one per entry under
 			// the header.
-			if (num == 1)
+			if (count == 1)
 			{
 				KeyValuePair<TKey, TValue> value = enumerable.Single();
-				string value2 = builder.FormatValue(value, formatter);
+				string formatted = builder.FormatValue(value, formatter);
 				// In multi-line mode the header is delimited so items begin on the next line.
-				return builder.AppendFormat(multiLine, "{0} (1 item): {1}", name, value2);
+				return builder.AppendFormat(multiLine, "{0} (1 item): {1}", name, formatted);
 			}
-			builder.AppendFormat(multiLine, "{0} ({1} items): ", name, num);
+			builder.AppendFormat(multiLine, "{0} ({1} items): ", name, count);
 			using (builder.Indent())
 			{
 				foreach (KeyValuePair<TKey, TValue> item in enumerable)

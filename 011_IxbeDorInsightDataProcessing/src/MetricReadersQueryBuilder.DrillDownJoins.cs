@@ -113,7 +113,7 @@ namespace IxbeDor.Insight.DataProcessing
         /// </summary>
         private SqlJoin CreateDrillDownJoin(ITranslationQuery<ISqlQuery> table, ColumnDrillDown drilldown, IEnumerable<ITypedExpression<ISqlExpression>> columns, JoinResult joinResult)
         {
-            return table == null ? null : new zi { joinResult = joinResult, fcm = this }.JoinTranslatedQuery(table, drilldown, columns);
+            return table == null ? null : new DrillDownJoinScope { joinResult = joinResult, builder = this }.JoinTranslatedQuery(table, drilldown, columns);
         }
     }
 }

@@ -61,13 +61,13 @@ namespace IxbeDor.Insight.DataProcessing
 				((IDictionary<ColumnAggregation, ITypedExpression<ISqlExpression>>) queryColumns.Results).Add(item.Key, item.Value);
 				// queryColumns keeps the raw result expression, while queryOnlyColumns and the
 				// select use the absent-values-filled form.
-				var item2 = ApplyAbsentValuesFillType(item.Key, item.Value);
-				((IDictionary<ColumnAggregation, ITypedExpression<ISqlExpression>>) queryOnlyColumns.Results).Add(item.Key, item2);
+				var filledResult = ApplyAbsentValuesFillType(item.Key, item.Value);
+				((IDictionary<ColumnAggregation, ITypedExpression<ISqlExpression>>) queryOnlyColumns.Results).Add(item.Key, filledResult);
 				
 				// Identical filled expressions are projected once, so the select can hold fewer
 				// columns than there are series.
-				if (addedColumns.Add(item2))
-					select.Columns.Add(item2.Expression);
+				if (addedColumns.Add(filledResult))
+					select.Columns.Add(filledResult.Expression);
 			}
 			
 			foreach (var item in query.DrillDowns)

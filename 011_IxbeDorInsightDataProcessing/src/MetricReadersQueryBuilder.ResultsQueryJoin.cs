@@ -86,11 +86,11 @@ namespace IxbeDor.Insight.DataProcessing
 
                 // The fill for absent values goes only into the total columns that are selected.
                 // Results keeps the raw expression.
-                var result1 = skipAbsentValues ? totalSource : ApplyAbsentValuesFillType(item.Key, totalSource);
+                var totalResult = skipAbsentValues ? totalSource : ApplyAbsentValuesFillType(item.Key, totalSource);
 
-                totalresults.Results.Add(item.Key, result1);
+                totalresults.Results.Add(item.Key, totalResult);
 
-                sql.Columns.Add(result1.Expression);
+                sql.Columns.Add(totalResult.Expression);
 
                 // Add throws if the same ColumnAggregation appears twice, so each key must be
                 // unique among those kept.
@@ -119,10 +119,10 @@ namespace IxbeDor.Insight.DataProcessing
 
                     // Translation-table values are not in GROUP BY, so under grouping they are
                     // wrapped in Min() to stay legal SQL.
-                    var result1 = !group ? source.AsSimple() : TypedExpression.Typed<ISqlExpression>(source.Expression.Min(), source.Type);
-                    totalresults.Results.Add(item, result1);
+                    var totalResult = !group ? source.AsSimple() : TypedExpression.Typed<ISqlExpression>(source.Expression.Min(), source.Type);
+                    totalresults.Results.Add(item, totalResult);
 
-                    sql.Columns.Add(result1.Expression);
+                    sql.Columns.Add(totalResult.Expression);
                 }
 
                 foreach (var item in result.Translations.Keys)

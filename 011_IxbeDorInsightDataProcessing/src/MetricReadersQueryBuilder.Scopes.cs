@@ -11,13 +11,13 @@ namespace IxbeDor.Insight.DataProcessing {
 
         private sealed partial class JoinConditionScope {
             public DrillDownDictionary<ITypedExpression<SqlColumn>> columns;
-            public JoinDrillDownsScope exy;
+            public JoinDrillDownsScope drillDownsScope;
 
             internal ISqlOperand[] GetJoinedCondition(KeyValuePair<ColumnDrillDown, ITypedExpression<SqlColumn>> pair) {
                 // The first result that brings a drill-down records its column; each later result
                 // is joined to that first column, not to the previous one.
                 if (columns.TryGetValue(pair.Key, out var origin)) {
-                    return exy.exo.GetEqualsCondition(pair.Key.Key, pair.Value.Expression, origin.Expression);
+                    return drillDownsScope.builder.GetEqualsCondition(pair.Key.Key, pair.Value.Expression, origin.Expression);
                 }
 
                 // A null return means this drill-down only registered its column and adds no
@@ -30,12 +30,12 @@ namespace IxbeDor.Insight.DataProcessing {
                 // Drill-downs missing from this result's join columns are skipped, and so are
                 // those seen for the first time, so the ON part holds only equalities with earlier
                 // results.
-                var onPart = from column in exy.queryDrillDowns
+                var onPart = from column in drillDownsScope.queryDrillDowns
                     let condition = (origin: column, column: joinColumns.GetValueOrDefault(column))
                     where condition.column != null
-                    let condition1 = GetJoinedCondition(Pair.Create(condition.origin, condition.column))
-                    where condition1 != null
-                    select condition1;
+                    let joinCondition = GetJoinedCondition(Pair.Create(condition.origin, condition.column))
+                    where joinCondition != null
+                    select joinCondition;
 
                 return new SqlJoin(
                     SqlJoinType.Inner, result.Table,
@@ -47,7 +47,7 @@ namespace IxbeDor.Insight.DataProcessing {
         /// The builder and the requested drill-downs shared by the join conditions of one join.
         /// </summary>
         private sealed class JoinDrillDownsScope {
-            public MetricReadersQueryBuilder exo;
+            public MetricReadersQueryBuilder builder;
             public IEnumerable<ColumnDrillDown> queryDrillDowns;
         }
 

@@ -26,8 +26,8 @@ namespace IxbeDor.Insight.DataProcessing
             }
 
             // On ClickHouse a temporary result table needs its own source per matching subselect;
-            // mstt switches ApplyTopFilter to advancing through sourceResults.
-            var mstt = Parameters.ConnectionInformation.DatabaseType == EDatabaseType.ClickHouse && result.Table.IsTemporary;
+            // sourcePerSubselect switches ApplyTopFilter to advancing through sourceResults.
+            var sourcePerSubselect = Parameters.ConnectionInformation.DatabaseType == EDatabaseType.ClickHouse && result.Table.IsTemporary;
 
             var drillDownFilter = Parameters.DrillDownFilter;
             var filterDimensionId = drillDownFilter.DrillDown.Key.DimensionId;
@@ -48,7 +48,7 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 // When the query already reads from the temporary table, the first subselect uses
                 // the second source result.
-                var resultIndex = mstt && TableFinder.Find(query.Query.Select, result.Table) ? 1 : 0;
+                var resultIndex = sourcePerSubselect && TableFinder.Find(query.Query.Select, result.Table) ? 1 : 0;
 
                 var dimension = query.Query.Dimensions[filterDimensionId];
 
@@ -66,7 +66,7 @@ namespace IxbeDor.Insight.DataProcessing
 
                     select.AddWhere(topCondition);
 
-                    if (mstt)
+                    if (sourcePerSubselect)
                     {
                         resultIndex++;
                     }
@@ -263,9 +263,9 @@ namespace IxbeDor.Insight.DataProcessing
 
             // Row numbers start at 1 while StartIndex is zero-based, hence the +1 on both bounds:
             // StartIndex 0 and EndIndex 9 select rows 1 through 10 inclusive with BETWEEN.
-            var value = new SqlConstant(paging.StartIndex + 1);
-            var value2 = new SqlConstant(paging.EndIndex + 1);
-            SqlMathExpression operation = SqlOperator.GetBetween(rowNumber.Reference(select), value, value2).ToSqlMath();
+            var startRow = new SqlConstant(paging.StartIndex + 1);
+            var endRow = new SqlConstant(paging.EndIndex + 1);
+            SqlMathExpression operation = SqlOperator.GetBetween(rowNumber.Reference(select), startRow, endRow).ToSqlMath();
             metricMultiQuery.Select.AddWhere(operation);
 
             return metricMultiQuery;

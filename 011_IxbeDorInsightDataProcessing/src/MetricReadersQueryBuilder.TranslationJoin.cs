@@ -9,10 +9,10 @@ namespace IxbeDor.Insight.DataProcessing
 {
     internal sealed partial class MetricReadersQueryBuilder
     {
-        private sealed partial class zi
+        private sealed partial class DrillDownJoinScope
         {
             public JoinResult joinResult;
-            public MetricReadersQueryBuilder fcm;
+            public MetricReadersQueryBuilder builder;
 
             /// <summary>
             /// Returns null when the table is the translation the current join result was built
@@ -33,11 +33,11 @@ namespace IxbeDor.Insight.DataProcessing
                 var selector = ((joinResult == null) ? cols.AsEnumerable() : new[] { joinResult.DrillDowns[drilldown] }).AsType(keyType);
                 var key = table.Value.AsType(keyType);
 
-                var eq = fcm.MakeEquals(drilldown.Key, selector.Coalesce(), key);
+                var eq = builder.MakeEquals(drilldown.Key, selector.Coalesce(), key);
                 // A right outer join is used only for the first join when all dimension values
                 // must be shown, so every value of the joined table is kept. All other cases use a
                 // left outer join, which keeps the rows already present.
-                var joinType = !(joinResult == null && fcm.IsShowAllDimensionValues(drilldown)) ? SqlJoinType.LeftOuter : SqlJoinType.RightOuter;
+                var joinType = !(joinResult == null && builder.IsShowAllDimensionValues(drilldown)) ? SqlJoinType.LeftOuter : SqlJoinType.RightOuter;
                 return new SqlJoin(joinType, table.Source, eq);
             }
         }

@@ -366,11 +366,11 @@ namespace IxbeDor.Insight.DataProcessing
 				{
 					return null;
 				}
-				if (!Translations.TryGetValue(dimensionId, out IDictionary<Guid, TranslationTableQuery> value) || !value.TryGetValue(translationId, out TranslationTableQuery value2) || !value2.Fields.TryGetValue(translationFieldId ?? DimensionName, out ExpressionIndex value3))
+				if (!Translations.TryGetValue(dimensionId, out IDictionary<Guid, TranslationTableQuery> translationTables) || !translationTables.TryGetValue(translationId, out TranslationTableQuery translationTable) || !translationTable.Fields.TryGetValue(translationFieldId ?? DimensionName, out ExpressionIndex field))
 				{
 					return null;
 				}
-				return value3;
+				return field;
 			}
 
 			public ITypedExpression<ISqlExpression> Dimension(string dimensionId)

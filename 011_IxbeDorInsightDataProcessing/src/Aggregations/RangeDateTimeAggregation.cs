@@ -65,13 +65,13 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
             public void Add(TModel value)
             {
-                var obj = Owner.Selector(value);
+                var selectedValue = Owner.Selector(value);
                 // The !Any check keeps the DateTime.MinValue left after Reset from being taken as
                 // a real minimum.
-                if (!Any || obj < Minimum) Minimum = obj;
+                if (!Any || selectedValue < Minimum) Minimum = selectedValue;
                 // Both ends are checked on every value, so the first value sets both and later
                 // values can move either one.
-                if (!Any || Maximum < obj) Maximum = obj;
+                if (!Any || Maximum < selectedValue) Maximum = selectedValue;
 
                 Any = true;
             }

@@ -66,12 +66,12 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
             public void Add(TModel value)
             {
-                var obj = Owner.Selector(value);
+                var selectedValue = Owner.Selector(value);
                 // The !Any check keeps the all-zero Guid left after Reset from being taken as a
                 // real minimum.
-                if (!Any || Comparer<Guid>.Default.Compare(obj, Minimum) < 0) Minimum = obj;
+                if (!Any || Comparer<Guid>.Default.Compare(selectedValue, Minimum) < 0) Minimum = selectedValue;
                 // Maximum is on the left, so a new value that sorts after it replaces it.
-                if (!Any || Comparer<Guid>.Default.Compare(Maximum, obj) < 0) Maximum = obj;
+                if (!Any || Comparer<Guid>.Default.Compare(Maximum, selectedValue) < 0) Maximum = selectedValue;
 
                 Any = true;
             }

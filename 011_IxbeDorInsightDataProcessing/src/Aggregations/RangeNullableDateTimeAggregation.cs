@@ -65,15 +65,15 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
             public void Add(TModel value)
             {
-                var obj = Owner.Selector(value);
+                var selectedValue = Owner.Selector(value);
                 // Null dates are skipped, so a group with only null dates gives the empty result.
-                if (obj != null)
+                if (selectedValue != null)
                 {
                     // GetValueOrDefault is safe to use here because the null case was already
                     // excluded.
-                    if (!Any || obj.GetValueOrDefault() < Minimum) Minimum = obj.GetValueOrDefault();
+                    if (!Any || selectedValue.GetValueOrDefault() < Minimum) Minimum = selectedValue.GetValueOrDefault();
                     // Maximum is on the left, so a later date replaces it.
-                    if (!Any || Maximum < obj.GetValueOrDefault()) Maximum = obj.GetValueOrDefault();
+                    if (!Any || Maximum < selectedValue.GetValueOrDefault()) Maximum = selectedValue.GetValueOrDefault();
 
                     Any = true;
                 }

@@ -66,15 +66,15 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
             public void Add(TModel value)
             {
-                var obj = Owner.Selector(value);
+                var selectedValue = Owner.Selector(value);
                 // Null Guids are skipped, so a group with only nulls gives the empty result.
-                if (obj != null)
+                if (selectedValue != null)
                 {
                     // GetValueOrDefault is safe to use here because the null case was already
                     // excluded.
-                    if (!Any || Comparer<Guid>.Default.Compare(obj.GetValueOrDefault(), Minimum) < 0) Minimum = obj.GetValueOrDefault();
+                    if (!Any || Comparer<Guid>.Default.Compare(selectedValue.GetValueOrDefault(), Minimum) < 0) Minimum = selectedValue.GetValueOrDefault();
                     // Maximum is on the left, so a new value that sorts after it replaces it.
-                    if (!Any || Comparer<Guid>.Default.Compare(Maximum, obj.GetValueOrDefault()) < 0) Maximum = obj.GetValueOrDefault();
+                    if (!Any || Comparer<Guid>.Default.Compare(Maximum, selectedValue.GetValueOrDefault()) < 0) Maximum = selectedValue.GetValueOrDefault();
 
                     Any = true;
                 }

@@ -66,23 +66,23 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
             public void Add(TModel value)
             {
-                var obj = Owner.Selector(value);
+                var selectedValue = Owner.Selector(value);
                 // Null and empty strings are skipped, so a group holding only such values gives
                 // the empty result.
-                if (!string.IsNullOrEmpty(obj))
+                if (!string.IsNullOrEmpty(selectedValue))
                 {
                     // While Any is false, Minimum is still null and is never compared; the first
                     // value seeds both ends.
-                    if (!Any || DimensionComparers.StringComparer.Compare(obj, Minimum) < 0)
+                    if (!Any || DimensionComparers.StringComparer.Compare(selectedValue, Minimum) < 0)
                     {
-                        Minimum = obj;
+                        Minimum = selectedValue;
                     }
 
                     // Maximum is on the left so that "less than zero" means the new value sorts
                     // after it under the dimension comparer.
-                    if (!Any || DimensionComparers.StringComparer.Compare(Maximum, obj) < 0)
+                    if (!Any || DimensionComparers.StringComparer.Compare(Maximum, selectedValue) < 0)
                     {
-                        Maximum = obj;
+                        Maximum = selectedValue;
                     }
 
                     Any = true;

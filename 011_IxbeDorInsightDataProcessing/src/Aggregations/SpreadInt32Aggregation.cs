@@ -75,11 +75,11 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
             public void Add(TModel value)
             {
-                var obj = Owner.Selector(value);
+                var selectedValue = Owner.Selector(value);
                 // The !Any check keeps the zero left after Reset from being taken as a real
                 // minimum, e.g. values 5 and 8 give [5, 8], not [0, 8].
-                if (!Any || obj < Minimum) Minimum = obj;
-                if (!Any || Maximum < obj) Maximum = obj;
+                if (!Any || selectedValue < Minimum) Minimum = selectedValue;
+                if (!Any || Maximum < selectedValue) Maximum = selectedValue;
 
                 Any = true;
             }

@@ -72,15 +72,15 @@ namespace IxbeDor.Insight.DataProcessing.Aggregations
 
             public void Add(TModel value)
             {
-                var obj = Owner.Selector(value);
+                var selectedValue = Owner.Selector(value);
                 // Null values are skipped, so a group with only nulls gives Empty, not a spread of
                 // 0.
-                if (obj != null)
+                if (selectedValue != null)
                 {
                     // GetValueOrDefault is safe to use here because the null case was already
                     // excluded.
-                    if (!Any || obj.GetValueOrDefault() < Minimum) Minimum = obj.GetValueOrDefault();
-                    if (!Any || Maximum < obj.GetValueOrDefault()) Maximum = obj.GetValueOrDefault();
+                    if (!Any || selectedValue.GetValueOrDefault() < Minimum) Minimum = selectedValue.GetValueOrDefault();
+                    if (!Any || Maximum < selectedValue.GetValueOrDefault()) Maximum = selectedValue.GetValueOrDefault();
 
                     Any = true;
                 }
