@@ -171,16 +171,16 @@ namespace IxbeDor.Insight.DataProcessing
 			{
 				throw new ArgumentNullException("mainRow");
 			}
-			SortedDictionary<AggregationKind, CellData[]> dictionary = new SortedDictionary<AggregationKind, CellData[]>();
+			SortedDictionary<AggregationKind, CellData[]> cellsByKind = new SortedDictionary<AggregationKind, CellData[]>();
 			for (int i = 0; i < row.Values.Count; i++)
 			{
 				ResultCell value = row.Values[i];
 				// mainRow.Cells lines up with row.Values by index.
 				CellData main = mainRow.Cells[i];
-				foreach (KeyValuePair<AggregationKind, object> keyValuePair in value.SubAggregations)
+				foreach (KeyValuePair<AggregationKind, object> subAggregation in value.SubAggregations)
 				{
-					CellData subAggergationCell = DataRowsBuilder.GetSubAggergationCell(main, keyValuePair.Value);
-					DataRowsBuilder.AddSubAggregationCell(dictionary, keyValuePair.Key, subAggergationCell, i, mainRow.Cells.Count);
+					CellData subAggergationCell = DataRowsBuilder.GetSubAggergationCell(main, subAggregation.Value);
+					DataRowsBuilder.AddSubAggregationCell(cellsByKind, subAggregation.Key, subAggergationCell, i, mainRow.Cells.Count);
 				}
 			}
 			// Subtotal rows carry one extra, blank scope cell beyond their group row. All rows
@@ -188,7 +188,7 @@ namespace IxbeDor.Insight.DataProcessing
 			List<CellData> scopes = mainRow.ScopeCells.Append(new CellData()).ToList<CellData>();
 			// A column lacking this kind gets a Fake placeholder that keeps the column's MetricId
 			// and Interval.
-			return dictionary
+			return cellsByKind
 				.Select(pair => (pair: pair, items: pair.Value.Select((item, index) => item ?? DataRowsBuilder.CreateFakeCell(mainRow.Cells[index])).ToList<CellData>()))
 				.Select(a => (entry: a, mode: DataRowsBuilder.AggregationMode(a.pair.Key)))
 				.Select(a => new RowData

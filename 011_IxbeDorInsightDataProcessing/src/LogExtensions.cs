@@ -466,22 +466,22 @@ namespace IxbeDor.Insight.DataProcessing
 			{
 				return string.Empty;
 			}
-			IEnumerable<string> enumerable = from value in values
+			IEnumerable<string> formattedValues = from value in values
 				select builder.FormatValue(value, formatter);
 			if (complex)
 			{
 				if (builder.MultiLine)
 				{
-					string text = builder.IndentText(1);
-					string separator = ", " + builder.Delimeter + text;
+					string indent = builder.IndentText(1);
+					string separator = ", " + builder.Delimeter + indent;
 					// Multi-line complex output starts on a new line one level deeper, with each
 					// item on its own line.
-					return builder.Delimeter + text + string.Join(separator, enumerable);
+					return builder.Delimeter + indent + string.Join(separator, formattedValues);
 				}
 				string separator2 = builder.Delimeter;
-				return "[" + string.Join(separator2, enumerable) + "]";
+				return "[" + string.Join(separator2, formattedValues) + "]";
 			}
-			return "[" + string.Join(", ", enumerable) + "]";
+			return "[" + string.Join(", ", formattedValues) + "]";
 		}
 
 		public static LogBuilder Collection<T>(this LogBuilder builder, string name, IEnumerable<T> values, Func<T, string>? formatter = null, bool complex = false)
@@ -511,7 +511,7 @@ namespace IxbeDor.Insight.DataProcessing
 			{
 				return builder;
 			}
-			int count = FindCount(values, out IEnumerable<KeyValuePair<TKey, TValue>> enumerable);
+			int count = FindCount(values, out IEnumerable<KeyValuePair<TKey, TValue>> entries);
 			if (count == 0)
 			{
 				return builder;
@@ -521,7 +521,7 @@ namespace IxbeDor.Insight.DataProcessing
 			// the header.
 			if (count == 1)
 			{
-				KeyValuePair<TKey, TValue> value = enumerable.Single();
+				KeyValuePair<TKey, TValue> value = entries.Single();
 				string formatted = builder.FormatValue(value, formatter);
 				// In multi-line mode the header is delimited so items begin on the next line.
 				return builder.AppendFormat(multiLine, "{0} (1 item): {1}", name, formatted);
@@ -529,7 +529,7 @@ namespace IxbeDor.Insight.DataProcessing
 			builder.AppendFormat(multiLine, "{0} ({1} items): ", name, count);
 			using (builder.Indent())
 			{
-				foreach (KeyValuePair<TKey, TValue> item in enumerable)
+				foreach (KeyValuePair<TKey, TValue> item in entries)
 				{
 					string text = builder.FormatValue(item, formatter);
 					builder = builder.Append(text);

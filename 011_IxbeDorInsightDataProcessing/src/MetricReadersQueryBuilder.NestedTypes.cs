@@ -28,7 +28,7 @@ namespace IxbeDor.Insight.DataProcessing
         public static readonly MetadataType HistoryPercentBaseResultType = MetadataType.NullableFloat;
         public static readonly MetadataType PercentileRankResultType = MetadataType.NullableFloat;
 
-        internal static ITypedExpression<ISqlExpression> cst(MetricResult result)
+        internal static ITypedExpression<ISqlExpression> ShadowCopyResult(MetricResult result)
         {
             return TypedExpression.ShadowCopy(result.Result);
         }

@@ -95,7 +95,7 @@ namespace IxbeDor.Insight.DataProcessing
 				additional = (additional ?? new List<ColumnDrillDown>());
 				HashSet<string> names = (from item in levelDrillDowns.Cast<ReaderColumn>().Concat(additional).Concat(parameters.Results)
 				select item.Name).Distinct().ToHashSet();
-				IEnumerable<ColumnScopeDrillDown> enumerable = from item in parameters.FinalFilters
+				IEnumerable<ColumnScopeDrillDown> filterDrillDowns = from item in parameters.FinalFilters
 				where ((LightRecordDocument)record).Items.Contains(item.Key) && !names.Contains(item.Key)
 				let dimension = ((LightRecordDocument)record).Items[item.Key]
 				where dimension.TranslationTable != (DocumentReference<TranslationTable>)null
@@ -104,7 +104,7 @@ namespace IxbeDor.Insight.DataProcessing
 				{
 					Translation = TranslationOptions.TranslationTable(dimension.TranslationTable.ObjectId(), null)
 				};
-				return (from item in additional.Concat(enumerable)
+				return (from item in additional.Concat(filterDrillDowns)
 				select new Series(item, record, getTranslation, true)).ToReadOnlyList();
 			}
 

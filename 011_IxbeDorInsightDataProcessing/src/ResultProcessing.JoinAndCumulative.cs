@@ -152,11 +152,11 @@ namespace IxbeDor.Insight.DataProcessing
             var resultRow = new ResultRow(null, row);
             var rowCollection = new ItemCollection<DrillDownKey>();
             var resultRowCollection = new ItemCollection<ResultRow> { resultRow };
-            var keyValuePair = new KeyValuePair<ItemCollection<DrillDownKey>, ItemCollection<ResultRow>>(rowCollection, resultRowCollection);
+            var resultSet = new KeyValuePair<ItemCollection<DrillDownKey>, ItemCollection<ResultRow>>(rowCollection, resultRowCollection);
 
             // Fixed values are applied before absent lines are filled.
-            ApplyFixedValues(keyValuePair, processingParameters);
-            ApplyAbsentLines(keyValuePair, processingParameters);
+            ApplyFixedValues(resultSet, processingParameters);
+            ApplyAbsentLines(resultSet, processingParameters);
         }
 
         /// <summary>

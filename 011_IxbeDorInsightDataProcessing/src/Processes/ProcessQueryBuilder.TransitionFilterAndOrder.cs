@@ -123,17 +123,17 @@ namespace IxbeDor.Insight.DataProcessing.Processes
             };
             // One sort option can expand to several ORDER BY fields, and each of them keeps that
             // option's direction.
-            IEnumerable<SqlOrderBy> enumerable = from item in context.Parameters.SortOptions.SelectMany(item => sorts(item.Key, item.Value), (item, field) => new SqlOrderBy(field, item.Value.Direction()))
+            IEnumerable<SqlOrderBy> orderBy = from item in context.Parameters.SortOptions.SelectMany(item => sorts(item.Key, item.Value), (item, field) => new SqlOrderBy(field, item.Value.Direction()))
                                                  select item;
             // For instances with steps, ordering by instance and step ordinal comes before the
             // user sorts. This keeps each instance's steps together and in sequence.
             if (context.ItemKind == ProcessItemKind.InstancesWithSteps) {
-                enumerable = new SqlOrderBy[] {
+                orderBy = new SqlOrderBy[] {
                     new SqlOrderBy(context.Steps.InstanceId.Expression, SqlOrderByDirection.Ascending),
                     new SqlOrderBy(context.Steps.Ordinal.Expression, SqlOrderByDirection.Ascending)
-                }.Concat(enumerable);
+                }.Concat(orderBy);
             }
-            return enumerable;
+            return orderBy;
         }
 
         /// <summary>
