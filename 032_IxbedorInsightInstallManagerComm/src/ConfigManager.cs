@@ -179,7 +179,7 @@ namespace Ixbedor.Insight.InstallManager.Common
             }
         }
 
-        public static void ChangeDfpConfig(string path, DbConnection dpfConnectionInfo)
+        public static void ChangeDfpConfig(string path, DbConnection dfpConnectionInfo)
         {
             if (!File.Exists(path))
             {
@@ -194,13 +194,13 @@ namespace Ixbedor.Insight.InstallManager.Common
             var node = doc.SelectSingleNode("configuration/connectionStrings/add[@name='Ixbedor.FtpDownloader.Properties.Settings.FtpDownloaderConnectionString']");
             if (node != null && node.Attributes != null && node.Attributes["connectionString"] != null)
             {
-                node.Attributes["connectionString"].Value = dpfConnectionInfo.ConnectionString;
+                node.Attributes["connectionString"].Value = dfpConnectionInfo.ConnectionString;
             }
 
             node = doc.SelectSingleNode("configuration/connectionStrings/add[@name='Ixbedor.DataLoader.DataAccess.Properties.Settings.DataLoaderConnectionString']");
             if (node != null && node.Attributes != null && node.Attributes["connectionString"] != null)
             {
-                node.Attributes["connectionString"].Value = dpfConnectionInfo.ConnectionString;
+                node.Attributes["connectionString"].Value = dfpConnectionInfo.ConnectionString;
             }
             doc.Save(path);
         }
@@ -519,9 +519,9 @@ namespace Ixbedor.Insight.InstallManager.Common
             // Model caching is always switched off in the report viewer config.
             if (path.EndsWith(@"HtmlInsight\reporthtml\Web.config", StringComparison.OrdinalIgnoreCase))
             {
-                var caсheNode = doc.SelectSingleNode("configuration/appSettings/add[@key='Insight.Web.CachedModel']");
-                if (caсheNode != null && caсheNode.Attributes != null && caсheNode.Attributes["value"] != null)
-                    caсheNode.Attributes["value"].Value = "false";
+                var cacheNode = doc.SelectSingleNode("configuration/appSettings/add[@key='Insight.Web.CachedModel']");
+                if (cacheNode != null && cacheNode.Attributes != null && cacheNode.Attributes["value"] != null)
+                    cacheNode.Attributes["value"].Value = "false";
             }
 
             doc.Save(path);

@@ -237,9 +237,9 @@ namespace Ixbedor.Insight.InstallManager.Common
                 string currentConnection = Model.DBSetting.AuthConnectionInfo.ConnectionInformation.ConnectionString;
                 if (!string.IsNullOrEmpty(currentConnection))
                 {
-                    var tmp = currentConnection.Substring(currentConnection.IndexOf("Password=", StringComparison.Ordinal) + 9);
-                    tmp = tmp.Substring(0, tmp.IndexOf(";", StringComparison.Ordinal));
-                    settings.Password = tmp;
+                    var storedPassword = currentConnection.Substring(currentConnection.IndexOf("Password=", StringComparison.Ordinal) + 9);
+                    storedPassword = storedPassword.Substring(0, storedPassword.IndexOf(";", StringComparison.Ordinal));
+                    settings.Password = storedPassword;
                 }
             }
 
@@ -265,18 +265,18 @@ namespace Ixbedor.Insight.InstallManager.Common
                 string currentConnection = Model.DBSetting.AuthConnectionInfo.ConnectionInformation.ConnectionString;
                 if (!string.IsNullOrEmpty(currentConnection))
                 {
-                    int passLength = 4;
-                    int ind = currentConnection.IndexOf("Pwd=", StringComparison.OrdinalIgnoreCase);
-                    if (ind==-1)
+                    int keyLength = 4;
+                    int index = currentConnection.IndexOf("Pwd=", StringComparison.OrdinalIgnoreCase);
+                    if (index==-1)
                     {
-                        passLength = 9;
-                        ind = currentConnection.IndexOf("Password=", StringComparison.OrdinalIgnoreCase);
+                        keyLength = 9;
+                        index = currentConnection.IndexOf("Password=", StringComparison.OrdinalIgnoreCase);
                     }
-                    if (ind >= 0)
+                    if (index >= 0)
                     {
-                        var tmp = currentConnection.Substring(ind + passLength);
-                        tmp = tmp.Substring(0, tmp.IndexOf(";", StringComparison.Ordinal));
-                        settings.Password = tmp;
+                        var storedPassword = currentConnection.Substring(index + keyLength);
+                        storedPassword = storedPassword.Substring(0, storedPassword.IndexOf(";", StringComparison.Ordinal));
+                        settings.Password = storedPassword;
                     }
                 }
             }

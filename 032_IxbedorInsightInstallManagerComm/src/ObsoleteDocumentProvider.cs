@@ -191,8 +191,8 @@ namespace Ixbedor.Insight.InstallManager.Common
             // gives null to Decrypt.
             string conStr = ReadAttributeSecureString(reader, "connectionString");
             string conType = ReadAttributeString(reader, "connectionType");
-            var connectionInformation1 = new ConnectionInformation(ReadAttributeString(reader, "dbms"), conType, conStr);
-            connectionInformation1.UseProxy = ReadAttributeBool(reader, "UseProxy", false);
+            var connectionInfo = new ConnectionInformation(ReadAttributeString(reader, "dbms"), conType, conStr);
+            connectionInfo.UseProxy = ReadAttributeBool(reader, "UseProxy", false);
             
             // Advances past the element's start tag; with WhitespaceHandling.None and no child
             // content, the next node is its end tag or the following element.
@@ -203,7 +203,7 @@ namespace Ixbedor.Insight.InstallManager.Common
             {
                 ReadEndElement(reader);
             }
-            return connectionInformation1;
+            return connectionInfo;
         }
 
         #region Readers

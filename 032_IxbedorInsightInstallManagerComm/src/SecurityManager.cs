@@ -49,11 +49,11 @@ namespace Ixbedor.Insight.InstallManager.Common
                 // default key there is no file to copy, and an existing backup is overwritten.
                 if (Model.CustomKey)
                 {
-                    var ff = Model.KeyFilePath;
-                    if (ff != null)
+                    var keyFilePath = Model.KeyFilePath;
+                    if (keyFilePath != null)
                     {
-                        var ffBackup = Path.ChangeExtension(ff, "bak");
-                        File.Copy(ff, ffBackup, true);
+                        var keyFileBackup = Path.ChangeExtension(keyFilePath, "bak");
+                        File.Copy(keyFilePath, keyFileBackup, true);
                     }
                 }
                 var newKey = CryptoManager.GenerateKey();

@@ -59,18 +59,18 @@ namespace Ixbedor.Insight.InstallManager.Common
         public static void SynchronizeViews()
         {
             var existingInsightViews = WebRegistrator.GetViews();
-            var venewableViews = Model.WebDirectoryContext.Views.Where(v => v.CanDelete).ToArray();
-            var eixistedViewNames = existingInsightViews.Select(v => v.ViewName).ToArray();
-            var requiredViews = venewableViews.Select(v => v.ViewName).ToArray();
-            foreach (var view in venewableViews)
+            var deletableViews = Model.WebDirectoryContext.Views.Where(v => v.CanDelete).ToArray();
+            var existingViewNames = existingInsightViews.Select(v => v.ViewName).ToArray();
+            var requiredViews = deletableViews.Select(v => v.ViewName).ToArray();
+            foreach (var view in deletableViews)
             {
-                if (!eixistedViewNames.Contains(view.ViewName))
+                if (!existingViewNames.Contains(view.ViewName))
                 {
                     CreateView(view.ViewName, false);
                 }
             }
 
-            foreach (var viewName in eixistedViewNames)
+            foreach (var viewName in existingViewNames)
             {
                 if (!requiredViews.Contains(viewName))
                 {

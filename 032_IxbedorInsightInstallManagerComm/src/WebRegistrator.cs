@@ -32,8 +32,8 @@ namespace Ixbedor.Insight.InstallManager.Common
         private const string IisRegKey = @"Software\Microsoft\InetStp";
         
         private const string ProcArgs = "-iru";
-        private const string dismArgs = "/online /enable-feature /featurename:IIS-ASPNET45 /all";
-        private const string dismArgs1 = "/online /enable-feature /featurename:WCF-HTTP-Activation45 /all";
+        private const string dismAspNetArgs = "/online /enable-feature /featurename:IIS-ASPNET45 /all";
+        private const string dismWcfActivationArgs = "/online /enable-feature /featurename:WCF-HTTP-Activation45 /all";
 
         /// <summary>
         /// The struct must be passed by ref, with dwOSVersionInfoSize already set, so the call can
@@ -175,16 +175,16 @@ namespace Ixbedor.Insight.InstallManager.Common
                         // or later skip it.
                         if (osInfo.dwMajorVersion < 10 || osInfo.wProductType == 1/*VER_NT_WORKSTATION*/)
                         {
-                            string pathDims = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "system32"), "dism.exe");
-                            if (File.Exists(pathDims))
+                            string dismPath = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "system32"), "dism.exe");
+                            if (File.Exists(dismPath))
                             {
-                                Logger.Debug($"Run {pathDims} with {dismArgs} arguments");
+                                Logger.Debug($"Run {dismPath} with {dismAspNetArgs} arguments");
                                 // The ASP.NET 4.5 feature is enabled first, then WCF HTTP
                                 // activation. Both use /all so that parent features get enabled
                                 // too.
-                                ProcessManager.RunProcess(pathDims, dismArgs);
-                                Logger.Debug($"Run {pathDims} with {dismArgs1} arguments");
-                                ProcessManager.RunProcess(pathDims, dismArgs1);
+                                ProcessManager.RunProcess(dismPath, dismAspNetArgs);
+                                Logger.Debug($"Run {dismPath} with {dismWcfActivationArgs} arguments");
+                                ProcessManager.RunProcess(dismPath, dismWcfActivationArgs);
                             }
                         }
                     }
@@ -325,18 +325,18 @@ namespace Ixbedor.Insight.InstallManager.Common
 
                 var section = configuration.GetSection("system.webServer/staticContent");
                 ConfigurationElementCollection staticContentMime = section.GetCollection();
-                ConfigurationElement net35Msi = null;
+                ConfigurationElement amapMimeMap = null;
                 foreach (ConfigurationElement item in staticContentMime)
                 {
                     // Checks whether an .amap mapping already exists, so a duplicate entry is
                     // never added. A duplicate fileExtension would make the configuration invalid.
                     if (item["fileExtension"].ToString() == ".amap")
                     {
-                        net35Msi = item;
+                        amapMimeMap = item;
                     }
                 }
 
-                if (net35Msi == null)
+                if (amapMimeMap == null)
                 {
                     ConfigurationElement mimeMap = staticContentMime.CreateElement("mimeMap");
                     mimeMap["fileExtension"] = ".amap";
