@@ -337,18 +337,18 @@ namespace Ixbedor.Insight.InstallManager
         /// <summary>
         ///   Выход из программы
         /// </summary>
-        private static void ExitApplication(object obj, RoutedEventArgs e)
+        private static void ExitApplication(object sender, RoutedEventArgs e)
         {
             _logger.Info("ExitApplication - Close application");
             Application.Current.Shutdown();
         }
 
-        private void SlidePanel(Border sp, bool isSlideLeft)
+        private void SlidePanel(Border panel, bool isSlideLeft)
         {
             _logger.Debug("SlidePanel");
             try
             {
-                _logger.Debug(string.Format("Move panel '{0}' to the left = {1}.", sp.Name, isSlideLeft));
+                _logger.Debug(string.Format("Move panel '{0}' to the left = {1}.", panel.Name, isSlideLeft));
                 var pathAnimation = new DoubleAnimationUsingPath
                 {
                     Source = PathAnimationSource.X,
@@ -378,7 +378,7 @@ namespace Ixbedor.Insight.InstallManager
                 var myTransform = new TranslateTransform();
                 // A fresh transform is set on every slide, so each animation starts from the
                 // path's start point and not from the old offset.
-                sp.RenderTransform = myTransform;
+                panel.RenderTransform = myTransform;
 
                 myTransform.BeginAnimation(TranslateTransform.XProperty, pathAnimation,
                     HandoffBehavior.Compose);
@@ -556,27 +556,27 @@ namespace Ixbedor.Insight.InstallManager
         private void BtnCopyErrorsClick(object sender, RoutedEventArgs e)
         {
             _logger.Debug("BtnCopyErrorsClick");
-            var s = string.Empty;
+            var errorsText = string.Empty;
             foreach (var error in _model.Errors)
             {
                 // Each error becomes its message, the exception message indented by four spaces,
                 // and a line of hyphens. Every error here is expected to have an exception object.
-                s += error.Message + Environment.NewLine + "    " + error.ExceptionObject.Message + Environment.NewLine + Hyphens +
+                errorsText += error.Message + Environment.NewLine + "    " + error.ExceptionObject.Message + Environment.NewLine + Hyphens +
                      Environment.NewLine;
             }
 
-            Clipboard.SetText(s);
+            Clipboard.SetText(errorsText);
         }
 
         private void GoToAdminTool(object sender, RoutedEventArgs e)
         {
             _logger.Debug("GoToAdminTool");
-            var url = _model.WebDirectoryContext.UseSSL ? "https" : "http";
+            var protocol = _model.WebDirectoryContext.UseSSL ? "https" : "http";
             var computerName = _model.WebDirectoryContext.ComputerName == "127.0.0.1"
                 ? $"localhost:{_model.WebDirectoryContext.Port}"
                 : _model.WebDirectoryContext.FullComputerName;
-            var sUrl = url + "://" + computerName + "/" + _model.VirtualDirs.InsightAdminHtmlName;
-            Process.Start(new ProcessStartInfo(sUrl));
+            var url = protocol + "://" + computerName + "/" + _model.VirtualDirs.InsightAdminHtmlName;
+            Process.Start(new ProcessStartInfo(url));
         }
 
         /// <summary>

@@ -162,11 +162,11 @@ namespace Ixbedor.Insight.InstallManager
         {
             _logger.Debug("InitializeCommands");
 
-            CommandBinding cbUninstalInsight = new CommandBinding(UninstallInsight, UninstallInsightExecute, UninstallInsightCanExecute);
-            CommandBindings.Add(cbUninstalInsight);
+            CommandBinding commandBinding = new CommandBinding(UninstallInsight, UninstallInsightExecute, UninstallInsightCanExecute);
+            CommandBindings.Add(commandBinding);
 
-            cbUninstalInsight = new CommandBinding(UpdateInsight, UpdateInsightExecute, UpdateInsightCanExecute);
-            CommandBindings.Add(cbUninstalInsight);
+            commandBinding = new CommandBinding(UpdateInsight, UpdateInsightExecute, UpdateInsightCanExecute);
+            CommandBindings.Add(commandBinding);
 
             btnUninstallInsight.Command = UninstallInsight;
             btnUpdateAvailable.Command = UpdateInsight;

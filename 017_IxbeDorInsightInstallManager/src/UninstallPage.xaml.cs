@@ -183,11 +183,11 @@ namespace Ixbedor.Insight.InstallManager
                 Logger.Debug("Worker_ProgressChanged");
                 // The payload is a two-element array: the step label, and either Error or an empty
                 // string.
-                var processedItemDict = e.UserState as string[];
+                var reportedStep = e.UserState as string[];
                 // Labels are unique within _processList. If a label is not in the list,
                 // componentName is null and ContainerFromItem returns null, so only the counter
                 // advances.
-                var componentName = _processList.Where(a => a.Equals(processedItemDict[0])).SingleOrDefault();
+                var componentName = _processList.Where(a => a.Equals(reportedStep[0])).SingleOrDefault();
                 int index = _processList.IndexOf(componentName);
 
                 // The container may be null if the item has not been generated yet. In that case
@@ -198,7 +198,7 @@ namespace Ixbedor.Insight.InstallManager
                 {
                     ProcessContainer.SelectedItems.Remove(processedUiItem);
 
-                    if (processedItemDict[1].Equals(Error))
+                    if (reportedStep[1].Equals(Error))
                     {
                         processedUiItem.Style = (Style)processedUiItem.FindResource("InstallProcessListBoxErrorItemStyle");
                     }
@@ -241,7 +241,7 @@ namespace Ixbedor.Insight.InstallManager
             var worker = sender as BackgroundWorker;
             // Reads and updates the persisted per-component statuses. A failed step is set to
             // Error, and SaveModel stores it on completion.
-            InstallStatus dict = _model.Status;
+            InstallStatus status = _model.Status;
 
             Logger.Info("UnRegistration web directories");
 
@@ -258,7 +258,7 @@ namespace Ixbedor.Insight.InstallManager
                     // Only directories this installer registered successfully are removed.
                     // GetProcessList uses the same rule, so the list and the reported steps line
                     // up.
-                    if (dict.RegisterComponentDataService.Equals(InstallStatus.StatusEnum.COMPLETE))
+                    if (status.RegisterComponentDataService.Equals(InstallStatus.StatusEnum.COMPLETE))
                     {
                         WebRegistrator.UnRegisterVirtualDirectory(_model.VirtualDirs.ComponentDataServiceName, false);
                         worker.ReportProgress(0, new[] { _unregisterComponentDataserviceWebdir, string.Empty });
@@ -268,7 +268,7 @@ namespace Ixbedor.Insight.InstallManager
             catch (Exception ex)
             {
                 Logger.Error(String.Format("Error UnRegistration {0} web directory", _model.VirtualDirs.ComponentDataServiceName), ex);
-                dict.RegisterComponentDataService = InstallStatus.StatusEnum.ERROR;
+                status.RegisterComponentDataService = InstallStatus.StatusEnum.ERROR;
                 worker.ReportProgress(0, new[] { _unregisterComponentDataserviceWebdir, Error });
                 _model.Errors.Add(new ErrorStorage(String.Format("Error unregistering the {0} Web directory", _model.VirtualDirs.ComponentDataServiceName), ex, false));
             }
@@ -282,7 +282,7 @@ namespace Ixbedor.Insight.InstallManager
                 Logger.Debug("UnRegister Insight Html");
                 if (_model.Features.InsightHtml && !worker.CancellationPending)
                 {
-                    if (dict.RegisterInsightHtml.Equals(InstallStatus.StatusEnum.COMPLETE))
+                    if (status.RegisterInsightHtml.Equals(InstallStatus.StatusEnum.COMPLETE))
                     {
                         // All seven directories count as one step. If one throws, the rest are
                         // skipped, and the whole step is marked failed under the InsightHtml name.
@@ -300,7 +300,7 @@ namespace Ixbedor.Insight.InstallManager
             catch (Exception ex)
             {
                 Logger.Error(String.Format("Error UnRegistration {0} web directory", _model.VirtualDirs.InsightHtmlName), ex);
-                dict.RegisterInsightHtml = InstallStatus.StatusEnum.ERROR;
+                status.RegisterInsightHtml = InstallStatus.StatusEnum.ERROR;
                 worker.ReportProgress(0, new[] { _unregisterInsightHtmlWebdir, Error });
                 _model.Errors.Add(new ErrorStorage(String.Format("Error unregistering the {0} Web directory", _model.VirtualDirs.InsightHtmlName), ex, false));
             }
@@ -314,7 +314,7 @@ namespace Ixbedor.Insight.InstallManager
                 Logger.Debug("UnRegister DataFileProcessorService Service");
                 if (_model.Features.DataFileProcessorService && !worker.CancellationPending)
                 {
-                    if (dict.RegisterDataFileProcessorService.Equals(InstallStatus.StatusEnum.COMPLETE))
+                    if (status.RegisterDataFileProcessorService.Equals(InstallStatus.StatusEnum.COMPLETE))
                     {
                         WebRegistrator.UnRegisterVirtualDirectory(_model.VirtualDirs.DataFileProcessorServiceName, false);
                         worker.ReportProgress(0, new[] { _unregisterDataFileProcessorServiceWebdir, string.Empty });
@@ -324,7 +324,7 @@ namespace Ixbedor.Insight.InstallManager
             catch (Exception ex)
             {
                 Logger.Error(String.Format("Error UnRegistration {0} web directory", _model.VirtualDirs.DataFileProcessorServiceName), ex);
-                dict.RegisterDataFileProcessorService = InstallStatus.StatusEnum.ERROR;
+                status.RegisterDataFileProcessorService = InstallStatus.StatusEnum.ERROR;
                 worker.ReportProgress(0, new[] { _unregisterDataFileProcessorServiceWebdir, Error });
                 _model.Errors.Add(new ErrorStorage(String.Format("Error unregistering the {0} Web directory", _model.VirtualDirs.DataFileProcessorServiceName), ex, false));
             }
@@ -338,27 +338,27 @@ namespace Ixbedor.Insight.InstallManager
                 Logger.Debug("Removing shortcuts");
                 // Each shortcut is removed only if its creation was recorded as successful. The
                 // first failure aborts the remaining removals.
-                if (_model.Features.InsightHtml && !worker.CancellationPending && dict.CreateShortcutHtmlAdmin.Equals(InstallStatus.StatusEnum.COMPLETE))
+                if (_model.Features.InsightHtml && !worker.CancellationPending && status.CreateShortcutHtmlAdmin.Equals(InstallStatus.StatusEnum.COMPLETE))
                 {
                     ShortcutManager.RemoveShortcut("Admin Console");
                 }
 
-                if (_model.Features.InsightHtml && !worker.CancellationPending && dict.CreateShortcutHtmlDataLoad.Equals(InstallStatus.StatusEnum.COMPLETE))
+                if (_model.Features.InsightHtml && !worker.CancellationPending && status.CreateShortcutHtmlDataLoad.Equals(InstallStatus.StatusEnum.COMPLETE))
                 {
                     ShortcutManager.RemoveShortcut("Data Loader");
                 }
 
-                if (_model.Features.InsightHtml && !worker.CancellationPending && dict.CreateShortcutHtmlStudio.Equals(InstallStatus.StatusEnum.COMPLETE))
+                if (_model.Features.InsightHtml && !worker.CancellationPending && status.CreateShortcutHtmlStudio.Equals(InstallStatus.StatusEnum.COMPLETE))
                 {
                     ShortcutManager.RemoveShortcut("Studio");
                 }
 
-                if (_model.Features.InsightHtml && !worker.CancellationPending && dict.CreateShortcutHtmlViewer.Equals(InstallStatus.StatusEnum.COMPLETE))
+                if (_model.Features.InsightHtml && !worker.CancellationPending && status.CreateShortcutHtmlViewer.Equals(InstallStatus.StatusEnum.COMPLETE))
                 {
                     ShortcutManager.RemoveShortcut("Viewer");
                 }
 
-                if (_model.Features.InsightHtml && !worker.CancellationPending && dict.CreateShortcutHtmlThemeManager.Equals(InstallStatus.StatusEnum.COMPLETE))
+                if (_model.Features.InsightHtml && !worker.CancellationPending && status.CreateShortcutHtmlThemeManager.Equals(InstallStatus.StatusEnum.COMPLETE))
                 {
                     ShortcutManager.RemoveShortcut("Themes and Formats");
                 }

@@ -73,15 +73,15 @@ namespace Ixbedor.Insight.InstallManager.Controls
 
         private void UpdateMaxLength(string NewLength)
         {
-            int num = 0;
-            if (int.TryParse(NewLength, out num))
+            int maxLength = 0;
+            if (int.TryParse(NewLength, out maxLength))
             {
                 // Negative values become positive and zero is ignored. For example, -20 gives a
                 // TextBox limit of 20, and 0 leaves the previous limit unchanged.
-                num = Math.Abs(num);
-                if (num != 0)
+                maxLength = Math.Abs(maxLength);
+                if (maxLength != 0)
                 {
-                    EditText.MaxLength = num;
+                    EditText.MaxLength = maxLength;
                 }
             }
             else

@@ -434,7 +434,7 @@ namespace Ixbedor.Insight.InstallManager.Controls
 
             Button btn = sender as Button;
             string vdirectory;
-            string appRoot = Path.Combine(_model.ApplicationDirectory, "Images");
+            string imagesDirectory = Path.Combine(_model.ApplicationDirectory, "Images");
             if (btn != null)
             {
                 // The dispatch goes by the x:Name given in the XAML, so renaming a button there
@@ -504,22 +504,22 @@ namespace Ixbedor.Insight.InstallManager.Controls
                             // get no shortcuts and their shortcut statuses stay untouched.
                             if (_model.IsReportHtmlOnly == "0")
                             {
-                            ShortcutManager.CreateShortcut("Studio", _model.VirtualDirs.InsightStudioHtmlName, "Studio", Path.Combine(appRoot, "Editor.ico"));
+                            ShortcutManager.CreateShortcut("Studio", _model.VirtualDirs.InsightStudioHtmlName, "Studio", Path.Combine(imagesDirectory, "Editor.ico"));
                             _model.Status.CreateShortcutHtmlStudio = InstallStatus.StatusEnum.COMPLETE;
                             if (_model.MultiTenant)
                             {
                                 // The tenant console shortcut has no status field of its own, and
                                 // the unregister path never removes it.
-                                ShortcutManager.CreateShortcut("Tenant Console", _model.VirtualDirs.InsightAdminHtmlName + "/MTConsole.aspx", "Tenant Console", Path.Combine(appRoot, "Admin.ico"));
+                                ShortcutManager.CreateShortcut("Tenant Console", _model.VirtualDirs.InsightAdminHtmlName + "/MTConsole.aspx", "Tenant Console", Path.Combine(imagesDirectory, "Admin.ico"));
                             }
-                            ShortcutManager.CreateShortcut("Admin Console", _model.VirtualDirs.InsightAdminHtmlName, "Admin Console", Path.Combine(appRoot, "Admin.ico"));
-                            ShortcutManager.CreateShortcut("Setup Analytics Project", _model.VirtualDirs.InsightAdminHtmlName + "/Default.aspx?SetupSolutionMode=true", "Setup Analytics Project", Path.Combine(appRoot, "Installation-Wizard.ico"));
+                            ShortcutManager.CreateShortcut("Admin Console", _model.VirtualDirs.InsightAdminHtmlName, "Admin Console", Path.Combine(imagesDirectory, "Admin.ico"));
+                            ShortcutManager.CreateShortcut("Setup Analytics Project", _model.VirtualDirs.InsightAdminHtmlName + "/Default.aspx?SetupSolutionMode=true", "Setup Analytics Project", Path.Combine(imagesDirectory, "Installation-Wizard.ico"));
                             _model.Status.CreateShortcutHtmlAdmin = InstallStatus.StatusEnum.COMPLETE;
-                            ShortcutManager.CreateShortcut("Data Loader", _model.VirtualDirs.InsightDataLoadHtmlName, "Data Loader", Path.Combine(appRoot, "DataLoad.ico"));
+                            ShortcutManager.CreateShortcut("Data Loader", _model.VirtualDirs.InsightDataLoadHtmlName, "Data Loader", Path.Combine(imagesDirectory, "DataLoad.ico"));
                             _model.Status.CreateShortcutHtmlDataLoad = InstallStatus.StatusEnum.COMPLETE;
-                            ShortcutManager.CreateShortcut("Viewer", _model.VirtualDirs.InsightViewHtmlName, "Viewer", Path.Combine(appRoot, "Viewer.ico"));
+                            ShortcutManager.CreateShortcut("Viewer", _model.VirtualDirs.InsightViewHtmlName, "Viewer", Path.Combine(imagesDirectory, "Viewer.ico"));
                             _model.Status.CreateShortcutHtmlViewer = InstallStatus.StatusEnum.COMPLETE;
-                            ShortcutManager.CreateShortcut("Themes and Formats", _model.VirtualDirs.InsightThemeManagerHtmlName, "Themes and Formats", Path.Combine(appRoot, "Theme.ico"));
+                            ShortcutManager.CreateShortcut("Themes and Formats", _model.VirtualDirs.InsightThemeManagerHtmlName, "Themes and Formats", Path.Combine(imagesDirectory, "Theme.ico"));
                             _model.Status.CreateShortcutHtmlThemeManager = InstallStatus.StatusEnum.COMPLETE;
                             }
                         }

@@ -243,14 +243,14 @@ namespace Ixbedor.Insight.InstallManager.Controls
             try
             {
                 Logger.Debug("Worker_ProgressChanged");
-                var processedItemDict = e.UserState as string[];
-                if (processedItemDict != null)
+                var reportedStep = e.UserState as string[];
+                if (reportedStep != null)
                 {
                     // Steps are matched to list entries by their text, so every reported label
                     // must equal exactly one entry in _processList; an unmatched label gives a
                     // null item, no styling and no move to the next entry, yet the counter still
                     // advances.
-                    var processItem = _processList.Where(a => a.Equals(processedItemDict[0])).SingleOrDefault();
+                    var processItem = _processList.Where(a => a.Equals(reportedStep[0])).SingleOrDefault();
                     var index = _processList.IndexOf(processItem);
 
                     var item = (ListBoxItem)ProcessContainer.ItemContainerGenerator.ContainerFromItem(processItem);
@@ -259,7 +259,7 @@ namespace Ixbedor.Insight.InstallManager.Controls
                         ProcessContainer.SelectedItems.Remove(item);
                         // The second element of the reported pair marks the outcome:
                         // Resource.Error means failure, and an empty string means success.
-                        if (processedItemDict[1].Equals(Resource.Error))
+                        if (reportedStep[1].Equals(Resource.Error))
                         {
                             item.Style = (Style)item.FindResource("InstallProcessListBoxErrorItemStyle");
                         }

@@ -307,9 +307,9 @@ namespace Ixbedor.Insight.InstallManager.Controls
                 var mssqlDataContext = MSSQLPanel.DataContext as Model.SQLSettings.InsightMsSQLSettings;
                 // Enum.Parse throws when the code is not a PresetConnections member, and this
                 // handler has no catch, so preset codes must stay in step with that enum.
-                PresetConnectionType.PresetConnections pc =
+                PresetConnectionType.PresetConnections preset =
                     (PresetConnectionType.PresetConnections)Enum.Parse(typeof(PresetConnectionType.PresetConnections), sqlTypeItem.Code);
-                switch (pc)
+                switch (preset)
                 {
                         case PresetConnectionType.PresetConnections.Custom:
                         if (mssqlDataContext != null)
@@ -372,10 +372,10 @@ namespace Ixbedor.Insight.InstallManager.Controls
                 // select it again later.
                 if (mssqlDataContext != null)
                 {
-                    mssqlDataContext.PresetConnectionType = pc;
+                    mssqlDataContext.PresetConnectionType = preset;
                 }
 
-                this.SetPresetDisability(pc == PresetConnectionType.PresetConnections.Custom);
+                this.SetPresetDisability(preset == PresetConnectionType.PresetConnections.Custom);
             }
         }
 

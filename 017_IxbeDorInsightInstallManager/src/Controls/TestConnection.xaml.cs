@@ -252,18 +252,18 @@ namespace Ixbedor.Insight.InstallManager.Controls
                         throw new Exception("The Oracle Data Provider for .NET is not installed.");
                 }
 
-                using (var telegaConnection = ConnectionManager.GetDBConnection(connInfo))
+                using (var connection = ConnectionManager.GetDBConnection(connInfo))
                 {
-                    telegaConnection.Open();
+                    connection.Open();
                     //Check if the database version is appropriate
                     if (connInfo.DatabaseType == EDatabaseType.MS_SQL_Server)
                     {
-                        var productVersion = telegaConnection.CreateCommand();
-                        productVersion.CommandText = "SELECT SERVERPROPERTY('productversion')";
+                        var productVersionCommand = connection.CreateCommand();
+                        productVersionCommand.CommandText = "SELECT SERVERPROPERTY('productversion')";
                         // SERVERPROPERTY returns a version string such as "10.50.1600.1".
                         // Version.Parse turns that into Major 10, and this check rejects Major
                         // below 9.
-                        string productVersionName = (string)productVersion.ExecuteScalar();
+                        string productVersionName = (string)productVersionCommand.ExecuteScalar();
                         var productVersionNumber = Version.Parse(productVersionName);
                         if (productVersionNumber.Major < 9)
                             throw new Exception(string.Format("MSSQL version is {0}. The MSSQL Server 2005 or 2008 is necessary for correct work of Galtarix Insight.", productVersionName));
