@@ -258,14 +258,12 @@ namespace Ixbedor.Insight.InstallManager.Common
                         // The login already in the config wins; failing that, the first user
                         // holding any admin role; failing that, the first user of any kind, so a
                         // non-empty user list always yields someone.
-                        var  admin =
+                        adminUser =
                             users.FirstOrDefault(u => u.Login.Equals(name))
                             ??
                             users.FirstOrDefault(u => u.UserRoles.Any(r => adminRoles.Contains(r)))
                             ??
                             (users.Length > 0 ? users[0] : null);
-                        
-                        adminUser = admin;
                     }
 
                     if (adminUser != null)
@@ -326,8 +324,7 @@ namespace Ixbedor.Insight.InstallManager.Common
                 {
                     // The hash is salted with the user's own Id, so the stored value differs for
                     // two users with the same password.
-                    var pass = CryptoManager.GetHash(password, admin.Id, 1);
-                    admin.Password = pass;
+                    admin.Password = CryptoManager.GetHash(password, admin.Id, 1);
                     admin.UserType = 1;
                     admin.LastChangeTime = DateTime.Now;
                     storage.SaveDocument(admin, new AdministratorUser());

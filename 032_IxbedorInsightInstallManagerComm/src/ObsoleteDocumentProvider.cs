@@ -264,8 +264,7 @@ namespace Ixbedor.Insight.InstallManager.Common
         {
             try
             {
-                string value = reader.GetAttribute(attributeTag);
-                return value;
+                return reader.GetAttribute(attributeTag);
             }
             catch (Exception ex)
             {
@@ -291,8 +290,7 @@ namespace Ixbedor.Insight.InstallManager.Common
             {
                 // A missing attribute passes null to the Guid constructor, which throws; the error
                 // is then wrapped as a SerializatorException.
-                var readedGuid = new Guid(guidStr);
-                return readedGuid;
+                return new Guid(guidStr);
             }
             catch (Exception ex)
             {
@@ -315,8 +313,7 @@ namespace Ixbedor.Insight.InstallManager.Common
             {
                 // The check is case-sensitive, so only the exact text "true" counts as true;
                 // "True" or "1" becomes false.
-                bool value = boolStr == "true";
-                return value;
+                return boolStr == "true";
             }
             catch (Exception ex)
             {
