@@ -22,8 +22,7 @@ namespace Ixbedor.Insight.InstallManager.Model
         /// </summary>
         public static bool IsDBNameValid(string name)
         {
-            var forbiddenSymbols = DBForbiddenSymbols;
-           return forbiddenSymbols.All(forbiddenSymbol => name.IndexOf(forbiddenSymbol) == -1);
+           return DBForbiddenSymbols.All(forbiddenSymbol => name.IndexOf(forbiddenSymbol) == -1);
 
         }
 
