@@ -228,8 +228,7 @@ namespace Ixbedor.Insight.InstallManager
         private static string GetCurrentAssemblyPath()
         {
             var currentAssembly = Assembly.GetExecutingAssembly();
-            var currentAssemblyDirectoryName = Path.GetDirectoryName(currentAssembly.Location);
-            return currentAssemblyDirectoryName;
+            return Path.GetDirectoryName(currentAssembly.Location);
         }
 
         private bool InitializeModel()
@@ -259,9 +258,7 @@ namespace Ixbedor.Insight.InstallManager
             #endregion #Server
 
             #region #DirectoryInfo
-            string currentAssemblyDirectoryName = GetCurrentAssemblyPath();
-
-            _model.ApplicationDirectory = currentAssemblyDirectoryName;
+            _model.ApplicationDirectory = GetCurrentAssemblyPath();
 
             Logger.Info("Install Directory: " + _model.InstallDirectory);
             #endregion DirectoryInfo

@@ -282,8 +282,7 @@ namespace Ixbedor.Insight.InstallManager.Controls
 
         private void ChkGenerateKeyOnClick(object sender, RoutedEventArgs routedEventArgs)
         {
-            var current = ((CheckBox) sender).IsChecked.Value;
-            GenerateKey = current;
+            GenerateKey = ((CheckBox) sender).IsChecked.Value;
         }
 
         /// <summary>

@@ -37,8 +37,7 @@ namespace Ixbedor.Insight.InstallManager.Helpers
         /// </summary>
         public static string ShowCreateNewView(string[] existingApps)
         {
-            var name = AskName("Add New View", "Enter the name of the new view.", "View name", existingApps);
-            return name;
+            return AskName("Add New View", "Enter the name of the new view.", "View name", existingApps);
         }
 
         /// <summary>

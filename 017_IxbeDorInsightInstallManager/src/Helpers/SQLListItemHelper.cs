@@ -32,7 +32,7 @@ namespace Ixbedor.Insight.InstallManager.Helpers
         /// </summary>
         public List<SQLListItem> GetPresetConnections()
         {
-            List<SQLListItem> types = new List<SQLListItem>()
+            return new List<SQLListItem>()
             {
                 new SQLListItem(PresetConnectionType.PresetConnections.Custom.ToString(), "Custom", ""),
                 new SQLListItem(PresetConnectionType.PresetConnections.Kc102.ToString(), "Preset KC 10.2", ""),
@@ -40,7 +40,6 @@ namespace Ixbedor.Insight.InstallManager.Helpers
                 new SQLListItem(PresetConnectionType.PresetConnections.Kc100.ToString(), "Preset KC 10.0", ""),
                 new SQLListItem(PresetConnectionType.PresetConnections.Kc90.ToString(), "Preset KC 9.0", ""),
             };
-            return types;
         }
         /// <summary>
         /// Gets the list of server types.
@@ -110,11 +109,10 @@ namespace Ixbedor.Insight.InstallManager.Helpers
             }
             // Compares Code with the enum member name, case-sensitive. Returns null when nothing
             // matches; the label "MS SQL" finds nothing because Code is "MSSql".
-            SQLListItem sqlType =
+            return
                 _typeList.Where(
                     a =>
                         a.Code.ToString() == name).FirstOrDefault();
-            return sqlType;
         }
         /// <summary>
         /// Fills the List with predefined SQL types.
