@@ -335,9 +335,9 @@ namespace Ixbedor.Insight.InstallManager.Common
                 var instStatusValue = reg.GetValue("InstallStatus", InstallStatus.ApplicationStatusesEnum.NOT_PROCESSED.ToString()).ToString();
                 var instStatus = InstallStatus.ApplicationStatusesEnum.NOT_PROCESSED;
                 // The return value is ignored. If the stored text does not parse, instStatus keeps
-                // whatever TryParse assigns on failure, not the New set above.
+                // whatever TryParse assigns on failure, not the NOT_PROCESSED set above.
                 Enum.TryParse(instStatusValue, out instStatus);
-                // A run that finished with an error is reloaded as New, so the next run starts
+                // A run that finished with an error is reloaded as NOT_PROCESSED, so the next run starts
                 // over instead of resuming from the failed state.
                 _model.InstallStatus =
                     (instStatus == InstallStatus.ApplicationStatusesEnum.ERROR)
@@ -553,7 +553,7 @@ namespace Ixbedor.Insight.InstallManager.Common
         private static InstallStatus.StatusEnum GetStatus(RegistryKey reg, string statusName)
         {
             // Stored values must be StatusEnum member names, the same ones SaveStatuses writes
-            // with ToString. A missing value falls back to None. Any other text makes Enum.Parse
+            // with ToString. A missing value falls back to NOT_PROCESSED. Any other text makes Enum.Parse
             // throw.
             return (InstallStatus.StatusEnum)Enum.Parse(typeof(InstallStatus.StatusEnum), reg.GetValue(statusName, InstallStatus.StatusEnum.NOT_PROCESSED).ToString());
         }
