@@ -258,7 +258,7 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         Debugger,
 
         /// <summary>
-        /// Designer (another version's name of the Admin application in HtmlDataService.5; its checks read Admin)
+        /// Designer (another version's name of the Admin application in HtmlDataService.ProjectCreationAndProfiler; its checks read Admin)
         /// </summary>
         Designer,
 
@@ -298,7 +298,7 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         FuelPurchaseSummary,
 
         /// <summary>
-        /// GUI client (another version's name of the Admin application in HtmlDataService.2.svc; its checks read Admin)
+        /// GUI client (another version's name of the Admin application in HtmlDataService.ProjectModelAndDataLoads; its checks read Admin)
         /// </summary>
         GUIClient,
 
