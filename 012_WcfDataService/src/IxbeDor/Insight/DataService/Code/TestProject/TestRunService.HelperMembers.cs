@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace IxbeDor.Insight.DataService.Code.TestProject
 {
-    // Members the helper classes of TestRunService.7 read and no piece declares, under the names
+    // Members the helper classes of TestRunService.HelperClasses read and no piece declares, under the names
     // they are read by: the session those statements run for, the task/arguments pair, the
     // statement factory's target table and its SET item.
     sealed partial class TestRunService
