@@ -29,15 +29,15 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
             public Lazy<SqlInsert> insert;
             public SqlUpdate updateSource;
             public SqlUpdate updateOthers;
-            public wa session;
+            public StatementSession session;
 
             internal void Execute(ITransactionContext transaction)
             {
                 // We need not a Scalar here, rather only a ChangesCount.
                 // And if no Existing found - insert new Response and also update others
-                if (QueryExecution.ExecuteNonQuery(transaction, update, null) != session.list.Count)
+                if (QueryExecution.ExecuteNonQuery(transaction, update, null) != session.testRunViews.Count)
                 {
-                    session.dlf.Log.Print("Some expected Test Run not found, create it.");
+                    session.connection.Log.Print("Some expected Test Run not found, create it.");
                     // insert.Value builds the statement only on first access, so sessions whose
                     // rows all exist never construct an insert.
                     QueryExecution.ExecuteNonQuery(transaction, insert.Value, null);
@@ -103,13 +103,13 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
                 {
                     Columns =
                     {
-                        ana(targetTable.RequestText, pRequestText),
-                        ana(targetTable.Response, pResponse),
-                        ana(targetTable.ResponseText, pResponseText),
-                        ana(targetTable.Log, pLog),
-                        ana(targetTable.QueryDuration, TimeSpanExpression(testRun.QueryDuration)),
-                        ana(targetTable.DataProcessingDuration, TimeSpanExpression(testRun.DataProcessingDuration)),
-                        ana(targetTable.TotalDuration, TimeSpanExpression(testRun.TotalDuration))
+                        SetColumn(targetTable.RequestText, pRequestText),
+                        SetColumn(targetTable.Response, pResponse),
+                        SetColumn(targetTable.ResponseText, pResponseText),
+                        SetColumn(targetTable.Log, pLog),
+                        SetColumn(targetTable.QueryDuration, TimeSpanExpression(testRun.QueryDuration)),
+                        SetColumn(targetTable.DataProcessingDuration, TimeSpanExpression(testRun.DataProcessingDuration)),
+                        SetColumn(targetTable.TotalDuration, TimeSpanExpression(testRun.TotalDuration))
                     },
                     Where = SqlExtensions.Math
                     (
@@ -176,7 +176,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
             public TestRunsTable targetTable;
             public TestRunsTable sourceTable;
             public IReadOnlyCollection<SqlList> testRunsLists;
-            public wa session;
+            public StatementSession session;
 
             /// <summary>
             /// Builds INSERT ... SELECT copying chosen runs into the expected session, one row per
@@ -260,13 +260,13 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
             /// Pairs a task with its arguments so later selectors read both without looking them up
             /// again.
             /// </summary>
-            internal ag<TaskMetadata, TaskArguments> ToTaskPair(TaskMetadata item)
+            internal TaskPair<TaskMetadata, TaskArguments> ToTaskPair(TaskMetadata item)
             {
                 TaskArguments taskArg = item.Arguments;
-                return new ag<TaskMetadata, TaskArguments>(item, taskArg);
+                return new TaskPair<TaskMetadata, TaskArguments>(item, taskArg);
             }
 
-            internal ValueTuple<Guid, Guid, Guid, TestRunSessionState> ToSessionInfo(ag<TaskMetadata, TaskArguments> a)
+            internal ValueTuple<Guid, Guid, Guid, TestRunSessionState> ToSessionInfo(TaskPair<TaskMetadata, TaskArguments> a)
             {
                 // State is read with a null argument at the time of the call, so the tuple is a
                 // snapshot.
@@ -343,7 +343,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
         {
             public DateTime now;
 
-            internal bool IsExpired(ag<TaskMetadata, TaskArguments> a)
+            internal bool IsExpired(TaskPair<TaskMetadata, TaskArguments> a)
             {
                 // Only finished tasks expire; a running session is kept however long ago it
                 // started.

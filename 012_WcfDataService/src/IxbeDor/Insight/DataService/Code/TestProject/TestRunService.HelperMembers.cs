@@ -10,19 +10,19 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
     // statement factory's target table and its SET item.
     sealed partial class TestRunService
     {
-        sealed class wa
+        sealed class StatementSession
         {
-            public ICollection<TestRunView> list;
-            public LightConnectionContext dlf;
+            public ICollection<TestRunView> testRunViews;
+            public LightConnectionContext connection;
             public Project project;
         }
 
-        sealed class ag<TItem, TArgs>
+        sealed class TaskPair<TItem, TArgs>
         {
             public readonly TItem item;
             public readonly TArgs args;
 
-            public ag(TItem item, TArgs args)
+            public TaskPair(TItem item, TArgs args)
             {
                 this.item = item;
                 this.args = args;
@@ -31,7 +31,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 
         sealed partial class TestRunStatementFactory
         {
-            static KeyValuePair<SqlColumn, ISqlExpression> ana(ITypedExpression<SqlColumn> column, ISqlExpression value)
+            static KeyValuePair<SqlColumn, ISqlExpression> SetColumn(ITypedExpression<SqlColumn> column, ISqlExpression value)
             {
                 return new KeyValuePair<SqlColumn, ISqlExpression>(column.Expression, value);
             }
