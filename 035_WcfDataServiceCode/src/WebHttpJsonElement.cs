@@ -225,32 +225,32 @@ namespace WcfDataService.Code
                 {
                     foreach (ParameterInfo info in _method.GetParameters())
                     {
-                        object obj2 = null;
-                        string str;
-                        if (strParameters.TryGetValue(info.Name, out str))
+                        object parameterValue = null;
+                        string parameterText;
+                        if (strParameters.TryGetValue(info.Name, out parameterText))
                         {
                             if (info.ParameterType == typeof(string))
                             {
-                                obj2 = str;
+                                parameterValue = parameterText;
                             }
                             else if (info.ParameterType == typeof(Guid))
                             {
-                                obj2 = new Guid(str);
+                                parameterValue = new Guid(parameterText);
                             }
                             else if (info.ParameterType == typeof(int))
                             {
-                                obj2 = int.Parse(str);
+                                parameterValue = int.Parse(parameterText);
                             }
                             else if (info.ParameterType.IsEnum)
                             {
-                                obj2 = Enum.Parse(info.ParameterType, str);
+                                parameterValue = Enum.Parse(info.ParameterType, parameterText);
                             }
                         }
-                        if (obj2 == null)
+                        if (parameterValue == null)
                         {
-                            obj2 = DefaultValueGenerator.GetDefaultValue(info.ParameterType);
+                            parameterValue = DefaultValueGenerator.GetDefaultValue(info.ParameterType);
                         }
-                        parameters[info.Position] = obj2;
+                        parameters[info.Position] = parameterValue;
                     }
                 }
 

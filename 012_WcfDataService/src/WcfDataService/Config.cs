@@ -41,15 +41,15 @@ namespace WcfDataService
         private static long GetValue(string valueName, long defaultValue)
         {
             var setting = SettingsManager.GetSetting(valueName);
-            long num;
+            long value;
             // A missing setting or a value that does not parse as a long falls back to the
             // default; for example "5k" yields 5000 for the PDF limit. No range check is applied,
             // so zero or negative values are returned as they are.
-            if (setting == null || !long.TryParse(setting, out num))
+            if (setting == null || !long.TryParse(setting, out value))
             {
                 return defaultValue;
             }
-            return num;
+            return value;
         }
     }
 }

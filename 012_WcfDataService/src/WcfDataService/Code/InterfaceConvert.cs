@@ -612,8 +612,8 @@ namespace WcfDataService.Code
                 timeSettings.UseCalendarYear
                     ? FinancialYear.DefaultFinancialYearStart
                     : timeSettings.FinancialYearStartId.HasValue
-                        && sessionDocuments.FinancialYearStarts.TryGetValue(timeSettings.FinancialYearStartId.Value, out int str)
-                    ? str
+                        && sessionDocuments.FinancialYearStarts.TryGetValue(timeSettings.FinancialYearStartId.Value, out int chosenStart)
+                    ? chosenStart
                     : sessionDocuments.DefaultFinancialYearStart;
 
             return new CalendarOptions(financialYearStart, sessionDocuments.DateTimeFormat.FirstDayOfWeek);

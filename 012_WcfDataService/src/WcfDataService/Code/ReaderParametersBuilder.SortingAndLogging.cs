@@ -209,17 +209,17 @@ namespace WcfDataService.Code
         /// </summary>
         public static void LogRequestParameters<T>(LogWriter log, T request, Func<T, string> requestLog)
         {
-            string str = null;
+            string requestText = null;
             if (requestLog != null)
             {
-                str = requestLog(request);
+                requestText = requestLog(request);
             }
 
             // A null callback, or one returning null or empty, writes nothing, so the log writer
             // is not touched in that case.
-            if (!string.IsNullOrEmpty(str))
+            if (!string.IsNullOrEmpty(requestText))
             {
-                log.Print($"/* Request Parameters: {Environment.NewLine}{str}{Environment.NewLine}*/");
+                log.Print($"/* Request Parameters: {Environment.NewLine}{requestText}{Environment.NewLine}*/");
             }
         }
 

@@ -285,8 +285,8 @@ namespace WcfDataService.Code.ReportGenerator
             for (int i = 0; i < record.Items.Count; i++)
             {
                 DimensionItem item = record.Items[i];
-                RecordSeries item1 = ComponentsHelper.GetRecordSeries(item, record.Id);
-                recordSeries.Add(item1);
+                RecordSeries itemSeries = ComponentsHelper.GetRecordSeries(item, record.Id);
+                recordSeries.Add(itemSeries);
                 if (string.Compare(item.Id, PredefinedRecordFields.SharedFields.ShareId.ToString(),StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     sharedFieldNumber = i;

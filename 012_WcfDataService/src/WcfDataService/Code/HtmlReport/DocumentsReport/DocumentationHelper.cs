@@ -54,8 +54,8 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport
 
 			foreach (var userReference in resultReferences.Distinct(referenceComparer))
 			{
-				var item1 = usages.AddChildReference(userReference.ReferenceItemDescriptor.Name, userReference.ReferenceItemDescriptor.Id);
-				item1.Attributes.Add(new ReportDocumentItem("refCategory", userReference.ReferenceItem.UsedInDocumentCategory));
+				var usageItem = usages.AddChildReference(userReference.ReferenceItemDescriptor.Name, userReference.ReferenceItemDescriptor.Id);
+				usageItem.Attributes.Add(new ReportDocumentItem("refCategory", userReference.ReferenceItem.UsedInDocumentCategory));
 			}
 
 			return usages;

@@ -2426,10 +2426,10 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
             try
             {
                 var conn = GetConnection(tenantId);
-                var str = PropertyManager.GetProperty("Status", conn);
+                var statusText = PropertyManager.GetProperty("Status", conn);
                
                 EProjectStatus status;
-                if (Enum.TryParse(str, out status))
+                if (Enum.TryParse(statusText, out status))
                     return status;
             }
             catch (Exception e)
@@ -2445,9 +2445,9 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
             {
                 if (!string.IsNullOrEmpty(tenantId))
                 {
-                    var str = PropertyManager.GetProperty("Status", information);
+                    var statusText = PropertyManager.GetProperty("Status", information);
                     EProjectStatus status;
-                    if (!string.IsNullOrEmpty(str) && Enum.TryParse(str, out status))
+                    if (!string.IsNullOrEmpty(statusText) && Enum.TryParse(statusText, out status))
                         return status;
                 }
             }
