@@ -207,8 +207,7 @@ namespace WcfDataService.Code
         /// </summary>
         internal static DirectAccessDataLoad GetDirectAccessDataLoad(Guid sessionId)
         {
-            var dataLoad = SessionProvider.GetInstance().GetSession<DirectAccessDataLoad>(sessionId);
-            return dataLoad;
+            return SessionProvider.GetInstance().GetSession<DirectAccessDataLoad>(sessionId);
         }
         #endregion
     }

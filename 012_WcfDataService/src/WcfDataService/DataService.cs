@@ -706,8 +706,7 @@ namespace WcfDataService
             var databaseConnection = _provider.DocumentProvider.GetPublishDbConnection(token);
             var holder = _provider.DocumentProvider.GetHolder(token);
 
-            var manager = new DataAccessManager(databaseConnection, holder.Work, _provider.GetProjectDefinition(token, token.ProjectId), this.IsAllowFullPath(token));
-            return manager;
+            return new DataAccessManager(databaseConnection, holder.Work, _provider.GetProjectDefinition(token, token.ProjectId), this.IsAllowFullPath(token));
         }
 
         public void UpdateFileProcessor(ComponentToken token, string newLogin, string oldLogin, string userId, string newPassword)

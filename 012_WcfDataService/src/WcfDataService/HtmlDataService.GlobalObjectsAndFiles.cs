@@ -421,8 +421,7 @@ namespace WcfDataService
             _serviceProvider.CheckStatus(token, EApplicationType.WebSite);
 
             var provider = new DataService();
-            var res = provider.PreviewTemplateFile(token, templateDs);
-            return res;
+            return provider.PreviewTemplateFile(token, templateDs);
         }
        
 

@@ -335,8 +335,7 @@ namespace WcfDataService
             var projectHolder = _serviceProvider.GetProjectHolder(token);
             var session = _serviceProvider.GetSession(token.SessionId);
             WSCallHelper wsCallHelper = new WSCallHelper(wsCall, fieldValues, projectHolder, session);
-            WSCallResponse wsCallResponse = wsCallHelper.GetResponse();
-            return wsCallResponse;
+            return wsCallHelper.GetResponse();
         }
 
         /// <summary>

@@ -60,8 +60,7 @@ namespace WcfDataService
                 dictionary.Dictionary["SERVER_NAME"] = new List<string> { string.Format("{0}.localhost", tenantId) };
             }
             User u;
-            var result = WebServiceProvider.Instance.Login(dictionary, out u);
-            return result;
+            return WebServiceProvider.Instance.Login(dictionary, out u);
         }
 
         /// <summary>
@@ -252,8 +251,7 @@ namespace WcfDataService
             // which accept only the data service and the dashboard server.
             WebServiceProvider.Instance.CheckStatus(token,
                 new[] { EApplicationType.InsightDataService, EApplicationType.DashboardServer, EApplicationType.Viewer });
-            var result = WebServiceProvider.Instance.GetProjectsTreeXml(token, viewerUri, includeCharts, tenantId);
-            return result;
+            return WebServiceProvider.Instance.GetProjectsTreeXml(token, viewerUri, includeCharts, tenantId);
         }
 
         public void RunDataLoad(Guid sessionId, Guid projectId, string planName, DateTime from, DateTime to, bool saveHistoryDate, bool useHistoryDate, string tenantId = null)

@@ -54,8 +54,7 @@ namespace WcfDataService.Code
             _serviceProvider.CheckStatus(new ComponentToken(sessionId), EApplicationType.Server);
 
             IDocumentStorage storage = _serviceProvider.LoginService.GetStorage(sessionId);
-            var tenants = storage.GetAllDocuments("Tenant").OfType<Tenant>().Select(t=>GetTenantInfo(t)).ToArray();
-            return tenants;
+            return storage.GetAllDocuments("Tenant").OfType<Tenant>().Select(t=>GetTenantInfo(t)).ToArray();
         }
 
         /// <summary>

@@ -117,8 +117,7 @@ namespace WcfDataService.Code
             try
             {
                 ModelGenerator modelGenerator = new ModelGenerator(GetSession(sessionId), htmlParameter, this);
-                ViewerModel model = modelGenerator.GenerateViewerModel();
-                return model;
+                return modelGenerator.GenerateViewerModel();
             }
             catch (Exception e)
             {

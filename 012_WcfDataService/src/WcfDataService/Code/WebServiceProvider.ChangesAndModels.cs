@@ -331,8 +331,7 @@ namespace WcfDataService.Code
                 Log($"Getting pdf report... Token: {token}.", null, ELogMessageType.Debug);
                 // A null filter set, an empty id, and an empty list request the report with no
                 // extra selections.
-                var result = GetReport(token, report, null, null, Guid.Empty, new List<string>(), Guid.Empty);
-                return result;
+                return GetReport(token, report, null, null, Guid.Empty, new List<string>(), Guid.Empty);
             }
             catch (Exception exception)
             {

@@ -548,8 +548,7 @@ namespace WcfDataService.Code
             {
                 return _projectImportCache;
             }
-            var res = this.GetDatabaseCache<ProjectImportResult>(token, projectExists);
-            return res;
+            return this.GetDatabaseCache<ProjectImportResult>(token, projectExists);
         }
 
         private DbCache<TResult> GetDatabaseCache<TResult>(ComponentToken token, bool projectExists = true) where TResult : class
@@ -578,8 +577,7 @@ namespace WcfDataService.Code
             {
                 return _multiTenantImportCache;
             }
-            var res = new DbCache<MultiTenantImportResultState>(LoginService.TenantAdminConnection, CacheTimeout);
-            return res;
+            return new DbCache<MultiTenantImportResultState>(LoginService.TenantAdminConnection, CacheTimeout);
         }
 
         public ICache<AdminImportResult> GetAdminImportCache(ComponentToken token)
@@ -589,8 +587,7 @@ namespace WcfDataService.Code
                 return _adminImportCache;
             }
             // Admin import progress is always kept at tenant level, never in a project database.
-            var res = this.GetDatabaseCache<AdminImportResult>(token, false);
-            return res;
+            return this.GetDatabaseCache<AdminImportResult>(token, false);
         }
 
         public void UpdateProgress(ProjectImportResult importResult, string title, int value, bool needUpdateProgress,

@@ -86,8 +86,7 @@ namespace WcfDataService.Code
 
         public Session GetSession(Guid sessionId)
         {
-            var session = LoginService.GetSession(sessionId, false);
-            return session;
+            return LoginService.GetSession(sessionId, false);
         }
 
         /// <summary>

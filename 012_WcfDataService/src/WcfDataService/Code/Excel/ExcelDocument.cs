@@ -744,8 +744,7 @@ namespace WcfDataService.Code.Excel
                     ?? 0u;
             var cellStyleFormats = stylesheet.GetFirstChild<CellStyleFormats>();
             var fonts = stylesheet.ChildElements.First<Fonts>();
-            var normalFont = fonts.ChildElements.First<Font>();
-            return normalFont;
+            return fonts.ChildElements.First<Font>();
         }
 
         internal void AdjustColumnsWidth(int columnFrom, int columnTo, int rowFrom, int rowTo)
@@ -1164,8 +1163,7 @@ namespace WcfDataService.Code.Excel
             // Converts a character count into a pixel width using the normal font's digit width
             // plus 128/256 of rounding, then scales the measured pixels back into character units.
             double wideValue = (Math.Truncate((normalCharWidth * 256 + Math.Truncate(128 / maxDigitWidth)) / 256 * maxDigitWidth));
-            double finalWidth = (normalCharWidth / wideValue * width);
-            return finalWidth;
+            return (normalCharWidth / wideValue * width);
         }
 
         private double CalcRoundedNormalCharWith()

@@ -159,8 +159,7 @@ namespace WcfDataService.Code.Excel
 			// uint.Parse throw.
 			var regex = new Regex(@"\d+");
 			string rowPart = regex.Match(cellName).Value;
-			uint rowIndex = uint.Parse(rowPart);
-			return rowIndex;
+			return uint.Parse(rowPart);
 		}
 
 		/// <summary>

@@ -905,8 +905,7 @@ namespace WcfDataService.Code.InsightService
 
         internal List<NamedUserInfo> GetAllNamedUsers(Guid sessionId)
         {
-            var users = LogSettingsHelper.GetNamedUsers(_connectionInformation);
-            return users;
+            return LogSettingsHelper.GetNamedUsers(_connectionInformation);
         }
 
         internal void AddUsersToRejected(Guid sessionId, List<string> Ids)

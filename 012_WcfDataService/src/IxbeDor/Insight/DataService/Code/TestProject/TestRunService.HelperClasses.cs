@@ -248,8 +248,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
                     }
                 }.ToSqlSelect();
 
-                SqlInsert insert = new SqlInsert(targetTable.Table, sqlSelect, columnsToInsert);
-                return insert;
+                return new SqlInsert(targetTable.Table, sqlSelect, columnsToInsert);
             }
         }
 
