@@ -227,14 +227,14 @@ namespace IxbeDor.Insight.DataDefs.ExternalTestExecution
                 return false;
             for (int i = 0; i < data.Length; i++)
             {
-                var array1 = data[i] as object[];
-                var array2 = objects[i] as object[];
-                if (array1 != null && array2 != null)
+                var dataArray = data[i] as object[];
+                var objectsArray = objects[i] as object[];
+                if (dataArray != null && objectsArray != null)
                 {
-                    if (array1.Length > 0 && array2.Length > 0)
+                    if (dataArray.Length > 0 && objectsArray.Length > 0)
                     {
-                        var data0 = array1[0] as object[];
-                        var objects0 = array2[0] as object[];
+                        var data0 = dataArray[0] as object[];
+                        var objects0 = objectsArray[0] as object[];
 
                         bool equals = EqualsRecursive(data0, objects0);
                         if (!equals)
@@ -242,12 +242,12 @@ namespace IxbeDor.Insight.DataDefs.ExternalTestExecution
                             return false;
                         }
                     }
-                    else if ((array1.Length == 0 && array2.Length > 0) || ((array1.Length > 0 && array2.Length == 0)))
+                    else if ((dataArray.Length == 0 && objectsArray.Length > 0) || ((dataArray.Length > 0 && objectsArray.Length == 0)))
                     {
                         return false;
                     }
                 }
-                else if ((array1 != null) || (array2 != null))
+                else if ((dataArray != null) || (objectsArray != null))
                 {
                     return false;
                 }

@@ -266,14 +266,14 @@ using System.Collections.Generic;
         {
             var source = body.SourceVariable;
             var data = source.Split(new[] { '.' });
-            List<string> b = new List<string>();
+            List<string> nullChecks = new List<string>();
             for (int i = 0; i < data.Length; ++i)
             {
-                var tmp = new string[i + 1];
-                Array.Copy(data, tmp, i + 1);
-                b.Add(string.Join(".", tmp) + "==null");
+                var prefix = new string[i + 1];
+                Array.Copy(data, prefix, i + 1);
+                nullChecks.Add(string.Join(".", prefix) + "==null");
             }
-            return string.Join(" || ", b.ToArray());
+            return string.Join(" || ", nullChecks.ToArray());
         }
 
         private string GenerateVariableName()

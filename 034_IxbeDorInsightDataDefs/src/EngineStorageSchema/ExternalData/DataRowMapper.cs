@@ -1057,11 +1057,11 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
             return;
           }
 
-          DerivedField item = findField.Item1 as DerivedField;
-          if (item != null && item.InternalCalculation)
+          DerivedField derivedField = findField.Item1 as DerivedField;
+          if (derivedField != null && derivedField.InternalCalculation)
           {
-            bool item3 = ProcessExpression(path, mapper, item);
-            addField = addField || item3;
+            bool nestedFieldAdded = ProcessExpression(path, mapper, derivedField);
+            addField = addField || nestedFieldAdded;
           }
           else
           {

@@ -737,7 +737,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                 var selectList
                     = rowMapper.TableGroups[0].SelectListFields.FindAll(item => item.IdealItem is IDBName).ToList().Select(field => field.IdealItem).ToList();
 
-                Func<List<IDBField>, List<string>> fieldList = selectListFields => selectListFields.Select<IDBField, string>(item1 => queryTemplate.GetFormattedTableName(new ExternalQueryTemplateValue(string.Empty, item1.DBName, string.Empty, connectionInformation))).ToList();
+                Func<List<IDBField>, List<string>> fieldList = selectListFields => selectListFields.Select<IDBField, string>(field => queryTemplate.GetFormattedTableName(new ExternalQueryTemplateValue(string.Empty, field.DBName, string.Empty, connectionInformation))).ToList();
 
                 var columns = fieldList(selectList);
 
@@ -937,14 +937,14 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                     }
                 }
 
-                foreach (FieldKey key2 in queryPart.AllFieldPaths)
+                foreach (FieldKey fieldPath in queryPart.AllFieldPaths)
                 {
-                    var tuple = _mapping.FindField(key2);
+                    var tuple = _mapping.FindField(fieldPath);
                     var item = tuple.Item1;
                     var tableElementList = tuple.Item2;
                     var dBMappingSourceBase = tuple.Item3;
                     var externalQueryTemplateValue = new ExternalQueryTemplateValue(item.DBName, tableElementList.DBName, GetAliasName(dBMappingSourceBase.AliasOrName), connection);
-                    string item2 = DBManager.GetQueryTemplate(databaseTypeName).GetFormattedFieldName(externalQueryTemplateValue);
+                    string groupExpression = DBManager.GetQueryTemplate(databaseTypeName).GetFormattedFieldName(externalQueryTemplateValue);
 
                     DerivedField derivedField = item as DerivedField;
 
@@ -952,14 +952,14 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                     {
                         QueryConditionBuilder builder = GetQueryConditionBuilder(connection);
                         builder.ConvertConstantsToParameters = false;
-                        item2 = builder.GetCondition(derivedField.TransformationExpression);
+                        groupExpression = builder.GetCondition(derivedField.TransformationExpression);
                     }
 
                     // Each expression appears only once in GROUP BY, even when reached through
                     // several keys.
-                    if (!list.Contains(item2))
+                    if (!list.Contains(groupExpression))
                     {
-                        list.Add(item2);
+                        list.Add(groupExpression);
                     }
                 }
 
@@ -994,11 +994,11 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                     if (iDBField != null)
                     {
                         ExternalQueryTemplate queryTemplateValue = DBManager.GetQueryTemplate(connection.DatabaseTypeName);
-                        string item2 = queryTemplateValue.GetFormattedFieldName(new ExternalQueryTemplateValue(iDBField.DBName, tableElementList.DBName, GetAliasName(table.AliasOrName), connection));
+                        string fieldName = queryTemplateValue.GetFormattedFieldName(new ExternalQueryTemplateValue(iDBField.DBName, tableElementList.DBName, GetAliasName(table.AliasOrName), connection));
                         // Each expression is added once. The first occurrence keeps its direction.
-                        if (!hash.Contains(item2))
+                        if (!hash.Contains(fieldName))
                         {
-                            hash.Add(item2);
+                            hash.Add(fieldName);
                             if (isFirst)
                             {
                                 isFirst = false;
@@ -1007,7 +1007,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                             {
                                 builder.Append(", ");
                             }
-                            builder.Append(item2 + " " + orderByField.QueryOrderType);
+                            builder.Append(fieldName + " " + orderByField.QueryOrderType);
                         }
                     }
                     else if (table.DerivedFields.Contains(orderByField.FieldId))

@@ -306,25 +306,25 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.MathExpressio
         /// </summary>
         private static bool DoOperation(Operand aLeft, Operand aRight, Dictionary<Pair<Type, Type>, Operation.BinaryBooleanOperationDelegate> aOperations, bool aIsCommutativeOperation)
         {
-            Type type = aLeft._object.GetType();
-            Type type2 = aRight._object.GetType();
-            if (aOperations.TryGetValue(new Pair<Type, Type>(type, type2), out var value))
+            Type leftType = aLeft._object.GetType();
+            Type rightType = aRight._object.GetType();
+            if (aOperations.TryGetValue(new Pair<Type, Type>(leftType, rightType), out var operation))
             {
-                return value(aLeft._object, aRight._object);
+                return operation(aLeft._object, aRight._object);
             }
 
             // Arguments are swapped along with the key, so a (long, double) handler can serve
             // double + long. Subtraction and division pass false because swapping would turn 10 -
             // 4 into 4 - 10.
-            if (aIsCommutativeOperation && aOperations.TryGetValue(new Pair<Type, Type>(type2, type), out value))
+            if (aIsCommutativeOperation && aOperations.TryGetValue(new Pair<Type, Type>(rightType, leftType), out operation))
             {
-                return value(aRight._object, aLeft._object);
+                return operation(aRight._object, aLeft._object);
             }
 
             // Every table passed in must contain an (object, object) entry. Otherwise the lookup
             // leaves the delegate null and invoking it throws.
-            aOperations.TryGetValue(new Pair<Type, Type>(typeof(object), typeof(object)), out value);
-            return value(aLeft._object, aRight._object);
+            aOperations.TryGetValue(new Pair<Type, Type>(typeof(object), typeof(object)), out operation);
+            return operation(aLeft._object, aRight._object);
         }
 
         private static Operand DoOperation(Operand aLeft, Operand aRight, Dictionary<Pair<Type, Type>, Operation.BinaryOperationDelegate> aOperations, bool aIsCommutativeOperation)
@@ -334,23 +334,23 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.MathExpressio
                 return Null;
             }
 
-            Type type = aLeft._object.GetType();
-            Type type2 = aRight._object.GetType();
+            Type leftType = aLeft._object.GetType();
+            Type rightType = aRight._object.GetType();
             object value;
-            if (aOperations.TryGetValue(new Pair<Type, Type>(type, type2), out var value2))
+            if (aOperations.TryGetValue(new Pair<Type, Type>(leftType, rightType), out var operation))
             {
-                value = value2(aLeft._object, aRight._object);
+                value = operation(aLeft._object, aRight._object);
             }
-            else if (aIsCommutativeOperation && aOperations.TryGetValue(new Pair<Type, Type>(type2, type), out value2))
+            else if (aIsCommutativeOperation && aOperations.TryGetValue(new Pair<Type, Type>(rightType, leftType), out operation))
             {
-                value = value2(aRight._object, aLeft._object);
+                value = operation(aRight._object, aLeft._object);
             }
             else
             {
                 // Same fallback rule as the boolean overload: the table must have an (object,
                 // object) entry.
-                aOperations.TryGetValue(new Pair<Type, Type>(typeof(object), typeof(object)), out value2);
-                value = value2(aLeft._object, aRight._object);
+                aOperations.TryGetValue(new Pair<Type, Type>(typeof(object), typeof(object)), out operation);
+                value = operation(aLeft._object, aRight._object);
             }
 
             // The result goes back through the constructor, so a handler returning int or decimal
@@ -367,14 +367,14 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.MathExpressio
 
             Type type = aOperand._object.GetType();
             object value;
-            if (aOperations.TryGetValue(type, out var value2))
+            if (aOperations.TryGetValue(type, out var operation))
             {
-                value = value2(aOperand._object);
+                value = operation(aOperand._object);
             }
             else
             {
-                aOperations.TryGetValue(typeof(object), out value2);
-                value = value2(aOperand._object);
+                aOperations.TryGetValue(typeof(object), out operation);
+                value = operation(aOperand._object);
             }
 
             return new Operand(value);

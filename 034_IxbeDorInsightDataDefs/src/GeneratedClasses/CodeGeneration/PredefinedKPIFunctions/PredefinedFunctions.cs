@@ -304,10 +304,10 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
 
             var val = (string)str.ConvertToType(ETypeKind.String);
             var delim = (string)delimiter.ConvertToType(ETypeKind.String);
-            var num = (long)numberOfOccurrence.ConvertToType(ETypeKind.Int);
+            var occurrence = (long)numberOfOccurrence.ConvertToType(ETypeKind.Int);
 
             // A zero or negative occurrence gives NULL, as the summary states.
-            if(num <=0)
+            if(occurrence <=0)
             {
                 return null;
             }
@@ -315,10 +315,10 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
             // StringSplitOptions.None keeps empty pieces, so "a;;b" split on ";" has "" as its
             // second element.
             var parsedStrings = val.Split(new[] { delim }, StringSplitOptions.None);
-            // num is 1-based. A value past the number of pieces gives NULL.
-            if (num <= parsedStrings.Length)
+            // occurrence is 1-based. A value past the number of pieces gives NULL.
+            if (occurrence <= parsedStrings.Length)
             {
-                return parsedStrings[num-1];
+                return parsedStrings[occurrence-1];
             }
 
             return null;
