@@ -68,8 +68,7 @@ namespace IxbeDor.Insight.DataDefs.AlertMessages
             get
             {   // Use default date time format.
                 // An empty format list leaves the value to the assistant's defaults.
-                var detailsString = GetFormatDetails(new List<Format>(), new DateTimeFormat());
-                return detailsString;
+                return GetFormatDetails(new List<Format>(), new DateTimeFormat());
             }
         }
 

@@ -583,8 +583,7 @@ namespace IxbeDor.Insight.DataDefs.ArchetypeDataHandlers
 			DocumentAccessInfo accessInfo = DocumentTypes[sourceContainer.Descriptor.Category];
 			Type documentType = accessInfo.Type;
 			IDataSerializer serializer = GetSerializer(documentType);
-			IIdentifiable document = serializer.Load<IIdentifiable>(sourceContainer);
-			return document;
+			return serializer.Load<IIdentifiable>(sourceContainer);
 		}
 
 		#endregion

@@ -31,9 +31,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
                                              .Where(item => (item.PreAggregate && item.Id != dimension.Id))
                                              .Select(item => item.MPATDBName).ToArray();
 
-            var generatedName = new DBNameGenerator(storage).GetUniqueDBName(baseName, EDBNameScopeType.TableName, null, excludeNames);
-
-            return generatedName;
+            return new DBNameGenerator(storage).GetUniqueDBName(baseName, EDBNameScopeType.TableName, null, excludeNames);
         }
     }
 }

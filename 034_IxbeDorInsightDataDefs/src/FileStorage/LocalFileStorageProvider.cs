@@ -83,9 +83,7 @@ namespace IxbeDor.Insight.DataDefs.FileStorage
             }
 
             var errfile = Path.GetFileName(filename);
-            var errpath = Path.Combine(basePath, errfile);
-        
-            return errpath;
+            return Path.Combine(basePath, errfile);
         }
 
         public bool CanUsePathAsConnString => true;

@@ -70,32 +70,27 @@ public class RequestRecordsData
 
     private string GetDriverGroup()
     {
-        var driverGroup = GetTableValue(PredefinedRecordFields.RequestFields.DriverGroup.ToString());
-        return driverGroup;
+        return GetTableValue(PredefinedRecordFields.RequestFields.DriverGroup.ToString());
     }
 
     private string GetFileName()
     {
-        var fileName = GetTableValue(PredefinedRecordFields.RequestFields.FileName.ToString());
-        return fileName;
+        return GetTableValue(PredefinedRecordFields.RequestFields.FileName.ToString());
     }
 
     private string GetFolderName()
     {
-        var folderName = GetTableValue(PredefinedRecordFields.RequestFields.FolderName.ToString());
-        return folderName;
+        return GetTableValue(PredefinedRecordFields.RequestFields.FolderName.ToString());
     }
 
     private string GetEmailSubject()
     {
-        var subject = TryGetTableValue(PredefinedRecordFields.RequestFields.EmailSubject.ToString()) ?? FileName;
-        return subject;
+        return TryGetTableValue(PredefinedRecordFields.RequestFields.EmailSubject.ToString()) ?? FileName;
     }
 
     private string GetEmailBody()
     {
-        var body = TryGetTableValue(PredefinedRecordFields.RequestFields.EmailBody.ToString()) ?? string.Empty;
-        return body;
+        return TryGetTableValue(PredefinedRecordFields.RequestFields.EmailBody.ToString()) ?? string.Empty;
     }
 
     private DistributionTarget GetDeliveryMethod()

@@ -87,8 +87,7 @@ namespace IxbeDor.Insight.DataDefs.XmlSerializable
             // enumerating throws.
             return Dictionary.Keys.Select(key =>
             {
-                var result = new TItemWrap() {Key = key, Value = Dictionary[key]};
-                return result;
+                return new TItemWrap() {Key = key, Value = Dictionary[key]};
             }).GetEnumerator();
         }
 

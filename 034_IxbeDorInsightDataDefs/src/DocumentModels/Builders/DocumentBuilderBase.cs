@@ -241,8 +241,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             }
             // One IndexObject per distinct term, all tagged with the category of the document's
             // runtime type.
-            var list = index.Select(s => new IndexObject(projectId, projectName, document.Id, document.Name, s, DocumentHandler.GetAccessInfo(document.GetType()).Category)).ToList();
-            return list;
+            return index.Select(s => new IndexObject(projectId, projectName, document.Id, document.Name, s, DocumentHandler.GetAccessInfo(document.GetType()).Category)).ToList();
         }
 
         public virtual void AfterDeserialize(IIdentifiable document, IDocumentStorage documentStorage)

@@ -105,9 +105,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
         /// </summary>
         private LayerDependency GetLayerDependency(Guid layerId, Guid parentLayerId )
         {
-            LayerDependency dep = _geoDatabaseDocument.LayerDependencies.FirstOrDefault(ld => ld.LayerId == layerId && ld.ParentLayerId == parentLayerId);
-
-            return dep;
+            return _geoDatabaseDocument.LayerDependencies.FirstOrDefault(ld => ld.LayerId == layerId && ld.ParentLayerId == parentLayerId);
         }
 
         #endregion

@@ -47,8 +47,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
         /// </summary>
         protected override List<DocumentAttribute> InternalGetAttributes(StandardMetric document)
         {
-            List<DocumentAttribute> list = new List<DocumentAttribute>();
-            return list;
+            return new List<DocumentAttribute>();
         }
     }
 }

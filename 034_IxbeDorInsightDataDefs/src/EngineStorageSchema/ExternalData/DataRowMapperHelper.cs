@@ -300,8 +300,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                 throw new GenerateQueryException(name);
             }
             ExternalQueryTemplate loader = DBManager.GetQueryTemplate(information.DatabaseTypeName);
-            string formattedFieldName = loader.GetFormattedFieldName(new ExternalQueryTemplateValue(result.Item1.DBName, result.Item2.DBName, GetAliasName(result.Item3.AliasOrName), information));
-            return formattedFieldName;
+            return loader.GetFormattedFieldName(new ExternalQueryTemplateValue(result.Item1.DBName, result.Item2.DBName, GetAliasName(result.Item3.AliasOrName), information));
         }
 
         /// <summary>

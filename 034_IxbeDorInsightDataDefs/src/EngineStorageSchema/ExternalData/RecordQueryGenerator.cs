@@ -41,8 +41,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                 {
                     name = ((IDBTable)_document).DBName;
                 }
-                var query = dataRowMapper.Helper.CreateQueries(dataRowMapper, dbMappingQueryDescription.PartDescriptions, name, _record.StoreDataToDatabase, true);
-                return query;
+                return dataRowMapper.Helper.CreateQueries(dataRowMapper, dbMappingQueryDescription.PartDescriptions, name, _record.StoreDataToDatabase, true);
             }
             catch (System.Exception ex)
             {
@@ -89,8 +88,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
             var dbMappingQueryDescription = _record.DBMapping.QueryDescription;
             dataRowMapper.Helper.CreateQueries(dataRowMapper, dbMappingQueryDescription.PartDescriptions, _document.Name, _record.StoreDataToDatabase, true);
             var dataDocumentQueryTemplates = dataRowMapper.QueryTemplates.Find(parts => parts.Group.RootTablePath.Equals(partDescription.GroupId));
-            List<ParameterContainer> parameters = dataDocumentQueryTemplates.Parameters;
-            return parameters;
+            return dataDocumentQueryTemplates.Parameters;
         }
 
         private static readonly ILog _logger = LogManager.GetLogger(typeof(RecordQueryGenerator));

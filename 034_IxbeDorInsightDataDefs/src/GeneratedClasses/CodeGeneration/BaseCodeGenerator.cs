@@ -268,8 +268,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
             // argument is null. With two arguments the check reads "x!=null && y!=null". With no
             // arguments the check degenerates to a bare "!=null", so at least one argument is
             // required.
-            string result = string.Format("{0} ? (object)_ccc.Calculate({1}): null", string.Join("!=null && ", nullChecker) + "!=null", string.Join(", ", values));
-            return result;
+            return string.Format("{0} ? (object)_ccc.Calculate({1}): null", string.Join("!=null && ", nullChecker) + "!=null", string.Join(", ", values));
         }
 
         private string GetExpressionFunction(Parameters parameters, ETypeKind resultType)
@@ -517,12 +516,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
             classCode.Replace("<EventMappingFunctions>", _delegatesGenerator.MappingFunctions);
             classCode.Replace("<DataDefenitionCode>", _delegatesGenerator.MappingCode.ToString());
             classCode.Replace("<DataSize>", _delegatesGenerator.ResultDataSize.ToString(CultureInfo.InvariantCulture));
-            string result = classCode.ToString();
-
-
-
-
-            return result;
+            return classCode.ToString();
         }
 
         private string ConstructConstructorCode()

@@ -65,9 +65,7 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands
 
 			// The constructor builds fresh placeholder statements, which the initializer then
 			// replaces with the cloned ones.
-			var functionOperand = new SQLFunctionOperand(usingArguments, ValueType) { Name = Name, ArgumentsStatements = usingStatements.ToList() };
-
-			return functionOperand;
+			return new SQLFunctionOperand(usingArguments, ValueType) { Name = Name, ArgumentsStatements = usingStatements.ToList() };
 		}
 
     public SQLFunctionOperand CloneFunction()
