@@ -501,10 +501,10 @@ namespace IxbeDor.Insight.DataDefs.ArchetypeDataHandlers
 				using (var ms = new MemoryStream(sourceContainer.Data))
 				{
 					var document = (T)_xmlSerializer.Deserialize(ms);
-					((IIdentifiable)(object)document).Name = sourceContainer.Descriptor.Name;
-					((IIdentifiable)(object)document).Id = sourceContainer.Descriptor.Id;
-					((IIdentifiable)(object)document).ParentId = sourceContainer.Descriptor.ParentId;
-					((IIdentifiable)(object)document).OwnerId = sourceContainer.Descriptor.OwnerId;
+					((IIdentifiable)document).Name = sourceContainer.Descriptor.Name;
+					((IIdentifiable)document).Id = sourceContainer.Descriptor.Id;
+					((IIdentifiable)document).ParentId = sourceContainer.Descriptor.ParentId;
+					((IIdentifiable)document).OwnerId = sourceContainer.Descriptor.OwnerId;
 
 					return document;
 				}
@@ -547,10 +547,10 @@ namespace IxbeDor.Insight.DataDefs.ArchetypeDataHandlers
 				using (var ms = new MemoryStream(sourceContainer.Data))
 				{
 					var document = (T) _wcfSerializer.ReadObject(ms);
-					((IIdentifiable) (object)document).Name = sourceContainer.Descriptor.Name;
-					((IIdentifiable)(object)document).Id = sourceContainer.Descriptor.Id;
-					((IIdentifiable)(object)document).ParentId = sourceContainer.Descriptor.ParentId;
-					((IIdentifiable)(object)document).OwnerId = sourceContainer.Descriptor.OwnerId;
+					((IIdentifiable) document).Name = sourceContainer.Descriptor.Name;
+					((IIdentifiable)document).Id = sourceContainer.Descriptor.Id;
+					((IIdentifiable)document).ParentId = sourceContainer.Descriptor.ParentId;
+					((IIdentifiable)document).OwnerId = sourceContainer.Descriptor.OwnerId;
 					return document;
 				}
 			}

@@ -136,7 +136,7 @@ namespace IxbeDor.Insight.DataDefs.Olap
                 return new HashSet<LevelTypeEnum> { LevelTypeEnum.TimeDays };
             }
 
-            DataSourceOlapFieldList subLevels = (DataSourceOlapFieldList)(object)dimentions
+            DataSourceOlapFieldList subLevels = (DataSourceOlapFieldList)dimentions
                 .FieldsCollection.GetItemOrDefault(Document.DateTimeField, (DataSourceField)null);
 
             var predefined = subLevels.FieldsCollection
