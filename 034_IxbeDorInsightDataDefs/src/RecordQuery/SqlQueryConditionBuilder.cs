@@ -75,16 +75,16 @@ public class SqlQueryConditionBuilder : StatementVisitor, ISqlVisitor
     {
         BeginBlock();
         base.Visit(mathExpression);
-        var a = EndBlock();
+        var parts = EndBlock();
         // A single part is passed through as is instead of being wrapped in a math expression.
-        if (a.Length == 1)
+        if (parts.Length == 1)
         {
-            Add(a[0]);
+            Add(parts[0]);
         }
         else
         {
-            var b = new SqlMathExpression(a.Cast<ISqlOperand>().ToArray());
-            Add(b);
+            var combined = new SqlMathExpression(parts.Cast<ISqlOperand>().ToArray());
+            Add(combined);
         }
     }
 
@@ -102,16 +102,16 @@ public class SqlQueryConditionBuilder : StatementVisitor, ISqlVisitor
         // length. Null or empty arguments are left out of the call.
         for (var i = 0; i < operand.Arguments.Count; i++)
         {
-            var a = operand.ArgumentsStatements[i];
-            if (a == null || StatementHelper.IsEmpty(a))
+            var argument = operand.ArgumentsStatements[i];
+            if (argument == null || StatementHelper.IsEmpty(argument))
             {
                 continue;
             }
 
             BeginBlock();
-            Visit(a);
-            var b = EndBlock();
-            funExpr.Arguments.Add((ISqlExpression)b.First());
+            Visit(argument);
+            var argumentCode = EndBlock();
+            funExpr.Arguments.Add((ISqlExpression)argumentCode.First());
         }
 
         Add(EndBlock().First());

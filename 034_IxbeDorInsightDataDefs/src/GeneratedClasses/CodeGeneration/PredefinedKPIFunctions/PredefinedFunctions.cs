@@ -187,15 +187,15 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
             // The checked cast throws OverflowException when the value does not fit in an int.
             var iStart = checked((int)(long)startIndex.ConvertToType(ETypeKind.Int));
             var iLength = checked((int)(long)length.ConvertToType(ETypeKind.Int));
-            var s9 = (string)str.ConvertToType(ETypeKind.String);
-            var len = s9.Length;
+            var text = (string)str.ConvertToType(ETypeKind.String);
+            var len = text.Length;
             // startIndex is 1-based and clamped into the string. For "abcdef", start 2 and length
             // 3 give index 1 and "bcd". Start 0 or below acts like start 1. Start 10 clamps to the
             // last character, giving "f". For an empty string the start stays 0.
             var start = Math.Max(0, Math.Min(checked(iStart - 1), checked(len - 1)));
             // The length is cut to what remains after the start, so an overlong length returns the
             // tail. A negative length makes Substring throw ArgumentOutOfRangeException.
-            return s9.Substring(start, Math.Min(iLength, checked(len - start)));
+            return text.Substring(start, Math.Min(iLength, checked(len - start)));
         }
         #endregion
 
@@ -450,13 +450,13 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
         [Description("Retrieves the index of the first occurrence of the specified string in this instance. The search starts at a specified character position.")]
         public static object Position_of_Substring(Operand source, Operand value, Operand startFrom)
         {
-            var s9 = (string)source.ConvertToType(ETypeKind.String);
+            var text = (string)source.ConvertToType(ETypeKind.String);
             var toFind = (string)value.ConvertToType(ETypeKind.String);
             var start = checked((int)(long)startFrom.ConvertToType(ETypeKind.Int));
             // The result is 1-based, and 0 means not found, because IndexOf returns -1. The start
             // is 1-based and clamped into the string like Substr. For "abcabc", "c" and start 4,
             // the search begins at index 3 and returns 6.
-            return checked(1 + s9.IndexOf(toFind, Math.Max(Math.Min(Math.Max(start - 1, 0), s9.Length - 1), 0), StringComparison.InvariantCulture));
+            return checked(1 + text.IndexOf(toFind, Math.Max(Math.Min(Math.Max(start - 1, 0), text.Length - 1), 0), StringComparison.InvariantCulture));
         }
 
         [Description("Convert value to string")]
@@ -480,10 +480,10 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
         [ExpressionTypeKind(ETypeKind.Float)]
         public static object StringToFloat(Operand s)
         {
-            var s9 = (string)s.ConvertToType(ETypeKind.String);
+            var text = (string)s.ConvertToType(ETypeKind.String);
             // This parses with the current culture and returns a single-precision float. Bad input
             // throws FormatException.
-            return float.Parse(s9);
+            return float.Parse(text);
         }
 
         [Description("Convert integer to DateTime")]
@@ -502,9 +502,9 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
         [Description("Convert string to DateTime")]
         public static object StringToDateTime(Operand s)
 		{
-			var s9 = (string)s.ConvertToType(ETypeKind.String);
+			var text = (string)s.ConvertToType(ETypeKind.String);
 			// This parses with the current culture. Unparseable text throws FormatException.
-			return DateTime.Parse(s9);
+			return DateTime.Parse(text);
 		}
 
 		[Browsable(false)]
@@ -533,10 +533,10 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
             {
                 return DateTimeToInteger(s);
             }
-            var s9 = (string)s.ConvertToType(ETypeKind.String);
+            var text = (string)s.ConvertToType(ETypeKind.String);
             // Bad input throws FormatException, and values beyond the long range throw
             // OverflowException.
-            return long.Parse(s9);
+            return long.Parse(text);
         }
         #endregion
         
