@@ -62,10 +62,10 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
             // Appends the id text to the id itself, giving a DocumentID different from the process
             // table's.
             stepsTable.DocumentID = process.DocumentId + process.DocumentId.ToString();
-            EntityColumn column1 = stepsTable.AddColumn("__ProcessInstanceId", DbType.Guid, "__ProcessInstanceId");
-            column1.IsIndexedField = true;
-            column1.IsKeyField = true;
-            column1.IndexName = "PII";
+            EntityColumn instanceIdColumn = stepsTable.AddColumn("__ProcessInstanceId", DbType.Guid, "__ProcessInstanceId");
+            instanceIdColumn.IsIndexedField = true;
+            instanceIdColumn.IsKeyField = true;
+            instanceIdColumn.IndexName = "PII";
             stepsTable.AddColumn("__StepName", DbType.String, "__StepName");
             stepsTable.AddColumn("__KeyField", DbType.String, "__KeyField");
             stepsTable.AddColumn("__PreviousStep", DbType.Int64, "__PreviousStep");
@@ -75,22 +75,22 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
             {
                 // Dimension columns are created only with the table as owner and are never passed
                 // to AddColumn here.
-                EntityColumn column2 = new EntityColumn(stepsTable, dimensionItem.DBName, dimensionItem.Type)
+                EntityColumn dimensionColumn = new EntityColumn(stepsTable, dimensionItem.DBName, dimensionItem.Type)
                 {
                     Path = dimensionItem.Id
                 };
-                column2.Length = dimensionItem.Length;
+                dimensionColumn.Length = dimensionItem.Length;
                 // LastModificationTime gets the "LMD" index, clustered when the process asks for
                 // it. CurrentStep joins __ProcessInstanceId in the key.
                 if (dimensionItem.Id.Equals("LastModificationTime"))
                 {
-                    column2.IsIndexedField = true;
-                    column2.IndexName = "LMD";
-                    column2.IsClusterIndex = process.UseClusteredIndex;
+                    dimensionColumn.IsIndexedField = true;
+                    dimensionColumn.IndexName = "LMD";
+                    dimensionColumn.IsClusterIndex = process.UseClusteredIndex;
                 }
                 if (dimensionItem.Id.Equals("CurrentStep"))
                 {
-                    column2.IsKeyField = true;
+                    dimensionColumn.IsKeyField = true;
                 }
             }
             return stepsTable;
@@ -101,26 +101,26 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
             string tableName = string.IsNullOrEmpty(dbName) ? process.DBName : dbName;
             var processTable = new EntityTable(tableName, process.Name);
             processTable.DocumentID = process.Id.ToString();
-            EntityColumn column1 = processTable.AddColumn("__ProcessInstanceId", DbType.Guid, "__ProcessInstanceId");
-            column1.IsIndexedField = true;
-            column1.IndexName = "PII";
+            EntityColumn instanceIdColumn = processTable.AddColumn("__ProcessInstanceId", DbType.Guid, "__ProcessInstanceId");
+            instanceIdColumn.IsIndexedField = true;
+            instanceIdColumn.IndexName = "PII";
             processTable.AddColumn("__Ordinal", DbType.Int64, "__Ordinal");
             processTable.AddColumn("__IsReopened", DbType.Boolean, "__IsReopened");
-            EntityColumn column2 = processTable.AddColumn("__FullPath", DbType.AnsiString, "__FullPath");
+            EntityColumn fullPathColumn = processTable.AddColumn("__FullPath", DbType.AnsiString, "__FullPath");
             // Fixed at 4000 characters.
-            column2.Length = 4000;
+            fullPathColumn.Length = 4000;
             foreach (DimensionItem dimensionItem in process.Items)
             {
-                EntityColumn column3 = new EntityColumn(processTable, dimensionItem.DBName, dimensionItem.Type)
+                EntityColumn dimensionColumn = new EntityColumn(processTable, dimensionItem.DBName, dimensionItem.Type)
                 {
                     Path = dimensionItem.Id
                 };
-                column3.Length = dimensionItem.Length;
+                dimensionColumn.Length = dimensionItem.Length;
                 if (dimensionItem.Id.Equals("LastModificationTime"))
                 {
-                    column3.IsIndexedField = true;
-                    column3.IsClusterIndex = process.UseClusteredIndex;
-                    column3.IndexName = "LMD";
+                    dimensionColumn.IsIndexedField = true;
+                    dimensionColumn.IsClusterIndex = process.UseClusteredIndex;
+                    dimensionColumn.IndexName = "LMD";
                 }
             }
             return processTable;

@@ -54,16 +54,16 @@ public class QueryDescription
             var part = _parts[i];
             var planned = false;
             // When descriptions repeat a GroupId, only the first entry is used.
-            foreach (var part2 in descriptions)
+            foreach (var description in descriptions)
             {
-                if (part2.GroupId != part.GroupId)
+                if (description.GroupId != part.GroupId)
                 {
                     continue;
                 }
 
                 // Carriage returns are removed and case is ignored, so a difference in only line
                 // endings or case does not count as a change.
-                var queryStr = part2.QueryStr.Replace("\r", "");
+                var queryStr = description.QueryStr.Replace("\r", "");
                 // Custom parts keep their own query text.
                 if (!part.IsCustom && !part.QueryStr.Equals(queryStr, StringComparison.InvariantCultureIgnoreCase))
                 {

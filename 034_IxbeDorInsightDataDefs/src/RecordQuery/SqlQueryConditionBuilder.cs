@@ -207,12 +207,12 @@ public class SqlQueryConditionBuilder : StatementVisitor, ISqlVisitor
             BeginBlock();
             Visit(current.WhenStatement);
             // An empty WHEN or THEN statement leaves a null in that case entry.
-            var arg = EndBlock().FirstOrDefault();
+            var whenExpression = EndBlock().FirstOrDefault();
             BeginBlock();
             Visit(current.ThenStatement);
-            var arg2 = EndBlock().FirstOrDefault();
-            conditionalExpr.Cases.Add(new KeyValuePair<ISqlExpression, ISqlExpression>((ISqlExpression)arg,
-                (ISqlExpression)arg2));
+            var thenExpression = EndBlock().FirstOrDefault();
+            conditionalExpr.Cases.Add(new KeyValuePair<ISqlExpression, ISqlExpression>((ISqlExpression)whenExpression,
+                (ISqlExpression)thenExpression));
         }
 
         if (operand.UseDefault)

@@ -36,10 +36,10 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             // SingleOrDefault throws if two dimensions share the Value purpose, so at most one
             // value dimension and one weight dimension are allowed; with none, the id is cleared
             // to null.
-            DimensionItem dimensionItem = standardMetric.Dimensions.SingleOrDefault((DimensionItem d) => d.Purpose == DimensionPurpose.Value);
-            standardMetric.ValueDimensionId = ((dimensionItem != null) ? dimensionItem.Id : null);
-            DimensionItem dimensionItem2 = standardMetric.Dimensions.SingleOrDefault((DimensionItem d) => d.Purpose == DimensionPurpose.Weight);
-            standardMetric.WeightDimensionId = ((dimensionItem2 != null) ? dimensionItem2.Id : null);
+            DimensionItem valueDimension = standardMetric.Dimensions.SingleOrDefault((DimensionItem d) => d.Purpose == DimensionPurpose.Value);
+            standardMetric.ValueDimensionId = ((valueDimension != null) ? valueDimension.Id : null);
+            DimensionItem weightDimension = standardMetric.Dimensions.SingleOrDefault((DimensionItem d) => d.Purpose == DimensionPurpose.Weight);
+            standardMetric.WeightDimensionId = ((weightDimension != null) ? weightDimension.Id : null);
         }
 
         /// <summary>

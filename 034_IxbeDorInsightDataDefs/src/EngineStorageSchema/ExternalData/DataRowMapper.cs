@@ -1105,8 +1105,8 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
       }
       else
       {
-        var elementMapper1 = eventIndex.EventIndex.Find(mapper => object.Equals(mapper.RealElement, elementMapper.RealElement));
-        if (elementMapper1 == null)
+        var sameElementMapper = eventIndex.EventIndex.Find(mapper => object.Equals(mapper.RealElement, elementMapper.RealElement));
+        if (sameElementMapper == null)
         {
           eventIndex.EventIndex.Add(elementMapper);
         }

@@ -143,11 +143,11 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
             {
                 // A derived field with internal calculation is inlined as its transformation
                 // expression instead of being read as a stored field.
-                DerivedField obj = _delegatesGenerator.TransformationMappers.FirstOrDefault (
+                DerivedField derivedField = _delegatesGenerator.TransformationMappers.FirstOrDefault (
                     df => df.InternalCalculation && df.Name == eventFieldOperand.FieldId);
-                if (obj != null)
+                if (derivedField != null)
                 {
-                    Visit(obj.TransformationExpression);
+                    Visit(derivedField.TransformationExpression);
                     return;
                 }
             }

@@ -352,8 +352,8 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
                         // AddYears is scaled by the mean year. From 2020-01-01 to 2021-07-02, the
                         // year difference is 1 and the remainder is 182 days, giving about 1.498.
                         var years = checked(d2.Year - d1.Year);
-                        var days5 = (d2 - d1.AddYears(years)).TotalDays;
-                        res = years + days5 / 365.2425;
+                        var yearRemainderDays = (d2 - d1.AddYears(years)).TotalDays;
+                        res = years + yearRemainderDays / 365.2425;
                         break;
                     case "quarter":
                     case "qq":
@@ -363,16 +363,16 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
                         // From Jan 1 to Mar 1 of a non-leap year (59 days), the estimate is 1 and
                         // the leftover is 28 days, giving about 1.92.
                         var months = checked((int)((d2 - d1).TotalDays / 30));
-                        var days4 = (d2 - d1.AddMonths(months)).TotalDays;
+                        var quarterRemainderDays = (d2 - d1.AddMonths(months)).TotalDays;
                         // Quarters are the fractional month count divided by 3.
-                        res = (months + days4 / 30.436875) / 3;
+                        res = (months + quarterRemainderDays / 30.436875) / 3;
                         break;
                     case "month":
                     case "mm":
                     case "m":
-                        var months1 = checked((int)((d2 - d1).TotalDays / 30));
-                        var days3 = (d2 - d1.AddMonths(months1)).TotalDays;
-                        res = months1 + days3 / 30.436875;
+                        var wholeMonths = checked((int)((d2 - d1).TotalDays / 30));
+                        var monthRemainderDays = (d2 - d1.AddMonths(wholeMonths)).TotalDays;
+                        res = wholeMonths + monthRemainderDays / 30.436875;
                         break;
                     case "dayofyear":
                     case "dy":
