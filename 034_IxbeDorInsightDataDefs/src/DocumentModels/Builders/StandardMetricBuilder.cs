@@ -22,11 +22,10 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
         public const string MetricPoolPart = "Metric Pool";
         protected override void InternalInsertOuterDocument(List<IIdentifiable> documents, StandardMetric standardMetric, IDocumentStorage storage)
         {
-            IDocumentStorage storage2 = storage;
-            base.InternalInsertOuterDocument(documents, standardMetric, storage2);
+            base.InternalInsertOuterDocument(documents, standardMetric, storage);
             // The data source is loaded at most once, and only if some joined source needs it; a
             // mapping with no deploy sources never touches the solution configuration.
-            Lazy<DataSource> instance = new Lazy<DataSource>(() => (DataSource)storage2.LoadOrCreateDocument<Configuration.SolutionConfiguration>().DataSource.Document);
+            Lazy<DataSource> instance = new Lazy<DataSource>(() => (DataSource)storage.LoadOrCreateDocument<Configuration.SolutionConfiguration>().DataSource.Document);
             foreach (IDeploySourceHolder current in (from s in standardMetric.DBMapping.RootSources.TreeAsEnumerable((DBMappingSourceBase s) => s.JoinedSources)
                                                      where s is IDeploySourceHolder
                                                      select s).OfType<IDeploySourceHolder>())
