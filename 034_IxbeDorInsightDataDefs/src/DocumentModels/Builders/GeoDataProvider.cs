@@ -375,9 +375,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             geoDatabaseDocument.SpecialLayers.Clear();
             geoDatabaseDocument.GeoLayers.Clear();
 
-            ConnectionInformation geoDBConnectionInformation = geoConnectionInformation;
-
-            if ( geoDatabaseDocument.UseGeoDb && ConnectionManager.IsDatabaseExists(geoDBConnectionInformation, geoDBConnectionInformation.DatabaseName))
+            if ( geoDatabaseDocument.UseGeoDb && ConnectionManager.IsDatabaseExists(geoConnectionInformation, geoConnectionInformation.DatabaseName))
             {
                 // The Labels layer is always first among the special layers and Base map is always
                 // added last, after the loaded ones.

@@ -539,8 +539,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                         {
                             foreach (var argument in sqlFunctionOperand.ArgumentsStatements)
                             {
-                                BaseStatement mathExpressionArgument = argument;
-                                if (IsAggregativeStatement(externalQueryTemplateLoader, mathExpressionArgument))
+                                if (IsAggregativeStatement(externalQueryTemplateLoader, argument))
                                 {
                                     return true;
                                 }
@@ -616,10 +615,8 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
             QueryDescription.PartDescription partDescription = null;
             var queries = new List<string>();
             QueryParts firstPart = null;
-            foreach (var queryParts in rowMapper.QueryTemplates)
+            foreach (var query in rowMapper.QueryTemplates)
             {
-                var query = queryParts;
-
                 // When the mapping has root sources, the first query template collects the
                 // parameters of every later group. Without root sources, each template collects
                 // its own parameters.

@@ -310,8 +310,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
 
         foreach (CodeElementDefinition function in RealFieldValuesFuntctionDefinitions.Values)
         {
-          CodeElementDefinition element = function;
-          stringBuilder.Append(element.Defenition);
+          stringBuilder.Append(function.Defenition);
         }
 
         foreach (
@@ -319,9 +318,8 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
             _idealFieldsConverters.Values
           )
         {
-          CodeElementDefinition codeElement = function;
-          var element = codeElement.Defenition;
-          var expr = codeElement.AdditionalExpression;
+          var element = function.Defenition;
+          var expr = function.AdditionalExpression;
           if (!string.IsNullOrEmpty(expr))
           {
             expr = expr + ";";
