@@ -184,7 +184,7 @@ namespace IxbeDor.Insight.DataDefs
 			// Names over 30 characters are cut to 27 so "_NN" still fits in 30, e.g. a
 			// 40-character name becomes its first 27 characters plus "_01". Past 99 the suffix
 			// grows to three digits and the result exceeds 30.
-			if(dataBaseName.Length > 30)
+			if(dataBaseName.Length > DefaultMaxDbNameLength)
 			{
 				dataBaseName = dataBaseName.Substring(0, 27);
 				offset = 1;
