@@ -202,14 +202,14 @@ public class SqlQueryConditionBuilder : StatementVisitor, ISqlVisitor
 
         var conditionalExpr = new SqlCase();
         Add(conditionalExpr);
-        foreach (var current in operand.Cases)
+        foreach (var caseItem in operand.Cases)
         {
             BeginBlock();
-            Visit(current.WhenStatement);
+            Visit(caseItem.WhenStatement);
             // An empty WHEN or THEN statement leaves a null in that case entry.
             var whenExpression = EndBlock().FirstOrDefault();
             BeginBlock();
-            Visit(current.ThenStatement);
+            Visit(caseItem.ThenStatement);
             var thenExpression = EndBlock().FirstOrDefault();
             conditionalExpr.Cases.Add(new KeyValuePair<ISqlExpression, ISqlExpression>((ISqlExpression)whenExpression,
                 (ISqlExpression)thenExpression));

@@ -13,9 +13,9 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
         {
             // References come only from the DB mapping, so a metric adds no references of its own.
             DBMappingDocumentBuilder dBMappingDocumentBuilder = new DBMappingDocumentBuilder();
-            foreach (DocumentReferenceInfo current in dBMappingDocumentBuilder.GetReference(document, storage))
+            foreach (DocumentReferenceInfo reference in dBMappingDocumentBuilder.GetReference(document, storage))
             {
-                yield return current;
+                yield return reference;
             }
         }
 
@@ -26,11 +26,11 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             // The data source is loaded at most once, and only if some joined source needs it; a
             // mapping with no deploy sources never touches the solution configuration.
             Lazy<DataSource> instance = new Lazy<DataSource>(() => (DataSource)storage.LoadOrCreateDocument<Configuration.SolutionConfiguration>().DataSource.Document);
-            foreach (IDeploySourceHolder current in (from s in standardMetric.DBMapping.RootSources.TreeAsEnumerable((DBMappingSourceBase s) => s.JoinedSources)
+            foreach (IDeploySourceHolder deploySourceHolder in (from s in standardMetric.DBMapping.RootSources.TreeAsEnumerable((DBMappingSourceBase s) => s.JoinedSources)
                                                      where s is IDeploySourceHolder
                                                      select s).OfType<IDeploySourceHolder>())
             {
-                current.DeploySource = instance.Value;
+                deploySourceHolder.DeploySource = instance.Value;
             }
             // SingleOrDefault throws if two dimensions share the Value purpose, so at most one
             // value dimension and one weight dimension are allowed; with none, the id is cleared

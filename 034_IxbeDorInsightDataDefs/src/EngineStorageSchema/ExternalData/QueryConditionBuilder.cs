@@ -260,12 +260,12 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
             if (operand == null) throw new ArgumentNullException("operand");
 
             Append("CASE");
-            foreach (var current in operand.Cases)
+            foreach (var caseItem in operand.Cases)
             {
                 Append("WHEN");
-                Visit(current.WhenStatement);
+                Visit(caseItem.WhenStatement);
                 Append("THEN");
-                Visit(current.ThenStatement);
+                Visit(caseItem.ThenStatement);
             }
             if (operand.UseDefault)
             {
