@@ -169,7 +169,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         private void AddUsedInEventInfo(UsedInEventInfo info, IDocumentStorage repository)
         {
             var eventDoc = repository.LoadDocument<RecordDocument>(info.Id);
-            var eventMapper = DataRowMapper.Create((IDBMappingDocument)eventDoc, repository);
+            var eventMapper = DataRowMapper.Create(eventDoc, repository);
             foreach (var group in eventMapper.TableGroups)
             {
                 if (TableGroupKey.IsKeyOf(group))

@@ -187,7 +187,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
                     simpleField.TypePath = wsItem.TypePath;
                     // Enum members are typed as string for the engine's type kind, while SetWSType
                     // above keeps the real enum type.
-                    simpleField.Type = (ETypeKind)Common.TypeUtils.TypeConversion.ConvertToEType(GetType(wsItem.Type));
+                    simpleField.Type = Common.TypeUtils.TypeConversion.ConvertToEType(GetType(wsItem.Type));
                     current.AddField(simpleField);
                 }
             }
@@ -287,7 +287,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
             _parameterIndex = ws.ParameterIndex;
             _typeString = ws.TypeString;
             Id = ws.Name;
-            Type = (ETypeKind)Common.TypeUtils.TypeConversion.ConvertToEType(ws.Type);
+            Type = Common.TypeUtils.TypeConversion.ConvertToEType(ws.Type);
         }
 
 

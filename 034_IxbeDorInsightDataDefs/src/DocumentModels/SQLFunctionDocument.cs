@@ -119,10 +119,10 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
 
         public override bool Equals(object obj)
         {
-            if ((object)this == obj) { return true; }
+            if (this == obj) { return true; }
 
             var definition = obj as SQLFunctionDocument;
-            if ((object)definition == null)
+            if (definition == null)
             {
                 return false;
             }

@@ -30,7 +30,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
             var processTable = CreateProcessTable(process);
             tables.Add(processTable);
 
-            var processTableHistory = (EntityTable)CloneUtils.DeepClone(processTable);
+            var processTableHistory = CloneUtils.DeepClone(processTable);
             processTableHistory.TableName = process.ProcessDbName(true);
             processTableHistory.DocumentID = processTableHistory.TableName;
 
@@ -43,7 +43,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
             var stepsTable = CreateStepsTable(process);
             tables.Add(stepsTable);
 
-            var stepsTableHistory = (EntityTable)CloneUtils.DeepClone(stepsTable);
+            var stepsTableHistory = CloneUtils.DeepClone(stepsTable);
             stepsTableHistory.TableName = process.StepsDbName(true);
             stepsTableHistory.DocumentID = stepsTableHistory.TableName;
 

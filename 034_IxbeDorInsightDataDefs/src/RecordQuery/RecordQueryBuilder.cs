@@ -35,7 +35,7 @@ namespace IxbeDor.Insight.DataDefs.RecordQuery
             if (solution_conf.DataSource == null)
                 throw new ArgumentNullException("DataSource", "Can`t read DataSource document");
 
-            var solution_source = (solution_conf.DataSource.Document as DataSource);
+            var solution_source = solution_conf.DataSource.Document;
 
             // Flattens root sources and all their nested joined sources into one sequence so every
             // source gets a SqlTable entry.
@@ -72,7 +72,7 @@ namespace IxbeDor.Insight.DataDefs.RecordQuery
                 // The first root starts from the full item list; each later root gets the
                 // collection returned by the previous BuildQuery, not the items still left
                 // unmapped.
-                DimensionItemCollection to_process = prev_columns ?? (prev_columns = new DimensionItemCollection(((IDimensionItemsHolder)document).Items));
+                DimensionItemCollection to_process = prev_columns ?? (prev_columns = new DimensionItemCollection(document.Items));
 
                 // Aliases reachable from this root only; BuildQuery uses them to tell items mapped
                 // to another root's tree from items mapped here.
@@ -81,8 +81,8 @@ namespace IxbeDor.Insight.DataDefs.RecordQuery
 
                 if (document.IsInsertSelectQuery)
                 {
-                    var insert = new SqlInsert(((IDBName)document).DBName, original_table_select.Select);                    
-                    ((IDimensionItemsHolder)document).Items.ForEach(item => insert.Columns.Add(new SqlColumn(insert.Table, item.DBName, DbType.Object, true)));
+                    var insert = new SqlInsert(document.DBName, original_table_select.Select);                    
+                    document.Items.ForEach(item => insert.Columns.Add(new SqlColumn(insert.Table, item.DBName, DbType.Object, true)));
 
                     // Extra target column paired with the <BATCHID> parameter below, so column and
                     // value counts stay equal.
@@ -165,7 +165,7 @@ namespace IxbeDor.Insight.DataDefs.RecordQuery
                     else if (mapping_element != null && table.DerivedFields.Contains(mapping_element.Item1.Id))
                     {
                         var sql_code = sql_visitor.GetSqlExpression(table.DerivedFields[mapping_element.Item1.Id].TransformationExpression);
-                        ISqlCode column = (ISqlCode)sel.Select.AddColumn((ISqlExpression)sql_code);
+                        ISqlCode column = sel.Select.AddColumn((ISqlExpression)sql_code);
                         column.AliasPrefix = dimension_item.Id;
 
                         result.Add(dimension_item);

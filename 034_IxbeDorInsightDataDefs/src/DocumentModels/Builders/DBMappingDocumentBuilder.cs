@@ -138,7 +138,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
              var solutionConfiguration=storage.LoadOrCreateDocument<SolutionConfiguration>();
              // The cast assumes the configuration's data source document is a DataSource; any
              // other type throws InvalidCastException.
-             var baseDataSource = (DataSource)solutionConfiguration.DataSource.Document;
+             var baseDataSource = solutionConfiguration.DataSource.Document;
             foreach (var source in request.DBMapping.RootSources.TreeAsEnumerable(s=>s.JoinedSources).OfType<IDeploySourceHolder>())
             {
                 source.DeploySource = baseDataSource;

@@ -336,7 +336,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
         private static IEnumerable<SqlColumn> CreateColumns(ConnectionInformation connectionInfo, SqlTable table)
         {
             IDataBaseSchema schema = ConnectionManager.GetSchema(connectionInfo);
-            List<DBColumn> items = ((DBItemsList)schema.GetTableFields(connectionInfo, table.Name, null)).Columns.OfType<DBColumn>().ToList();
+            List<DBColumn> items = schema.GetTableFields(connectionInfo, table.Name, null).Columns.OfType<DBColumn>().ToList();
             HashSet<string> geometryColumnNames = new HashSet<string>();
 
             if (schema is MySql5Schema mySqlSchema)

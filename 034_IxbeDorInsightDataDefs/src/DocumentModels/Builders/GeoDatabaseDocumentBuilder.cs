@@ -36,7 +36,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             // Geo data is written to the data source in the solution configuration, not to the
             // repository store.
             SolutionConfiguration configuration = context.GetConfiguration();
-            DataSource publishDataSource = configuration.DataSource.Document as DataSource;
+            DataSource publishDataSource = configuration.DataSource.Document;
             if (publishDataSource == null || publishDataSource.Connection == null)
                 throw new ApplicationException("Publish datasource not found");
 

@@ -37,7 +37,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
         protected override void InternalInsertOuterDocument(List<IIdentifiable> documents, MetricPool currentDocument, IDocumentStorage storage)
         {
             base.InternalInsertOuterDocument(documents, currentDocument, storage);
-            var deploySource = new Lazy<DataSource>(() => (DataSource)storage.LoadOrCreateDocument<SolutionConfiguration>().DataSource.Document);
+            var deploySource = new Lazy<DataSource>(() => storage.LoadOrCreateDocument<SolutionConfiguration>().DataSource.Document);
             foreach (IDeploySourceHolder holder in currentDocument.Template.DBMapping.RootSources.TreeAsEnumerable(s => s.JoinedSources).OfType<IDeploySourceHolder>())
             {
                 holder.DeploySource = deploySource.Value;

@@ -40,7 +40,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             // source holder exists.
             var lazyDomain =
                 new Lazy<DataSource>(
-                    () => (DataSource)storage.LoadOrCreateDocument<SolutionConfiguration>().DataSource.Document);
+                    () => storage.LoadOrCreateDocument<SolutionConfiguration>().DataSource.Document);
 
             // Walks the root sources and every nested joined source, so deeply joined sources get
             // the data source too.

@@ -85,7 +85,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             response.SetTableUpdates(pU);
 
             //Swap db names to create real data tables.
-            Process.Process tmp = (Process.Process)process.DeepClone();
+            Process.Process tmp = process.DeepClone();
             // The step updater builds its table from DBName, so the clone carries the step table
             // name in that field.
             tmp.DBName = process.StepDBName;
@@ -93,7 +93,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             Process.Process oldTmp = null;
             if (oldProcess != null)
             {
-                oldTmp = (Process.Process)oldProcess.DeepClone();
+                oldTmp = oldProcess.DeepClone();
                 oldTmp.DBName = oldProcess.StepDBName;
             }
 
@@ -102,14 +102,14 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             response.SetTableUpdates(psU);
 
             //Swap db names to create simulation tables
-            tmp = (Process.Process)process.DeepClone();
+            tmp = process.DeepClone();
             // Same process updater as the live pass, pointed at the simulation table name.
             tmp.DBName = process.DBNameSim;
 
             oldTmp = null;
             if (oldProcess != null)
             {
-                oldTmp = (Process.Process)oldProcess.DeepClone();
+                oldTmp = oldProcess.DeepClone();
                 oldTmp.DBName = oldProcess.DBNameSim;
             }
 
@@ -118,14 +118,14 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             response.SetTableUpdates(pUSim);
 
             //Swap db names to create simulation tables
-            tmp = (Process.Process)process.DeepClone();
+            tmp = process.DeepClone();
             // Step updater again, this time pointed at the step simulation table.
             tmp.DBName = process.StepDBNameSim;
 
             oldTmp = null;
             if (oldProcess != null)
             {
-                oldTmp = (Process.Process)oldProcess.DeepClone();
+                oldTmp = oldProcess.DeepClone();
                 oldTmp.DBName = oldProcess.StepDBNameSim;
             }
 

@@ -88,7 +88,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
 
             // Lazy, so the solution configuration is only loaded or created when a deploy source
             // holder is present.
-            Lazy<DataSource> dataSourceLazy = new Lazy<DataSource>(() => (DataSource)storage.LoadOrCreateDocument<SolutionConfiguration>().DataSource.Document);
+            Lazy<DataSource> dataSourceLazy = new Lazy<DataSource>(() => storage.LoadOrCreateDocument<SolutionConfiguration>().DataSource.Document);
 
             // SingleOrDefault throws if more than one root source is a deploy source holder.
             // InternalBeforeSave creates exactly one root source.

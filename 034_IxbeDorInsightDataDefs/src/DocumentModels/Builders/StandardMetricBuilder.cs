@@ -25,7 +25,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             base.InternalInsertOuterDocument(documents, standardMetric, storage);
             // The data source is loaded at most once, and only if some joined source needs it; a
             // mapping with no deploy sources never touches the solution configuration.
-            Lazy<DataSource> instance = new Lazy<DataSource>(() => (DataSource)storage.LoadOrCreateDocument<Configuration.SolutionConfiguration>().DataSource.Document);
+            Lazy<DataSource> instance = new Lazy<DataSource>(() => storage.LoadOrCreateDocument<Configuration.SolutionConfiguration>().DataSource.Document);
             foreach (IDeploySourceHolder deploySourceHolder in (from s in standardMetric.DBMapping.RootSources.TreeAsEnumerable((DBMappingSourceBase s) => s.JoinedSources)
                                                      where s is IDeploySourceHolder
                                                      select s).OfType<IDeploySourceHolder>())

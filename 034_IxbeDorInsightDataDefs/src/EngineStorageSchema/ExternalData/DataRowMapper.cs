@@ -60,7 +60,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
       // Constants are loaded only if the helper asks for them, while parameters are read eagerly
       // on every construction.
       Lazy<Dictionary<Guid, ConstantDocument>> constants = new Lazy<Dictionary<Guid, ConstantDocument>>(() => storage.GetAllDocuments<ConstantDocument>().ToList().ToDictionary(document => document.Id));
-      _deploySource = storage.LoadOrCreateDocument<SolutionConfiguration>().DataSource.Document as DataSource;
+      _deploySource = storage.LoadOrCreateDocument<SolutionConfiguration>().DataSource.Document;
       _helper = new DataRowMapperHelper(mapping, constants, storage.GetAllDocuments<Parameter>().ToList(), this);
     }
 

@@ -66,7 +66,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
             var dimensionHolder = onDemandTable != null ? null : tableSource.SourceDocument.Document as IDBMappingDocument;
             // A dimension that is not stored to the database is read from a SQL Server local
             // temporary table.
-            if (dimensionHolder != null && ((IDimensionItemsHolder)dimensionHolder).StoreDataToDatabase == false)
+            if (dimensionHolder != null && dimensionHolder.StoreDataToDatabase == false)
             {
                 if (tableSource.GetDataSource().Connection.DatabaseType == EDatabaseType.MS_SQL_Server)
                 {

@@ -131,7 +131,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
                  // Two cases plus a default give "w1 ? t1 : w2 ? t2 : d". The When part is built
                  // with the operand flag set, so event fields inside it are wrapped as "new
                  // Operand(...)".
-                 expression.Append(string.Format("{0} ? {1} : ", GetExpression(new Parameters(parameters,(BaseStatement) conditonCase.WhenStatement,true), resultType),
+                 expression.Append(string.Format("{0} ? {1} : ", GetExpression(new Parameters(parameters,conditonCase.WhenStatement,true), resultType),
                                                                   GetExpression(new Parameters(parameters, conditonCase.ThenStatement), resultType)));
              }
 

@@ -233,7 +233,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
         {
             if (date == null || date.Value == null) return null;
             // This gives the English enum name, such as "Monday", regardless of culture.
-            return ((DayOfWeek)((DateTime)date.ConvertToType(ETypeKind.DateTime)).DayOfWeek).ToString();
+            return ((DateTime)date.ConvertToType(ETypeKind.DateTime)).DayOfWeek.ToString();
         }
 
         [Description("Returns a name of month from date expression.")]
