@@ -116,12 +116,12 @@ namespace IxbeDor.Insight.DataDefs.ImportExport
                     // reading it then throws.
                     foreach (XmlNode categoryElement in selectedCategoriesElement.ChildNodes)
                     {
-                        var allDocsElement = (XmlElement)categoryElement["AllDocs"];
+                        var allDocsElement = categoryElement["AllDocs"];
                         var allDocs = Boolean.Parse(allDocsElement.InnerText);
 
-                        var categoryElt = (XmlElement)categoryElement["Category"];
+                        var categoryElt = categoryElement["Category"];
 
-                        var overwriteElement = (XmlElement)categoryElement["Overwrite"];
+                        var overwriteElement = categoryElement["Overwrite"];
                         var overwrite = Boolean.Parse(overwriteElement.InnerText);
 
                         var selectedCategory = new SelectedAdminCategory(allDocs, categoryElt.InnerText)
@@ -129,18 +129,18 @@ namespace IxbeDor.Insight.DataDefs.ImportExport
                             Overwrite = overwrite
                         };
 
-                        var selectedDocuments = (XmlElement)categoryElement["SelectedDocuments"];
+                        var selectedDocuments = categoryElement["SelectedDocuments"];
 
                         foreach (XmlNode selectedDocument in selectedDocuments.ChildNodes)
                         {
-                            var idElt = (XmlElement)selectedDocument["Id"];
+                            var idElt = selectedDocument["Id"];
                             // Ids must parse as Guids; anything else throws a FormatException,
                             // which is wrapped.
                             var id = Guid.Parse(idElt.InnerText);
 
-                            var name = (XmlElement)selectedDocument["Name"];
+                            var name = selectedDocument["Name"];
 
-                            var overwriteElt = (XmlElement)selectedDocument["Overwrite"];
+                            var overwriteElt = selectedDocument["Overwrite"];
                             var overwriteProp = Boolean.Parse(overwriteElt.InnerText);
 
                             var selDoc = new SelectedAdminDocument(id, name.InnerText)
@@ -184,20 +184,20 @@ namespace IxbeDor.Insight.DataDefs.ImportExport
 
                     foreach (XmlNode datasourceElt in selectedDatasourcesElt.ChildNodes)
                     {
-                        var datasourceIdElt = (XmlElement)datasourceElt["DatasourceId"];
+                        var datasourceIdElt = datasourceElt["DatasourceId"];
 
                         var selectedDatasource = new SelectedDatasource {DatasourceId = Guid.Parse(datasourceIdElt.InnerText)};
 
 
-                        var connectionInfos = (XmlElement)datasourceElt["ConnectionInfos"];
+                        var connectionInfos = datasourceElt["ConnectionInfos"];
 
                         // Each connection needs all three child elements, otherwise a null is
                         // dereferenced and the call throws.
                         foreach (XmlNode connectionInfo in connectionInfos.ChildNodes)
                         {
-                            var connStringElt = (XmlElement)connectionInfo["ConnectionString"];
-                            var dbTypeNameElt = (XmlElement)connectionInfo["DatabaseTypeName"];
-                            var provNameElt = (XmlElement)connectionInfo["ProviderName"];
+                            var connStringElt = connectionInfo["ConnectionString"];
+                            var dbTypeNameElt = connectionInfo["DatabaseTypeName"];
+                            var provNameElt = connectionInfo["ProviderName"];
 
 
                             var connInfo = new ConnectionInfo
