@@ -85,52 +85,52 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             response.SetTableUpdates(pU);
 
             //Swap db names to create real data tables.
-            Process.Process tmp = process.DeepClone();
+            Process.Process processCopy = process.DeepClone();
             // The step updater builds its table from DBName, so the clone carries the step table
             // name in that field.
-            tmp.DBName = process.StepDBName;
+            processCopy.DBName = process.StepDBName;
 
-            Process.Process oldTmp = null;
+            Process.Process oldProcessCopy = null;
             if (oldProcess != null)
             {
-                oldTmp = oldProcess.DeepClone();
-                oldTmp.DBName = oldProcess.StepDBName;
+                oldProcessCopy = oldProcess.DeepClone();
+                oldProcessCopy.DBName = oldProcess.StepDBName;
             }
 
             ProcessStepTableUpdater psU = new ProcessStepTableUpdater();
-            psU.CreateUpdater(tmp, oldTmp, dataAccessService, connection, indexCollection, cdap);
+            psU.CreateUpdater(processCopy, oldProcessCopy, dataAccessService, connection, indexCollection, cdap);
             response.SetTableUpdates(psU);
 
             //Swap db names to create simulation tables
-            tmp = process.DeepClone();
+            processCopy = process.DeepClone();
             // Same process updater as the live pass, pointed at the simulation table name.
-            tmp.DBName = process.DBNameSim;
+            processCopy.DBName = process.DBNameSim;
 
-            oldTmp = null;
+            oldProcessCopy = null;
             if (oldProcess != null)
             {
-                oldTmp = oldProcess.DeepClone();
-                oldTmp.DBName = oldProcess.DBNameSim;
+                oldProcessCopy = oldProcess.DeepClone();
+                oldProcessCopy.DBName = oldProcess.DBNameSim;
             }
 
             ProcessTableUpdater pUSim = new ProcessTableUpdater();
-            pUSim.CreateUpdater(tmp, oldTmp, dataAccessService, connection, indexCollection, cdap);
+            pUSim.CreateUpdater(processCopy, oldProcessCopy, dataAccessService, connection, indexCollection, cdap);
             response.SetTableUpdates(pUSim);
 
             //Swap db names to create simulation tables
-            tmp = process.DeepClone();
+            processCopy = process.DeepClone();
             // Step updater again, this time pointed at the step simulation table.
-            tmp.DBName = process.StepDBNameSim;
+            processCopy.DBName = process.StepDBNameSim;
 
-            oldTmp = null;
+            oldProcessCopy = null;
             if (oldProcess != null)
             {
-                oldTmp = oldProcess.DeepClone();
-                oldTmp.DBName = oldProcess.StepDBNameSim;
+                oldProcessCopy = oldProcess.DeepClone();
+                oldProcessCopy.DBName = oldProcess.StepDBNameSim;
             }
 
             ProcessStepTableUpdater psUSim = new ProcessStepTableUpdater();
-            psUSim.CreateUpdater(tmp, oldTmp, dataAccessService, connection, indexCollection, cdap);
+            psUSim.CreateUpdater(processCopy, oldProcessCopy, dataAccessService, connection, indexCollection, cdap);
             response.SetTableUpdates(psUSim);
 
             return response;
