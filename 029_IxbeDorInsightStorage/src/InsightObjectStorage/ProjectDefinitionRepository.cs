@@ -184,7 +184,7 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
             ProjectDefinition project = new ProjectDefinition(projId, name, lastChanged)
             {
                 FileParserRootDirectory = string.IsNullOrEmpty(fileParseRoot) ? "C:\\Temp" : fileParseRoot,
-                // This layout's one folder is the project's root folder (as the updater's XmlUpdateScript.10 moves it).
+                // This layout's one folder is the project's root folder (as the updater's XmlUpdateScript.Version6_0To6_1 moves it).
                 ProjectRootDirectory = string.IsNullOrEmpty(fileParseRoot) ? "C:\\Temp" : fileParseRoot,
                 DistributeAlerts = alerts,
                 DistributeReports = reports,
