@@ -343,16 +343,16 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders
             rowsCount = query.Rows.Count - currentRow > BatchSize ? BatchSize : query.Rows.Count - currentRow;
             for (int i = 0; i < query.Columns.Count; i++)
             {
-                var array = new object[rowsCount];
+                var columnValues = new object[rowsCount];
                 for (int r = 0; r < rowsCount; r++)
                 {
                     var row = query.Rows[r + currentRow];
                     if (i < row.Length)
                     {
-                        array[r] = row[i];
+                        columnValues[r] = row[i];
                     }
                 }
-                result.Add(array);
+                result.Add(columnValues);
             }
 
             return result;

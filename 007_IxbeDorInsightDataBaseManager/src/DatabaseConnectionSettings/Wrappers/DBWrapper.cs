@@ -32,13 +32,13 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
                         DBProvider.GetProviderByTypeName((string)args[0]).GetConnection((ConnectionInformation)args[1]);
                     return New(cn);
                 case EWrapperCommand.SetProperty:
-                    object obj = args[0];
-                    if (obj != null)
+                    object instance = args[0];
+                    if (instance != null)
                     {
-                        PropertyInfo pi = obj.GetType().GetProperty((string)args[1]);
+                        PropertyInfo pi = instance.GetType().GetProperty((string)args[1]);
                         if (pi != null)
                         {
-                            pi.SetValue(obj, args[2], null);
+                            pi.SetValue(instance, args[2], null);
                         }
                     }
                     return null;
@@ -49,21 +49,21 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
                     return null;
                 case EWrapperCommand.Method:
                     {
-                        var obj2 = args[0];
-                        if (obj2 is IDbConnection)
-                            return InvokeMethod((IDbConnection)obj2, args);
-                        if (obj2 is IDbCommand)
-                            return InvokeMethod((IDbCommand)obj2, args);
-                        if (obj2 is IDbDataParameter)
-                            return InvokeMethod((IDbDataParameter)obj2, args);
-                        if (obj2 is IDataParameterCollection)
-                            return InvokeMethod((IDataParameterCollection)obj2, args);
-                        if (obj2 is IDataReader)
-                            return InvokeMethod((IDataReader)obj2, args);
-                        if (obj2 is IDbTransaction)
-                            return InvokeMethod((IDbTransaction)obj2, args);
-                        if (obj2 is System.Collections.IEnumerator)
-                            return InvokeMethod((System.Collections.IEnumerator)obj2, args);
+                        var target = args[0];
+                        if (target is IDbConnection)
+                            return InvokeMethod((IDbConnection)target, args);
+                        if (target is IDbCommand)
+                            return InvokeMethod((IDbCommand)target, args);
+                        if (target is IDbDataParameter)
+                            return InvokeMethod((IDbDataParameter)target, args);
+                        if (target is IDataParameterCollection)
+                            return InvokeMethod((IDataParameterCollection)target, args);
+                        if (target is IDataReader)
+                            return InvokeMethod((IDataReader)target, args);
+                        if (target is IDbTransaction)
+                            return InvokeMethod((IDbTransaction)target, args);
+                        if (target is System.Collections.IEnumerator)
+                            return InvokeMethod((System.Collections.IEnumerator)target, args);
                         return null;
                     }
                 default:

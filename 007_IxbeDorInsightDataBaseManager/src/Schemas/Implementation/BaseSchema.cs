@@ -140,24 +140,24 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
         /// </summary>
         protected string[] GetDataBaseTableNames(ConnectionInformation information, string tablesQuery, List<string> schemas, IDbTransaction transaction)
         {
-            var hashSet = new HashSet<string>();
+            var tableNames = new HashSet<string>();
             using (IDataReader dataReader = SqlDirectQueryExecutor.ExecuteReader(information, tablesQuery, transaction)) {
                 while (dataReader.Read()) {
-                    var text = dataReader.GetString(1).Trim(' ');
-                    var text2 = dataReader.GetString(0).Trim(' ');
-                    if (!string.IsNullOrEmpty(text2)) {
+                    var tableName = dataReader.GetString(1).Trim(' ');
+                    var schema = dataReader.GetString(0).Trim(' ');
+                    if (!string.IsNullOrEmpty(schema)) {
                         // Names are qualified as "schema.table", e.g. "dbo" and "Orders" give
                         // "dbo.Orders"; with an empty schema only the table name is used.
-                        text = $"{text2}.{text}";
+                        tableName = $"{schema}.{tableName}";
                     }
                     // The "Default Schema" placeholder turns off filtering, so every table is
                     // accepted; schema matching is case-sensitive.
-                    if ((schemas == null || schemas.Contains(text2) || schemas.Contains("Default Schema")) && !hashSet.Contains(text)) {
-                        hashSet.Add(text);
+                    if ((schemas == null || schemas.Contains(schema) || schemas.Contains("Default Schema")) && !tableNames.Contains(tableName)) {
+                        tableNames.Add(tableName);
                     }
                 }
             }
-            return hashSet.ToArray();
+            return tableNames.ToArray();
         }
 
         /// <summary>
@@ -205,7 +205,7 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
                 dataReader = GetTableFieldReader(information, connection, transaction, table.Name, owner);
                 while (dataReader.Read()) {
                     try {
-                        var num = 0;
+                        var columnLength = 0;
                         // The length column is optional; when it is absent or DBNull, the length
                         // passed on is 0.
                         if (dataReader.FieldCount > 2) {
@@ -213,12 +213,12 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
                             if (!DBNull.Value.Equals(value)) {
                                 // Convert.ToInt32 throws for lengths above Int32.MaxValue, which
                                 // drops only that column.
-                                num = Convert.ToInt32(value);
+                                columnLength = Convert.ToInt32(value);
                             }
                         }
-                        var text = dataReader.GetString(0).Trim(' ');
-                        var text2 = dataReader.GetValue(1).ToString().Trim(' ');
-                        AddEntityColumn(transaction, table, text, text2, num);
+                        var columnName = dataReader.GetString(0).Trim(' ');
+                        var columnType = dataReader.GetValue(1).ToString().Trim(' ');
+                        AddEntityColumn(transaction, table, columnName, columnType, columnLength);
                     } catch (Exception e) {
                         _logger.Error("Error while table column creating.", e);
                     }
@@ -234,8 +234,8 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
 
         protected virtual IDataReader GetTableFieldReader(ConnectionInformation information, IDbConnection connection, IDbTransaction transaction, string table, string owner)
         {
-            var text = DBManager.ParseTableName(information, table, out string databaseName);
-            var text2 = TableFieldsListQuery;
+            var tableName = DBManager.ParseTableName(information, table, out string databaseName);
+            var query = TableFieldsListQuery;
             // Without schema use, any schema in the table name is ignored, and the owner comes
             // from the argument or the connection instead.
             if (!information.UseSchema) {
@@ -247,16 +247,16 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
             if (string.IsNullOrEmpty(databaseName)) {
                 databaseName = GetOwnerFromConnection(information);
             }
-            text = EscapeName(text);
+            tableName = EscapeName(tableName);
             if (!string.IsNullOrEmpty(databaseName)) {
                 databaseName = EscapeName(databaseName);
                 // The owner clause is added only when an owner is known; otherwise the query is
                 // not limited to one owner.
-                text2 += string.Format(OwnerCheckQuery, databaseName);
+                query += string.Format(OwnerCheckQuery, databaseName);
             }
             // The transaction's connection wins over the passed connection so the query runs
             // inside that transaction.
-            return SqlDirectQueryExecutor.ExecuteReader(information, string.Format(text2, text), transaction?.Connection ?? connection, transaction, new List<SqlParam>());
+            return SqlDirectQueryExecutor.ExecuteReader(information, string.Format(query, tableName), transaction?.Connection ?? connection, transaction, new List<SqlParam>());
         }
 
         /// <summary>
