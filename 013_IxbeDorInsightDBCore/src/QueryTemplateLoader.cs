@@ -71,13 +71,13 @@ namespace IxbeDor.Insight.DBCore
         /// </summary>
         public void SetAdditionSQlFunction(IEnumerable<ISQLFunctionDefinition> functions, string tenantId = "", bool clearExisting = false)
         {
-            var list = _additionalFunctions.GetOrAdd(tenantId ?? string.Empty,
+            var tenantFunctions = _additionalFunctions.GetOrAdd(tenantId ?? string.Empty,
                 key => new Dictionary<string, ISQLFunctionDefinition>(StringComparer.OrdinalIgnoreCase));
-            lock (list)
+            lock (tenantFunctions)
             {
                 if (clearExisting)
                 {
-                    list.Clear();
+                    tenantFunctions.Clear();
                 }
                 if (functions == null)
                 {
@@ -85,7 +85,7 @@ namespace IxbeDor.Insight.DBCore
                 }
                 foreach (var item in functions.Where(item => item != null && !string.IsNullOrEmpty(item.Name)))
                 {
-                    list[item.Name] = item;
+                    tenantFunctions[item.Name] = item;
                 }
             }
         }
@@ -167,13 +167,13 @@ namespace IxbeDor.Insight.DBCore
 
         private ISQLFunctionDefinition FindAdditional(string tenantId, string name)
         {
-            Dictionary<string, ISQLFunctionDefinition> list;
+            Dictionary<string, ISQLFunctionDefinition> tenantFunctions;
             ISQLFunctionDefinition definition = null;
-            if (_additionalFunctions.TryGetValue(tenantId, out list))
+            if (_additionalFunctions.TryGetValue(tenantId, out tenantFunctions))
             {
-                lock (list)
+                lock (tenantFunctions)
                 {
-                    list.TryGetValue(name, out definition);
+                    tenantFunctions.TryGetValue(name, out definition);
                 }
             }
             return definition;

@@ -53,17 +53,17 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 			{
 				throw new ArgumentNullException("source");
 			}
-			string[] array = source as string[] ?? source.ToArray();
+			string[] items = source as string[] ?? source.ToArray();
 			// An empty set renders as open and close separated by a space. A single item is
 			// returned without brackets. Larger sets go one item per indented line.
-			switch (array.Length)
+			switch (items.Length)
 			{
 			case 0:
 				return open + " " + close;
 			case 1:
-				return array[0];
+				return items[0];
 			default:
-				return open + Environment.NewLine + "  " + string.Join(delimeter + Environment.NewLine + "  ", array) + Environment.NewLine + close;
+				return open + Environment.NewLine + "  " + string.Join(delimeter + Environment.NewLine + "  ", items) + Environment.NewLine + close;
 			}
 		}
 

@@ -261,14 +261,14 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 				return filters;
 			}
 
-			var list = filters.OrderBy(item => item.Dimension.SerialNumber).ToList();
+			var sortedFilters = filters.OrderBy(item => item.Dimension.SerialNumber).ToList();
 
-			var hasDateDimensions = list.Select(item => item.Dimension).OfType<OlapDateDimension>().Any();
+			var hasDateDimensions = sortedFilters.Select(item => item.Dimension).OfType<OlapDateDimension>().Any();
 			// For date hierarchies the values are not combined. Only the filter with the highest
 			// SerialNumber is kept.
 			if (hasDateDimensions)
 			{
-				return new List<OlapFilter> { list[list.Count - 1] };
+				return new List<OlapFilter> { sortedFilters[sortedFilters.Count - 1] };
 			}
 
 			// output:
@@ -280,12 +280,12 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 			//   [2]:[2]:FR
 			//   [1]:[2]:DE
 			//   [2]:[2]:DE
-			var combinations = list.Select(item => item.Values).ToList().Combinations();
+			var combinations = sortedFilters.Select(item => item.Values).ToList().Combinations();
 
 			// Each combination becomes one filter value joined with "&", for example "FR" and "1"
 			// give "FR&1". That filter takes the dimension of the lowest-numbered filter.
-			var scope = list.First().Dimension;
-			var type = list.First().FilterType;
+			var scope = sortedFilters.First().Dimension;
+			var type = sortedFilters.First().FilterType;
 
 			var items = combinations
 				.Select(item => new { item, value = string.Join("&", item) })

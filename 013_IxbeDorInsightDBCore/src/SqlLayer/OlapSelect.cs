@@ -51,10 +51,10 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 			foreach (var filter in filters)
 			{
 				var subselect = filter.GetSql(environment);
-				var text = string.Format("SELECT {0}{1}{2} ON COLUMNS{3}FROM {4}", Environment.NewLine, IndentString, subselect, Environment.NewLine, result);
+				var selectText = string.Format("SELECT {0}{1}{2} ON COLUMNS{3}FROM {4}", Environment.NewLine, IndentString, subselect, Environment.NewLine, result);
 				// The result starts with "\n" rather than Environment.NewLine, so line endings in
 				// the output are mixed.
-				result = string.Format("\n({0})", IndentString + Indent(text));
+				result = string.Format("\n({0})", IndentString + Indent(selectText));
 			}
 
 			return result;

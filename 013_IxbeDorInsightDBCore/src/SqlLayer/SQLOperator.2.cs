@@ -277,29 +277,29 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
         public static ISQLOperand[] GetIn(ISQLOperand operand, ISQLExpression expression, bool inverse = false)
         {
             // Capacity 6 covers the longest sequence: operand, NOT, IN, "(", expression, ")".
-            var list = new List<ISQLOperand>(6);
+            var operands = new List<ISQLOperand>(6);
             // Adds an item only when the flag is set, so optional parts stay inline with the fixed
             // ones.
             Action<bool, ISQLOperand> add = (flag, item) =>
             {
                 if (flag)
                 {
-                    list.Add(item);
+                    operands.Add(item);
                 }
             };
 
-            list.Add(operand);
+            operands.Add(operand);
             add(inverse, SQLOperator.Not);
-            list.Add(SQLOperator.In);
+            operands.Add(SQLOperator.In);
             // Math expressions and lists are taken to bracket themselves, so brackets are added
             // only around other expressions; wrapping those two again would give "IN ((...))".
             var shouldAddBrackets =
                 !(expression is SQLMathExpression || expression is SQLList);
             add(shouldAddBrackets, SQLOperator.LeftBracket);
-            list.Add(expression);
+            operands.Add(expression);
             add(shouldAddBrackets, SQLOperator.RightBracket);
 
-            return list.ToArray();
+            return operands.ToArray();
         }
 
         /// <summary>

@@ -47,12 +47,11 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 			{
 				throw new ArgumentNullException("items");
 			}
-			IReadOnlyCollection<T> array = items as IReadOnlyCollection<T> ?? items.ToList();
-			IReadOnlyCollection<T> source = array;
+			IReadOnlyCollection<T> itemCollection = items as IReadOnlyCollection<T> ?? items.ToList();
 			T val = default(T);
 			// Only rejects a default item when T is a reference type. For value types the default
 			// is a valid item and passes.
-			if (source.Contains(val))
+			if (itemCollection.Contains(val))
 			{
 				val = default(T);
 				if ((object)val == null)
@@ -60,7 +59,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 					throw CreateHasNullItemException("items");
 				}
 			}
-			Items.AddRange(array);
+			Items.AddRange(itemCollection);
 		}
 
 		public List<SqlParam> GetParameters()

@@ -127,25 +127,25 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 			case DbType.Xml:
 			{
 				// Single quotes are doubled, so O'Brien becomes 'O''Brien'.
-				string text = $"'{Value.ToString().Replace("'", "''")}'";
+				string literal = $"'{Value.ToString().Replace("'", "''")}'";
 				switch (environment.ConnectionInfo.DatabaseType)
 				{
 				case EDatabaseType.MySql5:
 					// MySQL also treats a backslash as an escape inside string literals, so each
 					// one is doubled.
-					text = text.Replace("\\", "\\\\");
+					literal = literal.Replace("\\", "\\\\");
 					break;
 				case EDatabaseType.MS_SQL_Server:
 				case EDatabaseType.Oracle:
 					// The N prefix makes SQL Server and Oracle read the literal as Unicode.
-					text = "N" + text;
+					literal = "N" + literal;
 					break;
 				case EDatabaseType.Access:
 				case EDatabaseType.Access2007:
 				case EDatabaseType.Excel:
 					break;
 				}
-				return text;
+				return literal;
 			}
 			case DbType.Guid:
 				return $"'{Value}'";
@@ -191,14 +191,14 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 				stringBuilder.Replace("_MINUTE_", "4");
 				stringBuilder.Replace("_SECOND_", "5");
 				stringBuilder.Replace("_MILLISECOND_", "6");
-				string text2 = string.Format(stringBuilder.ToString(), dateTime.Day, dateTime.Month, dateTime.Year, dateTime.Hour, dateTime.Minute, dateTime.Second, dateTime.Millisecond);
+				string dateLiteral = string.Format(stringBuilder.ToString(), dateTime.Day, dateTime.Month, dateTime.Year, dateTime.Hour, dateTime.Minute, dateTime.Second, dateTime.Millisecond);
 				if (environment.ConnectionInfo.DatabaseType == EDatabaseType.Oracle)
 				{
 					// Oracle needs the formatted text wrapped in TO_DATE, so TO_DATE must be
 					// defined for Oracle in the function templates.
-					return new SqlFunction("TO_DATE", new SqlDirectExpression(text2)).GetSql(environment);
+					return new SqlFunction("TO_DATE", new SqlDirectExpression(dateLiteral)).GetSql(environment);
 				}
-				return text2;
+				return dateLiteral;
 			}
 			case DbType.Binary when Value is byte[] bytes:
 				// Byte arrays are written as a hexadecimal literal, e.g. 0x0A1B.

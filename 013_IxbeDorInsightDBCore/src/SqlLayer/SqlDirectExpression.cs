@@ -49,7 +49,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 			{
 				throw new global::System.ArgumentNullException("expressions");
 			}
-			Dictionary<EDatabaseType, string?> dictionary = new Dictionary<EDatabaseType, string?>(SqlDirectExpression.DatabaseTypesCount);
+			Dictionary<EDatabaseType, string?> expressionByDatabaseType = new Dictionary<EDatabaseType, string?>(SqlDirectExpression.DatabaseTypesCount);
 			string? defaultExpression = null;
 			var defaultExpressionExpected = false;
 			foreach (var item in expressions)
@@ -64,12 +64,12 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 						defaultExpression = item.Second;
 					}
 				}
-				else if (!dictionary.ContainsKey(item.First.Value))
+				else if (!expressionByDatabaseType.ContainsKey(item.First.Value))
 				{
-					dictionary.Add(item.First.Value, item.Second);
+					expressionByDatabaseType.Add(item.First.Value, item.Second);
 				}
 			}
-			Expressions = dictionary.AsReadOnly();
+			Expressions = expressionByDatabaseType.AsReadOnly();
 			DefaultExpression = defaultExpression ?? string.Empty;
 		}
 

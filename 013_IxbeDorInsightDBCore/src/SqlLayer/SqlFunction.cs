@@ -44,30 +44,30 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 			{
 				throw new SqlLayerException(string.Format("Can't get function definition. SQL Function '{0}' is absent in {1}", Name, "QueryTemplates.xml"));
 			}
-			List<string> list = new List<string>();
+			List<string> arguments = new List<string>();
 			for (int i = 0; i < Arguments.Count; i++)
 			{
-				string text = Arguments[i].GetSql(environment);
+				string argument = Arguments[i].GetSql(environment);
 				// DISTINCT applies only to the first argument, e.g. COUNT(DISTINCT x).
 				if (i == 0 && DistinctBeforeFirstParameter)
 				{
-					text = "DISTINCT " + text;
+					argument = "DISTINCT " + argument;
 				}
-				list.Add(text);
+				arguments.Add(argument);
 			}
-			string text2 = QueryTemplateLoader.Instance.GetFunctionRepresentation(Name, environment.ConnectionInfo.DatabaseTypeName, list, environment.ConnectionInfo);
+			string functionSql = QueryTemplateLoader.Instance.GetFunctionRepresentation(Name, environment.ConnectionInfo.DatabaseTypeName, arguments, environment.ConnectionInfo);
 			if (WithinGroup != null)
 			{
 				string sql = WithinGroup.GetSql(environment);
-				text2 += string.Format(" WITHIN GROUP(ORDER BY {0})", sql);
+				functionSql += string.Format(" WITHIN GROUP(ORDER BY {0})", sql);
 			}
 			var partitionByExpected = PartitionBy.Count > 0;
 			var orderByExpected = OrderBy.Count > 0;
 			if (!partitionByExpected && !orderByExpected)
 			{
-				return text2;
+				return functionSql;
 			}
-			StringBuilder stringBuilder = new StringBuilder(text2);
+			StringBuilder stringBuilder = new StringBuilder(functionSql);
 			// Every database, MySQL (8) and MariaDB too, takes the window as an OVER (...) clause.
 			stringBuilder.Append(" OVER (");
 			if (partitionByExpected)
@@ -93,16 +93,16 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 
 		public List<SqlParam> GetParameters()
 		{
-			List<SqlParam> list = new List<SqlParam>();
-			Sequence.Add(list, SqlHelper.GetParameters(Arguments));
-			Sequence.Add(list, SqlHelper.GetParameters(PartitionBy));
+			List<SqlParam> parameters = new List<SqlParam>();
+			Sequence.Add(parameters, SqlHelper.GetParameters(Arguments));
+			Sequence.Add(parameters, SqlHelper.GetParameters(PartitionBy));
 			// Index-based order items hold no expression parameters and are skipped.
-			Sequence.Add(list, from item in OrderBy
+			Sequence.Add(parameters, from item in OrderBy
 			where !item.IsIndex
 			from parameter in item.Expression.GetParameters()
 			select parameter);
-			Sequence.Add(list, WithinGroup?.Expression.GetParameters() ?? Enumerable.Empty<SqlParam>());
-			return list;
+			Sequence.Add(parameters, WithinGroup?.Expression.GetParameters() ?? Enumerable.Empty<SqlParam>());
+			return parameters;
 		}
 
 		public object Clone()
