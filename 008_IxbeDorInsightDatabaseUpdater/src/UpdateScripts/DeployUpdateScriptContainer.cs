@@ -159,9 +159,9 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         public void AddNamesToFileParserTaskLog(ConnectionInformation aConnectionInformation, IDbTransaction aTransaction)
         {
             var schema = ConnectionManager.GetSchema(aConnectionInformation);
-            var list = schema.GetTableFields(aConnectionInformation, "FileParserTaskLog", aTransaction).Columns.OfType<DBColumn>();
+            var columns = schema.GetTableFields(aConnectionInformation, "FileParserTaskLog", aTransaction).Columns.OfType<DBColumn>();
             // Both columns are added only when TaskName is missing.
-            var hasTaskName = list.FirstOrDefault(field => field.ColumnName == "TaskName");
+            var hasTaskName = columns.FirstOrDefault(field => field.ColumnName == "TaskName");
 
             if (hasTaskName == null)
             {
@@ -176,9 +176,9 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         public void AddIndexToProcessingMetadata(ConnectionInformation aConnectionInformation, IDbTransaction aTransaction)
         {
             var schema = ConnectionManager.GetAllIndexName(aConnectionInformation, aTransaction);
-            var dictionary = schema.GetIndexesForTable("ProcessingMetadata");
+            var indexes = schema.GetIndexesForTable("ProcessingMetadata");
             // Creates IRowId only when ProcessingMetadata has no indexes at all.
-            if (dictionary.Count == 0)
+            if (indexes.Count == 0)
             {
                 var sqlTable = new SqlCreateIndex("IRowId", "ProcessingMetadata", "RowId");
                 SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, sqlTable, aTransaction);
@@ -198,7 +198,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             {
                 if (!holder.StoreDataToDatabase)
                     return;
-                var strs = new List<string>();
+                var tablesToRebuild = new List<string>();
                 foreach (var dbName in dbNames)
                 {
                     if (ConnectionManager.IsTableExist(aConnectionInformation, dbName))
@@ -224,22 +224,22 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                           .ToHashSet();
 
                         if (truncatedStr.Count > 0 || truncatedDecimals.Count > 0)
-                            strs.Add(dbName);
+                            tablesToRebuild.Add(dbName);
                     }
                 }
 
                 // From here on only the tables that need a rebuild are handled. If none do,
                 // nothing is renamed or recreated.
-                dbNames = strs;
+                dbNames = tablesToRebuild;
                 if (dbNames.Count > 0)
                 {
-                    var dictionary = new Dictionary<string, string>();
+                    var renamedTables = new Dictionary<string, string>();
                     foreach (string dbName in dbNames)
                     {
                         // Each table gets a fresh generated name, and the dictionary keeps
                         // original to renamed so the data can be copied back later.
                         string nameWithoutPrefix = StorageSchemaDefinition.GetGuidTableName();
-                        dictionary.Add(dbName, nameWithoutPrefix);
+                        renamedTables.Add(dbName, nameWithoutPrefix);
                         SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, new SqlRenameTable(dbName, nameWithoutPrefix), aTransaction);
                     }
 
@@ -267,15 +267,15 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
                     foreach (string dbName in dbNames)
                     {
-                        string newDbName = dictionary[dbName];
+                        string newDbName = renamedTables[dbName];
 
-                        IEnumerable<string> strs2 = databaseSchema.GetTableFields(aConnectionInformation, dbName, aTransaction).Columns.OfType<DBColumn>().Select(c => c.ColumnName);
+                        IEnumerable<string> recreatedColumns = databaseSchema.GetTableFields(aConnectionInformation, dbName, aTransaction).Columns.OfType<DBColumn>().Select(c => c.ColumnName);
                         IEnumerable<string> newColumns = databaseSchema.GetTableFields(aConnectionInformation, newDbName, aTransaction).Columns.OfType<DBColumn>().Select(c => c.ColumnName);
 
                         // Only columns present in both the new and the renamed table are copied.
                         // If there are none, no insert runs, but the renamed table is still
                         // dropped.
-                        var strColumnList = strs2.Intersect(newColumns).ToArray();
+                        var strColumnList = recreatedColumns.Intersect(newColumns).ToArray();
                         if (strColumnList.Length > 0)
                         {
                             var dbScript = new SqlInsert(dbName, new SqlSelect(newDbName, strColumnList), strColumnList);
@@ -1625,9 +1625,9 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         /// </summary>
         internal static SqlDelete CreateDeleteInvalidRowsQuery(string tableName)
         {
-            var t = new SqlTable(tableName);
-            var p = new SqlMathExpression(new SqlColumn(t, "__IsValidValue", DbType.Object, true), SqlOperator.Equal, new SqlConstant(DbType.Boolean, false));
-            var query = new SqlDelete(t, p);
+            var table = new SqlTable(tableName);
+            var condition = new SqlMathExpression(new SqlColumn(table, "__IsValidValue", DbType.Object, true), SqlOperator.Equal, new SqlConstant(DbType.Boolean, false));
+            var query = new SqlDelete(table, condition);
             return query;
         }
 
@@ -1637,21 +1637,21 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         /// </summary>
         internal static SqlSelect CreateInvalidRowsExistQuery(string tableName)
         {
-            var t = new SqlTable(tableName);
+            var table = new SqlTable(tableName);
             var countExpression = SqlExtensions.CountAll();
             var caseExpression = new SqlMathExpression
                 (
                     new SqlCase(SqlShadowCopy.ShadowCopy(SqlExtensions.Null),
                         new KeyValuePair<ISqlExpression, ISqlExpression>(
                             new SqlMathExpression(
-                                new SqlColumn(t, "__IsValidValue", DbType.Object, true),
+                                new SqlColumn(table, "__IsValidValue", DbType.Object, true),
                                 SqlOperator.Equal,
                                 new SqlConstant(0)),
-                            new SqlColumn(t, "__BatchId", DbType.Object, true))
+                            new SqlColumn(table, "__BatchId", DbType.Object, true))
                     )
                 );
             var where = new ISqlOperand[] { caseExpression, SqlOperator.IsNotNull };
-            var query = new SqlSelect(t, new[] { countExpression }, null, null, where, null, null);
+            var query = new SqlSelect(table, new[] { countExpression }, null, null, where, null, null);
             return query;
         }
     }

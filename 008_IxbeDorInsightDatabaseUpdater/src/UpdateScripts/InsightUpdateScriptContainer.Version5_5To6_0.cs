@@ -336,13 +336,13 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             // Existing global group names are collected so the new default group gets a name that
             // does not clash.
             HashSet<string> groupNames = prefix(aConnectionInformation, aTransaction, versionDescriptor).Select(group => group.Container.Name).Distinct().ToHashSet();
-            int num = 1;
+            int suffix = 1;
             string groupName = "Default Global Group";
             // Adds a numeric suffix until the name is free, for example "Default Global Group
             // (1)", then "(2)" if that is taken too.
             while (groupNames.Contains(groupName))
             {
-                groupName = String.Format("{0} ({1})", "Default Global Group", num++);
+                groupName = String.Format("{0} ({1})", "Default Global Group", suffix++);
             }
             // The group always uses the fixed default id, so other code can locate it by that
             // constant whatever name it ends up with.

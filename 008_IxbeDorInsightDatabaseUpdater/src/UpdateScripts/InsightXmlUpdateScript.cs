@@ -656,7 +656,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         {
             Action<XElementWrap> action = wrap =>
             {
-                var list = new List<XElementWrap>();
+                var replacedValues = new List<XElementWrap>();
                 // Union removes duplicates, so an element matched by two names is converted only
                 // once.
                 foreach (var el in wrap.All("UserIdRule").Union(wrap.All("UserNameRule").Union(wrap.All("UserEmailRule"))))
@@ -687,13 +687,13 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                             var el4 = new XElement("RuleType") { Value = "Query" };
                             valEl.Element.AddBeforeSelf(el4);
                         }
-                        list.Add(valEl);
+                        replacedValues.Add(valEl);
                     }
                 }
 
                 // Old Value elements are removed after the loop so the enumeration is not
                 // disturbed.
-                list.ForEach(elementWrap => elementWrap.Remove());
+                replacedValues.ForEach(elementWrap => elementWrap.Remove());
             };
 
             return XElementWrap.Update(containers, action);
@@ -708,7 +708,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
             {
                 XNamespace nCore = XNamespace.Get("http://schemas.datacontract.org/2004/07/IxbeDor.Insight.DataDefs.AuthenticationCore");
 
-                var list = new List<XElementWrap>();
+                var replacedQueries = new List<XElementWrap>();
                 foreach (var element in wrap.All(nCore + "Query"))
                 {
                     var a1 = new XElement(nCore + "Queries");
@@ -721,9 +721,9 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                     a2.Add(a3);
                     a1.Add(a2);
                     element.Element.AddBeforeSelf(a1);
-                    list.Add(element);
+                    replacedQueries.Add(element);
                 }
-                list.ForEach(elementWrap => elementWrap.Remove());
+                replacedQueries.ForEach(elementWrap => elementWrap.Remove());
             };
 
             return XElementWrap.Update(containers, action);

@@ -173,7 +173,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts {
 		/// by two processes maps to both.
 		/// </summary>
 		private List<XMLContainer> CreateProcessPropertyReference(List<XMLContainer> containers, Func<XElement,string,XElement> getDimensionsByDocumentCategory) {
-			Dictionary<string, List<DocumentDescriptor>> dictionary=new Dictionary<string, List<DocumentDescriptor>>();
+			Dictionary<string, List<DocumentDescriptor>> processesByFieldId=new Dictionary<string, List<DocumentDescriptor>>();
 			foreach (var container in containers.Where(c=>c.Container.Descriptor.Category==CategoryDocument.Process)) {
 				XDocument document = XDocument.Parse(container.XML);
 				XElement root = document.Root;
@@ -205,9 +205,9 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts {
 							XAttribute nameAttribute=itemEl.Attribute("Id");
 							if (nameAttribute != null && !string.IsNullOrEmpty(nameAttribute.Value) && includedFieldIds.Contains(nameAttribute.Value)) {
 								List<DocumentDescriptor> processes;
-								if (!dictionary.TryGetValue(nameAttribute.Value,out processes)) {
+								if (!processesByFieldId.TryGetValue(nameAttribute.Value,out processes)) {
 									processes=new List<DocumentDescriptor>();
-									dictionary.Add(nameAttribute.Value,processes);
+									processesByFieldId.Add(nameAttribute.Value,processes);
 								}
 								processes.Add(container.Container.Descriptor);
 							}
@@ -229,7 +229,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts {
 						foreach (var dimEl in dimensionsEl.Elements("DimensionItem")) {
                             XAttribute nameAttribute=dimEl.Attribute("Id");
 							List<DocumentDescriptor> processes;
-							if (nameAttribute != null && !string.IsNullOrEmpty(nameAttribute.Value) && dictionary.TryGetValue(nameAttribute.Value,out processes)) {
+							if (nameAttribute != null && !string.IsNullOrEmpty(nameAttribute.Value) && processesByFieldId.TryGetValue(nameAttribute.Value,out processes)) {
 								XElement propRefrencesEl = dimEl.Element("ProcessProperties");
 								if (propRefrencesEl == null) {
 									propRefrencesEl=new XElement("ProcessProperties");

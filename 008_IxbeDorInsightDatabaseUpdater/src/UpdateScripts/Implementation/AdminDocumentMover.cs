@@ -1605,7 +1605,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation
             var select = new SqlSelect("MARKERFILTERINGSETTINGS", "ROLEID", "IMPORTANCE", "USETOPLEVELMARKERS", "MARKERSTYPE", "VISIBITILY"
 ,
                 "CANCREATE");
-            var list = new Dictionary<Guid, Tuple<string, bool, string, string, bool>>();
+            var settingsByRole = new Dictionary<Guid, Tuple<string, bool, string, string, bool>>();
             using (var reader = SqlQueryExecutor.ExecuteReader(information, select, transaction))
             {
                 while (reader.ReadAndResetColumnIndex())
@@ -1625,11 +1625,11 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation
                     var impString = ((EMarkerImportance)Enum.ToObject(typeof(EMarkerImportance), Convert.ToInt32(importance))).ToString();
                     var typeString = ((EMarkerType)Enum.ToObject(typeof(EMarkerType), Convert.ToInt32(markersType))).ToString().Replace(",", "");
                     var visibString = ((EInsightObjectVisibility)Enum.ToObject(typeof(EInsightObjectVisibility), Convert.ToInt32(visibitily))).ToString().Replace(",", "");
-                    list.Add(roleId, new Tuple<string, bool, string, string, bool>(impString, topLevelMarkers, typeString, visibString, cancreate));
+                    settingsByRole.Add(roleId, new Tuple<string, bool, string, string, bool>(impString, topLevelMarkers, typeString, visibString, cancreate));
                 }
             }
 
-            return list;
+            return settingsByRole;
         }
 
         private void MoveAuthentication(ConnectionInformation information, IDbTransaction transaction)
