@@ -210,8 +210,7 @@ namespace IxbeDor.Insight.DataBaseManager
             IMultiSchema multiSchemaProvider;
             if (MultySchemaProviders.TryGetValue(connectionInformation.DatabaseTypeName, out multiSchemaProvider))
             {
-                IDataBaseSchema dataBaseSchema = ((IMultiSchema)multiSchemaProvider).GetDataBaseSchema(connectionInformation);
-                return dataBaseSchema;
+                return multiSchemaProvider.GetDataBaseSchema(connectionInformation);
             }
             throw new KeyNotFoundException(string.Format("Database type name \"{0}\" not found.", connectionInformation.DatabaseTypeName));
 

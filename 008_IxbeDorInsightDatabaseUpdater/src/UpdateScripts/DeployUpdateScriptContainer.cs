@@ -1627,8 +1627,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
         {
             var table = new SqlTable(tableName);
             var condition = new SqlMathExpression(new SqlColumn(table, "__IsValidValue", DbType.Object, true), SqlOperator.Equal, new SqlConstant(DbType.Boolean, false));
-            var query = new SqlDelete(table, condition);
-            return query;
+            return new SqlDelete(table, condition);
         }
 
         /// <summary>
@@ -1651,8 +1650,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                     )
                 );
             var where = new ISqlOperand[] { caseExpression, SqlOperator.IsNotNull };
-            var query = new SqlSelect(table, new[] { countExpression }, null, null, where, null, null);
-            return query;
+            return new SqlSelect(table, new[] { countExpression }, null, null, where, null, null);
         }
     }
 }

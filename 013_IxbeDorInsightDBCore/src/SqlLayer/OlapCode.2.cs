@@ -73,8 +73,7 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
             switch (items.Length)
             {
                 case 0:
-                    var tuple = String.Concat(open, ' ', close);
-                    return tuple;
+                    return String.Concat(open, ' ', close);
 
                 case 1:
                     return items[0];
@@ -86,8 +85,7 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
                     values +=
                         string.Join(String.Concat(delimeter, tabulation),
                             source);
-                    var result = String.Concat(open, values, Environment.NewLine, close);
-                    return result;
+                    return String.Concat(open, values, Environment.NewLine, close);
             }
         }
 

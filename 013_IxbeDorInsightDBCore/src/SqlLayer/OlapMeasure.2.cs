@@ -21,8 +21,7 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
         /// </summary>
         protected override string GetMdx(QueryEnvironment environment)
         {
-            string result = FormatName(Name);
-            return result;
+            return FormatName(Name);
         }
 
         #region Explicit implementation of ISqlLayerVisitable interface

@@ -228,8 +228,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 
             // The provider adds the vendor-specific parameter marker to the bare name.
             var provider = DBManager.GetProvider(environment.ConnectionInfo);
-            var sqlCode = provider.GetParamString(paramName);
-            return sqlCode;
+            return provider.GetParamString(paramName);
         }
 
         #endregion
