@@ -79,7 +79,7 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
             }
         }
 
-        private byte[] SeriazizeObject(object obj)
+        private byte[] SerializeObject(object obj)
         {
             using (var ms = new MemoryStream())
             {
@@ -194,7 +194,7 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
                 }
             }
             var r = OnCommand(cmd, args.ToArray());
-            return SeriazizeObject(r);
+            return SerializeObject(r);
         }
 
         protected abstract object OnCommand(EWrapperCommand command, params object[] args);

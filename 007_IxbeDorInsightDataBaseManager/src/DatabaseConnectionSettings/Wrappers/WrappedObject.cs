@@ -14,10 +14,10 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
 
         protected object RemoteInvoke(params object[] args)
         {
-            object[] ns = new object[args.Length + 1];
-            ns[0] = this;
-            args.CopyTo(ns, 1);
-            return _objectWrapper.SendCommand(EWrapperCommand.Method, ns);
+            object[] commandArgs = new object[args.Length + 1];
+            commandArgs[0] = this;
+            args.CopyTo(commandArgs, 1);
+            return _objectWrapper.SendCommand(EWrapperCommand.Method, commandArgs);
         }
 
         public void SetProperty(string name, object value)

@@ -62,8 +62,8 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Mdx
             // for an empty-named object.
             Action<string, string> invoke = delegate(string key, string item) {
                 if (!string.IsNullOrEmpty(item)) {
-                    var key2 = new KeyValuePair<string, string>(key, item);
-                    value = value.Append(key2);
+                    var restriction = new KeyValuePair<string, string>(key, item);
+                    value = value.Append(restriction);
                 }
                 return;
             };

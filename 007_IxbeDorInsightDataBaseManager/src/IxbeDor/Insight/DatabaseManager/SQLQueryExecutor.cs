@@ -114,7 +114,7 @@ namespace IxbeDor.Insight.DatabaseManager
 		{
 			try
 			{
-				var ex1 = DateTime.Now;
+				var startTime = DateTime.Now;
 				if (transaction != null)
 				{
 					ConnectionManager.GetProvider(connectionInfo).ExecuteNonQuery(connectionInfo, query, transaction);
@@ -123,7 +123,7 @@ namespace IxbeDor.Insight.DatabaseManager
 				{
 					ConnectionManager.GetProvider(connectionInfo).ExecuteNonQuery(connectionInfo, query);
 				}
-				if ((DateTime.Now - ex1).TotalSeconds > QueryExecutionTimeLimitInSeconds)
+				if ((DateTime.Now - startTime).TotalSeconds > QueryExecutionTimeLimitInSeconds)
 				{
 					_logger.Warn(string.Format("FastInsert query has executed more than {0} seconds.",
 						QueryExecutionTimeLimitInSeconds));
@@ -142,9 +142,9 @@ namespace IxbeDor.Insight.DatabaseManager
 		{
 			try
 			{
-				var ex1 = DateTime.Now;
+				var startTime = DateTime.Now;
 				ConnectionManager.GetProvider(connectionInfo).ExecuteNonQuery(connectionInfo, query, connection);
-				if ((DateTime.Now - ex1).TotalSeconds > QueryExecutionTimeLimitInSeconds)
+				if ((DateTime.Now - startTime).TotalSeconds > QueryExecutionTimeLimitInSeconds)
 				{
 					_logger.Warn(string.Format("FastInsert query has executed more than {0} seconds.",
 						QueryExecutionTimeLimitInSeconds));
@@ -168,9 +168,9 @@ namespace IxbeDor.Insight.DatabaseManager
 		{
 			try
 			{
-				var ex1 = DateTime.Now;
+				var startTime = DateTime.Now;
 				ConnectionManager.GetProvider(connectionInfo).ExecuteNonQuery(connectionInfo, query, connection);
-				if ((DateTime.Now - ex1).TotalSeconds > QueryExecutionTimeLimitInSeconds)
+				if ((DateTime.Now - startTime).TotalSeconds > QueryExecutionTimeLimitInSeconds)
 				{
 					_logger.Warn(string.Format("FastInsert query has executed more than {0} seconds.",
 						QueryExecutionTimeLimitInSeconds));
