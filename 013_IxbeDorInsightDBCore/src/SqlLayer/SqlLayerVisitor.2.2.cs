@@ -98,13 +98,13 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitAlterTable(AlterTable value, TContext context)
     {
-      TContext context1 = context;
+      TContext currentContext = context;
       // The lambda writes to the captured local, so each child gets the context produced by the
       // previous child. Children are visited one after another in the order
       // SqlLayerVisitors.VisitAlterTable calls back, and the last child's result is returned. The
       // same threading is used in every VisitX that walks children.
-      SqlLayerVisitors.VisitAlterTable(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      SqlLayerVisitors.VisitAlterTable(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnAlterTableVisited(AlterTable value, TContext context)
@@ -115,11 +115,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitAlterTableValue(AlterTable value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnAlterTableVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnAlterTableVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitAlterTable(value, context1);
-      return OnAlterTableVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitAlterTable(value, visitingContext);
+      return OnAlterTableVisited(value, visitedContext);
     }
 
     protected virtual TContext OnAutoIncrementValueVisiting(
@@ -147,11 +147,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitAutoIncrementValueValue(AutoIncrementValue value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnAutoIncrementValueVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnAutoIncrementValueVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitAutoIncrementValue(value, context1);
-      return OnAutoIncrementValueVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitAutoIncrementValue(value, visitingContext);
+      return OnAutoIncrementValueVisited(value, visitedContext);
     }
 
     protected virtual TContext OnCreateIndexVisiting(
@@ -164,9 +164,9 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitCreateIndex(CreateIndex value, TContext context)
     {
-      TContext context1 = context;
-      SqlLayerVisitors.VisitCreateIndex(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      TContext currentContext = context;
+      SqlLayerVisitors.VisitCreateIndex(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnCreateIndexVisited(CreateIndex value, TContext context)
@@ -177,11 +177,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitCreateIndexValue(CreateIndex value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnCreateIndexVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnCreateIndexVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitCreateIndex(value, context1);
-      return OnCreateIndexVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitCreateIndex(value, visitingContext);
+      return OnCreateIndexVisited(value, visitedContext);
     }
 
     protected virtual TContext OnCreateTableVisiting(
@@ -194,9 +194,9 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitCreateTable(CreateTable value, TContext context)
     {
-      TContext context1 = context;
-      SqlLayerVisitors.VisitCreateTable(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      TContext currentContext = context;
+      SqlLayerVisitors.VisitCreateTable(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnCreateTableVisited(CreateTable value, TContext context)
@@ -207,11 +207,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitCreateTableValue(CreateTable value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnCreateTableVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnCreateTableVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitCreateTable(value, context1);
-      return OnCreateTableVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitCreateTable(value, visitingContext);
+      return OnCreateTableVisited(value, visitedContext);
     }
 
     protected virtual TContext OnDeleteVisiting(Delete value, TContext context, out bool continueVisiting)
@@ -221,9 +221,9 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitDelete(Delete value, TContext context)
     {
-      TContext context1 = context;
-      SqlLayerVisitors.VisitDelete(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      TContext currentContext = context;
+      SqlLayerVisitors.VisitDelete(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnDeleteVisited(Delete value, TContext context)
@@ -234,11 +234,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitDeleteValue(Delete value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnDeleteVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnDeleteVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitDelete(value, context1);
-      return OnDeleteVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitDelete(value, visitingContext);
+      return OnDeleteVisited(value, visitedContext);
     }
 
     protected virtual TContext OnDropIndexVisiting(
@@ -251,9 +251,9 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitDropIndex(DropIndex value, TContext context)
     {
-      TContext context1 = context;
-      SqlLayerVisitors.VisitDropIndex(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      TContext currentContext = context;
+      SqlLayerVisitors.VisitDropIndex(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnDropIndexVisited(DropIndex value, TContext context)
@@ -264,11 +264,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitDropIndexValue(DropIndex value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnDropIndexVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnDropIndexVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitDropIndex(value, context1);
-      return OnDropIndexVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitDropIndex(value, visitingContext);
+      return OnDropIndexVisited(value, visitedContext);
     }
 
     protected virtual TContext OnDropTableVisiting(
@@ -281,9 +281,9 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitDropTable(DropTable value, TContext context)
     {
-      TContext context1 = context;
-      SqlLayerVisitors.VisitDropTable(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      TContext currentContext = context;
+      SqlLayerVisitors.VisitDropTable(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnDropTableVisited(DropTable value, TContext context)
@@ -294,11 +294,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitDropTableValue(DropTable value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnDropTableVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnDropTableVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitDropTable(value, context1);
-      return OnDropTableVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitDropTable(value, visitingContext);
+      return OnDropTableVisited(value, visitedContext);
     }
 
     /// <summary>
@@ -311,9 +311,9 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitJoin(Join value, TContext context)
     {
-      TContext context1 = context;
-      SqlLayerVisitors.VisitJoin(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      TContext currentContext = context;
+      SqlLayerVisitors.VisitJoin(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnJoinVisited(Join value, TContext context)
@@ -324,11 +324,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitJoinValue(Join value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnJoinVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnJoinVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitJoin(value, context1);
-      return OnJoinVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitJoin(value, visitingContext);
+      return OnJoinVisited(value, visitedContext);
     }
 
     protected virtual TContext OnInsertVisiting(Insert value, TContext context, out bool continueVisiting)
@@ -338,13 +338,13 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitInsert(Insert value, TContext context)
     {
-      TContext context1 = context;
+      TContext currentContext = context;
       // Two callbacks. Node children go through their own AcceptVisitor. Each row of values goes
       // through VisitInsertingRowValue, so the row hooks fire around that row's expressions. Both
       // lambdas share one captured context, so rows and other children thread one context in the
       // helper's call order.
-      SqlLayerVisitors.VisitInsert(value, (item => context1 = item.AcceptVisitor(this, context1)), (item => context1 = VisitInsertingRowValue(item, context1)));
-      return context1;
+      SqlLayerVisitors.VisitInsert(value, (item => currentContext = item.AcceptVisitor(this, currentContext)), (item => currentContext = VisitInsertingRowValue(item, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnInsertVisited(Insert value, TContext context)
@@ -355,11 +355,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitInsertValue(Insert value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnInsertVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnInsertVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitInsert(value, context1);
-      return OnInsertVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitInsert(value, visitingContext);
+      return OnInsertVisited(value, visitedContext);
     }
 
     /// <summary>
@@ -378,11 +378,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitInsertingRow(IReadOnlyList<ISQLExpression> value, TContext context)
     {
-      TContext context1 = context;
+      TContext currentContext = context;
       // An empty row runs no callbacks and returns the context unchanged. The row hooks still fire
       // around it.
-      SqlLayerVisitors.VisitInsertingRow(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      SqlLayerVisitors.VisitInsertingRow(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     /// <summary>
@@ -396,11 +396,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitInsertingRowValue(IReadOnlyList<ISQLExpression> value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnInsertingRowVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnInsertingRowVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitInsertingRow(value, context1);
-      return OnInsertingRowVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitInsertingRow(value, visitingContext);
+      return OnInsertingRowVisited(value, visitedContext);
     }
 
     /// <summary>
@@ -417,9 +417,9 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitOrderByItem(OrderByItem value, TContext context)
     {
-      TContext context1 = context;
-      SqlLayerVisitors.VisitOrderByItem(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      TContext currentContext = context;
+      SqlLayerVisitors.VisitOrderByItem(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnOrderByItemVisited(OrderByItem value, TContext context)
@@ -430,11 +430,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitOrderByItemValue(OrderByItem value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnOrderByItemVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnOrderByItemVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitOrderByItem(value, context1);
-      return OnOrderByItemVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitOrderByItem(value, visitingContext);
+      return OnOrderByItemVisited(value, visitedContext);
     }
 
     protected virtual TContext OnRenameColumnVisiting(
@@ -447,9 +447,9 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitRenameColumn(RenameColumn value, TContext context)
     {
-      TContext context1 = context;
-      SqlLayerVisitors.VisitRenameColumn(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      TContext currentContext = context;
+      SqlLayerVisitors.VisitRenameColumn(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnRenameColumnVisited(RenameColumn value, TContext context)
@@ -460,11 +460,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitRenameColumnValue(RenameColumn value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnRenameColumnVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnRenameColumnVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitRenameColumn(value, context1);
-      return OnRenameColumnVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitRenameColumn(value, visitingContext);
+      return OnRenameColumnVisited(value, visitedContext);
     }
 
     protected virtual TContext OnRenameIndexVisiting(
@@ -477,9 +477,9 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitRenameIndex(RenameIndex value, TContext context)
     {
-      TContext context1 = context;
-      SqlLayerVisitors.VisitRenameIndex(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      TContext currentContext = context;
+      SqlLayerVisitors.VisitRenameIndex(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnRenameIndexVisited(RenameIndex value, TContext context)
@@ -490,11 +490,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitRenameIndexValue(RenameIndex value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnRenameIndexVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnRenameIndexVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitRenameIndex(value, context1);
-      return OnRenameIndexVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitRenameIndex(value, visitingContext);
+      return OnRenameIndexVisited(value, visitedContext);
     }
 
     protected virtual TContext OnRenameTableVisiting(
@@ -507,9 +507,9 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitRenameTable(RenameTable value, TContext context)
     {
-      TContext context1 = context;
-      SqlLayerVisitors.VisitRenameTable(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      TContext currentContext = context;
+      SqlLayerVisitors.VisitRenameTable(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnRenameTableVisited(RenameTable value, TContext context)
@@ -520,11 +520,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitRenameTableValue(RenameTable value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnRenameTableVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnRenameTableVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitRenameTable(value, context1);
-      return OnRenameTableVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitRenameTable(value, visitingContext);
+      return OnRenameTableVisited(value, visitedContext);
     }
 
     protected virtual TContext OnSelectVisiting(Select value, TContext context, out bool continueVisiting)
@@ -534,12 +534,12 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitSelect(Select value, TContext context)
     {
-      TContext context1 = context;
+      TContext currentContext = context;
       // The order of the select's parts (columns, source, filters and so on) is the callback order
       // of SqlLayerVisitors.VisitSelect. A visitor that depends on seeing sources before columns
       // must rely on that order.
-      SqlLayerVisitors.VisitSelect(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      SqlLayerVisitors.VisitSelect(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnSelectVisited(Select value, TContext context)
@@ -550,11 +550,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitSelectValue(Select value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnSelectVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnSelectVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitSelect(value, context1);
-      return OnSelectVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitSelect(value, visitingContext);
+      return OnSelectVisited(value, visitedContext);
     }
 
     protected virtual TContext OnCaseVisiting(SQLCase value, TContext context, out bool continueVisiting)
@@ -564,11 +564,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitCase(SQLCase value, TContext context)
     {
-      TContext context1 = context;
+      TContext currentContext = context;
       // WHEN/THEN pairs are not code nodes. They are routed through VisitWhenValue so the pair
       // hooks wrap the visits of both expressions. Other children go straight to AcceptVisitor.
-      SqlLayerVisitors.VisitCase(value, (item => context1 = item.AcceptVisitor(this, context1)), (item => context1 = VisitWhenValue(item, context1)));
-      return context1;
+      SqlLayerVisitors.VisitCase(value, (item => currentContext = item.AcceptVisitor(this, currentContext)), (item => currentContext = VisitWhenValue(item, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnCaseVisited(SQLCase value, TContext context)
@@ -579,11 +579,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitCaseValue(SQLCase value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnCaseVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnCaseVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitCase(value, context1);
-      return OnCaseVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitCase(value, visitingContext);
+      return OnCaseVisited(value, visitedContext);
     }
 
     /// <summary>
@@ -601,11 +601,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitWhen(KeyValuePair<ISQLExpression, ISQLExpression> value, TContext context)
     {
-      TContext context1 = context;
+      TContext currentContext = context;
       // SqlLayerVisitors.VisitWhen decides whether key and value are both visited and in which
       // order. The context passes from the first to the second.
-      SqlLayerVisitors.VisitWhen(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      SqlLayerVisitors.VisitWhen(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnWhenVisited(KeyValuePair<ISQLExpression, ISQLExpression> value, TContext context)
@@ -616,11 +616,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitWhenValue(KeyValuePair<ISQLExpression, ISQLExpression> value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnWhenVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnWhenVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitWhen(value, context1);
-      return OnWhenVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitWhen(value, visitingContext);
+      return OnWhenVisited(value, visitedContext);
     }
 
     protected virtual TContext OnColumnVisiting(SQLColumn value, TContext context, out bool continueVisiting)
@@ -630,11 +630,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitColumn(SQLColumn value, TContext context)
     {
-      TContext context1 = context;
+      TContext currentContext = context;
       // A column is not a leaf. Any child the helper reports, such as an owning table, is visited
       // too, and runs the table hooks.
-      SqlLayerVisitors.VisitColumn(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      SqlLayerVisitors.VisitColumn(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnColumnVisited(SQLColumn value, TContext context)
@@ -645,11 +645,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitColumnValue(SQLColumn value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnColumnVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnColumnVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitColumn(value, context1);
-      return OnColumnVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitColumn(value, visitingContext);
+      return OnColumnVisited(value, visitedContext);
     }
 
     protected virtual TContext OnConstantVisiting(SQLConstant value, TContext context, out bool continueVisiting)
@@ -673,11 +673,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitConstantValue(SQLConstant value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnConstantVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnConstantVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitConstant(value, context1);
-      return OnConstantVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitConstant(value, visitingContext);
+      return OnConstantVisited(value, visitedContext);
     }
 
     protected virtual TContext OnDirectExpressionVisiting(
@@ -704,11 +704,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitDirectExpressionValue(SQLDirectExpression value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnDirectExpressionVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnDirectExpressionVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitDirectExpression(value, context1);
-      return OnDirectExpressionVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitDirectExpression(value, visitingContext);
+      return OnDirectExpressionVisited(value, visitedContext);
     }
 
     protected virtual TContext OnExistsVisiting(SqlExists value, TContext context, out bool continueVisiting)
@@ -718,11 +718,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitExists(SqlExists value, TContext context)
     {
-      TContext context1 = context;
+      TContext currentContext = context;
       // The inner query of EXISTS is visited as a child, so its query hooks run nested between the
       // exists hooks.
-      SqlLayerVisitors.VisitExists(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      SqlLayerVisitors.VisitExists(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnExistsVisited(SqlExists value, TContext context)
@@ -733,11 +733,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitExistsValue(SqlExists value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnExistsVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnExistsVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitExists(value, context1);
-      return OnExistsVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitExists(value, visitingContext);
+      return OnExistsVisited(value, visitedContext);
     }
 
     protected virtual TContext OnListVisiting(SQLList value, TContext context, out bool continueVisiting)
@@ -747,11 +747,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitList(SQLList value, TContext context)
     {
-      TContext context1 = context;
+      TContext currentContext = context;
       // Each list element gets the context produced by the one before it. An empty list returns
       // the context unchanged, because no callback runs.
-      SqlLayerVisitors.VisitList(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      SqlLayerVisitors.VisitList(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnListVisited(SQLList value, TContext context)
@@ -762,11 +762,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitListValue(SQLList value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnListVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnListVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitList(value, context1);
-      return OnListVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitList(value, visitingContext);
+      return OnListVisited(value, visitedContext);
     }
 
     protected virtual TContext OnMathExpressionVisiting(
@@ -779,11 +779,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitMathExpression(SQLMathExpression value, TContext context)
     {
-      TContext context1 = context;
+      TContext currentContext = context;
       // The operands are visited in the helper's order. The visited hook sees the context after
       // all of them.
-      SqlLayerVisitors.VisitMathExpression(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      SqlLayerVisitors.VisitMathExpression(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnMathExpressionVisited(SQLMathExpression value, TContext context)
@@ -794,11 +794,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitMathExpressionValue(SQLMathExpression value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnMathExpressionVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnMathExpressionVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitMathExpression(value, context1);
-      return OnMathExpressionVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitMathExpression(value, visitingContext);
+      return OnMathExpressionVisited(value, visitedContext);
     }
 
     /// <summary>
@@ -814,9 +814,9 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitFunction(SQLFunction value, TContext context)
     {
-      TContext context1 = context;
-      SqlLayerVisitors.VisitFunction(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      TContext currentContext = context;
+      SqlLayerVisitors.VisitFunction(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnFunctionVisited(SQLFunction value, TContext context)
@@ -827,11 +827,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitFunctionValue(SQLFunction value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnFunctionVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnFunctionVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitFunction(value, context1);
-      return OnFunctionVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitFunction(value, visitingContext);
+      return OnFunctionVisited(value, visitedContext);
     }
 
     protected virtual TContext OnAliasVisiting(SQLObjectWithAlias value, TContext context, out bool continueVisiting)
@@ -841,11 +841,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitAlias(SQLObjectWithAlias value, TContext context)
     {
-      TContext context1 = context;
+      TContext currentContext = context;
       // The aliased object is visited as a child. Both the alias hooks and the hooks of the
       // wrapped node run, with the alias hooks outside.
-      SqlLayerVisitors.VisitAlias(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      SqlLayerVisitors.VisitAlias(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnAliasVisited(SQLObjectWithAlias value, TContext context)
@@ -856,11 +856,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitAliasValue(SQLObjectWithAlias value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnAliasVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnAliasVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitAlias(value, context1);
-      return OnAliasVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitAlias(value, visitingContext);
+      return OnAliasVisited(value, visitedContext);
     }
 
     /// <summary>
@@ -888,11 +888,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitOperatorValue(SQLOperator value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnOperatorVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnOperatorVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitOperator(value, context1);
-      return OnOperatorVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitOperator(value, visitingContext);
+      return OnOperatorVisited(value, visitedContext);
     }
 
     protected virtual TContext OnParameterVisiting(SQLParameter value, TContext context, out bool continueVisiting)
@@ -916,11 +916,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitParameterValue(SQLParameter value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnParameterVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnParameterVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitParameter(value, context1);
-      return OnParameterVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitParameter(value, visitingContext);
+      return OnParameterVisited(value, visitedContext);
     }
 
     /// <summary>
@@ -947,11 +947,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitTableValue(SQLTable value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnTableVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnTableVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitTable(value, context1);
-      return OnTableVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitTable(value, visitingContext);
+      return OnTableVisited(value, visitedContext);
     }
 
     protected virtual TContext OnQueryBatchVisiting(
@@ -964,12 +964,12 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitQueryBatch(SQLQueryBatch value, TContext context)
     {
-      TContext context1 = context;
+      TContext currentContext = context;
       // Each statement in the batch is visited in turn. The context ends as the result of the last
       // statement, so state that one statement's hooks put in the context is seen by the next
       // statement.
-      SqlLayerVisitors.VisitQueryBatch(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      SqlLayerVisitors.VisitQueryBatch(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnQueryBatchVisited(SQLQueryBatch value, TContext context)
@@ -980,11 +980,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitQueryBatchValue(SQLQueryBatch value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnQueryBatchVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnQueryBatchVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitQueryBatch(value, context1);
-      return OnQueryBatchVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitQueryBatch(value, visitingContext);
+      return OnQueryBatchVisited(value, visitedContext);
     }
 
     protected virtual TContext OnTruncateTableVisiting(
@@ -997,9 +997,9 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitTruncateTable(TruncateTable value, TContext context)
     {
-      TContext context1 = context;
-      SqlLayerVisitors.VisitTruncateTable(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      TContext currentContext = context;
+      SqlLayerVisitors.VisitTruncateTable(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnTruncateTableVisited(TruncateTable value, TContext context)
@@ -1010,11 +1010,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitTruncateTableValue(TruncateTable value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnTruncateTableVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnTruncateTableVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitTruncateTable(value, context1);
-      return OnTruncateTableVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitTruncateTable(value, visitingContext);
+      return OnTruncateTableVisited(value, visitedContext);
     }
 
     protected virtual TContext OnUnionVisiting(Union value, TContext context, out bool continueVisiting)
@@ -1024,11 +1024,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitUnion(Union value, TContext context)
     {
-      TContext context1 = context;
+      TContext currentContext = context;
       // The union's member queries thread one context, so whatever the first query's hooks leave
       // in the context is seen by the next.
-      SqlLayerVisitors.VisitUnion(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      SqlLayerVisitors.VisitUnion(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnUnionVisited(Union value, TContext context)
@@ -1039,11 +1039,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitUnionValue(Union value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnUnionVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnUnionVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitUnion(value, context1);
-      return OnUnionVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitUnion(value, visitingContext);
+      return OnUnionVisited(value, visitedContext);
     }
 
     protected virtual TContext OnUpdateVisiting(Update value, TContext context, out bool continueVisiting)
@@ -1053,12 +1053,12 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitUpdate(Update value, TContext context)
     {
-      TContext context1 = context;
+      TContext currentContext = context;
       // SET assignments are column/expression pairs. They go through VisitSetValue so the pair
       // hooks wrap them. All other Update children go directly to AcceptVisitor on the same
       // threaded context.
-      SqlLayerVisitors.VisitUpdate(value, (item => context1 = item.AcceptVisitor(this, context1)), (item => context1 = VisitSetValue(item, context1)));
-      return context1;
+      SqlLayerVisitors.VisitUpdate(value, (item => currentContext = item.AcceptVisitor(this, currentContext)), (item => currentContext = VisitSetValue(item, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnUpdateVisited(Update value, TContext context)
@@ -1069,11 +1069,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitUpdateValue(Update value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnUpdateVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnUpdateVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitUpdate(value, context1);
-      return OnUpdateVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitUpdate(value, visitingContext);
+      return OnUpdateVisited(value, visitedContext);
     }
 
     /// <summary>
@@ -1091,11 +1091,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitSet(KeyValuePair<SQLColumn, ISQLExpression> value, TContext context)
     {
-      TContext context1 = context;
+      TContext currentContext = context;
       // The column side is a SQLColumn, so visiting it also runs the column hooks and through them
       // the general expression hooks.
-      SqlLayerVisitors.VisitSet(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      SqlLayerVisitors.VisitSet(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnSetVisited(KeyValuePair<SQLColumn, ISQLExpression> value, TContext context)
@@ -1106,11 +1106,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitSetValue(KeyValuePair<SQLColumn, ISQLExpression> value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnSetVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnSetVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitSet(value, context1);
-      return OnSetVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitSet(value, visitingContext);
+      return OnSetVisited(value, visitedContext);
     }
 
     protected virtual TContext OnDirectQueryVisiting(
@@ -1138,11 +1138,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitDirectQueryValue(SqlDirectQuery value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnDirectQueryVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnDirectQueryVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitDirectQuery(value, context1);
-      return OnDirectQueryVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitDirectQuery(value, visitingContext);
+      return OnDirectQueryVisited(value, visitedContext);
     }
 
     protected virtual TContext OnVariableVisiting(
@@ -1169,11 +1169,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitVariableValue(SqlVariable value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnVariableVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnVariableVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitVariable(value, context1);
-      return OnVariableVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitVariable(value, visitingContext);
+      return OnVariableVisited(value, visitedContext);
     }
 
     /// <summary>
@@ -1201,11 +1201,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitOlapCubeValue(OlapCube value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnOlapCubeVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnOlapCubeVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitOlapCube(value, context1);
-      return OnOlapCubeVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitOlapCube(value, visitingContext);
+      return OnOlapCubeVisited(value, visitedContext);
     }
 
     /// <summary>
@@ -1235,11 +1235,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitOlapDateDimensionValue(OlapDateDimension value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnOlapDateDimensionVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnOlapDateDimensionVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitOlapDateDimension(value, context1);
-      return OnOlapDateDimensionVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitOlapDateDimension(value, visitingContext);
+      return OnOlapDateDimensionVisited(value, visitedContext);
     }
 
     protected virtual TContext OnOlapScopeDimensionVisiting(
@@ -1266,11 +1266,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitOlapScopeDimensionValue(OlapScopeDimension value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnOlapScopeDimensionVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnOlapScopeDimensionVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitOlapScopeDimension(value, context1);
-      return OnOlapScopeDimensionVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitOlapScopeDimension(value, visitingContext);
+      return OnOlapScopeDimensionVisited(value, visitedContext);
     }
 
     /// <summary>
@@ -1301,11 +1301,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitOlapMeasureValue(OlapMeasure value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnOlapMeasureVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnOlapMeasureVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitOlapMeasure(value, context1);
-      return OnOlapMeasureVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitOlapMeasure(value, visitingContext);
+      return OnOlapMeasureVisited(value, visitedContext);
     }
 
     protected virtual TContext OnOlapSelectVisiting(OlapSelect value, TContext context, out bool continueVisiting)
@@ -1315,11 +1315,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
 
     protected virtual TContext VisitOlapSelect(OlapSelect value, TContext context)
     {
-      TContext context1 = context;
+      TContext currentContext = context;
       // The OLAP select's parts, such as the cube and its dimensions, thread one context in the
       // helper's callback order.
-      SqlLayerVisitors.VisitOlapSelect(value, (item => context1 = item.AcceptVisitor(this, context1)));
-      return context1;
+      SqlLayerVisitors.VisitOlapSelect(value, (item => currentContext = item.AcceptVisitor(this, currentContext)));
+      return currentContext;
     }
 
     protected virtual TContext OnOlapSelectVisited(OlapSelect value, TContext context)
@@ -1330,11 +1330,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     internal TContext VisitOlapSelectValue(OlapSelect value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnOlapSelectVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnOlapSelectVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitOlapSelect(value, context1);
-      return OnOlapSelectVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitOlapSelect(value, visitingContext);
+      return OnOlapSelectVisited(value, visitedContext);
     }
 
     /// <summary>
@@ -1370,11 +1370,11 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
     public TContext VisitCustomExpressionValue(ISQLCodeContainer value, TContext context)
     {
       bool continueVisiting;
-      TContext context1 = OnCustomExpressionVisiting(value, context, out continueVisiting);
+      TContext visitingContext = OnCustomExpressionVisiting(value, context, out continueVisiting);
       if (!continueVisiting)
-        return context1;
-      TContext context2 = VisitCustomExpression(value, context1);
-      return OnCustomExpressionVisited(value, context2);
+        return visitingContext;
+      TContext visitedContext = VisitCustomExpression(value, visitingContext);
+      return OnCustomExpressionVisited(value, visitedContext);
     }
 
     /// <summary>
