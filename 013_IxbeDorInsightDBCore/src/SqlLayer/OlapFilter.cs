@@ -72,11 +72,11 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
 				{
 					throw new ArgumentException("Between filter requires 2 values.");
 				}
-				object value = Values.First();
-				object value2 = Values.Last();
+				object lowerValue = Values.First();
+				object upperValue = Values.Last();
 				// Example: with Values 10 and 20 this renders a Filter with the measure >= 10 AND
 				// the measure <= 20.
-				return $"{{ Filter({Dimension.Name}.Members, {ByMeasure.Name} >= {value} AND {ByMeasure.Name} <= {value2}) }}";
+				return $"{{ Filter({Dimension.Name}.Members, {ByMeasure.Name} >= {lowerValue} AND {ByMeasure.Name} <= {upperValue}) }}";
 			}
 			default:
 				throw new ArgumentOutOfRangeException($"Filter type <{FilterType}> by measure is not supported for AnalysisServices");
