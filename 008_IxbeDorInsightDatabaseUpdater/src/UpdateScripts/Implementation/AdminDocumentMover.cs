@@ -1304,13 +1304,13 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts.Implementation
                     reader.GetNextColumnValue(ref p5);
 
                     int type = 0;
-                    object psd = DBNull.Value;
-                    reader.GetNextColumnValue(ref psd);
+                    object userTypeValue = DBNull.Value;
+                    reader.GetNextColumnValue(ref userTypeValue);
                     // USERTYPE may be NULL or any value whose text int.Parse accepts; NULL keeps
                     // type 0.
-                    if (psd != DBNull.Value)
+                    if (userTypeValue != DBNull.Value)
                     {
-                        type = int.Parse(psd.ToString());
+                        type = int.Parse(userTypeValue.ToString());
                     }
 
                     var enforce = true;
