@@ -62,20 +62,20 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
 
         public object SendCommand(EWrapperCommand command, params object[] args)
         {
-            using (var m = new MemoryStream())
+            using (var ms = new MemoryStream())
             {
-                using (var b = new BinaryWriter(m))
+                using (var wr = new BinaryWriter(ms))
                 {
-                    b.Write((int)command);
-                    b.Write(args.Length);
+                    wr.Write((int)command);
+                    wr.Write(args.Length);
                     var bf = new BinaryFormatter();
                     foreach (object obj in args)
                     {
-                        SerializeObject(obj, m, b, bf);
+                        SerializeObject(obj, ms, wr, bf);
                     }
                 }
-                var rb = SendCommand(m.GetBuffer());
-                return DeserializeObject(rb);
+                var reply = SendCommand(ms.GetBuffer());
+                return DeserializeObject(reply);
             }
         }
 
@@ -135,14 +135,14 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
                 case EWrapperDataType.BasicType:
                     return bf.Deserialize(ms);
                 case EWrapperDataType.WrappedObject:
-                    var wot = (EWrappedObjectType)br.ReadInt32();
+                    var objectType = (EWrappedObjectType)br.ReadInt32();
                     var id = br.ReadInt32();
                     lock (_objects)
                     {
-                        object o;
-                        if (_objects.TryGetValue(id, out o))
-                            return o;
-                        switch (wot)
+                        object existing;
+                        if (_objects.TryGetValue(id, out existing))
+                            return existing;
+                        switch (objectType)
                         {
                             case EWrappedObjectType.ClientSideObject:
                                 return null;
@@ -193,8 +193,8 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
                     }
                 }
             }
-            var r = OnCommand(cmd, args.ToArray());
-            return SerializeObject(r);
+            var result = OnCommand(cmd, args.ToArray());
+            return SerializeObject(result);
         }
 
         protected abstract object OnCommand(EWrapperCommand command, params object[] args);
