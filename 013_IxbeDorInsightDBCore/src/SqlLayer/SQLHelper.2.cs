@@ -39,9 +39,8 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
                 return result;
             }
 
-            foreach (T tmp in expressions)
+            foreach (T item in expressions)
             {
-                var item = (ISQLExpression)tmp;
                 result.AddRange(item.GetParameters());
             }
             return result;
@@ -63,9 +62,9 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
                 return result;
             }
 
-           foreach (List<T> tmp in expressions)
+           foreach (List<T> group in expressions)
             {
-                result.AddRange(GetParameters(tmp));
+                result.AddRange(GetParameters(group));
             }
 
             return result;
