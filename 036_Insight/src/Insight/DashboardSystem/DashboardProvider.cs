@@ -58,22 +58,22 @@ namespace Insight.DashboardSystem
         {
             var config = WebConfigurationManager.OpenWebConfiguration("~");
 
-            var webConfigV2 = (SystemWebSectionGroup)config.GetSectionGroup("system.web");
-            if (webConfigV2 != null)
+            var systemWeb = (SystemWebSectionGroup)config.GetSectionGroup("system.web");
+            if (systemWeb != null)
             {
                 switch (authenticationType)
                 {
                     case EAuthenticationType.Insight:
                     case EAuthenticationType.LoginPanel:
                     case EAuthenticationType.LoginPanelFixed:
-                            return webConfigV2.Authentication.Mode != AuthenticationMode.Forms;
+                            return systemWeb.Authentication.Mode != AuthenticationMode.Forms;
                     case EAuthenticationType.Windows:
                     case EAuthenticationType.WindowsFixed:
-                        return webConfigV2.Authentication.Mode != AuthenticationMode.Windows;
+                        return systemWeb.Authentication.Mode != AuthenticationMode.Windows;
                     case EAuthenticationType.None:
                     case EAuthenticationType.External:
                     case EAuthenticationType.ExternalFixed:
-                        return webConfigV2.Authentication.Mode != AuthenticationMode.None;
+                        return systemWeb.Authentication.Mode != AuthenticationMode.None;
                 }
             }
 
@@ -86,10 +86,10 @@ namespace Insight.DashboardSystem
             {
                 var config = WebConfigurationManager.OpenWebConfiguration("~");
 
-                var webConfigV2 = (SystemWebSectionGroup)config.GetSectionGroup("system.web");
-                if (webConfigV2 != null)
+                var systemWeb = (SystemWebSectionGroup)config.GetSectionGroup("system.web");
+                if (systemWeb != null)
                 {
-                    webConfigV2.Authorization.Rules.Clear();
+                    systemWeb.Authorization.Rules.Clear();
 
                     var deniedUsersRule = new AuthorizationRule(AuthorizationRuleAction.Deny);
                     deniedUsersRule.Users.Add("?");
@@ -99,39 +99,39 @@ namespace Insight.DashboardSystem
                        case EAuthenticationType.Insight:
                         case EAuthenticationType.LoginPanel:
                        case EAuthenticationType.LoginPanelFixed:
-                            webConfigV2.Authorization.Rules.Add(deniedUsersRule);
-                            webConfigV2.Authentication.Mode = AuthenticationMode.Forms;
-                            webConfigV2.Authentication.Forms.LoginUrl = LoginPage;
-                            webConfigV2.Authentication.Forms.DefaultUrl = DefaultPage;
-                            webConfigV2.Authentication.Forms.Cookieless = HttpCookieMode.AutoDetect;
-                            webConfigV2.Authentication.Forms.Name = string.Format("IxbedorLogin{0}", Guid.NewGuid());
-                            webConfigV2.Authentication.Forms.Timeout = TimeSpan.FromMinutes(1740);
-                            webConfigV2.Authentication.Forms.Protection = FormsProtectionEnum.Validation;
-                            webConfigV2.Authentication.Forms.EnableCrossAppRedirects = true;
-                            webConfigV2.Authentication.Forms.RequireSSL = HttpContext.Current.Request.IsSecureConnection;
-                            webConfigV2.Identity.Impersonate = false;
-                            webConfigV2.SessionState.Cookieless = HttpCookieMode.AutoDetect;
+                            systemWeb.Authorization.Rules.Add(deniedUsersRule);
+                            systemWeb.Authentication.Mode = AuthenticationMode.Forms;
+                            systemWeb.Authentication.Forms.LoginUrl = LoginPage;
+                            systemWeb.Authentication.Forms.DefaultUrl = DefaultPage;
+                            systemWeb.Authentication.Forms.Cookieless = HttpCookieMode.AutoDetect;
+                            systemWeb.Authentication.Forms.Name = string.Format("IxbedorLogin{0}", Guid.NewGuid());
+                            systemWeb.Authentication.Forms.Timeout = TimeSpan.FromMinutes(1740);
+                            systemWeb.Authentication.Forms.Protection = FormsProtectionEnum.Validation;
+                            systemWeb.Authentication.Forms.EnableCrossAppRedirects = true;
+                            systemWeb.Authentication.Forms.RequireSSL = HttpContext.Current.Request.IsSecureConnection;
+                            systemWeb.Identity.Impersonate = false;
+                            systemWeb.SessionState.Cookieless = HttpCookieMode.AutoDetect;
                             break;
                         case EAuthenticationType.Windows:
                         case EAuthenticationType.WindowsFixed:
-                            webConfigV2.Authorization.Rules.Add(deniedUsersRule);
-                            webConfigV2.Authentication.Mode = AuthenticationMode.Windows;
-                            webConfigV2.Identity.Impersonate = false;
-                            webConfigV2.Authentication.Forms.DefaultUrl = DefaultPage;
-                            webConfigV2.SessionState.Cookieless = HttpCookieMode.AutoDetect;
+                            systemWeb.Authorization.Rules.Add(deniedUsersRule);
+                            systemWeb.Authentication.Mode = AuthenticationMode.Windows;
+                            systemWeb.Identity.Impersonate = false;
+                            systemWeb.Authentication.Forms.DefaultUrl = DefaultPage;
+                            systemWeb.SessionState.Cookieless = HttpCookieMode.AutoDetect;
                             break;
                         case EAuthenticationType.None:
                         case EAuthenticationType.External:
                         case EAuthenticationType.ExternalFixed:
-                            webConfigV2.Authentication.Mode = AuthenticationMode.None;
+                            systemWeb.Authentication.Mode = AuthenticationMode.None;
 
                             var allowedUsersRule = new AuthorizationRule(AuthorizationRuleAction.Allow);
                             allowedUsersRule.Users.Add("*");
 
-                            webConfigV2.Authentication.Forms.DefaultUrl = DefaultPage;
-                            webConfigV2.Authorization.Rules.Add(allowedUsersRule);
-                            webConfigV2.Identity.Impersonate = false;
-                            webConfigV2.SessionState.Cookieless = HttpCookieMode.AutoDetect;
+                            systemWeb.Authentication.Forms.DefaultUrl = DefaultPage;
+                            systemWeb.Authorization.Rules.Add(allowedUsersRule);
+                            systemWeb.Identity.Impersonate = false;
+                            systemWeb.SessionState.Cookieless = HttpCookieMode.AutoDetect;
                             break;
                             default:
                             return;
