@@ -466,8 +466,7 @@ namespace Insight.DashboardSystem
         {
             var locales = GetSupportedLocaleInformations();
             var server_locales = locales.Select(locale => string.Format("'{0}': '{1}'", locale.Locale, locale.UserName));
-            var result = "{ " + string.Join(", ", server_locales) + " }";
-            return result;
+            return "{ " + string.Join(", ", server_locales) + " }";
         }
 
         public EProjectStatus GetStatus()

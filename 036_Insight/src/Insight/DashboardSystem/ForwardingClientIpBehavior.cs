@@ -50,8 +50,7 @@ namespace Insight.DashboardSystem
                 property = new HttpRequestMessageProperty();
                 request.Properties[HttpRequestMessageProperty.Name] = property;
             }
-            var requestProperty = (HttpRequestMessageProperty)property;
-            return requestProperty;
+            return (HttpRequestMessageProperty)property;
         }
         void IClientMessageInspector.AfterReceiveReply(
                     ref Message reply,

@@ -60,8 +60,7 @@ namespace Insight.DashboardSystem
         public ResourceFileGroup[] GetGroup(string locale)
         {
             var files = GetLocaleDirs(locale).Select(GetLocaleFiles);
-            var result = files.Select(f => new ResourceFileGroup(f)).ToArray();
-            return result;
+            return files.Select(f => new ResourceFileGroup(f)).ToArray();
         }
 
         private Dictionary<EResourceFileType, string> GetLocaleFiles(string path)

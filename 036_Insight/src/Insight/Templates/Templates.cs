@@ -126,8 +126,7 @@ namespace Insight.Templates
                   var fileText = File.ReadAllText(filename);
                   // The pattern is a regular expression, and every "{locale}" in the file is
                   // replaced.
-                  var result = Regex.Replace(fileText, "{locale}", locale);
-                  return result;
+                  return Regex.Replace(fileText, "{locale}", locale);
               };
         }
 
