@@ -176,10 +176,10 @@ com.ixbedor.strings.propertyGridTypes = {2};
             {
                 foreach (var file in resourceFile.Group)
                 {
-                    var obj = ParseJson(serializer, file.Value);
-                    if (!result.ContainsKey(file.Key)) result[file.Key] = obj;
+                    var json = ParseJson(serializer, file.Value);
+                    if (!result.ContainsKey(file.Key)) result[file.Key] = json;
                     else
-                        result[file.Key].Merge(obj);
+                        result[file.Key].Merge(json);
                 }
             }
             return result;
