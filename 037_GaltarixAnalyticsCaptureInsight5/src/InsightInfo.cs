@@ -141,8 +141,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
 				var projectId = (from x in projects where x.Name == projectName select x.Id).FirstOrDefault();
 				if (projectId != null)
 				{
-					var res = insight.GetProjectDef(sessionId, projectId);
-					return res;
+					return insight.GetProjectDef(sessionId, projectId);
 				}
 
 				return null;
