@@ -831,11 +831,11 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
 
 		public static string GetConnStrAttr(DbConnectionStringBuilder oDBConnStrBuilder, string strAttrName)
 		{
-			object obj;
+			object oValue;
 			// A missing attribute yields an empty string rather than null, so callers can compare
 			// or call IndexOf without a check.
-			if (oDBConnStrBuilder.TryGetValue(strAttrName, out obj))
-				return obj.ToString();
+			if (oDBConnStrBuilder.TryGetValue(strAttrName, out oValue))
+				return oValue.ToString();
 			else
 				return "";
 		}

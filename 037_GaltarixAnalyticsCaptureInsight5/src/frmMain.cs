@@ -120,19 +120,19 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
             Uri wcfUri = WebSitesHelper.GetWcfDataServiceUrl();
             if (wcfUri != null)
             {
-                foreach (var obj in cmbProtocol.Items)
+                foreach (var item in cmbProtocol.Items)
                 {
-                    if (string.Compare(obj.ToString(), wcfUri.Scheme, StringComparison.OrdinalIgnoreCase) == 0)
+                    if (string.Compare(item.ToString(), wcfUri.Scheme, StringComparison.OrdinalIgnoreCase) == 0)
                     {
-                        cmbProtocol.SelectedItem = obj;
+                        cmbProtocol.SelectedItem = item;
                     }
                 }
 
-                foreach (var obj in cmbPort.Items)
+                foreach (var item in cmbPort.Items)
                 {
-                    if (string.Compare(obj.ToString(), wcfUri.Port.ToString(), StringComparison.OrdinalIgnoreCase) == 0)
+                    if (string.Compare(item.ToString(), wcfUri.Port.ToString(), StringComparison.OrdinalIgnoreCase) == 0)
                     {
-                        cmbPort.SelectedItem = obj;
+                        cmbPort.SelectedItem = item;
                     }
                 }
             }
