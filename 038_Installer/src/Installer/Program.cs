@@ -65,8 +65,7 @@ namespace Installer
 					}
 
 					var installer = new SilentInstallWorker(existingInstancePath, existingInstanceSites);
-					int res = installer.SilentInstall(isUpdateAllowed);
-					return res;
+					return installer.SilentInstall(isUpdateAllowed);
 				}
 
 				Application.EnableVisualStyles();
