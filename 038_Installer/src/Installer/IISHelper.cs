@@ -202,9 +202,9 @@ namespace Installer
         }
         private static string WebSiteId(string webSiteName)
         {
-            using (DirectoryEntry obj = new DirectoryEntry(IISPath))
+            using (DirectoryEntry iisRoot = new DirectoryEntry(IISPath))
             {
-                foreach (DirectoryEntry child in obj.Children)
+                foreach (DirectoryEntry child in iisRoot.Children)
                 {
                     if (child.SchemaClassName == "IIsWebServer" && (webSiteName == child.Name || webSiteName == child.Properties["ServerComment"].Value.ToString()))
                     {

@@ -668,11 +668,11 @@ namespace Installer
 			{
 				node = d.CreateElement("add");
 
-				var attr1 = d.CreateAttribute("key");
-				var attr2 = d.CreateAttribute("value");
-				attr1.Value = name;
-				node.Attributes.Append(attr1);
-				node.Attributes.Append(attr2);
+				var keyAttribute = d.CreateAttribute("key");
+				var valueAttribute = d.CreateAttribute("value");
+				keyAttribute.Value = name;
+				node.Attributes.Append(keyAttribute);
+				node.Attributes.Append(valueAttribute);
 
 				// Requires an existing configuration/appSettings node.
 				d.SelectSingleNode("configuration/appSettings").AppendChild(node);
@@ -753,12 +753,12 @@ namespace Installer
 
 				foreach (var fileGroup in Files)
 				{
-					foreach (var file1 in fileGroup.Value)
+					foreach (var fileName in fileGroup.Value)
 					{
 						// On update, ".old" files are left so the config backup survives.
-						if (!update || !file1.EndsWith(ArchivedFilePostfix))
+						if (!update || !fileName.EndsWith(ArchivedFilePostfix))
 						{
-							file.WriteLine(@"del /F /Q ""{0}""", Path.Combine(InstallationDirectory, fileGroup.Key, file1));
+							file.WriteLine(@"del /F /Q ""{0}""", Path.Combine(InstallationDirectory, fileGroup.Key, fileName));
 						}
 					}
 					// rd without /s removes only empty folders, so a folder holding files not
@@ -810,27 +810,27 @@ namespace Installer
 			{
 				// Exported lines look like "Name"="value". The prefix and the final quote are cut
 				// off.
-				var path1 = string.Format(@"""{0}""=""", InstallLocation);
-				var path2 = string.Format(@"""{0}""=""", WebSiteProperty);
-				var path3 = string.Format(@"""{0}""=""", DisplayVersionProperty);
+				var installLocationPrefix = string.Format(@"""{0}""=""", InstallLocation);
+				var webSitePrefix = string.Format(@"""{0}""=""", WebSiteProperty);
+				var versionPrefix = string.Format(@"""{0}""=""", DisplayVersionProperty);
 
 				// Reading stops once path and webSites are both found, so version is set only if
 				// its line comes earlier.
 				while ((path == null || webSites == null) && !file.EndOfStream)
 				{
 					var line = file.ReadLine();
-					if (line.StartsWith(path1))
+					if (line.StartsWith(installLocationPrefix))
 					{
 						// For example, "InstallLocation"="C:\\X" gives C:\X.
-						path = line.Substring(path1.Length, line.Length - path1.Length - 1).Replace(@"\\", @"\");
+						path = line.Substring(installLocationPrefix.Length, line.Length - installLocationPrefix.Length - 1).Replace(@"\\", @"\");
 					}
-					else if (line.StartsWith(path2))
+					else if (line.StartsWith(webSitePrefix))
 					{
-						webSites = line.Substring(path2.Length, line.Length - path2.Length - 1);
+						webSites = line.Substring(webSitePrefix.Length, line.Length - webSitePrefix.Length - 1);
 					}
-					else if (line.StartsWith(path3))
+					else if (line.StartsWith(versionPrefix))
 					{
-						version = line.Substring(path3.Length, line.Length - path3.Length - 1);
+						version = line.Substring(versionPrefix.Length, line.Length - versionPrefix.Length - 1);
 					}
 				}
 			}

@@ -155,20 +155,20 @@ namespace Installer
 		private string Validate(out int tab)
 		{
 			var values = new[] { sites.CheckedItems.Count > 0 ? "+" : "", installTo.Path, UpdateMode ? "+" : user.Text };
-			var values2 = new[] { "At least one website", "Installation folder", "User" };
-			var tabs2 = new[] { 1, 0, 1 };
-			for (var i = 0; i < values2.Length; i++)
+			var labels = new[] { "At least one website", "Installation folder", "User" };
+			var tabIndexes = new[] { 1, 0, 1 };
+			for (var i = 0; i < labels.Length; i++)
 			{
-				tab = tabs2[i];
+				tab = tabIndexes[i];
 				if (string.IsNullOrWhiteSpace(values[i]))
-					return string.Format("{0} must be specified.", values2[i]);
+					return string.Format("{0} must be specified.", labels[i]);
 			}
-			values2 = new[] { "Staging", "Insight Data", "Galtarix Capture", "Statistical" };
-			tabs2 = new[] { 2, 2, 3, 3 };
+			labels = new[] { "Staging", "Insight Data", "Galtarix Capture", "Statistical" };
+			tabIndexes = new[] { 2, 2, 3, 3 };
 			Controls.DBConnection[] items = { dbStage, dbInsightData, dbKC, dbStatsKC };
-			for (var i = 0; i < values2.Length; i++)
+			for (var i = 0; i < labels.Length; i++)
 			{
-				tab = tabs2[i];
+				tab = tabIndexes[i];
 				// The statistical entry is checked only when a separate database is chosen.
 				if (i == 3 && !useSeparateDB.Checked)
 					continue;
@@ -181,17 +181,17 @@ namespace Installer
 						if (string.IsNullOrWhiteSpace(items[i].Source) || string.IsNullOrWhiteSpace(items[i].Server) ||
 							string.IsNullOrWhiteSpace(items[i].User))
 						{
-							return string.Format("{0} database connection details must be provided.", values2[i]);
+							return string.Format("{0} database connection details must be provided.", labels[i]);
 						}
 					}
 					else if (string.IsNullOrWhiteSpace(items[i].Source) || string.IsNullOrWhiteSpace(items[i].Server))
 					{
-                        return string.Format("{0} database connection details must be provided.", values2[i]);
+                        return string.Format("{0} database connection details must be provided.", labels[i]);
 					}
 				}
 				else if (string.IsNullOrWhiteSpace(items[i].Source) || string.IsNullOrWhiteSpace(items[i].User))
 				{
-                    return string.Format("{0} database connection details must be provided.", values2[i]);
+                    return string.Format("{0} database connection details must be provided.", labels[i]);
 				}
 			}
 
