@@ -118,8 +118,7 @@ namespace ScatterClusterAnalysis.Engine.AnalyzedDimensions
 
     protected override AnalyzedDimension CreateChildDimension(ClusterObject[] aObjects, int aSplitBinIndex, bool aIsLeftAfterSplit)
     {
-      var newDim = new NumericDimension(this, aSplitBinIndex, aIsLeftAfterSplit);
-      return newDim;
+      return new NumericDimension(this, aSplitBinIndex, aIsLeftAfterSplit);
     }
 
     protected override Histogram GetHistogram(ClusterObject[] aObjects)
