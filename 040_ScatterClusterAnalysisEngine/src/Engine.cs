@@ -193,8 +193,8 @@ namespace ScatterClusterAnalysis.Engine
         /// </summary>
         private void CalculateGlobalConstants()
         {
-            _environment.x1 = Histogram.GetHi(1, _environment.Configuration);
-            _environment.x2 = Histogram.GetHi(2, _environment.Configuration);
+            _environment.ChiSplitThreshold = Histogram.GetChi(1, _environment.Configuration);
+            _environment.ChiAmbiguityThreshold = Histogram.GetChi(2, _environment.Configuration);
             // Truncated. Power 0.05 over 1000 points gives 50. Point counts include expansion
             // copies, not only rows.
             _environment.MinimalPartitionSize = (int)(_environment.Configuration.Power * _environment.ClusterObjects.Length);

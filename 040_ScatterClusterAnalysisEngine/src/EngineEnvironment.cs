@@ -30,8 +30,8 @@ namespace ScatterClusterAnalysis.Engine
         /// </summary>
         public int AnalyzedDimensionCount;
 
-        public double x1;
-        public double x2;
+        public double ChiSplitThreshold;
+        public double ChiAmbiguityThreshold;
 
         /// <summary>
         /// Partitions with this many points or fewer are not split.

@@ -88,10 +88,10 @@ namespace ScatterClusterAnalysis.Engine.AnalyzedDimensions
         // A cut of zero, from two empty bins, gives NaN, which passes neither threshold.
         double criteria = 2 * (val - clusterCut) * (val - clusterCut) / clusterCut;
 
-        if (criteria > aEnv.x1)
+        if (criteria > aEnv.ChiSplitThreshold)
           return i;
 
-        if (criteria > aEnv.x2)
+        if (criteria > aEnv.ChiAmbiguityThreshold)
           aIsAmbiguous = true;
       }
 

@@ -98,18 +98,18 @@ namespace ScatterClusterAnalysis.Engine.AnalyzedDimensions
         if (biggerPeak == int.MaxValue)
           biggerPeak = smallerPeak;
 
-        var criteria1 = GetChiForPeak(valleyWithPeak.Value, smallerPeak);
-        var criteria2 = GetChiForPeak(valleyWithPeak.Value, biggerPeak);
+        var smallerPeakChi = GetChiForPeak(valleyWithPeak.Value, smallerPeak);
+        var biggerPeakChi = GetChiForPeak(valleyWithPeak.Value, biggerPeak);
 
-        if (criteria1 > aEnv.x1)
-          if (criteria2 > bestcriteria)
+        if (smallerPeakChi > aEnv.ChiSplitThreshold)
+          if (biggerPeakChi > bestcriteria)
           {
-            bestcriteria = criteria2;
+            bestcriteria = biggerPeakChi;
             // The split lands on the side of the smaller peak, so the valley bin stays with the
             // larger cluster.
             result = isLeftPeakSmaller ? valleyWithPeak.Index : (valleyWithPeak.Index + 1);
           }
-          else if (criteria1 > aEnv.x2)
+          else if (smallerPeakChi > aEnv.ChiAmbiguityThreshold)
             aIsAmbiguous = true;
       }
 

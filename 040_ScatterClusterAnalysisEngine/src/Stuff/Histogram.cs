@@ -56,12 +56,12 @@ namespace ScatterClusterAnalysis.Engine.Stuff
     /// Higher sensitivity or a higher index picks a smaller threshold from the table; the sum minus
     /// one must stay within 0..7.
     /// </summary>
-    public static double GetHi(int aIndex, ClusterConfiguration aConfig)
+    public static double GetChi(int aIndex, ClusterConfiguration aConfig)
     {
-      return HiTable[(int)aConfig.Sensitivity + aIndex - 1];
+      return ChiTable[(int)aConfig.Sensitivity + aIndex - 1];
     }
 
-    private static readonly double[] HiTable = {10.828, 7.87944, 6.6349, 5.02389, 3.84146, 2.70554, 1.642, 1.074};
+    private static readonly double[] ChiTable = {10.828, 7.87944, 6.6349, 5.02389, 3.84146, 2.70554, 1.642, 1.074};
 
     /// <summary>
     /// Each valley gets the counts of the nearest significant peak on each side; a side without a
