@@ -280,8 +280,8 @@ namespace IxbeDor.Insight.SchedulerConsole
                     // gives 4 only for an InsightException of type CantConnectToScheduler.
                     exitCode = (int)Program.ExitCode.Error;
 
-                    var errorCode = ex as InsightException;
-                    if (errorCode != null && errorCode.ExceptionType == InsightExceptionType.CantConnectToScheduler)
+                    var insightException = ex as InsightException;
+                    if (insightException != null && insightException.ExceptionType == InsightExceptionType.CantConnectToScheduler)
                     {
                         exitCode = (int)Program.ExitCode.CantConnectToScheduler;
                     }
