@@ -69,8 +69,7 @@ namespace PADService
       if (!this._queue.TryGetValue(guid, out d))
         return null;
 
-      Batch b = this[d];
-      return b;
+      return this[d];
     }
 
     public BatchDescriptor FindBatchDescriptor(string guid) {

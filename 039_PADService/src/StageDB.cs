@@ -315,8 +315,7 @@ namespace PADService
 
         public static IEnumerable<Batch> ReadBatches()
         {
-            IEnumerable<Batch> lb = StageDBQueue.Read<Batch>(null, 0, hashKeyMap: _hashKeyMap);
-            return lb;
+            return StageDBQueue.Read<Batch>(null, 0, hashKeyMap: _hashKeyMap);
         }
 
         // read up to "max" rows of session data which belong to this instance
