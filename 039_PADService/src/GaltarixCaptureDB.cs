@@ -592,10 +592,10 @@ namespace PADService
                 return null;
             }
 
-            var result2 = sql.MultiDbWithTempTable(_finishedQuery, "StatsKC",
+            var table = sql.MultiDbWithTempTable(_finishedQuery, "StatsKC",
                                                 _finishedQueryKey > 0 ? _finishedQueryBatchGuid : _finishedQueryExternalBatchId,
                                                 list);
-            if (result2.Rows.Count == 0)
+            if (table.Rows.Count == 0)
             {
                 return null;
             }
@@ -603,11 +603,11 @@ namespace PADService
             // DataView.Find in FinishBatches passes its key values in exactly this column order:
             // the guid alone, or external batch id, site name, site id and batch reference id.
             // Changing one side without the other makes Find miss rows or throw.
-            result2.DefaultView.Sort = (_finishedQueryKey > 0)
-                                ? $"{result2.Columns[_finishedQueryKey].ColumnName}"
-                                : $"{result2.Columns[_finishedQueryKey].ColumnName},{result2.Columns[SiteNameKey].ColumnName},{result2.Columns[SiteIdKey].ColumnName},{result2.Columns[BatchReferenceIdKey].ColumnName}";
+            table.DefaultView.Sort = (_finishedQueryKey > 0)
+                                ? $"{table.Columns[_finishedQueryKey].ColumnName}"
+                                : $"{table.Columns[_finishedQueryKey].ColumnName},{table.Columns[SiteNameKey].ColumnName},{table.Columns[SiteIdKey].ColumnName},{table.Columns[BatchReferenceIdKey].ColumnName}";
 
-            return result2;
+            return table;
         }
 
         public static void FinishBatches(int max, int unfinishedBatchTimeLimit, DateTime sessionQueueReadUpTo, bool all)
@@ -800,12 +800,12 @@ namespace PADService
                 _nonWFAOnBatchDeleteQueryBatchClasses.Add(new SQLConstant(batchClass));
             }
 
-            var result2 = sql.Multi(_createdAndDeletedInScanQuery, "StatsKC");
+            var table = sql.Multi(_createdAndDeletedInScanQuery, "StatsKC");
 
             // Sorting by end time gives the oldest first order the import loop relies on.
-            result2.DefaultView.Sort = $"{result2.Columns[EndDateTimeKey].ColumnName}";
+            table.DefaultView.Sort = $"{table.Columns[EndDateTimeKey].ColumnName}";
 
-            return (result2.Rows.Count == 0) ? null : result2;
+            return (table.Rows.Count == 0) ? null : table;
         }
 
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
