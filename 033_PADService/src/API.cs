@@ -96,7 +96,7 @@ namespace PADService
             List<ListenerInfo> all = new List<ListenerInfo>(infos.Count);
             // One turf map shared by all listeners: SetTurf fills in the slots that each listener
             // owns.
-            string[] tuf = new string[StageDBQueue.MaxHashKey];
+            string[] turf = new string[StageDBQueue.MaxHashKey];
             foreach (StageDBInstance.Info info in infos)
             {
                 ListenerInfo listenerInfo = new ListenerInfo
@@ -106,17 +106,17 @@ namespace PADService
                     LastUpdateTime = info.LastRun,
                     Status = info.Status
                 };
-                StageDB.SetTurf(listenerInfo.Name, listenerInfo.HashKeys, tuf);
+                StageDB.SetTurf(listenerInfo.Name, listenerInfo.HashKeys, turf);
                 all.Add(listenerInfo);
             }
             // The stats are read in a second pass so the map is complete before any counts are
             // taken.
-            foreach (ListenerInfo listenerInfo2 in all)
+            foreach (ListenerInfo listenerInfo in all)
             {
-                StageDBQueue.ReadStats<Batch>(tuf, listenerInfo2.Name, out listenerInfo2.BatchQueue, out listenerInfo2.OldestQueuedSessionTime);
+                StageDBQueue.ReadStats<Batch>(turf, listenerInfo.Name, out listenerInfo.BatchQueue, out listenerInfo.OldestQueuedSessionTime);
                 // This overwrites the oldest time from the batch stats, leaving the oldest queued
                 // session time.
-                StageDBQueue.ReadStats<Session>(tuf, listenerInfo2.Name, out listenerInfo2.SessionQueue, out listenerInfo2.OldestQueuedSessionTime);
+                StageDBQueue.ReadStats<Session>(turf, listenerInfo.Name, out listenerInfo.SessionQueue, out listenerInfo.OldestQueuedSessionTime);
             }
             return all.ToArray();
         }
