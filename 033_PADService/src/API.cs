@@ -154,7 +154,7 @@ namespace PADService
             int limit = int.MaxValue;
             // Only batches that finished within the last UnfinishedBatchTimeLimit seconds are
             // returned, with no row limit.
-            DataTable exportedOrDeletedBatches = GaltarixCaptureDB.GetFinished(limit, DateTime.UtcNow.AddSeconds((double)(-Processor.UnfinishedBatchTimeLimit)), new DateTime(), true, batchGuids);
+            DataTable exportedOrDeletedBatches = GaltarixCaptureDB.GetFinished(limit, DateTime.UtcNow.AddSeconds(-Processor.UnfinishedBatchTimeLimit), new DateTime(), true, batchGuids);
             if (exportedOrDeletedBatches == null || exportedOrDeletedBatches.Rows.Count == 0)
             {
                 return API._emptyExportedOrDeletedBatchInfoArray;
