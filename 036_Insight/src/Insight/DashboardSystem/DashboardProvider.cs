@@ -432,9 +432,7 @@ namespace Insight.DashboardSystem
                 }
             }
 
-            var result = "{ " + string.Join(", ", cellIcons) + " }";
-
-            return result;
+            return "{ " + string.Join(", ", cellIcons) + " }";
         }
 
         public static string GetInsightResourcesPath(string rootInsightPath = null)
