@@ -89,9 +89,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
 				using (var insight = new InsightDataServiceExt(_wcfDataServiceUrl))
 				{
 					var sessionId = insight.Login(login, password);
-					var res = insight.GetUserProjects(sessionId);
-					
-					return res;
+					return insight.GetUserProjects(sessionId);
 				}
 			}
 			catch (TimeoutException)
@@ -101,9 +99,7 @@ namespace Galtarix.Analytics.Capture.Insight54.InstallUtility54
 				using (var insight = new InsightDataServiceExt(_wcfDataServiceUrl, 60))
 				{
 					var sessionId = insight.Login(login, password);
-					var res = insight.GetUserProjects(sessionId);
-
-					return res;
+					return insight.GetUserProjects(sessionId);
 				}
 			}
 		}
