@@ -241,14 +241,13 @@ namespace Ixbedor.Insight.Node.Services.Processes
                 throw new ArgumentNullException("instanceFilter");
             }
             DateTime? right = parameters.TimeInterval.Right;
-            DateTime? dateTime = right;
             DateTime? rightCreatedDate = instanceFilter.RightCreatedDate;
             DateTime? dateTime1;
             DateTime? nullable;
             // The right bound is the earlier of the interval's Right and RightCreatedDate, and a
             // null on either side counts as unbounded. If the interval has no Right,
             // RightCreatedDate is used as is, even when it is null.
-            if (dateTime.GetValueOrDefault() < (rightCreatedDate ?? DateTime.MaxValue) ? dateTime.HasValue : false)
+            if (right.GetValueOrDefault() < (rightCreatedDate ?? DateTime.MaxValue) ? right.HasValue : false)
             {
                 dateTime1 = right;
             }
@@ -329,11 +328,10 @@ namespace Ixbedor.Insight.Node.Services.Processes
                 }
             }
             DateTime? right = nullable;
-            DateTime? dateTime = right;
             DateTime? changedDate = instanceFilter.RightChangedDate;
             // The same earlier-of rule is used here: the smaller of the capped Right and
             // RightChangedDate, with null treated as unbounded.
-            if (dateTime.GetValueOrDefault() < (changedDate ?? DateTime.MaxValue) ? dateTime.HasValue : false)
+            if (right.GetValueOrDefault() < (changedDate ?? DateTime.MaxValue) ? right.HasValue : false)
             {
                 rightChangedDate = right;
             }
@@ -784,14 +782,12 @@ namespace Ixbedor.Insight.Node.Services.Processes
             }
             DateTime? nullable = Max(first.Left, second.Left);
             DateTime? nullable1 = Min(first.Right, second.Right);
-            DateTime? nullable2 = nullable;
-            DateTime? nullable3 = nullable1;
             // When the combined left bound is after the combined right bound, the ranges do not
             // overlap. A fixed [MinValue, MinValue) range is returned instead, because half-open
             // matching (date >= left && date < right) accepts no date for it. For example, [10:00,
             // 12:00) and [13:00, 14:00) give left 13:00 and right 12:00, which produces the empty
             // range. If either bound is null, the range stays open on that side.
-            if (nullable2.GetValueOrDefault() > nullable3.GetValueOrDefault() && nullable2.HasValue & nullable3.HasValue)
+            if (nullable.GetValueOrDefault() > nullable1.GetValueOrDefault() && nullable.HasValue & nullable1.HasValue)
             {
                 return new DateTimeRange(new DateTime?(DateTime.MinValue), new DateTime?(DateTime.MinValue));
             }
@@ -810,9 +806,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
             {
                 return first;
             }
-            DateTime? nullable = first;
-            DateTime? nullable1 = second;
-            if (nullable.GetValueOrDefault() < nullable1.GetValueOrDefault() || !nullable.HasValue | !nullable1.HasValue)
+            if (first.GetValueOrDefault() < second.GetValueOrDefault() || !first.HasValue | !second.HasValue)
             {
                 return second;
             }
@@ -831,9 +825,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
             {
                 return first;
             }
-            DateTime? nullable = first;
-            DateTime? nullable1 = second;
-            if (nullable.GetValueOrDefault() > nullable1.GetValueOrDefault() || !nullable.HasValue | !nullable1.HasValue)
+            if (first.GetValueOrDefault() > second.GetValueOrDefault() || !first.HasValue | !second.HasValue)
             {
                 return second;
             }
