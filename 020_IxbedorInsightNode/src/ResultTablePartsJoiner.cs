@@ -658,9 +658,9 @@ namespace Ixbedor.Insight.Node
                                           .Select(a => Pair.Create(a.a.key, a.converted))
                                           .ToDictionary(DimensionComparers.GetEqualityComparer<object>());
 
-                var obj = translation.Item1.ObjectId.Value;
+                var objectId = translation.Item1.ObjectId.Value;
                 // Dictionary.Add throws when two results share an ObjectId.
-                translationById.Add(obj, cells);
+                translationById.Add(objectId, cells);
             }
 
             return translationById;

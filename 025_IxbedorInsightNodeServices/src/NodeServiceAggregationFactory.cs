@@ -54,9 +54,9 @@ namespace Ixbedor.Insight.Node.Services
                 // The optimization context is embedded as a constant, so the compiled lambda holds
                 // a reference to this instance.
                 var constant = Expression.Constant(Optimizations);
-                var key2 = Expression.Constant(dimension.Key);
+                var dimensionKey = Expression.Constant(dimension.Key);
                 var transformation = Expression.Call(
-                    Expression.Call(constant, "GetTransformation", optimizationType.GenericTypeArguments, key2), "GetBack", null,
+                    Expression.Call(constant, "GetTransformation", optimizationType.GenericTypeArguments, dimensionKey), "GetBack", null,
                     property);
                 selector = transformation;
             }

@@ -144,7 +144,7 @@ namespace Ixbedor.Insight.Node.Services
             {
                 return ranges;
             }
-            var indexInfos1 = indexedContainer.DimensionIndexSets[dimensionId];
+            var dimensionIndexSet = indexedContainer.DimensionIndexSets[dimensionId];
             // The source is materialized once because it is walked again for every excluded value.
             var source = ranges as IList<IndexInfo<int>> ?? ranges.ToList();
             List<IndexInfo<int>> results = new List<IndexInfo<int>>(source);
@@ -162,12 +162,12 @@ namespace Ixbedor.Insight.Node.Services
                         // set and then by start row.
                         for (int i = indexInfo.Range.Start; i <= indexInfo.Range.End; i++)
                         {
-                            IndexInfo<int> originalIndexInfo = indexInfos1[i];
+                            IndexInfo<int> originalIndexInfo = dimensionIndexSet[i];
                             if (originalIndexInfo.Value == range.Value)
                             {
                                 int start = originalIndexInfo.Range.Start;
-                                IndexRange range1 = range.Range;
-                                if (start <= range1.End && range.Range.Start <= originalIndexInfo.Range.End)
+                                IndexRange currentRange = range.Range;
+                                if (start <= currentRange.End && range.Range.Start <= originalIndexInfo.Range.End)
                                 {
                                     // TrimRanges returns a new list each time, so later trims
                                     // apply to the already trimmed results.

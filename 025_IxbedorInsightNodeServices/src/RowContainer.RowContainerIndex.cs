@@ -239,8 +239,8 @@ namespace Ixbedor.Insight.Node.Services
 
                     foreach (var item in grouped.WithCancellation(cancellationToken).OrderBy(item => item.Key))
                     {
-                        List<TModel> set1 = item.Value.AsParallel().OrderBy(item1 => item1, ModelComparer).ToList();
-                        RowSets.Add(new RowSet(item.Key, set1));
+                        List<TModel> sortedRows = item.Value.AsParallel().OrderBy(row => row, ModelComparer).ToList();
+                        RowSets.Add(new RowSet(item.Key, sortedRows));
                     }
                 }
             }
@@ -425,8 +425,8 @@ namespace Ixbedor.Insight.Node.Services
 
                     if (set < 0)
                     {
-                        var set1 = item.Value.AsParallel().OrderBy(item1 => item1, ModelComparer).ToList();
-                        RowSets.Insert(~set, new RowSet(item.Key, set1));
+                        var sortedRows = item.Value.AsParallel().OrderBy(row => row, ModelComparer).ToList();
+                        RowSets.Insert(~set, new RowSet(item.Key, sortedRows));
                         changed = true;
                     }
                     else

@@ -146,12 +146,12 @@ namespace Ixbedor.Insight.Node.Services {
                 var result = GroupedResult.CreateForAggregation(container.RowSets, calendar, log);
 
                 foreach(var interval in intervals) {
-                    var interval2 = interval;
+                    var searchInterval = interval;
                     if(interval.Right != null) {
                         // right bound is included so we need to modify it
-                        interval2 = interval2.ChangeRight(interval.Right.Value.AddTicks(-1));
+                        searchInterval = searchInterval.ChangeRight(interval.Right.Value.AddTicks(-1));
                     }
-                    result.Add(FindRowsByTimeGroupedEx(container, calendar, groupInterval, interval2, log));
+                    result.Add(FindRowsByTimeGroupedEx(container, calendar, groupInterval, searchInterval, log));
                     if(cancellationToken.IsCancellationRequested) {
                         // On cancellation the segments gathered so far are returned; the caller
                         // checks the token and discards them.
@@ -267,23 +267,23 @@ namespace Ixbedor.Insight.Node.Services {
             if(intervals == null) { throw new ArgumentNullException(nameof(intervals)); }
             if(container == null) { throw new ArgumentNullException(nameof(container)); }
 
-            var intervals2 = intervals.AsCollection();
+            var intervalList = intervals.AsCollection();
 
-            using(log.IsVerboseEnabled() ? log.StartStopwatch("FindRowsByTime({0})", (object)string.Join("; ", intervals2)) : StopwatchLogger.Empty) {
+            using(log.IsVerboseEnabled() ? log.StartStopwatch("FindRowsByTime({0})", (object)string.Join("; ", intervalList)) : StopwatchLogger.Empty) {
                 var result = new List<IndexInfo<int>>();
-                if(!intervals2.Any()) {
+                if(!intervalList.Any()) {
                     return result;
                 }
-                foreach(var interval in intervals2) {
+                foreach(var interval in intervalList) {
                     // Empty intervals select nothing and are skipped before the bound is adjusted.
                     if(!interval.IsEmpty) {
-                        var interval2 = interval;
+                        var searchInterval = interval;
                         if(interval.Right != null) {
                             // right bound is included so we need to modify it
-                            interval2 = interval2.ChangeRight(interval.Right.Value.AddTicks(-1));
+                            searchInterval = searchInterval.ChangeRight(interval.Right.Value.AddTicks(-1));
                         }
 
-                        result.AddRange(FindRowsByTime(container, interval2, default(CalendarOptions)));
+                        result.AddRange(FindRowsByTime(container, searchInterval, default(CalendarOptions)));
                     }
                 }
                 // Ranges from several intervals are sorted so the result is ordered whatever order

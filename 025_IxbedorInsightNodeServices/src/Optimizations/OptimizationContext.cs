@@ -38,11 +38,11 @@ namespace Ixbedor.Insight.Node.Services.Optimizations
 				throw new ArgumentNullException("metadata");
 			}
 
-			var dictionary = GetTransformations(metadata)
+			var transformations = GetTransformations(metadata)
 				.ToDictionary()
 				.AsReadOnly();
 
-			return new OptimizationContext(dictionary);
+			return new OptimizationContext(transformations);
 		}
 
 		public IValueTransformation GetTransformation(string dimensionId)

@@ -160,17 +160,17 @@ namespace Ixbedor.Insight.Node.Services.Processes
 
 			// The order of this list is the order in which instance filters are checked, and All()
 			// stops at the first failing filter, so cheaper filters should stay first.
-			var instanceFilters2 = new List<ProcessFilter<TInstanceModel>> { instanceFilter.ComplexFilter };
-			instanceFilters2.Add(instanceFilters);
-			instanceFilters2.Add(instanceStepFilters);
-			instanceFilters2.Add(patternFilters);
-			instanceFilters2.Add(pathSelectionFilters);
-			instanceFilters2.Add(transitionFilters);
-			instanceFilters2.Add(translationFilter);
+			var allInstanceFilters = new List<ProcessFilter<TInstanceModel>> { instanceFilter.ComplexFilter };
+			allInstanceFilters.Add(instanceFilters);
+			allInstanceFilters.Add(instanceStepFilters);
+			allInstanceFilters.Add(patternFilters);
+			allInstanceFilters.Add(pathSelectionFilters);
+			allInstanceFilters.Add(transitionFilters);
+			allInstanceFilters.Add(translationFilter);
 
 			// Empty filters are dropped so HasInstanceFilters and HasStepFilters are false when
 			// nothing actually constrains the rows.
-			IEnumerable<ProcessFilter<TInstanceModel>> instanceFiltersNotEmpty = instanceFilters2.Where(filter => !filter.IsEmptyFilter);
+			IEnumerable<ProcessFilter<TInstanceModel>> instanceFiltersNotEmpty = allInstanceFilters.Where(filter => !filter.IsEmptyFilter);
 			IEnumerable<ProcessFilter<TStepModel>> stepFiltersNotEmpty =
 				new List<ProcessFilter<TStepModel>> { filterBuilder.GetExcludeStepsFilter(excludeSteps) }.Where(filter => !filter.IsEmptyFilter);
 

@@ -242,20 +242,20 @@ namespace Ixbedor.Insight.Node.Services.Processes
             }
             DateTime? right = parameters.TimeInterval.Right;
             DateTime? rightCreatedDate = instanceFilter.RightCreatedDate;
-            DateTime? dateTime1;
-            DateTime? nullable;
+            DateTime? earlierRight;
+            DateTime? left;
             // The right bound is the earlier of the interval's Right and RightCreatedDate, and a
             // null on either side counts as unbounded. If the interval has no Right,
             // RightCreatedDate is used as is, even when it is null.
             if (right.GetValueOrDefault() < (rightCreatedDate ?? DateTime.MaxValue) ? right.HasValue : false)
             {
-                dateTime1 = right;
+                earlierRight = right;
             }
             else
             {
-                dateTime1 = instanceFilter.RightCreatedDate;
+                earlierRight = instanceFilter.RightCreatedDate;
             }
-            right = dateTime1;
+            right = earlierRight;
             // A left bound on creation time is applied only for these two matching modes. Every
             // other mode leaves creation open on the left.
             switch (parameters.IntervalMatching)
@@ -263,18 +263,18 @@ namespace Ixbedor.Insight.Node.Services.Processes
                 case EIntervalMatching.Started:
                 case EIntervalMatching.Included:
                 {
-                    nullable = parameters.TimeInterval.Left;
+                    left = parameters.TimeInterval.Left;
                     break;
                 }
 
                 default:
                 {
-                    nullable = null;
+                    left = null;
                     break;
                 }
             }
 
-            return new DateTimeRange(nullable, right);
+            return new DateTimeRange(left, right);
         }
 
         private static DateTimeRange GetContainerChangedInterval(IEnumerable<ProcessReaderParameters> allParameters,
@@ -294,7 +294,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
         private static DateTimeRange GetContainerChangedInterval(ProcessReaderParameters parameters,
             InternalInstanceFilter instanceFilter, EIntervalMatching intervalMatching)
         {
-            DateTime? nullable;
+            DateTime? cappedRight;
             DateTime? rightChangedDate;
             if (parameters == null)
             {
@@ -317,17 +317,17 @@ namespace Ixbedor.Insight.Node.Services.Processes
                 case EIntervalMatching.Finished:
                 case EIntervalMatching.Included:
                 {
-                    nullable = parameters.TimeInterval.Right;
+                    cappedRight = parameters.TimeInterval.Right;
                     break;
                 }
 
                 default:
                 {
-                    nullable = null;
+                    cappedRight = null;
                     break;
                 }
             }
-            DateTime? right = nullable;
+            DateTime? right = cappedRight;
             DateTime? changedDate = instanceFilter.RightChangedDate;
             // The same earlier-of rule is used here: the smaller of the capped Right and
             // RightChangedDate, with null treated as unbounded.
@@ -780,18 +780,18 @@ namespace Ixbedor.Insight.Node.Services.Processes
             {
                 return first;
             }
-            DateTime? nullable = Max(first.Left, second.Left);
-            DateTime? nullable1 = Min(first.Right, second.Right);
+            DateTime? left = Max(first.Left, second.Left);
+            DateTime? right = Min(first.Right, second.Right);
             // When the combined left bound is after the combined right bound, the ranges do not
             // overlap. A fixed [MinValue, MinValue) range is returned instead, because half-open
             // matching (date >= left && date < right) accepts no date for it. For example, [10:00,
             // 12:00) and [13:00, 14:00) give left 13:00 and right 12:00, which produces the empty
             // range. If either bound is null, the range stays open on that side.
-            if (nullable.GetValueOrDefault() > nullable1.GetValueOrDefault() && nullable.HasValue & nullable1.HasValue)
+            if (left.GetValueOrDefault() > right.GetValueOrDefault() && left.HasValue & right.HasValue)
             {
                 return new DateTimeRange(new DateTime?(DateTime.MinValue), new DateTime?(DateTime.MinValue));
             }
-            return new DateTimeRange(nullable, nullable1);
+            return new DateTimeRange(left, right);
         }
 
         private static DateTime? Max(DateTime? first, DateTime? second)
@@ -1152,17 +1152,17 @@ namespace Ixbedor.Insight.Node.Services.Processes
                 }
                 // This holds the step before the current one and stays null for the first pair.
                 // That null is how case 9 recognises the start of the path.
-                int? nullable = null;
-                foreach (int? nullable1 in
+                int? previousStep = null;
+                foreach (int? step in
                     path
                         .Cast<int?>()
                         .Concat(new int?[] { null }))
                 {
-                    if (IsSelectionTransition(nullable, nullable1))
+                    if (IsSelectionTransition(previousStep, step))
                     {
                         return true;
                     }
-                    nullable = nullable1;
+                    previousStep = step;
                 }
                 return false;
             }
