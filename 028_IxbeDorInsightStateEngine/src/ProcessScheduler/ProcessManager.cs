@@ -767,11 +767,11 @@ namespace IxbeDor.Insight.StateEngine.ProcessScheduler
                 {
                     // Step rows are grouped per instance and the instance is recalculated from its
                     // steps, using the process timeout.
-                    var enumerable = steps
+                    var instances = steps
                         ? query.ReadSteps(reader).SequenceGroup(item => item.InstanceId).Select(item => Graph.RecalculateInstance(item, false,
                             Process.GetTimeoutInterval()))
                         : query.ReadInstances(reader);
-                    foreach (var item in enumerable)
+                    foreach (var item in instances)
                         yield return item;
                 }
             }
