@@ -141,14 +141,14 @@ namespace IxbeDor.Insight.Storage
 				else
 				{
 					Pair<DateTime, DateTime> pair = container.RecordTimes[time.Key];
-					Pair<DateTime, DateTime> pair1 = time.Value;
-					if (pair.First > pair1.First)
+					Pair<DateTime, DateTime> newPair = time.Value;
+					if (pair.First > newPair.First)
 					{
-						pair.First = pair1.First;
+						pair.First = newPair.First;
 					}
-					if (pair.Second < pair1.Second)
+					if (pair.Second < newPair.Second)
 					{
-						pair.Second = pair1.Second;
+						pair.Second = newPair.Second;
 					}
 				}
 			}
@@ -203,10 +203,10 @@ namespace IxbeDor.Insight.Storage
 				{
 					return _externalConnections[information];
 				}
-				IDbConnection connection1 = ConnectionManager.GetDBConnection(information);
-				ConnectionManager.OpenConnection(connection1, information);
-				_connections.Add(connectionId, connection1);
-				return connection1;
+				IDbConnection cachedConnection = ConnectionManager.GetDBConnection(information);
+				ConnectionManager.OpenConnection(cachedConnection, information);
+				_connections.Add(connectionId, cachedConnection);
+				return cachedConnection;
 			}
 		}
 

@@ -116,10 +116,10 @@ namespace IxbeDor.Insight.Storage.ExternalData
                     parameters.AddRange(ConvertParameters(source.AdditionalParameters, parameters));
                     // The extractor replaces the query argument with the text it actually used,
                     // but listeners are still given fakeQuery.
-                    List<object[]> result1 = WSDataExtractor.Extract(mainReader.QueryDefinition.Mappers.Assebmly, information, source, mainReader.Mapper, parameters, out query);
-                    _logger.InfoFormat("Read {0} records", result1.Count);
+                    List<object[]> wsRows = WSDataExtractor.Extract(mainReader.QueryDefinition.Mappers.Assebmly, information, source, mainReader.Mapper, parameters, out query);
+                    _logger.InfoFormat("Read {0} records", wsRows.Count);
                     ticksToExecute = DateTime.Now.Ticks - ticksStart;
-                    reader = new WSExternalReader(result1, part.Group.SelectListFieldsCount);
+                    reader = new WSExternalReader(wsRows, part.Group.SelectListFieldsCount);
                 }
                 else
                 {
@@ -237,7 +237,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
                     DBMappingSourceBase source = mapper.Mapping.RootSources[0];
                     externalParameters.AddRange(ConvertParameters(source.AdditionalParameters, externalParameters));
                     //doesn't use filters and additional filters becauses it's whole data source as one parameter
-                    List<object[]> result1 = WSDataExtractor.Extract(queryDefinition.Mappers.Assebmly, info, source, mapper,
+                    List<object[]> wsRows = WSDataExtractor.Extract(queryDefinition.Mappers.Assebmly, info, source, mapper,
                                                                      externalParameters,
                                                                      out query);
 
@@ -246,12 +246,12 @@ namespace IxbeDor.Insight.Storage.ExternalData
                     // applies here.
                     if (mapper.Mapping.Distinct)
                     {
-                        result1 = result1.Distinct(new ObjectArrayComparer(mapper.RealEventBuilderIndex[0].Fields)).ToList();
+                        wsRows = wsRows.Distinct(new ObjectArrayComparer(mapper.RealEventBuilderIndex[0].Fields)).ToList();
                     }
 
                     TableGroup tableGroup = mapper.TableGroups.Find(group => group.Tables.Contains(source));
 
-                    readers[0] = new WSExternalReader(result1, tableGroup.SelectListFieldsCount);
+                    readers[0] = new WSExternalReader(wsRows, tableGroup.SelectListFieldsCount);
 
                     // On the web service path the before-execute event is raised after the
                     // extraction is done, so the reported ticks cover the extraction but not the
@@ -259,7 +259,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
                     if (ExecuteQuery != null)
                         ExecuteQuery(new MessageExecutionArgs("BeforeExecuteQuery", null, 0L, true));
 
-                    _logger.InfoFormat("Read {0} records", result1.Count);
+                    _logger.InfoFormat("Read {0} records", wsRows.Count);
                     ticksToExecute = DateTime.Now.Ticks - ticksStart;
 
                     if (ExecuteQuery != null)
@@ -311,10 +311,10 @@ namespace IxbeDor.Insight.Storage.ExternalData
                 // then written into the query text as a SQL constant, so the query never binds it
                 // as a parameter.
                 string connName = "<ConnectionId>";
-                ParameterContainer conn1 = parameters.Find(container => container.Name == connName);
-                if (conn1 != null)
+                ParameterContainer connectionIdParameter = parameters.Find(container => container.Name == connName);
+                if (connectionIdParameter != null)
                 {
-                    parameters.Remove(conn1);
+                    parameters.Remove(connectionIdParameter);
                 }
 
                 paramTemp = QueryUtils.RearrangeParameters(mapper, sb, mapper.TableGroups[0], parameters);
@@ -334,11 +334,11 @@ namespace IxbeDor.Insight.Storage.ExternalData
 
                 // The constant is rendered with the dialect of this connection, so the literal
                 // format follows the target database.
-                if (conn1 != null)
+                if (connectionIdParameter != null)
                 {
-                    query = query.Replace(connName, new SQLConstant(TypeConversion.ConvertToDbType(conn1.Type), conn1.Value)
+                    query = query.Replace(connName, new SQLConstant(TypeConversion.ConvertToDbType(connectionIdParameter.Type), connectionIdParameter.Value)
                                                         .GetSQL(new QueryEnvironment(connInfo, false)));
-                    fakeQuery = fakeQuery.Replace(connName, new SQLConstant(TypeConversion.ConvertToDbType(conn1.Type), conn1.Value)
+                    fakeQuery = fakeQuery.Replace(connName, new SQLConstant(TypeConversion.ConvertToDbType(connectionIdParameter.Type), connectionIdParameter.Value)
                                                         .GetSQL(new QueryEnvironment(connInfo, false)));
                 }
 

@@ -137,24 +137,24 @@ namespace IxbeDor.Insight.Storage.ExternalData
 		/// </summary>
 		public void TransformRow(ExternalDataRow row)
 		{
-			bool flag = false;
+			bool rowIsNotMine = false;
 			try
 			{
 				this._state.HasData = true;
 				this._eventType = Guid.Empty;
 				this._state.ReadyToExtract.Clear();
 				this.processedRow++;
-				foreach (DataPartBuilder current in this._builders)
+				foreach (DataPartBuilder builder in this._builders)
 				{
-					EDataOwner eDataOwner = current.IsMyData(row);
-					if (eDataOwner == EDataOwner.NotMy)
+					EDataOwner owner = builder.IsMyData(row);
+					if (owner == EDataOwner.NotMy)
 					{
-						flag = true;
+						rowIsNotMine = true;
 						break;
 					}
-					if (eDataOwner == EDataOwner.My)
+					if (owner == EDataOwner.My)
 					{
-						this._state.ReadyToExtract.Add(current);
+						this._state.ReadyToExtract.Add(builder);
 					}
 				}
 				Stopwatch stopwatch = Stopwatch.StartNew();
@@ -171,10 +171,10 @@ namespace IxbeDor.Insight.Storage.ExternalData
 					// once.
 					if (this._state.Count == this._count)
 					{
-						foreach (DataPartBuilder current2 in this._state.ReadyToExtract)
+						foreach (DataPartBuilder builder in this._state.ReadyToExtract)
 						{
-							current2.ExtractData(row);
-							current2.BeginNewEvent();
+							builder.ExtractData(row);
+							builder.BeginNewEvent();
 						}
 						this._executeState.ExtractDataTick += stopwatch.ElapsedTicks;
 						this._executeState.ExtractDataCount++;
@@ -190,22 +190,22 @@ namespace IxbeDor.Insight.Storage.ExternalData
 					}
 					else
 					{
-						flag = false;
+						rowIsNotMine = false;
 						this._state.ReadyToExtract.Clear();
 						// Builders are reset and asked again, because ownership can differ once a
 						// new event begins.
-						foreach (DataPartBuilder current3 in this._builders)
+						foreach (DataPartBuilder builder in this._builders)
 						{
-							current3.BeginNewEvent();
-							EDataOwner eDataOwner2 = current3.IsMyData(row);
-							if (eDataOwner2 == EDataOwner.NotMy)
+							builder.BeginNewEvent();
+							EDataOwner owner = builder.IsMyData(row);
+							if (owner == EDataOwner.NotMy)
 							{
-								flag = true;
+								rowIsNotMine = true;
 								break;
 							}
-							if (eDataOwner2 == EDataOwner.My)
+							if (owner == EDataOwner.My)
 							{
-								this._state.ReadyToExtract.Add(current3);
+								this._state.ReadyToExtract.Add(builder);
 							}
 						}
 						// Only on the very first row is the data extracted before the event is
@@ -213,9 +213,9 @@ namespace IxbeDor.Insight.Storage.ExternalData
 						if (this._state.First)
 						{
 							stopwatch.Restart();
-							foreach (DataPartBuilder current4 in this._state.ReadyToExtract)
+							foreach (DataPartBuilder builder in this._state.ReadyToExtract)
 							{
-								current4.ExtractData(row);
+								builder.ExtractData(row);
 							}
 							this._state.First = false;
 							stopwatch.Stop();
@@ -232,12 +232,12 @@ namespace IxbeDor.Insight.Storage.ExternalData
 				}
 				this._state.First = false;
 				this._state.Count++;
-				if (!flag)
+				if (!rowIsNotMine)
 				{
 					stopwatch.Restart();
-					foreach (DataPartBuilder current5 in this._state.ReadyToExtract)
+					foreach (DataPartBuilder builder in this._state.ReadyToExtract)
 					{
-						current5.ExtractData(row);
+						builder.ExtractData(row);
 					}
 					stopwatch.Stop();
 					this._executeState.ExtractDataTick += stopwatch.ElapsedTicks;
@@ -342,9 +342,9 @@ namespace IxbeDor.Insight.Storage.ExternalData
 		{
 			if (this._state.HasData)
 			{
-				foreach (DataPartBuilder current in this._builders)
+				foreach (DataPartBuilder builder in this._builders)
 				{
-					current.BeginNewEvent();
+					builder.BeginNewEvent();
 				}
 				if (this._eventType.Equals(Guid.Empty))
 				{
@@ -361,61 +361,61 @@ namespace IxbeDor.Insight.Storage.ExternalData
 		/// </summary>
 		private void IndexData()
 		{
-			Dictionary<string, DataPartBuilder> dictionary = new Dictionary<string, DataPartBuilder>();
-			Dictionary<string, TableIndexForRowMapper> dictionary2 = new Dictionary<string, TableIndexForRowMapper>();
-			TableIndexForRowMapper tableIndexForRowMapper = null;
-			List<DataPartBuilder> list = new List<DataPartBuilder>();
-			foreach (TableIndexForRowMapper current in this._dataRowMapper.RealEventBuilderIndex)
+			Dictionary<string, DataPartBuilder> buildersByTable = new Dictionary<string, DataPartBuilder>();
+			Dictionary<string, TableIndexForRowMapper> tableIndexesByTable = new Dictionary<string, TableIndexForRowMapper>();
+			TableIndexForRowMapper previousTableIndex = null;
+			List<DataPartBuilder> repeatedBuilders = new List<DataPartBuilder>();
+			foreach (TableIndexForRowMapper tableIndex in this._dataRowMapper.RealEventBuilderIndex)
 			{
-				DataPartBuilder builderForRelation = this.GetBuilderForRelation(current.RelationType);
-				builderForRelation.TableIndex = current;
+				DataPartBuilder builderForRelation = this.GetBuilderForRelation(tableIndex.RelationType);
+				builderForRelation.TableIndex = tableIndex;
 				this._builders.Add(builderForRelation);
-				if (!dictionary.ContainsKey(current.Table.AliasOrName))
+				if (!buildersByTable.ContainsKey(tableIndex.Table.AliasOrName))
 				{
-					dictionary.Add(current.Table.AliasOrName, builderForRelation);
-					if (current.ParentTable != null && dictionary.ContainsKey(current.ParentTable.AliasOrName))
+					buildersByTable.Add(tableIndex.Table.AliasOrName, builderForRelation);
+					if (tableIndex.ParentTable != null && buildersByTable.ContainsKey(tableIndex.ParentTable.AliasOrName))
 					{
-						dictionary[current.ParentTable.AliasOrName].AddChildBuilder(builderForRelation);
+						buildersByTable[tableIndex.ParentTable.AliasOrName].AddChildBuilder(builderForRelation);
 					}
 				}
 				else
 				{
 					// A repeat alias is assumed to have a ParentTable; a null one throws here.
-					if (dictionary.ContainsKey(current.ParentTable.AliasOrName) && list.Count == 0)
+					if (buildersByTable.ContainsKey(tableIndex.ParentTable.AliasOrName) && repeatedBuilders.Count == 0)
 					{
-						dictionary[current.ParentTable.AliasOrName].AddChildBuilder(builderForRelation);
+						buildersByTable[tableIndex.ParentTable.AliasOrName].AddChildBuilder(builderForRelation);
 					}
 					else
 					{
-						list[list.Count - 1].AddChildBuilder(builderForRelation);
+						repeatedBuilders[repeatedBuilders.Count - 1].AddChildBuilder(builderForRelation);
 					}
-					list.Add(builderForRelation);
+					repeatedBuilders.Add(builderForRelation);
 				}
-				if (current.ParentTable != null && dictionary2.ContainsKey(current.ParentTable.AliasOrName))
+				if (tableIndex.ParentTable != null && tableIndexesByTable.ContainsKey(tableIndex.ParentTable.AliasOrName))
 				{
-					TableIndexForRowMapper tableIndexForRowMapper2 = dictionary2[current.ParentTable.AliasOrName];
-					foreach (int current2 in current.KeyIndex)
+					TableIndexForRowMapper parentTableIndex = tableIndexesByTable[tableIndex.ParentTable.AliasOrName];
+					foreach (int key in tableIndex.KeyIndex)
 					{
-						if (!tableIndexForRowMapper2.KeyIndex.Contains(current2))
+						if (!parentTableIndex.KeyIndex.Contains(key))
 						{
-							tableIndexForRowMapper2.KeyIndex.Add(current2);
+							parentTableIndex.KeyIndex.Add(key);
 						}
 					}
 				}
-				else if (current.ParentTable == null && tableIndexForRowMapper != null)
+				else if (tableIndex.ParentTable == null && previousTableIndex != null)
 				{
-					foreach (int current3 in tableIndexForRowMapper.KeyIndex)
+					foreach (int key in previousTableIndex.KeyIndex)
 					{
-						if (!current.KeyIndex.Contains(current3))
+						if (!tableIndex.KeyIndex.Contains(key))
 						{
-							current.KeyIndex.Add(current3);
+							tableIndex.KeyIndex.Add(key);
 						}
 					}
 				}
-				tableIndexForRowMapper = current;
-				if (!dictionary2.ContainsKey(current.Table.AliasOrName))
+				previousTableIndex = tableIndex;
+				if (!tableIndexesByTable.ContainsKey(tableIndex.Table.AliasOrName))
 				{
-					dictionary2.Add(current.Table.AliasOrName, current);
+					tableIndexesByTable.Add(tableIndex.Table.AliasOrName, tableIndex);
 				}
 			}
 		}
@@ -473,11 +473,11 @@ namespace IxbeDor.Insight.Storage.ExternalData
 			}
 			if (root != null)
 			{
-				List<EventValueContainer> list = new List<EventValueContainer>();
-				root.Add(list);
-				EventValueContainer eventValueContainer2 = list[indexInRecord];
-				eventValueContainer2.Value = value;
-				eventValueContainer2.Mapper = mapper;
+				List<EventValueContainer> nestedData = new List<EventValueContainer>();
+				root.Add(nestedData);
+				EventValueContainer nestedValueContainer = nestedData[indexInRecord];
+				nestedValueContainer.Value = value;
+				nestedValueContainer.Mapper = mapper;
 			}
 		}
 		/// <summary>
@@ -495,30 +495,30 @@ namespace IxbeDor.Insight.Storage.ExternalData
 		/// </summary>
 		private object[] ConstructEventDataImpl(List<EventValueContainer> datas)
 		{
-			object[] array = new object[datas.Count];
+			object[] result = new object[datas.Count];
 			for (int i = 0; i < datas.Count; i++)
 			{
 				EventValueContainer eventValueContainer = datas[i];
-				System.Collections.ArrayList arrayList = eventValueContainer.Value as System.Collections.ArrayList;
-				if (arrayList == null)
+				System.Collections.ArrayList nestedLists = eventValueContainer.Value as System.Collections.ArrayList;
+				if (nestedLists == null)
 				{
-					array[i] = eventValueContainer.Value;
+					result[i] = eventValueContainer.Value;
 				}
 				else
 				{
-					List<object> list = new List<object>();
-					foreach (List<EventValueContainer> current in arrayList)
+					List<object> nestedResults = new List<object>();
+					foreach (List<EventValueContainer> nestedData in nestedLists)
 					{
-						object[] array2 = this.ConstructEventDataImpl(current);
-						if (array2 != null)
+						object[] nestedResult = this.ConstructEventDataImpl(nestedData);
+						if (nestedResult != null)
 						{
-							list.Add(array2);
+							nestedResults.Add(nestedResult);
 						}
 					}
-					array[i] = list.ToArray();
+					result[i] = nestedResults.ToArray();
 				}
 			}
-			return array;
+			return result;
 		}
 		/// <summary>
 		/// Returns true when second is before value, comparing as DateTime, then int, then long. A
@@ -536,25 +536,25 @@ namespace IxbeDor.Insight.Storage.ExternalData
 			}
 			try
 			{
-				DateTime d = (DateTime)second;
-				DateTime value2 = (DateTime)value;
-				return d.CompareTo(value2) < 0;
+				DateTime secondDate = (DateTime)second;
+				DateTime valueDate = (DateTime)value;
+				return secondDate.CompareTo(valueDate) < 0;
 			}
 			catch (Exception)
 			{
 				try
 				{
-					int num = (int)second;
-					int value3 = (int)value;
-					return num.CompareTo(value3) < 0;
+					int secondInt = (int)second;
+					int valueInt = (int)value;
+					return secondInt.CompareTo(valueInt) < 0;
 				}
 				catch
 				{
 					try
 					{
-						long num2 = (long)second;
-						long value4 = (long)value;
-						return num2.CompareTo(value4) < 0;
+						long secondLong = (long)second;
+						long valueLong = (long)value;
+						return secondLong.CompareTo(valueLong) < 0;
 					}
 					catch
 					{

@@ -82,12 +82,12 @@ namespace IxbeDor.Insight.Storage.ExternalData
 					this._mapper.TableGroups.RemoveRange(1, this._mapper.TableGroups.Count - 1);
 				}
 			}
-			foreach (TableGroup current in this._mapper.TableGroups)
+			foreach (TableGroup tableGroup in this._mapper.TableGroups)
 			{
 				long ticks = DateTime.Now.Ticks;
-				DataSource namedConnectionInfo = current.NamedConnectionInfo;
-				ConnectionInformation connection = current.Connection;
-				IDbConnection connection2;
+				DataSource namedConnectionInfo = tableGroup.NamedConnectionInfo;
+				ConnectionInformation connection = tableGroup.Connection;
+				IDbConnection dbConnection;
 				bool created;
 				try
 				{
@@ -95,23 +95,23 @@ namespace IxbeDor.Insight.Storage.ExternalData
 					// The flag passed to GetConnection is computed in layers: direct queries
 					// always use the data database with it false, the data database outside direct
 					// insert sets it true, and createNewConnection forces it true.
-					bool flag = !queryDefinition.DirectInsert && !id.Equals(container.DataDBId);
+					bool createNew = !queryDefinition.DirectInsert && !id.Equals(container.DataDBId);
 					if (this._mapper.Document.IsDirectQuery)
 					{
 						connection = container.DataDBInfo.Connection;
 						namedConnectionInfo = container.DataDBInfo;
 						id = container.DataDBId;
-						flag = false;
+						createNew = false;
 					}
 					if (id.Equals(container.DataDBId) && !queryDefinition.DirectInsert)
 					{
-						flag = true;
+						createNew = true;
 					}
 					if (createNewConnection)
 					{
-						flag = true;
+						createNew = true;
 					}
-					connection2 = container.GetConnection(id, connection, out created, flag);
+					dbConnection = container.GetConnection(id, connection, out created, createNew);
 					if (this.ExecuteQuery != null)
 					{
 						this.ExecuteQuery(new ConnectTodatabaseExecutionArgs(connection, "ConnectToDatabase", null, DateTime.Now.Ticks - ticks, true));
@@ -127,7 +127,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
 					}
 					throw;
 				}
-				this._connections.Add(new ConnectionContainer(connection2, namedConnectionInfo, created));
+				this._connections.Add(new ConnectionContainer(dbConnection, namedConnectionInfo, created));
 				// A null slot per group is filled later by Init and InitReaders.
 				this._readers.Add(null);
 			}
@@ -182,11 +182,11 @@ namespace IxbeDor.Insight.Storage.ExternalData
 		}
 		public void Close()
 		{
-			foreach (IRowReader current in this._readers)
+			foreach (IRowReader reader in this._readers)
 			{
-				if (current != null)
+				if (reader != null)
 				{
-					current.Close();
+					reader.Close();
 				}
 			}
 			this._readers.Clear();
@@ -241,10 +241,10 @@ namespace IxbeDor.Insight.Storage.ExternalData
 				}
 				while (!this.InitReaders());
 				// The last group is marked to advance first on the next call.
-				IRowReader rowReader2 = this._readers[this._readers.Count - 1];
-				if (rowReader2 != null)
+				IRowReader lastReader = this._readers[this._readers.Count - 1];
+				if (lastReader != null)
 				{
-					rowReader2.CanReadNext = true;
+					lastReader.CanReadNext = true;
 				}
 				return true;
 			}
@@ -274,10 +274,10 @@ namespace IxbeDor.Insight.Storage.ExternalData
 				if (rowReader == null)
 				{
 					rowReader = this._readersManager.CreateReader(this, i, this._connections[i]._connection, this._connections[i]._source);
-					bool flag = rowReader.Read();
+					bool hasRow = rowReader.Read();
 					// A left join with no match is filled by an empty row of the same width so the
 					// joined row keeps its shape.
-					if (this._mapper.RealEventBuilderIndex[i].TableJoiningType == EJoinType.Left && !flag)
+					if (this._mapper.RealEventBuilderIndex[i].TableJoiningType == EJoinType.Left && !hasRow)
 					{
 						rowReader.Close();
 						this._readers[i - 1].CanReadNext = !this._init;
@@ -287,7 +287,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
 					}
 					else
 					{
-						if (!flag)
+						if (!hasRow)
 						{
 							result = false;
 							rowReader.Close();
@@ -331,11 +331,11 @@ namespace IxbeDor.Insight.Storage.ExternalData
 			get
 			{
 				bool result = true;
-				foreach (IRowReader current in this._readers)
+				foreach (IRowReader reader in this._readers)
 				{
-					if (current != null)
+					if (reader != null)
 					{
-						result = (result && current.IsClosed);
+						result = (result && reader.IsClosed);
 					}
 				}
 				return result;
@@ -350,19 +350,19 @@ namespace IxbeDor.Insight.Storage.ExternalData
 		}
 		public void Dispose()
 		{
-			foreach (IRowReader current in this._readers)
+			foreach (IRowReader reader in this._readers)
 			{
-				if (current != null)
+				if (reader != null)
 				{
-					((IDisposable)current).Dispose();
+					((IDisposable)reader).Dispose();
 				}
 			}
 			// Only connections this reader opened itself are closed; shared ones stay open.
-			foreach (ConnectionContainer current2 in this._connections)
+			foreach (ConnectionContainer connectionContainer in this._connections)
 			{
-				if (current2._created)
+				if (connectionContainer._created)
 				{
-					current2._connection.Close();
+					connectionContainer._connection.Close();
 				}
 			}
 		}
@@ -389,20 +389,20 @@ namespace IxbeDor.Insight.Storage.ExternalData
 		public int GetValues(object[] values)
 		{
 			Stopwatch stopwatch = Stopwatch.StartNew();
-			List<object> list = new List<object>();
-			int num = 0;
-			foreach (IRowReader current in this._readers)
+			List<object> allValues = new List<object>();
+			int count = 0;
+			foreach (IRowReader reader in this._readers)
 			{
-				if (current != null)
+				if (reader != null)
 				{
-					object[] array = new object[current.FieldsCount];
-					num += current.GetValues(array);
-					list.AddRange(array);
+					object[] readerValues = new object[reader.FieldsCount];
+					count += reader.GetValues(readerValues);
+					allValues.AddRange(readerValues);
 				}
 			}
 			try
 			{
-				Array.Copy(list.ToArray(), values, values.Length);
+				Array.Copy(allValues.ToArray(), values, values.Length);
 			}
 			catch (Exception ex)
 			{
@@ -411,7 +411,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
 			stopwatch.Stop();
 			this._state.GetValuesTick += stopwatch.ElapsedTicks;
 			this._state.GetValuesCount++;
-			return num;
+			return count;
 		}
 		public int GetOrdinal(string name)
 		{
@@ -488,15 +488,15 @@ namespace IxbeDor.Insight.Storage.ExternalData
 		{
 			get
 			{
-				int num = 0;
-				foreach (IRowReader current in this._readers)
+				int count = 0;
+				foreach (IRowReader reader in this._readers)
 				{
-					if (current != null)
+					if (reader != null)
 					{
-						num += current.FieldsCount;
+						count += reader.FieldsCount;
 					}
 				}
-				return num;
+				return count;
 			}
 		}
 		public ExecuteState State

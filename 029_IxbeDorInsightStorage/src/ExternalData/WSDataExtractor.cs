@@ -49,13 +49,13 @@ namespace IxbeDor.Insight.Storage.ExternalData
             List<ParameterContainer> parameters,
             out string call)
         {
-            object obj;
+            object serviceProxy;
             // ASMX stubs are created with their default constructor, and their URL is set later
             // only when a login is configured. WCF clients need a binding and an endpoint passed
             // to the constructor.
             if (WSStubGenerator.IsAsmxService(info.Connection))
             {
-                obj = assembly.CreateInstance(info.TypeName);
+                serviceProxy = assembly.CreateInstance(info.TypeName);
             }
             else
             {
@@ -85,12 +85,12 @@ namespace IxbeDor.Insight.Storage.ExternalData
                         ? MessageCredentialType.UserName
                         : MessageCredentialType.None;
                 binding.MaxReceivedMessageSize = int.MaxValue;
-                obj = Activator.CreateInstance(assembly.GetType(info.TypeName), binding, endpointAddress);
+                serviceProxy = Activator.CreateInstance(assembly.GetType(info.TypeName), binding, endpointAddress);
             }
 
             // The operation is found by the record alias or name, so it must match a public method
             // name on the generated client.
-            MethodInfo method = obj.GetType().GetMethod(record.AliasOrName);
+            MethodInfo method = serviceProxy.GetType().GetMethod(record.AliasOrName);
             var buildedParameters = new List<object>();
             // Key is the parameter index; the value holds the structures built for that parameter,
             // in path order, as (type name, instance) pairs.
@@ -163,7 +163,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
                 _logger.Debug(string.Format("wsConnect:user={0}", autorization.Login));
                 if (WSStubGenerator.IsAsmxService(info.Connection))
                 {
-                    SoapHttpClientProtocol client = (SoapHttpClientProtocol)obj;
+                    SoapHttpClientProtocol client = (SoapHttpClientProtocol)serviceProxy;
                     client.Credentials = new System.Net.NetworkCredential(autorization.Login, autorization.Password);
                     // ConnectionManager.TimeOut is in seconds and Timeout is in milliseconds, so
                     // 30 becomes 30000.
@@ -173,7 +173,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
                 else
                 {
                     var clientCredentials = (System.ServiceModel.Description.ClientCredentials)
-                                            obj.GetType().GetProperty("ClientCredentials").GetValue(obj, new object[0]);
+                                            serviceProxy.GetType().GetProperty("ClientCredentials").GetValue(serviceProxy, new object[0]);
                     clientCredentials.ServiceCertificate.Authentication.CertificateValidationMode =
                         System.ServiceModel.Security.X509CertificateValidationMode.PeerOrChainTrust;
 
@@ -190,7 +190,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
                 else
                 {
                     var clientCredentials = (System.ServiceModel.Description.ClientCredentials)
-                                            obj.GetType().GetProperty("ClientCredentials").GetValue(obj, new object[0]);
+                                            serviceProxy.GetType().GetProperty("ClientCredentials").GetValue(serviceProxy, new object[0]);
                     clientCredentials.ServiceCertificate.Authentication.CertificateValidationMode =
                         System.ServiceModel.Security.X509CertificateValidationMode.PeerOrChainTrust;
                 }
@@ -202,8 +202,8 @@ namespace IxbeDor.Insight.Storage.ExternalData
             call = method.Name + "(";
             for (int i = 0; i < buildedParameters.Count; i++)
             {
-                var obj1 = buildedParameters[i];
-                call += obj1;
+                var argument = buildedParameters[i];
+                call += argument;
                 if (i + 1 != buildedParameters.Count)
                 {
                     call = call + ", ";
@@ -219,7 +219,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
                 object returned;
                 try
                 {
-                    returned = method.Invoke(obj, buildedParameters.ToArray());
+                    returned = method.Invoke(serviceProxy, buildedParameters.ToArray());
                     ex = null;
                 }
                 catch (Exception e)
@@ -263,7 +263,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
                     var result = (List<object[]>)compiledType.GetMethod(WSCodeGenerator.GetMethodName(record, dataRowMapper)).Invoke(extractor, new[] { returned });
 
                     ex = null;
-                    CloseClient(obj);
+                    CloseClient(serviceProxy);
                     return result;
                 }
                 catch (Exception e)
@@ -277,7 +277,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
                 }
             }
 
-            CloseClient(obj);
+            CloseClient(serviceProxy);
             if (ex != null)
             {
                 throw ex;

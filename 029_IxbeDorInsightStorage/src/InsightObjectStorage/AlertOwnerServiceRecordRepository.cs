@@ -161,9 +161,9 @@ internal class AlertOwnerServiceRecordRepository : BaseInsightObjectRepository<A
 		// ';' adds no blank recipient.
 		if (rdr.GetNextColumnValue(ref recipients))
 		{
-			foreach (string str in recipients.Split(Delimeter))
+			foreach (string recipient in recipients.Split(Delimeter))
 			{
-				string val = str.Trim();
+				string val = recipient.Trim();
 				if (val != string.Empty)
 					alertOwner.EMails.Add(val);
 			}

@@ -120,7 +120,7 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
         /// </summary>
         private static Dictionary<Guid, Role> ReadRoles(ReaderWrapper rdr)
         {
-            var dictionary = new Dictionary<Guid, Role>();
+            var rolesById = new Dictionary<Guid, Role>();
             Role currentRole = null;
             while (rdr.ReadAndResetColumnIndex())
             {
@@ -137,11 +137,11 @@ namespace IxbeDor.Insight.Storage.InsightObjectStorage
                 if (currentRole == null || currentRole.Id != newRole.Id)
                 {
                     currentRole = newRole;
-                    dictionary[currentRole.Id] = currentRole;
+                    rolesById[currentRole.Id] = currentRole;
                 }
                 SetRoleRight(rdr, currentRole);
             }
-            return dictionary;
+            return rolesById;
         }
 
         /// <summary>

@@ -234,7 +234,7 @@ namespace IxbeDor.Insight.Storage.Repository
 				Logger.Info("Start load documents into cache for project:" + GetProjectString());
 				List<Pair<DocumentContainer, IIdentifiable>> deserializeContainers = new List<Pair<DocumentContainer, IIdentifiable>>();
 				Dictionary<string, int> categoriesCount = new Dictionary<string, int>();
-				Dictionary<string, DateTime> dictionary = new Dictionary<string, DateTime>();
+				Dictionary<string, DateTime> lastAuditTimes = new Dictionary<string, DateTime>();
 				using (_dblock.LockRead())
 				{
 					if (ConnectionManager.IsTableExist(_information, "AUDITDATA"))
@@ -249,7 +249,7 @@ namespace IxbeDor.Insight.Storage.Repository
 							{
 								DateTime dateTime = reader.GetDateTime(0);
 								string category = reader.GetString(1);
-								dictionary.Add(category, dateTime);
+								lastAuditTimes.Add(category, dateTime);
 							}
 						}
 					}
@@ -298,7 +298,7 @@ namespace IxbeDor.Insight.Storage.Repository
 					// Categories with audit rows but no documents still get an empty entry
 					// carrying their last audit time, so modification times are reported for them
 					// too.
-					foreach (var keyValuePair in dictionary)
+					foreach (var keyValuePair in lastAuditTimes)
 					{
 						if (!this._documentsCache.ByCategory.ContainsKey(keyValuePair.Key))
 						{
@@ -306,7 +306,7 @@ namespace IxbeDor.Insight.Storage.Repository
 							this._documentsCache.ByCategory[keyValuePair.Key] = cache;
 							// This check always holds because the key comes from the same
 							// dictionary; the time is always copied.
-							if (dictionary.ContainsKey(keyValuePair.Key))
+							if (lastAuditTimes.ContainsKey(keyValuePair.Key))
 							{
 								cache.LastModifiedTime = keyValuePair.Value;
 							}
@@ -1920,28 +1920,28 @@ namespace IxbeDor.Insight.Storage.Repository
 
 		public SerializableDictionary<string, DateTime> GetLastModificationTimeForDocuments()
 		{
-			SerializableDictionary<string, DateTime> dictionary;
+			SerializableDictionary<string, DateTime> lastModifiedTimes;
 			if (DoNotUseCache)
 			{
 				using (_dblock.LockRead())
 				{
-					dictionary = Repository.GetLastModifiedTime();
+					lastModifiedTimes = Repository.GetLastModifiedTime();
 				}
 			}
 			else
 			{
-				dictionary = new SerializableDictionary<string, DateTime>();
+				lastModifiedTimes = new SerializableDictionary<string, DateTime>();
 				using (_cacheLock.LockRead())
 				{
 					foreach (var category in _documentsCache.ByCategory)
 					{
 						var newDate = category.Value.LastModifiedTime;
-						dictionary.Add(category.Key, newDate);
+						lastModifiedTimes.Add(category.Key, newDate);
 					}
 				}
 			}
-			var result = new SerializableDictionary<string, DateTime>(dictionary);
-			foreach (var pair in dictionary)
+			var result = new SerializableDictionary<string, DateTime>(lastModifiedTimes);
+			foreach (var pair in lastModifiedTimes)
 			{
 				DocumentHandler.DocumentAccessInfo accessInfo;
 				if (DocumentHandler.TryGetAccessInfo(pair.Key, out accessInfo))

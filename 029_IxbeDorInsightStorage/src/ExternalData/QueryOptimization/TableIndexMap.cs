@@ -19,19 +19,19 @@ namespace IxbeDor.Insight.Storage.ExternalData.QueryOptimization
 
         private static Object[] TransformRow(int[] indexes, Object[] dataRow)
         {
-            var array = new Object[indexes.Length];
+            var transformedRow = new Object[indexes.Length];
             for (int c = 0; c < indexes.Length; c++)
             {
                 if (indexes[c] >= 0)
                 {
-                    array[c] = dataRow[indexes[c]];
+                    transformedRow[c] = dataRow[indexes[c]];
                 }
                 else
                 {
-                    array[c] = DBNull.Value;
+                    transformedRow[c] = DBNull.Value;
                 }
             }
-            return array;
+            return transformedRow;
         }
 
         private static int FillRow(int[] indexes, Object[] srcRow, Object[] destRow)
