@@ -205,8 +205,7 @@ namespace Ixbedor.Insight.Node
 				}
 			}
 
-			var res = new JoinConditionPlan<RowSetsPartRow<string, string>>(predicate, null, null);
-			return res;
+			return new JoinConditionPlan<RowSetsPartRow<string, string>>(predicate, null, null);
 		}
 
 		private Func<ItemCollection<object>, bool> CreateFilter(

@@ -45,8 +45,7 @@ namespace Ixbedor.Insight.Node
 
       using (Log.StartStopwatch("NodeCalculation::Calculate"))
       {
-        ResultTable table = task.Calculate(cancellationToken);
-        return table;
+        return task.Calculate(cancellationToken);
       }
     }
 
@@ -65,8 +64,7 @@ namespace Ixbedor.Insight.Node
       {
         // The continuation, and with it the stopwatch disposal, need not return to the caller's
         // synchronization context.
-        ResultTable table = await task.CalculateAsync(cancellationToken).ConfigureAwait(false);
-        return table;
+        return await task.CalculateAsync(cancellationToken).ConfigureAwait(false);
       }
     }
 
@@ -78,8 +76,7 @@ namespace Ixbedor.Insight.Node
       // Only the core filter calculation is timed; building the log string above is not.
       using (Log.StartStopwatch("NodeCalculation::CalculateProcessFiltersAsync"))
       {
-        ProcessFilterValues filterValues = await CalculateProcessFiltersAsyncCore(parameters, cancellationToken).ConfigureAwait(false);
-        return filterValues;
+        return await CalculateProcessFiltersAsyncCore(parameters, cancellationToken).ConfigureAwait(false);
       }
     }
 

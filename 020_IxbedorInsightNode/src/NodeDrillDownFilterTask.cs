@@ -194,8 +194,7 @@ namespace Ixbedor.Insight.Node
             // Results is replaced with a task built from the found values, so the stored child
             // reflects the latest calculation.
             Results = GetResultsTask(Calculation, Parameters, values);
-            var result = await Results.CalculateAsync(cancellationToken).ConfigureAwait(false);
-            return result;
+            return await Results.CalculateAsync(cancellationToken).ConfigureAwait(false);
         }
 
         public override string ToString()

@@ -159,8 +159,7 @@ namespace Ixbedor.Insight.Node
 
 			// Rebuilding keeps ChildrenInfo so child positions still line up with their drill-down
 			// keys.
-			var node = new NodeMovingAverageTask(Calculation, Parameters, updateChildren, Mappings, ChildrenInfo);
-			return node;
+			return new NodeMovingAverageTask(Calculation, Parameters, updateChildren, Mappings, ChildrenInfo);
 		}
 
 		protected override async Task<ResultTable> CalculateAsync(CancellationToken cancellationToken = default(CancellationToken))

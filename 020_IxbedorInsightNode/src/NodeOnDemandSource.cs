@@ -870,8 +870,7 @@ namespace Ixbedor.Insight.Node
 				var convertedEnd = System.Linq.Expressions.Expression.Convert(getValue, sourceType.GetRuntimeType());
 				if (sourceType != dimension.Type)
 					convertedEnd = System.Linq.Expressions.Expression.Convert(convertedEnd, dimension.Type.GetRuntimeType());
-				var expression = System.Linq.Expressions.Expression.Lambda(convertedEnd, ItemCollectionAccessor.Parameter);
-				return expression;
+				return System.Linq.Expressions.Expression.Lambda(convertedEnd, ItemCollectionAccessor.Parameter);
 			}
 			#endregion
 		}

@@ -108,8 +108,7 @@ namespace Ixbedor.Insight.Node
             var resultParameters = CreateResultsParameters(Parameters, localFilters);
             // A new results task is built from the computed filter values; the child created in
             // Create only holds placeholders and is not calculated here.
-            var table = await Calculation.CreateTask(resultParameters).CalculateAsync(cancellationToken).ConfigureAwait(false);
-            return table;
+            return await Calculation.CreateTask(resultParameters).CalculateAsync(cancellationToken).ConfigureAwait(false);
         }
 
         private Task<ProcessFilterValues[]> CalculateFilters(

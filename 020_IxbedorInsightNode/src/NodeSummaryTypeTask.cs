@@ -211,8 +211,7 @@ internal sealed class NodeSummaryTypeTask : NodeMultiTask
 
 		// ChildrenInfo is reused; this is valid only if the updater keeps the count and order of
 		// children.
-		var result = new NodeSummaryTypeTask(Calculation, Parameters, newChildren, Mappings, ChildrenInfo);
-		return result;
+		return new NodeSummaryTypeTask(Calculation, Parameters, newChildren, Mappings, ChildrenInfo);
 	}
 
 	protected override async Task<ResultTable> CalculateAsync(CancellationToken cancellationToken = default)

@@ -145,8 +145,7 @@ namespace Ixbedor.Insight.Node.Services
             if (resultBuilder == null)
                 return null;
 
-            ResultTable result = resultBuilder.Calculate(cancellationToken);
-            return result;
+            return resultBuilder.Calculate(cancellationToken);
         }
 
     } //class

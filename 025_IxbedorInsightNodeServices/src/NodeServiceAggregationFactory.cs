@@ -65,8 +65,7 @@ namespace Ixbedor.Insight.Node.Services
                 selector = property;
             }
 
-            LambdaExpression lambda = Expression.Lambda(selector, param);
-            return lambda;
+            return Expression.Lambda(selector, param);
         }
     }
 }

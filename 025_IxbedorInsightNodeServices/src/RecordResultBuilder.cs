@@ -63,8 +63,7 @@ namespace Ixbedor.Insight.Node.Services
 			}
 
 			var joiner = new ResultTablePartsJoiner(Parameters);
-			var resultTable = joiner.JoinLevels(parts);
-			return resultTable;
+			return joiner.JoinLevels(parts);
 		}
 
 		/// <summary>
@@ -179,14 +178,12 @@ namespace Ixbedor.Insight.Node.Services
 				// The groups are materialised inside the measurement so the timing covers the
 				// grouping itself and not just building a deferred query.
 				var groups = Measure("Grouping   ", () => GroupBy(level.DrillDowns, rows).AsCollection());
-				var aggregates = Measure("Aggregating", () => Aggregate(level, groups), item => item.AsCollection());
-				return aggregates;
+				return Measure("Aggregating", () => Aggregate(level, groups), item => item.AsCollection());
 			}
 			else
 			{
 				var groups = GroupBy(level.DrillDowns, rows);
-				var aggregates = Aggregate(level, groups).AsCollection();
-				return aggregates;
+				return Aggregate(level, groups).AsCollection();
 			}
 		}
 
@@ -210,14 +207,12 @@ namespace Ixbedor.Insight.Node.Services
 				// Same reason: without AsCollection the deferred GroupBy would run later, inside
 				// the aggregation timing.
 				var groups = Measure("Re-Grouping       ", () => GroupBy(level.DrillDowns, groupings), item => item.AsCollection());
-				var aggregates = Measure("Re-Aggregating    ", () => Aggregate(level, groups), item => item.AsCollection());
-				return aggregates;
+				return Measure("Re-Aggregating    ", () => Aggregate(level, groups), item => item.AsCollection());
 			}
 			else
 			{
 				var groups = GroupBy(level.DrillDowns, groupings);
-				var aggregates = Aggregate(level, groups).AsCollection();
-				return aggregates;
+				return Aggregate(level, groups).AsCollection();
 			}
 		}
 
@@ -309,8 +304,7 @@ namespace Ixbedor.Insight.Node.Services
 
 			// Dimension filters from series and final filters run after the translation filter, on
 			// raw dimension values.
-			var filtered = ApplyDimensionFilters(rows);
-			return filtered;
+			return ApplyDimensionFilters(rows);
 		}
 
 		private IEnumerable<TModel> ApplyDimensionFilters(IEnumerable<TModel> rows, EDatabaseType databaseType = EDatabaseType.MS_SQL_Server, IFormatProvider? format = null)
@@ -320,8 +314,7 @@ namespace Ixbedor.Insight.Node.Services
 				// All filter values for one dimension must pass (AND); an empty list matches every
 				// row, because All is true on empty input.
 				var predicats = items.Select(item => ((Expression<Func<object, bool>>)FilterExpressionBuilder.Build(item, databaseType, format)).Compile()).ToList();
-				Expression<Func<object, bool>> expression = testValue => predicats.All(predicate => predicate(testValue));
-				return expression;
+				return testValue => predicats.All(predicate => predicate(testValue));
 			};
 			var accessor = Expression.Constant(this.Accessor);
 
@@ -620,8 +613,7 @@ namespace Ixbedor.Insight.Node.Services
 			else
 			{
 				var groups = GroupBy(level.DrillDowns, rows);
-				var aggregates = Aggregate(level, groups).ToList();
-				return aggregates;
+				return Aggregate(level, groups).ToList();
 			}
 		}
 
@@ -649,8 +641,7 @@ namespace Ixbedor.Insight.Node.Services
 			else
 			{
 				var groups = GroupBy(level.DrillDowns, groupings);
-				var aggregates = Aggregate(level, groups).ToList();
-				return aggregates;
+				return Aggregate(level, groups).ToList();
 			}
 		}
 
@@ -755,8 +746,7 @@ namespace Ixbedor.Insight.Node.Services
 			using (Log.StartStopwatch("OrderBy"))
 			{
 				var project = this.Containers.Projects[this.Parameters.SourceId];
-				var result = ResultProcessing.WithOrderBy(input, project, this.Parameters, this.Log);
-				return result;
+				return ResultProcessing.WithOrderBy(input, project, this.Parameters, this.Log);
 			}
 		}
 
@@ -769,8 +759,7 @@ namespace Ixbedor.Insight.Node.Services
 
 			using (Log.StartStopwatch("Paging"))
 			{
-				var result = ResultProcessing.WithPaging(input, this.Parameters, this.Log);
-				return result;
+				return ResultProcessing.WithPaging(input, this.Parameters, this.Log);
 			}
 		}
 
@@ -788,8 +777,7 @@ namespace Ixbedor.Insight.Node.Services
 			Func<IEnumerable<FilterValue>, Expression<Func<object, bool>>> buildFilter = (items) =>
 			{
 				var predicats = items.Select(item => ((Expression<Func<object, bool>>)FilterExpressionBuilder.Build(item, databaseType, format)).Compile()).ToList();
-				Expression<Func<object, bool>> expression = testValue => predicats.All(predicate => predicate(testValue));
-				return expression;
+				return testValue => predicats.All(predicate => predicate(testValue));
 			};
 
 			// Only translated drill-downs with a filter for their dimension take part; each tuple

@@ -581,8 +581,7 @@ namespace Ixbedor.Insight.Node.Services
                         var all = new object[] { true, false }.Cast<TValue>().ToList();
 
                         var transformValues = all.Select(value => transformation.Get(value));
-                        var inverseList = transformValues.Where(member => !filter.Values.Contains(member)).ToList();
-                        return inverseList;
+                        return transformValues.Where(member => !filter.Values.Contains(member)).ToList();
                     }
 
                     return filter.Values.Select(value => transformation.Get((TValue)value)).ToList();

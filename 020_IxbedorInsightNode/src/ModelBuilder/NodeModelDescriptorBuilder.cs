@@ -66,8 +66,7 @@ namespace Ixbedor.Insight.Node.ModelBuilder
 
 			IEnumerable<ObjectId> linkedProcesses = plan.GetLinkedProcesses(metadata);
 
-			ObjectPlanDescriptor result = new ObjectPlanDescriptor(name, dbName, context.Plan, modelDescriptor.Fields, modelDescriptor.Properties, modelDescriptor.NestedDescriptors, modelDescriptor.FullPathFields, linkedProcesses);
-			return result;
+			return new ObjectPlanDescriptor(name, dbName, context.Plan, modelDescriptor.Fields, modelDescriptor.Properties, modelDescriptor.NestedDescriptors, modelDescriptor.FullPathFields, linkedProcesses);
 		}
 
 		/// <summary>
@@ -95,8 +94,7 @@ namespace Ixbedor.Insight.Node.ModelBuilder
 				.AddProcessAttributeDescriptor(ProcessMetadata.InstanceId, context)
 				.AddProcessAttributeDescriptors(ProcessMetadata.StepAttributes, context);
 
-			var result = new ObjectPlanDescriptor(name, dbName, context.Plan, modelDescriptor.Fields, modelDescriptor.Properties, null, null, null);
-			return result;
+			return new ObjectPlanDescriptor(name, dbName, context.Plan, modelDescriptor.Fields, modelDescriptor.Properties, null, null, null);
 		}
 
 		/// <summary>

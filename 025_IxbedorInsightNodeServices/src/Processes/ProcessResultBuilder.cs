@@ -395,8 +395,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
 		{
 			var previousId = DataAccessor.GetStepPreviousStep(step);
 			var currentId = DataAccessor.GetStepId(step);
-			var transition = MetricByProcessChartCalculation.GetTransitionString(previousId, currentId);
-			return transition;
+			return MetricByProcessChartCalculation.GetTransitionString(previousId, currentId);
 		}
 				
 		IEnumerable<TStepModel> SelectSteps(out int totalCount, CancellationToken cancellationToken = default)
@@ -408,8 +407,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
 			totalCount = data.Aggregate(0, (seed, item) => seed + item.Count);
 			// Steps of all instances are flattened, then sorted and paged as one list, so a page
 			// can cut across instances.
-			var result = data.SelectMany(item => item).WithOrderBy(Parameters, item => item, DataAccessor.GetStepDimensionAccessor, Log).WithPaging(Parameters.Paging, Log);
-			return result;
+			return data.SelectMany(item => item).WithOrderBy(Parameters, item => item, DataAccessor.GetStepDimensionAccessor, Log).WithPaging(Parameters.Paging, Log);
 		}
 
 		IEnumerable<ProcessInstanceItem> GetInstanceItems(out int totalCount, CancellationToken cancellationToken = default)
@@ -705,50 +703,42 @@ namespace Ixbedor.Insight.Node.Services.Processes
 				if (instanceRows == null) throw new ArgumentNullException(nameof(instanceRows));
 				// Each instance's steps are sorted by ordinal before they become step items,
 				// whatever order the selection produced.
-				var result = instanceRows.Select(item => new { item, instanceId = DataAccessor.GetInstanceId(item.Key) }).Select(b => new { b, stepItems = CreateStepItems(b.item.OrderBy(step => DataAccessor.GetStepOrdinal(step))) }).Select(b => new { b, properties = GetInstanceProperties(b.b.item.Key) }).Select(b => new { b, attributes = GetInstanceAttributes(b.b.b.item.Key) }).Select(b => new { b, translations = GetInstanceTranslations(b.b.b.b.item.Key) }).Select(b => new ProcessInstanceItem(b.b.b.b.b.instanceId, b.b.b.properties, b.b.attributes, b.translations, b.b.b.b.stepItems));
-				return result;
+				return instanceRows.Select(item => new { item, instanceId = DataAccessor.GetInstanceId(item.Key) }).Select(b => new { b, stepItems = CreateStepItems(b.item.OrderBy(step => DataAccessor.GetStepOrdinal(step))) }).Select(b => new { b, properties = GetInstanceProperties(b.b.item.Key) }).Select(b => new { b, attributes = GetInstanceAttributes(b.b.b.item.Key) }).Select(b => new { b, translations = GetInstanceTranslations(b.b.b.b.item.Key) }).Select(b => new ProcessInstanceItem(b.b.b.b.b.instanceId, b.b.b.properties, b.b.attributes, b.translations, b.b.b.b.stepItems));
 			}
 
 			IEnumerable<KeyValuePair<string, object>> GetInstanceProperties(TInstanceModel instance)
 			{
-				var result = InstanceProperties.Select(property => new { property, value = property.Value.GetValue(instance) }).Select(b => Pair.Create(b.property.Key, b.value));
-				return result;
+				return InstanceProperties.Select(property => new { property, value = property.Value.GetValue(instance) }).Select(b => Pair.Create(b.property.Key, b.value));
 			}
 			IEnumerable<KeyValuePair<string, object>> GetInstanceAttributes(TInstanceModel instance)
 			{
-				var result = InstanceAttributes.Select(attribute => new { attribute, value = attribute.Value.GetValue(instance) }).Select(b => Pair.Create(b.attribute.Key, b.value));
-				return result;
+				return InstanceAttributes.Select(attribute => new { attribute, value = attribute.Value.GetValue(instance) }).Select(b => Pair.Create(b.attribute.Key, b.value));
 			}
 			IEnumerable<KeyValuePair<string, object>> GetInstanceTranslations(TInstanceModel instance)
 			{
 				// With translations off, items carry an empty translation set rather than null.
 				if (!Parameters.ApplyTranslations) return Enumerable.Empty<KeyValuePair<string, object>>();
-				var result = InstanceTranslations.Select(translation => new { translation, value = translation.Value.GetTranslation(instance) }).Select(b => Pair.Create(b.translation.Key, b.value));
-				return result;
+				return InstanceTranslations.Select(translation => new { translation, value = translation.Value.GetTranslation(instance) }).Select(b => Pair.Create(b.translation.Key, b.value));
 			}
 
 			public IEnumerable<ProcessStepItem> CreateStepItems(IEnumerable<TStepModel> stepRows)
 			{
 				if (stepRows == null) throw new ArgumentNullException(nameof(stepRows));
-				var result = stepRows.Select(step => new { step, properties = GetStepProperties(step) }).Select(b => new { b, attributes = GetStepAttributes(b.step)}).Select(b => new {b ,  translations = GetStepTranslations(b.b.step) }).Select(b => new ProcessStepItem(DataAccessor.GetStepInstanceId(b.b.b.step), b.b.b.properties, b.b.attributes, b.translations));
-				return result;
+				return stepRows.Select(step => new { step, properties = GetStepProperties(step) }).Select(b => new { b, attributes = GetStepAttributes(b.step)}).Select(b => new {b ,  translations = GetStepTranslations(b.b.step) }).Select(b => new ProcessStepItem(DataAccessor.GetStepInstanceId(b.b.b.step), b.b.b.properties, b.b.attributes, b.translations));
 			}
 
 			IEnumerable<KeyValuePair<string, object>> GetStepProperties(TStepModel step)
 			{
-				var result = StepProperties.Select(property => new { property, value = property.Value.GetValue(step) }).Select(b => Pair.Create(b.property.Key, b.value));
-				return result;
+				return StepProperties.Select(property => new { property, value = property.Value.GetValue(step) }).Select(b => Pair.Create(b.property.Key, b.value));
 			}
 			IEnumerable<KeyValuePair<string, object>> GetStepAttributes(TStepModel step)
 			{
-				var result = StepAttributes.Select(attribute => new { attribute, value = attribute.Value.GetValue(step) }).Select(b => Pair.Create(b.attribute.Key, b.value));
-				return result;
+				return StepAttributes.Select(attribute => new { attribute, value = attribute.Value.GetValue(step) }).Select(b => Pair.Create(b.attribute.Key, b.value));
 			}
 			IEnumerable<KeyValuePair<string, object>> GetStepTranslations(TStepModel step)
 			{
 				if (!Parameters.ApplyTranslations) return Enumerable.Empty<KeyValuePair<string, object>>();
-				var result = StepTranslations.Select(translation => new { translation, value = translation.Value.GetTranslation(step) }).Select(b => Pair.Create(b.translation.Key, b.value));
-				return result;
+				return StepTranslations.Select(translation => new { translation, value = translation.Value.GetTranslation(step) }).Select(b => Pair.Create(b.translation.Key, b.value));
 			}
 		}
 		#endregion

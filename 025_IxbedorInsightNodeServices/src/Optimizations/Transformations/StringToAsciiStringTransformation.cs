@@ -22,14 +22,12 @@ namespace Ixbedor.Insight.Node.Services.Optimizations.Transformations
         /// </summary>
         protected override byte[] GetCore(string value)
         {
-            var result = Encoding.ASCII.GetBytes(value ?? string.Empty);
-            return result;
+            return Encoding.ASCII.GetBytes(value ?? string.Empty);
         }
 
         protected override string GetBackCore(byte[] key)
         {
-            var value = Encoding.ASCII.GetString(key);
-            return value;
+            return Encoding.ASCII.GetString(key);
         }
 
         /// <summary>
