@@ -331,8 +331,8 @@ namespace IxbeDor.Insight.Storage.ExternalData
 				return null;
 			}
 			DateTime value = time.Value;
-			value = value.AddHours((double)databaseTimeShift);
-			return new DateTime?(value.AddHours((double)this._adapterTimeShift));
+			value = value.AddHours(databaseTimeShift);
+			return new DateTime?(value.AddHours(this._adapterTimeShift));
 		}
 		/// <summary>
 		/// Emits the last event if any row arrived since the last emission; call this after the
