@@ -445,8 +445,7 @@ namespace IxbeDor.Insight.Storage.ExternalData
 		public void AddValueToEvent(object value, ElementMapper mapper, List<EventValueContainer> list, DimensionItemCollection structure, bool overwrite)
 		{
 			ETypeKind? type = mapper.Element.Type;
-			ETypeKind eTypeKind = ETypeKind.DateTime;
-			if (type.GetValueOrDefault() == eTypeKind && type.HasValue)
+			if (type.GetValueOrDefault() == ETypeKind.DateTime && type.HasValue)
 			{
 				this.DatabaseTimeShift = mapper.TimeZone;
 			}
