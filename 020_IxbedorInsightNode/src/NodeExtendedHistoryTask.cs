@@ -208,10 +208,10 @@ namespace Ixbedor.Insight.Node
 
             // The series list is appended a second time, so the joined table holds one cell per
             // series for each of the two children.
-            var temp = new ObjectQueryParameters(Parameters, fullCopy: true, createSeries: null);
-            temp.AllSerieses.Add(Parameters.AllSerieses);
+            var joinParameters = new ObjectQueryParameters(Parameters, fullCopy: true, createSeries: null);
+            joinParameters.AllSerieses.Add(Parameters.AllSerieses);
 
-            var result = JoinChildren(temp, Children, childrenResults, Mappings, fullJoin: false);
+            var result = JoinChildren(joinParameters, Children, childrenResults, Mappings, fullJoin: false);
             return CalculateExtendedHistory(result);
         }
 

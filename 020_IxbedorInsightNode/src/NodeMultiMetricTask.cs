@@ -843,21 +843,21 @@ namespace Ixbedor.Insight.Node
             }
 
             ResultTable results = await base.CalculateAsync(cancellationToken).ConfigureAwait(false);
-            ResultTable processed1 = results;
+            ResultTable resultWithOthers = results;
             
             // Without a final filter the base already produced the regular totals. Only the
             // "other" totals need this extra pass.
             if ((this.Parameters.CalculateTotalsMode & CalculateTotalsMode.Others) == CalculateTotalsMode.Others)
             {
-                processed1 = await this.
+                resultWithOthers = await this.
                     WithTotalsAndOthers(
-                        processed1,
+                        resultWithOthers,
                         true,
                         cancellationToken).
                     ConfigureAwait(false);
             }
 
-            return processed1;
+            return resultWithOthers;
         }
 
         public override string ToString()

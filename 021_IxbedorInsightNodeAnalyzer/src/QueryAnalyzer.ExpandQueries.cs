@@ -69,11 +69,11 @@ namespace Ixbedor.Insight.Node.Analyzer
 			if (parameters == null)
 				throw new ArgumentNullException(nameof(parameters));
 
-			var parameters1 = parameters as ObjectQueryParameters;
-			if (parameters1 != null)
+			var objectQueryParameters = parameters as ObjectQueryParameters;
+			if (objectQueryParameters != null)
 				return objectSelector == null
 					? @default
-					: objectSelector(parameters1);
+					: objectSelector(objectQueryParameters);
 
 			var processReaderParameters = parameters as ProcessReaderParameters;
 			if (processReaderParameters != null)
