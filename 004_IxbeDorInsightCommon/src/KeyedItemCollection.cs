@@ -162,8 +162,7 @@ namespace IxbeDor.Insight.Common
         // collection.
         ReadOnlyCollection<TKey> keys = new List<TKey>(Dictionary.Keys)
                                             .AsReadOnly();
-        var reader = new ReadOnlyCollection2<TKey>(keys);
-        return reader;
+        return new ReadOnlyCollection2<TKey>(keys);
       }
       else
       {
@@ -179,8 +178,7 @@ namespace IxbeDor.Insight.Common
           keys.Add(key);
         }
 
-        var reader = new ReadOnlyCollection2<TKey>(keys);
-        return reader;
+        return new ReadOnlyCollection2<TKey>(keys);
       }
     }
 

@@ -21,8 +21,7 @@ namespace IxbeDor.Insight.Common
         {
             UnaryExpression unaryExpression = (UnaryExpression) prop.Body;
             MemberExpression memberExpression = (MemberExpression) unaryExpression.Operand;
-            AttrType attribute = (AttrType)memberExpression.Member.GetCustomAttributes(typeof(AttrType), true).FirstOrDefault();
-            return attribute;
+            return (AttrType)memberExpression.Member.GetCustomAttributes(typeof(AttrType), true).FirstOrDefault();
         }
     
         public static void SetValue<TObj, TValue>([NotNull]this Expression<Func<TObj, TValue>> propertyExpression, TObj obj, TValue value)

@@ -47,8 +47,7 @@ namespace IxbeDor.Insight.Common
 
             try
             {
-                var result = task.Result;
-                return result;
+                return task.Result;
             }
             catch (AggregateException ex)
             {
@@ -71,8 +70,7 @@ namespace IxbeDor.Insight.Common
 
             try
             {
-                var result = task.Result;
-                return result;
+                return task.Result;
             }
             // if AggregateException with TaskCanceledException
             catch (TaskCanceledException)

@@ -181,10 +181,9 @@ namespace IxbeDor.Insight.Common.Logs
 
 
         private static FileAppender.LockingModelBase Clone(FileAppender.LockingModelBase lockingModel) {
-            var lock1 = lockingModel as FileAppender.MinimalLock;
-            if (lock1 != null) {
-                var l = new FileAppender.MinimalLock();
-                return l;
+            var minimalLock = lockingModel as FileAppender.MinimalLock;
+            if (minimalLock != null) {
+                return new FileAppender.MinimalLock();
             }
             throw new NotImplementedException();
         }
