@@ -225,9 +225,7 @@ namespace IxbeDor.Insight.DashboardServer
             var resultSqlTable = resultTable.GetSqlTable();
             var resultSqlColumns = enumerationColumnNames.Select(name => new SqlColumn(resultSqlTable, name, DbType.Object, true)).ToArray();
 
-            var insert = new SqlInsert(resultSqlTable, select, resultSqlColumns);
-
-            return insert;
+            return new SqlInsert(resultSqlTable, select, resultSqlColumns);
         }
 
         protected virtual int DeleteOldItems(Task item, InfoContainer container)
@@ -289,12 +287,11 @@ namespace IxbeDor.Insight.DashboardServer
 
         public List<ParameterContainer> GetParameters(DateTimeInterval interval)
         {
-            var parameters = new List<ParameterContainer>
+            return new List<ParameterContainer>
                                  {
                                      new ParameterContainer("<FromDate>", interval.From, ETypeKind.DateTime),
                                      new ParameterContainer("<ToDate>", interval.To, ETypeKind.DateTime)
                                  };
-            return parameters;
         }
 
         public abstract void StoryHistoryDate();

@@ -313,8 +313,7 @@ namespace IxbeDor.Insight.DashboardServer
 
             var resultSqlColumns = columnNamesCollection.Select(name => new SqlColumn(resultSqlTable, name)).ToArray();
 
-            var sqlInsert = new SqlInsert(resultSqlTable, sqlSelect, resultSqlColumns);
-            return sqlInsert;
+            return new SqlInsert(resultSqlTable, sqlSelect, resultSqlColumns);
         }
 
         protected abstract string GetDateFieldNames(Task item);
