@@ -18,10 +18,8 @@ namespace IxbeDor.Insight.DashboardServer.Common
         /// </summary>
         public static DBItemsSaver CreateDBItemsSaver(SolutionConfiguration configuration)
         {
-            var result = new DBItemsSaver(configuration.Engine.DBItemsSavePeriodInSeconds,
+            return new DBItemsSaver(configuration.Engine.DBItemsSavePeriodInSeconds,
                 configuration.Engine.RowsCountLimit);
-            
-            return result;
         }
 
         /// <summary>
