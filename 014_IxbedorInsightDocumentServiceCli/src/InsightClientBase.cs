@@ -210,8 +210,7 @@ namespace Ixbedor.Insight.DocumentServiceClient
                         ReCreateClient();
                     }
 
-                    var result = method(longDo ? _longOperationClient : _client);
-                    return result;
+                    return method(longDo ? _longOperationClient : _client);
                 }
                 catch (EndpointNotFoundException ex)
                 {
