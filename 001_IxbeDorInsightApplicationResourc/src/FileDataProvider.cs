@@ -18,12 +18,12 @@ namespace IxbeDor.Insight.ApplicationResources
                 using (var fileSource = new FileStream(fileName, FileMode.Open, FileAccess.Read,
                 FileShare.Read))
                 {
-                    var array = new byte[fileSource.Length];
+                    var content = new byte[fileSource.Length];
                     // A single Read may return fewer bytes than asked for, and the cast limits
                     // files to int.MaxValue bytes.
-                    fileSource.Read(array, 0, (int)fileSource.Length);
+                    fileSource.Read(content, 0, (int)fileSource.Length);
                     fileSource.Close();
-                    return array;
+                    return content;
                 }
             }
             catch (IOException exception)
