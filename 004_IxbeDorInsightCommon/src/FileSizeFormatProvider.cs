@@ -150,16 +150,16 @@ namespace IxbeDor.Insight.Common
             if (!String.IsNullOrEmpty(str))
             {
                 // Trim the trailing whitespaces.
-                String str2 = str.TrimEnd(new Char[] { });
+                String trimmed = str.TrimEnd(new Char[] { });
                 // The first matching label wins, in label-length order; see the constructor.
                 foreach (KeyValuePair<String, Decimal> item in this.ParsingThresholds)
                 {
                     String id = item.Key;
-                    if (str2.EndsWith(id, StringComparison.OrdinalIgnoreCase))
+                    if (trimmed.EndsWith(id, StringComparison.OrdinalIgnoreCase))
                     {
                         // Compute the end index.
-                        Int32 endIndex = str2.Length - id.Length;
-                        String numberString = str2.Substring(0, endIndex);
+                        Int32 endIndex = trimmed.Length - id.Length;
+                        String numberString = trimmed.Substring(0, endIndex);
 
                         // Try parsing the numeric part.
                         if (!Decimal.TryParse(numberString, style, formatProvider, out Decimal num)) break;
