@@ -127,7 +127,7 @@ namespace IxbeDor.Insight.DashboardServer
 
 
 						ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Message, "Begin data delete for document : " + doc.Name));
-						var item1 = item.Document;
+						var taskDocument = item.Document;
 						// The metadata id is taken before the delete so the catch can mark the
 						// same record failed. If the failure happens earlier, id stays Guid.Empty.
 						id = NewSQLAdapter.AddMetaDataInfo(_container, subContainer, Step);
@@ -139,7 +139,7 @@ namespace IxbeDor.Insight.DashboardServer
 							indexesDisabled = true;
 						}
 
-						subContainer.TimeFieldName = item1.Name;
+						subContainer.TimeFieldName = taskDocument.Name;
 
 						var logQuery = SqlQueryExecutor.LogQuery;
 						SqlQueryExecutor.LogQuery = true;
@@ -157,7 +157,7 @@ namespace IxbeDor.Insight.DashboardServer
 						}
 
 						ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Message,
-							$"End data delete for document: \"{item1.Name}\" time: {DateTime.Now - dataTimer} results: {subContainer.OverwriteCount}"));
+							$"End data delete for document: \"{taskDocument.Name}\" time: {DateTime.Now - dataTimer} results: {subContainer.OverwriteCount}"));
 
 						NewSQLAdapter.UpdateMetadataInfSuccess(subContainer, sw.Elapsed, id);
 					}

@@ -299,17 +299,17 @@ namespace IxbeDor.Insight.DashboardServer
                 sqlFastInsert.AddColumn(sqlColumn.Name, sqlColumn.Type);
             }
 
-            var dataLoadLocal2 = GlobalServiceProvider.GetService<IDataLoad>();
+            var dataLoad = GlobalServiceProvider.GetService<IDataLoad>();
             var remoteRecordSaver = new RemoteRecordSaver(Adapter.State.Saver, GetTable(false).GetDBTableName(from),
-                dataLoadLocal2, sqlFastInsert.Columns.ToColumnDescriptionList(), false);
+                dataLoad, sqlFastInsert.Columns.ToColumnDescriptionList(), false);
             var sqlFastQuery = t.GetSql(from);
             Adapter.UpdateMetadataInfQuery(sqlFastQuery, sqlParameters2Execution, _rowId, true);
-            using (var connection2 = ConnectionManager.GetDBConnection(from))
+            using (var sourceConnection = ConnectionManager.GetDBConnection(from))
             {
-                ConnectionManager.OpenConnection(connection2, from);
+                ConnectionManager.OpenConnection(sourceConnection, from);
                 var parameters = QueryUtils.ConvertParamToContainer(sqlParameters2Execution);
                 BaseExternalDataProvider.PrintLog(sqlFastQuery, sqlParameters2Execution, from);
-                using (var dataReader = QueryUtils.ExecuteReader(connection2, from, sqlFastQuery, parameters))
+                using (var dataReader = QueryUtils.ExecuteReader(sourceConnection, from, sqlFastQuery, parameters))
                 {
                     while (dataReader.Read())
                     {
@@ -519,17 +519,17 @@ namespace IxbeDor.Insight.DashboardServer
                 try
                 {
                     var dateFieldNames = GetDateFieldNames(task);
-                    var num = dataLoadLocal.DeleteOldItems(dbName, overwriteColumn, EColumnsScheme.Metric,
+                    var deletedCount = dataLoadLocal.DeleteOldItems(dbName, overwriteColumn, EColumnsScheme.Metric,
                         new DateFilter(dateTimeInterval), false, dateFieldNames, _container.BatchId,
                         separateDateRangeByOverwriteField, tempTableDbName);
                     if (string.IsNullOrEmpty(((IDimensionItemsHolder) metricPool).TimeDimensionId))
                     {
-                        _logger.InfoFormat("Deleted {0} items from '{1}' with time range All", num, dbName);
+                        _logger.InfoFormat("Deleted {0} items from '{1}' with time range All", deletedCount, dbName);
                     }
                     else
                     {
                         _logger.InfoFormat("Deleted {0} items from '{1}' with time range from:{2} to: {3}",
-                            num, dbName, allInterval.From, allInterval.To);
+                            deletedCount, dbName, allInterval.From, allInterval.To);
                     }
                 }
                 catch (FaultException<ExceptionWrapFault<IxbeDorDBException>> ex)

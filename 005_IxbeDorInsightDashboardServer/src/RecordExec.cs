@@ -480,25 +480,25 @@ namespace IxbeDor.Insight.DashboardServer
                 string tableName = this._container.GetOnDemandTables().GetTableOrDefault((IIdentifiable)task.Record)?.TableName ?? task.Record.DBName;
                 EColumnsScheme columnsScheme = this.GetColumnsScheme();
                 DateTimeInterval dateRange = service.GetDateRange(tableName, this._job.SessionId, columnsScheme, dbName);
-                DateTime dateTime1;
-                DateTime dateTime2;
+                DateTime startTime;
+                DateTime endTime;
                 if (dateRange == null)
                 {
-                    dateTime1 = container.From;
-                    dateTime2 = container.To;
+                    startTime = container.From;
+                    endTime = container.To;
                 }
                 else
                 {
-                    dateTime1 = dateRange.From;
-                    dateTime2 = dateRange.To;
+                    startTime = dateRange.From;
+                    endTime = dateRange.To;
                 }
                 if (container.RecordTimes.ContainsKey(timeDimension.Id))
                 {
-                    container.RecordTimes[timeDimension.Id].First = dateTime1;
-                    container.RecordTimes[timeDimension.Id].Second = dateTime2;
+                    container.RecordTimes[timeDimension.Id].First = startTime;
+                    container.RecordTimes[timeDimension.Id].Second = endTime;
                 }
                 else
-                    container.RecordTimes.Add(timeDimension.Id, new Pair<DateTime, DateTime>(dateTime1, dateTime2));
+                    container.RecordTimes.Add(timeDimension.Id, new Pair<DateTime, DateTime>(startTime, endTime));
             }
             else if (!container.RecordTimes.ContainsKey(timeDimension.Id))
                 container.RecordTimes.Add(timeDimension.Id, new Pair<DateTime, DateTime>(container.From, container.To));

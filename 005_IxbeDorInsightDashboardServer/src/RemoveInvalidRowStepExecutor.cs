@@ -34,7 +34,7 @@ namespace IxbeDor.Insight.DashboardServer
             // not from the start of that document.
             var dateTimeNow = DateTime.Now;
             var index = Guid.Empty;
-            var sw1 = Stopwatch.StartNew();
+            var stopwatch = Stopwatch.StartNew();
             FilterTasks(Tasks);
             foreach (var task in Tasks)
             {
@@ -78,9 +78,9 @@ namespace IxbeDor.Insight.DashboardServer
                     _logger.Info($@"Execution summary {deletedRows}");
                     TimeSpan ts = DateTime.Now - dateTimeNow;
                     ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Info, $@"End delete orphaned Rows for document: ""{item.Name}"" time: {ts.ToString()} Processed {deletedRows} Records."));
-                    // sw1 is never restarted, so the elapsed time is cumulative over all documents
+                    // stopwatch is never restarted, so the elapsed time is cumulative over all documents
                     // handled so far.
-                    NewSQLAdapter.UpdateMetadataInfSuccess(inf, sw1.Elapsed, index);
+                    NewSQLAdapter.UpdateMetadataInfSuccess(inf, stopwatch.Elapsed, index);
                 }
                 catch (System.Threading.ThreadAbortException)
                 {
@@ -93,7 +93,7 @@ namespace IxbeDor.Insight.DashboardServer
                     ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Error, ex.Message, ex));
                     // If the failure happened before AddMetaDataInfo, index still holds the
                     // previous document's id, or Guid.Empty for the first one.
-                    NewSQLAdapter.UpdateMetadataInfError(ex, index, sw1.Elapsed, _container, inf, Step);
+                    NewSQLAdapter.UpdateMetadataInfError(ex, index, stopwatch.Elapsed, _container, inf, Step);
                     if (_container.CancelExecutionIfAnyStepFails)
                     {
                         throw new ServerException("Cancel execution.", ex);

@@ -56,11 +56,11 @@ namespace IxbeDor.Insight.DashboardServer
                 {
                     // Tasks whose reference resolves to no FileProviderBatch are skipped without a
                     // log entry.
-                    var id1 = GetDocumentId(task.Reference);
-                    if (id1 != Guid.Empty)
+                    var batchId = GetDocumentId(task.Reference);
+                    if (batchId != Guid.Empty)
                     {
-                        ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Message, "Run batch " + id1 + " " + task.Reference.Name));
-                        jobIds.AddRange(dataLoad.RunBatch(id1, Config.GetCurrentProject));
+                        ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Message, "Run batch " + batchId + " " + task.Reference.Name));
+                        jobIds.AddRange(dataLoad.RunBatch(batchId, Config.GetCurrentProject));
                     }
                 }
 
