@@ -144,11 +144,11 @@ namespace IxbeDor.Insight.DashboardServer.Common
         var retval = new List<DataLoadTable>();
         while (reader.Read())
         {
-          var col1 = reader.GetString(0);
-          var col2 = reader.GetGuid(1);
-          var col3 = reader.GetDateTime(2);
+          var tableName = reader.GetString(0);
+          var batchId = reader.GetGuid(1);
+          var creationTime = reader.GetDateTime(2);
 
-          retval.Add(new DataLoadTable(col1, col2, col3));
+          retval.Add(new DataLoadTable(tableName, batchId, creationTime));
         }
 
         return retval;
