@@ -345,12 +345,12 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
         {
             var name = new StringBuilder();
             //column starts with zero!
-            int num = column + 1;
-            while (num > 0)
+            int columnNumber = column + 1;
+            while (columnNumber > 0)
             {
-                int rem = (num - 1) % 26;
+                int rem = (columnNumber - 1) % 26;
                 name.Insert(0, (char)('A' + rem));
-                num = (num - 1) / 26;
+                columnNumber = (columnNumber - 1) / 26;
             }
             name.Append(row + 1);
             return name.ToString();

@@ -316,10 +316,10 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
             var cInfo = _dataAccessManager.GetDataLoaderConnection();
             var conn = ConnectionManager.GetDBConnection(cInfo);
             appender.ConnectionString = conn.ConnectionString;
-            var conn1 = conn as WrappedOracleDBConnection;
+            var oracleConnection = conn as WrappedOracleDBConnection;
             // For the Oracle wrapper, the inner provider type is given, because AdoNetAppender
             // creates its own connection from this type name.
-            appender.ConnectionType = conn1 != null ? conn1.Connection.GetType().ToString() : conn.GetType().ToString();
+            appender.ConnectionType = oracleConnection != null ? oracleConnection.Connection.GetType().ToString() : conn.GetType().ToString();
             var env = new SqlQueryEnvironment(cInfo);
             SqlInsert query = new IxbeDor.Insight.DBCore.SqlLayer.SqlInsert("FileParserErrorLog", new string[] { "JobId", "JobFileId", "Date", "Message", "Exception" });
             // The auto-increment key goes first in both columns and values, so each parameter
@@ -360,8 +360,8 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
             var cInfo = _dataAccessManager.GetDataLoaderConnection();
             var conn = ConnectionManager.GetDBConnection(cInfo);
             appender.ConnectionString = conn.ConnectionString;
-            var conn1 = conn as WrappedOracleDBConnection;
-            appender.ConnectionType = conn1 != null ? conn1.Connection.GetType().ToString() : conn.GetType().ToString();
+            var oracleConnection = conn as WrappedOracleDBConnection;
+            appender.ConnectionType = oracleConnection != null ? oracleConnection.Connection.GetType().ToString() : conn.GetType().ToString();
             var env = new SqlQueryEnvironment(cInfo);
             SqlInsert query = new IxbeDor.Insight.DBCore.SqlLayer.SqlInsert("FileParserParsingLog", new string[] { "Date", "JobId", "Message", "Level" });
             query.Columns.Insert(0, new IxbeDor.Insight.DBCore.SqlLayer.SqlAutoIncrementColumn(query.Table, "Id", System.Data.DbType.Int32, true));

@@ -871,7 +871,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                 candidates = candidatesBuilder.ToString();
             }
 
-            var result2 = '\n';
+            var bestDelimiter = '\n';
 
             foreach (var ch in candidates)
             {
@@ -890,15 +890,15 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                 }
 
                 // Often, the last row doesn't contain a delimiter - it shouldn't because underlying split if zero row.
-                var result1 = splits.Keys.Count == 0 || (splits.Keys.Count == 1 && zeroFound) ? 0 : rowList.Count / splits.Keys.Count;
-                result[ch] = result1;
-                if (result[ch] > result[result2] || (result[ch] == result[result2] && result2 == ' '))
-                    result2 = ch;
+                var score = splits.Keys.Count == 0 || (splits.Keys.Count == 1 && zeroFound) ? 0 : rowList.Count / splits.Keys.Count;
+                result[ch] = score;
+                if (result[ch] > result[bestDelimiter] || (result[ch] == result[bestDelimiter] && bestDelimiter == ' '))
+                    bestDelimiter = ch;
             }
 
-            // result2 begins as '\n' with a score of 0, so any candidate scoring above zero
+            // bestDelimiter begins as '\n' with a score of 0, so any candidate scoring above zero
             // replaces it.
-            return result[result2] < 2 || result2 == '\n' ? '\0' : result2;
+            return result[bestDelimiter] < 2 || bestDelimiter == '\n' ? '\0' : bestDelimiter;
         }
 
         public bool IsIgnoredRow(Row row)
