@@ -97,10 +97,10 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                 case EFilterType.GreaterOrEqual: return AB >= 0;
                 case EFilterType.Starts: return _B.ToString().IndexOf(_A.ToString(), StringComparison.Ordinal) == 0;
                 case EFilterType.Ends:
-                    string smallText1 = _B.ToString();
-                    if (_A.ToString().Length < smallText1.Length) return false;
-                    string bigText2 = _A.ToString().Substring(((string)_A.ToString()).Length - smallText1.Length);
-                    return smallText1 == bigText2;
+                    string suffix = _B.ToString();
+                    if (_A.ToString().Length < suffix.Length) return false;
+                    string ending = _A.ToString().Substring(_A.ToString().Length - suffix.Length);
+                    return suffix == ending;
                 case EFilterType.Includes: return _A.ToString().Contains(_B.ToString());
                 case EFilterType.Like:
                     {
