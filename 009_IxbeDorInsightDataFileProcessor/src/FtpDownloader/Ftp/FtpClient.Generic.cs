@@ -42,7 +42,7 @@ namespace IxbeDor.Insight.DataFileProcessor.FtpDownloader.Ftp
             try
             {
                 var index = WaitHandle.WaitAny(new[] {CancelWaitHandle, ar.AsyncWaitHandle});
-                if (index == 258)
+                if (index == WaitHandle.WaitTimeout)
                 {
                     cancel(ar);
                     throw new TimeoutException();
