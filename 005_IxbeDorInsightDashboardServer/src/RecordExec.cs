@@ -77,7 +77,7 @@ namespace IxbeDor.Insight.DashboardServer
         {
             this._record = this._task.Record;
             this._dataSource = this._record.DBMapping.GetBaseConnection();
-            RProvider.RFunctionMappingsWithDocument<IDBMappingDocument> functionMappingsWithDocument = (RProvider.RFunctionMappingsWithDocument<IDBMappingDocument>)null;
+            RProvider.RFunctionMappingsWithDocument<IDBMappingDocument> functionMappingsWithDocument = null;
             if (this._hasRFunction)
             {
                 functionMappingsWithDocument = RProvider.GetModifiedDocument<IDBMappingDocument>(new IxbeDor.Insight.DataProcessing.Project(this.Config.GetCurrentProject, this.Config.Repository, (LocalizationTables)null), this._record);
@@ -143,7 +143,7 @@ namespace IxbeDor.Insight.DashboardServer
                 this._infoContainer.TempTableName = this._tempTable.GetDBTableName(this._connection);
             }
             if (!this._isOnDemandRecord && this._rebuildIndexes)
-                this._dataLoad.SwitchExistIndexesByTableNames((IEnumerable<string>)new string[1] {this._tableWithData.GetDBTableName(this._connection)}, false, false);
+                this._dataLoad.SwitchExistIndexesByTableNames(new string[1] {this._tableWithData.GetDBTableName(this._connection)}, false, false);
             DateTimeInterval interval = new DateTimeInterval()
             {
                 From = new DateTime(Math.Max(timeInterval.First.AddHours((double)-this._task.TimeShift).Ticks, SqlDateTime.MinValue.Value.Ticks)),
@@ -157,7 +157,7 @@ namespace IxbeDor.Insight.DashboardServer
             this._saver.TableName = this.GetTable(false).GetDBTableName(this._connection);
             this._request = new ExecuteRequest()
             {
-                Saver = (IRecordSaver) this._saver,
+                Saver = this._saver,
                 Record = this._record,
                 Interval = interval,
                 Filters = this._job.Filters,
@@ -234,15 +234,15 @@ namespace IxbeDor.Insight.DashboardServer
             this._info.QueryExecutedTime += this._result.QueryExecutedTime;
             foreach (KeyValuePair<string, int> keyValuePair in this._result.MaximumLimit)
             {
-                string errorMessage = string.Format("Data in a string field \"{0}\" is too long and were cut off for entries in the database. Please Increase the parameter \"Length\" to a value of {1}.", (object)keyValuePair.Key, (object)keyValuePair.Value);
+                string errorMessage = string.Format("Data in a string field \"{0}\" is too long and were cut off for entries in the database. Please Increase the parameter \"Length\" to a value of {1}.", keyValuePair.Key, keyValuePair.Value);
                 ServerLoggerWrap.AddToLog(EMessageLevel.Warning, errorMessage);
             }
             string str = "";
             if (this._result.RecordWithNullDateCount > 0)
-                str = string.Format("Skipped records with null date {0}", (object)this._result.RecordWithNullDateCount);
-            ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Debug, "Total amount " + (object)this._result.TotalCount + " records. " + str));
-            RecordExec._logger.Debug((object)("Execution summary " + this._result.ExecuteState));
-            LogItem logItem = new LogItem(EMessageLevel.Debug, string.Format("End process for Record type \"{0}\" time: {1} Processed {2} Records.", (object)this._record.Name, (object)this.Watch.Elapsed, (object)totalCount));
+                str = string.Format("Skipped records with null date {0}", this._result.RecordWithNullDateCount);
+            ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Debug, "Total amount " + this._result.TotalCount + " records. " + str));
+            RecordExec._logger.Debug("Execution summary " + this._result.ExecuteState);
+            LogItem logItem = new LogItem(EMessageLevel.Debug, string.Format("End process for Record type \"{0}\" time: {1} Processed {2} Records.", this._record.Name, this.Watch.Elapsed, totalCount));
             // Processing time is the elapsed time minus the query time, in ticks. Example: 10 s
             // elapsed (100,000,000 ticks) with 4 s of query time gives 60,000,000 ticks, which is
             // 6 s.
@@ -336,7 +336,7 @@ namespace IxbeDor.Insight.DashboardServer
             if (this._task.Record is IStorableDocument record)
             {
                 DocumentInStorageGranulation granulation = record.StorageSettings.Granulation;
-                if (granulation != null && granulation.DeleteAfter != (DateTimeDuration)null)
+                if (granulation != null && granulation.DeleteAfter != null)
                 {
                     DimensionItem timeDimension = this._task.Record.Time();
                     if (timeDimension != null)
@@ -346,7 +346,7 @@ namespace IxbeDor.Insight.DashboardServer
                         DateTime operationDateTime = TimeIntervalUtils.MoveTimeInterval(granulation.DeleteAfter.IntervalType, granulation.DeleteAfter.IntervalCount, this._infoContainer.EndOverwriteDate, false);
                         string dbName = this._task.Record.Time().DBName;
                         SqlDelete query = new SqlDelete(this._task.Record.DBName);
-                        query.Where.Items.Add((ISqlOperand) query.From.CreateColumn(dbName), SqlOperator.Less, (ISqlOperand) new SqlParam((object)operationDateTime));
+                        query.Where.Items.Add((ISqlOperand) query.From.CreateColumn(dbName), SqlOperator.Less, (ISqlOperand) new SqlParam(operationDateTime));
                         IDataLoad service = GlobalServiceProvider.GetService<IDataLoad>();
                         IxbeDor.Insight.DBCore.ConnectionInformation conInfo = GlobalServiceProvider.GetService<IDataLoad>().DataConnectionInformation;
                         string sql = query.GetSql(conInfo);
@@ -379,11 +379,11 @@ namespace IxbeDor.Insight.DashboardServer
             // This makes the registered table point to _tableWithData, whose indexes exist by
             // then.
             if (!this._canLoadDirectlyToResultTable)
-                this._container.RemoveOnDemandTable((IIdentifiable)this._record);
+                this._container.RemoveOnDemandTable(this._record);
             if (this._isOnDemandRecord)
             {
-                this._dataLoad.CreateTableIndexes((IDimensionItemsHolder)this._record, this._tableWithData);
-                this._container.AddOnDemandTable((IIdentifiable)this._record, this._tableWithData);
+                this._dataLoad.CreateTableIndexes(this._record, this._tableWithData);
+                this._container.AddOnDemandTable(this._record, this._tableWithData);
             }
             this._isSuccess = true;
         }
@@ -393,7 +393,7 @@ namespace IxbeDor.Insight.DashboardServer
             // This runs on success and on failure alike, so indexes switched off during the load
             // are always switched back on.
             if (this._rebuildIndexes)
-                this._dataLoad.SwitchExistIndexesByTableNames((IEnumerable<string>)new string[1] { this._tableWithData.GetDBTableName(this._connection) }, true, true);
+                this._dataLoad.SwitchExistIndexesByTableNames(new string[1] { this._tableWithData.GetDBTableName(this._connection) }, true, true);
             TimeSpan elapsed = this._watch.Elapsed;
             // Success per row is written only when not in All mode, since All mode already
             // wrote it in EndLoad. Otherwise, including on failure, only the execution time of the
@@ -406,8 +406,8 @@ namespace IxbeDor.Insight.DashboardServer
             else
                 NewSQLAdapter.UpdateMetadataInf(new List<ColumnValue>()
                 {
-                    new ColumnValue(DbType.String, (object) elapsed.ToString(), "ExecutionTime")
-                }, new ColumnValue(DbType.Guid, (object) this._rowId, "RowId"));
+                    new ColumnValue(DbType.String, elapsed.ToString(), "ExecutionTime")
+                }, new ColumnValue(DbType.Guid, this._rowId, "RowId"));
         }
 
         protected override string GetTableName(Storage.Task item, out bool isTempTable)
