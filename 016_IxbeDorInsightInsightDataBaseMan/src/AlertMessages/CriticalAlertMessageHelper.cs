@@ -18,10 +18,9 @@ namespace IxbeDor.Insight.InsightDataBaseManager.AlertMessages
             using (cache.AlertMessagesLock.LockRead())
             {
                 // Any alert state except Closed counts as open here.
-                var result = cache.Storage.GetAllDocuments<BaseAlertMessage>().Where(message => message.State != EAlertStatus.Resolved 
+                return cache.Storage.GetAllDocuments<BaseAlertMessage>().Where(message => message.State != EAlertStatus.Resolved 
                 && message.Severity == EAlertSeverityType.Critical && BaseAlertMessage.CheckAlert(message, user))
                         .Select(message => new CriticalAlertMessage() { AlertMessage = message } ).ToList();
-                return result;
             }
         }
 

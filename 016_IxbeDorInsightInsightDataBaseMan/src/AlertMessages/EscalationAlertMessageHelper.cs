@@ -21,10 +21,9 @@ namespace IxbeDor.Insight.InsightDataBaseManager.AlertMessages
                 // uses local time, not UTC.
                 var now = DateTime.Now;
                 // Only the Active state counts, so overdue alerts in any other state are left out.
-                var result = cache.Storage.GetAllDocuments<BaseAlertMessage>().Where(message => message.EscalationTime < now 
+                return cache.Storage.GetAllDocuments<BaseAlertMessage>().Where(message => message.EscalationTime < now 
                 && message.State == EAlertStatus.Created && BaseAlertMessage.CheckAlert(message, user))
                         .Select(message => new EscalationAlertMessage() { AlertMessage = message }).ToList();
-                return result;
             }
         }
 

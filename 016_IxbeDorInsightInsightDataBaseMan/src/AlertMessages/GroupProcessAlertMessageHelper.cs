@@ -18,7 +18,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager.AlertMessages
             {
                 // Only ProcessAlertMessage items are kept, so the cast in GroupBy is always valid.
                 // Closed alerts and alerts that CheckAlert rejects for this user are left out.
-                var result = cache.Storage.GetAllDocuments<BaseAlertMessage>()
+                return cache.Storage.GetAllDocuments<BaseAlertMessage>()
                     .Where(message => message is ProcessAlertMessage
                     && message.State != EAlertStatus.Resolved
                     && BaseAlertMessage.CheckAlert(message, user))
@@ -27,8 +27,6 @@ namespace IxbeDor.Insight.InsightDataBaseManager.AlertMessages
                         Id = messages.Key,
                         Name = messages.FirstOrDefault()?.Name,
                         AlertMessages = messages.ToList() }).ToList();
-
-                return result;
             }
         }
 
@@ -43,8 +41,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager.AlertMessages
                    && BaseAlertMessage.CheckAlert(message, user));
                 // An Id with no matching alerts still returns a group, with an empty list and no
                 // Name.
-                var result = new GroupProcessAlertMessage { Id = id, AlertMessages = messages.ToList() };
-                return result;
+                return new GroupProcessAlertMessage { Id = id, AlertMessages = messages.ToList() };
             }
         }
 

@@ -29,7 +29,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Authentication
             using (cache.CacheLock.LockRead())
             {
                 var commonSettings = GetSettings(cache);
-                var conversationContainer = new EMailNotificationsSettings()
+                return new EMailNotificationsSettings()
                 {
                     MailServerAddress = commonSettings.GetValue(MAIL_SERVER_ADDRESS_KEY, null) ?? string.Empty,
                     MailServerPort = commonSettings.GetIntValue(MAIL_SERVER_PORT_KEY, 25),
@@ -42,7 +42,6 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Authentication
                     SentEMailOnAlertMessage = commonSettings.GetBoolValue(SENT_EMAIL_ON_ALERT_MESSAGE_KEY, false),
                     ViewerUrl = commonSettings.GetValue(VIEWER_URL_KEY, null) ?? string.Empty
                 };
-                return conversationContainer;
             }
         }
 

@@ -28,7 +28,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings
 		/// </summary>
 		public override InsightSettings GetById(User user, InsightServiceCache cache, Guid id)
 		{
-			var settings = new InsightSettings
+			return new InsightSettings
 				{
 					Themes = InsightObjectFactory.GetAll<DashboardTheme>(user, cache),
 					Formats = InsightObjectFactory.GetAll<Format>(user, cache),
@@ -38,8 +38,6 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Code.CommonInsightSettings
 					Roles = InsightObjectFactory.GetAll<Role>(user, cache),
 					CustomFonts = InsightObjectFactory.GetAll<CustomFont>(user, cache)
 				};
-
-			return settings;
 		}
 	}
 }
