@@ -273,8 +273,7 @@ namespace Ixbedor.Insight.AzureCommon
 			{
 				messages.Add(loggerName);
 			}
-			var result = new LogReaderResult { Name = loggerName, Logs = sb, Messages = messages };
-			return result;
+			return new LogReaderResult { Name = loggerName, Logs = sb, Messages = messages };
 		}
 
 		public void RemoveOldLogTables(int interval)
