@@ -86,15 +86,15 @@ namespace Ixbedor.Insight.AzureCommon
 					GetAndRemove(query, entities =>
 					{
 						var results = entities.ToList();
-						var i1 = 0;
-						while (i1 < results.Count)
+						var offset = 0;
+						while (offset < results.Count)
 						{
 							var batchOperation = new TableBatchOperation();
 							// Deletes go in groups of at most MaxBatch, since one batch operation
 							// is limited in size and must stay within a single partition key.
-							batchOperation.Add(results.Skip(i1).Take(AzurePartitionHelper.MaxBatch).Select(TableOperation.Delete));
+							batchOperation.Add(results.Skip(offset).Take(AzurePartitionHelper.MaxBatch).Select(TableOperation.Delete));
 							refs[index].ExecuteBatch(batchOperation);
-							i1 += AzurePartitionHelper.MaxBatch;
+							offset += AzurePartitionHelper.MaxBatch;
 						}
 					}, index);
 				}));
