@@ -177,8 +177,7 @@ namespace IxbeDor.Insight.DataFileProcessor.Service
 			logger.Info($"Create new chrome process on {portNumber} port");
 
 			var cleaner = new StubbornDirectoryCleaner();
-			var localChromeProcess = new LocalChromeProcess(remoteUri, () => cleaner.Delete(dirInfo), chromeProcess);
-			return localChromeProcess;
+			return new LocalChromeProcess(remoteUri, () => cleaner.Delete(dirInfo), chromeProcess);
 		}
 
 		private static void WaitForChromeStart(Uri remoteUri)
