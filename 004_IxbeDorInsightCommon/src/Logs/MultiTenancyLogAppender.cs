@@ -120,37 +120,37 @@ namespace IxbeDor.Insight.Common.Logs
                         Path.GetDirectoryName(template.File), _tenatsFolderName), name), Path.GetFileName(template.File));
 
             Directory.CreateDirectory(Path.GetDirectoryName(filePath));
-            var a = new TenantAppender(name);
-            a.File = filePath;
+            var appender = new TenantAppender(name);
+            appender.File = filePath;
             // The tenant filter comes first, so other tenants' events are denied before the
             // template's filters run.
             var filter = new TenantFilter(name);
-            a.AddFilter(filter);
+            appender.AddFilter(filter);
             filter.ActivateOptions();
 
             // Only LoggerMatchFilter and DenyAllFilter can be copied. Any other filter, layout or
             // locking model throws, and the caught error stops the update.
             for (var f = template.FilterHead; f != null; f = f.Next) {
-                a.AddFilter(CloneF(f));
+                appender.AddFilter(CloneF(f));
             }
 
-            a.AppendToFile = template.AppendToFile;
-            a.CountDirection = template.CountDirection;
-            a.DatePattern = template.DatePattern;
-            a.Encoding = template.Encoding;
-            a.ImmediateFlush = template.ImmediateFlush;
-            a.Layout = Clone(template.Layout);
-            a.LockingModel = Clone(template.LockingModel);
-            a.MaxFileSize = template.MaxFileSize;
-            a.MaxSizeRollBackups = template.MaxSizeRollBackups;
-            a.MaximumFileSize = template.MaximumFileSize;
-            a.Name = string.Format("{0}_{1}", template.Name, name);
-            a.PreserveLogFileNameExtension = template.PreserveLogFileNameExtension;
-            a.RollingStyle = template.RollingStyle;
-            a.Threshold = template.Threshold;
-            a.StaticLogFileName = template.StaticLogFileName;
-            a.ActivateOptions();
-            return a;
+            appender.AppendToFile = template.AppendToFile;
+            appender.CountDirection = template.CountDirection;
+            appender.DatePattern = template.DatePattern;
+            appender.Encoding = template.Encoding;
+            appender.ImmediateFlush = template.ImmediateFlush;
+            appender.Layout = Clone(template.Layout);
+            appender.LockingModel = Clone(template.LockingModel);
+            appender.MaxFileSize = template.MaxFileSize;
+            appender.MaxSizeRollBackups = template.MaxSizeRollBackups;
+            appender.MaximumFileSize = template.MaximumFileSize;
+            appender.Name = string.Format("{0}_{1}", template.Name, name);
+            appender.PreserveLogFileNameExtension = template.PreserveLogFileNameExtension;
+            appender.RollingStyle = template.RollingStyle;
+            appender.Threshold = template.Threshold;
+            appender.StaticLogFileName = template.StaticLogFileName;
+            appender.ActivateOptions();
+            return appender;
         }
 
         private static IFilter CloneF(IFilter filter) {
@@ -170,9 +170,9 @@ namespace IxbeDor.Insight.Common.Logs
 
 
         private static ILayout Clone(ILayout layout) {
-            var p = layout as PatternLayout;
-            if (p != null) {
-                return new PatternLayout(p.ConversionPattern);
+            var patternLayout = layout as PatternLayout;
+            if (patternLayout != null) {
+                return new PatternLayout(patternLayout.ConversionPattern);
             }
             throw new NotImplementedException();
         }
