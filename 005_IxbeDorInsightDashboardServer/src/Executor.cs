@@ -129,13 +129,13 @@ namespace IxbeDor.Insight.DashboardServer
                     //Tasks executing
                     if (item.ParallelTasks.Count > 0)
                     {
-                        var dl = GlobalServiceProvider.GetService<IDataLoad>();
+                        var dataLoad = GlobalServiceProvider.GetService<IDataLoad>();
                         try
                         {
                             // Each worker thread needs its own connection, so shared-connection
                             // mode is switched off for the parallel phase and restored in the
                             // finally block even if a task throws.
-                            dl.SetUseOneConnection( false );
+                            dataLoad.SetUseOneConnection( false );
 
                             List<Thread> threads = new List<Thread>();
                             // Starts at most the thread limit; with 5 tasks and a limit of 3,
@@ -191,7 +191,7 @@ namespace IxbeDor.Insight.DashboardServer
 
                         }
                         finally {
-                            dl.SetUseOneConnection( true );
+                            dataLoad.SetUseOneConnection( true );
                         }
                     }
                 }

@@ -190,9 +190,9 @@ namespace IxbeDor.Insight.DashboardServer
                 return;
             }
 
-            var p = DataLoadDocument.DBMapping.FindField(eventFieldOperand.TableAlias, eventFieldOperand.FieldId);
-            var dbField = p.Item1;
-            var dbMappingSource = p.Item3;
+            var foundField = DataLoadDocument.DBMapping.FindField(eventFieldOperand.TableAlias, eventFieldOperand.FieldId);
+            var dbField = foundField.Item1;
+            var dbMappingSource = foundField.Item3;
             // Reuses a dimension that already loads this field unchanged, so the column is not
             // loaded twice.
             var existingLink = dbMappingSource.Links.FirstOrDefault(link => link.SourceField == dbField.Id && !link.HasTransformation());

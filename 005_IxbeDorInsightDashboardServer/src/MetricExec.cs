@@ -292,7 +292,7 @@ namespace IxbeDor.Insight.DashboardServer
                 return;
             }
 
-            var t = sqlQuery.From as SqlSelect;
+            var sourceSelect = sqlQuery.From as SqlSelect;
             var sqlFastInsert = new SqlFastInsert(GetTable(false).GetDBTableName(from), false);
             foreach (var sqlColumn in sqlQuery.Columns)
             {
@@ -302,7 +302,7 @@ namespace IxbeDor.Insight.DashboardServer
             var dataLoad = GlobalServiceProvider.GetService<IDataLoad>();
             var remoteRecordSaver = new RemoteRecordSaver(Adapter.State.Saver, GetTable(false).GetDBTableName(from),
                 dataLoad, sqlFastInsert.Columns.ToColumnDescriptionList(), false);
-            var sqlFastQuery = t.GetSql(from);
+            var sqlFastQuery = sourceSelect.GetSql(from);
             Adapter.UpdateMetadataInfQuery(sqlFastQuery, sqlParameters2Execution, _rowId, true);
             using (var sourceConnection = ConnectionManager.GetDBConnection(from))
             {
@@ -313,7 +313,7 @@ namespace IxbeDor.Insight.DashboardServer
                 {
                     while (dataReader.Read())
                     {
-                        var values = new object[t.Columns.Count];
+                        var values = new object[sourceSelect.Columns.Count];
                         dataReader.GetValues(values);
                         remoteRecordSaver.AddEvent(values, _job.SessionId);
                         _count++;

@@ -101,12 +101,12 @@ namespace IxbeDor.Insight.DashboardServer
             {
                 // Thread mode comes from the solution configuration. Any mode not handled below
                 // leaves the thread count at 0.
-                var sc = _repository.LoadOrCreateDocument<SolutionConfiguration>();
-                switch (sc.Configuration.EDataLoadThreadsMode)
+                var solutionConfiguration = _repository.LoadOrCreateDocument<SolutionConfiguration>();
+                switch (solutionConfiguration.Configuration.EDataLoadThreadsMode)
                 {
                     case EDataLoadThreadsMode.FixedThreadCount:
                         {
-                            _maxAdapterThreadsCount = sc.Configuration.MaxAdapterThreadsCount;
+                            _maxAdapterThreadsCount = solutionConfiguration.Configuration.MaxAdapterThreadsCount;
                             break;
                         }
                     case EDataLoadThreadsMode.Auto:
@@ -933,10 +933,10 @@ namespace IxbeDor.Insight.DashboardServer
             // in ErrorMessage. The full exception text still goes to Error.
             if (container.Settings != null && !container.Settings.Debug)
             {
-                var c = e as IErrorMessageForClientProvider;
-                if (c != null)
+                var messageProvider = e as IErrorMessageForClientProvider;
+                if (messageProvider != null)
                 {
-                    errorMessage = c.GetErrorMessageForClient();
+                    errorMessage = messageProvider.GetErrorMessageForClient();
                 }
             }
             

@@ -62,18 +62,18 @@ namespace IxbeDor.Insight.DashboardServer
 
 				ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Information, $@"Begin post aggregate process for Metric: {metricPool.Name}"));
 				var begin = DateTime.Now;
-				var ic = executionContainer.GetRecordContainer(metricPool.Id, EExecuteObject.Metric);
+				var infoContainer = executionContainer.GetRecordContainer(metricPool.Id, EExecuteObject.Metric);
 				// An unset upper bound (CLR minimum, SQL minimum or the open-interval marker)
 				// falls back to the job's configured end date.
-				if (ic.To == DateTime.MinValue || ic.To == SqlDateTime.MinValue.Value || ic.To == DateTimeInterval.InfinityFrom)
-					ic.To = executionContainer.Settings.EndDate;
+				if (infoContainer.To == DateTime.MinValue || infoContainer.To == SqlDateTime.MinValue.Value || infoContainer.To == DateTimeInterval.InfinityFrom)
+					infoContainer.To = executionContainer.Settings.EndDate;
 				// Clamped to the current time so periods are never computed from a future end.
-				ic.To = new DateTime(Math.Min(ic.To.Ticks, DateTime.Now.Ticks));
-				ic.Name = metricPool.Name;
+				infoContainer.To = new DateTime(Math.Min(infoContainer.To.Ticks, DateTime.Now.Ticks));
+				infoContainer.Name = metricPool.Name;
 
 				// The metadata row is created before processing so that both the success and the
 				// error paths can update it by rowId.
-				var rowId = NewSQLAdapter.AddMetaDataInfo(executionContainer, ic, Step);
+				var rowId = NewSQLAdapter.AddMetaDataInfo(executionContainer, infoContainer, Step);
 
 				var overrideMode = metricPool.Template.RebuildIndexes;
 				// The step setting wins: RebuildAll forces index switching, UseRecordSettings defers to
@@ -86,8 +86,8 @@ namespace IxbeDor.Insight.DashboardServer
 
 				try
 				{
-					Execute(task, ic, begin, rowId);
-					NewSQLAdapter.UpdateMetadataInfSuccess(ic, watch.Elapsed, rowId);
+					Execute(task, infoContainer, begin, rowId);
+					NewSQLAdapter.UpdateMetadataInfSuccess(infoContainer, watch.Elapsed, rowId);
 					
 				}
 				catch (Exception ex)
@@ -95,8 +95,8 @@ namespace IxbeDor.Insight.DashboardServer
 					var metricKpi = Adapter.Statistics.GetMetricInfo(metricPool.Id);
 					metricKpi.TotalExecutionTime = DateTime.Now - begin;
 					metricKpi.TotalCount = 0;
-					ic.Error = ex;
-					NewSQLAdapter.UpdateMetadataInfError(ex, rowId, watch.Elapsed, _container, ic, Step);
+					infoContainer.Error = ex;
+					NewSQLAdapter.UpdateMetadataInfError(ex, rowId, watch.Elapsed, _container, infoContainer, Step);
 
 					ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Error, ex.Message, ex));
 					_logger.Error("Can`t calculate post aggregate for metric " + metricPool, exception: ex);
