@@ -107,8 +107,8 @@ namespace IxbeDor.Insight.DashboardServer.Common
                 foreach (var val in values)
                 {
                     query.AddColumn(val.Name);
-                    var v = TryTruncate(val, maxStrLength);
-                    query.AddValue(val.Type, v);
+                    var truncatedValue = TryTruncate(val, maxStrLength);
+                    query.AddValue(val.Type, truncatedValue);
                 }
                 SqlQueryExecutor.ExecuteNonQuery(DataConnection, query);
             }
