@@ -59,7 +59,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
         /// Compares A (the file value) with B and C (the condition bounds). Null or DBNull becomes
         /// default(T), so for strings it becomes null and CompareTo or ToString on it can throw.
         /// </summary>
-        private bool Check<T>(EFilterType o, object A, object B, object C) where T : IComparable
+        private bool Check<T>(EFilterType filterType, object A, object B, object C) where T : IComparable
         {
             if (A == null || A == DBNull.Value)
             {
@@ -83,7 +83,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
             var AB = _A.CompareTo(_B);
             var AC = _A.CompareTo(_C);
 
-            switch (o)
+            switch (filterType)
             {
                 case EFilterType.Equal: return AB == 0;
                 case EFilterType.NotEqual: return AB != 0;

@@ -820,9 +820,9 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
 
                 if (TextDelimiters != null)
                 {
-                    var t0 = Count(row2, TextDelimiters);
-                    if (t0 == Count(row3, TextDelimiters) && t0 == Count(row4, TextDelimiters) &&
-                        t0 != Count(row1, TextDelimiters) && t0 != Count(row0, TextDelimiters))
+                    var delimiterCount = Count(row2, TextDelimiters);
+                    if (delimiterCount == Count(row3, TextDelimiters) && delimiterCount == Count(row4, TextDelimiters) &&
+                        delimiterCount != Count(row1, TextDelimiters) && delimiterCount != Count(row0, TextDelimiters))
                         return rowIndex;
                 }
             }
