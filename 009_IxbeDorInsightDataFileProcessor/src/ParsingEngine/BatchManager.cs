@@ -20,8 +20,8 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
         /// </summary>
         public static IEnumerable<long> Parse(Guid batchId, DataAccessManager dataAccessManager, FileAccessManager fileAccessManager)
         {
-            BatchManager b = new BatchManager(batchId, new DirectDataAccessService(), dataAccessManager, fileAccessManager);
-            return b.Run(null);
+            BatchManager batchManager = new BatchManager(batchId, new DirectDataAccessService(), dataAccessManager, fileAccessManager);
+            return batchManager.Run(null);
         }
 
         /// <summary>
@@ -37,8 +37,8 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
         {
             var job = dataAccessManager.SelectJob(jobId);
 
-            BatchManager b = new BatchManager(job.BatchId, new DirectDataAccessService(), dataAccessManager, fileAccessManager);
-            b.Run(job);
+            BatchManager batchManager = new BatchManager(job.BatchId, new DirectDataAccessService(), dataAccessManager, fileAccessManager);
+            batchManager.Run(job);
         }
 
         private BatchManager(Guid batchId, IConnectionTestProvider provider, DataAccessManager dataAccessManager, FileAccessManager fileAccessManager)
@@ -66,13 +66,13 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
             if (string.IsNullOrWhiteSpace(fileNameMask))
                 return files;
 
-            var di = Path.GetDirectoryName(fileNameMask);
+            var directoryPath = Path.GetDirectoryName(fileNameMask);
             fileNameMask = Path.GetFileName(fileNameMask);
 
-            if (!Directory.Exists(di))
+            if (!Directory.Exists(directoryPath))
                 return files;
 
-            var dir = new DirectoryInfo(di);
+            var dir = new DirectoryInfo(directoryPath);
             var allFiles = dir.GetFiles(fileNameMask);
 
             // Oldest write time first, so jobs run in the order the files arrived.
