@@ -151,10 +151,10 @@ namespace IxbeDor.Insight.InsightDataBaseManager
 
         public static string GetObjectName<T>(User user, InsightServiceCache cache, Guid id) where T : InsightObject
         {
-            var obj = GetById<T>(user, cache, id);
-            if (obj != null)
+            var insightObject = GetById<T>(user, cache, id);
+            if (insightObject != null)
             {
-                return obj.Name;
+                return insightObject.Name;
             }
             return null;
         }
@@ -165,8 +165,8 @@ namespace IxbeDor.Insight.InsightDataBaseManager
         /// </summary>
         public static Guid GetReferenceId<T>(User user, InsightServiceCache cache, Guid id, Dictionary<Guid, string> idsToName, HashSet<Guid> importedObjectIds, string name = null)where T : InsightObject
         {
-            var obj = GetById<T>(user, cache, id);
-            if (obj != null)
+            var insightObject = GetById<T>(user, cache, id);
+            if (insightObject != null)
             {
                 return id;
             }

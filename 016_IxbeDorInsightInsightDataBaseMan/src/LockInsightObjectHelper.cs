@@ -75,12 +75,12 @@ namespace IxbeDor.Insight.InsightDataBaseManager
         /// </summary>
         public InsightObject GetExportObject(User currentUser, InsightServiceCache cache, Guid id, Dictionary<Guid, string> idsToName)
         {
-            var obj = GetById(currentUser, cache, id);
-            if (obj != null)
+            var insightObject = GetById(currentUser, cache, id);
+            if (insightObject != null)
             {
-                FillReferences(currentUser, cache, obj, idsToName);
+                FillReferences(currentUser, cache, insightObject, idsToName);
             }
-            return obj;
+            return insightObject;
         }
 
         public void UpdateReferences(User currentUser, InsightServiceCache cache, InsightObject obj, Dictionary<Guid, string> idsToName, HashSet<Guid> importedObjectIds)
