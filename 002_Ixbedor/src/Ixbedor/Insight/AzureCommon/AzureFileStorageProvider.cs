@@ -460,14 +460,14 @@ namespace Ixbedor.Insight.AzureCommon
         private static string GetRelativePath(IListBlobItem blob, CloudBlobContainer container)
         {
             // The trailing slash keeps the container name out of the relative path.
-            var res = new Uri($"{container.Uri}/").MakeRelativeUri(blob.Uri).ToString();
+            var relativePath = new Uri($"{container.Uri}/").MakeRelativeUri(blob.Uri).ToString();
             // '+' is escaped first so UrlDecode does not turn it into a space.
-            if (res.Contains("+"))
+            if (relativePath.Contains("+"))
             {
-                res = res.Replace("+", "%2B");
+                relativePath = relativePath.Replace("+", "%2B");
             }
 
-            return System.Net.WebUtility.UrlDecode(res);
+            return System.Net.WebUtility.UrlDecode(relativePath);
         }
         #endregion
 
