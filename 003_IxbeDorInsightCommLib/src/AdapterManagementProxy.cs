@@ -184,7 +184,7 @@ namespace IxbeDor.Insight.CommLib
             if (e.SocketError == SocketError.Success || e.SocketError == SocketError.ConnectionReset)
             {
                 //получаем результат
-                Socket s = (Socket)e.UserToken;
+                Socket socket = (Socket)e.UserToken;
                 byte[] recievingBuffer = e.Buffer;
 
                 if (_countBytesFromServer == 0) //first
@@ -195,7 +195,7 @@ namespace IxbeDor.Insight.CommLib
                 _decoder.GetChars(recievingBuffer, 0, e.BytesTransferred, chars, 0);
                 _messageFromServer.Append(chars);
 
-                if (s.Available > 0)
+                if (socket.Available > 0)
                 {
                     if (!_sock.ReceiveAsync(e))
                         EndReceive(sender, e);

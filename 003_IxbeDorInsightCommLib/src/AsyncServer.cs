@@ -57,10 +57,10 @@ namespace IxbeDor.Insight.CommLib
                 if (_server == null)
                     return;
 
-                Socket s = _server.EndAcceptSocket(res);
+                Socket socket = _server.EndAcceptSocket(res);
 
                 //  Data parsing and execution                    
-                AsyncConnection connection = CreateConnection(s);
+                AsyncConnection connection = CreateConnection(socket);
                 _connections.Add(connection);
 
                 // Executing after getting or responding
