@@ -122,12 +122,12 @@ namespace IxbeDor.Insight.DataFileProcessor.Service
 		{
 			var port = settingsManager.ChromeDebuggingPort;
 			var chromePath = GetChromePath();
-			var i = new ChromiumInfo(port, chromePath, logger);
-			if (i.Exists)
+			var chromiumInfo = new ChromiumInfo(port, chromePath, logger);
+			if (chromiumInfo.Exists)
 			{
 				// A browser still on this port would keep the port busy, so the new instance could
 				// not take it.
-				i.Kill();
+				chromiumInfo.Kill();
 			}
 			return CreateChromeProcess(port, chromePath);
 		}
