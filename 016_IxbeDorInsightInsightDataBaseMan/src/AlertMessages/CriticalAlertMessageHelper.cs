@@ -17,7 +17,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager.AlertMessages
         {
             using (cache.AlertMessagesLock.LockRead())
             {
-                // Any alert state except Closed counts as open here.
+                // Any alert state except Resolved counts as open here.
                 return cache.Storage.GetAllDocuments<BaseAlertMessage>().Where(message => message.State != EAlertStatus.Resolved 
                 && message.Severity == EAlertSeverityType.Critical && BaseAlertMessage.CheckAlert(message, user))
                         .Select(message => new CriticalAlertMessage() { AlertMessage = message } ).ToList();
