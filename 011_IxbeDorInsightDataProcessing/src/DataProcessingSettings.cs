@@ -267,16 +267,16 @@ namespace IxbeDor.Insight.DataProcessing
 
       // Trimming lets "32% " still end with '%'. A whitespace-only value falls back to the default
       // on the next check.
-      var text = value.Trim();
-      if(string.IsNullOrEmpty(text)) {
+      var trimmed = value.Trim();
+      if(string.IsNullOrEmpty(trimmed)) {
         return defaultValue;
       }
 
       // Checks for % format.
-      if(text[text.Length - 1] == '%') {
+      if(trimmed[trimmed.Length - 1] == '%') {
         // Zero, anything at or below -100 and anything at or above 100 give the default. So "100%"
         // and "-100%" never mean all or no memory.
-        if(!decimal.TryParse(text.Substring(0, text.Length - 1),
+        if(!decimal.TryParse(trimmed.Substring(0, trimmed.Length - 1),
               NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint,
               CultureInfo.InvariantCulture, out var decimalFractionPercent)
             || decimalFractionPercent == decimal.Zero
@@ -298,7 +298,7 @@ namespace IxbeDor.Insight.DataProcessing
 
       // The range check excludes long.MinValue itself, so negating a negative value at the cast
       // below always fits. Zero is rejected and falls back to the default.
-      if(!FileSizeFormatProvider.Base1000.TryParse(text,
+      if(!FileSizeFormatProvider.Base1000.TryParse(trimmed,
             NumberStyles.AllowLeadingWhite | NumberStyles.AllowTrailingWhite | NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands,
             CultureInfo.InvariantCulture, out var decimalValue)
           || decimalValue == decimal.Zero

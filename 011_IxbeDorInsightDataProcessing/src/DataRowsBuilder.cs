@@ -221,12 +221,12 @@ namespace IxbeDor.Insight.DataProcessing
 			{
 				throw new ArgumentNullException("main");
 			}
-			string text = ValueFormatAssistant.FormatValueByDefault(value);
+			string formattedValue = ValueFormatAssistant.FormatValueByDefault(value);
 			return new CellData
 			{
 				RawResult = value,
-				Id = text,
-				Value = text,
+				Id = formattedValue,
+				Value = formattedValue,
 				Fake = main.Fake,
 				Interval = main.Interval,
 				MetricId = main.MetricId

@@ -65,8 +65,8 @@ namespace IxbeDor.Insight.DataProcessing
 
 			// Duplicate items are removed. When the two inputs reduce to a single item, left is
 			// returned instead of a one-item group.
-			var list = items.Distinct().ToList();
-			return list.Count == 1 ? left : new FilterValue(type, list);
+			var distinctItems = items.Distinct().ToList();
+			return distinctItems.Count == 1 ? left : new FilterValue(type, distinctItems);
 		}
 
 		public static FilterValue And(this FilterValue left, FilterValue right)
@@ -326,7 +326,7 @@ namespace IxbeDor.Insight.DataProcessing
 							// IsOneOf or with AND for IsNotIn. For example, chunks A and B give x
 							// IN (A) OR x IN (B).
 							var pieses = SqlList.Partitions(operands, databaseType).ToList();
-							IEnumerable<ISqlOperand> result = pieses.Select(list => positive ? new ISqlOperand[] { left, SqlExtensions.OpIn, list } : new ISqlOperand[] { left, SqlExtensions.OpNot, SqlExtensions.OpIn, list }).JoinMany<ISqlOperand>(positive ? SqlExtensions.OpOr : SqlExtensions.OpAnd);
+							IEnumerable<ISqlOperand> result = pieses.Select(chunk => positive ? new ISqlOperand[] { left, SqlExtensions.OpIn, chunk } : new ISqlOperand[] { left, SqlExtensions.OpNot, SqlExtensions.OpIn, chunk }).JoinMany<ISqlOperand>(positive ? SqlExtensions.OpOr : SqlExtensions.OpAnd);
 							if (hasEmpty)
 							{
 								var expr = positive ? SqlExtensions.OpOr : SqlExtensions.OpAnd;
@@ -550,17 +550,17 @@ namespace IxbeDor.Insight.DataProcessing
 			if (string.IsNullOrEmpty(pattern))
 				return string.Empty;
 
-			var text = EscapeLikePattern(pattern, databaseType);
+			var escaped = EscapeLikePattern(pattern, databaseType);
 			switch (kind)
 			{
 				case LikeFilterKind.Starts:
-					return text + LikeNoneOrMany;
+					return escaped + LikeNoneOrMany;
 
 				case LikeFilterKind.Ends:
-					return LikeNoneOrMany + text;
+					return LikeNoneOrMany + escaped;
 
 				case LikeFilterKind.Includes:
-					return LikeNoneOrMany + text + LikeNoneOrMany;
+					return LikeNoneOrMany + escaped + LikeNoneOrMany;
 
 				default:
 					throw new ArgumentOutOfRangeException(nameof(kind), kind, string.Empty);

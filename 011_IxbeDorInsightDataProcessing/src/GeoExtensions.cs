@@ -32,8 +32,8 @@ namespace IxbeDor.Insight.DataProcessing {
 			}
 			// ToDictionary throws ArgumentException when the same Id appears twice across
 			// GeoLayers and SpecialLayers, so every Id must be unique over both lists together.
-			Dictionary<Guid, GeoLayer> dictionary = geo.GeoLayers.Concat( geo.SpecialLayers ).ToDictionary( item => item.Id );
-			return dictionary.AsReadOnly( );
+			Dictionary<Guid, GeoLayer> layersById = geo.GeoLayers.Concat( geo.SpecialLayers ).ToDictionary( item => item.Id );
+			return layersById.AsReadOnly( );
 		}
 
 		/// <summary>

@@ -88,12 +88,12 @@ namespace IxbeDor.Insight.DataProcessing
         {
             // The capacity of 9 is only a starting size. The list grows when more than nine
             // columns are set.
-            List<ISqlExpression> list = new List<ISqlExpression>(9);
+            List<ISqlExpression> columns = new List<ISqlExpression>(9);
             Action<ISqlExpression> add = expr =>
                                          {
                                              if (expr != null)
                                              {
-                                                 list.Add(expr);
+                                                 columns.Add(expr);
                                              }
                                          };
             add(Id);
@@ -113,7 +113,7 @@ namespace IxbeDor.Insight.DataProcessing
             add(Geometry3);
             add(Key);
             add(Value);
-            return list.ToArray();
+            return columns.ToArray();
         }
     }
 

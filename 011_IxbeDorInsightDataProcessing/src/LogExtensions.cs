@@ -76,8 +76,8 @@ namespace IxbeDor.Insight.DataProcessing
 				SqlQueryEnvironment environment = new SqlQueryEnvironment(connectionInformation, false);
 				string sql = query.Table.GetSql(environment);
 				// The connection text is masked so the password never reaches the log.
-				string text = SecureConnectionString(connectionInformation);
-				log.Print($"/* Performing bulk insert {count} row(s) into table \"{sql}\" with connection \"{text}\" */");
+				string securedConnectionString = SecureConnectionString(connectionInformation);
+				log.Print($"/* Performing bulk insert {count} row(s) into table \"{sql}\" with connection \"{securedConnectionString}\" */");
 			}
 		}
 
@@ -205,8 +205,8 @@ namespace IxbeDor.Insight.DataProcessing
 			{
 				return string.Empty;
 			}
-			Dictionary<string, string> dictionary = DBManager.ParseConnectionString(input);
-			if (dictionary.TryGetValue("Password", out string value))
+			Dictionary<string, string> connectionParameters = DBManager.ParseConnectionString(input);
+			if (connectionParameters.TryGetValue("Password", out string value))
 			{
 				// A null or empty password matches only null or empty entries; otherwise both
 				// sides are compared after trimming, so padding in the connection string does not
@@ -214,20 +214,20 @@ namespace IxbeDor.Insight.DataProcessing
 				Func<string?, string?, bool> equals = (string? x, string? y) => (!string.IsNullOrEmpty(x)) ? (!string.IsNullOrEmpty(y) && string.Equals(x.Trim(), y.Trim())) : string.IsNullOrEmpty(y);
 				DbConnectionStringBuilder dbConnectionStringBuilder = new DbConnectionStringBuilder();
 				dbConnectionStringBuilder.ConnectionString = input.ConnectionString;
-				List<string?> list = (from entry in dbConnectionStringBuilder.Cast<KeyValuePair<string, object>>()
+				List<string?> passwordKeys = (from entry in dbConnectionStringBuilder.Cast<KeyValuePair<string, object>>()
 					where @equals(entry.Value as string, value)
 					select entry.Key).ToList();
 				// More than one key holds the password value, so the string is rebuilt from the
 				// parsed dictionary with the secure flag instead of masking a single key.
-				if (list.Count > 1)
+				if (passwordKeys.Count > 1)
 				{
-					return DBManager.ConstructConnectionString(input, dictionary, true);
+					return DBManager.ConstructConnectionString(input, connectionParameters, true);
 				}
-				if (list.Any())
+				if (passwordKeys.Any())
 				{
 					// Exactly one key holds the password; only that entry is replaced and the rest
 					// of the string keeps its original keys.
-					dbConnectionStringBuilder[list[0]] = "*secured*";
+					dbConnectionStringBuilder[passwordKeys[0]] = "*secured*";
 					return dbConnectionStringBuilder.ToString();
 				}
 			}
@@ -268,14 +268,14 @@ namespace IxbeDor.Insight.DataProcessing
 			}
 			// Priority: explicit formatter, then the builder's formatter, then null text, then
 			// invariant-culture conversion unless a format provider is set.
-			string text = (formatter != null) ? formatter(value) : ((builder.Formatter != null) ? builder.Formatter(value) : (((object)value == null) ? builder.NullText.Or("<Null>") : Convert.ToString((object)value, builder.FormatProvider ?? CultureInfo.InvariantCulture)));
+			string formatted = (formatter != null) ? formatter(value) : ((builder.Formatter != null) ? builder.Formatter(value) : (((object)value == null) ? builder.NullText.Or("<Null>") : Convert.ToString((object)value, builder.FormatProvider ?? CultureInfo.InvariantCulture)));
 			// An empty result becomes the builder's empty text or a pair of quotes, so an empty
 			// value stays visible in the log.
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(formatted))
 			{
-				text = builder.EmptyText.Or("\"\"");
+				formatted = builder.EmptyText.Or("\"\"");
 			}
-			return text;
+			return formatted;
 		}
 
 		private static bool IsEmpty(this LogBuilder builder)
@@ -357,8 +357,8 @@ namespace IxbeDor.Insight.DataProcessing
 
 		public static LogBuilder AppendFormat(this LogBuilder builder, bool delimeted, string format, params object[] args)
 		{
-			string text = string.Format(format, args);
-			return builder.Append(text, delimeted);
+			string formattedText = string.Format(format, args);
+			return builder.Append(formattedText, delimeted);
 		}
 
 		public static LogBuilder AppendDelimeter(this LogBuilder builder)
@@ -376,8 +376,8 @@ namespace IxbeDor.Insight.DataProcessing
 
 		public static LogBuilder Required<T>(this LogBuilder builder, string name, T value, Func<T, string>? formatter = null)
 		{
-			string text = (!string.IsNullOrEmpty(name) ? (name + ": ") : string.Empty) + builder.FormatValue(value, formatter);
-			return builder.Append(text, true);
+			string nameAndValue = (!string.IsNullOrEmpty(name) ? (name + ": ") : string.Empty) + builder.FormatValue(value, formatter);
+			return builder.Append(nameAndValue, true);
 		}
 
 		public static LogBuilder Value<T>(this LogBuilder builder, string name, bool condition, T value, Func<T, string>? formatter = null)
@@ -433,8 +433,8 @@ namespace IxbeDor.Insight.DataProcessing
 		{
 			if (condition)
 			{
-				string text = value();
-				return builder.Value(name, text, formatter);
+				string valueText = value();
+				return builder.Value(name, valueText, formatter);
 			}
 			return builder;
 		}
@@ -455,9 +455,9 @@ namespace IxbeDor.Insight.DataProcessing
 				result = items;
 				return collection2.Count;
 			}
-			List<T> list = items.ToList();
-			result = list;
-			return list.Count;
+			List<T> materialized = items.ToList();
+			result = materialized;
+			return materialized.Count;
 		}
 
 		private static string FormatCollection<T>(this LogBuilder builder, IEnumerable<T> values, Func<T, string>? formatter = null, bool complex = false)
@@ -531,8 +531,8 @@ namespace IxbeDor.Insight.DataProcessing
 			{
 				foreach (KeyValuePair<TKey, TValue> item in entries)
 				{
-					string text = builder.FormatValue(item, formatter);
-					builder = builder.Append(text);
+					string formattedItem = builder.FormatValue(item, formatter);
+					builder = builder.Append(formattedItem);
 				}
 				return builder;
 			}
@@ -595,7 +595,7 @@ namespace IxbeDor.Insight.DataProcessing
 		public static bool IsErrorOccurred(this LogWriter? log)
 		{
 			// False for a null log or when the flag is missing or not a boolean true.
-			return log != null && log.Data.TryGetValue("LogExtensions::IsErrorOccurred", out object text) && text is bool && (bool)text;
+			return log != null && log.Data.TryGetValue("LogExtensions::IsErrorOccurred", out object errorFlag) && errorFlag is bool && (bool)errorFlag;
 		}
 
 		public static void ApplyTo(this LogWriter? log, CalculationStatistics statistics)
@@ -617,16 +617,16 @@ namespace IxbeDor.Insight.DataProcessing
 					statistics.Request = Convert.ToString(((IDictionary<object, object>)log.Data).GetValueOrDefault("LogExtensions::Parameters", null));
 					// OR keeps an error already set on the statistics by other code.
 					statistics.IsErrorOccurred |= log.IsErrorOccurred();
-					List<ValueTuple<string, TimeSpan>> list = new[]
+					List<ValueTuple<string, TimeSpan>> nonZeroTimes = new[]
 					{
 						new ValueTuple<string, TimeSpan>("QueryExecutionTime", statistics.QueryExecutionTime),
 						new ValueTuple<string, TimeSpan>("QueryReadingTime", statistics.QueryReadingTime),
 						new ValueTuple<string, TimeSpan>("DataProcessingTime", statistics.DataProcessingTime),
 						new ValueTuple<string, TimeSpan>("TotalCalculationTime", statistics.TotalCalculationTime)
 					}.Where((ValueTuple<string, TimeSpan> item) => item.Item2 != TimeSpan.Zero).ToList();
-					if (list.Any())
+					if (nonZeroTimes.Any())
 					{
-						log.Print("/* " + string.Join(", ", from item in list
+						log.Print("/* " + string.Join(", ", from item in nonZeroTimes
 							select $"{item.Item1} = {item.Item2}") + " */");
 					}
 					// The buffer is taken after the summary is printed so the summary is included

@@ -110,8 +110,8 @@ namespace IxbeDor.Insight.DataProcessing
 				for (var index = 0; index < values.Length; index++)
 				{
 					var value = values[index];
-					var text  = FormatValue(value);
-					texts[index] = text;
+					var formatted  = FormatValue(value);
+					texts[index] = formatted;
 				}
 
 				TableLogging.Add(texts);

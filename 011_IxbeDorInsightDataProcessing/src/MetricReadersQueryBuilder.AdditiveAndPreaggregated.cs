@@ -23,12 +23,12 @@ namespace IxbeDor.Insight.DataProcessing
         return (MetricResult) null;
       // These are the drill-downs requested by the parameters but absent from the key. If there
       // are none, the range is empty and no result is found.
-      List<ColumnDrillDown> list = this.Parameters.DrillDowns.Except<ColumnDrillDown>((IEnumerable<ColumnDrillDown>) key.DrillDowns).ToList<ColumnDrillDown>();
+      List<ColumnDrillDown> missingDrillDowns = this.Parameters.DrillDowns.Except<ColumnDrillDown>((IEnumerable<ColumnDrillDown>) key.DrillDowns).ToList<ColumnDrillDown>();
       // Tries the missing drill-downs as subsets, smallest first, and returns the first cached
       // additive result found. For example, if the parameters hold A, B and C and the key holds A,
       // it tries {B}, then {C}, then {B, C}. A result with fewer extra drill-downs is therefore
       // preferred.
-      return ((IEnumerable<int>) Enumerable.Range(1, list.Count())).SelectMany((Func<int, IEnumerable<ReadOnlyCollection<ColumnDrillDown>>>) (index => (IEnumerable<ReadOnlyCollection<ColumnDrillDown>>) list.Combinations<ColumnDrillDown>(new int?(index), false)), (index, set) => new
+      return ((IEnumerable<int>) Enumerable.Range(1, missingDrillDowns.Count())).SelectMany((Func<int, IEnumerable<ReadOnlyCollection<ColumnDrillDown>>>) (index => (IEnumerable<ReadOnlyCollection<ColumnDrillDown>>) missingDrillDowns.Combinations<ColumnDrillDown>(new int?(index), false)), (index, set) => new
       {
         index = index,
         set = set
@@ -51,20 +51,20 @@ namespace IxbeDor.Insight.DataProcessing
         return false;
       if (QueryExtensions.IsOnDemand(key) && (object) key.Metric is StandardMetric)
       {
-        List<KeyValuePair<string, FilterValue>> list = OnDemandMetricQueryBuilder.GetExternalFilters(key, this.Parameters).ToList<KeyValuePair<string, FilterValue>>();
+        List<KeyValuePair<string, FilterValue>> externalFilters = OnDemandMetricQueryBuilder.GetExternalFilters(key, this.Parameters).ToList<KeyValuePair<string, FilterValue>>();
         // External filters that cannot be pushed into a custom query do not block reuse, so the
         // additive result stays usable.
-        if (!OnDemandMetricQueryBuilder.CanByUsedInCustomQuery<KeyValuePair<string, FilterValue>>((IReadOnlyCollection<KeyValuePair<string, FilterValue>>) list, (Func<KeyValuePair<string, FilterValue>, FilterValue>) (item => item.Value)))
+        if (!OnDemandMetricQueryBuilder.CanByUsedInCustomQuery<KeyValuePair<string, FilterValue>>((IReadOnlyCollection<KeyValuePair<string, FilterValue>>) externalFilters, (Func<KeyValuePair<string, FilterValue>, FilterValue>) (item => item.Value)))
           return true;
         // Collects the names of every filter the custom-query lookup must honour, including the
         // drill-down filter when it applies to this key.
-        HashSet<string> hashSet = list.Select<KeyValuePair<string, FilterValue>, string>((Func<KeyValuePair<string, FilterValue>, string>) (item => item.Key)).ToHashSet<string>();
+        HashSet<string> filterNames = externalFilters.Select<KeyValuePair<string, FilterValue>, string>((Func<KeyValuePair<string, FilterValue>, string>) (item => item.Key)).ToHashSet<string>();
         if (this.IsDrillDownFilterApplicable(key))
-          hashSet.Add(this.Parameters.DrillDownFilter.DrillDown.Name);
+          filterNames.Add(this.Parameters.DrillDownFilter.DrillDown.Name);
         StandardMetric metric = (StandardMetric) (object) key.Metric;
         // A matching custom query or the empty-data strategy means the metric is computed
         // differently from its stored rows, so a cached sum cannot stand in for it.
-        if (!string.IsNullOrEmpty(MetricExtensions.FindCustomQuery(metric, key.DrillDowns, (IEnumerable<string>) hashSet)) || metric.OptimizedQueryStrategy == ExternalKPI.ECalculationMethod.EmptyData)
+        if (!string.IsNullOrEmpty(MetricExtensions.FindCustomQuery(metric, key.DrillDowns, (IEnumerable<string>) filterNames)) || metric.OptimizedQueryStrategy == ExternalKPI.ECalculationMethod.EmptyData)
           return false;
       }
       return true;
@@ -176,11 +176,11 @@ namespace IxbeDor.Insight.DataProcessing
       // dimension.
       if (dimensions != null && !((ReadOnlySet<string>) table.Dimensions).IsSupersetOf(dimensions))
         return false;
-      ETimeInterval interval1 = table.Interval;
-      ETimeInterval? nullable = interval;
+      ETimeInterval tableInterval = table.Interval;
+      ETimeInterval? requestedInterval = interval;
       // The table's interval must be no coarser than the requested time drill-down. When no time
       // drill-down is requested, no table qualifies.
-      return nullable.HasValue && (interval1 <= nullable.GetValueOrDefault() && nullable.HasValue);
+      return requestedInterval.HasValue && (tableInterval <= requestedInterval.GetValueOrDefault() && requestedInterval.HasValue);
     }
 
     private MetricReadersQueryBuilder.PreaggregatedTableResult FindPreAggregatedTable(
@@ -192,21 +192,21 @@ namespace IxbeDor.Insight.DataProcessing
         return (MetricReadersQueryBuilder.PreaggregatedTableResult) null;
       // Picks the finest timed drill-down frequency. When the key has no timed drill-down, this is
       // null.
-      ETimeInterval? nullable1 = key.DrillDowns.Where<ColumnDrillDown>((Func<ColumnDrillDown, bool>) (item => item.Key.IsTimed)).OrderBy<ColumnDrillDown, ETimeInterval>((Func<ColumnDrillDown, ETimeInterval>) (item => item.Key.Frequency)).Select<ColumnDrillDown, ETimeInterval?>((Func<ColumnDrillDown, ETimeInterval?>) (item => new ETimeInterval?(item.Key.Frequency))).FirstOrDefault<ETimeInterval?>();
-      IEnumerable<string> collection = key.DrillDowns.Where<ColumnDrillDown>((Func<ColumnDrillDown, bool>) (column => column.Key.IsDimension)).Select<ColumnDrillDown, string>((Func<ColumnDrillDown, string>) (column => column.Name));
+      ETimeInterval? timeInterval = key.DrillDowns.Where<ColumnDrillDown>((Func<ColumnDrillDown, bool>) (item => item.Key.IsTimed)).OrderBy<ColumnDrillDown, ETimeInterval>((Func<ColumnDrillDown, ETimeInterval>) (item => item.Key.Frequency)).Select<ColumnDrillDown, ETimeInterval?>((Func<ColumnDrillDown, ETimeInterval?>) (item => new ETimeInterval?(item.Key.Frequency))).FirstOrDefault<ETimeInterval?>();
+      IEnumerable<string> dimensionNames = key.DrillDowns.Where<ColumnDrillDown>((Func<ColumnDrillDown, bool>) (column => column.Key.IsDimension)).Select<ColumnDrillDown, string>((Func<ColumnDrillDown, string>) (column => column.Name));
       IEnumerable<string> externalFiltersKeys = OnDemandMetricQueryBuilder.GetExternalFiltersKeys(key, this.Parameters);
-      IEnumerable<string> strings = Enumerable.Concat<string>((IEnumerable<string>) collection, (IEnumerable<string>) externalFiltersKeys);
+      IEnumerable<string> requestedNames = Enumerable.Concat<string>((IEnumerable<string>) dimensionNames, (IEnumerable<string>) externalFiltersKeys);
       // The drill-down filter column must also exist in the chosen table, or the filter could not
       // be applied.
       if (this.Parameters.DrillDownFilter != null)
-        strings = strings.Append<string>(this.Parameters.DrillDownFilter.DrillDown.Name);
+        requestedNames = requestedNames.Append<string>(this.Parameters.DrillDownFilter.DrillDown.Name);
       // Keeps only the requested names that are real dimensions of this metric, so external filter
       // keys unknown to the metric are dropped.
-      List<string> list = metric.Dimensions.Select<DimensionItem, string>((Func<DimensionItem, string>) (item => item.Id)).Intersect<string>(strings).ToList<string>();
-      List<MetricReadersQueryBuilder.PreaggregatedTableKey> preaggregationTableKeys1 = MetricReadersQueryBuilder.GetPreaggregationTableKeys(metric).ToList<MetricReadersQueryBuilder.PreaggregatedTableKey>();
+      List<string> metricDimensions = metric.Dimensions.Select<DimensionItem, string>((Func<DimensionItem, string>) (item => item.Id)).Intersect<string>(requestedNames).ToList<string>();
+      List<MetricReadersQueryBuilder.PreaggregatedTableKey> tables = MetricReadersQueryBuilder.GetPreaggregationTableKeys(metric).ToList<MetricReadersQueryBuilder.PreaggregatedTableKey>();
       DateTimeInterval range = key.Interval;
-      ETimeInterval nullable2 = metric.StorageSettings.Granulation.InitialInterval;
-      return MetricReadersQueryBuilder.FindAppropriate(preaggregationTableKeys1, nullable2, range, (IReadOnlyCollection<string>) list, nullable1);
+      ETimeInterval metricInterval = metric.StorageSettings.Granulation.InitialInterval;
+      return MetricReadersQueryBuilder.FindAppropriate(tables, metricInterval, range, (IReadOnlyCollection<string>) metricDimensions, timeInterval);
     }
 
     private static IEnumerable<MetricReadersQueryBuilder.PreaggregatedTableKey> GetPreaggregationTableKeys(
@@ -271,11 +271,11 @@ namespace IxbeDor.Insight.DataProcessing
       // This is the number of whole intervals covering the range, used to compute the expected
       // period end.
       int intervalCount = (int) TimeIntervalUtils.GetIntervalCount(range, interval, false);
-      DateTime dateTime1 = TimeIntervalUtils.IntervalStart(range.From, interval, firstDayOfWeek, new DateTime?());
-      DateTime dateTime2 = TimeIntervalUtils.GetPeriodEnd(dateTime1, interval, intervalCount, firstDayOfWeek, new DateTime?());
+      DateTime periodStart = TimeIntervalUtils.IntervalStart(range.From, interval, firstDayOfWeek, new DateTime?());
+      DateTime periodEnd = TimeIntervalUtils.GetPeriodEnd(periodStart, interval, intervalCount, firstDayOfWeek, new DateTime?());
       // The range must start exactly on an interval boundary and end exactly where a whole number
       // of intervals ends. Otherwise the table's buckets would include data outside the range.
-      return dateTime1 == range.From && dateTime2 == range.To;
+      return periodStart == range.From && periodEnd == range.To;
     }
   }
 }

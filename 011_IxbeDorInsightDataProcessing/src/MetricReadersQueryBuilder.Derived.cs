@@ -67,9 +67,9 @@ namespace IxbeDor.Insight.DataProcessing
                     group pair.Value ?? TypedExpression.Typed<ISqlExpression>(SqlExtensions.Null, type) by pair.Key
                     into grouped
                     orderby OrderByDrillDownSelector(grouped.Key)
-                    let list = grouped.ToList()
-                    let expr = SqlExtensions.Coalesce(TypedExpression.Expressions(list))
-                    let exprType = MetadataType.ResultOf(TypedExpression.Types(list))
+                    let groupedExpressions = grouped.ToList()
+                    let expr = SqlExtensions.Coalesce(TypedExpression.Expressions(groupedExpressions))
+                    let exprType = MetadataType.ResultOf(TypedExpression.Types(groupedExpressions))
                     select Pair.Create(grouped.Key, TypedExpression.Typed<ISqlExpression>(expr, exprType))));
             // Drill-down columns follow the formula column, in the order given by
             // OrderByDrillDownSelector.

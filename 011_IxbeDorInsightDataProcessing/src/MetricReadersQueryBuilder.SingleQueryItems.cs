@@ -166,13 +166,13 @@ namespace IxbeDor.Insight.DataProcessing
             // added in key order.
             var queries = (new[] { query.Result }).ToList();
 
-            foreach (var key2 in keys.Skip(1))
+            foreach (var otherKey in keys.Skip(1))
             {
-                var metadata = key2.ObjectMetadata;
+                var metadata = otherKey.ObjectMetadata;
                 ITypedExpression<SqlColumn> value = from.CreateColumn(metadata.Value, null);
                 ITypedExpression<SqlColumn> w = metadata.Weight != null ? from.CreateColumn(metadata.Weight, null) : null;
 
-                var r = grouping ? key2.GroupResult(value, w, false) : new GroupingResult(value, w);
+                var r = grouping ? otherKey.GroupResult(value, w, false) : new GroupingResult(value, w);
 
                 // Each column is inserted at position 0, so value columns end up in reverse key
                 // order. The queries list stays in key order.

@@ -294,9 +294,9 @@ namespace IxbeDor.Insight.DataProcessing
                 var selectWithFilter = new SqlSelect(source.Query);
                 var valueWithFilter = source.Value.Alias(source.Query);
                 var translationWithFilter = source.Translation.Alias(source.Query);
-                var dictionary = source.Fields.Select(item => Pair.Create<string, ExpressionIndex>(item.Key, item.Value.Alias(source.Query)))
+                var fieldsWithFilter = source.Fields.Select(item => Pair.Create<string, ExpressionIndex>(item.Key, item.Value.Alias(source.Query)))
                     .ToOrderedDictionary();
-                return new TranslationQueryWrap(source.Metadata.ObjectId, source.Query, valueWithFilter, translationWithFilter, dictionary);
+                return new TranslationQueryWrap(source.Metadata.ObjectId, source.Query, valueWithFilter, translationWithFilter, fieldsWithFilter);
             }
 
             if (filtersList == null || filtersList.Count == 0)

@@ -759,7 +759,7 @@ namespace IxbeDor.Insight.DataProcessing {
 
             // Each expected column is looked up by expression. A column that is absent gives -1,
             // so that property takes its default.
-            var list = new List<GeometryShape>(500);
+            var shapes = new List<GeometryShape>(500);
 
             var indexes = query.Select.Columns.Select(Pair.Create).ToDictionary();
             int Index(ISqlExpression expr) => expr != null ? indexes.GetValueOrDefault(expr, -1) : -1;
@@ -817,16 +817,16 @@ namespace IxbeDor.Insight.DataProcessing {
                     shape.Key = ConvertValue(values, keyIndex, item => Convert.ToString(item, CultureInfo.InvariantCulture));
                     shape.Value = ConvertNullableValue(values, valueIndex, item => Convert.ToDouble(item, CultureInfo.InvariantCulture));
 
-                    list.Add(shape);
+                    shapes.Add(shape);
                 }
 
                 readData.Stop();
             }
 
-            Log.Print("/* Shapes: {0}, Executing time: {1}, Read time: {2} */", list.Count, readQuery.Elapsed, readData.Elapsed);
+            Log.Print("/* Shapes: {0}, Executing time: {1}, Read time: {2} */", shapes.Count, readQuery.Elapsed, readData.Elapsed);
             return new GeometryLayer {
                 Id = query.LayerId,
-                GeometryShapes = list.ToArray(),
+                GeometryShapes = shapes.ToArray(),
             };
         }
 

@@ -140,12 +140,12 @@ namespace IxbeDor.Insight.DataProcessing
 			if (create == null)
 				throw new ArgumentNullException(nameof(create));
 
-			if (!source.TryGetValue(key, out IDictionary<TSubKey, TValue> dictionary))
-				source.Add(key, dictionary = create(key));
+			if (!source.TryGetValue(key, out IDictionary<TSubKey, TValue> subDictionary))
+				source.Add(key, subDictionary = create(key));
 
 			// Throws if subKey already exists under this key, since IDictionary.Add does not
 			// overwrite.
-			dictionary.Add(subKey, value);
+			subDictionary.Add(subKey, value);
 		}
 
 		public static bool Remove<TKey, TValue, TCollection>(

@@ -231,10 +231,10 @@ namespace IxbeDor.Insight.DataProcessing {
 			IEnumerable<T> next = children( item );
 			// Children are buffered into a list because the count is needed to tell the last
 			// child, which gets the closing corner.
-			IReadOnlyList<T> list = next as IReadOnlyList<T> ?? new ReadOnlyCollection<T>( next as IList<T> ?? next.ToList( ) );
-			for( int i = 0; i < list.Count; i++ ) {
-				bool last = i == list.Count - 1;
-				T child = list[i];
+			IReadOnlyList<T> childList = next as IReadOnlyList<T> ?? new ReadOnlyCollection<T>( next as IList<T> ?? next.ToList( ) );
+			for( int i = 0; i < childList.Count; i++ ) {
+				bool last = i == childList.Count - 1;
+				T child = childList[i];
 				writer.Write( indent );
 				writer.Write( last ? '└' : '├' );
 				writer.Write( '─' );

@@ -73,9 +73,9 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
                 }
             }
 
-            var text = expression.ToExpressionString(builder.Context?.Parameters?.ObjectId, builder.FormatProvider);
+            var expressionText = expression.ToExpressionString(builder.Context?.Parameters?.ObjectId, builder.FormatProvider);
             // Prefixes the evaluated constant, e.g. "[=5] " followed by the expression text.
-            return constantValue.HasValue ? string.Format("[={0}] ", constantValue.Value) + text : text;
+            return constantValue.HasValue ? string.Format("[={0}] ", constantValue.Value) + expressionText : expressionText;
         }
         #endregion Methods
     }

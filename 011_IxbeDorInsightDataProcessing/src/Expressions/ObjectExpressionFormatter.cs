@@ -288,12 +288,12 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
                 _ => throw MetadataType.UnsupportedKind(expression.Type!.Kind),
             };
 
-            string text = ToString(expression.Value, format);
+            string valueText = ToString(expression.Value, format);
 
             // An untyped constant is emitted with no delimiters.
             if (expression.Type == null)
             {
-                return context.Append(text);
+                return context.Append(valueText);
             }
 
             // Delimiters mark the value kind in the text: quotes for strings and text, #…# for
@@ -301,14 +301,14 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
             // in the format switch above.
             string value = expression.Type.Kind switch
             {
-                ETypeKind.String => "\"" + text + "\"",
-                ETypeKind.Int => text,
-                ETypeKind.Float => text,
-                ETypeKind.Bool => text,
-                ETypeKind.DateTime => "#" + text + "#",
-                ETypeKind.Duration => "{" + text + "}",
-                ETypeKind.Text => "\"" + text + "\"",
-                ETypeKind.Guid => "0b" + text,
+                ETypeKind.String => "\"" + valueText + "\"",
+                ETypeKind.Int => valueText,
+                ETypeKind.Float => valueText,
+                ETypeKind.Bool => valueText,
+                ETypeKind.DateTime => "#" + valueText + "#",
+                ETypeKind.Duration => "{" + valueText + "}",
+                ETypeKind.Text => "\"" + valueText + "\"",
+                ETypeKind.Guid => "0b" + valueText,
                 _ => throw MetadataType.UnsupportedKind(expression.Type.Kind),
             };
 

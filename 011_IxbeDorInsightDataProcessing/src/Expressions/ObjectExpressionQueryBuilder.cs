@@ -299,15 +299,15 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
 				throw new ArgumentNullException(nameof(expression));
 
 			var document = State.GetDocument<IxbeDor.Insight.DataDefs.DocumentModels.ConstantDocument>(expression.Id, expression.Name, expression);
-			var text = State.Localize(document);
+			var localizedText = State.Localize(document);
 			// A document marked Directly is inserted as raw SQL text; otherwise its localized text
 			// is converted to the expression's type, or to the document's own type when the
 			// expression has none.
 			var item = document.Directly
-				? new SqlDirectExpression(text).AsSqlExpression()
+				? new SqlDirectExpression(localizedText).AsSqlExpression()
 				: expression.Type != null
-					? new SqlConstant(expression.Type.Kind.ToDbType(), ValueConverter.ConvertValue(text, expression.Type.Kind, State.FormatProvider))
-					: new SqlConstant(document.Type.ToDbType(), ValueConverter.ConvertValue(text, document.Type, State.FormatProvider)) as ISqlExpression;
+					? new SqlConstant(expression.Type.Kind.ToDbType(), ValueConverter.ConvertValue(localizedText, expression.Type.Kind, State.FormatProvider))
+					: new SqlConstant(document.Type.ToDbType(), ValueConverter.ConvertValue(localizedText, document.Type, State.FormatProvider)) as ISqlExpression;
 
 			Add(item);
 		}
