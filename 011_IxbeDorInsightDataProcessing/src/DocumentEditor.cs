@@ -96,7 +96,7 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 // Logging is built with the invariant culture so that values read the same on
                 // every machine.
-                var keys = item.Keys.Select(item2 => string.Format(CultureInfo.InvariantCulture, "[{0}] = {1}", item2.Key, LogWriter.AsString(item2.Value)));
+                var keys = item.Keys.Select(keyField => string.Format(CultureInfo.InvariantCulture, "[{0}] = {1}", keyField.Key, LogWriter.AsString(keyField.Value)));
                 log.AppendFormat(CultureInfo.InvariantCulture, "{0}: ({1}) <Keys: {2}> => ", count + 1, item.Action, string.Join(", ", keys)).AppendLine();
                 count++;
 
@@ -104,7 +104,7 @@ namespace IxbeDor.Insight.DataProcessing
                 // characters, the format becomes "   [{0,8}] = {1}".
                 var maxFieldKeyWidth = item.Values.Max(field => field.Key.Length);
                 var format = "   [{0," + maxFieldKeyWidth + "}] = {1}";
-                var values = item.Values.Select(item2 => string.Format(CultureInfo.InvariantCulture, format, item2.Key, LogWriter.AsString(item2.Value)));
+                var values = item.Values.Select(field => string.Format(CultureInfo.InvariantCulture, format, field.Key, LogWriter.AsString(field.Value)));
                 log.Append(string.Join(Environment.NewLine, values));
                 log.AppendLine();
             }

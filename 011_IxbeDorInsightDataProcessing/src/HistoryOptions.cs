@@ -125,7 +125,7 @@ namespace IxbeDor.Insight.DataProcessing
             // An option is printed only when its flag is set, and a "-" marks the from-original
             // variant. For example, delta from original plus a plain percent prints "<period>, -D,
             // %".
-            Action<bool, bool, string> addOption = (flag, extended, value) => { if (flag) { builder.Append(", "); if (extended) { builder.Append('-'); } builder.Append(value); } };
+            Action<bool, bool, string> addOption = (enabled, extended, value) => { if (enabled) { builder.Append(", "); if (extended) { builder.Append('-'); } builder.Append(value); } };
             addOption(this.Delta, this.DeltaFromOriginal, "D");
             addOption(this.Percent, this.PercentFromOriginal, "%");
             return builder.ToString();

@@ -1764,10 +1764,10 @@ namespace IxbeDor.Insight.DataProcessing
 			if (table == null)
 				throw new ArgumentNullException(nameof(table));
 
-			var dictionary = new OrderedDictionary<string, ITypedExpression<ISqlExpression>>(key.Dimensions.Count);
+			var expressions = new OrderedDictionary<string, ITypedExpression<ISqlExpression>>(key.Dimensions.Count);
 			foreach (var a in key.Dimensions.Select(item => new { item, dimension = key.ObjectMetadata.Dimensions[item] }).Select(a => new { a, column = CreateColumn(table, a.dimension) }))
-				dictionary.Add(a.a.item, a.column.AsSimple());
-			return dictionary;
+				expressions.Add(a.a.item, a.column.AsSimple());
+			return expressions;
 		}
 
 		[SuppressMessage("Design", "CA1062:Validate arguments of public methods", Justification = "It is method extension.")]
@@ -1850,15 +1850,15 @@ namespace IxbeDor.Insight.DataProcessing
 						foreach (var item in GetTablesIterator(select.Source))
 							yield return item;
 					foreach (var item in select.JoinedTables)
-					foreach (var item2 in GetTablesIterator(item.Source))
-						yield return item2;
+					foreach (var table in GetTablesIterator(item.Source))
+						yield return table;
 					break;
 
 				case SqlUnion union:
 					foreach (var item in union.Queries)
 						if (item != null)
-							foreach (var item2 in GetTablesIterator(item))
-								yield return item2;
+							foreach (var table in GetTablesIterator(item))
+								yield return table;
 					break;
 			}
 		}

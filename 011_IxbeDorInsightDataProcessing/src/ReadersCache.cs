@@ -316,13 +316,13 @@ namespace IxbeDor.Insight.DataProcessing
       // dictionary twice in parallel; the flag is reset in the finally block.
       if (Interlocked.CompareExchange(ref IsTimerExecuting, 1, 0) != 0) return; // Skip execution
 
-      var dictionary = (ConcurrentDictionary<CacheKey, CacheValue>)state;
+      var cache = (ConcurrentDictionary<CacheKey, CacheValue>)state;
 
       try
       {
         // Entries not read within ExpirationTime are dropped. For example, with a 10-minute
         // expiration, an entry last read at 12:00 is removed by the first tick at or after 12:10.
-        ClearCache(dictionary, item => item.LastAccessTime <= DateTimeOffset.UtcNow - ExpirationTime, "Scheduled");
+        ClearCache(cache, item => item.LastAccessTime <= DateTimeOffset.UtcNow - ExpirationTime, "Scheduled");
 
         if (MaxUsedMemory > 0)
         {
@@ -338,11 +338,11 @@ namespace IxbeDor.Insight.DataProcessing
             // ReSharper disable once InvertIf
             if (usedMemoryAfter > MaxUsedMemory)
             {
-              var text = string.Format(FileSizeFormatProvider.Base1000, "Clearing cache because memory limit exceed. Limit is {0:fs}, used ({1:fs} -> {2:fs}).", MaxUsedMemory, usedMemoryBefore, usedMemoryAfter);
-              LogForced(text);
+              var message = string.Format(FileSizeFormatProvider.Base1000, "Clearing cache because memory limit exceed. Limit is {0:fs}, used ({1:fs} -> {2:fs}).", MaxUsedMemory, usedMemoryBefore, usedMemoryAfter);
+              LogForced(message);
               // The whole cache is dropped, not just the oldest entries, because the shown code
               // keeps no per-entry size.
-              dictionary.Clear();
+              cache.Clear();
             }
           }
         }
@@ -500,8 +500,8 @@ namespace IxbeDor.Insight.DataProcessing
         // TryAdd fails when an entry for equal parameters already exists; the stored value is left
         // as it was.
         var isAdded = Dictionary.TryAdd(key, cacheValue);
-        var text = isAdded ? $"Item <{key.Index}> added to a cache:\t\"{parameters.ComponentName}\"." : $"Item <{key.Index}> (\"{parameters.ComponentName}\") does not added to a cache, because it's already present.";
-        LogChecked(parameters.IsLoggingEnabled, text, log);
+        var message = isAdded ? $"Item <{key.Index}> added to a cache:\t\"{parameters.ComponentName}\"." : $"Item <{key.Index}> (\"{parameters.ComponentName}\") does not added to a cache, because it's already present.";
+        LogChecked(parameters.IsLoggingEnabled, message, log);
 
         return isAdded;
       }

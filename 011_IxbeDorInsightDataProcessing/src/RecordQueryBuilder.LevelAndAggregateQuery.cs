@@ -238,7 +238,7 @@ namespace IxbeDor.Insight.DataProcessing
 			public AggregateQuery Wrap()
 			{
 				SqlSelect wrapSelect = new SqlSelect(Select);
-				Dictionary<SeriesKey, QueryColumn> dictionary = SeriesColumns.ToDictionary((KeyValuePair<SeriesKey, QueryColumn> item) => item.Key, delegate(KeyValuePair<SeriesKey, QueryColumn> item)
+				Dictionary<SeriesKey, QueryColumn> wrappedColumns = SeriesColumns.ToDictionary((KeyValuePair<SeriesKey, QueryColumn> item) => item.Key, delegate(KeyValuePair<SeriesKey, QueryColumn> item)
 				{
 					if (item.Value.IsEmpty)
 					{
@@ -249,11 +249,11 @@ namespace IxbeDor.Insight.DataProcessing
 						ITypedExpression<ISqlExpression> typedExpression = wrapSelect.CreateAndAddColumn(item.Value.Result, Select);
 						return new QueryColumn(typedExpression, null, null);
 					}
-					ITypedExpression<ISqlExpression> typedExpression2 = wrapSelect.CreateAndAddColumn(item.Value.Value ?? item.Value.Translation, Select);
-					ITypedExpression<ISqlExpression> typedExpression3 = wrapSelect.CreateAndAddColumn(item.Value.Result, Select);
-					return new QueryColumn(typedExpression2, null, typedExpression3);
+					ITypedExpression<ISqlExpression> valueColumn = wrapSelect.CreateAndAddColumn(item.Value.Value ?? item.Value.Translation, Select);
+					ITypedExpression<ISqlExpression> resultColumn = wrapSelect.CreateAndAddColumn(item.Value.Result, Select);
+					return new QueryColumn(valueColumn, null, resultColumn);
 				});
-				return new AggregateQuery(InternalQuery, wrapSelect, Level, dictionary);
+				return new AggregateQuery(InternalQuery, wrapSelect, Level, wrappedColumns);
 			}
 		}
 
@@ -338,13 +338,13 @@ namespace IxbeDor.Insight.DataProcessing
 				{
 					throw new ArgumentNullException("query");
 				}
-				ITypedExpression<ISqlExpression> typedExpression = query.Dimension(dimensionId);
-				ITypedExpression<ISqlExpression> typedExpression2 = translationId.HasValue ? query.Translation(dimensionId, translationId.Value, translationFieldId) : null;
-				if (typedExpression != null && typedExpression2 != null && query.Level.HasDimension(dimensionId))
+				ITypedExpression<ISqlExpression> dimension = query.Dimension(dimensionId);
+				ITypedExpression<ISqlExpression> translation = translationId.HasValue ? query.Translation(dimensionId, translationId.Value, translationFieldId) : null;
+				if (dimension != null && translation != null && query.Level.HasDimension(dimensionId))
 				{
-					return SqlExtensions.Coalesce(typedExpression2.Expression, typedExpression.Expression).Typed(typedExpression2.Type);
+					return SqlExtensions.Coalesce(translation.Expression, dimension.Expression).Typed(translation.Type);
 				}
-				return typedExpression ?? typedExpression2;
+				return dimension ?? translation;
 			}
 
 			public ITypedExpression<ISqlExpression> Translation(Series series)

@@ -156,8 +156,8 @@ namespace IxbeDor.Insight.DataProcessing
                     var dimensionItem = record.Items.GetItemOrDefault(dimensionId);
                     var translation = GetTranslationField(column, getTranslation) ?? dimensionItem;
                     var type = translation == null ? rollUp.RollUpType : RecordRollUpHelper.GetSuitableAggregation(translation.Type, column.RollUpMethod.RollUpType);
-                    var text = column.RollUpMethod.DisplayText;
-                    return new SeriesKey(dimensionId, column.Translation?.FieldName, type, text, rollUp.ReferencedField);
+                    var displayText = column.RollUpMethod.DisplayText;
+                    return new SeriesKey(dimensionId, column.Translation?.FieldName, type, displayText, rollUp.ReferencedField);
                 }
 
                 return new SeriesKey(dimensionId, column.Translation?.FieldName, EStatementType.MathExpression, null, null);

@@ -149,10 +149,10 @@ namespace IxbeDor.Insight.DataProcessing
             {
                 // Sorted transition counts per path. With 4 paths of lengths 1, 2, 5, 9, the
                 // median index (4-1)/2 = 1 gives 2, so even counts take the lower middle element.
-                var list = data.ProcessPaths.Select(item => item.Transitions.Count).OrderBy(item => item).ToList();
-                var min = list.First();
-                var max = list.Last();
-                var median = list[(list.Count - 1) / 2];
+                var transitionCounts = data.ProcessPaths.Select(item => item.Transitions.Count).OrderBy(item => item).ToList();
+                var min = transitionCounts.First();
+                var max = transitionCounts.Last();
+                var median = transitionCounts[(transitionCounts.Count - 1) / 2];
 
                 builder
                     .Append(
@@ -305,15 +305,15 @@ namespace IxbeDor.Insight.DataProcessing
                 // Take returns a new sequence, so the reference comparison below detects
                 // truncation. When the list fits, the same list instance is kept and no notice is
                 // appended.
-                var list = maxItems != null && values.Count > maxItems.Value ? values.Take(maxItems.Value) : values;
-                if (!ReferenceEquals(list, values))
+                var loggedValues = maxItems != null && values.Count > maxItems.Value ? values.Take(maxItems.Value) : values;
+                if (!ReferenceEquals(loggedValues, values))
                 {
                     builder.Append($", only first {maxItems} logged");
                 }
                 builder.Append("):")
                     .AppendLine();
 
-                foreach (var item in list)
+                foreach (var item in loggedValues)
                 {
                     LogRowData(item);
                     builder.AppendLine();
@@ -455,14 +455,14 @@ namespace IxbeDor.Insight.DataProcessing
                 {
                     // Shapes are sorted by every logged field so the output order is
                     // deterministic, and so is which shapes survive truncation.
-                    IEnumerable<GeometryShape> list = layer.GeometryShapes.OrderBy(row => row.Id).ThenBy(row => row.Name).ThenBy(row => row.Key).ThenBy(row => row.Value)
+                    IEnumerable<GeometryShape> shapes = layer.GeometryShapes.OrderBy(row => row.Id).ThenBy(row => row.Name).ThenBy(row => row.Key).ThenBy(row => row.Value)
                         .ThenBy(row => row.MinScale);
                     // Comparing with a null maxRows is false, so without a limit every shape is
                     // logged.
                     if (rows.Length > maxRows)
                     {
                         builder.Append($" (logged first {maxRows} shapes from {rows.Length})");
-                        list = list.Take(maxRows.Value);
+                        shapes = shapes.Take(maxRows.Value);
                     }
 
                     builder.AppendLine();
@@ -485,7 +485,7 @@ namespace IxbeDor.Insight.DataProcessing
                         // Each header maps to its column setting through the dictionary. A null
                         // maxRows is passed as 0.
                         logger.Start(headers.Keys.ToList(), (_, key) => headers[key], maxRows ?? 0);
-                        foreach (var row in list)
+                        foreach (var row in shapes)
                         {
                             string[] fields =
                             {

@@ -140,10 +140,10 @@ namespace IxbeDor.Insight.DataProcessing
                 // Uses the lowest-frequency timed key, as the filter was built for it.
                 DrillDownKey drillDownKey = ((IEnumerable<DrillDownKey>)resultSet.Key).Where<DrillDownKey>((DrillDownKey item) => item.IsTimed).WithMin<DrillDownKey, int>((DrillDownKey item) => (int)item.Frequency);
                 int index = resultSet.Key.IndexOf(drillDownKey);
-                List<ResultRow> list = ((IEnumerable<ResultRow>)resultSet.Value).Where<ResultRow>((ResultRow row) => intervalFilter(row.DrillDowns[index].Time.Value, drillDownKey.Frequency)).ToList<ResultRow>();
-                if (resultSet.Value.Count != list.Count) {
+                List<ResultRow> filteredRows = ((IEnumerable<ResultRow>)resultSet.Value).Where<ResultRow>((ResultRow row) => intervalFilter(row.DrillDowns[index].Time.Value, drillDownKey.Frequency)).ToList<ResultRow>();
+                if (resultSet.Value.Count != filteredRows.Count) {
                     resultSet.Value.Clear();
-                    ((ICollection<ResultRow>)resultSet.Value).AddRange<ResultRow>(list);
+                    ((ICollection<ResultRow>)resultSet.Value).AddRange<ResultRow>(filteredRows);
                 }
             }
         }

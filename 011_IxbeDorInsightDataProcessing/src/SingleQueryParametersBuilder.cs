@@ -58,34 +58,34 @@ namespace IxbeDor.Insight.DataProcessing
             if (keys == null)
                 throw new ArgumentNullException(nameof(keys));
 
-            var list = keys.ToList();
-            if (list.Count == 0 || Parameters.SingleQueryOptimizationMode == SingleQueryOptimizationMode.None)
+            var keyList = keys.ToList();
+            if (keyList.Count == 0 || Parameters.SingleQueryOptimizationMode == SingleQueryOptimizationMode.None)
                 return null;
 
-            var first = list[0];
+            var first = keyList[0];
             var kind = first.Kind;
             if (!HasSingleQuery(kind))
                 return Reject<SingleQueryParameters>($"metric kind {kind} has no single query");
 
             // History, moving averages, summary types and percentile ranks are worked out per
             // metric, so keys that need them are read one by one.
-            if (list.Any(item => item.History != null || (item.ApplyMovingAverage && item.MovingAverage != null) || item.SummaryType != null || item.IsPercentileRank))
+            if (keyList.Any(item => item.History != null || (item.ApplyMovingAverage && item.MovingAverage != null) || item.SummaryType != null || item.IsPercentileRank))
                 return Reject<SingleQueryParameters>("a key needs per-metric post-processing");
 
-            if (list.Any(item => item.Kind != kind || !ShapeComparer.Equals(item, first)))
+            if (keyList.Any(item => item.Kind != kind || !ShapeComparer.Equals(item, first)))
                 return Reject<SingleQueryParameters>("the keys differ in kind, drill-downs, interval or filters");
 
             var source = GetSourceId(first);
-            if (list.Count > 1 && (source == Guid.Empty || list.Any(item => GetSourceId(item) != source)))
+            if (keyList.Count > 1 && (source == Guid.Empty || keyList.Any(item => GetSourceId(item) != source)))
                 return Reject<SingleQueryParameters>("the keys come from different sources");
 
             // Stored metrics of one pool share a table only when they are read at the same
             // dimensions.
-            if (kind == MetricKind.StandardSaved && list.Any(item => !item.Dimensions.SetEquals(first.Dimensions)))
+            if (kind == MetricKind.StandardSaved && keyList.Any(item => !item.Dimensions.SetEquals(first.Dimensions)))
                 return Reject<SingleQueryParameters>("the stored keys differ in dimensions");
 
             var connection = GetConnection(first);
-            if (list.Any(item => !connection.CanMakeSingleQuery(GetConnection(item))))
+            if (keyList.Any(item => !connection.CanMakeSingleQuery(GetConnection(item))))
                 return Reject<SingleQueryParameters>("the keys' connections cannot share a query");
 
             if (drillDownFilterKey != null && !connection.CanMakeSingleQuery(GetConnection(drillDownFilterKey)))
@@ -104,16 +104,16 @@ namespace IxbeDor.Insight.DataProcessing
             if (keys == null)
                 throw new ArgumentNullException(nameof(keys));
 
-            var list = keys.ToList();
-            if (list.Count == 0 || Parameters.SingleQueryOptimizationMode == SingleQueryOptimizationMode.None)
+            var keyList = keys.ToList();
+            if (keyList.Count == 0 || Parameters.SingleQueryOptimizationMode == SingleQueryOptimizationMode.None)
                 return null;
 
-            if (list.Any(item => item.Kind != MetricKind.Derived))
+            if (keyList.Any(item => item.Kind != MetricKind.Derived))
                 return null;
 
             var operands = new Dictionary<MetricResultKey, IReadOnlyList<KeyValuePair<MetricResultKey, IReadOnlyList<Metric>>>>();
             var childKeys = new List<MetricResultKey>();
-            foreach (var key in list)
+            foreach (var key in keyList)
             {
                 var metric = (DerivedMetric)key.Metric;
                 var elements = metric.Statement?.ExpressionElements;

@@ -389,20 +389,20 @@ namespace IxbeDor.Insight.DataProcessing
             if (items == null)
                 throw new ArgumentNullException(nameof(items));
 
-            ISqlExpression[] list = items.ToArray();
+            ISqlExpression[] expressions = items.ToArray();
             // The shape of the result depends on the count. No items gives a fresh NULL constant.
             // One item gives a copy, so the caller's instance is not placed in a second tree. Two
             // items use ISNULL, and three or more use COALESCE.
-            switch (list.Length)
+            switch (expressions.Length)
             {
                 case 0:
                     return Null.ShadowCopy();
                 case 1:
-                    return list[0].ShadowCopy();
+                    return expressions[0].ShadowCopy();
                 case 2:
-                    return IsNull(list[0], list[1]);
+                    return IsNull(expressions[0], expressions[1]);
                 default:
-                    return new SqlFunction("COALESCE", list);
+                    return new SqlFunction("COALESCE", expressions);
             }
         }
 

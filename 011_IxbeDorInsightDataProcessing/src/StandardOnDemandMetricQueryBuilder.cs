@@ -79,9 +79,9 @@ namespace IxbeDor.Insight.DataProcessing
 			// The value dimension is always requested, together with every dimension drill-down,
 			// the time and weight dimensions, process dimensions and external filter keys. The set
 			// removes duplicates.
-			var list = key.DrillDowns.Where(item => item.Key.IsDimension).Select(item => item.Key.DimensionId).Append(metricObject.Value.Key);
+			var dimensionIds = key.DrillDowns.Where(item => item.Key.IsDimension).Select(item => item.Key.DimensionId).Append(metricObject.Value.Key);
 
-			var requestedDimensions = new HashSet<string>(list);
+			var requestedDimensions = new HashSet<string>(dimensionIds);
 
 			void AddDimension(DimensionMetadata item)
 			{

@@ -179,11 +179,11 @@ namespace IxbeDor.Insight.DataProcessing
 			if (expression == null)
 				throw new ArgumentNullException(nameof(expression));
 
-			var list = expression.ExpressionElements;
+			var elements = expression.ExpressionElements;
 
-			if (list.Count == 1)
+			if (elements.Count == 1)
 			{
-				var function = list[0] as SQLFunctionOperand;
+				var function = elements[0] as SQLFunctionOperand;
 
 				if (function != null)
 				{

@@ -41,10 +41,10 @@ namespace IxbeDor.Insight.DataProcessing
 			{
 				var value = values[index];
 				// Header cells are quoted, so a column named Id takes four characters of width.
-				var text  = $@"""{value}""";
+				var quotedHeader  = $@"""{value}""";
 
-				texts[index]   = text;
-				Lengths[index] = text.Length;
+				texts[index]   = quotedHeader;
+				Lengths[index] = quotedHeader.Length;
 				var alignment = alignments == null ? AlignmentLeft : alignments(index, value);
 				// The alignment int is cast unchecked; a value outside 0 to 2 fails only later in
 				// AlignText.
@@ -77,10 +77,10 @@ namespace IxbeDor.Insight.DataProcessing
 			// cells as the header.
 			for (var index = 0; index < values.Count; index++)
 			{
-				var text = values[index];
-				texts[index] = text;
+				var cell = values[index];
+				texts[index] = cell;
 				// Column width is the longest cell seen, header included.
-				Lengths[index] = Math.Max(Lengths[index], text.Length);
+				Lengths[index] = Math.Max(Lengths[index], cell.Length);
 			}
 
 			Rows.Add(texts);

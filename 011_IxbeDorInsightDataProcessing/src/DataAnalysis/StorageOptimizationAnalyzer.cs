@@ -235,7 +235,7 @@ namespace IxbeDor.Insight.DataProcessing.DataAnalysis
 				sb.AppendLine($"Objects({objectOptimizations.Count}):");
 
 				// The extra character leaves room for the colon appended to each name.
-				int longestObjectName = objectOptimizations.Max(obj => obj.DocumentReference.DocumentName.Length) + 1;
+				int longestObjectName = objectOptimizations.Max(optimization => optimization.DocumentReference.DocumentName.Length) + 1;
 
 				var sortedObjects = objectOptimizations.OrderBy(o => o.DocumentReference.DocumentName);
 				foreach (var objectPlan in sortedObjects)
@@ -312,7 +312,7 @@ namespace IxbeDor.Insight.DataProcessing.DataAnalysis
 				.Concat(metricPools)
 				.Concat(processes)
 				.Concat(translationTables)
-				.Where(obj => obj.StoreDataToDatabase);
+				.Where(holder => holder.StoreDataToDatabase);
 		}
 
 		private IDimensionAnalyzer GetAnalyzer(DimensionMetadata dimension)

@@ -167,8 +167,8 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                 var sorted = items.OrderBy(item => item).Select(item => item.TotalSeconds);
                 // The sequence is materialized once so counting, summing and indexing do not
                 // re-run the sort.
-                var list = sorted.ToList();
-                var count = list.Count;
+                var seconds = sorted.ToList();
+                var count = seconds.Count;
 
                 // Empty input yields null instead of an instance. ToProcessTimeStatistics turns
                 // that into an empty result object.
@@ -177,13 +177,13 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                     return null;
                 }
 
-                var min = list.First();
-                var max = list.Last();
+                var min = seconds.First();
+                var max = seconds.Last();
                 
                 var sum = 0d;
                 var sumSq = 0d;
 
-                foreach (var value in list)
+                foreach (var value in seconds)
                 {
                     sum += value;
                     sumSq += value * value;
@@ -211,16 +211,16 @@ namespace IxbeDor.Insight.DataProcessing.Processes
                                                     {
                                                         // One-based fractional rank with linear
                                                         // interpolation between neighbours. For count 4 and
-                                                        // 0.5 the index is 2.5, giving list[1] + 0.5 *
-                                                        // (list[2] - list[1]). For count 5 and 0.75 the
-                                                        // index is 4, giving exactly list[3].
+                                                        // 0.5 the index is 2.5, giving seconds[1] + 0.5 *
+                                                        // (seconds[2] - seconds[1]). For count 5 and 0.75 the
+                                                        // index is 4, giving exactly seconds[3].
                                                         var index = (count - 1) * value + 1;
-                                                        // The clamps keep list[integer] in range at both
+                                                        // The clamps keep seconds[integer] in range at both
                                                         // ends, including a single-element list.
-                                                        if (index <= 1) return list.First();
-                                                        if (index >= count) return list.Last();
+                                                        if (index <= 1) return seconds.First();
+                                                        if (index >= count) return seconds.Last();
                                                         var integer = (int)index;
-                                                        return list[integer - 1] + (index - integer) * (list[integer] - list[integer - 1]);
+                                                        return seconds[integer - 1] + (index - integer) * (seconds[integer] - seconds[integer - 1]);
                                                     };
 
                 Func<Double?, TimeSpan?> convert = value => value == null ? (TimeSpan?)null : TimeSpan.FromSeconds(value.Value);

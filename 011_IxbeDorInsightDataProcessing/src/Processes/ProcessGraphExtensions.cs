@@ -403,10 +403,10 @@ namespace IxbeDor.Insight.DataProcessing.Processes
             }
 
             // Builds a fresh dictionary, so the original read-only dictionary is left unchanged.
-            var dictionary = source.ToDictionary();
-            dictionary[key] = value;
+            var copy = source.ToDictionary();
+            copy[key] = value;
 
-            return dictionary.AsReadOnly();
+            return copy.AsReadOnly();
         }
 
         public static IReadOnlyCollection<ProcessStepItem> ApplyTolerance(this ProcessGraph graph, ProcessInstanceItem instance)

@@ -109,7 +109,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes {
 				int maxIndexLength = data.ProcessPaths.First().InstancesCount.ToString().Length;
 				string format = "  {0, " + maxIndexLength + "}|{1, 7:P}: {2} [Cost: {3}] [Avg Duration: {4}]";
 				foreach(var item in data.ProcessPaths) {
-					builder.AppendFormat(format, item.InstancesCount, item.Percent, string.Join(", ", item.Transitions.Select(item2 => item2.ToString())),
+					builder.AppendFormat(format, item.InstancesCount, item.Percent, string.Join(", ", item.Transitions.Select(transition => transition.ToString())),
 						item.Cost, item.TimeStatistics.AverageTime
 					)
 					.AppendLine();

@@ -327,11 +327,11 @@ namespace IxbeDor.Insight.DataProcessing.TestProject {
       tokens.Add(GetSessionValues(session, rows, testCasesOptions, formatProvider));
       tokens.Add(TestRunsTag, testCasesText);
       var tokensReadonly = tokens.AsReadOnly();
-      string text = FillTemplate(template, tokensReadonly);
+      string content = FillTemplate(template, tokensReadonly);
       // This must run after filling. Only then are the lines left by dropped optional regions
       // known to be blank.
-      text = RemoveEmptyRows(text);
-      return text;
+      content = RemoveEmptyRows(content);
+      return content;
     }
 
     /// <summary>
@@ -379,8 +379,8 @@ namespace IxbeDor.Insight.DataProcessing.TestProject {
       // The row index is used only for the odd/even row class.
       foreach (var (row, index) in rowCollection.Select((row, index) => (row, index))) {
         var values = GetTestRunValues(project, row, index, formatProvider);
-        string text = FillTemplate(template, values);
-        builder.AppendLine(text);
+        string rowText = FillTemplate(template, values);
+        builder.AppendLine(rowText);
       }
       return builder.ToString();
     }
@@ -823,20 +823,20 @@ namespace IxbeDor.Insight.DataProcessing.TestProject {
         return string.Empty;
       int value = (int) Math.Round(difference.Value * 100);
       string color;
-      string text;
+      string percentText;
       if (value > 0) {
         color = SlowerTestRunColor;
-        text = $"+{value.ToString(formatProvider)}";
+        percentText = $"+{value.ToString(formatProvider)}";
       }
       else if (value < 0) {
         color = FasterTestRunColor;
-        text = $"{value.ToString(formatProvider)}";
+        percentText = $"{value.ToString(formatProvider)}";
       }
       else {
         color = DefaultTextColor;
-        text = $"{value.ToString(formatProvider)}";
+        percentText = $"{value.ToString(formatProvider)}";
       }
-      return $"<span style=\"color: {color}; \">{text}%</span>";
+      return $"<span style=\"color: {color}; \">{percentText}%</span>";
     }
 
     private static string FormatDate(DateTime? value, IFormatProvider formatProvider = null) {
