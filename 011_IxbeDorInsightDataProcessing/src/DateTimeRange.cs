@@ -18,10 +18,10 @@ namespace IxbeDor.Insight.DataProcessing
 		public DateTimeRange(DateTime? left, DateTime? right)
 		{
 			this = default(DateTimeRange);
-			DateTime? dateTime = left;
-			DateTime? dateTime2 = right;
+			DateTime? leftValue = left;
+			DateTime? rightValue = right;
 			// Checked only when both ends are set, so an open end never throws.
-			if (dateTime.HasValue & dateTime2.HasValue && dateTime.GetValueOrDefault() > dateTime2.GetValueOrDefault())
+			if (leftValue.HasValue & rightValue.HasValue && leftValue.GetValueOrDefault() > rightValue.GetValueOrDefault())
 			{
 				throw new ArgumentException(string.Format("{0} > {1}", "left", "right"), "left");
 			}
@@ -35,28 +35,28 @@ namespace IxbeDor.Insight.DataProcessing
 		public static DateTimeRange Create(DateTime left, bool leftSpecified, DateTime right, bool rightSpecified)
 		{
 			DateTime? nullable = null;
-			DateTime? left2;
+			DateTime? leftEnd;
 			if (!leftSpecified)
 			{
 				DateTime? dateTime = nullable;
-				left2 = dateTime;
+				leftEnd = dateTime;
 			}
 			else
 			{
-				left2 = new DateTime?(left);
+				leftEnd = new DateTime?(left);
 			}
-			DateTime? dateTime2;
+			DateTime? rightEnd;
 			if (!rightSpecified)
 			{
 				DateTime? dateTime = nullable;
-				dateTime2 = dateTime;
+				rightEnd = dateTime;
 			}
 			else
 			{
-				dateTime2 = new DateTime?(right);
+				rightEnd = new DateTime?(right);
 			}
-			nullable = dateTime2;
-			return new DateTimeRange(left2, nullable);
+			nullable = rightEnd;
+			return new DateTimeRange(leftEnd, nullable);
 		}
 
 		/// <summary>

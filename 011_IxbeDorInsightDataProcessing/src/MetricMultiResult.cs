@@ -82,24 +82,24 @@ namespace IxbeDor.Insight.DataProcessing
 			foreach( var column in query.Select.Columns )
 			{
 				// ReSharper disable once InlineOutVariableDeclaration
-				IList<( ColumnAggregation Column, MetadataType Type )> collection;
+				IList<( ColumnAggregation Column, MetadataType Type )> aggregationColumns;
 				// ReSharper disable once InlineOutVariableDeclaration
-				IList<( ColumnDrillDown Column, MetadataType Type )> collection2;
+				IList<( ColumnDrillDown Column, MetadataType Type )> drillDownColumns;
 				// ReSharper disable once InlineOutVariableDeclaration
-				IList<( ReaderColumn Column, MetadataType Type )> collection3;
+				IList<( ReaderColumn Column, MetadataType Type )> readerColumns;
 				// ReSharper disable once InlineOutVariableDeclaration
-				IList<( ColumnAggregation Column, AggregationKind Subtype, MetadataType Type)> collection4;
+				IList<( ColumnAggregation Column, AggregationKind Subtype, MetadataType Type)> subAggregationColumns;
 
-				if( results.TryGetValue( column, out collection ) && !Results.ContainsKey( collection[0].Column ) )
-					AddColumns( Table, collection, Results, columns, namer, ( _ ) => ResultColumnBaseName );
-				else if( weights.TryGetValue( column, out collection ) )
-					AddColumns( Table, collection, Weights, columns, namer, ( _ ) => WeightColumnBaseName );
-				else if( drillDowns.TryGetValue( column, out collection2 ) )
-					AddColumns( Table, collection2, DrillDowns, columns, namer, ( x ) => x.Name );
-				else if( translations.TryGetValue( column, out collection3 ) )
-					AddColumns( Table, collection3, Translations, columns, namer, ( x ) => x.Name + TranslationColumnSuffix );
-				else if( subAggregations.TryGetValue( column, out collection4 ) )
-					AddColumns( Table, collection4, SubAggregations, columns, namer, ( x ) => x.Name + SubAggregationColumnSuffix );
+				if( results.TryGetValue( column, out aggregationColumns ) && !Results.ContainsKey( aggregationColumns[0].Column ) )
+					AddColumns( Table, aggregationColumns, Results, columns, namer, ( _ ) => ResultColumnBaseName );
+				else if( weights.TryGetValue( column, out aggregationColumns ) )
+					AddColumns( Table, aggregationColumns, Weights, columns, namer, ( _ ) => WeightColumnBaseName );
+				else if( drillDowns.TryGetValue( column, out drillDownColumns ) )
+					AddColumns( Table, drillDownColumns, DrillDowns, columns, namer, ( x ) => x.Name );
+				else if( translations.TryGetValue( column, out readerColumns ) )
+					AddColumns( Table, readerColumns, Translations, columns, namer, ( x ) => x.Name + TranslationColumnSuffix );
+				else if( subAggregations.TryGetValue( column, out subAggregationColumns ) )
+					AddColumns( Table, subAggregationColumns, SubAggregations, columns, namer, ( x ) => x.Name + SubAggregationColumnSuffix );
 				else
 					throw new InvalidOperationException( string.Format( "Unknown expression in MetricMultiQuery: {0}.", column ) );
 			}

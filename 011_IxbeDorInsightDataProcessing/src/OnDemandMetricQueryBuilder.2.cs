@@ -697,27 +697,27 @@ namespace IxbeDor.Insight.DataProcessing
 
         private static SqlVariable KeyAsVariable(DrillDownKey key)
         {
-            string str;
+            string suffix;
             switch (key.Kind)
             {
                 case DrillDownKind.Dimension:
-                    str = key.DimensionId;
+                    suffix = key.DimensionId;
                     break;
                 case DrillDownKind.DateTime:
-                    str = key.Frequency.ToString();
+                    suffix = key.Frequency.ToString();
                     break;
                 case DrillDownKind.SwimlaneGroup:
                 case DrillDownKind.ProcessFilterDefinition:
                 case DrillDownKind.ProcessStep:
                 case DrillDownKind.ProcessTransition:
                     var processFilterDefinitionId = key.ProcessFilterDefinitionIdOrNull();
-                    str = (processFilterDefinitionId ?? key.ProcessId).Id.ToString("N");
+                    suffix = (processFilterDefinitionId ?? key.ProcessId).Id.ToString("N");
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(key));
             }
 
-            return new SqlVariable($"key_{str}");
+            return new SqlVariable($"key_{suffix}");
         }
 
         /// <summary>

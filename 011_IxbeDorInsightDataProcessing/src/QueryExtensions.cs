@@ -845,22 +845,22 @@ namespace IxbeDor.Insight.DataProcessing
 					var option = standard.Value();
 					var transform = option.Transformation();
 					var derived = option.DerivedField(standard);
-					int value1;
+					int aggregationKindValue;
 					// A transformation decides the aggregation first, then a derived field. Max is
 					// the default in every branch.
 					if (transform != null)
 					{
 						var aggregation = transform.SqlFunction.GetAggregationKind();
-						value1 = (int)(aggregation ?? AggregationKind.Max);
+						aggregationKindValue = (int)(aggregation ?? AggregationKind.Max);
 					}
 					else if (derived.IsNullOrEmpty())
-						value1 = (int)AggregationKind.Max;
+						aggregationKindValue = (int)AggregationKind.Max;
 					else
 					{
 						var aggregation = derived.TransformationExpression.GetAggregationKind(standard);
-						value1 = (int)(aggregation ?? AggregationKind.Max);
+						aggregationKindValue = (int)(aggregation ?? AggregationKind.Max);
 					}
-					return GroupResult((AggregationKind?)value1, value, weight);
+					return GroupResult((AggregationKind?)aggregationKindValue, value, weight);
 
 				case MetricKind.StandardSaved:
 					var saved = (StandardMetric)metric;
@@ -877,8 +877,8 @@ namespace IxbeDor.Insight.DataProcessing
 
 				case MetricKind.ProcessOnDemand:
 					var custom = (ProcessMetric)metric;
-					var aggregation1 = custom.GetAggregationKind();
-					return GroupResult((AggregationKind?)(int)(aggregation1 ?? AggregationKind.Max), value, weight);
+					var processAggregation = custom.GetAggregationKind();
+					return GroupResult((AggregationKind?)(int)(processAggregation ?? AggregationKind.Max), value, weight);
 
 				case MetricKind.Derived:
 					var aggregateType = default(AggregationKind?);

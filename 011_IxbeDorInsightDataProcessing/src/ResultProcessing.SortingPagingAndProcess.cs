@@ -169,10 +169,10 @@ namespace IxbeDor.Insight.DataProcessing
                     result.Add(drillDown, options);
                 }
 
-                var key1 = drillDowns[lastItem];
-                SortOptions options1;
-                if (parameters.OrderBy.TryGetValue(key1, out options1))
-                    result.Add(key1, options1);
+                var lastDrillDown = drillDowns[lastItem];
+                SortOptions lastOptions;
+                if (parameters.OrderBy.TryGetValue(lastDrillDown, out lastOptions))
+                    result.Add(lastDrillDown, lastOptions);
             }
 
             return result;
