@@ -18,7 +18,7 @@ namespace IxbeDor.Insight.DataDefs
 		{
 			appPath = appPath.Replace(InsightPath, "");
 
-			var list = new List<string>
+			var predefinedApps = new List<string>
 			{
 				"Admin",
 				"DataLoad",
@@ -27,7 +27,7 @@ namespace IxbeDor.Insight.DataDefs
 				"View",
 				"ReportHtml"
 			};
-			return list.Contains(appPath, StringComparer.OrdinalIgnoreCase);
+			return predefinedApps.Contains(appPath, StringComparer.OrdinalIgnoreCase);
 		}
 
 		/// <summary>

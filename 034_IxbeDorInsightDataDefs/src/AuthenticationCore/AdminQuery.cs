@@ -52,11 +52,11 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         /// </summary>
         internal static string Find(IEnumerable<AdminQuery> queries, EDatabaseType databaseType, EAuthenticationType authenticationType)
         {
-            var list = (queries ?? Enumerable.Empty<AdminQuery>()).Where(item => item != null).ToList();
-            var query = list.FirstOrDefault(item => item.DatabaseType == databaseType && item.AuthenticationType == authenticationType)
-                ?? list.FirstOrDefault(item => item.DatabaseType == databaseType && item.AuthenticationType == null)
-                ?? list.FirstOrDefault(item => item.DatabaseType == null && item.AuthenticationType == authenticationType)
-                ?? list.FirstOrDefault(item => item.DatabaseType == null && item.AuthenticationType == null);
+            var candidates = (queries ?? Enumerable.Empty<AdminQuery>()).Where(item => item != null).ToList();
+            var query = candidates.FirstOrDefault(item => item.DatabaseType == databaseType && item.AuthenticationType == authenticationType)
+                ?? candidates.FirstOrDefault(item => item.DatabaseType == databaseType && item.AuthenticationType == null)
+                ?? candidates.FirstOrDefault(item => item.DatabaseType == null && item.AuthenticationType == authenticationType)
+                ?? candidates.FirstOrDefault(item => item.DatabaseType == null && item.AuthenticationType == null);
             return query?.Query;
         }
     }

@@ -203,9 +203,9 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
             return string.CompareOrdinal(pattern, index, token, 0, token.Length) == 0;
         }
 
-        private static void AppendLiteral(StringBuilder builder, string text)
+        private static void AppendLiteral(StringBuilder builder, string literal)
         {
-            builder.Append('\'').Append(text.Replace("'", "")).Append('\'');
+            builder.Append('\'').Append(literal.Replace("'", "")).Append('\'');
         }
     }
 }

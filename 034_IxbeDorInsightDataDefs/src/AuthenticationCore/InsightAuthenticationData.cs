@@ -129,33 +129,33 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore
         /// </summary>
         public static InsightAuthenticationData CreateAuthenticationData(IEnumerable<InsightObject> objects)
         {
-            var list = objects.ToList();
+            var objectList = objects.ToList();
             return new InsightAuthenticationData
             {
-                DistributionOptions = list.OfType<DistributionOptions>().FirstOrDefault(),
-                AuthenticationObject = list.OfType<AuthenticationObject>().FirstOrDefault(),
-                EMailSettings = list.OfType<EMailNotificationsSettings>().FirstOrDefault(),
-                SharedConnections = list.OfType<Connection>().ToList(),
-                Projects = list.OfType<ProjectDefinition>().ToList(),
-                InsightUsers = list.OfType<InsightUser>().ToList(),
-                UserMappings = list.OfType<UserMappingsObject>().FirstOrDefault(),
-                Roles = list.OfType<Role>().ToList(),
-                Filters = list.OfType<Filter>().ToList(),
-                Themes = list.OfType<DashboardTheme>().ToList(),
-                DriverGroups = list.OfType<IDriverGroup>().ToList(),
-                DateTimeFormats = list.OfType<DateTimeFormat>().ToList(),
-                Formats = list.OfType<Format>().ToList(),
-                Calendars = list.OfType<CalendarObject>().ToList(),
-                Nodes = list.OfType<NodeObject>().ToList(),
-                ObjectPlans = list.OfType<NodeObjectPlan>().ToList(),
-                NodeOptimizationPlan = list.OfType<NodeOptimizationPlan>().FirstOrDefault(),
-                MapAggregations = list.OfType<MapAggregation>().ToList(),
-                SQLFunctionDocuments = list.OfType<SQLFunctionDocument>().ToList(),
-                ExternalPrograms = list.OfType<ExternalProgram>().ToList(),
-                AllTooltipFormats = list.OfType<TooltipFormat>().ToList(),
-                CustomFonts = list.OfType<CustomFont>().ToList(),
-                FontFamilies = list.OfType<FontFamily>().ToList(),
-                ViewLayouts = list.OfType<ViewLayout>().ToList()
+                DistributionOptions = objectList.OfType<DistributionOptions>().FirstOrDefault(),
+                AuthenticationObject = objectList.OfType<AuthenticationObject>().FirstOrDefault(),
+                EMailSettings = objectList.OfType<EMailNotificationsSettings>().FirstOrDefault(),
+                SharedConnections = objectList.OfType<Connection>().ToList(),
+                Projects = objectList.OfType<ProjectDefinition>().ToList(),
+                InsightUsers = objectList.OfType<InsightUser>().ToList(),
+                UserMappings = objectList.OfType<UserMappingsObject>().FirstOrDefault(),
+                Roles = objectList.OfType<Role>().ToList(),
+                Filters = objectList.OfType<Filter>().ToList(),
+                Themes = objectList.OfType<DashboardTheme>().ToList(),
+                DriverGroups = objectList.OfType<IDriverGroup>().ToList(),
+                DateTimeFormats = objectList.OfType<DateTimeFormat>().ToList(),
+                Formats = objectList.OfType<Format>().ToList(),
+                Calendars = objectList.OfType<CalendarObject>().ToList(),
+                Nodes = objectList.OfType<NodeObject>().ToList(),
+                ObjectPlans = objectList.OfType<NodeObjectPlan>().ToList(),
+                NodeOptimizationPlan = objectList.OfType<NodeOptimizationPlan>().FirstOrDefault(),
+                MapAggregations = objectList.OfType<MapAggregation>().ToList(),
+                SQLFunctionDocuments = objectList.OfType<SQLFunctionDocument>().ToList(),
+                ExternalPrograms = objectList.OfType<ExternalProgram>().ToList(),
+                AllTooltipFormats = objectList.OfType<TooltipFormat>().ToList(),
+                CustomFonts = objectList.OfType<CustomFont>().ToList(),
+                FontFamilies = objectList.OfType<FontFamily>().ToList(),
+                ViewLayouts = objectList.OfType<ViewLayout>().ToList()
             };
         }
     }

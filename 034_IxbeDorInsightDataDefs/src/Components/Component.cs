@@ -97,7 +97,7 @@ namespace IxbeDor.Insight.DataDefs.Components
 
         public override IEnumerable<DocumentReferenceInfo> GetReferences()
         {
-            var list = new List<DocumentReferenceInfo>();
+            var references = new List<DocumentReferenceInfo>();
             var firstRecord = false;
             // Records a data-binding reference for each translation-table or metric series, and
             // only for the first record series.
@@ -135,7 +135,7 @@ namespace IxbeDor.Insight.DataDefs.Components
                 {
                     info.PartType = EPartType.Mapping;
                     info.DocumentPart = Id.ToString();
-                    list.Add(info);
+                    references.Add(info);
                 }
             }
 
@@ -143,10 +143,10 @@ namespace IxbeDor.Insight.DataDefs.Components
             // data-binding part.
             if (DataDefinition.TimeSettings.MetricId != Guid.Empty)
             {
-                list.Add(new DocumentReferenceInfo(DataDefinition.TimeSettings.Metric) { Comment = "Time settings" });
+                references.Add(new DocumentReferenceInfo(DataDefinition.TimeSettings.Metric) { Comment = "Time settings" });
             }
 
-            return list;
+            return references;
         }
 
         #endregion

@@ -58,32 +58,32 @@ namespace IxbeDor.Insight.DataDefs.Components
 
         public override IEnumerable<DocumentReferenceInfo> GetReferences()
         {
-            var list = new List<DocumentReferenceInfo>();
-            AddReferences(ActionItem, list);
-            return list;
+            var references = new List<DocumentReferenceInfo>();
+            AddReferences(ActionItem, references);
+            return references;
         }
 
         /// <summary>
         /// Recurses through Children depth-first, adding a reference for each item's report and
         /// execution plan when set; Children must not be null at any level.
         /// </summary>
-        private void AddReferences(MenuItem menuItem, List<DocumentReferenceInfo> list)
+        private void AddReferences(MenuItem menuItem, List<DocumentReferenceInfo> references)
         {
             if (menuItem.Report != null)
             {
-                list.Add(new DocumentReferenceInfo(menuItem.Report)
+                references.Add(new DocumentReferenceInfo(menuItem.Report)
                 {
                     Comment = "Menu item report"
                 });
             }
             if (menuItem.ExecutionPlan != null)
             {
-                list.Add(new DocumentReferenceInfo(menuItem.ExecutionPlan)
+                references.Add(new DocumentReferenceInfo(menuItem.ExecutionPlan)
                 {
                     Comment = "Menu item execution plan"
                 });
             }
-            menuItem.Children.ForEach(item => AddReferences(item, list));
+            menuItem.Children.ForEach(item => AddReferences(item, references));
         }
 
         #endregion

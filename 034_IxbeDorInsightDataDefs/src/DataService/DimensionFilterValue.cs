@@ -150,8 +150,8 @@ namespace IxbeDor.Insight.DataDefs.DataService
             {
                 return "No filter";
             }
-            var list = string.Join(",", Values);
-            return FilterType == EFilterType.WhereNotIn ? string.Format("Not in ({0})", list) : list;
+            var joinedValues = string.Join(",", Values);
+            return FilterType == EFilterType.WhereNotIn ? string.Format("Not in ({0})", joinedValues) : joinedValues;
         }
     }
 

@@ -73,10 +73,10 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
                     yield return olapField;
                     continue;
                 }
-                var list = field as DataSourceOlapFieldList;
-                if (list != null)
+                var fieldList = field as DataSourceOlapFieldList;
+                if (fieldList != null)
                 {
-                    foreach (DataSourceOlapField inner in list.AllFields())
+                    foreach (DataSourceOlapField inner in fieldList.AllFields())
                     {
                         yield return inner;
                     }

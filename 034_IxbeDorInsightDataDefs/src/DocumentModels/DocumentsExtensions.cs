@@ -33,8 +33,8 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
         public static T FirstOrDefault<T>(this ICollection<T> source, InsightObjectReference<T> reference)
             where T : InsightObject
         {
-            return source.FirstOrDefault(obj => obj.Id == reference.Id)
-                   ?? source.FirstOrDefault(obj => obj.Name == reference.Name);
+            return source.FirstOrDefault(insightObject => insightObject.Id == reference.Id)
+                   ?? source.FirstOrDefault(insightObject => insightObject.Name == reference.Name);
         }
 
         /// <summary>

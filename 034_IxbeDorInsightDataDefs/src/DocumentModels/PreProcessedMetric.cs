@@ -315,10 +315,10 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     /// are listed once per dimension that uses one.
     /// </summary>
     protected override IEnumerable<DocumentReferenceBase> GetUsedDocuments() {
-      List<DocumentReferenceBase> list = new List<DocumentReferenceBase>();
-      list.Add(BasedOnDocument);
-      list.AddRange(Enumerable.Select<DimensionItem, DocumentReference<TranslationTable>>(Enumerable.Where<DimensionItem>(Dimensions, (DimensionItem d) => d.TranslationTable != null), (DimensionItem d) => d.TranslationTable));
-      return list;
+      List<DocumentReferenceBase> references = new List<DocumentReferenceBase>();
+      references.Add(BasedOnDocument);
+      references.AddRange(Enumerable.Select<DimensionItem, DocumentReference<TranslationTable>>(Enumerable.Where<DimensionItem>(Dimensions, (DimensionItem d) => d.TranslationTable != null), (DimensionItem d) => d.TranslationTable));
+      return references;
     }
   }
 }

@@ -147,10 +147,10 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     /// at Error level.
     /// </summary>
     public override List<DocumentErrorArgs> CheckDocument(IDocumentStorage repository) {
-      List<DocumentErrorArgs> list = base.CheckDocument(repository);
+      List<DocumentErrorArgs> errors = base.CheckDocument(repository);
       if (Process == null)
-        list.Add(new DocumentErrorArgs(DocumentError.Save, "Process can not be empty.", EProblemLevel.Error));
-      return list;
+        errors.Add(new DocumentErrorArgs(DocumentError.Save, "Process can not be empty.", EProblemLevel.Error));
+      return errors;
     }
   }
 }

@@ -154,10 +154,10 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels
     /// a plain DimensionItem cannot be saved.
     /// </summary>
     public override List<DocumentErrorArgs> CheckDocument(IDocumentStorage repository) {
-      List<DocumentErrorArgs> list = base.CheckDocument(repository);
+      List<DocumentErrorArgs> errors = base.CheckDocument(repository);
       if (Enumerable.Any<DimensionItem>(Dimensions, d => !(d is MetricDimensionItem)))
-        list.Add(new DocumentErrorArgs(DocumentError.Save, "Standard Metric can have only MetricDimensionItem in items list", EProblemLevel.Error));
-      return list;
+        errors.Add(new DocumentErrorArgs(DocumentError.Save, "Standard Metric can have only MetricDimensionItem in items list", EProblemLevel.Error));
+      return errors;
     }
   }
 }

@@ -151,9 +151,9 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
         /// </summary>
         protected List<DimensionItem> GetColumns(IDimensionItemsHolder holder)
         {
-            var list = new List<DimensionItem>(holder.Items);
-            AddSpecialFields(list, holder);
-            return list;
+            var columns = new List<DimensionItem>(holder.Items);
+            AddSpecialFields(columns, holder);
+            return columns;
         }
 
         private static int GetLength(DimensionItem item)

@@ -536,8 +536,8 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
         /// </summary>
         public static List<DimensionItem> GetSpecialFields( IDimensionItemsHolder holder )
         {
-            var list = new List<DimensionItem>();
-            list.AddRange( holder.Items );
+            var columns = new List<DimensionItem>();
+            columns.AddRange( holder.Items );
 
             TableUpdater updater = new TableUpdater() ;
             // The first matching type wins, so a holder that matches more than one of these checks
@@ -554,8 +554,8 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema
             {
                 updater = new ProcessTableUpdater();
             }
-            updater.AddSpecialFields( list, holder );
-            return list;
+            updater.AddSpecialFields( columns, holder );
+            return columns;
         }
 
         /// <summary>

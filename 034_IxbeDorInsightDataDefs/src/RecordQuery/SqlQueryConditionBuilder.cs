@@ -261,18 +261,18 @@ public class SqlQueryConditionBuilder : StatementVisitor, ISqlVisitor
 
     protected ISqlCode[] EndBlock()
     {
-        var list = new List<ISqlCode>(_stack.Count);
+        var blockCode = new List<ISqlCode>(_stack.Count);
         ISqlCode item;
         // Pops until the nearest marker and consumes it. Without a matching BeginBlock, Pop throws
         // on the empty stack.
         while ((item = _stack.Pop()) != null)
         {
-            list.Add(item);
+            blockCode.Add(item);
         }
 
         // The stack pops in reverse, so reversing restores the order in which code was added.
-        list.Reverse();
-        return list.ToArray();
+        blockCode.Reverse();
+        return blockCode.ToArray();
     }
 
     #endregion

@@ -60,9 +60,9 @@ namespace IxbeDor.Insight.DataDefs.StylesAndThemes
       {
         return;
       }
-      if (target is IEnumerable list)
+      if (target is IEnumerable collection)
       {
-        foreach (object item in list)
+        foreach (object item in collection)
         {
           ColorizeObject(item, colorizer, done);
         }

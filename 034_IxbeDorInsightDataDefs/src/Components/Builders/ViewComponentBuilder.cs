@@ -32,7 +32,7 @@ namespace IxbeDor.Insight.DataDefs.Components.Builders
 
         protected override List<IndexObject> InternalGetIndex(ViewComponent document, System.Guid projectId, string projectName)
         {
-            var list = base.InternalGetIndex(document, projectId, projectName);
+            var index = base.InternalGetIndex(document, projectId, projectName);
 
             // The context captures every string handed to TranslateText while the component
             // serializes; the JSON output itself is discarded.
@@ -46,9 +46,9 @@ namespace IxbeDor.Insight.DataDefs.Components.Builders
 
             // These terms are appended to the base list without deduplication against it, so a
             // term found both ways appears twice.
-            list.AddRange(context.Index.Select(s => new IndexObject(projectId, projectName, document.Id, document.Name, s, DocumentHandler.GetAccessInfo(document.GetType()).Category)));
+            index.AddRange(context.Index.Select(s => new IndexObject(projectId, projectName, document.Id, document.Name, s, DocumentHandler.GetAccessInfo(document.GetType()).Category)));
 
-            return list;
+            return index;
         }
         /// <summary>
         /// Localization stub that returns text unchanged and records each non-empty key once.

@@ -429,16 +429,16 @@ namespace IxbeDor.Insight.DataDefs.Components.Validation
 
         private static void ValidateTextComponents(LabelComponent labelComponent)
         {
-            string text = labelComponent.Html;
+            string html = labelComponent.Html;
             // Each template is removed from the working copy after it is matched, so two template
             // components with the same template need two occurrences in the text; the copy never
             // changes the label's own HTML.
             foreach (Component templateLabel in new List<Component>(labelComponent.TemplateComponents))
             {
                 string oldTemplate = TextTemplateHelper.GetTemplate(templateLabel.GetLabelTemplateItems());
-                if (text.Contains(oldTemplate))
+                if (html.Contains(oldTemplate))
                 {
-                    text = text.Remove(text.IndexOf(oldTemplate, StringComparison.Ordinal), oldTemplate.Length);
+                    html = html.Remove(html.IndexOf(oldTemplate, StringComparison.Ordinal), oldTemplate.Length);
                 }
                 else
                 {

@@ -69,30 +69,30 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
         /// </summary>
         public static List<UpdateItem> CheckDimension(DimensionItem item, DimensionItem oldItem)
         {
-            List<UpdateItem> list = new List<UpdateItem>();
+            List<UpdateItem> updateItems = new List<UpdateItem>();
             if (item.DisplayName != oldItem.DisplayName)
-                list.Add(CreateUpdateItem("DisplayName", item.DisplayName, oldItem.DisplayName, item));
+                updateItems.Add(CreateUpdateItem("DisplayName", item.DisplayName, oldItem.DisplayName, item));
             if (item.DBName != oldItem.DBName)
-                list.Add(CreateUpdateItem("DBName", item.DBName, oldItem.DBName, item));
+                updateItems.Add(CreateUpdateItem("DBName", item.DBName, oldItem.DBName, item));
             if (item.DisplayField != oldItem.DisplayField)
-                list.Add(CreateUpdateItem("DisplayField", item.DisplayField, oldItem.DisplayField, item));
+                updateItems.Add(CreateUpdateItem("DisplayField", item.DisplayField, oldItem.DisplayField, item));
             if (item.OverwriteField != oldItem.OverwriteField)
-                list.Add(CreateUpdateItem("OverwriteField", item.OverwriteField, oldItem.OverwriteField, item));
+                updateItems.Add(CreateUpdateItem("OverwriteField", item.OverwriteField, oldItem.OverwriteField, item));
             if (item.Type != oldItem.Type)
-                list.Add(CreateUpdateItem("Type", item.Type, oldItem.Type, item));
+                updateItems.Add(CreateUpdateItem("Type", item.Type, oldItem.Type, item));
             if (item.Length != oldItem.Length)
-                list.Add(CreateUpdateItem("Length", item.Length, oldItem.Length, item));
+                updateItems.Add(CreateUpdateItem("Length", item.Length, oldItem.Length, item));
             if (item.TranslationTable != oldItem.TranslationTable)
-                list.Add(CreateUpdateItem("TranslationTable", item.TranslationTable, oldItem.TranslationTable, item, item.TranslationTable == null ? null : item.TranslationTable.Name, oldItem.TranslationTable == null ? null : oldItem.TranslationTable.Name));
+                updateItems.Add(CreateUpdateItem("TranslationTable", item.TranslationTable, oldItem.TranslationTable, item, item.TranslationTable == null ? null : item.TranslationTable.Name, oldItem.TranslationTable == null ? null : oldItem.TranslationTable.Name));
             if (item.Filter != oldItem.Filter)
-                list.Add(CreateUpdateItem("Filter", item.Filter, oldItem.Filter, item, item.Filter == null ? null : item.Filter.Name, oldItem.Filter == null ? null : oldItem.Filter.Name));
+                updateItems.Add(CreateUpdateItem("Filter", item.Filter, oldItem.Filter, item, item.Filter == null ? null : item.Filter.Name, oldItem.Filter == null ? null : oldItem.Filter.Name));
             if (item.CategoryField != oldItem.CategoryField)
-                list.Add(CreateUpdateItem("CategoryField", item.CategoryField, oldItem.CategoryField, item));
+                updateItems.Add(CreateUpdateItem("CategoryField", item.CategoryField, oldItem.CategoryField, item));
             if (item.URLField != oldItem.URLField)
-                list.Add(CreateUpdateItem("URLField", item.URLField, oldItem.URLField, item));
+                updateItems.Add(CreateUpdateItem("URLField", item.URLField, oldItem.URLField, item));
             if (item.HtmlEncode != oldItem.HtmlEncode)
-                list.Add(CreateUpdateItem("HtmlEncode", item.HtmlEncode, oldItem.HtmlEncode, item));
-            return list;
+                updateItems.Add(CreateUpdateItem("HtmlEncode", item.HtmlEncode, oldItem.HtmlEncode, item));
+            return updateItems;
         }
 
         public static UpdateItem CreateUpdateItem(string propertyName, object newValue, object oldValue, DimensionItem dim = null, string newValueStr = null, string oldValueStr = null)

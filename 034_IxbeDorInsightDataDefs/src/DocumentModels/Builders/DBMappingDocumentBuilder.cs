@@ -83,7 +83,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             IIdentifiable document, 
             LocaleCollection supportedLocales)
         {
-            var list = new List<DocumentAttribute>();
+            var attributes = new List<DocumentAttribute>();
             // Tested separately from the mapping check, so any IDBName document with a non-blank
             // DBName gets TableName.
             if (document is IDBName)
@@ -91,7 +91,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
                 var tableDocument = document as IDBName;
                 if (!String.IsNullOrWhiteSpace(tableDocument.DBName))
                 {
-                    list.Add(new DocumentAttribute("TableName", tableDocument.DBName, null));
+                    attributes.Add(new DocumentAttribute("TableName", tableDocument.DBName, null));
                 }
             }
             //add root DataSource for DBMapping
@@ -107,8 +107,8 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
                     {
                         var rootDataSourceId = rootDataSource.Id;
                         var rootDataSourceName = rootDataSource.Name;
-                        list.Add(new DocumentAttribute("RootDataSourceId", rootDataSourceId.ToString(), null));
-                        list.Add(new DocumentAttribute("RootDataSourceName", rootDataSourceName, null));
+                        attributes.Add(new DocumentAttribute("RootDataSourceId", rootDataSourceId.ToString(), null));
+                        attributes.Add(new DocumentAttribute("RootDataSourceName", rootDataSourceName, null));
                     }
                     // Defaults to derived; it becomes direct only when the first root source's
                     // document is a DataSourceTable. Other roots are not checked.
@@ -118,10 +118,10 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
                     {
                         recordType = "recordDirect";
                     }
-                    list.Add(new DocumentAttribute("RecordType", recordType, null));
+                    attributes.Add(new DocumentAttribute("RecordType", recordType, null));
                 }
             }
-            return list;
+            return attributes;
         }
 
         /// <summary>

@@ -38,9 +38,9 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
 
         protected override List<DocumentAttribute> InternalGetAttributes(DerivedMetric metric)
         {
-            var list = base.InternalGetAttributes(metric);
-            list.Add(new DocumentAttribute("KPI Kind", metric.MetricKind.ToString(), ""));
-            return list;
+            var attributes = base.InternalGetAttributes(metric);
+            attributes.Add(new DocumentAttribute("KPI Kind", metric.MetricKind.ToString(), ""));
+            return attributes;
         }
 
         public override CheckResponse CreateUpdates(IIdentifiable newDocument, IIdentifiable oldDocument,

@@ -62,7 +62,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
 
         protected virtual List<DocumentAttribute> InternalGetAttributes(T typedDocument)
         {
-            var list = new List<DocumentAttribute>();
+            var attributes = new List<DocumentAttribute>();
             // Only documents implementing IDBName get a table-name attribute; a null, empty or
             // whitespace DBName yields an empty list.
             if (typedDocument is IDBName)
@@ -70,10 +70,10 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
                 var datasource = typedDocument as IDBName;
                 if (!string.IsNullOrWhiteSpace(datasource.DBName))
                 {
-                    list.Add(new DocumentAttribute("TableName", datasource.DBName, null));
+                    attributes.Add(new DocumentAttribute("TableName", datasource.DBName, null));
                 }
             }
-            return list;
+            return attributes;
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
                 throw new ArgumentNullException(nameof(typedDocument));
             }
 
-            var list = new List<DocumentAttribute>(5);
+            var attributes = new List<DocumentAttribute>(5);
             AddAttribute("ViewId", typedDocument.ViewId?.ToString() ?? string.Empty);
             AddAttribute("ComponentId", typedDocument.ComponentId?.ToString() ?? string.Empty);
             AddAttribute("ComponentType", typedDocument.ComponentType?.ToString() ?? string.Empty);
@@ -47,13 +47,13 @@ namespace IxbeDor.Insight.DataDefs.DocumentModels.Builders
             AddAttribute("TestCaseRequestSource", typedDocument.RequestSource.ToString());
             AddAttribute("RequestTitle", typedDocument.RequestTitle);
             AddAttribute("Comment", typedDocument.Comment);
-            return list;
+            return attributes;
 
             void AddAttribute(string key, string value)
             {
                 if (!string.IsNullOrEmpty(value))
                 {
-                    list.Add(new DocumentAttribute(key, value, null));
+                    attributes.Add(new DocumentAttribute(key, value, null));
                 }
             }
         }

@@ -892,7 +892,7 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
             // non-aggregated field or statement to group on.
             if (queryPart.HasAggregateFunction && (queryPart.AllFieldPaths.Count > 0 || queryPart.NonAggregativeStatementPaths.Count > 0))
             {
-                List<string> list = new List<string>();
+                List<string> groupExpressions = new List<string>();
                 var connection = queryPart.Group.NamedConnectionInfo.Connection;
                 string databaseTypeName = connection.DatabaseTypeName;
                 foreach (var key in queryPart.NonAggregativeStatementPaths)
@@ -925,9 +925,9 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
                             QueryConditionBuilder builder = GetQueryConditionBuilder(connection);
                             builder.ConvertConstantsToParameters = false;
                             var condition = builder.GetCondition(statement);
-                            if (!list.Contains(condition))
+                            if (!groupExpressions.Contains(condition))
                             {
-                                list.Add(condition);
+                                groupExpressions.Add(condition);
                             }
                         }
                     }
@@ -953,16 +953,16 @@ namespace IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData
 
                     // Each expression appears only once in GROUP BY, even when reached through
                     // several keys.
-                    if (!list.Contains(groupExpression))
+                    if (!groupExpressions.Contains(groupExpression))
                     {
-                        list.Add(groupExpression);
+                        groupExpressions.Add(groupExpression);
                     }
                 }
 
-                if (list.Count > 0)
+                if (groupExpressions.Count > 0)
                 {
                     queryPart.GroupPart.Append("GROUP BY ");
-                    queryPart.GroupPart.Append(string.Join(", ", list));
+                    queryPart.GroupPart.Append(string.Join(", ", groupExpressions));
                 }
             }
         }

@@ -63,12 +63,12 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
     /// </summary>
     public virtual void Init()
     {
-      List<DerivedField> list = new List<DerivedField>();
+      List<DerivedField> derivedFields = new List<DerivedField>();
       _mapping.RootSources.TreeAsEnumerable(@base => @base.JoinedSources)
         .Select(sourceBase => sourceBase.DerivedFields)
-        .ForEach(fieldCollection => list.AddRange(fieldCollection));
-      TransformationMappers = list;
-      AddDirectMappers(list);
+        .ForEach(fieldCollection => derivedFields.AddRange(fieldCollection));
+      TransformationMappers = derivedFields;
+      AddDirectMappers(derivedFields);
     }
 
     public int ResultDataSize
@@ -164,7 +164,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
     /// Items whose real element is already produced by a derived field with the same DB name are
     /// skipped, so the derived field is not overwritten.
     /// </summary>
-    protected void AddDirectMappers(List<DerivedField> enumerable)
+    protected void AddDirectMappers(List<DerivedField> derivedFields)
     {
       foreach (DimensionItem item in _items)
       {
@@ -190,7 +190,7 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration
         }
 
         if (find != null && find.RealElement != null
-          && enumerable.Find(field => field.Name.Equals(find.RealElement.DBName)) != null)
+          && derivedFields.Find(field => field.Name.Equals(find.RealElement.DBName)) != null)
         {
           continue;
         }

@@ -45,12 +45,12 @@ namespace IxbeDor.Insight.DataDefs.KPITypeData.Statements
         {
             get
             {
-                var text = string.Format("{0}({1})", StatementType, ExpressionStatement == null ? string.Empty : ExpressionStatement.Representation);
+                var representation = string.Format("{0}({1})", StatementType, ExpressionStatement == null ? string.Empty : ExpressionStatement.Representation);
                 if (UseConditionalExpression && ConditionalExpressionStatement != null)
                 {
-                    text += " WHERE " + ConditionalExpressionStatement.Representation;
+                    representation += " WHERE " + ConditionalExpressionStatement.Representation;
                 }
-                return text;
+                return representation;
             }
         }
     }
