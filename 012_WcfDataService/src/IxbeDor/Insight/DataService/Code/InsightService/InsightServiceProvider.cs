@@ -943,24 +943,24 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
             }
         }
 
-        internal void SaveObject(Guid sessionId, InsightObject obj, string tenantId = null)
+        internal void SaveObject(Guid sessionId, InsightObject insightObject, string tenantId = null)
         {
             User user = null;
             try
             {
-				_logger.DebugFormat("Saving object... Type: {0}, Id: {1}", obj.GetType().Name, obj.Id);
+				_logger.DebugFormat("Saving object... Type: {0}, Id: {1}", insightObject.GetType().Name, insightObject.Id);
 				Session session = GetSession(sessionId, true);
                 user = session.User;
                 var cache = GetStorage(tenantId, session, user);
-                var settings = obj as LogSettingsInfo;
-                var alert = obj as EscalationAlertMessage;
+                var settings = insightObject as LogSettingsInfo;
+                var alert = insightObject as EscalationAlertMessage;
                 if (settings != null)
                 {
                     DashboardSettings currentSettings = cache.LoadOrCreateDocument<DashboardSettings>();
                     currentSettings.LogLevel = settings.LogLevel;
                     cache.SaveDocument(currentSettings, user);
                 }
-                else if (obj is BaseStyle)
+                else if (insightObject is BaseStyle)
                 {
                     // A style is added to every theme the user may edit. Themes that already have
                     // a style of that name are skipped. A failed save is rolled back in memory for
@@ -968,7 +968,7 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
                     foreach (DashboardTheme theme in GetUserEditableDocuments<DashboardTheme>(user, cache))
                     {
                         // Create clone of style for every theme to avoid the scenario where you add the same instance to every theme
-                        BaseStyle styleClone = CloneUtils.DeepClone((BaseStyle) obj);
+                        BaseStyle styleClone = CloneUtils.DeepClone((BaseStyle) insightObject);
 
                         // Check if Style or Theme with this name already exists.
                         if (!theme.Styles.ContainsName(styleClone.Name))
@@ -994,7 +994,7 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
                 {
                     cache.SaveDocument(alert.AlertMessage, user);
                 }
-                else if(obj is ProjectDefinition)
+                else if(insightObject is ProjectDefinition)
                 {
                     var tenant = GetTenant(sessionId, tenantId);
                     var documentType = typeof (ProjectDefinition).Name;
@@ -1011,20 +1011,20 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
                             throw new Exception(msg);
                         }
                     }
-                    cache.SaveDocument(obj, user);
+                    cache.SaveDocument(insightObject, user);
                 }
                 else
                 {
-                    cache.SaveDocument(obj, user);
+                    cache.SaveDocument(insightObject, user);
                 }
 
                 // Only users and roles create an audit record, as the AddInsightLog overload below
                 // decides.
-                AddInsightLog(sessionId, tenantId, user, obj, InsightLogRecord.EventType.ChangeEvent, true);
+                AddInsightLog(sessionId, tenantId, user, insightObject, InsightLogRecord.EventType.ChangeEvent, true);
             }
             catch (Exception e)
             {
-                AddInsightLog(sessionId, tenantId, user, obj, InsightLogRecord.EventType.ChangeEvent, false);
+                AddInsightLog(sessionId, tenantId, user, insightObject, InsightLogRecord.EventType.ChangeEvent, false);
                 _logger.Error("Could not save object.", e);
                 throw;
             }
@@ -1048,14 +1048,14 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
             return GetStorage(user.TenantId);
         }
 
-        private void AddInsightLog(Guid sessionId, string tenantId, User currentUser, InsightObject obj,
+        private void AddInsightLog(Guid sessionId, string tenantId, User currentUser, InsightObject insightObject,
                                    InsightLogRecord.EventType operation, bool isSuccess)
         {
-            if (obj != null)
+            if (insightObject != null)
             {
-                if (obj is InsightUser || obj is Role)
+                if (insightObject is InsightUser || insightObject is Role)
                 {
-                    var objId = string.Format("{0}:{1}:'{2}'", obj.GetType().Name, obj.Id, obj.Name);
+                    var objId = string.Format("{0}:{1}:'{2}'", insightObject.GetType().Name, insightObject.Id, insightObject.Name);
                     var logRecord = InsightLogRecord.Create(currentUser, operation, string.Empty, objId,
                                                             new ParametersDictionary(EApplicationType.InsightStudio),
                                                             isSuccess);
@@ -1154,22 +1154,22 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
             }
         }
 
-        internal void DeleteObject(Guid sessionId, InsightObject obj, string tenantId = null)
+        internal void DeleteObject(Guid sessionId, InsightObject insightObject, string tenantId = null)
         {
             User user = null;
             try
             {
-				_logger.DebugFormat("Deletting object... Type: {0}, Id: {1}", obj.GetObjectType(), obj.Id);
+				_logger.DebugFormat("Deletting object... Type: {0}, Id: {1}", insightObject.GetObjectType(), insightObject.Id);
                 Session session = GetSession(sessionId, true);
                 user = session.User;
                 IDocumentStorage cache = GetStorage(tenantId, session, user);
-                if (obj is BaseStyle)
+                if (insightObject is BaseStyle)
                 {
                     foreach (DashboardTheme theme in GetUserEditableDocuments<DashboardTheme>(user, cache))
                     {
                         // Find style that will be deleted.
                         BaseStyle style =
-                            theme.Styles.FirstOrDefault(candidate => candidate.Id == obj.Id);
+                            theme.Styles.FirstOrDefault(candidate => candidate.Id == insightObject.Id);
 
                         // Check if Style exists in this theme.
                         if (style != null)
@@ -1189,14 +1189,14 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
                 }
                 else
                 {
-                    cache.Delete(obj.Id, session.User,null);
+                    cache.Delete(insightObject.Id, session.User,null);
                 }
 
-                AddInsightLog(sessionId, tenantId, user, obj, InsightLogRecord.EventType.NoAccessEvent, true);
+                AddInsightLog(sessionId, tenantId, user, insightObject, InsightLogRecord.EventType.NoAccessEvent, true);
             }
             catch (Exception e)
             {
-                AddInsightLog(sessionId, tenantId, user, obj, InsightLogRecord.EventType.NoAccessEvent, false);
+                AddInsightLog(sessionId, tenantId, user, insightObject, InsightLogRecord.EventType.NoAccessEvent, false);
                 _logger.Error("Could not delete object.", e);
                 throw;
             }
@@ -1650,9 +1650,9 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
                 }
             }
 
-            foreach (var dictionary in tempResult.Values)
+            foreach (var projectDocuments in tempResult.Values)
             {
-                foreach (Pair<IndexObject, List<string>> pair in dictionary.Values)
+                foreach (Pair<IndexObject, List<string>> pair in projectDocuments.Values)
                 {
                     // Every matching part of a document is joined with ", " into one DocumentPart.
                     pair.First.DocumentPart = string.Join(", ", pair.Second);

@@ -65,7 +65,7 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
         /// </summary>
         public static ReadOnlyCollection<Guid> GetRunningDataLoads(this Session session, IDocumentStorage storage, Guid projectId) =>
             GetAllSessionData(storage, session)
-                .SelectMany(obj => obj.RunningDataLoads.GetValueOrDefault(projectId, null) ?? Enumerable.Empty<Guid>(), (obj, dataload) => dataload)
+                .SelectMany(data => data.RunningDataLoads.GetValueOrDefault(projectId, null) ?? Enumerable.Empty<Guid>(), (data, dataload) => dataload)
                 .ToReadOnlyList();
 
         private static SessionData GetMachineSessionData(IDocumentStorage storage, Session session)
@@ -80,7 +80,7 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
 
             // Server names are matched ignoring case.
             var sessionData = GetAllSessionData(storage, session)
-                .FirstOrDefault(obj => StringComparer.OrdinalIgnoreCase.Equals(obj.Server, server));
+                .FirstOrDefault(data => StringComparer.OrdinalIgnoreCase.Equals(data.Server, server));
 
             // The first job added on a server creates its record; it is stored only when the
             // caller saves it.
@@ -104,7 +104,7 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
 
             // Only stored records whose SessionId matches this session are returned.
             return storage.GetAllDocuments<SessionData>()
-                .Where(obj => obj.SessionId == session.Id);
+                .Where(data => data.SessionId == session.Id);
         }
     }
 }

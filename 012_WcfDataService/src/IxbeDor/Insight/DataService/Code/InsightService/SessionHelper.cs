@@ -491,8 +491,8 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
 			}
 			var sessionSet = sessions.ToHashSet();
 			var filter = exclude
-				? (Func<SessionData, bool>)(obj => !sessionSet.Contains(obj.SessionId))
-				: obj => sessionSet.Contains(obj.SessionId);
+				? (Func<SessionData, bool>)(data => !sessionSet.Contains(data.SessionId))
+				: data => sessionSet.Contains(data.SessionId);
 
 			// Files are deleted with administrator rights, not as the session's user.
 			var admin = new AdministratorUser();

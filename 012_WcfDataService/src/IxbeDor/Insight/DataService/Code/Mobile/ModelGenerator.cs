@@ -349,7 +349,7 @@ namespace IxbeDor.Insight.DataService.Code.Mobile
             viewerModel.InsightMeta.CurrentThemeId = userTheme.Id;
             viewerModel.InsightMeta.DateTimeFormat = _session.User.GetDefaultDateTimeFormat(insightObjects.OfType<DateTimeFormat>().ToList());
             viewerModel.GlobalDriverGroups = insightObjects.OfType<GlobalDriverGroup>().ToList();
-            viewerModel.DefaultGlobalDriverGroup = viewerModel.GlobalDriverGroups.FirstOrDefault(obj => obj.Id == Constants.DefaultGlobalGroupId)?.Name;
+            viewerModel.DefaultGlobalDriverGroup = viewerModel.GlobalDriverGroups.FirstOrDefault(group => group.Id == Constants.DefaultGlobalGroupId)?.Name;
             viewerModel.InsightMeta.FontFamilies = insightObjects.OfType<FontFamily>().ToList();
 
             var funcs = QueryTemplateLoader.Instance.GetSQLFunctions(tenantId);

@@ -239,11 +239,11 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 
 			if (Log.IsEnabled())
 			{
-				var text = $"Start TestCases in session {session.Id:B} for user \"{session.User?.VisualName}\"";
+				var sessionText = $"Start TestCases in session {session.Id:B} for user \"{session.User?.VisualName}\"";
 
 				var projectText = project != null ? $" for project {project.SourceId}" : string.Empty;
 				var parametersText = parameters is not null ? $" with {parameters}" : string.Empty;
-				Log.Print($"{text}{projectText}{parametersText}.");
+				Log.Print($"{sessionText}{projectText}{parametersText}.");
 			}
 
 			session.StartTestProjectCaseSession(project?.Id, parameters);

@@ -64,40 +64,40 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 				}
 			};
 
-			List<ISqlOperand> list = new List<ISqlOperand>();
-			list.Add(
+			List<ISqlOperand> conditions = new List<ISqlOperand>();
+			conditions.Add(
 				SqlOperator.GetIn(
 					targetTable.TestCaseId.Expression,
 					caseIds,
 					project.SourceId.DeployDatabaseType,
 					false));
-			list.Add(SqlExtensions.OpAnd);
+			conditions.Add(SqlExtensions.OpAnd);
 			// Leaves out the baseline session itself and the session the new values came from, so
 			// only other runs of the same test cases are flagged as changed.
-			list.Add(
+			conditions.Add(
 				SqlOperator.GetNotIn(
 					targetTable.TestRunSessionId.Expression,
 					new ISqlExpression[] { ExpectedTestRunSessionIdValue.Expression, sessionId.ToSqlConstant() }));
-			list.Add(SqlExtensions.OpAnd);
+			conditions.Add(SqlExtensions.OpAnd);
 			// Only runs whose stored comparison relied on the old baseline response are marked;
 			// other comparison states are kept.
-			list.Add(
+			conditions.Add(
 				SqlOperator.GetIn(
 					targetTable.Comparison.Expression,
 					ComparisonValuesDependedOnExpectedResponse,
 					EDatabaseType.Unknown,
 					false));
-			update.Where = SqlExtensions.Math(list.ToArray());
+			update.Where = SqlExtensions.Math(conditions.ToArray());
 			return update;
 		}
 
-		private void UpdateSource(Project project, IReadOnlyCollection<Guid> list)
+		private void UpdateSource(Project project, IReadOnlyCollection<Guid> testRunIds)
 		{
 			var targetTable = new TestRunsTable();
 			var sourceTable = new TestRunsTable("Source");
 			// The run ids are split into partitions by database type, and the same partitions feed
 			// the update, the insert and both subqueries.
-			List<SqlList> testRunsLists = SqlList.Partitions(list, project.SourceId.DeployDatabaseType).ToList();
+			List<SqlList> testRunsLists = SqlList.Partitions(testRunIds, project.SourceId.DeployDatabaseType).ToList();
 			var (update, insert) = CreateUpdateWithInsert(project, targetTable, sourceTable, testRunsLists);
 
 			SqlUpdate updateSource = GetComparisonSql(targetTable, testRunsLists);
@@ -110,7 +110,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 					// A smaller affected count than the number of requested runs means some
 					// baseline rows are missing, so the insert adds them before the source rows
 					// and the other runs are updated.
-					if (QueryExecution.ExecuteNonQuery(transaction, update) != list.Count)
+					if (QueryExecution.ExecuteNonQuery(transaction, update) != testRunIds.Count)
 					{
 						Log.Print("Some expected Test Run not found, create it.");
 						QueryExecution.ExecuteNonQuery(transaction, insert.Value);
@@ -188,8 +188,8 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 				}
 			};
 
-			List<ISqlOperand> list = new List<ISqlOperand>(10);
-			list.Add(
+			List<ISqlOperand> conditions = new List<ISqlOperand>(10);
+			conditions.Add(
 				SqlOperator.GetIn(
 					targetTable.TestCaseId.Expression, 
 					(ISqlExpression)SelectExpectedValue(
@@ -199,14 +199,14 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 						sourceTable,
 						testRunsLists),
 					false));
-			list.Add(SqlExtensions.OpAnd);
-			list.Add(targetTable.TestRunSessionId.Expression);
-			list.Add(SqlExtensions.OpNotEqual);
-			list.Add(ExpectedTestRunSessionIdValue.Expression);
-			list.Add(SqlExtensions.OpAnd);
+			conditions.Add(SqlExtensions.OpAnd);
+			conditions.Add(targetTable.TestRunSessionId.Expression);
+			conditions.Add(SqlExtensions.OpNotEqual);
+			conditions.Add(ExpectedTestRunSessionIdValue.Expression);
+			conditions.Add(SqlExtensions.OpAnd);
 			// Excludes the sessions of the chosen runs, taken from a subquery, so those runs are
 			// not flagged as changed by their own copy into the baseline.
-			list.Add(SqlOperator.GetNotIn(
+			conditions.Add(SqlOperator.GetNotIn(
 				targetTable.TestRunSessionId.Expression, 
 				(ISqlExpression)SelectExpectedValue(
 					project,
@@ -214,14 +214,14 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
 					sourceTable.TestRunSessionId, 
 					sourceTable,
 					testRunsLists)));
-			list.Add(SqlExtensions.OpAnd);
-			list.Add(
+			conditions.Add(SqlExtensions.OpAnd);
+			conditions.Add(
 				SqlOperator.GetIn(
 					targetTable.Comparison.Expression, 
 					ComparisonValuesDependedOnExpectedResponse,
 					EDatabaseType.Unknown,
 					false));
-			update.Where = SqlExtensions.Math(list.ToArray());
+			update.Where = SqlExtensions.Math(conditions.ToArray());
 			return update;
 		}
 

@@ -91,14 +91,14 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
             // Materialised once so the emptiness check and the later lookup do not enumerate the
             // caller's sequence twice. An input that already is a read-only collection is used as
             // is.
-            var list = testRunIds as IReadOnlyCollection<Guid> ?? testRunIds.ToList();
+            var runIds = testRunIds as IReadOnlyCollection<Guid> ?? testRunIds.ToList();
 
-            if (!list.Any())
+            if (!runIds.Any())
             {
                 return;
             }
 
-            using (Log.Begin($"{nameof(CopyTestRunToExpected)}({nameof(project)}: [{project.SourceId}], {nameof(testRunIds)}: {LogItems(list, 1)}, {nameof(isCurrentTestRunSession)}: {isCurrentTestRunSession})"))
+            using (Log.Begin($"{nameof(CopyTestRunToExpected)}({nameof(project)}: [{project.SourceId}], {nameof(testRunIds)}: {LogItems(runIds, 1)}, {nameof(isCurrentTestRunSession)}: {isCurrentTestRunSession})"))
             {
                 // The lookup result is checked only in the current-session branch, so in the
                 // saved-session branch a failed lookup does not stop the reset loop from running
@@ -106,7 +106,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
                 Boolean resultSuccess = TryGetCurrentTestRunViews(
                     sessionId,
                     project.Id,
-                    list,
+                    runIds,
                     out TestRunView[] currentViews);
 
                 // Only runs whose comparison is set and is one of the five values a baseline
@@ -131,7 +131,7 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
                 }
                 else
                 {
-                    UpdateSource(project, list);
+                    UpdateSource(project, runIds);
                 }
 
                 // Сбросим состояние сравнения для выбранных записей об обращении к веб-сервису 

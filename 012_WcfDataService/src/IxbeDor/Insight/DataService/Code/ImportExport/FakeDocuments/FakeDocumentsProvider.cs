@@ -48,12 +48,12 @@ namespace IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments
 
         public DocumentContainer[] LoadContainers(IDocumentStorage project, DocumentDescriptor[] descriptors, DocumentDescriptor[] allDescriptors, HashSet<Guid> additionDocumentIds)
         {
-            var list = new List<DocumentContainer>();
+            var containers = new List<DocumentContainer>();
             // Each provider receives only the requested descriptors of its own category, which may
             // be none, but always the full descriptor set and the shared additionDocumentIds.
             foreach (var pr in _registerProviders.Values)
-                list.AddRange(pr.LoadContainers(project, descriptors.Where(d => d.Category == pr.DocumentCategory).ToArray(), allDescriptors, additionDocumentIds));
-            return list.ToArray();
+                containers.AddRange(pr.LoadContainers(project, descriptors.Where(d => d.Category == pr.DocumentCategory).ToArray(), allDescriptors, additionDocumentIds));
+            return containers.ToArray();
         }
 
         public void SaveContainers(IDocumentStorage project, DocumentContainer[] documentContainers)

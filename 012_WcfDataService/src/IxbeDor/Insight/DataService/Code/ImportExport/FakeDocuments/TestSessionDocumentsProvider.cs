@@ -271,7 +271,7 @@ namespace IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments
             select.Where = SqlOperator.GetIn( new SqlColumn( select.From, "TestRunSessionId", DbType.Object ),
                                               sessionIds,
                                               connection.DatabaseType ).ToSqlMath();
-            List<TestSessionDocument> list = new List<TestSessionDocument>();
+            List<TestSessionDocument> sessions = new List<TestSessionDocument>();
             using( ReaderWrapper reader = SqlQueryExecutor.ExecuteReader( connection, select ) )
             {
                 while( reader.Read() )
@@ -297,11 +297,11 @@ namespace IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments
                                                    Identical = reader.GetTypedNullableInt( countColumn++ ),
                                                    Different = reader.GetTypedNullableInt( countColumn )
                                                };
-                    list.Add( item );
+                    sessions.Add( item );
                 }
             }
 
-            return list.ToArray();
+            return sessions.ToArray();
         }
 
         /// <summary>
@@ -319,7 +319,7 @@ namespace IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments
                                         "TestRunSessionId",
                                         "Name"
                                       );
-            List<DocumentDescriptor> list = new List<DocumentDescriptor>();
+            List<DocumentDescriptor> descriptors = new List<DocumentDescriptor>();
             Dictionary<Guid, Guid> links = new Dictionary<Guid, Guid>();
             using( ReaderWrapper reader = SqlQueryExecutor.ExecuteReader( connection, select ) )
             {
@@ -336,11 +336,11 @@ namespace IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments
                     // Dictionary.Add throws if the table returns the same session id twice.
                     links.Add(item.Id, GlobalConstants.PredefinedExpectedTestRunSessionId);
 
-                    list.Add( item );
+                    descriptors.Add( item );
                 }
             }
 
-            return (list.ToArray(), links);
+            return (descriptors.ToArray(), links);
         }
 
         /// <summary>
@@ -387,7 +387,7 @@ namespace IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments
                 select.Where.Items.Add( caseIds );
             }
 
-            List<TestRun> list = new List<TestRun>();
+            List<TestRun> testRuns = new List<TestRun>();
             using( ReaderWrapper reader = SqlQueryExecutor.ExecuteReader( connection, select ) )
             {
                 while( reader.Read() )
@@ -408,11 +408,11 @@ namespace IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments
                                        Response = reader.GetTypedNullableBinary( countColumn++ ),
                                        Comparison = reader.GetTypedNullableString( countColumn )
                                    };
-                    list.Add( item );
+                    testRuns.Add( item );
                 }
             }
 
-            return list.ToArray();
+            return testRuns.ToArray();
         }
 
         /// <summary>
@@ -436,7 +436,7 @@ namespace IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments
             select.Where = SqlOperator.GetIn( new SqlColumn( select.From, "TestRunSessionId", DbType.Object ),
                                               sessionIds,
                                               connection.DatabaseType ).ToSqlMath();
-            List<Guid> list = new List<Guid>();
+            List<Guid> testRunIds = new List<Guid>();
             using( ReaderWrapper reader = SqlQueryExecutor.ExecuteReader( connection, select ) )
             {
                 while( reader.Read() )
@@ -444,11 +444,11 @@ namespace IxbeDor.Insight.DataService.Code.ImportExport.FakeDocuments
                     int countColumn = 0;
 
                     Guid item = reader.GetTypedGuid( countColumn++ );
-                    list.Add( item );
+                    testRunIds.Add( item );
                 }
             }
 
-            return list.ToArray();
+            return testRunIds.ToArray();
         }
 
         /// <summary>
