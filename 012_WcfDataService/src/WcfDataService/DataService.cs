@@ -576,7 +576,7 @@ namespace WcfDataService
 
         public List<string> GetSchedulerSettings(ComponentToken token, string name)
         {
-            var list = new List<string>();
+            var schedulerSettings = new List<string>();
 
             if (name == CryptoManager.Crypt(token.SessionId.ToString()))
             {
@@ -584,10 +584,10 @@ namespace WcfDataService
 
                 var xml = DBManager.GetXmlFromConnectionInformation(connectionInformation);
 
-                list.Add(CryptoManager.Crypt(xml));
+                schedulerSettings.Add(CryptoManager.Crypt(xml));
             }
 
-            return list;
+            return schedulerSettings;
         }
         #region HIGH AVAILABILITY
 

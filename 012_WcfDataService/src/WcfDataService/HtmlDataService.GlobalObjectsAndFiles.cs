@@ -172,9 +172,9 @@ namespace WcfDataService
             }
             
             
-            var obj = _serviceProvider.LoginService.GetObject(sessionId, objectType, id, tenantId);
+            var globalObject = _serviceProvider.LoginService.GetObject(sessionId, objectType, id, tenantId);
             // Only project definitions get scheduler cleanup and the follow-up project check.
-            var project = objectType == typeof(ProjectDefinition).Name ? obj : null;
+            var project = objectType == typeof(ProjectDefinition).Name ? globalObject : null;
             try
             {
                 var projDef = project as ProjectDefinition;
@@ -291,11 +291,11 @@ namespace WcfDataService
             // returned encrypted instead of the plain name.
             if (!expectEncriptedConnection)
                 return sfileName;
-            var dictionary = new Dictionary<string, string>();
-            dictionary.Add("File", sfileName);
-            var list = new List<string>();
-            var connectionString = ConnectionManager.GetProvider(new ConnectionInformation("Excel","oledb","")).ConstructConnectionString(dictionary, list);
-            var strConnection = String.Format( connectionString,list.ToArray());
+            var connectionParameters = new Dictionary<string, string>();
+            connectionParameters.Add("File", sfileName);
+            var arguments = new List<string>();
+            var connectionString = ConnectionManager.GetProvider(new ConnectionInformation("Excel","oledb","")).ConstructConnectionString(connectionParameters, arguments);
+            var strConnection = String.Format( connectionString,arguments.ToArray());
             return CryptoManager.Crypt(strConnection);
         }
 
@@ -386,7 +386,7 @@ namespace WcfDataService
 
                 // Only plans whose document belongs to the token's project are considered; objects
                 // that fail to resolve are dropped below via HasValue.
-                var analyzedObjects = from obj in config.ObjectPlans where (obj.DocumentReference.ProjectId == configId) select project.ResolveObject(ObjectId.Create(obj.DocumentReference));
+                var analyzedObjects = from plan in config.ObjectPlans where (plan.DocumentReference.ProjectId == configId) select project.ResolveObject(ObjectId.Create(plan.DocumentReference));
                 // Except also removes duplicates from the requested dimensions.
                 var unanalyzedDimensions = dimensions.Except(analyzedDimensions);
 

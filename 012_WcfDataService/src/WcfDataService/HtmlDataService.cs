@@ -40,7 +40,7 @@ namespace WcfDataService
             Session session, ProjectStorageHolder project,
             Guid folderId)
         {
-            var list = new List<DynamicMenuItem>();
+            var menuItems = new List<DynamicMenuItem>();
 
             // At the root, folders are looked up under a fixed key instead of Guid.Empty.
             // Root-level views are still looked up under folderId itself.
@@ -50,7 +50,7 @@ namespace WcfDataService
                         ? new Guid("{C2A45932-6FC8-49F9-81CD-BF642F52D707}")
                         : folderId, out var group))
             {
-                list.AddRange(group.Select(folder =>
+                menuItems.AddRange(group.Select(folder =>
                 {
                     var item = ConvertDynamicMenuItem(session, project, folder);
                     // Each folder's Children are taken from a recursive call on the folder's Id,
@@ -64,10 +64,10 @@ namespace WcfDataService
             // the list.
             if (views.TryGetValue(folderId, out var viewDocs))
             {
-                list.AddRange(viewDocs.Select(component => { return ConvertDynamicMenuItem(session, project, component); }));
+                menuItems.AddRange(viewDocs.Select(component => { return ConvertDynamicMenuItem(session, project, component); }));
             }
 
-            return list;
+            return menuItems;
         }
 
         /// <summary>

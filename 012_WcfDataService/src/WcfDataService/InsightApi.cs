@@ -51,16 +51,16 @@ namespace WcfDataService
         public Guid LoginEx(Dictionary<string, List<string>> parameters, string tenantId = null, EApplicationType applicationType = EApplicationType.InsightDataService)
         {
             // The application type is passed both as the enum and as its name string.
-            ParametersDictionary dictionary = new ParametersDictionary(applicationType, applicationType.ToString(), parameters);
+            ParametersDictionary loginParameters = new ParametersDictionary(applicationType, applicationType.ToString(), parameters);
             if (!string.IsNullOrEmpty(tenantId))
             {
                 // The tenant is passed as a host name so that login resolves the tenant from
                 // SERVER_NAME as it would for a request; tenant "acme" becomes "acme.localhost".
                 // Any SERVER_NAME already in the parameters is replaced.
-                dictionary.Dictionary["SERVER_NAME"] = new List<string> { string.Format("{0}.localhost", tenantId) };
+                loginParameters.Dictionary["SERVER_NAME"] = new List<string> { string.Format("{0}.localhost", tenantId) };
             }
             User u;
-            return WebServiceProvider.Instance.Login(dictionary, out u);
+            return WebServiceProvider.Instance.Login(loginParameters, out u);
         }
 
         /// <summary>

@@ -273,7 +273,7 @@ namespace WcfDataService
 						.Select(group => new
 						{
 							group,
-							values = group.SelectMany(list => list, (list, item) => item)
+							values = group.SelectMany(paramValues => paramValues, (paramValues, item) => item)
 						})
 						.Select(a => new
 						{

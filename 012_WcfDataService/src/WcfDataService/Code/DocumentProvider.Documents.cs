@@ -51,9 +51,9 @@ namespace WcfDataService.Code
 
         public void SaveDocuments(ComponentToken token, IEnumerable<IIdentifiable> documents)
         {
-            var list = documents.ToList();
-            GetRepository(token).SaveDocuments(list, GetUser(token));
-            OnDocumentChanged(token, EOperationType.Update, list, null);
+            var savedDocuments = documents.ToList();
+            GetRepository(token).SaveDocuments(savedDocuments, GetUser(token));
+            OnDocumentChanged(token, EOperationType.Update, savedDocuments, null);
         }
 
         public void SaveAttributes(ComponentToken token, DocumentDescriptor container)

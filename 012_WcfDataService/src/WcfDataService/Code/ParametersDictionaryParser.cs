@@ -35,12 +35,12 @@ namespace WcfDataService.Code
                 {
                     applicationType = named;
                 }
-                List<string> list;
-                if (!values.TryGetValue(pair.Key, out list))
+                List<string> keyValues;
+                if (!values.TryGetValue(pair.Key, out keyValues))
                 {
-                    values[pair.Key] = list = new List<string>();
+                    values[pair.Key] = keyValues = new List<string>();
                 }
-                list.Add(pair.Value);
+                keyValues.Add(pair.Value);
             }
             return new ParametersDictionary(applicationType, applicationType.ToString(), values);
         }

@@ -253,7 +253,7 @@ namespace WcfDataService.Code
             if (state == null)
                 throw new ArgumentNullException("state");
 
-            var dictionary = (ConcurrentDictionary<CacheKey, Tuple<CacheKey, object>>)state;
+            var entries = (ConcurrentDictionary<CacheKey, Tuple<CacheKey, object>>)state;
             // UtcNow is read on every test. An entry goes once it has been idle for at least
             // ExpirationTime: with 10 minutes and a last access at 12:00, a run at 12:10 or later
             // removes it.
@@ -267,7 +267,7 @@ namespace WcfDataService.Code
 
             try
             {
-                ClearCache(dictionary, predicate, "Scheduled");
+                ClearCache(entries, predicate, "Scheduled");
             }
             catch (Exception exception)
             {

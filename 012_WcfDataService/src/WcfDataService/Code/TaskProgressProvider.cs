@@ -62,7 +62,7 @@ namespace WcfDataService.Code
         public void StartWork(TaskProgress progress, Action<TaskProgress> work)
         {
             AddTask(progress);
-            ThreadPool.QueueUserWorkItem(new WaitCallback(obj => DoWork(work, progress)));
+            ThreadPool.QueueUserWorkItem(new WaitCallback(state => DoWork(work, progress)));
         }
 
         private void DoWork(Action<TaskProgress> work, TaskProgress progress)

@@ -586,9 +586,9 @@ namespace WcfDataService.Code
             // otherwise the token's project is searched.
             bool isGlobal = LoginService.GetAllObjects<ProjectDefinition>(token.SessionId).Find(definition => definition.ProjectId == documentItem.ProjectId) != null;
             ComponentToken copyToken = new ComponentToken { SessionId = token.SessionId, ProjectId = isGlobal ? documentItem.ProjectId : token.ProjectId };
-            DocumentDescriptor[] list = LoadAllDescriptors(copyToken, documentItem.Category, "Folder");
+            DocumentDescriptor[] descriptors = LoadAllDescriptors(copyToken, documentItem.Category, "Folder");
 
-            if (!list.Any(item => item.Id == documentItem.Id))
+            if (!descriptors.Any(item => item.Id == documentItem.Id))
                 return null;
 
             List<string> fullPath = new List<string>();
@@ -596,7 +596,7 @@ namespace WcfDataService.Code
             Guid id = documentItem.Id;
             while (stop)
             {
-                DocumentDescriptor item = list.FirstOrDefault(descr => descr.Id == id);
+                DocumentDescriptor item = descriptors.FirstOrDefault(descr => descr.Id == id);
                 // The walk stops at a missing parent or at a repeated name, which also ends a
                 // cycle in the parent chain; two folders sharing one name cut the path short.
                 if ((item != null) && !fullPath.Contains(item.Name))

@@ -177,11 +177,11 @@ namespace WcfDataService.Code.ImportExport
           var to = new Guid(reader.GetValue(1).ToString());
           // Each using document collects its direct references plus the parent of any referenced
           // table or OLAP metric, so a dependency on a child also orders the parent first.
-          var list = references.GetOrAdd(from, () => new List<Guid>());
-          list.Add(to);
+          var referencedIds = references.GetOrAdd(from, () => new List<Guid>());
+          referencedIds.Add(to);
           Guid parent;
           if (descriptorMap.TryGetValue(to, out parent))
-            list.Add(parent);
+            referencedIds.Add(parent);
         }
       }
 

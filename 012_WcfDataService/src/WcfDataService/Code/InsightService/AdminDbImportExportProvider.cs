@@ -107,43 +107,43 @@ namespace WcfDataService.Code.InsightService
 					foreach ( DocumentDescriptor doc in documents )
 					{
 						string category = DocumentHandler.GetCategory( doc.Category );
-						IIdentifiable obj;
+						IIdentifiable document;
 						// An empty Id, or a singleton category, loads or creates the single
-						// document of that category. Otherwise a missing document leaves obj null
+						// document of that category. Otherwise a missing document leaves document null
 						// and it is skipped silently.
 						if ( doc.Id == Guid.Empty || (DocumentHandler.TryGetAccessInfo( category, out DocumentHandler.DocumentAccessInfo info ) && info.IsSingleton) )
 						{
-							obj = cache.LoadOrCreateDocument( category );
+							document = cache.LoadOrCreateDocument( category );
 						}
 						else
 						{
-							cache.TryLoadDocument( doc.Id, "", out obj, category );
+							cache.TryLoadDocument( doc.Id, "", out document, category );
 						}
 
-						if ( obj != null )
+						if ( document != null )
 						{
-							resolver.FillReferences( obj as InsightObject );
+							resolver.FillReferences( document as InsightObject );
 
 							// Only Connection documents are altered. Other documents are exported
 							// with whatever they contain.
 							if ( clearDataSources )
 							{
-								if ( obj is Connection connection )
+								if ( document is Connection connection )
 								{
-									obj = ClearDataSource( connection );
+									document = ClearDataSource( connection );
 								}
 							}
 
-							authData.Objects.Add( obj as InsightObject );
+							authData.Objects.Add( document as InsightObject );
 						}
 					}
 				}
 				else
 				{
 					authData.Objects = GetInsightAuthenticationExportObjects( session.User, cache );
-					foreach ( var obj in authData.Objects )
+					foreach ( var insightObject in authData.Objects )
 					{
-						resolver.FillReferences( obj );
+						resolver.FillReferences( insightObject );
 					}
 				}
 
@@ -194,22 +194,22 @@ namespace WcfDataService.Code.InsightService
 				// leaving partly filled lists.
 				var categoriesToCheck = selectedData.SelectedCategories.Where( c => c.AllDocs == false ).ToArray();
 
-				foreach ( var obj in data.Objects )
+				foreach ( var insightObject in data.Objects )
 				{
-					string category = obj.GetObjectType();
+					string category = insightObject.GetObjectType();
 					SelectedAdminCategory selectedCat = categoriesToCheck.FirstOrDefault( c => c.Category == category );
 					if ( selectedCat != null )
 					{
-						SelectedAdminDocument selectedDoc = selectedCat.SelectedDocuments.FirstOrDefault( d => d.Id == obj.Id );
+						SelectedAdminDocument selectedDoc = selectedCat.SelectedDocuments.FirstOrDefault( d => d.Id == insightObject.Id );
 						if ( selectedDoc != null )
 						{
 							if ( selectedDoc.Overwrite )
 							{
-								overwrittenObjects.Add( obj );
+								overwrittenObjects.Add( insightObject );
 							}
 							else
 							{
-								notOverwrittenObjects.Add( obj );
+								notOverwrittenObjects.Add( insightObject );
 							}
 						}
 					}
@@ -220,11 +220,11 @@ namespace WcfDataService.Code.InsightService
 						{
 							if ( selectedAllCat.Overwrite )
 							{
-								overwrittenObjects.Add( obj );
+								overwrittenObjects.Add( insightObject );
 							}
 							else
 							{
-								notOverwrittenObjects.Add( obj );
+								notOverwrittenObjects.Add( insightObject );
 							}
 						}
 					}
@@ -528,13 +528,13 @@ namespace WcfDataService.Code.InsightService
 				// On overwrite, an existing user keeps its stored Password and UserType. Only the
 				// other fields come from the imported document. ToList materialises the matches
 				// first because the loop body changes the objects.
-				foreach ( InsightObject obj in objToImport.Where( o => o is InsightUser && storage.IsDocumentExists( o.Id, "InsightUser" ) ).ToList() )
+				foreach ( InsightObject importedUser in objToImport.Where( o => o is InsightUser && storage.IsDocumentExists( o.Id, "InsightUser" ) ).ToList() )
 				{
-					InsightUser oldUser = storage.LoadDocument<InsightUser>( obj.Id );
+					InsightUser oldUser = storage.LoadDocument<InsightUser>( importedUser.Id );
 					if ( oldUser != null )
 					{
-						( (InsightUser)obj ).Password = oldUser.Password;
-						( (InsightUser)obj ).UserType = oldUser.UserType;
+						( (InsightUser)importedUser ).Password = oldUser.Password;
+						( (InsightUser)importedUser ).UserType = oldUser.UserType;
 					}
 				}
 
@@ -589,7 +589,7 @@ namespace WcfDataService.Code.InsightService
 			// InsightUser, then every other type at one shared rank. OrderBy is stable, so objects
 			// of the same rank keep their input order. Saving roles before users lets users
 			// reference roles already written in this transaction.
-			var objectsToImport = objToImport.OrderBy( obj => obj.GetType(), new ImportTypeOrderCompare() ).ToList();
+			var objectsToImport = objToImport.OrderBy( insightObject => insightObject.GetType(), new ImportTypeOrderCompare() ).ToList();
 			// Name lookup per unique-name category (Connection, Format, FontFamily): category ->
 			// name -> descriptors. It is built once before the loop and passed to RenameSameName
 			// for every object.
@@ -600,28 +600,28 @@ namespace WcfDataService.Code.InsightService
 							  grouping => grouping.GroupBy( descriptor => descriptor.Name )
 												  .ToDictionary( gr => gr.Key, gr => gr.ToList() ) );
 
-			foreach ( var obj in objectsToImport )
+			foreach ( var insightObject in objectsToImport )
 			{
-				if ( obj is Connection connection )
+				if ( insightObject is Connection connection )
 				{
 					MergeDataSourceConnections( storage, currentUser, connection );
 				}
 
-				var category = DocumentHandler.GetCategory( obj );
+				var category = DocumentHandler.GetCategory( insightObject );
 				if ( UniqueNameDocumentCategories.Contains( category ) )
 				{
 					// Documents in unique-name categories go through RenameSameName before saving.
 					// The returned messages are only logged, not added to the returned errors.
-					DocumentProvider.RenameSameName( storage, currentUser, new HashSet<Guid>(), category, obj, cache )
+					DocumentProvider.RenameSameName( storage, currentUser, new HashSet<Guid>(), category, insightObject, cache )
 						.ForEach( m => _logger.InfoFormat( m ) );
 				}
 
-				if ( !resolveReferenceIds.Contains( obj.Id ) )
+				if ( !resolveReferenceIds.Contains( insightObject.Id ) )
 				{
-					resolver.UpdateReferences( obj );
+					resolver.UpdateReferences( insightObject );
 				}
 
-				storage.SaveDocument( obj, currentUser );
+				storage.SaveDocument( insightObject, currentUser );
 			}
 
 			return errors.ToArray();
@@ -631,7 +631,7 @@ namespace WcfDataService.Code.InsightService
 		{
 			HashSet<Guid> resolved = new HashSet<Guid>();
 
-			var userMappings = data.Objects.FirstOrDefault( obj => obj is UserMappingsObject );
+			var userMappings = data.Objects.FirstOrDefault( insightObject => insightObject is UserMappingsObject );
 			if ( userMappings != null )
 			{
 				var resolver = ReferenceResolver.Create( storage, data, null, projectDefinition );

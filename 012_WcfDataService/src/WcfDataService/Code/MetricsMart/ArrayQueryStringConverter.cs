@@ -66,9 +66,9 @@ namespace WcfDataService.Code.MetricsMart
 		{
 			// A null array is written as an empty string, which GetValue reads back as an empty
 			// array.
-			var array = (IEnumerable)parameter ?? Enumerable.Empty<object>();
+			var elements = (IEnumerable)parameter ?? Enumerable.Empty<object>();
 
-			var items = array.Cast<object>().Select(item => ConvertValueToStringCore(item, underlyingType));
+			var items = elements.Cast<object>().Select(item => ConvertValueToStringCore(item, underlyingType));
 
 			return String.Join(ItemSeparator, items);
 		}
@@ -92,15 +92,15 @@ namespace WcfDataService.Code.MetricsMart
 			// middle one is converted from an empty string.
 			string[] items = (parameter ?? String.Empty).Split(ItemsSeparator, StringSplitOptions.None);
 
-			Array array = Array.CreateInstance(underlyingType, items.Length);
+			Array values = Array.CreateInstance(underlyingType, items.Length);
 
 			for (int i = 0; i < items.Length; i++)
 			{
 				object value = ConvertStringToValueCore(items[i], underlyingType);
-				array.SetValue(value, i);
+				values.SetValue(value, i);
 			}
 
-			return array;
+			return values;
 		}
 	}
 }

@@ -104,9 +104,9 @@ namespace WcfDataService.Code.Nodes
 
 
       var documents =
-        from obj in records.Cast<IDimensionItemsHolder>().Concat(metrics).Concat(pools).Concat(processes).Concat(translationTables)
-        where obj.StoreDataToDatabase && filter(obj.Id)
-        select obj;
+        from holder in records.Cast<IDimensionItemsHolder>().Concat(metrics).Concat(pools).Concat(processes).Concat(translationTables)
+        where holder.StoreDataToDatabase && filter(holder.Id)
+        select holder;
 
       return documents.Select(item => new ProjectDocumentReference
       {
@@ -121,9 +121,9 @@ namespace WcfDataService.Code.Nodes
     /// With emptyIsAll true, an empty sequence yields a filter that accepts everything. Otherwise
     /// the filter accepts only members of the set, and duplicates in the input make no difference.
     /// </summary>
-    static Func<T, bool> CreateFilter<T>(IEnumerable<T> enumerable, bool emptyIsAll = true)
+    static Func<T, bool> CreateFilter<T>(IEnumerable<T> allowed, bool emptyIsAll = true)
     {
-      var models = new HashSet<T>(enumerable);
+      var models = new HashSet<T>(allowed);
       if (models.Count == 0 && emptyIsAll)
       {
         return (T item) => true;

@@ -96,8 +96,8 @@ namespace WcfDataService.Code.Nodes
 
             // Materialized once because the list feeds both the client collection and the log
             // text, and the source may be a lazy sequence.
-            var list = (clients as IReadOnlyCollection<NodeClientValue>) ?? clients.ToList();
-            Clients = new NodeClientCollection(list).AsReadOnly();
+            var clientList = (clients as IReadOnlyCollection<NodeClientValue>) ?? clients.ToList();
+            Clients = new NodeClientCollection(clientList).AsReadOnly();
 
             // Maps each object plan key to the key of the server that holds that plan, built once
             // from the global plan.
@@ -112,7 +112,7 @@ namespace WcfDataService.Code.Nodes
             if (Log.IsInfoEnabled())
             {
                 string planText = Plan.SerializeToXml(formatted: true);
-                string clientsText = string.Join(Environment.NewLine, list.Select(item => item.Link));
+                string clientsText = string.Join(Environment.NewLine, clientList.Select(item => item.Link));
                 Log.Print("/* MasterNode initialized with plan:{0}{1}{0}and clients:{0}{2} */",
                           Environment.NewLine, planText, clientsText);
             }
@@ -182,13 +182,13 @@ namespace WcfDataService.Code.Nodes
 
             // Null clients are dropped. If none remain, Create returns null instead of a master
             // without clients, so callers must check for null.
-            var list = clients.Where(item => item != null).ToList();
-            if (!list.Any())
+            var nonNullClients = clients.Where(item => item != null).ToList();
+            if (!nonNullClients.Any())
             {
                 return null;
             }
 
-            return new MasterNode(services, globalPlan, list);
+            return new MasterNode(services, globalPlan, nonNullClients);
         }
 
         #region Update

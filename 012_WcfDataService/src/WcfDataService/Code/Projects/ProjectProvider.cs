@@ -733,13 +733,13 @@ namespace WcfDataService.Code.Projects
             if (connectionInfo != null)
             {
                 connectionInfo.RestoreConnectionString();
-                var dictionary = DBManager.ParseConnectionString(connectionInfo);
+                var connectionParameters = DBManager.ParseConnectionString(connectionInfo);
 
                 var passwordKey = "Password";
                 var windowsAuth = "UseWindowsAuthentification";
-                if (!dictionary.ContainsKey(passwordKey) || string.IsNullOrEmpty(dictionary[passwordKey]))
+                if (!connectionParameters.ContainsKey(passwordKey) || string.IsNullOrEmpty(connectionParameters[passwordKey]))
                 {
-                    if (!(dictionary.ContainsKey(windowsAuth) && bool.TryParse(dictionary[windowsAuth], out var windowsAuthVal) && windowsAuthVal))
+                    if (!(connectionParameters.ContainsKey(windowsAuth) && bool.TryParse(connectionParameters[windowsAuth], out var windowsAuthVal) && windowsAuthVal))
                         throw new InvalidOperationException($"Password is not specified for {dataBaseName} connection");
                 }
             }
@@ -773,7 +773,7 @@ namespace WcfDataService.Code.Projects
             var descriptors = storage.GetDocuments();
             var loginService = _serviceProvider.LoginService;
             loginService.DeleteFromIndex(sessionId, project.ProjectId, project.TenantId);
-            var list = new List<IndexObject>();
+            var indexObjects = new List<IndexObject>();
             var context = new StorageContext(storage) { LoadChildDocument = false };
             foreach (var desc in descriptors)
             {
@@ -785,7 +785,7 @@ namespace WcfDataService.Code.Projects
                     if ((storage as DirectDocumentStorage).TryLoadDocumentInner(desc.Id, desc.Name, out doc, context))
                     {
                         if (doc != null)
-                            list.AddRange(DocumentHandler.GetDocumentBuilder(doc).GetIndex((DocumentBase)doc, project.ProjectId, project.Name));
+                            indexObjects.AddRange(DocumentHandler.GetDocumentBuilder(doc).GetIndex((DocumentBase)doc, project.ProjectId, project.Name));
                     }
                 }
                 catch (Exception ex)
@@ -794,7 +794,7 @@ namespace WcfDataService.Code.Projects
                 }
             }
 
-            loginService.SaveIndexForDocument(sessionId, list, project.TenantId);
+            loginService.SaveIndexForDocument(sessionId, indexObjects, project.TenantId);
         }
     }
 }

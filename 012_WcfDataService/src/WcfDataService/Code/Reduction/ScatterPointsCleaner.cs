@@ -59,9 +59,9 @@ namespace WcfDataService.Code.Reduction
         public void Clean(ResultTable result, int maxPointsCount, int maxChunksCount)
         {
             var points = GetPoints(result.Rows);
-            var dateTime = DateTime.Now;
+            var startTime = DateTime.Now;
             var newPoints = new ReduceProcessor().Reduce(points, GetScatterType(), maxPointsCount, maxChunksCount);
-            _logger.InfoFormat("Time: {0}", (DateTime.Now - dateTime).TotalSeconds);
+            _logger.InfoFormat("Time: {0}", (DateTime.Now - startTime).TotalSeconds);
             _logger.InfoFormat("Total number: {0}", newPoints.Count);
             // The rows are replaced by the reduced points' rows, and copying stops at
             // maxPointsCount as a hard cap.

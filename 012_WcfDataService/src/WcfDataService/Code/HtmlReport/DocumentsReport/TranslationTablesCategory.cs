@@ -19,14 +19,14 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport
         public string Category => "strings.searchItems.translationTables";
         public IEnumerable<ReportInsightDocument> GetDocuments(Session session, ProjectStorageHolder project)
         {
-            var list = new List<ReportInsightDocument>();
+            var documents = new List<ReportInsightDocument>();
 
             foreach (var table in project.Work.GetAllDocuments<TranslationTable>())
             {
                 var document = ReportInsightDocument.CreateReportDocument(table);
                 // The document is added to the list before it is filled, so a table that fails
                 // partway is still reported, along with its error item.
-                list.Add(document);
+                documents.Add(document);
                 try
                 {
                     document.Add("description", table.DocumentDescription);
@@ -50,7 +50,7 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport
                 }
             }
 
-            return list.AsEnumerable();
+            return documents.AsEnumerable();
         }
 
         /// <summary>
