@@ -341,14 +341,14 @@ namespace WcfDataService.Code
                     throw;
                 }
 
-                var data2 = new TData();
-                var statistics2 = statistics?.Invoke(data2);
-                if (statistics2 != null)
+                var emptyData = new TData();
+                var emptyStatistics = statistics?.Invoke(emptyData);
+                if (emptyStatistics != null)
                 {
-                    writer.ApplyTo(statistics2);
+                    writer.ApplyTo(emptyStatistics);
                 }
 
-                return data2;
+                return emptyData;
             }
         }
 

@@ -417,24 +417,24 @@ namespace WcfDataService.Code
             // idle clock starts here, before the factory runs, so a slow factory uses up part of
             // the expiry time.
             var cacheKey = CreateCacheKey(key, project);
-            var watch2 = Stopwatch.StartNew();
+            var lookupWatch = Stopwatch.StartNew();
             // GetOrAdd keeps the first key stored for equal parameters, so Item1 is the new
             // cacheKey only when this call added the entry. The factory may still run for a caller
             // whose result is then discarded when another thread adds the same parameters first.
             var value = Dictionary.GetOrAdd(cacheKey, item => Tuple.Create(cacheKey, (object)factory(item.Parameters)));
-            watch2.Stop();
+            lookupWatch.Stop();
 
             // A hit is recognised by reference: equal keys compare only by Parameters, so Equals
             // cannot tell the stored key from the new one.
             if (!ReferenceEquals(value.Item1, cacheKey))
             {
                 var parameters = key.ToLogString(project);
-                LogChecked(key.IsLoggingEnabled, "Item <{0}> retrieved from a cache at {1}:{3}{2}.", value.Item1.Index, watch2.Elapsed, parameters, Environment.NewLine);
+                LogChecked(key.IsLoggingEnabled, "Item <{0}> retrieved from a cache at {1}:{3}{2}.", value.Item1.Index, lookupWatch.Elapsed, parameters, Environment.NewLine);
                 value.Item1.UpdateLastAccessTime();
             }
             else
             {
-                LogChecked(key.IsLoggingEnabled, "Item <{0}> added to a cache:\t\"{1}\"\t{2}.", cacheKey.Index, key.ComponentName, watch2.Elapsed);
+                LogChecked(key.IsLoggingEnabled, "Item <{0}> added to a cache:\t\"{1}\"\t{2}.", cacheKey.Index, key.ComponentName, lookupWatch.Elapsed);
             }
 
             // Callers must use the same T for equal parameters, otherwise the cast throws
@@ -459,24 +459,24 @@ namespace WcfDataService.Code
             // equality ignores both.
             var cacheKey = CreateCacheKey(key);
 
-            Tuple<CacheKey, object> keyValuePair;
+            Tuple<CacheKey, object> entry;
 
-            if (Dictionary.TryGetValue(cacheKey, out keyValuePair))
+            if (Dictionary.TryGetValue(cacheKey, out entry))
             {
                 var parameters = key.ToLogString();
 
-                LogChecked(key.IsLoggingEnabled, "Item <{0}> retrieved from a cache:{2}{1}.", keyValuePair.Item1.Index, parameters, Environment.NewLine);
+                LogChecked(key.IsLoggingEnabled, "Item <{0}> retrieved from a cache:{2}{1}.", entry.Item1.Index, parameters, Environment.NewLine);
 
-                value = (T)keyValuePair.Item2;
+                value = (T)entry.Item2;
 
                 // Reading a hit counts as access and pushes back its expiry.
-                keyValuePair.Item1.UpdateLastAccessTime();
+                entry.Item1.UpdateLastAccessTime();
 
                 return true;
             }
 
-            var parameters2 = key.ToLogString();
-            LogChecked(key.IsLoggingEnabled, "Item for \"{0}\" is not found in a cache: {1}.", key.ComponentName, parameters2);
+            var notFoundParameters = key.ToLogString();
+            LogChecked(key.IsLoggingEnabled, "Item for \"{0}\" is not found in a cache: {1}.", key.ComponentName, notFoundParameters);
 
             value = default(T);
 

@@ -476,8 +476,8 @@ namespace WcfDataService.Code
                 type |= FontStyle.Italic;
             }
 
-            if (currentStyle.TryGetValue("text-decoration", out var style2)
-                && string.Equals(style2, "underline", StringComparison.InvariantCultureIgnoreCase))
+            if (currentStyle.TryGetValue("text-decoration", out var decoration)
+                && string.Equals(decoration, "underline", StringComparison.InvariantCultureIgnoreCase))
             {
                 type |= FontStyle.Underline;
             }

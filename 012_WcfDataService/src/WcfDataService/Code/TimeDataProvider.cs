@@ -206,21 +206,21 @@ namespace WcfDataService.Code
             {
                 var t = intervals[i];
 
-                var cell2 = new CellData { Id = t.ToString(), Value = func(t, drillDown.Frequency), RawResult = t };
+                var intervalCell = new CellData { Id = t.ToString(), Value = func(t, drillDown.Frequency), RawResult = t };
 
-                var row2 = new RowData();
-                row2.ScopeCells.Add(cell2);
-                result.DataRows.Add(row2);
+                var intervalRow = new RowData();
+                intervalRow.ScopeCells.Add(intervalCell);
+                result.DataRows.Add(intervalRow);
             }
 
-            var cell1 = new CellData { RawResult = timeFilter };
+            var totalCell = new CellData { RawResult = timeFilter };
 
             if (result.TotalRow == null)
             {
                 result.TotalRow = new RowData();
             }
 
-            result.TotalRow.Cells.Add(cell1);
+            result.TotalRow.Cells.Add(totalCell);
 
             // This is the end of the unfiltered component window, not the end of the last row.
             result.LastAvailableDate = interval.To;

@@ -295,8 +295,8 @@ namespace WcfDataService.Code
                 {
                     if (!GetSession(token.SessionId).User.IsTenantAdmin)
                     {
-                        var tenantId2 = LoginService.GetTenant(token.SessionId, tenantId)?.TenantId;
-                        if (ReadStatus(tenantId2) == EProjectStatus.View)
+                        var sessionTenantId = LoginService.GetTenant(token.SessionId, tenantId)?.TenantId;
+                        if (ReadStatus(sessionTenantId) == EProjectStatus.View)
                         {
                             if (value == EApplicationType.Admin && operation == EOpeartionType.Write)
                             {
@@ -339,7 +339,7 @@ namespace WcfDataService.Code
                 {
                     if (DocumentConstants.Rules.TryGetValue(category, out var rules))
                     {
-                        var rule = rules.Find(rule2 => rule2.ApplicationType == value);
+                        var rule = rules.Find(candidate => candidate.ApplicationType == value);
                         // A rule whose operation is Edit allows every operation. Any other rule
                         // allows only the exact operation it names. A category with no rule for
                         // this application type is refused outright.

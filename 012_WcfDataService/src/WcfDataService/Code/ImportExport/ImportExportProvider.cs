@@ -249,17 +249,17 @@ namespace WcfDataService.Code.ImportExport
       descriptors.Where(descriptor => descriptor.Category == LanguageCategory)
         .ForEach(descriptor => AddLanguageItem(maket, descriptor, localizationTables));
 
-      DocumentDescriptor descriptor2 = descriptors.FirstOrDefault(
+      DocumentDescriptor configurationSettingsDescriptor = descriptors.FirstOrDefault(
         descriptor => descriptor.Category == "Company.ConfigurationSettings");
 
-      if (descriptor2 != null)
+      if (configurationSettingsDescriptor != null)
       {
         var solutionConfiguration = project.Work.LoadOrCreateDocument<SolutionConfiguration>();
         maket.Documents.Add(GetConfigurationSettings(solutionConfiguration.Configuration));
 
         // The configuration pseudo-document is exported from the live solution configuration and
         // removed so it is not looked up as a stored container.
-        descriptors.Remove(descriptor2);
+        descriptors.Remove(configurationSettingsDescriptor);
       }
 
       documentIds = FillExportDocuments(descriptors, project, maket, dataTables,

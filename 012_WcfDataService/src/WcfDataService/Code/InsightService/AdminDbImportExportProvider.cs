@@ -257,11 +257,11 @@ namespace WcfDataService.Code.InsightService
 				// Union also removes duplicate error texts.
 				ImportData( sessionId, ( storage, sId, user, proj ) =>
 				{
-					var data1 = new AdminImportData { Objects = overwrittenObjects, ReferencedDocuments = exportData.ReferencedDocuments };
-					var errors1 = ImportDataInternal( storage, user, data1, sId, true );
-					var data2 = new AdminImportData { Objects = notOverwrittenObjects, ReferencedDocuments = exportData.ReferencedDocuments };
-					var errors2 = ImportDataInternal( storage, user, data2, sId, false );
-					return errors1.Union( errors2 ).ToArray();
+					var overwrittenData = new AdminImportData { Objects = overwrittenObjects, ReferencedDocuments = exportData.ReferencedDocuments };
+					var overwrittenErrors = ImportDataInternal( storage, user, overwrittenData, sId, true );
+					var notOverwrittenData = new AdminImportData { Objects = notOverwrittenObjects, ReferencedDocuments = exportData.ReferencedDocuments };
+					var notOverwrittenErrors = ImportDataInternal( storage, user, notOverwrittenData, sId, false );
+					return overwrittenErrors.Union( notOverwrittenErrors ).ToArray();
 				}, tenant );
 			}
 			catch ( Exception ex )

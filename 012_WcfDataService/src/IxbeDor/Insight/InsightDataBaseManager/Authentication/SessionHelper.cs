@@ -140,8 +140,8 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Authentication
                 // DATA.
                 while (reader.ReadAndResetColumnIndex())
                 {
-                    Guid id2 = Guid.Empty;
-                    reader.GetNextColumnValue(ref id2);
+                    Guid sessionId = Guid.Empty;
+                    reader.GetNextColumnValue(ref sessionId);
 
                     string userId = null;
                     reader.GetNextColumnValue(ref userId);
@@ -152,14 +152,14 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Authentication
                     byte[] data = null;
                     reader.GetNextColumnValue(ref data);
 
-                    if (HttpRuntime.Cache[id2.ToString()] == null)
+                    if (HttpRuntime.Cache[sessionId.ToString()] == null)
                     {
                         Session session;
                         using (MemoryStream stream = new MemoryStream(data))
                         {
                             session = (Session)_xmlSerializer.Deserialize(stream);
                         }
-                        _logger.InfoFormat("Loaded session from DB: {0}", id2);
+                        _logger.InfoFormat("Loaded session from DB: {0}", sessionId);
                         // The restored session starts a fresh sliding window on this node,
                         // measured from now rather than from its stored LASTUPDATETIME.
                         AddSessionToCache(session);

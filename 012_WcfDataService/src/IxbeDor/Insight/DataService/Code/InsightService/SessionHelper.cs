@@ -224,19 +224,19 @@ namespace IxbeDor.Insight.DataService.Code.InsightService
 					return 0;
 				}
 				var mainConn = _provider.GetMainConnection();
-				var query1 = new SqlDelete("SessionsForTenant");
-				query1.Where = SqlLayerExtensions.ToSqlMath(SqlOperator.GetIn(new SqlColumn(query1.From, "SessionId", System.Data.DbType.Object, true),
+				var deleteTenantSessions = new SqlDelete("SessionsForTenant");
+				deleteTenantSessions.Where = SqlLayerExtensions.ToSqlMath(SqlOperator.GetIn(new SqlColumn(deleteTenantSessions.From, "SessionId", System.Data.DbType.Object, true),
 					removedIds, mainConn.DatabaseType));
 
-				SqlQueryExecutor.ExecuteNonQuery(mainConn, query1);
+				SqlQueryExecutor.ExecuteNonQuery(mainConn, deleteTenantSessions);
 			}
 
-			var query2 = new SqlDelete("SESSIONS");
-			query2.Where = GetTimeFilter(query2.From);
+			var deleteExpiredSessions = new SqlDelete("SESSIONS");
+			deleteExpiredSessions.Where = GetTimeFilter(deleteExpiredSessions.From);
 
 			// The number of deleted rows is returned, and the caller uses a nonzero value to
 			// trigger file cleanup.
-			return SqlQueryExecutor.ExecuteNonQuery(connection, query2);
+			return SqlQueryExecutor.ExecuteNonQuery(connection, deleteExpiredSessions);
 		}
 
 		/// <summary>
