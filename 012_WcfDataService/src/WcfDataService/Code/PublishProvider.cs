@@ -153,7 +153,7 @@ namespace WcfDataService.Code
                                     bool reCreateDatabase, IDocumentStorage storage)
         {
             IProgramType serverType;
-            var current = ConnectionManager.GetDatabaseName(data); 
+            var dataDatabaseName = ConnectionManager.GetDatabaseName(data); 
 
             bool isSchemasExists;
             // In cloud mode the existence check is skipped and the database is assumed to exist.
@@ -166,7 +166,7 @@ namespace WcfDataService.Code
                 // When data and meta use the same database type, existence is checked through the
                 // meta connection by name; otherwise the data connection checks itself.
                 isSchemasExists = data.DatabaseType == meta.DatabaseType
-                                       ? ConnectionManager.IsDatabaseExists(meta, current)
+                                       ? ConnectionManager.IsDatabaseExists(meta, dataDatabaseName)
                                        : ConnectionManager.IsDatabaseExists(data);
             }
 
@@ -174,7 +174,7 @@ namespace WcfDataService.Code
             {
                 // The schema-creation flag is the inverse of the existence check, so the script
                 // creates the database only when it was not found.
-                ConnectionManager.CreateDBFromScript(data, current, !isSchemasExists, false);
+                ConnectionManager.CreateDBFromScript(data, dataDatabaseName, !isSchemasExists, false);
               
             }
             else if (!isSchemasExists || !ConnectionManager.IsTableExist(data, "DatabaseInformation"))
@@ -183,7 +183,7 @@ namespace WcfDataService.Code
             }
             // The version upgrade runs after any recreation, and only when the database now exists
             // and its stored version does not match.
-            if (ConnectionManager.IsDatabaseExists(data, current) && !DBVersion.CompareVersions(data))
+            if (ConnectionManager.IsDatabaseExists(data, dataDatabaseName) && !DBVersion.CompareVersions(data))
             {
                 DBVersionUpdater.SimpleUpdateDeployBase(project.Project.ProjectId, data, new UpdaterContext(new AdministratorUser(), null, storage), null, null);
             }
@@ -244,7 +244,7 @@ namespace WcfDataService.Code
             IProgramType serverType;
             var data = ServiceProvider.Instance.DocumentProvider.GetDataConnection(token);
             var meta = ServiceProvider.Instance.DocumentProvider.GetProject(token).MetaConnection;
-            var current = ConnectionManager.GetDatabaseName(data);
+            var dataDatabaseName = ConnectionManager.GetDatabaseName(data);
 
             // Cloud mode reports the database as existing without querying it, matching the check
             // used when publishing.
@@ -253,7 +253,7 @@ namespace WcfDataService.Code
                 return true;
             }
             bool isSchemasExists = data.DatabaseType == meta.DatabaseType
-                                       ? ConnectionManager.IsDatabaseExists(meta, current)
+                                       ? ConnectionManager.IsDatabaseExists(meta, dataDatabaseName)
                                        : ConnectionManager.IsDatabaseExists(data);
 
             if (!isSchemasExists || !ConnectionManager.IsTableExist(data, "DatabaseInformation"))
