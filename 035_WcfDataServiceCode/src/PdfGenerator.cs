@@ -219,12 +219,12 @@ namespace WcfDataService.Code
                         foreach (var c in currentPageChildren)
                         {
                             var r = new Rect(pageRect.X + c.ComponentAppearance.X1, pageRect.Y + c.ComponentAppearance.Y1, c.ComponentAppearance.Width, c.ComponentAppearance.Height);
-                            var r2 = FilterGroup.MergeGroups(affectedGroups, c.GetAffectedDriverGroups(drivers));
+                            var componentGroups = FilterGroup.MergeGroups(affectedGroups, c.GetAffectedDriverGroups(drivers));
                             double y;
                             // The page passed here is the one captured before the loop. A page
                             // created further down is only stored in the page variable for the
                             // next pass.
-                            DrawComponent(document, viewComponent, page, pageRect, r, project, c, out y, r2, false, currentParentIds.ToArray());
+                            DrawComponent(document, viewComponent, page, pageRect, r, project, c, out y, componentGroups, false, currentParentIds.ToArray());
                         }
 
                         if (children.Count > 0)
@@ -244,12 +244,12 @@ namespace WcfDataService.Code
                     foreach (var component in viewComponent.Children)
                     {
                         var r = new Rect(pageRect.X + component.ComponentAppearance.X1, pageRect.Y + component.ComponentAppearance.Y1, component.ComponentAppearance.Width, component.ComponentAppearance.Height);
-                        var r2 = viewHolder.ForceGroupToAllComponents
+                        var componentGroups = viewHolder.ForceGroupToAllComponents
                             ? FilterGroup.MergeGroups(affectedGroups, component.GetAffectedDriverGroups(drivers))
                             : component.GetAffectedDriverGroups(drivers);
 
                         double y;
-                        var newPage = DrawComponent(document, viewComponent, page, pageRect, r, project, component, out y, r2, false, currentParentIds.ToArray());
+                        var newPage = DrawComponent(document, viewComponent, page, pageRect, r, project, component, out y, componentGroups, false, currentParentIds.ToArray());
                         CheckIfLower(document, newPage, ref currentPage, ref componentY2, y);
                     }
                 }
@@ -279,8 +279,8 @@ namespace WcfDataService.Code
                 if (component is Component)
                 {
                     var c = ((Component)component);
-                    var r2 = FilterGroup.MergeGroups(affectedGroups, component.GetAffectedDriverGroups(drivers));
-                    EntityDriverProvider.PreProcessEntityDriverChanges(c, project, filters, r2, parentIds.ToList(), drivers);
+                    var componentGroups = FilterGroup.MergeGroups(affectedGroups, component.GetAffectedDriverGroups(drivers));
+                    EntityDriverProvider.PreProcessEntityDriverChanges(c, project, filters, componentGroups, parentIds.ToList(), drivers);
                 }
             }
         }
@@ -761,18 +761,18 @@ namespace WcfDataService.Code
                     }
                     else if (ComponentDescriptor.IsGridComponent(component.ComponentAppearance.ComponentType) || component.ComponentAppearance.ComponentType == EComponentType.AiSection)
                     {
-                        var page1 = pageRect;
+                        var gridPageRect = pageRect;
                         // With a big grid, the grid gets the main content rect so it can flow
                         // across full pages.
                         var hasBigGrid = HasBigGrid(viewComponent, project, affectedGroups);
                         if (hasBigGrid)
                         {
-                            page1 = _pageRect;
+                            gridPageRect = _pageRect;
                         }
 
                         var drivers = DocumentsHelper.MergedDriverGroups(project.Work, _sessionDocuments.DriverGroups);
                         var gridGenerator = new GridPdfGenerator(_sessionDocuments, project, page, _report, _userProperties,
-                            document, (Component) component, componentRect, page1, viewComponent,
+                            document, (Component) component, componentRect, gridPageRect, viewComponent,
                             FilterGroup.MergeGroups(affectedGroups, component.GetAffectedDriverGroups(drivers)), this, parentIds);
 
                         page = gridGenerator.DrawGrid(out componentY2, parentIds);
@@ -1498,10 +1498,10 @@ namespace WcfDataService.Code
                 BottomPad = RichTextBoxMargin,
             };
 
-            var html2 = new HtmlAgilityPack.HtmlDocument();
-            html2.LoadHtml(text);
+            var htmlDocument = new HtmlAgilityPack.HtmlDocument();
+            htmlDocument.LoadHtml(text);
 
-            foreach (var childNode in html2.DocumentNode.ChildNodes)
+            foreach (var childNode in htmlDocument.DocumentNode.ChildNodes)
             {
                 // Only top-level nodes with attributes start a paragraph, so bare top-level text
                 // nodes are skipped.

@@ -241,17 +241,17 @@ namespace WcfDataService.Code
             });
 
 
-            var sources1 = from metricGroup in parameters.MetricGroups
+            var groupMetrics = from metricGroup in parameters.MetricGroups
                             from metric in metricGroup.Metrics
                             select metric;
 
-            var sources2 = from metric in parameters.Results
+            var resultMetrics = from metric in parameters.Results
                             where !metric.IsTranslationTable()
                             select metric;
 
             // Results come before metric-group metrics; duplicate leaf ids are removed per source
             // item, not across items.
-            return sources2.Concat(sources1).SelectMany(item => children(item.ObjectId).Distinct(), (item, child) => Tuple.Create(item, child));
+            return resultMetrics.Concat(groupMetrics).SelectMany(item => children(item.ObjectId).Distinct(), (item, child) => Tuple.Create(item, child));
         }
     }
 }

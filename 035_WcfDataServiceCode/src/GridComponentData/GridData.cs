@@ -400,9 +400,9 @@ namespace WcfDataService.Code.GridComponentData
                     bool hasRelatedRow = false;
                     bool IsInsert = false;
 
-                    for (int i1 = 0; i1 < newRows.Count; i1++)
+                    for (int newRowIndex = 0; newRowIndex < newRows.Count; newRowIndex++)
                     {
-                        GridRow gridRow = newRows[i1];
+                        GridRow gridRow = newRows[newRowIndex];
                         bool isParentRow = IsParentRow(gridRow, row);
                         bool isNeighboringRow = IsNeighboringRow(gridRow, row);
 
@@ -410,7 +410,7 @@ namespace WcfDataService.Code.GridComponentData
                         {
                             if (hasRelatedRow)
                             {
-                                newRows.Insert(i1, row);
+                                newRows.Insert(newRowIndex, row);
                                 IsInsert = true;
                                 break;
                             }
@@ -421,7 +421,7 @@ namespace WcfDataService.Code.GridComponentData
 
                         if (isNeighboringRow && Compare(row, gridRow, drillDown) < 0)
                         {
-                            newRows.Insert(i1, row);
+                            newRows.Insert(newRowIndex, row);
                             IsInsert = true;
                             break;
                         }
@@ -506,25 +506,25 @@ namespace WcfDataService.Code.GridComponentData
             if (drillDown is TimeDrillDown)
             {
                 DateTimeInterval timeInterval = DateTimeInterval.Parse(dimensionValue1, null);
-                DateTimeInterval timeInterval1 = DateTimeInterval.Parse(dimensionValue2, null);
+                DateTimeInterval timeInterval2 = DateTimeInterval.Parse(dimensionValue2, null);
                 if (direction != EOrderByDirection.None)
                 {
-                    return timeInterval1.From.CompareTo(timeInterval.From);
+                    return timeInterval2.From.CompareTo(timeInterval.From);
                 }
-                return timeInterval.From.CompareTo(timeInterval1.From);
+                return timeInterval.From.CompareTo(timeInterval2.From);
             }
 
             if (drillDown is SeriesDrillDown)
             {
-                BaseSeries BaseSeries = Component.DataDefinition.SeriesInUse.FirstOrDefault(item => item.SeriesId.ToString() == dimensionValue1);
-                BaseSeries BaseSeries1 = Component.DataDefinition.SeriesInUse.FirstOrDefault(item => item.SeriesId.ToString() == dimensionValue2); 
-                if (BaseSeries != null && BaseSeries1 != null)
+                BaseSeries series1 = Component.DataDefinition.SeriesInUse.FirstOrDefault(item => item.SeriesId.ToString() == dimensionValue1);
+                BaseSeries series2 = Component.DataDefinition.SeriesInUse.FirstOrDefault(item => item.SeriesId.ToString() == dimensionValue2); 
+                if (series1 != null && series2 != null)
                 {
                     if (direction != EOrderByDirection.None)
                     {
-                        return Component.DataDefinition.SeriesInUse.IndexOf(BaseSeries1).CompareTo(Component.DataDefinition.SeriesInUse.IndexOf(BaseSeries));
+                        return Component.DataDefinition.SeriesInUse.IndexOf(series2).CompareTo(Component.DataDefinition.SeriesInUse.IndexOf(series1));
                     }
-                    return Component.DataDefinition.SeriesInUse.IndexOf(BaseSeries).CompareTo(Component.DataDefinition.SeriesInUse.IndexOf(BaseSeries1));
+                    return Component.DataDefinition.SeriesInUse.IndexOf(series1).CompareTo(Component.DataDefinition.SeriesInUse.IndexOf(series2));
                 }
             }
 
@@ -1427,13 +1427,13 @@ namespace WcfDataService.Code.GridComponentData
         {
             get
             {
-                var list = new List<GridCell>(_captionCells);
+                var captionCells = new List<GridCell>(_captionCells);
                 if (_dimensionCaptionCell != null)
                 {
-                    list.Insert(0, _dimensionCaptionCell);
+                    captionCells.Insert(0, _dimensionCaptionCell);
                 }
 
-                return list;
+                return captionCells;
             }
         }
 

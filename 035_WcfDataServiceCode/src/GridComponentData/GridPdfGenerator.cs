@@ -281,13 +281,13 @@ namespace WcfDataService.Code.GridComponentData
                     if (string.IsNullOrEmpty(cell.Icon) || cell.Icon == "None")
                     {
                         // Empty values become a single space so the cell is still emitted.
-                        string text = string.IsNullOrEmpty(cell.Value) ? " " : cell.Value;
+                        string cellText = string.IsNullOrEmpty(cell.Value) ? " " : cell.Value;
                         string uriValue;
                         string displayDimensionValue;
-                        if (TextDataProvider.CheckURL(text, out uriValue, out displayDimensionValue))
+                        if (TextDataProvider.CheckURL(cellText, out uriValue, out displayDimensionValue))
                             row.Cells.Add(displayDimensionValue, uriValue, colSpan: 1, tableStyle: tableStyle);
                         else
-                            row.Cells.Add(text, colSpan: 1, tableStyle: tableStyle);
+                            row.Cells.Add(cellText, colSpan: 1, tableStyle: tableStyle);
                     }
                     else
                     {

@@ -210,15 +210,15 @@ namespace WcfDataService.Code.Testing
         {
             // New-event results are tagged with this executer's dimension items before being
             // forwarded.
-            var arg = args as TestNewEventExecutionArgs;
-            if (arg != null)
+            var newEventArgs = args as TestNewEventExecutionArgs;
+            if (newEventArgs != null)
             {
-                arg.EventType = _items;
+                newEventArgs.EventType = _items;
             }
-            var arg2 = new TestStepPassed(args);
+            var stepPassedArgs = new TestStepPassed(args);
             if (StepPassed != null)
             {
-                StepPassed(arg2);
+                StepPassed(stepPassedArgs);
             }
         }
 

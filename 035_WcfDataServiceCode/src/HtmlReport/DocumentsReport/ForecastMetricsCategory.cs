@@ -80,14 +80,14 @@ namespace WcfDataService.Code.HtmlReport.DocumentsReport {
         /// Unrecognised forecast window types, including null, add no line at all.
         /// </summary>
         private void AddForecastWindow(ReportInsightDocument document, Session session, ProjectStorageHolder project, ForecastWindow forecastWindow) {
-            string text = "Forecast window";
+            string caption = "Forecast window";
             if (forecastWindow is LastIntervalsForecastWindow) {
-                document.Add(text, string.Format("The last {0} intervals", ((LastIntervalsForecastWindow)forecastWindow).IntervalsCount));
+                document.Add(caption, string.Format("The last {0} intervals", ((LastIntervalsForecastWindow)forecastWindow).IntervalsCount));
             } else if (forecastWindow is UpToPeriodEndForecastWindow) {
-                document.Add(text, string.Format("Up to the end of {0}", DocumentationHelper.FormatTimeInterval(((UpToPeriodEndForecastWindow)forecastWindow).Period)));
+                document.Add(caption, string.Format("Up to the end of {0}", DocumentationHelper.FormatTimeInterval(((UpToPeriodEndForecastWindow)forecastWindow).Period)));
             } else if (forecastWindow is UpToDateForecastWindow) {
                 string date = DateTimeFormatAssistant.FormatDateTime(new DateTimeFormat(), ((UpToDateForecastWindow)forecastWindow).EndDate, "Date", false);
-                document.Add(text, string.Format("Up to {0}", date));
+                document.Add(caption, string.Format("Up to {0}", date));
             }
         }
 
