@@ -162,9 +162,9 @@ namespace IxbeDor.Insight.Common
                         String numberString = trimmed.Substring(0, endIndex);
 
                         // Try parsing the numeric part.
-                        if (!Decimal.TryParse(numberString, style, formatProvider, out Decimal num)) break;
+                        if (!Decimal.TryParse(numberString, style, formatProvider, out Decimal number)) break;
                         // Example with Base1000: "2KB" gives 2 × 1000 = 2000.
-                        result = num * item.Value;
+                        result = number * item.Value;
                         return true;
                     }
                 }

@@ -108,16 +108,16 @@ namespace IxbeDor.Insight.Common.TypeUtils
         public bool IsDifferentYears(int firstMonth)
         {
 
-            var date1 = (From < To) ? From : To;
-            var date2 = (From < To) ? To : From;
+            var earlierDate = (From < To) ? From : To;
+            var laterDate = (From < To) ? To : From;
 
-            var dif = date2.Year - date1.Year;
+            var dif = laterDate.Year - earlierDate.Year;
             if (dif > 1) return true;
             // Across one calendar year it crosses unless both dates fall inside one fiscal year,
             // meaning the first is on or after firstMonth and the second before it.
             if (dif == 1)
-                return date1.Month < firstMonth || date2.Month >= firstMonth;
-            return date1.Month < firstMonth && date2.Month >= firstMonth;
+                return earlierDate.Month < firstMonth || laterDate.Month >= firstMonth;
+            return earlierDate.Month < firstMonth && laterDate.Month >= firstMonth;
         }
 
         public bool DifferentMonths
@@ -132,10 +132,10 @@ namespace IxbeDor.Insight.Common.TypeUtils
         /// </summary>
         public bool DifferentWeeks(DayOfWeek firstDayOfWeek)
         {
-            var date1 = TimeIntervalUtils.NearestStartTime(From, ETimeInterval.Week1, firstDayOfWeek);
-            var date2 = TimeIntervalUtils.NearestStartTime(To, ETimeInterval.Week1, firstDayOfWeek);
+            var fromWeekStart = TimeIntervalUtils.NearestStartTime(From, ETimeInterval.Week1, firstDayOfWeek);
+            var toWeekStart = TimeIntervalUtils.NearestStartTime(To, ETimeInterval.Week1, firstDayOfWeek);
 
-            return date1 != date2;
+            return fromWeekStart != toWeekStart;
         }
 
         public bool DifferentDays
