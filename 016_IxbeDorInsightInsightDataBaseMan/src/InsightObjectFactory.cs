@@ -141,7 +141,7 @@ namespace IxbeDor.Insight.InsightDataBaseManager
         public static IDictionary<Guid, T> ReadAllDocuments<T>(InsightServiceCache cache) where T : InsightObject
         {
             // ToDictionary throws on a duplicate id among the documents read.
-            return GetHelper(typeof(T)).ReadAllDocuments(cache).ToDictionary(obj=> obj.Id, obj=>(T)obj);
+            return GetHelper(typeof(T)).ReadAllDocuments(cache).ToDictionary(document=> document.Id, document=>(T)document);
         }
 
         public static List<T> GetAll<T>(User user, InsightServiceCache cache) where T : InsightObject

@@ -45,9 +45,9 @@ namespace IxbeDor.Insight.InsightDataBaseManager.Authentication
             var memberOfListParam = QueryUtils.GetParameterName("memberOfList");
             // Quoted form is matched first for the same reason, and other string literals are kept
             // as is: each value is quoted separately and joined with commas, e.g. a, b becomes 'a', 'b'.
-            var list = String.Join(", ", parameter.Select(s => String.Format("'{0}'", EscapeQueryParameter(s))));
+            var quotedMembers = String.Join(", ", parameter.Select(s => String.Format("'{0}'", EscapeQueryParameter(s))));
             string pattern = "(?<q>" + Regex.Escape(String.Format("'{0}'", memberOfListParam)) + ")|'(?:[^']|'')*'|(?<q>" + Regex.Escape(memberOfListParam) + ")";
-            return Regex.Replace(query, pattern, m => m.Groups["q"].Success ? list : m.Value);
+            return Regex.Replace(query, pattern, m => m.Groups["q"].Success ? quotedMembers : m.Value);
         }
 
         public static string EscapeQueryParameter(string value)
