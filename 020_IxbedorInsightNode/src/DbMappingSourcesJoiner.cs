@@ -88,7 +88,7 @@ namespace Ixbedor.Insight.Node
 						// filter is ANDed in, and it is checked again on every later join in the
 						// group.
 						var matchFilter = plan.MappingFilters
-							.FirstOrDefault(item1 => item1.Sources.Count > 1 && sources.IsSupersetOf(item1.Sources));
+							.FirstOrDefault(mappingFilter => mappingFilter.Sources.Count > 1 && sources.IsSupersetOf(mappingFilter.Sources));
 						if (matchFilter != null)
 						{
 							var filter = new MathExpression(matchFilter.Operands);
@@ -414,9 +414,9 @@ namespace Ixbedor.Insight.Node
 		/// A null key value yields a null hash instead of throwing, so rows with a null join field
 		/// can be told apart from rows with a real hash.
 		/// </summary>
-		private static int? GetNullableHashCode(object obj)
+		private static int? GetNullableHashCode(object keyValue)
 		{
-			return obj == null ? null : (int?)obj.GetHashCode();
+			return keyValue == null ? null : (int?)keyValue.GetHashCode();
 		}
 
 		/// <summary>

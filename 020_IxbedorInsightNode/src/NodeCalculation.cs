@@ -40,8 +40,8 @@ namespace Ixbedor.Insight.Node
 
       // The tree text is built before the stopwatch starts, so formatting and logging are not
       // counted in the measured time.
-      var text = task.BuildString();
-      Log.Print("NodeCalculation::Calculate:{0}{1}", Environment.NewLine, text);
+      var taskTree = task.BuildString();
+      Log.Print("NodeCalculation::Calculate:{0}{1}", Environment.NewLine, taskTree);
 
       using (Log.StartStopwatch("NodeCalculation::Calculate"))
       {
@@ -55,8 +55,8 @@ namespace Ixbedor.Insight.Node
       if (task == null)
         return null;
 
-      var text = task.BuildString();
-      Log.Print("NodeCalculation::CalculateAsync:{0}{1}", Environment.NewLine, text);
+      var taskTree = task.BuildString();
+      Log.Print("NodeCalculation::CalculateAsync:{0}{1}", Environment.NewLine, taskTree);
 
       // The stopwatch is disposed only after the awaited calculation completes. It therefore
       // measures the whole asynchronous run, not just the start of it.
@@ -70,8 +70,8 @@ namespace Ixbedor.Insight.Node
 
     public async Task<ProcessFilterValues> CalculateProcessFiltersAsync(ProcessReaderParameters parameters, CancellationToken cancellationToken = default(CancellationToken))
     {
-      var text = parameters.ToLogString(null);
-      Log.Print("NodeCalculation::CalculateProcessFiltersAsync:{0}{1}", Environment.NewLine, text);
+      var parametersText = parameters.ToLogString(null);
+      Log.Print("NodeCalculation::CalculateProcessFiltersAsync:{0}{1}", Environment.NewLine, parametersText);
 
       // Only the core filter calculation is timed; building the log string above is not.
       using (Log.StartStopwatch("NodeCalculation::CalculateProcessFiltersAsync"))

@@ -28,10 +28,10 @@ namespace Ixbedor.Insight.Node {
 				return new PlanFinderResult[0];
 
 			var servers = new HashSet<string>( lists[0].Select( plan => plan.ServerKey ) );
-			foreach ( var list in lists.Skip( 1 ) )
-				servers.IntersectWith( list.Select( plan => plan.ServerKey ) );
+			foreach ( var taskPlans in lists.Skip( 1 ) )
+				servers.IntersectWith( taskPlans.Select( plan => plan.ServerKey ) );
 
-			return lists.SelectMany( list => list ).Where( plan => servers.Contains( plan.ServerKey ) ).ToList().AsReadOnly();
+			return lists.SelectMany( taskPlans => taskPlans ).Where( plan => servers.Contains( plan.ServerKey ) ).ToList().AsReadOnly();
 		}
 
 		/// <summary>

@@ -51,16 +51,16 @@ namespace Ixbedor.Insight.Node
 					return null;
 				}
 			}
-			var list = new List<INodeTask>(request.TransposedParameters.Count);
+			var tasks = new List<INodeTask>(request.TransposedParameters.Count);
 			foreach (var p in request.TransposedParameters) {
 				var task = calculation.CreateTask(p);
 				if (task == null) {
 					return null;
 				}
-				list.Add(task);
+				tasks.Add(task);
 			}
 
-			return new NodeRequestTransposedTask(calculation, parameters, list, request, pagingFilter);
+			return new NodeRequestTransposedTask(calculation, parameters, tasks, request, pagingFilter);
 		}
 
 		protected override INodeTask UpdateChildren(Func<INodeTask, bool> predicate, Func<INodeTask, INodeTask> update) {

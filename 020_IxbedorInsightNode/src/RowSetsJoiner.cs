@@ -222,9 +222,9 @@ namespace Ixbedor.Insight.Node
                 object temp;
                 if (Dictionary.TryGetValue(key, out temp))
                 {
-                    var list = temp as List<TElement>;
-                    if (list != null)
-                        return list.AsReadOnly();
+                    var elements = temp as List<TElement>;
+                    if (elements != null)
+                        return elements.AsReadOnly();
 
                     // A single stored element is wrapped so callers always get a read-only list.
                     return Sequence.Single((TElement) temp);
@@ -242,9 +242,9 @@ namespace Ixbedor.Insight.Node
                     return;
                 }
 
-                var list = temp as List<TElement>;
-                if (list != null)
-                    list.Add(element);
+                var elements = temp as List<TElement>;
+                if (elements != null)
+                    elements.Add(element);
                 else
                     Dictionary[key] = new List<TElement> {(TElement) temp, element};
             }

@@ -53,8 +53,8 @@ namespace Ixbedor.Insight.Node
 
 		public bool HasLink(TSource sourceAliasOrName, TColumn fieldName)
 		{
-			ReadOnlyDictionary<TColumn, int> dictionary;
-			return Links.TryGetValue(sourceAliasOrName, out dictionary) && dictionary.ContainsKey(fieldName);
+			ReadOnlyDictionary<TColumn, int> fieldLinks;
+			return Links.TryGetValue(sourceAliasOrName, out fieldLinks) && fieldLinks.ContainsKey(fieldName);
 		}
 	}
 }
