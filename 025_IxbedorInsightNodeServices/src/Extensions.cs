@@ -29,14 +29,14 @@ namespace Ixbedor.Insight.Node.Services
             var groups = new Dictionary<T, IList<T>>(1000, comparer);
             foreach (var item in source)
             {
-                IList<T> list;
-                if (!groups.TryGetValue(item, out list))
+                IList<T> groupItems;
+                if (!groups.TryGetValue(item, out groupItems))
                 {
-                    list = new ChunkedList<T>(1000000);
-                    groups.Add(item, list);
+                    groupItems = new ChunkedList<T>(1000000);
+                    groups.Add(item, groupItems);
                 }
 
-                list.Add(item);
+                groupItems.Add(item);
             }
 
             foreach (var group in groups)

@@ -220,7 +220,7 @@ namespace Ixbedor.Insight.Node.Services
 							stream.Write(assemblyBytes);
 				}
 				// Returns null only so the logging call can sit inside the Select chain below.
-				Func<String, Object> print = text => { log.Print(text); return null; };
+				Func<String, Object> print = message => { log.Print(message); return null; };
 				// Only top-level exported types carrying ObjectPlanAttribute are used. The join
 				// drops types with no matching plan and plans with no generated type, so a plan
 				// may end up without a container.

@@ -397,8 +397,8 @@ namespace Ixbedor.Insight.Node.Services
             var log = options.IsLoggingEnabled ? Log : ErrorLog;
             if (log.IsInfoEnabled())
             {
-                var text = logger != null ? logger.Invoke(parameters) : Convert.ToString(parameters);
-                log.Print("NodeService [{0}]: {1}", callerMemberName, text);
+                var parametersText = logger != null ? logger.Invoke(parameters) : Convert.ToString(parameters);
+                log.Print("NodeService [{0}]: {1}", callerMemberName, parametersText);
             }
 
             var containers = GetModelContainers();

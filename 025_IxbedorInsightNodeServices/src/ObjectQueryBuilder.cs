@@ -66,8 +66,8 @@ namespace Ixbedor.Insight.Node.Services
                     .Select(b => new {
                         item = b,
                         column = new SqlColumn(table, b.item.Metadata.DbName) })
-                    .Select(b => new {entry = b, list = b.item.dimension.Values.Select(value => (ISqlExpression)new SqlParam(value))})
-                    .Select(b => SqlOperator.GetIn(b.entry.column, b.list, negative: b.entry.item.dimension.ExcludeValues)))
+                    .Select(b => new {entry = b, values = b.item.dimension.Values.Select(value => (ISqlExpression)new SqlParam(value))})
+                    .Select(b => SqlOperator.GetIn(b.entry.column, b.values, negative: b.entry.item.dimension.ExcludeValues)))
                 .JoinMany(SqlExtensions.OpAnd);
 
             return new SqlSelect(table, expressions.Expressions(), keys, null,

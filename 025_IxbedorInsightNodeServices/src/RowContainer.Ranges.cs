@@ -393,8 +393,8 @@ namespace Ixbedor.Insight.Node.Services
                 if (previousItem.Value > currentItem.Value ||
                     (previousItem.Value == fragmentedList[i].Value && previousItem.Range.Start > currentItem.Range.Start))
                 {
-                    var list = CreateListSegment(fragmentedList, lastSortedStart, i - lastSortedStart);
-                    foreach (IndexInfo<int> intersection in GetIntersection(list, sortedList))
+                    var sortedSegment = CreateListSegment(fragmentedList, lastSortedStart, i - lastSortedStart);
+                    foreach (IndexInfo<int> intersection in GetIntersection(sortedSegment, sortedList))
                     {
                         yield return intersection;
                     }

@@ -462,12 +462,12 @@ namespace Ixbedor.Insight.Node.Services
                     return new Dictionary<DateTime, List<TModel>>();
                 }
 
-                Dictionary<DateTime, List<TModel>> dictionary;
+                Dictionary<DateTime, List<TModel>> setsByDateStart;
                 if (!string.IsNullOrEmpty(RowTimeDimensionKey))
                 {
                     IObjectAccessor<TModel> timedimAccessor = IndexManager.Container.ObjectAccessor;
 
-                    dictionary = new Dictionary<DateTime, List<TModel>>(TimeDimensionIndexDictionaryCapacity);
+                    setsByDateStart = new Dictionary<DateTime, List<TModel>>(TimeDimensionIndexDictionaryCapacity);
                     foreach (var item in source)
                     {
                         var timeVal = timedimAccessor.GetRowTime(item, RowTimeDimensionKey);
@@ -484,10 +484,10 @@ namespace Ixbedor.Insight.Node.Services
                         // IndexInterval share a set.
                         var dateStart = timeVal.Value.IntervalStart(IndexInterval);
 
-                        if (!dictionary.TryGetValue(dateStart, out items))
+                        if (!setsByDateStart.TryGetValue(dateStart, out items))
                         {
                             items = new List<TModel>(IndexCollectionCapacity);
-                            dictionary.Add(dateStart, items);
+                            setsByDateStart.Add(dateStart, items);
                         }
 
                         items.Add(item);
@@ -504,16 +504,16 @@ namespace Ixbedor.Insight.Node.Services
                         return Sequence.EmptyReadOnlyDictionary<DateTime, List<TModel>>();
                     }
 
-                    dictionary = new Dictionary<DateTime, List<TModel>>(1) { { EmptyDateTimeMarker, setList } };
+                    setsByDateStart = new Dictionary<DateTime, List<TModel>>(1) { { EmptyDateTimeMarker, setList } };
                 }
 
                 if (Log.IsInfoEnabled())
                 {
-                    var itemsCount = dictionary.Aggregate(0, (acc, set) => acc + set.Value.Count);
-                    Log.Print("Read values for index: {0} item(s) in {1} set(s)", itemsCount, dictionary.Count);
+                    var itemsCount = setsByDateStart.Aggregate(0, (acc, set) => acc + set.Value.Count);
+                    Log.Print("Read values for index: {0} item(s) in {1} set(s)", itemsCount, setsByDateStart.Count);
                 }
 
-                return dictionary;
+                return setsByDateStart;
             }
 
             /// <summary>

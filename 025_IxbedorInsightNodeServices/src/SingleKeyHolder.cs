@@ -46,10 +46,10 @@ namespace Ixbedor.Insight.Node.Services
             }
 
             var propertyValue = Selector(row);
-            ReadOnlyCollection<IReadOnlyList<object>> list;
+            ReadOnlyCollection<IReadOnlyList<object>> drillDownValues;
             // A null value, or one missing from the filter values, yields no entries rather than
             // failing.
-            return propertyValue == null || !this.DrillDownValues.TryGetValue(propertyValue, out list) ? Enumerable.Empty<IReadOnlyList<object>>() : list;
+            return propertyValue == null || !this.DrillDownValues.TryGetValue(propertyValue, out drillDownValues) ? Enumerable.Empty<IReadOnlyList<object>>() : drillDownValues;
         }
 
         protected override bool IsSatisfyCore(TModel row)

@@ -534,16 +534,16 @@ namespace Ixbedor.Insight.Node.Services.Processes
             // swimlane paths that are also selected remain. For example, selection {a,b} with
             // swimlanes {b,c} gives {b}.
             var selection = pathSelection.ToHashSet();
-            var list = swimlanes as ICollection<string> ?? swimlanes.ToList();
+            var swimlanePaths = swimlanes as ICollection<string> ?? swimlanes.ToList();
             if (!selection.Any())
             {
-                return list;
+                return swimlanePaths;
             }
-            if (!list.Any())
+            if (!swimlanePaths.Any())
             {
                 return selection;
             }
-            return list.Where(path => selection.Contains(path));
+            return swimlanePaths.Where(path => selection.Contains(path));
         }
 
         public IEnumerable<ProcessFilter<TInstanceModel>> GetTransitionFilters(
@@ -601,12 +601,12 @@ namespace Ixbedor.Insight.Node.Services.Processes
                     {
                         // The graph lookup runs on every call, before the argument checks, so
                         // graph[FromValue] is touched even for pairs that are then rejected.
-                        List<int> list = nextSteps(transition.FromValue()).ToList();
+                        List<int> fromNextSteps = nextSteps(transition.FromValue()).ToList();
                         if (transition.FromValue() != prev || !prev.HasValue || !curr.HasValue)
                         {
                             return false;
                         }
-                        return !list.Contains(curr.Value);
+                        return !fromNextSteps.Contains(curr.Value);
                     };
                     break;
                 }
@@ -618,7 +618,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
                     // ToValue always matches.
                     func = (int? prev, int? curr) =>
                     {
-                        List<int> list = previousSteps(transition.ToValue()).ToList();
+                        List<int> toPreviousSteps = previousSteps(transition.ToValue()).ToList();
                         if (transition.ToValue() != curr || !curr.HasValue)
                         {
                             return false;
@@ -627,7 +627,7 @@ namespace Ixbedor.Insight.Node.Services.Processes
                         {
                             return true;
                         }
-                        return !list.Contains(prev.Value);
+                        return !toPreviousSteps.Contains(prev.Value);
                     };
                     break;
                 }

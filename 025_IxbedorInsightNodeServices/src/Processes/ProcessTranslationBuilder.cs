@@ -119,8 +119,8 @@ namespace Ixbedor.Insight.Node.Services.Processes
 				Process.Dimensions()
 					.Where(dimension => dimension.Translation != null)
 					.Select(dimension => new { dimension, translationTable = Project.TranslationTables[dimension.Translation.Id, null] })
-					.Select(b => new { b, dictionary = GetTranslationDictionary(b.translationTable) })
-					.Select(b => Pair.Create(b.b.dimension.Key, b.dictionary));
+					.Select(b => new { b, translations = GetTranslationDictionary(b.translationTable) })
+					.Select(b => Pair.Create(b.b.dimension.Key, b.translations));
 			// ToDictionary throws if two steps share a number.
 			ReadOnlyDictionary<object, object> stepTranslation = Process.Steps
 					.Select(step => Pair.Create((object)step.Number, (object)GetStepName(step)))
