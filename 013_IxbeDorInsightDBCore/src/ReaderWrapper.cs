@@ -89,11 +89,11 @@ namespace IxbeDor.Insight.DBCore
             }
             else if (target.IsEnum)
             {
-                result = raw is string text ? Enum.Parse(target, text, true) : Enum.ToObject(target, Convert.ToInt64(raw, CultureInfo.InvariantCulture));
+                result = raw is string enumName ? Enum.Parse(target, enumName, true) : Enum.ToObject(target, Convert.ToInt64(raw, CultureInfo.InvariantCulture));
             }
-            else if (target == typeof(bool) && raw is string flag)
+            else if (target == typeof(bool) && raw is string boolText)
             {
-                result = flag == "1" || bool.Parse(flag);
+                result = boolText == "1" || bool.Parse(boolText);
             }
             else if (target == typeof(TimeSpan) && !(raw is TimeSpan))
             {

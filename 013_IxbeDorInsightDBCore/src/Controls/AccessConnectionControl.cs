@@ -44,13 +44,13 @@ namespace IxbeDor.Insight.DBCore.Controls
         public void SetConnectionStringPart(Dictionary<string, string> connectionPart)
         {
             _lock = true;
-            string text;
-            connectionPart.TryGetValue("Host", out text);
-            _filePath.Text = text;
-            connectionPart.TryGetValue("User", out text);
-            _user.Text = text;
-            connectionPart.TryGetValue("Password", out text);
-            _password.Text = text;
+            string partValue;
+            connectionPart.TryGetValue("Host", out partValue);
+            _filePath.Text = partValue;
+            connectionPart.TryGetValue("User", out partValue);
+            _user.Text = partValue;
+            connectionPart.TryGetValue("Password", out partValue);
+            _password.Text = partValue;
             _lock = false;
         }
 

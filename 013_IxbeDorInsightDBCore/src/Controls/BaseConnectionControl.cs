@@ -82,17 +82,17 @@ namespace IxbeDor.Insight.DBCore.Controls
             // so one external update fires no events. Without it each of the four boxes would
             // report separately.
             _lock = true;
-            string text;
-            // TryGetValue always overwrites text, so a missing key gives null and clears the box
+            string partValue;
+            // TryGetValue always overwrites partValue, so a missing key gives null and clears the box
             // rather than keeping a value from an earlier key.
-            connectionPart.TryGetValue("Host", out text);
-            _host.Text = text;
-            connectionPart.TryGetValue("Database", out text);
-            _databaseName.Text = text;
-            connectionPart.TryGetValue("User", out text);
-            _user.Text = text;
-            connectionPart.TryGetValue("Password", out text);
-            _password.Text = text;
+            connectionPart.TryGetValue("Host", out partValue);
+            _host.Text = partValue;
+            connectionPart.TryGetValue("Database", out partValue);
+            _databaseName.Text = partValue;
+            connectionPart.TryGetValue("User", out partValue);
+            _user.Text = partValue;
+            connectionPart.TryGetValue("Password", out partValue);
+            _password.Text = partValue;
             _lock = false;
         }
 

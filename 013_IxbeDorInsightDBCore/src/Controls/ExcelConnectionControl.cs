@@ -63,9 +63,9 @@ namespace IxbeDor.Insight.DBCore.Controls
         /// </summary>
         public void SetConnectionStringPart(Dictionary<string, string> connectionPart)
         {
-            string text;
-            connectionPart.TryGetValue("Host", out text);
-            excelFilePath.Text = text;
+            string partValue;
+            connectionPart.TryGetValue("Host", out partValue);
+            excelFilePath.Text = partValue;
         }
 
         public Dictionary<string, string> GetConnectionstringPart()

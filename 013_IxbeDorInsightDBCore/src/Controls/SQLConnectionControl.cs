@@ -25,10 +25,10 @@ namespace IxbeDor.Insight.DBCore.Controls
         public override void SetConnectionStringPart(Dictionary<string, string> connectionPart)
         {
             base.SetConnectionStringPart(connectionPart);
-            string text;
+            string partValue;
             bool value;
-            _windowsAuthentication.Checked = connectionPart.TryGetValue("UseWindowsAuthentification", out text)
-                                             && bool.TryParse(text, out value) && value;
+            _windowsAuthentication.Checked = connectionPart.TryGetValue("UseWindowsAuthentification", out partValue)
+                                             && bool.TryParse(partValue, out value) && value;
         }
 
         public override Dictionary<string, string> GetConnectionstringPart()

@@ -73,8 +73,8 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
                 // itemNumber is advanced as a side effect while the digits are enumerated, pairing
                 // the digit at position i with source[i].
                 var result = this.Select(index => new { index, item = source[itemNumber++] })
-                    .Select(a => new { a, list = selector(a.item) })
-                    .Select(a => a.list[a.a.index])
+                    .Select(a => new { a, values = selector(a.item) })
+                    .Select(a => a.values[a.a.index])
                     .ToList();
 
                 return result;

@@ -280,9 +280,9 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
             var operands = new List<ISQLOperand>(6);
             // Adds an item only when the flag is set, so optional parts stay inline with the fixed
             // ones.
-            Action<bool, ISQLOperand> add = (flag, item) =>
+            Action<bool, ISQLOperand> add = (include, item) =>
             {
-                if (flag)
+                if (include)
                 {
                     operands.Add(item);
                 }

@@ -454,7 +454,7 @@ namespace IxbeDor.Insight.DBCore.SqlLayer
             // value must be absent from every chunk. Example with three chunks: "x IN (a) OR x IN
             // (b) OR x IN (c)".
             var expression = partitionsList
-                .Select(list => GetIn(operand, (ISqlExpression)list, negative))
+                .Select(partition => GetIn(operand, (ISqlExpression)partition, negative))
                 .JoinMany((ISqlOperand)(!negative ? Or : And));
 
             // Braces are added only around a multi-part OR chain, so that a surrounding AND cannot

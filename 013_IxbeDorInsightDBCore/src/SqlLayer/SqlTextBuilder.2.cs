@@ -235,14 +235,14 @@ namespace IxbeDor.Insight.DBCore.SQLLayer
         {
             if (item == null) throw new ArgumentNullException("item");
 
-            var text = item.GetSQL(this.Environment);
+            var sql = item.GetSQL(this.Environment);
 
-            if (skipped = string.IsNullOrEmpty(text))
+            if (skipped = string.IsNullOrEmpty(sql))
             {
                  return this;
             }
 
-            return this.Text(text);
+            return this.Text(sql);
         }
 
         public SqlTextBuilder Sql(ISQLCodeContainer item)
