@@ -603,12 +603,12 @@ namespace IxbeDor.Insight.Storage.Repository
                 {
                     Guid used = ToGuid(reader.GetValue(0));
                     Guid user = ToGuid(reader.GetValue(1));
-                    List<Guid> list;
-                    if (!uses.TryGetValue(user, out list))
+                    List<Guid> usedIds;
+                    if (!uses.TryGetValue(user, out usedIds))
                     {
-                        uses[user] = list = new List<Guid>();
+                        uses[user] = usedIds = new List<Guid>();
                     }
-                    list.Add(used);
+                    usedIds.Add(used);
                 }
             }
             foreach (Guid documentId in documentIds)

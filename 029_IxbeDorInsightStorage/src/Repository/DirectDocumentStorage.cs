@@ -454,13 +454,13 @@ namespace IxbeDor.Insight.Storage.Repository
 				}
 			}
 
-			var list = new List<DocumentDescriptor>();
+			var children = new List<DocumentDescriptor>();
 			LoadAllIfNeeded();
 			using (_cacheLock.LockRead())
 			{
-				list.AddRange(FindChildDocuments(id));
+				children.AddRange(FindChildDocuments(id));
 			}
-			return list;
+			return children;
 		}
 
 		/// <summary>
@@ -470,16 +470,16 @@ namespace IxbeDor.Insight.Storage.Repository
 		private IEnumerable<DocumentDescriptor> FindChildDocuments(Guid id)
 		{
 			Dictionary<Guid, CacheContainer> cacheContainers = null;
-			List<DocumentDescriptor> list = new List<DocumentDescriptor>();
+			List<DocumentDescriptor> children = new List<DocumentDescriptor>();
 			if (_documentsCache.ByParentId.TryGetValue(id, out cacheContainers))
 			{
 				foreach (CacheContainer cacheContainer in cacheContainers.Values)
 				{
-					list.Add(cacheContainer.Container.Descriptor);
-					list.AddRange(FindChildDocuments(cacheContainer.Container.Id));
+					children.Add(cacheContainer.Container.Descriptor);
+					children.AddRange(FindChildDocuments(cacheContainer.Container.Id));
 				}
 			}
-			return list;
+			return children;
 		}
 
 		public List<DocumentDescriptor> FindChildDocuments<T>(Guid id, string name) where T : IIdentifiable
@@ -1952,25 +1952,25 @@ namespace IxbeDor.Insight.Storage.Repository
 			return result;
 		}
 		private void GetLastModificationTimeForDocumentsImpl(
-			SerializableDictionary<string, DateTime> dictionary, DocumentHandler.DocumentAccessInfo info, DateTime lastModifiedTime)
+			SerializableDictionary<string, DateTime> categoryTimes, DocumentHandler.DocumentAccessInfo info, DateTime lastModifiedTime)
 		{
 			if (info.Parent != null)
 			{
 				if (!string.IsNullOrEmpty(info.Parent.Category))
 				{
-					if (dictionary.ContainsKey(info.Parent.Category))
+					if (categoryTimes.ContainsKey(info.Parent.Category))
 					{
 						// A child category's time spreads up to every ancestor category, each
 						// keeping the latest. For example, children at 10:00 and 11:00 give the
 						// parent 11:00.
-						dictionary[info.Parent.Category] = new DateTime(Math.Max(dictionary[info.Parent.Category].Ticks, lastModifiedTime.Ticks));
+						categoryTimes[info.Parent.Category] = new DateTime(Math.Max(categoryTimes[info.Parent.Category].Ticks, lastModifiedTime.Ticks));
 					}
 					else
 					{
-						dictionary.Add(info.Parent.Category, lastModifiedTime);
+						categoryTimes.Add(info.Parent.Category, lastModifiedTime);
 					}
 				}
-				GetLastModificationTimeForDocumentsImpl(dictionary, info.Parent, lastModifiedTime);
+				GetLastModificationTimeForDocumentsImpl(categoryTimes, info.Parent, lastModifiedTime);
 			}
 		}
 
@@ -2164,20 +2164,20 @@ namespace IxbeDor.Insight.Storage.Repository
 
 		public List<Pair<int, string>> PrintCacheUsage()
 		{
-			var list = new List<Pair<int, string>>();
+			var usage = new List<Pair<int, string>>();
 			using (_cacheLock.LockRead())
 			{
 				var total = 0;
 				foreach (var categoryCache in _documentsCache.ByCategory)
 				{
 					total += categoryCache.Value.Count;
-					list.Add(new Pair<int, string>(categoryCache.Value.Count, categoryCache.Key));
+					usage.Add(new Pair<int, string>(categoryCache.Value.Count, categoryCache.Key));
 					Logger.Debug(categoryCache.Key + " " + categoryCache.Value.Count);
 				}
 				Logger.DebugFormat("Total: {0}", total);
 
 			}
-			return list;
+			return usage;
 		}
 
 		public CheckResponse CheckDocumentBeforeSave(IIdentifiable newDocument, CheckDocumentAdditionParameters cdap)

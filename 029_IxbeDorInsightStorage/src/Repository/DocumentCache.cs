@@ -372,17 +372,17 @@ namespace IxbeDor.Insight.Storage.Repository
                         _relatedDocuments[accessInfo.Value].Add(documentAccess.Category, new List<IIdentifiable>());
                     }
 
-                    var list = _relatedDocuments[accessInfo.Value][documentAccess.Category];
+                    var categoryDocuments = _relatedDocuments[accessInfo.Value][documentAccess.Category];
                     // List.Contains uses the document type's equality. When an equal document is
                     // found, it is swapped for the newer instance at the same position.
-                    if (!list.Contains(document))
+                    if (!categoryDocuments.Contains(document))
                     {
-                        list.Add(document);
+                        categoryDocuments.Add(document);
                     }
                     else
                     {
-                        int index = list.IndexOf(document);
-                        list[index] = document;
+                        int index = categoryDocuments.IndexOf(document);
+                        categoryDocuments[index] = document;
                     }
                 }                
             }
@@ -493,7 +493,7 @@ namespace IxbeDor.Insight.Storage.Repository
         public List<CacheContainer> GetByCategory(string[] category, out List<string> notLoadedCategory)
         {
 
-            List<CacheContainer> list = new List<CacheContainer>();
+            List<CacheContainer> containers = new List<CacheContainer>();
             notLoadedCategory = new List<string>();
             foreach (string categoryItem in category)
             {
@@ -507,7 +507,7 @@ namespace IxbeDor.Insight.Storage.Repository
                 {
                     if (_byCategory[categoryItem].AllLoaded || _allLoaded)
                     {
-                        list.AddRange(_byCategory[categoryItem].Values);
+                        containers.AddRange(_byCategory[categoryItem].Values);
                         continue;
                     }
                 }
@@ -518,7 +518,7 @@ namespace IxbeDor.Insight.Storage.Repository
                 }
             }
 
-            return list;
+            return containers;
         }
 
         /// <summary>

@@ -415,12 +415,12 @@ namespace IxbeDor.Insight.Storage.Repository
                                                                                SQLOperator.Equal,
                                                                                new SQLColumn(sel.From, "DOCUMENTID")
                                                                            }));
-            string[] list = new[] {"TranslationTable", "View", "Connection", "DataSourceTable"};
+            string[] excludedCategories = new[] {"TranslationTable", "View", "Connection", "DataSourceTable"};
             // The condition is appended to the query's initial Where instead of replacing it.
             sel.Where.AddOperands(new SQLColumn(sel.From, "USINGTYPE"), SQLOperator.NotEqual,
                                   new SQLConstant(EPartType.Related.ToString()), SQLOperator.And,
                                   SQLOperator.MakeNotIn(new SQLColumn(tblDoc, "DOCUMENTCATEGORY"),
-                                                        new SQLList(list.ToList())));
+                                                        new SQLList(excludedCategories.ToList())));
 
            
             return sel;

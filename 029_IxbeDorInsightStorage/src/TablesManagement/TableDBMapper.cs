@@ -72,10 +72,10 @@ namespace IxbeDor.Insight.Storage.TablesManagement
         /// </summary>
         public static List<ISQLQuery> CreateSingleTable(EntityTable table)
         {
-            var list = new List<ISQLQuery>();
+            var queries = new List<ISQLQuery>();
 
             var create = new CreateTable(table.TableName, true);
-            list.Add(create);
+            queries.Add(create);
             CreateIndex createIndex = null;
             foreach (EntityColumn col in table.EntityColumns)
             {
@@ -93,7 +93,7 @@ namespace IxbeDor.Insight.Storage.TablesManagement
                     if (createIndex == null)
                     {
                         createIndex = new CreateIndex(StorageSchemaDefinition.GetKeyName(table.TableName), table.TableName);
-                        list.Add(createIndex);
+                        queries.Add(createIndex);
                         createIndex.IsClustered = isClusterIndex;
                     }
 
@@ -110,7 +110,7 @@ namespace IxbeDor.Insight.Storage.TablesManagement
                     }
 
                     var index = new CreateIndex(StorageSchemaDefinition.GetKeyName(indexName, table.TableName), table.TableName);
-                    list.Add(index);
+                    queries.Add(index);
                     index.AddColumn(col.ColumnName);
                     index.IsClustered = isClusterIndex;
                 }
@@ -119,7 +119,7 @@ namespace IxbeDor.Insight.Storage.TablesManagement
                     c.UdtType = col.UdtType;
                 }
             }
-            return list;
+            return queries;
         }
 
         /// <summary>

@@ -226,12 +226,12 @@ namespace IxbeDor.Insight.Storage.TranslationTablesStorage
         }
 
         /// <summary>
-        /// Column order follows list.Items, and row values must match that order.
+        /// Column order follows translationTable.Items, and row values must match that order.
         /// </summary>
-        private static FastInsert GetInsert(string s, TranslationTable list)
+        private static FastInsert GetInsert(string s, TranslationTable translationTable)
         {
             FastInsert fi = new FastInsert(s, false);
-            foreach (DimensionItem item in list.Items)
+            foreach (DimensionItem item in translationTable.Items)
             {
                 DbType type = Common.TypeUtils.TypeConversion.ConvertToDbType(item.Type);
                 fi.AddColumn(item.DBName, type);
