@@ -138,9 +138,9 @@ namespace IxbeDor.Insight.Storage.ExternalData
                                     structures[wsElement.ParameterIndex].Add(new Pair<string, object>(structureType.Name, structure));
                                     break;
                                 case EStructureType.Property:
-                                    var currentStructure2 = FindObject(structures, wsElement, wsElement.TypePath[i - 1].Name);
-                                    var property = currentStructure2.GetType().GetProperty(structureType.Name);
-                                    property.SetValue(currentStructure2, FindParametr(wsElement, parameters, record), null);
+                                    var propertyOwner = FindObject(structures, wsElement, wsElement.TypePath[i - 1].Name);
+                                    var property = propertyOwner.GetType().GetProperty(structureType.Name);
+                                    property.SetValue(propertyOwner, FindParametr(wsElement, parameters, record), null);
                                     break;
                                 case EStructureType.Field:
                                     var currentStructure = FindObject(structures, wsElement, wsElement.TypePath[i - 1].Name);
