@@ -1053,7 +1053,7 @@ namespace IxbeDor.Insight.DataBaseManager
             var builder = new DbConnectionStringBuilder { ConnectionString = conectionString };
             // Keys are matched without regard to case, so GetOwnerFromConnection can read "User"
             // and "Database" whatever casing the string used.
-            var dictionary = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+            var parameters = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
             foreach (string key in builder.Keys)
             {
                 // Concat turns a null value into an empty string.
@@ -1063,9 +1063,9 @@ namespace IxbeDor.Insight.DataBaseManager
                 // "'a;b'".
                 if (value.Contains(";"))
                     value = String.Format("'{0}'", value);
-                dictionary.Add(key, value);
+                parameters.Add(key, value);
             }
-            return dictionary;
+            return parameters;
         }
 
         public static bool IsParameterContainsInCommand(IDbCommand command, IDbDataParameter parameter, ConnectionInformation connectionInformation)

@@ -173,13 +173,13 @@ namespace IxbeDor.Insight.DataBaseManager
 
         public long GetChars(int i, long fieldoffset, char[] buffer, int bufferoffset, int length)
         {
-            string text = GetString(i);
+            string value = GetString(i);
             if (buffer == null)
             {
-                return text.Length;
+                return value.Length;
             }
-            int count = (int)Math.Max(0, Math.Min(length, text.Length - fieldoffset));
-            text.CopyTo((int)fieldoffset, buffer, bufferoffset, count);
+            int count = (int)Math.Max(0, Math.Min(length, value.Length - fieldoffset));
+            value.CopyTo((int)fieldoffset, buffer, bufferoffset, count);
             return count;
         }
 

@@ -21,7 +21,7 @@ namespace IxbeDor.Insight.DataBaseManager
         /// </summary>
         static WSConnection()
         {
-            System.Net.ServicePointManager.ServerCertificateValidationCallback = (Object obj, System.Security.Cryptography.X509Certificates.X509Certificate X509certificate, System.Security.Cryptography.X509Certificates.X509Chain X509chain, SslPolicyErrors errors) =>
+            System.Net.ServicePointManager.ServerCertificateValidationCallback = (Object sender, System.Security.Cryptography.X509Certificates.X509Certificate X509certificate, System.Security.Cryptography.X509Certificates.X509Chain X509chain, SslPolicyErrors errors) =>
             {
                 // A certificate is accepted only when there are no SSL policy errors, so
                 // self-signed or mismatched certificates make Open throw.

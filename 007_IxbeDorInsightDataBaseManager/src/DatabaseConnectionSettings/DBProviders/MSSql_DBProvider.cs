@@ -422,9 +422,8 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.DBProviders
         {
             if (ex != null)
             {
-                var ex1 = ex as TestDeadLockException;
-                var testDeadLockException = ex1;
-                if (ex1 != null && testDeadLockException.IsTransient)
+                var testDeadLockException = ex as TestDeadLockException;
+                if (testDeadLockException != null && testDeadLockException.IsTransient)
                 {
                     return true;
                 }

@@ -346,9 +346,9 @@ end;";
         {
             // This session setting must come first so that DML keeps working while the indexes are
             // unusable.
-            List<string> list = new List<string> { "alter session set skip_unusable_indexes = true" };
-            list.AddRange(indexName.Select(s => string.Format(@"alter index ""{0}"" unusable", DBManager.ConvertTableName(information, s))));
-            return list;
+            List<string> queries = new List<string> { "alter session set skip_unusable_indexes = true" };
+            queries.AddRange(indexName.Select(s => string.Format(@"alter index ""{0}"" unusable", DBManager.ConvertTableName(information, s))));
+            return queries;
         }
 
         public override string AddSchemaNameToTableName(string name, ConnectionInformation info)

@@ -69,9 +69,9 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
                     wr.Write((int)command);
                     wr.Write(args.Length);
                     var bf = new BinaryFormatter();
-                    foreach (object obj in args)
+                    foreach (object arg in args)
                     {
-                        SerializeObject(obj, ms, wr, bf);
+                        SerializeObject(arg, ms, wr, bf);
                     }
                 }
                 var reply = SendCommand(ms.GetBuffer());

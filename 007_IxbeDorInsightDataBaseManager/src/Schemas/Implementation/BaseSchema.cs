@@ -66,7 +66,7 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
 
         public virtual string[] GetDataBaseSchemas(ConnectionInformation information, IDbTransaction transaction)
         {
-            var list = new List<string>();
+            var schemaNames = new List<string>();
             IDbConnection connection = null;
             try {
                 connection = GetConnection(information, transaction);
@@ -113,25 +113,25 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
                         // The schema column name differs per provider (TABLE_SCHEMA, TABLE_OWNER
                         // or TABLE_SCHEM); with none of them, the rows give no schema.
                         var schemaColumnName = GetSchemaColumnName(tablesSchema);
-                        string text = string.Empty;
+                        string schemaName = string.Empty;
                         if (schemaColumnName != string.Empty) {
-                            text = dataRow[schemaColumnName].ToString().Trim(' ');
+                            schemaName = dataRow[schemaColumnName].ToString().Trim(' ');
                         }
-                        if (!string.IsNullOrEmpty(text) && !list.Contains(text)) {
-                            list.Add(text);
+                        if (!string.IsNullOrEmpty(schemaName) && !schemaNames.Contains(schemaName)) {
+                            schemaNames.Add(schemaName);
                         }
                     }
                 }
                 // When no schema is found, the placeholder "Default Schema" is returned so callers
                 // always get at least one entry.
-                if (list.Count == 0) {
-                    list.Add("Default Schema");
+                if (schemaNames.Count == 0) {
+                    schemaNames.Add("Default Schema");
                 }
             } finally {
 
                 CloseConnection(connection, transaction);
             }
-            return list.ToArray();
+            return schemaNames.ToArray();
         }
 
         /// <summary>
@@ -299,18 +299,18 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
 
         protected virtual string GetSchemaColumnName(DataTable tablesSchema)
         {
-            var text = "TABLE_SCHEMA";
+            var columnName = "TABLE_SCHEMA";
             string result;
-            if (tablesSchema.Columns.Contains(text)) {
-                result = text;
+            if (tablesSchema.Columns.Contains(columnName)) {
+                result = columnName;
             } else {
-                text = "TABLE_OWNER";
-                if (tablesSchema.Columns.Contains(text)) {
-                    result = text;
+                columnName = "TABLE_OWNER";
+                if (tablesSchema.Columns.Contains(columnName)) {
+                    result = columnName;
                 } else {
-                    text = "TABLE_SCHEM";
-                    if (tablesSchema.Columns.Contains(text)) {
-                        result = text;
+                    columnName = "TABLE_SCHEM";
+                    if (tablesSchema.Columns.Contains(columnName)) {
+                        result = columnName;
                     } else {
                         result = string.Empty;
                     }

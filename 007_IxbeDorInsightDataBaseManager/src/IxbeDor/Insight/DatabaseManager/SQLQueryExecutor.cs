@@ -762,9 +762,9 @@ namespace IxbeDor.Insight.DatabaseManager
 		{
 			List<SqlParam> parameters;
 			int result = 0;
-			foreach (string text in GetSQLLayerText(information, query, out parameters))
+			foreach (string sqlText in GetSQLLayerText(information, query, out parameters))
 			{
-				result += DirectExecuteNonQuery(information, text, connection, transaction, parameters);
+				result += DirectExecuteNonQuery(information, sqlText, connection, transaction, parameters);
 			}
 			return result;
 		}
@@ -787,8 +787,8 @@ namespace IxbeDor.Insight.DatabaseManager
 		public static ReaderWrapper ExecuteReader(ConnectionInformation information, IxbeDor.Insight.DBCore.SQLLayer.ISQLQuery query, IDbConnection connection, IDbTransaction transaction)
 		{
 			List<SqlParam> parameters;
-			string text = GetSQLLayerText(information, query, out parameters).Last();
-			return DirectExecuteReader(information, text, connection, transaction, parameters);
+			string sqlText = GetSQLLayerText(information, query, out parameters).Last();
+			return DirectExecuteReader(information, sqlText, connection, transaction, parameters);
 		}
 
 		public static object ExecuteScalar(ConnectionInformation information, IxbeDor.Insight.DBCore.SQLLayer.ISQLQuery query)
@@ -799,8 +799,8 @@ namespace IxbeDor.Insight.DatabaseManager
 		public static object ExecuteScalar(ConnectionInformation information, IxbeDor.Insight.DBCore.SQLLayer.ISQLQuery query, IDbTransaction transaction)
 		{
 			List<SqlParam> parameters;
-			string text = GetSQLLayerText(information, query, out parameters).Last();
-			return DirectExecuteScalar(information, text, transaction?.Connection, transaction, parameters);
+			string sqlText = GetSQLLayerText(information, query, out parameters).Last();
+			return DirectExecuteScalar(information, sqlText, transaction?.Connection, transaction, parameters);
 		}
 
 		/// <summary>
