@@ -123,7 +123,7 @@ namespace ScatterClusterAnalysis.Engine
         /// </summary>
         private void CreateClusterObjects(IEnumerable<ResultRow> result)
         {
-            var clusterObjects = new List<ClusterObject>(result.Select(obj => new ClusterObject(obj, _environment.AnalyzedDimensionCount)));
+            var clusterObjects = new List<ClusterObject>(result.Select(row => new ClusterObject(row, _environment.AnalyzedDimensionCount)));
 
             foreach (var expandedDimension in _environment.ExpandedDimensions)
             {

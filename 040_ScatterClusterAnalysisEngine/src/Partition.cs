@@ -414,11 +414,11 @@ namespace ScatterClusterAnalysis.Engine
             }
 
             // формирование обучающего множества
-            foreach (var obj in _objects)
+            foreach (var clusterObject in _objects)
             {
                 // Assigning clusters in power order means a point in several clusters keeps the
                 // last one assigned.
-                obj.Cluster = _cluster;
+                clusterObject.Cluster = _cluster;
             }
         }
 

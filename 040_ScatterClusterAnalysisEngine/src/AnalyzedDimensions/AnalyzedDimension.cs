@@ -62,12 +62,12 @@ namespace ScatterClusterAnalysis.Engine.AnalyzedDimensions
       int leftIndex = 0;
       int rightIndex = 0;
 
-      foreach (var obj in aObjects)
+      foreach (var clusterObject in aObjects)
       {
-        if (GetIndex(obj) < aBinIndex)
-          result.LeftObjects[leftIndex++] = obj;
+        if (GetIndex(clusterObject) < aBinIndex)
+          result.LeftObjects[leftIndex++] = clusterObject;
         else
-          result.RightObjects[rightIndex++] = obj;
+          result.RightObjects[rightIndex++] = clusterObject;
       }
 
       result.Left = CreateChildDimension(result.LeftObjects, aBinIndex, true);

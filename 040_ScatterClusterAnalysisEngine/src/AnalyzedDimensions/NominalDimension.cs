@@ -21,9 +21,9 @@ namespace ScatterClusterAnalysis.Engine.AnalyzedDimensions
     {
       int nextIndex = 0;
       
-      foreach (var obj in aObjects)
+      foreach (var clusterObject in aObjects)
       {
-        object value = obj[_index];
+        object value = clusterObject[_index];
         // Duplicates keep their first index, so bins follow the order values first appear.
         if (_indexByValue.ContainsKey(value))
           continue;
