@@ -284,16 +284,16 @@ namespace PADService
                     var batchClassName = h.str(row, 1);
                     if (!string.IsNullOrWhiteSpace(batchClassName))
                     {
-                        List<string> list;
+                        List<string> batchClassNames;
 
-                        if (!result.TryGetValue(moduleName, out list))
+                        if (!result.TryGetValue(moduleName, out batchClassNames))
                         {
-                            result.Add(moduleName, list = new List<string>());
+                            result.Add(moduleName, batchClassNames = new List<string>());
                         }
 
-                        if (!list.Contains(batchClassName))
+                        if (!batchClassNames.Contains(batchClassName))
                         {
-                            list.Add(batchClassName);
+                            batchClassNames.Add(batchClassName);
                         }
                     }
                 }
@@ -556,13 +556,13 @@ namespace PADService
                 }
             }
 
-            var list = new List<string>();
+            var batchIds = new List<string>();
 
             _finishedQueryFrom.Value = from;
 
             // Batches asked for by guid (the API) are looked up as given.
             if (ids != null)
-                list.AddRange(ids);
+                batchIds.AddRange(ids);
             else
             foreach (var batch in Processor.BatchQueue)
             {
@@ -580,21 +580,21 @@ namespace PADService
                     // not queried.
                     if (all || !PublishDocumentClassField.GetWFAOnBatchDelete(batch.PublishGuid))
                     {
-                        list.Add((_finishedQueryKey > 0) ? batch.BatchGuid : batch.ExternalBatchId);
+                        batchIds.Add((_finishedQueryKey > 0) ? batch.BatchGuid : batch.ExternalBatchId);
                     }
                 }
             }
 
             // Null here, or from an empty query result, leaves FinishBatches with only the timeout
             // path.
-            if (list.Count <= 0)
+            if (batchIds.Count <= 0)
             {
                 return null;
             }
 
             var table = sql.MultiDbWithTempTable(_finishedQuery, "StatsKC",
                                                 _finishedQueryKey > 0 ? _finishedQueryBatchGuid : _finishedQueryExternalBatchId,
-                                                list);
+                                                batchIds);
             if (table.Rows.Count == 0)
             {
                 return null;

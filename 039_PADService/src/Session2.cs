@@ -420,7 +420,7 @@ namespace PADService
     public void Compare(IFieldContainer fc, bool final, bool cfo, bool allBatchFields)
     {
       var previous = fc.Previous;
-      List<Field2> list = null;
+      List<Field2> changedFields = null;
       if (IsAutomaticModule)
       {
         foreach (var field in fc.GetFields())
@@ -444,10 +444,10 @@ namespace PADService
             var userChanged = Processor.SaveBatchFieldChangesInAutomaticModules && current.Field.IsBatchField || Processor.IgnoreUserChangedFlag || field121?.UserChanged == null || field121.UserChanged.Value;
             if (h.asterisks(current.Field.Value) && (IsManualModule & userChanged || Processor.SaveBatchFieldChangesInAutomaticModules && current.Field.IsBatchField) && !final)
             {
-              if (list == null)
-                list = new List<Field2>();
-              if (!list.Contains(current))
-                list.Add(current);
+              if (changedFields == null)
+                changedFields = new List<Field2>();
+              if (!changedFields.Contains(current))
+                changedFields.Add(current);
             }
           }
         }
@@ -498,10 +498,10 @@ namespace PADService
               current.HasEverBeenValidInAutomatic = new bool?(validatedField.IsValid.Value);
             if (Processor.SaveBatchFieldChangesInAutomaticModules && current.Field.IsBatchField && current.HasBeenChanged && userChanged && !final)
             {
-              if (list == null)
-                list = new List<Field2>();
-              if (!list.Contains(current))
-                list.Add(current);
+              if (changedFields == null)
+                changedFields = new List<Field2>();
+              if (!changedFields.Contains(current))
+                changedFields.Add(current);
             }
           }
           else
@@ -517,10 +517,10 @@ namespace PADService
             }
             if (current.HasBeenChanged && userChanged && !final)
             {
-              if (list == null)
-                list = new List<Field2>();
-              if (!list.Contains(current))
-                list.Add(current);
+              if (changedFields == null)
+                changedFields = new List<Field2>();
+              if (!changedFields.Contains(current))
+                changedFields.Add(current);
             }
             else if (previousField != null)
             {
@@ -549,24 +549,24 @@ namespace PADService
               current.HasEverBeenValidInAutomatic = new bool?(validatedField.IsValid.Value);
             if (Processor.SaveBatchFieldChangesInAutomaticModules && current.Field.IsBatchField && current.HasBeenChanged && userChanged && !final)
             {
-              if (list == null)
-                list = new List<Field2>();
-              if (!list.Contains(current))
-                list.Add(current);
+              if (changedFields == null)
+                changedFields = new List<Field2>();
+              if (!changedFields.Contains(current))
+                changedFields.Add(current);
             }
           }
           else if (current.HasBeenChanged && !final && (userChanged || allBatchFields))
           {
-            if (list == null)
-              list = new List<Field2>();
-            if (!list.Contains(current))
-              list.Add(current);
+            if (changedFields == null)
+              changedFields = new List<Field2>();
+            if (!changedFields.Contains(current))
+              changedFields.Add(current);
           }
         }
       }
-      if (list != null)
+      if (changedFields != null)
       {
-        foreach (var field in list)
+        foreach (var field in changedFields)
         {
           field.HasEverBeenChanged = true;
           // The running total becomes the full length of the new value. The per-step count below
@@ -593,7 +593,7 @@ namespace PADService
           }
           field.ChangedCharacterCount = WagnerFisherEditDistance(field.Value, valueB);
         }
-        fc.SetChangedFields(list.ToArray());
+        fc.SetChangedFields(changedFields.ToArray());
       }
       // On the final pass, fields not flagged IsChanged lose their character counts.
       if (final)

@@ -72,9 +72,9 @@ namespace PADService
 			}
 			DataTable tbl = sql.Table(_select, "Master");
 
-			List<Info> list = new List<Info>(tbl.Rows.Count);
+			List<Info> instances = new List<Info>(tbl.Rows.Count);
 			foreach (DataRow row in tbl.Rows)
-				list.Add(new Info
+				instances.Add(new Info
 				{
 					Name = h.str(row, 0),
 					Url = h.str(row, 1),
@@ -84,7 +84,7 @@ namespace PADService
 					Comment = h.str(row, 5),
 					Version = h.str(row, 6)
 				});
-			return list;
+			return instances;
 		}
 
 		public static void CreateIfNotExists()

@@ -162,8 +162,8 @@ namespace PADService
 				if(_multiConnections.TryGetValue(connectionPrefix,out prefixes))
 					return prefixes;
 				List<string>
-					list=new List<string>();
-				list.Add(connectionPrefix);
+					prefixList=new List<string>();
+				prefixList.Add(connectionPrefix);
 				for(int i=0;i<int.MaxValue;i++)
 				{
 					string
@@ -171,9 +171,9 @@ namespace PADService
 						connectionPrefix+i.ToString();
 					if(GetConnectionInformation(currentPrefix)==null)
 						break;
-					list.Add(currentPrefix);
+					prefixList.Add(currentPrefix);
 				}
-				prefixes=list.ToArray();
+				prefixes=prefixList.ToArray();
 				_multiConnections.Add(connectionPrefix,prefixes);
 				return prefixes;
 			}
