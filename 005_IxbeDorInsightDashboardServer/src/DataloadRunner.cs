@@ -210,7 +210,7 @@ namespace IxbeDor.Insight.DashboardServer
             return resultSequence;
         }
 
-        private static void BuildTree(List<SortTreeNode> list, IDBMappingDocument document, Dictionary<Guid, Task> index, int level, HashSet<Guid> hashSet)
+        private static void BuildTree(List<SortTreeNode> nodes, IDBMappingDocument document, Dictionary<Guid, Task> index, int level, HashSet<Guid> hashSet)
         {
             if (document == null)
             {
@@ -227,7 +227,7 @@ namespace IxbeDor.Insight.DashboardServer
             }
 
             SortTreeNode node = new SortTreeNode(findTask, level);
-            list.Add(node);
+            nodes.Add(node);
 
             node.Parallel = IsTaskParallel(document);
             
@@ -240,7 +240,7 @@ namespace IxbeDor.Insight.DashboardServer
                 {
                     hashSet.Add(source.SourceDocument.Id);
 
-                    BuildTree(list, source.SourceDocument.Document as IDBMappingDocument, index, level + 1, hashSet);
+                    BuildTree(nodes, source.SourceDocument.Document as IDBMappingDocument, index, level + 1, hashSet);
 
                     hashSet.Remove(source.SourceDocument.Id);
                 }
@@ -302,13 +302,13 @@ namespace IxbeDor.Insight.DashboardServer
             }
         }
 
-        private static void PrintLog(List<SortedResultItem> list)
+        private static void PrintLog(List<SortedResultItem> sortedItems)
         {
             StringBuilder builder = new StringBuilder();
 
             builder.AppendLine();
 
-            foreach (SortedResultItem item in list)
+            foreach (SortedResultItem item in sortedItems)
             {
                 builder.AppendLine($"Level {item.Level} ");
 

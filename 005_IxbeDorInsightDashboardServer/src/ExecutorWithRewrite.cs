@@ -72,7 +72,7 @@ namespace IxbeDor.Insight.DashboardServer
         /// </summary>
         protected static List<SortedResultItem> SortRecords(List<Task> tasks)
         {
-            var list = new List<SortTreeNode>();
+            var nodes = new List<SortTreeNode>();
             // ToDictionary throws on duplicate document ids, so each task must refer to a distinct
             // document.
             var index = tasks.ToDictionary(task => task.Document.Id);
@@ -87,11 +87,11 @@ namespace IxbeDor.Insight.DashboardServer
                     // The root id is seeded so that a source pointing back at the root is treated
                     // as a cycle.
                     hashSet.Add(document.Id);
-                    BuildTree(list, document, index, 0, hashSet);
+                    BuildTree(nodes, document, index, 0, hashSet);
                 }
             }
 
-            list.Sort(delegate (SortTreeNode node, SortTreeNode treeNode)
+            nodes.Sort(delegate (SortTreeNode node, SortTreeNode treeNode)
             {
                 // Sorts nodes by descending Level, so the deepest dependencies come first. A task
                 // reached at several depths keeps only the first node seen, which is its deepest
@@ -102,7 +102,7 @@ namespace IxbeDor.Insight.DashboardServer
             Dictionary<int, SortedResultItem> dict = new Dictionary<int, SortedResultItem>();
             int order = 0;
 
-            foreach (var sortTreeModel in list)
+            foreach (var sortTreeModel in nodes)
             {
                 // A task is grouped only once, keyed by Task.Event, no matter how many documents
                 // reference it.
@@ -144,7 +144,7 @@ namespace IxbeDor.Insight.DashboardServer
         /// equal to its distance from the root. Documents without a task are skipped, along with
         /// their subtrees.
         /// </summary>
-        private static void BuildTree(List<SortTreeNode> list, IDBMappingDocument document,
+        private static void BuildTree(List<SortTreeNode> nodes, IDBMappingDocument document,
             Dictionary<Guid, Task> index, int level, HashSet<Guid> hashSet)
         {
             if (document == null)
@@ -154,7 +154,7 @@ namespace IxbeDor.Insight.DashboardServer
                 return;
 
             SortTreeNode sortTreeModel = new SortTreeNode(sourceTask, level);
-            list.Add(sortTreeModel);
+            nodes.Add(sortTreeModel);
             sortTreeModel.Parallel = IsTaskParallel(document);
 
             foreach (DBMappingSourceBase mappingSource in document.DBMapping.RootSources.TreeAsEnumerable(_ => _.JoinedSources).ToList())
@@ -162,7 +162,7 @@ namespace IxbeDor.Insight.DashboardServer
                 if (mappingSource.SourceDocument != null && !hashSet.Contains(mappingSource.SourceDocument.Id))
                 {
                     hashSet.Add(mappingSource.SourceDocument.Id);
-                    BuildTree(list, mappingSource.SourceDocument.Document as IDBMappingDocument, index, level + 1, hashSet);
+                    BuildTree(nodes, mappingSource.SourceDocument.Document as IDBMappingDocument, index, level + 1, hashSet);
                     // Only ids on the current path are held, so a document reached through two
                     // separate branches is still visited each time. Only true back-references
                     // count as cycles.
@@ -217,11 +217,11 @@ namespace IxbeDor.Insight.DashboardServer
             return GetMapping(document).HasFindFromSourceMapping("__ConnectionId");
         }
 
-        private static void PrintLog(List<SortedResultItem> list)
+        private static void PrintLog(List<SortedResultItem> sortedItems)
         {
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
             builder.AppendLine();
-            foreach (var sortedResultItem in list)
+            foreach (var sortedResultItem in sortedItems)
             {
                 builder.AppendLine($"Level {sortedResultItem.Level} ");
                 if (sortedResultItem.NotParallelTasks.Count > 0)

@@ -130,14 +130,14 @@ namespace IxbeDor.Insight.DashboardServer
 
         public override List<ConnectionContainer> GetConnections()
         {
-            var list = _dataSource.Connections;
+            var connections = _dataSource.Connections;
             if (!_dataSource.IsMultipleConnection)
             {
-                list = new List<ConnectionContainer>();
-                list.Add(new ConnectionContainer(_dataSource.Connection));
+                connections = new List<ConnectionContainer>();
+                connections.Add(new ConnectionContainer(_dataSource.Connection));
             }
 
-            return list;
+            return connections;
         }
 
         public override void GetDataLoadParameters(ConnectionContainer information)
@@ -576,12 +576,12 @@ namespace IxbeDor.Insight.DashboardServer
             var result = new List<Pair<string, ETypeKind>>();
             foreach (var dimensionItem in (Collection<DimensionItem>) collection.Items)
             {
-                var list = GetMapping(item).FindMappedElement(dimensionItem);
+                var mappedElements = GetMapping(item).FindMappedElement(dimensionItem);
                 // This check runs after the element is used in FindMappedElement, so a null
                 // element is already passed to that call before it is tested here.
                 if (dimensionItem != null)
                 {
-                    if (dimensionItem.OverwriteField || list.Find(tuple => tuple.Item1.Id== "__ConnectionId") != null)
+                    if (dimensionItem.OverwriteField || mappedElements.Find(tuple => tuple.Item1.Id== "__ConnectionId") != null)
                     {
                         result.Add(new Pair<string, ETypeKind>(dimensionItem.DBName, dimensionItem.Type));
                     }

@@ -91,9 +91,9 @@ namespace IxbeDor.Insight.DashboardServer
             // Stays empty when no records are marked for processing, so CreateMapper then gets no
             // documents.
             var cnList = new IDBMappingDocument[] { };
-            var list = Utils.GetProcessedRecord(Documents, _storage, settings, this).ToHashSet();
-            if (list.Count > 0)
-                cnList = iidentifiableArray.Where(pair => list.Contains(pair.Id)).Cast<IDBMappingDocument>().ToArray();
+            var processedRecordIds = Utils.GetProcessedRecord(Documents, _storage, settings, this).ToHashSet();
+            if (processedRecordIds.Count > 0)
+                cnList = iidentifiableArray.Where(pair => processedRecordIds.Contains(pair.Id)).Cast<IDBMappingDocument>().ToArray();
 
             _rowMappers = Utils.CreateMapper(cnList, _storage, settings, _project);
 
@@ -192,19 +192,19 @@ namespace IxbeDor.Insight.DashboardServer
         /// <summary>
         /// Groups items under the lower-cased name, so names differing only in case share one list.
         /// </summary>
-        private Dictionary<string, List<T>> GetDictionary<T>(IEnumerable<T> list) where T : IIdentifiable
+        private Dictionary<string, List<T>> GetDictionary<T>(IEnumerable<T> items) where T : IIdentifiable
         {
-            Dictionary<string, List<T>> dictionary = new Dictionary<string, List<T>>();
+            Dictionary<string, List<T>> itemsByName = new Dictionary<string, List<T>>();
 
-            foreach (var identifiable in list)
+            foreach (var identifiable in items)
             {
                 string key = identifiable.Name.ToLower();
-                if (!dictionary.ContainsKey(key))
-                    dictionary.Add(key, new List<T>());
-                dictionary[key].Add(identifiable);
+                if (!itemsByName.ContainsKey(key))
+                    itemsByName.Add(key, new List<T>());
+                itemsByName[key].Add(identifiable);
             }
 
-            return dictionary;
+            return itemsByName;
         }
 
         public Guid SessionId { get; private set; }
