@@ -838,7 +838,7 @@ namespace IxbeDor.Insight.DataFileProcessor
         /// </summary>
         public ParsedJobFile[] GetParsedFileList(Guid batchId)
         {
-            List<ParsedJobFile> list = new List<ParsedJobFile>();
+            List<ParsedJobFile> files = new List<ParsedJobFile>();
             SqlTable table = new SqlTable(JobsTableName, null);
             SqlSelect select = new SqlSelect(JobFilesTableName);
             select.AddJoin(SqlJoinType.Inner, table,
@@ -868,10 +868,10 @@ namespace IxbeDor.Insight.DataFileProcessor
                         JobFileId = Convert.ToInt32(reader[1]),
                         Name = reader.GetString(2),
                     };
-                    list.Add(file);
+                    files.Add(file);
                 }
             }
-            return list.ToArray();
+            return files.ToArray();
         }
 
         public int GetJobStatus(long jobId)

@@ -94,7 +94,7 @@ namespace IxbeDor.Insight.DataFileProcessor.FtpDownloader
 
             Log(TaskLogEventType.Started, task, task.Title);
 
-            IEnumerable<FtpListItem> list = ftp.GetList();
+            IEnumerable<FtpListItem> items = ftp.GetList();
             string[] masks = task.GetMasks();
 
             string folder = GetOutputFolder(_dataAccessManager, task.LocalFolder);
@@ -106,7 +106,7 @@ namespace IxbeDor.Insight.DataFileProcessor.FtpDownloader
                 Directory.CreateDirectory(folder);
             }
 
-            foreach (FtpListItem item in list)
+            foreach (FtpListItem item in items)
             {
 
                 if (!masks.Any(m => FileMask.IsMatches(m, item.Name)))

@@ -104,7 +104,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                 case EFilterType.Includes: return _A.ToString().Contains(_B.ToString());
                 case EFilterType.Like:
                     {
-                        string text = _A.ToString().ToUpper();
+                        string upperValue = _A.ToString().ToUpper();
                         string pattern = _B.ToString().ToUpper();
                         // Every '%' is removed, not just those at the ends, so "a%b" matches only
                         // "ab". A pattern of only '%' matches anything.
@@ -113,7 +113,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                         if (pattern[0] != '%') regexText = string.Format("^{0}", regexText);
                         if (pattern[pattern.Length - 1] != '%') regexText = string.Format("{0}$", regexText);
                         var regex = new Regex(regexText);
-                        return regex.IsMatch(text);
+                        return regex.IsMatch(upperValue);
                     }
                         
                 // Items are compared untrimmed, so "a, b" holds " b" and does not equal "b".
@@ -232,7 +232,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
             _jobFile.ErrorCount++;
         }
 
-        private void OnReadProgress(object obj, EventArgs args)
+        private void OnReadProgress(object sender, EventArgs args)
         {
             _parsingLogger.Info(_jobFile, "{0}% parsed, {1} row(s), {2} record(s), {3} error(s)", Reader.ReadPercent, _jobFile.RecordCount, _jobFile.ParsedRecordCount, _jobFile.ErrorCount);
         }

@@ -436,14 +436,14 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                                 if(!this._length.TryGetValue(field.MappingColumn, out length))
                                     length = _recordExporter.StdColumnLength;
 
-                                var text = actual as string;
+                                var stringValue = actual as string;
 
-                                if (text.Length > length)
+                                if (stringValue.Length > length)
                                 {
                                     if (_recordExporter.InfoCount++ < RecordExporter.MaxLogCount)
-                                        _tableParsingLogger.Info(string.Format("Field will be truncated to {0} characters", length), Record, field, parsedRecord, text);
+                                        _tableParsingLogger.Info(string.Format("Field will be truncated to {0} characters", length), Record, field, parsedRecord, stringValue);
 
-                                    values[index] = text.Substring(0, length);
+                                    values[index] = stringValue.Substring(0, length);
                                 }
                             }
                         }
@@ -484,9 +484,9 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
 
                             SqlQueryExecutor.ExecuteNonQuery(_connection, _insert);
                         }
-                        catch (Exception ex2)
+                        catch (Exception rowException)
                         {
-                            _tableParsingLogger.Error(ex2, Record, null, _parsed[i], "Record lost");
+                            _tableParsingLogger.Error(rowException, Record, null, _parsed[i], "Record lost");
 
                             if (_stopOnError)
                                 throw;

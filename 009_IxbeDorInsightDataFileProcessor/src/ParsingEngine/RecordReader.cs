@@ -280,7 +280,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
 
                     if (rowsToRead <= 0 && rec != null)
                     {
-                        string text = null;
+                        string recordText = null;
                         ParsedRecord parsedRow = null;
                         // The 1-based start row of the record, e.g. a 3-line record ending at row
                         // 12 starts at row 10. For open-ended records LinesPerRecord is 0, so this
@@ -290,11 +290,11 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                         if (lines == null)
                         {
                             if (row.Values == null)
-                                text = row.Text;
+                                recordText = row.Text;
                         }
                         else
                         {
-                            text = lines.ToString();
+                            recordText = lines.ToString();
                             lines = null;
                         }
 
@@ -302,7 +302,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                         // with no text parsing.
                         if (rec.LinesPerRecord == 1 && row.Values != null)
                         {
-                            parsedRow = new ParsedRecord(rec.Name, row.Values, firstRowRead, 1, text);
+                            parsedRow = new ParsedRecord(rec.Name, row.Values, firstRowRead, 1, recordText);
                         }
                         else
                         {
@@ -311,7 +311,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                             // whole file.
                             try
                             {
-                                parsedRow = RecordParser.Parse(rec, text, firstRowRead, PreviewMode);
+                                parsedRow = RecordParser.Parse(rec, recordText, firstRowRead, PreviewMode);
                             }
                             catch (Exception ex)
                             {
@@ -448,19 +448,19 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                     readCount++;
                 }
 
-                var text = builder.ToString();
-                if (string.IsNullOrWhiteSpace(text))
+                var headerText = builder.ToString();
+                if (string.IsNullOrWhiteSpace(headerText))
                     return null;
 
                 var values = new List<string>();
                 foreach (var @field in Template.HeaderFields)
                 {
-                    values.Add(GetFieldFromText(@field, text));
+                    values.Add(GetFieldFromText(@field, headerText));
                 }
 
                 // The header always begins at row 1, and its span is the template size even when
                 // the file has fewer rows.
-                return (_header = new ParsedRecord("<HEADER>", values.ToArray(), 1, Template.HeaderSizeInLines, text));
+                return (_header = new ParsedRecord("<HEADER>", values.ToArray(), 1, Template.HeaderSizeInLines, headerText));
             }
         }
 
@@ -520,18 +520,18 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                     builder.Append('\n');
                 }
 
-                var text = builder.ToString();
-                if (string.IsNullOrWhiteSpace(text))
+                var footerText = builder.ToString();
+                if (string.IsNullOrWhiteSpace(footerText))
                     return null;
 
                 var values = new List<string>();
 
                 foreach (var @field in Template.FooterFields)
                 {
-                    values.Add(GetFieldFromText(@field, text));
+                    values.Add(GetFieldFromText(@field, footerText));
                 }
 
-                return (_footer = new ParsedRecord("<FOOTER>", values.ToArray(), RowCount - rowCount, rowCount, text));
+                return (_footer = new ParsedRecord("<FOOTER>", values.ToArray(), RowCount - rowCount, rowCount, footerText));
             }
         }
 
@@ -542,42 +542,42 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
         /// </summary>
         public ParsedRecord GetFileFields()
         {
-            var list = new List<string>();
+            var values = new List<string>();
 
             var fileInfo = new FileInfo(Path);
             foreach (var field in Template.PredefinedFields)
             {
                 if (field.Name.Equals(ParsingTemplateDS.FieldNames[0], ICIC))
-                    list.Add(fileInfo.Name);
+                    values.Add(fileInfo.Name);
                 else
                 if (field.Name.Equals(ParsingTemplateDS.FieldNames[1], ICIC))
-                    list.Add(fileInfo.CreationTime.ToString());
+                    values.Add(fileInfo.CreationTime.ToString());
                 else
                     if (field.Name.Equals(ParsingTemplateDS.FieldNames[2], ICIC))
-                    list.Add(fileInfo.LastWriteTime.ToString());
+                    values.Add(fileInfo.LastWriteTime.ToString());
                 else
                     if (field.Name.Equals(ParsingTemplateDS.FieldNames[3], ICIC))
-                    list.Add(fileInfo.Length.ToString());
+                    values.Add(fileInfo.Length.ToString());
                 else
                     if (field.Name.Equals(ParsingTemplateDS.FieldNames[4], ICIC))
-                    list.Add(DateTime.Now.ToString());
+                    values.Add(DateTime.Now.ToString());
                 else
-                    list.Add("");
+                    values.Add("");
             }
 
-            list.AddRange(Template.FileNameFields.Select(f => GetFieldFromText(f, fileInfo.Name)));
+            values.AddRange(Template.FileNameFields.Select(f => GetFieldFromText(f, fileInfo.Name)));
 
             for (var t = 0; t < Template.HeaderFields.Count; t++)
             {
-                list.Add(Header != null && Header.Values != null && Header.Values.Length > t ? Header.Values[t] : "");
+                values.Add(Header != null && Header.Values != null && Header.Values.Length > t ? Header.Values[t] : "");
             }
 
             for (var t = 0; t < Template.FooterFields.Count; t++)
             {
-                list.Add(Footer != null && Footer.Values != null && Footer.Values.Length > t ? Footer.Values[t] : "");
+                values.Add(Footer != null && Footer.Values != null && Footer.Values.Length > t ? Footer.Values[t] : "");
             }
 
-            return new ParsedRecord(null, list.ToArray(), 0, 0, null);
+            return new ParsedRecord(null, values.ToArray(), 0, 0, null);
         }
 
         /// <summary>
@@ -845,12 +845,12 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
 
             foreach (var line in Read(0, MaxPreviewDepth))
             {
-                var text = line.Text;
-                rowList.Add(text);
+                var lineText = line.Text;
+                rowList.Add(lineText);
 
-                var used = new List<char>(text.Length);
+                var used = new List<char>(lineText.Length);
 
-                foreach (var ch in text)
+                foreach (var ch in lineText)
                     if (ch < counters.Length && !used.Contains(ch))
                         used.Add(ch);
 

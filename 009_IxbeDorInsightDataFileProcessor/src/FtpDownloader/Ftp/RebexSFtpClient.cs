@@ -22,9 +22,9 @@ namespace IxbeDor.Insight.DataFileProcessor.FtpDownloader.Ftp
 
         public override IEnumerable<FtpListItem> GetList()
         {
-            var list = Client.GetList();
-            var result = new List<FtpListItem>(list.Count);
-            foreach (var item in list)
+            var items = Client.GetList();
+            var result = new List<FtpListItem>(items.Count);
+            foreach (var item in items)
             {
                 if (item.IsFile)
                     result.Add(new FtpListItem(item.Name, item.Size, item.Modified));
