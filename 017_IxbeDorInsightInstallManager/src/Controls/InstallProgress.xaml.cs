@@ -87,12 +87,12 @@ namespace Ixbedor.Insight.InstallManager.Controls
             Logger.Debug("BtnCopyErrorsClick");
             // Every error is expected to carry an ExceptionObject; a null one throws here. Each
             // entry is formatted as message, indented exception text, then a line of hyphens.
-            string text = _model.Errors.Aggregate(string.Empty,
+            string errorsText = _model.Errors.Aggregate(string.Empty,
                 (current, error) => current + (error.Message + Environment.NewLine + "    " +
                                                error.ExceptionObject.Message + Environment.NewLine +
                                                Hyphens + Environment.NewLine));
 
-            Clipboard.SetText(text);
+            Clipboard.SetText(errorsText);
         }
 
         private void BtnErrorsClick(object sender, RoutedEventArgs e)

@@ -48,9 +48,9 @@ namespace Ixbedor.Insight.InstallManager.Helpers
             return AskName("New Web Site", "Enter the name of the new web site.", "Web site name", existingItems) ?? string.Empty;
         }
 
-        private static string AskName(string title, string text, string label, string[] existing)
+        private static string AskName(string title, string message, string label, string[] existing)
         {
-            var dialog = new InputDialog(title, text);
+            var dialog = new InputDialog(title, message);
             dialog.AddField("name", label, string.Empty);
             string result = null;
             dialog.AddButton(OkTag, "OK", true, false, (sender, args) =>
