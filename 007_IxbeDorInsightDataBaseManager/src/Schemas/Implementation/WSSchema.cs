@@ -140,8 +140,8 @@ namespace IxbeDor.Insight.DataBaseManager.Schemas.Implementation
             // then described inside it.
             if (WSUtils.isArray(parameterType))
             {
-                string name2 = type.Name + "." + name + (string.IsNullOrEmpty(prefix) ? "" : ("(" + prefix + ")"));
-                dbItemsList = new WSDBItemsList(name2, name2);
+                string listName = type.Name + "." + name + (string.IsNullOrEmpty(prefix) ? "" : ("(" + prefix + ")"));
+                dbItemsList = new WSDBItemsList(listName, listName);
                 ((IWSItem)dbItemsList).ParameterType = element.ParameterType;
                 ((IWSItem)dbItemsList).Type = parameterType;
                 ((IWSItem)dbItemsList).TypePath.AddRange(element.TypePath);
