@@ -46,23 +46,23 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
                 SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, lInsert, aTransaction);
 
-                foreach (var format2 in format.Formats)
+                foreach (var intervalFormat in format.Formats)
                 {
-                    var longFormat = format2.LongFormat;
-                    var shortFormat = format2.ShortFormat;
+                    var longFormat = intervalFormat.LongFormat;
+                    var shortFormat = intervalFormat.ShortFormat;
 
                     // For Hour rows only, the Year and Quarter entries from the list are not
                     // stored as written. They are replaced here with the FYYYY/FYY forms, so the
                     // stored values differ from the "yyyy" and "QQQQ, yyyy" entries in
                     // GetStandartFormats.
-                    if (format2.Interval == EIntervalType.Hours)
+                    if (intervalFormat.Interval == EIntervalType.Hours)
                     {
-                        if (format2.Frequency == EFrequencyFormat.Years)
+                        if (intervalFormat.Frequency == EFrequencyFormat.Years)
                         {
                             longFormat = "FYYYY";
                             shortFormat = "FYY";
                         }
-                        else if (format2.Frequency == EFrequencyFormat.Quarters)
+                        else if (intervalFormat.Frequency == EFrequencyFormat.Quarters)
                         {
                              longFormat = "QQQQ, FYYYY";
                             shortFormat = "QQ FYY";
@@ -76,8 +76,8 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                     // one locale share that ID.
                     lInsert.Values.Add(new SqlConstant(format.Id));
                     // Interval and frequency are also stored as enum names.
-                    lInsert.Values.Add(new SqlConstant(format2.Interval.ToString()));
-                    lInsert.Values.Add(new SqlConstant(format2.Frequency.ToString()));
+                    lInsert.Values.Add(new SqlConstant(intervalFormat.Interval.ToString()));
+                    lInsert.Values.Add(new SqlConstant(intervalFormat.Frequency.ToString()));
                     // A null format is stored as an empty string.
                     lInsert.Values.Add(new SqlConstant(longFormat ?? ""));
                     lInsert.Values.Add(new SqlConstant(shortFormat ?? ""));
@@ -86,22 +86,22 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                     SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, lInsert, aTransaction);
                 }
 
-                foreach (var format2 in format.NamedFormats)
+                foreach (var namedFormat in format.NamedFormats)
                 {
                     lInsert = new SqlInsert("DATETIMENAMEDFORMATS",
                         new[] { "ID", "DATETIMEFORMATID", "NAME", "FORMAT", "WITHTIME" });
 
-                    lInsert.Values.Add(new SqlConstant(format2.Id));
+                    lInsert.Values.Add(new SqlConstant(namedFormat.Id));
                     // Each named format row points back to its owning locale through
                     // DATETIMEFORMATID.
                     lInsert.Values.Add(new SqlConstant(format.Id));
-                    lInsert.Values.Add(new SqlConstant(format2.Name));
+                    lInsert.Values.Add(new SqlConstant(namedFormat.Name));
                     // A null named format is stored as an empty string.
-                    lInsert.Values.Add(new SqlConstant(format2.Format ?? ""));
+                    lInsert.Values.Add(new SqlConstant(namedFormat.Format ?? ""));
                     // WITHTIME is derived from the format name, not from the flag passed to the
                     // DateTimeNamedFormat constructor. Renaming "Full" or "Date, with time" would
                     // store false for it.
-                    lInsert.Values.Add(new SqlConstant(format2.Name == "Full" || format2.Name == "Date, with time"));
+                    lInsert.Values.Add(new SqlConstant(namedFormat.Name == "Full" || namedFormat.Name == "Date, with time"));
 
 
                     SqlQueryExecutor.ExecuteNonQuery(aConnectionInformation, lInsert, aTransaction);
