@@ -237,10 +237,10 @@ namespace IxbeDor.Insight.DashboardServer
                 string errorMessage = string.Format("Data in a string field \"{0}\" is too long and were cut off for entries in the database. Please Increase the parameter \"Length\" to a value of {1}.", keyValuePair.Key, keyValuePair.Value);
                 ServerLoggerWrap.AddToLog(EMessageLevel.Warning, errorMessage);
             }
-            string str = "";
+            string nullDateNote = "";
             if (this._result.RecordWithNullDateCount > 0)
-                str = string.Format("Skipped records with null date {0}", this._result.RecordWithNullDateCount);
-            ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Debug, "Total amount " + this._result.TotalCount + " records. " + str));
+                nullDateNote = string.Format("Skipped records with null date {0}", this._result.RecordWithNullDateCount);
+            ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Debug, "Total amount " + this._result.TotalCount + " records. " + nullDateNote));
             RecordExec._logger.Debug("Execution summary " + this._result.ExecuteState);
             LogItem logItem = new LogItem(EMessageLevel.Debug, string.Format("End process for Record type \"{0}\" time: {1} Processed {2} Records.", this._record.Name, this.Watch.Elapsed, totalCount));
             // Processing time is the elapsed time minus the query time, in ticks. Example: 10 s
