@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using Ixbedor.Insight.BridgeService.Common;
 using IxbeDor.Insight.Common;
+using IxbeDor.Insight.DBCore;
 using log4net;
 
 namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
@@ -186,7 +188,7 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
                 {
                     cmd = (EWrapperCommand)br.ReadInt32();
                     var count = br.ReadInt32();
-                    var bf = new BinaryFormatter();
+                    var bf = new BinaryFormatter { Binder = new ValueTypesBinder() };
                     for (var i = 0; i < count; i++)
                     {
                         args.Add(DeserializeObject(ms, br, bf));
@@ -198,6 +200,27 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
         }
 
         protected abstract object OnCommand(EWrapperCommand command, params object[] args);
+
+        /// <summary>
+        /// A command's arguments are values (primitives, enums, strings, decimals, dates, guids, DBNull
+        /// and arrays of them) and the connection's ConnectionInformation. No other type is made from a
+        /// message that arrives through the channel.
+        /// </summary>
+        private sealed class ValueTypesBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Type.GetType(typeName + ", " + assemblyName);
+                var element = type;
+                while (element != null && element.IsArray)
+                    element = element.GetElementType();
+                if (element == null || !(element.IsPrimitive || element.IsEnum || element == typeof(object) || element == typeof(string) ||
+                    element == typeof(decimal) || element == typeof(DateTime) || element == typeof(DateTimeOffset) || element == typeof(TimeSpan) ||
+                    element == typeof(Guid) || element.FullName == "System.UnitySerializationHolder" || typeof(ConnectionInformation).IsAssignableFrom(element)))
+                    throw new SerializationException("A bridge command cannot carry " + typeName);
+                return type;
+            }
+        }
 
         /// <summary>
         /// Instruct that this object exists already in other domain
