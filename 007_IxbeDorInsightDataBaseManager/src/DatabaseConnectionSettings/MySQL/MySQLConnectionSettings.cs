@@ -311,7 +311,7 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.MySQL
 
         public override void DropDatabase(ConnectionInformation connection, string text)
         {
-            SqlDirectQueryExecutor.ExecuteNonQuery(connection, "DROP DATABASE " + text);
+            SqlDirectQueryExecutor.ExecuteNonQuery(connection, string.Format("DROP DATABASE `{0}`", text.Replace("`", "``")));
         }
 
         public override void DropAllTables(string dbName, ConnectionInformation info)
