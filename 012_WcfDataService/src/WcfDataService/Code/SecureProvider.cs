@@ -188,14 +188,16 @@ namespace WcfDataService.Code
 
             // A missing right counts as None.
             ERight userRight = user.GetRight(token.ProjectId, docId, docOwner) ?? ERight.None;
-            // ViewOnly is granted only to users whose right is exactly ViewOnly; Develop is
-            // granted to any right other than None. Any other requested right throws.
+            // ViewOnly is granted only to users whose right is exactly ViewOnly; Develop (and Write,
+            // a change) only to full rights, so a read-only user cannot change documents. Any
+            // other requested right throws.
             switch (requestedRight)
             {
                 case ERight.ViewOnly:
                     return userRight == ERight.ViewOnly;
                 case ERight.Develop:
-                    return userRight != ERight.None;
+                case ERight.Write:
+                    return userRight.CheckRight(false);
                 default:
                     throw new ArgumentOutOfRangeException(nameof(requestedRight));
             }
