@@ -175,7 +175,7 @@ namespace Insight.DashboardSystem
             {
                 if (context.Request["SessionId"] != null && context.Request["Print"] == "true")
                 {
-                    sessionId = new Guid(context.Request["SessionId"]);
+                    Guid.TryParse(context.Request["SessionId"], out sessionId);
                 }
             }
 
