@@ -11,6 +11,11 @@ namespace Insight.DashboardSystem
 
         public static string GetForwardIp(this HttpRequest request)
         {
+            // Only a proxy on this machine is trusted to set the header; from any other peer it is the client's own claim.
+            IPAddress peer;
+            if (!IPAddress.TryParse(request.UserHostAddress, out peer) || !IPAddress.IsLoopback(peer))
+                return null;
+
             var header = request.Headers[ForwardHeaderForKey];
             if (String.IsNullOrWhiteSpace(header))
                 return null;
