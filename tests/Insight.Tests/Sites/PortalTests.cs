@@ -238,6 +238,17 @@ namespace Insight.Tests.Sites
         }
 
         [Fact]
+        public void AnAdminPrintRequestWithAMalformedSessionIdIsTakenAsAPlainVisit()
+        {
+            using (var site = ServeOnTheDataService("Admin"))
+            {
+                // No session is found for it, so the page logs in as on a plain visit: the licence refuses the application.
+                var page = Send(site.Url + "Default.aspx?Print=true&SessionId=not-a-session", new CookieContainer());
+                Assert.Contains("<div class=\"error-message\">Current application is not available with your license.", page);
+            }
+        }
+
+        [Fact]
         public void TheFontDataHandlerTellsAClientThatItsFontsAreCurrent()
         {
             using (var site = ServeOnTheDataService())
