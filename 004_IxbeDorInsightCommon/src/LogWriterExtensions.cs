@@ -215,13 +215,11 @@ namespace IxbeDor.Insight.Common
     /// <returns>Copy of <paramref name="log"/> with <see cref="LogWriter.Buffer"/> set according to specified value.</returns>
     public static LogWriter WithBuffer(this LogWriter log, bool enableBuffer = true)
     {
-      // Turning the buffer off returns the original writer unchanged, because a copy is only made
-      // to add a buffer.
       if (log is null || enableBuffer == (log.Buffer is not null))
         return log;
 
-      // The new buffer starts empty; text already buffered is not carried over.
-      return new LogWriter(log.Logger, log.LogOnlyExceptions, new StringBuilder());
+      // A new buffer starts empty; turning the buffer off gives a copy with none.
+      return new LogWriter(log.Logger, log.LogOnlyExceptions, enableBuffer ? new StringBuilder() : null);
     }
 
     public static bool IsBuffered(this LogWriter log)
