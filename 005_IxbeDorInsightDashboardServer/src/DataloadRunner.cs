@@ -7,6 +7,7 @@ using System.Data;
 using IxbeDor.Insight.DataDefs;
 using System.IO;
 using System.Threading;
+using System.Runtime.ExceptionServices;
 using IxbeDor.Insight.DBCore;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.DocumentModels;
@@ -79,6 +80,7 @@ namespace IxbeDor.Insight.DashboardServer
 
         private ExecutionContainer _container;
         private List<Task> _tasks = new List<Task>();
+        private Exception _threadException;
 
         public DataloadRunner(JobSettings job, SQLConfig config, NewSQLAdapter adapter, ExecutionStep step = null)
         {
@@ -390,9 +392,9 @@ namespace IxbeDor.Insight.DashboardServer
 
                         // Polls once a second and replaces each finished thread with the next
                         // waiting task, so at most MaxAdapterThreadsCount extraction threads run
-                        // at once. The loop ends as soon as the queue is empty, so the threads
-                        // still running are joined below.
-                        while (item.ParallelTasks.Count > 0)
+                        // at once. The loop ends as soon as the queue is empty or a thread has
+                        // failed, so the threads still running are joined below.
+                        while (item.ParallelTasks.Count > 0 && _threadException == null)
                         {
                             Thread.Sleep(1000);
                             count = threads.Count;
@@ -419,6 +421,12 @@ namespace IxbeDor.Insight.DashboardServer
                             {
                                 thread.Join();
                             }
+                        }
+
+                        // A failed thread's exception fails the job here, as it would on this thread.
+                        if (_threadException != null)
+                        {
+                            ExceptionDispatchInfo.Capture(_threadException).Throw();
                         }
                     }
                     finally
@@ -611,8 +619,17 @@ namespace IxbeDor.Insight.DashboardServer
 
         public void Execute(object task)
         {
-            // This is the thread entry point. Something that is not a Task becomes null here.
-            this.Execute(task as Task);
+            // This is the thread entry point. Something that is not a Task becomes null here. An
+            // exception is kept for RunExtractors to rethrow, since one left unhandled on a worker
+            // thread ends the process.
+            try
+            {
+                this.Execute(task as Task);
+            }
+            catch (Exception ex)
+            {
+                Interlocked.CompareExchange(ref _threadException, ex, null);
+            }
         }
     }
 }
