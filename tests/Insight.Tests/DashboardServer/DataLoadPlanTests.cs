@@ -8,6 +8,7 @@ using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DatabaseUpdater.Core;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Adapter;
+using IxbeDor.Insight.DataDefs.ApplicationProperties.Settings;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
@@ -199,6 +200,36 @@ namespace Insight.Tests.DashboardServer
             Assert.Equal("Orders 2", _data.Scalar("SELECT CONCAT_WS(' ', Name, Count) FROM ProcessingMetadata WHERE Name = 'Orders'"));
             Assert.Equal("Sales 2026-01-01 00:00:00.000 2026-02-01 00:00:00.000", _data.Scalar(
                 "SELECT CONCAT_WS(' ', Name, `From`, `To`) FROM ProcessingMetadata WHERE Name = 'Sales' AND Count = 2"));
+        }
+
+        [Fact]
+        public void ARecordLoadFailingOnAThreadInAPlanCancellingOnFailureFailsTheStep()
+        {
+            CreateProject();
+            // Loads on two threads; the staging table orders is missing, so the record's load fails on its thread.
+            var solution = _storage.LoadOrCreateDocument<SolutionConfiguration>();
+            solution.Configuration.EDataLoadThreadsMode = EDataLoadThreadsMode.FixedThreadCount;
+            solution.Configuration.MaxAdapterThreadsCount = 2;
+            _storage.SaveDocument(solution, _user);
+            var records = new EventExecutionStep { Name = "Load orders" };
+            records.Events.Add(new ExecutionStepItem(_record.Id, _record.Name));
+            var plan = new ExecutionPlan { Id = Guid.NewGuid(), Name = "Nightly", Scheduling = new Scheduling { CancelExecutionIfAnyStepFails = true } };
+            plan.Steps.Add(records);
+            _storage.SaveDocument(plan, _user);
+            var settings = new JobSettings { ProjectName = "sales", SessionId = _sessionId, EventNames = new List<string> { "Nightly" }, MasterConnectionString = _admin.Connection,
+                StartDate = new DateTime(2026, 1, 1), EndDate = new DateTime(2026, 2, 1), DateIntervalIsDefined = true };
+            var taskFile = Path.Combine(_folder, "task.json");
+            File.WriteAllText(taskFile, CommunicationUtils.GetResponce(new TaskItem(settings) { ProjectName = settings.ProjectName, SessionId = settings.SessionId }));
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(MonoService.Bin, "IxbeDor.Insight.DashboardServer.exe") + "\" -task \"" + taskFile + "\"")
+                { UseShellExecute = false, RedirectStandardError = true, WorkingDirectory = MonoService.Bin };
+            string log;
+            using (var program = Process.Start(start))
+            {
+                log = program.StandardError.ReadToEnd();
+                program.WaitForExit();
+            }
+
+            Assert.True(Metadata("Name, Status") == "Load orders Failed|Orders Failed", Metadata("Name, Status") + "\n" + log);
         }
 
         [Fact]
