@@ -278,11 +278,12 @@ namespace IxbeDor.Insight.DashboardServer
                 AfterExecute(task, info);
 
                 bool isFirst = true;
-                // The first row is always marked successful here; the others only under FailIfAny,
-                // since under other modes they were already marked inside the loop.
+                // The row of a single connection is marked successful again here; under FailIfAny
+                // every row is, since under FailIfAll the successful rows were already marked inside
+                // the loop and a failed one keeps its error.
                 foreach (var pair in connectionResults)
                 {
-                    if (isFirst || (source.IsMultipleConnection && source.FailureCondition == EConnectionFailure.Any))
+                    if (isFirst && !source.IsMultipleConnection || (source.IsMultipleConnection && source.FailureCondition == EConnectionFailure.Any))
                     {
                         NewSQLAdapter.UpdateMetadataInfSuccess(info, stopwatch.Elapsed, pair.Key);
                         isFirst = false;
