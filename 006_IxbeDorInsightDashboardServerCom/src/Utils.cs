@@ -25,7 +25,7 @@ namespace IxbeDor.Insight.DashboardServer.Common
         /// <summary>
         /// Arguments are checked before ConnectionManager is reached, so bad input never touches
         /// the connection. An empty tableName also throws ArgumentNullException. onException may be
-        /// null and is passed on unchanged.
+        /// null, and then a failure to switch is ignored.
         /// </summary>
         public static void SwitchExistIndexes(string tableName, IEnumerable<string> indexNames, bool isActiveState, ConnectionInformation connectionInformation, IDbConnection connection, Action<string, Exception> onException = null)
         {
@@ -49,7 +49,22 @@ namespace IxbeDor.Insight.DashboardServer.Common
                 throw new ArgumentNullException(nameof(connection));
             }
 
-            ConnectionManager.SwitchIndex(connectionInformation, connection, tableName, isActiveState, false, onException);
+            // Only the named indexes are switched; a failure goes to onException, as in SwitchIndex.
+            try
+            {
+                if (isActiveState)
+                {
+                    ConnectionManager.IndexOn(indexNames, tableName, connectionInformation, connection);
+                }
+                else
+                {
+                    ConnectionManager.IndexOff(indexNames, tableName, connectionInformation, connection);
+                }
+            }
+            catch (Exception exception)
+            {
+                onException?.Invoke(string.Format("Can`t disable index for table \"{0}\"", tableName), exception);
+            }
         }
     }
 }
