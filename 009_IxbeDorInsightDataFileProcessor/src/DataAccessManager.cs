@@ -663,20 +663,20 @@ namespace IxbeDor.Insight.DataFileProcessor
 
                         foreach (JobFileDS file in job.JobFileList)
                         {
-                            query = CreateAutoIncrementInsert(JobFilesTableName, JobFileIdColumnName);
-                            query.AddColumnAndValue(JobIdColumnName, DbType.Int32, job.JobId);
-                            query.AddColumnAndValue(FileSourceColumnName, DbType.String, file.FileSource);
-                            query.AddColumnAndValue(FileNameColumnName, DbType.String, file.FileName);
-                            query.AddColumnAndValue(TemplateIdColumnName, DbType.Guid, file.TemplateId);
-                            query.AddColumnAndValue(StatusColumnName, DbType.Int32, file.Status);
-                            query.AddColumnAndValue(SourceFileIdColumnName, DbType.Int32, file.SourceFileId);
-                            query.AddColumnAndValue(FileSizeColumnName, DbType.Int64, file.FileSize);
-                            query.AddColumnAndValue(RowCountColumnName, DbType.Int32, file.RowCount);
-                            query.AddColumnAndValue(RecordCountColumnName, DbType.Int32, file.RecordCount);
-                            query.AddColumnAndValue(ParsedRecordCountColumnName, DbType.Int32, file.ParsedRecordCount);
-                            query.AddColumnAndValue(ErrorCountColumnName, DbType.Int32, file.ErrorCount);
+                            SqlInsert fileQuery = CreateAutoIncrementInsert(JobFilesTableName, JobFileIdColumnName);
+                            fileQuery.AddColumnAndValue(JobIdColumnName, DbType.Int32, job.JobId);
+                            fileQuery.AddColumnAndValue(FileSourceColumnName, DbType.String, file.FileSource);
+                            fileQuery.AddColumnAndValue(FileNameColumnName, DbType.String, file.FileName);
+                            fileQuery.AddColumnAndValue(TemplateIdColumnName, DbType.Guid, file.TemplateId);
+                            fileQuery.AddColumnAndValue(StatusColumnName, DbType.Int32, file.Status);
+                            fileQuery.AddColumnAndValue(SourceFileIdColumnName, DbType.Int32, file.SourceFileId);
+                            fileQuery.AddColumnAndValue(FileSizeColumnName, DbType.Int64, file.FileSize);
+                            fileQuery.AddColumnAndValue(RowCountColumnName, DbType.Int32, file.RowCount);
+                            fileQuery.AddColumnAndValue(RecordCountColumnName, DbType.Int32, file.RecordCount);
+                            fileQuery.AddColumnAndValue(ParsedRecordCountColumnName, DbType.Int32, file.ParsedRecordCount);
+                            fileQuery.AddColumnAndValue(ErrorCountColumnName, DbType.Int32, file.ErrorCount);
 
-                            SqlQueryExecutor.ExecuteNonQuery(information, query, connection, transaction);
+                            SqlQueryExecutor.ExecuteNonQuery(information, fileQuery, connection, transaction);
 
                             SqlSelect requestFileId = CreateAutoIncrementSelect(information, JobFilesTableName, JobFileIdColumnName);
                             file.JobFileId = Convert.ToInt32(SqlQueryExecutor.ExecuteScalar(information, requestFileId, connection, transaction));
