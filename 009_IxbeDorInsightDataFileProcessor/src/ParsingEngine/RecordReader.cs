@@ -228,7 +228,10 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                 lastRow = row;
 
                 ReadRowCount++;
-                if (!IsIgnoredRow(row))
+                // A row that closes an open-ended record is taken a second time, as the start of
+                // its own record.
+                RecordDS closedBy = null;
+                for (var take = !IsIgnoredRow(row); take; take = closedBy != null && closedBy != rec)
                 {
                     if (rowsToRead > 0)
                     {
@@ -240,7 +243,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                     {
                         if (rowsToRead == 0)
                         {
-                            rec = GetLineRecordType(row);
+                            rec = closedBy ?? GetLineRecordType(row);
 
                             // A row that matches no record is skipped, and it does not end a
                             // record still being collected.
@@ -261,7 +264,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                         if (rowsToRead < 0)
                         {
                             // rowsToRead < 0 - multi line record
-                            if (rec != null && GetLineRecordType(row) == rec)
+                            if (rec != null && (closedBy = GetLineRecordType(row)) == rec)
                             {
                                 // multi lines
                                 lines.Append('\n');
@@ -270,9 +273,9 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                             }
                             else
                             {
-                                // A different record type closes the open block. This row then
-                                // gets no lines of its own, so the collected text is parsed below
-                                // along with its row numbering.
+                                // A different record type closes the open block. The collected
+                                // text is parsed below along with this row's numbering, and the
+                                // row is then taken again as its own record.
                                 rowsToRead = 0;
                             }
                         }
