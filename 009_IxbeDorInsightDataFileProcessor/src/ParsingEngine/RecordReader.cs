@@ -974,9 +974,9 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
 
         /// <summary>
         /// Keeps the current starting-with or block record across rows. An empty row (when enabled)
-        /// or a row without the block prefix closes it. A starting-with match without
-        /// UseFirstStringIsRecord sets the state but returns null, so the marker row itself is not
-        /// a record.
+        /// or a row without the block prefix closes it; the latter may still start another record.
+        /// A starting-with match without UseFirstStringIsRecord sets the state but returns null, so
+        /// the marker row itself is not a record.
         /// </summary>
         private RecordDS GetRecordStartingFrom(Row row)
         {
@@ -986,7 +986,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
 
             if (_currentRecord != null && _currentRecord.HowToIdentifyRecord == RecordIdentifierBy.BlockOfLines)
                 if (!StartsWith(row, _currentRecord.BlockOfLinesStartingFrom))
-                    return _currentRecord = null;
+                    _currentRecord = null;
 
             foreach (var r in Template.Records)
             {
