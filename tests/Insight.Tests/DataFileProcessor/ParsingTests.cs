@@ -134,5 +134,25 @@ namespace Insight.Tests.DataFileProcessor
             Assert.Equal(Path.Combine(Folder, "short.csv"), Database.Scalar("SELECT f.FileName FROM FileParserErrorLog e JOIN FileParserJobFiles f USING (JobFileId)"));
             Assert.StartsWith("Job \"manual\" finished", Manager.GetJobLog(job.JobId, out _).Last().Message);
         }
+
+        [Fact]
+        public void ARowAfterABlockOfNotesIsParsedAsItsOwnRecord()
+        {
+            var template = new ParsingTemplateDS { Id = Guid.NewGuid(), Name = "notes" };
+            var note = template.AddRecord("Note");
+            note.HowToIdentifyRecord = RecordIdentifierBy.BlockOfLines; note.BlockOfLinesStartingFrom = "#";
+            var item = template.AddRecord("Item");
+            item.HowToIdentifyRecord = RecordIdentifierBy.BlockOfLines; item.BlockOfLinesStartingFrom = "-"; item.IgnoreLinePrefix = true; item.LinePrefix = "-";
+            item.DelimiterComma = true; item.MappingTable = "stg_items";
+            item.AddField(new FieldDS("Id", DataType.Number) { MappingColumn = "Id" });
+            item.AddField(new FieldDS("Name", DataType.String) { MappingColumn = "Name" });
+            var file = Write("items.txt", "# first note\n# more of it\n-1,Alpha\n# second note\n-2,Beta\n");
+            var batch = new BatchDS { Id = Guid.NewGuid(), Name = "items", BatchFileList = new List<BatchFileDS> { new BatchFileDS { FileMask = file, TemplateId = template.Id } } };
+            Save(template, batch);
+
+            BatchManager.Parse(batch.Id, Manager, new FileAccessManager(Manager.GetFilePathSettings()));
+
+            Assert.Equal("Alpha|Beta", Database.Scalar("SELECT GROUP_CONCAT(Name ORDER BY Id SEPARATOR '|') FROM stg_items"));
+        }
     }
 }
