@@ -353,7 +353,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
             }
 
             // end file - result from last lines of the file
-            if (lines != null && rec != null && rec.HowToIdentifyRecord == RecordIdentifierBy.BlockOfLines)
+            if (lines != null && rec != null && rowsToRead < 0)
             {
                 // multi lines
                 var firstRowRead = lastRow.Index - rec.LinesPerRecord + 1;
@@ -361,8 +361,8 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                 ParsedRecord row = null;
                 try
                 {
-                    // A block record still open at end of file is flushed here, because no
-                    // following row came along to close it.
+                    // An open-ended or block record still open at end of file is flushed here,
+                    // because no following row came along to close it.
                     row = RecordParser.Parse(rec, lines.ToString(), firstRowRead, PreviewMode);
                 }
                 catch (Exception ex)
