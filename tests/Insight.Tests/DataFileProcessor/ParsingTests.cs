@@ -154,5 +154,23 @@ namespace Insight.Tests.DataFileProcessor
 
             Assert.Equal("Alpha|Beta", Database.Scalar("SELECT GROUP_CONCAT(Name ORDER BY Id SEPARATOR '|') FROM stg_items"));
         }
+
+        [Fact]
+        public void TheLastOpenEndedRecordOfAFileIsParsed()
+        {
+            var template = new ParsingTemplateDS { Id = Guid.NewGuid(), Name = "entries" };
+            var entry = template.AddRecord("Entry");
+            entry.HowToIdentifyRecord = RecordIdentifierBy.RecordStartingFrom; entry.StartRecordText = "BEGIN"; entry.LinesPerRecord = 0;
+            entry.DelimiterComma = true; entry.MappingTable = "stg_entries";
+            entry.AddField(new FieldDS("Id", DataType.Number) { MappingColumn = "Id" });
+            entry.AddField(new FieldDS("Name", DataType.String) { MappingColumn = "Name" });
+            var file = Write("entries.txt", "BEGIN\n1,Alpha\nBEGIN\n2,Beta\n");
+            var batch = new BatchDS { Id = Guid.NewGuid(), Name = "entries", BatchFileList = new List<BatchFileDS> { new BatchFileDS { FileMask = file, TemplateId = template.Id } } };
+            Save(template, batch);
+
+            BatchManager.Parse(batch.Id, Manager, new FileAccessManager(Manager.GetFilePathSettings()));
+
+            Assert.Equal("Alpha|Beta", Database.Scalar("SELECT GROUP_CONCAT(Name ORDER BY Id SEPARATOR '|') FROM stg_entries"));
+        }
     }
 }
