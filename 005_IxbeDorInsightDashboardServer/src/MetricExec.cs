@@ -424,10 +424,10 @@ namespace IxbeDor.Insight.DashboardServer
             var isFirstRecord = true;
             foreach (var metadata in _rowIds)
             {
-                // Success is written for the first row always, and for every row only in
-                // multi-connection Any mode. Operator precedence groups the condition
-                // as isFirstRecord || (multiple && Any).
-                if (isFirstRecord || _dataSource.IsMultipleConnection &&
+                // Success is written for the row of a single connection, and for every row in
+                // multi-connection Any mode; under All a failed row keeps its error. Operator
+                // precedence groups the condition as (isFirstRecord && single) || (multiple && Any).
+                if (isFirstRecord && !_dataSource.IsMultipleConnection || _dataSource.IsMultipleConnection &&
                     _dataSource.FailureCondition == EConnectionFailure.Any)
                 {
                     NewSQLAdapter.UpdateMetadataInfSuccess(_infoContainer, _watch.Elapsed, metadata.Key);
