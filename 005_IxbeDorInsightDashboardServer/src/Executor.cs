@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Runtime.ExceptionServices;
 using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.DocumentModels;
@@ -23,6 +24,7 @@ namespace IxbeDor.Insight.DashboardServer
     public abstract class Executor: IExecutor
     {
         private List<Task> _tasks = new List<Task>();
+        private Exception _threadException;
         private readonly ILog _logger = LogManager.GetLogger(typeof(Executor));
         protected JobSettings _job;
         protected readonly SQLConfig Config;
@@ -150,10 +152,10 @@ namespace IxbeDor.Insight.DashboardServer
                                 item.ParallelTasks.RemoveAt(0);
                             }
 
-                            while (item.ParallelTasks.Count > 0)
+                            while (item.ParallelTasks.Count > 0 && _threadException == null)
                             {
                                 // Polls once a second for finished threads instead of waiting on a
-                                // specific one.
+                                // specific one; a failed thread stops the queue.
                                 Thread.Sleep(1000);
 
                                 int threadsCount = threads.Count;
@@ -189,6 +191,12 @@ namespace IxbeDor.Insight.DashboardServer
                                 }
                             }
 
+                            // A failed thread's exception fails the job here, as it would on this thread.
+                            if (_threadException != null)
+                            {
+                                ExceptionDispatchInfo.Capture(_threadException).Throw();
+                            }
+
                         }
                         finally {
                             dataLoad.SetUseOneConnection( true );
@@ -217,8 +225,16 @@ namespace IxbeDor.Insight.DashboardServer
         /// <param name="task"></param>
         public void Execute(object task)
         {
-            // A non-Task argument reaches Execute(Task) as null.
-            Execute(task as Task);
+            // A non-Task argument reaches Execute(Task) as null. An exception is kept for
+            // RunExtractors to rethrow, since one left unhandled on a worker thread ends the process.
+            try
+            {
+                Execute(task as Task);
+            }
+            catch (Exception ex)
+            {
+                Interlocked.CompareExchange(ref _threadException, ex, null);
+            }
         }
 
         protected void ProcessFileConnection(ConnectionInformation information, List<string> filenames)
