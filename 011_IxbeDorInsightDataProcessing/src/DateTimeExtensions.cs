@@ -183,11 +183,11 @@ namespace IxbeDor.Insight.DataProcessing
 
         public static DateTimeRange Intersect(this DateTimeRange first, DateTimeRange second)
         {
-            // An infinite range returns itself here, regardless of the other range.
+            // An infinite range leaves the other range as the intersection.
             if (first.IsInfinity)
-                return first;
-            if (second.IsInfinity)
                 return second;
+            if (second.IsInfinity)
+                return first;
 
             // Max and Min on nullable values return null when either side is null, so an open
             // bound on one range makes that bound of the result open, not the other range's value.
