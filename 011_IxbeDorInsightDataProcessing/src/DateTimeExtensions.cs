@@ -190,9 +190,10 @@ namespace IxbeDor.Insight.DataProcessing
                 return first;
 
             // Max and Min on nullable values return null when either side is null, so an open
-            // bound on one range makes that bound of the result open, not the other range's value.
-            DateTime? fromDate = Max(first.Left, second.Left);
-            DateTime? toDate = Min(first.Right, second.Right);
+            // bound is first replaced by the other range's bound; the result is open on a side
+            // only when both ranges are.
+            DateTime? fromDate = Max(first.Left ?? second.Left, second.Left ?? first.Left);
+            DateTime? toDate = Min(first.Right ?? second.Right, second.Right ?? first.Right);
 
             return new DateTimeRange(fromDate, toDate);
         }
