@@ -132,8 +132,8 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
         }
 
         /// <summary>
-        /// Appends prefix, left, delimiter, right and then suffix, in that order. Unlike
-        /// VisitChild, it adds no parentheses of its own; only VisitChild parenthesizes its child.
+        /// Appends prefix, left, delimiter, right and then suffix, in that order. Left and right go
+        /// through VisitChild, so a binary operand is parenthesized, e.g. "(a + b) * c".
         /// </summary>
         private StringBuilder VisitChildren(
             ObjectExpression left,
@@ -165,14 +165,14 @@ namespace IxbeDor.Insight.DataProcessing.Expressions
                 actual = actual.Append(prefix);
             }
 
-            actual = Visit(left, actual);
+            actual = VisitChild(left, actual);
 
             if (!string.IsNullOrEmpty(delimeter))
             {
                 actual = actual.Append(delimeter);
             }
 
-            actual = Visit(right, actual);
+            actual = VisitChild(right, actual);
 
             if (!string.IsNullOrEmpty(suffix))
             {
