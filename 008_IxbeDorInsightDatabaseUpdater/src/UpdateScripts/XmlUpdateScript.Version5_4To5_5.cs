@@ -45,7 +45,7 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
 
 				var searchPanel =
 					doc.First("Children")
-					   .Where("BaseComponent", "type", EComponentType.SearchPanel.ToString())
+					   .Where("BaseComponent", _xsi + "type", EComponentType.SearchPanel.ToString())
 					   .First("SetExecuteAction");
 				// Only a SetExecuteAction whose value is exactly SaveUserSettings is renamed;
 				// other actions stay as they are.
