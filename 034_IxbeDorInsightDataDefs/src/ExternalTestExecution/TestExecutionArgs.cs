@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Text;
 using IxbeDor.Insight.ApplicationResources;
 using IxbeDor.Insight.DataDefs.DocumentModels;
@@ -183,7 +184,7 @@ namespace IxbeDor.Insight.DataDefs.ExternalTestExecution
         /// Writes one line per value, adding the dimension display name at the same index when
         /// there is one. The last line drops the indent's final character and uses "+--". For
         /// example, indent "  |" with data {1, 2} gives "  |--1" and "  +--2". Indent must be
-        /// non-empty when data is.
+        /// non-empty when data is. Values and display names are HTML-encoded for the HTML report.
         /// </summary>
         protected static void PrintEventData(object[] data, string indent, StringBuilder builder, DimensionItemCollection items, bool truncateText = false)
         {
@@ -197,13 +198,15 @@ namespace IxbeDor.Insight.DataDefs.ExternalTestExecution
                 string dimInfo = "";
                 if (dm != null && dm.Count > i)
                 {
-                    dimInfo = string.Format("       ({0})", dm[i].DisplayName);
+                    dimInfo = string.Format("       ({0})", WebUtility.HtmlEncode(dm[i].DisplayName));
                 }
                 string value = item != null ? item.ToString() : string.Empty;
                 if (truncateText && value.Length > 100)
                 {
                     value = value.Substring(0, 100) + "...";
                 }
+                // The lines go into the HTML report, so the value is HTML-encoded after truncation.
+                value = WebUtility.HtmlEncode(value);
                 if (i == data.Length - 1)
                 {
                     indent = indent.Remove(indent.Length - 1, 1);
