@@ -322,5 +322,14 @@ namespace Insight.Tests.DataProcessing
 
             Assert.Equal("North and East", _database.Scalar("SELECT " + replace.GetSql(new SqlQueryEnvironment(_database.Connection))));
         }
+
+        [Fact]
+        public void AnOpenRangeIntersectedWithAFiniteOneKeepsTheFiniteBounds()
+        {
+            var quarter = new DateTimeRange(new DateTime(2026, 1, 1), new DateTime(2026, 4, 1));
+
+            Assert.Equal(quarter, DateTimeRange.Infinity * quarter);
+            Assert.Equal(new DateTimeRange(new DateTime(2026, 1, 1), new DateTime(2026, 2, 1)), new DateTimeRange(null, new DateTime(2026, 2, 1)) * quarter);
+        }
     }
 }
