@@ -16,6 +16,7 @@ using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
 using IxbeDor.Insight.DataDefs.DocumentModels.DBMappings;
 using IxbeDor.Insight.DataProcessing;
+using IxbeDor.Insight.DataProcessing.Expressions;
 using IxbeDor.Insight.DataProcessing.R;
 using IxbeDor.Insight.DBCore.SqlLayer;
 using IxbeDor.Insight.Storage.Repository;
@@ -330,6 +331,14 @@ namespace Insight.Tests.DataProcessing
 
             Assert.Equal(quarter, DateTimeRange.Infinity * quarter);
             Assert.Equal(new DateTimeRange(new DateTime(2026, 1, 1), new DateTime(2026, 2, 1)), new DateTimeRange(null, new DateTime(2026, 2, 1)) * quarter);
+        }
+
+        [Fact]
+        public void TheTextOfASumTimesAValueShowsTheSumGrouped()
+        {
+            var expression = ObjectExpression.Multiply(ObjectExpression.Add(ObjectExpression.Constant(1), ObjectExpression.Constant(2)), ObjectExpression.Constant(3));
+
+            Assert.Equal("(1 + 2) * 3", expression.ToExpressionString());
         }
     }
 }
