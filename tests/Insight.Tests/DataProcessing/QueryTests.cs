@@ -3,6 +3,7 @@ using System.ComponentModel.Design;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.TypeUtils;
@@ -339,6 +340,19 @@ namespace Insight.Tests.DataProcessing
             var expression = ObjectExpression.Multiply(ObjectExpression.Add(ObjectExpression.Constant(1), ObjectExpression.Constant(2)), ObjectExpression.Constant(3));
 
             Assert.Equal("(1 + 2) * 3", expression.ToExpressionString());
+        }
+
+        [Fact]
+        public void AnExpressionKindCrossesTheDataContractSerializer()
+        {
+            var serializer = new DataContractSerializer(typeof(ObjectExpressionKind));
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, ObjectExpressionKind.Multiply);
+                stream.Position = 0;
+
+                Assert.Equal(ObjectExpressionKind.Multiply, serializer.ReadObject(stream));
+            }
         }
     }
 }
