@@ -111,6 +111,17 @@ namespace Insight.Tests.DatabaseUpdater
         }
 
         [Fact]
+        public void SearchPanelSavingUserSettingsNowSavesParameters()
+        {
+            // The view as the serializer writes it: the component's class in its xsi:type.
+            var view = Container("View", "<ViewComponent xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"><Children><BaseComponent xsi:type=\"SearchPanel\"><SetExecuteAction>SaveUserSettings</SetExecuteAction></BaseComponent></Children></ViewComponent>");
+
+            new XmlUpdateScript().UpdateEExecuteAction_SaveUserSettingsToSaveParameters(new List<XMLContainer> { view });
+
+            Assert.Equal("SaveParameters", Root(view).Element("Children").Element("BaseComponent").Element("SetExecuteAction").Value);
+        }
+
+        [Fact]
         public void ConvertedAuthenticationDeclaresThePrefixOfItsType()
         {
             var authentication = Container("AuthenticationType", "<AuthenticationType><Name>Login</Name><Type>Insight</Type></AuthenticationType>");
