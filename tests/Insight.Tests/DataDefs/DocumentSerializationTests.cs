@@ -9,7 +9,9 @@ using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.Components.Appearances;
 using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DataDefs.ExternalTestExecution;
 using IxbeDor.Insight.DataDefs.KPITypeData;
+using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataDefs.TranslationTables;
 using Xunit;
 
@@ -68,6 +70,17 @@ namespace Insight.Tests.DataDefs
             {
                 Assert.Equal(type, new RecordRollUpMethod(type).DeepClone().RollUpType);
             }
+        }
+
+        [Fact]
+        public void ATestedRecordIsWrittenIntoTheHtmlReportAsText()
+        {
+            var tested = new TestNewEventExecutionArgs("ConstructRecord", null, new Event(Guid.NewGuid(), new object[] { "<b>North</b> & <script>x()</script>" }), 0);
+
+            var html = tested.ToHTMLRepresentation();
+
+            Assert.Contains("&lt;b&gt;North&lt;/b&gt; &amp; &lt;script&gt;x()&lt;/script&gt;", html);
+            Assert.DoesNotContain("<script>", html);
         }
     }
 }
