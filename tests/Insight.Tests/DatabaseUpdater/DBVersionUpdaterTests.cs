@@ -103,7 +103,7 @@ namespace Insight.Tests.DatabaseUpdater
         [Fact]
         public void SearchPanelKeepsAnActionOtherThanSaveUserSettings()
         {
-            var view = Container("View", "<View><Children><BaseComponent type=\"SearchPanel\"><SetExecuteAction>Refresh</SetExecuteAction></BaseComponent></Children></View>");
+            var view = Container("View", "<ViewComponent xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"><Children><BaseComponent xsi:type=\"SearchPanel\"><SetExecuteAction>Refresh</SetExecuteAction></BaseComponent></Children></ViewComponent>");
 
             new XmlUpdateScript().UpdateEExecuteAction_SaveUserSettingsToSaveParameters(new List<XMLContainer> { view });
 
