@@ -69,7 +69,7 @@ namespace IxbeDor.Insight.Storage
 				lock(_lock)
 				{
 					// Swapping in a fresh list lets writers keep adding while this batch goes to
-					// the database; rows taken here are not put back if the insert throws.
+					// the database; rows taken here are put back if the insert throws.
 					valuesToSave = _values;
 					_values = new List<object[]>();
 				}
@@ -83,13 +83,26 @@ namespace IxbeDor.Insight.Storage
 
 				// With no transaction the held connection is used; otherwise the transaction
 				// carries its own connection.
-				if(Transaction == null)
+				try
 				{
-					SQLQueryExecutor.ExecuteNonQuery(_db, _connection, _insertQuery);
+					if(Transaction == null)
+					{
+						SQLQueryExecutor.ExecuteNonQuery(_db, _connection, _insertQuery);
+					}
+					else
+					{
+						SQLQueryExecutor.ExecuteNonQuery(_db, _insertQuery, Transaction);
+					}
 				}
-				else
+				catch
 				{
-					SQLQueryExecutor.ExecuteNonQuery(_db, _insertQuery, Transaction);
+					// The batch goes back in front of the rows added meanwhile, so the next flush
+					// writes it again.
+					lock(_lock)
+					{
+						_values.InsertRange(0, valuesToSave);
+					}
+					throw;
 				}
 				_insertQuery.ClearAllValues();
 			}
