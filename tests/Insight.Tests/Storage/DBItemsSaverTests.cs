@@ -43,5 +43,28 @@ namespace Insight.Tests.Storage
             }
             Assert.Equal(7.5, Convert.ToDouble(_database.Scalar("SELECT SUM(Value) FROM kpivalues")));
         }
+
+        [Fact]
+        public void RowsOfAFailedFlushAreWrittenByTheNextOne()
+        {
+            var info = _database.Connection;
+            var manager = new DBItemsSaver(0, 2);
+            using (var connection = ConnectionManager.GetDBConnection(info))
+            {
+                ConnectionManager.OpenConnection(connection, info);
+                var insert = new FastInsert("kpivalues");
+                insert.Columns.Add(new SQLColumn(insert.Table, "Id", DbType.Int32));
+                insert.Columns.Add(new SQLColumn(insert.Table, "Value", DbType.Double));
+                var saver = new DefaultDBItemsSaver(info, manager, insert, connection);
+                saver.AddRow(1, 1.5);
+                saver.AddRow(2, 2.5);
+                // The table is not there yet, so this flush fails (it is logged).
+                manager.SaveAll();
+
+                TestDatabase.Execute("CREATE TABLE kpivalues (Id INT, Value DOUBLE)", _database.ConnectionString);
+                manager.SaveAll();
+            }
+            Assert.Equal(4.0, Convert.ToDouble(_database.Scalar("SELECT SUM(Value) FROM kpivalues")));
+        }
     }
 }
