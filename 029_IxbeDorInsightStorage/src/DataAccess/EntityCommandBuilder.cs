@@ -68,7 +68,7 @@ namespace IxbeDor.Insight.Storage.DataAccess
             TableName = name;
             PrimaryKey = Fields[entityAttributes.PrimaryKeyName];
             // An empty foreign key name is treated the same as none, so select-all and delete-all
-            // ignore any master ID.
+            // reject any master ID.
             ForeignKey = !string.IsNullOrEmpty(entityAttributes.ForeignKeyName) ? Fields[entityAttributes.ForeignKeyName] : null;
 
             #endregion // Initializes Internal Fields
@@ -223,8 +223,14 @@ namespace IxbeDor.Insight.Storage.DataAccess
         /// <returns>An instance of command to delete existing items</returns>
         public Delete CreateDeleteAllCommand(object id)
         {
+            // As in select-all, a master ID without a foreign key is rejected, not dropped.
+            if (ForeignKey == null && id != null)
+            {
+                throw new NotSupportedException(@"ForeignKey == null && id != null");
+            }
+
             var command = new Delete(TableName);
-            // With no foreign key or a null ID this deletes every row in the table.
+            // A null ID deletes every row in the table.
             if (ForeignKey != null && id != null)
             {
                 command.Where.AddOperands(new SQLColumn(command.From, ForeignKey.Name), SQLOperator.Equal, new SQLConstant(id));
