@@ -275,7 +275,8 @@ namespace IxbeDor.Insight.Storage.Repository
 
             if (TryGet(document.Id, out container, false))
             {
-                containerNew = container.Container;
+                // A reference placeholder has no container yet.
+                containerNew = container.Container ?? new DocumentContainer(document);
             }
             else
             {
