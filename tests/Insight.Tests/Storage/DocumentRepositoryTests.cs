@@ -1,9 +1,11 @@
 using System;
 using System.IO;
 using IxbeDor.Insight.Common.Exceptions;
+using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.AlertMessages;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.CalculationParameters;
+using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.Storage.Repository;
 using IxbeDor.Insight.Storage.RepositoryMerge;
 using Xunit;
@@ -131,6 +133,20 @@ namespace Insight.Tests.Storage
         {
             var storage = new DirectDocumentStorage(_database.Connection);
             Assert.ThrowsAny<RepositoryIOException>(() => storage.LoadDocument<Parameter>(Guid.NewGuid()));
+        }
+
+        [Fact]
+        public void ADescriptorIsSavedForADocumentSoFarOnlyReferenced()
+        {
+            var storage = new DirectDocumentStorage(_database.Connection);
+            var user = new User { ID = Guid.NewGuid().ToString(), Name = "tester" };
+            var sourceId = Guid.NewGuid();
+            storage.SaveDocument(new TestDocument("report") { DataSource = new DocumentReference<TestDocument>(sourceId, "source") }, user);
+
+            // The referenced document's descriptor comes after the document that uses it.
+            storage.SaveDocument(new DocumentDescriptor(sourceId, "TestDocument", "source", true), user);
+
+            Assert.Contains(storage.LoadDescriptors("TestDocument"), d => d.Id == sourceId);
         }
     }
 }
