@@ -58,8 +58,10 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore.Builders
         public override void AfterDelete(IDocumentStorage storage, Guid id, User user)
         {
             base.AfterDelete(storage, id, user);
-            // Roles whose PC default project was deleted are reset to Guid.Empty.
+            // Roles whose PC, phone or pad default project was deleted are reset to Guid.Empty.
             ProcessDeleteDependencies(storage, user, id, (role) => role.DefaultForPC.ProjectId, (role, value) => role.DefaultForPC.ProjectId = value);
+            ProcessDeleteDependencies(storage, user, id, (role) => role.DefaultForPhone.ProjectId, (role, value) => role.DefaultForPhone.ProjectId = value);
+            ProcessDeleteDependencies(storage, user, id, (role) => role.DefaultForPad.ProjectId, (role, value) => role.DefaultForPad.ProjectId = value);
 
             // Removes the matching entries from the current user's project list; a null user is
             // skipped.
