@@ -18,11 +18,11 @@ namespace IxbeDor.Insight.DataDefs.AuthenticationCore.Builders
         public override void AfterDelete(IDocumentStorage storage, System.Guid id, User currentUser)
         {
             base.AfterDelete(storage, id, currentUser);
-            // Runs only if the document can still be loaded after deletion; otherwise user roles
-            // are left as they are.
+            // Runs only if the document can still be loaded after deletion (the storage's cache
+            // still holds it); its role is then taken from every user, as from an empty list.
             if (storage.TryLoadDocument(id, out RoleUsers document))
             {
-                UpdateUserRoles(document, storage, currentUser);
+                UpdateUserRoles(new RoleUsers { RoleId = document.RoleId }, storage, currentUser);
             }
         }
 
