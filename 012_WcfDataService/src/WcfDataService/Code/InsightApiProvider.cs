@@ -669,15 +669,16 @@ namespace WcfDataService.Code
                 SqlOperator.Equal,
                 new SqlConstant(System.Data.DbType.Int32,EAdditionInfoType.Progress));
 
-            bool proccessing;
+            bool proccessing, running;
             string mess = String.Empty;
             EMessageLevel messtype=EMessageLevel.Information;
             do
             {
                 // The wait comes before the first read, so every call takes at least 3 seconds.
-                // There is no timeout or retry limit: if no progress row is ever written for this
-                // process id, this loop never ends.
+                // Polling stops once the scheduler no longer runs this load (as CheckDataLoad
+                // tells it); it is asked before the read, so a row the load wrote is still seen.
                 Thread.Sleep(3000);
+                running = ((GetProcessedTasks)SchedulerProvider.SendCommand(token, new GetProcessedTasks())).Tasks.Any(task => task.Second.Settings.SessionId == req.SessionId);
                 // The query runs against the project's data connection, not the admin database; it
                 // returns only progress rows for this process, so the loop ends on the first
                 // progress row that appears.
@@ -693,7 +694,7 @@ namespace WcfDataService.Code
                 // The reader is released by hand rather than with using, so an exception from
                 // GetString or Enum.Parse leaves it undisposed.
                 reader.Dispose();
-            } while (proccessing);
+            } while (proccessing && running);
             
             // Only the level of the first progress row decides the outcome; Error and Warning both
             // raise, with that row's short description as the message, while Information and any
