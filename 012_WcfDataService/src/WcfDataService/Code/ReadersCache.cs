@@ -271,9 +271,8 @@ namespace WcfDataService.Code
             }
             catch (Exception exception)
             {
-                // The error is logged here, before it is rethrown on the timer thread.
+                // The error is logged, not rethrown: on the timer thread that would end the process.
                 LogError(exception, "Error in scheduled clearing a cache.");
-                throw;
             }
             finally
             {
