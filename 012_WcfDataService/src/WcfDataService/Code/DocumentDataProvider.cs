@@ -72,6 +72,9 @@ namespace WcfDataService.Code
       kpi.DefaultFormatName = metric.ResultFormat.Name;
       kpi.Description = metric.DocumentDescription;
       kpi.Category = "Metric";
+      // Only stored metrics have a calculation interval, their storage's initial granulation.
+      if (metric is IStorableDocument storable && storable.StorageSettings != null)
+        kpi.CalculationInterval = new DateTimeDuration(storable.StorageSettings.Granulation.InitialInterval);
 
       if (metric is StandardMetric)
       {
@@ -211,11 +214,12 @@ namespace WcfDataService.Code
       }
       
       // The search starts at Year, so that any member with a smaller interval type replaces it.
-      // With no resolvable members the group defaults to Year.
+      // With no resolvable members the group defaults to Year. Members without an interval
+      // (unstored and auto metrics) are passed over.
       var minTimeSeriesInterval = new DateTimeDuration(ETimeInterval.Year1);
       foreach (var duration in metrics.Select(m => m.CalculationInterval))
       {
-        if (minTimeSeriesInterval.IntervalType > duration.IntervalType)
+        if (duration != null && minTimeSeriesInterval.IntervalType > duration.IntervalType)
           minTimeSeriesInterval = duration;
       }
 
