@@ -6,6 +6,9 @@ using Ixbedor.Insight.DocumentServiceClient;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.Common.TypeUtils;
+using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DBCore;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -128,6 +131,27 @@ namespace Insight.Tests.DataService
             // from 40 degrees south to 40 degrees north, spans a quarter of the map's height, so its height decides.
             Assert.Equal(3, WcfDataService.Code.MapZoomHelper.GetZoom(
                 new IxbeDor.Insight.DataDefs.SpatialTypes.GeometryPoint(512, 512), new IxbeDor.Insight.DataDefs.SpatialTypes.GeometryRect(0, -40, 1, 40)));
+        }
+
+        [Fact]
+        public void AMetricGroupTakesTheIntervalOfItsDailyMetric()
+        {
+            // As the project model lists a project's metric groups (DocumentDataProvider.GetMetricGroups): a group of one
+            // metric stored by day is calculated by day.
+            using (var meta = new TestDatabase())
+            using (var storage = new IxbeDor.Insight.Storage.Repository.DirectDocumentStorage(meta.Connection))
+            {
+                ConnectionManager.CreateDBFromScript(meta.Connection, meta.Name, false, true);
+                var user = new AdministratorUser();
+                var metric = new StandardMetric { Id = Guid.NewGuid(), Name = "Daily", ResultFormat = new InsightObjectReference<Format>(Guid.NewGuid(), "Number"),
+                    StorageSettings = new DocumentStorageSettings { Granulation = { InitialInterval = ETimeInterval.Day1 } } };
+                var group = new IxbeDor.Insight.DataDefs.MetricGroup.MetricGroupDocument { Id = Guid.NewGuid(), Name = "Group" };
+                group.Metrics.Add(new IxbeDor.Insight.DataDefs.Components.MetricSeries { Metric = new DocumentReference<Metric>(metric.Id, metric.Name) });
+                storage.SaveDocument(metric, user);
+                storage.SaveDocument(group, user);
+                var groups = WcfDataService.Code.DocumentDataProvider.GetMetricGroups(new IxbeDor.Insight.DataDefs.Project.ProjectStorageHolder(storage, _site.Project), user);
+                Assert.Equal(ETimeInterval.Day1, Assert.Single(groups).CalculationInterval.IntervalType);
+            }
         }
     }
 }
