@@ -476,18 +476,19 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
         }
 
         /// <summary>
-        /// Only Waiting counts as not skipped; every finished state, including Completed, counts as
-        /// skipped. Any state not listed throws, so new enum members must be added here.
+        /// Only None (the case was calculated) counts as not skipped; every Skipped* state counts
+        /// as skipped. Any state not listed throws, so new enum members must be added here.
         /// </summary>
         private static bool IsSkipped(TestRunResultState state)
         {
             switch (state)
             {
-                case TestRunResultState.Waiting:
+                case TestRunResultState.None:
                     return false;
-                case TestRunResultState.Completed:
-                case TestRunResultState.Faulted:
-                case TestRunResultState.Canceled:
+                case TestRunResultState.SkippedComponentNotFound:
+                case TestRunResultState.SkippedUnsupportedComponent:
+                case TestRunResultState.SkippedUnsupportedRequest:
+                case TestRunResultState.SkippedInvalid:
                     return true;
                 default:
                     throw new InvalidOperationException($"Unsupported {nameof(TestRunResultState)}: {state}.");
