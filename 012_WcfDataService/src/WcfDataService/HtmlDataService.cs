@@ -359,8 +359,8 @@ namespace WcfDataService
                 }
 
                 // Otherwise the table's fields are read from the live connection, and the new
-                // table is saved under a fresh Id. SaveDocument repeats the access check with
-                // Write permission for the new document.
+                // table is saved under a fresh Id and added to the source's tables. SaveDocument
+                // repeats the access check with Write permission for each document.
                 var dataService =
                     GetDataAccessService(token, source.Connection);
                 var table = new DataSourceTable
@@ -370,6 +370,8 @@ namespace WcfDataService
                 };
                 table.Fields.Add(dataService.GetTableFields(source.Connection, tableName, null));
                 SaveDocument(token, table);
+                source.Tables = source.Tables.Concat(new[] { new DocumentReference<DataSourceTable>(table) }).ToArray();
+                SaveDocument(token, source);
                 return table;
             }
 
