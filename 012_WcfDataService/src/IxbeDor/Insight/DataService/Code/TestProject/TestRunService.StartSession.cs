@@ -476,15 +476,20 @@ namespace IxbeDor.Insight.DataService.Code.TestProject
         }
 
         /// <summary>
-        /// Only None (the case was calculated) counts as not skipped; every Skipped* state counts
-        /// as skipped. Any state not listed throws, so new enum members must be added here.
+        /// A calculated or finished run (None, Completed, Faulted, Canceled) counts as not skipped;
+        /// a run never started (Waiting) and every Skipped* state count as skipped. Any state not
+        /// listed throws, so new enum members must be added here.
         /// </summary>
         private static bool IsSkipped(TestRunResultState state)
         {
             switch (state)
             {
                 case TestRunResultState.None:
+                case TestRunResultState.Completed:
+                case TestRunResultState.Faulted:
+                case TestRunResultState.Canceled:
                     return false;
+                case TestRunResultState.Waiting:
                 case TestRunResultState.SkippedComponentNotFound:
                 case TestRunResultState.SkippedUnsupportedComponent:
                 case TestRunResultState.SkippedUnsupportedRequest:
