@@ -349,9 +349,8 @@ namespace IxbeDor.Insight.DataProcessing
       }
       catch (Exception e)
       {
+        // The error is logged, not rethrown: on the timer thread that would end the process.
         LogError(e, "Error in scheduled clearing a cache.");
-        // The error is logged and then rethrown from the timer thread.
-        throw;
       }
       finally { Interlocked.Exchange(ref IsTimerExecuting, 0); }
     }
