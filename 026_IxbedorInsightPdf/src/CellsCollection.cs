@@ -188,7 +188,7 @@ namespace Ixbedor.Insight.Pdf
             imageopt += " }";
             Logger.Debug(imageopt);
 
-            p.add_table_cell(table.TableHandler, _lastAddCellIndex + 1, _row.Index + 1, "", imageopt);
+            table.TableHandler = p.add_table_cell(table.TableHandler, _lastAddCellIndex + 1, _row.Index + 1, "", imageopt);
             // Always advances by one column.
             _lastAddCellIndex += 1;
 
