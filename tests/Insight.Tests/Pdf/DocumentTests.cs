@@ -105,5 +105,35 @@ namespace Insight.Tests.Pdf
                 return text;
             }
         }
+
+        [Fact]
+        public void AnImageCellThatStartsATableIsDrawnWithTheTable()
+        {
+            byte[] pdf;
+            using (var bitmap = new System.Drawing.Bitmap(40, 20))
+            using (var document = new Document(new DocumentOptions { CustomFonts = new FontFamily[0], InsightFonts = new FontDescription[0] }))
+            {
+                var page = document.Pages.AddPage(595, 842);
+                var style = new TableStyle(new PdfFont("Arial"), 10, new PdfColor(0, 0, 0));
+                var table = page.Graphics.CreateTable(style);
+                table.Columns.AddRange(new double[] { 200, 200 });
+                var row = table.Rows.NewRow();
+                row.Cells.Add(bitmap, style);
+                row.Cells.Add("Logo", 1);
+                foreach (var piece in table.Draw(new Rect(40, 40, 400, 700))) { }
+                pdf = document.Generate();
+            }
+
+            var file = Path.GetTempFileName();
+            File.WriteAllBytes(file, pdf);
+            using (var process = Process.Start(new ProcessStartInfo("pdfimages", "-list \"" + file + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                // Under the header, a line per image drawn, of type "image".
+                Assert.Contains(" image ", process.StandardOutput.ReadToEnd());
+                process.WaitForExit();
+            }
+            File.Delete(file);
+            Assert.Contains("Logo", PdfToText(pdf));
+        }
     }
 }
