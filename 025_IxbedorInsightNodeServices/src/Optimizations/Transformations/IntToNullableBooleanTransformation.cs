@@ -10,13 +10,13 @@ namespace Ixbedor.Insight.Node.Services.Optimizations.Transformations
 		}
 
 		/// <summary>
-		/// Null maps to a null boolean, so the lookup always succeeds. For example, 5 maps to true
-		/// and decodes back to 1.
+		/// Null maps to a null boolean and succeeds. Only 0 and 1 decode back to themselves, so any
+		/// other value, such as 5, fails the lookup.
 		/// </summary>
 		protected override bool TryGetIndexCore(int? value, out bool? key)
 		{
 			key = Get(value);
-			return true;
+			return !value.HasValue || value == 0 || value == 1;
 		}
 
 		protected override int? GetBackCore(bool? key)
