@@ -9,10 +9,10 @@ namespace Ixbedor.Insight.Node.Services.Optimizations.Transformations
 
 		protected override bool TryGetIndexCore(int? value, out bool key)
 		{
-			// Null fails the lookup with key false. Any nonzero value, negatives included, maps to
-			// true, and GetBack returns it as 1.
+			// Null fails the lookup with key false. Only 0 and 1 succeed: any other value, such as
+			// 2, maps to true, which GetBack returns as 1.
 			key = value.HasValue && value != 0;
-			return value.HasValue;
+			return value == 0 || value == 1;
 		}
 
 		protected override int? GetBackCore(bool key)
@@ -31,12 +31,12 @@ namespace Ixbedor.Insight.Node.Services.Optimizations.Transformations
 		}
 
 		/// <summary>
-		/// A non-nullable int always has an index, so this lookup never fails.
+		/// As in TryGetIndexCore, only 0 and 1 have an index.
 		/// </summary>
 		public bool TryGetIndex(int value, out bool index)
 		{
 			index = Get(value);
-			return true;
+			return value == 0 || value == 1;
 		}
 	}
 }
