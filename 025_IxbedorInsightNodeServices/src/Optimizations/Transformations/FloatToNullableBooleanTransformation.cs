@@ -10,13 +10,14 @@ namespace Ixbedor.Insight.Node.Services.Optimizations.Transformations
 		}
 
 		/// <summary>
-		/// Null is a valid key here and maps to a null boolean, so the lookup always succeeds.
-		/// Nonzero values, NaN included, map to true.
+		/// Null is a valid key here and maps to a null boolean, so its lookup succeeds. Nonzero
+		/// values, NaN included, map to true, but only 0 and 1 decode back to themselves, so any
+		/// other value fails the lookup.
 		/// </summary>
 		protected override bool TryGetIndexCore(double? value, out bool? key)
 		{
 			key = Get(value);
-			return true;
+			return !value.HasValue || value == 0d || value == 1d;
 		}
 
 		protected override double? GetBackCore(bool? key)
