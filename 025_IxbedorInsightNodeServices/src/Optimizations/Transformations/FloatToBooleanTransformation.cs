@@ -9,12 +9,12 @@ namespace Ixbedor.Insight.Node.Services.Optimizations.Transformations
 
 		/// <summary>
 		/// Null has no index, so the lookup fails and key is false. Any nonzero value, NaN
-		/// included, maps to true.
+		/// included, maps to true, but only 0 and 1 decode back to themselves and succeed.
 		/// </summary>
 		protected override bool TryGetIndexCore(double? value, out bool key)
 		{
 			key = value.HasValue && value != 0d;
-			return value.HasValue;
+			return value == 0d || value == 1d;
 		}
 
 		protected override double? GetBackCore(bool key)
@@ -34,12 +34,12 @@ namespace Ixbedor.Insight.Node.Services.Optimizations.Transformations
 		}
 
 		/// <summary>
-		/// A non-nullable double always has an index, so this lookup never fails.
+		/// As in TryGetIndexCore, only 0 and 1 have an index.
 		/// </summary>
 		public bool TryGetIndex(double value, out bool index)
 		{
 			index = Get(value);
-			return true;
+			return value == 0d || value == 1d;
 		}
 	}
 }
