@@ -364,7 +364,7 @@ namespace Ixbedor.Insight.Node.Services
                 var newRowset = new List<TModel>(oldRowset.Count);
 
                 int lastSourceItemIndex = 0;
-                foreach (var item in updates.OrderBy(item => item.Index))
+                foreach (var item in updates.OrderBy(item => item.Index).ThenBy(item => item.Action != EditRowAction.Add))
                 {
                     // An update without an index is rejected and stops the whole rebuild before
                     // RowSets is changed.
