@@ -444,11 +444,11 @@ namespace IxbeDor.Insight.DataProcessing
                 }
 
                 // Derived fields referenced by a field operand are followed into their
-                // transformation expressions, so parameters nested there are found or replaced
-                // too.
+                // transformation expressions, so parameters nested there are found too. A replace
+                // leaves them, as they belong to the shared document.
                 var field = Document.DBMapping.FindField(fieldOperand.TableAlias, fieldOperand.FieldId).Item1;
                 var derived = field as DerivedField;
-                if (derived != null && !derived.TransformationExpression.IsNullOrEmpty())
+                if (derived != null && ReplaceParameter == null && !derived.TransformationExpression.IsNullOrEmpty())
                 {
                     Visit(derived.TransformationExpression);
                 }
