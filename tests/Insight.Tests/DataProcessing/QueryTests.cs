@@ -354,5 +354,23 @@ namespace Insight.Tests.DataProcessing
                 Assert.Equal(ObjectExpressionKind.Multiply, serializer.ReadObject(stream));
             }
         }
+
+        [Fact]
+        public void ReplacingTheParametersOfAFilterKeepsThoseOfTheDerivedFieldItNames()
+        {
+            var limit = new IxbeDor.Insight.DataDefs.CalculationParameters.Parameter(Guid.NewGuid(), "Limit") { Type = "Float", ValueType = ETypeKind.Float, DefaultValue = 5.0 };
+            Save(limit);
+            var operand = new CustomQueryParameterOperand(new CustomQueryParameter(IxbeDor.Insight.DataDefs.EngineStorageSchema.ExternalData.ECustomQueryParameter.Parameter, new DocumentReference<IxbeDor.Insight.DataDefs.CalculationParameters.Parameter>(limit), "<Limit>"));
+            var derived = new DerivedField(new MathExpression(new Constant("0", ETypeKind.Float)), ETypeKind.Float, "Limit");
+            var metric = SaveMetric("Limit", derived: derived);
+            // The metric as the query builders hold it: its derived field reads the parameter.
+            derived.TransformationExpression = new MathExpression(operand);
+
+            new QueryParameters(metric, _project).ReplaceParameters(new MathExpression(new FieldOperand("Limit") { TableAlias = "Sales" }));
+
+            // A later query over the same metric still finds the derived field's parameter.
+            Assert.Single(new QueryParameters(metric, _project).Parameters);
+        }
+
     }
 }
