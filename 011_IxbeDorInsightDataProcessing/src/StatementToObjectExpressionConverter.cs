@@ -605,13 +605,14 @@ namespace IxbeDor.Insight.DataProcessing
         throw new ArgumentNullException(nameof(@operator));
       }
 
-      // An operator that directly follows another operator is taken as unary, as in "a * -b"; it
-      // is pushed without reducing anything on the stack.
-      OperatorCapacity? unaryMinus = State.Current.Previous is Operator ? OperatorCapacity.Unary : (OperatorCapacity?)null;
+      // An operator that directly follows another operator other than a right bracket is taken as
+      // unary, as in "a * -b"; it is pushed without reducing anything on the stack.
+      OperatorCapacity? unaryMinus = State.Current.Previous is Operator previous && previous.OperatorType != EOperatorType.RightBracket ? OperatorCapacity.Unary : (OperatorCapacity?)null;
 
       if (@operator.OperatorType == EOperatorType.RightBracket)
       {
         ProcessRightBracket();
+        State.Current.ChangePosition(@operator);
       } else if (@operator.OperatorType == EOperatorType.LeftBracket)
       {
         State.PushOperator(new StatementOperator(@operator));
@@ -1237,7 +1238,7 @@ namespace IxbeDor.Insight.DataProcessing
       /// without an element (nested subtree results) or pushed out of sequence leave the position
       /// unchanged.
       /// </summary>
-      private void ChangePosition(BaseExpressionElement element)
+      public void ChangePosition(BaseExpressionElement element)
       {
         if (element != null && MathExpression != null)
         {
