@@ -372,5 +372,13 @@ namespace Insight.Tests.DataProcessing
             Assert.Single(new QueryParameters(metric, _project).Parameters);
         }
 
+        [Fact]
+        public void ABracketedSumTimesANegatedValueIsConverted()
+        {
+            var formula = new MathExpression(new BaseExpressionElement[] { new Operator(EOperatorType.LeftBracket), new Constant("1", ETypeKind.Int), Operator.Add, new Constant("2", ETypeKind.Int),
+                new Operator(EOperatorType.RightBracket), Operator.Multiply, Operator.Sub, new Constant("3", ETypeKind.Int) });
+
+            Assert.Equal("(1 + 2) * -3", formula.AsObjectExpression().ToExpressionString());
+        }
     }
 }
