@@ -463,9 +463,9 @@ namespace IxbeDor.Insight.DataProcessing
 			Func<ITypedExpression<ISqlExpression>, ITypedExpression<ISqlExpression>> protectedValueFunc = column =>
 			{
 				var resultColumnReference = column.Expression.Reference(originalSelect);
-				// Values below Int32.MaxValue pass through unchanged and all others become
-				// Int32.MaxValue. A NULL fails the comparison and so also becomes Int32.MaxValue.
-				return SqlExtensions.IfThenElse(SqlExtensions.Math(resultColumnReference, SqlExtensions.OpLessThan, MaxIntValue), resultColumnReference, MaxIntValue).Typed(column.Type);
+				// Values of Int32.MaxValue and above become Int32.MaxValue and all others pass through
+				// unchanged. A NULL fails the comparison and so stays NULL.
+				return SqlExtensions.IfThenElse(SqlExtensions.Math(resultColumnReference, SqlExtensions.OpGreaterThanOrEqual, MaxIntValue), MaxIntValue, resultColumnReference).Typed(column.Type);
 			};
 			var valueColumn = result.Expression;
 			var protectedValue = protectedValueFunc(result);
