@@ -425,12 +425,12 @@ namespace IxbeDor.Insight.DataProcessing {
             }
             // A negative numDigits truncates to the left of the decimal point. Example: 1234.9
             // with -2 gives 1200, since the factor is 100 and Truncate(12.349) is 12. A numDigits
-            // of zero or more rounds instead of truncating.
+            // of zero or more cuts the digits after that place. Example: 2.567 with 2 gives 2.56.
             if (numDigits < 0) {
                 double factor = Math.Pow(10, -numDigits.Value);
                 return Math.Truncate(Math.Truncate(number.Value) / factor) * factor;
             }
-            return Math.Round(number.Value, numDigits.Value);
+            return Math.Truncate(number.Value * Math.Pow(10, numDigits.Value)) / Math.Pow(10, numDigits.Value);
         }
         #endregion
 
