@@ -464,13 +464,13 @@ namespace IxbeDor.Insight.DataProcessing
 			switch (filter.FilterType)
 			{
 				case EFilterType.Equal:
-					return equal(0, true, true);
+					return equal(0, true, false);
 
 				case EFilterType.EqualsIgnoreCase:
 					return equal(0, true, true);
 
 				case EFilterType.NotEqual:
-					return equal(0, false, true);
+					return equal(0, false, false);
 
 				case EFilterType.Between:
 					return value != null && notNull(0) && notNull(1) && compare(0) >= 0 && compare(1) <= 0;
