@@ -380,5 +380,13 @@ namespace Insight.Tests.DataProcessing
 
             Assert.Equal("(1 + 2) * -3", formula.AsObjectExpression().ToExpressionString());
         }
+
+        [Fact]
+        public void TruncInMemoryCutsTheDigitsPastTheGivenPlace()
+        {
+            var trunc = InMemoryFunctions.CreateFunction("TRUNC", System.Linq.Expressions.Expression.Constant(2.567), System.Linq.Expressions.Expression.Constant(2));
+
+            Assert.Equal(2.56, System.Linq.Expressions.Expression.Lambda<Func<double?>>(trunc).Compile()());
+        }
     }
 }
