@@ -388,5 +388,13 @@ namespace Insight.Tests.DataProcessing
 
             Assert.Equal(2.56, System.Linq.Expressions.Expression.Lambda<Func<double?>>(trunc).Compile()());
         }
+
+        [Fact]
+        public void AnEqualFilterTellsLetterCaseApartAsEqualIgnoreCaseDoesNot()
+        {
+            Assert.False(FilterValue.Equal("North").IsSatisfy("north"));
+            Assert.True(FilterValue.NotEqual("North").IsSatisfy("north"));
+            Assert.True(FilterValue.EqualIgnoreCase("North").IsSatisfy("north"));
+        }
     }
 }
