@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.Design;
 using System.IO;
 using System.Linq;
 using IxbeDor.Insight.Common;
@@ -80,6 +81,43 @@ namespace Insight.Tests.DataProcessing
             // The swimlane: 2 instances on two paths, B's (entered 1) and A's (entered 1, then 2).
             Assert.Equal(2, lane.InstancesCount);
             Assert.Equal(new[] { "1:>1", "1:>1,1>2" }, lane.ProcessPaths.Select(p => p.InstancesCount + ":" + string.Join(",", p.Transitions.Select(t => t.PreviousStep + ">" + t.Step))).OrderBy(p => p));
+        }
+
+        [Fact]
+        public void TheQueueDurationOfAStepNoInstanceWaitsAtHasNoValue()
+        {
+            // The order record and its two-step process as above, with no instances yet.
+            GlobalServiceProvider.RegisterService<IDataAccessService>(new DirectDataAccessService());
+            ConnectionManager.CreateDBFromScript(_database.Connection, _database.Name, false, false);
+            TestDatabase.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "MySql", "Repository.sql")), _database.ConnectionString);
+            var record = new RecordDocument { Id = Guid.NewGuid(), Name = "OrderEvents", DBName = "order_events", TimeDimensionId = "Time", SaveEventToRepository = EEventSavingMode.Save };
+            foreach (var (id, type) in new[] { ("CaseId", ETypeKind.String), ("Event", ETypeKind.String), ("Time", ETypeKind.DateTime) })
+                record.Items.Add(Item(id, type));
+            var process = new Process { Id = Guid.NewGuid(), Name = "Orders", DBName = "orders", StepDBName = "orders_steps", DBNameSim = "orders_sim", StepDBNameSim = "orders_steps_sim" };
+            foreach (var (id, type) in new[] { ("LastModificationTime", ETypeKind.DateTime), ("CreationTime", ETypeKind.DateTime), ("Violator", ETypeKind.Bool),
+                ("IsFinished", ETypeKind.Bool), ("CurrentStep", ETypeKind.Int), ("CaseId", ETypeKind.String) })
+                process.Items.Add(Item(id, type));
+            foreach (var (number, value) in new[] { (1, "created"), (2, "shipped") })
+                process.Steps.Add(new ProcessStep { Number = number, Title = value, Record = new DocumentReference<RecordDocument>(record), FieldId = "Event", FieldValue = value, IsStartStep = number == 1, IsFinishStep = number == 2 });
+            process.Transitions.Add(new ProcessStepTransition { SourceNumber = 1, SinkNumber = 2 });
+            var metric = new ProcessMetric { Id = Guid.NewGuid(), Name = "Waiting", ResultFormat = new InsightObjectReference<Format>(Guid.NewGuid(), "N"), Process = new DocumentReference<Process>(process), Definition = new ProcessQueueDefinition { Step = 2, Measure = ProcessQueueMeasure.Age }, TimeDimensionId = "LastModificationTime" };
+            var storage = new DirectDocumentStorage(_database.Connection);
+            var user = new User { ID = Guid.NewGuid().ToString(), Name = "tester" };
+            storage.SaveDocument(new SolutionConfiguration { Id = Guid.NewGuid(), DataSource = new DocumentReference<DataSource>(new DataSource("Data", _database.Connection) { Id = Guid.NewGuid() }) }, user);
+            foreach (IIdentifiable document in new IIdentifiable[] { record, process })
+            {
+                TableUpdaterUtil.UpdateTables(null, DocumentHandler.GetDocumentBuilder(document).CreateUpdates(document, null, _database.Connection, null, new CheckDocumentAdditionParameters()).Updates, _database.Connection, new AdministratorUser());
+                storage.SaveDocument(document, user);
+            }
+            storage.SaveDocument(metric, user);
+            var project = new Project(new ProjectDefinition(Guid.NewGuid(), "Shop") { MetaConnection = _database.Connection, DataConnection = _database.Connection }, storage);
+            var parameters = new ReaderParameters(project.SourceId, new CalendarOptions(1, DayOfWeek.Monday), null)
+            {
+                Series = new[] { new ColumnAggregation(ObjectId.Create(metric)) }.ToList().AsReadOnly(),
+                TimeInterval = DateTimeInterval.Create(new DateTime(2024, 1, 1), new DateTime(2024, 1, 2)),
+            };
+
+            Assert.Null(new MetricResultReader(new ServiceContainer(), null).GetValues(parameters, project, out _).Rows.Single().Values[0].Value);
         }
     }
 }
