@@ -31,17 +31,17 @@ namespace Insight.Tests.DataProcessing
 
         private static DimensionItem Item(string id, ETypeKind type) => new DimensionItem { Id = id, DBName = id, DisplayName = id, Type = type };
 
-        [Fact]
-        public void TheProcessChartAndSwimlaneShowTheInstancesTheEventsBuilt()
+        // The order record and two-step process of StateEngine/ProcessManagerTests, stored in a
+        // project with the document that more makes for the process, if any.
+        private Project SaveOrdersProject(out Process process, Func<Process, IIdentifiable> more = null)
         {
-            // The order record and two-step process of StateEngine/ProcessManagerTests, stored in a project.
             GlobalServiceProvider.RegisterService<IDataAccessService>(new DirectDataAccessService());
             ConnectionManager.CreateDBFromScript(_database.Connection, _database.Name, false, false);
             TestDatabase.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "MySql", "Repository.sql")), _database.ConnectionString);
             var record = new RecordDocument { Id = Guid.NewGuid(), Name = "OrderEvents", DBName = "order_events", TimeDimensionId = "Time", SaveEventToRepository = EEventSavingMode.Save };
             foreach (var (id, type) in new[] { ("CaseId", ETypeKind.String), ("Event", ETypeKind.String), ("Time", ETypeKind.DateTime) })
                 record.Items.Add(Item(id, type));
-            var process = new Process { Id = Guid.NewGuid(), Name = "Orders", DBName = "orders", StepDBName = "orders_steps", DBNameSim = "orders_sim", StepDBNameSim = "orders_steps_sim" };
+            process = new Process { Id = Guid.NewGuid(), Name = "Orders", DBName = "orders", StepDBName = "orders_steps", DBNameSim = "orders_sim", StepDBNameSim = "orders_steps_sim" };
             foreach (var (id, type) in new[] { ("LastModificationTime", ETypeKind.DateTime), ("CreationTime", ETypeKind.DateTime), ("Violator", ETypeKind.Bool),
                 ("IsFinished", ETypeKind.Bool), ("CurrentStep", ETypeKind.Int), ("CaseId", ETypeKind.String) })
                 process.Items.Add(Item(id, type));
@@ -60,7 +60,15 @@ namespace Insight.Tests.DataProcessing
                 TableUpdaterUtil.UpdateTables(null, DocumentHandler.GetDocumentBuilder(document).CreateUpdates(document, null, _database.Connection, null, new CheckDocumentAdditionParameters()).Updates, _database.Connection, new AdministratorUser());
                 storage.SaveDocument(document, user);
             }
-            var project = new Project(new ProjectDefinition(Guid.NewGuid(), "Shop") { MetaConnection = _database.Connection, DataConnection = _database.Connection }, storage);
+            if (more != null)
+                storage.SaveDocument(more(process), user);
+            return new Project(new ProjectDefinition(Guid.NewGuid(), "Shop") { MetaConnection = _database.Connection, DataConnection = _database.Connection }, storage);
+        }
+
+        [Fact]
+        public void TheProcessChartAndSwimlaneShowTheInstancesTheEventsBuilt()
+        {
+            var project = SaveOrdersProject(out var process);
             // The instances 028's ProcessManager builds from the events A created (8:00), B created (9:00), A shipped (10:00).
             const string a = "'aaaaaaaa-0000-0000-0000-000000000000'", b = "'bbbbbbbb-0000-0000-0000-000000000000'";
             TestDatabase.Execute("INSERT INTO orders (__ProcessInstanceId, __Ordinal, __IsReopened, __FullPath, __CollapsedPath, LastModificationTime, CreationTime, Violator, IsFinished, CurrentStep, CaseId) VALUES " +
@@ -87,30 +95,8 @@ namespace Insight.Tests.DataProcessing
         public void TheQueueDurationOfAStepNoInstanceWaitsAtHasNoValue()
         {
             // The order record and its two-step process as above, with no instances yet.
-            GlobalServiceProvider.RegisterService<IDataAccessService>(new DirectDataAccessService());
-            ConnectionManager.CreateDBFromScript(_database.Connection, _database.Name, false, false);
-            TestDatabase.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "MySql", "Repository.sql")), _database.ConnectionString);
-            var record = new RecordDocument { Id = Guid.NewGuid(), Name = "OrderEvents", DBName = "order_events", TimeDimensionId = "Time", SaveEventToRepository = EEventSavingMode.Save };
-            foreach (var (id, type) in new[] { ("CaseId", ETypeKind.String), ("Event", ETypeKind.String), ("Time", ETypeKind.DateTime) })
-                record.Items.Add(Item(id, type));
-            var process = new Process { Id = Guid.NewGuid(), Name = "Orders", DBName = "orders", StepDBName = "orders_steps", DBNameSim = "orders_sim", StepDBNameSim = "orders_steps_sim" };
-            foreach (var (id, type) in new[] { ("LastModificationTime", ETypeKind.DateTime), ("CreationTime", ETypeKind.DateTime), ("Violator", ETypeKind.Bool),
-                ("IsFinished", ETypeKind.Bool), ("CurrentStep", ETypeKind.Int), ("CaseId", ETypeKind.String) })
-                process.Items.Add(Item(id, type));
-            foreach (var (number, value) in new[] { (1, "created"), (2, "shipped") })
-                process.Steps.Add(new ProcessStep { Number = number, Title = value, Record = new DocumentReference<RecordDocument>(record), FieldId = "Event", FieldValue = value, IsStartStep = number == 1, IsFinishStep = number == 2 });
-            process.Transitions.Add(new ProcessStepTransition { SourceNumber = 1, SinkNumber = 2 });
-            var metric = new ProcessMetric { Id = Guid.NewGuid(), Name = "Waiting", ResultFormat = new InsightObjectReference<Format>(Guid.NewGuid(), "N"), Process = new DocumentReference<Process>(process), Definition = new ProcessQueueDefinition { Step = 2, Measure = ProcessQueueMeasure.Age }, TimeDimensionId = "LastModificationTime" };
-            var storage = new DirectDocumentStorage(_database.Connection);
-            var user = new User { ID = Guid.NewGuid().ToString(), Name = "tester" };
-            storage.SaveDocument(new SolutionConfiguration { Id = Guid.NewGuid(), DataSource = new DocumentReference<DataSource>(new DataSource("Data", _database.Connection) { Id = Guid.NewGuid() }) }, user);
-            foreach (IIdentifiable document in new IIdentifiable[] { record, process })
-            {
-                TableUpdaterUtil.UpdateTables(null, DocumentHandler.GetDocumentBuilder(document).CreateUpdates(document, null, _database.Connection, null, new CheckDocumentAdditionParameters()).Updates, _database.Connection, new AdministratorUser());
-                storage.SaveDocument(document, user);
-            }
-            storage.SaveDocument(metric, user);
-            var project = new Project(new ProjectDefinition(Guid.NewGuid(), "Shop") { MetaConnection = _database.Connection, DataConnection = _database.Connection }, storage);
+            ProcessMetric metric = null;
+            var project = SaveOrdersProject(out _, process => metric = new ProcessMetric { Id = Guid.NewGuid(), Name = "Waiting", ResultFormat = new InsightObjectReference<Format>(Guid.NewGuid(), "N"), Process = new DocumentReference<Process>(process), Definition = new ProcessQueueDefinition { Step = 2, Measure = ProcessQueueMeasure.Age }, TimeDimensionId = "LastModificationTime" });
             var parameters = new ReaderParameters(project.SourceId, new CalendarOptions(1, DayOfWeek.Monday), null)
             {
                 Series = new[] { new ColumnAggregation(ObjectId.Create(metric)) }.ToList().AsReadOnly(),

@@ -14,6 +14,19 @@ namespace Insight.Tests.Storage
 
         public void Dispose() => _database.Dispose();
 
+        // A saver of (Id, Value) rows into kpivalues, holding rows 1 (1.5) and 2 (2.5).
+        private DefaultDBItemsSaver SaverWithTwoRows(DBItemsSaver manager, IDbConnection connection)
+        {
+            ConnectionManager.OpenConnection(connection, _database.Connection);
+            var insert = new FastInsert("kpivalues");
+            insert.Columns.Add(new SQLColumn(insert.Table, "Id", DbType.Int32));
+            insert.Columns.Add(new SQLColumn(insert.Table, "Value", DbType.Double));
+            var saver = new DefaultDBItemsSaver(_database.Connection, manager, insert, connection);
+            saver.AddRow(1, 1.5);
+            saver.AddRow(2, 2.5);
+            return saver;
+        }
+
         [Fact]
         public void RowsAreWrittenFromThePollingThreadOnceTheCountIsPassed()
         {
@@ -25,13 +38,7 @@ namespace Insight.Tests.Storage
             thread.Start();
             using (var connection = ConnectionManager.GetDBConnection(info))
             {
-                ConnectionManager.OpenConnection(connection, info);
-                var insert = new FastInsert("kpivalues");
-                insert.Columns.Add(new SQLColumn(insert.Table, "Id", DbType.Int32));
-                insert.Columns.Add(new SQLColumn(insert.Table, "Value", DbType.Double));
-                var saver = new DefaultDBItemsSaver(info, manager, insert, connection);
-                saver.AddRow(1, 1.5);
-                saver.AddRow(2, 2.5);
+                var saver = SaverWithTwoRows(manager, connection);
                 Thread.Sleep(1200);
                 Assert.Equal(0L, Convert.ToInt64(_database.Scalar("SELECT COUNT(*) FROM kpivalues")));
 
@@ -51,13 +58,7 @@ namespace Insight.Tests.Storage
             var manager = new DBItemsSaver(0, 2);
             using (var connection = ConnectionManager.GetDBConnection(info))
             {
-                ConnectionManager.OpenConnection(connection, info);
-                var insert = new FastInsert("kpivalues");
-                insert.Columns.Add(new SQLColumn(insert.Table, "Id", DbType.Int32));
-                insert.Columns.Add(new SQLColumn(insert.Table, "Value", DbType.Double));
-                var saver = new DefaultDBItemsSaver(info, manager, insert, connection);
-                saver.AddRow(1, 1.5);
-                saver.AddRow(2, 2.5);
+                var saver = SaverWithTwoRows(manager, connection);
                 // The table is not there yet, so this flush fails (it is logged).
                 manager.SaveAll();
 
