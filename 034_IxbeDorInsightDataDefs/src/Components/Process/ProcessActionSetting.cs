@@ -19,6 +19,8 @@ namespace IxbeDor.Insight.DataDefs.Components.Process
 	[KnownType(typeof(PopupViewActionSetting))]
 	[XmlInclude(typeof(PopupGridActionSetting))]
 	[KnownType(typeof(PopupGridActionSetting))]
+	[XmlInclude(typeof(EmptyActionSetting))]
+	[KnownType(typeof(EmptyActionSetting))]
 	public abstract class ProcessActionSetting
 	{
 		public ProcessActionSetting(EProcessActionType type)
