@@ -1,13 +1,16 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Repository;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.Components.Appearances;
+using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.DataDefs.ExternalTestExecution;
 using IxbeDor.Insight.DataDefs.KPITypeData;
@@ -81,6 +84,18 @@ namespace Insight.Tests.DataDefs
 
             Assert.Contains("&lt;b&gt;North&lt;/b&gt; &amp; &lt;script&gt;x()&lt;/script&gt;", html);
             Assert.DoesNotContain("<script>", html);
+        }
+
+        [Fact]
+        public void AnActionWithTheEmptySettingComesBackFromBothStoredForms()
+        {
+            var action = new ProcessAction { ActionName = "None", Setting = new EmptyActionSetting() };
+
+            Assert.IsType<EmptyActionSetting>(action.DeepClone().Setting);
+            var serializer = new XmlSerializer(typeof(ProcessAction));
+            var xml = new StringWriter();
+            serializer.Serialize(xml, action);
+            Assert.IsType<EmptyActionSetting>(((ProcessAction)serializer.Deserialize(new StringReader(xml.ToString()))).Setting);
         }
     }
 }
