@@ -3,18 +3,24 @@ using System.Runtime.Serialization;
 namespace IxbeDor.Insight.DataDefs.ExternalTestExecution
 {
     /// <summary>
-    /// No EnumMember attributes are present on these members.
+    /// Every member is an EnumMember, so each state can cross the data-contract form.
     /// </summary>
     [DataContract]
     public enum TestStepState
     {
+        [EnumMember]
         Empty,
+        [EnumMember]
         Successfully,
+        [EnumMember]
         Error,
+        [EnumMember]
         NotAllError,
 
         // Names the service (012/035) reads
+        [EnumMember]
         errorMessage,
+        [EnumMember]
         passed
     }
 }
