@@ -97,5 +97,13 @@ namespace Insight.Tests.DataDefs
             serializer.Serialize(xml, action);
             Assert.IsType<EmptyActionSetting>(((ProcessAction)serializer.Deserialize(new StringReader(xml.ToString()))).Setting);
         }
+
+        [Fact]
+        public void AStageOfASimpleTestComesBackFromItsDataContractForm()
+        {
+            var stage = new TestStage("ConnectingToDatabase", "Connecting to database") { State = TestStepState.passed };
+
+            Assert.Equal(TestStepState.passed, stage.DeepClone().State);
+        }
     }
 }
