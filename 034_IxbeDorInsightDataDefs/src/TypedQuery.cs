@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml.Serialization;
 using System.Runtime.Serialization;
 
@@ -51,6 +52,8 @@ namespace IxbeDor.Insight.DataDefs
         public TypedQuery(DBCore.EDatabaseType? databaseType, string query)
         {
             this._databaseType = databaseType;
+            // Only the name is stored, so it is taken from the settings of the type.
+            this._databaseTypeName = databaseType == null ? null : DBCore.DBManager.Settings.Values.FirstOrDefault(s => s.DatabaseType == databaseType)?.Name;
             this._query = query;
         }
 
