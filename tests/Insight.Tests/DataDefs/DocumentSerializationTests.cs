@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -7,6 +8,7 @@ using System.Xml.Serialization;
 using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Repository;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
+using IxbeDor.Insight.DataDefs;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.Components;
 using IxbeDor.Insight.DataDefs.Components.Appearances;
@@ -16,6 +18,7 @@ using IxbeDor.Insight.DataDefs.ExternalTestExecution;
 using IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataDefs.TranslationTables;
+using IxbeDor.Insight.DBCore;
 using Xunit;
 
 namespace Insight.Tests.DataDefs
@@ -104,6 +107,19 @@ namespace Insight.Tests.DataDefs
             var stage = new TestStage("ConnectingToDatabase", "Connecting to database") { State = TestStepState.passed };
 
             Assert.Equal(TestStepState.passed, stage.DeepClone().State);
+        }
+
+        [Fact]
+        public void AQueryForOneDatabaseTypeKeepsItsTypeInTheStoredForm()
+        {
+            var queries = new List<TypedQuery> { new TypedQuery(null, "any"), new TypedQuery(EDatabaseType.MySql5, "mysql") };
+
+            // The roles' form (RoleRepository).
+            var serializer = new XmlSerializer(typeof(List<TypedQuery>));
+            var xml = new StringWriter();
+            serializer.Serialize(xml, queries);
+            var back = (List<TypedQuery>)serializer.Deserialize(new StringReader(xml.ToString()));
+            Assert.Equal("mysql", back.GetQuery(EDatabaseType.MySql5));
         }
     }
 }
