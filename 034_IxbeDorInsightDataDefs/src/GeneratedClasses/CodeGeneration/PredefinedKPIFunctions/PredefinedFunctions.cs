@@ -87,9 +87,9 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
                     // DivideByZeroException.
                     return ((long) dividend.Value) % (long) divisor.ConvertToType(ETypeKind.Int);
                 case ETypeKind.Float:
-                    // The divisor is converted to Integer even for a Number dividend, so a
-                    // fractional divisor loses its fraction first. A zero divisor gives NaN here.
-                    return ((double) dividend.Value)%(double) divisor.ConvertToType(ETypeKind.Int);
+                    // The divisor is converted to Number as well, so a fractional divisor keeps
+                    // its fraction. A zero divisor gives NaN here.
+                    return ((double) dividend.Value)%(double) divisor.ConvertToType(ETypeKind.Float);
             }
             _logger.Error(string.Format("Argument of non-numeric type is used with Arithmetic Predefined function: operand = {0}", dividend));
             return null;
