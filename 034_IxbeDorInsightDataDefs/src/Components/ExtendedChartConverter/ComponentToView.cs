@@ -16,10 +16,9 @@ namespace IxbeDor.Insight.DataDefs.Components.ExtendedChartConverter
 		/// every later reader. Settings left unset keep the ChartView defaults, such as point marks
 		/// shown and not inverted. Horizontal variants differ from their vertical ones only by
 		/// IsInverted set to true. Bar charts are column charts, and the 100 percent bar kinds also
-		/// place labels inside the bars. In this table BarChart100Pct pairs with Stacked100Pct and
-		/// StackedBarChart100Pct with Grouped100Pct, while the horizontal pair is matched the other
-		/// way round. The stacked area, line and spline entries use Stacked100Pct, and their 100
-		/// percent variants use Grouped100Pct.
+		/// place labels inside the bars. Group bars are grouped and 100 percent stacked bars stacked
+		/// to 100 percent, vertical and horizontal alike. The stacked area, line and spline entries
+		/// use Stacked100Pct, and their 100 percent variants use Grouped100Pct.
 		/// </summary>
 		public static Dictionary<EComponentType, ExtendedChart.ChartView> Components =
             new Dictionary<EComponentType, ExtendedChart.ChartView>
@@ -47,7 +46,7 @@ namespace IxbeDor.Insight.DataDefs.Components.ExtendedChartConverter
 						EComponentType.GroupBar, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Column,
-							GroupingType = EGroupingType.Stacking100,
+							GroupingType = EGroupingType.Grouping,
 							LabelDisplayMode = ELabelDisplayMode.Inside
 						}
 					},
@@ -55,7 +54,7 @@ namespace IxbeDor.Insight.DataDefs.Components.ExtendedChartConverter
 						EComponentType.StackedBar100, new ExtendedChart.ChartView
 						{
 							ChartType = EChartType.Column,
-							GroupingType = EGroupingType.Grouping,
+							GroupingType = EGroupingType.Stacking100,
 							LabelDisplayMode = ELabelDisplayMode.Inside
 						}
 					},
