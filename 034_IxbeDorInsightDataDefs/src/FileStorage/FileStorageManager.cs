@@ -63,7 +63,7 @@ namespace IxbeDor.Insight.DataDefs.FileStorage
             var lfsp = new LocalFileStorageProvider { DefaultLocalTempPath = _provider.DefaultLocalTempPath };
             var data = _provider.Read(_filePathSettings, _container, filename, "");
             var fpm = new FilePathSettings(string.Empty, string.Empty);
-            var returnedFilename = lfsp.Save(fpm, EStorageContainerType.Root, null, data, false);
+            var returnedFilename = lfsp.Save(fpm, EStorageContainerType.Temp, null, data, false);
             return lfsp.GetFullPath(_filePathSettings ?? new EmptyFilePathSettings(), EStorageContainerType.Temp, returnedFilename);
         }
 
