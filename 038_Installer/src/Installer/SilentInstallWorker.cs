@@ -198,7 +198,11 @@ namespace Installer
 				}
 			}
 
-			// check exist websites
+			// check exist websites; an update whose instance names no site needs the WebSites setting
+			if (WebSites == null && ParameterAbsentOrEmpty(WebSiteSetting, WebSitesSettingName))
+			{
+				return 3;
+			}
 			var websites = IISHelper.GetWebSiteList(Protocol);
 			foreach (var website in WebSites)
 			{
