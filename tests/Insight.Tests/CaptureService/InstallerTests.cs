@@ -22,13 +22,13 @@ namespace Insight.Tests.CaptureService
         private int Install(params string[] settings) =>
             _machine.Run("Installer.exe", "", new[] { "SilentInstall", "true", "LogFilePath", Path.Combine(_machine.Folder, "install.log") }.Concat(settings).ToArray());
 
-        /// <summary>The listener 2.1 installed in Target, registered as the installer registers it.</summary>
-        private void Installed()
+        /// <summary>The listener 2.1 installed in Target, registered as the installer registers it (on webSite).</summary>
+        private void Installed(string webSite = "Default Web Site")
         {
             Directory.CreateDirectory(Target);
             File.Copy(Path.Combine(ListenerTests.Root, "039_PADService/Web/web.config"), Path.Combine(Target, "web.config"));
             _machine.Import(@"[HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\DORVOLIN Web Agent]",
-                "\"InstallLocation\"=\"" + Target + "\"", "\"DisplayVersion\"=\"2.1\"", "\"WebSite\"=\"Default Web Site\"");
+                "\"InstallLocation\"=\"" + Target + "\"", "\"DisplayVersion\"=\"2.1\"", "\"WebSite\"=\"" + webSite + "\"");
         }
 
         [Fact]
@@ -79,6 +79,14 @@ namespace Insight.Tests.CaptureService
             Assert.Equal(File.ReadAllText(Path.Combine(Target, "web.config")), File.ReadAllText(Path.Combine(Target, "web.config.old")));
             Assert.Contains("del /F /Q \"" + Target + "/web.config\"", File.ReadAllText(Path.Combine(_machine.Folder, "temp/Uninstall.bat")), StringComparison.OrdinalIgnoreCase);
             Assert.Contains("Installation failed.", Log);
+        }
+
+        [Fact]
+        public void AnUpdateOfAnInstanceOnNoWebSiteWithNoWebSitesSettingStopsWithCode3()
+        {
+            Installed("");
+            Assert.Equal(3, Install());
+            Assert.Contains("The following parameter for installation is empty: \"WebSites\".", Log);
         }
     }
 }
