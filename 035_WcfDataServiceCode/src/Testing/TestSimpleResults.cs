@@ -167,8 +167,8 @@ namespace WcfDataService.Code.Testing
                 if (step.Args.ExMessage != null)
                 {
                     // An error on a stage that so far passed turns it into the mixed errorMessage
-                    // state; otherwise it becomes error.
-                    if (passedStep.State == TestStepState.passed)
+                    // state, and a mixed stage stays mixed; otherwise it becomes error.
+                    if (passedStep.State == TestStepState.passed || passedStep.State == TestStepState.errorMessage)
                     {
                         passedStep.State = TestStepState.errorMessage;
                     }
@@ -180,8 +180,8 @@ namespace WcfDataService.Code.Testing
                 else
                 {
                     // A success after an error turns the stage into the mixed state rather than
-                    // clearing the error.
-                    if (passedStep.State == TestStepState.Error)
+                    // clearing the error, and a mixed stage stays mixed.
+                    if (passedStep.State == TestStepState.Error || passedStep.State == TestStepState.errorMessage)
                     {
                         passedStep.State = TestStepState.errorMessage;
                     }
