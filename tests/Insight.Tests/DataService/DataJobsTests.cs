@@ -6,6 +6,7 @@ using Ixbedor.Insight.DocumentServiceClient;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
+using IxbeDor.Insight.DataDefs.ExternalTestExecution;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataBaseManager;
@@ -152,6 +153,17 @@ namespace Insight.Tests.DataService
                 var groups = WcfDataService.Code.DocumentDataProvider.GetMetricGroups(new IxbeDor.Insight.DataDefs.Project.ProjectStorageHolder(storage, _site.Project), user);
                 Assert.Equal(ETimeInterval.Day1, Assert.Single(groups).CalculationInterval.IntervalType);
             }
+        }
+
+        [Fact]
+        public void AStageWhoseStepPassesFailsAndPassesAgainStaysMixed()
+        {
+            // As a test run merges the steps it receives (TestRun.ProcessStep): the main query passes, fails, then passes again.
+            var results = new WcfDataService.Code.Testing.TestSimpleResults();
+            results.StartTest(false, "Record");
+            foreach (var error in new[] { null, new Exception("failed"), null })
+                results.TestStepPased(new TestStepPassed(new TestQueryExecutionArgs("query", error, "SELECT 1", null, ETestResult.Passed, 0)), false);
+            Assert.Equal(TestStepState.errorMessage, results.TestStages["ExecutingMainQuery"].State);
         }
     }
 }
