@@ -135,15 +135,12 @@ namespace WcfDataService.Code
             }
 
             /// <summary>
-            /// One instance per operation, bound to its method signature. The serializer settings
-            /// are per instance, so the reference resolver is cleared before each use. Calls
-            /// running at the same time share that resolver.
+            /// One instance per operation, bound to its method signature. Each request and each
+            /// reply gets its own serializer settings, so calls running at the same time share no
+            /// reference resolver.
             /// </summary>
             internal class MessageFormatter : IDispatchMessageFormatter
             {
-				Newtonsoft.Json.JsonSerializerSettings _deserializeSettings = JsonConverters.SerializerSettings.JsonDeserializerSettings();
-				Newtonsoft.Json.JsonSerializerSettings _serializeSettings = JsonConverters.SerializerSettings.JsonSerializerSettings();
-
                 private readonly MethodInfo _method;
 
                 internal MessageFormatter(MethodInfo method)
@@ -159,10 +156,6 @@ namespace WcfDataService.Code
                     // untouched.
                     if (string.Equals("GET", requestProp.Method, StringComparison.OrdinalIgnoreCase))
                     {
-                        var referenceResolver =
-                            (JsonConverters.CustomReferenceResolver) _deserializeSettings.ReferenceResolver;
-                        referenceResolver.ClearReferenceDictionary();
-
                         // Mono's Via has no query: the request property's query string is read then.
                         var queryString = HttpUtility.ParseQueryString(string.IsNullOrEmpty(message.Properties.Via.Query) ? requestProp.QueryString ?? string.Empty : message.Properties.Via.Query);
                         if (queryString.Count > 0)
@@ -181,8 +174,7 @@ namespace WcfDataService.Code
                         
                         if (!message.IsEmpty)
                         {
-                            var referenceResolver = (JsonConverters.CustomReferenceResolver)_deserializeSettings.ReferenceResolver;
-                            referenceResolver.ClearReferenceDictionary();
+                            var deserializeSettings = JsonConverters.SerializerSettings.JsonDeserializerSettings();
                            
                             var reader = message.GetReaderAtBodyContents();
                             // The body arrives in raw format, which requires RawMapper, as base64
@@ -200,7 +192,7 @@ namespace WcfDataService.Code
                                     parameterss = jObject.Properties();
                                 }
 
-                                DeserializeParameters(parameters, parameterss);
+                                DeserializeParameters(parameters, parameterss, deserializeSettings);
                             }
                         }
                     } 
@@ -254,7 +246,7 @@ namespace WcfDataService.Code
                     }
                 }
 
-                private void DeserializeParameters(object[] parameters, IEnumerable<JProperty> jsonTokens)
+                private void DeserializeParameters(object[] parameters, IEnumerable<JProperty> jsonTokens, Newtonsoft.Json.JsonSerializerSettings deserializeSettings)
                 {
                     // Matches JSON names to parameters without regard to case. Two parameters that
                     // differ only in case make ToDictionary throw.
@@ -310,9 +302,9 @@ namespace WcfDataService.Code
                         }
                         else
                         {
-                            // Objects and arrays are deserialized with the shared settings, so
+                            // Objects and arrays are deserialized with the request's settings, so
                             // reference ids resolve within one request.
-                            parameterValue = JsonConvert.DeserializeObject(jsonToken.Value.ToString(), parameter.ParameterType, _deserializeSettings);
+                            parameterValue = JsonConvert.DeserializeObject(jsonToken.Value.ToString(), parameter.ParameterType, deserializeSettings);
                         }
 
                         parameters[parameter.Position] = parameterValue;
@@ -327,13 +319,12 @@ namespace WcfDataService.Code
 
                 public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)
                 {
-                    var referenceResolver = (JsonConverters.CustomReferenceResolver)_serializeSettings.ReferenceResolver;
-                    referenceResolver.ClearReferenceDictionary();
+                    var serializeSettings = JsonConverters.SerializerSettings.JsonSerializerSettings();
 
                     MemoryStream stream = new MemoryStream();
                     StreamWriter writer = new StreamWriter(stream, new UTF8Encoding(false));
 
-                    writer.Write(JsonConvert.SerializeObject(result, _serializeSettings));
+                    writer.Write(JsonConvert.SerializeObject(result, serializeSettings));
                     writer.Flush();
                     stream.Seek(0, SeekOrigin.Begin);
 
