@@ -122,6 +122,16 @@ namespace Ixbedor.Insight.InstallManager
 
         private void BgUpdateInsightWorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A failed download, or one that saved no file, leaves the new version available to load again.
+            if (e.Error != null || string.IsNullOrEmpty(Model.UpdateFilePath))
+            {
+                _logger.Error("Download new version failed", e.Error);
+                Model.UpdateStatus = UpdateStatus.StatusEnum.Available;
+                InitializeUpdateStatus();
+                DialogHelper.ShowAlert("Download new version", e.Error != null ? e.Error.Message : "The new version could not be downloaded.");
+                return;
+            }
+
             Model.UpdateStatus = UpdateStatus.StatusEnum.ReadyToInstall;
             InitializeUpdateStatus();
             UpdateInsightApp();
