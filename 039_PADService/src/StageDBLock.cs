@@ -78,11 +78,17 @@ namespace PADService
 
 			if (String.IsNullOrEmpty(machine) || time.Value < until)  // if the record is free or stale (seems no one is waiting for it)
 			{
-				// No Where is set, since the table holds one row. The claim time is fixed once,
-				// when the update is built.
+				// The Where lets the claim through only while the lock is still free, stale or
+				// this machine's, so a claim another machine wrote since the read is kept. The
+				// claim time is fixed once, when the update is built.
 				IxbeDor.Insight.DBCore.SQLLayer.Update update = new IxbeDor.Insight.DBCore.SQLLayer.Update("tblLock");
 				update.AddColumn("Machine", DbType.String, StageDB.MachineName);
 				update.AddColumn("Time", DbType.DateTime, System.DateTime.UtcNow);
+				update.Where = new SQLLayer.SQLMathExpression(
+					new SQLLayer.SQLColumn(update.Table, "Machine"), SQLLayer.SQLOperator.IsNull, SQLLayer.SQLOperator.Or,
+					new SQLLayer.SQLColumn(update.Table, "Machine"), SQLLayer.SQLOperator.Equal, new SQLLayer.SQLParameter(DbType.String, ""), SQLLayer.SQLOperator.Or,
+					new SQLLayer.SQLColumn(update.Table, "Time"), SQLLayer.SQLOperator.Less, new SQLLayer.SQLParameter(DbType.DateTime, until), SQLLayer.SQLOperator.Or,
+					new SQLLayer.SQLColumn(update.Table, "Machine"), SQLLayer.SQLOperator.Equal, new SQLLayer.SQLParameter(DbType.String, StageDB.MachineName));
 
 				// Write the claim, then re-read it. Another machine's name means that machine won
 				// the race. An empty name repeats the write. If this machine already holds a stale
