@@ -75,11 +75,16 @@ namespace PADService
 
             if (string.IsNullOrEmpty(machine) || time.Value < until)
             {
-                //Acquire lock by updating it                 
+                //Acquire lock by updating it, only while it is still free, stale or ours
 
                 var u = new Update(_table);
                 u.AddColumn("Machine", DbType.String, StageDB.MachineName);
                 u.AddColumn("Time", DbType.DateTime, DateTime.UtcNow);
+                u.Where = new SQLMathExpression(
+                    new SQLColumn(u.Table, "Machine"), SQLOperator.IsNull, SQLOperator.Or,
+                    new SQLColumn(u.Table, "Machine"), SQLOperator.Equal, new SQLParameter(DbType.String, ""), SQLOperator.Or,
+                    new SQLColumn(u.Table, "Time"), SQLOperator.Less, new SQLParameter(DbType.DateTime, until), SQLOperator.Or,
+                    new SQLColumn(u.Table, "Machine"), SQLOperator.Equal, new SQLParameter(DbType.String, StageDB.MachineName));
                 while (machine != StageDB.MachineName)
                 {
                     sql.Update(u, "Master");
