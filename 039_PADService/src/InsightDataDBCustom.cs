@@ -47,7 +47,8 @@ public class InsightDataDBStation {
 				_select.AddColumn (f.Name); }}
 		DataTable t = sql.Table (_select, "InsightData");
 		// The cached list is kept unless the table has fewer rows or holds a machine and site not
-		// cached. The kept list includes stations that Save added but has only buffered.
+		// cached. The kept list includes stations that Save added but has only buffered; a rebuilt
+		// list keeps them too while the StationInfo buffer still holds rows to write.
 		if (Machines != null) {
 			bool g = false;
 			if (t.Rows.Count < Machines.Count) g = true;
@@ -56,12 +57,16 @@ public class InsightDataDBStation {
 						g = true;
 						break; }}
 			if (!g) return; }
+		List<Info> old = Machines;
 		Machines = new List<Info> ();
 		for (int i = 0; i < t.Rows.Count; i++) {
 			Machines.Add (new Info {
 				Machine  = t.Rows[i][0].ToString(), Site = t.Rows[i][1].ToString(),
 				KCVersion = t.Rows[i][2].ToString(), KTMVersion = t.Rows[i][3].ToString(),
-				WFAVersion = t.Rows[i][4].ToString()}); }}
+				WFAVersion = t.Rows[i][4].ToString()}); }
+		if (old != null && InsightDataDB.StationInfo.Insert.RowsCount > 0)
+			foreach (Info m in old) {
+				if (Find (m.Machine, m.Site) < 0) Machines.Add (m); }}
 	public static int Find (string machine, string siteName) {
 		// Machines must be loaded first. The match ignores case, and -1 means not found.
 		for (int i = 0; i < Machines.Count; i++) {
