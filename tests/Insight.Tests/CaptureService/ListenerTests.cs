@@ -129,6 +129,16 @@ namespace Insight.Tests.CaptureService
             }
         }
 
+        [Fact]
+        public void ASentSessionRecordsItsModuleWithItsBatchClass()
+        {
+            using (var site = Start())
+            {
+                new ChannelFactory<IPADService>(new BasicHttpBinding(), site.Url + "eventListener.svc").CreateChannel().SendSession("Capture", "secret", Session(Guid.NewGuid().ToString()));
+                Assert.Equal("Invoices", _data.Scalar("SELECT BatchClassName FROM ModuleWithBatchClass_01 WHERE ModuleName = 'Scan'"));
+            }
+        }
+
         /// <summary>The site on this class's databases, as the first test sets it up, with one more setting.</summary>
         private WebSite Start(string key = null, string value = null)
         {
