@@ -645,7 +645,7 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
 
         /// <summary>
         /// Returns the index of the first character of the given 0-based line. When the line is
-        /// past the end, this returns -1 if the text ends in '\n' and 0 if it does not.
+        /// past the end, this returns -1.
         /// </summary>
         private static int GetFirstCharIndexFromLine(string text, int rowNumber)
         {
@@ -656,7 +656,9 @@ namespace IxbeDor.Insight.DataFileProcessor.ParsingEngine
                 if (curRow == rowNumber)
                     break;
 
-                beginning = text.IndexOf('\n', beginning) + 1;
+                beginning = text.IndexOf('\n', beginning);
+                if (beginning >= 0)
+                    beginning++;
                 curRow++;
             }
             return beginning;
