@@ -172,5 +172,16 @@ namespace Insight.Tests.DataFileProcessor
 
             Assert.Equal("Alpha|Beta", Database.Scalar("SELECT GROUP_CONCAT(Name ORDER BY Id SEPARATOR '|') FROM stg_entries"));
         }
+
+        [Fact]
+        public void AHeaderFieldOnARowPastTheHeaderIsEmpty()
+        {
+            var template = new ParsingTemplateDS { Id = Guid.NewGuid(), Name = "headed", HeaderSizeInLines = 2 };
+            template.HeaderFields.Add(new FieldDS("Title", 0, 0, 5));
+            template.HeaderFields.Add(new FieldDS("Missing", 3, 0, 5));
+
+            using (var reader = TextRecordReader.Create(Write("headed.txt", "Sales\nMarch\n1,Alpha\n"), template, false, null))
+                Assert.Equal(new[] { "Sales", "" }, reader.Header.Values);
+        }
     }
 }
