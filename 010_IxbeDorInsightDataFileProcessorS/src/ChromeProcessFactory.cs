@@ -172,7 +172,7 @@ namespace IxbeDor.Insight.DataFileProcessor.Service
 
 			var chromeProcess = Process.Start(startInfo);
 
-			WaitForChromeStart(remoteUri);
+			WaitForChromeStart(remoteUri, chromeProcess);
 
 			logger.Info($"Create new chrome process on {portNumber} port");
 
@@ -180,14 +180,16 @@ namespace IxbeDor.Insight.DataFileProcessor.Service
 			return new LocalChromeProcess(remoteUri, () => cleaner.Delete(dirInfo), chromeProcess);
 		}
 
-		private static void WaitForChromeStart(Uri remoteUri)
+		private static void WaitForChromeStart(Uri remoteUri, Process chromeProcess)
 		{
 			var httpClient = new HttpClient { BaseAddress = remoteUri };
 			string json = null;
 			while (string.IsNullOrEmpty(json))
 			{
 				// Polls every 500 ms until the /json endpoint answers; connection refusals are
-				// swallowed, and there is no timeout, so a browser that never starts blocks here.
+				// swallowed while the started browser runs, so one that exits fails here.
+				if (chromeProcess.HasExited)
+					throw new InvalidOperationException($"Chrome exited with code {chromeProcess.ExitCode} before answering on {remoteUri}");
 				Thread.Sleep(500);
 				try
 				{
