@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Text;
+using IxbeDor.Insight.DataDefs.Adapter;
 using log4net;
 
 namespace IxbeDor.Insight.CommLib
@@ -42,6 +43,7 @@ namespace IxbeDor.Insight.CommLib
                     requestArgs.SetBuffer(bufferFromClient, 0, bufferFromClient.Length);
 
                     List<byte> recievedData = new List<byte>();
+                    long requestLength = 0;
                     do
                     {
                         byte[] recvBytes = new byte[BufferSize];
@@ -63,7 +65,11 @@ namespace IxbeDor.Insight.CommLib
                                 recievedData.Add(recvBytes[i]);
                             }
                         }
-                    } while (_socket.Available > 0);
+
+                        // The header gives the byte length of the whole request, which may arrive in parts.
+                        if (requestLength == 0)
+                            requestLength = CommunicationUtils.GetCommandLength(recievedData.ToArray());
+                    } while (_socket.Available > 0 || recievedData.Count < requestLength);
 
                     byte[] data = recievedData.ToArray();
                     string request = Encoding.UTF8.GetString(data, 0, data.Length);
