@@ -89,5 +89,33 @@ namespace Insight.Tests.CommLib
                 listener.Stop();
             }
         }
+
+        [Fact]
+        public void ARequestArrivingInTwoPartsIsAnsweredOnceAndWhole()
+        {
+            var port = FreePort();
+            var stub = new AdapterManagementStub(new Manager());
+            stub.StartListening(port);
+            try
+            {
+                var request = CommunicationUtils.CreateString(new GetDatabaseSize { Information = new ConnectionInformation("MySql 5", "cn", "Server=127.0.0.1;Database=sales;") });
+                using (var client = new TcpClient("127.0.0.1", port))
+                {
+                    var stream = client.GetStream();
+                    stream.Write(request, 0, request.Length / 2);
+                    stream.Flush();
+                    System.Threading.Thread.Sleep(300);
+                    stream.Write(request, request.Length / 2, request.Length - request.Length / 2);
+                    client.Client.Shutdown(SocketShutdown.Send);
+                    var answer = new System.IO.StreamReader(stream).ReadToEnd();
+
+                    Assert.Equal(1024, ((GetDatabaseSize)CommunicationUtils.CreateCommand(answer)).Size);
+                }
+            }
+            finally
+            {
+                stub.StopListening();
+            }
+        }
     }
 }
