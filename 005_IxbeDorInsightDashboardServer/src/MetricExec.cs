@@ -513,9 +513,8 @@ namespace IxbeDor.Insight.DashboardServer
                 var itemsWrapper = mpatItem.GetItemsHolderWrapper(metricPool);
                 var overwriteColumn = GetOverWriteColumn(metricPool, itemsWrapper);
                 var separateDateRangeByOverwriteField = GetSeparateDateRangeByOverwriteDimension(itemsWrapper);
-                // Failing to clear old preaggregated rows is logged and not rethrown, so the
-                // insert below still runs. It can then add rows next to the ones that were not
-                // deleted.
+                // Failing to clear old preaggregated rows is logged and rethrown, so the insert
+                // below does not add rows next to the ones that were not deleted.
                 try
                 {
                     var dateFieldNames = GetDateFieldNames(task);
@@ -535,6 +534,7 @@ namespace IxbeDor.Insight.DashboardServer
                 catch (FaultException<ExceptionWrapFault<IxbeDorDBException>> ex)
                 {
                     _logger.Error(($"Couldn't Clear Old items from ({dbName})."), ex);
+                    throw;
                 }
 
                 var strings = dataProcessingQueryBuilder.Columns.Select(item => item.Name);

@@ -349,8 +349,8 @@ namespace IxbeDor.Insight.DashboardServer
                 var overwriteColumns = GetOverWriteColumn(pool, itemsHolder);
                 bool separateDateRange = GetSeparateDateRangeByOverwriteDimension(itemsHolder);
 
-                // A failed delete of old rows is only logged, and the insert still runs, so
-                // overlapping rows can end up duplicated.
+                // A failed delete of old rows is logged and rethrown, so the insert does not run
+                // and overlapping rows are not duplicated.
                 try
                 {
                     string dateFieldNames = GetDateFieldNames(task);
@@ -367,6 +367,7 @@ namespace IxbeDor.Insight.DashboardServer
                 catch (FaultException<ExceptionWrapFault<IxbeDorDBException>> ex)
                 {
                     _logger.Error(string.Format("Couldn't Clear Old items from ({0}).", mpatTableName), ex);
+                    throw;
                 }
 
                 IEnumerable<string> columnNames = preaggregatedInsert.Columns.Select(item => item.Name);
