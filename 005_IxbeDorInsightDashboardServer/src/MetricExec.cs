@@ -106,7 +106,7 @@ namespace IxbeDor.Insight.DashboardServer
             if (_rebuildIndexes)
             {
                 // Switches off the existing indexes on the metric table before loading. End
-                // switches them back on.
+                // switches them back on, or OnFinally when the run fails before that.
                 _dataLoad.SwitchExistIndexesByTableNames(new[] {dbDocument.DBName}, false, false);
             }
 
@@ -468,6 +468,11 @@ namespace IxbeDor.Insight.DashboardServer
 
         public override void OnFinally()
         {
+            if (_rebuildIndexes && !_isSuccess && _dataSource != null)
+            {
+                _dataLoad.SwitchExistIndexesByTableNames(new[] {((IDBName) _task.Document).DBName}, true, true);
+            }
+
             var span = _watch.Elapsed;
             // Rows are marked successful here only when All mode is not in effect,
             // since in that mode EndLoad or OnError has already set their status. In every other

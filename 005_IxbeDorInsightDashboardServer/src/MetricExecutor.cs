@@ -119,195 +119,200 @@ namespace IxbeDor.Insight.DashboardServer
                 dataLoad.SwitchExistIndexesByTableNames(new[] { dbName.DBName }, false, false);
             }
 
-            // rowId stays Guid.Empty until AddMetaDataInfo returns, so an exception before that
-            // point reports the error against Guid.Empty or against the previous connection's row.
-            var rowId = Guid.Empty;
-            var stopwatch = Stopwatch.StartNew();
-            var source = MultyDocumentExecuter.GetMapping(task.Document).GetBaseConnection();
-            var connections = source.Connections;
-            if (!source.IsMultipleConnection)
+            try
             {
-                connections = new List<ConnectionContainer>();
-                connections.Add(new ConnectionContainer(source.Connection));
-            }
-
-            bool connectionIdLinked = IsConnectionIdLinked(task.Document);
-            var dimensionHolder = GetDimensionHolder(task);
-            var tempTable = CreateTempTable(dimensionHolder, dataLoad, false);
-            info.TempTableName = tempTable.GetDBTableName(dataLoad.DataConnectionInformation);
-            var connectionResults = new Dictionary<Guid, MultiConnectionContainer>();
-            bool allFailed = true;
-            var allInterval = new DateTimeInterval(DateTime.MaxValue, DateTime.MinValue);
-
-            foreach (var connectionContainer in connections)
-            {
-                try
+                // rowId stays Guid.Empty until AddMetaDataInfo returns, so an exception before that
+                // point reports the error against Guid.Empty or against the previous connection's row.
+                var rowId = Guid.Empty;
+                var stopwatch = Stopwatch.StartNew();
+                var source = MultyDocumentExecuter.GetMapping(task.Document).GetBaseConnection();
+                var connections = source.Connections;
+                if (!source.IsMultipleConnection)
                 {
-                    // The history date is used only when the container has no start date yet and
-                    // either history dates are requested or no explicit interval is defined;
-                    // otherwise the configured start date applies.
-                    if (!_container.StartDateAllreadySet
-                        && (_container.Settings.UseHistoryDate || !_container.Settings.DateIntervalIsDefined))
-                    {
-                        info.From = Adapter.Config.GetHistoryValue(
-                            document.Id,
-                            DateTime.Now,
-                            _container.ExecutionPlan != null ? _container.ExecutionPlan.Scheduling : null,
-                            connectionContainer.Connection.ConnectionString);
-                    }
-                    else
-                    {
-                        info.From = _container.Settings.StartDate;
-                    }
-
-                    info.To = _container.Settings.EndDate;
-                    rowId = NewSQLAdapter.AddMetaDataInfo(_container, info, Step, null);
-                    // Dictionary.Add throws if AddMetaDataInfo ever returns a row id already
-                    // present, and that exception is handled as a failure of this connection.
-                    connectionResults.Add(rowId, new MultiConnectionContainer());
-
-                    // The stored range is widened outward to whole periods of the metric's
-                    // interval: the start is pulled back to the beginning of its period, and an
-                    // end falling inside a period is pushed forward to the next period boundary,
-                    // so partial periods are recomputed in full.
-                    var interval = GetInterval(metric);
-                    var periodStart = TimeIntervalUtils.GetPeriodStart(info.From, interval, 1, FirstDayOfWeek, null);
-                    var periodEnd = TimeIntervalUtils.NearestStartTime(info.To, interval, FirstDayOfWeek, null);
-                    // Only an end already on a boundary stays put; otherwise the nearest start is
-                    // moved one interval forward, so the range never ends inside a period.
-                    if (!periodEnd.Equals(info.To))
-                    {
-                        periodEnd = TimeIntervalUtils.MoveTimeInterval(interval, 1, periodEnd, true);
-                    }
-
-                    // allInterval starts inverted (MaxValue to MinValue) so the first connection's
-                    // range always replaces it; after the loop it is the union of all connection
-                    // ranges and feeds the pre-aggregated tables. If no connection succeeds it
-                    // stays inverted.
-                    allInterval.FromTicks = Math.Min(allInterval.FromTicks, periodStart.Ticks);
-                    allInterval.ToTicks = Math.Max(allInterval.ToTicks, periodEnd.Ticks);
-                    info.RecordTimes[metric.Name] = new Pair<DateTime, DateTime>(periodStart, periodEnd);
-                    info.TimeFieldName = metric.Name;
-
-                    var parameters = new List<SqlParam>();
-                    parameters.Add(new SqlParam("@BatchId", _container.BatchId, DbType.Guid));
-
-                    int resultCount = ExecuteCore(document, parameters, rowId, periodStart, periodEnd, connectionContainer, tempTable, source, connectionIdLinked);
-
-                    var metricInfo = Adapter.Statistics.GetMetricInfo(document.Id);
-                    ((ItemInformation)metricInfo).TotalCount = resultCount;
-                    info.ResultCount = resultCount;
-                    metricInfo.TotalExecutionTime = DateTime.Now - startTime;
-                    Adapter.UpdateMetadataInfResult(resultCount, rowId);
-
-                    // A connection's last event time is recorded only when values are saved and
-                    // either rows were produced or the date need not be kept; entries left
-                    // untouched keep an empty DocumentId and are skipped when filling data below.
-                    if (_job.SaveValues)
-                    {
-                        if (resultCount > 0 || !_container.KeepDate)
-                        {
-                            connectionResults[rowId].DocumentId = task.Event;
-                            connectionResults[rowId].Time = _container.Settings.EndDate;
-                            connectionResults[rowId].Second = _container.Settings.EndDate;
-                            connectionResults[rowId].Connection = connectionContainer.Connection.ConnectionString;
-                        }
-                    }
-
-                    // With FailIfAny on multiple connections, success is written only after the
-                    // final insert, so an earlier row is not marked successful before a later
-                    // connection can still cancel the run.
-                    if (source.FailureCondition == EConnectionFailure.All || !source.IsMultipleConnection)
-                    {
-                        NewSQLAdapter.UpdateMetadataInfSuccess(info, stopwatch.Elapsed, rowId);
-                    }
-
-                    allFailed = false;
+                    connections = new List<ConnectionContainer>();
+                    connections.Add(new ConnectionContainer(source.Connection));
                 }
-                catch (Exception ex)
-                {
-                    var metricInfo = Adapter.Statistics.GetMetricInfo(document.Id);
-                    metricInfo.TotalExecutionTime = DateTime.Now - startTime;
-                    ((ItemInformation)metricInfo).TotalCount = 0;
-                    info.Error = ex;
-                    NewSQLAdapter.UpdateMetadataInfError(ex, rowId, stopwatch.Elapsed, _container, info, Step);
 
-                    // Under FailIfAny one failure marks every row created so far as failed and
-                    // aborts the whole metric, leaving the staged rows out of the target table.
-                    // Under FailIfAll the error is recorded and the loop continues.
-                    if (source.IsMultipleConnection)
+                bool connectionIdLinked = IsConnectionIdLinked(task.Document);
+                var dimensionHolder = GetDimensionHolder(task);
+                var tempTable = CreateTempTable(dimensionHolder, dataLoad, false);
+                info.TempTableName = tempTable.GetDBTableName(dataLoad.DataConnectionInformation);
+                var connectionResults = new Dictionary<Guid, MultiConnectionContainer>();
+                bool allFailed = true;
+                var allInterval = new DateTimeInterval(DateTime.MaxValue, DateTime.MinValue);
+
+                foreach (var connectionContainer in connections)
+                {
+                    try
                     {
-                        if (source.FailureCondition == EConnectionFailure.Any)
+                        // The history date is used only when the container has no start date yet and
+                        // either history dates are requested or no explicit interval is defined;
+                        // otherwise the configured start date applies.
+                        if (!_container.StartDateAllreadySet
+                            && (_container.Settings.UseHistoryDate || !_container.Settings.DateIntervalIsDefined))
                         {
-                            foreach (var pair in connectionResults)
+                            info.From = Adapter.Config.GetHistoryValue(
+                                document.Id,
+                                DateTime.Now,
+                                _container.ExecutionPlan != null ? _container.ExecutionPlan.Scheduling : null,
+                                connectionContainer.Connection.ConnectionString);
+                        }
+                        else
+                        {
+                            info.From = _container.Settings.StartDate;
+                        }
+
+                        info.To = _container.Settings.EndDate;
+                        rowId = NewSQLAdapter.AddMetaDataInfo(_container, info, Step, null);
+                        // Dictionary.Add throws if AddMetaDataInfo ever returns a row id already
+                        // present, and that exception is handled as a failure of this connection.
+                        connectionResults.Add(rowId, new MultiConnectionContainer());
+
+                        // The stored range is widened outward to whole periods of the metric's
+                        // interval: the start is pulled back to the beginning of its period, and an
+                        // end falling inside a period is pushed forward to the next period boundary,
+                        // so partial periods are recomputed in full.
+                        var interval = GetInterval(metric);
+                        var periodStart = TimeIntervalUtils.GetPeriodStart(info.From, interval, 1, FirstDayOfWeek, null);
+                        var periodEnd = TimeIntervalUtils.NearestStartTime(info.To, interval, FirstDayOfWeek, null);
+                        // Only an end already on a boundary stays put; otherwise the nearest start is
+                        // moved one interval forward, so the range never ends inside a period.
+                        if (!periodEnd.Equals(info.To))
+                        {
+                            periodEnd = TimeIntervalUtils.MoveTimeInterval(interval, 1, periodEnd, true);
+                        }
+
+                        // allInterval starts inverted (MaxValue to MinValue) so the first connection's
+                        // range always replaces it; after the loop it is the union of all connection
+                        // ranges and feeds the pre-aggregated tables. If no connection succeeds it
+                        // stays inverted.
+                        allInterval.FromTicks = Math.Min(allInterval.FromTicks, periodStart.Ticks);
+                        allInterval.ToTicks = Math.Max(allInterval.ToTicks, periodEnd.Ticks);
+                        info.RecordTimes[metric.Name] = new Pair<DateTime, DateTime>(periodStart, periodEnd);
+                        info.TimeFieldName = metric.Name;
+
+                        var parameters = new List<SqlParam>();
+                        parameters.Add(new SqlParam("@BatchId", _container.BatchId, DbType.Guid));
+
+                        int resultCount = ExecuteCore(document, parameters, rowId, periodStart, periodEnd, connectionContainer, tempTable, source, connectionIdLinked);
+
+                        var metricInfo = Adapter.Statistics.GetMetricInfo(document.Id);
+                        ((ItemInformation)metricInfo).TotalCount = resultCount;
+                        info.ResultCount = resultCount;
+                        metricInfo.TotalExecutionTime = DateTime.Now - startTime;
+                        Adapter.UpdateMetadataInfResult(resultCount, rowId);
+
+                        // A connection's last event time is recorded only when values are saved and
+                        // either rows were produced or the date need not be kept; entries left
+                        // untouched keep an empty DocumentId and are skipped when filling data below.
+                        if (_job.SaveValues)
+                        {
+                            if (resultCount > 0 || !_container.KeepDate)
                             {
-                                NewSQLAdapter.UpdateMetadataInfError(ex, pair.Key, stopwatch.Elapsed, _container, info, Step);
+                                connectionResults[rowId].DocumentId = task.Event;
+                                connectionResults[rowId].Time = _container.Settings.EndDate;
+                                connectionResults[rowId].Second = _container.Settings.EndDate;
+                                connectionResults[rowId].Connection = connectionContainer.Connection.ConnectionString;
                             }
-
-                            throw new WinApp.ServerException("Cancel execution.", ex);
                         }
-                    }
-                    else
-                    {
-                        ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Error, ex.Message, ex));
-                        _logger.Error("Can`t calculate sub metric " + document, ex);
-                        if (_container.CancelExecutionIfAnyStepFails)
+
+                        // With FailIfAny on multiple connections, success is written only after the
+                        // final insert, so an earlier row is not marked successful before a later
+                        // connection can still cancel the run.
+                        if (source.FailureCondition == EConnectionFailure.All || !source.IsMultipleConnection)
                         {
-                            throw new WinApp.ServerException("Cancel execution.", ex);
+                            NewSQLAdapter.UpdateMetadataInfSuccess(info, stopwatch.Elapsed, rowId);
+                        }
+
+                        allFailed = false;
+                    }
+                    catch (Exception ex)
+                    {
+                        var metricInfo = Adapter.Statistics.GetMetricInfo(document.Id);
+                        metricInfo.TotalExecutionTime = DateTime.Now - startTime;
+                        ((ItemInformation)metricInfo).TotalCount = 0;
+                        info.Error = ex;
+                        NewSQLAdapter.UpdateMetadataInfError(ex, rowId, stopwatch.Elapsed, _container, info, Step);
+
+                        // Under FailIfAny one failure marks every row created so far as failed and
+                        // aborts the whole metric, leaving the staged rows out of the target table.
+                        // Under FailIfAll the error is recorded and the loop continues.
+                        if (source.IsMultipleConnection)
+                        {
+                            if (source.FailureCondition == EConnectionFailure.Any)
+                            {
+                                foreach (var pair in connectionResults)
+                                {
+                                    NewSQLAdapter.UpdateMetadataInfError(ex, pair.Key, stopwatch.Elapsed, _container, info, Step);
+                                }
+
+                                throw new WinApp.ServerException("Cancel execution.", ex);
+                            }
+                        }
+                        else
+                        {
+                            ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Error, ex.Message, ex));
+                            _logger.Error("Can`t calculate sub metric " + document, ex);
+                            if (_container.CancelExecutionIfAnyStepFails)
+                            {
+                                throw new WinApp.ServerException("Cancel execution.", ex);
+                            }
                         }
                     }
                 }
-            }
 
-            // FailIfAll aborts only when not a single connection succeeded.
-            if (source.IsMultipleConnection && source.FailureCondition == EConnectionFailure.All && allFailed)
-            {
-                throw new Exception();
-            }
-
-            // Rows from all connections are staged in one temporary table and copied to the target
-            // in one statement; BeforeExecute runs first so overlapping old rows are deleted
-            // before the new ones are inserted.
-            if (!allFailed)
-            {
-                var holder = GetDimensionHolder(task);
-                var targetTable = new TableDescription(((IDBName)holder).DBName);
-                var insertQuery = CreateInsertToTableQuery(tempTable, targetTable, (IDimensionItemsHolder)holder, false);
-                BeforeExecute(task, info);
-                dataLoad.DirectExecuteNonQuery(SqlLayerExtensions.GetSql(insertQuery, dataLoad.DataConnectionInformation), new List<ColumnValue>(), false);
-                AfterExecute(task, info);
-
-                bool isFirst = true;
-                // The row of a single connection is marked successful again here; under FailIfAny
-                // every row is, since under FailIfAll the successful rows were already marked inside
-                // the loop and a failed one keeps its error.
-                foreach (var pair in connectionResults)
+                // FailIfAll aborts only when not a single connection succeeded.
+                if (source.IsMultipleConnection && source.FailureCondition == EConnectionFailure.All && allFailed)
                 {
-                    if (isFirst && !source.IsMultipleConnection || (source.IsMultipleConnection && source.FailureCondition == EConnectionFailure.Any))
-                    {
-                        NewSQLAdapter.UpdateMetadataInfSuccess(info, stopwatch.Elapsed, pair.Key);
-                        isFirst = false;
-                    }
+                    throw new Exception();
+                }
 
-                    if (pair.Value.DocumentId != Guid.Empty)
+                // Rows from all connections are staged in one temporary table and copied to the target
+                // in one statement; BeforeExecute runs first so overlapping old rows are deleted
+                // before the new ones are inserted.
+                if (!allFailed)
+                {
+                    var holder = GetDimensionHolder(task);
+                    var targetTable = new TableDescription(((IDBName)holder).DBName);
+                    var insertQuery = CreateInsertToTableQuery(tempTable, targetTable, (IDimensionItemsHolder)holder, false);
+                    BeforeExecute(task, info);
+                    dataLoad.DirectExecuteNonQuery(SqlLayerExtensions.GetSql(insertQuery, dataLoad.DataConnectionInformation), new List<ColumnValue>(), false);
+                    AfterExecute(task, info);
+
+                    bool isFirst = true;
+                    // The row of a single connection is marked successful again here; under FailIfAny
+                    // every row is, since under FailIfAll the successful rows were already marked inside
+                    // the loop and a failed one keeps its error.
+                    foreach (var pair in connectionResults)
                     {
-                        Utils.FillData(Config, new Pair<Guid, DateTime?>(task.Event, pair.Value.Time), pair.Value.Second, pair.Value.Connection, _container.SaveLastEventTimeAsFrom);
+                        if (isFirst && !source.IsMultipleConnection || (source.IsMultipleConnection && source.FailureCondition == EConnectionFailure.Any))
+                        {
+                            NewSQLAdapter.UpdateMetadataInfSuccess(info, stopwatch.Elapsed, pair.Key);
+                            isFirst = false;
+                        }
+
+                        if (pair.Value.DocumentId != Guid.Empty)
+                        {
+                            Utils.FillData(Config, new Pair<Guid, DateTime?>(task.Event, pair.Value.Time), pair.Value.Second, pair.Value.Connection, _container.SaveLastEventTimeAsFrom);
+                        }
                     }
                 }
-            }
 
-            // Pre-aggregated tables are filled from the union range even when every connection
-            // failed, in which case allInterval is still inverted.
-            if (document is MetricPool)
-            {
-                FillPreaggregatedTables(document, allInterval, task, dataLoad);
+                // Pre-aggregated tables are filled from the union range even when every connection
+                // failed, in which case allInterval is still inverted.
+                if (document is MetricPool)
+                {
+                    FillPreaggregatedTables(document, allInterval, task, dataLoad);
+                }
             }
-
-            // Indexes switched off before loading are switched back on here; an exception thrown
-            // above skips this, leaving them off.
-            if (rebuildIndexes)
+            finally
             {
-                dataLoad.SwitchExistIndexesByTableNames(new[] { dbName.DBName }, true, true);
+                // Indexes switched off before loading are switched back on here, also when the
+                // load fails or is cancelled.
+                if (rebuildIndexes)
+                {
+                    dataLoad.SwitchExistIndexesByTableNames(new[] { dbName.DBName }, true, true);
+                }
             }
 
             ServerLoggerWrap.AddToLog(new LogItem(EMessageLevel.Info, string.Format("End process for metric: \"{0}\" time: {1} results: {2}", metric.Name, DateTime.Now - startTime, info.ResultCount)));
