@@ -244,5 +244,19 @@ namespace Insight.Tests.DashboardServer
             Assert.Equal("Delete sales Success|Sales Success", Metadata("Name, Status"));
             Assert.Equal("South 5.5", Sales());
         }
+
+        [Fact]
+        public void AMetricLoadFailingWithItsIndexesSwitchedOffSwitchesThemBackOn()
+        {
+            CreateProject();
+            // SALES on MyISAM, whose keys DISABLE KEYS switches off; the staging table orders is missing, so the load fails.
+            TestDatabase.Execute("ALTER TABLE SALES ENGINE=MyISAM, ADD INDEX REGION_IX (REGION)", _data.ConnectionString);
+            var metrics = Metrics();
+            metrics.RebuildIndexesMode = ERebuildIndexesMode.RebuildAll;
+            Run(true, metrics);
+
+            Assert.Contains("Sales Failed", Metadata("Name, Status"));
+            Assert.Equal("", _data.Scalar("SELECT COMMENT FROM information_schema.STATISTICS WHERE TABLE_SCHEMA = DATABASE() AND INDEX_NAME = 'REGION_IX'"));
+        }
     }
 }
