@@ -395,10 +395,10 @@ namespace IxbeDor.Insight.DashboardServer
             if (this._rebuildIndexes)
                 this._dataLoad.SwitchExistIndexesByTableNames(new string[1] { this._tableWithData.GetDBTableName(this._connection) }, true, true);
             TimeSpan elapsed = this._watch.Elapsed;
-            // Success per row is written only when not in All mode, since All mode already
-            // wrote it in EndLoad. Otherwise, including on failure, only the execution time of the
-            // current row is updated.
-            if (this._isSuccess && this._dataSource.FailureCondition != EConnectionFailure.All)
+            // Success per row is written only when not in multiple-connection All mode, since that
+            // mode already wrote it in EndLoad. Otherwise, including on failure, only the execution
+            // time of the current row is updated.
+            if (this._isSuccess && !(this._dataSource.IsMultipleConnection && this._dataSource.FailureCondition == EConnectionFailure.All))
             {
                 foreach (KeyValuePair<Guid, MultiConnectionContainer> rowId in this._rowIds)
                     NewSQLAdapter.UpdateMetadataInfSuccess(this._infoContainer, elapsed, rowId.Key);
