@@ -258,5 +258,19 @@ namespace Insight.Tests.DashboardServer
             Assert.Contains("Sales Failed", Metadata("Name, Status"));
             Assert.Equal("", _data.Scalar("SELECT COMMENT FROM information_schema.STATISTICS WHERE TABLE_SCHEMA = DATABASE() AND INDEX_NAME = 'REGION_IX'"));
         }
+
+        [Fact]
+        public void ARecordOfASingleConnectionSourceFailingOnlyWhenAllConnectionsFailIsMarkedSuccessful()
+        {
+            CreateProject();
+            var dataSource = _storage.GetAllDocuments<DataSource>()[0];
+            dataSource.FailureCondition = EConnectionFailure.All;
+            _storage.SaveDocument(dataSource, _user);
+            var records = new EventExecutionStep { Name = "Load orders" };
+            records.Events.Add(new ExecutionStepItem(_record.Id, _record.Name));
+            Run(true, Parse(), records);
+
+            Assert.Equal("Parse orders Success|Parse orders Success|Load orders Success|Orders Success 2", Metadata("Name, Status, Count"));
+        }
     }
 }
