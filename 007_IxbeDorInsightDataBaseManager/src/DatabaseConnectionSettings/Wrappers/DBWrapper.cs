@@ -132,11 +132,13 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
                 case EWrapperDataReader_Method.GetByte:
                     return r.GetByte((int)args[2]);
                 case EWrapperDataReader_Method.GetBytes:
-                    return r.GetBytes((int)args[2], (long)args[3], (byte[])args[4], (int)args[5], (int)args[6]);
+                    long rb = r.GetBytes((int)args[2], (long)args[3], (byte[])args[4], (int)args[5], (int)args[6]);
+                    return new object[] { rb, args[4] };
                 case EWrapperDataReader_Method.GetChar:
                     return r.GetChar((int)args[2]);
                 case EWrapperDataReader_Method.GetChars:
-                    return r.GetChars((int)args[2], (long)args[3], (char[])args[4], (int)args[5], (int)args[6]);
+                    long rc = r.GetChars((int)args[2], (long)args[3], (char[])args[4], (int)args[5], (int)args[6]);
+                    return new object[] { rc, args[4] };
                 case EWrapperDataReader_Method.GetGuid:
                     return r.GetGuid((int)args[2]);
                 case EWrapperDataReader_Method.GetInt16:

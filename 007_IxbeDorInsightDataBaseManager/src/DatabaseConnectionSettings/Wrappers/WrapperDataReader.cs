@@ -63,7 +63,13 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
 
         public long GetBytes(int i, long fieldOffset, byte[] buffer, int bufferoffset, int length)
         {
-            return (long)RemoteInvoke(new object[] { EWrapperDataReader_Method.GetBytes, i, fieldOffset, buffer, bufferoffset, length });
+            // As GetValues: the host returns the count and the filled buffer.
+            object[] ret = (object[])RemoteInvoke(new object[] { EWrapperDataReader_Method.GetBytes, i, fieldOffset, buffer, bufferoffset, length });
+            if (buffer != null)
+            {
+                ((byte[])ret[1]).CopyTo(buffer, 0);
+            }
+            return (long)ret[0];
         }
 
         public char GetChar(int i)
@@ -73,7 +79,12 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
 
         public long GetChars(int i, long fieldoffset, char[] buffer, int bufferoffset, int length)
         {
-            return (long)RemoteInvoke(new object[] { EWrapperDataReader_Method.GetChars, i, fieldoffset, buffer, bufferoffset, length });
+            object[] ret = (object[])RemoteInvoke(new object[] { EWrapperDataReader_Method.GetChars, i, fieldoffset, buffer, bufferoffset, length });
+            if (buffer != null)
+            {
+                ((char[])ret[1]).CopyTo(buffer, 0);
+            }
+            return (long)ret[0];
         }
 
         public Guid GetGuid(int i)
