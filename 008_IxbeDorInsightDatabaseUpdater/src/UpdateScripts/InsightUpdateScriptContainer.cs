@@ -157,10 +157,10 @@ namespace IxbeDor.Insight.DatabaseUpdater.UpdateScripts
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Minute5, EFrequencyFormat.DateTime, "hh:mm tt", "hh:mm tt"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Minutes, EFrequencyFormat.DateTime, "hh:mm tt", "hh:mm tt"),
 
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hours, EFrequencyFormat.DateTime24, "MM/dd/yy hh:mm tt", "MM/dd hh:mm tt"),
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour15, EFrequencyFormat.DateTime24, "MM/dd hh:mm tt", "MM/dd hh:mm tt"),
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Minute15, EFrequencyFormat.DateTime24, "MM/dd hh:mm tt", "MM/dd hh:mm tt"),
-                        new DateTimeIntervalFrequencyFormat(EIntervalType.Minute5, EFrequencyFormat.DateTime24, "hh:mm tt", "hh:mm tt"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hours, EFrequencyFormat.DateTime24, "MM/dd/yy HH:mm", "MM/dd HH:mm"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Hour15, EFrequencyFormat.DateTime24, "MM/dd HH:mm", "MM/dd HH:mm"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Minute15, EFrequencyFormat.DateTime24, "MM/dd HH:mm", "MM/dd HH:mm"),
+                        new DateTimeIntervalFrequencyFormat(EIntervalType.Minute5, EFrequencyFormat.DateTime24, "HH:mm", "HH:mm"),
 
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Hours, EFrequencyFormat.Date, "MM/dd/yy", "MM/dd/yy"),
                         new DateTimeIntervalFrequencyFormat(EIntervalType.Hour15, EFrequencyFormat.Date, "MM/dd", "MM/dd"),
