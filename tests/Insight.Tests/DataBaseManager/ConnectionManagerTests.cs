@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Configuration;
 using System.Diagnostics;
 using System.Linq;
 using IxbeDor.Insight.Common;
@@ -178,6 +179,27 @@ namespace Insight.Tests.DataBaseManager
                     ConnectionManager.OpenConnection(connection, bad);
             });
             Assert.True(watch.Elapsed >= TimeSpan.FromSeconds(2), "three tries one second apart");
+        }
+
+        [Fact]
+        public void BytesAndCharsReadThroughTheBridgeFillTheCallersBuffer()
+        {
+            var port = ConfigurationManager.AppSettings["BridgeServicePort"];
+            TestDatabase.Execute("CREATE TABLE files (Data BLOB, Name VARCHAR(10)); INSERT INTO files VALUES (x'010203', 'abc')", _database.ConnectionString);
+            var info = _database.Connection;
+            info.UseProxy = true;
+
+            using (new MonoService("Ixbedor.Insight.BridgeService.exe", int.Parse(port), "BridgeServicePort", port))
+            using (var reader = info.ExecuteReaderDirect(new SqlSelect("files", "Data", "Name")))
+            {
+                Assert.True(reader.Read());
+                var bytes = new byte[3];
+                var chars = new char[3];
+                Assert.Equal(3L, reader.GetBytes(0, 0, bytes, 0, 3));
+                Assert.Equal(3L, reader.GetChars(1, 0, chars, 0, 3));
+                Assert.Equal(new byte[] { 1, 2, 3 }, bytes);
+                Assert.Equal("abc", new string(chars));
+            }
         }
     }
 }
