@@ -132,5 +132,14 @@ namespace Insight.Tests.DatabaseUpdater
             var type = (string)root.Attribute(InsightXmlUpdateScript.Xsi + "type");
             Assert.Equal("LoginServiceNS", root.GetNamespaceOfPrefix(type.Split(':')[0])?.NamespaceName);
         }
+
+        [Fact]
+        public void TheUsTwentyFourHourDateTimeFrequencyShowsTwentyFourHourTimes()
+        {
+            ConnectionManager.CreateInsightDBFromScript(_database.Connection, _database.Name, false);
+            DBVersionUpdater.SimpleUpdateInsightBase(_database.Connection);
+
+            Assert.Equal("HH:mm", _database.Scalar("SELECT LONGFORMAT FROM DATETIMECUSTOMFORMATS WHERE ID = '" + DateTimeFormat.DEFAULT_DATE_TIME_ID + "' AND `INTERVAL` = 'Minute5' AND FREQUENCY = 'DateTime24'"));
+        }
     }
 }
