@@ -35,7 +35,7 @@ namespace Insight.Tests.CaptureService
                         var claim = other.BeginTransaction();
                         new MySqlCommand("UPDATE tblLock SET Machine = 'listener-b', Time = UTC_TIMESTAMP()", other, claim).ExecuteNonQuery();
                         var acquired = Task.Run(() => machine.Acquire());
-                        for (var i = 0; i < 300 && !acquired.IsCompleted && Convert.ToInt64(stage.Scalar("SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE DB = '" + stage.Name + "' AND INFO LIKE 'UPDATE%'")) == 0; i++)
+                        for (var i = 0; i < 300 && !acquired.IsCompleted && Convert.ToInt64(stage.Scalar("SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE DB = DATABASE() AND INFO LIKE 'UPDATE%'")) == 0; i++)
                             Thread.Sleep(100);
                         claim.Commit();
                         Assert.False(acquired.Result);
