@@ -628,7 +628,7 @@ namespace IxbeDor.Insight.DataProcessing
 			// checks and turns Equal and NotEqual into set filters. Stage 2 merges all IsOneOf
 			// filters into one, and likewise all IsNotIn. Stage 3 subtracts the IsNotIn set from
 			// the IsOneOf set. The final Distinct drops repeated filters.
-			return ReduceStage3Iterator(ReduceStage2Iterator(ReduceStage1Iterator(items.ToLookup(item => item.FilterType))))
+			return ReduceStage3Iterator(ReduceStage2Iterator(ReduceStage1Iterator(items.ToLookup(item => item.FilterType)).SelectMany(item => item).GroupBy(item => item.FilterType)))
 				.SelectMany(item => item, (item, filter) => filter)
 				.Distinct();
 		}
