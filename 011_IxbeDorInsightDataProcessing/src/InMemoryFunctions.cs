@@ -561,17 +561,17 @@ namespace IxbeDor.Insight.DataProcessing {
             if (HasNullArgument(date, shift)) {
                 return null;
             }
-            // The month of the financial year start is shift % 11 + 1. Example: shift 3 gives
-            // April, and shift 11 wraps to January. A negative shift can give a month of 0 or
+            // The month of the financial year start is shift % 12 + 1. Example: shift 3 gives
+            // April, and shift 11 gives December. A negative shift can give a month of 0 or
             // below, and then the DateTime constructor throws.
-            return date.Value.IntervalStart(ETimeInterval.Year1, new CalendarOptions(new DateTime(date.Value.Year, (shift.Value % 11) + 1, 1), DayOfWeek.Monday));
+            return date.Value.IntervalStart(ETimeInterval.Year1, new CalendarOptions(new DateTime(date.Value.Year, (shift.Value % 12) + 1, 1), DayOfWeek.Monday));
         }
 
         private static DateTime? QuarterStartFinancial(DateTime? date, int? shift) {
             if (HasNullArgument(date, shift)) {
                 return null;
             }
-            return date.Value.IntervalStart(ETimeInterval.Quarter1, new CalendarOptions(new DateTime(date.Value.Year, (shift.Value % 11) + 1, 1), DayOfWeek.Monday));
+            return date.Value.IntervalStart(ETimeInterval.Quarter1, new CalendarOptions(new DateTime(date.Value.Year, (shift.Value % 12) + 1, 1), DayOfWeek.Monday));
         }
 
         private static DateTime CurrentDateTime() {
