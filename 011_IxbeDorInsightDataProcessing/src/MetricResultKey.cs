@@ -532,10 +532,9 @@ namespace IxbeDor.Insight.DataProcessing
             // Scope drill-downs survive only when the child still has their dimension. All other
             // drill-downs are always kept.
             var drilldowns = DrillDowns.Where(item => !(item is ColumnScopeDrillDown) || dimsSet.Contains(item.Name));
-            // User filters on dimensions the child lacks are dropped. Union drops only entries
-            // that compare equal as key and value pairs, so two entries with the same name but
-            // different values both survive. ToDictionary would then throw on the duplicate name.
-            var userFilters = UserFilters.Union(filters ?? EmptyUserFilters).Where(item => dimsSet.Contains(item.Key)).ToDictionary();
+            // User filters on dimensions the child lacks are dropped. A given filter overrides
+            // this key's filter of the same name, so each name is left once.
+            var userFilters = UserFilters.Where(item => !(filters ?? EmptyUserFilters).ContainsKey(item.Key)).Union(filters ?? EmptyUserFilters).Where(item => dimsSet.Contains(item.Key)).ToDictionary();
             return this.Change(metric, drilldowns, dimsSet, userFilters: userFilters);
         }
 
