@@ -498,7 +498,7 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 					project.ResolveObject(item.ProcessId) ?? item.ProcessId).Distinct();
 		}
 
-		public static IReadOnlyDictionary<ObjectId, SwimlaneGroupsExpression> GetSwimlaneGroupsFilterExpressions(
+		public static IReadOnlyDictionary<ObjectId, ObjectExpression> GetSwimlaneGroupsFilterExpressions(
 			this ReaderParameters parameters, Project project)
 		{
 			if (parameters == null)
@@ -506,8 +506,10 @@ namespace IxbeDor.Insight.DataProcessing.Processes
 				throw new ArgumentNullException(nameof(parameters));
 			}
 
-			return Pair.ChangeValueType(parameters.GetSwimlaneGroupsValues(project), item =>
-					ObjectExpression.SwimlaneGroups(item.Key, item.Value.Values as IEnumerable<ObjectId>))
+			// A negative set is expressed as Not over the listed groups.
+			return Pair.ChangeValueType(parameters.GetSwimlaneGroupsValues(project), item => item.Value.IsNegative
+					? ObjectExpression.Not(ObjectExpression.SwimlaneGroups(item.Key, item.Value.Values as IEnumerable<ObjectId>))
+					: (ObjectExpression)ObjectExpression.SwimlaneGroups(item.Key, item.Value.Values as IEnumerable<ObjectId>))
 				.ToDictionary();
 		}
 
