@@ -38,7 +38,7 @@ namespace IxbeDor.Insight.DataProcessing
 			// Timed drill-downs always sort by time, even when ByTranslation is set.
 			if (!drillDownKey.IsTimed && sortOptions.Value.ByTranslation)
 			{
-				return GetSortKeyFunc<string>(drillDownKey, parameters)(source, kr => kr.DrillDowns[indexScope].Result().ToString());
+				return GetSortKeyFunc<string>(drillDownKey, parameters)(source, kr => (kr.DrillDowns[indexScope].Result() ?? string.Empty).ToString());
 			}
 
 			if (drillDownKey.IsTimed)
@@ -48,7 +48,7 @@ namespace IxbeDor.Insight.DataProcessing
 
 			if (orderBySeries == null)
 			{
-				return GetSortKeyFunc<string>(drillDownKey, parameters)(source, row => row.DrillDowns[indexScope].Value.ToString());
+				return GetSortKeyFunc<string>(drillDownKey, parameters)(source, row => (row.DrillDowns[indexScope].Value ?? string.Empty).ToString());
 			}
 
 			// If orderBySeries is not reference-equal to any entry in Serieses, sortIndex will not
