@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Design;
 using System.IO;
 using System.Linq;
@@ -7,6 +8,7 @@ using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.Common.TypeUtils;
 using IxbeDor.Insight.DataBaseManager;
 using IxbeDor.Insight.DataDefs;
+using IxbeDor.Insight.DataDefs.Components.Process;
 using IxbeDor.Insight.DataDefs.Adapter;
 using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
@@ -15,6 +17,7 @@ using IxbeDor.Insight.DataDefs.DocumentModels.Configuration;
 using IxbeDor.Insight.DataDefs.EngineStorageSchema;
 using IxbeDor.Insight.DataDefs.Process;
 using IxbeDor.Insight.DataProcessing;
+using IxbeDor.Insight.DataProcessing.Expressions;
 using IxbeDor.Insight.DataProcessing.Processes;
 using IxbeDor.Insight.Storage.ExternalData;
 using IxbeDor.Insight.Storage.Repository;
@@ -104,6 +107,19 @@ namespace Insight.Tests.DataProcessing
             };
 
             Assert.Null(new MetricResultReader(new ServiceContainer(), null).GetValues(parameters, project, out _).Rows.Single().Values[0].Value);
+        }
+
+        [Fact]
+        public void ANotEqualSwimlaneGroupFilterLeavesTheGroupOut()
+        {
+            SwimlaneGroup express = null;
+            var project = SaveOrdersProject(out var process, p => express = new SwimlaneGroup { Id = Guid.NewGuid(), Name = "Express", Process = new DocumentReference<Process>(p) });
+            var parameters = new ReaderParameters(project.SourceId, new CalendarOptions(1, DayOfWeek.Monday), null)
+            {
+                CustomIdFilters = new Dictionary<DrillDownKey, IReadOnlyList<FilterValue>> { [DrillDownKey.SwimlaneGroup(ObjectId.Process(process))] = new[] { FilterValue.NotEqual(express.Id) } }.AsReadOnly(),
+            };
+
+            Assert.IsType<NotExpression>(parameters.GetSwimlaneGroupsFilterExpressions(project).Single().Value);
         }
     }
 }
