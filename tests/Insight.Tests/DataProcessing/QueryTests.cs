@@ -396,5 +396,14 @@ namespace Insight.Tests.DataProcessing
             Assert.True(FilterValue.NotEqual("North").IsSatisfy("north"));
             Assert.True(FilterValue.EqualIgnoreCase("North").IsSatisfy("north"));
         }
+
+        [Fact]
+        public void ReducingAnEqualAndAnInFilterKeepsOnlyTheValueBothAllow()
+        {
+            var reduced = new[] { FilterValue.Equal("North"), FilterValue.In(new object[] { "North", "South" }) }.Reduce().Single();
+
+            Assert.Equal(EFilterType.WhereIn, reduced.FilterType);
+            Assert.Equal(new object[] { "North" }, reduced.Values);
+        }
     }
 }
