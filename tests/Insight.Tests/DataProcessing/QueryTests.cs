@@ -405,5 +405,13 @@ namespace Insight.Tests.DataProcessing
             Assert.Equal(EFilterType.WhereIn, reduced.FilterType);
             Assert.Equal(new object[] { "North" }, reduced.Values);
         }
+
+        [Fact]
+        public void AFinancialYearShiftedByElevenMonthsStartsInDecember()
+        {
+            var start = InMemoryFunctions.CreateFunction("FINANCIAL_YEAR_START", System.Linq.Expressions.Expression.Constant(new DateTime(2026, 12, 15)), System.Linq.Expressions.Expression.Constant(11));
+
+            Assert.Equal(new DateTime(2026, 12, 1), System.Linq.Expressions.Expression.Lambda<Func<DateTime?>>(start).Compile()());
+        }
     }
 }
