@@ -413,5 +413,18 @@ namespace Insight.Tests.DataProcessing
 
             Assert.Equal(new DateTime(2026, 12, 1), System.Linq.Expressions.Expression.Lambda<Func<DateTime?>>(start).Compile()());
         }
+
+        [Fact]
+        public void MonthsCompletedWithEveryRegionSortTheRowWithoutARegionFirst()
+        {
+            TestDatabase.Execute("INSERT INTO Sales VALUES ('2026-01-07',NULL,2)", _database.ConnectionString);
+            var parameters = SumOfAmount(false, new ColumnTimeDrillDown(ETimeInterval.Month1));
+            parameters.DrillDowns = new ColumnDrillDown[] { new ColumnTimeDrillDown(ETimeInterval.Month1), new ColumnScopeDrillDown("Region", _sales) }.ToDrillDownCollection().AsReadOnly();
+            parameters.Sorting = ReadOnlyOrderedDictionary<ReaderColumn, SortOptions>.Create(parameters.DrillDowns.Select(drillDown => new KeyValuePair<ReaderColumn, SortOptions>(drillDown, new SortOptions(true))));
+            parameters.ShowAllTimeIntervals = EShowAllTimeIntervals.Internal;
+
+            // January has a row without a region; the other regions are added to it empty.
+            Assert.Equal(new object[] { null, "East", "North", "South" }, Read(parameters).Rows.Take(4).Select(row => row.DrillDowns[1].Value));
+        }
     }
 }
