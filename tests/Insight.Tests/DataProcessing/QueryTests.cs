@@ -426,5 +426,25 @@ namespace Insight.Tests.DataProcessing
             // January has a row without a region; the other regions are added to it empty.
             Assert.Equal(new object[] { null, "East", "North", "South" }, Read(parameters).Rows.Take(4).Select(row => row.DrillDowns[1].Value));
         }
+
+        [Fact]
+        public void ACalculatedMetricReadsTheMetricItNamesUnderThatMetricsUserFilter()
+        {
+            var regions = new InsightObjectReference<Filter>(Guid.NewGuid(), "Regions");
+            var areas = new InsightObjectReference<Filter>(Guid.NewGuid(), "Areas");
+            var metric = SaveMetric("Amount", "SUM");
+            metric.Dimensions["Region"].Filter = regions;
+            Save(metric);
+            var operand = new AnotherKPIOperand { Id = Guid.NewGuid(), Metric = new DocumentReference<Metric>(metric), KPIResultType = ETypeKind.Float };
+            var derived = new DerivedMetric { Id = Guid.NewGuid(), Name = "Doubled", ResultFormat = metric.ResultFormat, Statement = new MathExpression(new BaseExpressionElement[] { operand, Operator.Multiply, new Constant("2", ETypeKind.Float) }) };
+            derived.Dimensions.Add(new MetricDimensionItem { Id = "Region", DBName = "Region", DisplayName = "Region", Type = ETypeKind.String, Purpose = DimensionPurpose.Dimension, Filter = areas });
+            derived.AllDimensionsInfo.Add(new DerivedMetricDimensionInfo { OperandId = operand.Id, Dimensions = { "Row Time", "Region", "Value" } });
+            Save(derived);
+            var parameters = OfMetric(derived, new ColumnTimeDrillDown(ETimeInterval.Month1));
+            // The user sees North under both filters; the metric is read under its own (Regions).
+            parameters.UserFilters = ReadOnlyUserFilterValues.Create(new[] { regions, areas }.Select(filter => new KeyValuePair<UserFilterKey, string[]>(new UserFilterKey(filter.Id, filter.Name), new[] { "North" })));
+
+            Assert.Equal(30.0, Convert.ToDouble(Read(parameters).Rows[0].Values[0].Value));
+        }
     }
 }
