@@ -188,13 +188,14 @@ namespace WcfDataService.Code
 
             // A missing right counts as None.
             ERight userRight = user.GetRight(token.ProjectId, docId, docOwner) ?? ERight.None;
-            // ViewOnly is granted only to users whose right is exactly ViewOnly; Develop (and Write,
+            // View (and ViewOnly) is granted to any right, full or read-only; Develop (and Write,
             // a change) only to full rights, so a read-only user cannot change documents. Any
             // other requested right throws.
             switch (requestedRight)
             {
+                case ERight.View:
                 case ERight.ViewOnly:
-                    return userRight == ERight.ViewOnly;
+                    return userRight.CheckRight();
                 case ERight.Develop:
                 case ERight.Write:
                     return userRight.CheckRight(false);
