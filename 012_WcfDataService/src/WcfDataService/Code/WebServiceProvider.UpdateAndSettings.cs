@@ -496,10 +496,10 @@ namespace WcfDataService.Code
 
             byte[] data = ZipFiles(files);
 
-            // The name ends in ".xml" while the content type and extension say zip. Example:
-            // tenant "t1" at 14:05 on 3 March 2024 gives "InsightLogs_t1_03.03.2024 14-05.xml"; a
-            // null tenant drops the "_t1" part.
-            string fileName = string.Format("InsightLogs{0}_{1}.xml", tenantId != null ? "_" + tenantId : "", DateTime.Now.ToString("MM.dd.yyyy HH-mm"));
+            // The name has no extension; the download adds FileExt ("zip"). Example: tenant "t1"
+            // at 14:05 on 3 March 2024 gives "InsightLogs_t1_03.03.2024 14-05"; a null tenant
+            // drops the "_t1" part.
+            string fileName = string.Format("InsightLogs{0}_{1}", tenantId != null ? "_" + tenantId : "", DateTime.Now.ToString("MM.dd.yyyy HH-mm"));
 
             return SaveTempFileData(sessionId, new DownloadFileDescription
             {
