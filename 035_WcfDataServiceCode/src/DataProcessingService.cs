@@ -26,7 +26,7 @@ namespace WcfDataService.Code
 
 		private ReaderWriterLockSlim MasterNodeLock { get; set; }
 
-		// We should not use locking while using the master node. It could be changed during it is used, thus killed.
+		// We should use locking while using the master node. It could be changed during it is used, thus killed.
 		private MasterNode MasterNode { get; set; }
 
 		/// <summary>
@@ -86,7 +86,9 @@ namespace WcfDataService.Code
 			if (updates == null)
 				throw new ArgumentNullException("updates");
 
-			var node = GetMasterNode();
+			// The read lock is held while the node is used, so an update cannot dispose it mid-use.
+			using var nodeLock = MasterNodeLock.LockRead();
+			var node = MasterNode;
 			if (node != null)
 			{
 				var update = node.UpdateData(updates);
@@ -117,7 +119,9 @@ namespace WcfDataService.Code
 			if (parameters == null)
 				throw new ArgumentNullException("parameters");
 
-			var node = GetMasterNode();
+			// The read lock is held while the node is used, so an update cannot dispose it mid-use.
+			using var nodeLock = MasterNodeLock.LockRead();
+			var node = MasterNode;
 			if (node == null || parameters.IsNodeProcessingDisabled)
 			{
 				// The log is dereferenced here without a null check, unlike the filter branch
