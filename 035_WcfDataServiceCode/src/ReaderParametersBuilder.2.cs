@@ -206,10 +206,9 @@ namespace WcfDataService.Code
                 var filter = parameters.FinalFilters.ToDictionary();
                 foreach (var f in drillDownFilters)
                 {
-                    // Dictionary.Add throws on a duplicate key, so a drill-down filter on a
-                    // dimension that already has a final filter makes this request fail instead of
-                    // overwriting it.
-                    filter.Add(f.Key, f.Value);
+                    // A drill-down filter on a dimension that already has a final filter is added
+                    // to that dimension's filters, so both apply.
+                    filter.Add(f.Key, f.Value.AsEnumerable(), () => new List<FilterValue>());
                 }
                 parameters.FinalFilters = filter.AsReadOnly();
             }
