@@ -236,7 +236,7 @@ namespace Installer
 				return returnCode;
 			}
 
-            if (KCDB != null)
+            if (KCDB != null && KCDB.Count > 0)
             {
                 for (int i = 0; i < KCDB.Count; i++)
                 {
