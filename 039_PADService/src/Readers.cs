@@ -493,7 +493,7 @@ public class InsightDataDBSecureField
 
 	public static void Load()
 	{
-		_list = new Dictionary<string, bool>();
+		_list = new Dictionary<string, bool>(_comparer);
 
 		if(_select == null)
 		{
@@ -511,7 +511,7 @@ public class InsightDataDBSecureField
 			while(r.Read())
 			{
 				var fn = h.str(r, 0);
-				if(fn != lfn)
+				if(!_comparer.Equals(fn, lfn))
 				{
 					_list[fn] = h.bit(r, 1);
 					lfn = fn;
