@@ -54,11 +54,11 @@ namespace IxbeDor.Insight.DBCore.DatabaseConnectionSettings.MySQL
 		}
 
 		/// <summary>
-		/// Produces a DROP INDEX statement, not a rename, so newName is not used.
+		/// Renames the index on its table in place (RENAME INDEX, MySQL 5.7 and MariaDB 10.5.2 on).
 		/// </summary>
 		public override string GetRenameIndexQuery(string name, string newName, string tableName, ConnectionInformation information)
 		{
-			return $"DROP INDEX `{name}` ON {tableName};";
+			return $"ALTER TABLE {tableName} RENAME INDEX `{name}` TO `{newName}`;";
 		}
 
 		public override string RenameFieldQuery(string tableName, string fieldOldName, string fieldNewName, string type, ConnectionInformation info)
