@@ -702,9 +702,9 @@ namespace Ixbedor.Insight.Node.ModelBuilder
             if (type == null) throw new ArgumentNullException("type");
 
             var parentAssembly = OpenAssemly(host, type.Assembly);
-            // The generic parameter count is taken from GenericTypeArguments. For an open generic
-            // definition this is empty, which yields zero.
-            var genericParameterCount = (ushort)((type.IsGenericType) ? type.GenericTypeArguments.Length : 0);
+            // The generic parameter count is taken from GetGenericArguments, which for an open
+            // generic definition gives its type parameters.
+            var genericParameterCount = (ushort)((type.IsGenericType) ? type.GetGenericArguments().Length : 0);
 
             return CreateTypeReference(host,
                 parentAssembly,
