@@ -131,6 +131,12 @@ namespace Ixbedor.Insight.Node
         {
             var filter =
                 await Calculation.CalculateProcessFiltersAsync(parameters.Value, cancellationToken).ConfigureAwait(false);
+            // A filter whose plan is not found gives no values, which CalculateAsync checks for.
+            if (filter == null)
+            {
+                return null;
+            }
+
             return new ProcessFilterValues(parameters.Key, filter.PropertiesSets, filter.Properties, filter.DrillDowns, filter.Rows,
                 filter.IsSteps);
         }

@@ -27,6 +27,10 @@ namespace Ixbedor.Insight.Node.Services {
 			// Dependent filters are resolved before the plan lookup, so the plan is found for
 			// parameters that already carry the filter values.
 			parameters = this.UpdateProcessFilters(parameters, cancellationToken);
+			// A dependent filter without a plan leaves nothing to calculate, as a missing plan below.
+			if (parameters == null) {
+				return default(TResult);
+			}
 
 			String planKey;
 			// An explicit plan key skips plan lookup; a null or empty key falls back to searching
@@ -57,6 +61,10 @@ namespace Ixbedor.Insight.Node.Services {
 			var filters = parameters.GetDependedProcessReaderParameters(project, false)
 				.Select(item => this.GetProcessFilterValues(item, cancellationToken))
 				.ToReadOnlyList();
+			// A dependent filter whose plan is not found gives null for the whole update.
+			if (filters.Any(item => item == null)) {
+				return null;
+			}
 			// With no dependent filters the original parameters object is returned unchanged.
 			if (!filters.Any()) {
 				return parameters;
@@ -78,7 +86,10 @@ namespace Ixbedor.Insight.Node.Services {
 				(ModelContainers containers, ProcessReaderParameters p, String planKey, LogWriter log, CancellationToken c) => containers.CalculateProcessFilters(planKey, p, log, c),
 				cancellationToken
 			);
-			// A missing plan yields null here, so the member access throws NullReferenceException.
+			// A missing plan yields null here, and so no filter values.
+			if (values == null) {
+				return null;
+			}
 			return new ProcessFilterValues(key, values.PropertiesSets, values.Properties, values.DrillDowns, values.Rows, values.IsSteps);
 		}
 	}

@@ -47,7 +47,8 @@ namespace Ixbedor.Insight.Node.Services {
 
             ProcessReaderParameters actualParameters = calculation.UpdateProcessFilters(parameters, cancellationToken);
 
-            PlanFinderResult plan = this.Containers.PlanFinder.FindPlan(actualParameters);
+            // A dependent filter without a plan leaves no parameters, which counts as a missing plan.
+            PlanFinderResult plan = actualParameters == null ? null : this.Containers.PlanFinder.FindPlan(actualParameters);
             // A missing plan is logged and gives null instead of an exception; callers must check
             // for null.
             if (plan == null) {
