@@ -101,8 +101,12 @@ namespace IxbeDor.Insight.DataDefs.GeneratedClasses.CodeGeneration.PredefinedKPI
 		public static object ROUND(Operand numeric_expression, Operand digits)
         {
             if (numeric_expression == null || numeric_expression.Value == null || digits == null || digits.Value == null) return null;
+            double value = (double)numeric_expression.ConvertToType(ETypeKind.Float);
             // digits must fit in an int; otherwise the checked cast throws OverflowException.
-            return Math.Round((double)numeric_expression.ConvertToType(ETypeKind.Float), checked((int)(long)digits.ConvertToType(ETypeKind.Int)));
+            int places = checked((int)(long)digits.ConvertToType(ETypeKind.Int));
+            // Math.Round takes no negative digits, so rounding to tens, hundreds and so on is done
+            // on the value scaled down by that power of ten.
+            return places < 0 ? Math.Round(value / Math.Pow(10, -places)) * Math.Pow(10, -places) : Math.Round(value, places);
         }
         #endregion
 
