@@ -361,8 +361,8 @@ namespace IxbeDor.Insight.DataDefs.Adapter
             res.AppendFormat( " SaveValues=\"{0}\"", _saveValues );
             res.AppendFormat( " ProcessAllEvents=\"{0}\"", _processAllEvents );
             res.AppendFormat( " SessionId=\"{0}\"", _sessionId );
-            res.AppendFormat( " ProjectName=\"{0}\"", _projectName );
-            res.AppendFormat( " UserName=\"{0}\"", _userName );
+            res.AppendFormat( " ProjectName=\"{0}\"", CommunicationUtils.ConvertToXML( _projectName ) );
+            res.AppendFormat( " UserName=\"{0}\"", CommunicationUtils.ConvertToXML( _userName ) );
             res.AppendFormat( " Password=\"{0}\"", CryptoManager.Crypt( _password ) );
             res.Append( ">" );
             foreach ( string eventName in _eventNames )
