@@ -23,5 +23,15 @@ namespace Insight.Tests.DataDefs
             Assert.Equal("Orders", Assert.Single(back.Settings.EventNames));
             Assert.Equal("Region: North", Assert.Single(back.Settings.Filters).ToString());
         }
+
+        [Fact]
+        public void AJobWhoseNamesHoldXmlCharactersLoadsBackFromItsXml()
+        {
+            var settings = new JobSettings(false, Guid.NewGuid()) { ProjectName = "R&D <2024>", UserName = "O\"Neil" };
+
+            var back = new JobSettings(settings.ToXML());
+
+            Assert.Equal(new[] { "R&D <2024>", "O\"Neil" }, new[] { back.ProjectName, back.UserName });
+        }
     }
 }
