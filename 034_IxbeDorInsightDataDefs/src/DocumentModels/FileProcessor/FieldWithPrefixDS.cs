@@ -5,13 +5,13 @@ using System.Runtime.Serialization;
 namespace IxbeDor.Insight.DataDefs.DocumentModels.FileProcessor
 {
     /// <summary>
-    /// A field definition that also carries a Prefix, stored as an XML attribute.
+    /// A field definition whose Prefix, stored as an XML attribute, is the base field's Prefix.
     /// </summary>
     [DataContract]
     public class FieldWithPrefixDS : FieldDS
     {
         [DataMember]
         [XmlAttribute]
-        public string Prefix { get; set; }
+        public new string Prefix { get { return base.Prefix; } set { base.Prefix = value; } }
     }
 }
