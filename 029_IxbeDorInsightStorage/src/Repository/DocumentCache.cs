@@ -232,7 +232,10 @@ namespace IxbeDor.Insight.Storage.Repository
             if (ExcludeFromCache(document))
             {
                 cont.Document = null;
-                cont.Container.Data = null;
+                if (cont.Container != null)
+                {
+                    cont.Container.Data = null;
+                }
                 cont.Exclude = true;
             }
             return cont;
