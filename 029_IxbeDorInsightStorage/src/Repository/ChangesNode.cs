@@ -235,19 +235,19 @@ namespace IxbeDor.Insight.Storage.Repository
                         {
                             s.FieldPath = newId;
 
+                            if (s.DimensionFilter != null)
+                            {
+                                this.ChangeIdInDimensionFilters(s.DimensionFilter.DimensionConditions, currentId, newId);
+                                this.ChangeIdInDimensionFilters(s.DimensionFilter.DimensionValues, currentId, newId);
+                                this.ChangeIdInDimensionFilters(s.DimensionFilter.ParameterValues, currentId, newId);
+                            }
+
                             // A caption equal to the old id is treated as the default caption.
-                            // Only in that case are the filters and the caption rewritten; a
-                            // caption the user typed is left as it is.
+                            // Only in that case is the caption rewritten; a caption the user typed
+                            // is left as it is.
                             if (s.Appearance.Caption == currentId)
                             {
                                 // default caption - dimension id
-                                if (s.DimensionFilter != null)
-                                {
-                                    this.ChangeIdInDimensionFilters(s.DimensionFilter.DimensionConditions, currentId, newId);
-                                    this.ChangeIdInDimensionFilters(s.DimensionFilter.DimensionValues, currentId, newId);
-                                    this.ChangeIdInDimensionFilters(s.DimensionFilter.ParameterValues, currentId, newId);
-                                }
-
                                 var usedDimensionNode = changedDimensionDocs.FirstOrDefault(r => Equals(r, s.Record));
                                 if (usedDimensionNode != null && usedDimensionNode.Document is IDimensionItemsHolder)
                                 {
