@@ -111,10 +111,15 @@ namespace IxbeDor.Insight.Storage.ExternalData
                         // A TypePath is walked from outside in. Struct steps create or reuse an
                         // instance, and a Property or Field step sets the value on the instance
                         // named by the step before it. So a Property or Field step can never come
-                        // first in a path.
+                        // first in a path. A Property or Field step followed by a struct step only
+                        // names the member that nested instance is set on.
                         for (int i = 0; i < wsElement.TypePath.Count; i++)
                         {
                             var structureType = wsElement.TypePath[i];
+                            if (structureType.Type != EStructureType.Class && i + 1 < wsElement.TypePath.Count)
+                            {
+                                continue;
+                            }
                             switch (structureType.Type)
                             {
                                 case EStructureType.Class:
@@ -127,12 +132,26 @@ namespace IxbeDor.Insight.Storage.ExternalData
                                     }
                                     var structure = Activator.CreateInstance(assembly.GetType(structureType.Name));
                                     // Only the first structure of a parameter is added as the call
-                                    // argument; nested structures are only recorded here.
+                                    // argument; a nested structure is set on the structure two steps
+                                    // before it, through the member named by the step before it.
                                     if (!structures.ContainsKey(wsElement.ParameterIndex))
                                     {
                                         var sList = new List<Pair<string, object>>();
                                         structures.Add(wsElement.ParameterIndex, sList);
                                         buildedParameters.Add(structure);
+                                    }
+                                    else
+                                    {
+                                        var parent = FindObject(structures, wsElement, wsElement.TypePath[i - 2].Name);
+                                        var member = wsElement.TypePath[i - 1];
+                                        if (member.Type == EStructureType.Property)
+                                        {
+                                            parent.GetType().GetProperty(member.Name).SetValue(parent, structure, null);
+                                        }
+                                        else
+                                        {
+                                            parent.GetType().GetField(member.Name).SetValue(parent, structure);
+                                        }
                                     }
 
                                     structures[wsElement.ParameterIndex].Add(new Pair<string, object>(structureType.Name, structure));
