@@ -16,6 +16,7 @@ using IxbeDor.Insight.DataDefs.KPITypeData;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements;
 using IxbeDor.Insight.DataDefs.KPITypeData.Statements.Operands;
 using IxbeDor.Insight.DBCore;
+using IxbeDor.Insight.DBCore.DBMetadata;
 using IxbeDor.Insight.Storage;
 using IxbeDor.Insight.Storage.ExternalData;
 using Xunit;
@@ -97,6 +98,42 @@ namespace Insight.Tests.Storage
             new BaseExternalDataProvider(new DataReadersManager()).Execute(query, args => rows.Add(args.RealEvent.Data), false, new ExecutionContainer());
 
             Assert.Equal(new[] { "North 10 20", "South 5 10" }, rows.Select(r => $"{r[1]} {r[0]} {r[2]}").OrderBy(s => s));
+        }
+
+        public class WSQuery { public WSRegion Region { get; set; } }
+
+        public class WSRegion { public string Code { get; set; } }
+
+        /// <summary>
+        /// A web service client stand-in that keeps the argument of its call.
+        /// </summary>
+        public class WSClient
+        {
+            public static WSQuery Received;
+
+            public string Find(WSQuery query) { Received = query; return null; }
+        }
+
+        [Fact]
+        public void AWebServiceCallCarriesAValueSetOnANestedStructure()
+        {
+            // The type path WSSchema gives a member of a structure inside the parameter structure.
+            var field = new DataSourceWSField { Name = "WSQuery.query.Region.Code(In)", TypePath = new List<StructureType>
+            {
+                new StructureType(typeof(WSQuery).FullName, EStructureType.Class), new StructureType("Region", EStructureType.Property),
+                new StructureType(typeof(WSRegion).FullName, EStructureType.Class), new StructureType("Code", EStructureType.Property),
+            } };
+            field.SetWSType(typeof(string));
+            var method = new DataSourceWSMethod { Id = Guid.NewGuid(), Name = "Find" };
+            method.Fields.Add(field);
+            var info = new DataSource("ws", new ConnectionInformation("WS", "WS", "http://localhost/ws")) { TypeName = typeof(WSClient).FullName, TriesCount = 1 };
+            var source = new DBMappingDataSource { SourceDocument = new DocumentReference<DataSourceTable>(method) };
+            var parameters = new List<ParameterContainer> { new ParameterContainer(field.Name, "N1", ETypeKind.String) };
+
+            // The reply is not parsed here (there is no generated extractor), so the extraction fails after the call.
+            string call;
+            Assert.ThrowsAny<Exception>(() => WSDataExtractor.Extract(typeof(WSClient).Assembly, info, source, null, parameters, out call));
+            Assert.Equal("N1", WSClient.Received?.Region?.Code);
         }
     }
 }
