@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using IxbeDor.Insight.Common.Exceptions;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.AlertMessages;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.CalculationParameters;
+using IxbeDor.Insight.DataDefs.Components;
+using IxbeDor.Insight.DataDefs.DataService;
 using IxbeDor.Insight.DataDefs.DocumentModels;
 using IxbeDor.Insight.Storage.Repository;
 using IxbeDor.Insight.Storage.RepositoryMerge;
@@ -147,6 +150,26 @@ namespace Insight.Tests.Storage
             storage.SaveDocument(new DocumentDescriptor(sourceId, "TestDocument", "source", true), user);
 
             Assert.Contains(storage.LoadDescriptors("TestDocument"), d => d.Id == sourceId);
+        }
+
+        [Fact]
+        public void ARenamedDimensionIsRenamedInTheFiltersOfASeriesWithATypedCaption()
+        {
+            var record = new RecordDocument { Id = Guid.NewGuid(), Name = "Orders" };
+            var series = new RecordSeries { Record = new DocumentReference<RecordDocument>(record), FieldPath = "Region" };
+            series.Appearance.Caption = "Sales area";
+            series.DimensionFilter.DimensionValues.Add(new DimensionFilterValues("Region"));
+            var component = new Component();
+            component.DataDefinition.Series.Add(series);
+            var view = new ViewComponent { Id = Guid.NewGuid(), Name = "Sales" };
+            view.Children.Add(component);
+
+            // As DimensionIdAlter applies it to a view using the renamed record (the node is internal).
+            var nodeType = typeof(DirectDocumentStorage).Assembly.GetType("IxbeDor.Insight.Storage.Repository.ChangesNode");
+            nodeType.GetMethod("ApplyChanges").Invoke(Activator.CreateInstance(nodeType, view, false), new object[] { "Region", "Zone", new HashSet<DocumentReferenceBase> { series.Record } });
+
+            Assert.Equal("Zone", series.FieldPath);
+            Assert.Equal("Zone", Assert.Single(series.DimensionFilter.DimensionValues).DimensionId);
         }
     }
 }
