@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using IxbeDor.Insight.Common;
 using IxbeDor.Insight.Common.Exceptions;
+using IxbeDor.Insight.Common.Repository;
 using IxbeDor.Insight.Common.RepositoryInterfaces;
 using IxbeDor.Insight.DataDefs.AlertMessages;
+using IxbeDor.Insight.DataDefs.ArchetypeDataHandlers;
 using IxbeDor.Insight.DataDefs.AuthenticationCore;
 using IxbeDor.Insight.DataDefs.CalculationParameters;
 using IxbeDor.Insight.DataDefs.Components;
@@ -170,6 +173,20 @@ namespace Insight.Tests.Storage
 
             Assert.Equal("Zone", series.FieldPath);
             Assert.Equal("Zone", Assert.Single(series.DimensionFilter.DimensionValues).DimensionId);
+        }
+
+        [Fact]
+        public void ADocumentOfAnExcludedCategoryIsCachedWithoutAContainer()
+        {
+            var parameter = new Parameter(Guid.NewGuid(), "Region");
+            var excluded = new HashSet<string> { DocumentHandler.GetAccessInfo(typeof(Parameter)).Category };
+
+            // As LoadOrCreateDocument caches a singleton document (the cache is internal).
+            var cacheType = typeof(DirectDocumentStorage).Assembly.GetType("IxbeDor.Insight.Storage.Repository.DocumentCache");
+            var set = cacheType.GetMethod("Set", new[] { typeof(IIdentifiable), typeof(DocumentContainer), typeof(bool), typeof(bool) });
+            var entry = set.Invoke(Activator.CreateInstance(cacheType, excluded), new object[] { parameter, null, false, false });
+
+            Assert.True((bool)entry.GetType().GetProperty("Exclude").GetValue(entry));
         }
     }
 }
