@@ -24,7 +24,7 @@ namespace WcfDataService.Code
 	{
 
 
-		private ReaderWriterLockSlim MasterNodeLock { get; set; }
+		private ReaderWriterLockSlim MasterNodeLock { get; set; } = new ReaderWriterLockSlim();
 
 		// We should use locking while using the master node. It could be changed during it is used, thus killed.
 		private MasterNode MasterNode { get; set; }
