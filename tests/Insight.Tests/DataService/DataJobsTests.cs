@@ -165,5 +165,14 @@ namespace Insight.Tests.DataService
                 results.TestStepPased(new TestStepPassed(new TestQueryExecutionArgs("query", error, "SELECT 1", null, ETestResult.Passed, 0)), false);
             Assert.Equal(TestStepState.errorMessage, results.TestStages["ExecutingMainQuery"].State);
         }
+
+        [Fact]
+        public void TheDataProcessingServiceIsDisposedWithTheServiceWhenNoMasterNodeWasMade()
+        {
+            // As ServiceProvider.Dispose ends its components before it stops its timer.
+            var type = typeof(WcfDataService.Code.DocumentDataProvider).Assembly.GetType("WcfDataService.Code.DataProcessingService");
+            var service = (IDisposable)Activator.CreateInstance(type, new object[] { null });
+            service.Dispose();
+        }
     }
 }
