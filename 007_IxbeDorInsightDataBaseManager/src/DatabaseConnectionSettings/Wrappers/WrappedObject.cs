@@ -10,6 +10,9 @@ namespace IxbeDor.Insight.DataBaseManager.DatabaseConnectionSettings.Wrappers
             : base(id, EWrappedObjectType.ClientSideObject)
         {
             _objectWrapper = objectWrapper;
+            // Registered, so a later reply naming the same object gives this wrapper, not a second one
+            // whose finalizer would dispose the object in the other domain while this one uses it.
+            _objectWrapper.New(this);
         }
 
         protected object RemoteInvoke(params object[] args)
