@@ -196,6 +196,9 @@ namespace Insight.Tests.DataBaseManager
                 var bytes = new byte[3];
                 var chars = new char[3];
                 Assert.Equal(3L, reader.GetBytes(0, 0, bytes, 0, 3));
+                // The wrappers this side dropped are finalized, as a collection may do at any time.
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
                 Assert.Equal(3L, reader.GetChars(1, 0, chars, 0, 3));
                 Assert.Equal(new byte[] { 1, 2, 3 }, bytes);
                 Assert.Equal("abc", new string(chars));
